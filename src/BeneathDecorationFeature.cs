@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class BeneathDecorationFeature : MonoBehaviour
+{
+    public float spawnChance = 1;
+}

@@ -1,0 +1,781 @@
+using System;
+using FMODUnity;
+using Rewired;
+using TNet;
+using UnityEngine;
+
+public class BeneathLevel : MonoBehaviour
+{
+	public void Init(int numLevels)
+	{
+		// Cache the reciprocal so converting a world y to a level index is a multiply. With the
+		// default height of 15 it is 1/15.
+		BeneathLevel.LevelHeight = Beneath.GetCurrentAreaHeight();
+		BeneathLevel.LevelHeightRecip = 1f / BeneathLevel.LevelHeight;
+		Shader.SetGlobalFloat("_FogLevelHeight", BeneathLevel.LevelHeight);
+		this.numLevels = numLevels;
+		// Rooms and bounds are sized per level, but the tile grids in tileTypes are allocated
+		// statically and are only cleared here, up to numLevels.
+		this.rooms = new Module[numLevels][];
+		this.levelMinMax = new int[numLevels][];
+		for (int i = 0; i < numLevels; i++)
+		{
+			// Bounds are stored as [minX, maxX, minZ, maxZ]. The minimums start at the grid size
+			// and the maximums at 0, so the first tile written replaces them.
+			this.levelMinMax[i] = new int[4];
+			this.levelMinMax[i][0] = 1023;
+			this.levelMinMax[i][2] = 1023;
+		}
+		for (int j = 0; j < numLevels; j++)
+		{
+			for (int k = 0; k < 1023; k++)
+			{
+				for (int l = 0; l < 1023; l++)
+				{
+					BeneathLevel.tileTypes[j][k, l] = Module.TileType.Blank;
+				}
+			}
+		}
+	}
+
+	private void Update()
+	{
+		if (ModuleLevelGenerator.GeneratingLevel)
+		{
+			return;
+		}
+		// The first 11 frames after enable are skipped, counting framesIgnore down from 10 to -1,
+		// before the pursuer or exit timers advance.
+		if (this.framesIgnore >= 0)
+		{
+			this.framesIgnore--;
+			return;
+		}
+		// A pursuer that is still active when a boss fight starts is removed, so that the two
+		// never overlap.
+		if (Beneath.PursuerActive && Beneath.InBossFight)
+		{
+			Beneath.PursuerActive = false;
+			ModuleLevelGenerator.Instance.DeactivatePursuer();
+		}
+		if (NetworkManager.IsSinglePlayerOrHost)
+		{
+			// The pursuer clock runs only for the host or in single player. Clients receive the
+			// pursuer spawn as a network message instead.
+			if (!Beneath.InChallengeOrCaptive() && !Beneath.InBossFight && !Beneath.AllInShop() && !GameManager.DeadOrWon && !Beneath.InTransition && !Beneath.BossKilledThisLevel && Beneath.CurrentArea != 5)
+			{
+				if (Beneath.LevelHasPursuer)
+				{
+					Beneath.PursuerProgress += Time.deltaTime;
+				}
+				// In area 4 the pursuer may only arrive once a trickster room has been chosen,
+				// that is, when CurrentTricksterRoom is 0 or more.
+				if ((Beneath.CurrentArea != 4 || Beneath.CurrentTricksterRoom >= 0) && !Beneath.PursuerActive && Beneath.PursuerProgress >= Beneath.GetPursuerArriveTime())
+				{
+					ModuleLevelGenerator.CreatePursuer();
+					// Tell the other players to spawn their own pursuer. The host has already
+					// created it locally.
+					if (NetworkManager.IsMultiplayerAndHost)
+					{
+						NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(1, 16), 16);
+					}
+				}
+			}
+			else if (Beneath.InChallengeOrCaptive())
+			{
+				float pursuerPauseTimeInChallenge = Beneath.GetPursuerPauseTimeInChallenge();
+				// During a challenge the pursuer clock creeps at 20% speed until it reaches the
+				// pause time, then holds there. If the pursuer is already active, the clock keeps
+				// creeping.
+				if (Beneath.PursuerActive || Beneath.PursuerProgress < pursuerPauseTimeInChallenge)
+				{
+					Beneath.PursuerProgress += Time.deltaTime * 0.2f;
+				}
+				else if (!Beneath.PursuerActive && Beneath.PursuerProgress > pursuerPauseTimeInChallenge)
+				{
+					Beneath.PursuerProgress = pursuerPauseTimeInChallenge;
+				}
+			}
+		}
+		// Boss-room levels leave ExitOpenProgress untouched, and area 4 always has the exit fully
+		// open. Only other levels run the timer below.
+		if (Beneath.CurrentLevelHasBossRoom() || Beneath.CurrentArea == 4)
+		{
+			if (Beneath.CurrentArea == 4)
+			{
+				Beneath.ExitOpenProgress = 1f;
+				return;
+			}
+		}
+		else
+		{
+			// The exit opens over 300 seconds: 1 / 0.0033333334 = 300.
+			Beneath.ExitOpenProgress += Time.deltaTime * 0.0033333334f;
+			// The host resends its exit progress every 10 seconds, packed into one byte, so
+			// clients whose timers drift stay in step.
+			if (this.exitTimeSyncTime < Time.time && NetworkManager.IsMultiplayerAndHost)
+			{
+				NetworkManager.Instance.SendBasicMessage(false, NetworkManager.SendTarget.Others, null, PTTRNet.TwoByteArray(3, JALVIRIOCompression.Float01ToByte(Beneath.ExitOpenProgress), 16), 16);
+				this.exitTimeSyncTime = Time.time + 10f;
+			}
+		}
+	}
+
+	/// <summary>
+	/// Registers the rooms of a level and stamps their tiles into the grid. Rooms that already have
+	/// a levelFloor are skipped during stamping.
+	/// </summary>
+	public void SetRooms(int levelIndex, Module[] newRooms, bool addTempCorridorTiles = false)
+	{
+		this.rooms[levelIndex] = newRooms;
+		this.GetTileTypesFromRooms(levelIndex, addTempCorridorTiles);
+	}
+
+	/// <summary>
+	/// Replaces every tile of one type with another, across all levels.
+	/// </summary>
+	public void ChangeTileType(Module.TileType from, Module.TileType to)
+	{
+		for (int i = 0; i < 1023; i++)
+		{
+			for (int j = 0; j < 1023; j++)
+			{
+				for (int k = 0; k < this.numLevels; k++)
+				{
+					if (BeneathLevel.tileTypes[k][i, j] == from)
+					{
+						BeneathLevel.tileTypes[k][i, j] = to;
+					}
+				}
+			}
+		}
+	}
+
+	/// <summary>
+	/// Marks a two-tile border on every side of each level as LevelEdge. WouldRoomIntersect treats
+	/// LevelEdge like Blank when comparing tiles.
+	/// </summary>
+	public void SetLevelEdges()
+	{
+		for (int i = 0; i < 1023; i++)
+		{
+			for (int j = 0; j < 1023; j++)
+			{
+				if (i <= 1 || i >= 1021 || j <= 1 || j >= 1021)
+				{
+					for (int k = 0; k < this.numLevels; k++)
+					{
+						BeneathLevel.tileTypes[k][i, j] = Module.TileType.LevelEdge;
+					}
+				}
+			}
+		}
+	}
+
+	/// <summary>
+	/// Returns true if a room at its current transform would overlap occupied tiles on any level it
+	/// spans, or if any of its door tiles has built space within the door margin.
+	/// </summary>
+	public bool WouldRoomIntersect(Module room, int levelI)
+	{
+		bool result = false;
+		Transform transform = room.transform;
+		Vector3 position = transform.position;
+		int[] array = this.WorldToGridPoint(transform.position);
+		int num = room.numExtraLevels + 1;
+		for (int i = -room.numExtraLevelsUnder; i < num; i++)
+		{
+			int num2 = levelI + i;
+			if (num2 >= 0 && num2 < this.numLevels)
+			{
+				int num3 = 0;
+				if (i < 0)
+				{
+					// A room's tile list stacks one size*size block per level. Levels below come
+					// first, then levels above. The room's own level uses index 0 and is read
+					// through TileTypesForLevel(0).
+					num3 = (room.numExtraLevelsUnder + i) * room.size * room.size;
+				}
+				else if (i > 0)
+				{
+					num3 = (i - 1) * room.size * room.size;
+				}
+				// The footprint runs size cells of 5 units, centred on the transform. For size 3
+				// the offsets are -5, 0 and 5, because the loop stops before 10.
+				float num4 = (float)room.size * -2.5f + 2.5f;
+				float num5 = (float)room.size * 2.5f + 2.5f;
+				float num6 = (float)room.size * -2.5f + 2.5f;
+				float num7 = (float)room.size * 2.5f + 2.5f;
+				int num8 = 0;
+				for (float num9 = num6; num9 < num7; num9 += 5f)
+				{
+					for (float num10 = num4; num10 < num5; num10 += 5f)
+					{
+						this.WorldToGridPoint(transform.position + new Vector3(num10, 0f, num9), ref array);
+						// Footprint cells that fall off the grid are skipped, but num8 still
+						// advances so the tile index stays aligned.
+						if (array[0] >= 0 && array[1] >= 0 && 1023 > array[0] && 1023 > array[1])
+						{
+							Module.TileType tileType = room.TileTypesForLevel(i)[num3 + num8];
+							Module.TileType tileType2 = BeneathLevel.tileTypes[num2][array[0], array[1]];
+							if (tileType != Module.TileType.Blank && tileType2 != Module.TileType.Blank && tileType2 != Module.TileType.LevelEdge)
+							{
+								result = true;
+								break;
+							}
+							if (tileType == Module.TileType.Door)
+							{
+								// Each door keeps clear a 9 by 9 tile area, from -3 to +5 around
+								// its cell. A room with a single exit widens this area by that
+								// exit's offset on both sides.
+								int num11 = -3;
+								int num12 = 6;
+								if (room.exits.Length == 1)
+								{
+									num11 -= room.exits[0].offset;
+									num12 += room.exits[0].offset;
+								}
+								for (int j = num11; j < num12; j++)
+								{
+									for (int k = num11; k < num12; k++)
+									{
+										tileType2 = BeneathLevel.tileTypes[num2][array[0] + j, array[1] + k];
+										if (tileType2 == Module.TileType.Wall || tileType2 == Module.TileType.Room || tileType2 == Module.TileType.Corridor || tileType2 == Module.TileType.SpecialRed || tileType2 == Module.TileType.SpecialGreen || tileType2 == Module.TileType.SpecialGreenWall || tileType2 == Module.TileType.SpecialRed20 || tileType2 == Module.TileType.SpecialRed40 || tileType2 == Module.TileType.SpecialRed60 || tileType2 == Module.TileType.SpecialRed80)
+										{
+											result = true;
+											break;
+										}
+									}
+								}
+							}
+						}
+						num8++;
+					}
+					if (result)
+					{
+						break;
+					}
+				}
+				if (result)
+				{
+					break;
+				}
+			}
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// Returns true if any non-Blank tile lies in the square of side 2*range+1 centred on the given
+	/// cell.
+	/// </summary>
+	public bool AnyModulesInRange(int gridX, int gridZ, int levelI, int range)
+	{
+		bool result = false;
+		int num = gridX - range;
+		int num2 = gridX + range + 1;
+		int num3 = gridZ - range;
+		int num4 = gridZ + range + 1;
+		for (int i = num; i < num2; i++)
+		{
+			for (int j = num3; j < num4; j++)
+			{
+				if (BeneathLevel.tileTypes[levelI][i, j] != Module.TileType.Blank)
+				{
+					result = true;
+					break;
+				}
+			}
+			if (result)
+			{
+				break;
+			}
+		}
+		return result;
+	}
+
+	private void GetTileTypesFromRooms(int levelIndex, bool addTempCorridorTiles = false)
+	{
+		// Start from the bounds already recorded, so that repeated calls for the same level only
+		// grow them.
+		int num = this.levelMinMax[levelIndex][0];
+		int num2 = this.levelMinMax[levelIndex][1];
+		int num3 = this.levelMinMax[levelIndex][2];
+		int num4 = this.levelMinMax[levelIndex][3];
+		int num5 = this.rooms[levelIndex].Length;
+		for (int i = 0; i < num5; i++)
+		{
+			Module module = this.rooms[levelIndex][i];
+			// A levelFloor of 0 or more marks a module as already stamped. This stops a room from
+			// being written twice when SetRooms is called again.
+			if (!(module == null) && module.levelFloor < 0)
+			{
+				Transform transform = module.transform;
+				Vector3 position = transform.position;
+				// The quarter-unit nudge keeps positions that lie exactly on a cell boundary from
+				// flooring into the neighbouring cell.
+				int[] array = this.WorldToGridPoint(transform.position + new Vector3(0.25f, 0f, 0.25f));
+				module.exitLevelPositions.Clear();
+				for (int j = 0; j < module.exits.Length; j++)
+				{
+					Vector3 position2 = transform.TransformPoint(module.exits[j].position);
+					this.WorldToGridPoint(position2 + new Vector3(0.25f, 0f, 0.25f), ref array);
+					// The exit's level comes from its height. For example, y = 30 with height 15
+					// gives level 2.
+					int num6 = Mathf.RoundToInt(position2.y * BeneathLevel.LevelHeightRecip);
+					module.exitLevelPositions.Add(new Vector3((float)array[0], (float)num6, (float)array[1]));
+					if (addTempCorridorTiles)
+					{
+						// Temporary corridor tiles fill a 9 by 9 pad around each exit, overwriting
+						// only Blank tiles. The point 4 cells outward is then folded into the
+						// bounds.
+						for (int k = -4; k < 5; k++)
+						{
+							for (int l = -4; l < 5; l++)
+							{
+								if (BeneathLevel.tileTypes[num6][array[0] + k, array[1] + l] == Module.TileType.Blank)
+								{
+									BeneathLevel.tileTypes[num6][array[0] + k, array[1] + l] = Module.TileType.Corridor;
+								}
+							}
+						}
+						array[0] += Mathf.RoundToInt(module.exits[j].direction.x) * 4;
+						array[1] += Mathf.RoundToInt(module.exits[j].direction.z) * 4;
+						if (array[0] < num)
+						{
+							num = array[0];
+						}
+						else if (array[0] > num2)
+						{
+							num2 = array[0];
+						}
+						if (array[1] < num3)
+						{
+							num3 = array[1];
+						}
+						else if (array[1] > num4)
+						{
+							num4 = array[1];
+						}
+					}
+				}
+				module.levelFloor = levelIndex;
+				float num7 = (float)module.size * -2.5f + 2.5f;
+				float num8 = (float)module.size * 2.5f + 2.5f;
+				float num9 = (float)module.size * -2.5f + 2.5f;
+				float num10 = (float)module.size * 2.5f + 2.5f;
+				int num11 = module.numExtraLevels + 1;
+				for (int m = -module.numExtraLevelsUnder; m < num11; m++)
+				{
+					int num12 = levelIndex + m;
+					if (num12 < this.numLevels && num12 >= 0)
+					{
+						int num13 = 0;
+						for (float num14 = num9; num14 < num10; num14 += 5f)
+						{
+							for (float num15 = num7; num15 < num8; num15 += 5f)
+							{
+								Module.TileType tileType = module.GetTileType(m, num13);
+								if (tileType != Module.TileType.Blank)
+								{
+									this.WorldToGridPoint(transform.position + new Vector3(num15 + 0.25f, 0f, num14 + 0.25f), ref array);
+									Module.TileType tileType2 = BeneathLevel.tileTypes[num12][array[0], array[1]];
+									// Room tiles may overwrite Blank tiles or temporary Corridor
+									// tiles, but never another room's tiles.
+									if (tileType2 == Module.TileType.Blank || tileType2 == Module.TileType.Corridor)
+									{
+										BeneathLevel.tileTypes[num12][array[0], array[1]] = tileType;
+										if (array[0] < num)
+										{
+											num = array[0];
+										}
+										else if (array[0] > num2)
+										{
+											num2 = array[0];
+										}
+										if (array[1] < num3)
+										{
+											num3 = array[1];
+										}
+										else if (array[1] > num4)
+										{
+											num4 = array[1];
+										}
+									}
+								}
+								num13++;
+							}
+						}
+					}
+				}
+			}
+		}
+		this.levelMinMax[levelIndex][0] = num;
+		this.levelMinMax[levelIndex][1] = num2;
+		this.levelMinMax[levelIndex][2] = num3;
+		this.levelMinMax[levelIndex][3] = num4;
+	}
+
+	/// <summary>
+	/// World to grid uses 5-unit cells with the origin shifted by 2555. For example, x = 0 gives
+	/// floor(2555 * 0.2) = 511, the centre cell, and x = -2555 gives cell 0.
+	/// </summary>
+	public int[] WorldToGridPoint(Vector3 worldPosition)
+	{
+		worldPosition.x += 2555f;
+		worldPosition.z += 2555f;
+		return new int[]
+		{
+			Mathf.FloorToInt(worldPosition.x * 0.2f),
+			Mathf.FloorToInt(worldPosition.z * 0.2f)
+		};
+	}
+
+	/// <summary>
+	/// This overload writes into the caller's array to avoid allocating inside the tile loops.
+	/// </summary>
+	public void WorldToGridPoint(Vector3 worldPosition, ref int[] gridPoint)
+	{
+		worldPosition.x += 2555f;
+		worldPosition.z += 2555f;
+		gridPoint[0] = Mathf.FloorToInt(worldPosition.x * 0.2f);
+		gridPoint[1] = Mathf.FloorToInt(worldPosition.z * 0.2f);
+	}
+
+	/// <summary>
+	/// This is the inverse of WorldToGridPoint and returns the cell's lower corner. Level 2 is
+	/// placed at 2 * LevelHeight.
+	/// </summary>
+	public Vector3 GridToWorldPoint(int x, int z, int level = 0)
+	{
+		return new Vector3((float)x * 5f - 2555f, (float)level * BeneathLevel.LevelHeight, (float)z * 5f - 2555f);
+	}
+
+	public void SetNoVolumetricFog()
+	{
+		this.volumetricFog.enabled = false;
+	}
+
+	public void EnableMatrixEffect()
+	{
+		this.matrixGridEffect.enabled = true;
+	}
+
+	public void EnableGlobalFog()
+	{
+		LevelSetup.Instance.useGlobalFog = true;
+		CameraEffects.Instance.SetupGlobalFog(true, false, false, 0f);
+	}
+
+	public void SetVolumetricFogForIsland(Color32 closeColour, Color32 farLowColour, Color32 farHighColour)
+	{
+		this.volumetricFog.SetToISLShader(closeColour, farLowColour, farHighColour);
+	}
+
+	public void SetVolumetricFogEndFlash(float flash)
+	{
+		this.volumetricFog.SetEndFlash(flash);
+	}
+
+	/// <summary>
+	/// Builds a 1024 by 1024 colour table with one texel per tile. Each level's rooms are written
+	/// into a block offset by 512 per level, around a centre of 256.
+	/// </summary>
+	public void CreateVolumetricFogTexture(LevelRNG levelRNG, Color32 defaultFog)
+	{
+		// 1048576 is 1024 * 1024.
+		int num = 1048576;
+		for (int i = 0; i < num; i++)
+		{
+			VolumetricFog.ColoursArray[i] = defaultFog;
+		}
+		for (int j = 0; j < this.numLevels; j++)
+		{
+			if (this.rooms.Length > j)
+			{
+				int num2 = this.rooms[j].Length;
+				for (int k = 0; k < num2; k++)
+				{
+					Module module = this.rooms[j][k];
+					if (!(module == null))
+					{
+						// Fog colours are rolled only once per module, so a rebuild keeps the same
+						// colours and consumes no further levelRNG values.
+						if (!module.doneFog)
+						{
+							module.doneFog = true;
+							float num3 = levelRNG.Range(0f, 1f);
+							float s = 0.73f;
+							float v = 0.16f;
+							// The hue is random, while saturation 0.73 and value 0.16 keep every
+							// room fog dark. Alpha comes from levelRNG.Range(178, 255).
+							module.fogColour = Color.HSVToRGB(num3, s, v);
+							module.fogColour.a = (byte)levelRNG.Range(178, 255);
+						}
+						Color32 fogColour = module.fogColour;
+						Transform transform = module.transform;
+						Vector3 position = transform.position;
+						float num4 = (float)module.size * -2.5f + 2.5f;
+						float num5 = (float)module.size * 2.5f + 2.5f;
+						float num6 = (float)module.size * -2.5f + 2.5f;
+						float num7 = (float)module.size * 2.5f + 2.5f;
+						int num8 = module.numExtraLevels + 1;
+						for (int l = -module.numExtraLevelsUnder; l < num8; l++)
+						{
+							int num9 = j + l;
+							if (num9 < this.numLevels && num9 >= 0)
+							{
+								int num10 = 0;
+								for (float num11 = num6; num11 < num7; num11 += 5f)
+								{
+									for (float num12 = num4; num12 < num5; num12 += 5f)
+									{
+										Module.TileType tileType = module.GetTileType(l, num10);
+										if (tileType != Module.TileType.Blank)
+										{
+											Color32 color = fogColour;
+											if (tileType == Module.TileType.SpecialRed)
+											{
+												// Red tiles tint the room's fog towards red by the
+												// alpha of the red colour, from 0.14 up to 0.7.
+												// Green tiles replace the fog colour outright.
+												color = Color.Lerp(fogColour, BeneathLevel.SpecialRedFogColour, BeneathLevel.SpecialRedFogColour.a);
+											}
+											else if (tileType == Module.TileType.SpecialGreen || tileType == Module.TileType.SpecialGreenWall)
+											{
+												color = BeneathLevel.SpecialGreenFogColour;
+											}
+											else if (tileType == Module.TileType.SpecialRed20)
+											{
+												color = Color.Lerp(fogColour, BeneathLevel.SpecialRed20FogColour, BeneathLevel.SpecialRed20FogColour.a);
+											}
+											else if (tileType == Module.TileType.SpecialRed40)
+											{
+												color = Color.Lerp(fogColour, BeneathLevel.SpecialRed40FogColour, BeneathLevel.SpecialRed40FogColour.a);
+											}
+											else if (tileType == Module.TileType.SpecialRed60)
+											{
+												color = Color.Lerp(fogColour, BeneathLevel.SpecialRed60FogColour, BeneathLevel.SpecialRed60FogColour.a);
+											}
+											else if (tileType == Module.TileType.SpecialRed80)
+											{
+												color = Color.Lerp(fogColour, BeneathLevel.SpecialRed80FogColour, BeneathLevel.SpecialRed80FogColour.a);
+											}
+											Vector3 vector = position + new Vector3(num12 + 0.25f, 0f, num11 + 0.25f);
+											if (this.numLevels > 1)
+											{
+												// A texel index is round(x / 5) + 256 plus 512 for
+												// each level. For example, x = 0 on level 1 gives
+												// 768.
+												int num13 = Mathf.RoundToInt(vector.x / 5f) + 256 + 512 * num9;
+												int num14 = Mathf.RoundToInt(vector.z / 5f) + 256 + 512 * num9;
+												if (num13 < 0)
+												{
+													num13 = 0;
+												}
+												else if (num13 > 1024)
+												{
+													num13 = 1024;
+												}
+												if (num14 < 0)
+												{
+													num14 = 0;
+												}
+												else if (num14 > 1024)
+												{
+													num14 = 1024;
+												}
+												VolumetricFog.ColoursArray[num14 * 1024 + num13] = color;
+												// The same cell is copied into the other level's
+												// block, but only where no room has already written
+												// there. Real rooms on that level take priority over
+												// mirrored ones.
+												int num15 = 1 - num9;
+												num13 = Mathf.RoundToInt(vector.x / 5f) + 256 + 512 * num15;
+												num14 = Mathf.RoundToInt(vector.z / 5f) + 256 + 512 * num15;
+												if (num13 < 0)
+												{
+													num13 = 0;
+												}
+												else if (num13 > 1024)
+												{
+													num13 = 1024;
+												}
+												if (num14 < 0)
+												{
+													num14 = 0;
+												}
+												else if (num14 > 1024)
+												{
+													num14 = 1024;
+												}
+												Color32 color2 = VolumetricFog.ColoursArray[num14 * 1024 + num13];
+												if (color2.r == defaultFog.r && color2.g == defaultFog.g && color2.b == defaultFog.b && color2.a == defaultFog.a)
+												{
+													VolumetricFog.ColoursArray[num14 * 1024 + num13] = color;
+												}
+											}
+											else
+											{
+												int num13 = Mathf.RoundToInt(vector.x / 5f) + 256;
+												int num14 = Mathf.RoundToInt(vector.z / 5f) + 256;
+												if (num13 < 0)
+												{
+													num13 = 0;
+												}
+												else if (num13 > 1024)
+												{
+													num13 = 1024;
+												}
+												if (num14 < 0)
+												{
+													num14 = 0;
+												}
+												else if (num14 > 1024)
+												{
+													num14 = 1024;
+												}
+												// With a single level, the cell is written to both
+												// blocks, offset by 512.
+												VolumetricFog.ColoursArray[num14 * 1024 + num13] = color;
+												num13 += 512;
+												num14 += 512;
+												if (num13 < 0)
+												{
+													num13 = 0;
+												}
+												else if (num13 > 1024)
+												{
+													num13 = 1024;
+												}
+												if (num14 < 0)
+												{
+													num14 = 0;
+												}
+												else if (num14 > 1024)
+												{
+													num14 = 1024;
+												}
+												VolumetricFog.ColoursArray[num14 * 1024 + num13] = color;
+											}
+										}
+										num10++;
+									}
+								}
+							}
+						}
+					}
+				}
+			}
+		}
+		// Calls SetColours on the fog component with the filled colour table.
+		this.volumetricFog.SetColours(VolumetricFog.ColoursArray);
+	}
+
+	/// <summary>
+	/// Fills the whole fog table with one colour, ignoring the rooms.
+	/// </summary>
+	public void CreateVolumetricFogTextureSimple(Color32 fogColour)
+	{
+		int num = 1048576;
+		for (int i = 0; i < num; i++)
+		{
+			VolumetricFog.ColoursArray[i] = fogColour;
+		}
+		this.volumetricFog.SetColours(VolumetricFog.ColoursArray);
+	}
+
+	private void OnDrawGizmos()
+	{
+		// Clamps debugShowLevel to numLevels before the gizmo loop uses it.
+		if (this.debugShowLevel > this.numLevels)
+		{
+			this.debugShowLevel = this.numLevels;
+		}
+		float num = -2555f;
+		float num2 = 2560f;
+		float num3 = -2555f;
+		float num4 = 2560f;
+		for (int i = 0; i < this.numLevels; i++)
+		{
+			if (!this.debugShowSpecificLevel || this.debugShowLevel == i)
+			{
+				int num5 = 0;
+				int num6 = 0;
+				// This walks the same 1023 cells per axis as the grid, from world -2555 in steps
+				// of 5.
+				for (float num7 = num3; num7 < num4; num7 += 5f)
+				{
+					num5 = 0;
+					for (float num8 = num; num8 < num2; num8 += 5f)
+					{
+						if (BeneathLevel.tileTypes[i][num5, num6] != Module.TileType.Blank)
+						{
+							Gizmos.color = Module.TileTypeColours[(int)BeneathLevel.tileTypes[i][num5, num6]];
+							Gizmos.DrawCube(new Vector3(num8, (float)i * BeneathLevel.LevelHeight, num7), new Vector3(4.8f, 0.1f, 4.8f));
+						}
+						num5++;
+					}
+					num6++;
+				}
+			}
+		}
+		Gizmos.color = Color.white;
+	}
+
+	public static float LevelHeight = 15f;
+
+	public static float LevelHeightRecip = 0.06666667f;
+
+	public int numLevels = 1;
+
+	public const int GridX = 1023;
+
+	public const int GridZ = 1023;
+
+	public const float gridXCenterOffset = 2555f;
+
+	public const float gridZCenterOffset = 2555f;
+
+	public bool debugShowSpecificLevel;
+
+	public int debugShowLevel;
+
+	private Module[][] rooms = new Module[0][];
+
+	public static Module.TileType[][,] tileTypes = new Module.TileType[][,]
+	{
+		new Module.TileType[1023, 1023],
+		new Module.TileType[1023, 1023]
+	};
+
+	public int[][] levelMinMax;
+
+	public Vector3 startPosition;
+
+	public Quaternion startRotation;
+
+	public Vector3 exitPosition;
+
+	public Vector3 shopPosition;
+
+	public VolumetricFog volumetricFog;
+
+	public MatrixGridEffect matrixGridEffect;
+
+	private float exitTimeSyncTime = 10f;
+
+	private int framesIgnore = 10;
+
+	public static Color SpecialRedFogColour = new Color(0.8f, 0f, 0f, 0.7f);
+
+	public static Color SpecialRed20FogColour = new Color(0.8f, 0f, 0f, 0.14f);
+
+	public static Color SpecialRed40FogColour = new Color(0.8f, 0f, 0f, 0.35f);
+
+	public static Color SpecialRed60FogColour = new Color(0.8f, 0f, 0f, 0.49f);
+
+	public static Color SpecialRed80FogColour = new Color(0.8f, 0f, 0f, 0.595f);
+
+	public static Color SpecialGreenFogColour = new Color(0.2f, 0.3f, 0.05f, 0.35f);
+}

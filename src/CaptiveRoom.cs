@@ -1,0 +1,261 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class CaptiveRoom : MonoBehaviour
+{
+	public Module module;
+
+	public GameObject minion;
+
+	public GameObject teleportEffect;
+
+	public GameObject cageClosed;
+
+	public GameObject cageOpened;
+
+	[System.NonSerialized]
+	public bool isActive;
+
+	[System.NonSerialized]
+	public bool captiveSaved;
+
+	private ChallengeRoomAirlock[] airlocks;
+
+	private int numAirlocks;
+
+	private int enemiesKilled;
+
+	private int numNetInside;
+
+	private float lastAirlockCheckTime;
+	private System.Collections.Generic.List<Enemy> enemies = new System.Collections.Generic.List<Enemy>();
+
+	private System.Collections.Generic.List<uint> enemyAreas = new System.Collections.Generic.List<uint>();
+
+	private System.Collections.Generic.Dictionary<uint, int> enemyAreaCounts = new System.Collections.Generic.Dictionary<uint, int>();
+
+	public void Setup(Module module)
+	{
+		this.module = module;
+		// One slot per module exit. Adding more airlocks than there are exits overflows the array.
+		airlocks = new ChallengeRoomAirlock[module.exits.Length];
+	}
+
+	/// <summary>
+	/// Net count of entries minus exits reported by the airlock triggers.
+	/// </summary>
+	public void CheckAirlocks(bool entered)
+	{
+		if (entered)
+		{
+			numNetInside++;
+		}
+		else
+		{
+			numNetInside--;
+		}
+	}
+
+	public void AddAirlock(ChallengeRoomAirlock airlock)
+	{
+		airlocks[numAirlocks] = airlock;
+		airlock.captiveRoom = this;
+		numAirlocks++;
+	}
+
+	public void OpenAirlocks()
+	{
+		for (int i = 0; i < numAirlocks; i++)
+		{
+			airlocks[i].OpenBothGates(snap: false);
+			airlocks[i].ForceOpen();
+		}
+	}
+
+	public void SetAirlocksToInitialState()
+	{
+		for (int i = 0; i < numAirlocks; i++)
+		{
+			airlocks[i].SetToInitial();
+		}
+	}
+
+	public void SnapOpenAirlocks()
+	{
+		for (int i = 0; i < numAirlocks; i++)
+		{
+			airlocks[i].OpenBothGates(snap: true);
+		}
+	}
+
+	public void Begin()
+	{
+		if (isActive || captiveSaved)
+		{
+			return;
+		}
+		isActive = true;
+		if (NetworkManager.IsMultiplayerAndHost)
+		{
+			NetworkManager.Instance.SendBasicMessage(sync: true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(13, 16), 16);
+		}
+		Beneath.InCaptiveRoom = true;
+		for (int i = 0; i < numAirlocks; i++)
+		{
+			airlocks[i].CloseOuterGate();
+			airlocks[i].OpenInnerGate();
+		}
+	}
+
+	public void Update()
+	{
+		// The host only rescans the room's enemies when the global kill counter changes. Null
+		// enemies count as dead, so an empty list frees the captive at the first kill anywhere.
+		if (isActive && NetworkManager.IsSinglePlayerOrHost)
+		{
+			if (CharacterManager.EnemiesKilled != enemiesKilled)
+			{
+				enemiesKilled = CharacterManager.EnemiesKilled;
+				bool flag = true;
+				for (int i = 0; i < enemies.Count; i++)
+				{
+					if (enemies[i] != null && !enemies[i].isDead)
+					{
+						flag = false;
+						break;
+					}
+				}
+				if (flag)
+				{
+					isActive = false;
+					captiveSaved = true;
+					CaptiveSaved();
+				}
+			}
+		}
+		else if (numNetInside > 0 && NetworkManager.IsMultiplayerAndHost && lastAirlockCheckTime < Time.time - 1f)
+		{
+			lastAirlockCheckTime = Time.time;
+			for (int j = 0; j < airlocks.Length; j++)
+			{
+				if ((bool)airlocks[j])
+				{
+					ChallengeRoomEntranceTrigger airlockTrigger = airlocks[j].airlockTrigger;
+					if ((bool)airlockTrigger)
+					{
+						airlockTrigger.CheckEntrance(Set: true);
+					}
+				}
+			}
+		}
+	}
+
+	public void AddEnemy(Enemy enemy, uint enemyArea)
+	{
+		enemies.Add(enemy);
+		enemyAreas.Add(enemyArea);
+		if (enemyAreaCounts.ContainsKey(enemyArea))
+		{
+			enemyAreaCounts[enemyArea]++;
+		}
+		else
+		{
+			enemyAreaCounts[enemyArea] = 1;
+		}
+	}
+
+	/// <summary>
+	/// Keeps enemies from the area with the most entries, plus those tagged uint.MaxValue. When
+	/// counts tie, the area reached first wins.
+	/// </summary>
+	public void ResolveEnemies()
+	{
+		int count = enemies.Count;
+		uint num = 0u;
+		int num2 = 0;
+		for (int i = 0; i < count; i++)
+		{
+			uint num3 = enemyAreas[i];
+			if (num3 != uint.MaxValue)
+			{
+				int num4 = enemyAreaCounts[num3];
+				if (num4 > num2)
+				{
+					num2 = num4;
+					num = num3;
+				}
+			}
+		}
+		bool[] array = new bool[count];
+		for (int j = 0; j < count; j++)
+		{
+			uint num5 = enemyAreas[j];
+			if (num5 != num && num5 != uint.MaxValue)
+			{
+				array[j] = true;
+			}
+		}
+		int num6 = 0;
+		for (int k = 0; k < count; k++)
+		{
+			if (array[num6])
+			{
+				enemies.RemoveAt(k);
+				count--;
+				k--;
+			}
+			num6++;
+		}
+	}
+
+	[ContextMenu("Captive Saved")]
+	public void CaptiveSaved()
+	{
+		if (NetworkManager.IsMultiplayerAndHost)
+		{
+			NetworkManager.Instance.SendBasicMessage(sync: true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(14, 16), 16);
+		}
+		isActive = false;
+		captiveSaved = true;
+		Beneath.InCaptiveRoom = false;
+		// The rescue text is shown only the first time the captive is saved in this progression.
+		if (!Beneath.progression.GetValue(Beneath.SavedValues.CaptiveSaved).GetBool())
+		{
+			BeneathAreaUI.ShowApostateRescuedText();
+		}
+		Beneath.SetSavedValue(Beneath.SavedValues.CaptiveSaved, 1);
+		Beneath.SaveIfChanged(forced: false);
+		StatsManager.UnlockAchievement("Ally");
+		OpenAirlocks();
+		if ((bool)cageOpened)
+		{
+			cageOpened.SetActive(value: true);
+		}
+		if ((bool)cageClosed)
+		{
+			cageClosed.SetActive(value: false);
+		}
+		if ((bool)teleportEffect)
+		{
+			teleportEffect.SetActive(value: true);
+			JALVIRIOSoundManager.PlayOneShotSimple(SoundLibrary.GetSound("MinionCaptiveTeleport"), teleportEffect.transform.position);
+		}
+		StartCoroutine(RemoveMinionRoutine());
+	}
+
+	/// <summary>
+	/// Hides the minion 4.3 seconds after the rescue, giving the teleport effect time to play.
+	/// </summary>
+	private IEnumerator RemoveMinionRoutine()
+	{
+		for (float t = 4.3f; t > 0f; t -= Time.deltaTime)
+		{
+			yield return null;
+		}
+		if ((bool)minion)
+		{
+			minion.SetActive(value: false);
+		}
+	}
+}

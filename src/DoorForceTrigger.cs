@@ -1,0 +1,40 @@
+using UnityEngine;
+
+public class DoorForceTrigger : MonoBehaviour
+{
+	private const float ForceEnter = 50f;
+
+	private const float ForceStart = 2f;
+
+	/// <summary>
+	/// The first contact pushes a door away from this trigger with force 50; staying inside gives a
+	/// steady push of 2.
+	/// </summary>
+	private void OnTriggerEnter(Collider other)
+	{
+		if (other.gameObject.layer == LayerManager.DoorLayer)
+		{
+			Rigidbody attachedRigidbody = other.attachedRigidbody;
+			if ((bool)attachedRigidbody)
+			{
+				Vector3 vector = attachedRigidbody.worldCenterOfMass - base.transform.position;
+				vector.Normalize();
+				attachedRigidbody.AddForceAtPosition(vector * 50f, base.transform.position);
+			}
+		}
+	}
+
+	private void OnTriggerStay(Collider other)
+	{
+		if (other.gameObject.layer == LayerManager.DoorLayer)
+		{
+			Rigidbody attachedRigidbody = other.attachedRigidbody;
+			if ((bool)attachedRigidbody)
+			{
+				Vector3 vector = attachedRigidbody.worldCenterOfMass - base.transform.position;
+				vector.Normalize();
+				attachedRigidbody.AddForceAtPosition(vector * 2f, base.transform.position);
+			}
+		}
+	}
+}

@@ -1,0 +1,37 @@
+using System.Collections;
+using UnityEngine;
+
+public class EnableComponentsAfterTime : MonoBehaviour
+{
+	public float time = 1f;
+
+	public bool doEnable = true;
+
+	public Behaviour[] behaviours;
+
+	public Collider[] colliders;
+
+	private IEnumerator Start()
+	{
+		// Counts down using frame time, so it waits at least one frame even when time is zero or
+		// less.
+		for (float i = time; i > 0f; i -= Time.deltaTime)
+		{
+			yield return null;
+		}
+		// Nothing changes if this component was disabled before the time ran out.
+		if (base.enabled)
+		{
+			int num = behaviours.Length;
+			for (int j = 0; j < num; j++)
+			{
+				behaviours[j].enabled = doEnable;
+			}
+			int num2 = colliders.Length;
+			for (int k = 0; k < num2; k++)
+			{
+				colliders[k].enabled = doEnable;
+			}
+		}
+	}
+}

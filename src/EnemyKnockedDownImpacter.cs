@@ -1,0 +1,165 @@
+using UnityEngine;
+
+/// <summary>
+/// Placed on ragdoll body parts. Fast impacts knock down other enemies, hits on static geometry
+/// deal fall damage scaled by impact speed and time spent airborne, and may gib the part if the
+/// enemy dies.
+/// </summary>
+public class EnemyKnockedDownImpacter : MonoBehaviour
+{
+	/// <summary>
+	/// Thresholds are squared speeds, for example 36 is 6 m/s, 64 is 8 m/s and 2500 is 50 m/s.
+	/// </summary>
+	private const float minVelocityForKnockdownSqr = 36f;
+
+	private const float maxVelocityForKnockdownSqr = 2500f;
+
+	private const float minVelocityForDamageSqr = 64f;
+
+	private const float velocityForDamageSqrRange = 336f;
+
+	private const float minVelocityForExplodeSqrMin = 100f;
+
+	private const float minVelocityForExplodeSqrMax = 187.69f;
+
+	private const float minVelocityForDeadExplodeSqrMin = 110.25f;
+
+	private const float minVelocityForDeadExplodeSqrMax = 196f;
+
+	private const float minVelocityDamage = 0.1f;
+
+	private const float maxVelocityDamage = 0.7f;
+
+	private const float minFallTimeForDamage = 2f;
+
+	private const float fallTimeForDamageRange = 4f;
+
+	private const float minFallTimeDamage = 0.1f;
+
+	private const float maxFallTimeDamage = 0.7f;
+
+	public Rigidbody thisRigidbody;
+
+	private bool isInterpolating = true;
+
+	public Enemy enemy;
+
+	public Bodypart bodyPart;
+
+	private float sqrmag;
+
+	private float fallTimeWithoutImpact;
+
+	private float age;
+
+	private void LateUpdate()
+	{
+		float deltaTime = Time.deltaTime;
+		age += deltaTime;
+		fallTimeWithoutImpact += deltaTime;
+		// Removed once the enemy is gone, or once a dead enemy's part has moved to the layer that
+		// ignores others, except in credits.
+		if (enemy == null || (enemy.isDead && base.gameObject.layer == LayerManager.VoxelObjectIgnoreOthersLayer && !GameManager.IsCredits))
+		{
+			Object.Destroy(this);
+		}
+	}
+
+	private void FixedUpdate()
+	{
+		// After 2 seconds, interpolation is turned off once the part is almost at rest (below 0.5
+		// m/s) to save cost. It is never turned back on.
+		if (age > 2f && (bool)thisRigidbody)
+		{
+			sqrmag = thisRigidbody.velocity.sqrMagnitude;
+			if (isInterpolating && sqrmag < 0.25f)
+			{
+				isInterpolating = false;
+				thisRigidbody.interpolation = RigidbodyInterpolation.None;
+			}
+		}
+	}
+
+	private void OnCollisionEnter(Collision collisionInfo)
+	{
+		if (collisionInfo.contactCount <= 0)
+		{
+			return;
+		}
+		ContactPoint contact = collisionInfo.GetContact(0);
+		bool flag = false;
+		if (thisRigidbody == null)
+		{
+			thisRigidbody = GetComponent<Rigidbody>();
+			flag = true;
+		}
+		Collider collider = collisionInfo.collider;
+		int layer = collider.gameObject.layer;
+		if ((bool)thisRigidbody && (bool)bodyPart && (bool)enemy && thisRigidbody.collisionDetectionMode != CollisionDetectionMode.ContinuousDynamic)
+		{
+			if (flag)
+			{
+				sqrmag = thisRigidbody.velocity.sqrMagnitude;
+			}
+			if (sqrmag > 36f && sqrmag < 2500f)
+			{
+				if ((bool)collider.attachedRigidbody)
+				{
+					Enemy component = collisionInfo.collider.attachedRigidbody.GetComponent<Enemy>();
+					if ((bool)component && enemy != component && !component.isDead && !component.IsKnockedDown && component.CanKnockdownFromImpacter)
+					{
+						component.Knockdown(thisRigidbody.velocity * 10f, contact.point);
+					}
+				}
+				else if (sqrmag > 64f && (!GameManager.IsUGC || LevelEditorPlay.Instance == null || LevelEditorPlay.Instance.ugcLevel.GameModeEnemyFallDamage) && LayerManager.IsStaticLayer(layer))
+				{
+					// Fall damage is limited to once per second per enemy, shared across all its
+					// body parts.
+					if (Time.time - enemy.lastRagdollCollisionDamageTime > 1f && (bool)bodyPart)
+					{
+						Vector3 point = contact.point;
+						Vector3 normal = contact.normal;
+						// Speed damage goes from 0.1 at 8 m/s to 0.7 at about 20 m/s (squared
+						// value 400). Falls longer than 2 seconds add another 0.1 to 0.7, capped
+						// at 6 seconds of falling, for a maximum total of 1.4.
+						float num = PrideTor.Lerp(0.1f, 0.7f, Mathf.Clamp01((sqrmag - 64f) / 336f));
+						if (fallTimeWithoutImpact > 2f)
+						{
+							num += PrideTor.Lerp(0.1f, 0.7f, Mathf.Clamp01((fallTimeWithoutImpact - 2f) / 4f));
+						}
+						if (bodyPart.blood)
+						{
+							if (num > 0.3f)
+							{
+								EntityManager.BloodExplosionEffect(point, big: true, EntityManager.BloodType.Normal);
+							}
+							else if (num > 0.1f)
+							{
+								EntityManager.BloodExplosionEffect(point, big: false, EntityManager.BloodType.Normal);
+							}
+						}
+						int num2 = 0;
+						enemy.Damage(num * enemy.damageMultiplierFromKOCollisions, point, base.transform.InverseTransformDirection(normal), PrideTor.Vector3Zero, null, ignoreArmor: true, ignoreDirectionalShield: false, ignoreAllShield: false);
+						// The gib threshold is picked at random between 10 and 13.7 m/s so that
+						// the same impact does not always gib the part.
+						if (num2 == 0 && enemy.IsDeadOrWillDie() && sqrmag > Random.Range(100f, 187.69f))
+						{
+							bodyPart.Explode(200f, 500f, point);
+						}
+						enemy.lastRagdollCollisionDamageTime = Time.time;
+					}
+					else if (sqrmag > Random.Range(110.25f, 196f) && (bool)bodyPart && enemy.IsDeadOrWillDie())
+					{
+						Vector3 point2 = contact.point;
+						bodyPart.Explode(200f, 500f, point2);
+					}
+				}
+			}
+		}
+		// Any static hit resets the airborne timer, even one too slow to deal damage.
+		if (LayerManager.IsStaticLayer(layer))
+		{
+			fallTimeWithoutImpact = 0f;
+		}
+	}
+}

@@ -1,0 +1,47 @@
+using UnityEngine;
+
+public class LevelEditorDoors : MonoBehaviour
+{
+	public GameObject GetDoor(int index)
+	{
+		// Negative indices are not checked and will throw.
+		if (index < this.all.Length)
+		{
+			return this.all[index];
+		}
+		return null;
+	}
+
+	/// <summary>
+	/// Returns the matching entry from all rather than from proxies.
+	/// </summary>
+	public GameObject GetProxyForDoor(GameObject door)
+	{
+		int num = this.all.Length;
+		for (int i = 0; i < num; i++)
+		{
+			if (this.all[i] == door)
+			{
+				return this.all[i];
+			}
+		}
+		return null;
+	}
+
+	public GameObject[] singleDoors;
+
+	public GameObject[] doubleDoors;
+
+	[Header("Auto-Filled")]
+	public GameObject[] all;
+
+	public Texture2D[] icons;
+
+	public GameObject[] proxies;
+
+	public int[] indicesAll;
+
+	public int[] indicesSingleDoors;
+
+	public int[] indicesDoubleDoors;
+}

@@ -1,0 +1,130 @@
+using TMPro;
+using UnityEngine;
+
+public class LevelEditorText : MonoBehaviour
+{
+    public TextMeshPro text;
+
+    public float width;
+
+    public float fontSize;
+
+    public float outlineWidth;
+
+    public string textString;
+
+    public Color32 textColour;
+
+    public Color32 textOutlineColour;
+
+    public Renderer[] iconRenderers;
+
+    public void OnEnable()
+    {
+        if (GameManager.IsUGC && (bool)LevelEditorPlay.Instance && LevelEditorPlay.LastCreatedItemID >= 0)
+        {
+            // In play, the text's settings are looked up by item index, with -1 for the object
+            // index.
+            UGCExtraObjectInfo extraObjectInfo = LevelEditorPlay.Instance.ugcLevel.GetExtraObjectInfoForProp((ushort)LevelEditorPlay.LastCreatedItemID, LevelEditorPlay.LastCreatedItemIndex, -1, false, true);
+            ReadInfoAndSetup(extraObjectInfo);
+        }
+        else if ((bool)LevelEditor.Instance)
+        {
+            LevelEditorProxy component = GetComponent<LevelEditorProxy>();
+            if ((bool)component)
+            {
+                if (LevelEditor.Instance.ugcLevel.GetExtraObjectInfoForProp(component.id, -1, component.levelEditorObject.objectIndex, false, false) == null)
+                {
+                    // A newly placed text with no saved settings gets the placeholder.
+                    textString = "Your text here";
+                }
+                else
+                {
+                    LevelEditor.SetTextOnLevelEditorTextProxy(base.gameObject, component.id, component.levelEditorObject.objectIndex);
+                }
+            }
+            Setup();
+        }
+        // The icons are editor-only markers, so they are hidden during play.
+        if (GameManager.IsUGC && (bool)LevelEditorPlay.Instance)
+        {
+            for (int i = 0; i < iconRenderers.Length; i++)
+            {
+                iconRenderers[i].enabled = false;
+            }
+        }
+    }
+
+    public void ReadInfoAndSetup(UGCExtraObjectInfo extraInfo)
+    {
+        if (extraInfo != null)
+        {
+            if (extraInfo.floatValues != null && extraInfo.floatValues.Length > 2)
+            {
+                width = extraInfo.floatValues[0].value;
+                // Width is kept to 0.1–1000 and font size and outline to 0.1–100, so bad saved
+                // values cannot break the layout.
+                if (width < 0.1f)
+                {
+                    width = 0.1f;
+                }
+                if (width > 1000f)
+                {
+                    width = 1000f;
+                }
+                fontSize = extraInfo.floatValues[1].value;
+                if (fontSize < 0.1f)
+                {
+                    fontSize = 0.1f;
+                }
+                if (fontSize > 100f)
+                {
+                    fontSize = 100f;
+                }
+                outlineWidth = extraInfo.floatValues[2].value;
+                if (outlineWidth < 0.1f)
+                {
+                    outlineWidth = 0.1f;
+                }
+                if (outlineWidth > 100f)
+                {
+                    outlineWidth = 100f;
+                }
+            }
+            // Six ints are needed: the text RGB, then the outline RGB. The cast to byte keeps only
+            // the low 8 bits.
+            if (extraInfo.intValues != null && extraInfo.intValues.Length > 5)
+            {
+                int value = extraInfo.intValues[0].value;
+                int value2 = extraInfo.intValues[1].value;
+                int value3 = extraInfo.intValues[2].value;
+                textColour = new Color32((byte)value, (byte)value2, (byte)value3, byte.MaxValue);
+                value = extraInfo.intValues[3].value;
+                value2 = extraInfo.intValues[4].value;
+                value3 = extraInfo.intValues[5].value;
+                textOutlineColour = new Color32((byte)value, (byte)value2, (byte)value3, byte.MaxValue);
+            }
+            if (extraInfo.stringValues != null && extraInfo.stringValues.Length != 0)
+            {
+                // Saved text holds line breaks as the two characters \n, which are turned into
+                // real newlines here.
+                textString = extraInfo.stringValues[0].value.Replace("\\n", "\n");
+            }
+        }
+        // Runs even when the info is null, and then applies the current field values.
+        Setup();
+    }
+
+    public void Setup()
+    {
+        RectTransform component = GetComponent<RectTransform>();
+        Vector2 sizeDelta = component.sizeDelta;
+        sizeDelta.x = width;
+        component.sizeDelta = sizeDelta;
+        text.fontSize = fontSize;
+        text.text = textString;
+        text.faceColor = textColour;
+        text.outlineColor = textOutlineColour;
+        text.outlineWidth = outlineWidth;
+    }
+}

@@ -1,0 +1,120 @@
+using UnityEngine;
+using UnityEngine.UI;
+using WhiteCore;
+
+public class StaminaCooldownFireballHUD : MonoBehaviour
+{
+	public Image kickCooldownBar1;
+	public Image kickCooldownBar2;
+	public Image kickCooldownBar3;
+	public Image runMinLine;
+	public Image kickIcon;
+	public Color kickIconColourReady = new Color(1f, 1f, 1f, 0.95f);
+	public Color kickIconColourNotReady = new Color(1.0f, 1.0f, 1.0f, 0.2f);
+	private int lastNumKicks = -1;
+
+	public JALVIRIOSoundSource kickFullAudio;
+	private float lastKickAudioTime;
+
+	private Vector3 kickIconScale = new Vector3(1f, 1f, 1f);
+	private Vector3 kickIconScaleLarge = new Vector3(1.3f, 1.3f, 1.3f);
+	private float iconScaleTime;
+	private float iconScaleSpeed = 8f;
+
+	private float previousCooldown = 1f;
+	private float fadeTime;
+	private bool showing = true;
+	private CanvasGroup canvasGroup;
+
+	private const float BarWidthMax = 130.0f;
+
+	private void OnEnable()
+	{
+		canvasGroup = GetComponent<CanvasGroup>();
+		canvasGroup.alpha = fadeTime;
+	}
+
+	private void Start()
+	{
+		if(!GameManager.IsBeneath)
+		{
+			runMinLine.enabled = false;
+		}
+	}
+
+	#if !PTTR_PAID_ONLY
+	private void LateUpdate()
+	{
+		if((CharacterManager.player.playerClass != PTTRPlayer.PlayerClass.Warlock) && (CharacterManager.player.playerClass != PTTRPlayer.PlayerClass.Sorcerer))
+		{
+			if(showing)
+			{
+				showing = false;
+				canvasGroup.alpha = 0f;
+			}
+
+			return;
+		}
+		else if(!showing)
+		{
+			showing = true;
+			canvasGroup.alpha = 1f;
+		}
+
+		float currentCooldown = CharacterManager.player.kickCooldown;
+
+		// kicking icon animation
+		if(iconScaleTime < 2f)
+		{
+			iconScaleTime += Time.unscaledDeltaTime * iconScaleSpeed;
+			if(iconScaleTime >= 2f)
+			{
+				iconScaleTime = 2f;
+				kickIcon.transform.localScale = kickIconScale;
+			}
+			else
+			{
+				float l = Mathf.PingPong(iconScaleTime, 1.0f);
+				kickIcon.transform.localScale = Vector3.Lerp(kickIconScale, kickIconScaleLarge, l * l);
+			}
+		}
+
+		if(previousCooldown != currentCooldown)
+		{
+			kickCooldownBar3.fillAmount = Mathf.Clamp01(currentCooldown * 3.0f) * 0.3f;
+			kickCooldownBar2.fillAmount = Mathf.Clamp01((currentCooldown - (1f/3f)) * 3.0f) * 0.3f;
+			kickCooldownBar1.fillAmount = Mathf.Clamp01((currentCooldown - (1f/3f) - (1f/3f)) * 3.0f) * 0.3f;
+
+			kickIcon.color = (currentCooldown >= (1f/3f)) ? kickIconColourReady : kickIconColourNotReady;
+
+			if(previousCooldown < (1f/3f) && currentCooldown >= (1f/3f))
+			{
+				// icon scale
+				iconScaleTime = 0f;
+
+				// sound
+				if(lastNumKicks != CharacterManager.player.numKicks && (Time.unscaledTime - lastKickAudioTime) > 6f)
+				{
+					lastNumKicks = CharacterManager.player.numKicks;
+					lastKickAudioTime = Time.unscaledTime;
+					kickFullAudio.Play();
+				}
+			}
+
+			previousCooldown = currentCooldown;			
+		}
+
+		// fade in
+		if(fadeTime < 1f)
+		{
+			fadeTime += Time.deltaTime * 3f;
+			if(fadeTime > 1f)
+			{
+				fadeTime = 1f;
+			}
+
+			canvasGroup.alpha = fadeTime;
+		}
+	}
+	#endif
+}

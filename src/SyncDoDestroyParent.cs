@@ -1,0 +1,58 @@
+using TNet;
+using UnityEngine;
+
+public class SyncDoDestroyParent : MonoBehaviour
+{
+	public DestroyOnHit[] destroyOnHits;
+
+	private TNObject tnObject;
+
+	private void OnEnable()
+	{
+		tnObject = GetComponent<TNObject>();
+		int i = 0;
+		for (int num = destroyOnHits.Length; i < num; i++)
+		{
+			if ((bool)destroyOnHits[i])
+			{
+				destroyOnHits[i].SetSyncParent(this);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Only the array index is sent, so every client must have destroyOnHits in the same order.
+	/// </summary>
+	public void ChildDestroyed(DestroyOnHit destroyThis)
+	{
+		int num = -1;
+		int i = 0;
+		for (int num2 = destroyOnHits.Length; i < num2; i++)
+		{
+			if (destroyOnHits[i] == destroyThis)
+			{
+				num = i;
+				break;
+			}
+		}
+		if (num >= 0)
+		{
+			NetworkManager.Instance.TNObjectSendMessage(guaranteed: true, NetworkManager.SendTarget.Others, excludeSelf: false, null, tnObject, 111, new object[1] { num });
+		}
+	}
+
+	[RFC(111)]
+	private void SyncDestroy(int index)
+	{
+		if (index >= 0 && index < destroyOnHits.Length)
+		{
+			DestroyOnHit destroyOnHit = destroyOnHits[index];
+			if ((bool)destroyOnHit)
+			{
+				// fromSync false is passed so the remote destruction does not send the message
+				// back out.
+				destroyOnHit.DoDestroy(fromSync: false);
+			}
+		}
+	}
+}

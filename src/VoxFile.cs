@@ -1,0 +1,500 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+
+public class VoxFile : MonoBehaviour
+{
+    /// <summary>
+    /// Parsed contents of a voxel model file. Coordinates are stored as bytes, so each axis ranges
+    /// from 0 to 255.
+    /// </summary>
+    public class VoxData
+    {
+        public MagicaVoxelData[] voxelData;
+
+        public MagicaMaterialData[] materialData;
+
+        public Color[] colours;
+
+        public byte[] usedColours;
+
+        public byte[] colourMap;
+
+        public bool hasCustomPalette;
+
+        public int sizeX;
+
+        public int sizeY;
+
+        public int sizeZ;
+
+        /// <summary>
+        /// Shrinks the bounds to the occupied voxels and moves them to the origin. It also records
+        /// distinct colours in first-seen order and, when optimisePalette is set, renumbers voxel
+        /// colours to that order.
+        /// </summary>
+        public void Optimise(bool optimisePalette = true, bool logOptimisation = false)
+        {
+            int num = 256;
+            int num2 = 256;
+            int num3 = 256;
+            int num4 = -1;
+            int num5 = -1;
+            int num6 = -1;
+            int num7 = sizeX;
+            int num8 = sizeY;
+            int num9 = sizeZ;
+            usedColours = new byte[256];
+            colourMap = new byte[256];
+            int num10 = 0;
+            int num11 = voxelData.Length;
+            for (int i = 0; i < num11; i++)
+            {
+                if (voxelData[i].x < num)
+                {
+                    num = voxelData[i].x;
+                }
+                if (voxelData[i].y < num2)
+                {
+                    num2 = voxelData[i].y;
+                }
+                if (voxelData[i].z < num3)
+                {
+                    num3 = voxelData[i].z;
+                }
+                if (voxelData[i].x > num4)
+                {
+                    num4 = voxelData[i].x;
+                }
+                if (voxelData[i].y > num5)
+                {
+                    num5 = voxelData[i].y;
+                }
+                if (voxelData[i].z > num6)
+                {
+                    num6 = voxelData[i].z;
+                }
+                byte b = voxelData[i].color;
+                bool flag = false;
+                for (int j = 0; j < num10; j++)
+                {
+                    // Voxel colours are 1-based (0 means empty), so the palette slot is colour -
+                    // 1.
+                    if (usedColours[j] == b - 1)
+                    {
+                        if (optimisePalette)
+                        {
+                            voxelData[i].color = (byte)(j + 1);
+                        }
+                        flag = true;
+                        break;
+                    }
+                }
+                if (!flag)
+                {
+                    usedColours[num10] = (byte)(b - 1);
+                    if (optimisePalette)
+                    {
+                        // colourMap maps an original palette slot to its compacted slot; for
+                        // example, if slot 41 is the third new colour, colourMap[41] = 2 and the
+                        // voxel colour becomes 3.
+                        colourMap[b - 1] = (byte)num10;
+                        voxelData[i].color = (byte)(num10 + 1);
+                    }
+                    else
+                    {
+                        colourMap[b - 1] = (byte)(voxelData[i].color - 1);
+                    }
+                    num10++;
+                }
+            }
+            // With no voxels the min stays 256 and the max -1, giving a size of -256 on each axis.
+            sizeX = num4 - num + 1;
+            sizeY = num5 - num2 + 1;
+            sizeZ = num6 - num3 + 1;
+            for (int k = 0; k < num11; k++)
+            {
+                voxelData[k].x -= (byte)num;
+                voxelData[k].y -= (byte)num2;
+                voxelData[k].z -= (byte)num3;
+            }
+            // Only a custom palette is compacted, so colours[l] matches the renumbered voxel
+            // colour l + 1.
+            if (hasCustomPalette && optimisePalette)
+            {
+                byte[] array = new byte[num10];
+                Color[] array2 = new Color[num10];
+                for (int l = 0; l < num10; l++)
+                {
+                    array2[l] = colours[usedColours[l]];
+                    array[l] = (byte)l;
+                }
+                colours = array2;
+                usedColours = array;
+            }
+            else
+            {
+                Array.Resize(ref usedColours, num10);
+            }
+            if (logOptimisation && hasCustomPalette)
+            {
+                Debug.Log($"Size Optimisation: {sizeX}/{num7}, {sizeY}/{num8}, {sizeZ}/{num9}. Colour Optimisation: {num10}/256");
+            }
+            else if (logOptimisation)
+            {
+                Debug.Log($"Size Optimisation: {sizeX}/{num7}, {sizeY}/{num8}, {sizeZ}/{num9}");
+            }
+        }
+    }
+
+    public struct MagicaVoxelData
+    {
+        public byte x;
+
+        public byte y;
+
+        public byte z;
+
+        public byte color;
+
+        public MagicaVoxelData(byte[] bytes, int offset)
+        {
+            // The file stores Y and Z in the opposite order to this layout, so bytes 1 and 2 are
+            // swapped into z and y.
+            x = bytes[offset];
+            z = bytes[offset + 1];
+            y = bytes[offset + 2];
+            color = bytes[offset + 3];
+        }
+    }
+
+    public struct MagicaMaterialData
+    {
+        public byte color;
+
+        public byte type;
+
+        public float metal;
+
+        public float glass;
+
+        public float emissive;
+
+        public float rough;
+
+        public float specular;
+
+        public float refract;
+
+        public float attenuate;
+
+        public float power;
+
+        public float glow;
+
+        public bool plastic;
+
+        public bool total;
+
+        /// <summary>
+        /// Reads one material record. Each property flag bit is followed by a float only when the
+        /// bit is set, so reading order must follow the bit order.
+        /// </summary>
+        public MagicaMaterialData(BinaryReader stream, int size)
+        {
+            color = stream.ReadByte();
+            stream.ReadByte();
+            stream.ReadByte();
+            stream.ReadByte();
+            type = stream.ReadByte();
+            stream.ReadByte();
+            stream.ReadByte();
+            stream.ReadByte();
+            metal = (glass = (emissive = 0f));
+            if (type > 0)
+            {
+                if (type == 1)
+                {
+                    metal = stream.ReadSingle();
+                }
+                else if (type == 2)
+                {
+                    glass = stream.ReadSingle();
+                }
+                else if (type == 3)
+                {
+                    emissive = stream.ReadSingle();
+                }
+            }
+            byte b = stream.ReadByte();
+            stream.ReadByte();
+            stream.ReadByte();
+            stream.ReadByte();
+            plastic = (b & 1) == 1;
+            rough = (((b & 2) == 2) ? stream.ReadSingle() : 0f);
+            specular = (((b & 4) == 4) ? stream.ReadSingle() : 0f);
+            refract = (((b & 8) == 8) ? stream.ReadSingle() : 0f);
+            attenuate = (((b & 0x10) == 16) ? stream.ReadSingle() : 0f);
+            power = (((b & 0x20) == 32) ? stream.ReadSingle() : 0f);
+            glow = (((b & 0x40) == 64) ? stream.ReadSingle() : 0f);
+            total = (b & 0x80) == 128;
+        }
+    }
+
+    private static bool GlobalInitialised;
+
+    public float voxelSize = 0.04f;
+
+    private VoxData voxData;
+
+    public TextAsset voxFile;
+
+    public Material templateMaterial;
+
+    private Material[] customMaterials;
+
+    public Material defaultMaterial;
+
+    public float defaultRoughness = 0.75f;
+
+    public float defaultSpecular = 0.2f;
+
+    private static void InitialiseGlobals()
+    {
+        GlobalInitialised = true;
+    }
+
+    /// <summary>
+    /// Returns null when the file does not exist; otherwise returns the parsed data, optimised
+    /// unless told not to.
+    /// </summary>
+    public static VoxData VoxDataFromFile(string file, bool optimise = true)
+    {
+        VoxData voxData = null;
+        if (File.Exists(file))
+        {
+            using (FileStream input = new FileStream(file, FileMode.Open, FileAccess.Read))
+            {
+                using (BinaryReader stream = new BinaryReader(input))
+                {
+                    voxData = FromMagica(stream);
+                    stream.Close();
+                }
+                input.Close();
+            }
+            if (optimise && voxData != null)
+            {
+                voxData.Optimise();
+            }
+        }
+        return voxData;
+    }
+
+    private void Awake()
+    {
+        if (!GlobalInitialised)
+        {
+            InitialiseGlobals();
+        }
+    }
+
+    private void Start()
+    {
+        ReadAndApplyVoxFile();
+    }
+
+    [ContextMenu("Read VOX")]
+    public unsafe void ReadAndApplyVoxFile()
+    {
+        using (MemoryStream input = new MemoryStream(voxFile.bytes))
+        {
+            using (BinaryReader stream = new BinaryReader(input))
+            {
+                voxData = FromMagica(stream);
+                stream.Close();
+            }
+            input.Close();
+        }
+        if (voxData == null)
+        {
+            return;
+        }
+        voxData.Optimise();
+        // Every palette slot starts at the default spec/gloss, then material entries override
+        // their colour slot. Gloss is 1 - roughness.
+        int num = 256;
+        int num2 = voxData.materialData.Length;
+        Vector2[] array = new Vector2[num];
+        for (int i = 0; i < num; i++)
+        {
+            array[i] = VoxelElementManager.DefaultSpecGloss;
+        }
+        for (int j = 0; j < num2; j++)
+        {
+            array[voxData.materialData[j].color] = new Vector2(voxData.materialData[j].specular, 1f - voxData.materialData[j].rough);
+        }
+        // This writes to the shared palette slot 1, which every VoxFile uses, so the most recent
+        // load wins.
+        VoxelElementManager.ColourPalettes[1] = (voxData.hasCustomPalette ? VoxelAsset.Color32Array(voxData.colours) : VoxelElementManager.DefaultPalette);
+        VoxelElement voxelElement = GetComponent<VoxelElement>();
+        if (!voxelElement)
+        {
+            voxelElement = base.gameObject.AddComponent<VoxelElement>();
+        }
+        voxelElement.palette = 1;
+        int num3 = voxData.sizeX;
+        int num4 = voxData.sizeY;
+        int num5 = voxData.sizeZ;
+        // Flat index is x * (height * depth) + y * depth + z; in a 4x3x2 grid, voxel (1,2,1) maps
+        // to 1*6 + 2*2 + 1 = 11.
+        int num6 = num4 * num5;
+        voxelElement.width = num3;
+        voxelElement.height = num4;
+        voxelElement.depth = num5;
+        int num7 = voxData.voxelData.Length;
+        voxelElement.blocksArrayLength = num3 * num6;
+        int num9 = voxelElement.blocksArrayLength;
+        voxelElement.blocksArrayLength = num9;
+        // Unmanaged memory is not cleared automatically, hence the zeroing loop below;
+        // ownBlocksAllocation marks this element as responsible for it.
+        voxelElement.blocks = (byte*)(void*)Unmanaged.New(num9, 1, 4);
+        voxelElement.blockEffects = (byte*)(void*)Unmanaged.New(num9, 1, 4);
+        for (int k = 0; k < num9; k++)
+        {
+            voxelElement.blocks[k] = 0;
+            voxelElement.blockEffects[k] = 0;
+        }
+        voxelElement.ownBlocksAllocation = true;
+        voxelElement.hasBlocksArray = true;
+        for (int l = 0; l < num7; l++)
+        {
+            MagicaVoxelData magicaVoxelData = voxData.voxelData[l];
+            if (magicaVoxelData.color <= 0)
+            {
+                continue;
+            }
+            int num10 = magicaVoxelData.x * num6 + magicaVoxelData.y * num5 + magicaVoxelData.z;
+            voxelElement.blocks[num10] = magicaVoxelData.color;
+        }
+        voxelElement.colourMap = voxData.colourMap;
+        if ((bool)voxelElement.GetComponent<MeshRenderer>())
+        {
+            if (voxelElement.GetComponent<MeshRenderer>().sharedMaterial == null)
+            {
+                voxelElement.GetComponent<MeshRenderer>().sharedMaterial = defaultMaterial;
+            }
+        }
+        else
+        {
+            voxelElement.gameObject.AddComponent<MeshRenderer>().sharedMaterial = defaultMaterial;
+        }
+        voxelElement.CreateMeshes();
+    }
+
+    private void OnDestroy()
+    {
+        if (customMaterials == null || customMaterials.Length == 0)
+        {
+            return;
+        }
+        // Assumes the array has 256 slots whenever it is non-empty.
+        for (int i = 0; i < 256; i++)
+        {
+            if (customMaterials[i] != null)
+            {
+                UnityEngine.Object.DestroyImmediate(customMaterials[i]);
+            }
+        }
+    }
+
+    public static VoxData FromMagica(BinaryReader stream, bool zForward = true, bool flipForward = false)
+    {
+        VoxData voxData = new VoxData();
+        // Only files starting with "VOX " are parsed; anything else comes back as an empty VoxData
+        // with null arrays.
+        string text = new string(stream.ReadChars(4));
+        stream.ReadInt32();
+        if (text == "VOX ")
+        {
+            voxData.sizeX = (voxData.sizeY = (voxData.sizeZ = 0));
+            List<MagicaMaterialData> list = new List<MagicaMaterialData>(10);
+            while (stream.BaseStream.Position < stream.BaseStream.Length)
+            {
+                string value = new string(stream.ReadChars(4));
+                int count = stream.ReadInt32();
+                stream.ReadInt32();
+                if (value == "SIZE")
+                {
+                    voxData.sizeX = stream.ReadInt32();
+                    voxData.sizeZ = stream.ReadInt32();
+                    voxData.sizeY = stream.ReadInt32();
+                    // Skips whatever follows the three size ints so the next chunk header stays
+                    // aligned.
+                    stream.ReadBytes(count - 12);
+                    continue;
+                }
+                switch (value)
+                {
+                    case "XYZI":
+                        {
+                            int num = stream.ReadInt32();
+                            byte[] bytes = stream.ReadBytes(num * 4);
+                            voxData.voxelData = new MagicaVoxelData[num];
+                            for (int i = 0; i < num; i++)
+                            {
+                                voxData.voxelData[i] = new MagicaVoxelData(bytes, i * 4);
+                                if (!zForward)
+                                {
+                                    byte z = voxData.voxelData[i].z;
+                                    byte y = voxData.voxelData[i].y;
+                                    voxData.voxelData[i].z = y;
+                                    // This remaps axes for files that are not z-forward; it relies
+                                    // on SIZE having come before XYZI.
+                                    voxData.voxelData[i].y = (byte)(voxData.sizeZ - z);
+                                }
+                                if (flipForward)
+                                {
+                                    voxData.voxelData[i].y = (byte)(voxData.sizeZ - voxData.voxelData[i].y);
+                                }
+                            }
+                            break;
+                        }
+                    case "RGBA":
+                        {
+                            voxData.colours = new Color[256];
+                            voxData.hasCustomPalette = true;
+                            byte[] array = stream.ReadBytes(1024);
+                            for (int j = 0; j < 256; j++)
+                            {
+                                byte b = array[j * 4];
+                                byte b2 = array[j * 4 + 1];
+                                byte b3 = array[j * 4 + 2];
+                                _ = array[j * 4 + 3];
+                                // Palette bytes are gamma-encoded and converted to linear space
+                                // here. Alpha is read but dropped, so every colour gets alpha 0.
+                                voxData.colours[j] = new Color(Mathf.GammaToLinearSpace((float)(int)b / 255f), Mathf.GammaToLinearSpace((float)(int)b2 / 255f), Mathf.GammaToLinearSpace((float)(int)b3 / 255f), 0f);
+                            }
+                            break;
+                        }
+                    case "MATT":
+                        {
+                            long position = stream.BaseStream.Position;
+                            MagicaMaterialData item = new MagicaMaterialData(stream, count);
+                            list.Add(item);
+                            long position2 = stream.BaseStream.Position;
+                            // Skips any unread bytes of the declared chunk length so the next
+                            // chunk stays aligned.
+                            stream.ReadBytes(count - (int)(position2 - position));
+                            break;
+                        }
+                    default:
+                        stream.ReadBytes(count);
+                        break;
+                }
+            }
+            voxData.materialData = list.ToArray();
+        }
+        return voxData;
+    }
+}

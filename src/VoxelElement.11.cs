@@ -1,0 +1,1042 @@
+using System;
+using FMODUnity;
+using UnityEngine;
+
+public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
+{
+	private unsafe void SetBaseBlocksMask()
+	{
+		// One bit per block. The integer division plus one spare byte covers every index; 20
+		// blocks give 20/8+1 = 3 bytes, which holds bits 0..23.
+		baseBlockMaskArrayLength = Mathf.CeilToInt(blocksArrayLength / 8 + 1);
+		baseBlockMask = (byte*)Unmanaged.NewAndInit(baseBlockMaskArrayLength);
+		int num = baseBlocks.Length;
+		for (int i = 0; i < num; i++)
+		{
+			// Block n sets bit n%8 of byte n/8. Block 13 sets bit 5 of byte 1.
+			byte* ptr = baseBlockMask + Mathf.FloorToInt(baseBlocks[i] / 8 + Mathf.Epsilon);
+			*ptr |= (byte)(1 << baseBlocks[i] % 8);
+		}
+	}
+
+	/// <summary>
+	/// Linear scan that returns the position of i within baseBlocks, or -1 if it is not listed.
+	/// </summary>
+	public int BaseBlockIndex(int i)
+	{
+		int num = baseBlocks.Length;
+		for (int j = 0; j < num; j++)
+		{
+			if (baseBlocks[j] == i)
+			{
+				return j;
+			}
+		}
+		return -1;
+	}
+
+	/// <summary>
+	/// Same scan as BaseBlockIndex, with a bool result. baseBlockIndex stays -1 on a miss.
+	/// </summary>
+	public bool IsBaseBlock(int i, out int baseBlockIndex)
+	{
+		bool result = false;
+		baseBlockIndex = -1;
+		int num = baseBlocks.Length;
+		for (int j = 0; j < num; j++)
+		{
+			if (baseBlocks[j] == i)
+			{
+				baseBlockIndex = j;
+				result = true;
+				break;
+			}
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// Stains the surface blocks within radius of a world point with the blood colour for
+	/// bloodType. Green blood can also queue blocks for removal.
+	/// </summary>
+	public unsafe void BloodCollide(Vector3 point, Vector3 fromPoint, float radius, EntityManager.BloodType bloodType = EntityManager.BloodType.Normal, bool destroyHitBlocks = false, bool destroyHitBones = false)
+	{
+		int hitBlocksLength = 0;
+		Vector3 center = base.transform.InverseTransformPoint(point);
+		// The fourth argument is the inverse of destroyHitBlocks, so the block query is made
+		// differently when blocks may be destroyed.
+		int* array = BlocksNearPoint(center, radius, !destroyHitBlocks, out hitBlocksLength);
+		bool[] array2 = null;
+		if (destroyHitBlocks)
+		{
+			// Marks are collected first and destroyed only after the colouring pass. This keeps
+			// removals from changing the neighbour tests that IsBlockTouchingAir makes for later
+			// blocks in the same list.
+			array2 = new bool[hitBlocksLength];
+		}
+		if (bloodType == EntityManager.BloodType.Normal)
+		{
+			for (int i = 0; i < hitBlocksLength; i++)
+			{
+				// Blocks already at effect 1 or 3 are left alone. A block at effect 2 moves to 3,
+				// and any other block moves to 1.
+				if (IsBlockTouchingAir(array[i]) && blockEffects[array[i]] != 3 && blockEffects[array[i]] != 1)
+				{
+					if (blockEffects[array[i]] == 2)
+					{
+						SetBlockEffect(array[i], 3);
+					}
+					else
+					{
+						SetBlockEffect(array[i], 1);
+					}
+				}
+			}
+		}
+		else if (bloodType == EntityManager.BloodType.Blue)
+		{
+			for (int j = 0; j < hitBlocksLength; j++)
+			{
+				if (IsBlockTouchingAir(array[j]) && blockEffects[array[j]] != 7 && blockEffects[array[j]] != 5)
+				{
+					// Blocks at effects 2, 3, 8 or the orange bruise value move to 7, and any
+					// other block moves to 5. Blocks already at 5 or 7 are skipped.
+					if (blockEffects[array[j]] == 2 || blockEffects[array[j]] == 3 || blockEffects[array[j]] == 8 || blockEffects[array[j]] == VoxelEffect_BloodBruiseOrange)
+					{
+						SetBlockEffect(array[j], 7);
+					}
+					else
+					{
+						SetBlockEffect(array[j], 5);
+					}
+				}
+			}
+		}
+		else if (bloodType == EntityManager.BloodType.Green)
+		{
+			for (int k = 0; k < hitBlocksLength; k++)
+			{
+				if (IsBlockTouchingAir(array[k]))
+				{
+					// Only green blood destroys blocks. A surface block that already holds effect
+					// 6 or 8 is marked for removal instead of being recoloured.
+					if (blockEffects[array[k]] != 8 && blockEffects[array[k]] != 6)
+					{
+						if (blockEffects[array[k]] == 2 || blockEffects[array[k]] == 3 || blockEffects[array[k]] == 7 || blockEffects[array[k]] == VoxelEffect_BloodBruiseOrange)
+						{
+							SetBlockEffect(array[k], 8);
+						}
+						else
+						{
+							SetBlockEffect(array[k], 6);
+						}
+					}
+					else if (destroyHitBlocks)
+					{
+						array2[k] = true;
+					}
+				}
+			}
+		}
+		else if (bloodType == EntityManager.BloodType.Orange)
+		{
+			for (int l = 0; l < hitBlocksLength; l++)
+			{
+				if (IsBlockTouchingAir(array[l]) && blockEffects[array[l]] != VoxelEffect_BloodBruiseOrange && blockEffects[array[l]] != 9)
+				{
+					// Blocks at effects 2, 3, 7 or 8 take the orange bruise value, and any other
+					// block takes 9.
+					if (blockEffects[array[l]] == 2 || blockEffects[array[l]] == 3 || blockEffects[array[l]] == 7 || blockEffects[array[l]] == 8)
+					{
+						SetBlockEffect(array[l], VoxelEffect_BloodBruiseOrange);
+					}
+					else
+					{
+						SetBlockEffect(array[l], 9);
+					}
+				}
+			}
+		}
+		// Without destroyHitBlocks, array2 is null, so the method must return here before the
+		// removal loop.
+		if (!destroyHitBlocks)
+		{
+			return;
+		}
+		for (int m = 0; m < hitBlocksLength; m++)
+		{
+			if (array2[m])
+			{
+				DestroyBlock(array[m], destroyHitBones);
+			}
+		}
+	}
+
+	/// <summary>
+	/// The buffer is allocated once, on the first ignite. Later calls only set the flag.
+	/// </summary>
+	public void SetOnFire()
+	{
+		if (burnNextIndices == null)
+		{
+			burnNextIndices = new int[MaxPickedBurnVoxels];
+		}
+		onFire = true;
+	}
+
+	/// <summary>
+	/// RFC 82. The host forwards the call to the other players before applying it, so clients run
+	/// the same code when the message arrives.
+	/// </summary>
+	[TNet.RFC(82)]
+	public void SetBurnOnOuterBlocks()
+	{
+		if (NetworkManager.IsMultiplayerAndHost && tnObject)
+		{
+			NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, 82);
+		}
+		// The first call, before any voxels have been picked, seeds the burn with
+		// burnableBlockIndex alone.
+		if (burnNextIndices == null)
+		{
+			burnNextIndices = new int[MaxPickedBurnVoxels];
+			burnNextIndices[0] = burnableBlockIndex;
+			numBurnVoxelsPicked = 1;
+		}
+		// Negative entries are empty slots and are skipped. The picked count is reset afterwards,
+		// so every pick is burned only once.
+		for (int i = 0; i < numBurnVoxelsPicked; i++)
+		{
+			if (burnNextIndices[i] >= 0)
+			{
+				int num = burnNextIndices[i];
+				SetBlockEffect(num, 4);
+			}
+		}
+		numBurnVoxelsPicked = 0;
+	}
+
+	/// <summary>
+	/// True when a block lies on the grid edge, or when any of its six face neighbours has value 0
+	/// or 255.
+	/// </summary>
+	private unsafe bool IsBlockTouchingAir(int blockIndex)
+	{
+		// With 2 or fewer blocks on any axis, every block lies on an edge. This early exit also
+		// keeps the neighbour reads below inside the array.
+		if (width <= 2 || height <= 2 || depth <= 2)
+		{
+			return true;
+		}
+		// Index layout is x*heightTimesDepth + y*depth + z. With height=depth=4 (heightTimesDepth
+		// 16), index 21 gives x=1, y=1, z=1.
+		int num = (int)((float)blockIndex / (float)heightTimesDepth);
+		int num2 = (int)(((float)blockIndex - (float)num * (float)heightTimesDepth) / (float)depth);
+		int num3 = blockIndex - num * heightTimesDepth - num2 * depth;
+		// Edge blocks return here, so the ±1 neighbour reads below never step outside the grid.
+		if (num == 0 || num2 == 0 || num3 == 0 || num == width - 1 || num2 == height - 1 || num3 == depth - 1)
+		{
+			return true;
+		}
+		byte b = blocks[blockIndex + heightTimesDepth];
+		if (b == 0 || b == byte.MaxValue)
+		{
+			return true;
+		}
+		b = blocks[blockIndex - heightTimesDepth];
+		if (b == 0 || b == byte.MaxValue)
+		{
+			return true;
+		}
+		b = blocks[blockIndex + depth];
+		if (b == 0 || b == byte.MaxValue)
+		{
+			return true;
+		}
+		b = blocks[blockIndex - depth];
+		if (b == 0 || b == byte.MaxValue)
+		{
+			return true;
+		}
+		b = blocks[blockIndex + 1];
+		if (b == 0 || b == byte.MaxValue)
+		{
+			return true;
+		}
+		b = blocks[blockIndex - 1];
+		if (b == 0 || b == byte.MaxValue)
+		{
+			return true;
+		}
+		return false;
+	}
+
+	public void ReTriggerBodypartSoundTrigger()
+	{
+		// A disabled trigger is set up again from the current block count. An enabled one only has
+		// its lifetime extended.
+		if ((bool)enemyBodypartSoundTrigger)
+		{
+			if (enemyBodypartSoundTrigger.enabled)
+			{
+				enemyBodypartSoundTrigger.ResetLifetime();
+			}
+			else
+			{
+				enemyBodypartSoundTrigger.Setup(thisSoundType, numActiveBlocks);
+			}
+		}
+	}
+
+	public void RemoveChunkStick()
+	{
+		// hasChunkStick guards against destroying the same object twice.
+		if (hasChunkStick)
+		{
+			UnityEngine.Object.Destroy(chunkStick);
+			hasChunkStick = false;
+		}
+	}
+
+	public bool IsVoxelElement()
+	{
+		return true;
+	}
+
+	public VoxelElement GetVoxelElement()
+	{
+		return this;
+	}
+
+	public Vector3 GetWorldCenter()
+	{
+		return base.transform.position + worldSpaceCenterOffset;
+	}
+
+	public float GetRadius()
+	{
+		return radius;
+	}
+
+	/// <summary>
+	/// A part that is destroyed or has no blocks left takes no further hits.
+	/// </summary>
+	public bool IsHittable()
+	{
+		return !destroyed && numActiveBlocks > 0;
+	}
+
+	/// <summary>
+	/// Applies a weapon or projectile hit: it damages the blocks it touches, then drives enemy
+	/// damage, effects and network sync. The return value tells whether any block was hit.
+	/// </summary>
+	public unsafe bool WeaponHit(VoxelWeapon weapon)
+	{
+		if (!hasRunInit)
+		{
+			Init();
+		}
+		if (!hasBlocksArray || numActiveBlocks <= 0)
+		{
+			return false;
+		}
+		if (weapon == null)
+		{
+			return false;
+		}
+		WeaponBase weaponBase = weapon.parentWeapon;
+		bool flag = weaponBase != null;
+		// A weapon with no parent counts as this player's when it carries a non-visual bullet.
+		bool isHeldByThisPlayer = (flag && weaponBase.wasLastHeldByThisPlayer) || (!weaponBase && weapon.hasBullet && !weapon.bullet.IsVisualOnly());
+		// In multiplayer, clients process only hits from their own weapons. Other hits reach them
+		// through RFC 63.
+		if (NetworkManager.IsMultiplayerAndNotHost && !isHeldByThisPlayer)
+		{
+			return false;
+		}
+		bool flag2 = bodyPart != null;
+		bool wasLastHeldByPlayer = isHeldByThisPlayer || !flag || weapon.parentWeapon.wasLastHeldByPlayer;
+		IEnemyTarget enemyTargetHolding = ((!flag) ? null : weapon.parentWeapon.characterHolding);
+		Enemy enemy = ((enemyTargetHolding == null) ? null : enemyTargetHolding.GetEnemy());
+		Enemy enemyIAmAttachedTo = ((flag2 && !bodyPart.severed) ? bodyPart.enemy : null);
+		bool isHoldingEnemy = enemyTargetHolding != null;
+		bool isAttachedToEnemy = enemyIAmAttachedTo != null;
+		if ((bool)enemyIAmAttachedTo && !enemyIAmAttachedTo.CanDamageVoxels())
+		{
+			return false;
+		}
+		// A hit is superficial when it comes from a non-player melee weapon while enemies do not
+		// kill each other. Such hits only bruise and cannot remove bone, brain or base blocks.
+		bool isSuperficial = !wasLastHeldByPlayer && !CharacterManager.EnemiesKillEachother && !weapon.hasBullet;
+		if (isSuperficial && ((isHoldingEnemy && enemy.LikesPlayer()) || (isAttachedToEnemy && enemyIAmAttachedTo.LikesPlayer())))
+		{
+			isSuperficial = false;
+		}
+		if (forceSuperficialDamage)
+		{
+			isSuperficial = true;
+		}
+		bool hasBlood = false;
+		bool destroyedBrain = false;
+		bool hitDownwards = true;
+		bool hitBaseBlocks = false;
+		bool enemyIAmAttachedToIsDead = isAttachedToEnemy && enemyIAmAttachedTo.isDead;
+		Vector3 attackOrigin;
+		int hitStartBlockIndex = 0;
+		// The reciprocals are refreshed before block queries, because the grid size can differ
+		// between elements.
+		heightTimesDepthRecip = 1f / (float)heightTimesDepth;
+		depthRecip = 1f / (float)depth;
+		// The force is captured before DoDamageToBlocks consumes weapon.HitForce. The network
+		// packet sends this starting value.
+		float hitForce = weapon.hitForce;
+		if (weapon.usePointLineTest)
+		{
+			// The radius is converted to local units using x scale only, which assumes uniform
+			// scaling.
+			float num = weapon.damageRadius / base.transform.localScale.x;
+			Vector3 currentPosition = weapon.CurrentPosition;
+			attackOrigin = weapon.PreviousPosition;
+			Vector3 direction = (currentPosition - weapon.PreviousPosition).normalized;
+			// The swept segment is extended by the radius at both ends, so blocks just past the
+			// start or end points are included.
+			Vector3 lineEnd = base.transform.InverseTransformPoint(currentPosition + direction * num);
+			Vector3 lineStart = base.transform.InverseTransformPoint(weapon.PreviousPosition - direction * num);
+			NetSendWeaponLocalData[0] = lineEnd;
+			NetSendWeaponLocalData[1] = lineStart;
+			int hitBlocksLength = 0;
+			int* array = BlocksNearLine(lineStart, lineEnd, num, false, out hitBlocksLength);
+			if (hitBlocksLength > 0)
+			{
+				float blockStrengthMod = 1f;
+				if (isAttachedToEnemy && flag && weaponBase.isHammer && enemyIAmAttachedTo.hammerDamageMultiplier > 1f)
+				{
+					// A hammer against an enemy with a hammer multiplier above 1 pays only 10% of
+					// block strength.
+					blockStrengthMod = 0.1f;
+				}
+				// The first block is taken before sorting, so hit effects use the query's first
+				// block rather than the nearest one.
+				hitStartBlockIndex = *array;
+				Vector3 localDirection = base.transform.InverseTransformDirection(direction);
+				NetSendWeaponLocalData[2] = localDirection;
+				Plane plane = new Plane(localDirection, lineStart);
+				// Sorting along the swing direction makes the force drain from the first block
+				// struck onward.
+				SortBlocksByDistance(ref array, hitBlocksLength, localDirection, plane.distance);
+				// The out named hitDownwards receives DoDamageToBlocks' hasBlood result: true only
+				// if a removed block had type bit 0x80.
+				DoDamageToBlocks(ref array, hitBlocksLength, weapon, isSuperficial, true, blockStrengthMod, out var numBrainRemoved, out hitDownwards, out hitBaseBlocks);
+				hasBlood = true;
+				if (isAttachedToEnemy && !enemyIAmAttachedTo.survivesBrainDamage)
+				{
+					destroyedBrain = numBrainRemoved > 0;
+				}
+			}
+		}
+		else
+		{
+			Vector3[] array2 = weapon.TriangleTestPoints();
+			// This is a squared distance: (damageRadius + halfBlockSize) / scale, squared.
+			float num2 = Mathf.Pow((weapon.damageRadius + halfBlockSize) / base.transform.localScale.x, 2f);
+			if (!weapon.hasBullet)
+			{
+				// Melee attacks originate halfway between the first two test points. Bullets use
+				// the first point.
+				attackOrigin = array2[0] * 0.5f + array2[1] * 0.5f;
+			}
+			else
+			{
+				attackOrigin = array2[0];
+			}
+			for (int i = 0; i < 4; i++)
+			{
+				array2[i] = base.transform.InverseTransformPoint(array2[i]);
+			}
+			NetSendWeaponLocalData[0] = array2[0];
+			NetSendWeaponLocalData[1] = array2[1];
+			NetSendWeaponLocalData[2] = array2[2];
+			NetSendWeaponLocalData[3] = array2[3];
+			int hitBlocksLength = 0;
+			int* array = BlocksNearTrianglesAndSort(array2, num2, out hitBlocksLength);
+			if (hitBlocksLength > 0)
+			{
+				float blockStrengthMod = 1f;
+				if (isAttachedToEnemy && flag && weaponBase.isHammer && enemyIAmAttachedTo.hammerDamageMultiplier > 1f)
+				{
+					blockStrengthMod = 0.1f;
+				}
+				hitStartBlockIndex = *array;
+				DoDamageToBlocks(ref array, hitBlocksLength, weapon, isSuperficial, true, blockStrengthMod, out var numBrainRemoved, out hitDownwards, out hitBaseBlocks);
+				hasBlood = true;
+				if (isAttachedToEnemy && !enemyIAmAttachedTo.survivesBrainDamage)
+				{
+					destroyedBrain = numBrainRemoved > 0;
+				}
+			}
+		}
+		// A kill shot set on the holding enemy against this enemy forces a brain kill, even if no
+		// block was removed.
+		if (!wasLastHeldByPlayer && flag2 && flag && isHoldingEnemy && (bool)enemy.killShotOnEnemy && enemy.killShotOnEnemy == enemyIAmAttachedTo)
+		{
+			hasBlood = true;
+			destroyedBrain = true;
+		}
+		bool didSendDamageRPC = false;
+		bool syncHitForce = false;
+		if (weapon.hasBullet && !weapon.bullet.IsVisualOnly())
+		{
+			if (!flag)
+			{
+				weaponBase = weapon.bullet.parentWeapon;
+				if ((bool)weaponBase)
+				{
+					flag = true;
+				}
+			}
+			if (hasBlood)
+			{
+				weapon.bullet.HitEnemy(enemyIAmAttachedTo);
+				// A repeat hit on the same enemy by one bullet skips weaponBase.Hit below, so
+				// force is applied once per enemy.
+				if (enemyIAmAttachedTo == weapon.bullet.lastEnemyHit)
+				{
+					syncHitForce = true;
+				}
+				weapon.bullet.lastEnemyHit = enemyIAmAttachedTo;
+				weapon.bullet.PlayProjectileHit(WeaponSoundData.GetProjectileHitValues(weapon.bullet.soundType, false, SoundSurface.SurfaceType.Flesh, false));
+				// A bullet with no force left is removed after this frame.
+				if (weapon.bullet.hitForce <= 0f)
+				{
+					weapon.bullet.DestroyNextFrame();
+				}
+			}
+			if (weapon.alwaysDamages && hitBaseBlocks)
+			{
+				Vector3 v = default(Vector3);
+				int num3 = hitStartBlockIndex;
+				int num4 = (int)((float)num3 / (float)heightTimesDepth);
+				int num5 = (int)(((float)num3 - (float)num4 * (float)heightTimesDepth) / (float)depth);
+				int num6 = num3 - num4 * heightTimesDepth - num5 * depth;
+				// This turns a block index back into a world position: the block centre is
+				// (cell+0.5)*blockSize plus the element's offset.
+				v.x = ((float)num4 + 0.5f) * blockSize + xOffset;
+				v.y = ((float)num5 + 0.5f) * blockSize + yOffset;
+				v.z = ((float)num6 + 0.5f) * blockSize + zOffset;
+				v = base.transform.localToWorldMatrix.MultiplyPoint3x4(v);
+				enemyIAmAttachedTo.Damage(100000f, v, PrideTor.Vector3Zero, PrideTor.Vector3Zero);
+			}
+			if (hasBlood && flag2 && !bodyPart.severed && (bool)enemyIAmAttachedTo)
+			{
+				if (weapon.bullet.knockbackForceMax > 0f)
+				{
+					Vector3 normalized = weapon.bullet.velocity.normalized;
+					enemyIAmAttachedTo.Knockdown(UnityEngine.Random.Range(weapon.bullet.knockbackForceMin, weapon.bullet.knockbackForceMax) * normalized, weapon.bullet.transform.position - normalized * 2.5f, true);
+					if (!enemyIAmAttachedTo.canBeKnockedDown)
+					{
+						enemyIAmAttachedTo.Knockback(UnityEngine.Random.Range(weapon.bullet.knockbackBackForceMin, weapon.bullet.knockbackBackForceMax) * normalized);
+					}
+				}
+				if (weapon.bullet.fireChance > UnityEngine.Random.value)
+				{
+					if (NetworkManager.IsSinglePlayerOrHost)
+					{
+						enemyIAmAttachedTo.SetOnFire();
+					}
+					else
+					{
+						enemyIAmAttachedTo.SetOnFireClient();
+					}
+				}
+			}
+			didSendDamageRPC = true;
+		}
+		if (hasBlood && flag)
+		{
+			Vector3 a = default(Vector3);
+			int num7 = hitStartBlockIndex;
+			int num8 = (int)((float)num7 / (float)heightTimesDepth);
+			int num9 = (int)(((float)num7 - (float)num8 * (float)heightTimesDepth) / (float)depth);
+			int num10 = num7 - num8 * heightTimesDepth - num9 * depth;
+			a.x = ((float)num8 + 0.5f) * blockSize + xOffset;
+			a.y = ((float)num9 + 0.5f) * blockSize + yOffset;
+			a.z = ((float)num10 + 0.5f) * blockSize + zOffset;
+			a = base.transform.localToWorldMatrix.MultiplyPoint3x4(a);
+			if (flag2 && isAttachedToEnemy)
+			{
+				if (!syncHitForce)
+				{
+					Vector3 force = default(Vector3);
+					mostRecentHitPoint = a;
+					weaponBase.Hit(bodyPart, a, force, (attackOrigin - a).normalized, attackOrigin, wasLastHeldByPlayer && !isSuperficial, weapon, hitDownwards, hitBaseBlocks ? 1f : 0f, out mostRecentHitForce);
+				}
+			}
+			else
+			{
+				weaponBase.HitASeveredElement(a);
+				if (weaponBase.GetRandomExplosionChance(cloneExplodeChance))
+				{
+					ExplodeIntoChunks(weaponBase.explodeVoxelForceMin, weaponBase.explodeVoxelForceMax, attackOrigin, UnityEngine.Random.value < 0.2f, false, weaponBase.explodeVoxelSize, 0f);
+				}
+				else if (hitDownwards && cloneBodyPartBlood)
+				{
+					// The counter resets on the first wound of each new frame, which caps blunt
+					// wound effects at 3 per frame for each element.
+					if (bloodWoundsFrame < Time.frameCount)
+					{
+						bloodWoundsFrame = Time.frameCount;
+						bloodWoundsThisFrame = 0;
+					}
+					if (bloodWoundsThisFrame < 3)
+					{
+						if (wasLastHeldByPlayer)
+						{
+							EntityManager.BluntWoundEffect(base.transform, a, (attackOrigin - a).normalized, true, cloneBodyPartBloodType, NetworkManager.IsMultiplayerAndHost);
+						}
+						bloodWoundsThisFrame++;
+					}
+				}
+			}
+			if (isHeldByThisPlayer && (CharacterManager.player.raging || LevelModifiers.IsModifierSet(LevelModifiers.Modifier.BoomHands)))
+			{
+				if (isAttachedToEnemy)
+				{
+					if (enemyIAmAttachedTo.IsDeadOrWillDie())
+					{
+						if (NetworkManager.IsSinglePlayerOrHost)
+						{
+							enemyIAmAttachedTo.Kill(true);
+						}
+						else
+						{
+							enemyIAmAttachedTo.KillByClient();
+						}
+						bodyPart.Explode(300f, 600f, attackOrigin, false, false, UnityEngine.Random.Range(0.5f, 1.8f), 0f);
+						destroyedBrain = true;
+					}
+					else
+					{
+						bodyPart.Explode(300f, 600f, attackOrigin, true, true, UnityEngine.Random.Range(0.5f, 1.8f), 0.7f);
+					}
+				}
+				else
+				{
+					ExplodeIntoChunks(300f, 600f, attackOrigin, false, false, UnityEngine.Random.Range(0.5f, 1.8f), 0f);
+				}
+			}
+			else if (destroyedBrain && isAttachedToEnemy && !enemyIAmAttachedTo.IsDeadOrWillDie())
+			{
+				// Brain loss kills outright with a damage value far above normal health. The
+				// killer is the main player if it held the weapon last, otherwise the holding
+				// enemy.
+				enemyIAmAttachedTo.Damage(100000f, a, PrideTor.Vector3Zero, PrideTor.Vector3Zero, weaponBase.wasLastHeldByThisPlayer ? (IEnemyTarget)EntityManager.MainPlayer : enemyTargetHolding);
+			}
+			if (weapon.HitForce <= 0f)
+			{
+				weaponBase.HitSomething(true);
+			}
+		}
+		if (isAttachedToEnemy && hasBlood && weapon.standaloneDamageAmount > 0f && hitBaseBlocks)
+		{
+			Vector3 v2 = default(Vector3);
+			int num11 = hitStartBlockIndex;
+			int num12 = (int)((float)num11 / (float)heightTimesDepth);
+			int num13 = (int)(((float)num11 - (float)num12 * (float)heightTimesDepth) / (float)depth);
+			int num14 = num11 - num12 * heightTimesDepth - num13 * depth;
+			v2.x = ((float)num12 + 0.5f) * blockSize + xOffset;
+			v2.y = ((float)num13 + 0.5f) * blockSize + yOffset;
+			v2.z = ((float)num14 + 0.5f) * blockSize + zOffset;
+			v2 = base.transform.localToWorldMatrix.MultiplyPoint3x4(v2);
+			enemyIAmAttachedTo.Damage(weapon.standaloneDamageAmount, v2, PrideTor.Vector3Zero, PrideTor.Vector3Zero, null, true);
+		}
+		if (hasBlood && isAttachedToEnemy && !enemyIAmAttachedToIsDead && isHoldingEnemy && wasLastHeldByPlayer && didSendDamageRPC && GameManager.IsArena)
+		{
+			Arena.ArenaSting(enemyIAmAttachedTo.HealthPercentage);
+		}
+		// The host and other clients replay only confirmed, non-superficial player hits on
+		// attached enemies. Clones are never synced.
+		if (!isClone && hasBlood && !isSuperficial && isAttachedToEnemy && isHoldingEnemy && wasLastHeldByPlayer && flag && NetworkManager.IsMultiplayer && weaponBase != null && weapon != null && tnObject != null && weaponBase.tnObject != null)
+		{
+			uint uid = weaponBase.tnObject.uid;
+			byte indexOfVoxelWeapon = weaponBase.GetIndexOfVoxelWeapon(weapon);
+			bool flag3 = enemyIAmAttachedTo.IsDeadOrWillDie();
+			// Packet layout, 34 bytes: 0-3 weapon TNet uid, 4 voxel-weapon index, 5 kill flag,
+			// 6-29 four vectors at 6 bytes each, 30-33 starting hit force.
+			byte[] array3 = new byte[34];
+			byte[] bytes = BitConverter.GetBytes(uid);
+			array3[0] = bytes[0];
+			array3[1] = bytes[1];
+			array3[2] = bytes[2];
+			array3[3] = bytes[3];
+			array3[4] = indexOfVoxelWeapon;
+			// Regenerating parts always send the kill flag. That lets receivers remove brain and
+			// base blocks just as this side did.
+			array3[5] = ((flag3 || canRegenerate) ? ((byte)1) : ((byte)0));
+			JALVIRIOCompression.CompressVector3To6Bytes(NetSendWeaponLocalData[0], ref array3, 6);
+			JALVIRIOCompression.CompressVector3To6Bytes(NetSendWeaponLocalData[1], ref array3, 12);
+			JALVIRIOCompression.CompressVector3To6Bytes(NetSendWeaponLocalData[2], ref array3, 18);
+			JALVIRIOCompression.CompressVector3To6Bytes(NetSendWeaponLocalData[3], ref array3, 24);
+			bytes = BitConverter.GetBytes(hitForce);
+			array3[30] = bytes[0];
+			array3[31] = bytes[1];
+			array3[32] = bytes[2];
+			array3[33] = bytes[3];
+			NetworkManager.Instance.TNObjectSendMessage(canRegenerate, NetworkManager.SendTarget.Others, false, null, tnObject, 63, array3);
+		}
+		return hasBlood;
+	}
+
+	[Beebyte.Obfuscator.Skip]
+	[TNet.RFC(63)]
+	public void SyncWeaponHitVisualRFC(byte[] data)
+	{
+		// Shorter payloads are ignored, so every fixed offset read below stays in range.
+		if (data.Length >= 34)
+		{
+			GameObject gameObjectFromTNetID = EntityManager.GetGameObjectFromTNetID(BitConverter.ToUInt32(data, 0));
+			if (!gameObjectFromTNetID)
+			{
+				return;
+			}
+			WeaponBase component = gameObjectFromTNetID.GetComponent<WeaponBase>();
+			if (!component)
+			{
+				return;
+			}
+			byte indexOfVoxelWeapon = data[4];
+			VoxelWeapon voxelWeaponFromIndex = component.GetVoxelWeaponFromIndex(indexOfVoxelWeapon);
+			if ((bool)voxelWeaponFromIndex)
+			{
+				// The kill flag becomes canDestroyBrainOrBase on the receiver.
+				bool doKill = data[5] == 1;
+				NetSendWeaponLocalData[0] = JALVIRIOCompression.DecompressVector3From6Bytes(data, 6);
+				NetSendWeaponLocalData[1] = JALVIRIOCompression.DecompressVector3From6Bytes(data, 12);
+				NetSendWeaponLocalData[2] = JALVIRIOCompression.DecompressVector3From6Bytes(data, 18);
+				NetSendWeaponLocalData[3] = JALVIRIOCompression.DecompressVector3From6Bytes(data, 24);
+				float hitForce = BitConverter.ToSingle(data, 30);
+				voxelWeaponFromIndex.NetSyncedHit(this, NetSendWeaponLocalData, doKill, hitForce);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Replays a remote hit from the local positions it was sent with. It applies block damage and
+	/// visuals, but no enemy damage, knockback or fire.
+	/// </summary>
+	public unsafe bool SyncWeaponHitVisual(VoxelWeapon weapon, bool doKill, Vector3[] localPositionData)
+	{
+		if (!hasRunInit)
+		{
+			Init();
+		}
+		if (!hasBlocksArray || numActiveBlocks <= 0)
+		{
+			return false;
+		}
+		WeaponBase weaponBase = weapon.parentWeapon;
+		bool flag = weaponBase != null;
+		bool flag2 = bodyPart != null;
+		Enemy enemy = (flag2 && !bodyPart.severed) ? bodyPart.enemy : null;
+		bool hasBlood = false;
+		bool hitDownwards = true;
+		bool flag4 = false;
+		int num = 0;
+		heightTimesDepthRecip = 1f / (float)heightTimesDepth;
+		depthRecip = 1f / (float)depth;
+		if (weapon.usePointLineTest)
+		{
+			float num2 = weapon.damageRadius / base.transform.localScale.x;
+			// In line mode the slots hold segment end, segment start and direction, in the order
+			// WeaponHit wrote them.
+			Vector3 vector = localPositionData[0];
+			Vector3 vector2 = localPositionData[1];
+			Vector3 vector3 = localPositionData[2];
+			int hitBlocksLength = 0;
+			int* array = BlocksNearLine(vector2, vector, num2, false, out hitBlocksLength);
+			if (hitBlocksLength > 0)
+			{
+				float blockStrengthMod = 1f;
+				if (enemy != null && flag && weaponBase.isHammer && enemy.hammerDamageMultiplier > 1f)
+				{
+					blockStrengthMod = 0.1f;
+				}
+				num = *array;
+				Plane plane = new Plane(vector3, vector2);
+				SortBlocksByDistance(ref array, hitBlocksLength, vector3, plane.distance);
+				DoDamageToBlocks(ref array, hitBlocksLength, weapon, false, doKill, blockStrengthMod, out var numBrainRemoved, out hitDownwards, out flag4);
+				hasBlood = true;
+			}
+		}
+		else
+		{
+			Vector3[] array2 = localPositionData;
+			float num3 = Mathf.Pow((weapon.damageRadius + halfBlockSize) / base.transform.localScale.x, 2f);
+			int hitBlocksLength = 0;
+			int* array = BlocksNearTrianglesAndSort(array2, num3, out hitBlocksLength);
+			if (hitBlocksLength > 0)
+			{
+				float blockStrengthMod2 = 1f;
+				if (enemy != null && flag && weaponBase.isHammer && enemy.hammerDamageMultiplier > 1f)
+				{
+					blockStrengthMod2 = 0.1f;
+				}
+				num = *array;
+				DoDamageToBlocks(ref array, hitBlocksLength, weapon, false, doKill, blockStrengthMod2, out var numBrainRemoved, out hitDownwards, out flag4);
+				hasBlood = true;
+			}
+		}
+		bool didSendDamageRPC = false;
+		if (weapon.hasBullet && !weapon.bullet.IsVisualOnly())
+		{
+			if (!flag)
+			{
+				weaponBase = weapon.bullet.parentWeapon;
+				if ((bool)weaponBase)
+				{
+					flag = true;
+				}
+			}
+			if (hasBlood)
+			{
+				weapon.bullet.HitEnemy(enemy);
+				if (enemy == weapon.bullet.lastEnemyHit)
+				{
+					// Despite its name, this flag marks a repeat bullet hit on the same enemy. It
+					// suppresses the update of mostRecentHitPoint.
+					didSendDamageRPC = true;
+				}
+				weapon.bullet.lastEnemyHit = enemy;
+				weapon.bullet.PlayProjectileHit(WeaponSoundData.GetProjectileHitValues(weapon.bullet.soundType, false, SoundSurface.SurfaceType.Flesh, false));
+				if (weapon.bullet.hitForce <= 0f)
+				{
+					weapon.bullet.DestroyNextFrame();
+				}
+			}
+		}
+		if (hasBlood && flag)
+		{
+			Vector3 v = default(Vector3);
+			int num4 = num;
+			int num5 = (int)((float)num4 / (float)heightTimesDepth);
+			int num6 = (int)(((float)num4 - (float)num5 * (float)heightTimesDepth) / (float)depth);
+			int num7 = num4 - num5 * heightTimesDepth - num6 * depth;
+			v.x = ((float)num5 + 0.5f) * blockSize + xOffset;
+			v.y = ((float)num6 + 0.5f) * blockSize + yOffset;
+			v.z = ((float)num7 + 0.5f) * blockSize + zOffset;
+			v = base.transform.localToWorldMatrix.MultiplyPoint3x4(v);
+			if (flag2)
+			{
+				if (!didSendDamageRPC)
+				{
+					mostRecentHitPoint = v;
+				}
+			}
+			else
+			{
+				weaponBase.HitASeveredElement(v);
+			}
+		}
+		return hasBlood;
+	}
+
+	private unsafe bool IsBaseBlock(int blockIndex)
+	{
+		byte b = (byte)(1 << blockIndex % 8);
+		// Reads the bit written by SetBaseBlocksMask: bit n%8 of byte n/8.
+		return (b & baseBlockMask[Mathf.FloorToInt((float)blockIndex / 8f + Mathf.Epsilon)]) == b;
+	}
+
+	/// <summary>
+	/// Spends weapon.HitForce over the hit blocks in order. A block is removed when the remaining
+	/// force covers its cost. Otherwise a bruisable block takes a bruise effect.
+	/// </summary>
+	private unsafe void DoDamageToBlocks(ref int* hitBlocks, int numHitBlocks, VoxelWeapon weapon, bool superficialOnly, bool canDestroyBrainOrBase, float blockStrengthMod, out int numBrainRemoved, out bool hasBlood, out bool didDamage)
+	{
+		if (LevelModifiers.IsModifierSet(LevelModifiers.Modifier.SoftVoxels))
+		{
+			// The SoftVoxels modifier replaces any strength modifier, including the hammer's 0.1.
+			blockStrengthMod = 0.03f;
+		}
+		bool flag = false;
+		int num = 0;
+		numBrainRemoved = 0;
+		hasBlood = false;
+		didDamage = false;
+		bool flag2 = weapon.CanCutHair;
+		// Bone and base blocks can break only when attacksCanDamageBone is set. The part must also
+		// be unattached, or its enemy must be dying or have bones that may break while alive.
+		bool flag3 = attacksCanDamageBone && (!bodyPart || (bool)bodyPart.enemy && (bodyPart.enemy.IsDeadOrWillDie() || !bodyPart.enemy.bonesCantBreakWhileAlive));
+		// While the main player rages, non-superficial hits cost 20% of block strength.
+		float num2 = ((!superficialOnly && EntityManager.MainPlayer.raging) ? 0.2f : 1f) * blockStrengthMod;
+		if (NetworkManager.IsMultiplayerAndNotHost)
+		{
+			// Marks that a client changed blocks locally during this frame.
+			clientChangedBlocksThisFrame = true;
+		}
+		for (int i = 0; i < numHitBlocks; i++)
+		{
+			int num3 = hitBlocks[i];
+			byte b = blocks[num3];
+			byte b2 = blockTypeInfo[b - 1];
+			bool flag4 = (b2 & 2) == 2;
+			bool flag5 = (b2 & 4) == 4;
+			bool flag6 = b == 0 || b == byte.MaxValue;
+			bool flag7 = (b2 & 8) == 8;
+			byte b3 = blockEffects[num3];
+			byte b4 = blockTypeIndexMap[b - 1];
+			// Cost is type strength minus the weaken value for the block's current effect, so
+			// bruised blocks break more easily.
+			float num4 = blockTypeStrengths[b4] - VoxelEffectSubtractStrengths[b3];
+			float num5 = blockTypeDamageAmounts[b4];
+			float num6 = num4 * num2;
+			bool flag8;
+			if (!flag6)
+			{
+				// Blocks with type bit 8 can only be cut by weapons that can cut hair.
+				if (!flag7 || (flag7 && flag2))
+				{
+					if (!indestructibleBones || !flag4)
+					{
+						// Brain blocks (type bit 4) and base blocks are protected unless
+						// canDestroyBrainOrBase is set. indestructibleBaseBlocks protects base
+						// blocks in either case.
+						if (canDestroyBrainOrBase || (!flag5 && !IsBaseBlock(num3)))
+						{
+							flag8 = !indestructibleBaseBlocks || !IsBaseBlock(num3);
+						}
+						else
+						{
+							flag8 = false;
+						}
+					}
+					else
+					{
+						flag8 = false;
+					}
+				}
+				else
+				{
+					flag8 = false;
+				}
+			}
+			else
+			{
+				flag8 = false;
+			}
+			bool flag9 = flag8;
+			if (superficialOnly)
+			{
+				if (flag9)
+				{
+					flag9 = !flag4 && !flag5;
+					if (flag9)
+					{
+						byte b5 = (byte)(1 << num3 % 8);
+						if ((b5 & baseBlockMask[Mathf.FloorToInt((float)num3 / 8f + Mathf.Epsilon)]) == b5)
+						{
+							flag9 = false;
+						}
+					}
+				}
+				// Superficial hits cost double, so the weapon's force drains faster.
+				num6 *= 2f;
+			}
+			if (flag9)
+			{
+				if (num5 > 0f)
+				{
+					didDamage = true;
+				}
+				if (IsDead)
+				{
+					num6 *= weapon.HitForceDeadMod;
+				}
+				if (weapon.hasParentWeapon && weapon.parentWeapon.wasLastHeldByThisPlayer)
+				{
+					PTTRPlayer pTTRPlayer = CharacterManager.player;
+					if ((bool)pTTRPlayer)
+					{
+						// Dividing the cost by the player's multipliers makes each block cheaper,
+						// which stretches the same force over more blocks.
+						num6 /= pTTRPlayer.playerClassObj.damageMultiplier;
+						num6 /= pTTRPlayer.DamageUpgradeMultiplier;
+						num6 /= pTTRPlayer.ZoneDamageBoostMultiplier;
+					}
+				}
+				if (!flag3 && flag9)
+				{
+					flag9 = !flag4;
+					if (flag9)
+					{
+						byte b6 = (byte)(1 << num3 % 8);
+						if ((b6 & baseBlockMask[Mathf.FloorToInt((float)num3 / 8f + Mathf.Epsilon)]) == b6)
+						{
+							flag9 = false;
+						}
+					}
+				}
+				if (flag9)
+				{
+					// After the force first runs out, flag stays set, so all later blocks can only
+					// be bruised.
+					if (!flag && weapon.HitForce >= num6)
+					{
+						SetBlock(hitBlocks[i], 0);
+						if (!hasSeparatedExtraObjects)
+						{
+							SeparateExtraObjects();
+						}
+						if (!hasBlood && (b2 & 0x80) == 128)
+						{
+							hasBlood = true;
+						}
+						if (flag5)
+						{
+							numBrainRemoved++;
+						}
+					}
+					else if ((b2 & 0x40) == 64)
+					{
+						// Effects 2 and 3 are left as they are. 1 becomes 3, 7 and 8 stay as they
+						// are, and anything else becomes 2.
+						if (b3 != 3 && b3 != 2)
+						{
+							if (b3 == 1)
+							{
+								SetBlockEffect(num3, 3);
+							}
+							else if (b3 == 7)
+							{
+								SetBlockEffect(num3, 7);
+							}
+							else if (b3 == 8)
+							{
+								SetBlockEffect(num3, 8);
+							}
+							else
+							{
+								SetBlockEffect(num3, 2);
+							}
+						}
+						num++;
+					}
+				}
+			}
+			// The cost is subtracted even for blocks that were skipped, so protected blocks still
+			// absorb force.
+			weapon.HitForce -= num6;
+			if (!(weapon.HitForce <= 0f))
+			{
+				continue;
+			}
+			weapon.HitForce = 0f;
+			flag = true;
+			// Once the force is spent, the loop stops only if the bruise count is exactly 6 at
+			// that moment. Otherwise it keeps bruising later blocks.
+			if (num == 6)
+			{
+				break;
+			}
+		}
+	}
+}

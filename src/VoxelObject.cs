@@ -1,0 +1,4021 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using LibNoise.Unity.Generator;
+using UnityEngine;
+
+public class VoxelObject : MonoBehaviour
+{
+	private const string ShaderMainTexture = "_MainTex";
+
+	private const string ShaderDetailTexture = "_DetailAlbedoMap";
+
+	private const int NumBlockTypes = 8;
+
+	private const int NumEffectTypes = 5;
+
+	public const int VoxelType_Empty = 0;
+
+	public const int VoxelType_Skin = 1;
+
+	public const int VoxelType_Flesh = 2;
+
+	public const int VoxelType_Bone = 3;
+
+	public const int VoxelType_Brain = 4;
+
+	public const int VoxelType_Hair = 5;
+
+	public const int VoxelType_BlackTest = 6;
+
+	public const int VoxelType_BoxingBag = 7;
+
+	public const int VoxelEffect_None = 0;
+
+	public const int VoxelEffect_Blood = 1;
+
+	public const int VoxelEffect_Bruise = 2;
+
+	public const int VoxelEffect_BloodBruise = 3;
+
+	public const int VoxelEffect_Burn = 4;
+
+	private const int MaxCommonVoxelTypeMeshes = 11;
+
+	public bool bounceBack;
+
+	private bool doBounceBack;
+
+	private float bounceBackAtTime;
+
+	public bool onlyUseParentMeshUVs;
+
+	public Mesh baseMesh;
+
+	public bool voxelCollisionOnly;
+
+	public Bodypart bodyPart;
+
+	public bool hadBodyPart;
+
+	[NonSerialized]
+	public float depthRecip;
+
+	private Vector3 centerOffset;
+
+	private Vector3 halfBlock;
+
+	public float uvModX;
+
+	public float uvModY;
+
+	public float uvModZ;
+
+	private bool hasAssignedMesh;
+
+	[HideInInspector]
+	public bool meshIsCommon;
+
+	public float xOffset;
+
+	public float yOffset;
+
+	public float zOffset;
+
+	public int numActiveBlocks;
+
+	public bool effectsApplied;
+
+	private Vector2 baseMeshUVFaceXPosMin;
+
+	private Vector2 baseMeshUVFaceXPosMax;
+
+	private Vector2 baseMeshUVFaceXNegMin;
+
+	private Vector2 baseMeshUVFaceXNegMax;
+
+	private Vector2 baseMeshUVFaceYPosMin;
+
+	private Vector2 baseMeshUVFaceYPosMax;
+
+	private Vector2 baseMeshUVFaceYNegMin;
+
+	private Vector2 baseMeshUVFaceYNegMax;
+
+	private Vector2 baseMeshUVFaceZPosMin;
+
+	private Vector2 baseMeshUVFaceZPosMax;
+
+	private Vector2 baseMeshUVFaceZNegMin;
+
+	private Vector2 baseMeshUVFaceZNegMax;
+
+	public int heightTimesDepth;
+
+	public float heightTimesDepthRecip;
+
+	public int numBlocks;
+
+	public byte[] blocks;
+
+	public byte[] blockEffects;
+
+	public bool requiresAttachPoint;
+
+	public VoxelObject.ConnectedTransform[] connectedTransforms;
+
+	private bool blocksChangedSinceInit;
+
+	public bool recreate;
+
+	public bool numBlocksChanged;
+
+	private bool clientChangedBlocksThisFrame;
+
+	public bool hasDetailTexture;
+
+	public bool stuck;
+
+	public bool skinIsAlwaysTex;
+
+	public bool hasSeparatedExtraObjects;
+
+	public List<Enemy.ExtraObject> extraObjects;
+
+	public List<GameObject> extraObjectInstances;
+
+	public List<GameObject> extraVoxelObjectInstances;
+
+	public Transform[] ignoreColliders;
+
+	public bool messWithPosXUV;
+
+	public bool messWithNegXUV;
+
+	public bool messWithPosYUV;
+
+	public bool messWithNegYUV;
+
+	public bool messWithPosZUV;
+
+	public bool messWithNegZUV;
+
+	[NonSerialized]
+	public bool originalVoxelObject;
+
+	[NonSerialized]
+	public Vector3 ragdollParentLocalPos;
+
+	[NonSerialized]
+	public Transform ragdollParent;
+
+	private Mesh voxelMesh;
+
+	private MeshFilter thisMeshFilter;
+
+	private MeshRenderer thisMeshRenderer;
+
+	private Rigidbody thisRigidbody;
+
+	public MeshCollider thisMeshCollider;
+
+	public BoxCollider thisBoxCollider;
+
+	private Ragdoll ragdoll;
+
+	private TNet.TNObject tnObjectValue;
+
+	private const string _Glossiness = "_Glossiness";
+
+	private const string _SpecColor = "_SpecColor";
+
+	private const char VC_Skin = 'S';
+
+	private const char VC_Flesh = 'F';
+
+	private const char VC_Bone = 'B';
+
+	private const char VC_Brain = 'P';
+
+	private const char VC_Hair = 'H';
+
+	private const char VC_Empty = 'E';
+
+	private const float Ep = 0.01f;
+
+	private const float VoronoiSize = 0.3f;
+
+	public Vector3 CenterPosition
+	{
+		get
+		{
+			return base.transform.TransformPoint(this.centerOffset);
+		}
+	}
+
+	/// <summary>
+	/// The first assignment always queues the object. After that, only a true value on a
+	/// non-bounceBack object queues it, because bounceBack objects are queued in OnEnable. Any
+	/// assignment marks blocks as changed since Init.
+	/// </summary>
+	public bool Recreate
+	{
+		set
+		{
+			if (this.firstRecreate || (!this.bounceBack && value))
+			{
+				VoxelObject.RecreateVoxelObject(this);
+				this.firstRecreate = false;
+			}
+			this.recreate = value;
+			this.blocksChangedSinceInit = true;
+		}
+	}
+
+	public Mesh VoxelMesh
+	{
+		get
+		{
+			return this.voxelMesh;
+		}
+		set
+		{
+			this.voxelMesh = value;
+		}
+	}
+
+	public Material ObjectMaterial
+	{
+		get
+		{
+			return this.thisMeshRenderer.sharedMaterial;
+		}
+	}
+
+	public TNet.TNObject tnObject
+	{
+		get
+		{
+			if (this.tnObjectValue == null)
+			{
+				this.tnObjectValue = base.GetComponent<TNet.TNObject>();
+			}
+			return this.tnObjectValue;
+		}
+	}
+
+	public static void InitGlobals()
+	{
+		VoxelObject.GlobalsInitialised = true;
+		VoxelObject._GlossinessID = Shader.PropertyToID("_Glossiness");
+		VoxelObject._SpecColorID = Shader.PropertyToID("_SpecColor");
+	}
+
+	/// <summary>
+	/// Dead once the body part is gone after having one, or once its enemy is dead.
+	/// </summary>
+	public bool IsDead
+	{
+		get
+		{
+			return (!this.bodyPart && this.hadBodyPart) || (this.bodyPart && this.bodyPart.enemy && this.bodyPart.enemy.isDead);
+		}
+	}
+
+	/// <summary>
+	/// With InEnemyCreator set, normal setup is skipped, and the creator later calls Init itself
+	/// once it has copied the fields. When rebuilding from a ragdoll, only the mesh and component
+	/// references are prepared.
+	/// </summary>
+	private void OnEnable()
+	{
+		if (!VoxelObject.GlobalsInitialised)
+		{
+			VoxelObject.InitGlobals();
+		}
+		if (VoxelObject.InEnemyCreator)
+		{
+			if (VoxelObject.CreatingFromRagdoll)
+			{
+				this.originalVoxelObject = false;
+				// Dropping the mesh reference and the common type forces a private mesh, which is
+				// then filled from the filter's existing mesh.
+				if (VoxelObject.CopyFromExistingMesh)
+				{
+					if (this.voxelMesh)
+					{
+						this.voxelMesh = null;
+					}
+					this.commonVoxelType = -1;
+				}
+				this.Recreate = true;
+				this.PrepareVoxelObject(0f);
+				this.thisMeshFilter = base.GetComponent<MeshFilter>();
+				this.thisMeshRenderer = base.GetComponent<MeshRenderer>();
+				this.thisBoxCollider = base.GetComponent<BoxCollider>();
+				this.thisRigidbody = base.GetComponent<Rigidbody>();
+				this.thisMeshCollider = base.GetComponent<MeshCollider>();
+			}
+			return;
+		}
+		this.skinIsAlwaysTex = (this.internalStructure == VoxelObject.InternalStructure.BodyBigMan || this.internalStructure == VoxelObject.InternalStructure.BodyMuscles);
+		this.ragdollParent = base.transform.parent;
+		this.ragdollParentLocalPos = base.transform.localPosition;
+		if (this.bounceBack)
+		{
+			VoxelObject.VoxelObjectsToRecreate.Add(this);
+		}
+		// In single player the TNObject is removed; tnObject returns null afterwards.
+		if (Application.isPlaying && NetworkManager.IsSinglePlayer && this.tnObject)
+		{
+			UnityEngine.Object.Destroy(this.tnObject);
+		}
+		this.Init(true);
+	}
+
+	/// <summary>
+	/// Sets up layers, components and blocks, and instantiates extra objects. Returns at once if
+	/// the component is disabled.
+	/// </summary>
+	private void Init(bool createdRigidbody = true)
+	{
+		if (!base.enabled)
+		{
+			return;
+		}
+		if (!this.hadBodyPart)
+		{
+			this.hadBodyPart = (this.bodyPart != null);
+		}
+		DynamicOptimiser.IgnoreFrame = true;
+		base.gameObject.layer = (this.voxelCollisionOnly ? LayerManager.VoxelOnlyLayer : (this.bodyPart ? LayerManager.VoxelObjectAnimatingLayer : LayerManager.VoxelObjectLayer));
+		this.PrepareVoxelObjectForMesh();
+		this.PrepareVoxelObject(0f);
+		this.ragdoll = ((this.bodyPart && this.bodyPart.enemy) ? this.bodyPart.enemy.GetComponent<Ragdoll>() : null);
+		if (createdRigidbody)
+		{
+			this.thisRigidbody = base.GetComponent<Rigidbody>();
+			if (this.thisRigidbody == null)
+			{
+				this.thisRigidbody = base.gameObject.AddComponent<Rigidbody>();
+			}
+			this.thisRigidbody.collisionDetectionMode = CollisionDetectionMode.ContinuousDynamic;
+			if (this.lockToParent)
+			{
+				this.thisRigidbody.constraints = (RigidbodyConstraints.FreezePositionZ | RigidbodyConstraints.FreezePositionY | RigidbodyConstraints.FreezePositionX | RigidbodyConstraints.FreezeRotationZ | RigidbodyConstraints.FreezeRotationY | RigidbodyConstraints.FreezeRotationX);
+			}
+		}
+		if (this.initBlocks)
+		{
+			this.InitBlocks();
+		}
+		// InEnemyCreator stays set during instantiation, so each new VoxelObject's OnEnable skips
+		// setup until it has been placed.
+		if (this.extraObjects != null)
+		{
+			VoxelObject.InEnemyCreator = true;
+			int count = this.extraObjects.Count;
+			this.extraObjectInstances = new List<GameObject>(count);
+			int num = 0;
+			int num2 = 0;
+			ChildTNObjects childTNObjects = (this.bodyPart && this.bodyPart.enemy) ? this.bodyPart.enemy.GetComponent<ChildTNObjects>() : null;
+			if (childTNObjects)
+			{
+				num2 = childTNObjects.sceneStoredAdditionalNetObjectIDs.Length;
+			}
+			for (int i = 0; i < count; i++)
+			{
+				ExtraEnemyObject extraEnemyObject = this.extraObjects[i].extraEnemyObject;
+				GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(extraEnemyObject.prefab);
+				TNet.TNObject component = gameObject.GetComponent<TNet.TNObject>();
+				if (component && component.uid == 0u)
+				{
+					// Network IDs are taken from the enemy's stored list in instantiation order,
+					// first the object and then its child TNObjects. That order must match on
+					// every peer. When the list runs out, the NetObjectManager assigns IDs
+					// instead.
+					if (num < num2)
+					{
+						component.uid = (uint)childTNObjects.sceneStoredAdditionalNetObjectIDs[num];
+						num++;
+						component.Register();
+					}
+					else
+					{
+						NetObjectManager.AddAdditionalNetObject(component);
+					}
+				}
+				ChildTNObjects component2 = gameObject.GetComponent<ChildTNObjects>();
+				if (component2)
+				{
+					int numChildTNObjects = component2.numChildTNObjects;
+					for (int j = 0; j < numChildTNObjects; j++)
+					{
+						TNet.TNObject tnobject = component2.childTNObjects[j];
+						if (tnobject != null && tnobject.uid == 0u)
+						{
+							if (num < num2)
+							{
+								tnobject.uid = (uint)childTNObjects.sceneStoredAdditionalNetObjectIDs[num];
+								num++;
+								tnobject.Register();
+							}
+							else
+							{
+								NetObjectManager.AddAdditionalNetObject(tnobject);
+							}
+						}
+					}
+				}
+				Transform transform = gameObject.transform;
+				transform.SetParent(base.transform, true);
+				transform.localPosition = extraEnemyObject.localPosition;
+				transform.localRotation = Quaternion.Euler(extraEnemyObject.localRotation);
+				// An extra voxel object is bound to this transform through connection 0 and loses
+				// its own rigidbody, so that it moves with this part.
+				if (extraEnemyObject.isVoxelObject)
+				{
+					VoxelObject voxelObject = gameObject.GetComponent<VoxelObject>();
+					voxelObject.Init(true);
+					voxelObject.connectedTransforms[0].connectedTransform = base.transform;
+					voxelObject.connectedTransforms[0].Setup();
+					int num3 = voxelObject.baseBlocks.Length;
+					voxelObject.connectedTransforms[0].baseBlocks = new int[num3];
+					for (int k = 0; k < num3; k++)
+					{
+						voxelObject.connectedTransforms[0].baseBlocks[k] = voxelObject.baseBlocks[k];
+					}
+					UnityEngine.Object.Destroy(voxelObject.thisRigidbody);
+					Collider component3 = voxelObject.GetComponent<Collider>();
+					if (component3)
+					{
+						component3.enabled = false;
+						component3.enabled = true;
+					}
+					this.extraObjectInstances.Add(gameObject);
+				}
+				else
+				{
+					if (!extraEnemyObject.allowCollision)
+					{
+						Collider[] componentsInChildren = gameObject.GetComponentsInChildren<Collider>();
+						int num4 = componentsInChildren.Length;
+						for (int l = 0; l < num4; l++)
+						{
+							componentsInChildren[l].enabled = false;
+						}
+					}
+					Rigidbody[] componentsInChildren2 = gameObject.GetComponentsInChildren<Rigidbody>();
+					int num5 = componentsInChildren2.Length;
+					for (int m = 0; m < num5; m++)
+					{
+						componentsInChildren2[m].isKinematic = true;
+						if (NetworkManager.IsMultiplayer)
+						{
+							JALVIRIOSyncRigidbody component4 = componentsInChildren2[m].GetComponent<JALVIRIOSyncRigidbody>();
+							if (component4)
+							{
+								component4.isActive = false;
+							}
+						}
+					}
+					this.extraObjectInstances.Add(gameObject);
+				}
+			}
+			VoxelObject.InEnemyCreator = false;
+		}
+		// Recreate sets blocksChangedSinceInit, so the flag is cleared again afterwards. This
+		// keeps the first sync from treating the initial blocks as damage.
+		this.Recreate = true;
+		this.blocksChangedSinceInit = false;
+		this.numBlocksChanged = true;
+		// The first mesh build runs one frame later via DoLateUpdate.
+		base.StartCoroutine(this.UpdateNextFrame());
+	}
+
+	private IEnumerator UpdateNextFrame()
+	{
+		yield return null;
+		this.DoLateUpdate();
+		yield break;
+	}
+
+	/// <summary>
+	/// CreateFromMesh runs first because it sets blockSize and the offsets that halfBlock and the
+	/// array setup depend on. The block array is created only when missing or empty.
+	/// </summary>
+	public void PrepareVoxelObject(float desiredVoxelSize)
+	{
+		this.CreateFromMesh(desiredVoxelSize);
+		this.halfBlock = new Vector3(this.blockSize * 0.5f, this.blockSize * 0.5f, this.blockSize * 0.5f);
+		this.halfBlockSizeSqr = this.halfBlock.sqrMagnitude;
+		this.SetupBlockArray(this.blocks == null || this.blocks.Length == 0);
+		// Meshes with a commonVoxelType index (below 11) are shared statics. meshIsCommon is set
+		// here only by the object that creates the shared mesh.
+		if (this.commonVoxelType >= 0)
+		{
+			this.voxelMesh = VoxelObject.CommonVoxelTypeMeshes[this.commonVoxelType];
+			if (this.voxelMesh == null)
+			{
+				this.voxelMesh = new Mesh();
+				VoxelObject.CommonVoxelTypeMeshes[this.commonVoxelType] = this.voxelMesh;
+				this.meshIsCommon = true;
+			}
+		}
+		else
+		{
+			this.voxelMesh = new Mesh();
+			this.meshIsCommon = false;
+		}
+		this.thisMeshFilter = base.GetComponent<MeshFilter>();
+		// When copying from an existing mesh, the filter's current geometry is copied into this
+		// object's mesh rather than being rebuilt.
+		if (VoxelObject.CopyFromExistingMesh && this.thisMeshFilter.sharedMesh)
+		{
+			this.thisMeshCollider = base.GetComponent<MeshCollider>();
+			this.CopyVoxelMesh(this.thisMeshFilter.sharedMesh, this.voxelMesh);
+		}
+	}
+
+	/// <summary>
+	/// Makes sure a filter and renderer exist and picks a collider type. It also writes gloss and
+	/// spec colour to the shared material, which reaches every renderer using that material.
+	/// </summary>
+	public void PrepareVoxelObjectForMesh()
+	{
+		this.thisMeshFilter = base.GetComponent<MeshFilter>();
+		if (!this.thisMeshFilter)
+		{
+			this.thisMeshFilter = base.gameObject.AddComponent<MeshFilter>();
+		}
+		this.thisMeshRenderer = base.GetComponent<MeshRenderer>();
+		if (!this.thisMeshRenderer)
+		{
+			this.thisMeshRenderer = base.gameObject.AddComponent<MeshRenderer>();
+		}
+		// An object missing at most six blocks is treated as whole and gets a box collider;
+		// anything more gets a convex mesh collider. Example: with 1000 blocks, 994 or more active
+		// keeps the box.
+		bool flag = this.numActiveBlocks >= this.numBlocks - 6;
+		this.thisBoxCollider = base.GetComponent<BoxCollider>();
+		if (!flag && this.thisBoxCollider)
+		{
+			UnityEngine.Object.Destroy(this.thisBoxCollider);
+		}
+		else if (flag && !this.thisBoxCollider)
+		{
+			this.thisBoxCollider = base.gameObject.AddComponent<BoxCollider>();
+		}
+		this.thisMeshCollider = base.GetComponent<MeshCollider>();
+		if (flag && this.thisMeshCollider)
+		{
+			UnityEngine.Object.Destroy(this.thisMeshCollider);
+		}
+		else if (!flag && !this.thisMeshCollider)
+		{
+			this.thisMeshCollider = base.gameObject.AddComponent<MeshCollider>();
+		}
+		if (!flag)
+		{
+			// Unity requires a convex MeshCollider on a non-kinematic Rigidbody.
+			this.thisMeshCollider.convex = true;
+		}
+		if (this.useParentsMesh)
+		{
+			if (this.bodyPart == null)
+			{
+				this.bodyPart = base.transform.GetComponent<Bodypart>();
+			}
+			if (this.thisMeshRenderer.sharedMaterial == null)
+			{
+				Debug.LogError("thisMeshRenderer.sharedMaterial is null " + base.name);
+			}
+		}
+		this.thisMeshRenderer.sharedMaterial.SetFloat(VoxelObject._GlossinessID, 1f);
+		this.thisMeshRenderer.sharedMaterial.SetColor(VoxelObject._SpecColorID, Color.white);
+	}
+
+	/// <summary>
+	/// Shared meshes are left alone here, because other objects use them.
+	/// </summary>
+	private void OnDisable()
+	{
+		if (this.voxelMesh != null && !this.meshIsCommon)
+		{
+			UnityEngine.Object.DestroyImmediate(this.voxelMesh);
+		}
+	}
+
+	private void OnDestroy()
+	{
+		if (this.voxelMesh != null)
+		{
+			UnityEngine.Object.DestroyImmediate(this.voxelMesh);
+			this.voxelMesh = null;
+		}
+	}
+
+	/// <summary>
+	/// Contains keeps each object in the queue at most once per frame.
+	/// </summary>
+	public static void RecreateVoxelObject(VoxelObject vo)
+	{
+		if (VoxelObject.VoxelObjectsToRecreate.Contains(vo))
+		{
+			return;
+		}
+		VoxelObject.VoxelObjectsToRecreate.Add(vo);
+	}
+
+	/// <summary>
+	/// Updates every queued object once. Objects whose recreate flag is still set afterwards are
+	/// carried into the next frame through the alternate list, so the list is never modified while
+	/// it is being read.
+	/// </summary>
+	public static void LateUpdateVoxelObjects()
+	{
+		int num = 0;
+		int count = VoxelObject.VoxelObjectsToRecreate.Count;
+		for (int i = 0; i < count; i++)
+		{
+			VoxelObject voxelObject = VoxelObject.VoxelObjectsToRecreate[i];
+			if (voxelObject != null)
+			{
+				voxelObject.DoLateUpdate();
+				if (voxelObject.recreate)
+				{
+					num++;
+					VoxelObject.VoxelObjectsToRecreateAlt.Add(voxelObject);
+				}
+			}
+		}
+		VoxelObject.VoxelObjectsToRecreate.Clear();
+		for (int j = 0; j < num; j++)
+		{
+			VoxelObject.VoxelObjectsToRecreate.Add(VoxelObject.VoxelObjectsToRecreateAlt[j]);
+		}
+		VoxelObject.VoxelObjectsToRecreateAlt.Clear();
+		// In multiplayer a blank packet goes to the other peers on every call.
+		if (NetworkManager.IsMultiplayer)
+		{
+			NetworkManager.Instance.SendBlankPacket(true, NetworkManager.SendTarget.Others, null);
+		}
+	}
+
+	/// <summary>
+	/// These elements are not owned by the host, so clients check them for chunks themselves.
+	/// </summary>
+	private bool IsMPSeveredOrDeadElement()
+	{
+		return this.tnObject == null || this.bodyPart == null || this.bodyPart.enemy == null || this.bodyPart.enemy.isDead || NetObjectManager.IsDynamic(this.tnObject.uid);
+	}
+
+	/// <summary>
+	/// Runs once per frame for queued objects. An empty object shuts off its colliders, renderer
+	/// and joint bones and disables itself. Otherwise it checks for loose chunks, rebuilds the mesh
+	/// and, on a client, reports local damage to the host.
+	/// </summary>
+	public void DoLateUpdate()
+	{
+		if (this.recreate)
+		{
+			if (this.numActiveBlocks == 0)
+			{
+				if (this.thisMeshCollider)
+				{
+					this.thisMeshCollider.enabled = false;
+				}
+				if (this.thisMeshRenderer)
+				{
+					this.thisMeshRenderer.enabled = false;
+				}
+				if (this.thisBoxCollider)
+				{
+					this.thisBoxCollider.enabled = false;
+				}
+				int num = this.connectedTransforms.Length;
+				for (int i = 0; i < num; i++)
+				{
+					if (this.connectedTransforms[i].jointBoneRenderer)
+					{
+						this.connectedTransforms[i].jointBoneRenderer.enabled = false;
+					}
+				}
+				base.enabled = false;
+			}
+			else
+			{
+				// Clients run the chunk check only for elements the host does not own (severed,
+				// dead or dynamic). bounceBack objects never split.
+				if ((NetworkManager.IsSinglePlayerOrHost || this.IsMPSeveredOrDeadElement()) && this.numBlocksChanged && !this.bounceBack && Application.isPlaying)
+				{
+					if (NetworkManager.IsSinglePlayerOrHost)
+					{
+						this.CheckForDisconnectedChunks(false);
+					}
+					else
+					{
+						this.CheckForDisconnectedChunks(false);
+					}
+				}
+				this.RunCreateMesh(false);
+				// A client sends its damaged bitmask to the host (message 87) only for static IDs
+				// that are additional predefined objects or parts of a living enemy. The flag
+				// stays set until a send actually happens.
+				if (this.clientChangedBlocksThisFrame && NetworkManager.IsMultiplayerAndNotHost && this.tnObject && !NetObjectManager.IsDynamic(this.tnObject.uid))
+				{
+					if (NetObjectManager.IsAdditionalPredefined(this.tnObject.uid) || (this.bodyPart != null && this.bodyPart.enemy && !this.bodyPart.enemy.isDead))
+					{
+						if (LZ4.compressBuffer(this.GetBlockBitMask(), ref NetObjectManager.NewBlocksCompressed, 8, true))
+						{
+							if (this.tnObject)
+							{
+								NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Host, false, null, NetObjectManager.GetTNObject(), 87, new object[]
+								{
+									this.tnObject.uid,
+									NetObjectManager.NewBlocksCompressed
+								});
+							}
+						}
+						else
+						{
+							Debug.LogError("Failed to compress blocks for HostReceiveVoxelObjectChange");
+						}
+						this.clientChangedBlocksThisFrame = false;
+					}
+				}
+			}
+			this.recreate = false;
+			this.numBlocksChanged = false;
+		}
+	}
+
+	/// <summary>
+	/// Clearing the flag stops DoLateUpdate from echoing host state back to the host as if it were
+	/// a local change.
+	/// </summary>
+	public void ClientSyncBlocks(byte[] newBlocks, byte[] newBlockEffects)
+	{
+		this.SetBlocksBitmask(newBlocks);
+		if (newBlockEffects != null)
+		{
+			this.SetBlockEffects(newBlockEffects);
+		}
+		this.clientChangedBlocksThisFrame = false;
+	}
+
+	/// <summary>
+	/// The host's new-chunk IDs are queued before the split runs. Chunks spawned by this
+	/// client-side split can then take those IDs, as long as both peers split the same blocks in
+	/// the same order.
+	/// </summary>
+	public void ClientSyncNewChunks(byte[] newBlocks, byte[] newBlockEffects, uint[] newIDs)
+	{
+		this.SetBlocksBitmask(newBlocks);
+		if (newBlockEffects != null)
+		{
+			this.SetBlockEffects(newBlockEffects);
+		}
+		NetObjectManager.ClearNewObjects();
+		NetObjectManager.SetNewIDs(newIDs);
+		this.CheckForDisconnectedChunks(false);
+		NetObjectManager.ClearNewObjects();
+		this.clientChangedBlocksThisFrame = false;
+	}
+
+	/// <summary>
+	/// Applies a client's bitmask on the host. It only ever clears blocks whose bit is 0, never
+	/// adds any, and goes through SetBlock so that active counts and the bounceBack limit still
+	/// apply. Padding bits past the last block are ignored.
+	/// </summary>
+	public void HostReceiveVoxelObjectChange(byte[] newBlocks, byte[] newBlockEffects)
+	{
+		int num = this.blocks.Length;
+		int num2 = newBlocks.Length;
+		int i = 0;
+		for (int j = 0; j < num2; j++)
+		{
+			byte b = newBlocks[j];
+			byte b2 = 1;
+			for (int k = 0; k < 8; k++)
+			{
+				bool flag = (b & b2) == b2;
+				b2 = (byte)((int)b2 << 1);
+				if (!flag && this.blocks[i] != 0)
+				{
+					this.SetBlock(i, 0);
+				}
+				i++;
+				if (i >= num)
+				{
+					break;
+				}
+			}
+			if (i >= num)
+			{
+				break;
+			}
+		}
+	}
+
+	private IEnumerator RecalculateCOG()
+	{
+		yield return new WaitForFixedUpdate();
+		this.thisMeshCollider.enabled = false;
+		yield return new WaitForFixedUpdate();
+		this.thisMeshCollider.enabled = true;
+		yield break;
+	}
+
+	private void OnDrawGizmosSelected()
+	{
+		Gizmos.matrix = base.transform.localToWorldMatrix;
+		Gizmos.color = Color.cyan;
+		Vector3 vector = default(Vector3);
+		Vector3 size = new Vector3(this.blockSize, this.blockSize, this.blockSize);
+		Gizmos.color = Color.yellow;
+		for (int i = 0; i < this.baseBlocks.Length; i++)
+		{
+			int num = (int)((float)this.baseBlocks[i] / (float)this.heightTimesDepth);
+			int num2 = (int)((float)(this.baseBlocks[i] - num * this.heightTimesDepth) / (float)this.depth);
+			int num3 = this.baseBlocks[i] - num * this.heightTimesDepth - num2 * this.depth;
+			vector.x = ((float)num + 0.5f) * this.blockSize + this.xOffset;
+			vector.y = ((float)num2 + 0.5f) * this.blockSize + this.yOffset;
+			vector.z = ((float)num3 + 0.5f) * this.blockSize + this.zOffset;
+			Gizmos.DrawCube(vector, size);
+		}
+		Gizmos.color = Color.white;
+		Gizmos.matrix = Matrix4x4.identity;
+	}
+
+	/// <summary>
+	/// Fills the blocks from the internal structure and collects base blocks, the blocks that
+	/// connected transforms are bound to. The structure strings are indexed by block index, so
+	/// their length must equal numBlocks.
+	/// </summary>
+	public void InitBlocks()
+	{
+		List<int> list = new List<int>(8);
+		this.numActiveBlocks = 0;
+		for (int i = this.blocks.Length - 1; i >= 0; i--)
+		{
+			// Index to grid: index = x * heightTimesDepth + y * depth + z. Example with 10 x 10 x
+			// 10: index 347 gives x 3, y 4, z 7.
+			int num = (int)((float)i / (float)this.heightTimesDepth);
+			int num2 = (int)((float)(i - num * this.heightTimesDepth) / (float)this.depth);
+			int num3 = i - num * this.heightTimesDepth - num2 * this.depth;
+			switch (this.internalStructure)
+			{
+			case VoxelObject.InternalStructure.Head:
+				this.hasDetailTexture = true;
+				if (VoxelObject.headStructure[i] == 'S')
+				{
+					this.blocks[i] = 1;
+				}
+				else if (VoxelObject.headStructure[i] == 'F')
+				{
+					this.blocks[i] = 2;
+				}
+				else if (VoxelObject.headStructure[i] == 'B')
+				{
+					this.blocks[i] = 3;
+					// Bone blocks on any outer face of the grid become base blocks. In Head, Body
+					// and Hips, characters other than those matched leave the block's previous
+					// value.
+					if (num == 0 || num == this.width - 1 || num2 == 0 || num2 == this.height - 1 || num3 == 0 || num3 == this.depth - 1)
+					{
+						list.Add(i);
+					}
+				}
+				else if (VoxelObject.headStructure[i] == 'P')
+				{
+					this.blocks[i] = 4;
+				}
+				break;
+			// In limbs, the outer ring of each cross-section is skin and the interior is bone.
+			// Bone on the two end caps forms the base blocks.
+			case VoxelObject.InternalStructure.LimbZUp:
+				if (num == 0 || num == this.width - 1 || num2 == 0 || num2 == this.height - 1)
+				{
+					this.blocks[i] = 1;
+				}
+				else
+				{
+					this.blocks[i] = 3;
+					if (num3 == 0 || num3 == this.depth - 1)
+					{
+						list.Add(i);
+					}
+				}
+				break;
+			case VoxelObject.InternalStructure.LimbYUp:
+				if (num == 0 || num == this.width - 1 || num3 == 0 || num3 == this.depth - 1)
+				{
+					this.blocks[i] = 1;
+				}
+				else
+				{
+					this.blocks[i] = 3;
+					if (num2 == 0 || num2 == this.height - 1)
+					{
+						list.Add(i);
+					}
+				}
+				break;
+			case VoxelObject.InternalStructure.Body:
+				if (VoxelObject.bodyStructure[i] == 'S')
+				{
+					this.blocks[i] = 1;
+				}
+				else if (VoxelObject.bodyStructure[i] == 'F')
+				{
+					this.blocks[i] = 2;
+				}
+				else if (VoxelObject.bodyStructure[i] == 'B')
+				{
+					this.blocks[i] = 3;
+					if (num == 0 || num == this.width - 1 || num2 == 0 || num2 == this.height - 1 || num3 == 0 || num3 == this.depth - 1)
+					{
+						list.Add(i);
+					}
+				}
+				if (num3 == this.depth - 1 && num2 == 3 && (num == 0 || num == this.width - 1))
+				{
+					list.Add(i);
+				}
+				break;
+			case VoxelObject.InternalStructure.BodyBigMan:
+				if (VoxelObject.bodyBigManStructure[i] == 'S')
+				{
+					this.blocks[i] = 1;
+				}
+				else if (VoxelObject.bodyBigManStructure[i] == 'F')
+				{
+					this.blocks[i] = 2;
+				}
+				else if (VoxelObject.bodyBigManStructure[i] == 'B')
+				{
+					this.blocks[i] = 3;
+					if (num == 0 || num == this.width - 1 || num2 == 0 || num2 == this.height - 1 || num3 == 0 || num3 == this.depth - 1)
+					{
+						list.Add(i);
+					}
+				}
+				else
+				{
+					this.blocks[i] = 0;
+				}
+				if (num3 == this.depth - 1 && num2 == 3 && (num == 0 || num == this.width - 1))
+				{
+					list.Add(i);
+				}
+				break;
+			case VoxelObject.InternalStructure.BodyMuscles:
+				if (VoxelObject.bodyMusclesStructure[i] == 'S')
+				{
+					this.blocks[i] = 1;
+				}
+				else if (VoxelObject.bodyMusclesStructure[i] == 'F')
+				{
+					this.blocks[i] = 2;
+				}
+				else if (VoxelObject.bodyMusclesStructure[i] == 'B')
+				{
+					this.blocks[i] = 3;
+					if (num == 0 || num == this.width - 1 || num2 == 0 || num2 == this.height - 1 || num3 == 0 || num3 == this.depth - 1)
+					{
+						list.Add(i);
+					}
+				}
+				else
+				{
+					this.blocks[i] = 0;
+				}
+				if (num3 == this.depth - 1 && num2 == 3 && (num == 0 || num == this.width - 1))
+				{
+					list.Add(i);
+				}
+				break;
+			case VoxelObject.InternalStructure.FleshOnly:
+				this.blocks[i] = 2;
+				break;
+			case VoxelObject.InternalStructure.SkinOnly:
+				this.blocks[i] = 1;
+				break;
+			case VoxelObject.InternalStructure.Hips:
+				if (VoxelObject.hipsStructure[i] == 'S')
+				{
+					this.blocks[i] = 1;
+				}
+				else if (VoxelObject.hipsStructure[i] == 'F')
+				{
+					this.blocks[i] = 2;
+				}
+				else if (VoxelObject.hipsStructure[i] == 'B')
+				{
+					this.blocks[i] = 3;
+				}
+				break;
+			case VoxelObject.InternalStructure.Afro:
+				if (VoxelObject.afroStructure[i] == 'H')
+				{
+					this.blocks[i] = 5;
+				}
+				else
+				{
+					this.blocks[i] = 0;
+				}
+				break;
+			case VoxelObject.InternalStructure.BigBeard:
+				if (VoxelObject.bigBeardStructure[i] == 'H')
+				{
+					this.blocks[i] = 5;
+				}
+				else
+				{
+					this.blocks[i] = 0;
+				}
+				break;
+			case VoxelObject.InternalStructure.NonHuman:
+				this.blocks[i] = this.nonHumanVoxelType;
+				break;
+			default:
+				this.blocks[i] = 1;
+				break;
+			}
+			if (this.blocks[i] != 0)
+			{
+				this.numActiveBlocks++;
+			}
+		}
+		if (this.internalStructure == VoxelObject.InternalStructure.Hips)
+		{
+			list.Add(102);
+			list.Add(18);
+			list.Add(68);
+			list.Add(56);
+		}
+		else if (this.internalStructure == VoxelObject.InternalStructure.Afro)
+		{
+			// Eight runs of eight consecutive indices, with run starts 132 apart: 470, 602, 734
+			// and so on.
+			int num4 = 470;
+			for (int j = 0; j < 8; j++)
+			{
+				for (int k = 0; k < 8; k++)
+				{
+					list.Add(num4);
+					num4++;
+				}
+				num4 += 124;
+			}
+		}
+		// NonHuman and BigBeard keep their serialized baseBlocks.
+		if (this.internalStructure != VoxelObject.InternalStructure.NonHuman && this.internalStructure != VoxelObject.InternalStructure.BigBeard)
+		{
+			this.baseBlocks = list.ToArray();
+		}
+		this.blocksChangedSinceInit = false;
+	}
+
+	/// <summary>
+	/// Counts stuck parts on the enemy; the stuck flag stops double counting.
+	/// </summary>
+	public void Stick()
+	{
+		if (this.stuck)
+		{
+			return;
+		}
+		if (!this.bodyPart.enemy.IsKnockedDown)
+		{
+			this.bodyPart.enemy.Knockdown(default(Vector3), default(Vector3), false);
+		}
+		this.bodyPart.enemy.numStuckBodyparts++;
+		this.stuck = true;
+		if (this.thisRigidbody)
+		{
+			this.thisRigidbody.isKinematic = true;
+		}
+	}
+
+	public void UnStick()
+	{
+		if (!this.stuck)
+		{
+			return;
+		}
+		this.bodyPart.enemy.numStuckBodyparts--;
+		this.stuck = false;
+		if (this.thisRigidbody)
+		{
+			this.thisRigidbody.isKinematic = false;
+		}
+	}
+
+	/// <summary>
+	/// Hides only the renderers that belong to no voxel object.
+	/// </summary>
+	private void DestroyAllAttachedRenderers()
+	{
+		int num = this.connectedTransforms.Length;
+		for (int i = 0; i < num; i++)
+		{
+			ConnectedTransform connectedTransform = this.connectedTransforms[i];
+			if (!connectedTransform.connectedTransformVoxelObject && connectedTransform.connectedTransformRenderer)
+			{
+				connectedTransform.connectedTransformRenderer.enabled = false;
+				if (connectedTransform.connectedTransformRendererRendererParent)
+				{
+					connectedTransform.connectedTransformRendererRendererParent.HideChild();
+				}
+			}
+			if (!connectedTransform.jointBoneVoxelObject && connectedTransform.jointBoneRenderer)
+			{
+				connectedTransform.jointBoneRenderer.enabled = false;
+			}
+		}
+	}
+
+	/// <summary>
+	/// Reads the bounds of the base mesh and the UV at each face's corner vertices. With no
+	/// explicit voxel size, blockSize and the grid offsets are derived from those bounds. Does
+	/// nothing unless useParentsMesh is set.
+	/// </summary>
+	public void CreateFromMesh(float desiredVoxelSize)
+	{
+		if (!this.useParentsMesh)
+		{
+			return;
+		}
+		if (!this.baseMesh)
+		{
+			MeshFilter component = base.transform.GetComponent<MeshFilter>();
+			if (component)
+			{
+				this.baseMesh = component.sharedMesh;
+			}
+			else
+			{
+				this.useParentsMesh = false;
+			}
+		}
+		if (!this.baseMesh)
+		{
+			return;
+		}
+		Vector3[] vertices = this.baseMesh.vertices;
+		Vector3[] normals = this.baseMesh.normals;
+		Vector2[] uv = this.baseMesh.uv;
+		int num = vertices.Length;
+		Vector3 a = new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity);
+		Vector3 a2 = new Vector3(float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity);
+		for (int i = 0; i < num; i++)
+		{
+			Vector3 vector = vertices[i];
+			if (vector.x <= a.x)
+			{
+				a.x = vector.x;
+			}
+			if (vector.x >= a2.x)
+			{
+				a2.x = vector.x;
+			}
+			if (vector.y <= a.y)
+			{
+				a.y = vector.y;
+			}
+			if (vector.y >= a2.y)
+			{
+				a2.y = vector.y;
+			}
+			if (vector.z <= a.z)
+			{
+				a.z = vector.z;
+			}
+			if (vector.z >= a2.z)
+			{
+				a2.z = vector.z;
+			}
+		}
+		Vector3 b = new Vector3(a.x, a.y, a.z);
+		Vector3 b2 = new Vector3(a.x, a2.y, a2.z);
+		Vector3 b3 = new Vector3(a2.x, a.y, a.z);
+		Vector3 b4 = new Vector3(a2.x, a2.y, a2.z);
+		Vector3 b5 = new Vector3(a2.x, a.y, a2.z);
+		Vector3 b6 = new Vector3(a.x, a2.y, a.z);
+		Vector3 b7 = new Vector3(a2.x, a2.y, a.z);
+		Vector3 b8 = new Vector3(a.x, a.y, a2.z);
+		for (int j = 0; j < num; j++)
+		{
+			Vector3 vector2 = vertices[j];
+			Vector3 normalized = normals[j].normalized;
+			Vector2 vector3 = uv[j];
+			// A vertex counts as a corner within 0.1 units (squared distance 0.01) when its normal
+			// points along that face's axis. The chain stops at the first match, so each vertex
+			// feeds only one face.
+			if (Vector3.SqrMagnitude(vector2 - b) < 0.01f && normalized.x < -0.9f)
+			{
+				this.baseMeshUVFaceXNegMin = vector3;
+			}
+			else if (Vector3.SqrMagnitude(vector2 - b2) < 0.01f && normalized.x < -0.9f)
+			{
+				this.baseMeshUVFaceXNegMax = vector3;
+			}
+			else if (Vector3.SqrMagnitude(vector2 - b3) < 0.01f && normalized.x > 0.9f)
+			{
+				this.baseMeshUVFaceXPosMin = vector3;
+			}
+			else if (Vector3.SqrMagnitude(vector2 - b4) < 0.01f && normalized.x > 0.9f)
+			{
+				this.baseMeshUVFaceXPosMax = vector3;
+			}
+			else if (Vector3.SqrMagnitude(vector2 - b) < 0.01f && normalized.y < -0.9f)
+			{
+				this.baseMeshUVFaceYNegMin = vector3;
+			}
+			else if (Vector3.SqrMagnitude(vector2 - b5) < 0.01f && normalized.y < -0.9f)
+			{
+				this.baseMeshUVFaceYNegMax = vector3;
+			}
+			else if (Vector3.SqrMagnitude(vector2 - b6) < 0.01f && normalized.y > 0.9f)
+			{
+				this.baseMeshUVFaceYPosMin = vector3;
+			}
+			else if (Vector3.SqrMagnitude(vector2 - b4) < 0.01f && normalized.y > 0.9f)
+			{
+				this.baseMeshUVFaceYPosMax = vector3;
+			}
+			else if (Vector3.SqrMagnitude(vector2 - b) < 0.01f && normalized.z < -0.9f)
+			{
+				this.baseMeshUVFaceZNegMin = vector3;
+			}
+			else if (Vector3.SqrMagnitude(vector2 - b7) < 0.01f && normalized.z < -0.9f)
+			{
+				this.baseMeshUVFaceZNegMax = vector3;
+			}
+			else if (Vector3.SqrMagnitude(vector2 - b8) < 0.01f && normalized.z > 0.9f)
+			{
+				this.baseMeshUVFaceZPosMin = vector3;
+			}
+			else if (Vector3.SqrMagnitude(vector2 - b4) < 0.01f && normalized.z > 0.9f)
+			{
+				this.baseMeshUVFaceZPosMax = vector3;
+			}
+		}
+		// The messWith flags swap u and v on that face's corners, turning its mapping by a quarter
+		// turn.
+		if (this.messWithPosZUV)
+		{
+			float y = this.baseMeshUVFaceZPosMax.y;
+			float y2 = this.baseMeshUVFaceZPosMin.y;
+			float x = this.baseMeshUVFaceZPosMin.x;
+			float x2 = this.baseMeshUVFaceZPosMax.x;
+			this.baseMeshUVFaceZPosMin.x = y;
+			this.baseMeshUVFaceZPosMin.y = x;
+			this.baseMeshUVFaceZPosMax.x = y2;
+			this.baseMeshUVFaceZPosMax.y = x2;
+		}
+		if (this.messWithNegZUV)
+		{
+			float x3 = this.baseMeshUVFaceZNegMin.y;
+			float y3 = this.baseMeshUVFaceZNegMax.y;
+			float x4 = this.baseMeshUVFaceZNegMax.x;
+			float x5 = this.baseMeshUVFaceZNegMin.x;
+			this.baseMeshUVFaceZNegMin.x = x3;
+			this.baseMeshUVFaceZNegMin.y = x4;
+			this.baseMeshUVFaceZNegMax.x = y3;
+			this.baseMeshUVFaceZNegMax.y = x5;
+		}
+		if (this.messWithPosYUV)
+		{
+			float x6 = this.baseMeshUVFaceYPosMin.y;
+			float y4 = this.baseMeshUVFaceYPosMax.y;
+			float x7 = this.baseMeshUVFaceYPosMax.x;
+			float x8 = this.baseMeshUVFaceYPosMin.x;
+			this.baseMeshUVFaceYPosMin.x = x6;
+			this.baseMeshUVFaceYPosMin.y = x7;
+			this.baseMeshUVFaceYPosMax.x = y4;
+			this.baseMeshUVFaceYPosMax.y = x8;
+		}
+		if (this.messWithNegYUV)
+		{
+			float y5 = this.baseMeshUVFaceYNegMax.y;
+			float y6 = this.baseMeshUVFaceYNegMin.y;
+			float x9 = this.baseMeshUVFaceYNegMin.x;
+			float x10 = this.baseMeshUVFaceYNegMax.x;
+			this.baseMeshUVFaceYNegMin.x = y5;
+			this.baseMeshUVFaceYNegMin.y = x9;
+			this.baseMeshUVFaceYNegMax.x = y6;
+			this.baseMeshUVFaceYNegMax.y = x10;
+		}
+		if (this.messWithPosXUV)
+		{
+			float y7 = this.baseMeshUVFaceXPosMax.y;
+			float y8 = this.baseMeshUVFaceXPosMin.y;
+			float x11 = this.baseMeshUVFaceXPosMin.x;
+			float x12 = this.baseMeshUVFaceXPosMax.x;
+			this.baseMeshUVFaceXPosMin.x = y7;
+			this.baseMeshUVFaceXPosMin.y = x11;
+			this.baseMeshUVFaceXPosMax.x = y8;
+			this.baseMeshUVFaceXPosMax.y = x12;
+		}
+		if (this.messWithNegXUV)
+		{
+			float x13 = this.baseMeshUVFaceXNegMin.y;
+			float y9 = this.baseMeshUVFaceXNegMax.y;
+			float x14 = this.baseMeshUVFaceXNegMax.x;
+			float x15 = this.baseMeshUVFaceXNegMin.x;
+			this.baseMeshUVFaceXNegMin.x = x13;
+			this.baseMeshUVFaceXNegMin.y = x14;
+			this.baseMeshUVFaceXNegMax.x = y9;
+			this.baseMeshUVFaceXNegMax.y = x15;
+		}
+		// Block size comes from the z extent only. Example: a z extent of 0.8 with depth 8 gives
+		// 0.1. A positive desiredVoxelSize leaves blockSize unchanged.
+		if (desiredVoxelSize <= 0f)
+		{
+			this.blockSize = Mathf.Abs(a2.z - a.z) / (float)this.depth;
+		}
+		if (!this.onlyUseParentMeshUVs)
+		{
+			this.xOffset = a.x;
+			this.yOffset = a.y;
+			this.zOffset = a.z;
+			this.centerOffset = Vector3.Lerp(a, a2, 0.5f);
+		}
+		if (this.thisBoxCollider && !this.onlyUseParentMeshUVs)
+		{
+			this.thisBoxCollider.center = this.centerOffset;
+			this.thisBoxCollider.size = new Vector3(a2.x - a.x, a2.y - a.y, a2.z - a.z);
+		}
+	}
+
+	/// <summary>
+	/// Splits the remaining blocks into face-connected groups, then lets SeparateChunks decide
+	/// which groups stay, which become loose chunks and which sever ragdoll branches. On the host
+	/// it also sends the result to the other peers; single player and clients never send from here.
+	/// </summary>
+	public void CheckForDisconnectedChunks(bool noSync = false)
+	{
+		if (NetworkManager.IsSinglePlayer || NetworkManager.IsMultiplayerAndNotHost)
+		{
+			noSync = true;
+		}
+		else if (NetworkManager.IsMultiplayerAndHost)
+		{
+			// New-object tracking is cleared first, so the only IDs sent below are those of chunks
+			// spawned by this pass.
+			NetObjectManager.ClearNewObjects();
+		}
+		// Even on the host, nothing is sent for an object with no TNObject, one with a dynamic ID,
+		// or one that is neither an additional predefined object nor part of a living enemy.
+		if (!noSync && (this.tnObject == null || (!NetObjectManager.IsAdditionalPredefined(this.tnObject.uid) && (this.bodyPart == null || this.bodyPart.enemy == null || this.bodyPart.enemy.isDead)) || NetObjectManager.IsDynamic(this.tnObject.uid)))
+		{
+			noSync = true;
+		}
+		int num = 0;
+		VoxelObject.blockGroups.Clear();
+		int num2 = this.baseBlocks.Length;
+		int num3 = 0;
+		int num4 = 0;
+		bool[] array = new bool[num];
+		// The scan runs in x, y, z order, the same order as the index formula. So when a block is
+		// reached, only its -x, -y and -z neighbours have been visited, and those are the only
+		// ones it needs to test.
+		for (int i = 0; i < this.width; i++)
+		{
+			// The i, j and k > 0 flags stop the neighbour offsets from wrapping into the previous
+			// row or slice. Example with height and depth 10: index 30 is (0,3,0), and index 29 is
+			// (0,2,9), which is not adjacent, so at k = 0 the -z test must be skipped.
+			bool flag = i > 0;
+			for (int j = 0; j < this.height; j++)
+			{
+				bool flag2 = j > 0;
+				for (int k = 0; k < this.depth; k++)
+				{
+					bool flag3 = k > 0;
+					int num5 = i * this.heightTimesDepth + j * this.depth + k;
+					if (this.blocks[num5] != 0)
+					{
+						for (int l = 0; l < num; l++)
+						{
+							array[l] = false;
+						}
+						int num6 = num5 - this.heightTimesDepth;
+						int num7 = num5 - this.depth;
+						int num8 = num5 - 1;
+						int num9 = 0;
+						// A block can touch up to three existing groups at once. Every group
+						// holding one of its earlier neighbours is flagged here, so that those
+						// groups can be merged into one.
+						for (int m = 0; m < num; m++)
+						{
+							int[] blocks = VoxelObject.blockGroups[m].blocks;
+							int numBlocks = VoxelObject.blockGroups[m].numBlocks;
+							for (int n = 0; n < numBlocks; n++)
+							{
+								int num10 = blocks[n];
+								if ((flag && num10 == num6) || (flag2 && num10 == num7) || (flag3 && num10 == num8))
+								{
+									array[m] = true;
+									num9++;
+									break;
+								}
+							}
+						}
+						int num11 = -1;
+						int num12 = num;
+						int num13 = 0;
+						if (num9 > 0)
+						{
+							// num14 walks the flags as they were before any merge, while num13
+							// tracks the live position in the shrinking list. After a RemoveAt,
+							// num13 is stepped back so the two stay aligned. Merged-away chunks go
+							// back to the pool.
+							for (int num14 = 0; num14 < num12; num14++)
+							{
+								if (array[num14])
+								{
+									if (num11 < 0)
+									{
+										num11 = num13;
+									}
+									else
+									{
+										VoxelObject.BlockChunk blockChunk = VoxelObject.blockGroups[num11];
+										VoxelObject.BlockChunk blockChunk2 = VoxelObject.blockGroups[num13];
+										blockChunk.BlocksAddRange(blockChunk2.blocks, blockChunk2.numBlocks);
+										blockChunk.baseBlocks.AddRange(blockChunk2.baseBlocks);
+										VoxelObject.BlockGroupsCache.Enqueue(VoxelObject.blockGroups[num13]);
+										VoxelObject.blockGroups.RemoveAt(num13);
+										num--;
+										num13--;
+									}
+								}
+								num13++;
+							}
+						}
+						if (num11 < 0)
+						{
+							num11 = num;
+							VoxelObject.BlockChunk blockChunk3 = null;
+							if (VoxelObject.BlockGroupsCache.Count == 0)
+							{
+								blockChunk3 = new VoxelObject.BlockChunk();
+							}
+							else
+							{
+								blockChunk3 = VoxelObject.BlockGroupsCache.Dequeue();
+							}
+							blockChunk3.Init();
+							VoxelObject.blockGroups.Add(blockChunk3);
+							num++;
+						}
+						// The flag array must cover every group, so it is reallocated whenever
+						// this block changed the group count.
+						if (num12 != num)
+						{
+							array = new bool[num];
+						}
+						VoxelObject.BlockChunk blockChunk4 = VoxelObject.blockGroups[num11];
+						blockChunk4.BlocksAdd(num5);
+						// Base blocks are counted as groups are built. numGroupsWithBaseBlocks is
+						// bumped when a group receives its first base block.
+						for (int num15 = 0; num15 < num2; num15++)
+						{
+							if (this.baseBlocks[num15] == num5)
+							{
+								if (blockChunk4.baseBlocks.Count == 0)
+								{
+									num4++;
+								}
+								num3++;
+								blockChunk4.baseBlocks.Add(num5);
+								break;
+							}
+						}
+					}
+				}
+			}
+		}
+		// Zero force here means that chunks split off by damage alone are released without an
+		// explosion impulse.
+		VoxelObject.ExplosionForceMin = 0f;
+		VoxelObject.ExplosionForceMax = 0f;
+		this.SeparateChunks(num, num3, num4, 0f);
+		// If chunks were spawned, message 86 carries the bitmask plus their new IDs. Otherwise
+		// message 85 carries the bitmask only, and only when blocks changed after Init.
+		if (!noSync)
+		{
+			if (NetObjectManager.NumNewObjects > 0)
+			{
+				if (LZ4.compressBuffer(this.GetBlockBitMask(), ref NetObjectManager.NewBlocksCompressed, 8, true))
+				{
+					NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, NetObjectManager.GetTNObject(), 86, new object[]
+					{
+						this.tnObject.uid,
+						NetObjectManager.NewBlocksCompressed,
+						NetObjectManager.GetNewObjectIDs()
+					});
+					return;
+				}
+				Debug.LogError("Failed to compress blocks for VoxelObjectSyncNewChunks");
+				return;
+			}
+			else if (this.numBlocksChanged && this.blocksChangedSinceInit)
+			{
+				if (LZ4.compressBuffer(this.GetBlockBitMask(), ref NetObjectManager.NewBlocksCompressed, 8, true))
+				{
+					NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, NetObjectManager.GetTNObject(), 85, new object[]
+					{
+						this.tnObject.uid,
+						NetObjectManager.NewBlocksCompressed
+					});
+					return;
+				}
+				Debug.LogError("Failed to compress blocks for VoxelObjectSync");
+			}
+		}
+	}
+
+	/// <summary>
+	/// Packs block presence into bits, lowest bit first: block i goes to byte i/8, bit i%8.
+	/// Example: 1001 blocks give 126 bytes, and only bit 0 of the last byte is meaningful. Only
+	/// presence is sent, never the block type.
+	/// </summary>
+	public byte[] GetBlockBitMask()
+	{
+		int num = Mathf.CeilToInt((float)this.blocks.Length / 8f);
+		byte[] array = new byte[num];
+		int num2 = 0;
+		for (int i = 0; i < num; i++)
+		{
+			// The last byte may be partial, so each bit there is bounds-checked. Every earlier
+			// byte is known to have all eight blocks in range.
+			if (i == num - 1)
+			{
+				if (this.blocks.Length > num2 && this.blocks[num2] != 0)
+				{
+					array[i] |= 1;
+				}
+				if (this.blocks.Length > num2 + 1 && this.blocks[num2 + 1] != 0)
+				{
+					array[i] |= 2;
+				}
+				if (this.blocks.Length > num2 + 2 && this.blocks[num2 + 2] != 0)
+				{
+					array[i] |= 4;
+				}
+				if (this.blocks.Length > num2 + 3 && this.blocks[num2 + 3] != 0)
+				{
+					array[i] |= 8;
+				}
+				if (this.blocks.Length > num2 + 4 && this.blocks[num2 + 4] != 0)
+				{
+					array[i] |= 16;
+				}
+				if (this.blocks.Length > num2 + 5 && this.blocks[num2 + 5] != 0)
+				{
+					array[i] |= 32;
+				}
+				if (this.blocks.Length > num2 + 6 && this.blocks[num2 + 6] != 0)
+				{
+					array[i] |= 64;
+				}
+				if (this.blocks.Length > num2 + 7 && this.blocks[num2 + 7] != 0)
+				{
+					array[i] |= 128;
+				}
+			}
+			else
+			{
+				if (this.blocks[num2] != 0)
+				{
+					array[i] |= 1;
+				}
+				if (this.blocks[num2 + 1] != 0)
+				{
+					array[i] |= 2;
+				}
+				if (this.blocks[num2 + 2] != 0)
+				{
+					array[i] |= 4;
+				}
+				if (this.blocks[num2 + 3] != 0)
+				{
+					array[i] |= 8;
+				}
+				if (this.blocks[num2 + 4] != 0)
+				{
+					array[i] |= 16;
+				}
+				if (this.blocks[num2 + 5] != 0)
+				{
+					array[i] |= 32;
+				}
+				if (this.blocks[num2 + 6] != 0)
+				{
+					array[i] |= 64;
+				}
+				if (this.blocks[num2 + 7] != 0)
+				{
+					array[i] |= 128;
+				}
+			}
+			num2 += 8;
+		}
+		return array;
+	}
+
+	/// <summary>
+	/// Sends message 88 to the other peers, then runs the same explosion locally with the same
+	/// arguments.
+	/// </summary>
+	public void ExplodeIntoChunks(float forceMin, float forceMax, Vector3 explosionCenter, bool keepSkeleton = false, bool keepBrain = false, float sizeModifier = 1f, float keepAmount = 0f)
+	{
+		if (this.tnObject)
+		{
+			NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, 88, new object[]
+			{
+				forceMin,
+				forceMax,
+				explosionCenter,
+				keepSkeleton,
+				keepBrain,
+				sizeModifier,
+				keepAmount
+			});
+		}
+		this.DoExplodeIntoChunks(forceMin, forceMax, explosionCenter, keepSkeleton, keepBrain, sizeModifier, keepAmount);
+	}
+
+	/// <summary>
+	/// Also the receive handler for message 88, so a peer runs it without sending again. Blocks are
+	/// grouped by Voronoi cell: each distinct noise value becomes one chunk.
+	/// </summary>
+	[global::TNet.RFC(88)]
+	public void DoExplodeIntoChunks(float forceMin, float forceMax, Vector3 explosionCenter, bool keepSkeleton = false, bool keepBrain = false, float sizeModifier = 1f, float keepAmount = 0f)
+	{
+		if (this.bounceBack || this.numActiveBlocks <= 0)
+		{
+			return;
+		}
+		int num = 0;
+		VoxelObject.blockGroups.Clear();
+		int num2 = (this.baseBlocks != null) ? this.baseBlocks.Length : 0;
+		int num3 = 0;
+		int num4 = 0;
+		VoxelObject.voronoiGroups.Clear();
+		// Larger sizeModifier spreads the samples further apart, so more cells cross the object
+		// and the chunks get smaller. Example: modifier 1 gives a 0.3 step per block. The world
+		// position is added so the pattern differs between objects.
+		float num5 = sizeModifier * 0.3f;
+		for (int i = 0; i < this.width; i++)
+		{
+			for (int j = 0; j < this.height; j++)
+			{
+				for (int k = 0; k < this.depth; k++)
+				{
+					int num6 = i * this.heightTimesDepth + j * this.depth + k;
+					if (this.blocks[num6] != 0)
+					{
+						Vector3 vector = base.transform.position;
+						double num7;
+						// Kept bone or brain blocks all share the key 2.0, so together they form a
+						// single group.
+						if ((keepSkeleton && this.blocks[num6] == 3) || (keepBrain && this.blocks[num6] == 4))
+						{
+							num7 = 2.0;
+						}
+						else
+						{
+							num7 = VoxelObject.voronoi.GetValue((double)(vector.x + (float)i * num5), (double)(vector.y + (float)j * num5), (double)(vector.z + (float)k * num5));
+						}
+						int num8;
+						VoxelObject.BlockChunk blockChunk;
+						if (!VoxelObject.voronoiGroups.TryGetValue(num7, out num8))
+						{
+							num8 = num;
+							VoxelObject.voronoiGroups[num7] = num8;
+							if (VoxelObject.BlockGroupsCache.Count == 0)
+							{
+								blockChunk = new VoxelObject.BlockChunk();
+							}
+							else
+							{
+								blockChunk = VoxelObject.BlockGroupsCache.Dequeue();
+							}
+							blockChunk.Init();
+							VoxelObject.blockGroups.Add(blockChunk);
+							num++;
+						}
+						else
+						{
+							blockChunk = VoxelObject.blockGroups[num8];
+						}
+						blockChunk.BlocksAdd(num6);
+						for (int l = 0; l < num2; l++)
+						{
+							if (this.baseBlocks[l] == num6)
+							{
+								if (blockChunk.baseBlocks.Count == 0)
+								{
+									num4++;
+								}
+								num3++;
+								blockChunk.baseBlocks.Add(num6);
+								break;
+							}
+						}
+					}
+				}
+			}
+		}
+		// These statics must be set before SeparateChunks, because AddPhysics on each new chunk
+		// reads them. They are reset to zero at the end.
+		VoxelObject.ExplosionForceMin = forceMin;
+		VoxelObject.ExplosionForceMax = forceMax;
+		// An exact zero vector means no centre was given, and the part's own centre is used
+		// instead.
+		if (explosionCenter.x == 0f && explosionCenter.y == 0f && explosionCenter.z == 0f)
+		{
+			VoxelObject.ExplosionPosition = this.CenterPosition;
+		}
+		else
+		{
+			VoxelObject.ExplosionPosition = explosionCenter;
+		}
+		VoxelObject.ChunksHaveGetNoParent = true;
+		if (this.bodyPart)
+		{
+			if (EntityManager.MainPlayer && (EntityManager.MainPlayer.raging || LevelModifiers.IsModifierSet(LevelModifiers.Modifier.BoomHands, false)))
+			{
+				EntityManager.BloodExplosionEffectDirectional(this.CenterPosition, (this.CenterPosition - explosionCenter).normalized, this.bodyPart.isHead, EntityManager.BloodType.Normal);
+				EntityManager.BloodExplosionEffect(this.CenterPosition, this.bodyPart.isHead, EntityManager.BloodType.Normal);
+			}
+			else
+			{
+				EntityManager.BloodExplosionEffect(this.CenterPosition, this.bodyPart.isHead, EntityManager.BloodType.Normal);
+			}
+		}
+		this.SeparateChunks(num, num3, num4, keepAmount);
+		// After the explosion, any blocks that remain are regrouped by connectivity with sync off.
+		// The explode message itself already carries the outcome to the other peers.
+		this.CheckForDisconnectedChunks(true);
+		base.transform.parent = null;
+		VoxelObject.ChunksHaveGetNoParent = false;
+		VoxelObject.ExplosionForceMin = 0f;
+		VoxelObject.ExplosionForceMax = 0f;
+		base.gameObject.layer = LayerManager.VoxelObjectIgnoreOthersLayer;
+	}
+
+	/// <summary>
+	/// Decides the fate of each block group from the connected transforms whose base blocks it
+	/// holds. Groups with no connection become free chunks, and connections no longer held by a
+	/// group are severed. blockGroups must already hold numBlockGroups groups built by the caller.
+	/// </summary>
+	private void SeparateChunks(int numBlockGroups, int numBaseBlocksFound, int numGroupsWithBaseBlocks, float keepChance = 0f)
+	{
+		int num = (this.connectedTransforms != null) ? this.connectedTransforms.Length : 0;
+		// For composite parts with base blocks in more than one group, groups reached through the
+		// same connected transform are merged. This keeps each connection bound to a single group;
+		// merged-away groups are flagged deleteMe and removed after the loop.
+		if (numBaseBlocksFound > 1 && numGroupsWithBaseBlocks > 1 && (this.internalStructure == VoxelObject.InternalStructure.Head || this.internalStructure == VoxelObject.InternalStructure.Body || this.internalStructure == VoxelObject.InternalStructure.BodyBigMan || this.internalStructure == VoxelObject.InternalStructure.BodyMuscles))
+		{
+			for (int i = 0; i < num; i++)
+			{
+				ConnectedTransform connectedTransform = this.connectedTransforms[i];
+				if (!connectedTransform.disconnected)
+				{
+					int num2 = -1;
+					int num3 = connectedTransform.baseBlocks.Length;
+					for (int j = 0; j < num3; j++)
+					{
+						int num4 = connectedTransform.baseBlocks[j];
+						for (int k = 0; k < numBlockGroups; k++)
+						{
+							VoxelObject.BlockChunk blockChunk = VoxelObject.blockGroups[k];
+							if (!blockChunk.deleteMe)
+							{
+								int count = blockChunk.baseBlocks.Count;
+								for (int l = 0; l < count; l++)
+								{
+									if (num4 == blockChunk.baseBlocks[l])
+									{
+										int num5 = k;
+										VoxelObject.BlockChunk blockChunk2 = VoxelObject.blockGroups[num5];
+										if (num2 >= 0 && num2 != k)
+										{
+											VoxelObject.BlockChunk blockChunk3 = VoxelObject.blockGroups[num2];
+											blockChunk3.BlocksAddRange(blockChunk2.blocks, blockChunk2.numBlocks);
+											blockChunk3.baseBlocks.AddRange(blockChunk2.baseBlocks);
+											blockChunk2.deleteMe = true;
+											num5 = num2;
+											blockChunk2 = VoxelObject.blockGroups[num5];
+										}
+										else
+										{
+											num2 = num5;
+											if (blockChunk2.connections.IndexOf(i) < 0)
+											{
+												blockChunk2.connections.Add(i);
+											}
+										}
+										blockChunk2.hasAttachPoint = (blockChunk2.hasAttachPoint || connectedTransform.isAttachPoint);
+										break;
+									}
+								}
+							}
+						}
+					}
+				}
+			}
+			for (int m = 0; m < numBlockGroups; m++)
+			{
+				if (VoxelObject.blockGroups[m].deleteMe)
+				{
+					VoxelObject.BlockGroupsCache.Enqueue(VoxelObject.blockGroups[m]);
+					VoxelObject.blockGroups.RemoveAt(m);
+					numBlockGroups--;
+					m--;
+				}
+			}
+		}
+		else
+		{
+			for (int n = 0; n < num; n++)
+			{
+				ConnectedTransform connectedTransform2 = this.connectedTransforms[n];
+				if (!connectedTransform2.disconnected)
+				{
+					int num6 = connectedTransform2.baseBlocks.Length;
+					for (int num7 = 0; num7 < num6; num7++)
+					{
+						int num8 = connectedTransform2.baseBlocks[num7];
+						for (int num9 = 0; num9 < numBlockGroups; num9++)
+						{
+							VoxelObject.BlockChunk blockChunk4 = VoxelObject.blockGroups[num9];
+							int count2 = blockChunk4.baseBlocks.Count;
+							for (int num10 = 0; num10 < count2; num10++)
+							{
+								if (num8 == blockChunk4.baseBlocks[num10])
+								{
+									int num11 = num9;
+									VoxelObject.BlockChunk blockChunk5 = VoxelObject.blockGroups[num11];
+									if (blockChunk5.connections.IndexOf(n) < 0)
+									{
+										blockChunk5.connections.Add(n);
+									}
+									blockChunk5.hasAttachPoint = (blockChunk5.hasAttachPoint || connectedTransform2.isAttachPoint);
+									break;
+								}
+							}
+						}
+					}
+				}
+			}
+		}
+		bool[] array = new bool[num];
+		for (int num12 = 0; num12 < numBlockGroups; num12++)
+		{
+			VoxelObject.BlockChunk blockChunk6 = VoxelObject.blockGroups[num12];
+			// When keepChance is positive, groups holding base blocks are left untouched and are
+			// not returned to the pool. Their connections are also not marked as kept.
+			if (keepChance <= 0f || blockChunk6.baseBlocks.Count <= 0)
+			{
+				int count3 = blockChunk6.connections.Count;
+				for (int num13 = 0; num13 < count3; num13++)
+				{
+					array[blockChunk6.connections[num13]] = true;
+				}
+				// A single group with no connections on an object that does have connected
+				// transforms means the whole part has come loose. It is severed as a copy, and
+				// this object is destroyed.
+				if (count3 == 0 && numBlockGroups == 1 && num > 0)
+				{
+					if (this.bodyPart.dieOnSever && this.bodyPart.enemy)
+					{
+						this.bodyPart.enemy.Kill(this.bodyPart.enemy.RecentlyDamagedByPlayer());
+					}
+					this.bodyPart.Severing();
+					this.SplitChunkIntoNewObject(blockChunk6.blocks, blockChunk6.numBlocks, null, false);
+					UnityEngine.Object.Destroy(base.gameObject);
+				}
+				else if (count3 == 0 && numBlockGroups > 1)
+				{
+					this.SplitChunkIntoNewObject(blockChunk6.blocks, blockChunk6.numBlocks, null, false);
+					int numBlocks = blockChunk6.numBlocks;
+					for (int num14 = 0; num14 < numBlocks; num14++)
+					{
+						this.SetBlock(blockChunk6.blocks[num14], 0);
+					}
+				}
+				else if (this.requiresAttachPoint || numBlockGroups > 1)
+				{
+					if (!blockChunk6.hasAttachPoint)
+					{
+						Transform transform = this.SplitChunkIntoNewObject(blockChunk6.blocks, blockChunk6.numBlocks, null, true);
+						for (int num15 = 0; num15 < count3; num15++)
+						{
+							ConnectedTransform connectedTransform3 = this.connectedTransforms[blockChunk6.connections[num15]];
+							if (!connectedTransform3.disconnected)
+							{
+								Rigidbody rigidbody = this.Sever(connectedTransform3);
+								if (rigidbody)
+								{
+									Joint component = rigidbody.GetComponent<Joint>();
+									if (component)
+									{
+										component.connectedBody = transform.GetComponent<Rigidbody>();
+									}
+								}
+								if (this.bodyPart.dieOnSever && this.bodyPart.enemy)
+								{
+									this.bodyPart.enemy.Kill(this.bodyPart.enemy.RecentlyDamagedByPlayer());
+								}
+								connectedTransform3.disconnected = true;
+								if (connectedTransform3.jointBone)
+								{
+									connectedTransform3.jointBone.GetComponent<MeshRenderer>().enabled = false;
+								}
+							}
+						}
+						int numBlocks2 = blockChunk6.numBlocks;
+						for (int num16 = 0; num16 < numBlocks2; num16++)
+						{
+							this.SetBlock(blockChunk6.blocks[num16], 0);
+						}
+					}
+				}
+				VoxelObject.BlockGroupsCache.Enqueue(VoxelObject.blockGroups[num12]);
+			}
+		}
+		// Any connection that no surviving group referenced is severed, unless it is an attach
+		// point. This is skipped whenever keepChance is positive.
+		for (int num17 = 0; num17 < num; num17++)
+		{
+			ConnectedTransform connectedTransform4 = this.connectedTransforms[num17];
+			if (!connectedTransform4.disconnected && !array[num17] && keepChance <= 0f)
+			{
+				connectedTransform4.disconnected = true;
+				if (connectedTransform4.jointBone)
+				{
+					connectedTransform4.jointBone.GetComponent<MeshRenderer>().enabled = false;
+				}
+				if (!connectedTransform4.isAttachPoint)
+				{
+					Rigidbody rigidbody2 = this.Sever(connectedTransform4);
+					if (rigidbody2)
+					{
+						if (rigidbody2.GetComponent<Joint>())
+						{
+							UnityEngine.Object.Destroy(rigidbody2.GetComponent<Joint>());
+						}
+						Bodypart component2 = rigidbody2.GetComponent<Bodypart>();
+						if (component2)
+						{
+							if (component2.dieOnSever && component2.enemy)
+							{
+								component2.enemy.Kill(component2.enemy.RecentlyDamagedByPlayer());
+							}
+							component2.Severing();
+						}
+					}
+				}
+			}
+		}
+		// An object emptied by the split is queued once more, so that DoLateUpdate can hide and
+		// disable it.
+		if (base.enabled && this.numActiveBlocks == 0)
+		{
+			this.Recreate = true;
+		}
+	}
+
+	/// <summary>
+	/// Detaches the ragdoll branch at the connected transform. Its pose is restored afterwards, so
+	/// the branch stays where it was. Returns null without a ragdoll or a transform.
+	/// </summary>
+	private Rigidbody Sever(ConnectedTransform connectedTransform)
+	{
+		Rigidbody result = null;
+		if (this.ragdoll && connectedTransform.connectedTransform)
+		{
+			if (this.ignoreColliders != null)
+			{
+				Collider component = connectedTransform.connectedTransform.GetComponent<Collider>();
+				int num = this.ignoreColliders.Length;
+				for (int i = 0; i < num; i++)
+				{
+					if (this.ignoreColliders[i] == component)
+					{
+						this.ignoreColliders[i] = null;
+						break;
+					}
+				}
+			}
+			// A branch holding a weapon makes the enemy drop it.
+			if (connectedTransform.connectedTransform.GetComponentInChildren<Weapon>())
+			{
+				this.bodyPart.enemy.DropWeapon();
+			}
+			Vector3 position = connectedTransform.connectedTransform.position;
+			Quaternion rotation = connectedTransform.connectedTransform.rotation;
+			result = this.ragdoll.SeverRagdollFromPoint(connectedTransform.connectedTransform, false);
+			connectedTransform.disconnected = true;
+			if (connectedTransform.jointBone)
+			{
+				connectedTransform.jointBone.GetComponent<MeshRenderer>().enabled = false;
+			}
+			connectedTransform.connectedTransform.position = position;
+			connectedTransform.connectedTransform.rotation = rotation;
+		}
+		return result;
+	}
+
+	public Vector3 BlockToWorldPosition(int x, int y, int z)
+	{
+		return base.transform.TransformPoint((float)x * this.blockSize, (float)y * this.blockSize, (float)z * this.blockSize);
+	}
+
+	/// <summary>
+	/// Keeps numActiveBlocks in step: it changes only when a block goes between empty and
+	/// non-empty, not when one type changes to another.
+	/// </summary>
+	public void SetBlock(int x, int y, int z, byte blockType)
+	{
+		// bounceBack objects ignore removals once bounceBackMaxMissingBlocksAtOnce blocks are
+		// missing. Example: with 1000 blocks and 990 active, 10 are missing, so a further removal
+		// is dropped. Adding blocks is always allowed.
+		if (blockType == 0 && this.bounceBack && this.bounceBackMaxMissingBlocksAtOnce <= this.numBlocks - this.numActiveBlocks)
+		{
+			return;
+		}
+		int num = x * this.heightTimesDepth + y * this.depth + z;
+		if (blockType == 0 && this.blocks[num] != 0)
+		{
+			this.numActiveBlocks--;
+		}
+		else if (blockType != 0 && this.blocks[num] == 0)
+		{
+			this.numActiveBlocks++;
+		}
+		this.blocks[num] = blockType;
+		this.Recreate = true;
+		this.numBlocksChanged = true;
+	}
+
+	public void SetBlock(int index, byte blockType)
+	{
+		if (blockType == 0 && this.bounceBack && this.bounceBackMaxMissingBlocksAtOnce <= this.numBlocks - this.numActiveBlocks)
+		{
+			return;
+		}
+		if (blockType == 0 && this.blocks[index] != 0)
+		{
+			this.numActiveBlocks--;
+		}
+		else if (blockType != 0 && this.blocks[index] == 0)
+		{
+			this.numActiveBlocks++;
+		}
+		this.blocks[index] = blockType;
+		this.Recreate = true;
+		this.numBlocksChanged = true;
+	}
+
+	/// <summary>
+	/// Adopts the given array by reference and recounts active blocks. Like SetBlocksBitmask, it
+	/// destroys an unconnected object with two or fewer blocks and returns false, so the caller
+	/// must not touch the object after false.
+	/// </summary>
+	public bool SetBlocks(byte[] blocks)
+	{
+		this.blocks = blocks;
+		this.numActiveBlocks = 0;
+		int num = this.blocks.Length;
+		for (int i = 0; i < num; i++)
+		{
+			if (this.blocks[i] != 0)
+			{
+				this.numActiveBlocks++;
+			}
+		}
+		if ((this.connectedTransforms == null || this.connectedTransforms.Length == 0) && this.numActiveBlocks <= 2)
+		{
+			base.transform.parent = null;
+			UnityEngine.Object.Destroy(base.gameObject);
+			return false;
+		}
+		this.Recreate = true;
+		this.numBlocksChanged = true;
+		return true;
+	}
+
+	/// <summary>
+	/// Decodes a bitmask in the same lowest-bit-first order as GetBlockBitMask. It can only clear
+	/// blocks; a set bit keeps the local block type. If the result leaves two or fewer blocks and
+	/// there are no connections, the object is destroyed and false is returned.
+	/// </summary>
+	public bool SetBlocksBitmask(byte[] blocksBitmask)
+	{
+		int num = this.blocks.Length;
+		int num2 = blocksBitmask.Length;
+		int num3 = 0;
+		for (int i = 0; i < num2; i++)
+		{
+			byte b = blocksBitmask[i];
+			byte b2 = 1;
+			for (int j = 0; j < 8; j++)
+			{
+				bool flag = (b & b2) == b2;
+				b2 = (byte)((int)b2 << 1);
+				if (!flag)
+				{
+					this.blocks[num3] = 0;
+				}
+				num3++;
+				if (num3 >= num)
+				{
+					break;
+				}
+			}
+			if (num3 >= num)
+			{
+				break;
+			}
+		}
+		// The active count is rebuilt from scratch, because the loop above wrote zeros without
+		// checking whether the block was already empty.
+		this.numActiveBlocks = 0;
+		for (int k = 0; k < num; k++)
+		{
+			if (this.blocks[k] != 0)
+			{
+				this.numActiveBlocks++;
+			}
+		}
+		if ((this.connectedTransforms == null || this.connectedTransforms.Length == 0) && this.numActiveBlocks <= 2)
+		{
+			base.transform.parent = null;
+			UnityEngine.Object.Destroy(base.gameObject);
+			return false;
+		}
+		this.Recreate = true;
+		this.numBlocksChanged = true;
+		return true;
+	}
+
+	public void SetBlockEffect(int index, byte blockEffect)
+	{
+		if (this.bounceBack)
+		{
+			return;
+		}
+		this.blockEffects[index] = blockEffect;
+		this.effectsApplied = true;
+		this.Recreate = true;
+	}
+
+	public void SetBlockEffects(byte[] blockEffects)
+	{
+		if (this.bounceBack)
+		{
+			return;
+		}
+		this.blockEffects = blockEffects;
+		this.effectsApplied = true;
+		this.Recreate = true;
+	}
+
+	/// <summary>
+	/// The existing blocks array is kept unless a new one is requested, so its length must already
+	/// be width * height * depth. Example: 8 x 10 x 12 gives heightTimesDepth 120 and 960 blocks.
+	/// </summary>
+	public void SetupBlockArray(bool recreateBlocksArray)
+	{
+		this.heightTimesDepth = this.depth * this.height;
+		this.heightTimesDepthRecip = 1f / (float)this.heightTimesDepth;
+		this.depthRecip = 1f / (float)this.depth;
+		this.numBlocks = this.width * this.heightTimesDepth;
+		this.xLength = (float)this.width * this.blockSize;
+		this.yLength = (float)this.height * this.blockSize;
+		this.zLength = (float)this.depth * this.blockSize;
+		this.uvModX = 1f / (float)this.width;
+		this.uvModY = 1f / (float)this.height;
+		this.uvModZ = 1f / (float)this.depth;
+		if (recreateBlocksArray)
+		{
+			int num = this.width * this.heightTimesDepth;
+			this.blocks = new byte[num];
+			this.blockEffects = new byte[num];
+			return;
+		}
+		if (this.blockEffects == null || this.blockEffects.Length == 0)
+		{
+			int num2 = this.width * this.heightTimesDepth;
+			this.blockEffects = new byte[num2];
+		}
+	}
+
+	/// <summary>
+	/// Fills the neighbour slots in the order +x, -x, +y, -y, +z, -z. Neighbours outside the grid
+	/// are reported as empty (0).
+	/// </summary>
+	private void GetSurroundingBlockTypes(ref ushort[] blockArray, int x, int y, int z)
+	{
+		int num = x * this.heightTimesDepth + y * this.depth + z;
+		if (x == this.width - 1)
+		{
+			blockArray[0] = 0;
+		}
+		else
+		{
+			blockArray[0] = (ushort)this.blocks[num + this.heightTimesDepth];
+		}
+		if (x == 0)
+		{
+			blockArray[1] = 0;
+		}
+		else
+		{
+			blockArray[1] = (ushort)this.blocks[num - this.heightTimesDepth];
+		}
+		if (y == this.height - 1)
+		{
+			blockArray[2] = 0;
+		}
+		else
+		{
+			blockArray[2] = (ushort)this.blocks[num + this.depth];
+		}
+		if (y == 0)
+		{
+			blockArray[3] = 0;
+		}
+		else
+		{
+			blockArray[3] = (ushort)this.blocks[num - this.depth];
+		}
+		if (z == this.depth - 1)
+		{
+			blockArray[4] = 0;
+		}
+		else
+		{
+			blockArray[4] = (ushort)this.blocks[num + 1];
+		}
+		if (z == 0)
+		{
+			blockArray[5] = 0;
+			return;
+		}
+		blockArray[5] = (ushort)this.blocks[num - 1];
+	}
+
+	private void GetSurroundingBlockTypes(int index, ref ushort[] blockArray, int x, int y, int z)
+	{
+		if (x == this.width - 1)
+		{
+			blockArray[0] = 0;
+		}
+		else
+		{
+			blockArray[0] = (ushort)this.blocks[index + this.heightTimesDepth];
+		}
+		if (x == 0)
+		{
+			blockArray[1] = 0;
+		}
+		else
+		{
+			blockArray[1] = (ushort)this.blocks[index - this.heightTimesDepth];
+		}
+		if (y == this.height - 1)
+		{
+			blockArray[2] = 0;
+		}
+		else
+		{
+			blockArray[2] = (ushort)this.blocks[index + this.depth];
+		}
+		if (y == 0)
+		{
+			blockArray[3] = 0;
+		}
+		else
+		{
+			blockArray[3] = (ushort)this.blocks[index - this.depth];
+		}
+		if (z == this.depth - 1)
+		{
+			blockArray[4] = 0;
+		}
+		else
+		{
+			blockArray[4] = (ushort)this.blocks[index + 1];
+		}
+		if (z == 0)
+		{
+			blockArray[5] = 0;
+			return;
+		}
+		blockArray[5] = (ushort)this.blocks[index - 1];
+	}
+
+	/// <summary>
+	/// Stains surface blocks near the segment between the two points. The segment is stretched by
+	/// radius at both ends, and blocks that already bleed are skipped.
+	/// </summary>
+	public void BloodCollide(Vector3 point, Vector3 fromPoint, float radius)
+	{
+		Vector3 normalized = (point - fromPoint).normalized;
+		Vector3 point2 = base.transform.InverseTransformPoint(point + normalized * radius);
+		Vector3 point3 = base.transform.InverseTransformPoint(fromPoint - normalized * radius);
+		int num = 0;
+		int[] array = this.BlocksNearLine(point3, point2, radius, true, out num);
+		for (int i = 0; i < num; i++)
+		{
+			if (this.IsBlockTouchingAir(array[i]) && this.blockEffects[array[i]] != 3 && this.blockEffects[array[i]] != 1)
+			{
+				if (this.blockEffects[array[i]] == 2)
+				{
+					this.SetBlockEffect(array[i], 3);
+				}
+				else
+				{
+					this.SetBlockEffect(array[i], 1);
+				}
+			}
+		}
+	}
+
+	/// <summary>
+	/// Grid edges count as air, because out-of-range neighbours read as empty. Any object two or
+	/// fewer blocks thick in some axis treats every block as surface.
+	/// </summary>
+	private bool IsBlockTouchingAir(int blockIndex)
+	{
+		if (this.width <= 2 || this.height <= 2 || this.depth <= 2)
+		{
+			return true;
+		}
+		int x = (int)((float)blockIndex / (float)this.heightTimesDepth);
+		int y = (int)((float)(blockIndex - x * this.heightTimesDepth) / (float)this.depth);
+		int z = blockIndex - x * this.heightTimesDepth - y * this.depth;
+		this.GetSurroundingBlockTypes(blockIndex, ref this.surroundingBlocks, x, y, z);
+		for (int i = 0; i < 6; i++)
+		{
+			if (this.surroundingBlocks[i] == 0)
+			{
+				return true;
+			}
+		}
+		return false;
+	}
+
+	/// <summary>
+	/// Each call picks a random colour between the type's min and max.
+	/// </summary>
+	public static Color GetBlockColour(byte blockType)
+	{
+		float t = UnityEngine.Random.value;
+		Color result;
+		if (!VoxelObject.OverrideColour)
+		{
+			result = Color.LerpUnclamped(VoxelObject.blockColoursMin[(int)blockType], VoxelObject.blockColoursMax[(int)blockType], t);
+		}
+		else
+		{
+			result = Color.LerpUnclamped(VoxelObject.superHotColourMin, VoxelObject.superHotColourMax, t);
+		}
+		return result;
+	}
+
+	public static Color GetAppropriateBlockColour(Color blockColour, bool forceFlesh, bool forceSkin)
+	{
+		Color result;
+		if (!VoxelObject.OverrideColour)
+		{
+			result = (forceSkin ? VoxelObject.blockColours[1] : (forceFlesh ? VoxelObject.blockColours[2] : blockColour));
+		}
+		else
+		{
+			result = blockColour;
+		}
+		return result;
+	}
+
+	public static Vector2 GetBlockSpecGloss(byte blockType, bool forceFlesh, bool forceSkin)
+	{
+		Vector2 result;
+		if (!VoxelObject.OverrideColour)
+		{
+			result = (forceSkin ? VoxelObject.blockSpecGloss[1] : (forceFlesh ? VoxelObject.blockSpecGloss[2] : VoxelObject.blockSpecGloss[(int)blockType]));
+		}
+		else
+		{
+			result = VoxelObject.superHotSpecGloss;
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// A shared mesh is used only while the object is whole, free of effects and not forced
+	/// private. The first such object of its type builds the shared mesh, and later ones just
+	/// assign it. Once damaged, the object moves to its own mesh for good (commonVoxelType -1).
+	/// </summary>
+	public void RunCreateMesh(bool forceNonCommon = false)
+	{
+		if (this.commonVoxelType >= 0)
+		{
+			bool flag = !forceNonCommon && !this.effectsApplied && this.numActiveBlocks == this.numBlocks;
+			if (flag && !VoxelObject.CommonVoxelTypeMeshesCreated[this.commonVoxelType])
+			{
+				this.meshIsCommon = true;
+				this.CreateMesh();
+				VoxelObject.CommonVoxelTypeMeshesCreated[this.commonVoxelType] = true;
+				return;
+			}
+			if (flag && !this.hasAssignedMesh)
+			{
+				this.hasAssignedMesh = true;
+				this.thisMeshFilter.sharedMesh = this.voxelMesh;
+				if (this.thisMeshCollider)
+				{
+					this.thisMeshCollider.sharedMesh = this.voxelMesh;
+					this.thisMeshCollider.convex = false;
+					this.thisMeshCollider.convex = true;
+				}
+				this.meshIsCommon = true;
+				return;
+			}
+			if (!flag)
+			{
+				this.commonVoxelType = -1;
+				this.voxelMesh = new Mesh();
+				this.meshIsCommon = false;
+				this.CreateMesh();
+				return;
+			}
+		}
+		else
+		{
+			// An object left pointing at a shared mesh gets a new private mesh before rebuilding,
+			// so the edit cannot reach other objects of the same type.
+			if (this.meshIsCommon)
+			{
+				this.commonVoxelType = -1;
+				this.meshIsCommon = false;
+				this.voxelMesh = new Mesh();
+				this.thisMeshFilter.sharedMesh = this.voxelMesh;
+				if (this.thisMeshCollider)
+				{
+					this.thisMeshCollider.sharedMesh = this.voxelMesh;
+					this.thisMeshCollider.convex = false;
+					this.thisMeshCollider.convex = true;
+				}
+			}
+			this.CreateMesh();
+		}
+	}
+
+	public void CreateMesh()
+	{
+	}
+
+	/// <summary>
+	/// Removes every block whose minimum corner lies on the positive side of the plane.
+	/// </summary>
+	public void SliceByPlane(Vector3 worldNormal, Vector3 worldPoint)
+	{
+		Plane plane = new Plane(base.transform.InverseTransformDirection(worldNormal), base.transform.InverseTransformPoint(worldPoint));
+		Vector3 vector = default(Vector3);
+		for (int i = 0; i < this.width; i++)
+		{
+			for (int j = 0; j < this.height; j++)
+			{
+				for (int k = 0; k < this.depth; k++)
+				{
+					int num = i * this.heightTimesDepth + j * this.depth + k;
+					if (this.blocks[num] > 0)
+					{
+						vector.x = (float)i * this.blockSize;
+						vector.y = (float)j * this.blockSize;
+						vector.z = (float)k * this.blockSize;
+						if (plane.GetSide(vector))
+						{
+							this.SetBlock(num, 0);
+						}
+					}
+				}
+			}
+		}
+	}
+
+	/// <summary>
+	/// Removes only the blocks on the positive side of every plane.
+	/// </summary>
+	public void SliceByPlane(Vector3[] boundWorldNormals, Vector3[] boundWorldPoints)
+	{
+		int num = boundWorldNormals.Length;
+		Plane[] array = new Plane[num];
+		for (int i = 0; i < num; i++)
+		{
+			array[i] = new Plane(base.transform.InverseTransformDirection(boundWorldNormals[i]), base.transform.InverseTransformPoint(boundWorldPoints[i]));
+		}
+		Vector3 vector = default(Vector3);
+		for (int j = 0; j < this.width; j++)
+		{
+			for (int k = 0; k < this.height; k++)
+			{
+				for (int l = 0; l < this.depth; l++)
+				{
+					int num2 = j * this.heightTimesDepth + k * this.depth + l;
+					if (this.blocks[num2] > 0)
+					{
+						vector.x = (float)j * this.blockSize;
+						vector.y = (float)k * this.blockSize;
+						vector.z = (float)l * this.blockSize;
+						bool flag = true;
+						for (int m = 0; m < num; m++)
+						{
+							if (!array[m].GetSide(vector))
+							{
+								flag = false;
+								break;
+							}
+						}
+						if (flag)
+						{
+							this.SetBlock(num2, 0);
+						}
+					}
+				}
+			}
+		}
+	}
+
+	public void SliceByPlane(VoxelSlicePlane[] slicePlanes)
+	{
+		int num = slicePlanes.Length;
+		Plane[] array = new Plane[num];
+		for (int i = 0; i < num; i++)
+		{
+			array[i] = new Plane(base.transform.InverseTransformDirection(slicePlanes[i].transform.up), base.transform.InverseTransformPoint(slicePlanes[i].transform.position));
+		}
+		Vector3 vector = default(Vector3);
+		for (int j = 0; j < this.width; j++)
+		{
+			for (int k = 0; k < this.height; k++)
+			{
+				for (int l = 0; l < this.depth; l++)
+				{
+					int num2 = j * this.heightTimesDepth + k * this.depth + l;
+					if (this.blocks[num2] > 0)
+					{
+						vector.x = (float)j * this.blockSize;
+						vector.y = (float)k * this.blockSize;
+						vector.z = (float)l * this.blockSize;
+						bool flag = true;
+						for (int m = 0; m < num; m++)
+						{
+							if (!array[m].GetSide(vector))
+							{
+								flag = false;
+								break;
+							}
+						}
+						if (flag)
+						{
+							this.SetBlock(num2, 0);
+						}
+					}
+				}
+			}
+		}
+	}
+
+	/// <summary>
+	/// Returns a shared static buffer. Only the first returnArrayLength entries are valid, and the
+	/// buffer is overwritten by the next call on any object. Blocks are tested at their centres.
+	/// </summary>
+	public int[] BlocksNearLine(Vector3 lineStart, Vector3 lineEnd, float maxDistance, bool ignoreBlood, out int returnArrayLength)
+	{
+		if (VoxelObject.bnlReturnBlocks == null || VoxelObject.bnlReturnBlocks.Length == 0)
+		{
+			VoxelObject.bnlReturnBlocks = new int[16];
+		}
+		int num = VoxelObject.bnlReturnBlocks.Length;
+		int num2 = 0;
+		float num3 = maxDistance * maxDistance;
+		float x = lineEnd.x - lineStart.x;
+		float y = lineEnd.y - lineStart.y;
+		float z = lineEnd.z - lineStart.z;
+		float num4 = x * x + y * y + z * z;
+		x = lineStart.x + x * 0.5f;
+		y = lineStart.y + y * 0.5f;
+		z = lineStart.z + z * 0.5f;
+		// Compares against the segment midpoint as a cheap test before the exact point-to-line
+		// distance.
+		float num5 = num4 + num3;
+		for (int i = 0; i < this.width; i++)
+		{
+			for (int j = 0; j < this.height; j++)
+			{
+				for (int k = 0; k < this.depth; k++)
+				{
+					int num6 = i * this.heightTimesDepth + j * this.depth + k;
+					if (this.blocks[num6] > 0 && (!ignoreBlood || (this.blockEffects[num6] != 1 && this.blockEffects[num6] != 3)))
+					{
+						float num7 = ((float)i + 0.5f) * this.blockSize + this.xOffset;
+						float num8 = ((float)j + 0.5f) * this.blockSize + this.yOffset;
+						float num9 = ((float)k + 0.5f) * this.blockSize + this.zOffset;
+						float num10 = num7 - x;
+						float num11 = num8 - y;
+						float num12 = num9 - z;
+						float num13;
+						if (num10 * num10 + num11 * num11 + num12 * num12 < num5 && PrideTor.DistancePointLineSqr(num7, num8, num9, lineStart, lineEnd, num4, out num13) && num13 < num3)
+						{
+							VoxelObject.bnlReturnBlocks[num2] = num6;
+							num2++;
+							if (num2 == num)
+							{
+								num += 16;
+								Array.Resize<int>(ref VoxelObject.bnlReturnBlocks, num);
+							}
+						}
+					}
+				}
+			}
+		}
+		returnArrayLength = num2;
+		return VoxelObject.bnlReturnBlocks;
+	}
+
+	public int[] BlocksInsidePlanes(Vector3[] boundWorldNormals, Vector3[] boundWorldPoints)
+	{
+		int num = boundWorldNormals.Length;
+		Plane[] array = new Plane[num];
+		for (int i = 0; i < num; i++)
+		{
+			array[i] = new Plane(boundWorldNormals[i], boundWorldPoints[i]);
+		}
+		Vector3 vector = default(Vector3);
+		List<int> list = new List<int>(16);
+		for (int j = 0; j < this.width; j++)
+		{
+			for (int k = 0; k < this.height; k++)
+			{
+				for (int l = 0; l < this.depth; l++)
+				{
+					int num2 = j * this.heightTimesDepth + k * this.depth + l;
+					if (this.blocks[num2] > 0)
+					{
+						vector.x = (float)j * this.blockSize - this.xOffset;
+						vector.y = (float)k * this.blockSize - this.yOffset;
+						vector.z = (float)l * this.blockSize - this.zOffset;
+						bool flag = true;
+						for (int m = 0; m < num; m++)
+						{
+							if (!array[m].GetSide(vector))
+							{
+								flag = false;
+								break;
+							}
+						}
+						if (flag)
+						{
+							list.Add(num2);
+						}
+					}
+				}
+			}
+		}
+		return list.ToArray();
+	}
+
+	public int[] BlocksInsideBounds(Bounds bounds, Matrix4x4 boundsMatrix)
+	{
+		Vector3 vector = default(Vector3);
+		List<int> list = new List<int>(16);
+		for (int i = 0; i < this.width; i++)
+		{
+			for (int j = 0; j < this.height; j++)
+			{
+				for (int k = 0; k < this.depth; k++)
+				{
+					int num = i * this.heightTimesDepth + j * this.depth + k;
+					if (this.blocks[num] > 0)
+					{
+						vector.x = (float)i * this.blockSize - this.xOffset;
+						vector.y = (float)j * this.blockSize - this.yOffset;
+						vector.z = (float)k * this.blockSize - this.zOffset;
+						if (bounds.Contains(boundsMatrix.MultiplyPoint(vector)))
+						{
+							list.Add(num);
+						}
+					}
+				}
+			}
+		}
+		return list.ToArray();
+	}
+
+	public int[] BlocksNearPlane(Plane checkPlane, Plane limitPlane, float damageDistance)
+	{
+		Vector3 vector = default(Vector3);
+		List<int> list = new List<int>(16);
+		for (int i = 0; i < this.width; i++)
+		{
+			for (int j = 0; j < this.height; j++)
+			{
+				for (int k = 0; k < this.depth; k++)
+				{
+					int num = i * this.heightTimesDepth + j * this.depth + k;
+					if (this.blocks[num] > 0)
+					{
+						vector.x = (float)i * this.blockSize - this.xOffset;
+						vector.y = (float)j * this.blockSize - this.yOffset;
+						vector.z = (float)k * this.blockSize - this.zOffset;
+						if (limitPlane.GetSide(vector) && Mathf.Abs(checkPlane.GetDistanceToPoint(vector)) <= damageDistance)
+						{
+							list.Add(num);
+						}
+					}
+				}
+			}
+		}
+		return list.ToArray();
+	}
+
+	/// <summary>
+	/// Splits the quad into triangles (0,3,1) and (2,3,0) and tests block centres against both.
+	/// Returns this object's cache, valid for numHitBlocks entries.
+	/// </summary>
+	public int[] BlocksNearTriangles(Vector3[] quadTrianglePoints, float damageDistanceSqr, out int numHitBlocks)
+	{
+		this.tri1[0] = quadTrianglePoints[0];
+		this.tri1[1] = quadTrianglePoints[3];
+		this.tri1[2] = quadTrianglePoints[1];
+		this.tri2[0] = quadTrianglePoints[2];
+		this.tri2[1] = quadTrianglePoints[3];
+		this.tri2[2] = quadTrianglePoints[0];
+		Vector3 vector = default(Vector3);
+		int num = this.hitBlocksCache.Length;
+		int num2 = 0;
+		numHitBlocks = 0;
+		for (int i = 0; i < this.width; i++)
+		{
+			vector.x = (float)i * this.blockSize + this.xOffset + this.halfBlock.x;
+			for (int j = 0; j < this.height; j++)
+			{
+				for (int k = 0; k < this.depth; k++)
+				{
+					vector.y = (float)j * this.blockSize + this.yOffset + this.halfBlock.y;
+					// num2 steps in the same x, y, z order as the index formula, so it always
+					// equals the block's index.
+					if (this.blocks[num2] > 0)
+					{
+						vector.z = (float)k * this.blockSize + this.zOffset + this.halfBlock.z;
+						// ClosesPointOnTriangle returns a shared buffer; each result is consumed
+						// by DistanceSqr before the next call overwrites it.
+						if (PrideTor.DistanceSqr(this.ClosesPointOnTriangle(this.tri1, vector), vector) <= damageDistanceSqr || PrideTor.DistanceSqr(this.ClosesPointOnTriangle(this.tri2, vector), vector) <= damageDistanceSqr)
+						{
+							this.hitBlocksCache[numHitBlocks] = num2;
+							numHitBlocks++;
+							if (numHitBlocks >= num)
+							{
+								num += 128;
+								Array.Resize<int>(ref this.hitBlocksCache, num);
+							}
+						}
+					}
+					num2++;
+				}
+			}
+		}
+		return this.hitBlocksCache;
+	}
+
+	public void InverseTransformPlanes(ref Vector3[] planeWorldNormals, ref Vector3[] planeWorldPoints)
+	{
+		int num = planeWorldNormals.Length;
+		for (int i = 0; i < num; i++)
+		{
+			planeWorldNormals[i] = base.transform.InverseTransformDirection(planeWorldNormals[i]);
+			planeWorldPoints[i] = base.transform.InverseTransformPoint(planeWorldPoints[i]);
+		}
+	}
+
+	/// <summary>
+	/// Handles one weapon or bullet contact. It returns true if any block was hit, or if a kill
+	/// shot aimed at this enemy forced a hit.
+	/// </summary>
+	public bool WeaponHit(VoxelWeapon weapon)
+	{
+		// True unless the weapon is held by someone other than the player.
+		bool flag = !weapon.hasParentWeapon || weapon.parentWeapon.wasLastHeldByPlayer;
+		// True for this player's own weapon, or for a real bullet. A client applies only those
+		// hits, so the same hit is not processed on several peers.
+		bool flag2 = (weapon.hasParentWeapon && weapon.parentWeapon.wasLastHeldByThisPlayer) || (weapon.hasBullet && !weapon.bullet.IsVisualOnly());
+		if (NetworkManager.IsMultiplayerAndNotHost && !flag2)
+		{
+			return false;
+		}
+		// Non-player weapons only graze when enemies cannot kill each other. This is lifted if the
+		// holder or this enemy likes the player.
+		bool flag3 = !flag && !CharacterManager.EnemiesKillEachother;
+		if (flag3 && ((weapon.hasParentWeapon && weapon.parentWeapon.characterHolding != null && weapon.parentWeapon.characterHolding.GetEnemy().LikesPlayer()) || (this.bodyPart && !this.bodyPart.severed && this.bodyPart.enemy && this.bodyPart.enemy.LikesPlayer())))
+		{
+			flag3 = false;
+		}
+		bool flag4 = false;
+		bool flag5 = false;
+		Vector3 vector;
+		int num = 0;
+		if (weapon.usePointLineTest)
+		{
+			Vector3 vector2 = weapon.CurrentPosition;
+			vector = weapon.PreviousPosition;
+			Vector3 normalized = (vector2 - weapon.PreviousPosition).normalized;
+			Vector3 point = base.transform.InverseTransformPoint(vector2 + normalized * weapon.damageRadius);
+			Vector3 point2 = base.transform.InverseTransformPoint(weapon.PreviousPosition - normalized * weapon.damageRadius);
+			UnityEngine.Debug.DrawLine(vector2, Vector3.zero, Color.green, 0.01f);
+			UnityEngine.Debug.DrawLine(vector2, vector, Color.cyan, 0.01f);
+			UnityEngine.Debug.DrawLine(base.transform.TransformPoint(point), base.transform.TransformPoint(point2), Color.yellow, 0.01f);
+			int num2 = 0;
+			int[] array = this.BlocksNearLine(point2, point, weapon.damageRadius, false, out num2);
+			if (num2 > 0)
+			{
+				num = array[0];
+				Vector3 comparePlaneNormal = base.transform.InverseTransformDirection(normalized);
+				Plane plane = new Plane(comparePlaneNormal, point2);
+				// Blocks are sorted by signed distance along the swing direction from its start,
+				// so the first blocks met take the force first.
+				this.SortBlocksByDistance(ref array, num2, comparePlaneNormal, plane.distance);
+				int num3;
+				this.DoDamageToBlocks(ref array, num2, weapon, flag3, out num3);
+				flag4 = true;
+				// Losing any brain block is fatal unless the enemy survives brain damage.
+				if (this.bodyPart && !this.bodyPart.severed && this.bodyPart.enemy && !this.bodyPart.enemy.survivesBrainDamage)
+				{
+					flag5 = (num3 > 0);
+				}
+			}
+		}
+		else
+		{
+			Vector3[] array2 = weapon.TriangleTestPoints();
+			vector = array2[0] * 0.5f + array2[1] * 0.5f;
+			for (int j = 0; j < 4; j++)
+			{
+				array2[j] = base.transform.InverseTransformPoint(array2[j]);
+			}
+			int num4;
+			int[] array3 = this.BlocksNearTriangles(array2, weapon.damageRadius * weapon.damageRadius + this.halfBlockSizeSqr, out num4);
+			if (num4 > 0)
+			{
+				this.SortBlocksByDistance(ref array3, array2[0]);
+			}
+			if (num4 > 0)
+			{
+				// The nearest block becomes the reported hit position for effects and damage
+				// below.
+				num = array3[0];
+				int num5;
+				this.DoDamageToBlocks(ref array3, num4, weapon, flag3, out num5);
+				flag4 = true;
+				if (this.bodyPart && !this.bodyPart.severed && this.bodyPart.enemy && !this.bodyPart.enemy.survivesBrainDamage)
+				{
+					flag5 = (num5 > 0);
+				}
+			}
+		}
+		if (!flag && this.bodyPart != null && weapon && weapon.hasParentWeapon && weapon.parentWeapon.characterHolding != null && weapon.parentWeapon.characterHolding.GetEnemy().killShotOnEnemy == this.bodyPart.enemy)
+		{
+			flag4 = true;
+			flag5 = true;
+		}
+		WeaponBase weaponBase = weapon.parentWeapon;
+		bool flag6 = weapon.hasParentWeapon;
+		if (!flag6 && weapon.hasBullet && !weapon.bullet.IsVisualOnly())
+		{
+			Vector3 vector3 = Vector3.zero;
+			weaponBase = weapon.bullet.parentWeapon;
+			flag6 = (weaponBase != null);
+			if (flag4)
+			{
+				weapon.bullet.HitEnemy(this.bodyPart.enemy);
+			}
+			// alwaysDamages bullets deal the fixed 100000 damage at the first hit block, even when
+			// no blocks were hit.
+			if (weapon.alwaysDamages)
+			{
+				Vector3 vector4 = default(Vector3);
+				int blockX = (int)((float)num / (float)this.heightTimesDepth);
+				int blockY = (int)((float)(num - blockX * this.heightTimesDepth) / (float)this.depth);
+				int blockZ = num - blockX * this.heightTimesDepth - blockY * this.depth;
+				vector4.x = ((float)blockX + 0.5f) * this.blockSize + this.xOffset;
+				vector4.y = ((float)blockY + 0.5f) * this.blockSize + this.yOffset;
+				vector4.z = ((float)blockZ + 0.5f) * this.blockSize + this.zOffset;
+				vector3 = base.transform.localToWorldMatrix.MultiplyPoint3x4(vector4);
+				this.bodyPart.enemy.Damage(100000f, vector3, PrideTor.Vector3Zero, PrideTor.Vector3Zero, null, false, false, false);
+			}
+			if (flag4 && this.bodyPart && !this.bodyPart.severed && this.bodyPart.enemy && weapon.bullet.knockbackForceMax > 0f)
+			{
+				Vector3 normalized2 = weapon.bullet.velocity.normalized;
+				this.bodyPart.enemy.Knockdown(UnityEngine.Random.Range(weapon.bullet.knockbackForceMin, weapon.bullet.knockbackForceMax) * normalized2, weapon.bullet.transform.position - normalized2 * 2.5f, true);
+			}
+		}
+		if (flag4 && weapon && flag6 && this.bodyPart)
+		{
+			Vector3 vector5 = default(Vector3);
+			int blockX = (int)((float)num / (float)this.heightTimesDepth);
+			int blockY = (int)((float)(num - blockX * this.heightTimesDepth) / (float)this.depth);
+			int blockZ = num - blockX * this.heightTimesDepth - blockY * this.depth;
+			vector5.x = ((float)blockX + 0.5f) * this.blockSize + this.xOffset;
+			vector5.y = ((float)blockY + 0.5f) * this.blockSize + this.yOffset;
+			vector5.z = ((float)blockZ + 0.5f) * this.blockSize + this.zOffset;
+			Vector3 worldPosition = base.transform.localToWorldMatrix.MultiplyPoint3x4(vector5);
+			Vector3 a = Vector3.zero;
+			Vector3 difference;
+			weaponBase.Hit(this.bodyPart, worldPosition, a, (vector - worldPosition).normalized, vector, flag && !flag3, weapon, true, 1f, out difference);
+			// A raging player finishing an enemy makes the part explode. Only the host or single
+			// player calls Kill; a client uses KillByClient.
+			if (flag2 && CharacterManager.player.raging && !this.bodyPart.severed && this.bodyPart.enemy && this.bodyPart.enemy.IsDeadOrWillDie())
+			{
+				if (this.bodyPart && this.bodyPart.enemy)
+				{
+					if (NetworkManager.IsSinglePlayerOrHost)
+					{
+						this.bodyPart.enemy.Kill(this.bodyPart.enemy.RecentlyDamagedByPlayer());
+					}
+					else
+					{
+						this.bodyPart.enemy.KillByClient();
+					}
+				}
+				this.ExplodeIntoChunks(300f, 600f, vector, false, false, UnityEngine.Random.Range(0.5f, 1.8f), 0f);
+				flag5 = true;
+			}
+			else if (flag5 && !this.bodyPart.enemy.IsDeadOrWillDie())
+			{
+				this.bodyPart.enemy.Damage(100000f, worldPosition, PrideTor.Vector3Zero, PrideTor.Vector3Zero, weaponBase.wasLastHeldByThisPlayer ? (IEnemyTarget)EntityManager.MainPlayer : weaponBase.characterHolding, false, false, false);
+			}
+			// A weapon with no force left registers the contact here.
+			if (weapon.HitForce <= 0f)
+			{
+				weaponBase.HitSomething(true);
+			}
+		}
+		if (flag4 && weapon.standaloneDamageAmount > 0f)
+		{
+			Vector3 vector6 = default(Vector3);
+			int blockX = (int)((float)num / (float)this.heightTimesDepth);
+			int blockY = (int)((float)(num - blockX * this.heightTimesDepth) / (float)this.depth);
+			int blockZ = num - blockX * this.heightTimesDepth - blockY * this.depth;
+			vector6.x = ((float)blockX + 0.5f) * this.blockSize + this.xOffset;
+			vector6.y = ((float)blockY + 0.5f) * this.blockSize + this.yOffset;
+			vector6.z = ((float)blockZ + 0.5f) * this.blockSize + this.zOffset;
+			Vector3 worldPosition2 = base.transform.localToWorldMatrix.MultiplyPoint3x4(vector6);
+			this.bodyPart.enemy.Damage(weapon.standaloneDamageAmount, worldPosition2, PrideTor.Vector3Zero, PrideTor.Vector3Zero, null, true, false, false);
+		}
+		return flag4;
+	}
+
+	/// <summary>
+	/// Single player and the host release extra objects right away, and the host then tells the
+	/// others. A client asks the host and waits for the host's broadcast.
+	/// </summary>
+	public void SeparateExtraObjects()
+	{
+		if (NetworkManager.IsSinglePlayer)
+		{
+			this.DoSeparateExtraObjects(0);
+			return;
+		}
+		if (this.extraObjectInstances != null && this.extraObjectInstances.Count > 0)
+		{
+			if (NetworkManager.IsMultiplayerAndHost)
+			{
+				this.DoSeparateExtraObjects(0);
+				NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, 84, new object[]
+				{
+					(byte)0
+				});
+				return;
+			}
+			NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Host, false, null, this.tnObject, 84, new object[]
+			{
+				(byte)1
+			});
+			return;
+		}
+		else
+		{
+			this.hasSeparatedExtraObjects = true;
+		}
+	}
+
+	/// <summary>
+	/// Runs at most once per object. A host receiving a client's request (1) sends the release to
+	/// everyone else before applying it.
+	/// </summary>
+	[global::TNet.RFC(84)]
+	private void DoSeparateExtraObjects(byte fromClient = 0)
+	{
+		if (!this.hasSeparatedExtraObjects)
+		{
+			if (NetworkManager.IsMultiplayerAndHost && fromClient == 1)
+			{
+				NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, 84, new object[]
+				{
+					(byte)0
+				});
+			}
+			this.hasSeparatedExtraObjects = true;
+			if (this.extraObjectInstances != null)
+			{
+				int count = this.extraObjectInstances.Count;
+				for (int i = 0; i < count; i++)
+				{
+					GameObject gameObject = this.extraObjectInstances[i];
+					// Instances line up with extraObjects by index, because Init adds one instance
+					// per entry in order.
+					if (gameObject && !this.extraObjects[i].extraEnemyObject.isVoxelObject && this.extraObjects[i].extraEnemyObject.removeOnHit)
+					{
+						Collider[] componentsInChildren = gameObject.GetComponentsInChildren<Collider>();
+						int num = componentsInChildren.Length;
+						for (int j = 0; j < num; j++)
+						{
+							componentsInChildren[j].enabled = true;
+						}
+						Rigidbody[] componentsInChildren2 = gameObject.GetComponentsInChildren<Rigidbody>();
+						int num2 = componentsInChildren2.Length;
+						for (int k = 0; k < num2; k++)
+						{
+							componentsInChildren2[k].isKinematic = false;
+							if (NetworkManager.IsMultiplayer)
+							{
+								JALVIRIOSyncRigidbody component = componentsInChildren2[k].GetComponent<JALVIRIOSyncRigidbody>();
+								if (component)
+								{
+									component.isActive = true;
+								}
+							}
+						}
+						gameObject.transform.parent = null;
+					}
+				}
+			}
+		}
+	}
+
+	public void Shock(float shockTime = 2.3f, bool sync = true)
+	{
+		this.DoShock(shockTime);
+		if (sync && NetworkManager.IsMultiplayer)
+		{
+			NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, 89, new object[]
+			{
+				shockTime
+			});
+		}
+	}
+
+	[global::TNet.RFC(89)]
+	private void DoShock(float shockTime)
+	{
+		new GameObject
+		{
+			transform = 
+			{
+				parent = base.transform,
+				localPosition = Vector3.zero,
+				localRotation = Quaternion.identity
+			}
+		}.AddComponent<DrawSkeleton>().lifetime = shockTime;
+	}
+
+	/// <summary>
+	/// Applies one weapon hit to the blocks in the order given, nearest first, spending
+	/// weapon.HitForce as it goes. It counts removed brain blocks. On a client it marks the object
+	/// so that the result is reported to the host.
+	/// </summary>
+	private void DoDamageToBlocks(ref int[] hitBlocks, int numHitBlocks, VoxelWeapon weapon, bool superficialOnly, out int numBrainRemoved)
+	{
+		bool flag = false;
+		int num = 0;
+		numBrainRemoved = 0;
+		bool canCutHair = weapon.CanCutHair;
+		bool flag2 = !this.bodyPart || (this.bodyPart.enemy && (this.bodyPart.enemy.IsDeadOrWillDie() || !this.bodyPart.enemy.bonesCantBreakWhileAlive));
+		int num2 = this.baseBlocks.Length;
+		// A raging player makes blocks five times weaker (factor 0.2), except on superficial hits.
+		float num3 = (!superficialOnly && EntityManager.MainPlayer.raging) ? 0.2f : 1f;
+		if (NetworkManager.IsMultiplayerAndNotHost)
+		{
+			this.clientChangedBlocksThisFrame = true;
+		}
+		for (int i = 0; i < numHitBlocks; i++)
+		{
+			int num4 = hitBlocks[i];
+			byte b = this.blocks[num4];
+			byte b2 = this.blockEffects[num4];
+			// Strength is the type's base value minus the weakening from its current effect.
+			// Example: bruised bone is 4 - 0.5 = 3.5, or 0.7 while raging. Weak types can go
+			// negative (bruised hair is 0.05 - 0.5), which adds force back.
+			float num5 = (VoxelObject.VoxelStrengths[(int)b] - VoxelObject.VoxelEffectSubtractStrengths[(int)b2]) * num3;
+			// Hair is removable only by weapons that can cut hair. Uncut hair still absorbs force
+			// below.
+			bool flag3 = b != 5 || (b == 5 && canCutHair);
+			// Superficial hits cannot remove bone, brain or base blocks, and every block costs
+			// them double force.
+			if (superficialOnly)
+			{
+				if (flag3)
+				{
+					flag3 = (b != 3 && b != 4);
+					if (flag3)
+					{
+						for (int j = 0; j < num2; j++)
+						{
+							if (this.baseBlocks[j] == num4)
+							{
+								flag3 = false;
+								break;
+							}
+						}
+					}
+				}
+				num5 *= 2f;
+			}
+			if (flag3)
+			{
+				if (this.IsDead)
+				{
+					num5 *= weapon.HitForceDeadMod;
+				}
+				// While the enemy is alive and its bones cannot break, bone and base blocks are
+				// protected as well.
+				if (!flag2 && flag3)
+				{
+					flag3 = (b != 3);
+					if (flag3)
+					{
+						for (int k = 0; k < num2; k++)
+						{
+							if (this.baseBlocks[k] == num4)
+							{
+								flag3 = false;
+								break;
+							}
+						}
+					}
+				}
+				if (flag3)
+				{
+					// A block is removed only while force remains and the weapon's force covers
+					// its strength. After that, skin blocks can only bruise.
+					if (!flag && weapon.HitForce >= num5)
+					{
+						this.SetBlock(hitBlocks[i], 0);
+						if (!this.hasSeparatedExtraObjects)
+						{
+							this.SeparateExtraObjects();
+						}
+						if (b == 4)
+						{
+							numBrainRemoved++;
+						}
+					}
+					else if (b == 1)
+					{
+						if (b2 != 3 && b2 != 2)
+						{
+							if (b2 == 1)
+							{
+								this.SetBlockEffect(num4, 3);
+							}
+							else
+							{
+								this.SetBlockEffect(num4, 2);
+							}
+						}
+						num++;
+					}
+				}
+			}
+			// Force is spent even on protected blocks, so protected blocks absorb force.
+			weapon.HitForce -= num5;
+			if (weapon.HitForce <= 0f)
+			{
+				weapon.HitForce = 0f;
+				flag = true;
+				// Once force runs out, the loop keeps visiting blocks so skin can bruise, and it
+				// stops when six blocks have been bruised.
+				if (num == 6)
+				{
+					break;
+				}
+			}
+		}
+	}
+
+	/// <summary>
+	/// Sorts by squared distance from each block's minimum corner, not its centre, using grid
+	/// coordinates without offsets.
+	/// </summary>
+	public void SortBlocksByDistance(ref int[] blocksToSort, Vector3 fromPoint)
+	{
+		Vector3 vector = default(Vector3);
+		int num = blocksToSort.Length;
+		float[] array = new float[num];
+		for (int i = 0; i < num; i++)
+		{
+			int num2 = blocksToSort[i];
+			int num3 = (int)((float)num2 / (float)this.heightTimesDepth);
+			int num4 = (int)((float)(num2 - num3 * this.heightTimesDepth) / (float)this.depth);
+			int num5 = num2 - num3 * this.heightTimesDepth - num4 * this.depth;
+			vector.x = (float)num3 * this.blockSize;
+			vector.y = (float)num4 * this.blockSize;
+			vector.z = (float)num5 * this.blockSize;
+			array[i] = Vector3.SqrMagnitude(vector - fromPoint);
+		}
+		VoxelObject.QuicksortBlocks(ref blocksToSort, ref array, 0, num - 1);
+	}
+
+	public void SortBlocksByDistance(ref int[] blocksToSort, int arrayLength, Vector3 comparePlaneNormal, float comparePlaneDistance)
+	{
+		Vector3 vector = default(Vector3);
+		int num = arrayLength;
+		float[] array = new float[num];
+		for (int i = 0; i < num; i++)
+		{
+			int num2 = blocksToSort[i];
+			int num3 = (int)((float)num2 / (float)this.heightTimesDepth);
+			int num4 = (int)((float)(num2 - num3 * this.heightTimesDepth) / (float)this.depth);
+			int num5 = num2 - num3 * this.heightTimesDepth - num4 * this.depth;
+			vector.x = (float)num3 * this.blockSize;
+			vector.y = (float)num4 * this.blockSize;
+			vector.z = (float)num5 * this.blockSize;
+			// Signed distance to the plane: dot(normal, p) + distance.
+			array[i] = comparePlaneNormal.x * vector.x + comparePlaneNormal.y * vector.y + comparePlaneNormal.z * vector.z + comparePlaneDistance;
+		}
+		VoxelObject.QuicksortBlocks(ref blocksToSort, ref array, 0, num - 1);
+	}
+
+	/// <summary>
+	/// Hoare-style quicksort with a middle pivot that sorts the keys and the block indices in
+	/// lockstep. left and right are inclusive.
+	/// </summary>
+	public static void QuicksortBlocks(ref int[] blocksToSort, ref float[] sqrMagnitudes, int left, int right)
+	{
+		int num = left;
+		int num2 = right;
+		int num3 = left + (right - left >> 1);
+		float num4 = sqrMagnitudes[num3];
+		while (num <= num2)
+		{
+			while (sqrMagnitudes[num] < num4)
+			{
+				num++;
+			}
+			while (sqrMagnitudes[num2] > num4)
+			{
+				num2--;
+			}
+			if (num <= num2)
+			{
+				int num5 = blocksToSort[num];
+				blocksToSort[num] = blocksToSort[num2];
+				blocksToSort[num2] = num5;
+				float num6 = sqrMagnitudes[num];
+				sqrMagnitudes[num] = sqrMagnitudes[num2];
+				sqrMagnitudes[num2] = num6;
+				num++;
+				num2--;
+			}
+		}
+		if (left < num2)
+		{
+			VoxelObject.QuicksortBlocks(ref blocksToSort, ref sqrMagnitudes, left, num2);
+		}
+		if (num < right)
+		{
+			VoxelObject.QuicksortBlocks(ref blocksToSort, ref sqrMagnitudes, num, right);
+		}
+	}
+
+	/// <summary>
+	/// Copies the chosen blocks into a new object, placed at the same pose and keeping each block
+	/// at its own grid index. Tiny chunks are destroyed by SetBlocks and never get physics.
+	/// </summary>
+	private Transform SplitChunkIntoNewObject(int[] chunkIndices, int numChunkIndices, byte[] copyBlocks = null, bool copyConnections = false)
+	{
+		this.useParentsMesh = false;
+		this.initBlocks = false;
+		// Keeps the new component's OnEnable from running setup before its size, structure and
+		// connections are copied.
+		VoxelObject.InEnemyCreator = true;
+		GameObject gameObject = new GameObject();
+		gameObject.layer = LayerManager.VoxelObjectIgnoreOthersLayer;
+		if (this.thisMeshRenderer == null || this.thisMeshRenderer.sharedMaterial == null)
+		{
+			Debug.LogError("thisMeshRenderer.sharedMaterial == null in SplitChunkIntoNewObject for " + base.name);
+		}
+		else
+		{
+			gameObject.AddComponent<MeshRenderer>().sharedMaterial = this.thisMeshRenderer.sharedMaterial;
+		}
+		VoxelObject voxelObject = gameObject.AddComponent<VoxelObject>();
+		voxelObject.width = this.width;
+		voxelObject.height = this.height;
+		voxelObject.depth = this.depth;
+		voxelObject.internalStructure = this.internalStructure;
+		voxelObject.ragdoll = this.ragdoll;
+		if (this.bodyPart)
+		{
+			voxelObject.bodyPart = gameObject.AddComponent<Bodypart>();
+			voxelObject.bodyPart.CopyFrom(this.bodyPart);
+			voxelObject.bodyPart.Severing();
+		}
+		if (!copyConnections)
+		{
+			voxelObject.connectedTransforms = new ConnectedTransform[0];
+		}
+		else
+		{
+			voxelObject.connectedTransforms = this.connectedTransforms;
+		}
+		voxelObject.baseBlocks = new int[0];
+		VoxelObject.InEnemyCreator = false;
+		int num = 0;
+		byte[] array = new byte[this.blocks.Length];
+		byte[] array2 = new byte[this.blocks.Length];
+		for (int i = 0; i < numChunkIndices; i++)
+		{
+			int num2 = chunkIndices[i];
+			byte b = this.blocks[num2];
+			array[num2] = b;
+			array2[num2] = this.blockEffects[num2];
+			if (b != 0)
+			{
+				num++;
+			}
+		}
+		voxelObject.useParentsMesh = true;
+		voxelObject.baseMesh = this.baseMesh;
+		voxelObject.Init(true);
+		if (voxelObject.SetBlocks(array))
+		{
+			voxelObject.SetBlockEffects(array2);
+			voxelObject.DisconnectAndAddPhysics();
+			gameObject.transform.position = base.transform.position;
+			gameObject.transform.rotation = base.transform.rotation;
+		}
+		voxelObject.Recreate = true;
+		return gameObject.transform;
+	}
+
+	/// <summary>
+	/// Frees the object from its joint and parent, then makes it a physics body. A pending rebuild
+	/// is done first on a private mesh.
+	/// </summary>
+	public void DisconnectAndAddPhysics()
+	{
+		this.lockToParent = false;
+		Joint component = base.GetComponent<Joint>();
+		if (component)
+		{
+			UnityEngine.Object.DestroyImmediate(component);
+		}
+		if (this.recreate)
+		{
+			if (this.originalVoxelObject && this.bodyPart.dieOnSever && this.bodyPart.enemy)
+			{
+				this.bodyPart.enemy.Kill(this.bodyPart.enemy.RecentlyDamagedByPlayer());
+			}
+			this.RunCreateMesh(true);
+			this.recreate = false;
+		}
+		base.transform.parent = null;
+		this.AddPhysics();
+		this.thisRigidbody.interpolation = RigidbodyInterpolation.Interpolate;
+		base.gameObject.layer = LayerManager.VoxelObjectIgnoreOthersLayer;
+	}
+
+	[ContextMenu("Separate Connection 0")]
+	private void SeparateConnection0()
+	{
+		this.SeparateConnection(0);
+	}
+
+	[ContextMenu("Separate Connection 1")]
+	private void SeparateConnection1()
+	{
+		this.SeparateConnection(1);
+	}
+
+	[ContextMenu("Separate Connection 2")]
+	private void SeparateConnection2()
+	{
+		this.SeparateConnection(2);
+	}
+
+	[ContextMenu("Separate Connection 3")]
+	private void SeparateConnection3()
+	{
+		this.SeparateConnection(3);
+	}
+
+	private void SeparateConnection(int index)
+	{
+		if (this.connectedTransforms.Length > index)
+		{
+			for (int i = 0; i < this.connectedTransforms[index].baseBlocks.Length; i++)
+			{
+				this.SetBlock(this.connectedTransforms[index].baseBlocks[i], 0);
+			}
+		}
+	}
+
+	/// <summary>
+	/// The body stays kinematic for one fixed step before the explosion force is applied. The force
+	/// is drawn from the static explosion settings at the time of this call.
+	/// </summary>
+	public void AddPhysics()
+	{
+		this.lockToParent = false;
+		if (this.thisRigidbody == null)
+		{
+			this.thisRigidbody = base.GetComponent<Rigidbody>();
+		}
+		this.thisRigidbody.constraints = RigidbodyConstraints.None;
+		this.thisRigidbody.isKinematic = true;
+		this.thisRigidbody.useGravity = true;
+		base.StartCoroutine(this.SetNotKinematic(UnityEngine.Random.Range(VoxelObject.ExplosionForceMin, VoxelObject.ExplosionForceMax), VoxelObject.ExplosionPosition, VoxelObject.ExplosionRadius, VoxelObject.ExplosionUpwardsModifier));
+	}
+
+	private IEnumerator SetNotKinematic(float explosionForce, Vector3 explosionPosition, float explosionRadius, float explosionUpwardsModifier)
+	{
+		yield return new WaitForFixedUpdate();
+		if (!this.stuck && this.thisRigidbody != null)
+		{
+			this.thisRigidbody.isKinematic = false;
+			if (explosionForce > 0f)
+			{
+				float t = UnityEngine.Random.value;
+				// Force falls off with t squared. Example: t = 0.5 gives 0.8 of the full force.
+				// Nothing happens if the object is stuck or the rigidbody is gone.
+				float f = Mathf.LerpUnclamped(explosionForce, explosionForce * 0.2f, t * t);
+				this.thisRigidbody.AddExplosionForce(f, explosionPosition, explosionRadius, explosionUpwardsModifier);
+			}
+		}
+		yield break;
+	}
+
+	public void IgnoreOthers(float time)
+	{
+		base.StartCoroutine(this.IgnoreOthersRoutine(time));
+	}
+
+	private IEnumerator IgnoreOthersRoutine(float time)
+	{
+		while (time > 0f)
+		{
+			time -= Time.deltaTime;
+			yield return null;
+		}
+		base.gameObject.layer = LayerManager.VoxelObjectIgnoreOthersLayer;
+		if (this.extraObjectInstances != null)
+		{
+			int count = this.extraObjectInstances.Count;
+			for (int i = 0; i < count; i++)
+			{
+				if (this.extraObjectInstances[i])
+				{
+					VoxelObject component = this.extraObjectInstances[i].GetComponent<VoxelObject>();
+					if (component)
+					{
+						component.gameObject.layer = LayerManager.VoxelObjectIgnoreOthersLayer;
+					}
+				}
+			}
+		}
+		yield break;
+	}
+
+	private void CopyVoxelMesh(Mesh from, Mesh to)
+	{
+		from.vertexCount.ToString();
+		to.Clear(false);
+		to.MarkDynamic();
+		to.vertices = from.vertices;
+		to.normals = from.normals;
+		to.colors = from.colors;
+		to.tangents = from.tangents;
+		to.uv = from.uv;
+		to.uv2 = from.uv2;
+		to.triangles = from.triangles;
+		this.thisMeshFilter.sharedMesh = this.voxelMesh;
+		if (this.thisMeshCollider)
+		{
+			this.thisMeshCollider.sharedMesh = this.voxelMesh;
+			this.thisMeshCollider.convex = false;
+			this.thisMeshCollider.convex = true;
+		}
+	}
+
+	/// <summary>
+	/// Closest point on a triangle, worked out from the two edge parameters and the region the
+	/// point projects into. The result is written to a reused three-float buffer.
+	/// </summary>
+	private float[] ClosesPointOnTriangle(Vector3[] triangle, Vector3 sourcePosition)
+	{
+		float num = triangle[1].x - triangle[0].x;
+		float num2 = triangle[1].y - triangle[0].y;
+		float num3 = triangle[1].z - triangle[0].z;
+		float num4 = triangle[2].x - triangle[0].x;
+		float num5 = triangle[2].y - triangle[0].y;
+		float num6 = triangle[2].z - triangle[0].z;
+		float num7 = triangle[0].x - sourcePosition.x;
+		float num8 = triangle[0].y - sourcePosition.y;
+		float num9 = triangle[0].z - sourcePosition.z;
+		float num10 = num * num + num2 * num2 + num3 * num3;
+		float num11 = num * num4 + num2 * num5 + num3 * num6;
+		float num12 = num4 * num4 + num5 * num5 + num6 * num6;
+		float d = num * num7 + num2 * num8 + num3 * num9;
+		float d2 = num4 * num7 + num5 * num8 + num6 * num9;
+		float num13 = num10 * num12 - num11 * num11;
+		float num14 = num11 * d2 - num12 * d;
+		float num15 = num11 * d - num10 * d2;
+		// Inside this branch the unclamped projection lies on the near side of the far edge.
+		// Negative parameters clamp the result to an edge or a vertex.
+		if (num14 + num15 < num13)
+		{
+			if (num14 < 0f)
+			{
+				if (num15 < 0f)
+				{
+					if (d < 0f)
+					{
+						num14 = Mathf.Clamp01(-d / num10);
+						num15 = 0f;
+					}
+					else
+					{
+						num14 = 0f;
+						num15 = Mathf.Clamp01(-d2 / num12);
+					}
+				}
+				else
+				{
+					num14 = 0f;
+					num15 = Mathf.Clamp01(-d2 / num12);
+				}
+			}
+			else if (num15 < 0f)
+			{
+				num14 = Mathf.Clamp01(-d / num10);
+				num15 = 0f;
+			}
+			else
+			{
+				float num16 = 1f / num13;
+				num14 *= num16;
+				num15 *= num16;
+			}
+		}
+		else if (num14 < 0f)
+		{
+			float d3 = num11 + d;
+			float d4 = num12 + d2;
+			if (d4 > d3)
+			{
+				float num17 = d4 - d3;
+				float num18 = num10 - 2f * num11 + num12;
+				num14 = Mathf.Clamp01(num17 / num18);
+				num15 = 1f - num14;
+			}
+			else
+			{
+				num15 = Mathf.Clamp01(-d2 / num12);
+				num14 = 0f;
+			}
+		}
+		else if (num15 < 0f)
+		{
+			if (num10 + d > num11 + d2)
+			{
+				float num19 = num12 + d2 - num11 - d;
+				float num20 = num10 - 2f * num11 + num12;
+				num14 = Mathf.Clamp01(num19 / num20);
+				num15 = 1f - num14;
+			}
+			else
+			{
+				num14 = Mathf.Clamp01(-d2 / num12);
+				num15 = 0f;
+			}
+		}
+		else
+		{
+			float num21 = num12 + d2 - num11 - d;
+			float num22 = num10 - 2f * num11 + num12;
+			num14 = Mathf.Clamp01(num21 / num22);
+			num15 = 1f - num14;
+		}
+		// Result = v0 + s * e0 + t * e1.
+		this.float3[0] = triangle[0].x + num14 * num + num15 * num4;
+		this.float3[1] = triangle[0].y + num14 * num2 + num15 * num5;
+		this.float3[2] = triangle[0].z + num14 * num3 + num15 * num6;
+		return this.float3;
+	}
+
+	public float bounceBackTime = 0.2f;
+
+	/// <summary>
+	/// Used by SetBlock to limit how many blocks a bounceBack object may have missing at once.
+	/// </summary>
+	public int bounceBackMaxMissingBlocksAtOnce = 10;
+
+	public bool useParentsMesh = true;
+
+	public int width = 20;
+
+	public int depth = 20;
+
+	public int height = 20;
+
+	public float blockSize = 0.1f;
+
+	private float halfBlockSizeSqr = 0.1f;
+
+	public float xLength = 1f;
+
+	public float yLength = 1f;
+
+	public float zLength = 1f;
+
+	public VoxelObject.InternalStructure internalStructure = VoxelObject.InternalStructure.NonHuman;
+
+	public byte nonHumanVoxelType = 7;
+
+	public int commonVoxelType = -1;
+
+	public Vector2[] uvOffsets = new Vector2[6];
+
+	public Vector2[] uvMultipliers = new Vector2[]
+	{
+		new Vector2(1f, 1f),
+		new Vector2(1f, 1f),
+		new Vector2(1f, 1f),
+		new Vector2(1f, 1f),
+		new Vector2(1f, 1f),
+		new Vector2(1f, 1f)
+	};
+
+	public bool initBlocks = true;
+
+	public int[] baseBlocks = new int[1];
+
+	public bool isConnected = true;
+
+	private ushort[] surroundingBlocks = new ushort[6];
+
+	private bool firstRecreate = true;
+
+	public bool lockToParent = true;
+
+	private int[] hitBlocksCache = new int[512];
+
+	private Vector3[] tri1 = new Vector3[3];
+
+	private Vector3[] tri2 = new Vector3[3];
+
+	private float[] float3 = new float[3];
+
+	/// <summary>
+	/// Indexed by block type, 0 to 7.
+	/// </summary>
+	public static float[] VoxelStrengths = new float[]
+	{
+		0f,
+		1f,
+		1f,
+		4f,
+		0.4f,
+		0.05f,
+		100f,
+		0.03f
+	};
+
+	/// <summary>
+	/// Indexed by effect, 0 to 4, and subtracted from the block's strength.
+	/// </summary>
+	public static float[] VoxelEffectSubtractStrengths = new float[]
+	{
+		0f,
+		0f,
+		0.5f,
+		0.5f,
+		0.5f
+	};
+
+	public static bool InEnemyCreator = false;
+
+	public static bool CreatingFromRagdoll = false;
+
+	public static bool GlobalsInitialised = false;
+
+	private static int vertIndex = 0;
+
+	private static int indexIndex = 0;
+
+	private static Vector3 tempVec2 = new Vector3(0f, 0f, 0f);
+
+	public static Color[] blockColours = new Color[]
+	{
+		new Color(0f, 0f, 0f, 1f),
+		new Color(1f, 1f, 1f, 1f),
+		new Color32(60, 16, 0, 0),
+		new Color32(byte.MaxValue, 251, 238, 0),
+		new Color32(170, 52, 80, 0),
+		new Color32(8, 5, 5, 0),
+		new Color32(0, 0, 0, 0),
+		new Color32(214, 35, 33, 0)
+	};
+
+	public static Color[] blockColoursMin = new Color[]
+	{
+		new Color(0f, 0f, 0f, 1f),
+		new Color(1f, 1f, 1f, 1f),
+		new Color32(110, 16, 0, 0),
+		new Color32(byte.MaxValue, 251, 238, 0),
+		new Color32(170, 52, 80, 0),
+		new Color32(3, 2, 2, 0),
+		new Color32(0, 0, 0, 0),
+		new Color32(214, 35, 33, 0)
+	};
+
+	public static Color[] blockColoursMax = new Color[]
+	{
+		new Color(0f, 0f, 0f, 1f),
+		new Color(1f, 1f, 1f, 1f),
+		new Color32(130, 16, 0, 0),
+		new Color32(byte.MaxValue, 251, 238, 0),
+		new Color32(184, 61, 91, 0),
+		new Color32(8, 7, 7, 0),
+		new Color32(0, 0, 0, 0),
+		new Color32(214, 35, 33, 0)
+	};
+
+	public static Vector2[] blockSpecGloss = new Vector2[]
+	{
+		new Vector2(0f, 0f),
+		new Vector2(0.05f, 0.0001f),
+		new Vector2(0.2f, 0.7f),
+		new Vector2(0.2f, 0f),
+		new Vector2(0.2f, 0.4f),
+		new Vector2(0.05f, 0.1f),
+		new Vector2(0f, 0f),
+		new Vector2(0.01f, 0.01f)
+	};
+
+	public static Color superHotColourMin = new Color(0.8f, 0f, 0f, 1f);
+
+	public static Color superHotColourMax = new Color(1f, 0f, 0f, 1f);
+
+	public static Vector2 superHotSpecGloss = new Vector2(0.1f, 0.95f);
+
+	public static float[] effectBlendAmount = new float[]
+	{
+		0.9f,
+		0.9f,
+		0.9f,
+		0.9f,
+		0.9f,
+		0.2f,
+		0.9f,
+		0f
+	};
+
+	public static Color[] effectColoursMin = new Color[]
+	{
+		new Color(0f, 0f, 0f, 0f),
+		new Color(1f, 0f, 0f, 0f),
+		new Color(0.15f, 0f, 0.1f, 0f),
+		new Color(0.85f, 0f, 0.05f, 0f),
+		new Color(0.4f, 0.3f, 0.3f, 0f)
+	};
+
+	public static Color[] effectColoursMax = new Color[]
+	{
+		new Color(0f, 0f, 0f, 0f),
+		new Color(1f, 0f, 0f, 0f),
+		new Color(0.5f, 0.1f, 0.4f, 0f),
+		new Color(1f, 0.1f, 0.3f, 0f),
+		new Color(0.5f, 0.4f, 0.4f, 0f)
+	};
+
+	public static Vector2[] effectSpecGloss = new Vector2[]
+	{
+		new Vector2(0f, 0f),
+		new Vector2(0.2f, 0.87f),
+		new Vector2(0.15f, 0.05f),
+		new Vector2(0.19f, 0.8f),
+		new Vector2(0.15f, 0.05f)
+	};
+
+	public static Mesh[] CommonVoxelTypeMeshes = new Mesh[11];
+
+	public static bool[] CommonVoxelTypeMeshesCreated = new bool[11];
+
+	public static bool DontAddToNetObjectManager = false;
+
+	public static bool CopyFromExistingMesh = false;
+
+	private static int _GlossinessID = 0;
+
+	private static int _SpecColorID = 0;
+
+	private static List<VoxelObject> VoxelObjectsToRecreate = new List<VoxelObject>();
+
+	private static List<VoxelObject> VoxelObjectsToRecreateAlt = new List<VoxelObject>();
+
+	/// <summary>
+	/// Shared static scratch space, so a grouping pass must finish before another one starts.
+	/// </summary>
+	private static List<VoxelObject.BlockChunk> blockGroups = new List<VoxelObject.BlockChunk>(5);
+
+	private static Queue<VoxelObject.BlockChunk> BlockGroupsCache = new Queue<VoxelObject.BlockChunk>(30);
+
+	private static Voronoi voronoi = new Voronoi();
+
+	private static Dictionary<double, int> voronoiGroups = new Dictionary<double, int>(50);
+
+	private static bool OverrideColour = false;
+
+	private static bool OverrideToNotSkin = false;
+
+	private static bool OverrideToNotFlesh = false;
+
+	private static bool OverrideBlockType = false;
+
+	private static byte OverrideToBlockType = 4;
+
+	private static Color OverrideColourMin = VoxelObject.superHotColourMin;
+
+	private static Color OverrideColourMax = VoxelObject.superHotColourMax;
+
+	private static Vector2 OverrideSpecGloss = VoxelObject.superHotSpecGloss;
+
+	private static int[] bnlReturnBlocks = null;
+
+	public static bool ChunksHaveGetNoParent = false;
+
+	public static float ExplosionForceMin = 0f;
+
+	public static float ExplosionForceMax = 0f;
+
+	public static Vector3 ExplosionPosition = default(Vector3);
+
+	public static float ExplosionRadius = 2f;
+
+	public static float ExplosionUpwardsModifier = 0f;
+
+	private static string headStructure = "SSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSFFFFFFFFSSFFFFFFFFSSFFBBBBFFSSFFBBBBBFSSFFBBBBBFSSFFBBBBFFSSFFFFFFFFSSFFFFFFFFSSSSSSSSSSSSSSSSSSSSSSFBBBBBBFSSFBBBBBBFSSBBPPPPBBSSBBPPPPBBSSBBPPPPBBSSBBPPPPBBSSFBBBBBBFSSFFBBBBFFSSSSSSSSSSSSSSSSSSSSSSBFBBFBBFSSFBPPPPBFSSBPPPPPPBSSBPPPPPPBSSBPPPPPPBSSBPPPPPPBSSFBPPPPBFSSFFBBBBFFSSSSSSSSSSSSSSSSSSSSSSBFBBBBBFSSFBPPPPBFSSBPPPPPPBSBBPPPPPPBSBBPPPPPPBSSBPPPPPPBSSFBPPPPBFSSFFBBBBFFSSSSSSSSSSSSSSSSSSSSSSBFBBBBBFSSFBPPPPBFSSBPPPPPPBSBBPPPPPPBSBBPPPPPPBSSBPPPPPPBSSFBPPPPBFSSFFBBBBFFSSSSSSSSSSSSSSSSSSSSSSBFBBFBBFSSFBPPPPBFSSBPPPPPPBSSBPPPPPPBSSBPPPPPPBSSBPPPPPPBSSFBPPPPBFSSFFBBBBFFSSSSSSSSSSSSSSSSSSSSSSFBBBBBBFSSFBBBBBBFSSBBPPPPBBSSBBPPPPBBSSBBPPPPBBSSBBPPPPBBSSFBBBBBBFSSFFBBBBFFSSSSSSSSSSSSSSSSSSSSSSFFFFFFFFSSFFFFFFFFSSFFBBBBFFSSFFBBBBBFSSFFBBBBBFSSFFBBBBFFSSFFFFFFFFSSFFFFFFFFSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSS";
+
+	private static string bodyStructure = "SSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSFFFFFFFFSSFBFBFBFFSSFBFBFBFSSSFFFFFFFFSSSSSSSSSSSSSSSSSSSSSSFFFFFFFFSSFBFBFBFFSSFFFFFFFFSSFFFFFFFFSSSSSSSSSSSSSSSSSSSSSSFFFFFFFFSBBBBBBBBBBBBBBBBBBBBSFFFFFFFFSSSSSSSSSSSSSSSSSSSSSSFFFFFFFFSBBBBBBBBBBBBBBBBBBBBSFFFFFFFFSSSSSSSSSSSSSSSSSSSSSSFFFFFFFFSSFBFBFBFFSSFFFFFFFFSSFFFFFFFFSSSSSSSSSSSSSSSSSSSSSSFFFFFFFFSSFBFBFBFFSSFBFBFBFFSSFFFFFFFFSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSS";
+
+	private static string bodyBigManStructure = "EEEEESSSSSEEEEESSSSSEEEEESSSSSEEEEESSSSSEEEEESSSSSEEEEESSSSSEEEESSSSSSEEEESSSSSSEEEESSSSSSEEEESSSSSSEEEESSSSSSEEEESSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSFFFFFFFFSSFBFBFBFFSSFBFBFBFSSSFFFFFFFFSSSSSSSSSSSSSSSSSSSSSSFFFFFFFFSSFBFBFBFFSSFFFFFFFFSSFFFFFFFFSSSSSSSSSSSSSSSSSSSSSSFFFFFFFFSBBBBBBBBBBBBBBBBBBBBSFFFFFFFFSSSSSSSSSSSSSSSSSSSSSSFFFFFFFFSBBBBBBBBBBBBBBBBBBBBSFFFFFFFFSSSSSSSSSSSSSSSSSSSSSSFFFFFFFFSSFBFBFBFFSSFFFFFFFFSSFFFFFFFFSSSSSSSSSSSSSSSSSSSSSSFFFFFFFFSSFBFBFBFFSSFBFBFBFFSSFFFFFFFFSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSEEEESSSSSSEEEESSSSSSEEEESSSSSSEEEESSSSSSEEEESSSSSSEEEESSSSSSEEEEESSSSSEEEEESSSSSEEEEESSSSSEEEEESSSSSEEEEESSSSSEEEEESSSSS";
+
+	private static string bodyMusclesStructure = "EEEESSSSSSEEEESSSSSSEEEESSSSSSEEEESSSSSSEEEESSSSSSEEEESSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSFFFFFFFFSSFBFBFBFFSSFBFBFBFSSSFFFFFFFFSSSSSSSSSSSSSSSSSSSSSSFFFFFFFFSSFBFBFBFFSSFFFFFFFFSSFFFFFFFFSSSSSSSSSSSSSSSSSSSSSSFFFFFFFFSBBBBBBBBBBBBBBBBBBBBSFFFFFFFFSSSSSSSSSSSSSSSSSSSSSSFFFFFFFFSBBBBBBBBBBBBBBBBBBBBSFFFFFFFFSSSSSSSSSSSSSSSSSSSSSSFFFFFFFFSSFBFBFBFFSSFFFFFFFFSSFFFFFFFFSSSSSSSSSSSSSSSSSSSSSSFFFFFFFFSSFBFBFBFFSSFBFBFBFFSSFFFFFFFFSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSSEEEESSSSSSEEEESSSSSSEEEESSSSSSEEEESSSSSSEEEESSSSSSEEEESSSSSS";
+
+	private static string hipsStructure = "SSSSSSSSSSSSSSSBBSSBSSSSSSSBBSSBSSSSSSSSBSSBSSSSSSSSBBSBBSSSSSSSBBSBBSSSSSSSBSSBSSSSSSSBBSSBSSSSSSSBBSSBSSSSSSSSSSSSSSSS";
+
+	private static string afroStructure = "EEEEEEEEEEEEEEEEEEEEEEEEEEEHHEEEEEEEEEHHHHHEEEEEEHHHHHHEEEEEEHHHHHHHHHEEEHHHHHHHHHHEEEHHHHHHHHHEEEEHHHHHHHEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEHHHEEEEEEEEEHHHEEHHEEEEHHHHHHHEEEEEHHHHHHHEEEEEHHHHHHHHHHEEHHHHHHHHHHHEHHHHHHHHHHHEHHHHHHHHHHHEEHHHHHHHHHEEEEEEEEEEEEEEHHHHEEEEEEEEHHHHEEEEEEEEHHHHEEHHHEEHHHHHHHHHEEEHHHHHHHHHHHEHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHEHHHHHHHHHHEEEHHHHHHHHEEEHEEEEEEEEEEEHEEEEEEEEEEHHEEEEEEEEEEHHEEEEEEEEEEHHEEEEEEEEHEHHEEEEEEEEHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHEHHHHHHHHHHEEHEEEEEEEEEEHHEEEEEEEEEEHHEEEEEEEEEEHHEEEEEEEEEEHHEEEEEEEEEEHHEEEEEEEEHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHEHHHHHHHHHHEEHEEEEEEEEEEHHEEEEEEEEEEHHEEEEEEEEEEHHEEEEEEEEEEHHEEEEEEEEEEHHEEEEEEEEHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHEHHHHHHHHHHEEHEEEEEEEEEEHHEEEEEEEEEEHHEEEEEEEEEEHHEEEEEEEEEEHHEEEEEEEEEEHHEEEEEEEEHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHEHHHHHHHHHHEEHEEEEEEEEEEHHEEEEEEEEEEHHEEEEEEEEEEHHEEEEEEEEEEHHEEEEEEEEEEHHEEEEEEEEHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHEHHHHHHHHHHEEHEEEEEEEEEEHHEEEEEEEEEEHHEEEEEEEEEEHHEEEEEEEEEEHHEEEEEEEEEEHHEEEEEEEEHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHEHHHHHHHHHHEEHEEEEEEEEEEEHEEEEEEEEEEHHEEEEEEEEEEHHEEEEEEEEEEHHEEEEEEEEHEHHEEEEEEEEHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHEHHHHHHHHHHEEHHHHEEEEEEEEHHHHEEEEEEEEHHHHEEHHHEEHHHHHHHHHEEEHHHHHHHHHHHEHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHHEHHHHHHHHHHEEEHHHHHHHHEEEEEEEEEEEEEEEEHHHEEEEEEEEEHHHEEHHEEEEHHHHHHHEEEEEHHHHHHHEEEEEHHHHHHHHHHEEHHHHHHHHHHHEHHHHHHHHHHHEHHHHHHHHHHHEEHHHHHHHHHEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEEHHEEEEEEEEEHHHHHEEEEEEHHHHHHEEEEEEHHHHHHHHHEEEHHHHHHHHHHEEEHHHHHHHHHEEEEHHHHHHHEEEEEEEEEEEEEEEEEEEEEEEEEE";
+
+	private static string bigBeardStructure = "EEEEEEEEEEEEEEEEHEHHEHEEEEEEEEHEEHEEHHEHHEEHEEHEEEEHEEHEEHHEHHEHHHEHHEHEHEEHHEHHEHHEHHHHHHEHHEEEHEEHHEHHEHHEHHHHHHEHHEEEHEEHHEHHEHHHHHHHHHEHHEEEHEEHHEHHEHHHHHHHHHEHHEEEHEEHHEHHEHHEHHHHHHEHHEEEHEEHHEHHEHHEHHHHHHEHHEEEEEEHEEHEEHHEHHEHHHEHHEHEEEEEEEHEEHEEHHEHHEEHEEHEEEEEEEEEEEEEEEEEHEHHEHEE";
+
+	/// <summary>
+	/// Setup caches the components of the connected transform and the joint bone. It must be called
+	/// again after either transform changes.
+	/// </summary>
+	[Serializable]
+	public struct ConnectedTransform
+	{
+		public void Setup()
+		{
+			if (connectedTransform)
+			{
+				connectedTransformVoxelObject = connectedTransform.GetComponent<VoxelObject>();
+				connectedTransformRenderer = connectedTransform.GetComponent<Renderer>();
+				if (connectedTransformRenderer)
+				{
+					connectedTransformRendererRendererParent = connectedTransformRenderer.GetComponent<RendererParent>();
+				}
+			}
+			if (jointBone)
+			{
+				jointBoneVoxelObject = jointBone.GetComponent<VoxelObject>();
+				jointBoneRenderer = jointBone.GetComponent<Renderer>();
+			}
+		}
+
+		public int[] baseBlocks;
+
+		public Transform connectedTransform;
+
+		public Transform jointBone;
+
+		public bool disconnected;
+
+		public bool isAttachPoint;
+
+		public VoxelObject connectedTransformVoxelObject;
+
+		public Renderer connectedTransformRenderer;
+
+		public RendererParent connectedTransformRendererRendererParent;
+
+		public VoxelObject jointBoneVoxelObject;
+
+		public Renderer jointBoneRenderer;
+	}
+
+	/// <summary>
+	/// Pooled through BlockGroupsCache; Init resets it but keeps the array. BlocksAdd does not grow
+	/// the array, so a group must stay within 1848 blocks.
+	/// </summary>
+	private class BlockChunk
+	{
+		public BlockChunk()
+		{
+		}
+
+		public void Init()
+		{
+			if (this.blocks == null)
+			{
+				this.blocks = new int[1848];
+			}
+			this.numBlocks = 0;
+			this.baseBlocks.Clear();
+			this.connections.Clear();
+			this.hasAttachPoint = false;
+			this.deleteMe = false;
+		}
+
+		public void BlocksAdd(int add)
+		{
+			this.blocks[this.numBlocks] = add;
+			this.numBlocks++;
+		}
+
+		public void BlocksAddRange(int[] addBlocks, int addAmount)
+		{
+			Array.Copy(addBlocks, 0, this.blocks, this.numBlocks, addAmount);
+			this.numBlocks += addAmount;
+		}
+
+		public const int MaxBlocksInObject = 1848;
+
+		public int[] blocks;
+
+		public int numBlocks;
+
+		public List<int> baseBlocks = new List<int>(10);
+
+		public List<int> connections = new List<int>(4);
+
+		public bool hasAttachPoint = false;
+
+		public bool deleteMe = false;
+	}
+
+	/// <summary>
+	/// Unity stores this enum by numeric value, so inserting or reordering members changes what
+	/// saved objects load as.
+	/// </summary>
+	public enum InternalStructure
+	{
+		Head,
+		LimbZUp,
+		LimbYUp,
+		LimbZUpCapTop,
+		LimbXUpCapTop,
+		Body,
+		Hips,
+		FleshOnly,
+		SkinOnly,
+		Afro,
+		NonHuman,
+		BodyBigMan,
+		BodyMuscles,
+		BigBeard
+	}
+}

@@ -1,0 +1,1038 @@
+using System;
+using System.Collections;
+using UnityEngine;
+using TNet;
+using Beebyte.Obfuscator;
+
+/// <summary>
+/// Ranged weapon: counts ammo, fires bullets, seekers, arcing bombs or a staff beam, syncs shots
+/// and ammo to other players, and breaks into melee once ammo reaches zero.
+/// </summary>
+public class WeaponGun : Weapon
+{
+	protected override void OnEnable()
+	{
+		base.OnEnable();
+		this.isGun = true;
+		// Snapshot of the serialized ammo; PickUp only applies upgrades while ammo still equals
+		// this value, so a gun that has been fired or synced is not boosted twice.
+		this.originalAmmo = this.ammo;
+		if (this.gunAnimation != null)
+		{
+			// regularShootAnimName picks the clip name "Shoot", otherwise "close".
+			this.animStateShoot = this.gunAnimation[this.regularShootAnimName ? "Shoot" : "close"];
+		}
+		if (this.hasLoadAnimation)
+		{
+			// Assumes gunAnimation is set whenever hasLoadAnimation is true; the lookup is not
+			// null-guarded.
+			this.animStateLoad = this.gunAnimation[this.loadAnim];
+			// Cached so each shot's load coroutine does not allocate a new wait object.
+			this.loadAnimationWFS = new WaitForSeconds(this.loadDelay);
+		}
+		if (this.showAfterShootWithAmmo.Length != 0)
+		{
+			this.doShowAfterShootWithAmmo = true;
+			this.afterShootShowWFS = new WaitForSeconds(this.delayInShowingAfterShoot);
+		}
+		// The main shootPoint plus every extra point, e.g. 2 extras gives 3 shoot points.
+		this.numShootPoints = 1 + ((this.shootPointExtra != null) ? this.shootPointExtra.Length : 0);
+	}
+
+	public override void PickUp(IEnemyTarget characterPickingUp, Transform newParent, WeaponAttack weaponAttack, bool removeRigidbody, bool rightHand = false)
+	{
+		base.PickUp(characterPickingUp, newParent, weaponAttack, removeRigidbody, rightHand);
+		// Only the local player's own pickup of an untouched gun gets the upgrade; remote copies
+		// receive the result through RFC 79 instead.
+		if (!this.hasAdjustedAmmo && this.ammo == this.originalAmmo && characterPickingUp.IsLocalPlayer() && characterPickingUp == CharacterManager.player)
+		{
+			int ammoUpgrade = CharacterManager.player.ammoUpgrade;
+			// A one-shot gun scales by level: upgrade 1, 2, 3 gives 2, 4, 6 rounds. Any other
+			// upgrade value leaves it unchanged.
+			if (this.ammo == 1)
+			{
+				if (ammoUpgrade == 1)
+				{
+					this.ammo = 2;
+				}
+				else if (ammoUpgrade == 2)
+				{
+					this.ammo = 4;
+				}
+				else if (ammoUpgrade == 3)
+				{
+					this.ammo = 6;
+				}
+			}
+			else if (this.ammo < 3)
+			{
+				if (ammoUpgrade == 1)
+				{
+					this.ammo += 2;
+				}
+				else if (ammoUpgrade == 2)
+				{
+					this.ammo += 4;
+				}
+				else if (ammoUpgrade == 3)
+				{
+					this.ammo += 6;
+				}
+			}
+			else if (ammoUpgrade == 1)
+			{
+				this.ammo += 3;
+			}
+			else if (ammoUpgrade == 2)
+			{
+				this.ammo += 7;
+			}
+			else if (ammoUpgrade == 3)
+			{
+				this.ammo += 12;
+			}
+			// The packs multiply after the upgrade is added and do not stack; II wins, e.g. 13
+			// with AmmoPackII becomes 39.
+			if (CharacterManager.player.HasItem(Beneath.Item.AmmoPackII))
+			{
+				this.ammo *= 3;
+			}
+			else if (CharacterManager.player.HasItem(Beneath.Item.AmmoPackI))
+			{
+				this.ammo *= 2;
+			}
+			// The flag is set and ammo sent only if something was actually added, so a gun with no
+			// upgrade or item stays eligible on a later pickup.
+			if (this.ammo > this.originalAmmo)
+			{
+				this.hasAdjustedAmmo = true;
+				if (NetworkManager.IsMultiplayer && this.tnObject)
+				{
+					NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, 79, new object[]
+					{
+						(short)this.ammo
+					});
+				}
+			}
+		}
+		// A gun picked up already empty breaks right away; the flag keeps a second coroutine from
+		// starting.
+		if (this.ammo <= 0 && !this.hasSwitchedToMelee)
+		{
+			this.hasSwitchedToMelee = true;
+			base.StartCoroutine(this.SwitchToMelee(0f));
+		}
+		if (this.isMageStaff)
+		{
+			int num = this.disableParticlesOnPickup.Length;
+			for (int i = 0; i < num; i++)
+			{
+				ParticleSystem.EmissionModule emission = this.disableParticlesOnPickup[i].emission;
+				emission.enabled = false;
+			}
+		}
+	}
+
+	public override bool HitEnemy(Enemy enemy, VoxelWeapon voxelWeapon)
+	{
+		if (this.useNonGunHitEnemyCheck)
+		{
+			return base.HitEnemy(enemy, voxelWeapon);
+		}
+		if (voxelWeapon != null)
+		{
+			// Several voxel pieces of one weapon can touch in the same frame; each VoxelWeapon
+			// counts once per frame. The buffer holds 60 entries and is not bounds-checked.
+			if (Time.frameCount == this.lastHitFrame)
+			{
+				for (int i = 0; i < this.voxelWeaponsHitThisFrame; i++)
+				{
+					if (this.voxelWeaponHitsHandled[i] == voxelWeapon)
+					{
+						return false;
+					}
+				}
+				this.voxelWeaponHitsHandled[this.voxelWeaponsHitThisFrame] = voxelWeapon;
+				this.voxelWeaponsHitThisFrame++;
+			}
+			else
+			{
+				// First hit in a new frame resets the list; the count stays at 0 here, so the next
+				// hit in this frame overwrites slot 0 before incrementing.
+				this.voxelWeaponsHitThisFrame = 0;
+				this.voxelWeaponHitsHandled[this.voxelWeaponsHitThisFrame] = voxelWeapon;
+				this.lastHitFrame = Time.frameCount;
+			}
+		}
+		return true;
+	}
+
+	public override bool CanAttack()
+	{
+		// Both the cooldown and ammo must allow it; the gap must strictly exceed shotFrequency.
+		return GameManager.LevelTime - this.shotTime > this.shotFrequency && this.ammo > 0;
+	}
+
+	/// <summary>
+	/// Aims at what the screen centre points to. If that hit is closer to the camera than the
+	/// muzzle is, it would sit behind the gun, so a point 100 units along the view ray is used
+	/// instead.
+	/// </summary>
+	private Vector3 FindCrosshairHitPoint(Vector3 shootOrigin)
+	{
+		Ray ray = Camera.main.ViewportPointToRay(new Vector3(0.5f, 0.5f, 0f));
+		RaycastHit raycastHit;
+		if (Physics.Raycast(ray, out raycastHit, 1000f, LayerManager.BulletCollisionMask))
+		{
+			if (raycastHit.distance * raycastHit.distance < Vector3.SqrMagnitude(ray.origin - shootOrigin))
+			{
+				return ray.origin + ray.direction * 100f;
+			}
+			return raycastHit.point;
+		}
+		else
+		{
+			return ray.origin + ray.direction * 100f;
+		}
+	}
+
+	public override void StartAttacking()
+	{
+		if (GameManager.LevelTime - this.shotTime > this.shotFrequency)
+		{
+			// Seeker ID before this shot's increments; sent so receivers number their seekers the
+			// same way.
+			int num = this.seekerCount;
+			if (this.ammo > 0)
+			{
+				if (this.startCombatOnShoot)
+				{
+					EntityManager.StartCombat();
+				}
+				// The seed is used locally and also sent with RFC 72 / packet 26, so remote
+				// clients reproduce the same spread.
+				int num2 = (int)DateTime.Now.Ticks;
+				UnityEngine.Random.InitState(num2);
+				this.shotTime = GameManager.LevelTime;
+				// Only the holder's client spends and broadcasts ammo. The value is truncated to
+				// short for the RFC.
+				if (!this.unlimitedAmmo && !CheatsManager.UnlimitedAmmo && this.heldByThisPlayer)
+				{
+					this.ammo--;
+					if (NetworkManager.IsMultiplayer && this.tnObject)
+					{
+						NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, 79, new object[]
+						{
+							(short)this.ammo
+						});
+					}
+				}
+				if (!this.isMageStaff)
+				{
+					bool flag = false;
+					bool flag2 = false;
+					this.seekerTargetsIndex = 0;
+					for (int i = 0; i < this.numShootPoints; i++)
+					{
+						Transform transform = (i == 0) ? this.shootPoint : this.shootPointExtra[i - 1];
+						Vector3 position;
+						Quaternion rotation;
+						if (this.heldByThisPlayer)
+						{
+							position = transform.position;
+							// Multi-barrel guns fire along each barrel; only single-barrel guns
+							// aim at the crosshair or the player's facing.
+							if (this.numShootPoints > 1)
+							{
+								rotation = transform.rotation;
+							}
+							else
+							{
+								if (CameraManager.TopDownMode)
+								{
+									if (EntityManager.MainPlayerTransform)
+									{
+										rotation = EntityManager.MainPlayerTransform.rotation;
+									}
+									else
+									{
+										rotation = transform.rotation;
+									}
+								}
+								else
+								{
+									rotation = Quaternion.LookRotation((this.FindCrosshairHitPoint(position) - position).normalized);
+								}
+								if (this.changeAccuracy && this.currentAccuracy > 0f)
+								{
+									// Accuracy recovers by accuracyImproveSpeed per second since
+									// the last shot, e.g. 0.5 after 0.5 s at 0.6/s gives 0.2,
+									// clamped to 0..1.
+									this.currentAccuracy = Mathf.Clamp01(this.currentAccuracy - (Time.time - this.lastShotTime) * this.accuracyImproveSpeed);
+								}
+							}
+						}
+						else
+						{
+							position = transform.position;
+							rotation = transform.rotation;
+						}
+						for (int j = 0; j < this.numBullets; j++)
+						{
+							GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.bullet, position, rotation);
+							Transform transform2 = gameObject.transform;
+							// Here currentAccuracy acts as inaccuracy: 0 means dead on, 1 means up
+							// to the full max deviation.
+							if (this.currentAccuracy > 0f)
+							{
+								transform2.Rotate(transform.right, UnityEngine.Random.Range(-this.accuracyChangeMaxUpDown, this.accuracyChangeMaxUpDown) * this.currentAccuracy, Space.World);
+								transform2.Rotate(transform.up, UnityEngine.Random.Range(-this.accuracyChangeMaxLeftRight, this.accuracyChangeMaxLeftRight) * this.currentAccuracy, Space.World);
+							}
+							if (!Mathf.Approximately(this.spreadAngle, 0f))
+							{
+								transform2.Rotate(transform.right, UnityEngine.Random.Range(-this.spreadAngleVertical, this.spreadAngleVertical), Space.World);
+								transform2.Rotate(transform.up, UnityEngine.Random.Range(-this.spreadAngle, this.spreadAngle), Space.World);
+							}
+							Bullet component = gameObject.GetComponent<Bullet>();
+							component.SetParentWeapon(this);
+							if (component.seeker && this.characterHolding != null)
+							{
+								flag2 = true;
+								if (this.characterHolding == CharacterManager.player)
+								{
+									// The player's seekers cycle through the chosen targets, so 5
+									// bullets over 2 targets go A, B, A, B, A. A null slot flies
+									// straight.
+									IEnemyTarget enemyTarget = this.seekerTargets[this.seekerTargetsIndex % this.seekerTargets.Length];
+									if (enemyTarget != null)
+									{
+										component.seekerTarget = enemyTarget.GetTargetShootPointTransform();
+									}
+									else
+									{
+										component.SetVelocity(transform2.forward * component.speed);
+									}
+									this.seekerTargetsIndex++;
+								}
+								else
+								{
+									IEnemyTarget target = this.characterHolding.GetTarget();
+									if (target != null)
+									{
+										component.seekerTarget = target.GetTargetShootPointTransform();
+									}
+									else
+									{
+										component.SetVelocity(transform2.forward * component.speed);
+									}
+								}
+								component.seekerID = this.seekerCount;
+								this.seekerCount += 1;
+							}
+							else if (component.arcBomb && this.characterHolding != null)
+							{
+								flag = true;
+								IEnemyTarget target2 = this.characterHolding.GetTarget();
+								if (target2 != null)
+								{
+									component.arcBombTarget = target2.GetTargetPosition();
+									component.SetArcValues();
+								}
+							}
+							else
+							{
+								component.SetVelocity(transform2.forward * component.speed);
+								if (this.nextBulletDoImpactCall)
+								{
+									component.doImpactCall = true;
+									component.bulletImpacted = this.bulletImpacted;
+								}
+							}
+							// The impact callback applies to one bullet only and is cleared after
+							// the first bullet whether used or not.
+							this.nextBulletDoImpactCall = false;
+						}
+						if (this.shootEffect)
+						{
+							UnityEngine.Object.Instantiate<GameObject>(this.shootEffect, position, transform.rotation).transform.SetParent(base.transform, true);
+						}
+					}
+					// With syncShots, shots are also broadcast when this client is not the holder,
+					// e.g. an enemy-held gun simulated here.
+					if (NetworkManager.IsMultiplayer && (this.syncShots || this.heldByThisPlayer))
+					{
+						if (flag)
+						{
+							IEnemyTarget target3 = this.characterHolding.GetTarget();
+							Vector3 pos = (target3 != null) ? target3.GetTargetPosition() : (base.transform.position + base.transform.forward * 5f);
+							// Gun ID 0 goes through the TNet RFC; other IDs use compact packets
+							// keyed by ID.
+							if (this.playerGunId == 0)
+							{
+								NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, 73, new object[]
+								{
+									this.heldByThisPlayer,
+									pos
+								});
+							}
+							else
+							{
+								NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.PosByteArray(this.playerGunId, pos, 28), 28);
+							}
+						}
+						else if (flag2)
+						{
+							if (this.characterHolding.IsLocalPlayer())
+							{
+								// Packet 27 layout: [0] gun ID, [1..2] starting seeker ID, [3..12]
+								// five 2-byte enemy indexes with short.MaxValue for none, [13]
+								// packet type with level ID in the upper bit.
+								byte[] array = new byte[14];
+								array[0] = this.playerGunId;
+								Array.Copy(BitConverter.GetBytes(num), 0, array, 1, 2);
+								for (int k = 0; k < 5; k++)
+								{
+									IEnemyTarget enemyTarget2 = this.seekerTargets[k % this.seekerTargets.Length];
+									if (enemyTarget2 != null && enemyTarget2.GetEnemy())
+									{
+										Array.Copy(BitConverter.GetBytes(enemyTarget2.GetEnemy().enemyIndex), 0, array, 3 + k * 2, 2);
+									}
+									else
+									{
+										Array.Copy(BitConverter.GetBytes(short.MaxValue), 0, array, 3 + k * 2, 2);
+									}
+								}
+								array[13] = NetworkManager.InsertLevelPacketIDIntoUpperBit(27);
+								// The packet is only sent for a non-zero gun ID; ID 0 has no
+								// seeker broadcast from the local player.
+								if (this.playerGunId != 0)
+								{
+									NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, array, 27);
+								}
+							}
+							else
+							{
+								IEnemyTarget target4 = this.characterHolding.GetTarget();
+								if (target4 != null)
+								{
+									NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, 74, new object[]
+									{
+										this.heldByThisPlayer,
+										target4.GetPlayerID()
+									});
+								}
+							}
+						}
+						else if (this.playerGunId == 0)
+						{
+							NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, 72, new object[]
+							{
+								this.heldByThisPlayer,
+								this.shootPoint.position + this.shootPoint.forward * 100f,
+								num2
+							});
+						}
+						else
+						{
+							// Packet 26 layout: [0] gun ID, [1..6] compressed aim point 100 units
+							// ahead, [7..10] spread seed, [11] packet type.
+							byte[] array2 = new byte[12];
+							array2[0] = this.playerGunId;
+							JALVIRIOCompression.CompressVector3To6Bytes(this.shootPoint.position + this.shootPoint.forward * 100f, ref array2, 1);
+							Array.Copy(BitConverter.GetBytes(num2), 0, array2, 7, 4);
+							array2[11] = NetworkManager.InsertLevelPacketIDIntoUpperBit(26);
+							NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, array2, 26);
+						}
+					}
+				}
+				else
+				{
+					Vector3 position2 = this.shootPoint.position;
+					Transform cameraTransform = Camera.main.transform;
+					// The staff aims along the camera's horizontal heading.
+					Vector3 vector = cameraTransform.forward;
+					vector.y = 0f;
+					vector.Normalize();
+					bool flag3 = false;
+					// Within 35 units and less than 90 degrees off the heading, the staff targets
+					// the pursuer portal instead.
+					if (PursuerPortal.Instance && (GameManager.IsSandbox || Beneath.LevelIsBloodTendril))
+					{
+						Vector3 vector2 = PursuerPortal.Instance.transform.position - cameraTransform.position;
+						float magnitude = vector2.magnitude;
+						if (magnitude < 35f && Vector3.Angle(vector, vector2 / magnitude) < 90f)
+						{
+							flag3 = true;
+						}
+					}
+					if (!flag3)
+					{
+						Vector3 position3 = position2 + vector * 5f + cameraTransform.up * UnityEngine.Random.Range(1f, 3f);
+						float y = position3.y;
+						// Walkable-point search runs at the player's height, then the original
+						// height is restored so the beam end stays in the air.
+						position3.y = CharacterManager.player.transform.localPosition.y;
+						position3 = ModuleLevelGenerator.GetNearestWalkablePoint(position3);
+						position3.y = y;
+						Vector3 dirN = -(position3 - position2).normalized;
+						EntityManager.CreateGiantMagePortalBeam(position2 + dirN, position3, true);
+						EntityManager.CreateGiantMagePortalSkyFriendly(position3, Quaternion.LookRotation(-dirN), true);
+					}
+					else if (this.held)
+					{
+						Vector3 vector3 = PursuerPortal.Instance.transform.position + Vector3.up * 3f;
+						Vector3 dirN2 = -(vector3 - position2).normalized;
+						EntityManager.CreateGiantMagePortalBeam(position2 + dirN2, vector3, true);
+						PursuerPortal.Instance.DoBloodPortal();
+						NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(31, 16), 16);
+					}
+				}
+				if (!string.IsNullOrEmpty(this.shootSound))
+				{
+					// The ammo flag is evaluated after the decrement, so the last shot plays as
+					// empty.
+					this.PlayHitSound(base.transform.position, false, 1f, this.shootPoint, false, this.ammo > 0, this.shotFrequency < 0.2f, false);
+				}
+				if (this.ammo > 0)
+				{
+					if (!string.IsNullOrEmpty(this.afterShootSound))
+					{
+						base.StartCoroutine(this.AfterShootSound());
+					}
+					if (this.changeAccuracy)
+					{
+						this.currentAccuracy = Mathf.Clamp01(this.currentAccuracy + this.accuracyReducePerShot);
+					}
+				}
+				this.lastShotTime = Time.time;
+				if (this.gunAnimator)
+				{
+					this.gunAnimator.SetTrigger("Shoot");
+				}
+				else if (this.gunAnimation)
+				{
+					this.PlayShootAnimation();
+				}
+				ObjectUtils.ActivateGameobjects(this.activateOnShoot);
+				ObjectUtils.DeactivateGameobjects(this.deActivateOnShoot);
+			}
+			// Checked even when no shot fired, so an already-empty held gun still breaks, after
+			// switchToMeleeDelay.
+			if (this.heldByThisPlayer && this.ammo <= 0 && !this.hasSwitchedToMelee)
+			{
+				this.hasSwitchedToMelee = true;
+				base.StartCoroutine(this.SwitchToMelee(this.switchToMeleeDelay));
+			}
+		}
+	}
+
+	public override bool CheckForBreak(Vector3 breakDir, bool otherWeaponHit, float chanceMod, bool ignoreReplaceChance = false, bool breakFromShot = false, bool breakFromHitEnviroment = false)
+	{
+		if (this.hasBroken)
+		{
+			return false;
+		}
+		if (this.GetHealth() <= 0f)
+		{
+			// A gun broken by damage leaves nothing in its place.
+			this.replaceWithOnBreakRef = null;
+			if (this.isMageStaff)
+			{
+				UnityEngine.Object.Destroy(base.GetComponentInChildren<MageStaffGem>());
+			}
+			this.BreakAndReplace(breakDir, true);
+			return true;
+		}
+		return false;
+	}
+
+	private IEnumerator SwitchToMelee(float switchToMeleeDelay)
+	{
+		// A negative delay skips the wait entirely.
+		if (switchToMeleeDelay >= 0f)
+		{
+			yield return new WaitForSeconds(switchToMeleeDelay);
+		}
+		this.delayedDestroy = true;
+		// Running dry breaks the gun without spawning break debris.
+		this.createOnBreak = null;
+		if (this.isMageStaff)
+		{
+			UnityEngine.Object.Destroy(base.GetComponentInChildren<MageStaffGem>());
+		}
+		this.BreakAndReplace(Vector3.zero, true);
+		yield break;
+	}
+
+	private IEnumerator AfterShootSound()
+	{
+		// Counts down with frame time rather than using a cached wait, so the delay can vary per
+		// gun.
+		float t = this.afterShootSoundDelay;
+		while (t > 0f)
+		{
+			t -= Time.deltaTime;
+			yield return null;
+		}
+		this.PlayReloadSound(base.transform.position, 1f);
+		yield break;
+	}
+
+	public void SyncAmmo()
+	{
+		NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, 79, new object[]
+		{
+			(short)this.ammo
+		});
+	}
+
+	[RFC(79)]
+	[SkipAttribute]
+	public void SyncAmmoCount(short ammo)
+	{
+		// Marks ammo as adjusted so a later pickup does not apply upgrades on top of the synced
+		// count.
+		this.hasAdjustedAmmo = true;
+		this.ammo = (int)ammo;
+		if (this.ammo == 0)
+		{
+			// A gun synced to empty breaks without debris, matching SwitchToMelee on the holder.
+			this.createOnBreak = null;
+		}
+	}
+
+	[RFC(72)]
+	[SkipAttribute]
+	public void ShootVisualOnly(bool firedByPlayer, Vector3 farTargetPoint, int spreadSeed)
+	{
+		if (NetworkManager.IsHost && this.startCombatOnShoot)
+		{
+			EntityManager.StartCombat();
+		}
+		// Normally false on receivers, since a received shot comes from another holder; the count
+		// arrives through RFC 79.
+		if (!this.unlimitedAmmo && !CheatsManager.UnlimitedAmmo && this.heldByThisPlayer)
+		{
+			this.ammo--;
+		}
+		// Same seed as the shooter, so the spread angles match for each bullet.
+		UnityEngine.Random.InitState(spreadSeed);
+		for (int i = 0; i < this.numBullets; i++)
+		{
+			GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.bullet, this.shootPoint.position, Quaternion.LookRotation((farTargetPoint - this.shootPoint.position).normalized));
+			Transform transform = gameObject.transform;
+			if (this.spreadAngle != 0f)
+			{
+				transform.Rotate(this.shootPoint.right, UnityEngine.Random.Range(-this.spreadAngleVertical, this.spreadAngleVertical), Space.World);
+				transform.Rotate(this.shootPoint.up, UnityEngine.Random.Range(-this.spreadAngle, this.spreadAngle), Space.World);
+			}
+			Bullet component = gameObject.GetComponent<Bullet>();
+			// Only the holder's copy deals damage; the others are visual.
+			if (!firedByPlayer)
+			{
+				component.MakeVisualOnly();
+			}
+			else
+			{
+				component.SetParentWeapon(this);
+				component.SetVelocity(transform.forward * component.speed);
+			}
+		}
+		if (this.shootEffect)
+		{
+			UnityEngine.Object.Instantiate<GameObject>(this.shootEffect, this.shootPoint.position, this.shootPoint.rotation).transform.parent = base.transform;
+		}
+		if (!string.IsNullOrEmpty(this.shootSound))
+		{
+			this.PlayHitSound(base.transform.position, false, 1f, this.shootPoint, false, this.ammo > 0, this.shotFrequency < 0.2f, false);
+		}
+		if (this.ammo > 0 && !string.IsNullOrEmpty(this.afterShootSound))
+		{
+			base.StartCoroutine(this.AfterShootSound());
+		}
+		if (this.gunAnimator)
+		{
+			this.gunAnimator.SetTrigger("Shoot");
+		}
+		else if (this.gunAnimation)
+		{
+			this.PlayShootAnimation();
+		}
+		ObjectUtils.ActivateGameobjects(this.activateOnShoot);
+		ObjectUtils.DeactivateGameobjects(this.deActivateOnShoot);
+	}
+
+	[RFC(73)]
+	[SkipAttribute]
+	public void ShootVisualOnlyArc(bool firedByPlayer, Vector3 arcTarget)
+	{
+		if (NetworkManager.IsHost && this.startCombatOnShoot)
+		{
+			EntityManager.StartCombat();
+		}
+		if (!this.unlimitedAmmo && !CheatsManager.UnlimitedAmmo && this.heldByThisPlayer)
+		{
+			this.ammo--;
+		}
+		for (int i = 0; i < this.numBullets; i++)
+		{
+			GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.bullet, this.shootPoint.position, Quaternion.LookRotation(this.shootPoint.forward.normalized));
+			if (this.spreadAngle != 0f)
+			{
+				Transform transform = gameObject.transform;
+				transform.Rotate(this.shootPoint.right, UnityEngine.Random.Range(-this.spreadAngleVertical, this.spreadAngleVertical), Space.World);
+				transform.Rotate(this.shootPoint.up, UnityEngine.Random.Range(-this.spreadAngle, this.spreadAngle), Space.World);
+			}
+			Bullet component = gameObject.GetComponent<Bullet>();
+			if (component.arcBomb)
+			{
+				component.arcBombTarget = arcTarget;
+				component.SetArcValues();
+			}
+			if (!firedByPlayer)
+			{
+				component.MakeVisualOnly();
+			}
+			else
+			{
+				component.SetParentWeapon(this);
+			}
+		}
+		if (this.shootEffect)
+		{
+			UnityEngine.Object.Instantiate<GameObject>(this.shootEffect, this.shootPoint.position, this.shootPoint.rotation).transform.parent = base.transform;
+		}
+		this.PlayHitSound(base.transform.position, false, 1f, this.shootPoint, false, true, this.shotFrequency < 0.2f, false);
+		if (this.ammo > 0 && !string.IsNullOrEmpty(this.afterShootSound))
+		{
+			base.StartCoroutine(this.AfterShootSound());
+		}
+		if (this.gunAnimator)
+		{
+			this.gunAnimator.SetTrigger("Shoot");
+		}
+		else if (this.gunAnimation)
+		{
+			this.PlayShootAnimation();
+		}
+		ObjectUtils.ActivateGameobjects(this.activateOnShoot);
+		ObjectUtils.DeactivateGameobjects(this.deActivateOnShoot);
+	}
+
+	[RFC(74)]
+	[SkipAttribute]
+	public void ShootVisualOnlySeeker(bool firedByPlayer, ulong playerId)
+	{
+		if (NetworkManager.IsHost && this.startCombatOnShoot)
+		{
+			EntityManager.StartCombat();
+		}
+		if (!this.unlimitedAmmo && !CheatsManager.UnlimitedAmmo && this.heldByThisPlayer)
+		{
+			this.ammo--;
+		}
+		for (int i = 0; i < this.numBullets; i++)
+		{
+			GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.bullet, this.shootPoint.position, Quaternion.LookRotation(this.shootPoint.forward.normalized));
+			Transform transform = gameObject.transform;
+			if (this.spreadAngle != 0f)
+			{
+				transform.Rotate(this.shootPoint.right, UnityEngine.Random.Range(-this.spreadAngleVertical, this.spreadAngleVertical), Space.World);
+				transform.Rotate(this.shootPoint.up, UnityEngine.Random.Range(-this.spreadAngle, this.spreadAngle), Space.World);
+			}
+			Bullet component = gameObject.GetComponent<Bullet>();
+			if (component.seeker)
+			{
+				// A seeker aimed at this client homes on the local player; an unknown remote
+				// player makes it fly straight.
+				if (playerId == NetworkManager.PlayerID)
+				{
+					component.seekerTarget = CharacterManager.player.GetTargetShootPointTransform();
+				}
+				else
+				{
+					NetworkManager.NetPlayer netPlayer = NetworkManager.Instance.GetNetPlayer(playerId);
+					if (netPlayer != null && netPlayer.netPlayerModel)
+					{
+						component.seekerTarget = NetworkManager.Instance.GetNetPlayer(playerId).netPlayerModel.GetTargetShootPointTransform();
+					}
+					else
+					{
+						component.SetVelocity(transform.forward * component.speed);
+					}
+				}
+			}
+			if (!firedByPlayer)
+			{
+				component.MakeVisualOnly();
+			}
+			else
+			{
+				component.SetParentWeapon(this);
+			}
+		}
+		if (this.shootEffect)
+		{
+			UnityEngine.Object.Instantiate<GameObject>(this.shootEffect, this.shootPoint.position, this.shootPoint.rotation).transform.parent = base.transform;
+		}
+		this.PlayHitSound(base.transform.position, false, 1f, this.shootPoint, false, true, this.shotFrequency < 0.2f, false);
+		if (this.ammo > 0 && !string.IsNullOrEmpty(this.afterShootSound))
+		{
+			base.StartCoroutine(this.AfterShootSound());
+		}
+		if (this.gunAnimator)
+		{
+			this.gunAnimator.SetTrigger("Shoot");
+		}
+		else if (this.gunAnimation)
+		{
+			this.PlayShootAnimation();
+		}
+		ObjectUtils.ActivateGameobjects(this.activateOnShoot);
+		ObjectUtils.DeactivateGameobjects(this.deActivateOnShoot);
+	}
+
+	[RFC(75)]
+	[SkipAttribute]
+	public void ShootVisualOnlySeekerPlayer(short[] enemyIds, short seekerCount, NetPlayerModel playerModel)
+	{
+		if (NetworkManager.IsHost && this.startCombatOnShoot)
+		{
+			EntityManager.StartCombat();
+		}
+		if (!this.unlimitedAmmo && !CheatsManager.UnlimitedAmmo && this.heldByThisPlayer)
+		{
+			this.ammo--;
+		}
+		this.seekerTargetsIndex = 0;
+		for (int i = 0; i < this.numBullets; i++)
+		{
+			for (int j = 0; j < this.numShootPoints; j++)
+			{
+				Transform transform = (j == 0) ? this.shootPoint : this.shootPointExtra[j - 1];
+				Vector3 position = transform.position;
+				Quaternion rotation = transform.rotation;
+				GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.bullet, position, rotation);
+				Transform transform2 = gameObject.transform;
+				if (this.spreadAngle != 0f)
+				{
+					transform2.Rotate(this.shootPoint.right, UnityEngine.Random.Range(-this.spreadAngleVertical, this.spreadAngleVertical), Space.World);
+					transform2.Rotate(this.shootPoint.up, UnityEngine.Random.Range(-this.spreadAngle, this.spreadAngle), Space.World);
+				}
+				Bullet component = gameObject.GetComponent<Bullet>();
+				if (component.seeker)
+				{
+					// Wraps over the sent IDs the same way the shooter did. seekerCount still
+					// advances when the target is missing, keeping IDs in step with the shooter.
+					short num = enemyIds[this.seekerTargetsIndex % enemyIds.Length];
+					this.seekerTargetsIndex++;
+					Enemy component2;
+					if (CharacterManager.GetEnemyByID(num, out component2))
+					{
+						component.seekerTarget = component2.GetTargetShootPointTransform();
+						component.seekerID = seekerCount;
+						if (playerModel)
+						{
+							// Assumes activeSeekers is long enough to take this seeker ID.
+							playerModel.activeSeekers[(int)seekerCount] = component;
+						}
+						seekerCount += 1;
+					}
+					else
+					{
+						component.SetVelocity(transform2.forward * component.speed);
+						seekerCount += 1;
+					}
+				}
+				component.MakeVisualOnly();
+			}
+		}
+		if (this.shootEffect)
+		{
+			UnityEngine.Object.Instantiate<GameObject>(this.shootEffect, this.shootPoint.position, this.shootPoint.rotation).transform.parent = base.transform;
+		}
+		this.PlayHitSound(base.transform.position, false, 1f, this.shootPoint, false, true, this.shotFrequency < 0.2f, false);
+		if (this.ammo > 0 && !string.IsNullOrEmpty(this.afterShootSound))
+		{
+			base.StartCoroutine(this.AfterShootSound());
+		}
+		if (this.gunAnimator)
+		{
+			this.gunAnimator.SetTrigger("Shoot");
+		}
+		else if (this.gunAnimation)
+		{
+			this.PlayShootAnimation();
+		}
+		ObjectUtils.ActivateGameobjects(this.activateOnShoot);
+		ObjectUtils.DeactivateGameobjects(this.deActivateOnShoot);
+	}
+
+	protected virtual void PlayShootAnimation()
+	{
+		this.animStateShoot.enabled = true;
+		this.animStateShoot.weight = 1f;
+		this.animStateShoot.normalizedTime = 0f;
+		this.animStateShoot.speed = 1f;
+		if (this.hasLoadAnimation)
+		{
+			this.animStateLoad.enabled = false;
+			this.animStateLoad.weight = 0f;
+			// The load clip replaces the shoot clip after loadDelay.
+			base.StartCoroutine(this.PlayLoadAnimation());
+		}
+		// Pieces are shown again only if there is ammo left.
+		if (this.doShowAfterShootWithAmmo && this.ammo > 0)
+		{
+			base.StartCoroutine(this.ShowAfterShoot());
+		}
+	}
+
+	protected virtual IEnumerator PlayLoadAnimation()
+	{
+		yield return this.loadAnimationWFS;
+		this.animStateLoad.enabled = true;
+		this.animStateLoad.weight = 1f;
+		this.animStateLoad.normalizedTime = 0f;
+		this.animStateLoad.speed = 1f;
+		this.animStateShoot.enabled = false;
+		this.animStateShoot.weight = 0f;
+		yield break;
+	}
+
+	protected virtual IEnumerator ShowAfterShoot()
+	{
+		yield return this.afterShootShowWFS;
+		ObjectUtils.ActivateGameobjects(this.showAfterShootWithAmmo);
+		yield break;
+	}
+
+	private const string AnimShoot = "Shoot";
+
+	private const string AnimShoot2 = "close";
+
+	[Header("Gun Stuff")]
+	public Transform shootPoint;
+
+	public Transform[] shootPointExtra;
+
+	public GameObject shootEffect;
+
+	public Animator gunAnimator;
+
+	public Animation gunAnimation;
+
+	private bool hasAdjustedAmmo;
+
+	public bool unlimitedAmmo;
+
+	public int ammo = 6;
+
+	private int originalAmmo = 6;
+
+	private float shotTime;
+
+	public float shotFrequency = 1f;
+
+	public float spreadAngle;
+
+	public float spreadAngleVertical;
+
+	public GameObject bullet;
+
+	public int numBullets = 1;
+
+	public bool hasLoadAnimation;
+
+	public string loadAnim = "Load";
+
+	public float loadDelay = 0.5f;
+
+	public bool changeAccuracy;
+
+	private float currentAccuracy;
+
+	public float accuracyReducePerShot = 0.1f;
+
+	public float accuracyImproveSpeed = 0.6f;
+
+	public float accuracyChangeMaxLeftRight = 5f;
+
+	public float accuracyChangeMaxUpDown = 10f;
+
+	private float lastShotTime;
+
+	public string shootSound;
+
+	public string afterShootSound;
+
+	public float afterShootSoundDelay = 1f;
+
+	public GameObject[] activateOnShoot;
+
+	public GameObject[] deActivateOnShoot;
+
+	public GameObject[] showAfterShootWithAmmo;
+
+	protected bool doShowAfterShootWithAmmo;
+
+	public float delayInShowingAfterShoot = 1f;
+
+	public float switchToMeleeDelay;
+
+	private bool hasSwitchedToMelee;
+
+	public bool chargedShot;
+
+	public bool startCombatOnShoot = true;
+
+	public bool useNonGunHitEnemyCheck;
+
+	public bool use3rdPersonOffset1;
+
+	public bool use3rdPersonOffset2;
+
+	protected int lastHitFrame = -1;
+
+	/// <summary>
+	/// Upper limit on distinct voxel pieces that can count hits in one frame.
+	/// </summary>
+	protected VoxelWeapon[] voxelWeaponHitsHandled = new VoxelWeapon[60];
+
+	protected AnimationState animStateShoot;
+
+	protected AnimationState animStateLoad;
+
+	protected WaitForSeconds loadAnimationWFS;
+
+	protected WaitForSeconds afterShootShowWFS;
+
+	protected int voxelWeaponsHitThisFrame;
+
+	public ParticleSystem[] disableParticlesOnPickup;
+
+	[NonSerialized]
+	public Enemy[] seekerTargets;
+
+	[NonSerialized]
+	public int seekerTargetsIndex;
+
+	protected int numShootPoints;
+
+	public bool regularShootAnimName = true;
+
+	public bool isMageStaff;
+
+	public bool syncShots;
+
+	public byte playerGunId;
+
+	private short seekerCount;
+
+	[NonSerialized]
+	public bool nextBulletDoImpactCall;
+
+	public WeaponGun.BulletImpacted bulletImpacted;
+
+	public delegate void BulletImpacted(Vector3 position);
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Holds no members and is not used by SettingsManager.
+/// </summary>
+public class XboxSaveSystem
+{
+}
