@@ -1,0 +1,1 @@
+// placeholder so the stand-in library builds before its folders are written
