@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System;
 using UnityEngine;
 using Pathfinding;
-using Kino;
 using UnityEngine.Rendering;
 using UnityEngine.SceneManagement;
 using Rewired;
@@ -491,7 +490,7 @@ public class Arena : MonoBehaviour
 					if( !enemies[i].isDead )
 					{
 						noneTouchable = false;
-                        if(enemies[i].faction != (ushort)CharacterManager.FactionID.Animal)
+                        if(enemies[i].faction != CharacterManager.SpecialFriendlyFaction)
                         {
 				    		noneLeft = false;
 						    break;
@@ -524,17 +523,17 @@ public class Arena : MonoBehaviour
 		{
 			// Indices are sent as bytes, and 255 stands for a negative index, so challenge and
 			// fight indices must stay below 255.
-			NetworkManager.Instance.TNObjectSendMessage( true, NetworkManager.SendTarget.Others, false, null, this.tnObject, (byte)RFC.SYNC_ARENA, Arena.CurrentChallengeIndex >= 0 ? (byte)Arena.CurrentChallengeIndex : (byte)255, Arena.CurrentFightIndex >= 0 ? (byte)Arena.CurrentFightIndex : (byte)255, Arena.WaveTime, Arena.TotalTime, this.waveComplete, sendWaveStarted );
+			NetworkManager.Instance.TNObjectSendMessage( true, NetworkManager.SendTarget.Others, false, null, this.tnObject, (byte)PTTRNet.RFC_ArenaSettings, Arena.CurrentChallengeIndex >= 0 ? (byte)Arena.CurrentChallengeIndex : (byte)255, Arena.CurrentFightIndex >= 0 ? (byte)Arena.CurrentFightIndex : (byte)255, Arena.WaveTime, Arena.TotalTime, this.waveComplete, sendWaveStarted );
 		}
 		else if( NetworkManager.IsMultiplayerAndNotHost )
 		{
 			// Clients only report to the host that they have unloaded the wave; the host counts
 			// these in numPlayersUnloadedWave.
-			NetworkManager.Instance.TNObjectSendMessage( true, NetworkManager.SendTarget.Host, false, null, this.tnObject, (byte)RFC.SYNC_ARENA, (byte)0, (byte)0, 0f, 0f, true, false );
+			NetworkManager.Instance.TNObjectSendMessage( true, NetworkManager.SendTarget.Host, false, null, this.tnObject, (byte)PTTRNet.RFC_ArenaSettings, (byte)0, (byte)0, 0f, 0f, true, false );
 		}
 	}
 
-	[TNet.RFC((byte)RFC.SYNC_ARENA)]
+	[TNet.RFC((byte)PTTRNet.RFC_ArenaSettings)]
 	void SyncArenaChallengeInfo(byte challengeIndex, byte waveIndex, float waveTime, float totalTime, bool waveFinished, bool waveStarted)
 	{
 		if(NetworkManager.IsMultiplayerAndHost)
@@ -1412,7 +1411,7 @@ public class Arena : MonoBehaviour
 			}
 			else
 			{
-				crowdSections[i].CreateCrowd( Mathf.FloorToInt( Mathf.Lerp( unpopularCrowd, popularCrowd, fight.popularity ) ), types[UnityEngine.Random.Range( 0, numAllowedCrowdTypes )], bigReactionChance: 0.75f, arena: this, arenaCrowd: null, arenaCrowdMaterials: arenaCrowdMaterials, crowdPrefab: crowdPrefab );
+				crowdSections[i].CreateCrowd( Mathf.FloorToInt( Mathf.Lerp( unpopularCrowd, popularCrowd, fight.popularity ) ), types[UnityEngine.Random.Range( 0, numAllowedCrowdTypes )], primaryTypePercentage: 0.75f, arena: this, endlessArena: null, arenaCrowdMaterials: arenaCrowdMaterials, crowdPrefab: crowdPrefab );
 			}
 		}
 	}

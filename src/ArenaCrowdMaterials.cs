@@ -38,9 +38,9 @@ public class ArenaCrowdMaterials : MonoBehaviour
 	/// </summary>
 	public void GetAppearanceForEnemyType(Arena.ChallengeEnemy.Type type, out Material[] heads, out Material[] bodies)
 	{
-		// None is replaced by a random basic appearance before the switch, so it never falls to
+		// Random is replaced by a random basic appearance before the switch, so it never falls to
 		// the default branch directly.
-		if (type == Arena.ChallengeEnemy.Type.None)
+		if (type == Arena.ChallengeEnemy.Type.Random)
 		{
 			type = EntityManager.GetRandomBasicAppearance();
 		}

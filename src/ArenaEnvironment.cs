@@ -81,7 +81,7 @@ public class ArenaEnvironment : MonoBehaviour
 			RenderSettings.ambientGroundColor = ambientGroundDay;
 			// CameraEffects.Instance must exist here, including when this runs from the context
 			// menu in edit mode.
-			CameraEffects.Instance.SetupGlobalFog(enable: true, globalFog: false, excludeSkybox: false, 0f);
+			CameraEffects.Instance.SetupGlobalFog(on: true, setHeightFog: false, heightFog: false, 0f);
 			for (int i = 0; i < cloths1.Length; i++)
 			{
 				cloths1[i].sharedMaterial = cloths1Day;
@@ -125,7 +125,7 @@ public class ArenaEnvironment : MonoBehaviour
 			RenderSettings.ambientSkyColor = ambientSkyRainyNight;
 			RenderSettings.ambientEquatorColor = ambientEquatorRainyNight;
 			RenderSettings.ambientGroundColor = ambientGroundRainyNight;
-			CameraEffects.Instance.SetupGlobalFog(enable: true, globalFog: false, excludeSkybox: false, 0f);
+			CameraEffects.Instance.SetupGlobalFog(on: true, setHeightFog: false, heightFog: false, 0f);
 			for (int i = 0; i < cloths1.Length; i++)
 			{
 				cloths1[i].sharedMaterial = cloths1RainyNight;

@@ -68,7 +68,7 @@ public class ArenaGate : MonoBehaviour
 	private IEnumerator OpenRoutine()
 	{
 		// The sound plays at the closed position in both directions.
-		JALVIRIOSoundManager.PlayOneShot(openSound, closedPosition, null, 1f, 1f, 200f, 1f, true, JALVIRIOSoundManager.SoundType.Effect, linkToArenaPosition: false);
+		JALVIRIOSoundManager.PlayOneShot(openSound, closedPosition, null, 1f, 1f, 200f, 1f, true, JALVIRIOSoundManager.SoundType.Effect, requireSoundSource: false);
 		float t = openDelay;
 		while (t > 0f)
 		{
@@ -96,7 +96,7 @@ public class ArenaGate : MonoBehaviour
 
 	private IEnumerator CloseRoutine()
 	{
-		JALVIRIOSoundManager.PlayOneShot(closeSound, closedPosition, null, 1f, 1f, 200f, 1f, true, JALVIRIOSoundManager.SoundType.Effect, linkToArenaPosition: false);
+		JALVIRIOSoundManager.PlayOneShot(closeSound, closedPosition, null, 1f, 1f, 200f, 1f, true, JALVIRIOSoundManager.SoundType.Effect, requireSoundSource: false);
 		float t = closeDelay;
 		while (t > 0f)
 		{

@@ -171,7 +171,7 @@ public class ArenaMenu : MonoBehaviour
 		// True when a coop session exists but the coop toggle is off, which forces the toggle over
 		// to coop without a button press.
 		var goingCoop = !toggleCoop.isOn && NetworkManager.IsMultiplayer; // update MP regardless of state if changed somewhere else in the code (i.e. this is how it displays remote changes from being in a coop lobby already when you go back to the arena menu)
-		if ( goingCoop || InputSystem.GetButtonDown(InputAction.MenuActionTwo)) // toggle MP
+		if ( goingCoop || InputSystem.GetButtonDown(InputSystem.ActionUIToggleMultiplayer)) // toggle MP
 		{
 			// Holds the coop toggle's old state: if coop was on, the menu switches to single,
 			// hence the name.

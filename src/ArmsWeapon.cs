@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using PTTRNetworking;
 using UnityEngine;
 
 /// <summary>
@@ -315,7 +314,7 @@ public class ArmsWeapon : WeaponBase
                 if (enemy.alwaysExplodeOnDeath)
                 {
                     enemy.Explode(Mathf.Max(explodeVoxelForceMin, 300f),
-                        Mathf.Max(explodeVoxelForceMax, 400f), hitFromPoint, force:
+                        Mathf.Max(explodeVoxelForceMax, 400f), hitFromPoint, keepSkeleton:
                         false);
                 }
                 else
@@ -326,7 +325,7 @@ public class ArmsWeapon : WeaponBase
                         enemy.addPowerOnDeath = false;
                         if (ene.explodeOnHits || rand - enemy.explodeChance <= 0)
                         {
-                            enemy.Explode(explodeVoxelForceMin, explodeVoxelForceMax, hitFromPoint, UnityEngine.Random.value < WeaponBreakSoundFrequency, size: explodeVoxelSize);
+                            enemy.Explode(explodeVoxelForceMin, explodeVoxelForceMax, hitFromPoint, UnityEngine.Random.value < WeaponBreakSoundFrequency, sizeModifier: explodeVoxelSize);
                         }
                     }
                     else
@@ -345,7 +344,7 @@ public class ArmsWeapon : WeaponBase
                         // enemy's own explodeChance.
                         if (rand - chance <= 0 || rand - enemy.explodeChance <= 0)
                         {
-                            enemy.Explode(explodeVoxelForceMin, explodeVoxelForceMax, hitFromPoint, UnityEngine.Random.value < WeaponBreakSoundFrequency, size: explodeVoxelSize);
+                            enemy.Explode(explodeVoxelForceMin, explodeVoxelForceMax, hitFromPoint, UnityEngine.Random.value < WeaponBreakSoundFrequency, sizeModifier: explodeVoxelSize);
                         }
                     }
                 }
@@ -373,8 +372,8 @@ public class ArmsWeapon : WeaponBase
                         // Other players replay this sound at the hit point. Only this branch sends
                         // it in HitSimple; the knockdown kick sound is not sent here.
                         NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null,
-                        PTTRNet.PosByteArray(point, (byte)OtherPlayerMessageCounter.BerserkHitSoundSep),
-                        (byte)OtherPlayerMessageCounter.BerserkHitSoundSep);
+                        PTTRNet.PosByteArray(point, (byte)PTTRNet.MessageTypeBerserkHit),
+                        (byte)PTTRNet.MessageTypeBerserkHit);
                     }
                 }
                 else
@@ -394,7 +393,7 @@ public class ArmsWeapon : WeaponBase
                                 }
                                 else
                                 {
-                                    PlayHitSound(point, sendNetworkMessage: true);
+                                    PlayHitSound(point, canSync: true);
                                 }
                             }
                         }
@@ -581,7 +580,7 @@ public class ArmsWeapon : WeaponBase
                 {
                     bodyPart.Explode(Mathf.Max(explodeVoxelForceMin, 300f), Mathf.Max(
                         explodeVoxelForceMax,
-                        400f), hitFromPoint, force: false);
+                        400f), hitFromPoint, keepSkeleton: false);
                 }
                 else
                 {
@@ -590,7 +589,7 @@ public class ArmsWeapon : WeaponBase
                         enemy.addPowerOnDeath = false;
                         if (ene.explodeOnHits || rand - enemy.explodeChance <= 0)
                         {
-                            bodyPart.Explode(explodeVoxelForceMin, explodeVoxelForceMax, hitFromPoint, UnityEngine.Random.value < WeaponBreakSoundFrequency, size: explodeVoxelSize);
+                            bodyPart.Explode(explodeVoxelForceMin, explodeVoxelForceMax, hitFromPoint, UnityEngine.Random.value < WeaponBreakSoundFrequency, sizeModifier: explodeVoxelSize);
                         }
                     }
                     else
@@ -607,7 +606,7 @@ public class ArmsWeapon : WeaponBase
 
                         if (rand - chance <= 0 || rand - enemy.explodeChance <= 0)
                         {
-                            bodyPart.Explode(explodeVoxelForceMin, explodeVoxelForceMax, hitFromPoint, UnityEngine.Random.value < WeaponBreakSoundFrequency, size: explodeVoxelSize);
+                            bodyPart.Explode(explodeVoxelForceMin, explodeVoxelForceMax, hitFromPoint, UnityEngine.Random.value < WeaponBreakSoundFrequency, sizeModifier: explodeVoxelSize);
                         }
                     }
                 }
@@ -633,8 +632,8 @@ public class ArmsWeapon : WeaponBase
                 if (NetworkManager.IsMultiplayer)
                 {
                     NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null,
-                    PTTRNet.PosByteArray(point, (byte)OtherPlayerMessageCounter.KnockdownKickHitSoundSep),
-                    (byte)OtherPlayerMessageCounter.KnockdownKickHitSoundSep);
+                    PTTRNet.PosByteArray(point, (byte)PTTRNet.MessageTypeKOKickHit),
+                    (byte)PTTRNet.MessageTypeKOKickHit);
                 }
             }
             else
@@ -647,8 +646,8 @@ public class ArmsWeapon : WeaponBase
                     if (NetworkManager.IsMultiplayer)
                     {
                         NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null,
-                        PTTRNet.PosByteArray(point, (byte)OtherPlayerMessageCounter.BerserkHitSoundSep),
-                        (byte)OtherPlayerMessageCounter.BerserkHitSoundSep);
+                        PTTRNet.PosByteArray(point, (byte)PTTRNet.MessageTypeBerserkHit),
+                        (byte)PTTRNet.MessageTypeBerserkHit);
                     }
                 }
                 else
@@ -666,7 +665,7 @@ public class ArmsWeapon : WeaponBase
                                 }
                                 else
                                 {
-                                    PlayHitSound(point, bodyPart.isHead, sendNetworkMessage: true);
+                                    PlayHitSound(point, bodyPart.isHead, canSync: true);
                                 }
                             }
                         }

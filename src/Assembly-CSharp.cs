@@ -34,7 +34,7 @@ public class PTTRNet
 	/// calls and the next request for the same size overwrites it. Consume or copy the result
 	/// before calling again.
 	/// </summary>
-	public static byte[] GetCachedByteArray(int length, bool zero)
+	public static byte[] GetCachedByteArray(int length, bool zero = false)
 	{
 		if (length == 1)
 		{

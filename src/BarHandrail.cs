@@ -1,7 +1,7 @@
 using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
-using TNet;
+using TNObject = TNet.TNObject;
 using UnityEngine.SceneManagement;
 
 /// <summary>

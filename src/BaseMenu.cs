@@ -248,7 +248,7 @@ public class BaseMenu : MonoBehaviour
         {
             if (currentMenuArea.nextMenuWithA)
             {
-                if (InputSystem.GetButtonDown(InputButton.Accept))
+                if (InputSystem.GetButtonDown(InputSystem.ActionUISubmit))
                 {
                     Debug.Log("NextMenuArea()");
                     NextMenuArea();
@@ -256,7 +256,7 @@ public class BaseMenu : MonoBehaviour
             }
             if (currentMenuArea.previousMenuWithB)
             {
-                if (InputSystem.GetButtonDown(InputButton.Back))
+                if (InputSystem.GetButtonDown(InputSystem.ActionUICancel))
                 {
                     PreviousMenuArea();
                 }
@@ -886,9 +886,9 @@ public class BaseMenu : MonoBehaviour
             LevelEditor.LoadingLevelName = JALVIRIOSteamUGC.InstalledLevels[index].title;
             // A release version of 0, or one newer than this editor's LevelEditorReleaseVersion,
             // is rejected before anything is loaded.
-            if (levelReleaseVersion == 0 || levelReleaseVersion > LevelEditor.LevelEditorReleaseVersion)
+            if (levelReleaseVersion == 0 || levelReleaseVersion > LevelEditor.CurrentVersion)
             {
-                Debug.LogError("Attempted to load level from a future version of the editor that is not supported in this version. Please update to the latest version of Paint the Town Red.\nCurrent Editor Version: " + LevelEditor.LevelEditorReleaseVersion + ", Level Editor Version: " + levelReleaseVersion);
+                Debug.LogError("Attempted to load level from a future version of the editor that is not supported in this version. Please update to the latest version of Paint the Town Red.\nCurrent Editor Version: " + LevelEditor.CurrentVersion + ", Level Editor Version: " + levelReleaseVersion);
                 return;
             }
             if (LevelEditor.LevelFileToPlay != null)

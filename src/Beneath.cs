@@ -2493,7 +2493,7 @@ public class Beneath
 	{
 		if (NetworkManager.IsMultiplayerAndHost)
 		{
-			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(1, (byte)MessageIDs.BeneathRunInit), (int)MessageIDs.BeneathRunInit);
+			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(1, (byte)PTTRNet.MessageTypeBeneathNewRun), (int)PTTRNet.MessageTypeBeneathNewRun);
 		}
 
 		if (!SavedRunEndInfo)
@@ -2546,7 +2546,7 @@ public class Beneath
 	{
 		if (NetworkManager.IsMultiplayerAndHost)
 		{
-			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(0, (byte)MessageIDs.BeneathRunInit), (int)MessageIDs.BeneathRunInit);
+			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(0, (byte)PTTRNet.MessageTypeBeneathNewRun), (int)PTTRNet.MessageTypeBeneathNewRun);
 		}
 
 		if (!resumingRun)
@@ -3091,8 +3091,8 @@ public class Beneath
 				bytes[0] = BeneathSyncID_SyncEnergy;
 				bytes[1] = energyBytes[0];
 				bytes[2] = energyBytes[1];
-				bytes[3] = NetworkManager.InsertLevelPacketIDIntoUpperBit(MessageIDs.BeneathSync);
-				NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, bytes, (int)MessageIDs.BeneathSync);
+				bytes[3] = NetworkManager.InsertLevelPacketIDIntoUpperBit(PTTRNet.MessageTypeBeneathSync);
+				NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, bytes, (int)PTTRNet.MessageTypeBeneathSync);
 			}
 		}
     }
@@ -3127,8 +3127,8 @@ public class Beneath
                 bytes[0] = BeneathSyncID_SyncShards;
                 bytes[1] = shardBytes[0];
                 bytes[2] = shardBytes[1];
-                bytes[3] = NetworkManager.InsertLevelPacketIDIntoUpperBit(MessageIDs.BeneathSync);
-                NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, bytes, (int)MessageIDs.BeneathSync);
+                bytes[3] = NetworkManager.InsertLevelPacketIDIntoUpperBit(PTTRNet.MessageTypeBeneathSync);
+                NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, bytes, (int)PTTRNet.MessageTypeBeneathSync);
             }
         }
     }
@@ -3142,8 +3142,8 @@ public class Beneath
             bytes[0] = BeneathSyncID_SyncShards;
             bytes[1] = shardBytes[0];
             bytes[2] = shardBytes[1];
-            bytes[3] = NetworkManager.InsertLevelPacketIDIntoUpperBit(MessageIDs.BeneathSync);
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, bytes, (int)MessageIDs.BeneathSync);
+            bytes[3] = NetworkManager.InsertLevelPacketIDIntoUpperBit(PTTRNet.MessageTypeBeneathSync);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, bytes, (int)PTTRNet.MessageTypeBeneathSync);
         }
     }
 
@@ -3180,7 +3180,7 @@ public class Beneath
 		JALVIRIOSoundManager.PlayOneShotSimple(SoundLibrary.GetSound(WeaponBuySound), EntityManager.MainPlayerTransformPosition, EntityManager.MainPlayerTransform);
 		if (NetworkManager.IsMultiplayer)
 		{
-			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(BeneathSyncID_BoughtWeapon, (byte)MessageIDs.BeneathSync), (int)MessageIDs.BeneathSync);
+			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(BeneathSyncID_BoughtWeapon, (byte)PTTRNet.MessageTypeBeneathSync), (int)PTTRNet.MessageTypeBeneathSync);
 		}
 		Gold -= cost;
 		BeneathScoreHUD.UpdateText();
@@ -3302,7 +3302,7 @@ public class Beneath
 
 		HasPurchasedGuidingLight = true;
 
-		NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(BeneathSyncID_BoughtGuidingLight, (byte)MessageIDs.BeneathSync), (int)MessageIDs.BeneathSync);
+		NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(BeneathSyncID_BoughtGuidingLight, (byte)PTTRNet.MessageTypeBeneathSync), (int)PTTRNet.MessageTypeBeneathSync);
 		return true;
 	}
 
@@ -3327,7 +3327,7 @@ public class Beneath
 		ExitOpenProgress = 1.0f;
 		if (NetworkManager.IsMultiplayerAndNotHost)
 		{
-			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, PTTRNet.OneByteArray(BeneathSyncID_ExitOpen, (byte)MessageIDs.BeneathSync), (int)MessageIDs.BeneathSync);
+			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, PTTRNet.OneByteArray(BeneathSyncID_ExitOpen, (byte)PTTRNet.MessageTypeBeneathSync), (int)PTTRNet.MessageTypeBeneathSync);
 		}
 		return true;
 	}
@@ -3384,7 +3384,7 @@ public class Beneath
 		}
 		else
 		{
-			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, PTTRNet.PosRotByteArray(position, rotation, (byte)MessageIDs.BeneathBodyguard1), (int)MessageIDs.BeneathBodyguard1);
+			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, PTTRNet.PosRotByteArray(position, rotation, (byte)PTTRNet.MessageTypeSpawnBodyguard), (int)PTTRNet.MessageTypeSpawnBodyguard);
 		}
 	}
 
@@ -3399,9 +3399,9 @@ public class Beneath
 		PTTRPlayer player = CharacterManager.player;
 		if (player)
 		{
-			var info = new Enemy.AdditionalSpawnInfo(Enemy.EnemyControllerType.Bodyguard1, -1, 0);
+			var info = new Enemy.AdditionalSpawnInfo(CharacterManager.SpecialFriendlyFaction, -1, 0);
 			var w = ModuleLevelGenerator.GetRandomWeaponFromAvailable(false, false);
-			EntityManager.SpawnEnemy(position, rotation, player.bodyguardISettings, EnemyAppearance.EnumEnemyAppearance.None, info, (w != null) ? w.weaponInfo.weaponTypeID : -1, -1, Enemy.Type.BeneathHuman);
+			EntityManager.SpawnEnemy(position, rotation, player.bodyguardISettings, EnemyAppearance.EnumEnemyAppearance.None, info, (w != null) ? w.weaponInfo.weaponTypeID : (short)-1, -1, Enemy.Type.BeneathHuman);
 			EntityManager.CreateRessurectSpawnEffect(position, Quaternion.identity);
 		}
 	}
@@ -3418,7 +3418,7 @@ public class Beneath
 		}
 		else
 		{
-			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, PTTRNet.PosRotByteArray(position, rotation, (byte)MessageIDs.BeneathBodyguard2), (int)MessageIDs.BeneathBodyguard2);
+			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, PTTRNet.PosRotByteArray(position, rotation, (byte)PTTRNet.MessageTypeSpawnBodyguard2), (int)PTTRNet.MessageTypeSpawnBodyguard2);
 		}
 	}
 
@@ -3433,7 +3433,7 @@ public class Beneath
 		PTTRPlayer player = CharacterManager.player;
 		if (player)
 		{
-			var info = new Enemy.AdditionalSpawnInfo(Enemy.EnemyControllerType.Bodyguard1, -1, 0);
+			var info = new Enemy.AdditionalSpawnInfo(CharacterManager.SpecialFriendlyFaction, -1, 0);
 			EntityManager.SpawnEnemy(position, rotation, player.bodyguardIISettings, EnemyAppearance.EnumEnemyAppearance.None, info, -1, -1, Enemy.Type.CrystalCrab);
 			EntityManager.CreateRessurectSpawnEffect(position, Quaternion.identity);
 		}
@@ -3561,7 +3561,7 @@ public class Beneath
 		return energy;
 	}
 
-	public static bool SpendEnergyOnUpgrade(PersistantProgression.UpgradeItem upgradeItem, int amount)
+	public static bool SpendEnergyOnUpgrade(PersistantProgression.UpgradeItem upgradeItem, int amount = 1)
 	{
 		if (Energy >= amount && !upgradeItem.IsUnlocked())
 		{
@@ -3575,11 +3575,11 @@ public class Beneath
 
 			if (NetworkManager.IsMultiplayerAndNotHost)
 			{
-				NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, PTTRNet.TwoByteArray(BeneathSyncID_SpendEnergy, (byte)upgradeItem.type, (byte)MessageIDs.BeneathSync), (int)MessageIDs.BeneathSync);
+				NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, PTTRNet.TwoByteArray(BeneathSyncID_SpendEnergy, (byte)upgradeItem.type, (byte)PTTRNet.MessageTypeBeneathSync), (int)PTTRNet.MessageTypeBeneathSync);
 			}
 			else
 			{
-				NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.TwoByteArray(BeneathSyncID_SpendEnergy, (byte)upgradeItem.type, (byte)MessageIDs.BeneathSync), (int)MessageIDs.BeneathSync);
+				NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.TwoByteArray(BeneathSyncID_SpendEnergy, (byte)upgradeItem.type, (byte)PTTRNet.MessageTypeBeneathSync), (int)PTTRNet.MessageTypeBeneathSync);
 				Energy -= amount;
 				EnergySpent += amount;
 
@@ -3606,8 +3606,8 @@ public class Beneath
 					bytes[0] = BeneathSyncID_SyncEnergy;
 					bytes[1] = energyBytes[0];
 					bytes[2] = energyBytes[1];
-					bytes[3] = NetworkManager.InsertLevelPacketIDIntoUpperBit(MessageIDs.BeneathSync);
-					NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, bytes, (int)MessageIDs.BeneathSync);
+					bytes[3] = NetworkManager.InsertLevelPacketIDIntoUpperBit(PTTRNet.MessageTypeBeneathSync);
+					NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, bytes, (int)PTTRNet.MessageTypeBeneathSync);
 				}
 			}
 
@@ -3618,7 +3618,7 @@ public class Beneath
 		return false;
 	}
 
-	public static bool SpendShardOnUpgrade(PersistantProgression.UpgradeItem upgradeItem, int amount)
+	public static bool SpendShardOnUpgrade(PersistantProgression.UpgradeItem upgradeItem, int amount = 1)
 	{
 		if (Shards >= amount && !upgradeItem.IsUnlocked())
 		{
@@ -3632,11 +3632,11 @@ public class Beneath
 
 			if (NetworkManager.IsMultiplayerAndNotHost)
 			{
-				NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, PTTRNet.TwoByteArray(BeneathSyncID_SpendShard, (byte)upgradeItem.type, (byte)MessageIDs.BeneathSync), (int)MessageIDs.BeneathSync);
+				NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, PTTRNet.TwoByteArray(BeneathSyncID_SpendShard, (byte)upgradeItem.type, (byte)PTTRNet.MessageTypeBeneathSync), (int)PTTRNet.MessageTypeBeneathSync);
 			}
 			else
 			{
-				NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.TwoByteArray(BeneathSyncID_SpendShard, (byte)upgradeItem.type, (byte)MessageIDs.BeneathSync), (int)MessageIDs.BeneathSync);
+				NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.TwoByteArray(BeneathSyncID_SpendShard, (byte)upgradeItem.type, (byte)PTTRNet.MessageTypeBeneathSync), (int)PTTRNet.MessageTypeBeneathSync);
 				Shards -= amount;
 
 				SetSavedValue(SavedValues.CurrentShards, Shards);
@@ -3655,8 +3655,8 @@ public class Beneath
 					bytes[0] = BeneathSyncID_SyncShards;
 					bytes[1] = shardBytes[0];
 					bytes[2] = shardBytes[1];
-					bytes[3] = NetworkManager.InsertLevelPacketIDIntoUpperBit(MessageIDs.BeneathSync);
-					NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, bytes, (int)MessageIDs.BeneathSync);
+					bytes[3] = NetworkManager.InsertLevelPacketIDIntoUpperBit(PTTRNet.MessageTypeBeneathSync);
+					NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, bytes, (int)PTTRNet.MessageTypeBeneathSync);
 				}
 			}
 
@@ -3884,8 +3884,8 @@ public class Beneath
 		{
 			byte[] bytes = new byte[9];
 			Array.Copy(BitConverter.GetBytes(pttrPlayer.HeldItems0), bytes, 8);
-			bytes[8] = NetworkManager.InsertLevelPacketIDIntoUpperBit(MessageIDs.ItemSync);
-			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, bytes, (int)MessageIDs.ItemSync);
+			bytes[8] = NetworkManager.InsertLevelPacketIDIntoUpperBit(PTTRNet.MessageTypeBeneathItems);
+			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, bytes, (int)PTTRNet.MessageTypeBeneathItems);
 		}
 	}
 

@@ -363,7 +363,7 @@ public class BeneathAreaUI : MonoBehaviour
 	/// </summary>
 	public IEnumerator ApostateFreedTextRoutine()
 	{
-		JALVIRIOSoundManager.PlayOneShotSimple(SoundLibrary.GetSound("TextApostateFreed", null), CameraManager.GetCameraPosition(), null, false, null, null, false, false, null);
+		JALVIRIOSoundManager.PlayOneShotSimple(SoundLibrary.GetSound("TextApostateFreed"), CameraManager.GetCameraPosition(), null, false, null, null, false, false, null);
 		this.challengeInfo.text = LocalisationManager.Translate(BeneathAreaUI.infoApostateFreed);
 		this.challengeInfo.gameObject.SetActive(true);
 		BeneathAreaUI.ChallengeInfoAlpha = 1f;
@@ -382,7 +382,7 @@ public class BeneathAreaUI : MonoBehaviour
 			this.challengeInfoCanvasGroup.alpha = BeneathAreaUI.ChallengeInfoAlpha;
 			yield return null;
 		}
-		JALVIRIOSoundManager.PlayOneShotSimple(SoundLibrary.GetSound("TextShardLordsEnraged", null), CameraManager.GetCameraPosition(), null, false, null, null, false, false, null);
+		JALVIRIOSoundManager.PlayOneShotSimple(SoundLibrary.GetSound("TextShardLordsEnraged"), CameraManager.GetCameraPosition(), null, false, null, null, false, false, null);
 		this.challengeInfo.text = LocalisationManager.Translate(BeneathAreaUI.infoApostateFreed2);
 		alpha = 0f;
 		while (alpha < 1f)
@@ -417,7 +417,7 @@ public class BeneathAreaUI : MonoBehaviour
 
 	public IEnumerator PursuerCapturedTextRoutine()
 	{
-		JALVIRIOSoundManager.PlayOneShotSimple(SoundLibrary.GetSound("TextPursuerCaptured", null), CameraManager.GetCameraPosition(), null, false, null, null, false, false, null);
+		JALVIRIOSoundManager.PlayOneShotSimple(SoundLibrary.GetSound("TextPursuerCaptured"), CameraManager.GetCameraPosition(), null, false, null, null, false, false, null);
 		this.challengeInfo.text = LocalisationManager.Translate(BeneathAreaUI.infoPursuerCaptured);
 		this.challengeInfo.gameObject.SetActive(true);
 		BeneathAreaUI.ChallengeInfoAlpha = 1f;
@@ -446,7 +446,7 @@ public class BeneathAreaUI : MonoBehaviour
 	/// </summary>
 	public static void ShowPursuerText()
 	{
-		JALVIRIOSoundManager.PlayOneShotSimple(SoundLibrary.GetSound("TextPursuerArrived", null), CameraManager.GetCameraPosition(), null, false, null, null, false, false, null);
+		JALVIRIOSoundManager.PlayOneShotSimple(SoundLibrary.GetSound("TextPursuerArrived"), CameraManager.GetCameraPosition(), null, false, null, null, false, false, null);
 		if (Beneath.CurrentArea == 4)
 		{
 			BeneathAreaUI.Instance.tricksterPursuerInfo.text = LocalisationManager.Translate("PursuerArriveTrickster").Replace("{0}", "<color=red>" + LocalisationManager.Translate("Pursuer") + "</color>");

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Pathfinding;
-using TNet;
 using UnityEngine;
 using Rewired;
 using UnityEngine.UI;
@@ -348,7 +347,7 @@ public class BeneathEnemyTesting : MonoBehaviour
 			Enemy.Type type = chosenEnemy.enemyType[enemyRNG.Range(0, chosenEnemy.enemyType.Length)];
 			WeaponInfo weaponInfo = chosenEnemy.enemyWeaponI.Length > 0 ? chosenEnemy.enemyWeaponI[enemyRNG.Range(0, chosenEnemy.enemyWeaponI.Length)] : null;
 			EnemySettings settings = chosenEnemy.enemySettings.Length > 0 ? chosenEnemy.enemySettings[enemyRNG.Range(0, chosenEnemy.enemySettings.Length)] : null;
-			EnemyAppearance.EnumEnemyAppearance appearance = chosenEnemy.enemyAppearanceOptions.Length > 0 ? chosenEnemy.enemyAppearanceOptions[enemyRNG.Range(0, chosenEnemy.enemyAppearanceOptions.Length)] : EnemyAppearance.EnumEnemyAppearance.Basic;
+			EnemyAppearance.EnumEnemyAppearance appearance = chosenEnemy.enemyAppearanceOptions.Length > 0 ? chosenEnemy.enemyAppearanceOptions[enemyRNG.Range(0, chosenEnemy.enemyAppearanceOptions.Length)] : EnemyAppearance.EnumEnemyAppearance.None;
 
 			bool crystalCrab = false;
 

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using FMOD.Studio.Unity;
 
 /// <summary>
 /// Item pickup shown as a weapon with a coloured light effect, a looping attract sound and a slow

@@ -118,12 +118,12 @@ public class BloodCollision : MonoBehaviour
 								// multiplayer clients and only to enemies the zone allows.
 								if (NetworkManager.IsMultiplayerAndNotHost && (bool)voxelElement.bodyPart && (bool)voxelElement.bodyPart.enemy && aoeZoneForDamage.CanDamageEnemy(voxelElement.bodyPart.enemy))
 								{
-									voxelElement.bodyPart.Hit(damageAmount, base.transform.position, particleCollisionEvent.intersection, -particleCollisionEvent.normal, 0f, 0f, null, copiedByPellet: true);
+									voxelElement.bodyPart.Hit(damageAmount, base.transform.position, particleCollisionEvent.intersection, -particleCollisionEvent.normal, 0f, 0f, null, noWeaponPlayerAttack: true);
 								}
 							}
 							else
 							{
-								voxelElement.bodyPart.Hit(damageAmount, base.transform.position, particleCollisionEvent.intersection, -particleCollisionEvent.normal, 0f, 0f, null, copiedByPellet: true);
+								voxelElement.bodyPart.Hit(damageAmount, base.transform.position, particleCollisionEvent.intersection, -particleCollisionEvent.normal, 0f, 0f, null, noWeaponPlayerAttack: true);
 							}
 						}
 					}

@@ -57,7 +57,7 @@ public class BloodSpurtSound : MonoBehaviour
 			if (realtimeSinceStartup - LastSpurtSound > SoundSettings.BloodSplatMinSoundFrequency)
 			{
 				LastSpurtSound = realtimeSinceStartup;
-				JALVIRIOSoundManager.PlayOneShotSimple(sound, base.transform.position, null, optimized: false, null, null, loop: false, setVolume: false);
+				JALVIRIOSoundManager.PlayOneShotSimple(sound, base.transform.position, null, hasParams: false, null, null, calculateVelocity: false, useCustomVelocity: false);
 			}
 			if (createOnSpurtRandom.Length != 0)
 			{

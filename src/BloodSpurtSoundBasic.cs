@@ -134,7 +134,7 @@ public class BloodSpurtSoundBasic : MonoBehaviour, BloodPoolObject
 			if (realtimeSinceStartup - BloodSpurtSound.LastSpurtSound > SoundSettings.BloodSplatMinSoundFrequency)
 			{
 				BloodSpurtSound.LastSpurtSound = realtimeSinceStartup;
-				JALVIRIOSoundManager.PlayOneShotSimple(sound, base.transform.position, null, optimized: false, null, null, loop: false, setVolume: false);
+				JALVIRIOSoundManager.PlayOneShotSimple(sound, base.transform.position, null, hasParams: false, null, null, calculateVelocity: false, useCustomVelocity: false);
 			}
 			if (hasCreateOnSpurtRandom)
 			{

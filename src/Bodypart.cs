@@ -125,7 +125,7 @@ public class Bodypart : MonoBehaviour
 				IEnemyTarget player2 = CharacterManager.player;
 				source = player2;
 			}
-			obj.Damage(dmg, position, position2, hitForce, source, spawnBlood: true, doHitAnimation: false, blockable: false);
+			obj.Damage(dmg, position, position2, hitForce, source, doHurtSound: true, forceHurtWeakSound: false, forceHurtStrongSound: false);
 		}
 		else if (weapon == null || weapon.characterHolding == null)
 		{

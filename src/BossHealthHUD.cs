@@ -156,7 +156,7 @@ public class BossHealthHUD : MonoBehaviour
         if (this.previousHealth != this.currentBossHealth || this.sizeChanged)
         {
         	if (NetworkManager.IsMultiplayerAndHost)
-        		NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.FloatByteArray(currentBossHealth, (byte)NetworkManager.PacketIDs.BossHP), (byte)NetworkManager.PacketIDs.BossHP);
+        		NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.FloatByteArray(currentBossHealth, PTTRNet.MessageTypeBossHealth), PTTRNet.MessageTypeBossHealth);
         	
             var newDimensions = this.innerParent.sizeDelta;
             // Clamped so overheal or negative health cannot draw past the ends; for example 0.25

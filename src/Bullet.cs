@@ -1,4 +1,5 @@
 using UnityEngine;
+using FMOD.Studio.Unity;
 
 /// <summary>
 /// Projectile that flies straight, homes on a target or follows an arc. It handles hits on players,

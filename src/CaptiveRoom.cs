@@ -68,7 +68,7 @@ public class CaptiveRoom : MonoBehaviour
 	{
 		for (int i = 0; i < numAirlocks; i++)
 		{
-			airlocks[i].OpenBothGates(snap: false);
+			airlocks[i].OpenBothGates(instant: false);
 			airlocks[i].ForceOpen();
 		}
 	}
@@ -85,7 +85,7 @@ public class CaptiveRoom : MonoBehaviour
 	{
 		for (int i = 0; i < numAirlocks; i++)
 		{
-			airlocks[i].OpenBothGates(snap: true);
+			airlocks[i].OpenBothGates(instant: true);
 		}
 	}
 
@@ -98,7 +98,7 @@ public class CaptiveRoom : MonoBehaviour
 		isActive = true;
 		if (NetworkManager.IsMultiplayerAndHost)
 		{
-			NetworkManager.Instance.SendBasicMessage(sync: true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(13, 16), 16);
+			NetworkManager.Instance.SendBasicMessage(reliable: true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(13, 16), 16);
 		}
 		Beneath.InCaptiveRoom = true;
 		for (int i = 0; i < numAirlocks; i++)
@@ -144,7 +144,7 @@ public class CaptiveRoom : MonoBehaviour
 					ChallengeRoomEntranceTrigger airlockTrigger = airlocks[j].airlockTrigger;
 					if ((bool)airlockTrigger)
 					{
-						airlockTrigger.CheckEntrance(Set: true);
+						airlockTrigger.CheckEntrance(netCheck: true);
 					}
 				}
 			}
@@ -214,7 +214,7 @@ public class CaptiveRoom : MonoBehaviour
 	{
 		if (NetworkManager.IsMultiplayerAndHost)
 		{
-			NetworkManager.Instance.SendBasicMessage(sync: true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(14, 16), 16);
+			NetworkManager.Instance.SendBasicMessage(reliable: true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(14, 16), 16);
 		}
 		isActive = false;
 		captiveSaved = true;
@@ -225,7 +225,7 @@ public class CaptiveRoom : MonoBehaviour
 			BeneathAreaUI.ShowApostateRescuedText();
 		}
 		Beneath.SetSavedValue(Beneath.SavedValues.CaptiveSaved, 1);
-		Beneath.SaveIfChanged(forced: false);
+		Beneath.SaveIfChanged(force: false);
 		StatsManager.UnlockAchievement("Ally");
 		OpenAirlocks();
 		if ((bool)cageOpened)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using FMODUnity;
-using PTTRShared;
 using UnityEngine;
 
 /// <summary>

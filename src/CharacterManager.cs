@@ -530,7 +530,7 @@ public class CharacterManager
                                 (short)enemyData.enemyIndex
                                 );
                         }
-                        else if (enemyData.type == Enemy.Type.StandardMelee)
+                        else if (enemyData.type == Enemy.Type.BeneathHuman)
                         {
 
                             short weaponTypeID = necromancerBoss.weaponsForSpawns[UnityEngine.Random.Range(0, necromancerBoss.weaponsForSpawns.Length)].weaponInfo.weaponTypeID;
@@ -1838,7 +1838,7 @@ public class CharacterManager
             byte[] endData = new byte[newLength];
             System.Array.Copy(data, endData, data.Length);
 
-            endData[newLength - 1] = NetworkManager.InsertLevelPacketIDIntoUpperBit((byte)NetworkManager.PacketLevelIds.LevelEnemies);
+            endData[newLength - 1] = NetworkManager.InsertLevelPacketIDIntoUpperBit(PTTRNet.MessageTypeEnemySync);
             endData[newLength - 4] = rfc;
             System.Array.Copy(BitConverter.GetBytes(enemyIndex), 0, endData, newLength - 3, 2);
             NetworkManager.Instance.SendBasicMessage(reliable, target, targetPlayer, endData, rfc);
@@ -1866,9 +1866,9 @@ public class CharacterManager
         EnemyMovePacketBytes.AddRange(BitConverter.GetBytes(firstEnemyIndex));
         EnemyMovePacketBytes.AddRange(BitConverter.GetBytes(lastEnemyIndex));
         EnemyMovePacketBytes.AddRange(BitConverter.GetBytes(CharacterManager.EnemyUpdatePacketIndex));
-        EnemyMovePacketBytes.Add(NetworkManager.InsertLevelPacketIDIntoUpperBit((byte)NetworkManager.PacketLevelIds.LevelEnemyMoves));
+        EnemyMovePacketBytes.Add(NetworkManager.InsertLevelPacketIDIntoUpperBit(PTTRNet.MessageTypeEnemyMove));
         byte[] dataB = EnemyMovePacketBytes.ToArray();
-        NetworkManager.Instance.SendBasicMessage(false, NetworkManager.SendTarget.Others, null, dataB, (byte)NetObjectManager.EnemyRFCs.RFC_EnemyCommitPosition);
+        NetworkManager.Instance.SendBasicMessage(false, NetworkManager.SendTarget.Others, null, dataB, PTTRNet.MessageTypeEnemyMove);
         EnemyUpdatePacketGroupCurrent++;
     }
 
@@ -1885,8 +1885,8 @@ public class CharacterManager
             byte[] movePacketIndexBytes = BitConverter.GetBytes(moveDataPacketIndex);
             System.Array.Copy(movePacketIndexBytes, 0, moveAckData, 0, 4);
             moveAckData[4] = enemyMoveUpdateGroup;
-            moveAckData[5] = NetworkManager.InsertLevelPacketIDIntoUpperBit((byte)NetworkManager.PacketLevelIds.LevelEnemyMoveAcks);
-            NetworkManager.Instance.SendBasicMessage(false, NetworkManager.SendTarget.Host, null, moveAckData, (byte)NetObjectManager.EnemyRFCs.RFC_EnemyMoveDataAck);
+            moveAckData[5] = NetworkManager.InsertLevelPacketIDIntoUpperBit(PTTRNet.MessageTypeEnemyMoveAck);
+            NetworkManager.Instance.SendBasicMessage(false, NetworkManager.SendTarget.Host, null, moveAckData, PTTRNet.MessageTypeEnemyMoveAck);
 
             CharacterManager.EnemyMovePacketFrequency = data[dataLength - 10] / 10f;
 

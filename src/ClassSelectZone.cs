@@ -75,7 +75,7 @@ public class ClassSelectZone : MonoBehaviour
                 {
                     InteractUI.ShowInteract(interactionText);
                 }
-                if (InputSystem.GetButtonDown(InputButton.Interact))
+                if (InputSystem.GetButtonDown(InputSystem.ActionPickUp))
                 {
                     if (!GameManager.IsUGC)
                     {

@@ -33,7 +33,7 @@ public class DebugManager
 		Enemy[] enemies = Object.FindObjectsOfType<Enemy>();
 		foreach (Enemy enemy in enemies)
 		{
-			enemy.Kill(disableRagdoll: false);
+			enemy.Kill(playerBenefitDeath: false);
 		}
 	}
 

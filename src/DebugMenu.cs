@@ -55,9 +55,9 @@ public class DebugMenu : MonoBehaviour
 		// Empty settings or appearance lists fall back to null and NotSet rather than indexing an
 		// empty array.
 		EnemySettings settings = ((beneathEnemyInfo.enemySettings.Length == 0) ? null : beneathEnemyInfo.enemySettings[Random.Range(0, beneathEnemyInfo.enemySettings.Length)]);
-		EnemyAppearance.EnumEnemyAppearance appearance = (beneathEnemyInfo.enemyAppearanceOptions.Length != 0) ? beneathEnemyInfo.enemyAppearanceOptions[Random.Range(0, beneathEnemyInfo.enemyAppearanceOptions.Length)] : EnemyAppearance.EnumEnemyAppearance.NotSet;
+		EnemyAppearance.EnumEnemyAppearance appearance = (beneathEnemyInfo.enemyAppearanceOptions.Length != 0) ? beneathEnemyInfo.enemyAppearanceOptions[Random.Range(0, beneathEnemyInfo.enemyAppearanceOptions.Length)] : EnemyAppearance.EnumEnemyAppearance.None;
 		// The friendly toggle passes 26, otherwise -1; only the first enemyType entry is used.
-		EntityManager.SpawnEnemyDelayed(0f, isHosting: true, position, Quaternion.Euler(0f, Random.value * 360f, 0f), settings, appearance, new Enemy.AdditionalSpawnInfo(enemyFriendlyToggle.isOn ? ((short)26) : ((short)(-1))), -1, -1, beneathEnemyInfo.enemyType[0]);
+		EntityManager.SpawnEnemyDelayed(0f, resurrectEffect: true, position, Quaternion.Euler(0f, Random.value * 360f, 0f), settings, appearance, new Enemy.AdditionalSpawnInfo(enemyFriendlyToggle.isOn ? ((short)26) : ((short)(-1))), -1, -1, beneathEnemyInfo.enemyType[0]);
 	}
 
 	[SkipRename]
@@ -222,9 +222,9 @@ public class DebugMenu : MonoBehaviour
 				// follow.
 				if (NetworkManager.IsMultiplayer)
 				{
-					NetSceneManager.SendLevelWonPacket(livedUnderWorld: false);
+					NetSceneManager.SendLevelWonPacket(beneathBloodPortal: false);
 				}
-				NetSceneManager.Instance.LevelWon(livedUnderWorld: false, droppedOutTheWorld: false);
+				NetSceneManager.Instance.LevelWon(beneathBloodPortal: false, beneathIslandPortal: false);
 			}
 			Beneath.SkipToBossNecromancer = true;
 		}
@@ -244,9 +244,9 @@ public class DebugMenu : MonoBehaviour
 				}
 				if (NetworkManager.IsMultiplayer)
 				{
-					NetSceneManager.SendLevelWonPacket(livedUnderWorld: false);
+					NetSceneManager.SendLevelWonPacket(beneathBloodPortal: false);
 				}
-				NetSceneManager.Instance.LevelWon(livedUnderWorld: false, droppedOutTheWorld: false);
+				NetSceneManager.Instance.LevelWon(beneathBloodPortal: false, beneathIslandPortal: false);
 			}
 			Beneath.SkipToBossAberration = true;
 		}
@@ -266,9 +266,9 @@ public class DebugMenu : MonoBehaviour
 				}
 				if (NetworkManager.IsMultiplayer)
 				{
-					NetSceneManager.SendLevelWonPacket(livedUnderWorld: false);
+					NetSceneManager.SendLevelWonPacket(beneathBloodPortal: false);
 				}
-				NetSceneManager.Instance.LevelWon(livedUnderWorld: false, droppedOutTheWorld: false);
+				NetSceneManager.Instance.LevelWon(beneathBloodPortal: false, beneathIslandPortal: false);
 			}
 			Beneath.SkipToBossTrickster = true;
 		}
@@ -288,9 +288,9 @@ public class DebugMenu : MonoBehaviour
 				}
 				if (NetworkManager.IsMultiplayer)
 				{
-					NetSceneManager.SendLevelWonPacket(livedUnderWorld: false);
+					NetSceneManager.SendLevelWonPacket(beneathBloodPortal: false);
 				}
-				NetSceneManager.Instance.LevelWon(livedUnderWorld: false, droppedOutTheWorld: false);
+				NetSceneManager.Instance.LevelWon(beneathBloodPortal: false, beneathIslandPortal: false);
 			}
 			Beneath.SkipToBossTheEnd = true;
 		}

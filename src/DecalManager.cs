@@ -2,14 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-[Serializable]
-public class DecalType
-{
-	public string name;
-	public Material decalMaterial;
-	public Vector3 size;
-	public float lifeTime;
-}
 public class DecalManager : MonoBehaviour
 {
 	static DecalManager instance;

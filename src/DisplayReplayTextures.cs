@@ -193,25 +193,25 @@ public class DisplayReplayTextures : MonoBehaviour
             buttonUploadGif.SetActive(false);
             buttonOpenURL.SetActive(true);
 
-			SolvoNor.LogUnityEvent("GifUploadSuccess", new Dictionary<string, object>
+			JALVIRIOAnalytics.LogUnityEvent("GifUploadSuccess", new Dictionary<string, object>
 			{
 				{
 					"GifUrl",
 					lastGifURL
 				}
 			});
-			SolvoNor.LogGoogleEvent("GifUploadSuccess", lastGifURL, 1);
+			JALVIRIOAnalytics.LogGoogleEvent("GifUploadSuccess", lastGifURL, 1);
 		}
 		else
 		{
-			SolvoNor.LogUnityEvent("GifUploadFail", new Dictionary<string, object>
+			JALVIRIOAnalytics.LogUnityEvent("GifUploadFail", new Dictionary<string, object>
 			{
 				{
 					"GifFailStage",
 					1
 				}
 			});
-			SolvoNor.LogGoogleEvent("GifUploadFail", "1", 1);
+			JALVIRIOAnalytics.LogGoogleEvent("GifUploadFail", "1", 1);
 		}
 
         // Every flag is cleared on both paths, so Update stops showing upload text and the capture

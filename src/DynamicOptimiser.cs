@@ -106,7 +106,7 @@ public class DynamicOptimiser : MonoBehaviour
 							// current screen.
 							if ((targetWidth < Screen.width || targetHeight < Screen.height) && (targetWidth >= 640 || targetHeight >= 480))
 							{
-								GraphicsManager.SetResolution(DynamicOptimiser.NativeRatioResolutions[bestIndex].width, DynamicOptimiser.NativeRatioResolutions[bestIndex].height, Screen.fullScreen, -1, useSettings: false);
+								GraphicsManager.SetResolution(DynamicOptimiser.NativeRatioResolutions[bestIndex].width, DynamicOptimiser.NativeRatioResolutions[bestIndex].height, Screen.fullScreen, -1, force: false);
 							}
 						}
 						// Reports a change once the target passes the checks, whether or not the
@@ -227,10 +227,10 @@ public class DynamicOptimiser : MonoBehaviour
 						numCapturePeriodsOverFastTime++;
 						if (numCapturePeriodsOverFastTime >= 5)
 						{
-							GraphicsManager.SetDynamicOptimisationFirstTime(useFirstTime: false);
+							GraphicsManager.SetDynamicOptimisationFirstTime(firstTime: false);
 							if (GraphicsManager.UseDynamicOptimiser)
 							{
-								GraphicsManager.SetDynamicOptimisation(useOptimisation: false);
+								GraphicsManager.SetDynamicOptimisation(dynamicOptimisation: false);
 							}
 						}
 					}

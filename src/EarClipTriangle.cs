@@ -1,5 +1,4 @@
 using UnityEngine;
-using Pathfinding.ClipperLib;
 
 /// <summary>
 /// A triangle plus its axis-aligned bounding box.

@@ -590,7 +590,7 @@ public class EndlessArena : MonoBehaviour
 		// The weapon is placed at the shop offset from the stand, shifted 0.3 m left and raised
 		// 0.7 m. Index + 1 is passed so that slot 0 is not sent as 0, and the gold cost comes from
 		// the weapon info.
-		EntityManager.CreateWeapon(beneathWeaponInfo.weaponInfo.assetRef, itemPoint.TransformPoint(beneathWeaponInfo.shopOffsetPosition) - itemPoint.right * 0.3f + Vector3.up * 0.7f, itemPoint.rotation * beneathWeaponInfo.shopOffsetRotation, PrideTor.Vector3Zero, 0uL, (uint)(index + 1), 0u, (ushort)beneathWeaponInfo.goldCost, isLocalOnly: false, doFlip: true, doLift: true, dontPickUp: false, isOpen: false, instantlyHolsterDualWeapon: false, useAsShopWeapon: true);
+		EntityManager.CreateWeapon(beneathWeaponInfo.weaponInfo.assetRef, itemPoint.TransformPoint(beneathWeaponInfo.shopOffsetPosition) - itemPoint.right * 0.3f + Vector3.up * 0.7f, itemPoint.rotation * beneathWeaponInfo.shopOffsetRotation, PrideTor.Vector3Zero, 0uL, (uint)(index + 1), 0u, (ushort)beneathWeaponInfo.goldCost, wasHeldByAPlayer: false, fixedJoint: true, kinematicBeforePickup: true, canBePickedUpByEnemies: false, unbreakable: false, staticWeaponProp: false, shop: true);
 	}
 
 	public void SetWeaponToBuy(int index, Weapon weapon)

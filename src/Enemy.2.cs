@@ -81,27 +81,27 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 					Renderer renderer = headRenderers[j];
 					if (renderer)
 					{
-						if (currentFaceType == FaceType.Normal)
+						if (currentFaceType == Face.Normal)
 						{
 							renderer.sharedMaterial = headMaterialGroup.face;
 						}
-						else if (currentFaceType == FaceType.Wince)
+						else if (currentFaceType == Face.Hit)
 						{
 							renderer.sharedMaterial = headMaterialGroup.faceWince;
 						}
-						else if (currentFaceType == FaceType.Mad)
+						else if (currentFaceType == Face.Angry)
 						{
 							renderer.sharedMaterial = headMaterialGroup.faceMad;
 						}
-						else if (currentFaceType == FaceType.Dead)
+						else if (currentFaceType == Face.Dead)
 						{
 							renderer.sharedMaterial = headMaterialGroup.faceDead;
 						}
-						else if (currentFaceType == FaceType.Blink)
+						else if (currentFaceType == Face.Blink)
 						{
 							renderer.sharedMaterial = headMaterialGroup.faceBlink;
 						}
-						else if (currentFaceType == FaceType.Pain)
+						else if (currentFaceType == Face.Pain)
 						{
 							renderer.sharedMaterial = headMaterialGroup.facePain;
 						}
@@ -150,7 +150,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		if (!alreadyDead && !isDead)
 		{
 			Damage(0.001f, position, PrideTor.Vector3Zero, PrideTor.Vector3Zero, CharacterManager.player, false, false, false);
-			Kill(true, false);
+			Kill(true);
 		}
 		Explode(500f, 500f, PrideTor.Vector3Zero, UnityEngine.Random.value > 0.5f, false, 1f, 0f);
 		EntityManager.GeneralExplosion(position, 7f, false, false, true, true, 300f, 10f, 50f, this, false, 2.3f, false, false, 0f, 0f);
@@ -505,7 +505,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		leftHanded = flag2;
 		if (flag)
 		{
-			StartCombat(0f, true, 15f, true);
+			StartCombat(0f, true, 15f);
 		}
 		else if (weapon && flag3 != clientDontUseNonCombatHold)
 		{
@@ -514,7 +514,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 			Transform handTransform = HandTransform;
 			if (handTransform)
 			{
-				weapon.SetHandHoldPosition(handTransform.position, handTransform.forward, handTransform.up, null);
+				weapon.SetHandHoldPosition(handTransform.position, handTransform.forward, handTransform.up);
 			}
 		}
 		if (b2 == 255)
@@ -552,16 +552,16 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 			if (!flag && flag4)
 			{
 				ChangeAnimatorController(animatorControllerNonCombat, false);
-				SetAnimatorLayerWeight(2, 1f, 0f);
-				SetAnimatorLayerWeight(3, 1f, 0f);
+				SetAnimatorLayerWeight(2, 1f);
+				SetAnimatorLayerWeight(3, 1f);
 				return;
 			}
 			// A combat controller is chosen to match whether a shield is held; layers 2 and 3 are
 			// cleared first so the non-combat pose does not carry over.
 			if (thisAnimator && ((HasShield() ? animatorControllerCombatShield : animatorControllerCombat) != thisAnimator.runtimeAnimatorController))
 			{
-				SetAnimatorLayerWeight(2, 0f, 0f);
-				SetAnimatorLayerWeight(3, 0f, 0f);
+				SetAnimatorLayerWeight(2, 0f);
+				SetAnimatorLayerWeight(3, 0f);
 				ChangeAnimatorController(HasShield() ? animatorControllerCombatShield : animatorControllerCombat, false);
 			}
 			if (HasShield())
@@ -570,10 +570,10 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 				if (!hasWeapon)
 				{
 					// With a shield but no weapon, layer 2 holds the shield pose at 70% weight.
-					SetAnimatorLayerWeight(2, shieldPoseLayerWeight * 0.7f, 0f);
+					SetAnimatorLayerWeight(2, shieldPoseLayerWeight * 0.7f);
 					return;
 				}
-				SetAnimatorLayerWeight(2, 0f, 0f);
+				SetAnimatorLayerWeight(2, 0f);
 			}
 		}
 	}
@@ -625,12 +625,12 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		{
 			if (specificPlayerToTarget != null && specificPlayerToTarget.IsActive() && specificPlayerToTarget.GetTransform())
 			{
-				CharacterManager.SetEnemyTarget(this, specificPlayerToTarget, false);
+				CharacterManager.SetEnemyTarget(this, specificPlayerToTarget);
 				specificPlayerToTarget = null;
 			}
 			else
 			{
-				CharacterManager.SetEnemyTarget(this, CharacterManager.GetRandomPlayerTarget(), false);
+				CharacterManager.SetEnemyTarget(this, CharacterManager.GetRandomPlayerTarget());
 			}
 			if (!hasTarget || target == null || target.GetTransform() == null || target.IsDown())
 			{
@@ -641,7 +641,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		}
 		if (attackEnemyFirst != null && !attackEnemyFirst.isDead)
 		{
-			CharacterManager.SetEnemyTarget(this, attackEnemyFirst, false);
+			CharacterManager.SetEnemyTarget(this, attackEnemyFirst);
 			timesSearchedForTarget++;
 			return target != null && !target.Equals(null);
 		}

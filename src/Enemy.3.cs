@@ -151,7 +151,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
                 {
                     flag3 = true;
                 }
-                else if (this.navMeshAgent.remainingDistance < (this.startTarget == null ? this.StopMovingRangeMultiplier : 0.25f))
+                else if (this.navMeshAgent.remainingDistance < (this.startTarget == null ? Enemy.StopMovingRangeMultiplier : 0.25f))
                 {
                     flag3 = true;
                     // Arriving at the start target ends that walk. Outside the arena, the combat
@@ -466,7 +466,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
             }
             else if (this.currentFaceType == 4 && !this.forceBlinkFace && !this.IsDeadOrWillDie())
             {
-                this.SetFace((byte)((this.emotionalState == Enemy.EmotionalState.Passive) ? 0 : 2));
+                this.SetFace((byte)((this.emotionalState == Enemy.EmotionalState.Normal) ? 0 : 2));
                 this.nextBlinkTime = UnityEngine.Random.Range(1f, 5f);
             }
             this.blinkTimer = 0f;
@@ -531,7 +531,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
                 {
                     this.FindWeaponToPickup((this.hasWeapon && this.leftArmInTact && this.rightArmInTact && this.rightArmCanHoldWeapon) ? true : false);
                 }
-                this.nextCheckForWeaponTime = Time.time + ((this.emotionalState == Enemy.EmotionalState.Passive) ? 5f : 3f);
+                this.nextCheckForWeaponTime = Time.time + ((this.emotionalState == Enemy.EmotionalState.Normal) ? 5f : 3f);
             }
         }
         // The jump trigger fires on the first frame the agent is on an off-mesh link.
@@ -578,7 +578,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
                 // 4 squared. Movement stops inside reach × StopMovingRangeMultiplier.
                 float num3 = 0.5f + this.extraAttackRange + (this.target.GetTargetAttackDistance() + this.ExtraWeaponRange());
                 float num4 = num3 * num3;
-                float num5 = num3 * this.StopMovingRangeMultiplier;
+                float num5 = num3 * Enemy.StopMovingRangeMultiplier;
                 if (flag3 || (num < Enemy.MaxHealthBeforeAngryRecip && (num2 < num4 || (this.allowLunge && this.CheckLungeConditions(num2, out doZapAttack))) && this.IsFacingTargetForAttack()))
                 {
                     if (!this.stopped && !this.fixingPosition && num2 < num5 * num5)
@@ -658,12 +658,12 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
         {
             if (!this.stopped)
             {
-                this.SetSpeed(this.MinSpeedMod);
+                this.SetSpeed(Enemy.MinSpeedMod);
             }
         }
         else if (this.lungeTime < 1f)
         {
-            this.lungeTime += deltaTime * this.LungeMovementSpeed * 1f;
+            this.lungeTime += deltaTime * Enemy.LungeMovementSpeed * 1f;
             if (this.lungeTime > 1f)
             {
                 this.lungeTime = 1f;
@@ -688,7 +688,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
                         // 25. For example, at 15 it is halfway. It is never below speedMod.
                         if (remainingDistance > 5f)
                         {
-                            this.SetSpeed(Mathf.Max(this.speedMod, Mathf.Lerp(this.MinSpeedMod, 1f, (remainingDistance - 5f) * 0.05f)));
+                            this.SetSpeed(Mathf.Max(this.speedMod, Mathf.Lerp(Enemy.MinSpeedMod, 1f, (remainingDistance - 5f) * 0.05f)));
                         }
                         else if (remainingDistance < 5f)
                         {
@@ -709,7 +709,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
                 else
                 {
                     // When not everyone is angry, the minimum speed modifier is used.
-                    this.SetSpeed(this.MinSpeedMod);
+                    this.SetSpeed(Enemy.MinSpeedMod);
                 }
             }
             this.RotateWhileStoppedUpdate();
@@ -848,8 +848,8 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
             {
                 this.explodeFlash = 1f;
             }
-            this.explosionLoopSound.FMODSetParameter(Enemy.ExplosionSoundParamID_BombFlash, this.explodeFlash);
-            this.explosionLoopSound.FMODSetParameter(Enemy.ExplosionSoundParamID_BombTime, num);
+            this.explosionLoopSound.FMODSetParameter(this.ExplosionSoundParamID_BombFlash, this.explodeFlash);
+            this.explosionLoopSound.FMODSetParameter(this.ExplosionSoundParamID_BombTime, num);
         }
     }
     /// <summary>
@@ -904,7 +904,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
     /// </summary>
     public void UpdateRelationIcon(Enemy.PlayerRelation currentPlayerRelaction) {
         bool flag = false;
-        if (currentPlayerRelaction == Enemy.PlayerRelation.Aggressive)
+        if (currentPlayerRelaction == Enemy.PlayerRelation.Angry)
         {
             if (this.faction == 26)
             {

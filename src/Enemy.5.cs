@@ -84,7 +84,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 
     protected virtual void DoShock(float shockTime)
     {
-        JALVIRIOSoundManager.PlayOneShot(this.EnemyShockedSound, this.transform.localPosition, this.transform, 1f, 1f, 200f, 1f, true, JALVIRIOSoundManager.SoundType.Effect, false);
+        JALVIRIOSoundManager.PlayOneShot(Enemy.EnemyShockedSound, this.transform.localPosition, this.transform, 1f, 1f, 200f, 1f, true, JALVIRIOSoundManager.SoundType.Effect, false);
         if (this.voxelElements == null)
             return;
         int length = this.voxelElements.Length;
@@ -167,12 +167,12 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
             if (!flag)
             {
                 flag = true;
-                JALVIRIOSoundManager.PlayOneShot(this.FirstEntangle ? "EntangleSpearsStartFirst" : "EntangleSpearsStart", vector3Array[index2], JALVIRIOSoundManager.SoundType.Effect);
-                this.FirstEntangle = false;
+                JALVIRIOSoundManager.PlayOneShot(Enemy.FirstEntangle ? "EntangleSpearsStartFirst" : "EntangleSpearsStart", vector3Array[index2], JALVIRIOSoundManager.SoundType.Effect);
+                Enemy.FirstEntangle = false;
             }
             // The upper bound of both tilt ranges is MinTimeBetweenTeleportToPlayerFollow, so the
             // spread of spear tilt follows that field.
-            this.entangleSpears[index2] = EntityManager.CreateEntangleSpear(vector3Array[index2], Quaternion.LookRotation(Quaternion.Euler(UnityEngine.Random.Range(-30f, this.MinTimeBetweenTeleportToPlayerFollow), 0.0f, UnityEngine.Random.Range(-30f, this.MinTimeBetweenTeleportToPlayerFollow)) * Vector3.up), false);
+            this.entangleSpears[index2] = EntityManager.CreateEntangleSpear(vector3Array[index2], Quaternion.LookRotation(Quaternion.Euler(UnityEngine.Random.Range(-30f, Enemy.MinTimeBetweenTeleportToPlayerFollow), 0.0f, UnityEngine.Random.Range(-30f, Enemy.MinTimeBetweenTeleportToPlayerFollow)) * Vector3.up), false);
         }
     }
 
@@ -289,13 +289,13 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
         {
             // When angry, the random value is raised to the power 1.35, which biases the delay
             // toward the minimum. For example, a value of 0.5 gives a lerp factor of about 0.39.
-            this.timeUntilNextAttack = this.emotionalState != Enemy.EmotionalState.NonAngry ? Mathf.Lerp(this.MinTimeBetweenAttacksAngry, this.MaxTimeBetweenAttacksAngry, Mathf.Pow(UnityEngine.Random.value, 1.35f)) : UnityEngine.Random.Range(this.MinTimeBetweenAttacks, this.MaxTimeBetweenAttacks);
+            this.timeUntilNextAttack = this.emotionalState != Enemy.EmotionalState.Normal ? Mathf.Lerp(Enemy.MinTimeBetweenAttacksAngry, Enemy.MaxTimeBetweenAttacksAngry, Mathf.Pow(UnityEngine.Random.value, 1.35f)) : UnityEngine.Random.Range(Enemy.MinTimeBetweenAttacks, Enemy.MaxTimeBetweenAttacks);
             if (this.boxer)
-                this.timeUntilNextAttack *= this.BoxerTimeBetweenAttacksMod;
+                this.timeUntilNextAttack *= Enemy.BoxerTimeBetweenAttacksMod;
         }
         // The lunge roll is re-made only when not angry, so an angry enemy keeps whatever
         // allowLungeNextAttack was last set to.
-        if (this.emotionalState != Enemy.EmotionalState.NonAngry)
+        if (this.emotionalState != Enemy.EmotionalState.Normal)
             return;
         this.allowLungeNextAttack = (double)UnityEngine.Random.value < (double)this.lungeNonAngryChance;
     }
@@ -315,7 +315,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
         this.isAttacking = false;
         if (!this.hasAnimator || this.isHuman)
             return;
-        this.SetAnimatorCullingMode(this.EnemyFullCullMode);
+        this.SetAnimatorCullingMode(Enemy.EnemyFullCullMode);
     }
 
     protected bool RotateToFacePickup()
@@ -371,7 +371,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
             {
                 Debug.DrawLine(localPosition, vector3_1, UnityEngine.Color.yellow, 1f);
                 if (this.hasAnimator && (bool)(UnityEngine.Object)this.thisAnimator)
-                    this.thisAnimator.SetTrigger(this.AnimationPickUpMedium);
+                    this.thisAnimator.SetTrigger(Enemy.AnimationPickUpMedium);
                 if (NetworkManager.IsMultiplayerAndHost)
                     CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, 26, new byte[1] { (byte)1 });
                 yield return (object)new WaitForSeconds(0.5f);
@@ -380,7 +380,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
             {
                 Debug.DrawLine(localPosition, vector3_1, UnityEngine.Color.cyan, 1f);
                 if (this.hasAnimator && (bool)(UnityEngine.Object)this.thisAnimator)
-                    this.thisAnimator.SetTrigger(this.AnimationPickUpLow);
+                    this.thisAnimator.SetTrigger(Enemy.AnimationPickUpLow);
                 if (NetworkManager.IsMultiplayerAndHost)
                     CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, 26, new byte[1]);
                 yield return (object)new WaitForSeconds(0.7f);
@@ -389,7 +389,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
             {
                 Debug.DrawLine(localPosition, vector3_1, UnityEngine.Color.magenta, 1f);
                 if (this.hasAnimator && (bool)(UnityEngine.Object)this.thisAnimator)
-                    this.thisAnimator.SetTrigger(this.AnimationPickUpHigh);
+                    this.thisAnimator.SetTrigger(Enemy.AnimationPickUpHigh);
                 if (NetworkManager.IsMultiplayerAndHost)
                     CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, 26, new byte[1] { (byte)2 });
                 yield return (object)new WaitForSeconds(0.7f);
@@ -416,17 +416,17 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
             case 0:
                 if (!this.hasAnimator)
                     break;
-                this.thisAnimator.SetTrigger(this.AnimationPickUpLow);
+                this.thisAnimator.SetTrigger(Enemy.AnimationPickUpLow);
                 break;
             case 1:
                 if (!this.hasAnimator)
                     break;
-                this.thisAnimator.SetTrigger(this.AnimationPickUpMedium);
+                this.thisAnimator.SetTrigger(Enemy.AnimationPickUpMedium);
                 break;
             default:
                 if (!this.hasAnimator)
                     break;
-                this.thisAnimator.SetTrigger(this.AnimationPickUpHigh);
+                this.thisAnimator.SetTrigger(Enemy.AnimationPickUpHigh);
                 break;
         }
     }
@@ -453,16 +453,16 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
                 // variable.
                 weapon = all[index2].GetComponentInParent<Shield>();
             }
-            // Weapons usable by either hand are always allowed; other weapons need both arms
+            // One-handed weapons, usable by either hand, are always allowed; other weapons need both arms
             // intact and a right arm that can hold a weapon.
-            if ((bool)(UnityEngine.Object)weapon && weapon.canBePickedUpByEnemies && !weapon.claimed && (weapon.weaponHoldType == Weapon.WeaponHoldType.Both || this.leftArmInTact && this.rightArmInTact && this.rightArmCanHoldWeapon))
+            if ((bool)(UnityEngine.Object)weapon && weapon.canBePickedUpByEnemies && !weapon.claimed && (weapon.weaponHoldType == Weapon.WeaponHoldType.OneHanded || this.leftArmInTact && this.rightArmInTact && this.rightArmCanHoldWeapon))
             {
                 bool flag = false;
                 for (int index3 = 0; index3 < index1; ++index3)
                 {
                     // A weapon with several colliders is returned once per collider, so this list
                     // makes sure each weapon is scored only once.
-                    if ((UnityEngine.Object)this.foundWeapons[index3] == (UnityEngine.Object)weapon)
+                    if ((UnityEngine.Object)Enemy.foundWeapons[index3] == (UnityEngine.Object)weapon)
                     {
                         flag = true;
                         break;
@@ -471,11 +471,11 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
                 if (!flag)
                 {
                     Vector3 position = weapon.transform.position;
-                    this.weaponToEnemy.x = position.x - localPosition.x;
-                    this.weaponToEnemy.y = position.y - localPosition.y;
-                    this.weaponToEnemy.z = position.z - localPosition.z;
-                    float b = Mathf.Sqrt(this.weaponToEnemy.x * this.weaponToEnemy.x + this.weaponToEnemy.z * this.weaponToEnemy.z);
-                    float y = this.weaponToEnemy.y;
+                    Enemy.weaponToEnemy.x = position.x - localPosition.x;
+                    Enemy.weaponToEnemy.y = position.y - localPosition.y;
+                    Enemy.weaponToEnemy.z = position.z - localPosition.z;
+                    float b = Mathf.Sqrt(Enemy.weaponToEnemy.x * Enemy.weaponToEnemy.x + Enemy.weaponToEnemy.z * Enemy.weaponToEnemy.z);
+                    float y = Enemy.weaponToEnemy.y;
                     float num2 = 0.0f;
                     // Height counts three times as much as horizontal distance. For example, a
                     // weapon 2 units away and 0.5 units up scores 3.5.
@@ -483,12 +483,12 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
                     // The ray origin is raised by 0.5 more for each weapon scored, so later
                     // candidates are tested from higher up.
                     localPosition.y += 0.5f;
-                    if ((double)num3 < (double)num1 && !Physics.Raycast(localPosition, this.weaponToEnemy.normalized, b - 0.05f, LayerManager.StaticDefaultMask, QueryTriggerInteraction.Ignore))
+                    if ((double)num3 < (double)num1 && !Physics.Raycast(localPosition, Enemy.weaponToEnemy.normalized, b - 0.05f, LayerManager.StaticDefaultMask, QueryTriggerInteraction.Ignore))
                     {
                         num1 = num3;
                         this.weaponToPickUp = weapon;
                     }
-                    this.foundWeapons[index1] = weapon;
+                    Enemy.foundWeapons[index1] = weapon;
                     ++index1;
                     // Scoring stops at 100 distinct weapons, which bounds foundWeapons.
                     if (index1 >= 100)
@@ -498,7 +498,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
         }
         // The scratch list is cleared so it does not keep references to the weapons.
         for (int index4 = 0; index4 < index1; ++index4)
-            this.foundWeapons[index4] = (Weapon)null;
+            Enemy.foundWeapons[index4] = (Weapon)null;
         if ((UnityEngine.Object)this.weaponToPickUp == (UnityEngine.Object)null)
             return;
         this.facingWeapon = false;
@@ -553,7 +553,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
                 if ((bool)(UnityEngine.Object)this.vemc)
                 {
                     UnityEngine.Object.Destroy((UnityEngine.Object)this.vemc);
-                    this.vemc = (VoxelElementMeshCombiner)null;
+                    this.vemc = (VoxelElementMeshCombined)null;
                 }
             }
         }
@@ -624,8 +624,8 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
         Transform bestPositionTransform = this.GetBestPositionTransform();
         if ((bool)(UnityEngine.Object)bestPositionTransform)
         {
-            JALVIRIOSoundManager.PlayOneShotSimple(this.enemyFireStartSoundObject, bestPositionTransform.position, bestPositionTransform, false, (string[])null, (float[])null, false, false, (float[])null);
-            this.fireLoopSound = JALVIRIOSoundManager.PlayOneShot(this.enemyFireSoundObject, bestPositionTransform.position, bestPositionTransform, 1f, 1f, 200f, 1f, true, JALVIRIOSoundManager.SoundType.Effect, true, false, (string[])null, (float[])null, true, true, false, (float[])null);
+            JALVIRIOSoundManager.PlayOneShotSimple(Enemy.enemyFireStartSoundObject, bestPositionTransform.position, bestPositionTransform, false, (string[])null, (float[])null, false, false, (float[])null);
+            this.fireLoopSound = JALVIRIOSoundManager.PlayOneShot(Enemy.enemyFireSoundObject, bestPositionTransform.position, bestPositionTransform, 1f, 1f, 200f, 1f, true, JALVIRIOSoundManager.SoundType.Effect, true, false, (string[])null, (float[])null, true, true, false, (float[])null);
         }
         int length = this.voxelElements.Length;
         // The per-element fire array is allocated once and indexed in parallel with voxelElements.
@@ -666,7 +666,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
         this.fireLoopSound.Stop(true, false);
         Transform bestPositionTransform = this.GetBestPositionTransform();
         if ((bool)(UnityEngine.Object)bestPositionTransform)
-            JALVIRIOSoundManager.PlayOneShotSimple(this.enemyFireEndSoundObject, bestPositionTransform.position, bestPositionTransform, false, (string[])null, (float[])null, false, false, (float[])null);
+            JALVIRIOSoundManager.PlayOneShotSimple(Enemy.enemyFireEndSoundObject, bestPositionTransform.position, bestPositionTransform, false, (string[])null, (float[])null, false, false, (float[])null);
         int length = this.bodypartFires.Length;
         for (int index = 0; index < length; ++index)
         {
@@ -830,7 +830,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
         this.leftHanded = !rightHanded;
         if (!(bool)(UnityEngine.Object)this.thisAnimator || !this.thisAnimator.isInitialized)
             return;
-        this.thisAnimator.SetBool(this.AnimatorParamRightHanded, rightHanded);
+        this.thisAnimator.SetBool(Enemy.AnimatorParamRightHanded, rightHanded);
     }
 
     public virtual void ClientSyncSubState(byte[] data)

@@ -24,7 +24,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		{
 			if (evt.isFiredByLegacy || evt.animatorClipInfo.weight > 0.5f)
 			{
-				JALVIRIOSoundManager.FootstepMoveState moveState = ((animatorVelocity > StopMovingRangeMultiplier) ? JALVIRIOSoundManager.FootstepMoveState.Running : JALVIRIOSoundManager.FootstepMoveState.Walking);
+				JALVIRIOSoundManager.FootstepMoveState moveState = ((animatorVelocity > StopMovingRangeMultiplier) ? JALVIRIOSoundManager.FootstepMoveState.Run : JALVIRIOSoundManager.FootstepMoveState.Walk);
 				JALVIRIOSoundManager.PlayFootStepAudio(leftFootTransform.position, moveState, thisSoundType, thisSubSoundType, forceFootstepSound);
 				if (hasPreFootstepSound)
 				{
@@ -41,7 +41,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		{
 			if (evt.isFiredByLegacy || evt.animatorClipInfo.weight > 0.5f)
 			{
-				JALVIRIOSoundManager.FootstepMoveState moveState = ((animatorVelocity > StopMovingRangeMultiplier) ? JALVIRIOSoundManager.FootstepMoveState.Running : JALVIRIOSoundManager.FootstepMoveState.Walking);
+				JALVIRIOSoundManager.FootstepMoveState moveState = ((animatorVelocity > StopMovingRangeMultiplier) ? JALVIRIOSoundManager.FootstepMoveState.Run : JALVIRIOSoundManager.FootstepMoveState.Walk);
 				JALVIRIOSoundManager.PlayFootStepAudio(rightFootTransform.position, moveState, thisSoundType, thisSubSoundType, forceFootstepSound);
 				if (hasPreFootstepSound)
 				{
@@ -220,7 +220,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 					Array.Copy(BitConverter.GetBytes(attackDamage), 0, array, 0, 4);
 					Array.Copy(BitConverter.GetBytes(attackRange), 0, array, 4, 4);
 					array[8] = checkMask;
-					CharacterManager.SendEnemyPacket(from: true, NetworkManager.SendTarget.Others, null, enemyIndex, 9, array);
+					CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Others, null, enemyIndex, 9, array);
 				}
 			}
 		}
@@ -307,7 +307,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 				if (sync && NetworkManager.IsMultiplayerAndHost)
 				{
 					byte[] intBytes = BitConverter.GetBytes(animationHash);
-					CharacterManager.SendEnemyPacket(from: true, NetworkManager.SendTarget.Others, null, enemyIndex, 7, intBytes);
+					CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Others, null, enemyIndex, 7, intBytes);
 				}
 			}
 		}
@@ -326,9 +326,9 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 	{
 		if (NetworkManager.IsMultiplayerAndHost)
 		{
-			byte[] cachedByteArray = PTTRNet.GetCachedByteArray(1, serverOwned: false);
+			byte[] cachedByteArray = PTTRNet.GetCachedByteArray(1, zero: false);
 			cachedByteArray[0] = soundIndex;
-			CharacterManager.SendEnemyPacket(from: true, NetworkManager.SendTarget.Others, null, enemyIndex, 56, cachedByteArray);
+			CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Others, null, enemyIndex, 56, cachedByteArray);
 		}
 	}
 
@@ -354,7 +354,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 			array[7] = bytes2[3];
 			if (sync && NetworkManager.IsMultiplayerAndHost)
 			{
-				CharacterManager.SendEnemyPacket(from: true, NetworkManager.SendTarget.Others, null, enemyIndex, 44, array);
+				CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Others, null, enemyIndex, 44, array);
 			}
 		}
 	}
@@ -414,7 +414,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		}
 		if (NetworkManager.IsSinglePlayerOrHost && !inCombat && damage > 0f)
 		{
-			StartCombat(0.3f, forceKeepState: true, 15f);
+			StartCombat(0.3f, sync: true, 15f);
 		}
 		if (IsKnockedDown || !(bodyPartHead != null) || !hasAnimator || !thisAnimator.isInitialized)
 		{
@@ -543,7 +543,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		return damage;
 	}
 
-	public void Damage(float amount, Vector3 hitPoint, Vector3 hitDirectionLocal, Vector3 force, IEnemyTarget hittingCharacter, bool doHurtSound = true, bool forceHurtWeakSound = false, bool forceHurtStrongSound = false)
+	public void Damage(float amount, Vector3 hitPoint, Vector3 hitDirectionLocal, Vector3 force, IEnemyTarget hittingCharacter = null, bool doHurtSound = true, bool forceHurtWeakSound = false, bool forceHurtStrongSound = false)
 	{
 		amount = SubClassModifyDamage(amount);
 		Enemy enemy = hittingCharacter?.GetEnemy();
@@ -566,7 +566,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		hadSeverOrDamage++;
 		if (attackSoundLastPlayedTime > Time.time - MaxTimeBeforeAssumingAttackSoundComplete && attackSoundSource != null)
 		{
-			attackSoundSource.Stop(allowFadeOut: true, immediate: false);
+			attackSoundSource.Stop(allowFadeout: true, attemptDestroy: false);
 		}
 		bool hitByMainPlayer = hittingCharacter == EntityManager.MainPlayer;
 		if (hitByMainPlayer)
@@ -587,7 +587,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 				Array.Copy(BitConverter.GetBytes(hitDirectionLocal.z), 0, array, 24, 4);
 				Array.Copy(BitConverter.GetBytes(JALVIRIOCompression.CompressDirectionVectorToUInt16(force.normalized)), 0, array, 28, 2);
 				Array.Copy(BitConverter.GetBytes(Mathf.FloatToHalf(force.magnitude)), 0, array, 30, 2);
-				CharacterManager.SendEnemyPacket(from: true, NetworkManager.SendTarget.Host, null, enemyIndex, 20, array);
+				CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Host, null, enemyIndex, 20, array);
 				if (CheatsManager.WeakEnemies)
 				{
 					amount = 10000f;
@@ -652,11 +652,11 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 			}
 			if (ragdolledAtStart)
 			{
-				StartCombat(0f, forceKeepState: true);
+				StartCombat(0f, sync: true);
 			}
 			else
 			{
-				StartCombat(0.3f, forceKeepState: true);
+				StartCombat(0.3f, sync: true);
 			}
 			if (!everyoneIgnoresThisGuy)
 			{
@@ -738,7 +738,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 					}
 				}
 			}
-			CharacterManager.SendEnemyPacket(from: true, NetworkManager.SendTarget.Others, null, enemyIndex, 11, System.BitConverter.GetBytes(health));
+			CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Others, null, enemyIndex, 11, System.BitConverter.GetBytes(health));
 		}
 	}
 
@@ -747,7 +747,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		return amount;
 	}
 
-	public bool PlayHurtSound(float damageAmount)
+	public bool PlayHurtSound(float damageAmount = 1f)
 	{
 		bool result = true;
 		if (!IsKnockedDown || playHurtSoundWhenKOed || !isHuman)
@@ -795,13 +795,13 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 	public void PlayHurtSoundInstant(float damage)
 	{
 		DoPlayHurtSound(GetTargetLookAtPosition(), damage);
-		Wince(instant: true);
+		Wince(painFace: true);
 		if (NetworkManager.IsMultiplayerAndHost)
 		{
 			byte[] bytes = BitConverter.GetBytes(Mathf.FloatToHalf(damage));
 			hurtSoundBytes[1] = bytes[0];
 			hurtSoundBytes[2] = bytes[1];
-			CharacterManager.SendEnemyPacket(from: true, NetworkManager.SendTarget.Others, null, enemyIndex, 29, hurtSoundBytes);
+			CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Others, null, enemyIndex, 29, hurtSoundBytes);
 		}
 	}
 
@@ -811,7 +811,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		{
 			damage = Mathf.RoundToInt(damage * 10f) * 0.1f;
 			soundTypeParameterValues[3] = damage;
-			JALVIRIOSoundManager.PlayOneShotSimple(enemyHurtSoundObject, pos, headTransform, doRandomVolumeAndPitch: true, HurtSoundTypeParameterNames, soundTypeParameterValues);
+			JALVIRIOSoundManager.PlayOneShotSimple(enemyHurtSoundObject, pos, headTransform, hasParams: true, HurtSoundTypeParameterNames, soundTypeParameterValues);
 		}
 	}
 
@@ -821,7 +821,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		{
 			if (EnemyManager.CanVocaliseDie(pos, soundVocalsPriority))
 			{
-				deathSoundSource = JALVIRIOSoundManager.PlayOneShot(enemyDieSoundObject, pos, headTransform, 1f, 1f, 200f, 1f, doRandomVolumeAndPitch: true, JALVIRIOSoundManager.SoundType.Effect, doRandomLocation: true, allowFadeOut: true, SoundTypeParameterNames, killedSoundTypeParameterValues);
+				deathSoundSource = JALVIRIOSoundManager.PlayOneShot(enemyDieSoundObject, pos, headTransform, 1f, 1f, 200f, 1f, soundOcclusion: true, JALVIRIOSoundManager.SoundType.Effect, requireSoundSource: true, hasParams: true, SoundTypeParameterNames, killedSoundTypeParameterValues);
 			}
 		}
 	}
@@ -842,11 +842,11 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 			if (EnemyManager.CanVocaliseDetect(targetLookAtPosition, soundVocalsPriority))
 			{
 				hasPlayedDetectionSound = true;
-				JALVIRIOSoundManager.PlayOneShotSimple(enemyDetectSoundObject, targetLookAtPosition, headTransform, doRandomVolumeAndPitch: true, SoundTypeParameterNames, killedSoundTypeParameterValues);
+				JALVIRIOSoundManager.PlayOneShotSimple(enemyDetectSoundObject, targetLookAtPosition, headTransform, hasParams: true, SoundTypeParameterNames, killedSoundTypeParameterValues);
 				lastDetectionSoundTime = Time.time;
 				if (NetworkManager.IsMultiplayerAndHost)
 				{
-					CharacterManager.SendEnemyPacket(from: true, NetworkManager.SendTarget.Others, null, enemyIndex, 58, CharacterManager.EmptyByteArray);
+					CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Others, null, enemyIndex, 58, CharacterManager.EmptyByteArray);
 				}
 			}
 		}
@@ -869,7 +869,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		idleSound.usingSoundOcclusion = true;
 		idleSound.isStatic = false;
 		gameObject.SetActive(value: true);
-		idleSound.Play(enemyLoopSoundObject, headTransform, 1f, doRandomVolumeAndPitch: true, LoopSoundTypeParameterNames, loopSoundTypeParameterValues, true);
+		idleSound.Play(enemyLoopSoundObject, headTransform, 1f, hasParams: true, LoopSoundTypeParameterNames, loopSoundTypeParameterValues, true);
 		EventDescription eventDescription = default(EventDescription);
 		idleSound.fmodEventInstance.getDescription(out eventDescription);
 		PARAMETER_DESCRIPTION parameterDescription = default(PARAMETER_DESCRIPTION);
@@ -904,7 +904,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		if (sync && NetworkManager.IsMultiplayerAndHost)
 		{
 			attackSoundBytes[1] = (byte)attackType;
-			CharacterManager.SendEnemyPacket(from: false, NetworkManager.SendTarget.Others, null, enemyIndex, 29, attackSoundBytes);
+			CharacterManager.SendEnemyPacket(reliable: false, NetworkManager.SendTarget.Others, null, enemyIndex, 29, attackSoundBytes);
 		}
 	}
 }

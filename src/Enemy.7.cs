@@ -2,7 +2,6 @@ using System;
 using Cysharp.Threading.Tasks;
 using FMOD.Studio;
 using FMODUnity;
-using PathologicalGames;
 using Pathfinding;
 using Rewired;
 using UnityEngine;

@@ -192,7 +192,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 
         // At distant LOD levels the rigidbody may have been removed, and the ragdoll needs it back
         // before it can simulate.
-        if (lodDistance > (int)UpdateManager.EntityLODLevel.Animator && thisRigidbody == null)
+        if (lodDistance > 5 && thisRigidbody == null)
             RecreateRigidbody();
 
         // If the body is already ragdolled, only the extra force is applied and the setup steps
@@ -274,7 +274,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
             if(NetworkManager.IsMultiplayer)
                 CharacterManager.SendEnemyPacket(true,
                                                  NetworkManager.SendTarget.Others,
-                                                 null, enemyIndex, (byte)Packets.EnemyPackets.RemoteDisableRagdoll);
+                                                 null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyDisableRagdoll, CharacterManager.EmptyByteArray);
 
             DoDisableRagdoll();
         }
@@ -365,7 +365,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 
     protected IEnumerator ResumeCharacter()
     {
-        while (ragdoll.state != Ragdoll.RagdollState.active)
+        while (ragdoll.state != Ragdoll.RagdollState.animated)
         {
             if (isDead)
                 yield break;
@@ -385,7 +385,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
         if (isDead)
             yield break;
 
-        if (ragdoll.state == Ragdoll.RagdollState.active)
+        if (ragdoll.state == Ragdoll.RagdollState.animated)
         {
             // The resting position is captured after the ragdoll settles. Clients then teleport
             // there so the agent lines up with the body.
@@ -416,7 +416,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
             PlayDetectionSound();
     }
 
-    public void Wince(bool painFace, bool allowDead = false, float extraTime = 0f)
+    public void Wince(bool painFace = false, bool allowDead = false, float extraTime = 0f)
     {
         if (isDead && !allowDead)
             return;
@@ -462,6 +462,15 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
             SetFace(IsKnockedDown ? Face.Hit : Face.Dead);
 
         isWincing = false;
+    }
+
+    /// <summary>
+    /// Face ids (currentFaceType): the order of the face slots face, faceWince, faceMad, faceDead,
+    /// faceBlink and facePain. BlinkUpdate uses 0, 2 and 4 directly.
+    /// </summary>
+    public static class Face
+    {
+        public const byte Normal = 0, Hit = 1, Angry = 2, Dead = 3, Blink = 4, Pain = 5;
     }
 
     protected virtual void SetFace(byte faceType)

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 using FMODUnity;
-using NavMeshPlus.Components;
 using RootMotion;
 using RootMotion.FinalIK;
 using HighlightPlus;
@@ -11,7 +10,6 @@ using Beebyte.Obfuscator;
 using RewiredConsts;
 using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;
-using Pathfinding.Examples;
 
 public partial class Enemy : MonoBehaviour, IEnemyTarget
 {
@@ -218,7 +216,8 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
         Observer,
         Skeleton,
         SkeletonDark,
-        BossNecromancerNoHelmet
+        BossNecromancerNoHelmet,
+        None = -1 // no type: Arena falls back to bodyType; as a skip type, skips nothing
     }
     #endregion
 
@@ -330,6 +329,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
         public short faction = -1;
         public short nonCombatAnimation = -1;
         public short bodyguard = -1;
+        public const short NON_COMBAT_ANIMATION_ROLL_FOR_IT = -1; // not set: the enemy keeps its own
 
         /// <summary>
         /// This parameterless constructor is kept beside the defaulted one so serializers have a

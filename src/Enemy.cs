@@ -150,7 +150,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
         if (instantAttack) {
             timeUntilNextAttack = 0.0f;
         } else {
-            if (emotionalState == EmotionalState.Calm) {
+            if (emotionalState == EmotionalState.Normal) {
                 timeUntilNextAttack = UnityEngine.Random.Range(MinTimeBetweenAttacks, MaxTimeBetweenAttacks);
             } else {
                 timeUntilNextAttack = UnityEngine.Random.Range(MinTimeBetweenAttacksAngry, MaxTimeBetweenAttacksAngry);
@@ -497,10 +497,10 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
 
         headMaterialGroup = new HeadMaterialGroupInstance();
         // The default appearance is always replaced, so the branch below always runs.
-        if (eAppearance == EnemyAppearance.EnumEnemyAppearance.BASE_DEFAULT) {
+        if (eAppearance == EnemyAppearance.EnumEnemyAppearance.None) {
             eAppearance = EnemyAppearance.EnumEnemyAppearance.Biker;
         }
-        if (eAppearance != EnemyAppearance.EnumEnemyAppearance.BASE_DEFAULT) {
+        if (eAppearance != EnemyAppearance.EnumEnemyAppearance.None) {
             appearance = PTTRResourceManager.GetEnemyAppearance(eAppearance);
             if (EntityManager.hasRandomFace || EntityManager.allowRandomFace) {
                 if (Random.value < 0.2f) {
@@ -509,9 +509,9 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
                 }
             }
             overrideHeadMaterial = appearance.overrideHeadMaterial;
-            // Only appearances from SwatTrooper up in the enum take face and body materials from
-            // the appearance; earlier ones keep what the renderers had.
-            if (eAppearance >= EnemyAppearance.EnumEnemyAppearance.SwatTrooper) {
+            // Every appearance (ArenaGuard and up, so not None) takes face and body materials from
+            // the appearance; None keeps what the renderers had.
+            if (eAppearance >= EnemyAppearance.EnumEnemyAppearance.ArenaGuard) {
                 overrideBodyMaterial = appearance.overrideBodyMaterial;
                 overrideBodyMaterialNonVoxel = appearance.overrideBodyMaterialNonVoxel;
             }
@@ -526,7 +526,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
                 yield return null;
             }
             
-            if (eAppearance >= EnemyAppearance.EnumEnemyAppearance.SwatTrooper) {
+            if (eAppearance >= EnemyAppearance.EnumEnemyAppearance.ArenaGuard) {
                 if (overrideBodyMaterial == null) {
                     overrideBodyMaterial = appearance.overrideBodyMaterial;
                 }
@@ -542,7 +542,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
 
         if (overrideHeadMaterial != null && overrideHeadMaterial.Length > 0) {
             var head = overrideHeadMaterial[appearanceRNG.Range(0, overrideHeadMaterial.Length)];
-            if (eAppearance >= EnemyAppearance.EnumEnemyAppearance.SwatTrooper) {
+            if (eAppearance >= EnemyAppearance.EnumEnemyAppearance.ArenaGuard) {
                 headMaterialGroup.face = head.face;
                 headMaterialGroup.faceBlink = head.faceBlink;
                 headMaterialGroup.faceDead = head.faceDead;
@@ -552,7 +552,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
             }
             if (overrideBodyMaterial == null && head.randomBodyMaterials != null && head.randomBodyMaterials.Length > 0) {
                 var i = appearanceRNG.Range(0, head.randomBodyMaterials.Length);
-                if (eAppearance >= EnemyAppearance.EnumEnemyAppearance.SwatTrooper) {
+                if (eAppearance >= EnemyAppearance.EnumEnemyAppearance.ArenaGuard) {
                     headMaterialGroup.bodyVoxel = head.randomBodyMaterials[i].voxelMaterial;
                     headMaterialGroup.bodyNonVoxel = head.randomBodyMaterials[i].nonVoxelMaterial;
                 }
@@ -585,7 +585,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
             attackSoundTypeParameterValues[1] = (int)thisSubSoundType;
             loopSoundTypeParameterValues[1] = (int)thisSubSoundType;
 
-            if (thisSoundType == SoundType.Boxer || thisSoundType == SoundType.BeneathHuman) {
+            if (thisSoundType == SoundType.Human || thisSoundType == SoundType.BeneathHuman) {
                 var randomSoundTypeVariant = UnityEngine.Random.Range(0, SoundSettings.NumHumanFemaleSoundVariants);
                 soundTypeParameterValues[2] = randomSoundTypeVariant;
                 killedSoundTypeParameterValues[2] = randomSoundTypeVariant;
@@ -654,11 +654,11 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
         }
         applyingAppearance = false;
         // Face index 0 is used when calm and 2 otherwise.
-        SetFace(emotionalState == EmotionalState.Calm ? (byte)0 : (byte)2);
+        SetFace(emotionalState == EmotionalState.Normal ? (byte)0 : (byte)2);
     }
 
     public void ClientSetToExplode() {
-        CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Host, null, enemyIndex, EnemyPacketType.SetToExplode, CharacterManager.EmptyByteArray);
+        CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Host, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_SetToExplode, CharacterManager.EmptyByteArray);
     }
 
     [ContextMenu("Set To Explode")]
@@ -669,7 +669,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
         }
         canPlantBombExplode = false;
         if (NetworkManager.IsMultiplayerAndHost) {
-            CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, EnemyPacketType.SetToExplode, CharacterManager.EmptyByteArray);
+            CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_SetToExplode, CharacterManager.EmptyByteArray);
         }
         StartCoroutine(SetToExplodeRoutine());
     }

@@ -88,7 +88,7 @@ public class EnemyBeneathMelee : Enemy
 		{
 			this.timeUntilNextAttack = 0f;
 		}
-		else if (this.emotionalState == Enemy.EmotionalState.Relaxed)
+		else if (this.emotionalState == Enemy.EmotionalState.Normal)
 		{
 			this.timeUntilNextAttack = UnityEngine.Random.Range(Enemy.MinTimeBetweenAttacks, Enemy.MaxTimeBetweenAttacks);
 		}
@@ -160,7 +160,7 @@ public class EnemyBeneathMelee : Enemy
 				}
 				// A downed target is dropped only at random, with BoxerJabDamage used as the
 				// probability, so some enemies keep hitting a downed target.
-				if (!this.hasTarget || this.target == null || this.target.GetTransform() == null || !this.target.IsActive() || !this.target.InCombat() || (this.target.IsDown() && UnityEngine.Random.value < this.BoxerJabDamage))
+				if (!this.hasTarget || this.target == null || this.target.GetTransform() == null || !this.target.IsActive() || !this.target.InCombat() || (this.target.IsDown() && UnityEngine.Random.value < Enemy.BoxerJabDamage))
 				{
 					this.FindNewTarget(true);
 				}
@@ -217,10 +217,10 @@ public class EnemyBeneathMelee : Enemy
 								// A guard teleports to its player at most once every 30 seconds,
 								// and only when farther than
 								// MinDistanceSqrToTeleportToPlayerFollow.
-								if (Time.time - this.previousTeleportToPlayerFollowTime > 30f && distToBossSqr > this.MinDistanceSqrToTeleportToPlayerFollow)
+								if (Time.time - this.previousTeleportToPlayerFollowTime > 30f && distToBossSqr > Enemy.MinDistanceSqrToTeleportToPlayerFollow)
 								{
 									this.previousTeleportToPlayerFollowTime = Time.time;
-									this.WarpToPoint(desiredPos - Vector3.up * this.MaxAttackDamageWaitTime, this.WincePainTimeMax);
+									this.WarpToPoint(desiredPos - Vector3.up * Enemy.MaxAttackDamageWaitTime, Enemy.WincePainTimeMax);
 								}
 							}
 							this.previousClosestPlayerFollowTime = time;
@@ -246,7 +246,7 @@ public class EnemyBeneathMelee : Enemy
 						if (this.inCombat && (!GameManager.IsBeneath || Beneath.CurrentArea != 5) && !GameManager.IsArena && !GameManager.IsEndlessArena && !this.stopped && this.shardLord && time - this.lastWarpTime > 20f && distSqr > 900f)
 						{
 							this.lastWarpTime = time;
-							this.WarpToTarget(this.WincePainTimeMax);
+							this.WarpToTarget(Enemy.WincePainTimeMax);
 						}
 						// The give-up timer counts down only while the player is more than 20
 						// units away (400 squared). A negative stopChasingPlayerAfterTime turns
@@ -276,8 +276,8 @@ public class EnemyBeneathMelee : Enemy
 						// reach.
 						if (this.hasReachedPlayer && PrideTor.DistanceXZSqr(targetPos, myPos) < 0.25f && targetPos.y > myPos.y && targetPos.y < myPos.y + 3.5f)
 						{
-							targetPos.x += UnityEngine.Random.Range(-1.5f, this.MaxAttackDamageWaitTime);
-							targetPos.z += UnityEngine.Random.Range(-1.5f, this.MaxAttackDamageWaitTime);
+							targetPos.x += UnityEngine.Random.Range(-1.5f, Enemy.MaxAttackDamageWaitTime);
+							targetPos.z += UnityEngine.Random.Range(-1.5f, Enemy.MaxAttackDamageWaitTime);
 							if (this.stopped)
 							{
 								this.StartMoving();
@@ -417,10 +417,10 @@ public class EnemyBeneathMelee : Enemy
 				float num3 = this.attackRange * this.attackRange;
 				// The stop and resume distance is attackRange scaled by StopMovingRangeMultiplier.
 				// It is compared squared against the horizontal distance only.
-				float num4 = this.attackRange * this.StopMovingRangeMultiplier;
+				float num4 = this.attackRange * Enemy.StopMovingRangeMultiplier;
 				// Height is checked only when ignoreHeightDifference is set; the limit is
 				// MaxHealthBeforeAngryRecip.
-				if (flag2 || ((!this.ignoreHeightDifference || num < this.MaxHealthBeforeAngryRecip) && num2 < num3 && this.IsFacingTargetForAttack()))
+				if (flag2 || ((!this.ignoreHeightDifference || num < Enemy.MaxHealthBeforeAngryRecip) && num2 < num3 && this.IsFacingTargetForAttack()))
 				{
 					if (!this.isAttacking && !this.handleAttackTimingBySelf)
 					{
@@ -487,7 +487,7 @@ public class EnemyBeneathMelee : Enemy
 		{
 			if (!this.stopped)
 			{
-				this.SetSpeed(this.MinSpeedMod);
+				this.SetSpeed(Enemy.MinSpeedMod);
 			}
 		}
 		else
@@ -504,7 +504,7 @@ public class EnemyBeneathMelee : Enemy
 						// units. Neither drops below speedMod.
 						if (remainingDistance > 5f)
 						{
-							this.SetSpeed(Mathf.Max(this.speedMod, Mathf.Lerp(this.MinSpeedMod, 1f, (remainingDistance - 5f) * 0.05f)));
+							this.SetSpeed(Mathf.Max(this.speedMod, Mathf.Lerp(Enemy.MinSpeedMod, 1f, (remainingDistance - 5f) * 0.05f)));
 						}
 						else if (remainingDistance < 5f)
 						{
@@ -522,7 +522,7 @@ public class EnemyBeneathMelee : Enemy
 				}
 				else
 				{
-					this.SetSpeed(this.MinSpeedMod);
+					this.SetSpeed(Enemy.MinSpeedMod);
 				}
 			}
 			this.RotateWhileStoppedUpdate();
@@ -616,7 +616,7 @@ public class EnemyBeneathMelee : Enemy
 						}
 					}
 					this.animStateWalkForward.enabled = true;
-					if (num2 < this.BoxerJabDamage)
+					if (num2 < Enemy.BoxerJabDamage)
 					{
 						float num3 = 1f;
 						this.animStateWalkForward.weight = Mathf.MoveTowards(this.animStateWalkForward.weight, num3 * num, Time.deltaTime);
@@ -647,7 +647,7 @@ public class EnemyBeneathMelee : Enemy
 				{
 					// The attack weight fades at MaxAttackDamageWaitTime * attackAnimFadeOutSpeed
 					// per second. Both attack states are turned off once it reaches zero.
-					this.attackAnimWeight -= Time.deltaTime * this.MaxAttackDamageWaitTime * this.attackAnimFadeOutSpeed;
+					this.attackAnimWeight -= Time.deltaTime * Enemy.MaxAttackDamageWaitTime * this.attackAnimFadeOutSpeed;
 					if (this.attackAnimWeight <= 0f)
 					{
 						this.attackAnimWeight = 0f;
@@ -974,7 +974,7 @@ public class EnemyBeneathMelee : Enemy
 		}
 	}
 
-	protected virtual bool CheckPlayerHit(float damageMultiplier)
+	protected virtual bool CheckPlayerHit(float damageMultiplier = 1f)
 	{
 		bool result = false;
 		if (NetworkManager.IsSinglePlayerOrHost && this.target != null && !this.IsDeadOrWillDie() && this.isAttacking && !this.IsKnockedDown)

@@ -284,7 +284,7 @@ public class EnemyCharger : EnemyBeneathMelee
 		{
 			if (NetworkManager.IsSinglePlayerOrHost && !inCombat && damage > 0f)
 			{
-				StartCombat(0.3f, onlyNow: true, 15f);
+				StartCombat(0.3f, sync: true, 15f);
 			}
 			if (!IsKnockedDown && (bool)bodyPartHead)
 			{
@@ -454,7 +454,7 @@ public class EnemyCharger : EnemyBeneathMelee
 						timePreparing = 0f;
 						timeCharging = 0f;
 						startChargeRotation = navMeshAgentTransform.localRotation;
-						StopMoving(removeThisAgentVelocity: false);
+						StopMoving(clearPath: false);
 						StartChargePrepare();
 					}
 					if (timePreparing < prepareTime)
@@ -614,7 +614,7 @@ public class EnemyCharger : EnemyBeneathMelee
 				Array.Copy(BitConverter.GetBytes(chargeHitDamage), 0, packet, 0, 4);
 				Array.Copy(BitConverter.GetBytes(attackRange), 0, packet, 4, 4);
 				packet[8] = checkMask;
-				CharacterManager.SendEnemyPacket(setAsImportant: true, NetworkManager.SendTarget.Specific, NetworkManager.Instance.GetNetPlayer(target.GetPlayerID()).implementationObject, enemyIndex, 9, packet);
+				CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Specific, NetworkManager.Instance.GetNetPlayer(target.GetPlayerID()).implementationObject, enemyIndex, 9, packet);
 			}
 		}
 	}

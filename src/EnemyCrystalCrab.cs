@@ -444,7 +444,7 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 	{
 		if (explodeTime > 0f)
 		{
-			ExplodeUpdate(deltaTime, calledByOwner: true);
+			ExplodeUpdate(deltaTime, isSinglePlayerOrHost: true);
 		}
 		if (chaosTime > 0f)
 		{
@@ -619,7 +619,7 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 		}
 		if (explodeTime > 0f)
 		{
-			ExplodeUpdate(Time.deltaTime, calledByOwner: false);
+			ExplodeUpdate(Time.deltaTime, isSinglePlayerOrHost: false);
 		}
 		SetMovementAnimation();
 		UpdateRelationIcon(playerRelation);
@@ -902,7 +902,7 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 		meleeAttackHitSomething = true;
 	}
 
-	protected override bool CheckPlayerHit(float damageMultiplier)
+	protected override bool CheckPlayerHit(float damageMultiplier = 1f)
 	{
 		bool result = false;
 		if (NetworkManager.IsSinglePlayerOrHost && target != null && !IsDeadOrWillDie() && isAttacking && !IsKnockedDown)
@@ -919,7 +919,7 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 				System.Array.Copy(System.BitConverter.GetBytes(damage), 0, packet, 0, 4);
 				System.Array.Copy(System.BitConverter.GetBytes(attackRange), 0, packet, 4, 4);
 				packet[8] = data;
-				CharacterManager.SendEnemyPacket(toServer: true, NetworkManager.SendTarget.Others, null, enemyIndex, 9, packet);
+				CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Others, null, enemyIndex, 9, packet);
 			}
 		}
 		return result;
@@ -981,14 +981,14 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 		{
 			// Clients are told which kind of attack this is (1 = bite, 0 = shot) with message 35,
 			// so they can play the matching animation.
-			CharacterManager.SendEnemyPacket(toServer: true, NetworkManager.SendTarget.Others, null, enemyIndex, 35, lunge ? CharacterManager.ByteArray1 : CharacterManager.ByteArray0);
+			CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Others, null, enemyIndex, 35, lunge ? CharacterManager.ByteArray1 : CharacterManager.ByteArray0);
 		}
 		if (lunge)
 		{
 			lastAttackWasShot = false;
 			float t = 0f;
 			leftHandPunchWeapon.isAttacking = true;
-			PlayAttackSound(4, stoppingToAttack: false);
+			PlayAttackSound(4, sync: false);
 			JALVIRIOSoundManager.PlayOneShot("CrystalCrabMeleeRear", xform.position, JALVIRIOSoundManager.SoundType.Effect);
 			meleeAttackHitSomething = false;
 			PlayAnimation("melee_start", PlayMode.StopSameLayer, BoxerJabDamage, false);
@@ -1074,7 +1074,7 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 		// A shot sets the longer 6 s cooldown through SetTimeUntilNextAttack, and a bite sets the
 		// shorter one.
 		lastAttackWasShot = true;
-		PlayAttackSound(3, stoppingToAttack: false);
+		PlayAttackSound(3, sync: false);
 		JALVIRIOSoundManager.PlayOneShot("CrystalCrabAttackCharge", xform.position, null, 1f, MaxAttackDamageWaitTime, 80f);
 		PlayAnimation("powerup", PlayMode.StopSameLayer, BoxerJabDamage, false);
 		chargeParticles.SetActive(value: true);

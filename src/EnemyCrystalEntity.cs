@@ -285,10 +285,10 @@ public class EnemyCrystalEntity : EnemyBeneathMelee
                 // root. Height is checked separately through h8y.
                 float distance = targetPos.x * targetPos.x + targetPos.z * targetPos.z;
                 float attackRangeSqr = this.attackRange * this.attackRange;
-                float stopMovingRange = this.attackRange * this.StopMovingRangeMultiplier;
+                float stopMovingRange = this.attackRange * Enemy.StopMovingRangeMultiplier;
 
                 if (hasForcedSwingTime || (
-                    (!this.ignoreHeightDifference || h8y < this.MaxHealthBeforeAngryRecip) &&
+                    (!this.ignoreHeightDifference || h8y < Enemy.MaxHealthBeforeAngryRecip) &&
                     distance < attackRangeSqr &&
                     this.IsFacingTargetForAttack()))
                 {
@@ -402,7 +402,7 @@ public class EnemyCrystalEntity : EnemyBeneathMelee
                 }
                 else
                 {
-                    this.SetSpeed(this.MinSpeedMod);
+                    this.SetSpeed(Enemy.MinSpeedMod);
                 }
             }
 

@@ -1,4 +1,3 @@
-using SickDev.CommandSystem;
 using UnityEngine;
 
 public class EnemyFireZone : MonoBehaviour

@@ -7,12 +7,9 @@ using System;
 
 using Random = UnityEngine.Random;
 
-using StructTypesAndData;
 using FMOD.Studio;
+using FMOD.Studio.Unity;
 
-using STATE = CharacterManager.CharacterState;
-using STATE_SLEEPING = CharacterManager.CHAR_STATE.FLAT_ON_GROUND;
-using STATE_FALLING = CharacterManager.CHAR_STATE.FALLING;
 
 /// <summary>
 /// Floating-head enemy that hovers at changing heights, bleeds at random intervals, glows while
@@ -21,6 +18,8 @@ using STATE_FALLING = CharacterManager.CHAR_STATE.FALLING;
 /// </summary>
 public class EnemyFloatingHead : EnemyBeneathMelee
 {
+	// Time scales of the Enemy update code, all 1 (as the literal 1f in Enemy.3.cs).
+	private const float TimeMultiplier = 1f, ImpactMultiplier = 1f, TimeMultiplierGroundedLinear = 1f, TimeMultiplierMovingAngular = 1f;
 	public bool movesOnGround;
 
 	protected Vector3 targetEstimate;

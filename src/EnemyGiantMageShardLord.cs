@@ -508,7 +508,7 @@ public class EnemyGiantMageShardLord : EnemyBeneathMelee, MinionShieldable
         {
             timeUntilAbleToSlam = MinTimeBetweenSlams;
 
-            PlayAttackSound((int) AttackSoundIndex.AttackGetReadyRangedNorlik);
+            PlayAttackSound(MonsterAttackType0);
             SetAnimationTrigger(AnimationStaffSlam);
             JALVIRIOSoundManager.PlayOneShot(SoundSlam, staffSlamPoint.position);
             SyncSound(SoundIndex_SoundSlam);
@@ -684,7 +684,7 @@ public class EnemyGiantMageShardLord : EnemyBeneathMelee, MinionShieldable
             if (useStaffMelee)
             {
                 leftHandPunchWeapon.customHitSound = SoundGiantMageSwordHit;
-                PlayAttackSound((int)AttackSoundIndex.MilitiaMelee2);
+                PlayAttackSound(MonsterAttackType2);
                 SetAnimationTrigger(AnimationMelee1);
                 JALVIRIOSoundManager.PlayOneShot(SoundMeleeStaff, staffPoint.position);
                 SyncSound(SoundIndex_SoundMeleeStaff);
@@ -692,7 +692,7 @@ public class EnemyGiantMageShardLord : EnemyBeneathMelee, MinionShieldable
             else
             {
                 leftHandPunchWeapon.customHitSound = SoundGiantMagePunchHit;
-                PlayAttackSound((int)AttackSoundIndex.MilitiaMelee1);
+                PlayAttackSound(MonsterAttackType3);
                 SetAnimationTrigger(AnimationMelee2);
                 JALVIRIOSoundManager.PlayOneShot(SoundMeleePunch, staffPoint.position);
                 SyncSound(SoundIndex_SoundMeleePunch);

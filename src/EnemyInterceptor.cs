@@ -111,7 +111,7 @@ public class EnemyInterceptor : EnemyBeneathMelee
 		{
 			forceStartCombat = true;
 			RunInFromPortal();
-			StartCombat(0f, allowModifiers: true, 15f);
+			StartCombat(0f, sync: true, 15f);
 		}
 	}
 
@@ -192,7 +192,7 @@ public class EnemyInterceptor : EnemyBeneathMelee
 			}
 			if (!hasTarget)
 			{
-				FindNewTarget(startCombat: true);
+				FindNewTarget(attackPlayerIfFewEnemies: true);
 			}
 			speedMod = 2f;
 			SetDestination(base.transform.position + base.transform.forward * 5f);
@@ -224,7 +224,7 @@ public class EnemyInterceptor : EnemyBeneathMelee
 			// Mage lookup runs at most every 10 seconds and never for friendly minions or during
 			// an attack. The first lookup happens on the first eligible frame because the timer
 			// starts at 0.
-			if (!isAttacking && faction != Faction.FriendlyMinion)
+			if (!isAttacking && faction != CharacterManager.SpecialFriendlyFaction)
 			{
 				if (timeUntilCheckForGiantMage <= 0f)
 				{
@@ -250,7 +250,7 @@ public class EnemyInterceptor : EnemyBeneathMelee
 		}
 		else
 		{
-			if (faction == Faction.FriendlyMinion)
+			if (faction == CharacterManager.SpecialFriendlyFaction)
 			{
 				// Friendly minions drop their protect target. The rest of this frame still runs
 				// the protect branch and uses protectInfo, and the enemy falls back to Idle on the
@@ -360,7 +360,7 @@ public class EnemyInterceptor : EnemyBeneathMelee
 				array[0] |= 1;
 			}
 			// 19 is the enemy packet type that clients route to ClientSyncSubState.
-			CharacterManager.SendEnemyPacket(notificationOnly: true, NetworkManager.SendTarget.Others, null, enemyIndex, 19, array);
+			CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Others, null, enemyIndex, 19, array);
 		}
 	}
 
@@ -537,7 +537,7 @@ public class EnemyInterceptor : EnemyBeneathMelee
 		if (!lunge)
 		{
 			leftHandPunchWeapon.customHitSound = "InterceptorPunchHit";
-			PlayAttackSound(3, playSoundOnDelay: true);
+			PlayAttackSound(3, sync: true);
 			JALVIRIOSoundManager.PlayOneShot("InterceptorMeleePunch", base.transform.localPosition, JALVIRIOSoundManager.SoundType.Effect);
 			SyncSound(3);
 			SetAnimationTrigger(AnimationMelee, true);
@@ -546,7 +546,7 @@ public class EnemyInterceptor : EnemyBeneathMelee
 		else
 		{
 			leftHandPunchWeapon.customHitSound = "InterceptorBiteHit";
-			PlayAttackSound(4, playSoundOnDelay: true);
+			PlayAttackSound(4, sync: true);
 			JALVIRIOSoundManager.PlayOneShot("InterceptorMeleePunch", base.transform.localPosition, JALVIRIOSoundManager.SoundType.Effect);
 			SyncSound(3);
 			SetAnimationTrigger(AnimationBite, true);
@@ -603,7 +603,7 @@ public class EnemyInterceptor : EnemyBeneathMelee
 				System.Array.Copy(System.BitConverter.GetBytes(attackDamage), 0, array, 0, 4);
 				System.Array.Copy(System.BitConverter.GetBytes(num), 0, array, 4, 4);
 				array[8] = b;
-				CharacterManager.SendEnemyPacket(notificationOnly: true, NetworkManager.SendTarget.Others, null, enemyIndex, 9, array);
+				CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Others, null, enemyIndex, 9, array);
 			}
 		}
 		t = 2f;

@@ -131,15 +131,15 @@ public class EnemyKnockedDownImpacter : MonoBehaviour
 						{
 							if (num > 0.3f)
 							{
-								EntityManager.BloodExplosionEffect(point, big: true, EntityManager.BloodType.Normal);
+								EntityManager.BloodExplosionEffect(point, head: true, EntityManager.BloodType.Normal);
 							}
 							else if (num > 0.1f)
 							{
-								EntityManager.BloodExplosionEffect(point, big: false, EntityManager.BloodType.Normal);
+								EntityManager.BloodExplosionEffect(point, head: false, EntityManager.BloodType.Normal);
 							}
 						}
 						int num2 = 0;
-						enemy.Damage(num * enemy.damageMultiplierFromKOCollisions, point, base.transform.InverseTransformDirection(normal), PrideTor.Vector3Zero, null, ignoreArmor: true, ignoreDirectionalShield: false, ignoreAllShield: false);
+						enemy.Damage(num * enemy.damageMultiplierFromKOCollisions, point, base.transform.InverseTransformDirection(normal), PrideTor.Vector3Zero, null, doHurtSound: true, forceHurtWeakSound: false, forceHurtStrongSound: false);
 						// The gib threshold is picked at random between 10 and 13.7 m/s so that
 						// the same impact does not always gib the part.
 						if (num2 == 0 && enemy.IsDeadOrWillDie() && sqrmag > Random.Range(100f, 187.69f))

@@ -438,7 +438,7 @@ public class EnemyLeaper : EnemyBeneathMelee
 			{
 				cachedByteArray[0] |= 4;
 			}
-			CharacterManager.SendEnemyPacket(sendToHost: true, NetworkManager.SendTarget.Others, null, enemyIndex, 19, cachedByteArray);
+			CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Others, null, enemyIndex, 19, cachedByteArray);
 		}
 	}
 
@@ -515,7 +515,7 @@ public class EnemyLeaper : EnemyBeneathMelee
 					lastValidTargetEstimate.y = xform.localPosition.y;
 					chargeDirection = (lastValidTargetEstimate - localPosition).normalized;
 					chargeRotation = Quaternion.LookRotation(chargeDirection, PrideTor.Vector3Up);
-					StopMoving(checkIfOnTopOfPlatform: false);
+					StopMoving(clearPath: false);
 					SetDestination(lastValidTargetEstimate);
 					StartChargePrepare();
 					navMeshAgent.useForcedVelocity = true;
@@ -560,7 +560,7 @@ public class EnemyLeaper : EnemyBeneathMelee
 				navMeshAgent.forcedVelocity = chargeDirection * chargeMoveCurve.Evaluate(timeCharging) * chargeSpeedXZ;
 				if (animStateLeaperLeap.normalizedTime >= 1f)
 				{
-					PlayAnimation("fly", PlayMode.StopAll, 0f, localOnly: true);
+					PlayAnimation("fly", PlayMode.StopAll, 0f, sync: true);
 				}
 				// Fires once, on the frame progress crosses StopMovingRangeMultiplier, by
 				// comparing against the progress from the previous frame (num2). This starts the
@@ -636,7 +636,7 @@ public class EnemyLeaper : EnemyBeneathMelee
 			System.Array.Copy(System.BitConverter.GetBytes(num2), 0, array, 0, 4);
 			System.Array.Copy(System.BitConverter.GetBytes(num), 0, array, 4, 4);
 			array[8] = impactLiveGlove;
-			CharacterManager.SendEnemyPacket(sendToHost: true, NetworkManager.SendTarget.Specific, NetworkManager.Instance.GetNetPlayer(target.GetPlayerID()).implementationObject, enemyIndex, 9, array);
+			CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Specific, NetworkManager.Instance.GetNetPlayer(target.GetPlayerID()).implementationObject, enemyIndex, 9, array);
 		}
 	}
 
@@ -651,7 +651,7 @@ public class EnemyLeaper : EnemyBeneathMelee
 			JALVIRIOSoundManager.PlayOneShot("LeaperLeapHit", base.transform.position, JALVIRIOSoundManager.SoundType.Effect);
 			// Reports a landed hit back to the host, so the host can play the hit sound through
 			// EnemyHitClientPlayer.
-			CharacterManager.SendEnemyPacket(sendToHost: true, NetworkManager.SendTarget.Host, null, enemyIndex, 9, CharacterManager.ByteArray1);
+			CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Host, null, enemyIndex, 9, CharacterManager.ByteArray1);
 		}
 	}
 
@@ -694,9 +694,9 @@ public class EnemyLeaper : EnemyBeneathMelee
 			hitSomethingThisAttack = false;
 			animStateLeaperRotate.enabled = false;
 			animStateLeaperRotate.weight = 0f;
-			PlayAnimation("leap", PlayMode.StopAll, 0.3f, localOnly: true);
+			PlayAnimation("leap", PlayMode.StopAll, 0.3f, sync: true);
 			JALVIRIOSoundManager.PlayOneShot("LeaperLeapLaunch", base.transform.position, JALVIRIOSoundManager.SoundType.Effect);
-			PlayAttackSound(3, remote: false);
+			PlayAttackSound(3, sync: false);
 			if ((bool)soundMoving)
 			{
 				soundMoving.Play();
@@ -722,7 +722,7 @@ public class EnemyLeaper : EnemyBeneathMelee
 		{
 			JALVIRIOSoundManager.PlayOneShot("LeaperLeapLand", base.transform.position, JALVIRIOSoundManager.SoundType.Effect);
 		}
-		PlayAnimation("land", PlayMode.StopSameLayer, 0.3f, localOnly: true);
+		PlayAnimation("land", PlayMode.StopSameLayer, 0.3f, sync: true);
 		allowAnimation = true;
 		navMeshAgent.useForcedVelocity = true;
 		// A landing-sync packet goes out only while the travel sound was marked as playing. This

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Beebyte.Obfuscator;
 using Pathfinding;
-using TNet;
 using Unity.Collections;
 using UnityEngine;
 
@@ -525,7 +524,7 @@ public class EnemyManager : MonoBehaviour
 										if (!enemy2.IsKnockedDown)
 										{
 											Vector3 hitForce = enemy2.hitForce;
-											RaycastHit raycastHit = enemy2.hitPoint;
+											Vector3 raycastHit = enemy2.hitPoint;
 											enemy2.Knockdown(hitForce, raycastHit, true);
 										}
 										enemy2.requiresKnockdown = false;

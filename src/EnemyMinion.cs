@@ -170,7 +170,7 @@ public class EnemyMinion : EnemyBeneathMelee
                 NetworkManager.SendTarget.Others,
                 null,
                 enemyIndex,
-                (byte)Enemy.EnemyPacketType.SyncMinionShielding,
+                PTTRNet.RFCEP_RELIABLE_MinionShielding,
                 CharacterManager.EmptyByteArray
             );
         }
@@ -206,7 +206,7 @@ public class EnemyMinion : EnemyBeneathMelee
                 NetworkManager.SendTarget.Others,
                 null,
                 enemyIndex,
-                (byte)Enemy.EnemyPacketType.SyncMinionShielding,
+                PTTRNet.RFCEP_RELIABLE_MinionShielding,
                 CharacterManager.EmptyByteArray
             );
         }
@@ -252,7 +252,7 @@ public class EnemyMinion : EnemyBeneathMelee
                     NetworkManager.SendTarget.Others,
                     null,
                     enemyIndex,
-                    (byte)Enemy.EnemyPacketType.SyncMinionShielding,
+                    PTTRNet.RFCEP_RELIABLE_MinionShielding,
                     BitConverter.GetBytes(giantMageShielding.GetEnemyObject().enemyIndex)
                 );
             }
@@ -341,7 +341,7 @@ public class EnemyMinion : EnemyBeneathMelee
                 giantMageShielding.Equals(null) ||
                 giantMageShielding.IsShielded() ||
                 giantMageShielding.IsDead() ||
-                faction == Faction.EClose)
+                faction == CharacterManager.SpecialFriendlyFaction)
             {
                 StopShielding();
             }
@@ -357,7 +357,7 @@ public class EnemyMinion : EnemyBeneathMelee
                         NetworkManager.SendTarget.Others,
                         null,
                         enemyIndex,
-                        (byte)Enemy.EnemyPacketType.SyncMinionShielding,
+                        PTTRNet.RFCEP_RELIABLE_MinionShielding,
                         BitConverter.GetBytes(giantMageShielding.GetEnemyObject().enemyIndex)
                     );
                 }
@@ -412,7 +412,7 @@ public class EnemyMinion : EnemyBeneathMelee
                 giantMageShielding == null || 
                 giantMageShielding.Equals(null) ||
                 giantMageShielding.IsDead() ||
-                faction == Faction.EClose ||
+                faction == CharacterManager.SpecialFriendlyFaction ||
                 (!shieldingForced && 
                 PrideTor.DistanceXZSqr(transform.position, giantMageShielding.GetTargetPosition()) > FastChaseMaxDistanceSqr))
             {
@@ -481,7 +481,7 @@ public class EnemyMinion : EnemyBeneathMelee
             // The search for a caster runs only while the minion is not attacking and not already
             // assigned. After each search it waits 10 s, and the first search comes after a random
             // 0 to 5 s delay set in init, so spawned minions do not all search on the same frame.
-            if(!isAttacking && giantMageShielding == null && faction != Faction.EClose)
+            if(!isAttacking && giantMageShielding == null && faction != CharacterManager.SpecialFriendlyFaction)
             {
                 if(timeUntilCheckForGiantMage <= 0)
                 {
@@ -993,7 +993,7 @@ private System.Collections.IEnumerator StopShieldOnClient()
                 NetworkManager.SendTarget.Others,
                 null,
                 enemyIndex,
-                (byte)Enemy.EnemyPacketType.DoAttack,
+                PTTRNet.RFCEP_RELIABLE_SyncDoAttack,
                 CharacterManager.EmptyByteArray
             );
         }

@@ -307,7 +307,7 @@ public class EnemyNecromancer : EnemyBeneathMelee, MinionShieldable
         // substate sends.
         if (IsShielded()) {
             if (!bubbleShield.activeSelf && NetworkManager.IsMultiplayerAndHost) {
-                CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, C.EnemySubstate, new byte[1] { 1 });
+                CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemySubStateSync, new byte[1] { 1 });
             }
             bubbleShield.SetActive(true);
         }
@@ -320,7 +320,7 @@ public class EnemyNecromancer : EnemyBeneathMelee, MinionShieldable
         if (minionsShielding.Count == 0) {
             bubbleShield.SetActive(false);
             if (NetworkManager.IsMultiplayerAndHost) {
-                CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, C.EnemySubstate, new byte[1]);
+                CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemySubStateSync, new byte[1]);
             }
             canSetOnFire = true;
             canPoison = true;
@@ -345,7 +345,7 @@ public class EnemyNecromancer : EnemyBeneathMelee, MinionShieldable
 
         bubbleShield.SetActive(false);
         if (NetworkManager.IsMultiplayerAndHost) {
-            CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, C.EnemySubstate, new byte[1]);
+            CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemySubStateSync, new byte[1]);
         }
 
     }
@@ -419,7 +419,7 @@ public class EnemyNecromancer : EnemyBeneathMelee, MinionShieldable
         bool singlePlayerOrHost = NetworkManager.IsSinglePlayerOrHost;
 
         if (NetworkManager.IsMultiplayerAndHost) {
-            CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, C.EnemyAttack1, CharacterManager.EmptyByteArray);
+            CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_NecromancerCreatePortalRoutine, CharacterManager.EmptyByteArray);
         }
 
         // Only the host freezes movement and owns the creatingPortal flag. A client running this
@@ -465,7 +465,7 @@ public class EnemyNecromancer : EnemyBeneathMelee, MinionShieldable
         // routine.
         if (isDead || interruptPortal) {
             if (interruptPortal && NetworkManager.IsMultiplayerAndHost) {
-                CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, C.EnemyAttack2, CharacterManager.EmptyByteArray);
+                CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_NecromancerInterruptPortal, CharacterManager.EmptyByteArray);
             }
             //Not Forgotten - could end up in here if interrupted
             staffGemMaterial.SetColor(shaderEmissionColour, Black);
@@ -595,7 +595,7 @@ public class EnemyNecromancer : EnemyBeneathMelee, MinionShieldable
                 // must hold at least one byte.
                 data[0] |= 1;
             }
-            CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, C.EnemySubstate, data);
+            CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemySubStateSync, data);
         }
     }
 
@@ -999,7 +999,7 @@ public class EnemyNecromancer : EnemyBeneathMelee, MinionShieldable
                     Array.Copy(BitConverter.GetBytes(damage), 0, data, 0, 4);
                     Array.Copy(BitConverter.GetBytes(attackDistance), 0, data, 4, 4);
                     data[8] = attackFlags;
-                    CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, C.EnemyAttack, data);
+                    CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyAttackPlayer, data);
                 }
             }
 

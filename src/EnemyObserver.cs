@@ -604,7 +604,7 @@ public class EnemyObserver : EnemyBeneathMelee
         }
         if (found)
         {
-            speedMod = this.MaxHealthBeforeAngryRecip;
+            speedMod = Enemy.MaxHealthBeforeAngryRecip;
             endPoint = ModuleLevelGenerator.GetNearestWalkablePoint(endPoint);
             offMeshTraversal = true;
             ClearPath();

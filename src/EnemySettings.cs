@@ -1,7 +1,5 @@
 using FMODUnity;
-using FootRatio;
 using Pathfinding;
-using PressurePlate;
 using Rewired;
 using UnityEngine;
 

@@ -2,12 +2,11 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using FMODUnity;
-using FootRatio;
 using Pathfinding;
 using Pathfinding.RVO;
-using PressurePlate;
 using Rewired;
 using UnityEngine;
+using FMOD.Studio.Unity;
 
 public class EnemyStatue : EnemyBeneathMelee
 {
@@ -133,7 +132,7 @@ public class EnemyStatue : EnemyBeneathMelee
 			// The freeze-when-seen rule is skipped for Totem faction, shard lords and statues that
 			// cannot deploy, and for 45 s after the statue was hit or last hit a player; in those
 			// cases it always acts.
-			if (this.faction == Faction.Totem || this.shardLord || this.CannotDeploy() || Time.time - this.lastHitTime < 45f || Time.time - this.lastHitPlayerTime < 45f)
+			if (this.faction == CharacterManager.SpecialFriendlyFaction || this.shardLord || this.CannotDeploy() || Time.time - this.lastHitTime < 45f || Time.time - this.lastHitPlayerTime < 45f)
 			{
 				if (this.deployed)
 				{
@@ -364,7 +363,7 @@ public class EnemyStatue : EnemyBeneathMelee
 			}
 			// Shard lords shake the camera harder, 0.03 against 0.02.
 			float shakeAmount = this.shardLord ? 0.03f : 0.02f;
-			CameraEffects.ProximityShake(shakeAmount, shakeAmount, 0.3f, 20f, position, -1f);
+			CameraEffects.ProximityShake(shakeAmount, shakeAmount, 0.3f, 20f, position);
 		}
 	}
 
@@ -385,7 +384,7 @@ public class EnemyStatue : EnemyBeneathMelee
 				this.footPreStepTime = Time.time;
 			}
 			float shakeAmount = this.shardLord ? 0.03f : 0.02f;
-			CameraEffects.ProximityShake(shakeAmount, shakeAmount, 0.3f, 20f, position, -1f);
+			CameraEffects.ProximityShake(shakeAmount, shakeAmount, 0.3f, 20f, position);
 		}
 	}
 
@@ -412,7 +411,7 @@ public class EnemyStatue : EnemyBeneathMelee
 			{
 				array[0] |= 8;
 			}
-			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, CharacterManager.EnemyPacketType.StatueSubState, array);
+			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemySubStateSync, array);
 		}
 	}
 
@@ -461,7 +460,7 @@ public class EnemyStatue : EnemyBeneathMelee
 		{
 			// The lunge flag travels as byte 1 for a lunge and 0 otherwise; lunge selects attack2
 			// (slam), otherwise attack1 (punch).
-			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, CharacterManager.EnemyPacketType.StatueStartAttack, lunge ? CharacterManager.ByteArray1 : CharacterManager.ByteArray0);
+			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, PTTRNet.RFCEP_RELIABLE_SyncDoAttack, lunge ? CharacterManager.ByteArray1 : CharacterManager.ByteArray0);
 		}
 		this.isAttacking = true;
 		this.lastAttackTime = Time.time;
@@ -520,7 +519,7 @@ public class EnemyStatue : EnemyBeneathMelee
 		{
 			this.leftHandPunchWeapon.customHitSound = this.soundStatueSlamHit;
 			this.PlayAttackSound(3, false);
-			JALVIRIOSoundManager.PlayOneShot("StatueAttackSlam", base.transform.position, JALVIRIOSoundManager.SoundType.Effect, -1f, -1f);
+			JALVIRIOSoundManager.PlayOneShot("StatueAttackSlam", base.transform.position, JALVIRIOSoundManager.SoundType.Effect);
 			while (t < 0.63f)
 			{
 				if (!this.isEntangled)
@@ -567,7 +566,7 @@ public class EnemyStatue : EnemyBeneathMelee
 		}
 		this.leftHandPunchWeapon.customHitSound = this.soundStatuePunchHit;
 		this.PlayAttackSound(4, false);
-		JALVIRIOSoundManager.PlayOneShot("StatueAttackPunch", base.transform.position, JALVIRIOSoundManager.SoundType.Effect, -1f, -1f);
+		JALVIRIOSoundManager.PlayOneShot("StatueAttackPunch", base.transform.position, JALVIRIOSoundManager.SoundType.Effect);
 		while (t < 0.5f)
 		{
 			if (!this.isEntangled)
@@ -661,7 +660,7 @@ public class EnemyStatue : EnemyBeneathMelee
 				{
 					voxelElement.RemoveFromCombinedMesh();
 					voxelElement.hasAliveEnemy = false;
-					voxelElement.RemoveBaseBlocksAndConnections(0f, false);
+					voxelElement.RemoveBaseBlocksAndConnections(0f);
 					voxelElement.transform.SetParent(null, true);
 					voxelElement.clearTime = now + 15f;
 				}

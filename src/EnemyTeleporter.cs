@@ -248,7 +248,7 @@ public class EnemyTeleporter : EnemyBeneathMelee
 			newPosition = new Vector3(vector2.x * 17.5f, 0f, vector2.y * 26f);
 		}
 		EntityManager.CreateTeleporterEntryEffect(newPosition, Quaternion.Euler(0f, UnityEngine.Random.value * 360f, 0f), true);
-		float num = this.MaxHealthBeforeAngryRecip;
+		float num = Enemy.MaxHealthBeforeAngryRecip;
 		while (num > 0f)
 		{
 			num -= Time.deltaTime;
@@ -272,7 +272,7 @@ public class EnemyTeleporter : EnemyBeneathMelee
 		{
 			this.navMeshAgent.UpdatePath(this.navMeshAgentTransform.localPosition);
 		}
-		num = this.MaxAttackDamageWaitTime;
+		num = Enemy.MaxAttackDamageWaitTime;
 		while (num > 0f)
 		{
 			num -= Time.deltaTime;
@@ -571,7 +571,7 @@ public class EnemyTeleporter : EnemyBeneathMelee
 			this.SyncSound(2);
 			float extraAttackRange = 0f;
 			bool transitionedFromLocomotion = false;
-			float timeLeft = this.MaxAttackDamageWaitTime;
+			float timeLeft = Enemy.MaxAttackDamageWaitTime;
 			// The wait ends when the damage event fires, the time runs out, or the animator
 			// returns to locomotion after having left it.
 			while (this.isAttacking && !this.isDead && this.waitingForAttackDamage && timeLeft > 0f)

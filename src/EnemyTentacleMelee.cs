@@ -328,7 +328,7 @@ public class EnemyTentacleMelee : EnemyBeneathMelee {
         // about the same moment.
         if ( NetworkManager.IsMultiplayerAndHost ) {
             CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others,
-                null, enemyIndex, (byte)PacketAction.StartAttack,
+                null, enemyIndex, PTTRNet.RFCEP_RELIABLE_SyncDoAttack,
                        rv < 0.33f ? CharacterManager.ByteArray2 : 
                            rv < BoxerJabChance ? CharacterManager.ByteArray1 : CharacterManager.ByteArray0);
         } else if ( NetworkManager.IsMultiplayerAndNotHost ) {
@@ -346,7 +346,7 @@ public class EnemyTentacleMelee : EnemyBeneathMelee {
                 yield return null;
             }
 
-            DoWooshSound();
+            DoWooshSound(1f);
             
             while ( t < BoxerTimeBetweenAttacksMod ) {
                 t += Time.deltaTime;
@@ -381,7 +381,7 @@ public class EnemyTentacleMelee : EnemyBeneathMelee {
                 yield return null;
             }
 
-            DoWooshSound();
+            DoWooshSound(1f);
 
             bool hit = CheckPlayerHit();
             
@@ -415,7 +415,7 @@ public class EnemyTentacleMelee : EnemyBeneathMelee {
                 yield return null;
             }
 
-            DoWooshSound();
+            DoWooshSound(1f);
 
             while ( t < 1.25f ) {
                 t += Time.deltaTime;
@@ -487,7 +487,7 @@ public class EnemyTentacleMelee : EnemyBeneathMelee {
                 Array.Copy(BitConverter.GetBytes(num2), 0, data, 4, 4);
                 data[8] = dirRequirementFlags;
                 CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, 
-                    null, enemyIndex, (byte)PacketAction.AttackPlayer, data);
+                    null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyAttackPlayer, data);
             }
         }
     }

@@ -392,7 +392,7 @@ public class EnemyTheEnd : Enemy
                         else
                         if (randomlyMoveBeforeCombat)
                         {
-                            SetDestination(new Vector3(UnityEngine.Random.Range(Enemy.randomMoveBoundsMin.x, Enemy.randomMoveBoundsMax.x), UnityEngine.Random.Range(Enemy.randomMoveBoundsMin.y, Enemy.randomMoveBoundsMax.y), UnityEngine.Random.Range(Enemy.randomMoveBoundsMin.z, Enemy.randomMoveBoundsMax.z)));
+                            SetDestination(new Vector3(UnityEngine.Random.Range(this.randomMoveBoundsMin.x, this.randomMoveBoundsMax.x), UnityEngine.Random.Range(this.randomMoveBoundsMin.y, this.randomMoveBoundsMax.y), UnityEngine.Random.Range(this.randomMoveBoundsMin.z, this.randomMoveBoundsMax.z)));
                             preCombatMovePauseTimeRemaining = UnityEngine.Random.Range(minPauseBetweenPreCombatMoves, maxPauseBetweenPreCombatMoves);
                         }
 

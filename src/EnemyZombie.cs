@@ -22,11 +22,11 @@ public class EnemyZombie : Enemy
 		{
 			// Picks a random uniform scale between two bounds; the curve from SmoothCos shapes how
 			// the random values spread between them.
-			num = PrideTor.Lerp(this.BoxerTimeBetweenAttacksMod, this.LungeMovementTime, Enemy.SmoothCos(UnityEngine.Random.value));
+			num = PrideTor.Lerp(Enemy.BoxerTimeBetweenAttacksMod, Enemy.LungeMovementTime, Enemy.SmoothCos(UnityEngine.Random.value));
 		}
 		else
 		{
-			num = PrideTor.Lerp(this.LungeMovementTime, 1.08f, Enemy.SmoothCos(UnityEngine.Random.value));
+			num = PrideTor.Lerp(Enemy.LungeMovementTime, 1.08f, Enemy.SmoothCos(UnityEngine.Random.value));
 		}
 		base.transform.localScale = new Vector3(num, num, num);
 		if (this.zombie || this.zombieFast)
@@ -412,7 +412,7 @@ public class EnemyZombie : Enemy
 		float extraAttackRange2 = 0f;
 		this.SetAnimationTrigger(Enemy.AnimationAttackStandard, true);
 		bool transitionedFromLocomotion = false;
-		float timeProperty = this.MaxAttackDamageWaitTime;
+		float timeProperty = Enemy.MaxAttackDamageWaitTime;
 		// Waits for the damage moment; returning to locomotion after having left it ends the
 		// attack early.
 		while (this.isAttacking && !this.isDead && !this.IsKnockedDown && this.waitingForAttackDamage && timeProperty > 0f)

@@ -196,7 +196,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		Vector3 localPosition = this.xform.localPosition;
 		// The height offset for the target point comes from MaxAttackDamageWaitTime, as it does in
 		// the warp routines.
-		localPosition.y += this.MaxAttackDamageWaitTime;
+		localPosition.y += Enemy.MaxAttackDamageWaitTime;
 		return localPosition;
 	}
 
@@ -255,7 +255,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 			// Skipped when the enemy is dying, so a corpse never jumps.
 			if (!this.IsDeadOrWillDie())
 			{
-				vector.y += this.MaxAttackDamageWaitTime;
+				vector.y += Enemy.MaxAttackDamageWaitTime;
 				this.Teleport(vector);
 			}
 		}
@@ -281,7 +281,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		}
 		if (!this.IsDeadOrWillDie())
 		{
-			vector.y += this.MaxAttackDamageWaitTime;
+			vector.y += Enemy.MaxAttackDamageWaitTime;
 			this.Teleport(vector);
 		}
 		yield break;
@@ -358,15 +358,15 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 			// assigned, otherwise roll one locally.
 			if (this.defaultRandomSeed < 0)
 			{
-				if (this.EnemyRandomSeed < 0)
+				if (Enemy.EnemyRandomSeed < 0)
 				{
-					this.EnemyRandomSeed = UnityEngine.Random.Range(0, 20000);
+					Enemy.EnemyRandomSeed = UnityEngine.Random.Range(0, 20000);
 				}
-				this.usedRandomSeed = this.EnemyRandomSeed + offset;
+				this.usedRandomSeed = Enemy.EnemyRandomSeed + offset;
 				UnityEngine.Random.InitState(this.usedRandomSeed);
 				// EnemyRandomSeed is consumed here and reset to -1, so a reused seed must be
 				// assigned again before the next enable.
-				this.EnemyRandomSeed = -1;
+				Enemy.EnemyRandomSeed = -1;
 				return;
 			}
 			// A fixed seed is combined with the session seed, so every peer with the same session
@@ -380,11 +380,11 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		{
 			// Single player only reseeds when a seed was handed in; otherwise Random is left
 			// unseeded and usedRandomSeed just records the default.
-			if (this.EnemyRandomSeed >= 0)
+			if (Enemy.EnemyRandomSeed >= 0)
 			{
-				this.usedRandomSeed = this.EnemyRandomSeed + offset;
+				this.usedRandomSeed = Enemy.EnemyRandomSeed + offset;
 				UnityEngine.Random.InitState(this.usedRandomSeed);
-				this.EnemyRandomSeed = -1;
+				Enemy.EnemyRandomSeed = -1;
 				return;
 			}
 			this.usedRandomSeed = this.defaultRandomSeed;
@@ -400,14 +400,14 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 			// instances keep the references they already hold in their fields.
 			if (!Enemy.HasGotCommonSoundObjects)
 			{
-				this.enemyHurtSoundObject = SoundLibrary.GetSound(this.EnemyHurtSound);
-				this.enemyDieSoundObject = SoundLibrary.GetSound(this.EnemyDieSound);
-				this.enemyAttackSoundObject = SoundLibrary.GetSound(this.EnemyAttackSound);
-				this.enemyDetectSoundObject = SoundLibrary.GetSound(this.EnemyDetectSound);
-				this.enemyLoopSoundObject = SoundLibrary.GetSound(this.EnemyLoopSound);
-				this.enemyFireStartSoundObject = SoundLibrary.GetSound(this.EnemyFireStartSound);
-				this.enemyFireSoundObject = SoundLibrary.GetSound(this.EnemyFireSound);
-				this.enemyFireEndSoundObject = SoundLibrary.GetSound(this.EnemyFireEndSound);
+				Enemy.enemyHurtSoundObject = SoundLibrary.GetSound(Enemy.EnemyHurtSound);
+				Enemy.enemyDieSoundObject = SoundLibrary.GetSound(Enemy.EnemyDieSound);
+				Enemy.enemyAttackSoundObject = SoundLibrary.GetSound(Enemy.EnemyAttackSound);
+				Enemy.enemyDetectSoundObject = SoundLibrary.GetSound(Enemy.EnemyDetectSound);
+				Enemy.enemyLoopSoundObject = SoundLibrary.GetSound(Enemy.EnemyLoopSound);
+				Enemy.enemyFireStartSoundObject = SoundLibrary.GetSound(Enemy.EnemyFireStartSound);
+				Enemy.enemyFireSoundObject = SoundLibrary.GetSound(Enemy.EnemyFireSound);
+				Enemy.enemyFireEndSoundObject = SoundLibrary.GetSound(Enemy.EnemyFireEndSound);
 				Enemy.HasGotCommonSoundObjects = true;
 			}
 			this.xform = base.transform;
@@ -451,93 +451,93 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 			DynamicOptimiser.IgnoreFrame = true;
 			// Settings are copied into a fresh instance unless they were already provided, so
 			// edits per enemy don't touch the shared asset.
-			if (!this.readFromInstanceSettings && this.enemySettings != null)
+			if (!Enemy.readFromInstanceSettings && this.enemySettings != null)
 			{
-				this.instanceSettings = new Enemy.EnemyInstanceSettings();
-				EnemySettings.Copy(ref this.enemySettings.enemyInstanceSettings, ref this.instanceSettings);
+				Enemy.instanceSettings = new Enemy.EnemyInstanceSettings();
+				EnemySettings.Copy(ref this.enemySettings.enemyInstanceSettings, ref Enemy.instanceSettings);
 			}
 			bool flag = false;
 			float num = 0.925f;
 			float num2 = 1.03f;
-			if (this.instanceSettings != null)
+			if (Enemy.instanceSettings != null)
 			{
 				if (this.nonCombatAnimaton == null)
 				{
-					this.nonCombatAnimaton = this.instanceSettings.nonCombatAnimaton;
+					this.nonCombatAnimaton = Enemy.instanceSettings.nonCombatAnimaton;
 				}
-				if (this.eAppearance == Enemy.Appearance.None)
+				if (this.eAppearance == EnemyAppearance.EnumEnemyAppearance.None)
 				{
-					this.eAppearance = this.instanceSettings.eAppearance;
+					this.eAppearance = Enemy.instanceSettings.eAppearance;
 				}
-				this.health = this.instanceSettings.health;
-				this.overrideSpeed = this.instanceSettings.overrideSpeed;
-				this.attackDamageMultiplier = this.instanceSettings.attackDamageMultiplier;
-				this.attackSpeedMultiplier = this.instanceSettings.attackSpeedMultiplier;
-				this.thrownDamageMultiplier = this.instanceSettings.thrownDamageMultiplier;
-				this.enemyReceivedDamageMultiplier = this.instanceSettings.enemyReceivedDamageMultiplier;
-				this.extraAttackRange = this.instanceSettings.extraAttackRange;
-				this.fireDamageReceivedMultiplier = this.instanceSettings.fireDamageReceivedMultiplier;
-				this.poisonDamageReceivedMultiplier = this.instanceSettings.poisonDamageReceivedMultiplier;
-				this.canBeKnockedDown = this.instanceSettings.canBeKnockedDown;
-				this.knockbackMultiplier = this.instanceSettings.knockbackMultiplier;
-				this.dropsWeaponOnKnockDown = this.instanceSettings.dropsWeaponOnKnockDown;
-				this.bonesCantBreakWhileAlive = this.instanceSettings.bonesCantBreakWhileAlive;
-				this.survivesBrainDamage = this.instanceSettings.survivesBrainDamage;
-				this.canPickUpWeapons = this.instanceSettings.canPickUpWeapons;
+				this.health = Enemy.instanceSettings.health;
+				this.overrideSpeed = Enemy.instanceSettings.overrideSpeed;
+				this.attackDamageMultiplier = Enemy.instanceSettings.attackDamageMultiplier;
+				this.attackSpeedMultiplier = Enemy.instanceSettings.attackSpeedMultiplier;
+				this.thrownDamageMultiplier = Enemy.instanceSettings.thrownDamageMultiplier;
+				this.enemyReceivedDamageMultiplier = Enemy.instanceSettings.enemyReceivedDamageMultiplier;
+				this.extraAttackRange = Enemy.instanceSettings.extraAttackRange;
+				this.fireDamageReceivedMultiplier = Enemy.instanceSettings.fireDamageReceivedMultiplier;
+				this.poisonDamageReceivedMultiplier = Enemy.instanceSettings.poisonDamageReceivedMultiplier;
+				this.canBeKnockedDown = Enemy.instanceSettings.canBeKnockedDown;
+				this.knockbackMultiplier = Enemy.instanceSettings.knockbackMultiplier;
+				this.dropsWeaponOnKnockDown = Enemy.instanceSettings.dropsWeaponOnKnockDown;
+				this.bonesCantBreakWhileAlive = Enemy.instanceSettings.bonesCantBreakWhileAlive;
+				this.survivesBrainDamage = Enemy.instanceSettings.survivesBrainDamage;
+				this.canPickUpWeapons = Enemy.instanceSettings.canPickUpWeapons;
 				// Values set on the enemy itself take priority over instance settings for
 				// emotional state, faction and the OR'd flags below.
-				this.emotionalState = ((this.emotionalState != Enemy.EmotionalState.Default) ? this.emotionalState : this.instanceSettings.emotionalState);
-				this.addPowerOnDeath = this.instanceSettings.addPowerOnDeath;
-				this.swingEverySeconds = this.instanceSettings.swingEverySeconds;
-				this.stopChasingPlayerAfterTime = this.instanceSettings.stopChasingPlayerAfterTime;
-				this.boxer = this.instanceSettings.boxer;
-				this.boxerGloves = this.instanceSettings.boxerGloves;
-				this.explodeOnHits = this.instanceSettings.explodeOnHits;
-				this.explodeChance = this.instanceSettings.explodeChance;
-				this.goldDropMin = this.instanceSettings.goldDropMin;
-				this.goldDropMax = this.instanceSettings.goldDropMax;
-				this.energyDropChance = this.instanceSettings.energyDropChance;
-				this.energyDropMin = this.instanceSettings.energyDropMin;
-				this.energyDropMax = this.instanceSettings.energyDropMax;
-				this.koTimeMin = this.instanceSettings.koTimeMin;
-				this.koTimeMax = this.instanceSettings.koTimeMax;
-				this.powerToAddOnDeath = this.instanceSettings.powerToAddOnDeath;
-				this.useVisionCone = this.instanceSettings.useVisionCone;
-				this.visionConeRange = this.instanceSettings.visionConeRange;
-				this.visionConeActiveBeforeCombat = this.instanceSettings.visionConeActiveBeforeCombat;
-				this.useProximitySphere = this.instanceSettings.useProximitySphere;
-				this.proximitySphereRange = this.instanceSettings.proximitySphereRange;
-				this.proximitySphereActiveBeforeCombat = this.instanceSettings.proximitySphereActiveBeforeCombat;
-				this.canFaceHold = this.instanceSettings.canFaceHold;
-				this.canArmCutReact = this.instanceSettings.canArmCutReact;
-				this.extraObjects = this.instanceSettings.extraObjects;
-				this.quickPrepareAttackOutsideRange = this.instanceSettings.quickPrepareAttackOutsideRange;
-				this.slowWhenNotFacingTarget = this.instanceSettings.slowWhenNotFacingTarget;
-				this.rotationSpeed = this.instanceSettings.rotationSpeed;
-				this.randomlyMoveBeforeCombat = (this.randomlyMoveBeforeCombat || this.instanceSettings.randomlyMoveBeforeCombat);
-				this.baseImpactForce = this.instanceSettings.baseImpactForce;
-				this.weakToPowerAttacks = this.instanceSettings.weakToPowerAttacks;
-				this.beneathIntensity = this.instanceSettings.beneathIntensity;
-				this.beneathIntensityTier = this.instanceSettings.beneathIntensityTier;
-				this.canPlantBombExplode = this.instanceSettings.canPlantBombExplode;
-				this.canKnockdownFromImpacter = this.instanceSettings.canKnockdownFromImpacter;
-				this.isPursuerTrickster = this.instanceSettings.isPursuerTrickster;
-				flag = this.instanceSettings.useCustomScale;
-				num = this.instanceSettings.customScaleMin;
-				num2 = this.instanceSettings.customScaleMax;
-				if (this.instanceSettings.overrideSoundType)
+				this.emotionalState = ((this.emotionalState != Enemy.EmotionalState.Normal) ? this.emotionalState : Enemy.instanceSettings.emotionalState);
+				this.addPowerOnDeath = Enemy.instanceSettings.addPowerOnDeath;
+				this.swingEverySeconds = Enemy.instanceSettings.swingEverySeconds;
+				this.stopChasingPlayerAfterTime = Enemy.instanceSettings.stopChasingPlayerAfterTime;
+				this.boxer = Enemy.instanceSettings.boxer;
+				this.boxerGloves = Enemy.instanceSettings.boxerGloves;
+				this.explodeOnHits = Enemy.instanceSettings.explodeOnHits;
+				this.explodeChance = Enemy.instanceSettings.explodeChance;
+				this.goldDropMin = Enemy.instanceSettings.goldDropMin;
+				this.goldDropMax = Enemy.instanceSettings.goldDropMax;
+				this.energyDropChance = Enemy.instanceSettings.energyDropChance;
+				this.energyDropMin = Enemy.instanceSettings.energyDropMin;
+				this.energyDropMax = Enemy.instanceSettings.energyDropMax;
+				this.koTimeMin = Enemy.instanceSettings.koTimeMin;
+				this.koTimeMax = Enemy.instanceSettings.koTimeMax;
+				this.powerToAddOnDeath = Enemy.instanceSettings.powerToAddOnDeath;
+				this.useVisionCone = Enemy.instanceSettings.useVisionCone;
+				this.visionConeRange = Enemy.instanceSettings.visionConeRange;
+				this.visionConeActiveBeforeCombat = Enemy.instanceSettings.visionConeActiveBeforeCombat;
+				this.useProximitySphere = Enemy.instanceSettings.useProximitySphere;
+				this.proximitySphereRange = Enemy.instanceSettings.proximitySphereRange;
+				this.proximitySphereActiveBeforeCombat = Enemy.instanceSettings.proximitySphereActiveBeforeCombat;
+				this.canFaceHold = Enemy.instanceSettings.canFaceHold;
+				this.canArmCutReact = Enemy.instanceSettings.canArmCutReact;
+				this.extraObjects = Enemy.instanceSettings.extraObjects;
+				this.quickPrepareAttackOutsideRange = Enemy.instanceSettings.quickPrepareAttackOutsideRange;
+				this.slowWhenNotFacingTarget = Enemy.instanceSettings.slowWhenNotFacingTarget;
+				this.rotationSpeed = Enemy.instanceSettings.rotationSpeed;
+				this.randomlyMoveBeforeCombat = (this.randomlyMoveBeforeCombat || Enemy.instanceSettings.randomlyMoveBeforeCombat);
+				this.baseImpactForce = Enemy.instanceSettings.baseImpactForce;
+				this.weakToPowerAttacks = Enemy.instanceSettings.weakToPowerAttacks;
+				this.beneathIntensity = Enemy.instanceSettings.beneathIntensity;
+				this.beneathIntensityTier = Enemy.instanceSettings.beneathIntensityTier;
+				this.canPlantBombExplode = Enemy.instanceSettings.canPlantBombExplode;
+				this.canKnockdownFromImpacter = Enemy.instanceSettings.canKnockdownFromImpacter;
+				this.isPursuerTrickster = Enemy.instanceSettings.isPursuerTrickster;
+				flag = Enemy.instanceSettings.useCustomScale;
+				num = Enemy.instanceSettings.customScaleMin;
+				num2 = Enemy.instanceSettings.customScaleMax;
+				if (Enemy.instanceSettings.overrideSoundType)
 				{
-					this.thisSoundType = this.instanceSettings.soundType;
+					this.thisSoundType = Enemy.instanceSettings.soundType;
 				}
-				if (this.instanceSettings.overrideSubSoundType)
+				if (Enemy.instanceSettings.overrideSubSoundType)
 				{
-					this.thisSubSoundType = this.instanceSettings.subSoundType;
+					this.thisSubSoundType = Enemy.instanceSettings.subSoundType;
 				}
 				// A negative faction means unset, so the instance settings value is used.
-				this.faction = ((this.faction >= 0) ? this.faction : this.instanceSettings.faction);
-				this.attackPlayerFirst = (this.attackPlayerFirst || this.instanceSettings.attackPlayerFirst);
-				this.ragdolledAtStart = (this.ragdolledAtStart || this.instanceSettings.ragdolledAtStart);
-				this.targetsTargetThis = (this.targetsTargetThis || this.instanceSettings.targetsTargetThis);
+				this.faction = ((this.faction >= 0) ? this.faction : Enemy.instanceSettings.faction);
+				this.attackPlayerFirst = (this.attackPlayerFirst || Enemy.instanceSettings.attackPlayerFirst);
+				this.ragdolledAtStart = (this.ragdolledAtStart || Enemy.instanceSettings.ragdolledAtStart);
+				this.targetsTargetThis = (this.targetsTargetThis || Enemy.instanceSettings.targetsTargetThis);
 			}
 			else
 			{
@@ -548,7 +548,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 				this.faction = 1;
 			}
 			// This flag is cleared so the next enable copies the settings asset again.
-			this.readFromInstanceSettings = false;
+			Enemy.readFromInstanceSettings = false;
 			this.SetupPlayerTriggers();
 			if (GameManager.IsArena)
 			{
@@ -653,7 +653,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 					num5 = this.nonCombatAnimaton.scaleMax;
 				}
 			}
-			if (this.thisEnemyType == Enemy.Type.Standard || this.thisEnemyType == Enemy.Type.Muscles || this.thisEnemyType == Enemy.Type.BigGuy || this.thisEnemyType == Enemy.Type.PegLeg || this.thisEnemyType == Enemy.Type.HookHand)
+			if (this.thisEnemyType == Enemy.Type.Normal || this.thisEnemyType == Enemy.Type.Muscles || this.thisEnemyType == Enemy.Type.BigGuy || this.thisEnemyType == Enemy.Type.PegLeg || this.thisEnemyType == Enemy.Type.HookHand)
 			{
 				float num8;
 				if (this.thisEnemyType == Enemy.Type.BigGuy)
@@ -691,7 +691,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 							{
 								if (this.voxelElements[m].extraObjects == null)
 								{
-									this.voxelElements[m].extraObjects = new List<Enemy.ExtraObject>(1);
+									this.voxelElements[m].extraObjects = new System.Collections.Generic.List<Enemy.ExtraObject>(1);
 								}
 								if (this.voxelElements[m].randomExtraObjectNumbers == null)
 								{
@@ -732,19 +732,19 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		}
 		// A requested index is used once and then cleared; otherwise an index is only assigned
 		// when none is held yet.
-		if (this.EnemyRequestedIndex >= 0)
+		if (Enemy.EnemyRequestedIndex >= 0)
 		{
-			this.enemyIndex = CharacterManager.AddEnemy(this, (short)this.EnemyRequestedIndex);
+			this.enemyIndex = CharacterManager.AddEnemy(this, (short)Enemy.EnemyRequestedIndex);
 		}
 		else if (this.enemyIndex < 0)
 		{
 			this.enemyIndex = CharacterManager.AddEnemy(this, -1);
 		}
-		this.EnemyRequestedIndex = -1;
+		Enemy.EnemyRequestedIndex = -1;
 		int node = 0;
 		bool flag3 = false;
 		// Only these sound types and sub types pick a voice variant; all others keep variant 0.
-		if ((this.thisSoundType == Enemy.SoundType.Standard || this.thisSoundType == Enemy.SoundType.Zombie || this.thisSoundType == Enemy.SoundType.TentacleMutant || this.thisSoundType == Enemy.SoundType.Gremlin) && (this.thisSubSoundType == Enemy.SubSoundType.Standard || this.thisSubSoundType == Enemy.SubSoundType.Female))
+		if ((this.thisSoundType == Enemy.SoundType.Human || this.thisSoundType == Enemy.SoundType.Zombie || this.thisSoundType == Enemy.SoundType.TentacleMutant || this.thisSoundType == Enemy.SoundType.Gremlin) && (this.thisSubSoundType == Enemy.SubSoundType.Default || this.thisSubSoundType == Enemy.SubSoundType.Female))
 		{
 			flag3 = true;
 		}
@@ -757,7 +757,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		}
 		if (flag3)
 		{
-			if (this.thisSoundType == Enemy.SoundType.Standard)
+			if (this.thisSoundType == Enemy.SoundType.Human)
 			{
 				if (this.thisSubSoundType == Enemy.SubSoundType.Female)
 				{
@@ -797,7 +797,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		}
 		// Switched after the variant is picked, so the variant still comes from the Standard human
 		// counts.
-		if (this.thisSoundType == Enemy.SoundType.Standard && GameManager.IsBeneath)
+		if (this.thisSoundType == Enemy.SoundType.Human && GameManager.IsBeneath)
 		{
 			this.thisSoundType = Enemy.SoundType.BeneathHuman;
 		}
@@ -847,7 +847,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 			this.rigidbodyMass = this.thisRigidbody.mass;
 			this.thisRigidbody.collisionDetectionMode = CollisionDetectionMode.ContinuousSpeculative;
 		}
-		this.SetFace((this.emotionalState == Enemy.EmotionalState.Default) ? (byte)0 : (byte)2);
+		this.SetFace((this.emotionalState == Enemy.EmotionalState.Normal) ? (byte)0 : (byte)2);
 		if (this.leftHandPunchWeapon)
 		{
 			this.leftHandPunchWeapon.characterHolding = this;
@@ -860,11 +860,11 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 			Transform boneTransform2 = this.thisAnimator.GetBoneTransform(HumanBodyBones.RightHand);
 			if (boneTransform)
 			{
-				boneTransform.localScale = this.BoxerHandScale;
+				boneTransform.localScale = Enemy.BoxerHandScale;
 			}
 			if (boneTransform2)
 			{
-				boneTransform2.localScale = this.BoxerHandScale;
+				boneTransform2.localScale = Enemy.BoxerHandScale;
 			}
 		}
 		// The nav agent is a separate object placed at the enemy's pose; position changes go
@@ -906,11 +906,11 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 			this.randomMoveBoundsMin.Set(localPosition.x - (float)this.randomMoveDistanceXZFromStart, localPosition.y - (float)this.randomMoveDistanceYFromStart, localPosition.z - (float)this.randomMoveDistanceXZFromStart);
 			this.randomMoveBoundsMax.Set(localPosition.x + (float)this.randomMoveDistanceXZFromStart, localPosition.y + (float)this.randomMoveDistanceYFromStart, localPosition.z + (float)this.randomMoveDistanceXZFromStart);
 		}
-		if (base.transform.localScale.y > this.HitEnemyRange)
+		if (base.transform.localScale.y > Enemy.HitEnemyRange)
 		{
 			this.bigGuy = true;
-			this.hitEnemyRange = this.HitEnemyRangeBigGuy;
-			this.hitEnemyRangeSqr = this.HitEnemyRangeBigGuySqr;
+			this.hitEnemyRange = Enemy.HitEnemyRangeBigGuy;
+			this.hitEnemyRangeSqr = Enemy.HitEnemyRangeBigGuySqr;
 			if (NetworkManager.IsSinglePlayerOrHost)
 			{
 				// The avoidance radius and stopping distance only grow on the host, because
@@ -922,9 +922,9 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		if (this.boxer)
 		{
 			// Boxer needs leftHandPunchWeapon set, or this throws.
-			this.leftHandPunchWeapon.minDamage = this.BoxerJabDamage;
-			this.leftHandPunchWeapon.maxDamage = this.BoxerJabDamage;
-			this.leftHandPunchWeapon.damageAmountForEnemies = this.BoxerJabDamage;
+			this.leftHandPunchWeapon.minDamage = Enemy.BoxerJabDamage;
+			this.leftHandPunchWeapon.maxDamage = Enemy.BoxerJabDamage;
+			this.leftHandPunchWeapon.damageAmountForEnemies = Enemy.BoxerJabDamage;
 		}
 		// Missing feet fall back to the root transform so foot-based code always has a transform.
 		if (this.leftFootTransform == null)
@@ -946,9 +946,9 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		// centerPoint sits 1 unit above the spawn position and is registered once for culling.
 		this.lodIndex = LODCullingManager.RegisterLODObject(this.centerPoint, 1f, new LODCullingManager.StateChangedCallback(this.LODStateChanged));
 		this.forceCheckLOD = true;
-		if (this.thisEnemyType == Enemy.Type.Standard || this.thisEnemyType == Enemy.Type.Muscles || this.thisEnemyType == Enemy.Type.BigGuy || this.thisEnemyType == Enemy.Type.PegLeg || this.thisEnemyType == Enemy.Type.HookHand)
+		if (this.thisEnemyType == Enemy.Type.Normal || this.thisEnemyType == Enemy.Type.Muscles || this.thisEnemyType == Enemy.Type.BigGuy || this.thisEnemyType == Enemy.Type.PegLeg || this.thisEnemyType == Enemy.Type.HookHand)
 		{
-			if (this.thisSubSoundType != Enemy.SubSoundType.Standard && this.thisSubSoundType != Enemy.SubSoundType.Female)
+			if (this.thisSubSoundType != Enemy.SubSoundType.Default && this.thisSubSoundType != Enemy.SubSoundType.Female)
 			{
 				this.canPlayIdle = true;
 			}

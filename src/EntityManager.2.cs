@@ -57,7 +57,7 @@ public partial class EntityManager : MonoBehaviour
 				UnityEngine.Object.DestroyImmediate(customAppearances[j]);
 			}
 		}
-		this.UnloadRandomFace();
+		EntityManager.UnloadRandomFace();
 		EntityManager.CleanStaticWeaponData();
 		EntityManager.Instance = null;
 	}
@@ -144,22 +144,22 @@ public partial class EntityManager : MonoBehaviour
 	{
 		for (int i = 0; i < 20; i++)
 		{
-			this.customAppearancesHeadMaterials[i] = new Material(this.standardHeadShader);
-			this.customAppearancesAngryMaterials[i] = new Material(this.standardHeadShader);
-			this.customAppearancesBlinkMaterials[i] = new Material(this.standardHeadShader);
-			this.customAppearancesWinceMaterials[i] = new Material(this.standardHeadShader);
-			this.customAppearancesPainMaterials[i] = new Material(this.standardHeadShader);
-			this.customAppearancesDeadMaterials[i] = new Material(this.standardHeadShader);
-			this.customAppearancesBodyMaterials[i] = new Material(this.standardBodyShader);
-			this.customAppearancesBodyNonVoxelMaterials[i] = new Material(this.standardBodyNonVoxelShader);
+			EntityManager.customAppearancesHeadMaterials[i] = new Material(this.standardHeadShader);
+			EntityManager.customAppearancesAngryMaterials[i] = new Material(this.standardHeadShader);
+			EntityManager.customAppearancesBlinkMaterials[i] = new Material(this.standardHeadShader);
+			EntityManager.customAppearancesWinceMaterials[i] = new Material(this.standardHeadShader);
+			EntityManager.customAppearancesPainMaterials[i] = new Material(this.standardHeadShader);
+			EntityManager.customAppearancesDeadMaterials[i] = new Material(this.standardHeadShader);
+			EntityManager.customAppearancesBodyMaterials[i] = new Material(this.standardBodyShader);
+			EntityManager.customAppearancesBodyNonVoxelMaterials[i] = new Material(this.standardBodyNonVoxelShader);
 		}
 		for (int j = 0; j < 12; j++)
 		{
-			this.customAppearances[j] = ScriptableObject.CreateInstance<EnemyAppearance>();
-			this.customAppearances[j].name = "CustomAppearance " + j.ToString();
-			this.customAppearances[j].isCustom = true;
+			EntityManager.customAppearances[j] = ScriptableObject.CreateInstance<EnemyAppearance>();
+			EntityManager.customAppearances[j].name = "CustomAppearance " + j.ToString();
+			EntityManager.customAppearances[j].isCustom = true;
 		}
-		this.LoadRandomFace(this.standardHeadShader, this.standardBodyShader, this.standardBodyNonVoxelShader);
+		EntityManager.LoadRandomFace(this.standardHeadShader, this.standardBodyShader, this.standardBodyNonVoxelShader);
 	}
 
 	/// <summary>
@@ -265,7 +265,7 @@ public partial class EntityManager : MonoBehaviour
 			// must not match this branch.
 			if (playerID == 0UL && parentID == 0U && metaData < 65435)
 			{
-				NetObjectManager.InstantiateWeapon(43, (int)weaponReferenceIndex, false, new object[]
+				NetObjectManager.InstantiateWeapon(43, (short)weaponReferenceIndex, false, new object[]
 				{
 					enemyNetworkID,
 					EntityManager.CreateWeaponInstanceBoolsMask(fixedJoint, kinematicBeforePickup, false, canBePickedUpByEnemies, unbreakable, staticWeaponProp, shop, freezePositionAndRotation),
@@ -273,7 +273,7 @@ public partial class EntityManager : MonoBehaviour
 				});
 				return;
 			}
-			NetObjectManager.InstantiateWeapon(41, (int)weaponReferenceIndex, false, new object[]
+			NetObjectManager.InstantiateWeapon(41, (short)weaponReferenceIndex, false, new object[]
 			{
 				position,
 				rotation,
@@ -303,7 +303,7 @@ public partial class EntityManager : MonoBehaviour
 				rotation.w = -1f;
 				position.z = 0f;
 			}
-			NetObjectManager.InstantiateWeapon(41, (int)weaponReferenceIndex, false, new object[]
+			NetObjectManager.InstantiateWeapon(41, (short)weaponReferenceIndex, false, new object[]
 			{
 				position,
 				rotation,
@@ -688,7 +688,7 @@ public partial class EntityManager : MonoBehaviour
 	/// null check further down. A parent with no TNObject sends uid 0, which selects the parentless
 	/// 12-byte packet.
 	/// </summary>
-	public static void BluntWoundEffect(Transform parent, Vector3 position, Vector3 direction, bool arterialSpray, EntityManager.BloodType bloodType, bool sync, bool removeCollision = false)
+	public static void BluntWoundEffect(Transform parent, Vector3 position, Vector3 direction, bool arterialSpray, EntityManager.BloodType bloodType, bool sync = false, bool removeCollision = false)
 	{
 		if (sync)
 		{
@@ -701,7 +701,7 @@ public partial class EntityManager : MonoBehaviour
 			NetworkManager.Instance.SendBasicMessage(false, NetworkManager.SendTarget.Others, null, EntityManager.PrepareEntityEffectPacket(num, position, direction, EntityManager.BloodEffectType(arterialSpray, bloodType)), 52);
 		}
 		GameObject gameObject = null;
-		if (!EntityManager.GetBloodEffectFromPool(arterialSpray ? BloodSpurtSoundBasic.BloodPoolType.SpurtNarrow_1 : BloodSpurtSoundBasic.BloodPoolType.SpurtNarrow_NoSpray, bloodType, out gameObject))
+		if (!EntityManager.GetBloodEffectFromPool(arterialSpray ? BloodSpurtSoundBasic.BloodPoolType.Regular : BloodSpurtSoundBasic.BloodPoolType.RegularNoSpray, bloodType, out gameObject))
 		{
 			// Pooled or new, the effect is offset 0.1 units along the direction. direction must be
 			// nonzero or LookRotation cannot build a rotation.
@@ -732,7 +732,7 @@ public partial class EntityManager : MonoBehaviour
 		}
 	}
 
-	public static void BluntWoundEffectMinor(Transform parent, Vector3 position, Vector3 direction, bool arterialSpray, EntityManager.BloodType bloodType, bool sync)
+	public static void BluntWoundEffectMinor(Transform parent, Vector3 position, Vector3 direction, bool arterialSpray, EntityManager.BloodType bloodType, bool sync = false)
 	{
 		if (sync)
 		{
@@ -745,7 +745,7 @@ public partial class EntityManager : MonoBehaviour
 			NetworkManager.Instance.SendBasicMessage(false, NetworkManager.SendTarget.Others, null, EntityManager.PrepareEntityEffectPacket(num, position, direction, EntityManager.BloodEffectTypeMinor(arterialSpray, bloodType)), 52);
 		}
 		GameObject gameObject = null;
-		if (!EntityManager.GetBloodEffectFromPool(arterialSpray ? BloodSpurtSoundBasic.BloodPoolType.SpurtNarrow1_Minor : BloodSpurtSoundBasic.BloodPoolType.SpurtNarrow_NoSprayMinor, bloodType, out gameObject))
+		if (!EntityManager.GetBloodEffectFromPool(arterialSpray ? BloodSpurtSoundBasic.BloodPoolType.Minor : BloodSpurtSoundBasic.BloodPoolType.MinorNoSpray, bloodType, out gameObject))
 		{
 			gameObject = UnityEngine.Object.Instantiate<GameObject>(EntityManager.BloodEffectGameObjectMinor(arterialSpray, bloodType), position + direction * 0.1f, Quaternion.LookRotation(direction));
 		}

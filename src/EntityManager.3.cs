@@ -466,7 +466,7 @@ public partial class EntityManager : MonoBehaviour
     /// Returns the spawned case so the caller can keep it; sync has no default here, unlike the
     /// other creators.
     /// </summary>
-    public static GameObject CreateVendingMachine(Vector3 position, Quaternion rotation, int itemType, bool freebie, bool sync)
+    public static GameObject CreateVendingMachine(Vector3 position, Quaternion rotation, int itemType = -1, bool freebie = false, bool sync = false)
     {
         GameObject ret;
         if (sync)

@@ -24,11 +24,11 @@ public partial class EntityManager : MonoBehaviour
 			var packet = PrepareEntityEffectPacket(position, forward, up, 52);
 
 			NetworkManager.Instance.SendBasicMessage(
-				toEveryone: true,
-				sendTarget: NetworkManager.SendTarget.Others,
-				steamIDTarget: null,
-				packet: packet,
-				channel: 52);
+				reliable: true,
+				target: NetworkManager.SendTarget.Others,
+				targetPlayer: null,
+				data: packet,
+				tag: 52);
 		}
 
 		// The local instance is spawned whatever sync is; SendTarget.Others keeps the sender from
@@ -46,11 +46,11 @@ public partial class EntityManager : MonoBehaviour
 			var packet = PrepareEntityEffectPacket(position, forward, up, 56);
 
 			NetworkManager.Instance.SendBasicMessage(
-				toEveryone: true,
-				sendTarget: NetworkManager.SendTarget.Others,
-				steamIDTarget: null,
-				packet: packet,
-				channel: 52);
+				reliable: true,
+				target: NetworkManager.SendTarget.Others,
+				targetPlayer: null,
+				data: packet,
+				tag: 52);
 		}
 
 		var item = Instantiate(Instance.lightBlastEffectBig, position, rotation);
@@ -70,11 +70,11 @@ public partial class EntityManager : MonoBehaviour
 			var packet = PrepareEntityEffectPacket(position, forward, up, 60);
 
 			NetworkManager.Instance.SendBasicMessage(
-				toEveryone: true,
-				sendTarget: NetworkManager.SendTarget.Others,
-				steamIDTarget: null,
-				packet: packet,
-				channel: 52);
+				reliable: true,
+				target: NetworkManager.SendTarget.Others,
+				targetPlayer: null,
+				data: packet,
+				tag: 52);
 		}
 
 		var item = Instantiate(Instance.deadPursuer, position, rotation);
@@ -107,11 +107,11 @@ public partial class EntityManager : MonoBehaviour
 			var packet = PrepareEntityEffectPacket(position, forward, up, 62);
 
 			NetworkManager.Instance.SendBasicMessage(
-				toEveryone: true,
-				sendTarget: NetworkManager.SendTarget.Others,
-				steamIDTarget: null,
-				packet: packet,
-				channel: 52);
+				reliable: true,
+				target: NetworkManager.SendTarget.Others,
+				targetPlayer: null,
+				data: packet,
+				tag: 52);
 		}
 
 		var item = Instantiate(EntityManager.Instance.meteor, position, rotation);
@@ -129,11 +129,11 @@ public partial class EntityManager : MonoBehaviour
 			var packet = PrepareEntityEffectPacket(position, forward, up, 65);
 
 			NetworkManager.Instance.SendBasicMessage(
-				toEveryone: true,
-				sendTarget: NetworkManager.SendTarget.Others,
-				steamIDTarget: null,
-				packet: packet,
-				channel: 52);
+				reliable: true,
+				target: NetworkManager.SendTarget.Others,
+				targetPlayer: null,
+				data: packet,
+				tag: 52);
 		}
 
 		// The rotation argument is sent to others but the local beam always spawns with identity
@@ -154,11 +154,11 @@ public partial class EntityManager : MonoBehaviour
 			var packet = PrepareEntityEffectPacket(position, forward, up, 67);
 
 			NetworkManager.Instance.SendBasicMessage(
-				toEveryone: true,
-				sendTarget: NetworkManager.SendTarget.Others,
-				steamIDTarget: null,
-				packet: packet,
-				channel: 52);
+				reliable: true,
+				target: NetworkManager.SendTarget.Others,
+				targetPlayer: null,
+				data: packet,
+				tag: 52);
 		}
 
 		var item = Instantiate(Instance.chunkBloodDrip, position, PrideTor.QuaternionIdentity);
@@ -179,11 +179,11 @@ public partial class EntityManager : MonoBehaviour
 			var packet = PrepareEntityEffectPacket(position, forward, up, 69);
 
 			NetworkManager.Instance.SendBasicMessage(
-				toEveryone: true,
-				sendTarget: NetworkManager.SendTarget.Others,
-				steamIDTarget: null,
-				packet: packet,
-				channel: 52);
+				reliable: true,
+				target: NetworkManager.SendTarget.Others,
+				targetPlayer: null,
+				data: packet,
+				tag: 52);
 		}
 
 		var item = Instantiate(Instance.chunkBloodDripBlue, position, PrideTor.QuaternionIdentity);
@@ -202,11 +202,11 @@ public partial class EntityManager : MonoBehaviour
 			var packet = PrepareEntityEffectPacket(position, forward, up, 68);
 
 			NetworkManager.Instance.SendBasicMessage(
-				toEveryone: true,
-				sendTarget: NetworkManager.SendTarget.Others,
-				steamIDTarget: null,
-				packet: packet,
-				channel: 52);
+				reliable: true,
+				target: NetworkManager.SendTarget.Others,
+				targetPlayer: null,
+				data: packet,
+				tag: 52);
 		}
 
 		var item = Instantiate(Instance.chunkBloodDripGreen, position, PrideTor.QuaternionIdentity);
@@ -225,11 +225,11 @@ public partial class EntityManager : MonoBehaviour
 			var packet = PrepareEntityEffectPacket(position, forward, up, 70);
 
 			NetworkManager.Instance.SendBasicMessage(
-				toEveryone: true,
-				sendTarget: NetworkManager.SendTarget.Others,
-				steamIDTarget: null,
-				packet: packet,
-				channel: 52);
+				reliable: true,
+				target: NetworkManager.SendTarget.Others,
+				targetPlayer: null,
+				data: packet,
+				tag: 52);
 		}
 
 		var item = Instantiate(Instance.chunkBloodDripOrange, position, PrideTor.QuaternionIdentity);
@@ -246,11 +246,11 @@ public partial class EntityManager : MonoBehaviour
 			var packet = PrepareEntityEffectPacket(position, forward, up, 71);
 
 			NetworkManager.Instance.SendBasicMessage(
-				toEveryone: true,
-				sendTarget: NetworkManager.SendTarget.Others,
-				steamIDTarget: null,
-				packet: packet,
-				channel: 52);
+				reliable: true,
+				target: NetworkManager.SendTarget.Others,
+				targetPlayer: null,
+				data: packet,
+				tag: 52);
 		}
 
 		var item = Instantiate(Instance.healFromDeath, position, rotation);
@@ -286,11 +286,11 @@ public partial class EntityManager : MonoBehaviour
 			var packet = PrepareEntityEffectPacket(position, forward, up, 72);
 
 			NetworkManager.Instance.SendBasicMessage(
-				toEveryone: true,
-				sendTarget: NetworkManager.SendTarget.Others,
-				steamIDTarget: null,
-				packet: packet,
-				channel: 52);
+				reliable: true,
+				target: NetworkManager.SendTarget.Others,
+				targetPlayer: null,
+				data: packet,
+				tag: 52);
 		}
 
 		// Addressables instantiate asynchronously, so the effect may appear a frame or more after

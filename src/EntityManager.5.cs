@@ -176,7 +176,7 @@ public partial class EntityManager : MonoBehaviour
 	public EnemyAppearance.EnumEnemyAppearance GetAppearanceForEnemyType(Arena.ChallengeEnemy.Type type)
 	{
 		EnemyAppearance.EnumEnemyAppearance appearance = EnemyAppearance.EnumEnemyAppearance.None;
-        if (type == Arena.ChallengeEnemy.Type.BasicRandom)
+        if (type == Arena.ChallengeEnemy.Type.Random)
         {
             type = GetRandomBasicAppearance();
         }
@@ -318,7 +318,7 @@ public partial class EntityManager : MonoBehaviour
         {
             Enemy.instanceSettings.faction = additionalSpawnInfo.faction;
 
-            if (Enemy.instanceSettings.faction == EnemyFaction.Player)
+            if (Enemy.instanceSettings.faction == CharacterManager.SpecialFriendlyFaction)
             {
                 customFaction = true;
             }
@@ -713,7 +713,7 @@ public partial class EntityManager : MonoBehaviour
         }
         else if (enemyAppearanceIndex + 1 >= GoldPoolMax)
         {
-            enumEnemyAppearance = (EnemyAppearance.EnumEnemyAppearance)((int)EnemyAppearance.EnumEnemyAppearance.Gold_QuadCannonMan + (enemyAppearanceIndex + 1 - GoldPoolMax));
+            enumEnemyAppearance = (EnemyAppearance.EnumEnemyAppearance)((int)EnemyAppearance.EnumEnemyAppearance.CustomAppearance0 + (enemyAppearanceIndex + 1 - GoldPoolMax));
         }
         return enumEnemyAppearance;
     }

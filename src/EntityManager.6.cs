@@ -1,4 +1,3 @@
-using Beneath;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,6 +1,4 @@
 using System.IO;
-using Pathfinding.Ionic.Zip;
-using Pathfinding.Serialization.JsonFx;
 using System;
 using Rewired;
 using UnityEngine;

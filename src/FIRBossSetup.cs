@@ -347,12 +347,12 @@ public class FIRBossSetup : MonoBehaviour
                     flashTime = 100000.0f;
                 }
                 bossEnemy.ShowSmallGuy(flashTime);
-                JALVIRIOSoundManager.PlayOneShotSimple(SoundLibrary.GetSound("EndBossLightning"));
+                JALVIRIOSoundManager.PlayOneShotSimple(SoundLibrary.GetSound("EndBossLightning"), CameraManager.GetCameraPosition());
                 if (NetworkManager.IsMultiplayer)
                 {
                     // Only the host or a single player rolls lightning. Clients receive the
                     // duration and replay it in ClientFlash.
-                    NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.FloatByteArray(flashTime, PTTRNet.ArrayContent.BossFlash), (byte)PTTRNet.ArrayContent.BossFlash);
+                    NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.FloatByteArray(flashTime, PTTRNet.MessageTypeEndBossFlash), (byte)PTTRNet.MessageTypeEndBossFlash);
                 }
             }
         }
@@ -667,7 +667,7 @@ public class FIRBossSetup : MonoBehaviour
     {
         flashTime = time;
         bossEnemy.ShowSmallGuy(flashTime);
-        JALVIRIOSoundManager.PlayOneShotSimple(SoundLibrary.GetSound("EndBossLightning"));
+        JALVIRIOSoundManager.PlayOneShotSimple(SoundLibrary.GetSound("EndBossLightning"), CameraManager.GetCameraPosition());
     }
 
 	[ContextMenu("Spawn Enemies")]
@@ -688,7 +688,7 @@ public class FIRBossSetup : MonoBehaviour
     }
 
 	/// <summary>
-	/// All enemies spawned here are set to the player faction, as the spawn info also says. They
+	/// All enemies spawned here are set to faction 1, the hostile faction SetupSettingsForEnemy uses here. They
 	/// give no gold or energy.
 	/// </summary>
 	public void SetupEnemy(int enemyIndex, Enemy enemy)
@@ -698,7 +698,7 @@ public class FIRBossSetup : MonoBehaviour
         {
             module.enemies.Add(enemy);
         }
-        enemy.faction = Faction.Type.PlayerFaction;
+        enemy.faction = 1;
         if (enemy.thisEnemyType == Enemy.Type.BossTheEnd)
         {
             bossEnemy = (EnemyTheEnd)enemy;
@@ -764,7 +764,7 @@ public class FIRBossSetup : MonoBehaviour
 
                 if (NetworkManager.IsMultiplayerAndHost)
                 {
-                    NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(0, PTTRNet.ArrayContent.ThroneSit), (byte)PTTRNet.ArrayContent.ThroneSit);
+                    NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(0, PTTRNet.MessageTypeEndBossThrone), (byte)PTTRNet.MessageTypeEndBossThrone);
                 }
                 bossEnemy.StopMoving(true);
                 bossEnemy.Teleport(bossPos.position);
@@ -785,7 +785,7 @@ public class FIRBossSetup : MonoBehaviour
                     bossEnemy.Sit();
                     if (NetworkManager.IsMultiplayerAndHost)
                     {
-                        NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(1, PTTRNet.ArrayContent.ThroneSit), (byte)PTTRNet.ArrayContent.ThroneSit);
+                        NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(1, PTTRNet.MessageTypeEndBossThrone), (byte)PTTRNet.MessageTypeEndBossThrone);
                     }
                 }
                 yield break;
@@ -905,7 +905,7 @@ public class FIRBossSetup : MonoBehaviour
     {
         if (NetworkManager.IsMultiplayerAndHost)
         {
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(3, PTTRNet.ArrayContent.ThroneStand), (byte)PTTRNet.ArrayContent.ThroneStand);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(3, PTTRNet.MessageTypeEndBossPillar), (byte)PTTRNet.MessageTypeEndBossPillar);
         }
         Animator[] pillarAnimators = pillarsIndex == 0 ? pillars1Anim : (pillarsIndex == 1 ? pillars2Anim : pillars3Anim);
         RVOSquareObstacleDirectional[] obstacles = pillarsIndex == 0 ? rvoObstacles1 : (pillarsIndex == 1 ? rvoObstacles2 : rvoObstacles3);
@@ -955,7 +955,7 @@ public class FIRBossSetup : MonoBehaviour
     {
         if (NetworkManager.IsMultiplayerAndHost)
         {
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(0, PTTRNet.ArrayContent.ThroneStand), (byte)PTTRNet.ArrayContent.ThroneStand);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(0, PTTRNet.MessageTypeEndBossPillar), (byte)PTTRNet.MessageTypeEndBossPillar);
         }
         Pillars(pillars1Anim, enemies1, enemies1Spawns);
     }
@@ -964,7 +964,7 @@ public class FIRBossSetup : MonoBehaviour
     {
         if (NetworkManager.IsMultiplayerAndHost)
         {
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(1, PTTRNet.ArrayContent.ThroneStand), (byte)PTTRNet.ArrayContent.ThroneStand);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(1, PTTRNet.MessageTypeEndBossPillar), (byte)PTTRNet.MessageTypeEndBossPillar);
         }
         Pillars(pillars2Anim, enemies2, enemies2Spawns);
     }
@@ -973,7 +973,7 @@ public class FIRBossSetup : MonoBehaviour
     {
         if (NetworkManager.IsMultiplayerAndHost)
         {
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(2, PTTRNet.ArrayContent.ThroneStand), (byte)PTTRNet.ArrayContent.ThroneStand);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(2, PTTRNet.MessageTypeEndBossPillar), (byte)PTTRNet.MessageTypeEndBossPillar);
         }
         Pillars(pillars3Anim, enemies3, enemies3Spawns);
     }
@@ -997,7 +997,7 @@ public class FIRBossSetup : MonoBehaviour
         {
             Enemy.AdditionalSpawnInfo additionalSpawnInfo = new Enemy.AdditionalSpawnInfo();
             additionalSpawnInfo.nonCombatAnimation = 32767;
-            additionalSpawnInfo.faction = Faction.Type.PlayerFaction;
+            additionalSpawnInfo.faction = 1;
             // This is cleared before spawning so the stage cannot complete until SetupEnemy
             // registers a new shard lord.
             hasSpawnedShardLords = false;
@@ -1050,7 +1050,7 @@ public class FIRBossSetup : MonoBehaviour
     {
         if (NetworkManager.IsMultiplayerAndHost)
         {
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(18, PTTRNet.ArrayContent.BossDead), (byte)PTTRNet.ArrayContent.BossDead);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(18, PTTRNet.MessageTypeBeneathSync), (byte)PTTRNet.MessageTypeBeneathSync);
         }
         Beneath.InBossFightIntro = true;
         BeneathBossUI.ShowBossName(LocalisationManager.Translate("THE END"), 3);
@@ -1213,11 +1213,11 @@ public class FIRBossSetup : MonoBehaviour
                         uint katanaUid = playerWeapon.tnObject.uid;
                         if (NetworkManager.IsHost)
                         {
-                            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.UIntByteArray(katanaUid, PTTRNet.ArrayContent.LaserKatana), (byte)PTTRNet.ArrayContent.LaserKatana);
+                            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.UIntByteArray(katanaUid, PTTRNet.MessageTypeLaserKatanaRoutine), (byte)PTTRNet.MessageTypeLaserKatanaRoutine);
                         }
                         else
                         {
-                            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, PTTRNet.UIntByteArray(katanaUid, PTTRNet.ArrayContent.LaserKatana), (byte)PTTRNet.ArrayContent.LaserKatana);
+                            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, PTTRNet.UIntByteArray(katanaUid, PTTRNet.MessageTypeLaserKatanaRoutine), (byte)PTTRNet.MessageTypeLaserKatanaRoutine);
                         }
                     }
 
@@ -1328,7 +1328,7 @@ public class FIRBossSetup : MonoBehaviour
             var point = zombieClimbPoints[UnityEngine.Random.Range(0, zombieClimbPoints.Length)];
             Enemy.AdditionalSpawnInfo additionalSpawnInfo = new Enemy.AdditionalSpawnInfo();
             additionalSpawnInfo.nonCombatAnimation = 32767;
-            additionalSpawnInfo.faction = Faction.Type.PlayerFaction;
+            additionalSpawnInfo.faction = 1;
 
             var enemyIndex = ModuleLevelGenerator.GetNextEnemyIndex();
             var enemyInfo = spawnableHumans[0];
@@ -1383,7 +1383,7 @@ public class FIRBossSetup : MonoBehaviour
             CharacterManager.KillEverything();
             if (NetworkManager.IsMultiplayer)
             {
-                NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(23, PTTRNet.ArrayContent.BossDead), (byte)PTTRNet.ArrayContent.BossDead);
+                NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(23, PTTRNet.MessageTypeBeneathSync), (byte)PTTRNet.MessageTypeBeneathSync);
             }
         }
         CameraEffects.Shake(0.1f, 0.1f, 60f);

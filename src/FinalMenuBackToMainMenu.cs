@@ -24,7 +24,7 @@ public class FinalMenuBackToMainMenu : MonoBehaviour {
 		// The gamepad back button is only allowed while this screen is showing.
 		GamepadBackButton.AllowBackButton = transition.Showing;
 		
-		if(transition.Showing && InputSystem.GetButtonDown(ButtonType.Back) && !InputSystem.IsPopupPreventingInput())
+		if(transition.Showing && InputSystem.GetButtonDown(InputSystem.ActionUICancel) && !InputSystem.IsPopupPreventingInput())
 		{
             // An open level-browser panel takes the back press before the screen itself closes.
             if(closeMPUGCIfOpen && closeMPUGCIfOpen.ugcPanelShowing)

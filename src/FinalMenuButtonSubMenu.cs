@@ -43,7 +43,7 @@ public class FinalMenuButtonSubMenu : MonoBehaviour
         bool semiShow = (!show && parentJALVIRIOButton.IsHighlighted()) || parentJALVIRIOButton.IsBeingPressed();
 
         // Back unselects the parent and returns focus to it.
-        if (show && InputSystem.GetButtonDown(ButtonType.Back) && !InputSystem.IsPopupPreventingInput())
+        if (show && InputSystem.GetButtonDown(InputSystem.ActionUICancel) && !InputSystem.IsPopupPreventingInput())
         {
             parentMenuButton.Selected = false;
             InputSystem.SelectUIObject(parentMenuButton.gameObject);

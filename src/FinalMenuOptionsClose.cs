@@ -18,7 +18,7 @@ public class FinalMenuOptionsClose : MonoBehaviour
 		// handler do not both act on one press.
 		GamepadBackButton.AllowBackButton = transition.Showing;
 
-		if (transition.Showing && InputSystem.GetButtonDown(InputSystem.Buttons.BACK) && !InputSystem.IsPopupPreventingInput()) {
+		if (transition.Showing && InputSystem.GetButtonDown(InputSystem.ActionUICancel) && !InputSystem.IsPopupPreventingInput()) {
 			DoClose();
 			FinalMenu.BackSound();
 		}

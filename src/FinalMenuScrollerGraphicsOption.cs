@@ -356,7 +356,7 @@ public class FinalMenuScrollerGraphicsOption : FinalMenuElement, IPointerEnterHa
 
         if (highlighted)
         {
-            float horzAxis = InputSystem.GetAxis(InputSystem.ButtonType.HORIZONTAL);
+            float horzAxis = InputSystem.GetAxis(InputSystem.ActionUIHorizontal);
 
             // Repeats every 0.5 s while the axis is held, but a fresh push past the 0.25 dead zone
             // steps at once.

@@ -73,7 +73,7 @@ public class FinalMenuTooltip : MonoBehaviour {
 
             // The tip is dropped when its source goes inactive, when a controller takes focus, or
             // when Back is pressed.
-            if (HoveredObject.gameObject == null || !HoveredObject.gameObject.activeInHierarchy || InputSystem.ControllerFocused || (InputSystem.GetButtonDown(InputSystem.Buttons.BACK) && !InputSystem.IsPopupPreventingInput())) {
+            if (HoveredObject.gameObject == null || !HoveredObject.gameObject.activeInHierarchy || InputSystem.ControllerFocused || (InputSystem.GetButtonDown(InputSystem.ActionUICancel) && !InputSystem.IsPopupPreventingInput())) {
                 HoveredObject = null;
             }
         } else {

@@ -11,7 +11,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEngine.Rendering;
-using MalbersAnimations.Controller;
 using Rewired;
 
 public class GameManager : MonoBehaviour
@@ -666,7 +665,7 @@ public class GameManager : MonoBehaviour
 				{
 					EnableGameMenu();
 				}
-				if (!ChatUI.WasTyping && InputSystem.GetButtonDown(InputSystem.Action.PauseMenu) && !Paused)
+				if (!ChatUI.WasTyping && InputSystem.GetButtonDown(InputSystem.ActionPause) && !Paused)
 				{
 					GameManager.Pause();
 				}

@@ -853,6 +853,8 @@ public class GraphicsManager : MonoBehaviour
 
 	public class GraphicsOption
 	{
+		public const short MotionBlur = 50, DynamicReflections = 51, Bloom = 52, Noise = 53, Shadows = 55, Antialiasing = 56; // option ids
+
 		public GraphicsManager.GraphicsOption.QualityHandler qualityHandlerCallback;
 
 		public void AddQualityCallback(GraphicsManager.GraphicsOption.QualityHandler qualityHandler)

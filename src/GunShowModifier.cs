@@ -16,12 +16,12 @@ public class GunShowModifier : MonoBehaviour
             // showInGunShow must not be empty.
             Vector3 offset = showInGunShow[0].transform.forward;
             Vector3 pos = showInGunShow[0].transform.position;
-            EntityManager.CreateWeapon("NetObjects/Weapons/Beneath/DoubleShotgun", pos + Vector3.up * 2f);
-            EntityManager.CreateWeapon("NetObjects/Weapons/Extra/AK47", pos + Vector3.up * 2f + offset * 0.5f);
-            EntityManager.CreateWeapon("NetObjects/Weapons/Extra/M4", pos + Vector3.up * 2f - offset * 0.5f);
-            EntityManager.CreateWeapon("NetObjects/Weapons/Prison/Shotgun", pos + Vector3.up * 2f + offset * 1f);
-            EntityManager.CreateWeapon("NetObjects/Weapons/PirateCove/PiratePistol", pos + Vector3.up * 2f - offset * 1f);
-            EntityManager.CreateWeapon("NetObjects/Weapons/Saloon/Revolver", pos + Vector3.up * 2f - offset * 1.3f);
+            EntityManager.CreateWeapon("NetObjects/Weapons/Beneath/DoubleShotgun", pos + Vector3.up * 2f, Quaternion.identity, Vector3.zero);
+            EntityManager.CreateWeapon("NetObjects/Weapons/Extra/AK47", pos + Vector3.up * 2f + offset * 0.5f, Quaternion.identity, Vector3.zero);
+            EntityManager.CreateWeapon("NetObjects/Weapons/Extra/M4", pos + Vector3.up * 2f - offset * 0.5f, Quaternion.identity, Vector3.zero);
+            EntityManager.CreateWeapon("NetObjects/Weapons/Prison/Shotgun", pos + Vector3.up * 2f + offset * 1f, Quaternion.identity, Vector3.zero);
+            EntityManager.CreateWeapon("NetObjects/Weapons/PirateCove/PiratePistol", pos + Vector3.up * 2f - offset * 1f, Quaternion.identity, Vector3.zero);
+            EntityManager.CreateWeapon("NetObjects/Weapons/Saloon/Revolver", pos + Vector3.up * 2f - offset * 1.3f, Quaternion.identity, Vector3.zero);
         }
         else
         {

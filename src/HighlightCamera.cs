@@ -19,7 +19,7 @@ public class HighlightCamera : MonoBehaviour
 		antiAliasing = GetComponent<AntiAliasing>();
 		// The handler is added here and removed in OnDisable, so each enable adds exactly one
 		// registration.
-		GraphicsManager.AddQualityChangeHandler(GraphicsManager.GraphicsOption.Quality.Antialiasing, AntialiasingSettingChanged);
+		GraphicsManager.AddQualityChangeHandler(GraphicsManager.GraphicsOption.Antialiasing, AntialiasingSettingChanged);
 		// The overlay renders at 75% of the screen: 1920x1080 gives 1440x810.
 		tempRT = new RenderTexture((int)((float)Screen.width * 0.75f), (int)((float)Screen.height * 0.75f), 0, RenderTextureFormat.ARGB32);
 		thisCamera.targetTexture = tempRT;
@@ -76,7 +76,7 @@ public class HighlightCamera : MonoBehaviour
 			thisCamera.targetTexture = null;
 		}
 		Object.DestroyImmediate(tempRT);
-		GraphicsManager.RemoveQualityChangeHandler(GraphicsManager.GraphicsOption.Quality.Antialiasing, AntialiasingSettingChanged);
+		GraphicsManager.RemoveQualityChangeHandler(GraphicsManager.GraphicsOption.Antialiasing, AntialiasingSettingChanged);
 	}
 
 	[SkipRename]

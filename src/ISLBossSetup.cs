@@ -273,7 +273,7 @@ public class ISLBossSetup : MonoBehaviour
 		this.outerGateAnimation.Play("Close");
 		JALVIRIOSoundManager.PlayOneShotSimple(SoundLibrary.GetSound("IslandGateClose"), this.outerGateClosedCollision.transform.position, null, false, null, null, false, false, null);
 		base.StartCoroutine(this.OpenMainGate());
-		BeneathBossUI.ShowBossName(LocalisationManager.Translate("THE ABERRATION", false), 1);
+		BeneathBossUI.ShowBossName(LocalisationManager.Translate("THE ABERRATION"), 1);
 	}
 
 	public void AllPlayersThroughEntrance()
@@ -328,9 +328,9 @@ public class ISLBossSetup : MonoBehaviour
 			for (int i = 0; i < count; i++)
 			{
 				Vector3 randomPosition = this.enemySpawnArea.GetRandomPosition();
-				// Observers are requested at most once every 30 seconds; otherwise AmberFerry is
-				// requested.
-				if (ModuleLevelGenerator.SpawnRandomEnemySelective(randomPosition, (Time.time > lastObserverSpawnTime + 30f) ? Enemy.Type.Observer : Enemy.Type.AmberFerry) == Enemy.Type.Observer)
+				// The second argument is the type to skip: Observer once 30 seconds have passed since
+				// the last observer spawn, otherwise None, which skips nothing.
+				if (ModuleLevelGenerator.SpawnRandomEnemySelective(randomPosition, (Time.time > lastObserverSpawnTime + 30f) ? Enemy.Type.Observer : Enemy.Type.None) == Enemy.Type.Observer)
 				{
 					lastObserverSpawnTime = Time.time;
 				}
@@ -444,35 +444,35 @@ public class ISLBossSetup : MonoBehaviour
 	private IEnumerator DeathShakeRoutine()
 	{
 		float t = 2f;
-		CameraEffects.Shake(0.03f, 0.05f, 2f, false);
+		CameraEffects.Shake(0.03f, 0.05f, 2f);
 		while (t > 0f)
 		{
 			t -= Time.deltaTime;
 			yield return null;
 		}
 		t = 1f;
-		CameraEffects.Shake(0.0255f, 0.0425f, 1f, false);
+		CameraEffects.Shake(0.0255f, 0.0425f, 1f);
 		while (t > 0f)
 		{
 			t -= Time.deltaTime;
 			yield return null;
 		}
 		t = 1f;
-		CameraEffects.Shake(0.0194999985f, 0.0325f, 1f, false);
+		CameraEffects.Shake(0.0194999985f, 0.0325f, 1f);
 		while (t > 0f)
 		{
 			t -= Time.deltaTime;
 			yield return null;
 		}
 		t = 1f;
-		CameraEffects.Shake(0.012f, 0.02f, 1f, false);
+		CameraEffects.Shake(0.012f, 0.02f, 1f);
 		while (t > 0f)
 		{
 			t -= Time.deltaTime;
 			yield return null;
 		}
 		t = 1f;
-		CameraEffects.Shake(0.006f, 0.01f, 1f, false);
+		CameraEffects.Shake(0.006f, 0.01f, 1f);
 		while (t > 0f)
 		{
 			t -= Time.deltaTime;

@@ -85,7 +85,7 @@ public class ISLPortal : MonoBehaviour
 				array[6] = bytes3[1];
 			}
 			array[7] = NetworkManager.InsertLevelPacketIDIntoUpperBit(16);
-			NetworkManager.Instance.SendBasicMessage(sync: true, NetworkManager.SendTarget.Others, null, array, 16);
+			NetworkManager.Instance.SendBasicMessage(reliable: true, NetworkManager.SendTarget.Others, null, array, 16);
 		}
 		// Counts living tethered enemies. SetupLine returns 1 for each one.
 		int num = 0;

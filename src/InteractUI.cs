@@ -61,7 +61,7 @@ public class InteractUI : MonoBehaviour
 
         if(this.translatedPressText.Contains("{INPUTPICKUP}"))
         {
-            this.translatedPressText = this.translatedPressText.Replace("{INPUTPICKUP}", InputSystem.GetInputNameOrSpriteName(InputSystem.Action.Gameplay_PickupDrop));
+            this.translatedPressText = this.translatedPressText.Replace("{INPUTPICKUP}", InputSystem.GetInputNameOrSpriteName(InputSystem.ActionPickUp));
             // Removes the quotes around a sprite tag, so quotes are kept only for plain key names.
             this.translatedPressText = this.translatedPressText.Replace("'<sprite", "<sprite");
             this.translatedPressText = this.translatedPressText.Replace("\">'", "\">");
@@ -71,7 +71,7 @@ public class InteractUI : MonoBehaviour
             // Translations that drop the placeholder fall back to the untranslated English term so
             // the binding is still shown.
             this.translatedPressText = InteractUI.PressText;
-            this.translatedPressText = this.translatedPressText.Replace("{INPUTPICKUP}", InputSystem.GetInputNameOrSpriteName(InputSystem.Action.Gameplay_PickupDrop));
+            this.translatedPressText = this.translatedPressText.Replace("{INPUTPICKUP}", InputSystem.GetInputNameOrSpriteName(InputSystem.ActionPickUp));
             this.translatedPressText = this.translatedPressText.Replace("'<sprite", "<sprite");
             this.translatedPressText = this.translatedPressText.Replace("\">'", "\">");
         }

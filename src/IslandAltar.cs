@@ -134,11 +134,11 @@ public class IslandAltar : MonoBehaviour
 			// sequence.
 			if (NetworkManager.IsMultiplayerAndNotHost)
 			{
-				NetworkManager.Instance.SendBasicMessage(guaranteedDelivery: true, NetworkManager.SendTarget.Host, null, PTTRNet.ZeroByteArray(34), 34);
+				NetworkManager.Instance.SendBasicMessage(reliable: true, NetworkManager.SendTarget.Host, null, PTTRNet.ZeroByteArray(34), 34);
 			}
 			else if (NetworkManager.IsMultiplayerAndHost)
 			{
-				NetworkManager.Instance.SendBasicMessage(guaranteedDelivery: true, NetworkManager.SendTarget.Others, null, PTTRNet.ZeroByteArray(34), 34);
+				NetworkManager.Instance.SendBasicMessage(reliable: true, NetworkManager.SendTarget.Others, null, PTTRNet.ZeroByteArray(34), 34);
 			}
 			BeginIslandArtifactSequence();
 			if ((bool)BeneathIntensity.Instance)
@@ -300,9 +300,9 @@ public class IslandAltar : MonoBehaviour
 				}
 				if (NetworkManager.IsMultiplayer)
 				{
-					NetSceneManager.SendLevelWonPacket(wasKilled: false, isLevelLoad: true);
+					NetSceneManager.SendLevelWonPacket(beneathBloodPortal: false, beneathIslandPortal: true);
 				}
-				NetSceneManager.Instance.LevelWon(wasKilled: false, isLevelLoad: true);
+				NetSceneManager.Instance.LevelWon(beneathBloodPortal: false, beneathIslandPortal: true);
 				break;
 			}
 			yield return null;

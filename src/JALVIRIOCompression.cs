@@ -167,7 +167,7 @@ public class JALVIRIOCompression
         return output;
     }
 
-    public static void CompressVector3To6Bytes(Vector3 vec, ref byte[] toArray, int offset)
+    public static void CompressVector3To6Bytes(Vector3 vec, ref byte[] toArray, int offset = 0)
     {
         ushort x = Mathf.FloatToHalf(vec.x);
         ushort y = Mathf.FloatToHalf(vec.y);

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using Beebyte.Obfuscator;
+using FMOD.Studio.Unity;
 
 //manages the sound system in JALVIRIO game. one shot sfx should be handled with this class. 
 
@@ -846,7 +847,7 @@ public class JALVIRIOSoundManager : MonoBehaviour {
     /// Main entry point for named sounds. It returns null when there is no manager or no sound, and
     /// a NaN position is replaced with the world origin.
     /// </summary>
-    public static JALVIRIOSoundSource PlayOneShot(SoundLibrary.Sound sound, Vector3 position, Transform attachTo, float volume = 1f, float minDistance = 1f, float maxDistance = 200f, float spatialBlend = 1f, bool soundOcclusion = true, SoundType soundType = SoundType.Effect, bool requireSoundSource = false, bool hasParams = false, string[] parameterNames = null, float[] parameterValues = null, bool looping = false, bool calculateVelocity = false, bool useCustomVelocity = false, float[] customVelocity = null)
+    public static JALVIRIOSoundSource PlayOneShot(SoundLibrary.Sound sound, Vector3 position, Transform attachTo = null, float volume = 1f, float minDistance = 1f, float maxDistance = 200f, float spatialBlend = 1f, bool soundOcclusion = true, SoundType soundType = SoundType.Effect, bool requireSoundSource = false, bool hasParams = false, string[] parameterNames = null, float[] parameterValues = null, bool looping = false, bool calculateVelocity = false, bool useCustomVelocity = false, float[] customVelocity = null)
     {
         if (Instance == null || sound == null)
         {
@@ -932,7 +933,7 @@ public class JALVIRIOSoundManager : MonoBehaviour {
         return jalvirio;
     }
 
-    public static JALVIRIOSoundSourceOneShot PlayOneShotSimple(SoundLibrary.Sound sound, Vector3 position, Transform attachTo, bool hasParams = false, string[] parameterNames = null, float[] parameterValues = null, bool calculateVelocity = false, bool useCustomVelocity = false, float[] customVelocity = null)
+    public static JALVIRIOSoundSourceOneShot PlayOneShotSimple(SoundLibrary.Sound sound, Vector3 position, Transform attachTo = null, bool hasParams = false, string[] parameterNames = null, float[] parameterValues = null, bool calculateVelocity = false, bool useCustomVelocity = false, float[] customVelocity = null)
     {
         bool valid = false;
         JALVIRIOSoundSourceOneShot jalvirio = GetSoundSourceOneShot(out valid);

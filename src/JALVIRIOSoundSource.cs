@@ -273,7 +273,7 @@ public class JALVIRIOSoundSource : MonoBehaviour, SoundOcclusionSource {
         FMODSetSourceVolume(volume);
     }
 
-    public void Play(SoundLibrary.Sound sound, float volume, bool loop)
+    public void Play(SoundLibrary.Sound sound, float volume, bool loop = false)
     {
         UnStop();
         numPlays++;

@@ -105,7 +105,7 @@ public partial class LevelEditor : MonoBehaviour {
                 gridPos = LevelEditorGrid.ShowGrid ? LevelEditorGrid.SnapToGrid(initialPoint) : initialPoint;
             }
 
-            if (CurrentMainMode == EditMode.Tiles) {
+            if (CurrentMainMode == EditMode.Rooms) {
                 // Hover and pick for rooms. This runs only while no room is selected. Once one is
                 // picked, the else branch handles keys and wall editing instead.
                 if (CurrentSubMode == SubMode.EditRooms || CurrentSubMode == SubMode.PaintRooms) {

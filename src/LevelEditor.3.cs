@@ -152,7 +152,7 @@ public partial class LevelEditor : MonoBehaviour
     public void LevelCheckResult(JALVIRIOSteamUGC.UGCQueryResult result, bool success)
     {
         // The success flag is ignored, so only a total of zero matches counts as Unique.
-        CurrentNameUniqueness = result.totalMatchingResults == 0 ? NameCheckResult.Unique : NameCheckResult.Matching;
+        CurrentNameUniqueness = result.totalMatchingResults == 0 ? NameCheckResult.Unique : NameCheckResult.NotUnique;
     }
     
     void CreateSelectedPropGizmos()
@@ -164,7 +164,7 @@ public partial class LevelEditor : MonoBehaviour
         }
     }
     
-    void CreatePropSelectors(bool connectStarts, LevelEditorProxy fromProxy = null)
+    void CreatePropSelectors(bool connectStarts = false, LevelEditorProxy fromProxy = null)
     {
         // Old selectors are destroyed first, so repeated calls never stack duplicate selectors.
         ClearPropSelectors();

@@ -276,7 +276,7 @@ public partial class LevelEditor : MonoBehaviour
         VisualiseRecastGraph.RequireUpdate = true;
     }
 
-    public void RecreateObjects(bool fullClear)
+    public void RecreateObjects(bool fullClear = false)
     {
         int selectedPropID = -1;
         int selectedWeaponID = -1;
@@ -431,14 +431,14 @@ public partial class LevelEditor : MonoBehaviour
                 proxyProps.Add(gameObject3);
                 if (component3.canScale)
                 {
-                    component3.scaleTransform.localScale = LevelEditor.GetPropScale(ugcLevel.props[m]);
+                    component3.scaleTransform.localScale = this.GetPropScale(ugcLevel.props[m]);
                 }
                 if (component3.canChangeMaterial && component3.scaleTransform)
                 {
                     MeshRenderer component4 = component3.scaleTransform.GetComponent<MeshRenderer>();
                     if (component4)
                     {
-                        component4.sharedMaterial = LevelEditor.GetMaterial((ushort)LevelEditor.GetPropMaterialValue(ugcLevel.props[m]), true);
+                        component4.sharedMaterial = LevelEditor.GetMaterial((ushort)this.GetPropMaterialValue(ugcLevel.props[m]), true);
                     }
                 }
                 component3.isProp = true;
@@ -475,18 +475,18 @@ public partial class LevelEditor : MonoBehaviour
             }
             else
             {
-                LevelEditorProxy propProxyFromID = LevelEditor.GetPropProxyFromID(ugcLevel.props[m].id);
+                LevelEditorProxy propProxyFromID = this.GetPropProxyFromID(ugcLevel.props[m].id);
                 GameObject gameObject4 = propProxyFromID.gameObject;
                 if (propProxyFromID.canScale)
                 {
-                    propProxyFromID.scaleTransform.localScale = LevelEditor.GetPropScale(ugcLevel.props[m]);
+                    propProxyFromID.scaleTransform.localScale = this.GetPropScale(ugcLevel.props[m]);
                 }
                 if (propProxyFromID.canChangeMaterial)
                 {
                     MeshRenderer component5 = gameObject4.GetComponent<MeshRenderer>();
                     if (component5)
                     {
-                        component5.sharedMaterial = LevelEditor.GetMaterial((ushort)LevelEditor.GetPropMaterialValue(ugcLevel.props[m]), true);
+                        component5.sharedMaterial = LevelEditor.GetMaterial((ushort)this.GetPropMaterialValue(ugcLevel.props[m]), true);
                     }
                 }
                 if (propProxyFromID.GetComponent<LevelEditorText>())

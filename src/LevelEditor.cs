@@ -4,8 +4,6 @@ using System.IO;
 using System;
 using FMODUnity;
 using FMOD;
-using CurvedUI;
-using LevelScripting;
 
 using System.Security.Cryptography;
 using Steamworks;
@@ -33,7 +31,6 @@ public partial class LevelEditor : MonoBehaviour {
     public TranslationGizmo translationGizmo;
     public ScaleGizmo scaleGizmo;
 
-    public enum CamMode { Iso, Free }
     public CamMode camMode;
 
     public static EditMode CurrentMainMode = EditMode.Platforms;

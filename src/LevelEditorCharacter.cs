@@ -160,9 +160,9 @@ public class LevelEditorCharacter : MonoBehaviour
 		{
 			this.usingAddressableForBodyMat = true;
 		}
-		// A directly linked material is a fallback only for looks at PTTR or higher, and it is not
+		// A directly linked material is a fallback only for looks other than None, and it is not
 		// reference counted.
-		if (eAppearance >= EnemyAppearance.EnumEnemyAppearance.PTTR && this.bodyMat == null && useAppearance.overrideBodyMaterialNonVoxel)
+		if (eAppearance >= EnemyAppearance.EnumEnemyAppearance.ArenaGuard && this.bodyMat == null && useAppearance.overrideBodyMaterialNonVoxel)
 		{
 			this.bodyMat = useAppearance.overrideBodyMaterialNonVoxel;
 			this.usingAddressableForBodyMat = false;

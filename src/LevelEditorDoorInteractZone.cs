@@ -66,7 +66,7 @@ public class LevelEditorDoorInteractZone : MonoBehaviour
 			{
 				InteractUI.ShowInteract(this.interactionText, false, null, false);
 				// Unlocking with sync on lets LevelEditorPlay share the unlock.
-				if (InputSystem.GetButtonDown(InputSystem.Button.Use))
+				if (InputSystem.GetButtonDown(InputSystem.ActionPickUp))
 				{
 					this.door.Unlock(true);
 					return;

@@ -6,7 +6,7 @@ using System.Text;
 using Pathfinding;
 using Pathfinding.Serialization;
 using Pathfinding.Util;
-using TNet;
+using TNObject = TNet.TNObject;
 using UnityEngine;
 using UnityEngine.Rendering;
 
@@ -1724,7 +1724,7 @@ public class LevelEditorPlay : MonoBehaviour
 					character.enemyType = 0;
 				}
 
-				if (character.bodyType < (byte)UGCLevel.Character.BodyType.Large)
+				if (character.bodyType < 5)
 				{
 					EnemySettings settings = Instance.characters.enemyTypes[character.enemyType].settings;
 					EnemyAppearance.EnumEnemyAppearance appearance = Instance.characters.enemyTypes[character.enemyType].eAppearance;
@@ -1732,7 +1732,7 @@ public class LevelEditorPlay : MonoBehaviour
 					{
 						var appearanceTypeId = character.appearance;
 						var parsedAppearance = EntityManager.Instance.EnemyEditorAppearanceFromIndex((short)(appearanceTypeId - 1));
-						if (parsedAppearance != EnemyAppearance.EnumEnemyAppearance.Random)
+						if (parsedAppearance != EnemyAppearance.EnumEnemyAppearance.None)
 						{
 							appearance = parsedAppearance;
 						}
@@ -1762,7 +1762,7 @@ public class LevelEditorPlay : MonoBehaviour
 
 					EntityManager.SpawnEnemy(character.position, character.rotation, settings, appearance, extraInfo, weapon ? weapon.weaponTypeID : (short)-1, shield ? shield.shieldTypeID : (short)-1, (Enemy.Type)character.bodyType, i, UnityEngine.Random.Range(1, 20000));
 				}
-				else if (character.bodyType < (byte)UGCLevel.Character.BodyType.BeneathTiny)
+				else if (character.bodyType < 7)
 				{
 					EnemySettings settings = Instance.characters.enemyTypes[character.enemyType].settings;
 					EnemyAppearance.EnumEnemyAppearance appearance = Instance.characters.enemyTypes[character.enemyType].eAppearance;
@@ -1770,7 +1770,7 @@ public class LevelEditorPlay : MonoBehaviour
 					{
 						var appearanceTypeId = character.appearance;
 						var parsedAppearance = EntityManager.Instance.EnemyEditorAppearanceFromIndex((short)(appearanceTypeId - 1));
-						if (parsedAppearance != EnemyAppearance.EnumEnemyAppearance.Random)
+						if (parsedAppearance != EnemyAppearance.EnumEnemyAppearance.None)
 						{
 							appearance = parsedAppearance;
 						}
@@ -1796,7 +1796,7 @@ public class LevelEditorPlay : MonoBehaviour
 						extraInfo.nonCombatAnimation = (short)EntityManager.Instance.nonCombatAnimationsForEditor[character.nonCombatAnimation - 1];
 					}
 
-					if (character.bodyType < (byte)UGCLevel.Character.BodyType.BeneathHulk)
+					if (character.bodyType < 7)
 					{
 						EntityManager.SpawnEnemy(character.position, character.rotation, settings, appearance, extraInfo, -1, -1, Instance.characters.beneathOptions[character.bodyType].enemyType[0], i, UnityEngine.Random.Range(1, 20000));
 					}

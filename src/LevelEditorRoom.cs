@@ -2484,7 +2484,7 @@ public class LevelEditorRoom : MonoBehaviour
 	/// Shows centres only for walls that are unconnected and have no connected neighbour. These are
 	/// the walls that can accept a new connection. The argument is not used.
 	/// </summary>
-	public void ShowAllWallCenters(bool onlyValidForConnections)
+	public void ShowAllWallCenters(bool onlyValidForConnections = false)
 	{
 		for (int i = 0; i < this.centerSelectors.Count; i++)
 		{

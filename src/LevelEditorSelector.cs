@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine.UI;
 using Beebyte.Obfuscator;
-using Teltelix;
 
 public class LevelEditorSelector : MonoBehaviour
 {

@@ -219,21 +219,21 @@ public partial class LevelEditorUI : MonoBehaviour
                     byte newDoorType = LevelEditor.Instance.selectedRoom.GetDoorTypeOfSelectedWall(true);
 
                     // These types carry a door prop. Any other type clears the prop to 0.
-                    if (newDoorType == (byte)WallGrid.WallOptions.DoorSideToSide ||
-                        newDoorType == (byte)WallGrid.WallOptions.DoorUp ||
-                        newDoorType == (byte)WallGrid.WallOptions.DoorSideToSideDestroyed ||
-                        newDoorType == (byte)WallGrid.WallOptions.DoorUpDestroyed ||
-                        newDoorType == (byte)WallGrid.WallOptions.SpawnTargetGreen ||
-                        newDoorType == (byte)WallGrid.WallOptions.SpawnTargetRed ||
-                        newDoorType == (byte)WallGrid.WallOptions.EndTargetGreen ||
-                        newDoorType == (byte)WallGrid.WallOptions.EndTargetRed)
+                    if (newDoorType == UGCLevel.WallConnection.DoorType_Single ||
+                        newDoorType == UGCLevel.WallConnection.DoorType_SingleRedKey ||
+                        newDoorType == UGCLevel.WallConnection.DoorType_SingleBlueKey ||
+                        newDoorType == UGCLevel.WallConnection.DoorType_SingleYellowKey ||
+                        newDoorType == UGCLevel.WallConnection.DoorType_Double ||
+                        newDoorType == UGCLevel.WallConnection.DoorType_DoubleRedKey ||
+                        newDoorType == UGCLevel.WallConnection.DoorType_DoubleBlueKey ||
+                        newDoorType == UGCLevel.WallConnection.DoorType_DoubleYellowKey)
                     {
                         // Door types use the single door option set, and spawn and end targets use
                         // the double door set.
-                        if (newDoorType == (byte)WallGrid.WallOptions.DoorSideToSide ||
-                        newDoorType == (byte)WallGrid.WallOptions.DoorSideToSideDestroyed ||
-                        newDoorType == (byte)WallGrid.WallOptions.DoorUp ||
-                        newDoorType == (byte)WallGrid.WallOptions.DoorUpDestroyed)
+                        if (newDoorType == UGCLevel.WallConnection.DoorType_Single ||
+                        newDoorType == UGCLevel.WallConnection.DoorType_SingleBlueKey ||
+                        newDoorType == UGCLevel.WallConnection.DoorType_SingleRedKey ||
+                        newDoorType == UGCLevel.WallConnection.DoorType_SingleYellowKey)
                         {
                             LevelEditor.Instance.ShowSingleDoorOptions();
                         }

@@ -1,4 +1,3 @@
-using Steamworks.Ugc;
 using Rewired;
 using Rewired.UI.ControlMapper;
 using System;

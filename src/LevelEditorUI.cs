@@ -3,7 +3,6 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using System;
 
-using Pathfinding.ClipperLib;
 using Rewired;
 using Pathfinding;
 
@@ -221,7 +220,7 @@ public partial class LevelEditorUI : MonoBehaviour
 		{
 			if (InputSystem.ControllerFocused)
 			{
-				if (InputSystem.GetButtonDown(InputSystem.Actions.B))
+				if (InputSystem.GetButtonDown(InputSystem.ActionUICancel))
 				{
 					ButtonQuit();
 				}
@@ -427,12 +426,12 @@ public partial class LevelEditorUI : MonoBehaviour
 					
 					// The door selector opens once for a wall with a door and then stays open,
 					// because of the showing check.
-					if(!selectorWindow.showing && doorType != (byte)UGCWall.DoorTypes.None)
+					if(!selectorWindow.showing && doorType != UGCLevel.WallConnection.DoorType_None)
 					{
-						if(doorType == (byte)UGCWall.DoorTypes.SingleHingedPropLeft ||
-							doorType == (byte)UGCWall.DoorTypes.SinlgeHingedPropRight ||
-							doorType == (byte)UGCWall.DoorTypes.SingleSlidingLeft ||
-							doorType == (byte)UGCWall.DoorTypes.SingleSlidingRight)
+						if(doorType == UGCLevel.WallConnection.DoorType_Single ||
+							doorType == UGCLevel.WallConnection.DoorType_SingleRedKey ||
+							doorType == UGCLevel.WallConnection.DoorType_SingleBlueKey ||
+							doorType == UGCLevel.WallConnection.DoorType_SingleYellowKey)
 						{
 							LevelEditor.Instance.ShowSingleDoorOptions();
 						}

@@ -82,7 +82,7 @@ public class LevelExitZone : MonoBehaviour
                 position = exitSoundPosition.position;
             }
             // The looping exit sound plays only in scenario mode and is stopped in Hide.
-            loopSound = JALVIRIOSoundManager.PlayOneShot(SoundLibrary.GetSound("ScenarioExit"), position, null, 1f, 1f, 200f, 1f, loop: true);
+            loopSound = JALVIRIOSoundManager.PlayOneShot(SoundLibrary.GetSound("ScenarioExit"), position, null, 1f, 1f, 200f, 1f, looping: true);
             hasLoopSound = true;
         }
     }
@@ -95,7 +95,7 @@ public class LevelExitZone : MonoBehaviour
             hasLoopSound = false;
             if (loopSound != null)
             {
-                loopSound.Stop(checkExists: true, shouldDefinitelyStop: true);
+                loopSound.Stop(allowFadeout: true, attemptDestroy: true);
             }
         }
         if (alternateRenderers != null && alternateRenderers.Length != 0)

@@ -48,8 +48,8 @@ public class LivingDeadModifier : MonoBehaviour
         if (LevelModifiers.IsModifierSet(LevelModifiers.Modifier.LivingDead))
         {
             Enemy.AdditionalSpawnInfo info = new Enemy.AdditionalSpawnInfo();
-            info.nonCombatAnimation = (int)EnemyNonCombatAnimation.EnumType.HugWall;
-            info.faction = (ushort)Enemy.Faction.Beneath;
+            info.nonCombatAnimation = Enemy.AdditionalSpawnInfo.NON_COMBAT_ANIMATION_ROLL_FOR_IT; // the hug-wall animation's index is not in the code
+            info.faction = 1;
             Enemy[] allEnemies = FindObjectsOfType<Enemy>();
             int count = allEnemies.Length;
             int numEnemiesActive = count;

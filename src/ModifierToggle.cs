@@ -26,9 +26,9 @@ public class ModifierToggle : MonoBehaviour
 		{
 			return;
 		}
-		// FestiveHat doubles as the unset value here: the real modifier is then read from the
+		// None is the unset value here: the real modifier is then read from the
 		// object name after "Toggle-".
-		if (modifier == LevelModifiers.Modifier.FestiveHat)
+		if (modifier == LevelModifiers.Modifier.None)
 		{
 			modifier = LevelModifiers.FindModifierFromString(base.name.Replace("Toggle-", ""));
 		}

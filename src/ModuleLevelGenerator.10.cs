@@ -262,7 +262,7 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 			Array.Copy(BitConverter.GetBytes(moduleFIR.playerThatEnteredID), 0, packet, 2, 8);
 			packet[10] = ((!corridorsLowered) ? ((byte)0) : ((byte)1));
 			packet[11] = NetworkManager.InsertLevelPacketIDIntoUpperBit(16);
-			NetworkManager.Instance.SendBasicMessage(isTCP: true, NetworkManager.SendTarget.Others, null, packet, 16);
+			NetworkManager.Instance.SendBasicMessage(reliable: true, NetworkManager.SendTarget.Others, null, packet, 16);
 		}
 		if ((bool)moduleFIR && moduleFIR.roomIndex >= 0)
 		{
@@ -287,7 +287,7 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 		if (NetworkManager.IsMultiplayer)
 		{
 			// 255 in the room byte tells clients the room is finished (see FirRoomTriggered).
-			NetworkManager.Instance.SendBasicMessage(isTCP: true, NetworkManager.SendTarget.Others, null, OBNEZANet.TwoByteArray(27, 255, 16), 16);
+			NetworkManager.Instance.SendBasicMessage(reliable: true, NetworkManager.SendTarget.Others, null, PTTRNet.TwoByteArray(27, 255, 16), 16);
 		}
 		Instance.RaiseCorridors();
 		Instance.currentEnteredFirRoom = null;
@@ -794,7 +794,7 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 								0
 							};
 							packet[2] = NetworkManager.InsertLevelPacketIDIntoUpperBit(15);
-							NetworkManager.Instance.SendBasicMessage(isTCP: true, NetworkManager.SendTarget.Others, null, packet, 15);
+							NetworkManager.Instance.SendBasicMessage(reliable: true, NetworkManager.SendTarget.Others, null, packet, 15);
 						}
 						validPosition = true;
 					}

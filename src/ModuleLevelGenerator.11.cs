@@ -35,7 +35,7 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 		// rather than indexing an empty array.
 		short weaponTypeSelected = (enemyInfoSelected.enemyWeaponI.Length != 0) ? enemyInfoSelected.enemyWeaponI[UnityEngine.Random.Range(0, enemyInfoSelected.enemyWeaponI.Length)].weaponTypeID : (short)-1;
 		EnemySettings enemySettingsSelected = (enemyInfoSelected.enemySettings.Length != 0) ? enemyInfoSelected.enemySettings[UnityEngine.Random.Range(0, enemyInfoSelected.enemySettings.Length)] : null;
-		EnemyAppearance.EnumEnemyAppearance enemyAppearanceSelected = (enemyInfoSelected.enemyAppearanceOptions.Length != 0) ? enemyInfoSelected.enemyAppearanceOptions[UnityEngine.Random.Range(0, enemyInfoSelected.enemyAppearanceOptions.Length)] : EnemyAppearance.EnumEnemyAppearance.ApparelAllBase;
+		EnemyAppearance.EnumEnemyAppearance enemyAppearanceSelected = (enemyInfoSelected.enemyAppearanceOptions.Length != 0) ? enemyInfoSelected.enemyAppearanceOptions[UnityEngine.Random.Range(0, enemyInfoSelected.enemyAppearanceOptions.Length)] : EnemyAppearance.EnumEnemyAppearance.None;
 
 		Enemy.AdditionalSpawnInfo spawnInfo = new Enemy.AdditionalSpawnInfo()
 		{
@@ -68,7 +68,7 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 		Enemy.Type enemyTypeSelected = enemyInfoSelected.enemyType[UnityEngine.Random.Range(0, enemyInfoSelected.enemyType.Length)];
 		short weaponTypeSelected = (enemyInfoSelected.enemyWeaponI.Length != 0) ? enemyInfoSelected.enemyWeaponI[UnityEngine.Random.Range(0, enemyInfoSelected.enemyWeaponI.Length)].weaponTypeID : (short)-1;
 		EnemySettings enemySettingsSelected = (enemyInfoSelected.enemySettings.Length != 0) ? enemyInfoSelected.enemySettings[UnityEngine.Random.Range(0, enemyInfoSelected.enemySettings.Length)] : null;
-		EnemyAppearance.EnumEnemyAppearance enemyAppearanceSelected = (enemyInfoSelected.enemyAppearanceOptions.Length != 0) ? enemyInfoSelected.enemyAppearanceOptions[UnityEngine.Random.Range(0, enemyInfoSelected.enemyAppearanceOptions.Length)] : EnemyAppearance.EnumEnemyAppearance.ApparelAllBase;
+		EnemyAppearance.EnumEnemyAppearance enemyAppearanceSelected = (enemyInfoSelected.enemyAppearanceOptions.Length != 0) ? enemyInfoSelected.enemyAppearanceOptions[UnityEngine.Random.Range(0, enemyInfoSelected.enemyAppearanceOptions.Length)] : EnemyAppearance.EnumEnemyAppearance.None;
 
 		Enemy.AdditionalSpawnInfo spawnInfo = new Enemy.AdditionalSpawnInfo()
 		{

@@ -769,7 +769,7 @@ IEnumerator LoadBackgroundImage(AssetReference assetRef) {
     float t = 0.0f;
     // This loop does not end once StartedFadingIntoLevel is true. It keeps writing the alpha every
     // frame after that.
-    while (t < 1.0f || this.StartedFadingIntoLevel)
+    while (t < 1.0f || StartedFadingIntoLevel)
     {
         if (this.loadedBackground) { t = Mathf.Clamp01(t + Time.unscaledDeltaTime * 0.3f); }
         colour.a = t * t;

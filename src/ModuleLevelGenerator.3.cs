@@ -749,7 +749,7 @@ public partial class ModuleLevelGenerator : MonoBehaviour
                             {
                                 if (numSpawned < maxToSpawn)
                                 {
-                                    room.Setup(PlayerClass.Executioner);
+                                    room.Setup(ModuleRUIRoom.MaxMagicEnemies);
                                     numSpawned++;
                                 }
                                 else

@@ -1,6 +1,5 @@
 using Cysharp.Threading.Tasks;
 using FMODUnity;
-using InfinityScript;
 using System.Collections;
 using System.Collections.Generic;
 using System.Xml.Serialization;
@@ -17,6 +16,7 @@ using TMPro;
 
 public partial class ModuleLevelGenerator : MonoBehaviour
 {
+		enum STAIRS_LOC { NONE, STAIRS } // room type marks in roomTypesForLevel: 0 (a new array's value) is none
 		/// <summary>
 		/// Builds every storey for one floor as a coroutine. Levels are filled from the top index
 		/// down to 0, so stair rooms made on level l are handed to level l-1 as preplaced rooms. On

@@ -3,14 +3,9 @@ using System.Collections;
 using System.Collections.Generic;
 using FMODUnity;
 using UnityEngine;
-using GoreToggles;
 using JALVIRIO;
 using UnityEngine.AddressableAssets;
 using Random = UnityEngine.Random;
-using MyBox;
-using TheInternetAwardCeremony;
-using TheNightMarket;
-using TheSlap;
 using UnityEngine.ResourceManagement.AsyncOperations;
 using Object = UnityEngine.Object;
 
@@ -424,7 +419,7 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 
                     // Only Empty tiles are carved. Tiles already taken by rooms or earlier
                     // corridors are passed through and end the current run.
-                    if (BeneathLevel.tileTypes[levelI][x, z] == Module.TileType.Empty)
+                    if (BeneathLevel.tileTypes[levelI][x, z] == Module.TileType.Blank)
                     {
                         //this whole thing is just for resizing the level min-max X and Y to generate lights etc
                         if (minX > x)

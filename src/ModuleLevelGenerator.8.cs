@@ -633,7 +633,7 @@ public partial class ModuleLevelGenerator : MonoBehaviour
             {
                 int moduleIndex = z * module.size + x;
                 // Empty tiles in the footprint leave existing grid tiles untouched.
-                if (module.tileTypes[moduleIndex] != Module.TileType.Empty)
+                if (module.tileTypes[moduleIndex] != Module.TileType.Blank)
                 {
                     BeneathLevel.tileTypes[levelI][gridX + x, gridZ + z] = Module.TileType.Room;
                 }
@@ -654,7 +654,7 @@ public partial class ModuleLevelGenerator : MonoBehaviour
             for (int x = 0; x < module.size; x++)
             {
                 int moduleIndex = z * module.size + x;
-                if (module.tileTypes[moduleIndex] != Module.TileType.Empty)
+                if (module.tileTypes[moduleIndex] != Module.TileType.Blank)
                 {
                     BeneathLevel.tileTypes[levelI][gridX + x, gridZ + z] = (Module.TileType) module.tileTypes[moduleIndex];
                 }

@@ -8,8 +8,6 @@ using UnityEngine.Events;
 using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;
 using UnityEngine.Serialization;
-using PortalTriangulation;
-using BeneathEnemySpawnBatches;
 
 public partial class ModuleLevelGenerator : MonoBehaviour
 {
@@ -735,7 +733,7 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 							BeneathCull[] beneathCullComponents = obj.GetComponentsInChildren<BeneathCull>();
 							for (int i2 = 0; i2 < beneathCullComponents.Length; i2++)
 							{
-								containingModuleVisibility.AddBeneathCull(beneathCullComponents[i2]);
+								containingModuleVisibility.AddBeneathCull((Behaviour)beneathCullComponents[i2]);
 							}
 						}
 					}
@@ -806,8 +804,8 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 			if (NetworkManager.IsSinglePlayerOrHost)
 			{
 				Enemy.AdditionalSpawnInfo info = new Enemy.AdditionalSpawnInfo();
-				info.nonCombatAnimation = AnimalBehaviors.NoNonCombatBehavior;
-				info.faction = Faction.Trickster;
+				info.nonCombatAnimation = short.MaxValue;
+				info.faction = 20;
 				EntityManager.SpawnEnemy(Instance.triPursuerPos, Quaternion.Euler(0f, UnityEngine.Random.Range(0f, 360f), 0f), Instance.tricksterPurserSettings, EnemyAppearance.EnumEnemyAppearance.None, info, Instance.tricksterPursuerWeaponInfo != null ? Instance.tricksterPursuerWeaponInfo.weaponTypeID : (short)-1, -1, Enemy.Type.KatanaPursuer);
 			}
 		}

@@ -28,7 +28,67 @@ public class NetObjectManager : MonoBehaviour
 
     public const uint FirstDynamicNetObjectId = 132768;
 
-    static private List<uint> NewObjects = new List<uint>();
+    /// <summary>
+    /// Enemy packet ids (CharacterManager.SendEnemyPacket / EnemyNetworkPacket), the PTTRNet.RFCEP_* codes.
+    /// </summary>
+    public enum EnemyRFCs : byte
+    {
+        RFC_EnemyKill = PTTRNet.RFCEP_RELIABLE_EnemyKill,
+        RFC_EnemySetAnimatorController = PTTRNet.RFCEP_RELIABLE_EnemySyncChangeAnimController,
+        RFC_EnemyKnockdown = PTTRNet.RFCEP_RELIABLE_EnemyKnockdown,
+        RFC_EnemySetState = PTTRNet.RFCEP_RELIABLE_SyncEnemyState,
+        RFC_EnemyOnSetAnimationTrigger = PTTRNet.RFCEP_RELIABLE_EnemyAnimationTrigger,
+        RFC_EnemyAttackOverNet = PTTRNet.RFCEP_RELIABLE_EnemyAttackPlayer,
+        RFC_EnemyTarget = PTTRNet.RFCEP_RELIABLE_EnemySetTarget,
+        RFC_EnemyNewTargetPlayer = PTTRNet.RFCEP_RELIABLE_EnemySetTarget,
+        RFC_EnemyHealthHack = PTTRNet.RFCEP_RELIABLE_EnemySyncHealth,
+        RFC_EnemyPlayerRelation = PTTRNet.RFCEP_RELIABLE_SyncEnemyPlayerRelation,
+        RFC_EnemyStartedCombat = PTTRNet.RFCEP_RELIABLE_SyncStartCombat,
+        RFC_EnemyPlayShieldStaggerReaction = PTTRNet.RFCEP_RELIABLE_SyncShieldStagger,
+        RFC_CrystalUpdatePower = PTTRNet.RFCEP_RELIABLE_CrystalEntityPowerState,
+        RFC_CrystalUpdatePowerPos = PTTRNet.RFCEP_RELIABLE_CrystalEntityPowerPos,
+        RFC_EnemySetSubState = PTTRNet.RFCEP_RELIABLE_EnemySubStateSync,
+        RFC_EnemyFakeClientDamage = PTTRNet.RFCEP_RELIABLE_EnemyDamage,
+        RFC_EnemyStopRagdoll = PTTRNet.RFCEP_RELIABLE_EnemyDisableRagdoll,
+        RFC_EnemyForce = PTTRNet.RFCEP_RELIABLE_EnemyApplyForce,
+        RFC_PlayerPickup = PTTRNet.RFCEP_RELIABLE_EnemyPickupAnimation,
+        RFC_EnemyPickupWeapon = PTTRNet.RFCEP_RELIABLE_EnemyPickUpWeapon,
+        RFC_EnemyShock = PTTRNet.RFCEP_RELIABLE_EnemyShock,
+        RFC_EnemyPlaySound = PTTRNet.RFCEP_RELIABLE_EnemySound,
+        RFC_EnemyAnimationTrigger = PTTRNet.RFCEP_RELIABLE_EnemyAnimationPlay,
+        RFC_EnemyTeleport = PTTRNet.RFCEP_RELIABLE_TeleporterMaterialsEffect,
+        RFC_EnemyScionTeleport = PTTRNet.RFCEP_RELIABLE_ShardLordTeleporterMaterialsEffect,
+        RFC_EnemyBeneathMeleeAttack = PTTRNet.RFCEP_RELIABLE_SyncAttackAnimation,
+        RFC_EnemyAttack = PTTRNet.RFCEP_RELIABLE_SyncDoAttack,
+        RFC_GiantMageCreatePortalRoutineA = PTTRNet.RFCEP_RELIABLE_GiantMageCreatePortalRoutineA,
+        RFC_GiantMageCreatePortalRoutineB = PTTRNet.RFCEP_RELIABLE_GiantMageCreatePortalRoutineB,
+        RFC_EnemyFloatingHeadChargePrepare = PTTRNet.RFCEP_RELIABLE_FloatingHeadChargePrepare,
+        RFC_GiantMageInterruptPortal = PTTRNet.RFCEP_RELIABLE_GiantMageInterruptPortal,
+        RFC_MinionShieldingState = PTTRNet.RFCEP_RELIABLE_MinionShielding,
+        RFC_EnemyDoStateBreach = PTTRNet.RFCEP_RELIABLE_BoreWormBreach,
+        RFC_EnemyDoStateDesceant = PTTRNet.RFCEP_RELIABLE_BoreWormDescend,
+        RFC_EnemyDoStateMove = PTTRNet.RFCEP_RELIABLE_BoreWormMoving,
+        RFC_EnemyAnimationInt = PTTRNet.RFCEP_RELIABLE_EnemyAnimationInt,
+        RFC_EnemyBeneathData = PTTRNet.RFCEP_RELIABLE_SyncEnemyBeneathData,
+        RFC_SyncPoison = PTTRNet.RFCEP_RELIABLE_SetPoisoned,
+        RFC_SyncExplosive = PTTRNet.RFCEP_RELIABLE_SetToExplode,
+        RFC_SyncAreaExplosive = PTTRNet.RFCEP_RELIABLE_ExplodeFromItem,
+        RFC_SyncFlammable = PTTRNet.RFCEP_RELIABLE_SetOnFire,
+        RFC_SyncEntangle = PTTRNet.RFCEP_RELIABLE_Entangle,
+        RFC_EnemySyncZoneTrigger = PTTRNet.RFCEP_RELIABLE_ZoneTrigger,
+        RFC_ObserverSyncTentacleAttackpoints = PTTRNet.RFCEP_RELIABLE_ObserverTentacleAttack,
+        RFC_NecromancerCreatePortal = PTTRNet.RFCEP_RELIABLE_NecromancerCreatePortalRoutine,
+        RFC_NecromancerInterruptPortal = PTTRNet.RFCEP_RELIABLE_NecromancerInterruptPortal,
+        RFC_EnemyClientPlaySound = PTTRNet.RFCEP_RELIABLE_EnemyPlaySound,
+        RFC_EnemyPlayChargeAttackVoice = PTTRNet.RFCEP_RELIABLE_EnemyCrystalEntityChargeSound,
+        RFC_EnemyPlayDetectionSound = PTTRNet.RFCEP_RELIABLE_EnemyDetectionSound,
+        RFC_EnemyHit = PTTRNet.RFCEP_RELIABLE_EnemyKnockback,
+        RFC_EnemySetChaos = PTTRNet.RFCEP_RELIABLE_SetChaos,
+        RFC_GuardPlayer = PTTRNet.RFCEP_RELIABLE_SetGuardingPlayer,
+        RFC_OnAttack = PTTRNet.RFCEP_RELIABLE_SetLastAttackTime
+    }
+
+    static private System.Collections.Generic.List<uint> NewObjects = new System.Collections.Generic.List<uint>();
 
     private static TNObject tnObject;
 
@@ -568,7 +628,7 @@ public class NetObjectManager : MonoBehaviour
     {
         if (NetworkManager.IsHost)
         {
-			int playerID = NetworkManager.Instance.CurrentPacketSender.playerID;
+			ulong playerID = NetworkManager.Instance.CurrentPacketSender.playerID;
 
 			var go = UnityTools.LoadPrefab(path);
 			if (go)
@@ -1020,7 +1080,7 @@ public class NetObjectManager : MonoBehaviour
 		else if (type == EntityEffectType_Shockwave)
 		{
 			var go = GameObject.Instantiate((NetworkManager.IsSinglePlayerOrHost ? EntityManager.Instance.pushEffect : EntityManager.Instance.pushEffectClient), position, Quaternion.LookRotation(dir, up));
-			JALVIRIOSoundManager.PlayOneShot("PowerShockWaveFire", go.transform.position, JALVIRIOSoundManager.SoundType.Effect, false);
+			JALVIRIOSoundManager.PlayOneShot("PowerShockWaveFire", go.transform.position, JALVIRIOSoundManager.SoundType.Effect);
 		}
 		else if (type == EntityEffectType_SmiteBeam)
 		{
@@ -1033,7 +1093,7 @@ public class NetObjectManager : MonoBehaviour
 		else if (type == EntityEffectType_ShockwaveBig)
 		{
 			var go = GameObject.Instantiate((NetworkManager.IsSinglePlayerOrHost ? EntityManager.Instance.pushEffectBig : EntityManager.Instance.pushEffectClientBig), position, Quaternion.LookRotation(dir, up));
-			JALVIRIOSoundManager.PlayOneShot("PowerShockWaveFire", go.transform.position, JALVIRIOSoundManager.SoundType.Effect, false);
+			JALVIRIOSoundManager.PlayOneShot("PowerShockWaveFire", go.transform.position, JALVIRIOSoundManager.SoundType.Effect);
 		}
 		else if (type == EntityEffectType_ResurrectEffect)
 		{

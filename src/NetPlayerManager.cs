@@ -54,12 +54,12 @@ public class NetPlayerManager : MonoBehaviour
 
     public void SendPlayerAction(ushort action, bool onlyToHost = false)
     {
-        NetworkManager.Instance.TNObjectSendMessage(true, onlyToHost ? NetworkManager.SendTarget.ToHost : NetworkManager.SendTarget.Others, false, null, tnObject, 40, new object[] { action });
+        NetworkManager.Instance.TNObjectSendMessage(true, onlyToHost ? NetworkManager.SendTarget.Host : NetworkManager.SendTarget.Others, false, null, tnObject, 40, new object[] { action });
     }
 
     public void SendPlayerActionWithData(ushort action, uint data, bool onlyToHost = false)
     {
-        NetworkManager.Instance.TNObjectSendMessage(true, onlyToHost ? NetworkManager.SendTarget.ToHost : NetworkManager.SendTarget.Others, false, null, tnObject, 41, new object[] { action, data });
+        NetworkManager.Instance.TNObjectSendMessage(true, onlyToHost ? NetworkManager.SendTarget.Host : NetworkManager.SendTarget.Others, false, null, tnObject, 41, new object[] { action, data });
     }
     public void SendPlayerThrowAction(Vector3 position, Quaternion rotation, Vector3 velocity, Vector3 angularVelocity, byte weaponType)
     {

@@ -544,25 +544,25 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 		{
 			if (hasChaosSound && chaosLoopSound != null)
 			{
-				chaosLoopSound.Stop(stopImmediately: true, freeToPool: true);
+				chaosLoopSound.Stop(allowFadeout: true, attemptDestroy: true);
 				chaosLoopSound = null;
 				hasChaosSound = false;
 			}
 			if (hasBerserkSound && berserkLoopSound != null)
 			{
-				berserkLoopSound.Stop(stopImmediately: true, freeToPool: true);
+				berserkLoopSound.Stop(allowFadeout: true, attemptDestroy: true);
 				berserkLoopSound = null;
 				hasBerserkSound = false;
 			}
 			if (hasSmiteSound && smiteLoopSound != null)
 			{
-				smiteLoopSound.Stop(stopImmediately: true, freeToPool: true);
+				smiteLoopSound.Stop(allowFadeout: true, attemptDestroy: true);
 				smiteLoopSound = null;
 				hasSmiteSound = false;
 			}
 			if (hasSpeedSound && speedLoopSound != null)
 			{
-				speedLoopSound.Stop(stopImmediately: true, freeToPool: true);
+				speedLoopSound.Stop(allowFadeout: true, attemptDestroy: true);
 				speedLoopSound = null;
 				hasSpeedSound = false;
 			}
@@ -1131,7 +1131,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 			if (!topDownGuy)
 			{
 				JALVIRIOSoundManager.PlayOneShot("PowerSmiteStart", headTransform.position, headTransform);
-				smiteLoopSound = JALVIRIOSoundManager.PlayOneShot(SoundLibrary.GetSound("PowerSmiteLoop"), headTransform.position, headTransform, 1f, 1f, 200f, 1f, interuptable: false, JALVIRIOSoundManager.SoundType.Effect, stopWithOwner: true, isLooping: true);
+				smiteLoopSound = JALVIRIOSoundManager.PlayOneShot(SoundLibrary.GetSound("PowerSmiteLoop"), headTransform.position, headTransform, 1f, 1f, 200f, 1f, soundOcclusion: false, JALVIRIOSoundManager.SoundType.Effect, requireSoundSource: true, looping: true);
 				hasSmiteSound = true;
 			}
 			StartSmite();
@@ -1164,7 +1164,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 			break;
 		case 26:
 			JALVIRIOSoundManager.PlayOneShot("PowerChaosStart", headTransform.position);
-			chaosLoopSound = JALVIRIOSoundManager.PlayOneShot(SoundLibrary.GetSound("PowerChaosLoop"), headTransform.position, headTransform, 1f, 1f, 200f, 1f, interuptable: false, JALVIRIOSoundManager.SoundType.Effect, stopWithOwner: true, isLooping: true);
+			chaosLoopSound = JALVIRIOSoundManager.PlayOneShot(SoundLibrary.GetSound("PowerChaosLoop"), headTransform.position, headTransform, 1f, 1f, 200f, 1f, soundOcclusion: false, JALVIRIOSoundManager.SoundType.Effect, requireSoundSource: true, looping: true);
 			hasChaosSound = true;
 			thisAnimator.SetTrigger(animChaos);
 			chaosActive = true;
@@ -1173,7 +1173,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 		case 49:
 			if (hasChaosSound && chaosLoopSound != null)
 			{
-				chaosLoopSound.Stop(stopImmediately: true, freeToPool: true);
+				chaosLoopSound.Stop(allowFadeout: true, attemptDestroy: true);
 				chaosLoopSound = null;
 				hasChaosSound = false;
 			}
@@ -1227,7 +1227,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 			break;
 		case 35:
 			JALVIRIOSoundManager.PlayOneShot("PowerSpeedStart", headTransform.position, headTransform);
-			speedLoopSound = JALVIRIOSoundManager.PlayOneShot(SoundLibrary.GetSound("PowerSpeedLoop"), headTransform.position, headTransform, 1f, 1f, 200f, 1f, interuptable: false, JALVIRIOSoundManager.SoundType.Effect, stopWithOwner: true, isLooping: true);
+			speedLoopSound = JALVIRIOSoundManager.PlayOneShot(SoundLibrary.GetSound("PowerSpeedLoop"), headTransform.position, headTransform, 1f, 1f, 200f, 1f, soundOcclusion: false, JALVIRIOSoundManager.SoundType.Effect, requireSoundSource: true, looping: true);
 			hasSpeedSound = true;
 			thisAnimator.SetTrigger(animSpeed);
 			break;
@@ -1237,7 +1237,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 		case 51:
 			if (hasSpeedSound && speedLoopSound != null)
 			{
-				speedLoopSound.Stop(stopImmediately: true, freeToPool: true);
+				speedLoopSound.Stop(allowFadeout: true, attemptDestroy: true);
 				speedLoopSound = null;
 				hasSpeedSound = false;
 			}
@@ -1346,7 +1346,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 			// 0.3456, which becomes 0.3.
 			float num = (float)Mathf.RoundToInt((float)data / 100000f * 10f) * 0.1f;
 			soundTypeParameterValues[3] = num;
-			JALVIRIOSoundManager.PlayOneShotSimple(hurtSoundObject, GetTargetLookAtPosition(), headTransform, isBodypart: true, HurtSoundTypeParameterNames, soundTypeParameterValues);
+			JALVIRIOSoundManager.PlayOneShotSimple(hurtSoundObject, GetTargetLookAtPosition(), headTransform, hasParams: true, HurtSoundTypeParameterNames, soundTypeParameterValues);
 			break;
 		}
 		case 48:
@@ -1414,7 +1414,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 						// the host broadcasts that release.
 						DoDropWeapon();
 					}
-					weapon.PickUp(this, weaponGunHandTransform, null, isAttachToToken: true, isLocalPlayer: true);
+					weapon.PickUp(this, weaponGunHandTransform, null, removeRigidbody: true, rightHand: true);
 					WeaponGun weaponGun = (WeaponGun)weapon;
 					if (weaponGun.use3rdPersonOffset1)
 					{
@@ -1436,7 +1436,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 					{
 						DoDropShield();
 					}
-					weapon.PickUp(this, shieldHandTransform, null, isAttachToToken: true, isLocalPlayer: false);
+					weapon.PickUp(this, shieldHandTransform, null, removeRigidbody: true, rightHand: false);
 					weapon.SetHandHoldPosition(shieldHandTransform.position, shieldHandTransform.forward, shieldHandTransform.up);
 					heldShield = weapon as Shield;
 				}
@@ -1446,7 +1446,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 					{
 						DoDropWeapon();
 					}
-					weapon.PickUp(this, weaponHandTransform, null, isAttachToToken: true, isLocalPlayer: true);
+					weapon.PickUp(this, weaponHandTransform, null, removeRigidbody: true, rightHand: true);
 					weapon.SetHandHoldPosition(weaponHandTransform.position, weaponHandTransform.forward, weaponHandTransform.up);
 					heldWeapon = weapon;
 				}
@@ -1479,7 +1479,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 
 	public void PlayArmsBlockSound()
 	{
-		JALVIRIOSoundManager.PlayOneShotSimple(WeaponSoundData.SoundPlayerWeaponBlock, base.transform.position, base.transform, isBodypart: true, WeaponSoundData.WeaponBlockParams, WeaponSoundData.GetBlockValues(WeaponSoundData.BlockSound.Flesh, 0f, true));
+		JALVIRIOSoundManager.PlayOneShotSimple(WeaponSoundData.SoundPlayerWeaponBlock, base.transform.position, base.transform, hasParams: true, WeaponSoundData.WeaponBlockParams, WeaponSoundData.GetBlockValues(WeaponSoundData.BlockSound.Flesh, 0f, true));
 	}
 
 	public void DoDropWeapon()
@@ -1536,7 +1536,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 		if (!topDownGuy)
 		{
 			JALVIRIOSoundManager.PlayOneShot("PowerBerserkStart", headTransform.position, headTransform);
-			berserkLoopSound = JALVIRIOSoundManager.PlayOneShot(SoundLibrary.GetSound("PowerBerserkLoop"), headTransform.position, headTransform, 1f, 1f, 200f, 1f, interuptable: false, JALVIRIOSoundManager.SoundType.Effect, stopWithOwner: true, isLooping: true);
+			berserkLoopSound = JALVIRIOSoundManager.PlayOneShot(SoundLibrary.GetSound("PowerBerserkLoop"), headTransform.position, headTransform, 1f, 1f, 200f, 1f, soundOcclusion: false, JALVIRIOSoundManager.SoundType.Effect, requireSoundSource: true, looping: true);
 			hasBerserkSound = true;
 		}
 		thisAnimator.SetTrigger(animBerserk);
@@ -1548,7 +1548,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 		inBerserk = false;
 		if (hasBerserkSound && berserkLoopSound != null)
 		{
-			berserkLoopSound.Stop(stopImmediately: true, freeToPool: true);
+			berserkLoopSound.Stop(allowFadeout: true, attemptDestroy: true);
 			berserkLoopSound = null;
 			hasBerserkSound = false;
 		}
@@ -1575,7 +1575,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 		inSmite = false;
 		if (hasSmiteSound && smiteLoopSound != null)
 		{
-			smiteLoopSound.Stop(stopImmediately: true, freeToPool: true);
+			smiteLoopSound.Stop(allowFadeout: true, attemptDestroy: true);
 			smiteLoopSound = null;
 			hasSmiteSound = false;
 		}
@@ -1606,13 +1606,13 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 			// Blood, gibs and the gravestone are skipped only during a Beneath transition.
 			if (!GameManager.IsBeneath || !Beneath.InTransition)
 			{
-				EntityManager.BloodExplosionEffect(base.transform.position + new Vector3(0f, 1f, 0f), gibsOnly: false, EntityManager.BloodType.Normal);
-				EntityManager.BloodExplosionEffect(base.transform.position + new Vector3(0f, 1f, 0f), gibsOnly: true, EntityManager.BloodType.Normal);
+				EntityManager.BloodExplosionEffect(base.transform.position + new Vector3(0f, 1f, 0f), head: false, EntityManager.BloodType.Normal);
+				EntityManager.BloodExplosionEffect(base.transform.position + new Vector3(0f, 1f, 0f), head: true, EntityManager.BloodType.Normal);
 				EntityManager.CreatePlayerGravestone(base.transform.position, base.transform.rotation, netPlayer.playerName);
 			}
 			if (!dontPlayDeathSound)
 			{
-				JALVIRIOSoundManager.PlayOneShot(SoundLibrary.GetSound("EnemyDie"), base.transform.position, null, 1f, 1f, 200f, 1f, interuptable: true, JALVIRIOSoundManager.SoundType.Effect, stopWithOwner: false, allowForceFarAway: true, KilledSoundTypeParameterNames, killedSoundTypeParameterValues);
+				JALVIRIOSoundManager.PlayOneShot(SoundLibrary.GetSound("EnemyDie"), base.transform.position, null, 1f, 1f, 200f, 1f, soundOcclusion: true, JALVIRIOSoundManager.SoundType.Effect, requireSoundSource: false, hasParams: true, KilledSoundTypeParameterNames, killedSoundTypeParameterValues);
 			}
 			// The name tag is blanked while dead and restored from netPlayer on resurrect.
 			SetName("");
@@ -1628,7 +1628,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 
 	public void PlayDeathSound()
 	{
-		JALVIRIOSoundManager.PlayOneShot(SoundLibrary.GetSound("EnemyDie"), base.transform.position, null, 1f, 1f, 200f, 1f, interuptable: true, JALVIRIOSoundManager.SoundType.Effect, stopWithOwner: false, allowForceFarAway: true, KilledSoundTypeParameterNames, killedSoundTypeParameterValues);
+		JALVIRIOSoundManager.PlayOneShot(SoundLibrary.GetSound("EnemyDie"), base.transform.position, null, 1f, 1f, 200f, 1f, soundOcclusion: true, JALVIRIOSoundManager.SoundType.Effect, requireSoundSource: false, hasParams: true, KilledSoundTypeParameterNames, killedSoundTypeParameterValues);
 	}
 
 	public bool IsDead()
@@ -1934,7 +1934,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 		{
 			if (appearance.overrideBodyMaterialNonVoxelRef.RuntimeKeyIsValid())
 			{
-				PTTRResourceManager.GetMaterial(appearance.overrideBodyMaterialNonVoxelRef, out bodyMat, debugName: false, forceDirectLoad: true);
+				PTTRResourceManager.GetMaterial(appearance.overrideBodyMaterialNonVoxelRef, out bodyMat, incrementRefCount: false, playerRelated: true);
 			}
 			yield return null;
 		}
@@ -1990,7 +1990,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 		{
 			text4 = "Major";
 		}
-		List<string> list = new List<string>(2);
+		System.Collections.Generic.List<string> list = new System.Collections.Generic.List<string>(2);
 		int num = EntityManager.Instance.enemyAppearances.Length;
 		for (int i = 0; i < num; i++)
 		{
@@ -2060,7 +2060,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 				// Crouch takes priority. After that, forward blend below 1.1 counts as a walk and
 				// anything higher as a run.
 				JALVIRIOSoundManager.FootstepMoveState stateEdit = ((!(standAmount < 0.5f)) ? ((!(velocityForward < 1.1f)) ? JALVIRIOSoundManager.FootstepMoveState.Run : JALVIRIOSoundManager.FootstepMoveState.Walk) : JALVIRIOSoundManager.FootstepMoveState.Crouch);
-				JALVIRIOSoundManager.PlayFootStepAudio(foot.position, stateEdit, Enemy.SoundType.Human, Enemy.SubSoundType.Default, isActiveSound: true);
+				JALVIRIOSoundManager.PlayFootStepAudio(foot.position, stateEdit, Enemy.SoundType.Human, Enemy.SubSoundType.Default, force: true);
 			}
 		}
 	}
@@ -2069,13 +2069,13 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 	{
 		JALVIRIOSoundManager.FootstepMoveState stateEdit = JALVIRIOSoundManager.FootstepMoveState.JumpLand;
 		Vector3 position = Vector3.Lerp(leftFootTransform.position, rightFootTransform.position, 0.5f);
-		JALVIRIOSoundManager.PlayFootStepAudio(position, stateEdit, Enemy.SoundType.Human, Enemy.SubSoundType.Default, isActiveSound: true);
+		JALVIRIOSoundManager.PlayFootStepAudio(position, stateEdit, Enemy.SoundType.Human, Enemy.SubSoundType.Default, force: true);
 	}
 
 	private void PlayJumpSound()
 	{
 		JALVIRIOSoundManager.FootstepMoveState stateEdit = JALVIRIOSoundManager.FootstepMoveState.JumpStart;
 		Vector3 position = Vector3.Lerp(leftFootTransform.position, rightFootTransform.position, 0.5f);
-		JALVIRIOSoundManager.PlayFootStepAudio(position, stateEdit, Enemy.SoundType.Human, Enemy.SubSoundType.Default, isActiveSound: true);
+		JALVIRIOSoundManager.PlayFootStepAudio(position, stateEdit, Enemy.SoundType.Human, Enemy.SubSoundType.Default, force: true);
 	}
 }

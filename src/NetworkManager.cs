@@ -19,7 +19,7 @@ public class NetworkManager : MonoBehaviour
 	protected string multiplayerHostIP = LocalHost;
 
 	// our own things
-	public List<NetPlayer> connectedPlayers = new List<NetPlayer>(MaxPlayers);
+	public System.Collections.Generic.List<NetPlayer> connectedPlayers = new System.Collections.Generic.List<NetPlayer>(MaxPlayers);
 	public class ServerConnection
 	{
 		public ulong serverId;
@@ -31,7 +31,7 @@ public class NetworkManager : MonoBehaviour
 			this.connectedTime = connectedTime;
 		}
 	}
-	public static List<ServerConnection> RecentServerConnections = new List<ServerConnection>(10);
+	public static System.Collections.Generic.List<ServerConnection> RecentServerConnections = new System.Collections.Generic.List<ServerConnection>(10);
 
 	public const string PrimaryJALVIRIOServerName = "SEGPTTRServer123Primary";
 	public static string JALVIRIOServerIPAddress = JALVIRIOServerAddressFallback;
@@ -102,7 +102,7 @@ public class NetworkManager : MonoBehaviour
 	public static int PingToHost = 0;
 
 	protected static bool HasGotCompatList = false;
-	public static List<string> CompatibleVersions = new List<string>(MaxPlayers);
+	public static System.Collections.Generic.List<string> CompatibleVersions = new System.Collections.Generic.List<string>(MaxPlayers);
 
 
 	public static uint CurrentLevelPacketID = 256;
@@ -396,7 +396,7 @@ public class NetworkManager : MonoBehaviour
 		Debug.LogError("Not Implemented");
 	}
 	[Beebyte.Obfuscator.SkipRenameAttribute]
-	public virtual void StartServer(byte serverVisibility, string serverName, int gameMode, string mapName, ushort playerLimit, string password, int levelInfo, ulong ugcLevelInfo)
+	public virtual void StartServer(byte serverVisibility, string serverName, int gameMode, string mapName, ushort playerLimit, string password = null, int levelInfo = 0, ulong ugcLevelInfo = 0)
 	{
 		Debug.LogError("Not Implemented");
 	}
@@ -473,6 +473,7 @@ public class NetworkManager : MonoBehaviour
 	}
 
 	public delegate void NetFunction(object[] parameters);
+	public enum MessageIDs : byte { DestroyKey, UnlockDoor } // first byte of the UGC state-change message (12), LevelEditorPlay
 	public enum SendTarget
 	{
 		Host,

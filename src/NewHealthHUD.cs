@@ -1,4 +1,3 @@
-using GameExtensions;
 using UnityEngine;
 
 public class NewHealthHUD : MonoBehaviour

@@ -324,7 +324,7 @@ public class ObjectVisibility : MonoBehaviour
 
         for (int i = 0; i < beneathCulls.Length; i++)
         {
-            this.beneathCulls[i] = beneathCulls[i];
+            this.beneathCulls[i] = (Behaviour)beneathCulls[i];
         }
     }
 }

@@ -64,16 +64,16 @@ public class OptionsTabbedMenu : MonoBehaviour {
 	}
 
 	private void Update() {
-		if (InputSystem.GetButtonDown(InputSystem.Button.MenuTab)) {
-			// MenuTab only moves focus from the tab row into the tab; going back is done by
-			// Confirm on the back button.
+		if (InputSystem.GetButtonDown(InputSystem.ActionUISubmit)) {
+			// Submit only moves focus from the tab row into the tab; going back is done by
+			// Cancel while the back button shows.
 			if (menuArea == 0) {
 				menuArea = 1;
 				SetForMenuArea();
 				Debug.Log("Update()");
 			}
 		}
-		else if (backButton.activeInHierarchy && InputSystem.GetButtonDown(InputSystem.Button.ConfirmMenuItem)) {
+		else if (backButton.activeInHierarchy && InputSystem.GetButtonDown(InputSystem.ActionUICancel)) {
 			if (menuArea == 1) {
 				menuArea = 0;
 				if (toggleGameAndInput.isOn) {

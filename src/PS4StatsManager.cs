@@ -43,6 +43,34 @@ public class PS4StatsManager : StatsManager
 	{
 	}
 
+	protected override void ProcessLeaderboardJobs()
+	{
+	}
+
+	protected override void FindLeaderboard(string leaderboardName)
+	{
+	}
+
+	protected override bool UploadLeaderboardScore(int score)
+	{
+		return false;
+	}
+
+	protected override bool DownloadLeaderboardScores(int from, int to)
+	{
+		return false;
+	}
+
+	protected override bool DownloadLeaderboardScoresFriends()
+	{
+		return false;
+	}
+
+	protected override bool DownloadLeaderboardScoresAroundPlayer(int numBefore, int numAfter)
+	{
+		return false;
+	}
+
 	public override void UnlockAchievement(StatsManager.Achievement achievement)
 	{
 	}

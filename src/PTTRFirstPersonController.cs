@@ -299,7 +299,7 @@ public class PTTRFirstPersonController : MonoBehaviour
 		{
 			if (!GameManager.Paused)
 			{
-				if (PTTRPlayer.CanControl && InputSystem.GetButtonDown(ButtonInput.Jump) && !PTTRPlayer.InLadder && !PTTRPlayer.StoppedByChest)
+				if (PTTRPlayer.CanControl && InputSystem.GetButtonDown(InputSystem.ActionJump) && !PTTRPlayer.InLadder && !PTTRPlayer.StoppedByChest)
 				{
 					if (!LevelSetup.Instance || !LevelSetup.Instance.cantJump)
 					{
@@ -313,7 +313,7 @@ public class PTTRFirstPersonController : MonoBehaviour
 					}
 				}
 
-				m_Crouching = PTTRPlayer.CanControl && !PTTRPlayer.StoppedByChest && InputSystem.GetButton(ButtonInput.Crouch);
+				m_Crouching = PTTRPlayer.CanControl && !PTTRPlayer.StoppedByChest && InputSystem.GetButton(InputSystem.ActionCrouch);
 				if (m_Crouching)
 				{
 					if (timeSinceCrouch > 0f)
@@ -380,7 +380,7 @@ public class PTTRFirstPersonController : MonoBehaviour
 							pttrPlayer.FallDamage(nonGroundedTime);
 							if (NetworkManager.IsMultiplayer)
 							{
-								NetPlayerManager.Instance.SendPlayerAction(NetPlayerManager.PlayerActionType.Land);
+								NetPlayerManager.Instance.SendPlayerAction(52);
 							}
 						}
 					}
@@ -666,7 +666,7 @@ public class PTTRFirstPersonController : MonoBehaviour
 								CharacterManager.LastFrameAPlayerJumped = Time.frameCount;
 								if(NetworkManager.IsMultiplayer)
 								{
-									NetPlayerManager.Instance.SendPlayerAction(NetPlayerManager.PlayerActionType.Jump);
+									NetPlayerManager.Instance.SendPlayerAction(1);
 								}
 
 								if (CameraManager.TopDownMode)
@@ -786,7 +786,7 @@ public class PTTRFirstPersonController : MonoBehaviour
 			if (transform.parent == null)
 			{
 				var motion = m_MoveDir * deltaTime + platformMove;
-				if (pttrPlayer && pttrPlayer.canRun && ((!InputSystem.SwapBlockRun && InputSystem.GetButton(ButtonInput.Run)) || (InputSystem.SwapBlockRun && InputSystem.GetButton(ButtonInput.Block))) && pttrPlayer.slowMoRun)
+				if (pttrPlayer && pttrPlayer.canRun && ((!InputSystem.SwapBlockRun && InputSystem.GetButton(InputSystem.ActionRun)) || (InputSystem.SwapBlockRun && InputSystem.GetButton(InputSystem.ActionBlock))) && pttrPlayer.slowMoRun)
 					TimeScaleManager.MaxTimeScale = SpeedBoostWalkAddition;
 				else
 				{
@@ -1033,8 +1033,8 @@ public class PTTRFirstPersonController : MonoBehaviour
     
 	private void GetInput(out float speed)
 	{
-		float horizontal = InputSystem.GetAxis(AxisInput.Horizontal);
-		float vertical = InputSystem.GetAxis(AxisInput.Vertical);
+		float horizontal = InputSystem.GetAxis(InputSystem.ActionStrafe);
+		float vertical = InputSystem.GetAxis(InputSystem.ActionMoveForward);
 
 		if (!PTTRPlayer.CanControl || PTTRPlayer.StoppedByChest)
 		{
@@ -1044,7 +1044,7 @@ public class PTTRFirstPersonController : MonoBehaviour
 
 		bool prevIsWalking = m_IsWalking;
 
-		m_IsWalking = !(pttrPlayer.canRun && ((!InputSystem.SwapBlockRun && InputSystem.GetButton(ButtonInput.Run)) || (InputSystem.SwapBlockRun && InputSystem.GetButton(ButtonInput.Block))));
+		m_IsWalking = !(pttrPlayer.canRun && ((!InputSystem.SwapBlockRun && InputSystem.GetButton(InputSystem.ActionRun)) || (InputSystem.SwapBlockRun && InputSystem.GetButton(InputSystem.ActionBlock))));
 		if (!m_IsWalking && GameManager.IsBeneath)
 		{
 			// Beneath, the run input is turned back into walking while the kick cooldown is

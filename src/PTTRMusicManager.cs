@@ -1,6 +1,5 @@
 using System;
 using FMOD.Studio;
-using RedBlueGames.Tools.TextTyper;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using FMODUnity;

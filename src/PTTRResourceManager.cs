@@ -816,20 +816,20 @@ public class PTTRResourceManager
     }
 
     /// <summary>
-    /// Values below COUNT map through the entity manager's enum table; values at or above COUNT
-    /// index custom appearances from zero, e.g. COUNT + 2 gives custom index 2.
+    /// Values below CustomAppearance0 map through the entity manager's enum table; values at or above it
+    /// index custom appearances from zero, e.g. CustomAppearance2 gives custom index 2.
     /// </summary>
     public static EnemyAppearance GetEnemyAppearance(EnemyAppearance.EnumEnemyAppearance appearance)
     {
         EnemyAppearance result = null;
 
-        if (appearance < EnemyAppearance.EnumEnemyAppearance.COUNT)
+        if (appearance < EnemyAppearance.EnumEnemyAppearance.CustomAppearance0)
         {
             result = EntityManager.Instance.enemyAppearances[EntityManager.Instance.enemyAppearancesToEnumMap[(int)appearance]];
         }
         else
         {
-            result = EntityManager.customAppearances[(int)appearance - (int)EnemyAppearance.EnumEnemyAppearance.COUNT];
+            result = EntityManager.customAppearances[(int)appearance - (int)EnemyAppearance.EnumEnemyAppearance.CustomAppearance0];
         }
 
         return result;

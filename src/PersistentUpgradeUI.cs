@@ -108,7 +108,7 @@ public class PersistentUpgradeUI : MonoBehaviour
                 }
             }
                         
-            if (!ConsoleNoUser.IsShowing && InputSystem.GetButtonDown(InputSystem.Action.MENU_SHOP))
+            if (!ConsoleNoUser.IsShowing && InputSystem.GetButtonDown(InputSystem.ActionUICancel))
                 Close();
         }
     }

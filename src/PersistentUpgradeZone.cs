@@ -52,7 +52,7 @@ public class PersistentUpgradeZone : MonoBehaviour
 		if (playerIsInside && !PersistentUpgradeUI.Show)
 		{
 			// The last argument is true only on the first frame inside.
-			InteractUI.ShowInteract(interactionText, interact: false, null, !playerWasInside);
+			InteractUI.ShowInteract(interactionText, overrideAllText: false, null, !playerWasInside);
 			if (InputSystem.GetButtonDown(3))
 			{
 				PersistentUpgradeUI.Show = true;

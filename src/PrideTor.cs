@@ -190,7 +190,7 @@ public class PrideTor
         return Mathf.Sqrt(aX * aX + yVal * yVal + aZ * aZ);
     }
 
-    public static float Vector3MagnitudeWeightedY(Vector3 v, float yWeight)
+    public static float Vector3MagnitudeWeightedY(Vector3 v, float yWeight = 1f)
     {
         float yVal = v.y * yWeight;
 

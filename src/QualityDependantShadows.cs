@@ -81,7 +81,7 @@ public class QualityDependantShadows : MonoBehaviour, BeneathCull
 		{
 			// Quality 0 gives highShadows and 1 gives lowShadows; any other value turns shadows
 			// off.
-			int shadowQuality = GraphicsManager.GetGraphicsOptionQuality(GraphicsSetting.GraphicsOption.Shadows);
+			int shadowQuality = GraphicsManager.GetGraphicsOptionQuality(GraphicsManager.GraphicsOption.Shadows);
 			if(shadowQuality == 1)
 			{
 				light.shadows = lowShadows;

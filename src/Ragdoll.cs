@@ -634,7 +634,7 @@ public class Ragdoll : MonoBehaviour
 		}
 	}
 
-	public void ApplyForceToRagdoll(Vector3 force, Vector3 forceAtPosition, float atPositionWeight)
+	public void ApplyForceToRagdoll(Vector3 force, Vector3 forceAtPosition, float atPositionWeight = 1f)
 	{
 		if (!this.IsEnabled)
 		{

@@ -38,7 +38,7 @@ public class RandomWeapons : MonoBehaviour
                     Quaternion rotation = weapons[i].transform.rotation;
                     // The replacement takes the old weapon's pose with zero velocity; weaponsI
                     // must be non-empty or Random.Range returns 0 and indexing fails.
-                    Weapon spawnedWeapon = EntityManager.CreateWeapon(weaponsI[UnityEngine.Random.Range(0, weaponsI.Length)].assetRef, position, rotation, Vector3.zero, 0UL, 0u, 0u, 0, false, false, false, true, false, false, false, false, false, 0, 0);
+                    EntityManager.CreateWeapon(weaponsI[UnityEngine.Random.Range(0, weaponsI.Length)].assetRef, position, rotation, Vector3.zero, 0UL, 0u, 0u, 0, false, false, false, true, false, false, false, false, false, 0, 0);
                     Destroy(weapons[i].gameObject);
                 }
             }

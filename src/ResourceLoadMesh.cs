@@ -1,10 +1,9 @@
-using PhantomBrigade;
 using System;
 using UnityEngine;
 using UnityEngine.Rendering;
 
 /// <summary>
-/// Component that borrows its mesh from OBNEZAResourceManager while enabled and gives the
+/// Component that borrows its mesh from PTTRResourceManager while enabled and gives the
 /// reference back on disable or destroy.
 /// </summary>
 public class ResourceLoadMesh : MonoBehaviour, ISerializationCallbackReceiver, BeneathCull
@@ -22,10 +21,10 @@ public class ResourceLoadMesh : MonoBehaviour, ISerializationCallbackReceiver, B
     {
         if (manageMeshModel && meshReference != null)
         {
-            OBNEZAResourceManager.LoadedResource loadedResource;
+            PTTRResourceManager.LoadedResource loadedResource;
             UnityEngine.Object loadedObject;
 
-            var loaded = OBNEZAResourceManager.LoadResourceAsync(meshReference, out loadedObject, out loadedResource);
+            var loaded = PTTRResourceManager.LoadResourceAsync(meshReference, out loadedObject, out loadedResource);
             // Set before the callback is added so a completion arriving now is accepted; cleared
             // on disable, so a completion arriving after disable is ignored.
             isRefCounted = true;
@@ -69,7 +68,7 @@ public class ResourceLoadMesh : MonoBehaviour, ISerializationCallbackReceiver, B
         // OnDisable.
         if (isRefCounted)
         {
-            OBNEZAResourceManager.RemoveResourceReference(meshReference);
+            PTTRResourceManager.RemoveResourceReference(meshReference);
             isRefCounted = false;
         }
     }
@@ -80,7 +79,7 @@ public class ResourceLoadMesh : MonoBehaviour, ISerializationCallbackReceiver, B
 
         if (isRefCounted)
         {
-            OBNEZAResourceManager.RemoveResourceReference(meshReference);
+            PTTRResourceManager.RemoveResourceReference(meshReference);
             isRefCounted = false;
         }
     }

@@ -70,7 +70,7 @@ public class SacrificalChestZone : MonoBehaviour
             {
                 InteractUI.ShowInteract(chest.isGold ? interactionTextGold : interactionTextBlood, false, null,
                     true);
-                if (InputSystem.GetButtonDown(InputID.Interact))
+                if (InputSystem.GetButtonDown(InputSystem.ActionPickUp))
                 {
                     chest.Use();
                 }

@@ -1009,7 +1009,7 @@ public class SaveManager
     /// cleared only after a successful append, so after a failure it keeps growing and the write is
     /// retried on the next call.
     /// </summary>
-    public static void AppendLogToFile(string log, string stacktrace, LogType type, bool includeStackTrace, bool forceWrite)
+    public static void AppendLogToFile(string log, string stacktrace, LogType type, bool includeStackTrace = true, bool forceWrite = false)
     {
         if (LogSetup)
         {

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Beebyte.Obfuscator;
-using TNet;
 using UnityEngine;
 
 public class ServerBrowser : MonoBehaviour

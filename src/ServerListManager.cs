@@ -318,7 +318,7 @@ public class ServerListManager : MonoBehaviour
 	public void RemoveOutOfDateServers(int currentTime)
 	{
 		serversEnumerator = servers.GetEnumerator();
-		List<uint> list = new List<uint>();
+		System.Collections.Generic.List<uint> list = new System.Collections.Generic.List<uint>();
 		while (serversEnumerator.MoveNext())
 		{
 			if (serversEnumerator.Current.Value.timeUpdated < currentTime - 10)

@@ -17,7 +17,7 @@ public class ShadowDropdown : MonoBehaviour
 		options.Add(new Dropdown.OptionData("NO SHADOWS"));
 
 		shadowDropdown.options = options;
-		shadowDropdown.value = GraphicsManager.GetGraphicsOptionQuality(GraphicsManager.GraphicsOptions.ShadowQuality);
+		shadowDropdown.value = GraphicsManager.GetGraphicsOptionQuality(GraphicsManager.GraphicsOption.Shadows);
 		#endif
 	}
 
@@ -25,7 +25,7 @@ public class ShadowDropdown : MonoBehaviour
 	public void SetShadowQuality()
 	{
 		int quality = shadowDropdown.value;
-		GraphicsManager.SetGraphicsOptionQuality(GraphicsManager.GraphicsOptions.ShadowQuality, quality);
+		GraphicsManager.SetGraphicsOptionQuality(GraphicsManager.GraphicsOption.Shadows, quality);
 
 		// hide dropdown (controller only)
 		DropdownFixer dropdownFixer = GetComponent<DropdownFixer>();

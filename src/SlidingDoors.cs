@@ -172,7 +172,7 @@ public class SlidingDoors : MonoBehaviour
 				if (NetworkManager.IsMultiplayer)
 				{
 					// First byte is 1 for entering and 0 for leaving, followed by the door ID.
-					NetworkManager.Instance.SendBasicMessage(guaranteed: true, NetworkManager.SendTarget.Others, null, PTTRNet.TwoByteArray(1, doorID, 35), 35);
+					NetworkManager.Instance.SendBasicMessage(reliable: true, NetworkManager.SendTarget.Others, null, PTTRNet.TwoByteArray(1, doorID, 35), 35);
 				}
 			}
 			else if (num > openDistanceSqr && playerInRange)
@@ -181,7 +181,7 @@ public class SlidingDoors : MonoBehaviour
 				RemoveRigidbodyInRange(mainPlayerRigidbody);
 				if (NetworkManager.IsMultiplayer)
 				{
-					NetworkManager.Instance.SendBasicMessage(guaranteed: true, NetworkManager.SendTarget.Others, null, PTTRNet.TwoByteArray(0, doorID, 35), 35);
+					NetworkManager.Instance.SendBasicMessage(reliable: true, NetworkManager.SendTarget.Others, null, PTTRNet.TwoByteArray(0, doorID, 35), 35);
 				}
 			}
 		}

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using FMODUnity;
 using System;
+using FMOD.Studio.Unity;
 
 /// <summary>
 /// Static registry built once from the inspector list: maps names and alternate names to indices

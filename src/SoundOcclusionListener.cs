@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using ModIO.UI;
 using Rewired;
 using JALVIRIO;
 using UnityEngine;
@@ -25,7 +24,7 @@ public class SoundOcclusionListener : MonoBehaviour
     /// Indexed by room size; slot 0 is the default value and is never filled, so every loop over it
     /// starts at 1.
     /// </summary>
-    private static FModReverbZoneInfo[] reverbZoneData = new FModReverbZoneInfo[(int)SoundOcclusionZone.ReverbRoomSize.MAXSIZE];
+    private static FModReverbZoneInfo[] reverbZoneData = new FModReverbZoneInfo[SoundOcclusionZone.NumReverbRoomSizeTypes];
 
     public SoundOcclusionZone currentSoundOcclusionZone = null;
     public bool hasCurrentSoundOcclusionZone = false;
@@ -91,7 +90,7 @@ public class SoundOcclusionListener : MonoBehaviour
         if (!InitialisedGlobals)
         {
             InitialisedGlobals = true;
-            for (int r = 1; r < (int)SoundOcclusionZone.ReverbRoomSize.MAXSIZE; r++)
+            for (int r = 1; r < SoundOcclusionZone.NumReverbRoomSizeTypes; r++)
             {
                 reverbZoneData[r] = new FModReverbZoneInfo();
                 reverbZoneData[r].fmodEventInstance = FMODUnity.RuntimeManager.CreateInstance("snapshot:/Reverb Snapshots/" + SoundOcclusionZone.ReverbRoomSizeFmodNames[r]);
@@ -124,7 +123,7 @@ public class SoundOcclusionListener : MonoBehaviour
 
         // Zero every snapshot on enable so reverb from a previous listener or scene does not
         // linger before the first LateUpdate.
-        for (int r = 1; r < (int)SoundOcclusionZone.ReverbRoomSize.MAXSIZE; r++)
+        for (int r = 1; r < SoundOcclusionZone.NumReverbRoomSizeTypes; r++)
         {
             reverbZoneData[r].value = 0.0f;
             reverbZoneData[r].fmodEventInstance.setParameterByID(reverbZoneData[r].fmodParameterId, reverbZoneData[r].value);
@@ -141,7 +140,7 @@ public class SoundOcclusionListener : MonoBehaviour
 
         // The snapshots outlive this object, so they are silenced here rather than stopped; the
         // statics return to their defaults for the next level.
-        for (int r = 1; r < (int)SoundOcclusionZone.ReverbRoomSize.MAXSIZE; r++)
+        for (int r = 1; r < SoundOcclusionZone.NumReverbRoomSizeTypes; r++)
         {
             reverbZoneData[r].value = 0.0f;
             reverbZoneData[r].fmodEventInstance.setParameterByID(reverbZoneData[r].fmodParameterId, reverbZoneData[r].value);
@@ -369,7 +368,7 @@ public class SoundOcclusionListener : MonoBehaviour
             }
         }
 
-        for (int r = 1; r < (int)SoundOcclusionZone.ReverbRoomSize.MAXSIZE; r++)
+        for (int r = 1; r < SoundOcclusionZone.NumReverbRoomSizeTypes; r++)
         {
             reverbZoneData[r].value = 0.0f;
         }
@@ -385,7 +384,7 @@ public class SoundOcclusionListener : MonoBehaviour
             reverbZoneData[secondaryRoomSize].value = secondaryBlend;
         }
         
-        for (int r = 1; r < (int)SoundOcclusionZone.ReverbRoomSize.MAXSIZE; r++)
+        for (int r = 1; r < SoundOcclusionZone.NumReverbRoomSizeTypes; r++)
         {
             // Blends run from 0 to 1; the FMOD parameter is set on a 0 to 100 scale.
             reverbZoneData[r].fmodEventInstance.setParameterByID(reverbZoneData[r].fmodParameterId, reverbZoneData[r].value * 100.0f);

@@ -22,7 +22,7 @@ public class SpawnArea : MonoBehaviour
         }
     }
 
-    public void SpawnWeapon(Weapon weaponType, int count)
+    public void SpawnWeapon(Weapon weaponType, int count = 1)
     {
         for (int i = 0; i < count; i++)
         {

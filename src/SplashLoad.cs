@@ -136,7 +136,7 @@ public class SplashLoad : MonoBehaviour
 		timePassed += Time.deltaTime;
 
 		FinalMenu.FmodTimeRemaining -= Time.deltaTime;
-		if(InputSystem.GetButtonDown(InputSystem.ButtonNames.UISkipTutorial))
+		if(InputSystem.GetButtonDown(InputSystem.ActionUICancel))
 		{
 			trySkip = true;
 		}

@@ -418,7 +418,7 @@ public class SteamNetworkManager : NetworkManager
         }
     }
 
-    public override void StartServer(byte serverVisibility, string serverName, int gameMode, string mapName, ushort playerLimit, string password, int levelInfo, ulong ugcLevelInfo)
+    public override void StartServer(byte serverVisibility, string serverName, int gameMode, string mapName, ushort playerLimit, string password = null, int levelInfo = 0, ulong ugcLevelInfo = 0)
     {
         ServerListManager.thisServer = new ServerInfo(serverName, serverVisibility, gameMode, mapName, playerLimit, 1, PaintTheTownRed.RuntimeVersion, levelInfo, ugcLevelInfo);
         HostGame();
@@ -897,7 +897,7 @@ public class SteamNetworkManager : NetworkManager
                         {
                             if (NetworkManager.IsMultiplayerAndHost && GameManager.IsBeneathHub && !GameManager.LoadingNewLevel)
                             {
-                                Beneath.SetupNewRun(sacrificialItem: false);
+                                Beneath.SetupNewRun(resumingRun: false);
                                 Beneath.LoadArea(0, 0);
                             }
                             break;
@@ -1161,7 +1161,7 @@ public class SteamNetworkManager : NetworkManager
                                 // No Sacrificialing without shared trick counter.
                                 if (message[0] == 0)
                                 {
-                                    Beneath.SetupNewRun(sacrificialItem: false);
+                                    Beneath.SetupNewRun(resumingRun: false);
                                 }
                                 else
                                 {

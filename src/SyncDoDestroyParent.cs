@@ -37,7 +37,7 @@ public class SyncDoDestroyParent : MonoBehaviour
 		}
 		if (num >= 0)
 		{
-			NetworkManager.Instance.TNObjectSendMessage(guaranteed: true, NetworkManager.SendTarget.Others, excludeSelf: false, null, tnObject, 111, new object[1] { num });
+			NetworkManager.Instance.TNObjectSendMessage(reliable: true, NetworkManager.SendTarget.Others, bufferTCP: false, null, tnObject, 111, new object[1] { num });
 		}
 	}
 
@@ -51,7 +51,7 @@ public class SyncDoDestroyParent : MonoBehaviour
 			{
 				// fromSync false is passed so the remote destruction does not send the message
 				// back out.
-				destroyOnHit.DoDestroy(fromSync: false);
+				destroyOnHit.DoDestroy(trySync: false);
 			}
 		}
 	}

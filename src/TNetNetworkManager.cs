@@ -120,7 +120,7 @@ public class TNetNetworkManager : NetworkManager
     	TNManager.playerName = playerName;
     }
 
-    public override void StartServer(byte serverVisibility, string serverName, int gameMode, string mapName, ushort playerLimit, string password, int levelInfo, ulong ugcLevelInfo)
+    public override void StartServer(byte serverVisibility, string serverName, int gameMode, string mapName, ushort playerLimit, string password = null, int levelInfo = 0, ulong ugcLevelInfo = 0)
     {
     	if(ServerListManager.IsPingingServers)
     	{

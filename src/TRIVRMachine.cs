@@ -89,7 +89,7 @@ public class TRIVRMachine : MonoBehaviour
 					this.t = 0f;
 					this.speed = 0.4f;
 					this.animator.SetTrigger("Close");
-					JALVIRIOSoundManager.PlayOneShotSimple(SoundLibrary.GetSound("VRMachineEnter", null), this.playerEnd, null, false, null, null, false, false, null);
+					JALVIRIOSoundManager.PlayOneShotSimple(SoundLibrary.GetSound("VRMachineEnter"), this.playerEnd, null, false, null, null, false, false, null);
 					this.startedClosing = true;
 				}
 				else
@@ -143,7 +143,7 @@ public class TRIVRMachine : MonoBehaviour
 					EntityManager.MainPlayer.DropAllWeaponsAndShields();
 					// Tells other clients that this machine index is taken. The index is sent as
 					// one byte, so netIndex must fit in 0 to 255 and within OccupiedMachines.
-					NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray((int)((byte)this.netIndex), 44), 44);
+					NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray((byte)this.netIndex, 44), 44);
 				}
 			}
 			return;

@@ -150,12 +150,12 @@ public class TabMenu : MonoBehaviour
             return;
         }
 
-        if (InputSystem.GetButtonDown(InputSystem.Action.UI_TabMenu_Left))
+        if (InputSystem.GetButtonDown(InputSystem.ActionUITabLeft))
         {
             this.MoveLeftOneTab();
         }
 
-        if (InputSystem.GetButtonDown(InputSystem.Action.UI_TabMenu_Right))
+        if (InputSystem.GetButtonDown(InputSystem.ActionUITabRight))
         {
             this.MoveRightOneTab();
         }

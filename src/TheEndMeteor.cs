@@ -32,7 +32,7 @@ public class TheEndMeteor : MonoBehaviour
 			if (this.prepare)
 			{
 				this.prepare = false;
-				this.flySound = JALVIRIOSoundManager.PlayOneShot(SoundLibrary.GetSound("EndBossMeteorShowerFly", null), base.transform.position, base.transform, 1f, 1f, 200f, 1f, true, JALVIRIOSoundManager.SoundType.Effect, true, false, null, null, true, true, false, null);
+				this.flySound = JALVIRIOSoundManager.PlayOneShot(SoundLibrary.GetSound("EndBossMeteorShowerFly"), base.transform.position, base.transform, 1f, 1f, 200f, 1f, true, JALVIRIOSoundManager.SoundType.Effect, true, false, null, null, true, true, false, null);
 				this.playingFlySound = true;
 				this.speed = 1f;
 				this.t = 0f;
@@ -50,7 +50,7 @@ public class TheEndMeteor : MonoBehaviour
 			UnityEngine.Object.Destroy(base.gameObject);
 			// Runs after Destroy because Destroy only takes effect at the end of the frame, so
 			// transform is still valid.
-			JALVIRIOSoundManager.PlayOneShotSimple(SoundLibrary.GetSound("EndBossMeteorShowerHit", null), base.transform.position, null, false, null, null, false, false, null);
+			JALVIRIOSoundManager.PlayOneShotSimple(SoundLibrary.GetSound("EndBossMeteorShowerHit"), base.transform.position, null, false, null, null, false, false, null);
 		}
 		if (!this.prepare)
 		{

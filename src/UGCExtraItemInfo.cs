@@ -595,9 +595,9 @@ public class UGCExtraItemInfo
 			{
 				if (value.intValues[i].isBool)
 				{
-					// The bool conversion uses Unity's object check, so a destroyed weapon counts
+					// A missing weapon (LevelEditorObject is a plain class, so a null check) counts
 					// as absent and the prop path is taken.
-					if ((bool)weapon)
+					if (weapon != null)
 					{
 						LevelEditorUI.Instance.AddCustomToggleWeapon(num, value.intValues[i], extraInfo.intValues[i]);
 					}
@@ -609,7 +609,7 @@ public class UGCExtraItemInfo
 				}
 				else if (value.intValues[i].isMusicList)
 				{
-					if ((bool)weapon)
+					if (weapon != null)
 					{
 						LevelEditorUI.Instance.AddCustomMusicListWeapon(num, value.intValues[i], extraInfo.intValues[i]);
 					}
@@ -621,7 +621,7 @@ public class UGCExtraItemInfo
 				}
 				else if (!value.intValues[i].isMaterial)
 				{
-					if ((bool)weapon)
+					if (weapon != null)
 					{
 						LevelEditorUI.Instance.AddCustomIntWeapon(num, value.intValues[i], extraInfo.intValues[i]);
 					}
@@ -634,7 +634,7 @@ public class UGCExtraItemInfo
 			}
 			for (int j = 0; j < value.floatValues.Length; j++)
 			{
-				if ((bool)weapon)
+				if (weapon != null)
 				{
 					LevelEditorUI.Instance.AddCustomFloatWeapon(num, value.floatValues[j], extraInfo.floatValues[j]);
 				}
@@ -648,7 +648,7 @@ public class UGCExtraItemInfo
 			{
 				// String fields are only shown for props; no weapon entry in Defaults has any, so
 				// this branch adds nothing for weapons today.
-				if (!weapon)
+				if (weapon == null)
 				{
 					LevelEditorUI.Instance.AddCustomStringProp(num, value.stringValues[k], extraInfo.stringValues[k]);
 				}

@@ -2212,7 +2212,7 @@ public class UGCLevel
 		}
 	}
 
-	public UGCExtraObjectInfo GetExtraObjectInfoForProp(ushort id, int weaponTypeId, int propTypeId, bool createIfNew, bool returnDefaultsOnFail = true)
+	public UGCExtraObjectInfo GetExtraObjectInfoForProp(ushort id, int weaponTypeId, int propTypeId = -1, bool createIfNew = false, bool returnDefaultsOnFail = true)
 	{
 		UGCExtraObjectInfo ugcextraObjectInfo = null;
 		int count = this.propData.Count;
@@ -2242,7 +2242,7 @@ public class UGCLevel
 		if (ugcextraObjectInfo == null & createIfNew)
 		{
 			uint defaultValueId2 = UGCExtraItemInfo.GetDefaultValueId(weaponTypeId, propTypeId);
-			UGCExtraItemInfo ugcextraItemInfo;
+			UGCExtraObjectInfo ugcextraItemInfo;
 			if (UGCExtraItemInfo.Defaults.TryGetValue(defaultValueId2, out ugcextraItemInfo))
 			{
 				ugcextraObjectInfo = new UGCExtraObjectInfo(defaultValueId2, UGCExtraItemInfo.Defaults[defaultValueId2]);

@@ -3,7 +3,7 @@ using System.IO;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 
-public class VoxelAsset : ScriptableObject
+public unsafe class VoxelAsset : ScriptableObject
 {
     public TextAsset voxFile;
     public float blockSize = 0.04f;

@@ -438,10 +438,10 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 				this.ReTriggerBodypartSoundTrigger();
 			}
 		}
-		if (this.ExplosionForceMax > 0f)
+		if (VoxelElement.ExplosionForceMax > 0f)
 		{
 			// A pending explosion takes precedence over the last hit force.
-			base.StartCoroutine(this.SetNotKinematic(UnityEngine.Random.Range(this.ExplosionForceMin, this.ExplosionForceMax), this.ExplosionPosition, this.ExplosionRadius, this.ExplosionUpwardsModifier));
+			base.StartCoroutine(this.SetNotKinematic(UnityEngine.Random.Range(VoxelElement.ExplosionForceMin, VoxelElement.ExplosionForceMax), VoxelElement.ExplosionPosition, VoxelElement.ExplosionRadius, VoxelElement.ExplosionUpwardsModifier));
 		}
 		else
 		{
@@ -646,8 +646,8 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 			{
 				// A block value is a 1-based type, which is mapped to its index in the shared
 				// strength and damage tables.
-				byte b2 = VoxelElement.blockTypeIndexMap[(int)(b - 1)];
-				if (VoxelElement.blockTypeStrengths[(int)b2] > strengthMax)
+				byte b2 = this.blockTypeIndexMap[(int)(b - 1)];
+				if (this.blockTypeStrengths[(int)b2] > strengthMax)
 				{
 					this.SetBlock(i, 0);
 				}
@@ -662,8 +662,8 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 			byte b = this.blocks[i];
 			if (b > 0)
 			{
-				byte b2 = VoxelElement.blockTypeIndexMap[(int)(b - 1)];
-				if (VoxelElement.blockTypeDamageAmounts[(int)b2] < damageMin)
+				byte b2 = this.blockTypeIndexMap[(int)(b - 1)];
+				if (this.blockTypeDamageAmounts[(int)b2] < damageMin)
 				{
 					this.SetBlock(i, 0);
 				}
@@ -761,10 +761,10 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 			}
 			// Every connection's chunk is cleared before the loop below, so only base blocks found
 			// in this explosion can assign it again.
-			this.ConnectionGroups[i] = null;
+			VoxelElement.ConnectionGroups[i] = null;
 		}
-		this.BlockGroupsArrayLength = 0;
-		this.voronoiGroups.Clear();
+		VoxelElement.BlockGroupsArrayLength = 0;
+		VoxelElement.voronoiGroups.Clear();
 		float num5 = 0.65f * sizeModifier * this.explodeSizeMod;
 		Vector3 position = base.transform.position;
 		float num6 = Mathf.Abs(position.x);
@@ -808,29 +808,29 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 							num10 = (double)VoxelElement.VoronoiCacheData.VoronoiCache[num14];
 						}
 						VoxelElement.BlockChunk blockChunk2;
-						VoxelElement.BlockChunk blockChunk = (!this.voronoiGroups.TryGetValue(num10, out blockChunk2)) ? null : blockChunk2;
+						VoxelElement.BlockChunk blockChunk = (!VoxelElement.voronoiGroups.TryGetValue(num10, out blockChunk2)) ? null : blockChunk2;
 						if (blockChunk == null)
 						{
-							if ((blockChunk = this.BlockGroups[this.BlockGroupsArrayLength]) == null)
+							if ((blockChunk = VoxelElement.BlockGroups[VoxelElement.BlockGroupsArrayLength]) == null)
 							{
 								blockChunk = new VoxelElement.BlockChunk();
-								this.BlockGroups[this.BlockGroupsArrayLength] = blockChunk;
+								VoxelElement.BlockGroups[VoxelElement.BlockGroupsArrayLength] = blockChunk;
 							}
 							blockChunk.Init();
-							this.BlockGroupsArrayLength++;
+							VoxelElement.BlockGroupsArrayLength++;
 							// BlockGroups, touchingGroup and BlockGroupsUtilised are resized
 							// together in steps of 256 so they always share one length. The check
 							// runs after the increment, so the next free slot always exists.
-							if (this.BlockGroupsArrayLength >= this.MaxBlockGroupsArrayLength)
+							if (VoxelElement.BlockGroupsArrayLength >= VoxelElement.MaxBlockGroupsArrayLength)
 							{
-								this.MaxBlockGroupsArrayLength += 256;
-								Array.Resize<VoxelElement.BlockChunk>(ref this.BlockGroups, this.MaxBlockGroupsArrayLength);
-								Array.Resize<bool>(ref this.touchingGroup, this.MaxBlockGroupsArrayLength);
-								Array.Resize<bool>(ref this.BlockGroupsUtilised, this.MaxBlockGroupsArrayLength);
-								Debug.Log("Resizing BlockChunk arrays in DoExplodeIntoChunks from " + (this.MaxBlockGroupsArrayLength - 256).ToString() + " to " + this.MaxBlockGroupsArrayLength.ToString());
+								VoxelElement.MaxBlockGroupsArrayLength += 256;
+								Array.Resize<VoxelElement.BlockChunk>(ref VoxelElement.BlockGroups, VoxelElement.MaxBlockGroupsArrayLength);
+								Array.Resize<bool>(ref VoxelElement.touchingGroup, VoxelElement.MaxBlockGroupsArrayLength);
+								Array.Resize<bool>(ref VoxelElement.BlockGroupsUtilised, VoxelElement.MaxBlockGroupsArrayLength);
+								Debug.Log("Resizing BlockChunk arrays in DoExplodeIntoChunks from " + (VoxelElement.MaxBlockGroupsArrayLength - 256).ToString() + " to " + VoxelElement.MaxBlockGroupsArrayLength.ToString());
 							}
 							num++;
-							this.voronoiGroups[num10] = blockChunk;
+							VoxelElement.voronoiGroups[num10] = blockChunk;
 						}
 						blockChunk.BlocksAdd(num9, j, k, l);
 						if (!keepSkeleton && flag)
@@ -839,39 +839,39 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 							// Without keepSkeleton, the first chunk that reaches a base block
 							// claims that block's connection. With keepSkeleton, each later base
 							// block overwrites the claim, so the last one wins.
-							if (this.ConnectionGroups[num15] == null)
+							if (VoxelElement.ConnectionGroups[num15] == null)
 							{
-								this.ConnectionGroups[num15] = blockChunk;
+								VoxelElement.ConnectionGroups[num15] = blockChunk;
 							}
 						}
 						else if (keepSkeleton && flag)
 						{
-							this.ConnectionGroups[this.baseBlocksConnections[baseBlockIndex]] = blockChunk;
+							VoxelElement.ConnectionGroups[this.baseBlocksConnections[baseBlockIndex]] = blockChunk;
 						}
 					}
 				}
 			}
 		}
-		this.voronoiGroups.Clear();
+		VoxelElement.voronoiGroups.Clear();
 		// This is the world-space center of the width × height × depth box, scaled by blockSize
 		// and measured from the transform's corner.
 		Vector3 vector = base.transform.position + (base.transform.right * (float)this.width * 0.5f + base.transform.up * (float)this.height * 0.5f + base.transform.forward * (float)this.depth * 0.5f) * this.blockSize;
-		this.ExplosionForceMin = forceMin;
-		this.ExplosionForceMax = forceMax;
+		VoxelElement.ExplosionForceMin = forceMin;
+		VoxelElement.ExplosionForceMax = forceMax;
 		if (LevelModifiers.IsModifierSet(LevelModifiers.Modifier.Splatter, false))
 		{
-			this.ExplosionForceMin *= 5f;
-			this.ExplosionForceMax *= 5f;
+			VoxelElement.ExplosionForceMin *= 5f;
+			VoxelElement.ExplosionForceMax *= 5f;
 		}
 		// An all-zero center is treated as "none given", and the element's box center is used
 		// instead. A real explosion at the world origin is therefore treated the same way.
 		if (explosionCenter.x == 0f && explosionCenter.y == 0f && explosionCenter.z == 0f)
 		{
-			this.ExplosionPosition = vector;
+			VoxelElement.ExplosionPosition = vector;
 		}
 		else
 		{
-			this.ExplosionPosition = explosionCenter;
+			VoxelElement.ExplosionPosition = explosionCenter;
 		}
 		// Blood becomes one-shot, and the separated chunks are treated as a final break-up, when
 		// the enemy is dying or nothing is meant to be kept.
@@ -880,8 +880,8 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		{
 			if (EntityManager.MainPlayer && (EntityManager.MainPlayer.raging || LevelModifiers.IsModifierSet(LevelModifiers.Modifier.BoomHands, false)))
 			{
-				EntityManager.BloodExplosionEffectDirectional(vector, (vector - explosionCenter).normalized, this.bodyPart.isHead, (this.bodyPart != null) ? this.bodyPart.bloodType : EntityManager.BloodType.Red);
-				EntityManager.BloodExplosionEffect(vector, this.bodyPart.isHead, (this.bodyPart != null) ? this.bodyPart.bloodType : EntityManager.BloodType.Red);
+				EntityManager.BloodExplosionEffectDirectional(vector, (vector - explosionCenter).normalized, this.bodyPart.isHead, (this.bodyPart != null) ? this.bodyPart.bloodType : EntityManager.BloodType.Normal);
+				EntityManager.BloodExplosionEffect(vector, this.bodyPart.isHead, (this.bodyPart != null) ? this.bodyPart.bloodType : EntityManager.BloodType.Normal);
 				if (flag2)
 				{
 					this.canDoExplosionBlood = false;
@@ -889,7 +889,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 			}
 			else
 			{
-				EntityManager.BloodExplosionEffect(vector, this.bodyPart.isHead, (this.bodyPart != null) ? this.bodyPart.bloodType : EntityManager.BloodType.Red);
+				EntityManager.BloodExplosionEffect(vector, this.bodyPart.isHead, (this.bodyPart != null) ? this.bodyPart.bloodType : EntityManager.BloodType.Normal);
 				if (flag2)
 				{
 					this.canDoExplosionBlood = false;
@@ -903,7 +903,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		// SeparateChunks fills NewClones with the pieces it splits off, and each of those is then
 		// separated again as a clone.
 		VoxelElement.NewClones.Clear();
-		this.NumSeparateGroups = num;
+		VoxelElement.NumSeparateGroups = num;
 		this.blocksChangedThisFrame = true;
 		this.lastChangeWasRegen = false;
 		this.skipRegenForFrame = true;
@@ -926,8 +926,8 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		}
 		// The explosion force is cleared so that a later AddPhysics call uses the most recent hit
 		// force instead of this explosion.
-		this.ExplosionForceMin = 0f;
-		this.ExplosionForceMax = 0f;
+		VoxelElement.ExplosionForceMin = 0f;
+		VoxelElement.ExplosionForceMax = 0f;
 		base.gameObject.layer = LayerManager.VoxelObjectIgnoreOthersLayer;
 	}
 

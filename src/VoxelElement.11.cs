@@ -9,7 +9,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		// One bit per block. The integer division plus one spare byte covers every index; 20
 		// blocks give 20/8+1 = 3 bytes, which holds bits 0..23.
 		baseBlockMaskArrayLength = Mathf.CeilToInt(blocksArrayLength / 8 + 1);
-		baseBlockMask = (byte*)Unmanaged.NewAndInit(baseBlockMaskArrayLength);
+		baseBlockMask = (byte*)Unmanaged.NewAndInit(baseBlockMaskArrayLength, 1);
 		int num = baseBlocks.Length;
 		for (int i = 0; i < num; i++)
 		{

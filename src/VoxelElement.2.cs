@@ -1,16 +1,13 @@
 using FMODUnity;
-using Pathfinding.Ionic.Zip;
 using Rewired;
 using Rewired.Demos;
-using SpatialPartition;
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using TNet;
 using UnityEngine;
-using static FrankAudioManager;
 
-public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
+public unsafe partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 {
     public unsafe void Init()
     {
@@ -209,7 +206,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
             VoxelObject.InEnemyCreator = true;
 
             int numExtraObjects = extraObjects.Count;
-            extraObjectInstances = new List<GameObject>(numExtraObjects);
+            extraObjectInstances = new System.Collections.Generic.List<GameObject>(numExtraObjects);
             int usedStoredIDs = 0;
             int numStoredIDs = 0;
             ChildTNObjects enemyChildObjects = null;

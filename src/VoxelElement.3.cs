@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Linq;
 
-using Unity;
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.SceneManagement;

@@ -2,7 +2,7 @@ using System.Collections;
 using Unity.Collections;
 using UnityEngine;
 
-public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable {
+public unsafe partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable {
 
     // we're going to add the data to the mesh data lists and count the number of verts, faces etc
     public int CreateMeshes(bool effectsOnly = false, bool clearLists = true, bool effectsSetInList = false, int vertexOffset = 0, byte boneIndex = 0) {

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using TNet;
+using TNObject = TNet.TNObject;
 using Unity.Collections;
 using UnityEngine;
 

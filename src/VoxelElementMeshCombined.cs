@@ -163,7 +163,7 @@ public class VoxelElementMeshCombined : MonoBehaviour
         CommonBaseMeshes.Clear();
         CommonBaseMeshesRefCount.Clear();
 
-        for (int i = 0; i < (int)VoxelCharacterState.NumOfStates; i++)
+        for (int i = 0; i < CommonBaseMeshElementData.Count; i++)
         {
             if (CommonBaseMeshElementData.ContainsKey(i))
                 CommonBaseMeshElementData[i] = null;

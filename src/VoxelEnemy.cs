@@ -187,7 +187,7 @@ public class VoxelEnemy : MonoBehaviour
             }
             else
             {
-                voxelElement.controllingCombinedMesh.UpdateMesh(voxelElement.combinedMeshIndex, clear: false);
+                voxelElement.controllingCombinedMesh.UpdateMesh(voxelElement.combinedMeshIndex, effectsOnly: false);
             }
             elementInstances[j] = voxelElement;
         }

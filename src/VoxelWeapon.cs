@@ -54,7 +54,7 @@ public class VoxelWeapon : MonoBehaviour {
     private Quaternion parentOffsetRotation;
 
     public bool updateWithoutParentWeapon = false;
-    public WeaponSoundData.WeaponType updateWithoutParentWeaponSoundType = WeaponSoundData.WeaponType.Unarmed;
+    public WeaponSoundData.WeaponType updateWithoutParentWeaponSoundType = WeaponSoundData.WeaponType.None;
 
     int numVoxelElementHits;
     List<VoxelElementsHitNetSynced> voxelElementsHitNetSynced;
@@ -278,7 +278,7 @@ public class VoxelWeapon : MonoBehaviour {
                             }
                         }
 
-                        if(didHitWeapon && updateWithoutParentWeapon && updateWithoutParentWeaponSoundType != WeaponSoundData.WeaponType.Unarmed) {
+                        if(didHitWeapon && updateWithoutParentWeapon && updateWithoutParentWeaponSoundType != WeaponSoundData.WeaponType.None) {
                             JALVIRIOSoundManager.PlayOneShotSimple(WeaponSoundData.SoundWeaponAttack, CurrentPosition, null, true, WeaponSoundData.WeaponAttackParams, WeaponSoundData.GetAttackValues(updateWithoutParentWeaponSoundType, WeaponSoundData.SwingType.Swing, 0f, false, false), false, false, null);
                         }
                     }

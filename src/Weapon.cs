@@ -781,7 +781,7 @@ public class Weapon : WeaponBase {
         }
     }
     
-    public override void Drop(bool takeTempOwnership) {
+    public override void Drop(bool takeTempOwnership = true) {
         weaponAttack = null;
         characterHolding = null;
         claimed = false;
@@ -1906,7 +1906,7 @@ public class Weapon : WeaponBase {
         CheckForBreak(shotDirection, false, 1f, true, true);
     }
 
-    public override bool CheckForBreak(Vector3 breakDir, bool otherWeaponHit, float chanceMod, bool ignoreReplaceChance = false, bool breakFromShot = false, bool breakFromHitEnviroment = false) {
+    public override bool CheckForBreak(Vector3 breakDir, bool otherWeaponHit = false, float chanceMod = 1f, bool ignoreReplaceChance = false, bool breakFromShot = false, bool breakFromHitEnviroment = false) {
         // This makes break idempotent. A second call after DoBreak returns false, so a weapon is
         // never broken or replaced twice.
         if (hasBroken) {
@@ -1991,25 +1991,25 @@ public class Weapon : WeaponBase {
                 }
             }
             
-            NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Host, false, null, tnObject, (byte)TNObjectRFCs.SyncDoBreakWeaponBase, force, ignoreStickInChild, checkReplace, ignoreReplaceChance, hasJALVIRIOSyncRigidbody && jalvirioSyncRigidbody.OwnedByLocalPlayer(), transform.position, transform.rotation);
+            NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Host, false, null, tnObject, (byte)PTTRNet.RFC_SyncWeaponBreak, force, ignoreStickInChild, checkReplace, ignoreReplaceChance, hasJALVIRIOSyncRigidbody && jalvirioSyncRigidbody.OwnedByLocalPlayer(), transform.position, transform.rotation);
         }
     }
 
     public void SyncEnchant() {
-        NetworkManager.Instance.TNObjectSendMessage(true,NetworkManager.SendTarget.Others, false,null, tnObject, (byte)TNObjectRFCs.SyncEnchantWeaponFromOtherWeaponBase);
+        NetworkManager.Instance.TNObjectSendMessage(true,NetworkManager.SendTarget.Others, false,null, tnObject, (byte)PTTRNet.RFC_SyncWeaponEnchant);
     }
 
-    [TNet.RFC((byte)TNObjectRFCs.SyncEnchantWeaponFromOtherWeaponBase)]
+    [TNet.RFC((byte)PTTRNet.RFC_SyncWeaponEnchant)]
     [Beebyte.Obfuscator.SkipRename]
     public void EnchantWeaponFromOther() {
         EntityManager.EnchantWeapon(this, true);
     }
     
     public void SyncCharge() {
-        NetworkManager.Instance.TNObjectSendMessage(true,NetworkManager.SendTarget.Others, false,null, tnObject, (byte)TNObjectRFCs.SyncChargeWeaponFromOtherWeaponBase);
+        NetworkManager.Instance.TNObjectSendMessage(true,NetworkManager.SendTarget.Others, false,null, tnObject, (byte)PTTRNet.RFC_SyncWeaponCharge);
     }
 
-    [TNet.RFC((byte)TNObjectRFCs.SyncChargeWeaponFromOtherWeaponBase)]
+    [TNet.RFC((byte)PTTRNet.RFC_SyncWeaponCharge)]
     [Beebyte.Obfuscator.SkipRename]
     public void ChargeWeaponFromOther() {
         EntityManager.ChargeWeapon(this, true);
@@ -2017,10 +2017,10 @@ public class Weapon : WeaponBase {
 
     public void NetSetStored(byte data) {
         NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject,
-            (byte)TNObjectRFCs.SyncSetStoredWeaponBase, data);
+            (byte)PTTRNet.RFC_SyncSetStored, data);
     }
 
-    [TNet.RFC((byte)TNObjectRFCs.SyncSetStoredWeaponBase)]
+    [TNet.RFC((byte)PTTRNet.RFC_SyncSetStored)]
     [Beebyte.Obfuscator.SkipRename]
     public void SyncSetStored(byte data) {
         // 0 unstores the weapon. Any other value stores it.
@@ -2037,7 +2037,7 @@ public class Weapon : WeaponBase {
         }
     }
 
-    [TNet.RFC((byte) TNObjectRFCs.SyncDoBreakWeaponBase)]
+    [TNet.RFC((byte) PTTRNet.RFC_SyncWeaponBreak)]
     [Beebyte.Obfuscator.SkipRename]
     public void SyncDoBreak(Vector3 force, bool ignoreStickInChild, bool checkReplace, bool ignoreReplaceChance, bool netOtherOwns, Vector3 position, Quaternion rotation) {
         // The position is only applied when the sending client owned the physics body, so the host
@@ -2056,7 +2056,7 @@ public class Weapon : WeaponBase {
         if (NetworkManager.IsMultiplayerAndHost) {
             // Only the host broadcasts the break. The zero position and rotation are sent with
             // netOtherOwns false, so receivers do not move the weapon.
-            NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, (byte)TNObjectRFCs.SyncDoBreakWeaponBase, force, ignoreStickInChild, checkReplace, ignoreReplaceChance, false, PrideTor.Vector3Zero, PrideTor.QuaternionIdentity);
+            NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, (byte)PTTRNet.RFC_SyncWeaponBreak, force, ignoreStickInChild, checkReplace, ignoreReplaceChance, false, PrideTor.Vector3Zero, PrideTor.QuaternionIdentity);
         }
         hasBroken = true;
         

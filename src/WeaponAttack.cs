@@ -1108,7 +1108,7 @@ public class WeaponAttack : MonoBehaviour
 			}
 			// canUseButtons is always true, so the targeting block always runs; canPickUpWeapons
 			// only limits whether weapons may be targeted.
-			bool canPickUpWeapons = !isSniping && !EntityManager.MainPlayer.raging && !LevelModifiers.IsModifierSet(LevelModifiers.Modifier.PunchingOnly, showMessage: false);
+			bool canPickUpWeapons = !isSniping && !EntityManager.MainPlayer.raging && !LevelModifiers.IsModifierSet(LevelModifiers.Modifier.PunchingOnly, skipCheck: false);
 			bool canUseButtons = true;
 			if (canPickUpWeapons || canUseButtons)
 			{
@@ -1292,7 +1292,7 @@ public class WeaponAttack : MonoBehaviour
 						bool isItem = weaponChild.parentWeapon is BeneathItemPickup;
 						if (!weaponChild.parentWeapon.isInShop)
 						{
-							EntityManager.HighlightWeapon(weaponChild.parentWeapon, isShopWeapon: false, isItem);
+							EntityManager.HighlightWeapon(weaponChild.parentWeapon, shop: false, isItem);
 							if (isItem)
 							{
 								BeneathItemInfo itemInfo2 = Beneath.GetItemInfo(((BeneathItemPickup)(object)weaponChild.parentWeapon).item);
@@ -1301,13 +1301,13 @@ public class WeaponAttack : MonoBehaviour
 						}
 						else if (isItem)
 						{
-							EntityManager.HighlightWeapon(weaponChild.parentWeapon, isShopWeapon: true, showItemStats: true);
+							EntityManager.HighlightWeapon(weaponChild.parentWeapon, shop: true, isItem: true);
 							BeneathItemInfo itemInfo3 = Beneath.GetItemInfo(((BeneathItemPickup)(object)weaponChild.parentWeapon).item);
 							InteractUI.ShowInteract(LocalisationManager.TranslateAndReplace("buy {REPLITEM} for {REPLCOST}", "{REPLITEM}", itemInfo3.name, "{REPLCOST}", "<color=#" + Beneath.GoldColourHex + ">" + Beneath.GetItemCost() + " Gold</color>"), false, itemInfo3.description, true);
 						}
 						else
 						{
-							EntityManager.HighlightWeapon(weaponChild.parentWeapon, isShopWeapon: true, showItemStats: false);
+							EntityManager.HighlightWeapon(weaponChild.parentWeapon, shop: true, isItem: false);
 							InteractUI.ShowInteract(LocalisationManager.TranslateAndReplace("buy for {REPLCOST}", "{REPLCOST}", "<color=#" + Beneath.GoldColourHex + ">" + weaponChild.parentWeapon.ModifiedCost() + " Gold</color>"), false, null, true);
 						}
 					}
@@ -1328,7 +1328,7 @@ public class WeaponAttack : MonoBehaviour
 				// cleared.
 				if (!highlighted)
 				{
-					EntityManager.HighlightWeapon(null, isShopWeapon: false, showItemStats: false);
+					EntityManager.HighlightWeapon(null, shop: false, isItem: false);
 					EntityManager.HighlightButton(null);
 				}
 			}
@@ -1512,7 +1512,7 @@ public class WeaponAttack : MonoBehaviour
 					throwCharge = 0f;
 					pttrPlayer.lastThrowTime = Time.realtimeSinceStartup;
 				}
-				else if (PTTRPlayer.CanControl && Time.frameCount > GameManager.PausedFrame + 30 && InputSystem.GetButton(6) && !LevelModifiers.IsModifierSet(LevelModifiers.Modifier.PunchingOnly, showMessage: false) && !GameManager.IsBeneathHub && !(timeNotInCombat > 0f))
+				else if (PTTRPlayer.CanControl && Time.frameCount > GameManager.PausedFrame + 30 && InputSystem.GetButton(6) && !LevelModifiers.IsModifierSet(LevelModifiers.Modifier.PunchingOnly, skipCheck: false) && !GameManager.IsBeneathHub && !(timeNotInCombat > 0f))
 				{
 					pttrPlayer.numKicks++;
 					currentAttackSpeed = (((pttrPlayer.speedPowerTime > 0f) ? 1.6f : 1f) * pttrPlayer.playerClassObj.attackSpeedMultiplier) * AttackSpeedFromItem();
@@ -1791,7 +1791,7 @@ public class WeaponAttack : MonoBehaviour
 		}
 		if (NetworkManager.IsMultiplayer)
 		{
-			NetworkManager.Instance.SendBasicMessage(isLastMessageInPack: true, NetworkManager.SendTarget.Others, null, PTTRNet.PosByteArray(1, enemyPosition, 48), 48);
+			NetworkManager.Instance.SendBasicMessage(reliable: true, NetworkManager.SendTarget.Others, null, PTTRNet.PosByteArray(1, enemyPosition, 48), 48);
 		}
 		JALVIRIOSoundManager.PlayOneShot("PowerSmiteExplode", enemyPosition);
 		// The enemy may have been destroyed during the wait, so it is checked only after the
@@ -1801,7 +1801,7 @@ public class WeaponAttack : MonoBehaviour
 			yield break;
 		}
 		enemy.Shock(0.5f);
-		EntityManager.GeneralExplosion(enemyPosition, 6f, borble: true, clientShakeCamera: true, ragdollNonFrozen: true, canDecapitate: true, 300f, 20f, 20f);
+		EntityManager.GeneralExplosion(enemyPosition, 6f, ko: true, knockback: true, generalObjects: true, weapons: true, 300f, 20f, 20f);
 		if (enemy.thisEnemyType == Enemy.Type.Hydra)
 		{
 			// A tiny hit is applied before the kill so the kill goes through the same damage path
@@ -1810,7 +1810,7 @@ public class WeaponAttack : MonoBehaviour
 			enemy.Damage(0.001f, enemy.transform.position, Vector3.zero, Vector3.zero, CharacterManager.player);
 			if (NetworkManager.IsSinglePlayerOrHost)
 			{
-				enemy.Kill(explode: true);
+				enemy.Kill(playerBenefitDeath: true);
 			}
 			else
 			{
@@ -1820,7 +1820,7 @@ public class WeaponAttack : MonoBehaviour
 		}
 		else if (enemy.thisEnemyType == Enemy.Type.BossTrickster)
 		{
-			enemy.Damage(Mathf.Max(1.5f, enemy.originalHealth * 0.3f), enemy.transform.position, Vector3.zero, Vector3.zero, CharacterManager.player, explode: true);
+			enemy.Damage(Mathf.Max(1.5f, enemy.originalHealth * 0.3f), enemy.transform.position, Vector3.zero, Vector3.zero, CharacterManager.player, doHurtSound: true);
 			enemy.Explode(500f, 500f, Vector3.zero, true, true, 0.75f, 0.7f);
 			enemy.canMove = true;
 		}
@@ -1829,7 +1829,7 @@ public class WeaponAttack : MonoBehaviour
 			enemy.Damage(0.001f, enemy.transform.position, Vector3.zero, Vector3.zero, CharacterManager.player);
 			if (NetworkManager.IsSinglePlayerOrHost)
 			{
-				enemy.Kill(explode: true);
+				enemy.Kill(playerBenefitDeath: true);
 			}
 			else
 			{
@@ -1839,7 +1839,7 @@ public class WeaponAttack : MonoBehaviour
 		}
 		else
 		{
-			enemy.Damage(Mathf.Max(1.5f, enemy.originalHealth * 0.3f), enemy.transform.position, Vector3.zero, Vector3.zero, CharacterManager.player, explode: true);
+			enemy.Damage(Mathf.Max(1.5f, enemy.originalHealth * 0.3f), enemy.transform.position, Vector3.zero, Vector3.zero, CharacterManager.player, doHurtSound: true);
 			enemy.Explode(500f, 500f, Vector3.zero, true, true, 0.75f, 0.7f);
 			enemy.canMove = true;
 		}
@@ -2477,15 +2477,15 @@ public class WeaponAttack : MonoBehaviour
 				Shield shield = (Shield)weapon;
 				if (currentShield != null)
 				{
-					currentShield.Drop(tempOwnership: true);
+					currentShield.Drop(takeTempOwnership: true);
 				}
 				if (currentWeapon != null && !currentWeapon.canHoldWithShieldPlayer)
 				{
-					currentWeapon.Drop(tempOwnership: true);
+					currentWeapon.Drop(takeTempOwnership: true);
 					currentWeapon = null;
 				}
 				currentShield = shield;
-				shield.PickUp(CharacterManager.player, shieldParent, this);
+				shield.PickUp(CharacterManager.player, shieldParent, this, false);
 				SetArmsIKForCurrentWeapons();
 				if (NetworkManager.IsMultiplayer)
 				{
@@ -2503,18 +2503,18 @@ public class WeaponAttack : MonoBehaviour
 			{
 				if (currentWeapon != null)
 				{
-					currentWeapon.Drop(tempOwnership: true);
+					currentWeapon.Drop(takeTempOwnership: true);
 				}
 				if (currentShield != null && !weapon.canHoldWithShieldPlayer)
 				{
-					currentShield.Drop(tempOwnership: true);
+					currentShield.Drop(takeTempOwnership: true);
 					currentShield = null;
 				}
 				// Two-handed when the weapon can never pair with a shield, or when it prefers two
 				// hands and no shield is held.
 				bool twoHanded = !weapon.canHoldWithShieldPlayer || (weapon.playerUseTwoHandsWithoutShield && currentShield == null);
 				currentWeapon = weapon;
-				weapon.PickUp(CharacterManager.player, CameraManager.TopDownMode ? weaponParentTopDown : weaponParent, this, doSFX: false, twoHanded);
+				weapon.PickUp(CharacterManager.player, CameraManager.TopDownMode ? weaponParentTopDown : weaponParent, this, removeRigidbody: false, twoHanded);
 				SetArmsIKForCurrentWeapons();
 				if (NetworkManager.IsMultiplayer)
 				{
@@ -2546,7 +2546,7 @@ public class WeaponAttack : MonoBehaviour
 			storedWeapon = currentWeapon;
 			DropWeapon();
 			storedWeapon.isStaticNonWeapon = true;
-			storedWeapon.SetStatic(isStatic: true);
+			storedWeapon.SetStatic(doStatic: true);
 			storedWeapon.transform.position = new Vector3(5000f, -5000f, 5000f);
 			if (NetworkManager.IsMultiplayer)
 			{
@@ -2561,7 +2561,7 @@ public class WeaponAttack : MonoBehaviour
 				weapon.NetSetStored(0);
 			}
 			weapon.isStaticNonWeapon = false;
-			weapon.SetStatic(isStatic: false);
+			weapon.SetStatic(doStatic: false);
 			PickUpWeapon(weapon);
 		}
 		if ((bool)BeneathHeldWeaponUI.Instance)
@@ -2620,7 +2620,7 @@ public class WeaponAttack : MonoBehaviour
 				storedWeapon.NetSetStored(0);
 			}
 			storedWeapon.isStaticNonWeapon = false;
-			storedWeapon.SetStatic(isStatic: false);
+			storedWeapon.SetStatic(doStatic: false);
 			// The stored weapon is moved back to the hand pose before dropping, so it reappears at
 			// the player rather than at the off-map spot.
 			storedWeapon.SetHandHoldPosition(weaponPosition, weaponForward, weaponUp);

@@ -414,7 +414,7 @@ public class WeaponBase : MonoBehaviour
 		{
 			// Other players get the unclamped value, before the negative check below. Each
 			// receiver clamps it to zero again in SyncWeaponHealth.
-			NetworkManager.Instance.TNObjectSendMessage(relative: true, NetworkManager.SendTarget.Others, reliable: false, null, tnObject, 70, num2);
+			NetworkManager.Instance.TNObjectSendMessage(reliable: true, NetworkManager.SendTarget.Others, bufferTCP: false, null, tnObject, 70, num2);
 		}
 		// The clamp runs after the send, so only the local copy is clamped before it goes out.
 		// Health never stays below zero on either side.
@@ -440,7 +440,7 @@ public class WeaponBase : MonoBehaviour
 		}
 	}
 
-	public virtual bool CheckForBreak(Vector3 breakDir, bool otherWeaponHit, float chanceMod, bool ignoreReplaceChance = false, bool breakFromShot = false, bool breakFromHitEnviroment = false)
+	public virtual bool CheckForBreak(Vector3 breakDir, bool otherWeaponHit = false, float chanceMod = 1f, bool ignoreReplaceChance = false, bool breakFromShot = false, bool breakFromHitEnviroment = false)
 	{
 		return false;
 	}
@@ -509,7 +509,7 @@ public class WeaponBase : MonoBehaviour
 		if (soundBlock != 0 && Time.realtimeSinceStartup > lastBlockSoundTime + SoundSettings.WeaponBlockSoundMinFrequency)
 		{
 			lastBlockSoundTime = Time.realtimeSinceStartup;
-			JALVIRIOSoundManager.PlayOneShotSimple(wasLastHeldByThisPlayer ? WeaponSoundData.SoundPlayerWeaponBlock : WeaponSoundData.SoundWeaponBlock, base.transform.position, base.transform, getClosest: true, WeaponSoundData.WeaponBlockParams, WeaponSoundData.GetBlockValues(soundBlock, flamingAsFloat, wasLastHeldByThisPlayer));
+			JALVIRIOSoundManager.PlayOneShotSimple(wasLastHeldByThisPlayer ? WeaponSoundData.SoundPlayerWeaponBlock : WeaponSoundData.SoundWeaponBlock, base.transform.position, base.transform, hasParams: true, WeaponSoundData.WeaponBlockParams, WeaponSoundData.GetBlockValues(soundBlock, flamingAsFloat, wasLastHeldByThisPlayer));
 			if (canSync && NetworkManager.IsMultiplayer)
 			{
 				NetSendPlayBlockSound();
@@ -521,7 +521,7 @@ public class WeaponBase : MonoBehaviour
 	{
 		if ((bool)tnObject)
 		{
-			NetworkManager.Instance.TNObjectSendMessage(relative: false, NetworkManager.SendTarget.Others, reliable: false, null, tnObject, 119);
+			NetworkManager.Instance.TNObjectSendMessage(reliable: false, NetworkManager.SendTarget.Others, bufferTCP: false, null, tnObject, 119);
 		}
 	}
 
@@ -542,7 +542,7 @@ public class WeaponBase : MonoBehaviour
 		return false;
 	}
 
-	public virtual bool HitEnemy(Enemy enemy, VoxelWeapon voxelWeapon)
+	public virtual bool HitEnemy(Enemy enemy, VoxelWeapon voxelWeapon = null)
 	{
 		// Each enemy gets one entry, which is reused. A repeat hit counts only if more than 0.1 s
 		// have passed since the last counted hit. Entries are never removed here.
@@ -635,20 +635,20 @@ public class WeaponBase : MonoBehaviour
 				{
 					if (enemy.ragdolledAtStart)
 					{
-						enemy.StartCombatFromClient(0f, karate: true, 15f, sendToHost: true);
+						enemy.StartCombatFromClient(0f, sync: true, 15f, startGlobalCombat: true);
 					}
 					else
 					{
-						enemy.StartCombat(0f, karate: true, 15f);
+						enemy.StartCombat(0f, sync: true, 15f);
 					}
 				}
 				else if (enemy.ragdolledAtStart)
 				{
-					enemy.StartCombat(0f, karate: true, 15f);
+					enemy.StartCombat(0f, sync: true, 15f);
 				}
 				else
 				{
-					enemy.StartCombat(0.3f, karate: true, 15f);
+					enemy.StartCombat(0.3f, sync: true, 15f);
 				}
 			}
 			EntityManager.StartCombat();
@@ -706,20 +706,20 @@ public class WeaponBase : MonoBehaviour
 			{
 				if (enemy.ragdolledAtStart)
 				{
-					enemy.StartCombatFromClient(0f, karate: true, 15f, sendToHost: true);
+					enemy.StartCombatFromClient(0f, sync: true, 15f, startGlobalCombat: true);
 				}
 				else
 				{
-					enemy.StartCombat(0f, karate: true, 15f);
+					enemy.StartCombat(0f, sync: true, 15f);
 				}
 			}
 			else if (enemy.ragdolledAtStart)
 			{
-				enemy.StartCombat(0f, karate: true, 15f);
+				enemy.StartCombat(0f, sync: true, 15f);
 			}
 			else
 			{
-				enemy.StartCombat(0.3f, karate: true, 15f);
+				enemy.StartCombat(0.3f, sync: true, 15f);
 			}
 			// The impact component's modifier takes priority over the element's own damage
 			// modifier.
@@ -792,12 +792,12 @@ public class WeaponBase : MonoBehaviour
 			}
 			if ((bool)CharacterManager.player && (bool)CharacterManager.player.weaponAttack && WeaponSoundData.SoundPlayerWeaponSwoosh != null)
 			{
-				wooshSoundSource = JALVIRIOSoundManager.PlayOneShot(WeaponSoundData.SoundPlayerWeaponSwoosh, transform.position, transform, 1f, 1f, 200f, 1f, stopOnDestroy: true, JALVIRIOSoundManager.SoundType.Effect, destroyOnSceneChange: true, fastFadeIn: true, WeaponSoundData.WeaponSwooshParams, WeaponSoundData.GetSwooshValues(soundSwoosh, swingType, flamingAsFloat, wasLastHeldByThisPlayer, CharacterManager.player.weaponAttack.currentAttackSpeed));
+				wooshSoundSource = JALVIRIOSoundManager.PlayOneShot(WeaponSoundData.SoundPlayerWeaponSwoosh, transform.position, transform, 1f, 1f, 200f, 1f, soundOcclusion: true, JALVIRIOSoundManager.SoundType.Effect, requireSoundSource: true, hasParams: true, WeaponSoundData.WeaponSwooshParams, WeaponSoundData.GetSwooshValues(soundSwoosh, swingType, flamingAsFloat, wasLastHeldByThisPlayer, CharacterManager.player.weaponAttack.currentAttackSpeed));
 			}
 		}
 		else if (WeaponSoundData.SoundWeaponSwoosh != null)
 		{
-			wooshSoundSource = JALVIRIOSoundManager.PlayOneShot(WeaponSoundData.SoundWeaponSwoosh, transform.position, transform, 1f, 1f, 200f, 1f, stopOnDestroy: true, JALVIRIOSoundManager.SoundType.Effect, destroyOnSceneChange: true, fastFadeIn: true, WeaponSoundData.WeaponSwooshParams, WeaponSoundData.GetSwooshValues(soundSwoosh, swingType, flamingAsFloat, wasLastHeldByThisPlayer, 1f));
+			wooshSoundSource = JALVIRIOSoundManager.PlayOneShot(WeaponSoundData.SoundWeaponSwoosh, transform.position, transform, 1f, 1f, 200f, 1f, soundOcclusion: true, JALVIRIOSoundManager.SoundType.Effect, requireSoundSource: true, hasParams: true, WeaponSoundData.WeaponSwooshParams, WeaponSoundData.GetSwooshValues(soundSwoosh, swingType, flamingAsFloat, wasLastHeldByThisPlayer, 1f));
 		}
 		if ((bool)wooshSoundSource)
 		{
@@ -841,7 +841,7 @@ public class WeaponBase : MonoBehaviour
 		}
 		if ((bool)transform)
 		{
-			throwSoundSource = JALVIRIOSoundManager.PlayOneShot(wasLastHeldByThisPlayer ? WeaponSoundData.SoundPlayerWeaponThrow : WeaponSoundData.SoundWeaponThrow, transform.position, transform, 1f, 1f, 200f, 1f, stopOnDestroy: true, JALVIRIOSoundManager.SoundType.Effect, destroyOnSceneChange: true, fastFadeIn: true, WeaponSoundData.WeaponThrowParams, WeaponSoundData.GetThrowValues(soundThrow, flamingAsFloat), logarithmic: true, false);
+			throwSoundSource = JALVIRIOSoundManager.PlayOneShot(wasLastHeldByThisPlayer ? WeaponSoundData.SoundPlayerWeaponThrow : WeaponSoundData.SoundWeaponThrow, transform.position, transform, 1f, 1f, 200f, 1f, soundOcclusion: true, JALVIRIOSoundManager.SoundType.Effect, requireSoundSource: true, hasParams: true, WeaponSoundData.WeaponThrowParams, WeaponSoundData.GetThrowValues(soundThrow, flamingAsFloat), looping: true, false);
 			throwSourcePlayCount = throwSoundSource.playCount;
 		}
 	}
@@ -869,7 +869,7 @@ public class WeaponBase : MonoBehaviour
 			if (frameCount != LastPickupSoundFrame && JALVIRIOSoundManager.IsWithinRangeOfListener(base.transform.position, 10f))
 			{
 				LastPickupSoundFrame = frameCount;
-				JALVIRIOSoundManager.PlayOneShotSimple(wasLastHeldByThisPlayer ? WeaponSoundData.SoundPlayerWeaponPickup : WeaponSoundData.SoundWeaponPickup, base.transform.position, base.transform, getClosest: true, WeaponSoundData.WeaponPickupParams, WeaponSoundData.GetPickupValues(soundPickup, flamingAsFloat, wasLastHeldByThisPlayer), false);
+				JALVIRIOSoundManager.PlayOneShotSimple(wasLastHeldByThisPlayer ? WeaponSoundData.SoundPlayerWeaponPickup : WeaponSoundData.SoundWeaponPickup, base.transform.position, base.transform, hasParams: true, WeaponSoundData.WeaponPickupParams, WeaponSoundData.GetPickupValues(soundPickup, flamingAsFloat, wasLastHeldByThisPlayer), false);
 			}
 		}
 	}
@@ -882,7 +882,7 @@ public class WeaponBase : MonoBehaviour
 			if (frameCount != LastPickupSoundFrame && JALVIRIOSoundManager.IsWithinRangeOfListener(position, 10f))
 			{
 				LastPickupSoundFrame = frameCount;
-				JALVIRIOSoundManager.PlayOneShotSimple(wasLastHeldByThisPlayer ? WeaponSoundData.SoundPlayerWeaponPickup : WeaponSoundData.SoundWeaponPickup, position, null, getClosest: true, WeaponSoundData.WeaponPickupParams, WeaponSoundData.GetPickupValues(soundPickup, flamingAsFloat, wasLastHeldByThisPlayer), false);
+				JALVIRIOSoundManager.PlayOneShotSimple(wasLastHeldByThisPlayer ? WeaponSoundData.SoundPlayerWeaponPickup : WeaponSoundData.SoundWeaponPickup, position, null, hasParams: true, WeaponSoundData.WeaponPickupParams, WeaponSoundData.GetPickupValues(soundPickup, flamingAsFloat, wasLastHeldByThisPlayer), false);
 			}
 		}
 	}
@@ -895,7 +895,7 @@ public class WeaponBase : MonoBehaviour
 		if (LastWeaponBreakSoundTime < time - 0.2f && JALVIRIOSoundManager.IsWithinRangeOfListener(base.transform.position, 15f))
 		{
 			LastWeaponBreakSoundTime = time;
-			JALVIRIOSoundManager.PlayOneShotSimple(wasLastHeldByThisPlayer ? WeaponSoundData.SoundPlayerWeaponBreak : WeaponSoundData.SoundWeaponBreak, base.transform.position, base.transform, getClosest: true, WeaponSoundData.WeaponBreakParams, WeaponSoundData.GetBreakValues(soundBreak, flamingAsFloat, wasLastHeldByThisPlayer));
+			JALVIRIOSoundManager.PlayOneShotSimple(wasLastHeldByThisPlayer ? WeaponSoundData.SoundPlayerWeaponBreak : WeaponSoundData.SoundWeaponBreak, base.transform.position, base.transform, hasParams: true, WeaponSoundData.WeaponBreakParams, WeaponSoundData.GetBreakValues(soundBreak, flamingAsFloat, wasLastHeldByThisPlayer));
 		}
 	}
 
@@ -958,7 +958,7 @@ public class WeaponBase : MonoBehaviour
 	{
 		if ((bool)tnObject)
 		{
-			NetworkManager.Instance.TNObjectSendMessage(relative: false, NetworkManager.SendTarget.Others, reliable: false, null, tnObject, 118, position);
+			NetworkManager.Instance.TNObjectSendMessage(reliable: false, NetworkManager.SendTarget.Others, bufferTCP: false, null, tnObject, 118, position);
 		}
 	}
 
@@ -983,7 +983,7 @@ public class WeaponBase : MonoBehaviour
 		cachedByteArray[8] = (byte)soundWeaponType;
 		cachedByteArray[9] = (byte)soundSwing;
 		cachedByteArray[10] = (flaming ? ((byte)1) : ((byte)0));
-		NetworkManager.Instance.SendBasicMessage(relative: false, NetworkManager.SendTarget.Others, null, cachedByteArray, 51);
+		NetworkManager.Instance.SendBasicMessage(reliable: false, NetworkManager.SendTarget.Others, null, cachedByteArray, 51);
 	}
 
 	public static void RecNetSendCustomHitSound(byte[] data, int dataLength)
@@ -1005,7 +1005,7 @@ public class WeaponBase : MonoBehaviour
 	{
 		if (!string.IsNullOrEmpty(soundName))
 		{
-			JALVIRIOSoundManager.PlayOneShotSimple(SoundLibrary.GetSound(soundName), position, null, getClosest: true, WeaponSoundData.WeaponAttackParams, WeaponSoundData.GetAttackValues(weaponType, swingType, flaming ? 1f : 0f, isHead: true));
+			JALVIRIOSoundManager.PlayOneShotSimple(SoundLibrary.GetSound(soundName), position, null, hasParams: true, WeaponSoundData.WeaponAttackParams, WeaponSoundData.GetAttackValues(weaponType, swingType, flaming ? 1f : 0f, headHit: true));
 			return true;
 		}
 		return false;
@@ -1038,7 +1038,7 @@ public class WeaponBase : MonoBehaviour
 		{
 			// The custom sound path ignores attachT and volume and always plays at the given
 			// position.
-			JALVIRIOSoundManager.PlayOneShotSimple(SoundLibrary.GetSound(customHitSound), position, null, getClosest: true, WeaponSoundData.WeaponAttackParams, WeaponSoundData.GetAttackValues(soundWeaponType, soundSwing, flamingAsFloat, isHead, wasLastHeldByThisPlayer));
+			JALVIRIOSoundManager.PlayOneShotSimple(SoundLibrary.GetSound(customHitSound), position, null, hasParams: true, WeaponSoundData.WeaponAttackParams, WeaponSoundData.GetAttackValues(soundWeaponType, soundSwing, flamingAsFloat, isHead, wasLastHeldByThisPlayer));
 			if (canSync)
 			{
 				SendCustomHitSound(position, customHitSound);
@@ -1050,7 +1050,7 @@ public class WeaponBase : MonoBehaviour
 			return false;
 		}
 		// A thrown gun uses its thrown sound type in place of its usual weapon type.
-		JALVIRIOSoundManager.PlayOneShotSimple(wasLastHeldByThisPlayer ? WeaponSoundData.SoundPlayerWeaponAttack : WeaponSoundData.SoundWeaponAttack, position, attachToAttachT ? attachT : null, getClosest: true, WeaponSoundData.WeaponAttackParams, WeaponSoundData.GetAttackValues(isGun && thrown ? soundWeaponTypeGunThrown : soundWeaponType, soundSwing, flamingAsFloat, isHead, wasLastHeldByThisPlayer));
+		JALVIRIOSoundManager.PlayOneShotSimple(wasLastHeldByThisPlayer ? WeaponSoundData.SoundPlayerWeaponAttack : WeaponSoundData.SoundWeaponAttack, position, attachToAttachT ? attachT : null, hasParams: true, WeaponSoundData.WeaponAttackParams, WeaponSoundData.GetAttackValues(isGun && thrown ? soundWeaponTypeGunThrown : soundWeaponType, soundSwing, flamingAsFloat, isHead, wasLastHeldByThisPlayer));
 		if (canSync)
 		{
 			// Sync sends the library name of the generic attack sound, so receivers play it
@@ -1076,7 +1076,7 @@ public class WeaponBase : MonoBehaviour
 		{
 			transform = base.transform;
 		}
-		JALVIRIOSoundManager.PlayOneShotSimple(wasLastHeldByThisPlayer ? WeaponSoundData.SoundPlayerWeaponReload : WeaponSoundData.SoundWeaponReload, transform.position, transform, getClosest: true, WeaponSoundData.WeaponReloadParams, WeaponSoundData.GetReloadValues(soundWeaponType, flamingAsFloat));
+		JALVIRIOSoundManager.PlayOneShotSimple(wasLastHeldByThisPlayer ? WeaponSoundData.SoundPlayerWeaponReload : WeaponSoundData.SoundWeaponReload, transform.position, transform, hasParams: true, WeaponSoundData.WeaponReloadParams, WeaponSoundData.GetReloadValues(soundWeaponType, flamingAsFloat));
 		return true;
 	}
 

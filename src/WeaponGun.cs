@@ -526,7 +526,7 @@ public class WeaponGun : Weapon
 		}
 	}
 
-	public override bool CheckForBreak(Vector3 breakDir, bool otherWeaponHit, float chanceMod, bool ignoreReplaceChance = false, bool breakFromShot = false, bool breakFromHitEnviroment = false)
+	public override bool CheckForBreak(Vector3 breakDir, bool otherWeaponHit = false, float chanceMod = 1f, bool ignoreReplaceChance = false, bool breakFromShot = false, bool breakFromHitEnviroment = false)
 	{
 		if (this.hasBroken)
 		{

@@ -307,7 +307,7 @@ public class WeaponSoundData {
     /// again, and do not keep a reference to it. Example: a player's Sword Overhead hit gives {3,
     /// 2, flaming, headHit?1:0, 1}.
     /// </summary>
-    public static float[] GetAttackValues(WeaponType weaponType, SwingType swingType, float flamingAsFloat, bool headHit, bool isPlayer)
+    public static float[] GetAttackValues(WeaponType weaponType, SwingType swingType, float flamingAsFloat = 0f, bool headHit = false, bool isPlayer = false)
     {
         WeaponAttackParamValues[0] = (int)weaponType;
         WeaponAttackParamValues[1] = (int)swingType;
