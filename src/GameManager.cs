@@ -592,11 +592,11 @@ public class GameManager : MonoBehaviour
 		if (SteamManager.Initialized)
 		{
 			m_GameOverlayActivated = Callback<GameOverlayActivated_t>.Create(OnGameOverlayActivated);
-			Leaderboards.DownloadScores(Stats.GetLeaderboardNameForLevel(LevelStats.Statistic.Time), Leaderboards.Type.Global);
-			Leaderboards.DownloadScores(Stats.GetLeaderboardNameForLevel(LevelStats.Statistic.Combat), Leaderboards.Type.Global);
-			Leaderboards.DownloadScores(Stats.GetLeaderboardNameForLevel(LevelStats.Statistic.Damage), Leaderboards.Type.Global);
-			Leaderboards.DownloadScores(Stats.GetLeaderboardNameForLevel(LevelStats.Statistic.Defense), Leaderboards.Type.Global);
-			Leaderboards.DownloadScores(Stats.GetLeaderboardNameForLevel(LevelStats.Statistic.Engineering), Leaderboards.Type.Global);
+			Leaderboards.DownloadScores(Stats.GetLeaderboardNameForLevel(0), Leaderboards.Type.Global);
+			Leaderboards.DownloadScores(Stats.GetLeaderboardNameForLevel(1), Leaderboards.Type.Global);
+			Leaderboards.DownloadScores(Stats.GetLeaderboardNameForLevel(2), Leaderboards.Type.Global);
+			Leaderboards.DownloadScores(Stats.GetLeaderboardNameForLevel(3), Leaderboards.Type.Global);
+			Leaderboards.DownloadScores(Stats.GetLeaderboardNameForLevel(5), Leaderboards.Type.Global);
 			Leaderboards.DownloadScores(Stats.GetLeaderboardNameForArenaChallenge(1), Leaderboards.Type.Global);
 			Leaderboards.DownloadScores(Stats.GetLeaderboardNameForArenaChallenge(2), Leaderboards.Type.Global);
 			Leaderboards.DownloadScores(Stats.GetLeaderboardNameForArenaChallenge(3), Leaderboards.Type.Global);
