@@ -23,8 +23,9 @@ namespace JALVIRIO
         static readonly int[] stepZ = { 0, 0, 1, -1 };
 
         // Settings: hCost is height times the tile distance to the end (height 2 leans the search hard toward
-        // the end); a tile is not entered when its hCost is over the start's hCost times
-        // maxHCostDistanceMultiplier, but the search always may go minDistanceBeforeFail tiles from the end.
+        // the end); a tile is not entered when its hCost is over the start's hCost times maxHCostDistanceMultiplier
+        // (but never closer than minDistanceBeforeFail tiles from the end), nor more than minDistanceBeforeFail
+        // tiles outside the floor's used area (level.levelMinMax) and the two exits, so a search that fails stays small.
         public static LevelGenPath FindPath(BeneathLevel level, int levelI, Vector3 start, Vector3 end, LevelGenPathfinderSettings settings, out bool failed)
         {
             failed = true;
@@ -53,6 +54,16 @@ namespace JALVIRIO
             float weight = Mathf.Max(settings.height, 1);
             float startH = weight * (Mathf.Abs(ex - sx) + Mathf.Abs(ez - sz));
             float maxH = Mathf.Max(startH * settings.maxHCostDistanceMultiplier, weight * settings.minDistanceBeforeFail);
+            int pad = Mathf.CeilToInt(settings.minDistanceBeforeFail);
+            int minX = Mathf.Min(sx, ex), maxX = Mathf.Max(sx, ex), minZ = Mathf.Min(sz, ez), maxZ = Mathf.Max(sz, ez);
+            int[] used = level != null && level.levelMinMax != null && levelI < level.levelMinMax.Length ? level.levelMinMax[levelI] : null;
+            if (used != null && used[0] <= used[1] && used[2] <= used[3])
+            {
+                minX = Mathf.Min(minX, used[0]); maxX = Mathf.Max(maxX, used[1]);
+                minZ = Mathf.Min(minZ, used[2]); maxZ = Mathf.Max(maxZ, used[3]);
+            }
+            minX = Mathf.Max(0, minX - pad); maxX = Mathf.Min(GridX - 1, maxX + pad);
+            minZ = Mathf.Max(0, minZ - pad); maxZ = Mathf.Min(GridZ - 1, maxZ + pad);
             int startIndex = sx * GridZ + sz, endIndex = ex * GridZ + ez;
             nodes[startIndex].Set(startH, startH, 0f, -1, reached);
             open.Add(new LevelGenBHInt(startH, startIndex));
@@ -76,7 +87,7 @@ namespace JALVIRIO
                 for (int i = 0; i < 4; i++)
                 {
                     int nx = x + stepX[i], nz = z + stepZ[i];
-                    if (!InGrid(nx, nz))
+                    if (nx < minX || nx > maxX || nz < minZ || nz > maxZ)
                     {
                         continue;
                     }

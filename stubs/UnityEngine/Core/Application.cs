@@ -31,6 +31,7 @@ namespace UnityEngine
             {
                 string prefix = type == LogType.Log ? "" : type + ": ";
                 Console.Out.WriteLine(prefix + message);
+                if (type == LogType.Exception && !string.IsNullOrEmpty(stackTrace)) Console.Out.WriteLine(stackTrace);
                 Console.Out.Flush();
             }
             try { Application.RaiseLog(message, stackTrace ?? "", type); }

@@ -537,8 +537,8 @@ namespace UnityEngine
             serializableTypes[t] = false;
             if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) r = true;
             else if ((t.IsArray && t.GetArrayRank() == 1) || IsList(t)) { Type e = ElementType(t); r = !e.IsArray && !IsList(e) && IsSerializable(e); }
-            else if (t.IsValueType) r = IsEngineType(t) || (!IsFramework(t) && t.IsSerializable);
-            else r = t.IsClass && !t.IsAbstract && !IsFramework(t) && t.IsSerializable && !typeof(Delegate).IsAssignableFrom(t) && !t.ContainsGenericParameters;
+            else if (t.IsValueType) r = IsEngineType(t) || (!IsFramework(t) && t.IsDefined(typeof(SerializableAttribute), false));
+            else r = t.IsClass && !t.IsAbstract && !IsFramework(t) && t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(t) && !t.ContainsGenericParameters;
             return serializableTypes[t] = r;
         }
         static bool IsSerializedClass(Type t) => t.IsClass && t != typeof(string) && !typeof(Object).IsAssignableFrom(t) && !t.IsArray && !IsList(t) && IsSerializable(t);
@@ -550,7 +550,7 @@ namespace UnityEngine
             var list = new List<FieldInfo>();
             for (Type t = type; t != null && t != stopAt && !IsBase(t); t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(InstanceAll))
-                    if (IsEngineType(t) || (!f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && IsSerializable(f.FieldType)))
+                    if (IsEngineType(t) || (!f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false) && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && IsSerializable(f.FieldType)))
                         list.Add(f);
             return fieldCache[(type, stopAt)] = list.ToArray();
         }
