@@ -1,1 +1,0 @@
-// placeholder so the stand-in library builds before its folders are written
