@@ -176,7 +176,7 @@ public class JALVIRIOThreadManager
 		{
 			if (Threads[i] != null &&  (Threads[i].thread) != null)
 			{
-				((Threads[i]).thread).Abort();
+				try { ((Threads[i]).thread).Abort(); } catch (PlatformNotSupportedException) { }
 			}
 		}
 
@@ -192,7 +192,7 @@ public class JALVIRIOThreadManager
 
 					if (enummy.Current.Value != null)
 					{
-						enummy.Current.Value.Abort(1);
+						try { enummy.Current.Value.Abort(1); } catch (PlatformNotSupportedException) { }
 					}
 
 				}

@@ -19,6 +19,7 @@ public class Stats
 		StatsManager.AddStat("Shockwaves", StatsManager.Stat.Type.Int);
 		StatsManager.AddStat("Berserks", StatsManager.Stat.Type.Int);
 		StatsManager.AddStat("Smite", StatsManager.Stat.Type.Int);
+		StatsManager.AddStat(Stats.EndlessArenaTime, StatsManager.Stat.Type.Int);
 		int i = 0;
 		while (i < 25)
 		{

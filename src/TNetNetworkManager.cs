@@ -336,14 +336,13 @@ public class TNetNetworkManager : NetworkManager
             // Write packet to memory stream
             binaryWriter.Write(message);
 
-            memoryStream.Position = packetLength - 9;
+            memoryStream.Position = packetLength - 5;
             uint rfcId = binaryReader.ReadUInt32();
-            int senderID = binaryReader.ReadInt32();
 
             // Reset stream position
             memoryStream.Position = 0;
 
-            RunObjectFunction(rfcId, new object[]{senderID, binaryReader.ReadArray()});
+            RunObjectFunction(rfcId, binaryReader.ReadArray());
         }
     }
 
@@ -389,6 +388,7 @@ public class TNetNetworkManager : NetworkManager
                 TNManager.StartUDP(UDPPort);
             }
             Debug.Log("Connected to server");
+            NetConnected = true;
 
             TNManager.JoinChannel(0, "", false, 4);
         }
@@ -402,6 +402,7 @@ public class TNetNetworkManager : NetworkManager
     public void OnNetworkDisconnect()
     {
         Debug.Log("Disconnected from server");
+        NetConnected = false;
 
         GameManager.LoadMenu(true);
     }

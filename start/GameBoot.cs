@@ -75,15 +75,380 @@ public static class GameBoot
                 break;
             case "FinalMenu":
                 SceneObject("AddMissingManagers", typeof(AddMissingManagers));
-                SceneObject("FinalMenu", typeof(FinalMenu), typeof(FinalMenuTransition), typeof(FinalMenuMainMenu));
+                SceneObject("FinalMenu", typeof(FinalMenu), typeof(FinalMenuTransition), typeof(FinalMenuMainMenu))
+                    .GetComponent<FinalMenuMainMenu>().scenariosSoloGroup = ScenariosMenu().GetComponent<CanvasGroup>();
+                UnityEngine.Object.FindObjectOfType<FinalMenuMainMenu>().arenaSoloGroup = ArenaMenu().GetComponent<CanvasGroup>();
+                UnityEngine.Object.FindObjectOfType<FinalMenuMainMenu>().optionsGroup = OptionsMenu().GetComponent<CanvasGroup>();
+                FillSceneReferences(UnityEngine.Object.FindObjectOfType<FinalMenuMainMenu>().coopGroup.gameObject.AddComponent<FinalMenuTransition>());
                 break;
             case "LoadingScene":
                 SceneObject("LoadingScreen", typeof(LoadingScreen));
                 break;
+            case "CoveCreditsScene":
+                SceneObject("AddMissingManagers", typeof(AddMissingManagers));
+                SceneObject("Credits", typeof(CreditsScene), typeof(CreditsSceneMenu));
+                break;
+            case "BikerBar":
+            case "Disco":
+            case "Prison":
+            case "PirateCove":
+            case "Saloon":
+                LevelSceneContent();
+                SceneObject("LevelExitZone", typeof(TNet.TNObject), typeof(BoxCollider), typeof(MeshRenderer), typeof(LevelExitZone)).GetComponent<BoxCollider>().isTrigger = true;
+                break;
+            case "Sandbox":
+                LevelSceneContent();
+                SceneObject("SandboxLevel", typeof(SandboxLevel));
+                // A cheat button is a toggle: it stays pressed until pressed again.
+                SceneObject("WorldButtonInvincibility", typeof(BoxCollider), typeof(WorldButtonInvincibility), typeof(WorldButton)).GetComponent<WorldButton>().stayPressed = true;
+                SceneObject("WorldButtonSpawner", typeof(BoxCollider), typeof(WorldButtonSpawner), typeof(WorldButton));
+                break;
+            case "CustomTextureMenu":
+            {
+                SceneObject("AddMissingManagers", typeof(AddMissingManagers));
+                MainCamera();
+                var go = new GameObject("CustomTextureMenu");
+                go.SetActive(false);
+                var menu = go.AddComponent<CustomTextureMenu>();
+                FillSceneReferences(menu);
+                menu.heads = Elements<MenuElementTextureItem>(menu, 5, typeof(CanvasGroup), typeof(UnityEngine.UI.RawImage));
+                menu.bodies = Elements<MenuElementTextureItem>(menu, 5, typeof(CanvasGroup), typeof(UnityEngine.UI.RawImage));
+                menu.previewGuys = Elements<CrowdMember>(menu, 5);
+                menu.crowdMember = Elements<CrowdMember>(menu, 1)[0];
+                menu.uploadButton = Elements<JALVIRIOButton>(menu, 1)[0];
+                menu.loadUI = Elements<CustomTextureLoadUI>(menu, 1)[0];
+                TemplateButton(menu.loadUI.templateButton);
+                var upload = menu.uploadOverlayPanel.AddComponent<CustomTextureUploadUI>();
+                FillSceneReferences(upload);
+                upload.uploadButton = Elements<JALVIRIOButton>(upload, 1)[0];
+                upload.updateButton = Elements<JALVIRIOButton>(upload, 1)[0];
+                FillSceneReferences(menu.uploadingOverlayPanel.AddComponent<CustomTextureUploadingUI>());
+                go.SetActive(true);
+                break;
+            }
+            case "CustomMusicMenu":
+            {
+                SceneObject("AddMissingManagers", typeof(AddMissingManagers));
+                MainCamera();
+                var go = new GameObject("CustomMusicMenu");
+                go.SetActive(false);
+                var menu = go.AddComponent<CustomMusicMenu>();
+                FillSceneReferences(menu);
+                menu.listElements = Elements<CustomMusicListElement>(menu, 14);
+                foreach (CustomMusicListElement e in menu.listElements)
+                    foreach (GameObject b in new[] { e.playButton, e.stopButton, e.addButton, e.minusButton })
+                        b.AddComponent<UnityEngine.UI.Button>();
+                menu.uploadButton = Elements<JALVIRIOButton>(menu, 1)[0];
+                menu.musicSource = Elements<JALVIRIOSoundSource>(menu, 1)[0];
+                menu.loadUI = Elements<CustomMusicLoadUI>(menu, 1)[0];
+                TemplateButton(menu.loadUI.templateButton);
+                var upload = menu.uploadOverlayPanel.AddComponent<CustomMusicUploadUI>();
+                FillSceneReferences(upload);
+                upload.uploadButton = Elements<JALVIRIOButton>(upload, 1)[0];
+                upload.updateButton = Elements<JALVIRIOButton>(upload, 1)[0];
+                FillSceneReferences(menu.uploadingOverlayPanel.AddComponent<CustomMusicUploadingUI>());
+                go.SetActive(true);
+                break;
+            }
+            case "LevelEditor":
+                SceneObject("AddMissingManagers", typeof(AddMissingManagers));
+                SceneObject("EntityManager", typeof(EntityManager));
+                EditorSceneObject("LevelEditor", typeof(LevelEditor), typeof(LevelEditorUI), typeof(LevelEditorRoomPlacer), typeof(IsoCamera), typeof(JALVIRIOSoundSource));
+                break;
+            case "LevelEditorPlay":
+                LevelSceneContent();
+                var starts = new GameObject("PlayerStartPositions");
+                starts.SetActive(false);
+                starts.AddComponent<PlayerStartPositions>().playerSpawnPoints = Array.ConvertAll(new int[4], i => new GameObject("PlayerSpawn").transform);
+                starts.SetActive(true);
+                SceneObject("LevelMusic", typeof(LevelMusic));
+                SceneObject("SoundOcclusionListener", typeof(SoundOcclusionListener));
+                SceneObject("Pathfinding", typeof(ScenePathfindingSettings));
+                EditorSceneObject("LevelEditorPlay", typeof(LevelEditorPlay));
+                break;
+            case "Arena":
+            {
+                LevelSceneContent();
+                // The wave icons' canvas; its sprite slots are as many as a challenge's waves, the sprites (assets) missing.
+                var hud = new GameObject("ArenaChallengeIcons");
+                hud.SetActive(false);
+                hud.AddComponent<RectTransform>();
+                hud.AddComponent<Canvas>();
+                hud.AddComponent<CanvasGroup>();
+                var icons = hud.AddComponent<ArenaChallengeIcons>();
+                FillSceneReferences(icons);
+                icons.blankSprites = icons.filledSprites = icons.bigWaveSprites = new Sprite[10];
+                foreach (GameObject image in new[] { icons.waveImage, icons.bigWaveImage })
+                    image.AddComponent<UnityEngine.UI.Image>().gameObject.AddComponent<UnityEngine.UI.Outline>();
+                new GameObject("Link").transform.SetParent(icons.waveImage.transform, false);
+                foreach (GameObject text in new[] { icons.waveCompleteTextObject, icons.challengeCompleteTextObject, icons.challengeFailedTextObject })
+                    text.AddComponent<UnityEngine.UI.Text>();
+                hud.SetActive(true);
+                var go = new GameObject("Arena");
+                go.SetActive(false);
+                go.AddComponent<TNet.TNObject>();
+                FillSceneReferences(go.AddComponent<ArenaEnvironment>());
+                var arena = go.AddComponent<Arena>();
+                FillSceneReferences(arena);
+                arena.statsObject.AddComponent<RectTransform>();
+                arena.statsObject.AddComponent<CanvasGroup>();
+                FillSceneReferences(arena.statsObject.AddComponent<EndOfArenaWaveStats>());
+                var stats = arena.statsObject.AddComponent<ArenaStatsUI>();
+                FillSceneReferences(stats);
+                var levelSelect = new GameObject("anyLevelSelect");
+                levelSelect.SetActive(false);
+                levelSelect.transform.SetParent(stats.transform, false);
+                var select = stats.anyLevelSelect = levelSelect.AddComponent<FinalMenuAnyLevelSelect>();
+                FillSceneReferences(select);
+                select.scrollerMode = Scroller(levelSelect, "scrollerMode", 4);
+                select.scrollerScenario = Scroller(levelSelect, "scrollerScenario", 10);
+                select.scrollerChallenge = Scroller(levelSelect, "scrollerChallenge", 5);
+                select.scrollerBeneathSaves = Scroller(levelSelect, "scrollerBeneathSaves", 3);
+                select.challengeDetails = SceneChild<ChallengeOption>(levelSelect, "challengeDetails");
+                select.buttonUGC = SceneChild<FinalMenuStandardButton>(levelSelect, "buttonUGC");
+                arena.statsObject.GetComponent<CanvasGroup>().alpha = 0f;
+                arena.musicSource = SceneChild<JALVIRIOSoundSource>(go, "musicSource");
+                arena.senators = new[] { SceneChild<Animator>(go, "senator"), SceneChild<Animator>(go, "senator"), SceneChild<Animator>(go, "senator") };
+                SceneObject("Floor", typeof(MeshFilter), typeof(MeshRenderer), typeof(ArenaFloorMesh), typeof(FloorGrid));
+                arena.leaderboardUI = SceneChild<FinalMenuLeaderboardUI>(go, "leaderboardUI");
+                arena.challenges = ArenaChallenges;
+                go.SetActive(true);
+                break;
+            }
+            case "EndlessArena":
+            {
+                LevelSceneContent();
+                var go = new GameObject("EndlessArena");
+                go.SetActive(false);
+                var endless = go.AddComponent<EndlessArena>();
+                FillSceneReferences(endless);
+                endless.arenaEnvironment = SceneChild<EndlessArenaEnvironment>(go, "arenaEnvironment");
+                endless.leaderboardUI = SceneChild<FinalMenuLeaderboardUI>(go, "leaderboardUI");
+                go.SetActive(true);
+                break;
+            }
+            case "BeneathHub":
+            {
+                LevelSceneContent();
+                SceneObject("RunStartZone", typeof(BoxCollider), typeof(RunStartZone)).GetComponent<BoxCollider>().isTrigger = true;
+                SceneObject("ClassSelectZone", typeof(BoxCollider), typeof(ClassSelectZone)).GetComponent<BoxCollider>().isTrigger = true;
+                // The energy shop with its Inheritance I entry; the entry's button is a child, as in the scene.
+                var shop = SceneObject("PersistentUpgradeUI", typeof(PersistentUpgradeUI));
+                var entry = new GameObject("PersistentUpgradeButton");
+                entry.SetActive(false);
+                entry.transform.SetParent(shop.transform, false);
+                new GameObject("Button", typeof(JALVIRIOButton)).transform.SetParent(entry.transform, false);
+                var upgrade = entry.AddComponent<PersistentUpgradeButton>();
+                upgrade.upgrade = Beneath.ProgressionUpgrades.Inheritance1;
+                FillSceneReferences(upgrade);
+                entry.SetActive(true);
+                break;
+            }
+            case "BeneathLevel":
+            {
+                LevelSceneContent();
+                var generator = new GameObject("ModuleLevelGenerator");
+                generator.SetActive(false);
+                FillSceneReferences(generator.AddComponent<ModuleLevelGenerator>());
+                generator.GetComponent<ModuleLevelGenerator>().level = generator.AddComponent<BeneathLevel>();
+                generator.SetActive(true);
+                break;
+            }
             default:
                 SceneObject("AddMissingManagers", typeof(AddMissingManagers));
                 break;
         }
+    }
+
+    // The level editor's object (editor or test play): its lists of parts (empty: their entries are
+    // prefab data) beside the given components, each pointing at the others as the scene links them.
+    static GameObject EditorSceneObject(string name, params Type[] components)
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        foreach (Type type in new[] { typeof(LevelEditorPaintMaterials), typeof(LevelEditorWeapons), typeof(LevelEditorProps), typeof(LevelEditorCharacters), typeof(LevelEditorDoors), typeof(LevelEditorMusic) })
+            go.AddComponent(type);
+        foreach (Type type in components)
+            go.AddComponent(type);
+        foreach (Component c in go.GetComponents<Component>())
+        {
+            foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+                if (typeof(Component).IsAssignableFrom(f.FieldType) && f.GetValue(c) as Component == null && go.GetComponent(f.FieldType) != null)
+                    f.SetValue(c, go.GetComponent(f.FieldType));
+            FillSceneReferences(c);
+            foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+                if (f.FieldType.IsValueType && f.FieldType.Assembly == c.GetType().Assembly)
+                {
+                    object value = f.GetValue(c);
+                    foreach (FieldInfo g in f.FieldType.GetFields())
+                        if (typeof(Component).IsAssignableFrom(g.FieldType) && !g.FieldType.IsAbstract && g.GetValue(value) == null)
+                            g.SetValue(value, new GameObject(g.Name).AddComponent(g.FieldType));
+                    f.SetValue(c, value);
+                }
+        }
+        // The paint palette's slots (its materials are assets): blank materials for the first ten.
+        go.GetComponent<LevelEditorPaintMaterials>().all = Array.ConvertAll(new Material[10], m => new Material((Shader)null));
+        if (go.GetComponent<LevelEditor>() is LevelEditor editor)
+        {
+            foreach (Component selector in new Component[] { editor.wallCornerSelectorPrefab.AddComponent<WallCornerSelector>(), editor.wallCenterSelectorPrefab.AddComponent<WallCenterSelector>() })
+                foreach (FieldInfo f in selector.GetType().GetFields())
+                    if (f.FieldType == typeof(Renderer))
+                        f.SetValue(selector, new GameObject(f.Name).AddComponent<MeshRenderer>());
+            FillSceneReferences(go.GetComponent<LevelEditorUI>().uploadOverlayPanel.AddComponent<LevelEditorUploadUI>());
+            FillSceneReferences(go.GetComponent<LevelEditorUI>().uploadingOverlayPanel.AddComponent<LevelEditorUploadingUI>());
+        }
+        go.SetActive(true);
+        return go;
+    }
+
+    // A scene's camera, tagged as the main one.
+    static void MainCamera()
+    {
+        var cam = new GameObject("Main Camera");
+        cam.tag = "MainCamera";
+        cam.AddComponent<Camera>();
+    }
+
+    // The elements a scene component holds in an array: one child object each, with the given components.
+    static T[] Elements<T>(Component owner, int count, params Type[] with) where T : Component
+    {
+        var items = new T[count];
+        for (int i = 0; i < count; i++)
+        {
+            var child = new GameObject(typeof(T).Name + i);
+            child.transform.SetParent(owner.transform, false);
+            foreach (Type type in with)
+                FillSceneReferences(child.AddComponent(type));
+            FillSceneReferences(items[i] = child.AddComponent<T>());
+        }
+        return items;
+    }
+
+    // A scroll list's inactive template button, which the list copies for each entry.
+    static void TemplateButton(GameObject button)
+    {
+        button.SetActive(false);
+        button.AddComponent<RectTransform>();
+        FillSceneReferences(button.AddComponent<JALVIRIOButton>());
+        FillSceneReferences(button.AddComponent<FinalMenuStandardButton>());
+    }
+
+    // The FinalMenu scene's scenario picker: its scrollers and leaderboard panel are game components.
+    static GameObject ScenariosMenu()
+    {
+        var go = new GameObject("ScenariosSolo");
+        go.SetActive(false);
+        go.AddComponent<CanvasGroup>();
+        FillSceneReferences(go.AddComponent<FinalMenuTransition>());
+        var menu = go.AddComponent<FinalMenuScenarios>();
+        menu.levelScroller = SceneChild<FinalMenuScrollerButton>(go, "levelScroller", typeof(JALVIRIOButton));
+        menu.levelScrollerConsoles = SceneChild<FinalMenuScrollerButton>(go, "levelScrollerConsoles", typeof(JALVIRIOButton));
+        menu.modeScroller = SceneChild<FinalMenuScrollerButton>(go, "modeScroller", typeof(JALVIRIOButton));
+        menu.leaderboardScroller = SceneChild<FinalMenuScrollerButton>(go, "leaderboardScroller", typeof(JALVIRIOButton));
+        menu.leaderboardUI = SceneChild<FinalMenuLeaderboardUI>(go, "leaderboardUI");
+        menu.playButton = SceneChild<FinalMenuStandardButton>(go, "playButton", typeof(JALVIRIOButton));
+        // The modifiers panel: one toggle per modifier, named "Toggle-<Modifier>" as ModifierToggle reads it.
+        menu.modifiersGroup = SceneChild<CanvasGroup>(go, "modifiersGroup", typeof(FinalMenuTransition));
+        foreach (LevelModifiers.Modifier m in Enum.GetValues(typeof(LevelModifiers.Modifier)))
+            if (m != LevelModifiers.Modifier.None)
+                SceneChild<ModifierToggle>(menu.modifiersGroup.gameObject, "Toggle-" + m, typeof(UnityEngine.UI.Toggle));
+        FillSceneReferences(menu);
+        go.SetActive(true);
+        return go;
+    }
+
+    // The challenge definitions the Arena scene points at are assets (data only they held): none unless a test gives them.
+    public static ArenaChallenge[] ArenaChallenges = new ArenaChallenge[0];
+
+    // The FinalMenu scene's arena screen; its scrollers' label keys are scene data, their counts are the modes and challenges.
+    static GameObject ArenaMenu()
+    {
+        var go = new GameObject("ArenaSolo");
+        go.SetActive(false);
+        go.AddComponent<CanvasGroup>();
+        FillSceneReferences(go.AddComponent<FinalMenuTransition>());
+        var menu = go.AddComponent<FinalMenuArena>();
+        menu.modeScroller = Scroller(go, "modeScroller", 2);
+        menu.challengeScroller = Scroller(go, "challengeScroller", 5);
+        menu.leaderboardScroller = Scroller(go, "leaderboardScroller", 3);
+        menu.leaderboardUI = SceneChild<FinalMenuLeaderboardUI>(go, "leaderboardUI");
+        menu.challengeDetails = SceneChild<ChallengeOption>(go, "challengeDetails");
+        new GameObject("Link").transform.SetParent(menu.challengeDetails.waveImage.transform, false);
+        menu.challengeCanvasGroups = new[] { SceneChild<CanvasGroup>(go, "challengeGroup") };
+        FillSceneReferences(menu);
+        go.SetActive(true);
+        return go;
+    }
+
+    static FinalMenuScrollerButton Scroller(GameObject parent, string name, int count)
+    {
+        var child = new GameObject(name);
+        child.SetActive(false);
+        child.transform.SetParent(parent.transform, false);
+        FillSceneReferences(child.AddComponent<JALVIRIOButton>());
+        var scroller = child.AddComponent<FinalMenuScrollerButton>();
+        FillSceneReferences(scroller);
+        scroller.labels = new string[count];
+        for (int i = 0; i < count; i++)
+            scroller.labels[i] = "";
+        child.SetActive(true);
+        return scroller;
+    }
+
+    static T SceneChild<T>(GameObject parent, string name, params Type[] alongside) where T : Component
+    {
+        var child = new GameObject(name);
+        child.transform.SetParent(parent.transform, false);
+        foreach (Type type in alongside)
+            FillSceneReferences(child.AddComponent(type));
+        T component = child.AddComponent<T>();
+        FillSceneReferences(component);
+        return component;
+    }
+
+    // The game's components every level scene holds: its managers and the player.
+    public static void LevelSceneContent()
+    {
+        SceneObject("AddMissingManagers", typeof(AddMissingManagers));
+        SceneObject("Level", typeof(Level), typeof(LevelSetup), typeof(LevelProgression), typeof(EntityManager), typeof(EnemyManager), typeof(LevelMusic));
+        // The player: its camera is the scene's main camera; its rig holds the IK and the arm and foot weapons.
+        var player = new GameObject("Player");
+        player.SetActive(false);
+        foreach (Type type in new[] { typeof(CapsuleCollider), typeof(CharacterController), typeof(Rigidbody), typeof(PTTRFirstPersonController), typeof(WeaponAttack), typeof(PTTRPlayer) })
+            FillSceneReferences(player.AddComponent(type));
+        player.GetComponent<PTTRPlayer>().mainCamera.tag = "MainCamera";
+        SceneChild<RootMotion.FinalIK.FullBodyBipedIK>(player, "Rig");
+        player.GetComponent<WeaponAttack>().armsWeapon = SceneChild<ArmsWeapon>(player, "armsWeapon");
+        player.GetComponent<WeaponAttack>().footWeapon = SceneChild<ArmsWeapon>(player, "footWeapon");
+        player.SetActive(true);
+        SceneObject("PauseMenu", typeof(CanvasGroup), typeof(PauseMenu));
+        SceneObject("WinLoseUI", typeof(RectTransform), typeof(CanvasGroup), typeof(EndOfLevelStats), typeof(WinLoseUI));
+    }
+
+    // The main menu's options section: a widget per option, each bound to its setting and its control's
+    // onValueChanged wired to the widget, as the scene file holds them.
+    static GameObject OptionsMenu()
+    {
+        var section = SceneObject("OptionsMenu", typeof(CanvasGroup), typeof(FinalMenuTransition));
+        OptionWidget(section, "MotionBlur", go => { go.GetComponent<FinalMenuScrollerButton>().labels = new[] { "OFF", "ON" }; go.GetComponent<FinalMenuOptionScrollToggle>().setting = FinalMenuOptionScrollToggle.Setting.MotionBlur; },
+            typeof(JALVIRIOButton), typeof(FinalMenuScrollerButton), typeof(FinalMenuOptionScrollToggle));
+        foreach (var setting in new[] { FinalMenuOptionToggle.Setting.InvertYLook, FinalMenuOptionToggle.Setting.GamepadVibration, FinalMenuOptionToggle.Setting.ShowCrosshair })
+            OptionWidget(section, setting.ToString(), go => { go.GetComponent<FinalMenuOptionToggle>().setting = setting; go.GetComponent<JALVIRIOToggle>().group = null; }, typeof(JALVIRIOToggle), typeof(FinalMenuOptionToggle));
+        foreach (var setting in new[] { SettingsManager.SettingKeys.VolumeMaster, SettingsManager.SettingKeys.VolumeEffects, SettingsManager.SettingKeys.VolumeMusic })
+            OptionWidget(section, setting.ToString(), go => { var s = go.GetComponent<SettingSlider>(); s.setting = setting; s.slider.onValueChanged.AddListener(v => s.SliderChanged()); }, typeof(SettingSlider));
+        OptionWidget(section, "Language", go => { var d = go.GetComponent<LocalisationDropdown>(); d.dropdown.onValueChanged.AddListener(v => d.DropdownChanged()); }, typeof(LocalisationDropdown));
+        return section;
+    }
+
+    static void OptionWidget(GameObject section, string name, Action<GameObject> bind, params Type[] components)
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        go.transform.SetParent(section.transform, false);
+        foreach (Type type in components)
+            FillSceneReferences(go.AddComponent(type));
+        bind(go);
+        go.SetActive(true);
     }
 
     // An object of a scene with the given game components; their engine references are in place

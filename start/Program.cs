@@ -21,6 +21,10 @@ public static class Program
         Debug.Log("GameManager.LoadedCorrectly: " + GameManager.LoadedCorrectly + ", InMenu: " + GameManager.InMenu);
         Debug.Log("Save folder: " + Application.persistentDataPath);
         Debug.Log("Main menu up: " + (UnityEngine.Object.FindObjectOfType<FinalMenuMainMenu>() != null));
+        // The window closes at the end of the run: the engine sends the game its quit messages (as when the player
+        // closes the window) and the process ends, whatever threads the game left running.
+        Application.Quit();
+        Environment.Exit(0);
         return 0;
     }
 }

@@ -15,6 +15,6 @@ public class BootTests
         Assert.False(GameManager.IsUserAuthorized());
         Assert.NotNull(Object.FindObjectOfType<FinalMenuMainMenu>());
         Assert.True(File.Exists(Path.Combine(Game.DataPath, "Settings", "settings.dat")));
-        Assert.DoesNotContain(Game.Log, l => l.StartsWith("Exception"));
+        Assert.DoesNotContain(Game.BootLog, l => l.StartsWith("Exception"));
     }
 }

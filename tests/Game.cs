@@ -12,6 +12,8 @@ public static class Game
 {
     public static readonly List<string> Log = new List<string>();
     public static string DataPath { get; private set; }
+    // The log lines of the boot itself, before any test drove the game.
+    public static List<string> BootLog { get; private set; }
     static bool booted;
 
     public static void Boot()
@@ -22,10 +24,11 @@ public static class Game
         DataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(DataPath);
         Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", DataPath);
-        Application.logMessageReceived += (message, stack, type) => { lock (Log) Log.Add(type + ": " + message); };
+        Application.logMessageReceived += (message, stack, type) => { lock (Log) Log.Add(type + ": " + message + (type == LogType.Exception ? " @ " + stack.Trim().Split('\n')[0] : "")); };
         GameBoot.Start();
         Assert.True(RunUntil(() => Scene == "FinalMenu" && UnityEngine.Object.FindObjectOfType<FinalMenuMainMenu>() != null, 3000));
         EngineLoop.RunFrames(120);
+        lock (Log) BootLog = new List<string>(Log);
     }
 
     public static string Scene => SceneManager.GetActiveScene().name;

@@ -1,6 +1,6 @@
 // Stand-in for I2 Localization (I2.Loc): a small working replacement written from the game's calls.
-// Languages and terms are whatever is added through AddLanguage / AddTerm (the engine loads them from the
-// game's language-source asset, which is not here); a term with no translation is not found (TryGetTranslation
+// Languages are read from the game's language list (I2Languages.txt, beside the game); terms are whatever is added
+// through AddTerm (the game's translations are not here); a term with no translation is not found (TryGetTranslation
 // answers false and null), and the game's LocalisationManager.Translate then falls back to the key.
 using System;
 using System.Collections.Generic;
@@ -19,6 +19,18 @@ namespace I2.Loc
         static readonly Dictionary<string, Dictionary<string, string>> terms = new Dictionary<string, Dictionary<string, string>>();
         static string currentLanguage = "";
         static string currentLanguageCode = "";
+
+        // The game's language source, shipped beside the game as I2Languages.txt ("name<TAB>code" lines).
+        static LocalizationManager()
+        {
+            string file = System.IO.Path.Combine(AppContext.BaseDirectory, "I2Languages.txt");
+            if (!System.IO.File.Exists(file)) return;
+            foreach (string line in System.IO.File.ReadAllLines(file))
+            {
+                string[] p = line.Split('\t');
+                if (p.Length == 2 && !line.StartsWith("#")) AddLanguage(p[0], p[1]);
+            }
+        }
 
         public static string CurrentLanguage
         {

@@ -1,0 +1,151 @@
+using System;
+using System.Linq;
+using TNet;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+// J12 online co-op, hosted on this machine through the game's TNet network manager.
+public class CoopTests
+{
+    [Fact]
+    public void CoopHostsALocalTNetSessionWhereAPackedRfcReachesItsObjectAndARemoteJoinFailsCleanly()
+    {
+        Game.ToMainMenu();
+        // The PC managers hold the Steam manager, which can't host while Steam is off; the game's
+        // TNet manager (as its network test scene uses it) takes its place for this session.
+        Object.DestroyImmediate(GameBoot.Managers.GetComponent<SteamNetworkManager>());
+        var net = GameBoot.Managers.AddComponent<TNetNetworkManager>();
+        var synced = new GameObject("Synced");
+        try
+        {
+            Assert.Same(net, NetworkManager.Instance);
+            Assert.False(SteamNetworkManager.JoinLobby(new Steamworks.CSteamID(109775240917245952UL)));
+
+            int logStart = Game.Log.Count;
+            Assert.True(NetworkManager.Instance.JoinServer(new ServerInfo { serverName = "Remote", serverIP = "192.0.2.7" }));
+            Assert.False(NetworkManager.IsMultiplayer);
+            Assert.Contains(Game.Log.Skip(logStart), l => l == "Warning: Failed to connect to server");
+
+            NetworkManager.Instance.StartServer(NetworkManager.ServerVisibilityPrivate, "Coop", ServerInfo.GameModeLevel, "Arena", 2);
+            Assert.True(NetworkManager.IsMultiplayerAndHost && NetworkManager.IsMultiplayer && TNManager.isInChannel);
+            Assert.True(NetworkManager.Instance.IsVersionCompatible(ServerListManager.thisServer.version));
+
+            synced.SetActive(false);
+            synced.AddComponent<TNObject>().uid = 77;
+            synced.AddComponent<TNetPacketHandler>();
+            synced.SetActive(true);
+            logStart = Game.Log.Count;
+            NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.All, false, null, synced.GetComponent<TNObject>(), 213, new Vector3(1f, 2f, 3f));
+            Assert.Contains(Game.Log.Skip(logStart), l => l.EndsWith(" : " + new Vector3(1f, 2f, 3f)));
+
+            // Chat: what the chat box runs on Return (keys can't be pressed on the stand-in), then the box shows the line.
+            var chat = GameBoot.SceneObject("Chat", typeof(UnityEngine.EventSystems.EventSystem), typeof(ChatUI)).GetComponent<ChatUI>();
+            NetChat.AddChatMessage(GameManager.GetUsername(), "gg");
+            NetworkManager.SendChatMessage("gg");
+            EngineLoop.RunFrames(2);
+            Assert.Contains("gg", chat.chatList.text);
+            Assert.DoesNotContain(Game.Log.Skip(logStart), l => l.StartsWith("Exception"));
+
+            // Play: the co-op level select's load (scenario mode, first scenario), on its scrollers alone.
+            var select = new GameObject("AnyLevelSelect");
+            select.SetActive(false);
+            var levelSelect = select.AddComponent<FinalMenuAnyLevelSelect>();
+            levelSelect.scrollerMode = select.AddComponent<FinalMenuScrollerButton>();
+            levelSelect.scrollerScenario = levelSelect.scrollerMode;
+            logStart = Game.Log.Count;
+            levelSelect.LoadLevel();
+            Object.DestroyImmediate(select);
+            Assert.True(Game.RunUntil(() => Game.Scene == "BikerBar" && !NetSceneManager.Instance.IsLoading() && !NetSceneManager.BeginningLevel, 3000));
+            Assert.Contains(Game.Log.Skip(logStart), l => l == "Log: Sent Level Load message to clients. BikerBar");
+            Assert.True(NetworkManager.IsMultiplayerAndHost);
+            Assert.NotNull(CharacterManager.player);
+            Assert.Same(CharacterManager.player, EntityManager.MainPlayer);
+            Assert.Contains(Game.Log.Skip(logStart), l => l == "Log: Level ready to begin");
+
+            NetworkManager.Instance.Disconnect();
+            Assert.False(NetworkManager.IsMultiplayer || TNManager.isConnected);
+        }
+        finally
+        {
+            Object.DestroyImmediate(synced);
+            NetChat.ClearMessages();
+            Object.DestroyImmediate(net);
+            GameBoot.Managers.AddComponent<SteamNetworkManager>();
+            Game.ToMainMenu();
+        }
+        Assert.False(PTTRPlayer.SlowBo);
+    }
+}
+
+public class CoopRulesTests
+{
+    [Fact]
+    public void OnlyTheSixLevelFreeMessageTypesAreNotSceneSpecific()
+    {
+        foreach (byte type in new byte[] { 1, 8, 9, 13, 46, 50 })
+            Assert.False(PTTRNet.IsPacketSceneSpecific(type));
+        foreach (byte type in new byte[] { 0, 2, 7, 12, 45, 47, 49, 51, 127 })
+            Assert.True(PTTRNet.IsPacketSceneSpecific(type));
+    }
+
+    [Fact]
+    public void PacketIdsCarryTheLevelBitAndOnlyRfcsBelow200AreTiedToIt()
+    {
+        uint saved = NetworkManager.CurrentLevelPacketID;
+        try
+        {
+            NetworkManager.CurrentLevelPacketID = 256;
+            Assert.Equal(8 | 128, NetworkManager.InsertLevelPacketIDIntoUpperBit(8));
+            Assert.Equal(new byte[] { 5, 3 | 128 }, PTTRNet.OneByteArray(5, 3));
+            NetworkManager.SwapCurrentLevelPacketID();
+            Assert.Equal(0u, NetworkManager.CurrentLevelPacketID);
+            Assert.Equal(8, NetworkManager.InsertLevelPacketIDIntoUpperBit(8 | 128));
+
+            NetworkManager.DecodeUID((77u << 9) + 256 + 213, out uint obj, out uint level, out byte rfc);
+            Assert.Equal((77u, 256u, (byte)213), (obj, level, rfc));
+            Assert.True(PTTRNet.PacketAllowedThisSceneID(213, 256));
+            Assert.False(PTTRNet.PacketAllowedThisSceneID(111, 256));
+            Assert.True(PTTRNet.PacketAllowedThisSceneID(111, 0));
+        }
+        finally
+        {
+            NetworkManager.CurrentLevelPacketID = saved;
+        }
+    }
+
+    [Fact]
+    public void CompressionKeepsDirectionsSignsAndHalfPrecisionPositions()
+    {
+        foreach (Vector3 v in new[] { new Vector3(1f, 0f, 0f), new Vector3(-0.6f, 0.8f, 0f), new Vector3(0.2f, -0.3f, -0.93f) })
+        {
+            Vector3 back = JALVIRIOCompression.DecompressDirectionVectorFromUInt16(JALVIRIOCompression.CompressDirectionVectorToUInt16(v.normalized));
+            Assert.True(Vector3.Angle(v, back) < 2f, v + " came back as " + back);
+        }
+        Vector3 position = new Vector3(12.5f, -3.25f, 1000f);
+        Assert.Equal(position, JALVIRIOCompression.DecompressVector3From6Bytes(JALVIRIOCompression.CompressVector3To6Bytes(position), 0));
+        Assert.Equal(128, JALVIRIOCompression.Float01ToByte(0.5f));
+        Assert.Equal(255, JALVIRIOCompression.Float01ToByte(1f));
+    }
+
+    [Fact]
+    public void OnlyTheSameVersionIsCompatible()
+    {
+        Game.Boot();
+        var saved = NetworkManager.CompatibleVersions.ToList();
+        try
+        {
+            Assert.True(NetworkManager.Instance.IsVersionCompatible(PaintTheTownRed.RuntimeVersion));
+            Assert.False(NetworkManager.Instance.IsVersionCompatible(PaintTheTownRed.RuntimeVersion + ".1"));
+            NetworkManager.CompatibleVersions.Clear();
+            Assert.True(NetworkManager.Instance.IsVersionCompatible(PaintTheTownRed.RuntimeVersion));
+            Assert.False(NetworkManager.Instance.IsVersionCompatible(""));
+            Assert.False(PaintTheTownRed.CompatibleMultiplayerVersion("1.0.3", "1.0.30"));
+        }
+        finally
+        {
+            NetworkManager.CompatibleVersions.Clear();
+            NetworkManager.CompatibleVersions.AddRange(saved);
+        }
+    }
+}

@@ -1,0 +1,210 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class LevelEditorJobTests
+{
+    static LevelEditor OpenEditor()
+    {
+        Game.ToMainMenu();
+        UnityEngine.Object.FindObjectOfType<FinalMenuMainMenu>().LevelEditor();
+        Assert.True(Game.RunUntil(() => Game.Scene == "LevelEditor" && LevelEditor.Instance != null, 3000));
+        EngineLoop.RunFrames(5);
+        return LevelEditor.Instance;
+    }
+
+    static string SaveNewLevel(LevelEditor editor)
+    {
+        editor.AddRoom(new Vector3(20f, 0f, 0f), new Vector3(30f, 0f, 12f), 6f);
+        editor.AddPlatform(new Vector3(-5f, 0f, 0f), new Vector3(-1f, 0f, 4f), 1f);
+        Assert.True(editor.AddStairs(new Vector3(0f, 0f, 10f)));
+        EngineLoop.RunFrames(3);
+        editor.SaveLevel("EditorJob" + Guid.NewGuid().ToString("N").Substring(0, 8));
+        return LevelEditor.CurrentLevelFile;
+    }
+
+    // J7: menu -> editor, place a room, platform and stairs, save the .lev, load it back equal, test-play it.
+    [Fact]
+    public void EditorPlacesSavesLoadsAndTestPlaysALevel()
+    {
+        LevelEditor editor = OpenEditor();
+        string file = SaveNewLevel(editor);
+        Assert.True(File.Exists(file));
+        Assert.True(editor.IsLevelSavedAsCurrent());
+        Assert.Equal(2, editor.ugcLevel.roomStates.Count);
+
+        var loaded = new UGCLevel();
+        Assert.True(LevelEditor.LoadUGCLevelFromFile(file, ref loaded));
+        Assert.Equal(editor.ugcLevel.md5Hash, loaded.md5Hash);
+        Assert.Equal(editor.ugcLevel.SerializeToByteArray(), loaded.SerializeToByteArray());
+
+        LevelEditorUI.Instance.ButtonDoPlay();
+        Assert.True(Game.RunUntil(() => Game.Scene == "LevelEditorPlay" && LevelEditorPlay.Instance?.ugcLevel != null, 3000));
+        Assert.True(LevelEditor.TestingLevel);
+        Assert.Equal(loaded.md5Hash, LevelEditorPlay.Instance.ugcLevel.md5Hash);
+        LevelEditor.AutoLoadFile = LevelEditor.AutoSetLevelSimpleName = null; // test play's hand-back to the editor
+        LevelEditor.TestingLevel = false;
+    }
+
+    // J8: the upload panel's readiness rules; with all met the upload goes to Steam's check and fails there.
+    [Fact]
+    public void UploadWaitsForNameCompletionPreviewAndSaveThenStopsAtSteam()
+    {
+        LevelEditor editor = OpenEditor();
+        SaveNewLevel(editor);
+        LevelEditorUploadUI upload = LevelEditorUI.Instance.uploadOverlayPanel.GetComponent<LevelEditorUploadUI>();
+        LevelEditor.CurrentUploadStatus = LevelEditor.UploadStatus.NotUploading;
+        LevelEditor.CurrentNameUniqueness = LevelEditor.NameCheckResult.Unique;
+        upload.ButtonUpload();
+        Assert.Equal(LevelEditor.UploadStatus.NotUploading, LevelEditor.CurrentUploadStatus); // not completed, no preview
+
+        LevelEditor.SuccessfulLevelPlays.Add(editor.ugcLevel.md5Hash);
+        File.WriteAllBytes(editor.GetCurrentPreviewImagePath(), new byte[] { 1 });
+        try
+        {
+            LevelEditor.CurrentNameUniqueness = LevelEditor.NameCheckResult.NotUnique;
+            Assert.False(upload.UploadAllowed());
+            LevelEditor.CurrentNameUniqueness = LevelEditor.NameCheckResult.Unique;
+            Assert.True(upload.UploadAllowed());
+            editor.AddStairs(new Vector3(5f, 0f, 5f));
+            EngineLoop.RunFrames(2);
+            editor.ugcLevel.md5Hash = null; // edited since the save
+            Assert.False(upload.UploadAllowed());
+            editor.SaveCurrentLevel();
+            LevelEditor.SuccessfulLevelPlays.Add(editor.ugcLevel.md5Hash);
+            upload.ButtonUpload();
+            Assert.Equal(LevelEditor.UploadStatus.UploadFailed, LevelEditor.CurrentUploadStatus);
+        }
+        finally
+        {
+            LevelEditorUI.Instance.ButtonCloseMenuOverlay();
+            LevelEditor.SuccessfulLevelPlays.Clear();
+            LevelEditor.CurrentNameUniqueness = LevelEditor.NameCheckResult.Checking;
+            LevelEditor.CurrentUploadStatus = LevelEditor.UploadStatus.NotUploading;
+        }
+    }
+
+    static string WriteLevelFile(string name, byte version)
+    {
+        var level = new UGCLevel { levelName = name };
+        string file = Path.Combine(Game.DataPath, name + ".lev");
+        Assert.True(LevelEditor.SaveUGCLevelToFile(level, file));
+        if (version != LevelEditor.CurrentVersion)
+        {
+            byte[] raw = new byte[0], packed = new byte[0];
+            Assert.True(LZ4.decompressBuffer(File.ReadAllBytes(file), ref raw, true));
+            raw[0] = version;
+            Assert.True(LZ4.compressBuffer(raw, ref packed, 9, true));
+            File.WriteAllBytes(file, packed);
+        }
+        return file;
+    }
+
+    // J9: a Workshop level file on disk is played and recorded as played.
+    [Fact]
+    public void WorkshopLevelFromDiskIsPlayedAndListedAsPlayed()
+    {
+        Game.ToMainMenu();
+        var ugc = new JALVIRIOSteamUGC.UGCInstalled { levelFile = WriteLevelFile("Workshop", 8), publishedFileId = new Steamworks.PublishedFileId_t(4242), title = "Workshop" };
+        var element = GameBoot.SceneObject("UGCLevel", typeof(CanvasGroup), typeof(MenuElementUGCLevel)).GetComponent<MenuElementUGCLevel>();
+        element.Setup(ugc);
+        element.Play();
+        Assert.True(Game.RunUntil(() => Game.Scene == "LevelEditorPlay" && LevelEditorPlay.Instance != null, 3000));
+        Assert.False(LevelEditor.TestingLevel);
+        Assert.Contains(4242UL, GameManager.PlayedUGCLevels);
+        GameManager.PlayedUGCLevels.Remove(4242UL);
+    }
+
+    // The harmless mistake: a level saved by a newer editor is refused, not played.
+    [Fact]
+    public void LevelFromNewerEditorIsRefused()
+    {
+        Game.ToMainMenu();
+        string file = WriteLevelFile("Future", 9);
+        var level = new UGCLevel();
+        Assert.False(LevelEditor.LoadUGCLevelFromFile(file, ref level));
+        GameManager.PlayUGCLevel(new JALVIRIOSteamUGC.UGCInstalled { levelFile = file, publishedFileId = new Steamworks.PublishedFileId_t(4343) });
+        EngineLoop.RunFrames(30);
+        Assert.Equal("FinalMenu", Game.Scene);
+        Assert.DoesNotContain(4343UL, GameManager.PlayedUGCLevels);
+    }
+
+    // Each older file version (1..8) loads through its own branch of the reader.
+    [Fact]
+    public void EachSerialiserVersionLoads()
+    {
+        Game.ToMainMenu();
+        for (byte v = 1; v <= 8; v++)
+        {
+            var level = new UGCLevel();
+            if (v < 4)
+            {
+                // versions 1-3 lack the v4 section (1 also the v2 one): drop them from a current file
+                byte[] raw = new byte[0], packed = new byte[0];
+                Assert.True(LZ4.decompressBuffer(File.ReadAllBytes(WriteLevelFile("V" + v, 8)), ref raw, true));
+                int nameEnd = 2 + raw[1];
+                int v2 = BitConverter.ToInt32(raw, nameEnd);
+                int v4 = BitConverter.ToInt32(raw, nameEnd + 4 + v2);
+                byte[] main = raw[(nameEnd + 4 + v2 + 4 + v4)..];
+                byte[] head = v == 1 ? raw[..nameEnd] : raw[..(nameEnd + 4 + v2)];
+                byte[] file = new byte[head.Length + main.Length];
+                head.CopyTo(file, 0); main.CopyTo(file, head.Length);
+                file[0] = v;
+                Assert.True(LZ4.compressBuffer(file, ref packed, 9, true));
+                File.WriteAllBytes(Path.Combine(Game.DataPath, "V" + v + ".lev"), packed);
+            }
+            else
+                WriteLevelFile("V" + v, v);
+            Assert.True(LevelEditor.LoadUGCLevelFromFile(Path.Combine(Game.DataPath, "V" + v + ".lev"), ref level), "version " + v);
+            Assert.Equal(v, level.version);
+            Assert.Equal("V" + v, level.levelName);
+        }
+    }
+
+    // Undo goes back to the state before the last change, redo forward again.
+    [Fact]
+    public void UndoAndRedoRestoreRecordedStates()
+    {
+        LevelEditor editor = OpenEditor();
+        UGCLevel level = editor.ugcLevel;
+        int rooms = level.roomStates.Count;
+        editor.AddRoom(new Vector3(40f, 0f, 0f), new Vector3(50f, 0f, 10f), 6f);
+        EngineLoop.RunFrames(2);
+        Assert.Equal(rooms + 1, level.roomStates.Count);
+        Assert.True(UGCLevel.BackOneState(level));
+        Assert.Equal(rooms, level.roomStates.Count);
+        Assert.True(UGCLevel.ForwardOneState(level));
+        Assert.Equal(rooms + 1, level.roomStates.Count);
+        Assert.False(UGCLevel.ForwardOneState(level));
+    }
+
+    // A new room takes the lowest id not in use.
+    [Fact]
+    public void NewRoomIdIsTheLowestFree()
+    {
+        LevelEditor editor = OpenEditor();
+        editor.CreateNewLevel();
+        UGCLevel level = editor.ugcLevel;
+        editor.AddRoom(new Vector3(40f, 0f, 0f), new Vector3(50f, 0f, 10f), 6f);
+        editor.AddRoom(new Vector3(60f, 0f, 0f), new Vector3(70f, 0f, 10f), 6f);
+        Assert.Equal(new byte[] { 0, 1, 2 }, level.roomStates.Select(r => r.roomID).ToArray());
+        editor.DeleteRoom(LevelEditor.GetRoomByID(1));
+        Assert.Equal(1, level.GetNewRoomID(out bool success));
+        Assert.True(success);
+    }
+
+    // The navmesh cache is used only for the same level version and hash.
+    [Fact]
+    public void PathCacheIsValidOnlyForItsLevel()
+    {
+        byte[] hash = System.Text.Encoding.UTF8.GetBytes("abc123");
+        byte[] file = new byte[] { 0xFF, 0x2A, 0x41, 0x57, 0xFA, 0xFA, 2, 0, 1, 2, 1, 8, (byte)hash.Length, 0, 0, 0 }.Concat(hash).Concat(new byte[] { 7, 9 }).ToArray();
+        Assert.True(LevelEditorPlay.CacheFileIsValid(8, "abc123", file, out byte[] graphs));
+        Assert.Equal(new byte[] { 7, 9 }, graphs);
+        Assert.False(LevelEditorPlay.CacheFileIsValid(8, "abc124", file, out _));
+        Assert.False(LevelEditorPlay.CacheFileIsValid(7, "abc123", file, out _));
+        Assert.False(LevelEditorPlay.CacheFileIsValid(8, "abc123", file[..12], out _));
+    }
+}
