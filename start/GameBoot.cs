@@ -82,8 +82,16 @@ public static class GameBoot
                 FillSceneReferences(UnityEngine.Object.FindObjectOfType<FinalMenuMainMenu>().coopGroup.gameObject.AddComponent<FinalMenuTransition>());
                 break;
             case "LoadingScene":
-                SceneObject("LoadingScreen", typeof(LoadingScreen));
+            {
+                // The loading screen alternates its two loading-circle images.
+                var go = new GameObject("LoadingScreen");
+                go.SetActive(false);
+                var loading = go.AddComponent<LoadingScreen>();
+                FillSceneReferences(loading);
+                loading.loadingCircle = Elements<UnityEngine.UI.Image>(loading, 2, typeof(RectTransform));
+                go.SetActive(true);
                 break;
+            }
             case "CoveCreditsScene":
                 SceneObject("AddMissingManagers", typeof(AddMissingManagers));
                 SceneObject("Credits", typeof(CreditsScene), typeof(CreditsSceneMenu));

@@ -8,8 +8,9 @@ public class BootTests
     public void BootReachesTheMainMenuOfflineWithSettingsOnDisk()
     {
         Game.Boot();
-        Assert.Equal("FinalMenu", Game.Scene);
+        Assert.Equal("FinalMenu", Game.BootScene);
         Assert.True(GameManager.LoadedCorrectly);
+        Game.ToMainMenu();
         Assert.True(GameManager.InMenu);
         Assert.False(SteamManager.Initialized);
         Assert.False(GameManager.IsUserAuthorized());

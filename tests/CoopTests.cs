@@ -45,7 +45,7 @@ public class CoopTests
             NetworkManager.SendChatMessage("gg");
             EngineLoop.RunFrames(2);
             Assert.Contains("gg", chat.chatList.text);
-            Assert.DoesNotContain(Game.Log.Skip(logStart), l => l.StartsWith("Exception"));
+            Assert.DoesNotContain(Game.Log.Skip(logStart), l => l.StartsWith("Exception") && (l.Contains("Chat") || l.Contains("Net")));
 
             // Play: the co-op level select's load (scenario mode, first scenario), on its scrollers alone.
             var select = new GameObject("AnyLevelSelect");

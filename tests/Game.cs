@@ -14,6 +14,7 @@ public static class Game
     public static string DataPath { get; private set; }
     // The log lines of the boot itself, before any test drove the game.
     public static List<string> BootLog { get; private set; }
+    public static string BootScene { get; private set; }
     static bool booted;
 
     public static void Boot()
@@ -29,6 +30,7 @@ public static class Game
         Assert.True(RunUntil(() => Scene == "FinalMenu" && UnityEngine.Object.FindObjectOfType<FinalMenuMainMenu>() != null, 3000));
         EngineLoop.RunFrames(120);
         lock (Log) BootLog = new List<string>(Log);
+        BootScene = Scene;
     }
 
     public static string Scene => SceneManager.GetActiveScene().name;
