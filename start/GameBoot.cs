@@ -75,23 +75,18 @@ public static class GameBoot
                 break;
             case "FinalMenu":
                 SceneObject("AddMissingManagers", typeof(AddMissingManagers));
-                SceneObject("FinalMenu", typeof(FinalMenu), typeof(FinalMenuTransition), typeof(FinalMenuMainMenu))
-                    .GetComponent<FinalMenuMainMenu>().scenariosSoloGroup = ScenariosMenu().GetComponent<CanvasGroup>();
-                UnityEngine.Object.FindObjectOfType<FinalMenuMainMenu>().arenaSoloGroup = ArenaMenu().GetComponent<CanvasGroup>();
-                UnityEngine.Object.FindObjectOfType<FinalMenuMainMenu>().optionsGroup = OptionsMenu().GetComponent<CanvasGroup>();
-                FillSceneReferences(UnityEngine.Object.FindObjectOfType<FinalMenuMainMenu>().coopGroup.gameObject.AddComponent<FinalMenuTransition>());
-                break;
-            case "LoadingScene":
             {
-                // The loading screen alternates its two loading-circle images.
-                var go = new GameObject("LoadingScreen");
-                go.SetActive(false);
-                var loading = go.AddComponent<LoadingScreen>();
-                FillSceneReferences(loading);
-                loading.loadingCircle = Elements<UnityEngine.UI.Image>(loading, 2, typeof(RectTransform));
-                go.SetActive(true);
+                var mainMenu = SceneObject("FinalMenu", typeof(FinalMenu), typeof(FinalMenuTransition), typeof(FinalMenuMainMenu)).GetComponent<FinalMenuMainMenu>();
+                mainMenu.scenariosSoloGroup = ScenariosMenu().GetComponent<CanvasGroup>();
+                mainMenu.arenaSoloGroup = ArenaMenu().GetComponent<CanvasGroup>();
+                mainMenu.optionsGroup = OptionsMenu().GetComponent<CanvasGroup>();
+                FillSceneReferences(mainMenu.coopGroup.gameObject.AddComponent<FinalMenuTransition>());
                 break;
             }
+            case "LoadingScene":
+                // The loading screen alternates its two loading-circle images.
+                SceneObject("LoadingScreen", go => { var loading = go.GetComponent<LoadingScreen>(); loading.loadingCircle = Elements<UnityEngine.UI.Image>(loading, 2, typeof(RectTransform)); }, typeof(LoadingScreen));
+                break;
             case "CoveCreditsScene":
                 SceneObject("AddMissingManagers", typeof(AddMissingManagers));
                 SceneObject("Credits", typeof(CreditsScene), typeof(CreditsSceneMenu));
@@ -226,13 +221,12 @@ public static class GameBoot
             case "EndlessArena":
             {
                 LevelSceneContent();
-                var go = new GameObject("EndlessArena");
-                go.SetActive(false);
-                var endless = go.AddComponent<EndlessArena>();
-                FillSceneReferences(endless);
-                endless.arenaEnvironment = SceneChild<EndlessArenaEnvironment>(go, "arenaEnvironment");
-                endless.leaderboardUI = SceneChild<FinalMenuLeaderboardUI>(go, "leaderboardUI");
-                go.SetActive(true);
+                SceneObject("EndlessArena", go =>
+                {
+                    var endless = go.GetComponent<EndlessArena>();
+                    endless.arenaEnvironment = SceneChild<EndlessArenaEnvironment>(go, "arenaEnvironment");
+                    endless.leaderboardUI = SceneChild<FinalMenuLeaderboardUI>(go, "leaderboardUI");
+                }, typeof(EndlessArena));
                 break;
             }
             case "BeneathHub":
@@ -255,11 +249,7 @@ public static class GameBoot
             case "BeneathLevel":
             {
                 LevelSceneContent();
-                var generator = new GameObject("ModuleLevelGenerator");
-                generator.SetActive(false);
-                FillSceneReferences(generator.AddComponent<ModuleLevelGenerator>());
-                generator.GetComponent<ModuleLevelGenerator>().level = generator.AddComponent<BeneathLevel>();
-                generator.SetActive(true);
+                SceneObject("ModuleLevelGenerator", go => go.GetComponent<ModuleLevelGenerator>().level = go.AddComponent<BeneathLevel>(), typeof(ModuleLevelGenerator));
                 break;
             }
             default:
@@ -448,25 +438,21 @@ public static class GameBoot
         return section;
     }
 
-    static void OptionWidget(GameObject section, string name, Action<GameObject> bind, params Type[] components)
-    {
-        var go = new GameObject(name);
-        go.SetActive(false);
-        go.transform.SetParent(section.transform, false);
-        foreach (Type type in components)
-            FillSceneReferences(go.AddComponent(type));
-        bind(go);
-        go.SetActive(true);
-    }
+    static void OptionWidget(GameObject section, string name, Action<GameObject> bind, params Type[] components) =>
+        SceneObject(name, go => { go.transform.SetParent(section.transform, false); bind(go); }, components);
 
     // An object of a scene with the given game components; their engine references are in place
     // before they wake, as the scene's loader leaves them.
-    public static GameObject SceneObject(string name, params Type[] components)
+    public static GameObject SceneObject(string name, params Type[] components) => SceneObject(name, null, components);
+
+    // The same, with the scene's own links set up (setUp) before the object wakes.
+    public static GameObject SceneObject(string name, Action<GameObject> setUp, params Type[] components)
     {
         var go = new GameObject(name);
         go.SetActive(false);
         foreach (Type type in components)
             FillSceneReferences(go.AddComponent(type));
+        setUp?.Invoke(go);
         go.SetActive(true);
         return go;
     }
