@@ -164,7 +164,6 @@ public static class GameBoot
                 starts.SetActive(false);
                 starts.AddComponent<PlayerStartPositions>().playerSpawnPoints = Array.ConvertAll(new int[4], i => new GameObject("PlayerSpawn").transform);
                 starts.SetActive(true);
-                SceneObject("LevelMusic", typeof(LevelMusic));
                 SceneObject("SoundOcclusionListener", typeof(SoundOcclusionListener));
                 SceneObject("Pathfinding", typeof(ScenePathfindingSettings));
                 EditorSceneObject("LevelEditorPlay", typeof(LevelEditorPlay));
