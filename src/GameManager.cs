@@ -1226,7 +1226,7 @@ public class GameManager : MonoBehaviour
 
 		SaveManager.SaveGame(-1);
 		StatsManager.StoreStats(true);
-		SaveManager.AppendLogToFile("**** Clean Exit ****", null, LogType.Log, false);
+		SaveManager.AppendLogToFile("**** Clean Exit ****", null, LogType.Log, false, true);
 
 		if (GameManager.Instance)
 		{

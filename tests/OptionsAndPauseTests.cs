@@ -7,7 +7,7 @@ using UnityEngine;
 using Xunit;
 using Keys = SettingsManager.SettingKeys;
 
-// J13 options, J19 pause / restart / leave / quit, from the main menu the start boots.
+// Options, pause / restart / leave / quit, from the main menu the start boots.
 public class OptionsAndPauseTests
 {
     static string SettingsFile => Path.Combine(Game.DataPath, "Settings", "settings.dat");
@@ -164,7 +164,7 @@ public class OptionsAndPauseTests
         Assert.Equal(1f, Find<WinLoseUI>().GetComponent<CanvasGroup>().alpha);
     }
 
-    // J19: in a level the player pauses and resumes, restarts from the pause menu and from the lose panel,
+    // In a level the player pauses and resumes, restarts from the pause menu and from the lose panel,
     // and leaves to the main menu from both.
     [Fact]
     public void OptionsAndPausePauseResumeRestartAndLeaveToMenu()
@@ -217,8 +217,8 @@ public class OptionsAndPauseTests
         }
     }
 
-    // J19 quit, in a process of its own since the game's quit ends the process: the start runs to the menu,
-    // the window closes, and the game quits cleanly and writes its save.
+    // Quit, in a process of its own since the game's quit ends the process: the start runs to the menu,
+    // the window closes, and the game quits cleanly, writes its save and ends its log with the clean exit.
     [Fact]
     public void OptionsAndPauseQuitSavesAndEndsTheGame()
     {
@@ -239,5 +239,6 @@ public class OptionsAndPauseTests
         Assert.Contains("GameManager CleanUp complete", output);
         Assert.True(File.Exists(Path.Combine(data, "SaveData", "savedata.dat")));
         Assert.Equal(SaveManager.Version, File.ReadAllBytes(Path.Combine(data, "SaveData", "savedata.dat"))[0]);
+        Assert.Contains("**** Clean Exit ****", File.ReadAllText(Path.Combine(data, "NewestLog.txt")));
     }
 }
