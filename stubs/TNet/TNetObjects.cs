@@ -162,8 +162,9 @@ namespace TNet
 
         public uint uid { get { return mUID; } set { mUID = value; } }
 
-        // This machine owns every object: it is the only player and the host.
-        public bool isMine { get { return true; } }
+        // Every object here is the scene's (none is created through TNManager.Create), and the host
+        // owns those.
+        public bool isMine { get { return TNManager.isHosting; } }
 
         void Awake() { if (mUID != 0) Register(); }
 

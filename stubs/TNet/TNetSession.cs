@@ -79,8 +79,9 @@ namespace TNet
         public static bool canUseUDP { get { return false; } }
         public static int lastChannelID { get; private set; }
 
-        // Alone or hosting the local server, this machine is the host.
-        public static bool isHosting { get { return true; } }
+        // Offline the only player is the host; connected, this machine hosts once it has started the
+        // server and joined the server's channel.
+        public static bool isHosting { get { return !isConnected || (isInChannel && TNServerInstance.isActive); } }
 
         // The other players: there are none.
         public static List<Player> players { get { return others; } }
