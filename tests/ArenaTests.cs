@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// J3 and J4: the arena screen's Play in its two modes, a challenge's waves to the end, the endless arena's
+// The arena screen's Play in its two modes, a challenge's waves to the end, the endless arena's
 // clock, and the rules they rest on. Challenge definitions are assets: the tests construct them.
 public class ArenaTests
 {

@@ -4,7 +4,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// A Beneath run (J5) and its progression and save slots (J6), started from the main menu.
+// A Beneath run and its progression and save slots, started from the main menu.
 static class BeneathGame
 {
     public static Beneath.PersistantProgression Slot => SaveManager.BeneathSlotProgressions[SaveManager.CurrentBeneathSlot];

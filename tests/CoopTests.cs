@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// J12 online co-op, hosted on this machine through the game's TNet network manager.
+// Online co-op, hosted on this machine through the game's TNet network manager.
 public class CoopTests
 {
     [Fact]

@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// J10 texture packs and J11 music packs, through the menus' own code; uploads stay behind Steam's check.
+// Texture packs and music packs, through the menus' own code; uploads stay behind Steam's check.
 public class CustomPackTests
 {
     static readonly string[] Faces = { "Head", "Normal", "Angry", "Blink", "Dead", "Wince" };
@@ -51,7 +51,7 @@ public class CustomPackTests
         return CustomMusicMenu.Instance;
     }
 
-    // J10: images in the folder -> a head and a body in the pack -> TexPack.tex -> loaded back onto a character.
+    // Images in the folder -> a head and a body in the pack -> TexPack.tex -> loaded back onto a character.
     [Fact]
     public void CustomPackTexturePackIsBuiltSavedAndWornByACharacter()
     {
@@ -153,7 +153,7 @@ public class CustomPackTests
         back.Unload();
     }
 
-    // J11: tracks from the folder -> _manifest.dat pack -> loaded back -> the level's custom music plays it.
+    // Tracks from the folder -> _manifest.dat pack -> loaded back -> the level's custom music plays it.
     [Fact]
     public void CustomPackMusicPackIsBuiltWithAManifestAndItsTracksPlay()
     {

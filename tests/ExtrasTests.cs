@@ -26,7 +26,7 @@ public class ExtrasStatsTests
         return () => { foreach (var a in StatsManager.GameAchievements.Values) a.achieved = had.Contains(a); };
     }
 
-    // J14: the tables, a challenge time that becomes a stat and a queued score upload, and the unlocks
+    // Stats: the tables, a challenge time that becomes a stat and a queued score upload, and the unlocks
     // rebuilt from a Beneath save slot.
     [Fact]
     public void ExtrasStats_TablesScoreJobsAndUnlocksFromSavedProgress()
@@ -167,7 +167,7 @@ public class ExtrasLeaderboardTests
         .OrderBy(e => -((RectTransform)e.transform).anchoredPosition.y).Select(e => e.textName.text + " " + e.textNumber.text).ToArray();
     }
 
-    // J14: the scenario menu's leaderboard asks for the Biker Bar scores at the start; once they arrive
+    // Leaderboard: the scenario menu's leaderboard asks for the Biker Bar scores at the start; once they arrive
     // it shows them as rows, top rank first.
     [Fact]
     public void ExtrasLeaderboard_ScenarioMenuShowsDownloadedScores()
@@ -255,7 +255,7 @@ public class ExtrasReplayTests
         return count;
     }
 
-    // J15: with GIF capture switched on in the replay menu, the camera's frames are collected, and the
+    // GIF replays: with GIF capture switched on in the replay menu, the camera's frames are collected, and the
     // paused game's Create GIF writes a looping GIF of the chosen range.
     [Fact]
     public void ExtrasGif_ReplayMenuWritesCapturedFramesAsGif()
@@ -312,7 +312,7 @@ public class ExtrasReplayTests
 
 public class ExtrasScreenshotTests
 {
-    // J16: in test-play the screenshot key captures the screen as the level's temporary preview (the
+    // Level preview: in test-play the screenshot key captures the screen as the level's temporary preview (the
     // key is the only way in, so the test makes the capture the key makes); back in the editor the
     // level's load turns it into its 1280x720 JPG preview.
     [Fact]
@@ -348,7 +348,7 @@ public class ExtrasScreenshotTests
 
 public class ExtrasReportTests
 {
-    // J17: a bug report flushes the session log with its marker; the next start rotates that log into
+    // Bug report: a bug report flushes the session log with its marker; the next start rotates that log into
     // PreviousLog.txt, the menu then offers it, and sending it hides the offer.
     [Fact]
     public void ExtrasReports_BugReportLogRotationAndErrorLogOffer()
@@ -393,7 +393,7 @@ public class ExtrasReportTests
 
 public class ExtrasCreditsTests
 {
-    // J18: the main menu's Credits loads the credits scene, whose Back returns to the main menu.
+    // Credits: the main menu's Credits loads the credits scene, whose Back returns to the main menu.
     [Fact]
     public void ExtrasCredits_MainMenuCreditsLoadAndReturn()
     {

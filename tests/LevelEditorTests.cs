@@ -25,7 +25,7 @@ public class LevelEditorJobTests
         return LevelEditor.CurrentLevelFile;
     }
 
-    // J7: menu -> editor, place a room, platform and stairs, save the .lev, load it back equal, test-play it.
+    // Menu -> editor, place a room, platform and stairs, save the .lev, load it back equal, test-play it.
     [Fact]
     public void EditorPlacesSavesLoadsAndTestPlaysALevel()
     {
@@ -48,7 +48,7 @@ public class LevelEditorJobTests
         LevelEditor.TestingLevel = false;
     }
 
-    // J8: the upload panel's readiness rules; with all met the upload goes to Steam's check and fails there.
+    // The upload panel's readiness rules; with all met the upload goes to Steam's check and fails there.
     [Fact]
     public void UploadWaitsForNameCompletionPreviewAndSaveThenStopsAtSteam()
     {
@@ -102,7 +102,7 @@ public class LevelEditorJobTests
         return file;
     }
 
-    // J9: a Workshop level file on disk is played and recorded as played.
+    // A Workshop level file on disk is played and recorded as played.
     [Fact]
     public void WorkshopLevelFromDiskIsPlayedAndListedAsPlayed()
     {

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Issue 12: the player the level set-up creates, and its rules run from the game's own calls.
+// The player the level set-up creates, and its rules run from the game's own calls.
 public class PlayerTests
 {
     static PTTRPlayer PlayLevel(int levelPosition, string scene, string modifierToggle)

@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// J1 (a scenario level) and J2 (the sandbox) from the main menu, and the rules they rest on.
+// A scenario level and the sandbox from the main menu, and the rules they rest on.
 public class ScenarioJobTests
 {
     static FinalMenuScenarios OpenScenarioMenu(int levelPosition, int mode)
