@@ -103,8 +103,10 @@ public static class GameBoot
                 LevelSceneContent();
                 SceneObject("SandboxLevel", typeof(SandboxLevel));
                 // A cheat button is a toggle: it stays pressed until pressed again.
-                SceneObject("WorldButtonInvincibility", typeof(BoxCollider), typeof(WorldButtonInvincibility), typeof(WorldButton)).GetComponent<WorldButton>().stayPressed = true;
+                foreach (Type type in new[] { typeof(WorldButtonInvincibility), typeof(WorldButtonUnlimitedPower), typeof(WorldButtonUnbreakableWeapons), typeof(WorldButtonAlwaysKOKick), typeof(WorldButtonEnemiesIgnorePlayer), typeof(WorldButtonEnemiesKillEachother) })
+                    SceneObject(type.Name, typeof(BoxCollider), type, typeof(WorldButton)).GetComponent<WorldButton>().stayPressed = true;
                 SceneObject("WorldButtonSpawner", typeof(BoxCollider), typeof(WorldButtonSpawner), typeof(WorldButton));
+                SceneObject("WorldButtonCleanUpSandbox", typeof(BoxCollider), typeof(WorldButtonCleanUpSandbox), typeof(WorldButton));
                 break;
             case "CustomTextureMenu":
             {

@@ -102,6 +102,50 @@ public class ScenarioJobTests
         Game.ToMainMenu();
         Assert.False(GameManager.IsDead);
     }
+
+    [Fact]
+    public void SandboxCheatButtonsToggleTheirCheatsAndCleanUpRemovesLeftovers()
+    {
+        var cheats = new (string button, System.Func<bool> on)[]
+        {
+            ("WorldButtonUnlimitedPower", () => CheatsManager.UnlimitedPower),
+            ("WorldButtonUnbreakableWeapons", () => CheatsManager.UnbreakableWeapons),
+            ("WorldButtonAlwaysKOKick", () => CheatsManager.AlwaysKOKick),
+            ("WorldButtonEnemiesIgnorePlayer", () => CheatsManager.EnemiesIgnorePlayer),
+            ("WorldButtonEnemiesKillEachother", () => CheatsManager.EnemiesKillEachother),
+        };
+        try
+        {
+            PlayUntilBegun(OpenScenarioMenu(6, 0), "Sandbox");
+            var buttons = Object.FindObjectsOfType<WorldButton>();
+            foreach (var (name, on) in cheats)
+            {
+                var button = buttons.Single(b => b.name == name);
+                Assert.False(on(), name);
+                button.PressButton();
+                EngineLoop.RunFrames(40);
+                Assert.True(on(), name);
+                button.PressButton();
+                EngineLoop.RunFrames(40);
+                Assert.False(on(), name);
+            }
+
+            // What fights leave behind: a severed body part with no enemy, a dropped staff; the spawn cap was reached.
+            var bodypart = new GameObject("Leftover").AddComponent<Bodypart>();
+            var staff = new GameObject("MinionStaff").AddComponent<BoxCollider>();
+            WorldButtonSpawner.SpawnedEnemyCount = WorldButtonSpawner.MaxEnemySpawns;
+            buttons.Single(b => b.name == "WorldButtonCleanUpSandbox").PressButton();
+            EngineLoop.RunFrames(40);
+            Assert.True(bodypart == null && staff == null);
+            Assert.Equal(0, WorldButtonSpawner.SpawnedEnemyCount);
+        }
+        finally
+        {
+            WorldButtonSpawner.SpawnedEnemyCount = 0;
+            CheatsManager.ResetToDefaults();
+        }
+        Game.ToMainMenu();
+    }
 }
 
 public class ScenarioRulesTests
