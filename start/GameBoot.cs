@@ -354,8 +354,15 @@ public static class GameBoot
         return go;
     }
 
-    // The challenge definitions the Arena scene points at are assets (data only they held): none unless a test gives them.
-    public static ArenaChallenge[] ArenaChallenges = new ArenaChallenge[0];
+    // The challenge definitions the Arena scene points at (assets), in their plainest form: one per challenge the arena
+    // screen offers, each with as many fights as the game counts to complete it; a fight's enemies, traps and weapons are prefab data.
+    static readonly ArenaChallenge[] ArenaChallenges = Array.ConvertAll(Arena.NumFightsInChallenge, fights =>
+    {
+        var asset = ScriptableObject.CreateInstance<ArenaChallenge>();
+        for (int i = 0; i < fights; i++)
+            asset.challenge.fights.Add(new Arena.Challenge.Fight());
+        return asset;
+    });
 
     // The FinalMenu scene's arena screen; its scrollers' label keys are scene data, their counts are the modes and challenges.
     static GameObject ArenaMenu()

@@ -4,18 +4,9 @@ using UnityEngine;
 using Xunit;
 
 // J3 and J4: the arena screen's Play in its two modes, a challenge's waves to the end, the endless arena's
-// clock, and the rules they rest on. Challenge definitions are assets: the tests construct them.
+// clock, and the rules they rest on.
 public class ArenaTests
 {
-    static ArenaChallenge Challenge(int fights)
-    {
-        var asset = ScriptableObject.CreateInstance<ArenaChallenge>();
-        asset.challenge = new Arena.Challenge();
-        for (int i = 0; i < fights; i++)
-            asset.challenge.fights.Add(new Arena.Challenge.Fight());
-        return asset;
-    }
-
     // The game's stats store, made on its first use (the game's own start makes it only once Steam is up).
     static void StatsStore(params int[] clearChallenges)
     {
@@ -40,15 +31,17 @@ public class ArenaTests
     [Fact]
     public void ArenaChallengeRunsItsWavesToTheEndAndCountsAsCompleted()
     {
-        StatsStore(1);
-        SettingsManager.SaveSetting(SettingsManager.SettingKeys.Arena1Progress, 0);
-        GameBoot.ArenaChallenges = new[] { Challenge(10) };
+        StatsStore(2);
+        SettingsManager.SaveSetting(SettingsManager.SettingKeys.Arena2Progress, 0);
         var screen = ArenaScreen();
+        // Challenge II: one step along the challenge scroller.
+        screen.challengeScroller.ArrowButtonClicked(1);
         int logStart = Game.Log.Count;
         screen.Play();
         Assert.True(Game.RunUntil(() => Game.Scene == "Arena" && StatsShown(), 3000));
+        Assert.Equal(1, Arena.CurrentChallengeIndex);
         var stats = Object.FindObjectOfType<ArenaStatsUI>();
-        for (int wave = 1; wave < 10; wave++)
+        for (int wave = 1; wave < 8; wave++)
         {
             Assert.Equal(wave - 1, Arena.CurrentFightIndex);
             Assert.True(stats.nextWaveButton.activeSelf);
@@ -56,17 +49,16 @@ public class ArenaTests
             Assert.True(Game.RunUntil(() => !StatsShown(), 60));
             Assert.True(Game.RunUntil(StatsShown, 3000));
         }
-        Assert.Equal(9, Arena.CurrentFightIndex);
+        Assert.Equal(7, Arena.CurrentFightIndex);
         Assert.False(stats.nextWaveButton.activeSelf);
         Assert.True(stats.returnToMenuWonButton.activeSelf);
-        Assert.Equal(10, SettingsManager.GetInt(SettingsManager.SettingKeys.Arena1Progress));
-        Assert.True(Stats.HasCompletedArenaChallenge(1));
+        Assert.Equal(8, SettingsManager.GetInt(SettingsManager.SettingKeys.Arena2Progress));
+        Assert.True(Stats.HasCompletedArenaChallenge(2));
         Assert.Contains("Log: UnlockAchievement: Arena Challenger", Game.Log.Skip(logStart));
         Assert.Equal("00.00\n00.00", stats.GetComponent<EndOfArenaWaveStats>().leftSideText.text);
 
-        GameBoot.ArenaChallenges = new ArenaChallenge[0];
-        StatsStore(1);
-        SettingsManager.SaveSetting(SettingsManager.SettingKeys.Arena1Progress, 0);
+        StatsStore(2);
+        SettingsManager.SaveSetting(SettingsManager.SettingKeys.Arena2Progress, 0);
         Game.ToMainMenu();
     }
 
