@@ -80,7 +80,9 @@ public static class GameBoot
                 mainMenu.scenariosSoloGroup = ScenariosMenu().GetComponent<CanvasGroup>();
                 mainMenu.arenaSoloGroup = ArenaMenu().GetComponent<CanvasGroup>();
                 mainMenu.optionsGroup = OptionsMenu().GetComponent<CanvasGroup>();
+                mainMenu.beneathGroup = BeneathMenu().GetComponent<CanvasGroup>();
                 FillSceneReferences(mainMenu.coopGroup.gameObject.AddComponent<FinalMenuTransition>());
+                FillSceneReferences(mainMenu.creditsGroup.gameObject.AddComponent<FinalMenuTransition>());
                 break;
             }
             case "LoadingScene":
@@ -330,7 +332,9 @@ public static class GameBoot
         FillSceneReferences(button.AddComponent<FinalMenuStandardButton>());
     }
 
-    // The FinalMenu scene's scenario picker: its scrollers and leaderboard panel are game components.
+    // The FinalMenu scene's scenario picker: its scrollers and leaderboard panel are game components. The scrollers'
+    // label keys are scene data; their counts are the level positions (LevelScrollerIndexToLevelIndex: five levels,
+    // the cove at night, the testing level), the two play modes and the leaderboard display types.
     static GameObject ScenariosMenu()
     {
         var go = new GameObject("ScenariosSolo");
@@ -338,10 +342,10 @@ public static class GameBoot
         go.AddComponent<CanvasGroup>();
         FillSceneReferences(go.AddComponent<FinalMenuTransition>());
         var menu = go.AddComponent<FinalMenuScenarios>();
-        menu.levelScroller = SceneChild<FinalMenuScrollerButton>(go, "levelScroller", typeof(JALVIRIOButton));
+        menu.levelScroller = Scroller(go, "levelScroller", 7);
         menu.levelScrollerConsoles = SceneChild<FinalMenuScrollerButton>(go, "levelScrollerConsoles", typeof(JALVIRIOButton));
-        menu.modeScroller = SceneChild<FinalMenuScrollerButton>(go, "modeScroller", typeof(JALVIRIOButton));
-        menu.leaderboardScroller = SceneChild<FinalMenuScrollerButton>(go, "leaderboardScroller", typeof(JALVIRIOButton));
+        menu.modeScroller = Scroller(go, "modeScroller", 2);
+        menu.leaderboardScroller = Scroller(go, "leaderboardScroller", 3);
         menu.leaderboardUI = SceneChild<FinalMenuLeaderboardUI>(go, "leaderboardUI");
         menu.playButton = SceneChild<FinalMenuStandardButton>(go, "playButton", typeof(JALVIRIOButton));
         // The modifiers panel: one toggle per modifier, named "Toggle-<Modifier>" as ModifierToggle reads it.
@@ -349,6 +353,26 @@ public static class GameBoot
         foreach (LevelModifiers.Modifier m in Enum.GetValues(typeof(LevelModifiers.Modifier)))
             if (m != LevelModifiers.Modifier.None)
                 SceneChild<ModifierToggle>(menu.modifiersGroup.gameObject, "Toggle-" + m, typeof(UnityEngine.UI.Toggle));
+        FillSceneReferences(menu);
+        go.SetActive(true);
+        return go;
+    }
+
+    // The FinalMenu scene's Beneath screen: the save slot scroller (the three single-player slots), the watch-intro
+    // scroller (off, on), the boss scroll (its renderer's five material slots blank: the materials are assets) and Play.
+    static GameObject BeneathMenu()
+    {
+        var go = new GameObject("Beneath");
+        go.SetActive(false);
+        go.AddComponent<CanvasGroup>();
+        FillSceneReferences(go.AddComponent<FinalMenuTransition>());
+        var menu = go.AddComponent<FinalMenuBeneath>();
+        menu.stateScroller = Scroller(go, "stateScroller", 3);
+        menu.watchIntroScroller = Scroller(go, "watchIntroScroller", 2);
+        menu.scroll = SceneChild<FinalMenuBeneathScroll>(go, "scroll", typeof(MeshRenderer));
+        menu.scroll.scrollRenderer = menu.scroll.GetComponent<MeshRenderer>();
+        menu.scroll.scrollRenderer.sharedMaterials = Array.ConvertAll(new Material[5], m => new Material((Shader)null));
+        menu.playButton = SceneChild<FinalMenuStandardButton>(go, "playButton", typeof(JALVIRIOButton));
         FillSceneReferences(menu);
         go.SetActive(true);
         return go;

@@ -9,14 +9,14 @@ static class BeneathGame
 {
     public static Beneath.PersistantProgression Slot => SaveManager.BeneathSlotProgressions[SaveManager.CurrentBeneathSlot];
 
-    // The menu's Beneath screen's Play button (the screen's own widgets are not part of the job).
+    // The main menu's Beneath button, then the Beneath screen's Play button.
     public static void PlayFromMenu()
     {
         Game.ToMainMenu();
-        var screen = new GameObject("FinalMenuBeneath");
-        screen.SetActive(false);
-        screen.AddComponent<FinalMenuBeneath>().Play();
-        UnityEngine.Object.Destroy(screen);
+        var menu = UnityEngine.Object.FindObjectOfType<FinalMenuMainMenu>();
+        menu.Beneath();
+        Assert.True(menu.beneathGroup.interactable);
+        menu.beneathGroup.GetComponent<FinalMenuBeneath>().Play();
         Assert.True(Game.RunUntil(() => Game.Scene == "BeneathHub", 3000));
         EngineLoop.RunFrames(30);
     }

@@ -399,9 +399,6 @@ public class ExtrasCreditsTests
     {
         Game.ToMainMenu();
         var menu = UnityEngine.Object.FindObjectOfType<FinalMenuMainMenu>();
-        // The menu's credits panel carries its transition, as the scene's panels do.
-        if (!menu.creditsGroup.GetComponent<FinalMenuTransition>())
-            GameBoot.FillSceneReferences(menu.creditsGroup.gameObject.AddComponent<FinalMenuTransition>());
         menu.Credits();
         Assert.True(Game.RunUntil(() => Game.Scene == "CoveCreditsScene" && UnityEngine.Object.FindObjectOfType<CreditsSceneMenu>() != null, 3000));
         EngineLoop.RunFrames(30);

@@ -10,8 +10,8 @@ public class PlayerTests
         Game.ToMainMenu();
         Object.FindObjectOfType<FinalMenuMainMenu>().ScenariosSolo();
         var menu = Object.FindObjectOfType<FinalMenuScenarios>();
-        menu.levelScroller.index = levelPosition;
-        menu.modeScroller.index = 0;
+        ScenarioJobTests.ScrollTo(menu.levelScroller, levelPosition);
+        ScenarioJobTests.ScrollTo(menu.modeScroller, 0);
         EngineLoop.RunFrames(5);
         if (modifierToggle != null)
         {

@@ -11,10 +11,18 @@ public class ScenarioJobTests
         Game.ToMainMenu();
         Object.FindObjectOfType<FinalMenuMainMenu>().ScenariosSolo();
         var menu = Object.FindObjectOfType<FinalMenuScenarios>();
-        menu.levelScroller.index = levelPosition;
-        menu.modeScroller.index = mode;
+        ScrollTo(menu.levelScroller, levelPosition);
+        ScrollTo(menu.modeScroller, mode);
         EngineLoop.RunFrames(5);
         return menu;
+    }
+
+    // A scroller's arrow buttons, pressed until it shows the wanted position.
+    internal static void ScrollTo(FinalMenuScrollerButton scroller, int index)
+    {
+        for (int presses = 0; presses < 10 && scroller.index != index; presses++)
+            scroller.ArrowButtonClicked(scroller.index < index ? 1 : 0);
+        Assert.Equal(index, scroller.index);
     }
 
     static void PlayUntilBegun(FinalMenuScenarios menu, string scene)
