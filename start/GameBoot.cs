@@ -232,7 +232,29 @@ public static class GameBoot
             {
                 LevelSceneContent();
                 SceneObject("RunStartZone", typeof(BoxCollider), typeof(RunStartZone)).GetComponent<BoxCollider>().isTrigger = true;
-                SceneObject("ClassSelectZone", typeof(BoxCollider), typeof(ClassSelectZone)).GetComponent<BoxCollider>().isTrigger = true;
+                // The HUD's power radial menu, whose icons the class panels show; its icon sprites are art (one blank icon).
+                var radialMenu = SceneObject("PowersRadialMenu", go =>
+                {
+                    var menu = go.GetComponent<PowersRadialMenu>();
+                    menu.icons = new PowersRadialMenu.Icon[1];
+                    menu.powerBackgrounds = Elements<UnityEngine.UI.Image>(menu, 4, typeof(RectTransform));
+                    menu.powerIcons = Elements<UnityEngine.UI.Image>(menu, 4, typeof(RectTransform));
+                    menu.powerLocks = Elements<UnityEngine.UI.Image>(menu, 4, typeof(RectTransform));
+                    menu.powerTexts = Elements<UnityEngine.UI.Text>(menu, 4, typeof(RectTransform));
+                }, typeof(PowersRadialMenu)).GetComponent<PowersRadialMenu>();
+                // A zone per base class, each with its class panel (the ability icons, one per upgrade pair, are art).
+                for (var classType = PTTRPlayer.PlayerClass.Brawler; classType <= PTTRPlayer.PlayerClass.Vanguard; classType++)
+                {
+                    SceneObject("ClassSelectZone" + classType, go =>
+                    {
+                        go.GetComponent<BoxCollider>().isTrigger = true;
+                        var zone = go.GetComponent<ClassSelectZone>();
+                        zone.classType = classType;
+                        zone.classInfoUI = SceneChild<ClassInfoUI>(go, "classInfoUI", typeof(CanvasGroup));
+                        zone.classInfoUI.qAbilitiesSprites = new Sprite[5];
+                        zone.classInfoUI.powersRadialMenu = radialMenu;
+                    }, typeof(BoxCollider), typeof(ClassSelectZone));
+                }
                 // The energy shop with its Inheritance I entry; the entry's button is a child, as in the scene.
                 var shop = SceneObject("PersistentUpgradeUI", typeof(PersistentUpgradeUI));
                 var entry = new GameObject("PersistentUpgradeButton");
@@ -418,8 +440,10 @@ public static class GameBoot
         player.GetComponent<WeaponAttack>().armsWeapon = SceneChild<ArmsWeapon>(player, "armsWeapon");
         player.GetComponent<WeaponAttack>().footWeapon = SceneChild<ArmsWeapon>(player, "footWeapon");
         player.SetActive(true);
-        SceneObject("PauseMenu", typeof(CanvasGroup), typeof(PauseMenu));
-        SceneObject("WinLoseUI", typeof(RectTransform), typeof(CanvasGroup), typeof(EndOfLevelStats), typeof(WinLoseUI));
+        // The pause menu holds the bug report form; the end panel its return-to-menu button.
+        SceneObject("PauseMenu", go => SceneChild<BugReporter>(go, "BugReporter", typeof(CanvasGroup)), typeof(CanvasGroup), typeof(PauseMenu));
+        SceneObject("WinLoseUI", go => go.GetComponent<WinLoseUI>().returnToMenuText = SceneChild<FinalMenuStandardButton>(go, "returnToMenuText", typeof(JALVIRIOButton)),
+            typeof(RectTransform), typeof(CanvasGroup), typeof(EndOfLevelStats), typeof(WinLoseUI));
     }
 
     // The main menu's options section: a widget per option, each bound to its setting and its control's

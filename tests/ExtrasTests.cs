@@ -348,7 +348,7 @@ public class ExtrasScreenshotTests
 
 public class ExtrasReportTests
 {
-    // J17: a bug report flushes the session log with its marker; the next start rotates that log into
+    // J17: a bug report sent from a level's pause menu flushes the session log with its marker; the next start rotates that log into
     // PreviousLog.txt, the menu then offers it, and sending it hides the offer.
     [Fact]
     public void ExtrasReports_BugReportLogRotationAndErrorLogOffer()
@@ -359,21 +359,24 @@ public class ExtrasReportTests
         Assert.True(File.Exists(newest));
         Assert.False(SaveManager.HasPreviousLogFile());
 
-        var form = new GameObject("BugReporter");
-        form.SetActive(false);
-        form.AddComponent<CanvasGroup>();
-        var reporter = form.AddComponent<BugReporter>();
-        GameBoot.FillSceneReferences(reporter);
-        form.SetActive(true);
+        // The report form in a level's pause menu, shown while paused; its send button.
+        GameManager.LoadLevel("Sandbox");
+        Assert.True(Game.RunUntil(() => Game.Scene == "Sandbox" && !NetSceneManager.BeginningLevel && UnityEngine.Object.FindObjectOfType<PauseMenu>() != null, 3000));
+        GameManager.Pause();
+        EngineLoop.RunFrames(2);
+        var reporter = UnityEngine.Object.FindObjectOfType<PauseMenu>().GetComponentInChildren<BugReporter>();
+        var form = reporter.GetComponent<CanvasGroup>();
+        Assert.Equal(1f, form.alpha);
         Debug.Log("extras: before the report");
         reporter.reportDetails.text = "The door\nwould not open";
         reporter.SubmitBugReport();
         Assert.Equal("", reporter.reportDetails.text);
-        Assert.Equal(0f, form.GetComponent<CanvasGroup>().alpha);
+        EngineLoop.RunFrames(2);
+        Assert.Equal(0f, form.alpha);
         string session = File.ReadAllText(newest);
         Assert.Contains("extras: before the report", session);
         Assert.Contains("***** SENDING BUG REPORT *****", session);
-        UnityEngine.Object.Destroy(form);
+        GameManager.UnPause();
 
         SaveManager.SetupSessionLogFile();
         Assert.True(SaveManager.HasPreviousLogFile());
