@@ -291,8 +291,58 @@ public static class GameBoot
                 foreach (FieldInfo f in selector.GetType().GetFields())
                     if (f.FieldType == typeof(Renderer))
                         f.SetValue(selector, new GameObject(f.Name).AddComponent<MeshRenderer>());
-            FillSceneReferences(go.GetComponent<LevelEditorUI>().uploadOverlayPanel.AddComponent<LevelEditorUploadUI>());
-            FillSceneReferences(go.GetComponent<LevelEditorUI>().uploadingOverlayPanel.AddComponent<LevelEditorUploadingUI>());
+            var ui = go.GetComponent<LevelEditorUI>();
+            // The mode buttons: an image with a label, as a UI button is built.
+            foreach (FieldInfo f in typeof(LevelEditorUI).GetFields())
+                if (f.FieldType == typeof(UnityEngine.UI.Button))
+                {
+                    var button = (UnityEngine.UI.Button)f.GetValue(ui);
+                    button.gameObject.AddComponent<UnityEngine.UI.Image>();
+                    Elements<UnityEngine.UI.Text>(button, 1);
+                }
+            ui.selectorWindow = SceneChild<LevelEditorSelector>(go, "selectorWindow", typeof(CanvasGroup));
+            ui.loadUI = Elements<LevelEditorLoadUI>(ui.loadOverlayPanel.transform, 1)[0];
+            foreach (GameObject template in new[] { ui.loadUI.templateButton, ui.loadUI.templateBackupButton, ui.loadUI.templateBackupLastSuccessButton })
+                TemplateButton(template);
+            // The custom appearances panel: four texture pack slots (picker and preview images), twelve
+            // appearance rows (a head and body toggle per pack image) with a fallback picker each.
+            var textures = ui.customTextureMenu = Elements<LevelEditorCustomTextureMenu>(ui.customAppearancesOverlayPanel.transform, 1)[0];
+            textures.packDropdowns = Elements<UnityEngine.UI.Dropdown>(textures, 4);
+            textures.packImages = Elements<LevelEditorCustomTexturePackImages>(textures, 4);
+            foreach (LevelEditorCustomTexturePackImages images in textures.packImages)
+            {
+                images.heads = Elements<UnityEngine.UI.RawImage>(images, 5);
+                images.bodies = Elements<UnityEngine.UI.RawImage>(images, 5);
+            }
+            textures.appearances = Elements<LevelEditorCustomTextureAppearance>(textures, 12);
+            textures.fallbacks = Elements<UnityEngine.UI.Dropdown>(textures, 12);
+            for (int i = 0; i < textures.appearances.Length; i++)
+            {
+                textures.appearances[i].appearanceIndex = i;
+                textures.appearances[i].packToggles = Elements<LevelEditorCustomTexturePackToggle>(textures.appearances[i], 4);
+                foreach (LevelEditorCustomTexturePackToggle toggles in textures.appearances[i].packToggles)
+                {
+                    toggles.headToggles = Elements<UnityEngine.UI.Toggle>(toggles, 5);
+                    toggles.bodyToggles = Elements<UnityEngine.UI.Toggle>(toggles, 5);
+                }
+            }
+            // The custom music panel: four music pack slots. Each slot's picker calls its menu's PackChanged.
+            var music = ui.customMusicMenu = Elements<LevelEditorCustomMusicMenu>(ui.customMusicOverlayPanel.transform, 1)[0];
+            music.packDropdowns = Elements<UnityEngine.UI.Dropdown>(music, 4);
+            for (int i = 0; i < 4; i++)
+            {
+                int slot = i;
+                textures.packDropdowns[i].onValueChanged.AddListener(v => textures.PackChanged(slot));
+                music.packDropdowns[i].onValueChanged.AddListener(v => music.PackChanged(slot));
+            }
+            ui.uploadOverlayPanel.AddComponent<RectTransform>();
+            var upload = ui.uploadOverlayPanel.AddComponent<LevelEditorUploadUI>();
+            FillSceneReferences(upload);
+            upload.uploadButton = Elements<JALVIRIOButton>(upload, 1)[0];
+            upload.updateButton = Elements<JALVIRIOButton>(upload, 1)[0];
+            upload.scrollerLevel = SceneChild<FinalMenuScrollerButton>(upload.gameObject, "scrollerLevel", typeof(JALVIRIOButton));
+            upload.scrollerPreview = SceneChild<FinalMenuScrollerButton>(upload.gameObject, "scrollerPreview", typeof(JALVIRIOButton));
+            FillSceneReferences(ui.uploadingOverlayPanel.AddComponent<LevelEditorUploadingUI>());
         }
         go.SetActive(true);
         return go;

@@ -25,7 +25,7 @@ public class LevelEditorJobTests
         return LevelEditor.CurrentLevelFile;
     }
 
-    // J7: menu -> editor, place a room, platform and stairs, save the .lev, load it back equal, test-play it.
+    // J7: menu -> editor, place a room, platform and stairs, save the .lev, read it back equal from the load list, test-play it.
     [Fact]
     public void EditorPlacesSavesLoadsAndTestPlaysALevel()
     {
@@ -34,16 +34,25 @@ public class LevelEditorJobTests
         Assert.True(File.Exists(file));
         Assert.True(editor.IsLevelSavedAsCurrent());
         Assert.Equal(2, editor.ugcLevel.roomStates.Count);
+        string hash = editor.ugcLevel.md5Hash;
+        byte[] saved = editor.ugcLevel.SerializeToByteArray();
 
-        var loaded = new UGCLevel();
-        Assert.True(LevelEditor.LoadUGCLevelFromFile(file, ref loaded));
-        Assert.Equal(editor.ugcLevel.md5Hash, loaded.md5Hash);
-        Assert.Equal(editor.ugcLevel.SerializeToByteArray(), loaded.SerializeToByteArray());
+        editor.CreateNewLevel();
+        LevelEditorUI.Instance.ButtonLoad();
+        Assert.True(LevelEditorUI.Instance.loadOverlayPanel.activeInHierarchy);
+        GameObject entry = LevelEditorUI.Instance.loadUI.buttons[Array.IndexOf(LevelEditor.CreatedLevelFiles, file)];
+        Assert.True(entry.activeInHierarchy);
+        // The level is read in; the load then stops where the enemy appearances (prefab data) are set up.
+        var stop = Assert.Throws<IndexOutOfRangeException>(() => entry.GetComponent<JALVIRIOButton>().onClick.Invoke());
+        Assert.Contains("LevelEditor.SetupCustomAppearances", stop.StackTrace);
+        Assert.Equal(file, LevelEditor.CurrentLevelFile);
+        Assert.Equal(hash, editor.ugcLevel.md5Hash);
+        Assert.Equal(saved, editor.ugcLevel.SerializeToByteArray());
 
         LevelEditorUI.Instance.ButtonDoPlay();
         Assert.True(Game.RunUntil(() => Game.Scene == "LevelEditorPlay" && LevelEditorPlay.Instance?.ugcLevel != null, 3000));
         Assert.True(LevelEditor.TestingLevel);
-        Assert.Equal(loaded.md5Hash, LevelEditorPlay.Instance.ugcLevel.md5Hash);
+        Assert.Equal(hash, LevelEditorPlay.Instance.ugcLevel.md5Hash);
         LevelEditor.AutoLoadFile = LevelEditor.AutoSetLevelSimpleName = null; // test play's hand-back to the editor
         LevelEditor.TestingLevel = false;
     }
@@ -57,6 +66,11 @@ public class LevelEditorJobTests
         LevelEditorUploadUI upload = LevelEditorUI.Instance.uploadOverlayPanel.GetComponent<LevelEditorUploadUI>();
         LevelEditor.CurrentUploadStatus = LevelEditor.UploadStatus.NotUploading;
         LevelEditor.CurrentNameUniqueness = LevelEditor.NameCheckResult.Unique;
+        LevelEditorUI.Instance.ButtonUpload();
+        Assert.True(upload.gameObject.activeInHierarchy);
+        Assert.True(upload.errorNotCompleted.activeSelf);
+        Assert.True(upload.errorNoScreenshot.activeSelf);
+        Assert.False(upload.requiresSave.activeSelf);
         upload.ButtonUpload();
         Assert.Equal(LevelEditor.UploadStatus.NotUploading, LevelEditor.CurrentUploadStatus); // not completed, no preview
 
@@ -74,6 +88,11 @@ public class LevelEditorJobTests
             Assert.False(upload.UploadAllowed());
             editor.SaveCurrentLevel();
             LevelEditor.SuccessfulLevelPlays.Add(editor.ugcLevel.md5Hash);
+            LevelEditorUI.Instance.ButtonUpload();
+            Assert.False(upload.errorNotCompleted.activeSelf);
+            Assert.True(upload.levelNameText.enabled);
+            Assert.True(upload.checkingHash.activeSelf); // the published-content check is Steam's
+            Assert.False(upload.uploadButton.interactable);
             upload.ButtonUpload();
             Assert.Equal(LevelEditor.UploadStatus.UploadFailed, LevelEditor.CurrentUploadStatus);
         }
