@@ -11,6 +11,8 @@ public class LevelEditorJobTests
         Game.ToMainMenu();
         UnityEngine.Object.FindObjectOfType<FinalMenuMainMenu>().LevelEditor();
         Assert.True(Game.RunUntil(() => Game.Scene == "LevelEditor" && LevelEditor.Instance != null, 3000));
+        // A level handed back from an earlier test-play may be open: start from the New button.
+        LevelEditorUI.Instance.ButtonNewLevel();
         EngineLoop.RunFrames(5);
         return LevelEditor.Instance;
     }
