@@ -37,10 +37,13 @@ public static class GameBoot
     };
 
     // A scene holds the engine objects (UI elements, child objects) that its components point at: each
-    // null reference of an engine type gets a blank object in its place. Assets (materials, textures,
-    // clips) stay missing.
+    // null reference of an engine type gets a blank object in its place. The materials the scene gives
+    // them are blank ones: a renderer's, a null material field's, the one entry of an empty material
+    // list. Other assets (textures, clips, prefabs) stay missing.
     public static void FillSceneReferences(Component component)
     {
+        if (component is Renderer renderer && renderer.sharedMaterial == null)
+            renderer.sharedMaterial = new Material((Shader)null);
         if (component.GetType().Assembly == typeof(GameObject).Assembly)
             return;
         for (Type t = component.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
@@ -49,14 +52,25 @@ public static class GameBoot
             {
                 if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.IsDefined(typeof(NonSerializedAttribute)))
                     continue;
+                if (f.GetValue(component) is Material[] { Length: 0 })
+                    f.SetValue(component, new[] { new Material((Shader)null) });
                 if (f.FieldType.Assembly != typeof(GameObject).Assembly || f.GetValue(component) as UnityEngine.Object != null)
                     continue;
+                if (f.FieldType == typeof(Material))
+                {
+                    f.SetValue(component, new Material((Shader)null));
+                    continue;
+                }
                 var child = new GameObject(f.Name);
                 child.transform.SetParent(component.transform, false);
                 if (f.FieldType == typeof(GameObject))
                     f.SetValue(component, child);
                 else if (typeof(Component).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract)
-                    f.SetValue(component, f.FieldType == typeof(Transform) ? child.transform : child.AddComponent(f.FieldType));
+                {
+                    Component c = f.FieldType == typeof(Transform) ? child.transform : child.AddComponent(f.FieldType);
+                    FillSceneReferences(c);
+                    f.SetValue(component, c);
+                }
                 else
                     UnityEngine.Object.DestroyImmediate(child);
             }
@@ -223,7 +237,11 @@ public static class GameBoot
                 SceneObject("EndlessArena", go =>
                 {
                     var endless = go.GetComponent<EndlessArena>();
-                    endless.arenaEnvironment = SceneChild<EndlessArenaEnvironment>(go, "arenaEnvironment");
+                    var environment = endless.arenaEnvironment = SceneChild<EndlessArenaEnvironment>(go, "arenaEnvironment");
+                    // A cloth in each cloth group; the day cycle's four lighting settings, in their plainest form.
+                    environment.cloths1 = Elements<MeshRenderer>(environment, 1);
+                    environment.cloths2 = Elements<MeshRenderer>(environment, 1);
+                    environment.settings = Array.ConvertAll(new int[4], i => new EndlessArenaEnvironment.EnviroSettings());
                     endless.leaderboardUI = SceneChild<FinalMenuLeaderboardUI>(go, "leaderboardUI");
                 }, typeof(EndlessArena));
                 break;

@@ -86,49 +86,41 @@ public class PlayerTests
     public void PlayerPowerMeterPaysForBerserkWhoseRageRunsInRealTimeAndKicksRefillWithStamina()
     {
         var player = PlayLevel(6, "Sandbox", null);
-        try
-        {
-            Assert.Equal(PTTRPlayer.PlayerClass.Default, player.playerClass);
-            // A kick that knocks down empties the cooldown; it refills at half a bar a second, faster with a stamina boost.
-            player.kickCooldown = 0f;
-            EngineLoop.RunFrames(60);
-            Assert.InRange(player.kickCooldown, 0.49f, 0.51f);
-            player.PickupStaminaBoost();
-            player.kickCooldown = 0f;
-            EngineLoop.RunFrames(60);
-            Assert.InRange(player.kickCooldown, 0.565f, 0.585f);
+        Assert.Equal(PTTRPlayer.PlayerClass.Default, player.playerClass);
+        // A kick that knocks down empties the cooldown; it refills at half a bar a second, faster with a stamina boost.
+        player.kickCooldown = 0f;
+        EngineLoop.RunFrames(60);
+        Assert.InRange(player.kickCooldown, 0.49f, 0.51f);
+        player.PickupStaminaBoost();
+        player.kickCooldown = 0f;
+        EngineLoop.RunFrames(60);
+        Assert.InRange(player.kickCooldown, 0.565f, 0.585f);
 
-            // Power: a pickup gives one tier (20); Berserk (the second power) needs 40.
-            player.PickupPower();
-            player.Power2();
-            Assert.False(player.raging);
-            Assert.Equal(20f, player.power);
-            // Kills give power, half as much again with Power Hungry; the meter stops at 60.
-            player.AddItem(Beneath.Item.PowerHungry);
-            player.AddSpecial(10f, true);
-            Assert.Equal(35f, player.power);
-            player.AddSpecial(30f, false);
-            Assert.Equal(60f, player.power);
+        // Power: a pickup gives one tier (20); Berserk (the second power) needs 40.
+        player.PickupPower();
+        player.Power2();
+        Assert.False(player.raging);
+        Assert.Equal(20f, player.power);
+        // Kills give power, half as much again with Power Hungry; the meter stops at 60.
+        player.AddItem(Beneath.Item.PowerHungry);
+        player.AddSpecial(10f, true);
+        Assert.Equal(35f, player.power);
+        player.AddSpecial(30f, false);
+        Assert.Equal(60f, player.power);
 
-            player.Power2();
-            Assert.True(player.raging);
-            Assert.Equal(20f, player.power);
-            Assert.Equal(0.2f, Time.timeScale);
-            // No other power while one is running, though the meter would pay for it.
-            player.Power1();
-            Assert.Equal(20f, player.power);
-            // Rage fills in half a second of real time despite the slow motion, and the power ends after ten.
-            Assert.True(Game.RunUntil(() => player.rageIntensity >= 1f, 35));
-            Assert.True(Game.RunUntil(() => !player.raging, 600));
-            EngineLoop.RunFrame();
-            Assert.True(player.CanDoPower1());
-        }
-        finally
-        {
-            // Berserk's end stops at WeaponAttack.HideGlowRenderers (its highlight materials are art assets, absent here),
-            // before it restores the time scale: that is put back here.
-            TimeScaleManager.SetTimeScale(1f);
-        }
+        player.Power2();
+        Assert.True(player.raging);
+        Assert.Equal(20f, player.power);
+        Assert.Equal(0.2f, Time.timeScale);
+        // No other power while one is running, though the meter would pay for it.
+        player.Power1();
+        Assert.Equal(20f, player.power);
+        // Rage fills in half a second of real time despite the slow motion, and the power ends after ten, the slow motion with it.
+        Assert.True(Game.RunUntil(() => player.rageIntensity >= 1f, 35));
+        Assert.True(Game.RunUntil(() => !player.raging, 600));
+        Assert.Equal(1f, Time.timeScale);
+        EngineLoop.RunFrame();
+        Assert.True(player.CanDoPower1());
         Game.ToMainMenu();
     }
 }

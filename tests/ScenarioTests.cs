@@ -37,6 +37,7 @@ public class ScenarioJobTests
         try
         {
             PlayUntilBegun(menu, "BikerBar");
+            Assert.DoesNotContain(Game.Log.Skip(logStart), l => l.StartsWith("Exception"));
             Assert.True(GameManager.IsScenario && DifficultyManager.StandardMode && !GameManager.IsSandbox);
             Assert.True(LevelModifiers.ZeroG);
             Assert.Equal(Vector3.zero, Physics.gravity);
