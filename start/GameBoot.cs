@@ -230,7 +230,7 @@ public static class GameBoot
                 arena.musicSource = SceneChild<JALVIRIOSoundSource>(go, "musicSource");
                 arena.senators = new[] { SceneChild<Animator>(go, "senator"), SceneChild<Animator>(go, "senator"), SceneChild<Animator>(go, "senator") };
                 SceneObject("Floor", typeof(MeshFilter), typeof(MeshRenderer), typeof(ArenaFloorMesh), typeof(FloorGrid));
-                arena.leaderboardUI = SceneChild<FinalMenuLeaderboardUI>(go, "leaderboardUI");
+                arena.leaderboardUI = LeaderboardUI(go);
                 arena.challenges = ArenaChallenges;
                 go.SetActive(true);
                 break;
@@ -246,7 +246,7 @@ public static class GameBoot
                     environment.cloths1 = Elements<MeshRenderer>(environment, 1);
                     environment.cloths2 = Elements<MeshRenderer>(environment, 1);
                     environment.settings = Array.ConvertAll(new int[4], i => new EndlessArenaEnvironment.EnviroSettings());
-                    endless.leaderboardUI = SceneChild<FinalMenuLeaderboardUI>(go, "leaderboardUI");
+                    endless.leaderboardUI = LeaderboardUI(go);
                 }, typeof(EndlessArena));
                 break;
             }
@@ -438,7 +438,7 @@ public static class GameBoot
         menu.levelScrollerConsoles = SceneChild<FinalMenuScrollerButton>(go, "levelScrollerConsoles", typeof(JALVIRIOButton));
         menu.modeScroller = Scroller(go, "modeScroller", 2);
         menu.leaderboardScroller = Scroller(go, "leaderboardScroller", 3);
-        menu.leaderboardUI = SceneChild<FinalMenuLeaderboardUI>(go, "leaderboardUI");
+        menu.leaderboardUI = LeaderboardUI(go);
         menu.playButton = SceneChild<FinalMenuStandardButton>(go, "playButton", typeof(JALVIRIOButton));
         // The modifiers panel: one toggle per modifier, named "Toggle-<Modifier>" as ModifierToggle reads it.
         menu.modifiersGroup = SceneChild<CanvasGroup>(go, "modifiersGroup", typeof(FinalMenuTransition));
@@ -491,7 +491,7 @@ public static class GameBoot
         menu.modeScroller = Scroller(go, "modeScroller", 2);
         menu.challengeScroller = Scroller(go, "challengeScroller", 5);
         menu.leaderboardScroller = Scroller(go, "leaderboardScroller", 3);
-        menu.leaderboardUI = SceneChild<FinalMenuLeaderboardUI>(go, "leaderboardUI");
+        menu.leaderboardUI = LeaderboardUI(go);
         menu.challengeDetails = SceneChild<ChallengeOption>(go, "challengeDetails");
         new GameObject("Link").transform.SetParent(menu.challengeDetails.waveImage.transform, false);
         menu.challengeCanvasGroups = new[] { SceneChild<CanvasGroup>(go, "challengeGroup") };
@@ -513,6 +513,17 @@ public static class GameBoot
             scroller.labels[i] = "";
         child.SetActive(true);
         return scroller;
+    }
+
+    // A leaderboard panel: its rows are copies of its row template (a LeaderboardEntryUI), inside its UI-rect scroll content.
+    static FinalMenuLeaderboardUI LeaderboardUI(GameObject parent)
+    {
+        var ui = SceneChild<FinalMenuLeaderboardUI>(parent, "leaderboardUI");
+        ui.scrollContent = ui.scrollContent.gameObject.AddComponent<RectTransform>();
+        ui.entryTemplate.transform.SetParent(ui.scrollContent, false);
+        ui.entryTemplate.AddComponent<RectTransform>();
+        FillSceneReferences(ui.entryTemplate.AddComponent<LeaderboardEntryUI>());
+        return ui;
     }
 
     static T SceneChild<T>(GameObject parent, string name, params Type[] alongside) where T : Component
@@ -537,12 +548,20 @@ public static class GameBoot
         foreach (Type type in new[] { typeof(CapsuleCollider), typeof(CharacterController), typeof(Rigidbody), typeof(PTTRFirstPersonController), typeof(WeaponAttack), typeof(PTTRPlayer) })
             FillSceneReferences(player.AddComponent(type));
         player.GetComponent<PTTRPlayer>().mainCamera.tag = "MainCamera";
+        // The camera keeps the frames of the GIF replay.
+        FillSceneReferences(player.GetComponent<PTTRPlayer>().mainCamera.gameObject.AddComponent<GifCapture>());
         SceneChild<RootMotion.FinalIK.FullBodyBipedIK>(player, "Rig");
         player.GetComponent<WeaponAttack>().armsWeapon = SceneChild<ArmsWeapon>(player, "armsWeapon");
         player.GetComponent<WeaponAttack>().footWeapon = SceneChild<ArmsWeapon>(player, "footWeapon");
         player.SetActive(true);
-        // The pause menu holds the bug report form; the end panel its return-to-menu button.
-        SceneObject("PauseMenu", go => SceneChild<BugReporter>(go, "BugReporter", typeof(CanvasGroup)), typeof(CanvasGroup), typeof(PauseMenu));
+        // The pause menu holds the bug report form and the GIF maker (its capture toggle a menu button); the end panel its return-to-menu button.
+        SceneObject("PauseMenu", go =>
+        {
+            SceneChild<BugReporter>(go, "BugReporter", typeof(CanvasGroup));
+            var gifMaker = go.GetComponent<PauseMenu>().gifMakerGroup.gameObject.AddComponent<DisplayReplayTextures>();
+            gifMaker.gifCaptureEnabledText = SceneChild<FinalMenuStandardButton>(gifMaker.gameObject, "gifCaptureEnabledText", typeof(JALVIRIOButton));
+            FillSceneReferences(gifMaker);
+        }, typeof(CanvasGroup), typeof(PauseMenu));
         SceneObject("WinLoseUI", go => go.GetComponent<WinLoseUI>().returnToMenuText = SceneChild<FinalMenuStandardButton>(go, "returnToMenuText", typeof(JALVIRIOButton)),
             typeof(RectTransform), typeof(CanvasGroup), typeof(EndOfLevelStats), typeof(WinLoseUI));
     }

@@ -142,9 +142,10 @@ public class ArenaTests
     [Fact]
     public void WaveStatsShowWaveAndTotalTimeCompact()
     {
-        var go = new GameObject("stats");
-        var waveStats = go.AddComponent<EndOfArenaWaveStats>();
-        waveStats.leftSideText = go.AddComponent<UnityEngine.UI.Text>();
+        StatsStore();
+        ArenaScreen().Play();
+        Assert.True(Game.RunUntil(() => Game.Scene == "Arena" && StatsShown(), 3000));
+        var waveStats = Object.FindObjectOfType<EndOfArenaWaveStats>();
         float wave = Arena.WaveTime, total = Arena.TotalTime;
         Arena.WaveTime = 65.5f;
         Arena.TotalTime = 3725.25f;
@@ -152,6 +153,6 @@ public class ArenaTests
         Assert.Equal("01:05.500\n01:02:05.250", waveStats.leftSideText.text);
         Arena.WaveTime = wave;
         Arena.TotalTime = total;
-        Object.DestroyImmediate(go);
+        Game.ToMainMenu();
     }
 }

@@ -135,19 +135,7 @@ public class ExtrasStatsTests
 
 public class ExtrasLeaderboardTests
 {
-    // The scenario menu's leaderboard, with what its scene holds: an entry template that is a row
-    // (LeaderboardEntryUI) and a scroll content that is a UI rect.
-    static FinalMenuLeaderboardUI ScenarioLeaderboard()
-    {
-        var ui = UnityEngine.Object.FindObjectOfType<FinalMenuScenarios>().leaderboardUI;
-        if (!ui.entryTemplate.GetComponent<LeaderboardEntryUI>())
-        {
-            ui.entryTemplate.AddComponent<RectTransform>();
-            GameBoot.FillSceneReferences(ui.entryTemplate.AddComponent<LeaderboardEntryUI>());
-            ui.scrollContent = ui.scrollContent.gameObject.AddComponent<RectTransform>();
-        }
-        return ui;
-    }
+    static FinalMenuLeaderboardUI ScenarioLeaderboard() => UnityEngine.Object.FindObjectOfType<FinalMenuScenarios>().leaderboardUI;
 
     // What the platform does when a download finishes: the entries go back through the job's callback.
     static void CompleteDownload(string board, bool success, params (string name, int ms)[] rows)
@@ -255,19 +243,17 @@ public class ExtrasReplayTests
         return count;
     }
 
-    // GIF replays: with GIF capture switched on in the replay menu, the camera's frames are collected, and the
-    // paused game's Create GIF writes a looping GIF of the chosen range.
+    // GIF replays: with GIF capture switched on in a level's pause menu GIF maker, the player camera's frames are
+    // collected (the engine hands each rendered frame to the camera's components), and the paused game's Create GIF
+    // writes a looping GIF of the chosen range.
     [Fact]
     public void ExtrasGif_ReplayMenuWritesCapturedFramesAsGif()
     {
         Game.ToMainMenu();
-        var camera = GameBoot.SceneObject("MainCamera", typeof(GifCapture)).GetComponent<GifCapture>();
-        var replayObject = new GameObject("GifMaker");
-        replayObject.SetActive(false);
-        var replay = replayObject.AddComponent<DisplayReplayTextures>();
-        GameBoot.FillSceneReferences(replay);
-        replay.gifCaptureEnabledText = GameBoot.SceneObject("GifCaptureButton", typeof(JALVIRIOButton), typeof(FinalMenuStandardButton)).GetComponent<FinalMenuStandardButton>();
-        replayObject.SetActive(true);
+        GameManager.LoadLevel("Sandbox");
+        Assert.True(Game.RunUntil(() => Game.Scene == "Sandbox" && !NetSceneManager.BeginningLevel && UnityEngine.Object.FindObjectOfType<PauseMenu>() != null, 3000));
+        var camera = EntityManager.MainPlayer.GetComponent<PTTRPlayer>().mainCamera.GetComponent<GifCapture>();
+        var replay = UnityEngine.Object.FindObjectOfType<PauseMenu>().gifMakerGroup.GetComponent<DisplayReplayTextures>();
         MethodInfo render = typeof(GifCapture).GetMethod("OnRenderImage", BindingFlags.NonPublic | BindingFlags.Instance);
         try
         {
@@ -303,9 +289,7 @@ public class ExtrasReplayTests
             GameManager.UnPause();
             if (GifCapture.CaptureEnabled)
                 replay.ToggleGifCapture();
-            UnityEngine.Object.Destroy(replayObject);
-            UnityEngine.Object.Destroy(camera.gameObject);
-            EngineLoop.RunFrame();
+            Game.ToMainMenu();
         }
     }
 }
