@@ -121,7 +121,9 @@ public static class GameBoot
                 // A cheat button is a toggle: it stays pressed until pressed again.
                 foreach (Type type in new[] { typeof(WorldButtonInvincibility), typeof(WorldButtonUnlimitedPower), typeof(WorldButtonUnbreakableWeapons), typeof(WorldButtonAlwaysKOKick), typeof(WorldButtonEnemiesIgnorePlayer), typeof(WorldButtonEnemiesKillEachother) })
                     SceneObject(type.Name, typeof(BoxCollider), type, typeof(WorldButton)).GetComponent<WorldButton>().stayPressed = true;
-                SceneObject("WorldButtonSpawner", typeof(BoxCollider), typeof(WorldButtonSpawner), typeof(WorldButton));
+                // The spawner's area is a pad that it spawns on top of (its renderer's bounds; the pad's mesh is art).
+                SceneObject("WorldButtonSpawner", go => go.GetComponent<WorldButtonSpawner>().spawnArea = SceneChild<SpawnArea>(go, "spawnArea", typeof(MeshRenderer)),
+                    typeof(BoxCollider), typeof(WorldButtonSpawner), typeof(WorldButton));
                 SceneObject("WorldButtonCleanUpSandbox", typeof(BoxCollider), typeof(WorldButtonCleanUpSandbox), typeof(WorldButton));
                 break;
             case "CustomTextureMenu":
@@ -182,7 +184,6 @@ public static class GameBoot
                 starts.SetActive(false);
                 starts.AddComponent<PlayerStartPositions>().playerSpawnPoints = Array.ConvertAll(new int[4], i => new GameObject("PlayerSpawn").transform);
                 starts.SetActive(true);
-                SceneObject("SoundOcclusionListener", typeof(SoundOcclusionListener));
                 SceneObject("Pathfinding", typeof(ScenePathfindingSettings));
                 EditorSceneObject("LevelEditorPlay", typeof(LevelEditorPlay));
                 break;
@@ -531,12 +532,15 @@ public static class GameBoot
     {
         SceneObject("AddMissingManagers", typeof(AddMissingManagers));
         SceneObject("Level", typeof(Level), typeof(LevelSetup), typeof(LevelProgression), typeof(EntityManager), typeof(EnemyManager), typeof(LevelMusic));
-        // The player: its camera is the scene's main camera; its rig holds the IK and the arm and foot weapons.
+        // The sound occlusion manager, into which the level's baked zones and portals are copied when it wakes.
+        SceneObject("SoundOcclusionManager", typeof(SoundOcclusionManager));
+        // The player: its camera is the scene's main camera and hears through the sound occlusion listener; its rig holds the IK and the arm and foot weapons.
         var player = new GameObject("Player");
         player.SetActive(false);
         foreach (Type type in new[] { typeof(CapsuleCollider), typeof(CharacterController), typeof(Rigidbody), typeof(PTTRFirstPersonController), typeof(WeaponAttack), typeof(PTTRPlayer) })
             FillSceneReferences(player.AddComponent(type));
         player.GetComponent<PTTRPlayer>().mainCamera.tag = "MainCamera";
+        SceneChild<SoundOcclusionListener>(player.GetComponent<PTTRPlayer>().mainCamera.gameObject, "SoundOcclusionListener");
         SceneChild<RootMotion.FinalIK.FullBodyBipedIK>(player, "Rig");
         player.GetComponent<WeaponAttack>().armsWeapon = SceneChild<ArmsWeapon>(player, "armsWeapon");
         player.GetComponent<WeaponAttack>().footWeapon = SceneChild<ArmsWeapon>(player, "footWeapon");

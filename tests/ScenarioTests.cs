@@ -6,7 +6,7 @@ using Xunit;
 // A scenario level and the sandbox from the main menu, and the rules they rest on.
 public class ScenarioJobTests
 {
-    static FinalMenuScenarios OpenScenarioMenu(int levelPosition, int mode)
+    internal static FinalMenuScenarios OpenScenarioMenu(int levelPosition, int mode)
     {
         Game.ToMainMenu();
         Object.FindObjectOfType<FinalMenuMainMenu>().ScenariosSolo();
@@ -25,7 +25,7 @@ public class ScenarioJobTests
         Assert.Equal(index, scroller.index);
     }
 
-    static void PlayUntilBegun(FinalMenuScenarios menu, string scene)
+    internal static void PlayUntilBegun(FinalMenuScenarios menu, string scene)
     {
         menu.Play();
         Assert.True(Game.RunUntil(() => Game.Scene == scene && !NetSceneManager.BeginningLevel, 1500));
@@ -283,25 +283,31 @@ public class ScenarioRulesTests
         }
     }
 
+    // The Sandbox's spawner button, handed a weapon to spawn (its weapon prefabs are asset data): each press spawns up to
+    // its count on its spawn area, but never past the shared cap.
     [Fact]
     public void SandboxSpawnerStopsAtTheCap()
     {
-        Game.Boot();
+        ScenarioJobTests.PlayUntilBegun(ScenarioJobTests.OpenScenarioMenu(6, 0), "Sandbox");
+        var button = Object.FindObjectsOfType<WorldButton>().Single(b => b.name == "WorldButtonSpawner");
+        var spawner = button.GetComponent<WorldButtonSpawner>();
         var template = new GameObject("SpawnedTestWeapon");
         template.SetActive(false);
         var weapon = template.AddComponent<Weapon>();
-        var go = new GameObject("Spawner");
-        var spawner = go.AddComponent<WorldButtonSpawner>();
-        spawner.spawnArea = go.AddComponent<SpawnArea>();
         spawner.weapons = new[] { weapon };
         spawner.numWeaponsToSpawn = 5;
         try
         {
             WorldButtonSpawner.SpawnedWeaponCount = WorldButtonSpawner.MaxWeaponSpawns - 2;
-            Assert.True(spawner.DoPressAction());
+            button.PressButton();
+            EngineLoop.RunFrames(80);
             Assert.Equal(WorldButtonSpawner.MaxWeaponSpawns, WorldButtonSpawner.SpawnedWeaponCount);
-            Assert.Equal(2, Object.FindObjectsOfType<Weapon>(true).Count(w => w != weapon && w.name.StartsWith("SpawnedTestWeapon")));
-            spawner.DoPressAction();
+            var spawned = Object.FindObjectsOfType<Weapon>(true).Where(w => w != weapon && w.name.StartsWith("SpawnedTestWeapon")).ToList();
+            Assert.Equal(2, spawned.Count);
+            Assert.All(spawned, w => Assert.Equal(spawner.spawnArea.transform.position + new Vector3(0, 0.1f, 0), w.transform.position));
+            Assert.False(button.pressed);
+            button.PressButton();
+            EngineLoop.RunFrames(80);
             Assert.Equal(WorldButtonSpawner.MaxWeaponSpawns, WorldButtonSpawner.SpawnedWeaponCount);
             Assert.Equal(3, Object.FindObjectsOfType<Weapon>(true).Count(w => w.name.StartsWith("SpawnedTestWeapon")));
         }
@@ -310,7 +316,7 @@ public class ScenarioRulesTests
             WorldButtonSpawner.SpawnedWeaponCount = 0;
             foreach (Weapon w in Object.FindObjectsOfType<Weapon>(true).Where(w => w.name.StartsWith("SpawnedTestWeapon")))
                 Object.DestroyImmediate(w.gameObject);
-            Object.DestroyImmediate(go);
         }
+        Game.ToMainMenu();
     }
 }
