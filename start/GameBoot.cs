@@ -89,6 +89,14 @@ public static class GameBoot
                 break;
             case "FinalMenu":
                 SceneObject("AddMissingManagers", typeof(AddMissingManagers));
+                // The entity manager points at the Beneath screen's save-management popup, a prefab: it stays out of
+                // play (its holder inactive), and the copy made when the screen's button opens it wakes.
+                SceneObject("EntityManager", go =>
+                {
+                    var entities = go.GetComponent<EntityManager>();
+                    entities.pcBeneathSaveManagement.SetActive(false);
+                    entities.pcBeneathSaveManagement = SceneChild<BeneathSaveManagementPopup>(entities.pcBeneathSaveManagement, "BeneathSaveManagementPopup").gameObject;
+                }, typeof(EntityManager));
             {
                 var mainMenu = SceneObject("FinalMenu", typeof(FinalMenu), typeof(FinalMenuTransition), typeof(FinalMenuMainMenu)).GetComponent<FinalMenuMainMenu>();
                 mainMenu.scenariosSoloGroup = ScenariosMenu().GetComponent<CanvasGroup>();

@@ -99,15 +99,28 @@ public class BeneathProgressionTests
         Assert.Equal(20, Beneath.Gold);
         Assert.Equal(5, Beneath.Energy);
 
+        // The Beneath screen's save-management button opens the popup; its Clear Progress button clears the slot.
         Game.ToMainMenu();
-        var popup = new GameObject("BeneathSaveManagement").AddComponent<BeneathSaveManagementPopup>();
+        var menu = UnityEngine.Object.FindObjectOfType<FinalMenuMainMenu>();
+        menu.Beneath();
+        var screen = menu.beneathGroup.GetComponent<FinalMenuBeneath>();
+        screen.SaveManagement();
+        EngineLoop.RunFrame();
+        var popup = UnityEngine.Object.FindObjectOfType<BeneathSaveManagementPopup>();
+        Assert.True(BeneathSaveManagementPopup.IsShowing);
+        Assert.Equal("SAVE STATE " + (SaveManager.CurrentBeneathSlot + 1), popup.saveStateText.text);
         popup.ButtonClearProgress();
-        UnityEngine.Object.Destroy(popup.gameObject);
+        Assert.StartsWith("0/46 ", screen.energyText.text);
         Assert.False(Beneath.IsUpgradeUnlocked(Beneath.ProgressionUpgrades.Inheritance1, BeneathGame.Slot));
         Assert.True(SaveManager.BeneathInProgressLevel[SaveManager.CurrentBeneathSlot] <= 0);
         saved = SaveManager.ProgressionFromBeneathSave(File.ReadAllBytes(file), false);
         Assert.False(Beneath.IsUpgradeUnlocked(Beneath.ProgressionUpgrades.Inheritance1, saved));
         Assert.Equal(0, saved.GetValue(Beneath.SavedValues.CurrentGold).GetInt());
+        // Close hides it the frame after, and the menu takes input again.
+        popup.ButtonClose();
+        EngineLoop.RunFrames(2);
+        Assert.False(BeneathSaveManagementPopup.IsShowing);
+        Assert.Null(UnityEngine.Object.FindObjectOfType<BeneathSaveManagementPopup>());
         Beneath.progression = BeneathGame.Slot;
     }
 }
@@ -145,7 +158,11 @@ public class BeneathRuleTests
     [Fact]
     public void CorridorPathOnALevelGridGoesThroughTheGapInAWallTheSameWayEachTime()
     {
-        var level = new GameObject("BeneathLevel").AddComponent<BeneathLevel>();
+        // The grid of the BeneathLevel scene's level; its rooms are asset data, so the test lays the walls.
+        SaveManager.BeneathInProgressLevel[SaveManager.CurrentBeneathSlot] = -1;
+        BeneathGame.PlayFromMenu();
+        BeneathGame.GoBeneath();
+        var level = ModuleLevelGenerator.Instance.level;
         level.Init(1);
         for (int z = 60; z <= 140; z++)
             BeneathLevel.tileTypes[0][100, z] = z == 108 ? Module.TileType.Door : Module.TileType.Wall;
@@ -163,7 +180,7 @@ public class BeneathRuleTests
         Assert.Null(JALVIRIO.LevelGenPathfinder.FindPath(level, 0, new Vector3(95, 0, 100), new Vector3(105, 0, 100), settings, out failed));
         Assert.True(failed);
         level.Init(1);
-        UnityEngine.Object.Destroy(level.gameObject);
+        Game.ToMainMenu();
     }
 
     [Fact]
