@@ -16,7 +16,9 @@ public static class GameBoot
         SceneManager.sceneContentRequested += CreateSceneContent;
         Managers = new GameObject("Managers");
         Managers.SetActive(false);
-        Managers.AddComponent<TNet.TNObject>();
+        // The managers' synced object carries a scene object id, as TNet numbers a scene's objects (the game keeps ids
+        // below NetObjectManager.FirstDynamicCommonNetObjectID for them); RFCs find their object by it.
+        Managers.AddComponent<TNet.TNObject>().uid = 1;
         foreach (Type type in ManagerTypes)
             Managers.AddComponent(type);
         // The sound library asset, in its plainest form: one entry, on the code's own fallback event.
@@ -25,6 +27,12 @@ public static class GameBoot
         Managers.GetComponent<JALVIRIOSoundManager>().soundLibrary = soundLibrary;
         foreach (Component c in Managers.GetComponents<Component>())
             FillSceneReferences(c);
+        // The chat box prefab the game manager adds to a multiplayer level (ChatUI and the event system its input
+        // field is selected through); a prefab is no scene object, so it waits under an inactive holder.
+        var prefabs = new GameObject("Prefabs");
+        prefabs.SetActive(false);
+        prefabs.transform.SetParent(Managers.transform, false);
+        Managers.GetComponent<GameManager>().chatPrefab = SceneChild<ChatUI>(prefabs, "Chat", typeof(UnityEngine.EventSystems.EventSystem)).gameObject;
         Managers.SetActive(true);
         new GameObject("LoadScene").AddComponent<LoadScene>();
     }
@@ -95,7 +103,7 @@ public static class GameBoot
                 mainMenu.arenaSoloGroup = ArenaMenu().GetComponent<CanvasGroup>();
                 mainMenu.optionsGroup = OptionsMenu().GetComponent<CanvasGroup>();
                 mainMenu.beneathGroup = BeneathMenu().GetComponent<CanvasGroup>();
-                FillSceneReferences(mainMenu.coopGroup.gameObject.AddComponent<FinalMenuTransition>());
+                mainMenu.coopGroup = CoopMenu().GetComponent<CanvasGroup>();
                 FillSceneReferences(mainMenu.creditsGroup.gameObject.AddComponent<FinalMenuTransition>());
                 break;
             }
@@ -215,17 +223,7 @@ public static class GameBoot
                 FillSceneReferences(arena.statsObject.AddComponent<EndOfArenaWaveStats>());
                 var stats = arena.statsObject.AddComponent<ArenaStatsUI>();
                 FillSceneReferences(stats);
-                var levelSelect = new GameObject("anyLevelSelect");
-                levelSelect.SetActive(false);
-                levelSelect.transform.SetParent(stats.transform, false);
-                var select = stats.anyLevelSelect = levelSelect.AddComponent<FinalMenuAnyLevelSelect>();
-                FillSceneReferences(select);
-                select.scrollerMode = Scroller(levelSelect, "scrollerMode", 4);
-                select.scrollerScenario = Scroller(levelSelect, "scrollerScenario", 10);
-                select.scrollerChallenge = Scroller(levelSelect, "scrollerChallenge", 5);
-                select.scrollerBeneathSaves = Scroller(levelSelect, "scrollerBeneathSaves", 3);
-                select.challengeDetails = SceneChild<ChallengeOption>(levelSelect, "challengeDetails");
-                select.buttonUGC = SceneChild<FinalMenuStandardButton>(levelSelect, "buttonUGC");
+                stats.anyLevelSelect = AnyLevelSelect(arena.statsObject);
                 arena.statsObject.GetComponent<CanvasGroup>().alpha = 0f;
                 arena.musicSource = SceneChild<JALVIRIOSoundSource>(go, "musicSource");
                 arena.senators = new[] { SceneChild<Animator>(go, "senator"), SceneChild<Animator>(go, "senator"), SceneChild<Animator>(go, "senator") };
@@ -500,6 +498,71 @@ public static class GameBoot
         return go;
     }
 
+    // The co-op host's level picker (the co-op screen's, an arena end's, a level end's): its scrollers count the modes
+    // (scenario, arena, player level, Beneath), the scenario positions, the challenges and the Beneath co-op save slots.
+    static FinalMenuAnyLevelSelect AnyLevelSelect(GameObject parent)
+    {
+        var levelSelect = new GameObject("anyLevelSelect");
+        levelSelect.SetActive(false);
+        levelSelect.transform.SetParent(parent.transform, false);
+        var select = levelSelect.AddComponent<FinalMenuAnyLevelSelect>();
+        FillSceneReferences(select);
+        select.scrollerMode = Scroller(levelSelect, "scrollerMode", 4);
+        select.scrollerMode.gameObject.AddComponent<RectTransform>();
+        select.scrollerScenario = Scroller(levelSelect, "scrollerScenario", 10);
+        select.scrollerChallenge = Scroller(levelSelect, "scrollerChallenge", 5);
+        select.scrollerBeneathSaves = Scroller(levelSelect, "scrollerBeneathSaves", 3);
+        select.challengeDetails = SceneChild<ChallengeOption>(levelSelect, "challengeDetails");
+        select.buttonUGC = SceneChild<FinalMenuStandardButton>(levelSelect, "buttonUGC", typeof(RectTransform));
+        select.subscribedUGCPanel.AddComponent<CanvasGroup>();
+        return select;
+    }
+
+    // The FinalMenu scene's co-op screen: its two tabs (the level picker's first), the server type (public, friends,
+    // private) and player count (2 to 4) scrollers, the server and player list templates and the host's level picker.
+    static GameObject CoopMenu()
+    {
+        var go = new GameObject("Coop");
+        go.SetActive(false);
+        go.AddComponent<CanvasGroup>();
+        var transition = go.AddComponent<FinalMenuTransition>();
+        FillSceneReferences(transition);
+        var menu = go.AddComponent<FinalMenuMultiplayer>();
+        FillSceneReferences(menu);
+        menu.verifyShowingTransition = transition;
+        menu.serverTypeScroller = Scroller(go, "serverTypeScroller", 3);
+        menu.maxPlayersScroller = Scroller(go, "maxPlayersScroller", 3);
+        menu.backButton = SceneChild<FinalMenuStandardButton>(go, "backButton", typeof(JALVIRIOButton));
+        menu.findGameButton = SceneChild<FinalMenuStandardButton>(go, "findGameButton", typeof(JALVIRIOButton));
+        menu.refreshButton = SceneChild<FinalMenuStandardButton>(go, "refreshButton", typeof(JALVIRIOButton));
+        menu.challengeDetailsInfo = SceneChild<ChallengeOption>(go, "challengeDetailsInfo");
+        menu.userLevelsForCoop = SceneChild<FinalMenuTransition>(go, "userLevelsForCoop", typeof(CanvasGroup));
+        var tabsObject = new GameObject("tabMenu");
+        tabsObject.SetActive(false);
+        tabsObject.transform.SetParent(go.transform, false);
+        var tabs = menu.tabMenu = tabsObject.AddComponent<TabMenu>();
+        FillSceneReferences(tabs);
+        tabs.tabObjects = Array.ConvertAll(Elements<RectTransform>(tabs, 2), tab => tab.gameObject);
+        tabs.tabNames = new[] { "", "" };
+        tabs.leftTabButton = SceneChild<JALVIRIOButton>(tabs.gameObject, "leftTabButton", typeof(UnityEngine.UI.Image));
+        tabs.centerTabButton = SceneChild<JALVIRIOButton>(tabs.gameObject, "centerTabButton", typeof(UnityEngine.UI.Image));
+        tabs.rightTabButton = SceneChild<JALVIRIOButton>(tabs.gameObject, "rightTabButton", typeof(UnityEngine.UI.Image));
+        tabs.gameObject.SetActive(true);
+        menu.anyLevelSelect = AnyLevelSelect(tabs.tabObjects[0]);
+        menu.anyLevelSelect.gameObject.SetActive(true);
+        menu.serverEntryTemplate.SetActive(false);
+        menu.serverEntryTemplate.AddComponent<RectTransform>();
+        FillSceneReferences(menu.serverEntryTemplate.AddComponent<FinalMenuServerEntryUI>());
+        menu.serverListScrollContent.gameObject.AddComponent<RectTransform>();
+        menu.playerListEntryTemplate.SetActive(false);
+        menu.playerListEntryTemplate.AddComponent<RectTransform>();
+        FillSceneReferences(menu.playerListEntryTemplate.AddComponent<ConnectedPlayerEntryUI>());
+        menu.bossesUnbeaten = Elements<UnityEngine.UI.Image>(menu, 4);
+        menu.bossesBeaten = Elements<UnityEngine.UI.Image>(menu, 4);
+        go.SetActive(true);
+        return go;
+    }
+
     static FinalMenuScrollerButton Scroller(GameObject parent, string name, int count)
     {
         var child = new GameObject(name);
@@ -543,8 +606,14 @@ public static class GameBoot
         player.SetActive(true);
         // The pause menu holds the bug report form; the end panel its return-to-menu button.
         SceneObject("PauseMenu", go => SceneChild<BugReporter>(go, "BugReporter", typeof(CanvasGroup)), typeof(CanvasGroup), typeof(PauseMenu));
-        SceneObject("WinLoseUI", go => go.GetComponent<WinLoseUI>().returnToMenuText = SceneChild<FinalMenuStandardButton>(go, "returnToMenuText", typeof(JALVIRIOButton)),
-            typeof(RectTransform), typeof(CanvasGroup), typeof(EndOfLevelStats), typeof(WinLoseUI));
+        // The host's level picker is among the end panel's multiplayer objects.
+        SceneObject("WinLoseUI", go =>
+        {
+            var winLose = go.GetComponent<WinLoseUI>();
+            winLose.returnToMenuText = SceneChild<FinalMenuStandardButton>(go, "returnToMenuText", typeof(JALVIRIOButton));
+            winLose.anyLevelSelect = AnyLevelSelect(go);
+            winLose.multiplayerObjects = new[] { winLose.anyLevelSelect.gameObject };
+        }, typeof(RectTransform), typeof(CanvasGroup), typeof(EndOfLevelStats), typeof(WinLoseUI));
     }
 
     // The main menu's options section: a widget per option, each bound to its setting and its control's

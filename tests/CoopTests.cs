@@ -9,66 +9,71 @@ using Object = UnityEngine.Object;
 public class CoopTests
 {
     [Fact]
-    public void CoopHostsALocalTNetSessionWhereAPackedRfcReachesItsObjectAndARemoteJoinFailsCleanly()
+    public void CoopHostsALocalTNetSessionFromTheCoopScreenWhereAPackedRfcReachesItsObjectAndAJoinWithNoServerFails()
     {
         Game.ToMainMenu();
-        // The PC managers hold the Steam manager, which can't host while Steam is off; the game's
-        // TNet manager (as its network test scene uses it) takes its place for this session.
+        // The PC managers hold the Steam manager, and nothing in the game adds the TNet one (no define, setting or
+        // menu choice picks it: it is the network layer's TNet build, which only its network test scripts use).
+        // With Steam off the Steam manager can't host, so the TNet manager takes its place for this session.
         Object.DestroyImmediate(GameBoot.Managers.GetComponent<SteamNetworkManager>());
         var net = GameBoot.Managers.AddComponent<TNetNetworkManager>();
-        var synced = new GameObject("Synced");
+        int seed = NetworkManager.SessionRandomSeed;
         try
         {
             Assert.Same(net, NetworkManager.Instance);
             Assert.False(SteamNetworkManager.JoinLobby(new Steamworks.CSteamID(109775240917245952UL)));
 
+            // Joining a server on this machine while none runs fails through OnNetworkConnect(false).
             int logStart = Game.Log.Count;
-            Assert.True(NetworkManager.Instance.JoinServer(new ServerInfo { serverName = "Remote", serverIP = "192.0.2.7" }));
+            Assert.True(NetworkManager.Instance.JoinServer(new ServerInfo { serverName = "Coop", serverIP = "localhost" }));
             Assert.False(NetworkManager.IsMultiplayer);
             Assert.Contains(Game.Log.Skip(logStart), l => l == "Warning: Failed to connect to server");
 
-            NetworkManager.Instance.StartServer(NetworkManager.ServerVisibilityPrivate, "Coop", ServerInfo.GameModeLevel, "Arena", 2);
+            // The main menu's Co-op button shows the co-op screen; Host names the game, Host Public starts it.
+            var mainMenu = Object.FindObjectOfType<FinalMenuMainMenu>();
+            mainMenu.ScenariosCoop();
+            var coop = mainMenu.coopGroup.GetComponent<FinalMenuMultiplayer>();
+            EngineLoop.RunFrames(2);
+            coop.ButtonHost();
+            coop.ButtonHostPublic();
+            EngineLoop.RunFrames(2);
             Assert.True(NetworkManager.IsMultiplayerAndHost && NetworkManager.IsMultiplayer && TNManager.isInChannel);
+            Assert.Equal(GameManager.GetUsername() + "'s Game", ServerListManager.thisServer.serverName);
             Assert.True(NetworkManager.Instance.IsVersionCompatible(ServerListManager.thisServer.version));
 
-            synced.SetActive(false);
-            synced.AddComponent<TNObject>().uid = 77;
-            synced.AddComponent<TNetPacketHandler>();
-            synced.SetActive(true);
-            logStart = Game.Log.Count;
-            NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.All, false, null, synced.GetComponent<TNObject>(), 213, new Vector3(1f, 2f, 3f));
-            Assert.Contains(Game.Log.Skip(logStart), l => l.EndsWith(" : " + new Vector3(1f, 2f, 3f)));
+            // The managers' synced object: a session-info RFC packed by PrepareTNObjectPacket reaches SyncSessionInfo.
+            NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.All, false, null, GameBoot.Managers.GetComponent<TNObject>(), 217, seed + 1, new ulong[] { 1UL }, "Disco", -1, 0UL);
+            Assert.Equal(seed + 1, NetworkManager.SessionRandomSeed);
+            Assert.Equal("Disco", NetworkManager.CurrentServerLevelName);
 
-            // Chat: what the chat box runs on Return (keys can't be pressed on the stand-in), then the box shows the line.
-            var chat = GameBoot.SceneObject("Chat", typeof(UnityEngine.EventSystems.EventSystem), typeof(ChatUI)).GetComponent<ChatUI>();
-            NetChat.AddChatMessage(GameManager.GetUsername(), "gg");
-            NetworkManager.SendChatMessage("gg");
-            EngineLoop.RunFrames(2);
-            Assert.Contains("gg", chat.chatList.text);
-            Assert.DoesNotContain(Game.Log.Skip(logStart), l => l.StartsWith("Exception") && (l.Contains("Chat") || l.Contains("Net")));
-
-            // Play: the co-op level select's load (scenario mode, first scenario), on its scrollers alone.
-            var select = new GameObject("AnyLevelSelect");
-            select.SetActive(false);
-            var levelSelect = select.AddComponent<FinalMenuAnyLevelSelect>();
-            levelSelect.scrollerMode = select.AddComponent<FinalMenuScrollerButton>();
-            levelSelect.scrollerScenario = levelSelect.scrollerMode;
+            // Play: the co-op screen's level picker (scenario mode, first scenario) runs the host's load.
             logStart = Game.Log.Count;
-            levelSelect.LoadLevel();
-            Object.DestroyImmediate(select);
+            coop.ButtonPlay();
             Assert.True(Game.RunUntil(() => Game.Scene == "BikerBar" && !NetSceneManager.Instance.IsLoading() && !NetSceneManager.BeginningLevel, 3000));
             Assert.Contains(Game.Log.Skip(logStart), l => l == "Log: Sent Level Load message to clients. BikerBar");
             Assert.True(NetworkManager.IsMultiplayerAndHost);
             Assert.NotNull(CharacterManager.player);
             Assert.Same(CharacterManager.player, EntityManager.MainPlayer);
             Assert.Contains(Game.Log.Skip(logStart), l => l == "Log: Level ready to begin");
+            Assert.NotNull(Object.FindObjectOfType<WinLoseUI>().anyLevelSelect);
+
+            // Chat: the level's chat box (added in multiplayer); a line typed in it, then what Return runs (keys
+            // can't be pressed on the stand-in), and the box shows the line.
+            var chat = Object.FindObjectOfType<ChatUI>();
+            Assert.NotNull(chat);
+            chat.chatInput.text = " gg ";
+            NetChat.AddChatMessage(GameManager.GetUsername(), chat.chatInput.text.Trim());
+            NetworkManager.SendChatMessage(chat.chatInput.text.Trim());
+            EngineLoop.RunFrames(2);
+            Assert.Contains("gg", chat.chatList.text);
+            Assert.DoesNotContain(Game.Log.Skip(logStart), l => l.StartsWith("Exception") && (l.Contains("Chat") || l.Contains("Net")));
 
             NetworkManager.Instance.Disconnect();
             Assert.False(NetworkManager.IsMultiplayer || TNManager.isConnected);
         }
         finally
         {
-            Object.DestroyImmediate(synced);
+            NetworkManager.SessionRandomSeed = seed;
             NetChat.ClearMessages();
             Object.DestroyImmediate(net);
             GameBoot.Managers.AddComponent<SteamNetworkManager>();
