@@ -95,6 +95,7 @@ public static class GameBoot
                 mainMenu.arenaSoloGroup = ArenaMenu().GetComponent<CanvasGroup>();
                 mainMenu.optionsGroup = OptionsMenu().GetComponent<CanvasGroup>();
                 mainMenu.beneathGroup = BeneathMenu().GetComponent<CanvasGroup>();
+                mainMenu.userLevelsGroup = UserLevelsMenu().GetComponent<CanvasGroup>();
                 FillSceneReferences(mainMenu.coopGroup.gameObject.AddComponent<FinalMenuTransition>());
                 FillSceneReferences(mainMenu.creditsGroup.gameObject.AddComponent<FinalMenuTransition>());
                 break;
@@ -470,6 +471,30 @@ public static class GameBoot
         return go;
     }
 
+    // The FinalMenu scene's Workshop levels screen: the sort scroller (newest, highest rated, unplayed, upload date), the
+    // subscribed and favourites panels the list fills, the modifiers panel and the list's level entry. The entry is a prefab:
+    // held under an inactive object, so only its copies in the list take part. Its favourite and vote buttons tint their images.
+    static GameObject UserLevelsMenu()
+    {
+        var go = new GameObject("UserLevels");
+        go.SetActive(false);
+        go.AddComponent<CanvasGroup>();
+        FillSceneReferences(go.AddComponent<FinalMenuTransition>());
+        var menu = go.AddComponent<FinalMenuUGCLevels>();
+        menu.scrollerSort = Scroller(go, "scrollerSort", 4);
+        menu.modifiersGroup = SceneChild<CanvasGroup>(go, "modifiersGroup", typeof(FinalMenuTransition));
+        var prefabs = new GameObject("Prefabs");
+        prefabs.SetActive(false);
+        var entry = SceneChild<MenuElementUGCLevel>(prefabs, "levelThumbPrefab", typeof(RectTransform), typeof(CanvasGroup));
+        entry.playButton = SceneChild<MenuElementUGCThumbnail>(entry.gameObject, "playButton", typeof(JALVIRIOButton)).GetComponent<JALVIRIOButton>();
+        foreach ((GameObject button, UnityEngine.UI.Image image) in new[] { (entry.favourite, entry.favouriteImage), (entry.thumbsUp, entry.thumbsUpImage), (entry.thumbsDown, entry.thumbsDownImage) })
+            button.AddComponent<SetColourIfHovered>().graphic = image;
+        menu.levelThumbPrefab = entry.gameObject;
+        FillSceneReferences(menu);
+        go.SetActive(true);
+        return go;
+    }
+
     // The challenge definitions the Arena scene points at (assets), in their plainest form: one per challenge the arena
     // screen offers, each with as many fights as the game counts to complete it; a fight's enemies, traps and weapons are prefab data.
     static readonly ArenaChallenge[] ArenaChallenges = Array.ConvertAll(Arena.NumFightsInChallenge, fights =>
@@ -530,7 +555,9 @@ public static class GameBoot
     public static void LevelSceneContent()
     {
         SceneObject("AddMissingManagers", typeof(AddMissingManagers));
-        SceneObject("Level", typeof(Level), typeof(LevelSetup), typeof(LevelProgression), typeof(EntityManager), typeof(EnemyManager), typeof(LevelMusic));
+        // The level music streams on its music source.
+        SceneObject("Level", go => go.GetComponent<LevelMusic>().musicSources = new[] { SceneChild<JALVIRIOSoundSource>(go, "musicSource") },
+            typeof(Level), typeof(LevelSetup), typeof(LevelProgression), typeof(EntityManager), typeof(EnemyManager), typeof(LevelMusic));
         // The player: its camera is the scene's main camera; its rig holds the IK and the arm and foot weapons.
         var player = new GameObject("Player");
         player.SetActive(false);

@@ -181,25 +181,39 @@ public class CustomPackTests
         string manifest = Path.Combine(folder, UGCMusicPack.ManifestFilename);
         Assert.Equal(new[] { "1", "2", "Fight.wav", "Intro.wav" }, File.ReadAllLines(manifest)[1..]);
 
-        LevelEditor.LoadMusicPack(0, new JALVIRIOSteamUGC.UGCInstalled { folder = folder, levelFile = manifest });
+        // The pack installed as a Workshop item (its folder as Steam's download leaves it); leaving the menu drops its staging copy.
+        string installed = Path.Combine(Game.DataPath, "MusicPack-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(installed);
+        foreach (string f in Directory.GetFiles(folder))
+            File.Copy(f, Path.Combine(installed, Path.GetFileName(f)));
+        Game.ToMainMenu();
+        Assert.False(Directory.Exists(folder));
+
+        // A level test-played from the editor: the pack goes into its slot, and the level's own music streams index 101
+        // (the pack's second track) as LevelEditorPlay.PlayMusic hands it on (the test-play's load stops before it
+        // links the level music: the enemy appearances it sets up first are prefab data).
+        Object.FindObjectOfType<FinalMenuMainMenu>().LevelEditor();
+        Assert.True(Game.RunUntil(() => Game.Scene == "LevelEditor" && LevelEditor.Instance != null, 3000));
+        LevelEditorUI.Instance.ButtonNewLevel();
+        LevelEditorUI.Instance.ButtonDoPlay();
+        Assert.True(Game.RunUntil(() => Game.Scene == "LevelEditorPlay" && LevelEditorPlay.Instance?.ugcLevel != null, 3000));
+        EngineLoop.RunFrames(5);
+        LevelEditor.LoadMusicPack(0, new JALVIRIOSteamUGC.UGCInstalled { folder = installed, levelFile = Path.Combine(installed, UGCMusicPack.ManifestFilename) });
         try
         {
             Assert.Equal("Intro", LevelEditor.CustomMusicNames[1]);
-            Assert.Equal(Path.Combine(folder, "Intro.wav"), LevelEditor.CustomMusicFiles[1]);
-            // As a level's music index 101 does: the level music streams the pack's second track.
-            GameObject level = GameBoot.SceneObject("LevelMusic", typeof(JALVIRIOSoundSource), typeof(LevelMusic));
-            var levelMusic = level.GetComponent<LevelMusic>();
-            levelMusic.musicSources = new[] { level.GetComponent<JALVIRIOSoundSource>() };
+            LevelMusic levelMusic = Object.FindObjectOfType<LevelMusic>();
             levelMusic.PlayMusic(new LevelMusic.Music { clipFile = LevelEditor.CustomMusicFiles[101 - 100], loop = true }, false);
+            Assert.Equal(Path.Combine(installed, "Intro.wav"), LevelMusic.CurrentLevelMusic.clipFile);
             Assert.True(levelMusic.musicSources[0].IsPlaying);
-            Object.DestroyImmediate(level);
         }
         finally
         {
             LevelEditor.UnloadMusicPack(0);
+            LevelEditor.AutoLoadFile = LevelEditor.AutoSetLevelSimpleName = null; // test play's hand-back to the editor
+            LevelEditor.TestingLevel = false;
             Game.ToMainMenu();
         }
-        Assert.False(Directory.Exists(folder));
     }
 
     // The harmless mistakes: a track whose file is gone, and a manifest naming a 15th track.

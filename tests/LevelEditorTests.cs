@@ -123,19 +123,38 @@ public class LevelEditorJobTests
         return file;
     }
 
-    // A Workshop level file on disk is played and recorded as played.
+    // Main menu -> Workshop levels: a subscribed level installed on disk is listed (on a sort press) from the screen's
+    // entry template; its thumbnail's Play plays it and records it as played. The installed item stands for what
+    // Steam's queries would list: with Steam off the screen's list is empty.
     [Fact]
     public void WorkshopLevelFromDiskIsPlayedAndListedAsPlayed()
     {
         Game.ToMainMenu();
-        var ugc = new JALVIRIOSteamUGC.UGCInstalled { levelFile = WriteLevelFile("Workshop", 8), publishedFileId = new Steamworks.PublishedFileId_t(4242), title = "Workshop" };
-        var element = GameBoot.SceneObject("UGCLevel", typeof(CanvasGroup), typeof(MenuElementUGCLevel)).GetComponent<MenuElementUGCLevel>();
-        element.Setup(ugc);
-        element.Play();
-        Assert.True(Game.RunUntil(() => Game.Scene == "LevelEditorPlay" && LevelEditorPlay.Instance != null, 3000));
-        Assert.False(LevelEditor.TestingLevel);
-        Assert.Contains(4242UL, GameManager.PlayedUGCLevels);
-        GameManager.PlayedUGCLevels.Remove(4242UL);
+        var ugc = new JALVIRIOSteamUGC.UGCInstalled
+        {
+            levelFile = WriteLevelFile("Workshop", 8), publishedFileId = new Steamworks.PublishedFileId_t(4242), title = "Workshop",
+            type = JALVIRIOSteamUGC.UGCInstalled.Type.Level, state = JALVIRIOSteamUGC.UGCInstalled.State.UpToDate, isSubscribed = true,
+            visibility = default, // public: Steam's first visibility value
+        };
+        JALVIRIOSteamUGC.InstalledLevels.Add(ugc);
+        try
+        {
+            UnityEngine.Object.FindObjectOfType<FinalMenuMainMenu>().UserLevels();
+            var browser = UnityEngine.Object.FindObjectOfType<FinalMenuUGCLevels>();
+            browser.scrollerSort.ButtonClicked();
+            EngineLoop.RunFrames(2);
+            var element = Assert.Single(browser.panelSubscribed.GetComponentsInChildren<MenuElementUGCLevel>());
+            Assert.Equal("Workshop", element.levelTitle.text);
+            element.playButton.GetComponent<MenuElementUGCThumbnail>().Play();
+            Assert.True(Game.RunUntil(() => Game.Scene == "LevelEditorPlay" && LevelEditorPlay.Instance != null, 3000));
+            Assert.False(LevelEditor.TestingLevel);
+            Assert.Contains(4242UL, GameManager.PlayedUGCLevels);
+        }
+        finally
+        {
+            JALVIRIOSteamUGC.InstalledLevels.Remove(ugc);
+            GameManager.PlayedUGCLevels.Remove(4242UL);
+        }
     }
 
     // The harmless mistake: a level saved by a newer editor is refused, not played.
