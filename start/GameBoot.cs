@@ -437,45 +437,35 @@ public static class GameBoot
     // the cove at night, the testing level), the two play modes and the leaderboard display types.
     static GameObject ScenariosMenu()
     {
-        var go = new GameObject("ScenariosSolo");
-        go.SetActive(false);
-        go.AddComponent<CanvasGroup>();
-        FillSceneReferences(go.AddComponent<FinalMenuTransition>());
-        var menu = go.AddComponent<FinalMenuScenarios>();
-        menu.levelScroller = Scroller(go, "levelScroller", 7);
-        menu.levelScrollerConsoles = SceneChild<FinalMenuScrollerButton>(go, "levelScrollerConsoles", typeof(JALVIRIOButton));
-        menu.modeScroller = Scroller(go, "modeScroller", 2);
-        menu.leaderboardScroller = Scroller(go, "leaderboardScroller", 3);
-        menu.leaderboardUI = LeaderboardUI(go);
-        menu.playButton = SceneChild<FinalMenuStandardButton>(go, "playButton", typeof(JALVIRIOButton));
-        // The modifiers panel: one toggle per modifier, named "Toggle-<Modifier>" as ModifierToggle reads it.
-        menu.modifiersGroup = SceneChild<CanvasGroup>(go, "modifiersGroup", typeof(FinalMenuTransition));
-        foreach (LevelModifiers.Modifier m in Enum.GetValues(typeof(LevelModifiers.Modifier)))
-            if (m != LevelModifiers.Modifier.None)
-                SceneChild<ModifierToggle>(menu.modifiersGroup.gameObject, "Toggle-" + m, typeof(UnityEngine.UI.Toggle));
-        FillSceneReferences(menu);
-        go.SetActive(true);
-        return go;
+        return MenuScreen<FinalMenuScenarios>("ScenariosSolo", (go, menu) =>
+        {
+            menu.levelScroller = Scroller(go, "levelScroller", 7);
+            menu.levelScrollerConsoles = SceneChild<FinalMenuScrollerButton>(go, "levelScrollerConsoles", typeof(JALVIRIOButton));
+            menu.modeScroller = Scroller(go, "modeScroller", 2);
+            menu.leaderboardScroller = Scroller(go, "leaderboardScroller", 3);
+            menu.leaderboardUI = LeaderboardUI(go);
+            menu.playButton = SceneChild<FinalMenuStandardButton>(go, "playButton", typeof(JALVIRIOButton));
+            // The modifiers panel: one toggle per modifier, named "Toggle-<Modifier>" as ModifierToggle reads it.
+            menu.modifiersGroup = SceneChild<CanvasGroup>(go, "modifiersGroup", typeof(FinalMenuTransition));
+            foreach (LevelModifiers.Modifier m in Enum.GetValues(typeof(LevelModifiers.Modifier)))
+                if (m != LevelModifiers.Modifier.None)
+                    SceneChild<ModifierToggle>(menu.modifiersGroup.gameObject, "Toggle-" + m, typeof(UnityEngine.UI.Toggle));
+        });
     }
 
     // The FinalMenu scene's Beneath screen: the save slot scroller (the three single-player slots), the watch-intro
     // scroller (off, on), the boss scroll (its renderer's five material slots blank: the materials are assets) and Play.
     static GameObject BeneathMenu()
     {
-        var go = new GameObject("Beneath");
-        go.SetActive(false);
-        go.AddComponent<CanvasGroup>();
-        FillSceneReferences(go.AddComponent<FinalMenuTransition>());
-        var menu = go.AddComponent<FinalMenuBeneath>();
-        menu.stateScroller = Scroller(go, "stateScroller", 3);
-        menu.watchIntroScroller = Scroller(go, "watchIntroScroller", 2);
-        menu.scroll = SceneChild<FinalMenuBeneathScroll>(go, "scroll", typeof(MeshRenderer));
-        menu.scroll.scrollRenderer = menu.scroll.GetComponent<MeshRenderer>();
-        menu.scroll.scrollRenderer.sharedMaterials = Array.ConvertAll(new Material[5], m => new Material((Shader)null));
-        menu.playButton = SceneChild<FinalMenuStandardButton>(go, "playButton", typeof(JALVIRIOButton));
-        FillSceneReferences(menu);
-        go.SetActive(true);
-        return go;
+        return MenuScreen<FinalMenuBeneath>("Beneath", (go, menu) =>
+        {
+            menu.stateScroller = Scroller(go, "stateScroller", 3);
+            menu.watchIntroScroller = Scroller(go, "watchIntroScroller", 2);
+            menu.scroll = SceneChild<FinalMenuBeneathScroll>(go, "scroll", typeof(MeshRenderer));
+            menu.scroll.scrollRenderer = menu.scroll.GetComponent<MeshRenderer>();
+            menu.scroll.scrollRenderer.sharedMaterials = Array.ConvertAll(new Material[5], m => new Material((Shader)null));
+            menu.playButton = SceneChild<FinalMenuStandardButton>(go, "playButton", typeof(JALVIRIOButton));
+        });
     }
 
     // The FinalMenu scene's Workshop levels screen: the sort scroller (newest, highest rated, unplayed, upload date), the
@@ -483,23 +473,18 @@ public static class GameBoot
     // held under an inactive object, so only its copies in the list take part. Its favourite and vote buttons tint their images.
     static GameObject UserLevelsMenu()
     {
-        var go = new GameObject("UserLevels");
-        go.SetActive(false);
-        go.AddComponent<CanvasGroup>();
-        FillSceneReferences(go.AddComponent<FinalMenuTransition>());
-        var menu = go.AddComponent<FinalMenuUGCLevels>();
-        menu.scrollerSort = Scroller(go, "scrollerSort", 4);
-        menu.modifiersGroup = SceneChild<CanvasGroup>(go, "modifiersGroup", typeof(FinalMenuTransition));
-        var prefabs = new GameObject("Prefabs");
-        prefabs.SetActive(false);
-        var entry = SceneChild<MenuElementUGCLevel>(prefabs, "levelThumbPrefab", typeof(RectTransform), typeof(CanvasGroup));
-        entry.playButton = SceneChild<MenuElementUGCThumbnail>(entry.gameObject, "playButton", typeof(JALVIRIOButton)).GetComponent<JALVIRIOButton>();
-        foreach ((GameObject button, UnityEngine.UI.Image image) in new[] { (entry.favourite, entry.favouriteImage), (entry.thumbsUp, entry.thumbsUpImage), (entry.thumbsDown, entry.thumbsDownImage) })
-            button.AddComponent<SetColourIfHovered>().graphic = image;
-        menu.levelThumbPrefab = entry.gameObject;
-        FillSceneReferences(menu);
-        go.SetActive(true);
-        return go;
+        return MenuScreen<FinalMenuUGCLevels>("UserLevels", (go, menu) =>
+        {
+            menu.scrollerSort = Scroller(go, "scrollerSort", 4);
+            menu.modifiersGroup = SceneChild<CanvasGroup>(go, "modifiersGroup", typeof(FinalMenuTransition));
+            var prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            var entry = SceneChild<MenuElementUGCLevel>(prefabs, "levelThumbPrefab", typeof(RectTransform), typeof(CanvasGroup));
+            entry.playButton = SceneChild<MenuElementUGCThumbnail>(entry.gameObject, "playButton", typeof(JALVIRIOButton)).GetComponent<JALVIRIOButton>();
+            foreach ((GameObject button, UnityEngine.UI.Image image) in new[] { (entry.favourite, entry.favouriteImage), (entry.thumbsUp, entry.thumbsUpImage), (entry.thumbsDown, entry.thumbsDownImage) })
+                button.AddComponent<SetColourIfHovered>().graphic = image;
+            menu.levelThumbPrefab = entry.gameObject;
+        });
     }
 
     // The challenge definitions the Arena scene points at (assets), in their plainest form: one per challenge the arena
@@ -515,21 +500,16 @@ public static class GameBoot
     // The FinalMenu scene's arena screen; its scrollers' label keys are scene data, their counts are the modes and challenges.
     static GameObject ArenaMenu()
     {
-        var go = new GameObject("ArenaSolo");
-        go.SetActive(false);
-        go.AddComponent<CanvasGroup>();
-        FillSceneReferences(go.AddComponent<FinalMenuTransition>());
-        var menu = go.AddComponent<FinalMenuArena>();
-        menu.modeScroller = Scroller(go, "modeScroller", 2);
-        menu.challengeScroller = Scroller(go, "challengeScroller", 5);
-        menu.leaderboardScroller = Scroller(go, "leaderboardScroller", 3);
-        menu.leaderboardUI = LeaderboardUI(go);
-        menu.challengeDetails = SceneChild<ChallengeOption>(go, "challengeDetails");
-        new GameObject("Link").transform.SetParent(menu.challengeDetails.waveImage.transform, false);
-        menu.challengeCanvasGroups = new[] { SceneChild<CanvasGroup>(go, "challengeGroup") };
-        FillSceneReferences(menu);
-        go.SetActive(true);
-        return go;
+        return MenuScreen<FinalMenuArena>("ArenaSolo", (go, menu) =>
+        {
+            menu.modeScroller = Scroller(go, "modeScroller", 2);
+            menu.challengeScroller = Scroller(go, "challengeScroller", 5);
+            menu.leaderboardScroller = Scroller(go, "leaderboardScroller", 3);
+            menu.leaderboardUI = LeaderboardUI(go);
+            menu.challengeDetails = SceneChild<ChallengeOption>(go, "challengeDetails");
+            new GameObject("Link").transform.SetParent(menu.challengeDetails.waveImage.transform, false);
+            menu.challengeCanvasGroups = new[] { SceneChild<CanvasGroup>(go, "challengeGroup") };
+        });
     }
 
     // The co-op host's level picker (the co-op screen's, an arena end's, a level end's): its scrollers count the modes
@@ -556,43 +536,53 @@ public static class GameBoot
     // private) and player count (2 to 4) scrollers, the server and player list templates and the host's level picker.
     static GameObject CoopMenu()
     {
-        var go = new GameObject("Coop");
+        return MenuScreen<FinalMenuMultiplayer>("Coop", (go, menu) =>
+        {
+            FillSceneReferences(menu);
+            menu.verifyShowingTransition = go.GetComponent<FinalMenuTransition>();
+            menu.serverTypeScroller = Scroller(go, "serverTypeScroller", 3);
+            menu.maxPlayersScroller = Scroller(go, "maxPlayersScroller", 3);
+            menu.backButton = SceneChild<FinalMenuStandardButton>(go, "backButton", typeof(JALVIRIOButton));
+            menu.findGameButton = SceneChild<FinalMenuStandardButton>(go, "findGameButton", typeof(JALVIRIOButton));
+            menu.refreshButton = SceneChild<FinalMenuStandardButton>(go, "refreshButton", typeof(JALVIRIOButton));
+            menu.challengeDetailsInfo = SceneChild<ChallengeOption>(go, "challengeDetailsInfo");
+            menu.userLevelsForCoop = SceneChild<FinalMenuTransition>(go, "userLevelsForCoop", typeof(CanvasGroup));
+            var tabsObject = new GameObject("tabMenu");
+            tabsObject.SetActive(false);
+            tabsObject.transform.SetParent(go.transform, false);
+            var tabs = menu.tabMenu = tabsObject.AddComponent<TabMenu>();
+            FillSceneReferences(tabs);
+            tabs.tabObjects = Array.ConvertAll(Elements<RectTransform>(tabs, 2), tab => tab.gameObject);
+            tabs.tabNames = new[] { "", "" };
+            tabs.leftTabButton = SceneChild<JALVIRIOButton>(tabs.gameObject, "leftTabButton", typeof(UnityEngine.UI.Image));
+            tabs.centerTabButton = SceneChild<JALVIRIOButton>(tabs.gameObject, "centerTabButton", typeof(UnityEngine.UI.Image));
+            tabs.rightTabButton = SceneChild<JALVIRIOButton>(tabs.gameObject, "rightTabButton", typeof(UnityEngine.UI.Image));
+            tabs.gameObject.SetActive(true);
+            menu.anyLevelSelect = AnyLevelSelect(tabs.tabObjects[0]);
+            menu.anyLevelSelect.gameObject.SetActive(true);
+            menu.serverEntryTemplate.SetActive(false);
+            menu.serverEntryTemplate.AddComponent<RectTransform>();
+            FillSceneReferences(menu.serverEntryTemplate.AddComponent<FinalMenuServerEntryUI>());
+            menu.serverListScrollContent.gameObject.AddComponent<RectTransform>();
+            menu.playerListEntryTemplate.SetActive(false);
+            menu.playerListEntryTemplate.AddComponent<RectTransform>();
+            FillSceneReferences(menu.playerListEntryTemplate.AddComponent<ConnectedPlayerEntryUI>());
+            menu.bossesUnbeaten = Elements<UnityEngine.UI.Image>(menu, 4);
+            menu.bossesBeaten = Elements<UnityEngine.UI.Image>(menu, 4);
+        });
+    }
+
+    // A FinalMenu screen: its canvas group, the transition that shows it and the screen's component, whose links setUp
+    // makes before the screen wakes; what they leave null gets a blank scene object.
+    static GameObject MenuScreen<T>(string name, Action<GameObject, T> setUp) where T : Component
+    {
+        var go = new GameObject(name);
         go.SetActive(false);
         go.AddComponent<CanvasGroup>();
-        var transition = go.AddComponent<FinalMenuTransition>();
-        FillSceneReferences(transition);
-        var menu = go.AddComponent<FinalMenuMultiplayer>();
+        FillSceneReferences(go.AddComponent<FinalMenuTransition>());
+        var menu = go.AddComponent<T>();
+        setUp(go, menu);
         FillSceneReferences(menu);
-        menu.verifyShowingTransition = transition;
-        menu.serverTypeScroller = Scroller(go, "serverTypeScroller", 3);
-        menu.maxPlayersScroller = Scroller(go, "maxPlayersScroller", 3);
-        menu.backButton = SceneChild<FinalMenuStandardButton>(go, "backButton", typeof(JALVIRIOButton));
-        menu.findGameButton = SceneChild<FinalMenuStandardButton>(go, "findGameButton", typeof(JALVIRIOButton));
-        menu.refreshButton = SceneChild<FinalMenuStandardButton>(go, "refreshButton", typeof(JALVIRIOButton));
-        menu.challengeDetailsInfo = SceneChild<ChallengeOption>(go, "challengeDetailsInfo");
-        menu.userLevelsForCoop = SceneChild<FinalMenuTransition>(go, "userLevelsForCoop", typeof(CanvasGroup));
-        var tabsObject = new GameObject("tabMenu");
-        tabsObject.SetActive(false);
-        tabsObject.transform.SetParent(go.transform, false);
-        var tabs = menu.tabMenu = tabsObject.AddComponent<TabMenu>();
-        FillSceneReferences(tabs);
-        tabs.tabObjects = Array.ConvertAll(Elements<RectTransform>(tabs, 2), tab => tab.gameObject);
-        tabs.tabNames = new[] { "", "" };
-        tabs.leftTabButton = SceneChild<JALVIRIOButton>(tabs.gameObject, "leftTabButton", typeof(UnityEngine.UI.Image));
-        tabs.centerTabButton = SceneChild<JALVIRIOButton>(tabs.gameObject, "centerTabButton", typeof(UnityEngine.UI.Image));
-        tabs.rightTabButton = SceneChild<JALVIRIOButton>(tabs.gameObject, "rightTabButton", typeof(UnityEngine.UI.Image));
-        tabs.gameObject.SetActive(true);
-        menu.anyLevelSelect = AnyLevelSelect(tabs.tabObjects[0]);
-        menu.anyLevelSelect.gameObject.SetActive(true);
-        menu.serverEntryTemplate.SetActive(false);
-        menu.serverEntryTemplate.AddComponent<RectTransform>();
-        FillSceneReferences(menu.serverEntryTemplate.AddComponent<FinalMenuServerEntryUI>());
-        menu.serverListScrollContent.gameObject.AddComponent<RectTransform>();
-        menu.playerListEntryTemplate.SetActive(false);
-        menu.playerListEntryTemplate.AddComponent<RectTransform>();
-        FillSceneReferences(menu.playerListEntryTemplate.AddComponent<ConnectedPlayerEntryUI>());
-        menu.bossesUnbeaten = Elements<UnityEngine.UI.Image>(menu, 4);
-        menu.bossesBeaten = Elements<UnityEngine.UI.Image>(menu, 4);
         go.SetActive(true);
         return go;
     }
