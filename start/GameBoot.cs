@@ -52,6 +52,11 @@ public static class GameBoot
     {
         if (component is Renderer renderer && renderer.sharedMaterial == null)
             renderer.sharedMaterial = new Material((Shader)null);
+        if (component is EntityManager entities)
+        {
+            entities.enemyAppearances = EnemyAppearances;
+            entities.enemyAppearancesToEnumMap = Array.ConvertAll(BaseAppearances, v => (int)v);
+        }
         if (component.GetType().Assembly == typeof(GameObject).Assembly)
             return;
         for (Type t = component.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
@@ -202,6 +207,8 @@ public static class GameBoot
                 starts.AddComponent<PlayerStartPositions>().playerSpawnPoints = Array.ConvertAll(new int[4], i => new GameObject("PlayerSpawn").transform);
                 starts.SetActive(true);
                 SceneObject("Pathfinding", typeof(ScenePathfindingSettings));
+                // The A* object; its graph list holds the recast graph the level's navmesh is built on.
+                SceneObject("AstarPath", typeof(AstarPath));
                 EditorSceneObject("LevelEditorPlay", typeof(LevelEditorPlay));
                 break;
             case "Arena":
@@ -494,6 +501,19 @@ public static class GameBoot
         var asset = ScriptableObject.CreateInstance<ArenaChallenge>();
         for (int i = 0; i < fights; i++)
             asset.challenge.fights.Add(new Arena.Challenge.Fight());
+        return asset;
+    });
+
+    // The enemy appearance assets an entity manager points at, in their plainest form: one per appearance below the custom
+    // ones (the game makes those at run time), named as its asset is, with one head material group of blank materials;
+    // each appearance's entry stands at its own value.
+    static readonly EnemyAppearance.EnumEnemyAppearance[] BaseAppearances = Enum.GetValues<EnemyAppearance.EnumEnemyAppearance>()[..(int)EnemyAppearance.EnumEnemyAppearance.CustomAppearance0];
+    static readonly EnemyAppearance[] EnemyAppearances = Array.ConvertAll(BaseAppearances, appearance =>
+    {
+        var asset = ScriptableObject.CreateInstance<EnemyAppearance>();
+        asset.name = "Appearance" + appearance.ToString().Split('_')[^1];
+        var blank = new Material((Shader)null);
+        asset.overrideHeadMaterial = new[] { new Enemy.HeadMaterialGroup { face = blank, faceWince = blank, faceDead = blank, faceMad = blank, faceBlink = blank, facePain = blank } };
         return asset;
     });
 

@@ -190,8 +190,8 @@ public class CustomPackTests
         Assert.False(Directory.Exists(folder));
 
         // A level test-played from the editor: the pack goes into its slot, and the level's own music streams index 101
-        // (the pack's second track) as LevelEditorPlay.PlayMusic hands it on (the test-play's load stops before it
-        // links the level music: the enemy appearances it sets up first are prefab data).
+        // (the pack's second track) as LevelEditorPlay.PlayMusic hands it on (the new level names no pack: with Steam
+        // off the editor's pack picker offers none).
         Object.FindObjectOfType<FinalMenuMainMenu>().LevelEditor();
         Assert.True(Game.RunUntil(() => Game.Scene == "LevelEditor" && LevelEditor.Instance != null, 3000));
         LevelEditorUI.Instance.ButtonNewLevel();

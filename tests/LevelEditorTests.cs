@@ -44,9 +44,7 @@ public class LevelEditorJobTests
         Assert.True(LevelEditorUI.Instance.loadOverlayPanel.activeInHierarchy);
         GameObject entry = LevelEditorUI.Instance.loadUI.buttons[Array.IndexOf(LevelEditor.CreatedLevelFiles, file)];
         Assert.True(entry.activeInHierarchy);
-        // The level is read in; the load then stops where the enemy appearances (prefab data) are set up.
-        var stop = Assert.Throws<IndexOutOfRangeException>(() => entry.GetComponent<JALVIRIOButton>().onClick.Invoke());
-        Assert.Contains("LevelEditor.SetupCustomAppearances", stop.StackTrace);
+        entry.GetComponent<JALVIRIOButton>().onClick.Invoke();
         Assert.Equal(file, LevelEditor.CurrentLevelFile);
         Assert.Equal(hash, editor.ugcLevel.md5Hash);
         Assert.Equal(saved, editor.ugcLevel.SerializeToByteArray());
@@ -55,6 +53,7 @@ public class LevelEditorJobTests
         Assert.True(Game.RunUntil(() => Game.Scene == "LevelEditorPlay" && LevelEditorPlay.Instance?.ugcLevel != null, 3000));
         Assert.True(LevelEditor.TestingLevel);
         Assert.Equal(hash, LevelEditorPlay.Instance.ugcLevel.md5Hash);
+        Assert.True(Game.RunUntil(() => LevelEditorPlay.StartedPlaying, 3000));
         LevelEditor.AutoLoadFile = LevelEditor.AutoSetLevelSimpleName = null; // test play's hand-back to the editor
         LevelEditor.TestingLevel = false;
     }
@@ -147,6 +146,7 @@ public class LevelEditorJobTests
             Assert.Equal("Workshop", element.levelTitle.text);
             element.playButton.GetComponent<MenuElementUGCThumbnail>().Play();
             Assert.True(Game.RunUntil(() => Game.Scene == "LevelEditorPlay" && LevelEditorPlay.Instance != null, 3000));
+            Assert.True(Game.RunUntil(() => LevelEditorPlay.StartedPlaying, 3000));
             Assert.False(LevelEditor.TestingLevel);
             Assert.Contains(4242UL, GameManager.PlayedUGCLevels);
         }
