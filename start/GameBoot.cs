@@ -47,7 +47,7 @@ public static class GameBoot
     // A scene holds the engine objects (UI elements, child objects) that its components point at: each
     // null reference of an engine type gets a blank object in its place. The materials the scene gives
     // them are blank ones: a renderer's, a null material field's, the one entry of an empty material
-    // list. Other assets (textures, clips, prefabs) stay missing.
+    // list. An entity manager points at the blank enemy appearance table. Other assets (textures, clips, prefabs) stay missing.
     public static void FillSceneReferences(Component component)
     {
         if (component is Renderer renderer && renderer.sharedMaterial == null)
