@@ -224,7 +224,14 @@ public class AdvancedLight : MonoBehaviour {
 		
 		vec3Cache.x = vec3Cache.y = vec3Cache.z = rangeDouble;
 		trs.SetTRS(transform.position, transform.rotation, vec3Cache);
+
+		if (hasStarted && autoRenderDynamicShadows && useDynamicShadowMap) {
+			dynamicShadowCoroutine = StartCoroutine(UpdateDynamicShadowMap());
+		}
 	}
+
+	bool hasStarted = false;
+	Coroutine dynamicShadowCoroutine;
 
 	public void SetupLightForShadowType() {
 		if (!Application.isPlaying || (AdvancedLightRenderer.NoShadows || (!useBakedShadowMap && copyShadowMap == null))
@@ -281,8 +288,9 @@ public class AdvancedLight : MonoBehaviour {
 			}
 		}
 
+		hasStarted = true;
         if (autoRenderDynamicShadows && useDynamicShadowMap ) {
-			StartCoroutine(UpdateDynamicShadowMap());
+			dynamicShadowCoroutine = StartCoroutine(UpdateDynamicShadowMap());
 		}
 	}
 
@@ -325,7 +333,10 @@ public class AdvancedLight : MonoBehaviour {
 		}
 		dynamicShadowRT = null;
 
-		StopCoroutine(UpdateDynamicShadowMap());
+		if (dynamicShadowCoroutine != null) {
+			StopCoroutine(dynamicShadowCoroutine);
+		}
+		dynamicShadowCoroutine = null;
 	}
 
 	public void ConfigureSpecificRenderers() {
@@ -799,7 +810,7 @@ public class AdvancedLight : MonoBehaviour {
 		vec43Cache.w = 1f / (m_Range + 0.45f);
 		Shader.SetGlobalVector(ShaderParam_CustomLightPositionRange, vec43Cache);
 		Shader.SetGlobalFloat(ShaderParam_CustomLightShadowBias, useShadowBias);
-		Shader.SetGlobalTexture(ShaderParam_AdvLightBakedShadowMap, shadowRT);
+		Shader.SetGlobalTexture(ShaderParam_AdvLightBakedShadowMap, StaticShadowMap);
 
 		IsRenderingShadowMap = true;
 		IsRenderingDynamicShadowMap = true;
