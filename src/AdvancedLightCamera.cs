@@ -111,7 +111,7 @@ public class AdvancedLightCamera : MonoBehaviour
 	
 	void Update()
 	{
-		if (AdvancedLightRenderer.Instance != null && cullLights && AdvancedLightRenderer.Modified)
+		if (AdvancedLightRenderer.Instance != null && cullLights && AdvancedLightRenderer.Modified && cullingGroup != null)
 		{
 			// Clamped to the array size. Lights past maxLightCount get no sphere.
 			int count = Mathf.Min(AdvancedLightRenderer.NumLights,AdvancedLightRenderer.Instance.maxLightCount);
