@@ -14,11 +14,12 @@ public class AdvancedLightDynamicTrigger : MonoBehaviour
 	/// </summary>
 	void OnEnable()
 	{
-		meshCollider = gameObject.AddComponent<MeshCollider>();
+		if (meshCollider == null) meshCollider = gameObject.AddComponent<MeshCollider>();
 		meshCollider.convex = true;
 		meshCollider.isTrigger = true;
 
-		Rigidbody rigidbody = gameObject.AddComponent<Rigidbody>();
+		Rigidbody rigidbody = GetComponent<Rigidbody>();
+		if (rigidbody == null) rigidbody = gameObject.AddComponent<Rigidbody>();
 		rigidbody.constraints = RigidbodyConstraints.FreezeRotation | RigidbodyConstraints.FreezePosition;
 		rigidbody.useGravity = false;
 	}
