@@ -108,6 +108,7 @@ public class AdvancedSpotlight : MonoBehaviour
 
     private Material dynDepthMat;
     private Material copyStaticDepthMat;
+    private Coroutine dynamicShadowCoroutine;
 
     // Initialise and register with the renderer for management
     public void OnEnable()
@@ -140,14 +141,17 @@ public class AdvancedSpotlight : MonoBehaviour
         if (renderShadowsOnStartup && useBakedShadowMap)
         {
             RenderShadowMap();
-            RenderDynamicShadowMap();
+            if (useDynamicShadowMap)
+            {
+                RenderDynamicShadowMap();
+            }
         }
 
         SetupProbeLight(true);
 
-        if (autoRenderDynamicShadows)
+        if (autoRenderDynamicShadows && useDynamicShadowMap)
         {
-            StartCoroutine(UpdateDynamicShadowMap());
+            dynamicShadowCoroutine = StartCoroutine(UpdateDynamicShadowMap());
         }
     }
 
@@ -178,7 +182,11 @@ public class AdvancedSpotlight : MonoBehaviour
         }
         dynamicShadowRT = null;
 
-        StopCoroutine(UpdateDynamicShadowMap());
+        if (dynamicShadowCoroutine != null)
+        {
+            StopCoroutine(dynamicShadowCoroutine);
+        }
+        dynamicShadowCoroutine = null;
     }
 
     public void OnDestroy()
@@ -363,8 +371,7 @@ public class AdvancedSpotlight : MonoBehaviour
             yield return new WaitForSeconds(UnityEngine.Random.Range(0, 2.0f));
         }
 
-        // The loop ends by itself once the component is disabled, because StopCoroutine in
-        // OnDisable is handed a new enumerator rather than the one started here.
+        // OnDisable stops this loop; the loop also ends by itself once the component is disabled.
         while (this.isActiveAndEnabled)
         {
             RenderDynamicShadowMap();
@@ -663,9 +670,9 @@ public class AdvancedSpotlight : MonoBehaviour
                 // match drawing into dynamicShadowRT.
                 GL.LoadProjectionMatrix(GL.GetGPUProjectionMatrix(projectionMatrix, true));
 
-                // All drawing happens inside this branch, so when only specifics changed, the
-                // target is not redrawn, though the light settings are still flagged as modified.
-                if (doRendererRenders)
+                // All drawing happens inside this branch; renderer lists are added only when
+                // renderer shadows are required.
+                if (doSpecificsRender)
                 {
                     dynamicShadowsCBuffer.Clear();
 
@@ -714,8 +721,8 @@ public class AdvancedSpotlight : MonoBehaviour
                     {
                         // Only the first direction list is drawn, since a spotlight has a single
                         // view direction.
-                        List<MeshFilter> rends = dynamicShadowRenderer.renderersInDirections[0];
-                        int              rend  = rends.Count;
+                        List<MeshFilter> rends = doRendererRenders ? dynamicShadowRenderer.renderersInDirections[0] : null;
+                        int              rend  = rends == null ? 0 : rends.Count;
 
                         for (int i = 0; i < rend; i++)
                         {
