@@ -1318,11 +1318,11 @@ public class Arena : MonoBehaviour
 		{
 			Arena.ChallengeTrap trap = fight.traps[i];
 			GameObject createdTile;
-			// If tile creation fails, createdTile may be null and the Trap lookup below would
-			// throw.
+			// If tile creation fails, createdTile may be null, so that trap is skipped.
 			if( floorGrid.CreateTile( trap.positionX, trap.positionZ, trap.rotation, trap.type, out createdTile ) == false )
 			{
 				Debug.LogError( "Could not create tile: " + trap.positionX + ", " + trap.positionZ + ", " + trap.type );
+				continue;
 			}
 
             if (NetworkManager.IsSinglePlayerOrHost)
