@@ -40,7 +40,7 @@ public class ArenaEnemySetup : MonoBehaviour
 		EnemyAppearance enemyAppearance = null;
 		if (Application.isPlaying)
 		{
-			if (eAppearance != EnemyAppearance.EnumEnemyAppearance.None)
+			if (eAppearance == EnemyAppearance.EnumEnemyAppearance.None)
 			{
 				enemyAppearance = PTTRResourceManager.GetEnemyAppearance(entityManager.GetAppearanceForEnemyType(this.type));
 			}
