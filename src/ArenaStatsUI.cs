@@ -68,7 +68,7 @@ public class ArenaStatsUI : MonoBehaviour
 		this.nextLevelButton.SetActive((wonChallenge || endChallenge) && NetworkManager.IsMultiplayerAndHost);
 		// Single player gets menu only after a loss; the host gets it whenever the challenge ended
 		// or was won.
-		this.returnToMenuButton.SetActive((!wonChallenge && endChallenge && NetworkManager.IsSinglePlayer) || ((wonChallenge || endChallenge) && NetworkManager.IsMultiplayerAndHost));
+		this.returnToMenuButton.SetActive((!wonChallenge && endChallenge && NetworkManager.IsSinglePlayer) || ((wonChallenge || endChallenge) && NetworkManager.IsMultiplayerAndHost) || (endChallenge && NetworkManager.IsMultiplayerAndNotHost));
 		this.returnToMenuWonButton.SetActive(wonChallenge && NetworkManager.IsSinglePlayer);
 		
 		this.GetComponent<EndOfArenaWaveStats>().ShowStats();
