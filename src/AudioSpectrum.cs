@@ -33,6 +33,8 @@ public class AudioSpectrum : MonoBehaviour
 
 	private Material neonMaterial;
 
+	private Material originalMaterial;
+
 	private static int LastUpdatedFrame = -1;
 
 	private void OnEnable()
@@ -47,6 +49,7 @@ public class AudioSpectrum : MonoBehaviour
 		}
 		// Per-instance material copy, so emission changes leave the shared asset alone; it is
 		// destroyed in OnDisable.
+		originalMaterial = neonTest.sharedMaterial;
 		neonMaterial = new Material(neonTest.sharedMaterial);
 		neonTest.sharedMaterial = neonMaterial;
 	}
@@ -55,6 +58,7 @@ public class AudioSpectrum : MonoBehaviour
 	{
 		if ((bool)neonMaterial)
 		{
+			neonTest.sharedMaterial = originalMaterial;
 			Object.DestroyImmediate(neonMaterial);
 		}
 	}
@@ -129,8 +133,8 @@ public class AudioSpectrum : MonoBehaviour
 				float right = spectrum[maxIndex + 1] / spectrum[maxIndex];
 				frequencyIndex += 0.5f * (right * right - left * left);
 			}
-			// Bin to Hz as computed here, e.g. bin 10 at 48000 Hz gives 468.75.
-			pitchValue = frequencyIndex * (float)AudioSettings.outputSampleRate / 1024f;
+			// Bin to Hz as computed here, e.g. bin 10 at 48000 Hz gives 234.375.
+			pitchValue = frequencyIndex * ((float)AudioSettings.outputSampleRate * 0.5f) / 1024f;
 		}
 	}
 
