@@ -38,8 +38,8 @@ public class BarToiletZone : MonoBehaviour
         else
         {
             // The door counts as open once its local Y euler angle passes 50. eulerAngles are 0 to
-            // 360, so any angle above 50, including 300 (−60°), triggers it.
-            if (Mathf.Abs(doorTransform.localRotation.eulerAngles.y) > 50f)
+            // 360, so the angle is mapped to −180..180 first; beyond 50 either way, such as 300 (−60°), triggers it.
+            if (Mathf.Abs(Mathf.DeltaAngle(0f, doorTransform.localRotation.eulerAngles.y)) > 50f)
             {
                 doorOpened = true;
             }
