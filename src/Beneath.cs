@@ -3190,7 +3190,7 @@ public class Beneath
 	public static bool BuyItem(Item itemType, int gold = -1)
 	{
 		int cost = (gold >= 0) ? gold : GetItemCost();
-		if (cost > 0 && CharacterManager.player.HasItem(Beneath.Item.Coupon))
+		if ((cost > 0 || gold < 0) && CharacterManager.player.HasItem(Beneath.Item.Coupon))
 		{
 			Debug.Log("Used coupon");
 			cost = 0;
