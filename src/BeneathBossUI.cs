@@ -131,6 +131,9 @@ public class BeneathBossUI : MonoBehaviour{
 	/// <param name="name">The name of the boss.</param>
 	public void SetAndRun(string name, int bossIndex){
 		running = true;
+		bossDead = false;
+		timeHiding = 0f;
+		this.enabled = true;
 		// A repeat call restarts the timeline from zero over whichever elements were picked
 		// before.
 		timeRunning = 0f;
@@ -319,8 +322,8 @@ public class BeneathBossUI : MonoBehaviour{
 				}
 			} else {
 				timeHiding += Time.deltaTime;
-				// timeHiding is never reset, so the fade-out runs once per component; after it
-				// completes the component is disabled and later calls only set flags.
+				// timeHiding is reset by SetAndRun, so each fade-out starts from zero; after it
+				// completes the component is disabled until SetAndRun runs again.
 				float timeAlpha = PrideTor.InverseLerp(healthFadeOutStart,healthFadeOutEnd,timeHiding);
 				BossHealthHUD.Instance.SetAlpha(PrideTor.SmoothStep(1,0,Mathf.Clamp01(timeAlpha)));
 				
