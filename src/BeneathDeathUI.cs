@@ -338,11 +338,8 @@ public class BeneathDeathUI : MonoBehaviour
 			}
 			if (!isAllowed)
 			{
-				// When focus leaves the allowed objects, this forces the five-class scroller back
-				// on and selects it. The first branch below can never run, because that scroller
-				// was just turned off.
-				scrollerButtonNoCorrupted.gameObject.SetActive(false);
-				scrollerButton.gameObject.SetActive(true);
+				// When focus leaves the allowed objects, this selects whichever scroller is shown,
+				// or the fallback object when neither is.
 				if (scrollerButtonNoCorrupted.gameObject.activeSelf)
 				{
 					InputSystem.SelectUIObject(scrollerButtonNoCorrupted.gameObject);
@@ -359,9 +356,9 @@ public class BeneathDeathUI : MonoBehaviour
 		}
 		// Clients that are not the host mirror the scroller choice into CurrentClass whenever the
 		// index changes. scrollerIndex starts at -1, so the first check always applies the choice.
-		if (showing && NetworkManager.IsMultiplayerAndNotHost && scrollerButton.Index != scrollerIndex)
+		if (showing && NetworkManager.IsMultiplayerAndNotHost && (scrollerButtonNoCorrupted.gameObject.activeSelf ? scrollerButtonNoCorrupted.Index : scrollerButton.Index) != scrollerIndex)
 		{
-			scrollerIndex = scrollerButton.Index;
+			scrollerIndex = scrollerButtonNoCorrupted.gameObject.activeSelf ? scrollerButtonNoCorrupted.Index : scrollerButton.Index;
 			// This mapping must match BeginNewRun: the index plus 1 is the class value when the
 			// five-class scroller is shown.
 			if (Beneath.progression.GetValue(Beneath.SavedValues.TimesBeatenBoss1).GetInt() > 0)
