@@ -257,7 +257,7 @@ public class BeneathEnemyTesting : MonoBehaviour
 		}
 
 		// This array holds only enemies strictly harder than the minimum. If every enemy shares
-		// one difficulty it is empty, and the upgrade loop below would index it with amount 0.
+		// one difficulty it is empty, and the upgrade loop below stops without indexing it.
 		BeneathEnemyInfo[] noLowestDifficultyEnemies = new BeneathEnemyInfo[areaEnemies.Length - lowestAmount];
 		int amount = 0;
 		for (int i = 0; i < areaEnemies.Length; i++)
@@ -293,7 +293,7 @@ public class BeneathEnemyTesting : MonoBehaviour
 		// front of the array gets harder enemies.
 		for (int i = 0; i < numEnemies; i++)
 		{
-			if (totalDifficulty >= difficulty)
+			if (totalDifficulty >= difficulty || amount == 0)
 				break;
 
 			totalDifficulty -= chosenEnemies[i].difficulty;
@@ -334,7 +334,7 @@ public class BeneathEnemyTesting : MonoBehaviour
 		Vector3 position = Vector3.zero;
 		Quaternion zero = Quaternion.identity;
 		BoxCollider bounds = module.GetComponent<BoxCollider>();
-		int decorationAreas = module.currentDecorationData ? module.currentDecorationData.propAreas.Length : 0;
+		int decorationAreas = module.currentDecorationData ? module.currentDecorationData.enemyAreas.Length : 0;
 
 		// This draw is discarded, but it still advances the RNG. Removing it changes every roll
 		// that follows for a given seed.
