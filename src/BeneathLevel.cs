@@ -573,17 +573,17 @@ public class BeneathLevel : MonoBehaviour
 												{
 													num13 = 0;
 												}
-												else if (num13 > 1024)
+												else if (num13 > 1023)
 												{
-													num13 = 1024;
+													num13 = 1023;
 												}
 												if (num14 < 0)
 												{
 													num14 = 0;
 												}
-												else if (num14 > 1024)
+												else if (num14 > 1023)
 												{
-													num14 = 1024;
+													num14 = 1023;
 												}
 												VolumetricFog.ColoursArray[num14 * 1024 + num13] = color;
 												// The same cell is copied into the other level's
@@ -597,17 +597,17 @@ public class BeneathLevel : MonoBehaviour
 												{
 													num13 = 0;
 												}
-												else if (num13 > 1024)
+												else if (num13 > 1023)
 												{
-													num13 = 1024;
+													num13 = 1023;
 												}
 												if (num14 < 0)
 												{
 													num14 = 0;
 												}
-												else if (num14 > 1024)
+												else if (num14 > 1023)
 												{
-													num14 = 1024;
+													num14 = 1023;
 												}
 												Color32 color2 = VolumetricFog.ColoursArray[num14 * 1024 + num13];
 												if (color2.r == defaultFog.r && color2.g == defaultFog.g && color2.b == defaultFog.b && color2.a == defaultFog.a)
@@ -623,17 +623,17 @@ public class BeneathLevel : MonoBehaviour
 												{
 													num13 = 0;
 												}
-												else if (num13 > 1024)
+												else if (num13 > 1023)
 												{
-													num13 = 1024;
+													num13 = 1023;
 												}
 												if (num14 < 0)
 												{
 													num14 = 0;
 												}
-												else if (num14 > 1024)
+												else if (num14 > 1023)
 												{
-													num14 = 1024;
+													num14 = 1023;
 												}
 												// With a single level, the cell is written to both
 												// blocks, offset by 512.
@@ -644,17 +644,17 @@ public class BeneathLevel : MonoBehaviour
 												{
 													num13 = 0;
 												}
-												else if (num13 > 1024)
+												else if (num13 > 1023)
 												{
-													num13 = 1024;
+													num13 = 1023;
 												}
 												if (num14 < 0)
 												{
 													num14 = 0;
 												}
-												else if (num14 > 1024)
+												else if (num14 > 1023)
 												{
-													num14 = 1024;
+													num14 = 1023;
 												}
 												VolumetricFog.ColoursArray[num14 * 1024 + num13] = color;
 											}
