@@ -225,7 +225,7 @@ public class BeneathMagicGate : MonoBehaviour
 
         // percent is the flat share of the length, for example 1 - 8/20 = 0.6.
         float percent = 1f - p / dist;
-        float pd = drawDistance / percent;
+        float pd = percent > 0f ? drawDistance / percent : 0f;
 
         float step = p / (NumPoints - 2);
 
