@@ -63,6 +63,22 @@ public class BeneathShop : MonoBehaviour
         }
         
         int itemAmount = itemPoints.Length;
+        // The item is rolled before any other roll, so the client's item roll sees the same RNG state.
+        int itemCount = 50;
+        int iterations = 0;
+        Beneath.Item shopItem = default(Beneath.Item);
+        if (itemPos >= 0 && itemPos < itemAmount)
+        {
+            do
+            {
+                // Rolls among the first 50 item ids until CanSpawnItem accepts one;
+                // CanSpawnItem may also replace the item through its out parameter. The
+                // iteration count is passed in so it can relax the rules.
+                shopItem = (Beneath.Item)levelRNG.Range(0, itemCount);
+                iterations++;
+            }
+            while (!Beneath.CanSpawnItem(shopItem, iterations, out shopItem));
+        }
         int pursuerItem;
         // The pursuer trap is offered only in area 2, level 0, while DeathCaptured is still false.
         // This roll also consumes an RNG value that the client path does not.
@@ -88,18 +104,7 @@ public class BeneathShop : MonoBehaviour
         {
             if (i == itemPos)
             {
-                int itemCount = 50;
-                int iterations = 0;
-                Beneath.Item item;
-                do
-                {
-                    // Rolls among the first 50 item ids until CanSpawnItem accepts one;
-                    // CanSpawnItem may also replace the item through its out parameter. The
-                    // iteration count is passed in so it can relax the rules.
-                    item = (Beneath.Item)levelRNG.Range(0, itemCount);
-                    iterations++;
-                }
-                while (!Beneath.CanSpawnItem(item, iterations, out item));
+                Beneath.Item item = shopItem;
                 
                 // Lowered by 0.8 so the pickup sits on its stand.
                 GameObject go = Instantiate(Beneath.GetItemInfo(item).itemPrefab, itemPoints[i].position - new Vector3(0f, 0.8f, 0f), itemPoints[i].rotation);
@@ -126,7 +131,7 @@ public class BeneathShop : MonoBehaviour
     /// <summary>
     /// Client side: creates only the cases and the item, since weapons come through EntityManager.
     /// The item comes out the same as on the host only while the RNG state at the item roll
-    /// matches; the host's pursuer roll comes before that roll.
+    /// matches; the host rolls the item before its pursuer and weapon rolls.
     /// </summary>
     public void ClientGenerateStock(LevelRNG levelRNG, int itemPos)
     {
