@@ -66,6 +66,10 @@ public class BeneathShortcutPortalProgress : MonoBehaviour
 				this.stage1.SetActive(true);
 				return;
 			}
+			if (timesReached < 1)
+			{
+				return;
+			}
 			if (timesReached < 3)
 			{
 				this.stage2.SetActive(true);
