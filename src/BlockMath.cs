@@ -46,10 +46,10 @@ public static class BlockMath
     {
         Vector4 enc = new Vector4(1.0f, 255.0f, 65025.0f, 160581375.0f);
         enc *= v;
-        enc.x = enc.x - Mathf.Abs(enc.x);
-        enc.y = enc.y - Mathf.Abs(enc.y);
-        enc.z = enc.z - Mathf.Abs(enc.z);
-        enc.w = enc.w - Mathf.Abs(enc.w);
+        enc.x = enc.x - Mathf.Floor(enc.x);
+        enc.y = enc.y - Mathf.Floor(enc.y);
+        enc.z = enc.z - Mathf.Floor(enc.z);
+        enc.w = enc.w - Mathf.Floor(enc.w);
 
         enc.x -= enc.y * FloatToByteRange;
         enc.y -= enc.z * FloatToByteRange;
