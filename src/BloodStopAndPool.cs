@@ -20,7 +20,7 @@ public class BloodStopAndPool : MonoBehaviour, BloodPoolObject
 
 	private float age;
 
-	private bool emitting;
+	private bool emitting = true;
 
 	private void Awake()
 	{
@@ -30,6 +30,9 @@ public class BloodStopAndPool : MonoBehaviour, BloodPoolObject
 	public void ResetAndPlay()
 	{
 		thisParticleSystem.Clear();
+		ParticleSystem.EmissionModule emission = thisParticleSystem.emission;
+		emission.enabled = true;
+		emitting = true;
 		thisParticleSystem.Play();
 		lifetime = Random.Range(minLife, maxLife);
 		age = 0f;
