@@ -332,10 +332,13 @@ public class Bullet : MonoBehaviour
 
     private void LateUpdate()
     {
-        // Moves the transform by velocity each frame on top of the rigidbody movement done in
-        // FixedUpdate.
-        Vector3 newPos = transform.position + (velocity * Time.deltaTime);
-        transform.position = newPos;
+        // Moves the transform by velocity each frame when nothing else moves it: no rigidbody
+        // movement in FixedUpdate and no visual-only movement below.
+        if (!visualOnly && !thisRigidbody)
+        {
+            Vector3 newPos = transform.position + (velocity * Time.deltaTime);
+            transform.position = newPos;
+        }
 
         age += Time.deltaTime;
         if (age >= lifetime)
@@ -665,13 +668,13 @@ public class Bullet : MonoBehaviour
 
     private void FindSurfaceAndPlayHitSound(Vector3 point, Vector3 normal)
     {
-        // The ray starts one unit behind the surface and points out along the normal, back through
-        // the impact point to find a sound surface.
-        Vector3 rayStart = point - normal;
+        // The ray starts one unit in front of the surface and points back against the normal,
+        // through the impact point to find a sound surface.
+        Vector3 rayStart = point + normal;
 
         RaycastHit hitInfo;
         SoundSurface.SurfaceType surfaceType = LevelSetup.DefaultSurfaceType;
-        if (Physics.Raycast(rayStart, normal, out hitInfo, 1.5f, (int)JALVIRIOSoundManager.SoundSurfaceLayerMask))
+        if (Physics.Raycast(rayStart, -normal, out hitInfo, 1.5f, (int)JALVIRIOSoundManager.SoundSurfaceLayerMask))
         {
             SoundSurface soundSurface = hitInfo.collider.GetComponent<SoundSurface>();
             if (soundSurface)
@@ -761,9 +764,9 @@ public class Bullet : MonoBehaviour
         float curveDistance = PrideTor.Lerp(minCurveHeight, maxCurveHeight, arcBombDistanceT);
 
         currentPos.x = PrideTor.Lerp(start.x, end.x, t);
-        // The result is relative to end.y = 0: y does not include end.y. The gizmo targets use y =
+        // The result is in world space: y includes end.y. The gizmo targets use y =
         // 0.
-        currentPos.y = height * curveDistance + startHeightDifference;
+        currentPos.y = end.y + height * curveDistance + startHeightDifference;
         currentPos.z = PrideTor.Lerp(start.z, end.z, t);
 
 
