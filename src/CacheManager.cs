@@ -56,6 +56,8 @@ public class CacheManager : MonoBehaviour
 
 		public int sizeInBytes;
 
+		public bool isStatic;
+
 		private const float oneOverThree = 1.0f / 3.0f;
 
 		public MeshData(Mesh mesh, int associatedMeshId)
@@ -336,7 +338,8 @@ public class CacheManager : MonoBehaviour
 				if (meshFilters[m].sharedMesh)
 				{
 					int mId = meshFilters[m].sharedMesh.GetInstanceID();
-					CachedMeshData[mId] = new MeshData(meshFilters[m].sharedMesh, mId);
+					if (!CachedMeshData.ContainsKey(mId))
+						CachedMeshData[mId] = new MeshData(meshFilters[m].sharedMesh, mId) { isStatic = true };
 					MeshToMeshDataMap[mId] = mId;
 					MeshToClearedCheckMap[mId] = false;
 					numMeshesCached++;
@@ -445,6 +448,8 @@ public class CacheManager : MonoBehaviour
 		List<int> meshIdsToRemove = new List<int>(10);
 		foreach (MeshData meshData in CachedMeshData.Values)
 		{
+			if (meshData.isStatic)
+				continue;
 			float timeSinceLastUsed = currentTime - meshData.lastUsed;
 			bool shouldClear = (timeSinceLastUsed > FirstClearTime);
 			shouldClear = (shouldClear || (timeSinceLastUsed > SecondClearTime && meshData.sizeInBytes > FirstClearSizeThreshold));
