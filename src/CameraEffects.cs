@@ -459,6 +459,8 @@ public class CameraEffects : MonoBehaviour
         //New Post Processing v2
         newPostBehaviour = GetComponent<UnityEngine.Rendering.PostProcessing.PostProcessLayer>();
 
+        postProcessingLayers.Clear();
+
         postProfileLayerShock = new PostProcessLayer(4, postProfileShock, 0.0f);
         AddPostProcessingLayer(postProfileLayerShock);
         postProfileLayerShock.ModifyColourGrading(true, false, true);
