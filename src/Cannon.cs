@@ -129,22 +129,37 @@ public class Cannon : WorldButtonAction
 	[RFC(114)]
 	public void ButtonPressOnOther(byte nothing)
 	{
-		cannonSound.Play();
+		if (cannonSound)
+		{
+			cannonSound.Play();
+		}
 
 		ammo--;
 		
-		if (ammo <= 0)
+		if (ammo <= 0 &&
+			worldButton)
 		{
 			worldButton.canUnpress = false;
 			worldButton.stayPressed = true;
 		}
 
-		GameObject ball = Instantiate(cannonball, shootPoint.position, shootPoint.rotation);
-		ball.GetComponent<Bullet>().MakeVisualOnly();
+		if (cannonball &&
+			shootPoint)
+		{
+			GameObject ball = Instantiate(cannonball, shootPoint.position, shootPoint.rotation);
+			ball.GetComponent<Bullet>().MakeVisualOnly();
+		}
 
-		cannonballAnimation.Play();
-		cannonballSmoke.SetActive(true);
+		if (cannonballAnimation)
+		{
+			cannonballAnimation.Play();
+		}
+
+		if (cannonballSmoke)
+		{
+			cannonballSmoke.SetActive(true);
 		
-		StartCoroutine(MuzzleFlare());
+			StartCoroutine(MuzzleFlare());
+		}
 	}
 }
