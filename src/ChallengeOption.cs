@@ -48,7 +48,7 @@ public class ChallengeOption : MonoBehaviour
 
     void OnEnable()
     {
-        // This assumes the wave image always has a child named "Link"; Setup destroys that child
+        // This assumes the wave image always has a child named "Link"; Setup hides that child
         // on the last icon.
         linkImage = waveImage.transform.Find("Link").gameObject;
     }
@@ -90,6 +90,7 @@ public class ChallengeOption : MonoBehaviour
 
             // generate a row of wave icons from the base wave icon
             GameObject currentIcon = waveImage;
+            waveImage.transform.Find("Link").gameObject.SetActive(true);
 
             // create a vector to track the position of each new icon
             Vector3 currentPosition = new Vector3();
@@ -132,7 +133,7 @@ public class ChallengeOption : MonoBehaviour
             }
 
             // remove the linker object from the last of the wave icons
-            GameObject.Destroy(currentIcon.transform.Find("Link").gameObject);
+            currentIcon.transform.Find("Link").gameObject.SetActive(false);
         }
         else
         {
