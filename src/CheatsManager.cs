@@ -64,7 +64,7 @@ public class CheatsManager
 	/// </summary>
 	public static void ResetToDefaults()
 	{
-		// Invincibility is cleared only outside user levels; in a user level not under test it
+		// Invincibility is cleared outside user levels and when testing without cheats; in a user level not under test it
 		// keeps its previous value.
 		if (!GameManager.IsUGC)
 		{
@@ -85,6 +85,7 @@ public class CheatsManager
 				}
 				else
 				{
+					Invincibility = false;
 					LevelModifiers.ClearModifiers();
 				}
 			}
