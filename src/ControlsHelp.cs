@@ -145,7 +145,7 @@ public class ControlsHelp : MonoBehaviour
 	public static void SetHelpVisibility(bool show)
 	{
 		ShowControlsHelp = show;
-		SettingsManager.SaveSetting(SettingsManager.SettingKeys.ControlsHelp, (ShowControlsHelp ? 1 : 0));
+		SettingsManager.SaveSetting(SettingsManager.SettingKeys.ControlsHelp, (ShowControlsHelpActual ? 1 : 0));
 	}
 
 	private void Update()
