@@ -78,8 +78,8 @@ public class CustomMusicUploadUI : MonoBehaviour
 
 	public bool UploadAllowed()
 	{
-		// Upload needs a unique name and a preview image file on disk.
-		return CustomMusicMenu.CurrentNameUniqueness == CustomMusicMenu.NameCheckResult.Unique && CustomMusicMenu.Instance.DoesCurrentPreviewImageExist();
+		// Upload needs a unique name, no matching hash and a preview image file on disk.
+		return CustomMusicMenu.CurrentNameUniqueness == CustomMusicMenu.NameCheckResult.Unique && this.hashCheck != CustomMusicUploadUI.HashMatch.Found && CustomMusicMenu.Instance.DoesCurrentPreviewImageExist();
 	}
 
 	public bool UpdateAllowed()
