@@ -651,6 +651,8 @@ public class CustomTextureMenu : MonoBehaviour
             if (loadedBodies[selectedBody].LoadImage(File.ReadAllBytes(path), false) == false)
             {
                 DisplayError("Failed to load Body texture", false);
+                Destroy(loadedBodies[selectedBody]);
+                loadedBodies[selectedBody] = null;
             }
             else if (loadedBodies[selectedBody].width != 1024 && loadedBodies[selectedBody].width != 2048 && loadedBodies[selectedBody].width != 4096)
             {
