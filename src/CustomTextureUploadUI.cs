@@ -56,7 +56,7 @@ public class CustomTextureUploadUI : MonoBehaviour
 		levelNameText.enabled = CustomTextureMenu.CurrentNameUniqueness == CustomTextureMenu.NameCheckResult.Unique;
 		levelNameText.text = info.name;
 		screenshot.texture = info.previewImage ?? noScreenshotTexture;
-		// Both buttons start disabled; only the hash callback can enable upload.
+		// Both buttons start disabled; upload is enabled only once the hash check finds no match.
 		uploadButton.interactable = false;
 		updateButton.interactable = false;
 		hashCheck = HashMatch.Checking;
@@ -80,6 +80,10 @@ public class CustomTextureUploadUI : MonoBehaviour
 		errorUniqueName.SetActive(CustomTextureMenu.CurrentNameUniqueness == CustomTextureMenu.NameCheckResult.NotUnique);
 		levelNameText.text = CustomTextureMenu.Instance.texturePack.name;
 		levelNameText.enabled = CustomTextureMenu.CurrentNameUniqueness == CustomTextureMenu.NameCheckResult.Unique;
+		if (hashCheck == HashMatch.NotFound)
+		{
+			uploadButton.interactable = UploadAllowed();
+		}
 	}
 
 	/// <summary>
