@@ -15,7 +15,7 @@ public class DanceFloor : MonoBehaviour
 		// dependent shaders stop lighting, then this component goes away.
 		if (Application.isPlaying && (LevelModifiers.IsModifierSet(LevelModifiers.Modifier.LightsOut, false) || LevelModifiers.IsModifierSet(LevelModifiers.Modifier.Superhot, false)))
 		{
-			Shader.SetGlobalTexture(DanceFloor.ShaderProp_DanceFloorTexture, this.blackTexture);
+			Shader.SetGlobalTexture(DanceFloor.Param_DanceFloorTexture, this.blackTexture);
 			UnityEngine.Object.Destroy(this);
 			return;
 		}
@@ -28,7 +28,7 @@ public class DanceFloor : MonoBehaviour
 		{
 			this.numSequences = this.danceFloorSequences.Length;
 		}
-		// No sequences or no renderer disables the component, which also stops the Start loop.
+		// No sequences or no renderer disables the component, which also pauses the Start loop.
 		if (this.numSequences == 0)
 		{
 			base.enabled = false;
@@ -41,14 +41,20 @@ public class DanceFloor : MonoBehaviour
 			// kept, and any slots past 1 are left null in the new array.
 			if (this.danceFloorRenderer.sharedMaterials.Length == 1)
 			{
-				this.danceFloorMaterial = new Material(this.danceFloorRenderer.sharedMaterial);
+				if (!this.danceFloorMaterial)
+				{
+					this.danceFloorMaterial = new Material(this.danceFloorRenderer.sharedMaterial);
+				}
 				this.danceFloorMaterial.EnableKeyword("_EMISSION");
 				this.danceFloorRenderer.sharedMaterial = this.danceFloorMaterial;
 				return;
 			}
 			Material[] sharedMaterials = new Material[this.danceFloorRenderer.sharedMaterials.Length];
 			sharedMaterials[0] = this.danceFloorRenderer.sharedMaterials[0];
-			this.danceFloorMaterial = new Material(this.danceFloorRenderer.sharedMaterials[1]);
+			if (!this.danceFloorMaterial)
+			{
+				this.danceFloorMaterial = new Material(this.danceFloorRenderer.sharedMaterials[1]);
+			}
 			this.danceFloorMaterial.EnableKeyword("_EMISSION");
 			sharedMaterials[1] = this.danceFloorMaterial;
 			this.danceFloorRenderer.sharedMaterials = sharedMaterials;
@@ -57,7 +63,7 @@ public class DanceFloor : MonoBehaviour
 		base.enabled = false;
 	}
 
-	private void OnDisable()
+	private void OnDestroy()
 	{
 		if (this.danceFloorMaterial)
 		{
@@ -72,8 +78,13 @@ public class DanceFloor : MonoBehaviour
 		// numTextures starts at 0 so the first pass through the index check always picks a
 		// sequence and reads its length.
 		bool sequenceToChange = true;
-		while (base.enabled)
+		while (true)
 		{
+			if (!base.enabled)
+			{
+				yield return null;
+				continue;
+			}
 			// A sequence change is only armed here; it takes effect when the current sequence
 			// finishes its last texture.
 			if (Time.time > sequenceChangeTime)
