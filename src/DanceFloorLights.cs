@@ -37,10 +37,10 @@ public class DanceFloorLights : MonoBehaviour
 		{
 			Vector3 position = this.lights[i].transform.position;
 			Vector2 uv;
-			// Offsets are multiplied by the span, not divided; with width 10 a light 5 units in
-			// gets u = 50, and how far that lands outside 0..1 depends on the texture's wrap mode.
-			uv.x = (position.x - x) * width;
-			uv.y = (position.z - z) * depth;
+			// Offsets are divided by the span, so with width 10 a light 5 units in
+			// gets u = 0.5, inside the 0..1 range of the floor texture.
+			uv.x = (position.x - x) / width;
+			uv.y = (position.z - z) / depth;
 			this.lightUVs[i] = uv;
 		}
 	}
