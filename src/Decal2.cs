@@ -93,7 +93,7 @@ public class Decal2
             decalRenderer = (MeshRenderer)decalGOB.AddComponent(typeof(MeshRenderer));
 
             // Vertices are clipped in world space. The object is then parented to the hit
-            // transform at local zero and identity rotation.
+            // transform while keeping world zero and identity rotation.
             decalMesh = filter.mesh;
             decalMesh.vertices = m_VertexArray;
             decalMesh.normals = m_NormalArray;
@@ -107,8 +107,8 @@ public class Decal2
             // The decal is parented after its mesh is built, so it follows the hit object from
             // then on.
             decalXForm.parent = attachedTo;
-            decalXForm.localPosition = Vector3.zero;
-            decalXForm.localRotation = Quaternion.identity;
+            decalXForm.position = Vector3.zero;
+            decalXForm.rotation = Quaternion.identity;
         }
     }
 
