@@ -42,7 +42,7 @@ public class DecalManager : MonoBehaviour
 	// Update is called once per frame
 	void Update()
 	{
-		CreateDecal("Blood", testMeshF.transform, testMeshF.sharedMesh, new Vector3(UnityEngine.Random.Range(-5.0f, 5.0f), 0, UnityEngine.Random.Range(-5.0f, 5.0f)), Vector3.up, Quaternion.AngleAxis(UnityEngine.Random.Range(0.0f, 360.0f), Vector3.up) * Vector3.right);
+		//CreateDecal("Blood", testMeshF.transform, testMeshF.sharedMesh, new Vector3(UnityEngine.Random.Range(-5.0f, 5.0f), 0, UnityEngine.Random.Range(-5.0f, 5.0f)), Vector3.up, Quaternion.AngleAxis(UnityEngine.Random.Range(0.0f, 360.0f), Vector3.up) * Vector3.right);
 
 		// The loop runs backwards so RemoveAt does not shift entries that have not been visited
 		// yet.
@@ -124,10 +124,14 @@ public class DecalManager : MonoBehaviour
 	{
 		if(!immediate)
 		{
+			if(decal.TimeAlive>decal.lifeTime)
+				Destroy(decal.DecalRenderer.material);
 			Destroy(decal.DecalMesh);
 			Destroy(decal.GOB);
 		}else
 		{
+			if(decal.TimeAlive>decal.lifeTime)
+				DestroyImmediate(decal.DecalRenderer.material);
 			DestroyImmediate(decal.DecalMesh);
 			DestroyImmediate(decal.GOB);		
 		}
