@@ -29,7 +29,7 @@ public class DecalMesh : MonoBehaviour
     private int triangleCount;
     /// <summary>
     /// Once growing would pass this limit, atCapacity stays set and CreateDecal adds nothing more
-    /// until the component is re-enabled.
+    /// until the decal is cleared.
     /// </summary>
     private const int MaxVertices = 64000;
     private Mesh currentMesh;
@@ -45,8 +45,8 @@ public class DecalMesh : MonoBehaviour
     public bool doubleBuffer = true;
     private Vector3[] vLs = new Vector3[3];
     /// <summary>
-    /// Shared scratch for IntersectRayKnown; an axis whose direction is zero keeps the time from
-    /// the previous call.
+    /// Shared scratch for IntersectRayKnown; an axis whose direction is zero gets zero times and
+    /// is ignored.
     /// </summary>
     private float[] times = new float[6];
     private void OnEnable()
@@ -99,7 +99,8 @@ public class DecalMesh : MonoBehaviour
     {
         vertexCount = 0;
         triangleCount = 0;
-        // atCapacity is not reset here, so a full decal stays blocked even after clearing.
+        // atCapacity is reset here, so a cleared decal can be filled again.
+        atCapacity = false;
         currentVertexArrayLength = 1000;
         vertices = new Vector3[1000];
         normals = new Vector3[1000];
@@ -144,9 +145,12 @@ public class DecalMesh : MonoBehaviour
 
         if (mesh == null)
         {
-            // With no MeshFilter the object must carry a MeshCollider, or GetComponent returns
-            // null and this line throws.
-            mesh = otherObject.GetComponent<MeshCollider>().sharedMesh;
+            // With no MeshFilter the mesh is taken from a MeshCollider, if the object has one.
+            MeshCollider meshCollider = otherObject.GetComponent<MeshCollider>();
+            if (meshCollider != null)
+            {
+                mesh = meshCollider.sharedMesh;
+            }
         }
 
         if (mesh == null)
@@ -174,7 +178,7 @@ public class DecalMesh : MonoBehaviour
             Vector3 vector4 = vertices[triangles[i + 2]];
             // Only the first vertex's normal decides whether the whole triangle faces the
             // projector.
-            Vector3 vector5 = inverse.MultiplyVector(localToWorldMatrix2.MultiplyVector(normals[triangles[i]])).normalized;
+            Vector3 vector5 = inverse.MultiplyVector(localToWorldMatrix2.MultiplyVector(normals.Length > 0 ? normals[triangles[i]] : Vector3.Cross(vector3 - vector2, vector4 - vector2))).normalized;
             // Comparing against -forward means surfaces must face back toward the projector along
             // its negative z.
             if (Mathf.Acos(Vector3.Dot(vector5, vector)) > num)
@@ -183,11 +187,11 @@ public class DecalMesh : MonoBehaviour
             }
 
             vector5 = obj.MultiplyVector(vector5);
-            Vector4 vector6 = tangents[triangles[i]];
+            Vector4 vector6 = tangents.Length > 0 ? tangents[triangles[i]] : Vector4.zero;
             tangentXYZ.x = vector6.x;
             tangentXYZ.y = vector6.y;
             tangentXYZ.z = vector6.z;
-            tangentXYZ = worldToLocalMatrix.MultiplyVector(tangentXYZ);
+            tangentXYZ = worldToLocalMatrix.MultiplyVector(localToWorldMatrix2.MultiplyVector(tangentXYZ));
             vector6.x = tangentXYZ.x;
             vector6.y = tangentXYZ.y;
             vector6.z = tangentXYZ.z;
@@ -430,6 +434,11 @@ public class DecalMesh : MonoBehaviour
             times[0] = (-0.5f - rayOrigin.x) * num;
             times[1] = (0.5f - rayOrigin.x) * num;
         }
+        else
+        {
+            times[0] = 0f;
+            times[1] = 0f;
+        }
 
         if (rayDirection.y != 0f)
         {
@@ -437,12 +446,22 @@ public class DecalMesh : MonoBehaviour
             times[2] = (-0.5f - rayOrigin.y) * num2;
             times[3] = (0.5f - rayOrigin.y) * num2;
         }
+        else
+        {
+            times[2] = 0f;
+            times[3] = 0f;
+        }
 
         if (rayDirection.z != 0f)
         {
             float num3 = 1f / rayDirection.z;
             times[4] = -rayOrigin.z * num3;
             times[5] = (1f - rayOrigin.z) * num3;
+        }
+        else
+        {
+            times[4] = 0f;
+            times[5] = 0f;
         }
 
         faceHit = 6;
