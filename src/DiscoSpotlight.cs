@@ -77,6 +77,8 @@ public class DiscoSpotlight : MonoBehaviour
 
 	private Material bulbMaterial;
 
+	private Material originalBulbMaterial;
+
 	private LogicLight logicLight;
 
 	private Color blackColour;
@@ -105,8 +107,9 @@ public class DiscoSpotlight : MonoBehaviour
 		newLightColour = previousLightColour;
 		spotlight.color = previousLightColour;
 		// A private material copy lets each bulb glow its own colour without changing the shared
-		// asset; OnDisable destroys it.
-		bulbMaterial = new Material(bulbRenderer.sharedMaterial);
+		// asset; OnDisable puts the original back and destroys the copy.
+		originalBulbMaterial = bulbRenderer.sharedMaterial;
+		bulbMaterial = new Material(originalBulbMaterial);
 		bulbRenderer.sharedMaterial = bulbMaterial;
 		bulbMaterial.EnableKeyword("_EMISSION");
 		logicLight = GetComponent<LogicLight>();
@@ -118,6 +121,10 @@ public class DiscoSpotlight : MonoBehaviour
 	{
 		if ((bool)bulbMaterial)
 		{
+			if ((bool)bulbRenderer)
+			{
+				bulbRenderer.sharedMaterial = originalBulbMaterial;
+			}
 			UnityEngine.Object.DestroyImmediate(bulbMaterial);
 		}
 	}
