@@ -25,6 +25,8 @@ public class DiscoStripLight : MonoBehaviour
 
 	private Material[] lightMaterials;
 
+	private Material[] originalMaterials;
+
 	private const string EmissionColourString = "_EmissionColor";
 
 	/// <summary>
@@ -58,10 +60,12 @@ public class DiscoStripLight : MonoBehaviour
 		}
 		numLights = lights.Length;
 		lightMaterials = new Material[numLights];
+		originalMaterials = new Material[numLights];
 		for (int i = 0; i < numLights; i++)
 		{
 			// Assumes lightRenderers has at least as many entries as lights.
-			lightMaterials[i] = new Material(lightRenderers[i].sharedMaterial);
+			originalMaterials[i] = lightRenderers[i].sharedMaterial;
+			lightMaterials[i] = new Material(originalMaterials[i]);
 			lightMaterials[i].EnableKeyword("_EMISSION");
 			lightRenderers[i].sharedMaterial = lightMaterials[i];
 		}
@@ -74,6 +78,7 @@ public class DiscoStripLight : MonoBehaviour
 		{
 			if (lightMaterials[i] != null)
 			{
+				lightRenderers[i].sharedMaterial = originalMaterials[i];
 				UnityEngine.Object.DestroyImmediate(lightMaterials[i]);
 			}
 		}
