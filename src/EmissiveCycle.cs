@@ -10,6 +10,8 @@ public class EmissiveCycle : MonoBehaviour
 
 	private Material thisMaterial;
 
+	private Material originalMaterial;
+
 	private float t;
 
 	private Color lastColour;
@@ -21,7 +23,8 @@ public class EmissiveCycle : MonoBehaviour
 		thisRenderer = GetComponent<Renderer>();
 		// The renderer gets its own copy of the material, so other renderers sharing the original
 		// keep their emission. The _EMISSION keyword turns the emission colour on.
-		thisMaterial = new Material(thisRenderer.sharedMaterial);
+		originalMaterial = thisRenderer.sharedMaterial;
+		thisMaterial = new Material(originalMaterial);
 		thisMaterial.EnableKeyword("_EMISSION");
 		thisRenderer.sharedMaterial = thisMaterial;
 		lastColour = RandomBrightColour();
@@ -32,6 +35,10 @@ public class EmissiveCycle : MonoBehaviour
 	{
 		if ((bool)thisMaterial)
 		{
+			if ((bool)thisRenderer)
+			{
+				thisRenderer.sharedMaterial = originalMaterial;
+			}
 			Object.DestroyImmediate(thisMaterial);
 		}
 	}
