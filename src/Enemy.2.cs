@@ -171,6 +171,10 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 				return customMaterials[i];
 			}
 		}
+		if (customMaterialIndex >= MaxCustomMaterials)
+		{
+			return origMat;
+		}
 		Material material = new Material(origMat);
 		material.EnableKeyword("EXPLODE");
 		explodeFlash = 1f;
@@ -411,7 +415,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 
 	protected void ClientSyncEnemyBeneathDataDelta(int goldDropped, int energyDropped)
 	{
-		if (NetworkManager.IsMultiplayerAndHost)
+		if (NetworkManager.IsMultiplayerAndNotHost)
 		{
 			byte[] bytes = BitConverter.GetBytes((short)goldDropped);
 			byte[] bytes2 = BitConverter.GetBytes((short)energyDropped);
