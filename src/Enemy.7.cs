@@ -139,7 +139,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 	public bool IsntDeadButWillDie()
 	{
 		// isDead is not set for a few framesc
-		return health <= 0.0f || isDead;
+		return health <= 0.0f && !isDead;
 	}
 
 	protected void ClientDropWeapon()
@@ -339,17 +339,17 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 	public bool RecentlyDamagedByPlayer()
 	{
 		var time = Time.time;
-		// As written, this is true once more than 8 s have passed since either hit time.
+		// This is true while less than 8 s have passed since either hit time.
 		// VeryRecentlyDamagedByPlayer uses 2 s.
-		return time - lastHitByPlayerTime > 8.0f ||
-		       time - lastHitByPlayerFriendTime > 8.0f;
+		return time - lastHitByPlayerTime < 8.0f ||
+		       time - lastHitByPlayerFriendTime < 8.0f;
 	}
 
 	public bool VeryRecentlyDamagedByPlayer()
 	{
 		var time = Time.time;
-		return time - lastHitByPlayerTime > 2.0f ||
-		       time - lastHitByPlayerFriendTime > 2.0f;
+		return time - lastHitByPlayerTime < 2.0f ||
+		       time - lastHitByPlayerFriendTime < 2.0f;
 	}
 	
 	public virtual void KillByClient()
