@@ -429,7 +429,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 			float tRecip = 1f / t;
 			while (t > 0f)
 			{
-				float num = Mathf.LerpUnclamped(nonCombatWeightStart, nonCombatWeightGoal, t * tRecip);
+				float num = 1f - t * tRecip;
 				if (hasAnimator && doAnimatorControllerChanges && !hasChangedToCombatAnimation)
 				{
 					SetAnimatorLayerWeight(2, Mathf.LerpUnclamped(nonCombatWeightStart, nonCombatWeightGoal, num));
@@ -569,7 +569,8 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		if (canFaceHold && !IsDeadOrWillDie() && (!hasRagdoll || !isInKnockdownAnimation))
 		{
 			inArmCutAnimation = false;
-			inShieldStaggerAnimation = true;
+			inShieldStaggerAnimation = false;
+			inFaceClutchAnimation = true;
 			forceStopFaceClutchAnimationTime = Time.time + 10f;
 			if (!hasWeapon)
 			{
