@@ -242,7 +242,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
                             // The follow point only moves once the player has moved more than 10
                             // units, so the enemy does not repath every pass; it lands 2 units
                             // behind the player and up to 3 to either side.
-                            if (PrideTor.DistanceSqr(previousClosestPlayerPosForFollow, closestPlayerPos) > 10.0f * 10.0f) {
+                            if (closestPlayer != null && closestPlayer.Equals(null) == false && PrideTor.DistanceSqr(previousClosestPlayerPosForFollow, closestPlayerPos) > 10.0f * 10.0f) {
                                 Vector3 followPosition = closestPlayerPos - closestPlayer.GetTransform().forward * 2.0f + closestPlayer.GetTransform().right * Random.Range(-3.0f, 3.0f);
                                 if (isGuardingPlayer) {
                                     var myDistanceToPlayer = PrideTor.DistanceSqr(closestPlayerPos, GetTargetPosition());
