@@ -70,6 +70,10 @@ public class EnemyBodypartSoundTrigger : MonoBehaviour
 
 	private void OnCollisionEnter(Collision collisionInfo)
 	{
+		if (!enabled)
+		{
+			return;
+		}
 		float realtimeSinceStartup = Time.realtimeSinceStartup;
 		// Realtime is used, so the retrigger window is measured independently of Time.timeScale.
 		bool	triggerSound = realtimeSinceStartup - LastSoundGlobally > SoundSettings.GlobalBodypartImpactMinRetriggerSoundFrequency;
