@@ -70,6 +70,7 @@ public class EnemyBoreWorm : EnemyBeneathMelee
 	public JALVIRIOSoundSource soundMoving;
 
 	private bool wasStoppedBeforeEntangle;
+	private bool attackFromHost;
 
 	private float timeUntilClip = -1f;
 	private bool partsVisible = true;
@@ -540,7 +541,9 @@ public class EnemyBoreWorm : EnemyBeneathMelee
 			}
 			if (!isDead)
 			{
+				attackFromHost = true;
 				StartCoroutine(DoAttack(data[0] == 1));
+				attackFromHost = false;
 			}
 		}
 	}
@@ -552,10 +555,10 @@ public class EnemyBoreWorm : EnemyBeneathMelee
 
 		// Must be read before currentState is overwritten with Attacking below.
 		bool burrowStrike = currentState == State.Burrowing;
-		if (!burrowStrike)
+		if (!burrowStrike && !attackFromHost)
 		{
-			// Outside a burrow strike the host chooses lunge or bite at random, ignoring the
-			// argument; the result is sent to clients in the packet that follows.
+			// Outside a burrow strike the host chooses lunge or bite at random; the result is
+			// sent to clients in the packet that follows, and clients keep that choice.
 			lunge = (Random.value < 0.5f);
 		}
 
