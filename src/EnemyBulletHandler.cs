@@ -28,6 +28,7 @@ public class EnemyBulletHandler : MonoBehaviour
                     {
                         ((Enemy)bullet.parentWeapon.characterHolding).BulletHitPlayer(player);
                     }
+                    break;
                 }
             }
         }
