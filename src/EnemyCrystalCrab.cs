@@ -1107,6 +1107,19 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 		{
 			emissiveMaterialInstance.SetFloat(shaderEmission, 0.04f);
 			crabLight.m_Intensity = 0f;
+			while (isEntangled && !isDead)
+			{
+				yield return null;
+			}
+			if (!isDead)
+			{
+				chargeParticles.SetActive(value: false);
+				canRotate = true;
+				if (isAttacking)
+				{
+					StopAttacking();
+				}
+			}
 			yield break;
 		}
 		if (target != null && !IsDeadOrWillDie())
@@ -1144,6 +1157,19 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 				{
 					emissiveMaterialInstance.SetFloat(shaderEmission, 0.04f);
 					crabLight.m_Intensity = 0f;
+					while (isEntangled && !isDead)
+					{
+						yield return null;
+					}
+					if (!isDead)
+					{
+						chargeParticles.SetActive(value: false);
+						canRotate = true;
+						if (isAttacking)
+						{
+							StopAttacking();
+						}
+					}
 					yield break;
 				}
 			}
@@ -1157,6 +1183,19 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 				{
 					emissiveMaterialInstance.SetFloat(shaderEmission, 0.04f);
 					crabLight.m_Intensity = 0f;
+					while (isEntangled && !isDead)
+					{
+						yield return null;
+					}
+					if (!isDead)
+					{
+						chargeParticles.SetActive(value: false);
+						canRotate = true;
+						if (isAttacking)
+						{
+							StopAttacking();
+						}
+					}
 					yield break;
 				}
 			}
