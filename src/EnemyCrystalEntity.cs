@@ -788,6 +788,7 @@ public class EnemyCrystalEntity : EnemyBeneathMelee
         {
             currentState = State.Hitting;
             StopChargeAttackVoice();
+            currentStateTime = 0;
             currentStateTimeLimit = hittingTime;
             canMove = false;
             StopMoving(false);
