@@ -22,6 +22,7 @@ public class EnemyFetalAnimation : EnemyNonCombatAnimation {
 		
 		enemy.SetAnimationTrigger( animationFetalIdleHash, true );
 
+		this.enemy = enemy;
 		thisAnimator = animator;
 	}
 
