@@ -1032,6 +1032,7 @@ public class EnemyFloatingHead : EnemyBeneathMelee
 				ParticleSystem.EmissionModule em = chargeParticles[i].emission; em.enabled = false;
 			}
 		}
+		if (chargeSound2) chargeSound2.Stop(true, true);
 		JALVIRIOSoundManager.PlayOneShot(SoundChargeEnd, transform.localPosition, transform, 1f, MaxAttackDamageWaitTime, 80f, 1f, true, JALVIRIOSoundManager.SoundType.Effect, false);
 	}
 
