@@ -62,6 +62,7 @@ public class EnemyGhost : MonoBehaviour
         tnObject = GetComponent<TNObject>();
 
         pursuerTarget = EntityManager.MainPlayer;
+        rotation = transform.rotation;
     }
 
 
