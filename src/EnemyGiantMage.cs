@@ -573,6 +573,8 @@ public class EnemyGiantMage : EnemyBeneathMelee, MinionShieldable
 					SetAnimationTrigger(AnimationInterrupt);
 				}
 
+				CreatePortalShootEffects();
+
 				canMove = true;
 				StartMoving();
 
@@ -687,6 +689,7 @@ public class EnemyGiantMage : EnemyBeneathMelee, MinionShieldable
 					else
 					{
 						outsideMap = true;
+						yield return null;
 					}
 				}
 			}
