@@ -135,9 +135,9 @@ public class EnemyGiantMageShardLord : EnemyBeneathMelee, MinionShieldable
             if (!isAttacking)
             {
                 timeUntilCanAttack -= deltaTime;
-                // Between attacks this is held at 1 second, so DoAttack can only slam once an
-                // attack has counted it down below that.
-                timeUntilAbleToSlam = 1.0f;
+                // Between attacks the slam cooldown counts down, so DoAttack can slam once it has
+                // reached 0.
+                timeUntilAbleToSlam -= deltaTime;
             }
 
             // Copies the boss's own cooldown into the base timer, because handleAttackTimingBySelf
