@@ -252,12 +252,11 @@ public class EnemyInterceptor : EnemyBeneathMelee
 		{
 			if (faction == CharacterManager.SpecialFriendlyFaction)
 			{
-				// Friendly minions drop their protect target. The rest of this frame still runs
-				// the protect branch and uses protectInfo, and the enemy falls back to Idle on the
-				// next update.
+				// Friendly minions drop their protect target. The rest of the protect branch is
+				// skipped this frame, and the enemy falls back to Idle on the next update.
 				protectInfo = null;
 			}
-			if (currentState == State.Idle || currentState == State.Moving)
+			else if (currentState == State.Idle || currentState == State.Moving)
 			{
 				SetState(State.Positioning);
 			}
