@@ -69,10 +69,10 @@ public class EnemyKnockedDownImpacter : MonoBehaviour
 	{
 		// After 2 seconds, interpolation is turned off once the part is almost at rest (below 0.5
 		// m/s) to save cost. It is never turned back on.
-		if (age > 2f && (bool)thisRigidbody)
+		if ((bool)thisRigidbody)
 		{
 			sqrmag = thisRigidbody.velocity.sqrMagnitude;
-			if (isInterpolating && sqrmag < 0.25f)
+			if (age > 2f && isInterpolating && sqrmag < 0.25f)
 			{
 				isInterpolating = false;
 				thisRigidbody.interpolation = RigidbodyInterpolation.None;
