@@ -717,7 +717,7 @@ private System.Collections.IEnumerator StopShieldOnClient()
         }
         else if(currentState == State.Normal)
         {
-            if(animStateIdle.enabled && animStateWalk.enabled)
+            if(animStateWalk.enabled)
             {
                 thisAnimation.CrossFade(AnimIdle, 1f);
             }
@@ -918,6 +918,12 @@ private System.Collections.IEnumerator StopShieldOnClient()
     {
         bool didDamage = false;
 
+        var attackPoint = target != null ? target.GetTargetShootPosition() : shotPoint.position + beamObjectTransform.forward;
+        lastShotDirection = (attackPoint - shotPoint.position).normalized;
+
+        attackHelper.position = attackPoint - lastShotDirection * 0.1f;
+        attackHelper.rotation = Quaternion.LookRotation(lastShotDirection);
+
         if(EntityManager.MainPlayer)
             didDamage = EntityManager.MainPlayer.GetPunched(attackHelper, attackDamage, AttackBlockModifier, attackRange, weapon, lastShotDirection, checkMask, ShotImpactForce, this);
 
@@ -933,7 +939,7 @@ private System.Collections.IEnumerator StopShieldOnClient()
         float atkTargetPosX = BitConverter.ToSingle(data, 8);
         float atkTargetPosY = BitConverter.ToSingle(data, 12);
         float atkTargetPosZ = BitConverter.ToSingle(data, 16);
-        byte checkMask = data[8];
+        byte checkMask = data[20];
 
         var attackPoint = new Vector3(atkTargetPosX, atkTargetPosY, atkTargetPosZ);
         var startPoint = shotPoint.position;
