@@ -148,7 +148,7 @@ public class EnemyMinionShardLord : EnemyBeneathMelee
                 SetSpeed(num2 * speedMod);
                 return;
             }
-            else if (animStateIdle.enabled && animStateWalk.enabled)
+            else if (animStateWalk.enabled)
             {
                 thisAnimation.CrossFade("idle", 1f, PlayMode.StopSameLayer);
             }
@@ -383,11 +383,8 @@ public class EnemyMinionShardLord : EnemyBeneathMelee
     {
         float attackDamage = BitConverter.ToSingle(data, 0);
         float attackRange = BitConverter.ToSingle(data, 4);
-        float x = BitConverter.ToSingle(data, 8);
-        float y = BitConverter.ToSingle(data, 12);
-        float z = BitConverter.ToSingle(data, 16);
         byte checkMask = data[8];
-        Vector3 point = new Vector3(x, y, z);
+        Vector3 point = target != null ? target.GetTargetShootPosition() : shotPoint.position + beamLook.forward;
         Vector3 position = shotPoint.position;
         Vector3 normalized = (point - position).normalized;
         attackHelper.position = point - normalized * 0.1f;
