@@ -468,6 +468,7 @@ public class EnemyNecromancer : EnemyBeneathMelee, MinionShieldable
                 CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_NecromancerInterruptPortal, CharacterManager.EmptyByteArray);
             }
             //Not Forgotten - could end up in here if interrupted
+            CreatePortalShootEffects();
             staffGemMaterial.SetColor(shaderEmissionColour, Black);
             portalChargeLight.intensity = 0f;
             if (interruptPortal) {
@@ -488,6 +489,7 @@ public class EnemyNecromancer : EnemyBeneathMelee, MinionShieldable
 
         //im here charging up!
         staffGemMaterial.SetColor(shaderEmissionColour, staffStandardColour * (25f));
+        CreatePortalShootEffects();
 
         if (singlePlayerOrHost) {
             SetAnimationTrigger(AnimationFirePortal, true);
