@@ -1323,9 +1323,10 @@ public class EnemyTheEnd : Enemy
 
     public override void ClientSyncSubState(byte[] data)
     {
-        // Only the mode is applied here; the second byte (lastAttackType) is sent but ignored, so
-        // a client's melee variant comes from its own lastAttackType.
+        // Both the mode and the melee variant (lastAttackType) are applied here, so a client's
+        // melee variant matches the host's.
         attackMode = (AttackMode)data[0];
+        lastAttackType = (sbyte)data[1];
     }
 
     protected override IEnumerator DoAttack(bool lunge)
@@ -1614,11 +1615,11 @@ public class EnemyTheEnd : Enemy
             {
                 if (bigGuyFinished)
                 {
-                    bigGuySwordWeapon.isAttacking = true;
+                    smallGuySwordWeapon.isAttacking = true;
                 }
                 else
                 {
-                    smallGuySwordWeapon.isAttacking = true;
+                    bigGuySwordWeapon.isAttacking = true;
                 }
                 PlayAttackSound(7, false);
                 t = this.leftHandPunchWeapon.damageAmountForEnemies;
@@ -1630,11 +1631,11 @@ public class EnemyTheEnd : Enemy
             {
                 if (bigGuyFinished)
                 {
-                    bigGuySwordWeapon.isAttacking = true;
+                    smallGuySwordWeapon.isAttacking = true;
                 }
                 else
                 {
-                    smallGuySwordWeapon.isAttacking = true;
+                    bigGuySwordWeapon.isAttacking = true;
                 }
                 PlayAttackSound(7, false);
                 t = this.leftHandPunchWeapon.damageAmountForEnemies;
@@ -1777,7 +1778,7 @@ public class EnemyTheEnd : Enemy
     /// Switches to the small vulnerable form for the given number of seconds; the per-frame
     /// countdown in DoUpdate, DoUpdatePreCombat and DoUpdateMuliplayerClient calls ShowBigGuy when
     /// it runs out. A time above 1000 seconds also sets bigGuyFinished, which from then on routes
-    /// melee through the small-form weapons (leftHandPunchWeapon and bigGuySwordWeapon) in DoAttack
+    /// melee through the small-form weapons (leftHandPunchWeapon and smallGuySwordWeapon) in DoAttack
     /// and DoWooshSound.
     /// </summary>
     public void ShowSmallGuy(float time)
