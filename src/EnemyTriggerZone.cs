@@ -133,6 +133,10 @@ public class EnemyTriggerZone : MonoBehaviour
 	private IEnumerator EnableTrigger()
 	{
 		yield return null;
+		if (this.onlyActivePostCombat && !EntityManager.EveryoneIsAngry)
+		{
+			yield break;
+		}
 		this.colliderWantsToBeActive = true;
 		this.thisCollider.enabled = !this.cullCollider;
 	}
