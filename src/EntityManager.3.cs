@@ -15,9 +15,9 @@ public partial class EntityManager : MonoBehaviour
         {
             Vector3 forward = (rotation * Vector3.forward);
             Vector3 up = (rotation * Vector3.up);
-            // This dereferences enemy before the null check below, so with sync on a null enemy
-            // throws here.
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(enemy.GetNetworkID(), position, forward, up, 3), 52);
+            // With no enemy the ID is sent as 0, so other machines create the beam without a
+            // follow target.
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket((uint)(enemy ? enemy.GetNetworkID() : 0), position, forward, up, 3), 52);
         }
 
         newSmiteBeam = GameObject.Instantiate(Instance.smiteBeam, position, rotation);
