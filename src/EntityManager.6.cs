@@ -695,7 +695,10 @@ public partial class EntityManager : MonoBehaviour
 			for (int vi = 0 ; vi < totalNormalLengthCopy ; ++vi)
 				n[vi + totalVertexLengthOriginal] = localToWorldMatrix.MultiplyVector(copyMeshData.normals[vi]);
 			for (int vi = 0 ; vi < totalNormalLengthCopy ; ++vi)
+			{
 				tangents[vi + totalVertexLengthOriginal] = localToWorldMatrix.MultiplyVector(copyMeshData.tangents[vi]);
+				tangents[vi + totalVertexLengthOriginal].w = copyMeshData.tangents[vi].w;
+			}
 		}
 
 		Color[] myColorArray = null;
