@@ -199,15 +199,15 @@ public class FIRBossSetup : MonoBehaviour
 
         aStateDrop2 = crackGlowAnim[CrackGlowAnim2];
         aStateDrop2.weight = 0.0f;
-        aStateDrop1.speed = 0.2f;
-        aStateDrop1.blendMode = AnimationBlendMode.Additive;
+        aStateDrop2.speed = 0.2f;
+        aStateDrop2.blendMode = AnimationBlendMode.Additive;
         aStateDrop2.enabled = false;
         aStateDrop2.wrapMode = WrapMode.PingPong;
 
         aStateDrop3 = crackGlowAnim[CrackGlowAnim3];
         aStateDrop3.weight = 0.0f;
-        aStateDrop1.speed = 0.2f;
-        aStateDrop1.blendMode = AnimationBlendMode.Additive;
+        aStateDrop3.speed = 0.2f;
+        aStateDrop3.blendMode = AnimationBlendMode.Additive;
         aStateDrop3.enabled = false;
         aStateDrop3.wrapMode = WrapMode.PingPong;
 
@@ -543,7 +543,7 @@ public class FIRBossSetup : MonoBehaviour
             {
                 if (!clientShardLordFighting)
                 {
-                    if (pillarsIndex < 3 && timeShielding > 0.0f)
+                    if (timeShielding > 0.0f)
                     {
                         Vector3 sourcePos = bossEnemy.mageShield.transform.position;
                         sourcePos.y += 2.0f;
@@ -1299,10 +1299,12 @@ public class FIRBossSetup : MonoBehaviour
                 t = 1f;
             }
             crackMaterialColour.a = t * 0.25f;
+            crackMaterial.color = crackMaterialColour;
             crackParent.position = Vector3.up * -2.5f * (1f - t);
             yield return null;
         }
         crackMaterialColour.a = 0.25f;
+        crackMaterial.color = crackMaterialColour;
 
         fightHappening = true;
 
