@@ -28,7 +28,9 @@ namespace FMOD.Studio.Unity
             serializedObject.Update();
             JALVIRIOConstantLoopingSound proximityLoop = (JALVIRIOConstantLoopingSound)target;
 
-            SoundLibrary.SoundSelectionGUI(proximityLoop, ref m_Soundname.stringValue, "Sound Name");
+            string soundNameValue = m_Soundname.stringValue;
+            SoundLibrary.SoundSelectionGUI(proximityLoop, ref soundNameValue, "Sound Name");
+            m_Soundname.stringValue = soundNameValue;
             EditorGUILayout.PropertyField(m_Distance);
             EditorGUILayout.PropertyField(m_Attached);
 
