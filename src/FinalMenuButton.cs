@@ -46,6 +46,7 @@ public class FinalMenuButton : MonoBehaviour
 		canvasGroup.alpha = 0;
 		selectedText = canvasGroup.GetComponentInChildren<Text>();
 		jalvirioButton = GetComponent<JALVIRIOButton>();
+		if(Application.isPlaying) jalvirioButton.onClick.RemoveListener(ButtonClicked);
 		if(Application.isPlaying) jalvirioButton.onClick.AddListener(ButtonClicked);
 	}
 
