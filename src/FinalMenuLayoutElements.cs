@@ -22,15 +22,15 @@ public class FinalMenuLayoutElements : MonoBehaviour
         float yTotal = 0;
         for(int x = 0; x < columns; ++x)
         {
-            // The column x offset is xOffsetLeft times the column number, so the first column
-            // starts at 0.
-            xOffset = xOffsetLeft * x;
+            // The column x offset is xOffsetLeft plus the column number times the column width
+            // and spacing, so the first column starts at xOffsetLeft.
+            xOffset = xOffsetLeft + x * (desiredColumnWidth + offsetBetweenX);
+            yOffset = yOffsetTop;
             float columnMax = 0;
             for (int i = x; i < elements.Count; i += columns)
             {
                 float take;
-                // yOffset is not reset for each column, so later columns keep stacking below
-                // earlier ones.
+                // yOffset is reset for each column, so every column starts at the top.
                 yOffset += elements[i].Place(xOffset, yOffset, desiredColumnWidth, out take) + offsetBetweenY;
                 if (columnMax < take)
                 {
