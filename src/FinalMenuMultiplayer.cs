@@ -570,9 +570,9 @@ public class FinalMenuMultiplayer : MonoBehaviour
 				component3.Set(name, error, this.serverList[i].levelName, this.serverList[i].numPlayers, this.serverList[i].maxPlayers, this.serverList[i].ping, this.serverList[i].data, this, this.serverList[i].version == PaintTheTownRed.RuntimeVersion);
 			}
 			Vector2 sizeDelta = this.serverListScrollContent.GetComponent<RectTransform>().sizeDelta;
-			// The height grows by 40 per entry plus 20, e.g. 3 servers give 140, which is less
-			// than the 75-unit row spacing.
-			sizeDelta.y = (float)num * 40f + 20f;
+			// The height grows by 75 per entry plus 20, matching the row spacing, e.g. 3 servers
+			// give 245.
+			sizeDelta.y = (float)num * 75f + 20f;
 			this.serverListScrollContent.GetComponent<RectTransform>().sizeDelta = sizeDelta;
 		}
 	}
