@@ -103,10 +103,10 @@ public class FinalMenuScenarios : MonoBehaviour
             MenuBackgroundManager.CanAutoChange = false;
         }
 
-        // When the menu appears, the background follows the selected scroller position rather than
-        // the mapped level index.
+        // When the menu appears, the background follows the mapped level index of the selected
+        // scroller position.
         if (!wasShowing && transition.Showing) {
-            MenuBackgroundManager.DesiredIndex = levelScroller.index;
+            MenuBackgroundManager.DesiredIndex = LevelScrollerIndexToLevelIndex(levelScroller.index);
         }
 
         wasShowing = transition.Showing;
