@@ -49,11 +49,11 @@ public class FinalMenuScrollerGraphicsOption : FinalMenuElement, IPointerEnterHa
         {
             labels = value;
 
-            // Resets to the first entry when the old index falls outside the new array; an empty
-            // array still indexes labels[0] in SetToIndex and throws.
+            // Resets to the first entry when the old index falls outside the new array; the
+            // visible text is refreshed by OnLocalize below.
             if (index >= labels.Length)
             {
-                Index = 0;
+                index = 0;
             }
 
             if(!setupOriginals)
