@@ -49,6 +49,8 @@ public class FinalMenuStandardToggle : FinalMenuElement, IPointerEnterHandler, I
     {
         //remove localisation callback
         LocalizationManager.OnLocalizeEvent -= OnLocalize;
+
+        jalvirioToggle.onValueChanged.RemoveListener(ToggleChanged);
     }
 
     public void OnLocalize()
