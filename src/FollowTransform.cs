@@ -41,10 +41,17 @@ public class FollowTransform : MonoBehaviour
 			followTransform.TransformPoint(localPosition);
 			transform.rotation = followTransform.rotation * localRotation;
 
-			// Optionally drops the point onto the first returned hit. The rotation still follows
+			// Optionally drops the point onto the nearest hit. The rotation still follows
 			// the target.
-			if (raycast && Physics.RaycastNonAlloc(pos, raycastDirection, RaycastHits, raycastDistance, raycastMask) > 0)
-				pos = RaycastHits[0].point + raycastHitOffset;
+			int hitCount = raycast ? Physics.RaycastNonAlloc(pos, raycastDirection, RaycastHits, raycastDistance, raycastMask) : 0;
+			if (hitCount > 0)
+			{
+				int nearest = 0;
+				for (int i = 1; i < hitCount; i++)
+					if (RaycastHits[i].distance < RaycastHits[nearest].distance)
+						nearest = i;
+				pos = RaycastHits[nearest].point + raycastHitOffset;
+			}
 			transform.position = pos;
 		}
 	}
