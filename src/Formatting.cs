@@ -69,8 +69,8 @@ public class Formatting
 			secondString = "0" + secondString;
 
 		string mSecondString = milliseconds.ToString();
-		if (format == DurationFormat.Compact && mSecondString.Length < 2)
-			mSecondString = "0" + mSecondString;
+		if (format == DurationFormat.Compact && mSecondString.Length < 3)
+			mSecondString = mSecondString.PadLeft(3, '0');
 
 		string value;
 		// Forcing the day form also prints "0d" or "0:" for short durations.

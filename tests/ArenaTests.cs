@@ -55,7 +55,7 @@ public class ArenaTests
         Assert.Equal(8, SettingsManager.GetInt(SettingsManager.SettingKeys.Arena2Progress));
         Assert.True(Stats.HasCompletedArenaChallenge(2));
         Assert.Contains("Log: UnlockAchievement: Arena Challenger", Game.Log.Skip(logStart));
-        Assert.Equal("00.00\n00.00", stats.GetComponent<EndOfArenaWaveStats>().leftSideText.text);
+        Assert.Equal("00.000\n00.000", stats.GetComponent<EndOfArenaWaveStats>().leftSideText.text);
 
         StatsStore(2);
         SettingsManager.SaveSetting(SettingsManager.SettingKeys.Arena2Progress, 0);
