@@ -670,7 +670,7 @@ public class GameManager : MonoBehaviour
 					GameManager.Pause();
 				}
 
-				if (SteamManager.Initialized)
+				if (SteamManager.Initialized && !GameManager.IsUGC && !GameManager.LoadingNewLevel)
 				{
 					JALVIRIOSteamUGC.StopAllPlaytimeTracking();
 				}
@@ -1293,7 +1293,7 @@ public class GameManager : MonoBehaviour
 
 	public static bool HasPlayedUGCLevel(ulong levelId)
 	{
-		return GameManager.PlayedUGCLevels.IndexOf(levelId) < 0;
+		return GameManager.PlayedUGCLevels.IndexOf(levelId) >= 0;
 	}
 
 	private const string NonSteamName = "NonSteam";
