@@ -5,14 +5,23 @@ using UnityEngine;
 public class GamepadBackButtonElement : MonoBehaviour
 {
     private CanvasGroup canvasGroup;
+    private bool started;
 
     void OnEnable()
     {
         canvasGroup = GetComponent<CanvasGroup>();
+        if (started)
+            StartCoroutine(Start());
+    }
+
+    void OnDisable()
+    {
+        StopAllCoroutines();
     }
 
     IEnumerator Start()
     {
+        started = true;
         WaitForEndOfFrame wfeof = new WaitForEndOfFrame();
 
         while (enabled)
