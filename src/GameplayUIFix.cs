@@ -17,7 +17,10 @@ public class GameplayUIFix : MonoBehaviour
 
     private void OnDestroy()
     {
-        GameplayUIFix.Instance = null;
+        if (GameplayUIFix.Instance == this)
+        {
+            GameplayUIFix.Instance = null;
+        }
     }
 
     public static void RemoveUI()
