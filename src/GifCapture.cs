@@ -54,6 +54,9 @@ public class GifCapture : MonoBehaviour
 		Instance = this;
 		FramesCaptured = 0;
 		bufferIndex = 0;
+		cleanedUp = false;
+		if (textureArray == null)
+			textureArray = new RenderTexture[TotalCaptureFrames];
 		const int MinimumVramSizeMb = 900;
 		// Capture defaults to off on GPUs with under 900 MB of memory; a saved setting overrides
 		// this default.
@@ -90,8 +93,8 @@ public class GifCapture : MonoBehaviour
 	////////////////////////////////////////////////////////
 	private void CleanUp()
 	{
-		// OnDisable and OnDestroy both call this; the flag frees resources only once, so a
-		// re-enabled component is never cleaned up again.
+		// OnDisable and OnDestroy both call this; the flag frees resources only once per
+		// enable, and OnEnable clears it again.
 		if (!cleanedUp)//additional safety
 		{
 			cleanedUp = true;
