@@ -53,9 +53,12 @@ public class GraphicsMenuButtonResolution : FinalMenuScrollerGraphicsOption
                     }
                     currentResolution = newResolution;
                 }
-                else if (newResolution.refreshRate > currentResolution.refreshRate)
+                else
                 {
-                    currentResolution = newResolution;
+                    if (newResolution.refreshRate > currentResolution.refreshRate)
+                    {
+                        currentResolution = newResolution;
+                    }
                     if (c == numRes - 1)
                     {
                         distillResolutionList.Add(currentResolution);
