@@ -108,6 +108,7 @@ public class GuidingLight : MonoBehaviour
 			{
 				this.pathWasFromShop = false;
 				this.repathTimer = 5f;
+				this.waitingForPathCalc = true;
 				if(ModuleLevelGenerator.Instance)
 				{
 					// Only the first path requested from the shop starts at the shop's guide
