@@ -166,7 +166,7 @@ public class HardElementHitCollider : MonoBehaviour, VoxelWeaponHittable
 					float radius2 = this.radius;
 					float num2 = (radius2 + voxelWeapon.damageRadius) * (radius2 + voxelWeapon.damageRadius);
 					Vector3 vector3 = PrideTor.ClosestPointOnTriangle(position, array[0], array[3], array[2]);
-					Vector3 vector4 = PrideTor.ClosestPointOnTriangle(position, array[0], array[3], array[2]);
+					Vector3 vector4 = PrideTor.ClosestPointOnTriangle(position, array[0], array[1], array[3]);
 					float num3 = PrideTor.DistanceSqr(position, vector3);
 					float num4 = PrideTor.DistanceSqr(position, vector4);
 					Vector3 vector5;
@@ -275,7 +275,7 @@ public class HardElementHitCollider : MonoBehaviour, VoxelWeaponHittable
 				Vector3 direction = vector14 - vector13;
 				float num8 = direction.magnitude;
 				direction /= num8;
-				Vector3 direction2 = vector14 - vector11;
+				Vector3 direction2 = vector12 - vector11;
 				float num9 = direction2.magnitude;
 				direction2 /= num9;
 				Vector3 fromPosition3 = Vector3.LerpUnclamped(vector13, vector11, 0.33f);
