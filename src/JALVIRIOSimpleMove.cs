@@ -16,6 +16,7 @@ public class JALVIRIOSimpleMove : MonoBehaviour
     public Vector3 moveAmount = new Vector3(0f, 0f, 0f);
 
     private Vector3 originalPosition;
+    private float phase;
 
 
     private void OnEnable()
@@ -29,7 +30,7 @@ public class JALVIRIOSimpleMove : MonoBehaviour
             // below.
             offset = UnityEngine.Random.value;
         }
-        offset *= 2.0f;
+        phase = offset * 2.0f;
     }
 
 
@@ -39,23 +40,23 @@ public class JALVIRIOSimpleMove : MonoBehaviour
         {
             if (sinCurve)
             {
-                transform.localPosition = originalPosition + Mathf.Sin(Time.time * speed + offset) * moveAmount;
+                transform.localPosition = originalPosition + Mathf.Sin(Time.time * speed + phase) * moveAmount;
             }
             // If both curves are set, this cosine write comes last and wins.
             if (cosCurve)
             {
-                transform.localPosition = originalPosition + Mathf.Cos(Time.time * speed + offset) * moveAmount;
+                transform.localPosition = originalPosition + Mathf.Cos(Time.time * speed + phase) * moveAmount;
             }
         }
         else
         {
             if (sinCurve)
             {
-                transform.position = originalPosition + Mathf.Sin(Time.time * speed + offset) * moveAmount;
+                transform.position = originalPosition + Mathf.Sin(Time.time * speed + phase) * moveAmount;
             }
             if (cosCurve)
             {
-                transform.position = originalPosition + Mathf.Cos(Time.time * speed + offset) * moveAmount;
+                transform.position = originalPosition + Mathf.Cos(Time.time * speed + phase) * moveAmount;
             }
         }
     }
