@@ -269,7 +269,7 @@ public class JALVIRIOSoundSource : MonoBehaviour, SoundOcclusionSource {
         {
             SoundLibrary.PrepareSourceForSound(s, this);
         }
-        // This overload only sets the volume and does not call FMODPlay.
+        FMODPlay();
         FMODSetSourceVolume(volume);
     }
 
@@ -483,7 +483,7 @@ public class JALVIRIOSoundSource : MonoBehaviour, SoundOcclusionSource {
 	public void DestroySoundWhenComplete()
 	{
 		destroyCount = playCount;
-		destroyTime = 1f;
+		destroyTime = Time.time + 1f;
 		destroying = true;
 		
 		JALVIRIOSoundManager.CheckForDestroy(this);
