@@ -1263,7 +1263,9 @@ public class JALVIRIOSteamUGC
             SteamAPICall_t fileDetails = SteamUGC.SendQueryUGCRequest(queryHandle);
             UGCQueryResult qResult = new UGCQueryResult(queryHandle, ReadPublishedLevelData);
             AddQuery(queryHandle, qResult);
-            Instance.OnSteamUGCQueryCompletedCallResult.Set(fileDetails);
+            // Each details query gets its own call result, kept alive by its ActiveQueries entry.
+            qResult.callResult = CallResult<SteamUGCQueryCompleted_t>.Create(Instance.OnSteamUGCQueryCompleted);
+            qResult.callResult.Set(fileDetails);
 
             // Loop through the subbed items
             for(int i = 0; i < numItems; ++i)
@@ -2260,6 +2262,7 @@ public class JALVIRIOSteamUGC
         public uint totalMatchingResults;
         public UGCQueryHandle_t handle;
         public CompleteCallback callback;
+        public CallResult<SteamUGCQueryCompleted_t> callResult;
         public UGCQueryResult(UGCQueryHandle_t handle, CompleteCallback callback)
         {
             this.handle = handle;
