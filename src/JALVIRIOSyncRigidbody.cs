@@ -452,7 +452,7 @@ public class JALVIRIOSyncRigidbody : MonoBehaviour
 		// Takes packets with a newer byte sequence id and allows for the wrap from 255 to 0. For
 		// example, with a local id of 3, an incoming 252 is treated as older. With a local id of
 		// 253, an incoming 2 is treated as newer.
-		if (b == syncId || (b > syncId && (syncId >= 5 || b <= 250)) || (b < syncId && syncId < 5 && b > 250))
+		if (b == syncId || (b > syncId && (syncId >= 5 || b <= 250)) || (b < syncId && syncId > 250 && b < 5))
 		{
 			syncId = b;
 			bool kinematic;
@@ -475,7 +475,7 @@ public class JALVIRIOSyncRigidbody : MonoBehaviour
 		Quaternion quaternion = Quaternion.LookRotation(forward, up);
 		if (doLOD)
 		{
-			float sqrDistance = Vector3.SqrMagnitude(netLastPosition - EntityManager.MainPlayerTransform.position);
+			float sqrDistance = Vector3.SqrMagnitude(pos - EntityManager.MainPlayerTransform.position);
 			int lodIndex = 0;
 			for (; lodIndex < 3 && !(sqrDistance < SqrMagnitudeUpdateLODs[lodIndex]); lodIndex++)
 			{
