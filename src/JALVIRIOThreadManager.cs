@@ -68,6 +68,7 @@ public class JALVIRIOThreadManager
 					job = JobQueue[compareJobToRead];
 					continue;
 				}
+				JobQueue[compareJobToRead] = null;
 				job.RunJob(true);
 				job = null;
 				fail = false;
