@@ -178,9 +178,9 @@ public class KickHUD : MonoBehaviour
             canDoPower = vc >= 1;
         }
 
-        // Bar, colour and pulse are only updated when the kick value changes, to avoid redoing
-        // them every frame.
-        if (previousCooldown != v)
+        // Bar, colour and pulse are only updated when the kick value or power readiness changes,
+        // to avoid redoing them every frame.
+        if (previousCooldown != v || canDoPower != previousCanDoPower)
         {
             kickCooldownBar.fillAmount = v;
 
