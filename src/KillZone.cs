@@ -104,6 +104,8 @@ public class KillZone : MonoBehaviour
         if ((bool)splash)
         {
             JALVIRIOSoundManager.PlayOneShot2D("EnemySplash", position);
+        }
+        {
             // In area 5, level 1, outside the boss fight, the player is put back instead of
             // killed.
             if (Beneath.CurrentArea == 5 && Beneath.CurrentLevel == 1 && !Beneath.InBossFight)
