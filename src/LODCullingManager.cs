@@ -165,7 +165,7 @@ public class LODCullingManager : MonoBehaviour
 				LODCullingManager.LightsBoundingSpheres[i].radius = radius;
 				LODCullingManager.LightsCallbacks[i] = callback;
 				LODCullingManager.LightsNumSpheres++;
-				LODCullingManager.LightsLODCullingGroup.SetBoundingSphereCount(Mathf.Min(LODCullingManager.NumSpheres, 400));
+				LODCullingManager.LightsLODCullingGroup.SetBoundingSphereCount(Mathf.Min(LODCullingManager.LightsNumSpheres, 200));
 				return i;
 			}
 		}
