@@ -19,7 +19,8 @@ public class LerpMaterialEmissive : MonoBehaviour
 	/// </summary>
 	private void init()
 	{
-		this.material = new Material(this.targetRenderer.sharedMaterials[this.materialIndex]);
+		this.originalMaterial = this.targetRenderer.sharedMaterials[this.materialIndex];
+		this.material = new Material(this.originalMaterial);
 		this.material.EnableKeyword("_EMISSION");
 		Material[] sharedMaterials = this.targetRenderer.sharedMaterials;
 		sharedMaterials[this.materialIndex] = this.material;
@@ -33,6 +34,12 @@ public class LerpMaterialEmissive : MonoBehaviour
 	{
 		if (this.material)
 		{
+			if (this.targetRenderer)
+			{
+				Material[] sharedMaterials = this.targetRenderer.sharedMaterials;
+				sharedMaterials[this.materialIndex] = this.originalMaterial;
+				this.targetRenderer.sharedMaterials = sharedMaterials;
+			}
 			UnityEngine.Object.DestroyImmediate(this.material);
 			this.material = null;
 		}
@@ -83,6 +90,8 @@ public class LerpMaterialEmissive : MonoBehaviour
 	private static int EmissiveColourID;
 
 	private Material material;
+
+	private Material originalMaterial;
 
 	private float lerpT;
 
