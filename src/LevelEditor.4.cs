@@ -71,7 +71,7 @@ public partial class LevelEditor : MonoBehaviour
         }
         for (int i = 0; i < rooms.Count; i++)
         {
-            GameObject.Destroy(rooms[i]);
+            GameObject.Destroy(rooms[i].gameObject);
         }
         rooms.Clear();
         for (int j = 0; j < proxyDoors.Count; j++)
@@ -147,7 +147,7 @@ public partial class LevelEditor : MonoBehaviour
         }
         for (int i = 0; i < platforms.Count; i++)
         {
-            UnityEngine.Object.Destroy(platforms[i]);
+            UnityEngine.Object.Destroy(platforms[i].gameObject);
         }
         platforms.Clear();
         for (int j = 0; j < ugcLevel.platformStates.Count; ++j)
@@ -194,7 +194,7 @@ public partial class LevelEditor : MonoBehaviour
         }
         for (int i = 0; i < zones.Count; i++)
         {
-            GameObject.Destroy(zones[i]);
+            GameObject.Destroy(zones[i].gameObject);
         }
         zones.Clear();
         for (int j = 0; j < ugcLevel.zoneStates.Count; ++j)
