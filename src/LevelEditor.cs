@@ -292,7 +292,9 @@ public partial class LevelEditor : MonoBehaviour {
             if(ugcLevel.previewImage) {
                 DestroyImmediate(ugcLevel.previewImage);
             }
-            File.Copy(oldPreviewFile, GetCurrentPreviewImagePath(), true);
+            if (oldPreviewFile != GetCurrentPreviewImagePath()) {
+                File.Copy(oldPreviewFile, GetCurrentPreviewImagePath(), true);
+            }
             ugcLevel.previewImage = new Texture2D(PreviewImageWidth, PreviewImageHeight);
             ugcLevel.previewImage.LoadImage(File.ReadAllBytes(GetCurrentPreviewImagePath()));
         }
