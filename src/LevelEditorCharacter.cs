@@ -264,9 +264,12 @@ public class LevelEditorCharacter : MonoBehaviour
 							}
 							// The head gets its own copy so the editor shader can be set without
 							// altering the shared material.
-							this.customHeadMat = new Material(headMat);
-							this.customHeadMat.shader = EntityManager.Instance.levelEditorCharacterShader;
-							renderers[i].sharedMaterial = this.customHeadMat;
+							if (headMat)
+							{
+								this.customHeadMat = new Material(headMat);
+								this.customHeadMat.shader = EntityManager.Instance.levelEditorCharacterShader;
+								renderers[i].sharedMaterial = this.customHeadMat;
+							}
 						}
 						else
 						{
@@ -280,6 +283,7 @@ public class LevelEditorCharacter : MonoBehaviour
 		if (this.headResource != null)
 		{
 			PTTRResourceManager.ReleaseMaterialReference(this.headResource);
+			this.headResource = null;
 		}
 		yield break;
 	}
