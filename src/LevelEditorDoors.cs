@@ -13,7 +13,7 @@ public class LevelEditorDoors : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Returns the matching entry from all rather than from proxies.
+	/// Returns the entry from proxies at the index of the matching door in all.
 	/// </summary>
 	public GameObject GetProxyForDoor(GameObject door)
 	{
@@ -22,7 +22,7 @@ public class LevelEditorDoors : MonoBehaviour
 		{
 			if (this.all[i] == door)
 			{
-				return this.all[i];
+				return this.proxies[i];
 			}
 		}
 		return null;
