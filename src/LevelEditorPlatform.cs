@@ -138,17 +138,17 @@ public class LevelEditorPlatform : MonoBehaviour
     {
         if (GetComponent<MeshFilter>())
         {
-            Destroy(GetComponent<MeshFilter>());
+            DestroyImmediate(GetComponent<MeshFilter>());
         }
         wallsMeshFilter = gameObject.AddComponent<MeshFilter>();
         if (GetComponent<MeshCollider>())
         {
-            Destroy(GetComponent<MeshCollider>());
+            DestroyImmediate(GetComponent<MeshCollider>());
         }
         wallsCollider = gameObject.AddComponent<MeshCollider>();
         if (GetComponent<MeshRenderer>())
         {
-            Destroy(GetComponent<MeshRenderer>());
+            DestroyImmediate(GetComponent<MeshRenderer>());
         }
         wallsRenderer = gameObject.AddComponent<MeshRenderer>();
 
@@ -303,6 +303,7 @@ public class LevelEditorPlatform : MonoBehaviour
         else if (!revertChanges && !inverted && !invalid && saveChanges)
         {
             Debug.Log(Time.time + ": Valid action triggered by another room. Saving State.");
+            RecordState();
         }
 
         // Every validity flag is reset whether or not a revert happened, so the next edit starts
@@ -380,10 +381,8 @@ public class LevelEditorPlatform : MonoBehaviour
 
             if (draggingRoom)
             {
-                // change.x and change.y are tested here, but the corners move by change.x and
-                // change.z. A purely horizontal move along z with no x change is therefore
-                // skipped.
-                if (change.x != 0 || change.y != 0)
+                // change.x and change.z are tested here, the same axes the corners move by.
+                if (change.x != 0 || change.z != 0)
                 {
                     float snapChangeX = 0, snapChangeY = 0;
                     if (LevelEditorGrid.ShowGrid)
