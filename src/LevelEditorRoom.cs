@@ -200,17 +200,17 @@ public class LevelEditorRoom : MonoBehaviour
 	{
 		if (base.GetComponent<MeshFilter>())
 		{
-			UnityEngine.Object.Destroy(base.GetComponent<MeshFilter>());
+			UnityEngine.Object.DestroyImmediate(base.GetComponent<MeshFilter>());
 		}
 		this.wallsMeshFilter = base.gameObject.AddComponent<MeshFilter>();
 		if (base.GetComponent<MeshCollider>())
 		{
-			UnityEngine.Object.Destroy(base.GetComponent<MeshCollider>());
+			UnityEngine.Object.DestroyImmediate(base.GetComponent<MeshCollider>());
 		}
 		this.wallsCollider = base.gameObject.AddComponent<MeshCollider>();
 		if (base.GetComponent<MeshRenderer>())
 		{
-			UnityEngine.Object.Destroy(base.GetComponent<MeshRenderer>());
+			UnityEngine.Object.DestroyImmediate(base.GetComponent<MeshRenderer>());
 		}
 		this.wallsRenderer = base.gameObject.AddComponent<MeshRenderer>();
 		if (!this.floorMeshFilter)
@@ -1003,6 +1003,7 @@ public class LevelEditorRoom : MonoBehaviour
 					}
 					sourceIndex--;
 				}
+				this.roomState.wallConnections.Reverse();
 				this.FullRegenerate();
 			}
 			else
@@ -1207,7 +1208,7 @@ public class LevelEditorRoom : MonoBehaviour
 					// Inserting after cornerIndex moves the connected wall to the new corner. Both
 					// indices advance so the end point still refers to the same corner.
 					cornerIndex++;
-					nextCornerIndex++;
+					nextCornerIndex = this.NextCorner(cornerIndex);
 					end = this.corners[nextCornerIndex];
 				}
 			}
@@ -1215,7 +1216,7 @@ public class LevelEditorRoom : MonoBehaviour
 			{
 				this.AddCorner(cornerIndex, otherEnd);
 				cornerIndex++;
-				nextCornerIndex++;
+				nextCornerIndex = this.NextCorner(cornerIndex);
 				end = this.corners[nextCornerIndex];
 			}
 			float endToOtherStart = UGCLevel.UGCVector2.Distance(end, otherStart);
@@ -1262,6 +1263,21 @@ public class LevelEditorRoom : MonoBehaviour
 	/// </summary>
 	public bool IsLevelInverted()
 	{
+		// Without a floor there is no floor collider to probe, so the winding is read from the
+		// signed area of the wall outline instead.
+		if (!this.roomState.roomInfo.haveFloor)
+		{
+			Vector3[] wallVertices = this.mesh.vertices;
+			int wallCount = this.corners.Count;
+			float signedArea = 0f;
+			for (int i = 0; i < wallCount; i++)
+			{
+				Vector3 start = wallVertices[i * 4];
+				Vector3 end = wallVertices[i * 4 + 2];
+				signedArea += start.x * end.z - end.x * start.z;
+			}
+			return signedArea < 0f;
+		}
 		Vector3 probeOrigin = base.transform.TransformPoint(this.mesh.vertices[0]);
 		probeOrigin.y += 1f;
 		// Index corners*4-2 is the bottom-end vertex of the last wall. Averaging its normal with
