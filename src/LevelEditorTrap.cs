@@ -6,6 +6,7 @@ public class LevelEditorTrap : LogicTrigger
 
     private void OnEnable()
     {
+        trapC = GetComponent<Trap>();
         // Only the host or single player loads trap settings, so clients keep the defaults and
         // wait for a sync.
         if (NetworkManager.IsSinglePlayerOrHost && GameManager.IsUGC && (bool)LevelEditorPlay.Instance && LevelEditorPlay.LastCreatedItemID >= 0)
