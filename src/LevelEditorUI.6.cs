@@ -788,6 +788,9 @@ public partial class LevelEditorUI : MonoBehaviour
 			return false;
 		}
 
+		// A comma is read as the decimal mark, so "1,5" becomes "1.5".
+		valString = valString.Replace(',', '.');
+
 		// A leading separator gets a zero in front, so ".5" becomes "0.5".
 		if(valString[0] == '.')
 		{
