@@ -9,6 +9,7 @@ public class LevelEditorUploadingUI : MonoBehaviour
     public void Setup()
     {
         closeButton.SetActive(false);
+        StartCoroutine(UploadWait());
     }
 
     //Sometimes steam fails to upload, so allow them to exit the panel if it's failing
