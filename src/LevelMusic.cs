@@ -140,10 +140,10 @@ public class LevelMusic : MonoBehaviour
         this.specialSources = null;
         CurrentLevelMusic = null;
 
-        // The custom clip ring is static, so nulling it here leaves StoreCustomClip failing after
-        // any LevelMusic is destroyed until the arrays are recreated.
-        LoadedCustomMusic = null;
-        LoadedCustomMusicNames = null;
+        // The custom clip ring is static, so it is given fresh arrays here rather than left null,
+        // keeping StoreCustomClip usable after any LevelMusic is destroyed.
+        LoadedCustomMusic = new AudioClip[NumCustomMusicsToStore];
+        LoadedCustomMusicNames = new string[NumCustomMusicsToStore];
 
         Instance = null;
     }
@@ -281,13 +281,12 @@ public class LevelMusic : MonoBehaviour
             if (loadingMusic == 0 && (HasNewMusicType || (usingSingleSoundEvent && PTTRMusicManager.GetCurrentState() == PTTRMusicManager.State.Stop || this.musicSources.Length > 0 && musicSources[0] != null && !musicSources[0].IsPlaying)))
             {
                 // Handle looping separately
-                if (!usingSingleSoundEvent && CurrentLevelMusic != null && CurrentLevelMusic.loop)
+                if (!usingSingleSoundEvent && !HasNewMusicType && CurrentLevelMusic != null && CurrentLevelMusic.loop)
                 {
                     this.PlayMusicOnSources();
 
-                    // HasNewMusicType is cleared here only on the loop path, so a type change with
-                    // a looping track replays CurrentLevelMusic instead of picking a new track
-                    // from the new type.
+                    // The loop path is skipped on a type change, so a new track is picked from the
+                    // new type below.
                     if (HasNewMusicType)
                     {
                         HasNewMusicType = false;
@@ -517,14 +516,15 @@ public class LevelMusic : MonoBehaviour
 
     private IEnumerator DelaySwitchToCombat1()
     {
-        // Music stays silent during the timeBeforeFirstCombatSong delay. The delay uses the shared
-        // field that Update also decrements, so the countdown can run out early.
+        // Music stays silent during the timeBeforeFirstCombatSong delay. The delay is counted
+        // locally, so Update's decrement of the shared field does not shorten it.
         PTTRMusicManager.SetState(PTTRMusicManager.State.Stop);
 
         this.timeToWaitBeforeCanSwitchMusicType = this.timeBeforeFirstCombatSong;
-        while (this.timeToWaitBeforeCanSwitchMusicType > 0f)
+        float remainingDelay = this.timeBeforeFirstCombatSong;
+        while (remainingDelay > 0f)
         {
-            this.timeToWaitBeforeCanSwitchMusicType -= Time.deltaTime;
+            remainingDelay -= Time.deltaTime;
             yield return null;
         }
 
