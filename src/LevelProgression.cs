@@ -303,7 +303,7 @@ public class LevelProgression : MonoBehaviour
         {
             // Kill fraction, e.g. 6 kills of 8 enemies = 0.75. Only the host or single player
             // computes it.
-            killsP = enemiesKilled * totalEnemiesRecip;
+            killsP = totalEnemiesRecip == 0 ? 1 : enemiesKilled * totalEnemiesRecip;
             killsNonWaveP = enemiesKilled * totalEnemiesNonWaveRecip;
 
             // previousKillsP only advances once FMOD is ready, so an early change is still sent
@@ -476,17 +476,17 @@ public class LevelProgression : MonoBehaviour
 
     public void StartWinRoutine()
     {
-        StartCoroutine(EndCameraRoutine());
+        StartCoroutine("EndCameraRoutine");
     }
 
     public void StartEndCameraRoutine()
     {
-        StartCoroutine(EndCameraRoutine());
+        StartCoroutine("EndCameraRoutine");
     }
 
     /// <summary>
-    /// Stops by name, which only matches a coroutine started by the name string, not the
-    /// StartCoroutine(IEnumerator) calls above; SkipRename keeps the method name intact.
+    /// Stops by name, which matches the coroutines started by the name string above; SkipRename
+    /// keeps the method name intact.
     /// </summary>
     public void StopEndCameraRoutine()
     {
