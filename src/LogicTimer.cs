@@ -41,7 +41,7 @@ public class LogicTimer : MonoBehaviour
             {
                 if (extraObjectInfoForProp.floatValues != null && extraObjectInfoForProp.floatValues.Length > 1)
                 {
-                    frequency = extraObjectInfoForProp.floatValues[0].value;
+                    frequency = Mathf.Max(0.1f, extraObjectInfoForProp.floatValues[0].value);
                     firstRunOffset = extraObjectInfoForProp.floatValues[1].value;
                 }
                 if (extraObjectInfoForProp.intValues != null && extraObjectInfoForProp.intValues.Length > 0)
@@ -82,8 +82,7 @@ public class LogicTimer : MonoBehaviour
                 }
                 else
                 {
-                    // A loop, so a long frame fires every interval it passed. A frequency of zero
-                    // or less would never exit.
+                    // A loop, so a long frame fires every interval it passed.
                     while (timeSinceRun > frequency)
                     {
                         timeSinceRun -= frequency;
