@@ -73,6 +73,9 @@ public class LogicTriggerZone : MonoBehaviour
     {
         if (NetworkManager.IsSinglePlayerOrHost)
         {
+            if (!enabled || (onlyActivePostCombat && !EntityManager.EveryoneIsAngry))
+                return;
+
             if (NetworkManager.IsMultiplayer)
             {
                 //Tell everyone to trigger
