@@ -40,6 +40,10 @@ public class MaterialReplacement : MonoBehaviour
 		for (int i = 0; i < matsLength; ++i)
 		{
 			Material mat = mats[i];
+			if (mat == null)
+			{
+				continue;
+			}
 			Material replacement = mat;
 			// A cached hit always means the material was swapped before, so it counts as a change;
 			// materials that were not swapped are never cached and get checked again each time.
