@@ -68,7 +68,7 @@ public class MenuBackgroundManager : MonoBehaviour
 		// then discarded instead of being stored in arrays that OnDestroy has already cleared.
 		if (this.destroyed)
 		{
-			UnityEngine.Object.Destroy(obj);
+			Addressables.ReleaseInstance(obj);
 			return;
 		}
 		this.CreateBGFromPrefab(sceneIndex, obj);
@@ -92,7 +92,7 @@ public class MenuBackgroundManager : MonoBehaviour
 
 				if (this.destroyed)
 				{
-					UnityEngine.Object.Destroy(obj);
+					Addressables.ReleaseInstance(obj);
 					break;
 				}
 				this.CreateBGFromPrefab(i, obj);
@@ -157,7 +157,7 @@ public class MenuBackgroundManager : MonoBehaviour
 		GameObject prefab = task.Result;
 		if (this.destroyed)
 		{
-			UnityEngine.Object.Destroy(prefab);
+			Addressables.ReleaseInstance(prefab);
 			yield break;
 		}
 		this.CreateBGFromPrefab(sceneIndex, prefab);
@@ -181,7 +181,7 @@ public class MenuBackgroundManager : MonoBehaviour
 				prefab = task2.Result;
 				if (this.destroyed)
 				{
-					UnityEngine.Object.Destroy(prefab);
+					Addressables.ReleaseInstance(prefab);
 					break;
 				}
 				this.CreateBGFromPrefab(i, prefab);
