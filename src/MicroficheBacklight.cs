@@ -20,21 +20,30 @@ public class MicroficheBacklight : MonoBehaviour
 	public bool auto = true;
 	
 	private Material backlightMaterial;
+	private Material originalMaterial;
+	private bool started;
 
 
 	private void OnEnable()
 	{
 		// Works on a copy so the shared material asset is never modified; the copy is destroyed in
 		// OnDisable.
-		backlightMaterial = new Material(backlight.sharedMaterial);
+		originalMaterial = backlight.sharedMaterial;
+		backlightMaterial = new Material(originalMaterial);
         backlightMaterial.EnableKeyword("_EMISSION");
 		backlight.sharedMaterial = backlightMaterial;
+
+		if (started)
+			StartCoroutine(Start());
 	}
 
 	private void OnDisable()
 	{
+		StopAllCoroutines();
+
 		if (backlightMaterial)
 		{
+			if (backlight) backlight.sharedMaterial = originalMaterial;
 			DestroyImmediate(backlightMaterial);
 			backlightMaterial = null;
 		}
@@ -42,6 +51,8 @@ public class MicroficheBacklight : MonoBehaviour
 
 	private System.Collections.IEnumerator Start()
 	{
+		started = true;
+
 		SetLEDs();
 
 		StartCoroutine(AutoLight());
