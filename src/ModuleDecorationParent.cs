@@ -34,7 +34,7 @@ public class ModuleDecorationParent : MonoBehaviour
 		{
 			// A chance of 1 or more always keeps the feature and takes no draw; below that, a draw
 			// above the chance removes it, so 0.3 keeps it about 30% of the time.
-			if (allFeatures[i].spawnChance < 1 && levelRNG.Range(0, 1f) > allFeatures[i].spawnChance)
+			if (allFeatures[i] && allFeatures[i].spawnChance < 1 && levelRNG.Range(0, 1f) > allFeatures[i].spawnChance)
 			{
 				if (allFeatures[i])
 				{
