@@ -48,7 +48,7 @@ public class ModuleIsland : MonoBehaviour
         {
 			int j = (i + rng) % numNodeChildren;
 			Transform child = nodeChildren[j];
-			if (child == nodeParent)
+			if (child == nodeParent || nodesCreated[j])
 			{
 				continue;
 			}
