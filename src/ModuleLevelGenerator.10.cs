@@ -438,7 +438,7 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 				}
 				// Weak enemies are upgraded from the front until the budget is met or every slot
 				// is used.
-				for (int e = 0; e < numEnemies && difficulty < roomDifficulty[room]; e++)
+				for (int e = 0; e < numEnemies && numStronger > 0 && difficulty < roomDifficulty[room]; e++)
 				{
 					difficulty -= enemiesForRooms[room][e].difficulty;
 					enemiesForRooms[room][e] = strongerEnemies[levelRNG.Range(0, numStronger)];
@@ -710,7 +710,10 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 		{
 			enemyIndex = startEnemyIndex;
 		}
-		AreasForEnemies.Add(0u);
+		if (AreasForEnemies.Count == 0)
+		{
+			AreasForEnemies.Add(0u);
+		}
 		Vector3 spawnPosition = Vector3.zero;
 		for (int i = 0; i < totalNumRooms; i++)
 		{
