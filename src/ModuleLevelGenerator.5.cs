@@ -522,9 +522,10 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 										// After a successful placement this stops every outer loop
 										// too, so keepTryingToPlace false means placed.
 										if (!isInValidLocationSimple)
+										{
 											keepTryingToPlace = false;
-							
-										exitIterator2++;
+											break;
+										}
 									}
 									
 									if(!keepTryingToPlace)
