@@ -251,11 +251,10 @@ public partial class ModuleLevelGenerator : MonoBehaviour
         for (int levelI = 0; levelI < level.numLevels; levelI++)
         {
             int totalRooms = sceneModules[levelI].Length;
-            // A floor with fewer than 2 rooms ends the whole method with success, so floors after
-            // it get no corridors.
+            // A floor with fewer than 2 rooms has nothing to connect, so it is skipped.
             if (totalRooms < 2)
             {
-                return true;
+                continue;
             }
             int numStandardRooms = this.numStandardRooms[levelI];
 
