@@ -185,9 +185,9 @@ public class ModuleRUIRoom : MonoBehaviour
                     // take more than one slot.
                     magicEnemies[numMagicEnemies] = enemy;
                     numMagicEnemies++;
-                    // Uses == rather than >=, so numDesiredEnemies of 0 or above MaxMagicEnemies
-                    // never ends early and a fourth match would overrun the array.
-                    if (numMagicEnemies == numDesiredEnemies)
+                    // Collection also ends once the array is full, so numDesiredEnemies of 0 or
+                    // above MaxMagicEnemies stops at MaxMagicEnemies.
+                    if (numMagicEnemies == numDesiredEnemies || numMagicEnemies == MaxMagicEnemies)
                     {
                         return;
                     }
@@ -200,7 +200,7 @@ public class ModuleRUIRoom : MonoBehaviour
                 {
                     magicEnemies[numMagicEnemies] = enemy;
                     numMagicEnemies++;
-                    if (numMagicEnemies == numDesiredEnemies)
+                    if (numMagicEnemies == numDesiredEnemies || numMagicEnemies == MaxMagicEnemies)
                     {
                         return;
                     }
