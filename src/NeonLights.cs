@@ -5,6 +5,7 @@ public class NeonLights : MonoBehaviour
 {
     public Renderer neonRenderer;
     private Material neonMaterial;
+    private Material originalMaterial;
     public FmodFFTSpectrum fft;
     public float preMultiplier = 0.3f;
     public float power = 1f;
@@ -22,14 +23,19 @@ public class NeonLights : MonoBehaviour
         }
 
         // Copies the shared material so the per-frame emission change affects only this renderer.
-        neonMaterial = new Material(neonRenderer.sharedMaterial);
+        originalMaterial = neonRenderer.sharedMaterial;
+        neonMaterial = new Material(originalMaterial);
         neonRenderer.sharedMaterial = neonMaterial;
         neonMaterial.EnableKeyword("_EMISSION");
     }
 
     private void OnDisable()
     {
-        if (neonMaterial) DestroyImmediate(neonMaterial);
+        if (neonMaterial)
+        {
+            if (neonRenderer) neonRenderer.sharedMaterial = originalMaterial;
+            DestroyImmediate(neonMaterial);
+        }
     }
 
     // Update is called once per frame
