@@ -445,6 +445,7 @@ public class NetObjectManager : MonoBehaviour
 					ids[0] = Instance.GetUniqueIDForInstantiated();
 				}
 
+				NumAdditionalNetObjectsCreated = 0;
 				Instance.NetInstantiateActual((byte)rccID, ids, goPrefab, objs);
             }
             goPrefab = null;
@@ -669,6 +670,8 @@ public class NetObjectManager : MonoBehaviour
 	[RFC(222)]
 	void NetInstantiateID(byte rccID, uint[] objectID, ushort pathID, object[] objs)
 	{
+		NumAdditionalNetObjectsCreated = 0;
+
 		var go = UnityTools.LoadPrefab(EntityManager.CommonStringsIDs[pathID]);
 		NetInstantiateActual(rccID, objectID, go, objs);
 	}
