@@ -531,6 +531,15 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 		sphereVolumeColour = sphereVolume.volumeColor;
 	}
 
+	private void OnDisable()
+	{
+		if (simulator != null && rvoAgent != null)
+		{
+			simulator.RemoveAgent(rvoAgent);
+			rvoAgent = null;
+		}
+	}
+
 	private void OnDestroy()
 	{
 		if (glowOuterInstances != null && glowOuterInstances.Length != 0)
@@ -786,6 +795,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 			if (netStateBuffer[num6].time >= num5)
 			{
 				num4 = num6;
+				num5 = netStateBuffer[num6].time;
 			}
 			num6--;
 			if (num6 < 0)
