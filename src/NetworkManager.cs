@@ -592,6 +592,7 @@ public class NetworkManager : MonoBehaviour
 			memoryStream.Seek(0, SeekOrigin.Begin);
 			memoryStream.SetLength(0);
 			binaryWriter.Write(message, 0, messageLength);
+			memoryStream.Seek(0, SeekOrigin.Begin);
 			netFunctions[type](binaryReader.ReadArray());
 		}
 	}
