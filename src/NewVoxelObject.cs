@@ -621,6 +621,11 @@ public class NewVoxelObject : MonoBehaviour
 									BlockChunk groupA = BlockGroups[chunkA];
 									BlockChunk groupB = BlockGroups[index];
 									groupA.BlocksAddRange(groupB.blocks, groupB.numBlocks);
+									for (int c = 0; c < numConnections; c++)
+									{
+										if (ConnectionGroups[c] == groupB)
+											ConnectionGroups[c] = groupA;
+									}
 									// The merged group goes back to the pool. Stepping index back
 									// keeps it in line with BlockGroups after RemoveAt, while num
 									// keeps stepping through the old flags.
@@ -673,11 +678,16 @@ public class NewVoxelObject : MonoBehaviour
 						{
 							int connectionGroupIndex = baseBlocksConnections[j];
 
-							if (ConnectionGroups[connectionGroupIndex] != null)
+							if (ConnectionGroups[connectionGroupIndex] != null && ConnectionGroups[connectionGroupIndex] != thisGroup)
 							{
 								BlockChunk connPerGroup = ConnectionGroups[connectionGroupIndex];
 								BlockChunk thisBlockGroup = BlockGroups[chunkA];
 								connPerGroup.BlocksAddRange(thisBlockGroup.blocks, thisBlockGroup.numBlocks);
+								for (int c = 0; c < numConnections; c++)
+								{
+									if (ConnectionGroups[c] == thisBlockGroup)
+										ConnectionGroups[c] = connPerGroup;
+								}
 								BlockGroupsCache.Enqueue(BlockGroups[chunkA]);
                                 // Only the current group is removed here. Later groups in this
                                 // block's scan are unaffected, because this happens after the
@@ -712,7 +722,7 @@ public class NewVoxelObject : MonoBehaviour
 		Transform[] cloneChildren = null;
 		if (numConnectionsInClone > 0)
 		{
-			cloneChildren = new Transform[cloneChildCount];
+			cloneChildren = new Transform[numConnectionsInClone];
 			for (int i = 0; i < numConnectionsInClone; i++)
 			{
 				Connection thisConnection = connections[connectionsInClone[i]];
