@@ -137,7 +137,13 @@ public class ObjectVisibility : MonoBehaviour
 
         if (showObject)
         {
-            // Writes into the next free slot; a fifth distinct id would index past MaxReferencers.
+            // Writes into the next free slot; a further distinct id once all MaxReferencers slots
+            // are used is not tracked, as the object is already shown.
+            if (numVisibleReferencers >= MaxReferencers)
+            {
+                return;
+            }
+
             referencerIDs[numVisibleReferencers] = fromId;
         }
 
