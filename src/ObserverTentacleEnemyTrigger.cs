@@ -81,7 +81,7 @@ public class ObserverTentacleEnemyTrigger : MonoBehaviour
 			if (num > 0)
 			{
 				IEnemyTarget enemyTarget = targetsInRange[Random.Range(0, num)];
-				if (enemyTarget.GetFaction() != observer.faction)
+				if (enemyTarget.GetFaction() != observer.faction || observer.faction < 0)
 				{
 					target = enemyTarget;
 					found = true;
