@@ -68,6 +68,7 @@ public class OceanWater : MonoBehaviour
 
     private static int SharedWaterMesh2Length = 0;
     private static Mesh SharedWaterMesh2 = null;
+    private static int LiveOceanCount = 0;
 
     private Vector4 C_AB;
     private Vector4 C_CD;
@@ -77,6 +78,7 @@ public class OceanWater : MonoBehaviour
         // Wave parameters come from OceanWaterManager, so it is initialised before
         // SetShaderProperties reads them.
         OceanWaterManager.Init();
+        LiveOceanCount++;
 
         NumGrids = NumGridsX * NumGridsZ;
         GridSize = CellsPerGridLength * CellSize;
@@ -137,22 +139,23 @@ public class OceanWater : MonoBehaviour
             {
                 // Grids that use a shared mesh are not destroyed here; shared meshes are destroyed
                 // once below.
-                if (grids[i] != null && grids[i].mesh != null && grids[i].mesh != SharedWaterMesh)
+                if (grids[i] != null && grids[i].mesh != null && grids[i].mesh != SharedWaterMesh && grids[i].mesh != SharedWaterMesh2)
                 {
                     DestroyImmediate(grids[i].mesh);
                 }
             }
         }
 
-        // Destroying the static shared meshes leaves any other live OceanWater pointing at
-        // destroyed meshes; resetting the lengths makes the next instance rebuild them.
-        if (SharedWaterMesh != null)
+        LiveOceanCount--;
+        // The static shared meshes are destroyed once no live OceanWater uses them; resetting the
+        // lengths makes the next instance rebuild them.
+        if (LiveOceanCount == 0 && SharedWaterMesh != null)
         {
             DestroyImmediate(SharedWaterMesh);
             SharedWaterMesh = null;
             SharedWaterMeshLength = 0;
         }
-        if (SharedWaterMesh2 != null)
+        if (LiveOceanCount == 0 && SharedWaterMesh2 != null)
         {
             DestroyImmediate(SharedWaterMesh2);
             SharedWaterMesh2 = null;
