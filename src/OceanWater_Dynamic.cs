@@ -50,6 +50,7 @@ public class OceanWater_Dynamic : MonoBehaviour
 
     static int SharedWaterMesh2Length = 0;
     static Mesh SharedWaterMesh2 = null;
+    static int LiveOceanCount = 0;
 
     public class Grid
     {
@@ -82,6 +83,7 @@ public class OceanWater_Dynamic : MonoBehaviour
     {
         // Must run before SetShaderProperties so the static wave values are loaded first.
         OceanWaterManager.Init();
+        LiveOceanCount++;
 
         NumGrids = NumGridsX * NumGridsZ;
         GridSize = CellsPerGridLength * CellSize;
@@ -141,21 +143,22 @@ public class OceanWater_Dynamic : MonoBehaviour
             for (int i = 0; i < grids.Length; i++)
             {
                 // Unique meshes are freed here; the shared ones are freed below.
-                if (grids[i] != null && grids[i].mesh != null && grids[i].mesh != SharedWaterMesh)
+                if (grids[i] != null && grids[i].mesh != null && grids[i].mesh != SharedWaterMesh && grids[i].mesh != SharedWaterMesh2)
                 {
                     DestroyImmediate(grids[i].mesh);
                 }
             }
         }
-        // Destroying the shared meshes resets their lengths, so the next ocean rebuilds them. An
-        // ocean still alive that uses them loses its mesh.
-        if (SharedWaterMesh != null)
+        LiveOceanCount--;
+        // Destroying the shared meshes resets their lengths, so the next ocean rebuilds them. They
+        // are freed only once no ocean is left using them.
+        if (LiveOceanCount == 0 && SharedWaterMesh != null)
         {
             DestroyImmediate(SharedWaterMesh);
             SharedWaterMesh = null;
             SharedWaterMeshLength = 0;
         }
-        if (SharedWaterMesh2 != null)
+        if (LiveOceanCount == 0 && SharedWaterMesh2 != null)
         {
             DestroyImmediate(SharedWaterMesh2);
             SharedWaterMesh2 = null;
