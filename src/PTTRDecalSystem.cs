@@ -203,6 +203,7 @@ public class PTTRDecalSystem : MonoBehaviour
             if (Interlocked.CompareExchange(ref numUpdates, numUpdates, numUpdatesAtLastChange) == numUpdatesAtLastChange)
             {
                 hasChanged = false;
+                lock (threadLock)
                 if (!destroyed && hasMeshData)
                 {
                     currentMesh.Clear();
@@ -222,7 +223,11 @@ public class PTTRDecalSystem : MonoBehaviour
                     currentMesh.SetNormals(normals);
                     currentMesh.SetColors(colours);
 
-                    currentMesh.SetTriangles(triangles, 0, dynamic, 0);
+                    currentMesh.SetTriangles(triangles, 0, !dynamic, 0);
+                    if (hasFixedBounds)
+                    {
+                        currentMesh.bounds = fixedBounds;
+                    }
 
                     if (thisMeshFilter)
                     {
@@ -242,6 +247,7 @@ public class PTTRDecalSystem : MonoBehaviour
 	/// </summary>
 	public bool ClearMeshData(float time)
 	{
+		lock (threadLock)
 		if( hasMeshData && !hasChanged && time - lastTimeUpdate > ClearMeshDataAfterTime )
 		{
 			hasMeshData = false;
