@@ -668,6 +668,11 @@ public class PTTRResourceManager
 
             materialResource._state = MaterialResource.State.Loading;
 
+            if (playerRelated)
+            {
+                materialResource.playerRelated = true;
+            }
+
             if (incrementRefCount)
             {
                 materialResource.refCount += 1;
