@@ -51,7 +51,7 @@ public class PlayerStartPositions : MonoBehaviour
 
     public static void SetToPosition(Transform transform, int positionIndex)
     {
-        if (LevelEditorPlay.Instance)
+        if (LevelEditorPlay.Instance && LevelEditorPlay.Instance.ugcLevel != null)
         {
             // Out-of-range indices fall back to spawn 0.
             if (positionIndex >= LevelEditorPlay.Instance.ugcLevel.playerSpawns.Length)
