@@ -43,6 +43,12 @@ public class PortalCullingRoom : MonoBehaviour
     /// </summary>
     private bool hasAddedSelf;
 
+    /// <summary>
+    /// Number of tracked colliders currently inside the room trigger: [0] the player's while alive,
+    /// [1] the camera's while dead.
+    /// </summary>
+    private int[] trackedCollidersInside = new int[2];
+
     private void OnEnable()
     {
         boxCollider = GetComponent<BoxCollider>();
@@ -235,14 +241,17 @@ public class PortalCullingRoom : MonoBehaviour
 
     private void OnTriggerEnter(Collider otherCollider)
     {
-        if (hasAddedSelf)
-        {
-            return;
-        }
-
         // Tracks the player while alive and the camera once dead.
         if ((!GameManager.IsDead && otherCollider.GetComponent<PTTRPlayer>()) || (GameManager.IsDead && otherCollider.GetComponent<PTTRCamera>()))
         {
+            int kind = GameManager.IsDead ? 1 : 0;
+            trackedCollidersInside[kind] = hasAddedSelf ? trackedCollidersInside[kind] + 1 : 1;
+
+            if (hasAddedSelf)
+            {
+                return;
+            }
+
             PortalCullingManager.CurrentRooms.Add(this);
             hasAddedSelf = true;
         }
@@ -257,6 +266,13 @@ public class PortalCullingRoom : MonoBehaviour
 
         if ((!GameManager.IsDead && otherCollider.GetComponent<PTTRPlayer>()) || (GameManager.IsDead && otherCollider.GetComponent<PTTRCamera>()))
         {
+            int kind = GameManager.IsDead ? 1 : 0;
+            if (--trackedCollidersInside[kind] > 0)
+            {
+                return;
+            }
+
+            trackedCollidersInside[kind] = 0;
             PortalCullingManager.CurrentRooms.Remove(this);
             hasAddedSelf = false;
         }
