@@ -67,6 +67,7 @@ public class PostProcessLayer
 	{
 		ModifyVignetteAberrationBloom();
 		ModifyColourGrading();
+		modifyPostExposure = true;
 		this.onlyRaiseIntensities = onlyRaiseIntensities;
 	}
 
