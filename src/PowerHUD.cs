@@ -20,10 +20,11 @@ public class PowerHUD : MonoBehaviour
 	{
 		// Last enabled instance wins the static; OnDestroy clears it whatever instance is current.
 		PowerHUD.Instance = this;
-		// The Arena scene gets the HUD 40 units lower; this runs on every enable, so re-enabling
-		// moves it down again.
-		if (SceneManager.GetActiveScene().name == "Arena")
+		// The Arena scene gets the HUD 40 units lower; this is applied only once, so re-enabling
+		// does not move it again.
+		if (!this.arenaOffsetApplied && SceneManager.GetActiveScene().name == "Arena")
 		{
+			this.arenaOffsetApplied = true;
 			RectTransform component = this.GetComponent<RectTransform>();
 			Vector2 anchoredPosition = component.anchoredPosition;
 			anchoredPosition.y -= 40f;
@@ -41,6 +42,10 @@ public class PowerHUD : MonoBehaviour
 		this.level3Transform = this.level3Background.transform;
 		// Index layout: bits 0-19 are tier 1, 20-39 tier 2, 40-59 tier 3. The scene object for
 		// each tier fills the first slot and the other 19 are cloned to its right.
+		if (this.whiteBits != null)
+		{
+			return;
+		}
 		this.whiteBits = new Image[60];
 		this.highlightBits = new Image[60];
 		Vector3 localScale = this.whiteBitLevel1.transform.localScale;
@@ -472,6 +477,8 @@ public class PowerHUD : MonoBehaviour
 	private Color notificationTextColour;
 
 	public static PowerHUD Instance;
+
+	private bool arenaOffsetApplied;
 
 	private int fixIndex;
 
