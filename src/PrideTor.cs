@@ -263,14 +263,14 @@ public class PrideTor
     /// </summary>
     public static Vector3 ClosestPointOnNonNormalisedPlane(Vector3 point, Plane plane)
     {
-        float distance = (Vector3.Dot(plane.normal, point) - plane.distance) / Vector3.Dot(plane.normal, plane.normal);
+        float distance = (Vector3.Dot(plane.normal, point) + plane.distance) / Vector3.Dot(plane.normal, plane.normal);
 
         return point - distance * plane.normal;
     }
 
     public static Vector3 ClosestPointOnPlane(Vector3 point, Plane plane)
     {
-        float distance = Vector3.Dot(plane.normal, point) - plane.distance;
+        float distance = Vector3.Dot(plane.normal, point) + plane.distance;
 
         return point - distance * plane.normal;
     }
@@ -281,7 +281,7 @@ public class PrideTor
     /// </summary>
     public static Vector3 ClosestPointOnSphere(Vector3 center, float radius, Vector3 point)
     {
-        Vector3 dir = center - point;
+        Vector3 dir = point - center;
 
         float magnitudeDir = dir.sqrMagnitude;
 
@@ -296,7 +296,7 @@ public class PrideTor
 
     public static Vector2 ClosestPointOnOrInCircle(Vector2 center, float radius, Vector2 point)
     {
-        Vector2 dir = center - point;
+        Vector2 dir = point - center;
 
         float magnitudeDir = dir.sqrMagnitude;
 
@@ -842,12 +842,12 @@ public class PrideTor
 
     public static float DistanceOfPointFromNonNormalisedPlane(Vector3 point, Plane plane)
     {
-        return (Vector3.Dot(plane.normal, point) - plane.distance) / Vector3.Dot(plane.normal, plane.normal);
+        return (Vector3.Dot(plane.normal, point) + plane.distance) / Vector3.Dot(plane.normal, plane.normal);
     }
 
     public static float DistanceOfPointFromPlane(Vector3 point, Plane plane)
     {
-        return Vector3.Dot(plane.normal, point) - plane.distance;
+        return Vector3.Dot(plane.normal, point) + plane.distance;
     }
 
     public static float DistanceOfPointFromPlane(float pX, float pY, float pZ, float planeDistance, Vector3 planeN)
@@ -1032,9 +1032,9 @@ public class PrideTor
         return new Quaternion
         {
             w = (q1.w * q2.w) - (q1.x * q2.x) - (q1.y * q2.y) - (q1.z * q2.z),
-            x = (q1.w * q2.x) - (q1.x * q2.w) - (q1.y * q2.z) - (q1.z * q2.y),
-            y = (q1.w * q2.y) - (q1.x * q2.z) - (q1.y * q2.w) - (q1.z * q2.x),
-            z = (q1.w * q2.z) - (q1.x * q2.y) - (q1.y * q2.x) - (q1.z * q2.w)
+            x = (q1.w * q2.x) + (q1.x * q2.w) + (q1.y * q2.z) - (q1.z * q2.y),
+            y = (q1.w * q2.y) - (q1.x * q2.z) + (q1.y * q2.w) + (q1.z * q2.x),
+            z = (q1.w * q2.z) + (q1.x * q2.y) - (q1.y * q2.x) + (q1.z * q2.w)
         };
     }
 
@@ -1045,9 +1045,9 @@ public class PrideTor
         float z = result.y;
         float w = result.z;
         result.w = (x * q2.w) - (y * q2.x) - (z * q2.y) - (w * q2.z);
-        result.x = (x * q2.x) - (y * q2.w) - (z * q2.z) - (w * q2.y);
-        result.y = (x * q2.y) - (y * q2.z) - (z * q2.w) - (w * q2.x);
-        result.z = (x * q2.z) - (y * q2.y) - (z * q2.x) - (w * q2.w);
+        result.x = (x * q2.x) + (y * q2.w) + (z * q2.z) - (w * q2.y);
+        result.y = (x * q2.y) - (y * q2.z) + (z * q2.w) + (w * q2.x);
+        result.z = (x * q2.z) + (y * q2.y) - (z * q2.x) + (w * q2.w);
     }
 
     public static void MultiplyQuaternions(Quaternion q1, ref Quaternion result)
@@ -1058,9 +1058,9 @@ public class PrideTor
         float w = result.z;
 
         result.w = (q1.w * x) - (q1.x * y) - (q1.y * z) - (q1.z * w);
-        result.x = (q1.w * y) - (q1.x * x) - (q1.y * w) - (q1.z * z);
-        result.y = (q1.w * z) - (q1.x * w) - (q1.y * x) - (q1.z * y);
-        result.z = (q1.w * w) - (q1.x * z) - (q1.y * y) - (q1.z * x);
+        result.x = (q1.w * y) + (q1.x * x) + (q1.y * w) - (q1.z * z);
+        result.y = (q1.w * z) - (q1.x * w) + (q1.y * x) + (q1.z * y);
+        result.z = (q1.w * w) + (q1.x * z) - (q1.y * y) + (q1.z * x);
     }
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public static float DotProduct(float aX, float aY, float aZ, float bX, float bY, float bZ)
@@ -1264,7 +1264,7 @@ public class PrideTor
 
     public static float CosLerp(float a, float b, float t)
     {
-        return a + ((-Mathf.Cos(Mathf.PI * t)) * 0.5f) * (b - a);
+        return a + (0.5f - Mathf.Cos(Mathf.PI * t) * 0.5f) * (b - a);
     }
 
     /// <summary>
