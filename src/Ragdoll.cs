@@ -39,6 +39,10 @@ public class Ragdoll : MonoBehaviour
 					{
 						this.ragdolledFeetPosition = 0.5f * (this.leftFoot.position + this.rightFoot.position);
 					}
+					else
+					{
+						this.ragdolledFeetPosition = this.rightFoot.position;
+					}
 					this.ragdolledHeadPosition = this.head.position;
 					this.ragdolledHipPosition = this.hips.position;
 					Vector3 position = base.transform.position;
@@ -255,7 +259,10 @@ public class Ragdoll : MonoBehaviour
 					}
 				}
 				base.transform.position = targetPosition;
-				this.thisEnemy.Teleport(targetPosition);
+				if (this.thisEnemy)
+				{
+					this.thisEnemy.Teleport(targetPosition);
+				}
 				Vector3 ragdolledFacing = this.ragdolledHeadPosition - this.ragdolledFeetPosition;
 				ragdolledFacing.y = 0f;
 				// If the left foot was never found, the right foot alone stands in for the feet
@@ -592,7 +599,7 @@ public class Ragdoll : MonoBehaviour
 			int normalLayer = LayerMask.NameToLayer(this.colliderLayersWhenNormal);
 			int objectCount = this.ragdollRigidbodiesGOs.Length;
 			int index = 0;
-			while (index < objectCount - 1)
+			while (index < objectCount)
 			{
 				if (this.ragdollRigidbodiesGOs[index] != null)
 				{
@@ -781,7 +788,10 @@ public class Ragdoll : MonoBehaviour
 				if (!noJoint && severedRigidbody != this.thisRigidbody && (includeSelf || point != this.ragdollRigidbodies[l].transform) && !severedRigidbody.gameObject.GetComponent<CharacterJoint>())
 				{
 					CharacterJoint characterJoint = PhysicsStorage.AddStoredCharacterJoint(this.characterType, l, severedRigidbody.gameObject, jointTarget);
-					((Joint)characterJoint).enablePreprocessing = false;
+					if (characterJoint)
+					{
+						((Joint)characterJoint).enablePreprocessing = false;
+					}
 					if (severedElement)
 					{
 						severedElement.joint = characterJoint;
