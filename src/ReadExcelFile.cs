@@ -19,9 +19,9 @@ public class ReadExcelFile
                 fileConnString = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source={0};Extended Properties='Excel 8.0;HDR=YES'";
                 break;
             case ".xlsx":
-                // The .xlsx provider is given the same Excel 8.0 property as .xls; HDR=YES makes
+                // The .xlsx provider is given the Excel 12.0 Xml property; HDR=YES makes
                 // the first row the column names.
-                fileConnString = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source={0};Extended Properties='Excel 8.0;HDR=YES'";
+                fileConnString = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source={0};Extended Properties='Excel 12.0 Xml;HDR=YES'";
                 break;
         }
         DataTable dt = new DataTable();
