@@ -33,9 +33,9 @@ public class RomanHelmet : MonoBehaviour
                         bodypart.enemy.StartCombat(0f, true, 15f);
                     }
 
-                    // Only points with a normalized world z below 0.4 animate, and only those
-                    // reset the cooldown.
-                    if (contactPoint.normalized.z < 0.4f)
+                    // Only points whose direction from the helmet has a world z below 0.4 animate,
+                    // and only those reset the cooldown.
+                    if ((contactPoint - transform.position).normalized.z < 0.4f)
                     {
                         lastReactionTime = Time.time;
                         bodypart.enemy.AnimateImpact(true, false, 0.4f, contactPoint, 0f, 0);
