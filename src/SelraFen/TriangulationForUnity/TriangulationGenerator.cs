@@ -77,6 +77,7 @@ namespace SelraFen.TriangulationForUnity
             var triangleMesh = Triangulate2DBase(points, boundary, holes);
 
             var mesh = new TriangulationMesh();
+            if (triangleMesh == null) return mesh;
             mesh.Vertices = triangleMesh.Vertices.ToArray();
             ICell[] triangles = triangleMesh.Triangles.ToArray();
             mesh.TriangulatedCell = triangles;
@@ -238,6 +239,7 @@ namespace SelraFen.TriangulationForUnity
         {
             var tri = Triangulate3DBase(points);
             var mesh = new TriangulationMesh();
+            if (tri == null) return mesh;
 
             // Indexed by Id as in Triangulate3D, so every Id must fall in 0..points.Length-1.
             var vertices = new IVertex[points.Length];
