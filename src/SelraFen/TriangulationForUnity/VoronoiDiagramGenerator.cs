@@ -226,19 +226,21 @@ namespace SelraFen.TriangulationForUnity
                         // Putting the circumcenter in place of vertex i makes the determinant's
                         // sign show which side of the face plane it lies on, relative to the order
                         // of the cell's vertices.
+                        float originalDeterminant = A.determinant;
                         A.SetRow(i, new Vector4(p0.Position.x, p0.Position.y, p0.Position.z, 1));
 
-                        // Rays are emitted only when the determinant is positive.
-                        if (A.determinant > 0)
+                        // The ray runs towards the face when the circumcenter is on the same side as
+                        // vertex i, and away from it when the circumcenter lies beyond the face.
+                        if (originalDeterminant != 0)
                         {
-                            int direction = 100;
+                            int direction = Mathf.Sign(A.determinant) == Mathf.Sign(originalDeterminant) ? 100 : -100;
 
 
                             float dist = Vector3.Distance(p0.Position, centroid.Position);
 
-                            // The endpoint lies 100 units past the face centroid, on the line from
-                            // the circumcenter: p0 at (0,0,0) and centroid at (0,0,2) give
-                            // (0,0,102).
+                            // The endpoint lies 100 units from the face centroid, on the line through
+                            // the circumcenter and pointing away from the cell: p0 at (0,0,0) and
+                            // centroid at (0,0,2) on the same side give (0,0,102).
                             centroid.Position += (centroid.Position - p0.Position) / dist *
                                 direction;
                             
