@@ -227,6 +227,10 @@ public class ServerBrowser : MonoBehaviour
 		{
 			NetworkManager.Instance.JoinServer(serverList[index]);
 		}
+		else
+		{
+			PasswordProtectedServer = serverList[index];
+		}
 	}
 
 	public void JoinServerSBPassword()
