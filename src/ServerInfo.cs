@@ -24,13 +24,13 @@ public class ServerInfo : IComparable<ServerInfo>
 	public const int GameModeUGC = 4;
 	/// <summary>
 	/// Servers without a measured ping (negative) sort after every measured one. Two unmeasured
-	/// servers are not equal: each reports itself greater, so the order among them is not stable.
+	/// servers compare equal.
 	/// </summary>
 	public int CompareTo(ServerInfo other)
 	{
 		if (ping < 0)
 		{
-			return 1;
+			return other.ping < 0 ? 0 : 1;
 		}
 		if (other.ping < 0)
 		{
