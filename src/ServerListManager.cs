@@ -102,7 +102,7 @@ public class ServerListManager : MonoBehaviour
 				StartCoroutine(UpdateServerCoroutine());
 			}
 		}
-		if (!DoPING || !PingingServers || CurrentPings.Count >= 10)
+		if (!DoPING || !PingingServers)
 		{
 			return;
 		}
@@ -126,6 +126,19 @@ public class ServerListManager : MonoBehaviour
 			}
 			UnprocessedPings.Clear();
 		}
+		long now = DateTime.Now.Ticks / 10000;
+		System.Collections.Generic.List<IPEndPoint> expired = new System.Collections.Generic.List<IPEndPoint>();
+		foreach (KeyValuePair<IPEndPoint, PingAction> pending in CurrentPings)
+		{
+			if (now - pending.Value.pingStart > PingTimeut)
+			{
+				expired.Add(pending.Key);
+			}
+		}
+		for (int j = 0; j < expired.Count; j++)
+		{
+			CurrentPings.Remove(expired[j]);
+		}
 		if (CurrentPings.Count >= 10)
 		{
 			return;
@@ -142,13 +155,14 @@ public class ServerListManager : MonoBehaviour
 	}
 	private void PingNextBatch(int numBatch)
 	{
-		for (int i = PingingServerID; i < PingingServerID + numBatch; i++)
+		int end = PingingServerID + numBatch;
+		for (int i = PingingServerID; i < end; i++)
 		{
 			if (ServerBrowser.serverList == null || i >= ServerBrowser.serverList.Count)
 			{
 				break;
 			}
-			if (TNManager.isConnected && TNManager.canUseUDP)
+			if (TNManager.canUseUDP)
 			{
 				PingAction pingAction = new PingAction();
 				pingAction.serverId = i;
@@ -157,7 +171,7 @@ public class ServerListManager : MonoBehaviour
 				pingAction.pingStart = DateTime.Now.Ticks / 10000;
 				IPEndPoint endPoint = Tools.ResolveEndPoint(ServerBrowser.serverList[i].serverIP, NetworkManager.UDPPort);
 				pingAction.ip = endPoint;
-				CurrentPings.Add(endPoint, pingAction);
+				CurrentPings[endPoint] = pingAction;
 				TNManager.client.BeginSend(Packet.RequestPing);
 				TNManager.client.EndSend(endPoint);
 			}
@@ -181,10 +195,12 @@ public class ServerListManager : MonoBehaviour
 	{
 		WWW listDownload = new WWW("http://lobby.example/servers/getserverlist.php");
 		yield return listDownload;
-		// On an error or a disabled component the callback is never called and DownloadingList
-		// stays true, which blocks every later download.
+		// On an error or a disabled component the callback reports failure and DownloadingList
+		// is cleared, so later downloads can run.
 		if (!base.enabled || !string.IsNullOrEmpty(listDownload.error))
 		{
+			DownloadingList = false;
+			callback(false, null);
 			yield break;
 		}
 		string[] lines = Regex.Split(listDownload.text, "<br>");
