@@ -336,8 +336,8 @@ public class SettingsManager
     /// </summary>
     public static void XboxRestoreDefaults()
     {
-        // A bool passed for an Int-typed entry writes only valueBool, leaving valueInt as it was.
-        SaveSetting(SettingKeys.MotionBlur, false, true);
+        // Int-typed entry, so the default is passed as an int to reach valueInt.
+        SaveSetting(SettingKeys.MotionBlur, 0, true);
 
         SaveSetting(SettingKeys.ControlsHelp, true, true);
         SaveSetting(SettingKeys.VolumeMaster, 1f, true);
@@ -385,8 +385,8 @@ public class SettingsManager
         SaveSetting(SettingKeys.SwapAttackThrow, false, true);
         SaveSetting(SettingKeys.SwapBlockRun, false, true);
 
-        // A bool passed for an Int-typed entry writes only valueBool, leaving valueInt as it was.
-        SaveSetting(SettingKeys.ModePerformanceResolution, false, true);
+        // Int-typed entry, so the default is passed as an int to reach valueInt.
+        SaveSetting(SettingKeys.ModePerformanceResolution, 0, true);
     }
 
     /// <summary>
