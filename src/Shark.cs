@@ -15,6 +15,7 @@ public class Shark : MonoBehaviour
 	private Vector3 bottomLeft;
 	private Vector3 topRight;
 	private float speed = (0.400000006f);
+	private float speedBlend = 0f;
 	private float speedMin = (0.400000006f);
 	private float speedMax = (5f);
 	private Vector3 position;
@@ -52,17 +53,16 @@ public class Shark : MonoBehaviour
 		float angularDot = Vector3.Dot(transform.forward, targetDiff);
 
 		transform.rotation = Quaternion.RotateTowards(transform.rotation, Quaternion.LookRotation(targetDiff), RotationDegreesPerSecond  * Time.deltaTime);
-		if (speed < angularDot)
+		if (speedBlend < angularDot)
 		{
-			speed += Time.deltaTime;
+			speedBlend += Time.deltaTime;
 		}
-		if (speed > angularDot)
+		if (speedBlend > angularDot)
 		{
-			speed -= Time.deltaTime;
+			speedBlend -= Time.deltaTime;
 		}
-		// speed is both the blend factor and the result, so the next frame starts from the already
-		// blended value.
-		speed = Mathf.Lerp(speedMin, speedMax, speed);
+		// speedBlend is kept separately from speed, so the next frame starts from the unblended factor.
+		speed = Mathf.Lerp(speedMin, speedMax, speedBlend);
 
 		position += transform.forward * speed * Time.deltaTime;
 
