@@ -160,6 +160,10 @@ public class SlidingDoors : MonoBehaviour
 
 	private void Update()
 	{
+		if (charactersInsideTrigger.RemoveAll((Rigidbody rb) => rb == null || (rb != mainPlayerRigidbody && !rb.gameObject.activeInHierarchy)) > 0 && charactersInsideTrigger.Count == 0 && otherPlayersInRange.Count == 0 && openTimeMin <= 0f)
+		{
+			CloseDoor();
+		}
 		if (mainPlayerRigidbody != null)
 		{
 			float num = Vector3.SqrMagnitude(mainPlayerRigidbody.position - triggerCenter);
