@@ -92,17 +92,18 @@ public class SolitaryDoors : MonoBehaviour
 			doorSounds[i].Play();
 		}
 		t = 0f;
+		Vector3 startPos = transform.position;
 		while (t < 1f)
 		{
-			// Position is set in world space as openPos scaled by t, so at 0.5 units per second
-			// the slide takes two seconds.
-			transform.position = openPos * t;
+			// Position is set in world space as the start position plus openPos scaled by t, so at
+			// 0.5 units per second the slide takes two seconds.
+			transform.position = startPos + openPos * t;
 			t += Time.deltaTime * 0.5f;
 			yield return null;
 		}
 
 		// Just to make sure it's absolutely at the right finished position
-		transform.position = openPos;
+		transform.position = startPos + openPos;
 
 		// Only the host starts combat so enemies are not started twice.
 		if (NetworkManager.IsSinglePlayerOrHost)
