@@ -42,7 +42,7 @@ public class Stats
 			string statNameForLevelTime = Stats.GetStatNameForLevelTime(levelIndex);
 			if (!string.IsNullOrEmpty(statNameForLevelTime))
 			{
-				result = Mathf.RoundToInt((float)StatsManager.GetStatInt(statNameForLevelTime) * 1000f) * 0.001f;
+				result = (float)StatsManager.GetStatInt(statNameForLevelTime) * 0.001f;
 			}
 			else
 			{
