@@ -1688,7 +1688,7 @@ public class SteamNetworkManager : NetworkManager
         Debug.Log("[" + 504 + " - LobbyEnter B] - " + pCallback.m_ulSteamIDLobby + " -- " + pCallback.m_rgfChatPermissions + " -- " + pCallback.m_bLocked + " -- " + pCallback.m_EChatRoomEnterResponse);
 
         LobbiesConnectedTo.Add(pCallback.m_ulSteamIDLobby);
-        if (bIOFailure)
+        if (bIOFailure || pCallback.m_EChatRoomEnterResponse != (uint)EChatRoomEnterResponse.k_EChatRoomEnterResponseSuccess)
         {
             Debug.Log("LobbyEnter failed");
             CurrentLobbyID = NullID;

@@ -165,6 +165,7 @@ namespace Steamworks
     public enum EWorkshopFileType { k_EWorkshopFileTypeCommunity = 0 }
     public enum ELeaderboardDataRequest { k_ELeaderboardDataRequestGlobal = 0, k_ELeaderboardDataRequestGlobalAroundUser = 1, k_ELeaderboardDataRequestFriends = 2 }
     public enum ELobbyComparison { k_ELobbyComparisonEqual = 0 }
+    public enum EChatRoomEnterResponse { k_EChatRoomEnterResponseSuccess = 1 }
     public enum ERemoteStoragePublishedFileVisibility { k_ERemoteStoragePublishedFileVisibilityPrivate = 2 }
     [Flags] public enum EFriendFlags { k_EFriendFlagImmediate = 4 }
     public enum EUserUGCList { k_EUserUGCList_Published = 0, k_EUserUGCList_Favorited = 3 }
