@@ -535,6 +535,11 @@ public class SteamStatsManager : StatsManager
 			hasLeaderboard = false;
 			currentLeaderboardName = null;
 		}
+		
+		if (!hasLeaderboard && CurrentLeaderboardJob != null) {
+			CurrentLeaderboardJob.callback.Invoke (CurrentLeaderboardJob, false);
+			IsProcessingLeaderboadJob = false;
+		}
 	}
 	
 	private void OnLeaderboardScoreUploaded (LeaderboardScoreUploaded_t pCallback, bool bIOFailure)
