@@ -341,7 +341,7 @@ public class TabMenu : MonoBehaviour
         {
             this.SetToTabIndex(this.currentTabIndex + 1);
         }
-        else if(rightIndex == this.currentTabIndex)
+        else if(rightIndex == this.currentTabIndex && rightIndex != this.GetCenterTabIndex())
         {
             this.SetToTabIndex(this.currentTabIndex - 1);
         }
@@ -430,8 +430,7 @@ public class TabMenu : MonoBehaviour
     }
 
     /// <summary>
-    /// Always one past the center slot except when the window is pinned to the front, where it is
-    /// the last tab. Example: 6 tabs, current 0 or 1 gives 5, current 3 gives 4.
+    /// Always one past the center slot. Example: 6 tabs, current 0 or 1 gives 2, current 3 gives 4.
     /// </summary>
     private int GetRightTabIndex()
     {
@@ -445,7 +444,7 @@ public class TabMenu : MonoBehaviour
         {
             if (this.currentTabIndex <= 1)
             {
-                return tabCount - 1;
+                return 2;
             }
             else
             {
