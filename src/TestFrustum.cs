@@ -12,7 +12,7 @@ public class TestFrustum : MonoBehaviour
 		{
 			Bounds bounds = testCollider.bounds;
 			Quaternion quaternion = base.transform.rotation * Quaternion.Euler(0f, 180f, 0f);
-			Matrix4x4 matrix4x = Matrix4x4.TRS(base.transform.position, quaternion, Vector3.one);
+			Matrix4x4 matrix4x = Matrix4x4.TRS(base.transform.position, quaternion, Vector3.one).inverse;
 			// The test uses the collider's world AABB, so a partly visible box counts as Inside.
 			if (GeometryUtility.TestPlanesAABB(GeometryUtility.CalculateFrustumPlanes(Matrix4x4.Perspective(90f, 1f, 0.01f, 100f) * matrix4x), bounds))
 			{
