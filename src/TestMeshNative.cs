@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.Rendering;
+using Unity.Collections.LowLevel.Unsafe;
 
 public class TestMeshNative : MonoBehaviour {
 
@@ -20,6 +21,7 @@ public class TestMeshNative : MonoBehaviour {
     /// Set from mesh2 in Start and read again in OnDrawGizmos.
     /// </summary>
     unsafe MeshData* meshPtr;
+    Mesh.MeshDataArray meshDataArray;
 
     public Mesh mesh;
     int numVertices;
@@ -59,8 +61,9 @@ public class TestMeshNative : MonoBehaviour {
         if (mesh.normals.Length == 0) Debug.Log("no normals");
         if (mesh.tangents.Length == 0) Debug.Log("no tangent");
 
-        meshPtr = (MeshData*)mesh2.GetNativeVertexBufferPtr(0).ToPointer();
-        var floatptr = (float*)mesh2.GetNativeVertexBufferPtr(0).ToPointer();
+        meshDataArray = Mesh.AcquireReadOnlyMeshData(mesh2);
+        meshPtr = (MeshData*)NativeArrayUnsafeUtility.GetUnsafeReadOnlyPtr(meshDataArray[0].GetVertexData<MeshData>(0));
+        var floatptr = (float*)meshPtr;
         this.numVertices = mesh2.vertexCount;
 
 
@@ -87,8 +90,13 @@ public class TestMeshNative : MonoBehaviour {
 
     }
 
-    void OnDestroy()
+    unsafe void OnDestroy()
     {
+        if (meshPtr != null)
+        {
+            meshDataArray.Dispose();
+            meshPtr = null;
+        }
         if (mesh2)
         {
             DestroyImmediate(mesh2);

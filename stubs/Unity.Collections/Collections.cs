@@ -101,6 +101,8 @@ namespace Unity.Collections.LowLevel.Unsafe
             if (nativeArray.buffer.Length == 0) return null;
             return System.Runtime.CompilerServices.Unsafe.AsPointer(ref nativeArray.buffer[nativeArray.offset]);
         }
+
+        public static void* GetUnsafeReadOnlyPtr<T>(this NativeArray<T> nativeArray) where T : struct => GetUnsafePtr(nativeArray);
     }
 }
 

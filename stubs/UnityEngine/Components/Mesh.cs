@@ -138,6 +138,47 @@ namespace UnityEngine
             if (calculateBounds) RecalculateBounds();
         }
 
+        // ---- read-only mesh data: a copy of stream 0, the channels interleaved as floats in Attributes() order ----
+        public static MeshDataArray AcquireReadOnlyMeshData(Mesh mesh) => new MeshDataArray(new[] { new MeshData(mesh.InterleavedFloats()) });
+
+        public struct MeshDataArray : IDisposable
+        {
+            MeshData[] items;
+            internal MeshDataArray(MeshData[] items) { this.items = items; }
+            public MeshData this[int index] => items[index];
+            public void Dispose() { items = null; }
+        }
+
+        // The vertex arrays handed out stay held (and their pointers valid) until the MeshDataArray is disposed.
+        public struct MeshData
+        {
+            readonly float[] data;
+            readonly List<object> handedOut;
+            internal MeshData(float[] data) { this.data = data; handedOut = new List<object>(); }
+            public NativeArray<T> GetVertexData<T>(int stream = 0) where T : struct
+            {
+                var result = new NativeArray<T>(data.Length * 4 / Marshal.SizeOf<T>(), Allocator.None);
+                Span<byte> bytes = MemoryMarshal.AsBytes(result.AsSpan());
+                MemoryMarshal.AsBytes(data.AsSpan()).Slice(0, bytes.Length).CopyTo(bytes);
+                handedOut.Add(result);
+                return result;
+            }
+        }
+
+        float[] InterleavedFloats()
+        {
+            var f = new List<float>();
+            for (int i = 0; i < verts.Length; i++)
+            {
+                f.AddRange(new[] { verts[i].x, verts[i].y, verts[i].z });
+                if (norms.Length > 0) f.AddRange(new[] { norms[i].x, norms[i].y, norms[i].z });
+                if (tans.Length > 0) f.AddRange(new[] { tans[i].x, tans[i].y, tans[i].z, tans[i].w });
+                if (cols.Length > 0) f.AddRange(new[] { cols[i].r, cols[i].g, cols[i].b, cols[i].a });
+                foreach (var uv in uvs) if (uv.Length > 0) f.AddRange(new[] { uv[i].x, uv[i].y });
+            }
+            return f.ToArray();
+        }
+
         // ---- raw vertex and index buffers ----
         public void SetVertexBufferParams(int vertexCount, params VertexAttributeDescriptor[] attributes)
         {
