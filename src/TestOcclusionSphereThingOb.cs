@@ -32,7 +32,8 @@ public class TestOcclusionSphereThingOb : MonoBehaviour
 			else
 			{
 				JALVIRIOSoundSource sss = GetComponent<JALVIRIOSoundSource>();
-				sss.Play();
+				if (sss)
+					sss.Play();
 			}
         }
     }
