@@ -68,13 +68,13 @@ public class TestSpawnRates : MonoBehaviour
     public void Test(Thing[] defaultThings, List<Thing> unlockedThings)
     {
         var things = new List<Thing>();
-        things.AddRange(defaultThings);
+        things.AddRange(System.Array.ConvertAll(defaultThings, t => new Thing(t.name, t.chance)));
         things.AddRange(unlockedThings);
 
         int a;
         for (a = 0; a < defaultThings.Length; a++)
         {
-            // Rescales the shared Thing objects in place by defaults over total count. Second
+            // Rescales copies of the default Thing objects by defaults over total count. Second
             // call: 5 defaults, 1 unlock, so Default 1 goes from 1 to 5/6 ≈ 0.83.
             things[a].chance *= (float)defaultThings.Length / (float)things.Count;
         }
