@@ -402,6 +402,9 @@ public class Trap : MonoBehaviour
 			{
 				const bool immediate = true;
 				NetworkManager.Instance.TNObjectSendMessage(immediate, NetworkManager.SendTarget.Others, false, null, tnObject, 91, force);
+				// The host takes the same state that RFC 91 gives every client.
+				slowSpin = false;
+				transitionTime = activationTime;
 			}
 		}
 	}
