@@ -193,6 +193,10 @@ public class TrianglulateTest : MonoBehaviour
 
             if (mesh == null)
             {
+                if (!GetComponent<MeshFilter>())
+                {
+                    return;
+                }
                 mesh = new Mesh();
                 GetComponent<MeshFilter>().sharedMesh = mesh;
             }
