@@ -31,8 +31,8 @@ public class TricksterSwordsPlayerDamager : MonoBehaviour {
     }
 
     private void OnTriggerExit(Collider other) {
-        // Any player leaving clears the flag, even if it isn't the one being tracked.
-        if(playerIsInside && other.GetComponent<PTTRPlayer>()) {
+        // Only the tracked player leaving clears the flag.
+        if(playerIsInside && other.GetComponent<PTTRPlayer>() == player) {
             playerIsInside = false;
         }
     }
