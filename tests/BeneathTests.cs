@@ -123,6 +123,27 @@ public class BeneathProgressionTests
         Assert.Null(UnityEngine.Object.FindObjectOfType<BeneathSaveManagementPopup>());
         Beneath.progression = BeneathGame.Slot;
     }
+
+    [Fact]
+    public void ACouponPaysForOneShopItemOnlyAndTheNextItemCostsGold()
+    {
+        SaveManager.BeneathInProgressLevel[SaveManager.CurrentBeneathSlot] = -1;
+        BeneathGame.PlayFromMenu();
+        BeneathGame.GoBeneath();
+        var player = CharacterManager.player;
+        player.AddItem(Beneath.Item.Coupon);
+        Beneath.Gold = 1000;
+
+        // What the press on a shop item calls (WeaponAttack): BuyItem with the item's type.
+        Assert.True(Beneath.BuyItem(Beneath.Item.BrickWallI));
+        Assert.Equal(1000, Beneath.Gold);
+        Assert.False(player.HasItem(Beneath.Item.Coupon));
+        int cost = Beneath.GetItemCost();
+        Assert.True(cost > 0);
+        Assert.True(Beneath.BuyItem(Beneath.Item.FlamingTouchI));
+        Assert.Equal(1000 - cost, Beneath.Gold);
+        Game.ToMainMenu();
+    }
 }
 
 public class BeneathRuleTests
