@@ -17,18 +17,12 @@ public class CycleEmissiveTextures : MonoBehaviour
 		}
 		CycleEmissiveTextures.EmissiveTextureID = Shader.PropertyToID("_EmissionMap");
 		// A copy is made so other renderers sharing the material don't cycle with this one.
-		this.emissiveMaterial = new Material(this.emissiveRenderer.sharedMaterial);
+		if (!this.emissiveMaterial)
+		{
+			this.emissiveMaterial = new Material(this.emissiveRenderer.sharedMaterial);
+		}
 		this.emissiveMaterial.EnableKeyword("_EMISSION");
 		this.emissiveRenderer.sharedMaterial = this.emissiveMaterial;
-	}
-
-	private void OnDisable()
-	{
-		if (this.emissiveMaterial)
-		{
-			UnityEngine.Object.DestroyImmediate(this.emissiveMaterial);
-		}
-		this.emissiveMaterial = null;
 	}
 
 	private void OnDestroy()
@@ -44,8 +38,13 @@ public class CycleEmissiveTextures : MonoBehaviour
 	{
 		int texturesLength = this.textures.Length;
 		int tIndex = 0;
-		while (base.enabled)
+		while (true)
 		{
+			if (!base.enabled)
+			{
+				yield return null;
+				continue;
+			}
 			// Counts down by frame time, so each step lasts at least frequency seconds and ends on
 			// a frame boundary.
 			for (float t = this.frequency; t > 0f; t -= Time.deltaTime)
