@@ -124,6 +124,26 @@ public class CustomPackTests
         Assert.False(menu.uploadButton.interactable);
     }
 
+    // A body file that is not an image is refused and leaves its slot empty: the slot's Add opens the picker again.
+    [Fact]
+    public void CustomPackTextureBodyThatIsNotAnImageLeavesItsSlotEmpty()
+    {
+        CustomTextureMenu menu = OpenTextureMenu();
+        string dir = SaveManager.LocalCustomTexturesDirectory();
+        foreach (string f in Directory.GetFiles(dir))
+            File.Delete(f);
+        File.WriteAllBytes(Path.Combine(dir, "Broken_Body.png"), new byte[] { 1, 2, 3, 4 });
+
+        menu.bodies[0].ButtonAdd();
+        Click(menu.loadUI.buttons[0]);
+        Assert.Equal("Failed to load Body texture", menu.errorText.text);
+        menu.bodies[0].ButtonAdd();
+        Assert.True(menu.menuOverlay.activeSelf && menu.loadOverlayPanel.activeSelf);
+        menu.ButtonCloseMenuOverlay();
+        EngineLoop.RunFrames(2);
+        Assert.False(menu.uploadButton.interactable);
+    }
+
     // The .tex file: its hash covers the images only (a rename keeps it), and a damaged file is refused.
     [Fact]
     public void CustomPackTexFileHashIgnoresTheNameAndADamagedFileIsRefused()
