@@ -106,6 +106,18 @@ public class LevelEditorJobTests
         }
     }
 
+    // Saving a new level under the name it already has (the save panel's SAVE NEW) keeps its preview image.
+    [Fact]
+    public void SaveUnderItsOwnNameKeepsThePreview()
+    {
+        LevelEditor editor = OpenEditor();
+        File.WriteAllBytes(editor.GetCurrentPreviewImagePath(), new byte[] { 1 });
+        editor.SaveLevel(LevelEditor.CurrentLevelSimpleName);
+        Assert.True(File.Exists(LevelEditor.CurrentLevelFile));
+        Assert.Equal(new byte[] { 1 }, File.ReadAllBytes(editor.GetCurrentPreviewImagePath()));
+        Assert.False(LevelEditor.UnsavedChanges);
+    }
+
     static string WriteLevelFile(string name, byte version)
     {
         var level = new UGCLevel { levelName = name };
