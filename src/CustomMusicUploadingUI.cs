@@ -10,6 +10,7 @@ public class CustomMusicUploadingUI : MonoBehaviour
 	public void Setup()
 	{
 		this.closeButton.SetActive(false);
+		this.StartCoroutine(this.UploadWait());
 	}
 
 	private IEnumerator UploadWait()
