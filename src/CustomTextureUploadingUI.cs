@@ -8,6 +8,7 @@ public class CustomTextureUploadingUI : MonoBehaviour
 	public void Setup()
 	{
 		closeButton.SetActive(value: false);
+		StartCoroutine(UploadWait());
 	}
 
 	/// <summary>
