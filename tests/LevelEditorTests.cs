@@ -58,6 +58,21 @@ public class LevelEditorJobTests
         LevelEditor.TestingLevel = false;
     }
 
+    // A room's wall height typed with a decimal comma, "2,5", is applied as 2.5.
+    [Fact]
+    public void RoomWallHeightTypedWithADecimalCommaIsApplied()
+    {
+        LevelEditor editor = OpenEditor();
+        editor.AddRoom(new Vector3(20f, 0f, 0f), new Vector3(30f, 0f, 12f), 6f);
+        EngineLoop.RunFrames(3);
+        editor.selectedRoom = editor.rooms[editor.rooms.Count - 1]; // what a click on the room does
+        editor.selectedRoom.Selected = true;
+        LevelEditorUI.Instance.UpdateRoomProperties();
+        LevelEditorUI.Instance.roomProperties.wallHeight.text = "2,5";
+        LevelEditorUI.Instance.RoomPropertiesChanged();
+        Assert.Equal(2.5f, editor.selectedRoom.roomState.roomInfo.wallHeight);
+    }
+
     // The upload panel's readiness rules; with all met the upload goes to Steam's check and fails there.
     [Fact]
     public void UploadWaitsForNameCompletionPreviewAndSaveThenStopsAtSteam()
