@@ -133,6 +133,26 @@ public class LevelEditorJobTests
         Assert.False(LevelEditor.UnsavedChanges);
     }
 
+    // While an upload hangs at Steam, the uploading panel offers its close button after its 60 s wait.
+    [Fact]
+    public void UploadingPanelOffersCloseWhileUploadHangs()
+    {
+        OpenEditor();
+        GameObject close = LevelEditorUI.Instance.uploadingOverlayPanel.GetComponent<LevelEditorUploadingUI>().closeButton;
+        LevelEditor.CurrentUploadStatus = LevelEditor.UploadStatus.Uploading; // Steam's part: the upload started and never ends
+        try
+        {
+            LevelEditorUI.Instance.ShowUploadingPanel();
+            Assert.False(close.activeSelf);
+            Assert.True(Game.RunUntil(() => close.activeSelf, 4000));
+        }
+        finally
+        {
+            LevelEditorUI.Instance.ButtonCloseMenuOverlay();
+            LevelEditor.CurrentUploadStatus = LevelEditor.UploadStatus.NotUploading;
+        }
+    }
+
     static string WriteLevelFile(string name, byte version)
     {
         var level = new UGCLevel { levelName = name };
