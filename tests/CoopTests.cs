@@ -81,6 +81,36 @@ public class CoopTests
         }
         Assert.False(PTTRPlayer.SlowBo);
     }
+
+    // The co-op screen's two tabs: the left slot holds the first, the center slot the second. A press on the
+    // center slot while the second tab shows keeps it.
+    [Fact]
+    public void CoopScreenCenterTabPressedOnTheSecondTabKeepsIt()
+    {
+        Game.ToMainMenu();
+        var mainMenu = Object.FindObjectOfType<FinalMenuMainMenu>();
+        mainMenu.ScenariosCoop();
+        var coop = mainMenu.coopGroup.GetComponent<FinalMenuMultiplayer>();
+        var tabs = coop.tabMenu;
+        int saved = tabs.currentTabIndex;
+        EngineLoop.RunFrames(2);
+        try
+        {
+            tabs.LeftTabButtonPressed();
+            Assert.Equal(0, tabs.currentTabIndex);
+            tabs.CenterTabButtonPressed();
+            Assert.Equal(1, tabs.currentTabIndex);
+            tabs.CenterTabButtonPressed();
+            Assert.Equal(1, tabs.currentTabIndex);
+            Assert.True(tabs.tabObjects[1].activeSelf && !tabs.tabObjects[0].activeSelf);
+        }
+        finally
+        {
+            tabs.SetToTabIndex(saved);
+            coop.ButtonBack();
+            EngineLoop.RunFrames(2);
+        }
+    }
 }
 
 public class CoopRulesTests
