@@ -1107,19 +1107,7 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 		{
 			emissiveMaterialInstance.SetFloat(shaderEmission, 0.04f);
 			crabLight.m_Intensity = 0f;
-			while (isEntangled && !isDead)
-			{
-				yield return null;
-			}
-			if (!isDead)
-			{
-				chargeParticles.SetActive(value: false);
-				canRotate = true;
-				if (isAttacking)
-				{
-					StopAttacking();
-				}
-			}
+			yield return FinishChargeOnRelease();
 			yield break;
 		}
 		if (target != null && !IsDeadOrWillDie())
@@ -1157,19 +1145,7 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 				{
 					emissiveMaterialInstance.SetFloat(shaderEmission, 0.04f);
 					crabLight.m_Intensity = 0f;
-					while (isEntangled && !isDead)
-					{
-						yield return null;
-					}
-					if (!isDead)
-					{
-						chargeParticles.SetActive(value: false);
-						canRotate = true;
-						if (isAttacking)
-						{
-							StopAttacking();
-						}
-					}
+					yield return FinishChargeOnRelease();
 					yield break;
 				}
 			}
@@ -1183,19 +1159,7 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 				{
 					emissiveMaterialInstance.SetFloat(shaderEmission, 0.04f);
 					crabLight.m_Intensity = 0f;
-					while (isEntangled && !isDead)
-					{
-						yield return null;
-					}
-					if (!isDead)
-					{
-						chargeParticles.SetActive(value: false);
-						canRotate = true;
-						if (isAttacking)
-						{
-							StopAttacking();
-						}
-					}
+					yield return FinishChargeOnRelease();
 					yield break;
 				}
 			}
@@ -1270,6 +1234,27 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 		if (isAttacking)
 		{
 			StopAttacking();
+		}
+	}
+
+	/// <summary>
+	/// A charge cut short by entanglement ends once the crab is released: the charge particles go
+	/// off and the attack stops, so the crab can rotate, move and attack again.
+	/// </summary>
+	private IEnumerator FinishChargeOnRelease()
+	{
+		while (isEntangled && !isDead)
+		{
+			yield return null;
+		}
+		if (!isDead)
+		{
+			chargeParticles.SetActive(value: false);
+			canRotate = true;
+			if (isAttacking)
+			{
+				StopAttacking();
+			}
 		}
 	}
 
