@@ -301,9 +301,16 @@ public class UGCLevel
 			copyTo.ceilingMaterial = this.ceilingMaterial;
 			copyTo.wallMaterials.Clear();
 			copyTo.wallMaterials.AddRange(this.wallMaterials);
+			copyTo.wallConnections.Clear();
 			foreach (WallConnection wallConnection in this.wallConnections)
 			{
-				copyTo.wallConnections.Add(new WallConnection());
+				WallConnection copy = new WallConnection();
+				if (wallConnection.otherRoomWallIndex < 0)
+				{
+					copy.doorType = wallConnection.doorType;
+					copy.doorProp = wallConnection.doorProp;
+				}
+				copyTo.wallConnections.Add(copy);
 			}
 		}
 
@@ -911,7 +918,7 @@ public class UGCLevel
 
 		public bool HasChildren()
 		{
-			return this.childProps.Count > 1;
+			return this.childProps.Count > 0;
 		}
 
 		public virtual byte[] Serialize()
@@ -1264,9 +1271,9 @@ public class UGCLevel
 		public Character(Character character)
 		{
 			this.position = character.position;
+			this.bodyType = character.bodyType;
 			this.rotation = character.rotation;
 			this.enemyType = character.enemyType;
-			this.bodyType = character.bodyType;
 			this.appearance = character.appearance;
 			this.nonCombatAnimation = character.nonCombatAnimation;
 			this.health = character.health;
