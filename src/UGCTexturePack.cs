@@ -358,7 +358,7 @@ public class UGCTexturePack
                 long payloadLength = (long)decompressed.Length - (long)((ulong)nameLength) - 8L - 2L;
                 payload = new byte[payloadLength];
                 Array.Copy(decompressed, (long)(10 + (int)nameLength), payload, 0L, payloadLength);
-                NetUtils.Md5Sum(payload, 0, (int)payloadLength);
+                this.md5Hash = NetUtils.Md5Sum(payload, 0, (int)payloadLength);
                 byte headFlags = payload[0];
                 byte bodyFlags = payload[1];
                 int index = 2;
