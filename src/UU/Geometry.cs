@@ -13,7 +13,7 @@ namespace UU
             float r = extents.x * Mathf.Abs(p.normal.x)
                     + extents.y * Mathf.Abs(p.normal.y)
                     + extents.z * Mathf.Abs(p.normal.z);
-            float s = Mathf.Abs(Vector3.Dot(p.normal, center) - p.distance);
+            float s = Mathf.Abs(Vector3.Dot(p.normal, center) + p.distance);
             // Touching, where s equals r, counts as intersecting.
             return s <= r;
         }
@@ -32,7 +32,7 @@ namespace UU
                 float r = extents.x * Mathf.Abs(p.normal.x)
                         + extents.y * Mathf.Abs(p.normal.y)
                         + extents.z * Mathf.Abs(p.normal.z);
-                float s = Mathf.Abs(Vector3.Dot(p.normal, center) - p.distance);
+                float s = Mathf.Abs(Vector3.Dot(p.normal, center) + p.distance);
                 if (s <= r)
                 {
                     return true;
