@@ -132,7 +132,7 @@ public class VoxelColliderProxy : MonoBehaviour
             {
                 return true;
             }
-            for (int i = 0; i < numChecks; i++)
+            for (int i = 0; i < Mathf.Max(1, numChecks); i++)
             {
                 float num3 = (float)i * num;
                 float x = endPos.x - direction.x * num3;
