@@ -511,7 +511,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 					weapon.bullet.DestroyNextFrame();
 				}
 			}
-			if (weapon.alwaysDamages && hitBaseBlocks)
+			if (weapon.alwaysDamages && hitBaseBlocks && isAttachedToEnemy)
 			{
 				Vector3 v = default(Vector3);
 				int num3 = hitStartBlockIndex;
