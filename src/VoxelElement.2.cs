@@ -926,7 +926,7 @@ public unsafe partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
                 {
                     blocks[blocksIndex] = 0;
                 }
-                else if (blockEmpty && blocks[blocksIndex] != 0)
+                else if (blockEmpty && blocks[blocksIndex] == 0)
                 {
                     blocks[blocksIndex] = blocksOriginal[blocksIndex];
                 }
