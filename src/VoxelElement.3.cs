@@ -317,8 +317,8 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 
     // Message 64 runs SyncClearAllBlocksAndHide on the other peers. Clones and elements that
     // cannot regenerate are not synced.
-    if (NetworkManager.IsMultiplayer && canRegenerate && !isClone && tnObject)
-      NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, 64);//SyncClearAllBlocksAndHide;
+    if (NetworkManager.IsMultiplayer && ve.canRegenerate && !ve.isClone && ve.tnObject)
+      NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, ve.tnObject, 64);//SyncClearAllBlocksAndHide;
 
   }
 
