@@ -524,11 +524,9 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 					VoxelElementsMap[connection.other.gameObject].Sever();
 				}
 				connection.removed = true;
+				DeleteReliantObjects(connection);
 				return;
 			}
-			// Reliant objects are cleared for every non-matching connection scanned before the
-			// match.
-			DeleteReliantObjects(connection);
 		}
 	}
 
