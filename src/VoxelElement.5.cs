@@ -744,8 +744,8 @@ public unsafe partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable {
     /// Plays the teleporter fade
     /// </summary>
     public void TeleporterFade(bool forceDestroy = false) {
-        // Only one fade routine runs at a time, so a second call is ignored, even if it asks for
-        // destroy.
+        // Only one fade routine runs at a time, so a second call is ignored; a destroy asked
+        // meanwhile is done when the running fade ends.
         if (!runningTeleporterFade) {
             StartCoroutine(TeleporterFadeRoutine(1f, forceDestroy));
         }
@@ -817,7 +817,7 @@ public unsafe partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable {
                 }
             }
 
-            if (forceDestroy) {
+            if (forceDestroy || hasStartedTeleporterDestroy) {
                 Destroy(gameObject);
             }
             else if (!startedDead) {
