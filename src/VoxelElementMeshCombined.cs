@@ -865,7 +865,8 @@ public class VoxelElementMeshCombined : MonoBehaviour
 
                     // Every mesh filter vertex gets the same constant UV2 taken from
                     // NonVoxelUV2Array.
-                    UnsafeUtility.MemCpy((Vector2*)VoxelElement.GlobalUV2List + VoxelElement.GlobalUV2ListLength, NonVoxelUV2ArrayPtr, NumVerticesInNonVoxelElement);
+                    UnsafeUtility.MemCpy((Vector2*)VoxelElement.GlobalUV2List + VoxelElement.GlobalUV2ListLength, NonVoxelUV2ArrayPtr, NumVerticesInNonVoxelElement * sizeof(Vector2));
+                    VoxelElement.GlobalUV2ListLength += NumVerticesInNonVoxelElement;
 
 
                     msh.GetIndices(CopyTriangleList, 0);
@@ -1376,11 +1377,11 @@ public class VoxelElementMeshCombined : MonoBehaviour
             data = null;
             vertexData.Dispose();
 
-            // A replaced mesh is new to the filter and has no bounds yet. A mesh that is reused
-            // keeps the bounds it already had.
+            // Clearing the mesh dropped its bounds, so they are set again. A replaced mesh is
+            // also new to the filter.
+            currentMesh.bounds = bounds;
             if (replaceWithNewMesh)
             {
-                currentMesh.bounds = bounds;
                 meshFilter.sharedMesh = currentMesh;
             }
         }
