@@ -609,7 +609,7 @@ public class VoxelObject : MonoBehaviour
 
 	private void OnDestroy()
 	{
-		if (this.voxelMesh != null)
+		if (this.voxelMesh != null && !this.meshIsCommon && this.commonVoxelType < 0)
 		{
 			UnityEngine.Object.DestroyImmediate(this.voxelMesh);
 			this.voxelMesh = null;
@@ -1960,6 +1960,7 @@ public class VoxelObject : MonoBehaviour
 			if (!connectedTransform4.disconnected && !array[num17] && keepChance <= 0f)
 			{
 				connectedTransform4.disconnected = true;
+				this.connectedTransforms[num17].disconnected = true;
 				if (connectedTransform4.jointBone)
 				{
 					connectedTransform4.jointBone.GetComponent<MeshRenderer>().enabled = false;
@@ -2878,7 +2879,7 @@ public class VoxelObject : MonoBehaviour
 			int[] array3 = this.BlocksNearTriangles(array2, weapon.damageRadius * weapon.damageRadius + this.halfBlockSizeSqr, out num4);
 			if (num4 > 0)
 			{
-				this.SortBlocksByDistance(ref array3, array2[0]);
+				this.SortBlocksByDistance(ref array3, array2[0], num4);
 			}
 			if (num4 > 0)
 			{
@@ -3228,10 +3229,10 @@ public class VoxelObject : MonoBehaviour
 	/// Sorts by squared distance from each block's minimum corner, not its centre, using grid
 	/// coordinates without offsets.
 	/// </summary>
-	public void SortBlocksByDistance(ref int[] blocksToSort, Vector3 fromPoint)
+	public void SortBlocksByDistance(ref int[] blocksToSort, Vector3 fromPoint, int arrayLength)
 	{
 		Vector3 vector = default(Vector3);
-		int num = blocksToSort.Length;
+		int num = arrayLength;
 		float[] array = new float[num];
 		for (int i = 0; i < num; i++)
 		{
