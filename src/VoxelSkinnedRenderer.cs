@@ -33,9 +33,13 @@ public class VoxelSkinnedRenderer : MonoBehaviour {
 	readonly VertexAttributeDescriptor[] VertexLayout = new[] {
 		new VertexAttributeDescriptor(attribute: VertexAttribute.Position, dimension: 3),
 		new VertexAttributeDescriptor(attribute: VertexAttribute.Normal, dimension: 3),
-		new VertexAttributeDescriptor(attribute: VertexAttribute.Tangent, format: VertexAttributeFormat.UNorm8, dimension: 4),
+		new VertexAttributeDescriptor(attribute: VertexAttribute.Tangent, format: VertexAttributeFormat.SNorm8, dimension: 4),
 		new VertexAttributeDescriptor(attribute: VertexAttribute.TexCoord0, format: VertexAttributeFormat.Float16, dimension: 2),
 	};
+
+	private static byte FloatToSNormByte(float v) {
+		return unchecked((byte)(sbyte)Mathf.RoundToInt(Mathf.Clamp(v, -1f, 1f) * 127f));
+	}
 
 	private void Awake() {
 		// A negative commonMeshID means no sharing: the mesh is always built here and owned by
@@ -57,7 +61,7 @@ public class VoxelSkinnedRenderer : MonoBehaviour {
 				var tangent = baseTangents[i];
 				var vert = new VoxelSkinnedMeshVertex {
 					pos = baseVerts[i], normal = baseNormals[i],
-					tangentX = JALVIRIOCompression.Float01ToByte(tangent.x), tangentY = JALVIRIOCompression.Float01ToByte(tangent.y), tangentZ = JALVIRIOCompression.Float01ToByte(tangent.z), tangentW = JALVIRIOCompression.Float01ToByte(tangent.w),
+					tangentX = FloatToSNormByte(tangent.x), tangentY = FloatToSNormByte(tangent.y), tangentZ = FloatToSNormByte(tangent.z), tangentW = FloatToSNormByte(tangent.w),
 					uv = new Unity.Mathematics.half2(baseUVs[i])
 				};
 				// The source u is overwritten: the first copy gets u 0, the second u 1, and only v
