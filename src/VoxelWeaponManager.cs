@@ -38,8 +38,7 @@ public class VoxelWeaponManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Empties the hit queue and the voxel weapon list. NumVoxelWeaponsInScene is left as it is, so
-    /// callers must keep it matching the list.
+    /// Empties the hit queue and the voxel weapon list, and resets NumVoxelWeaponsInScene to match.
     /// </summary>
     public static void Clear()
     {
@@ -50,6 +49,7 @@ public class VoxelWeaponManager : MonoBehaviour
 
         VoxelWeaponHitsCount = 0;
         VoxelWeaponsInScene.Clear();
+        NumVoxelWeaponsInScene = 0;
     }
     /// <summary>
     /// When checkWeapons is true, each live weapon is told to RemovePhysicsUpdate first. Both lists
