@@ -950,7 +950,7 @@ public class WeaponAttack : MonoBehaviour
 		{
 			handsAnimator.speed = 1f / TimeScaleManager.DesiredTimeScale;
 		}
-		else if (!EnemyManager.EnemySlowTime && handsAnimator.speed != 1f)
+		else if (!EnemyManager.EnemySlowTime && handsAnimator.speed != 1f && !(pttrPlayer.speedPowerTime > 0f))
 		{
 			handsAnimator.speed = 1f;
 		}
@@ -1508,7 +1508,7 @@ public class WeaponAttack : MonoBehaviour
 				}
 				else if (currentShield != null && throwCharge > 0f && (InputSystem.SwapAttackThrow ? (!InputSystem.GetButton(2)) : (!InputSystem.GetButton(5))) && !(timeNotInCombat > 0f))
 				{
-					ThrowShield(mainCamera.transform.forward * (Mathf.Lerp(10f, 30f, throwCharge) * currentShield.throwForceMod), Mathf.Lerp(0.3f, 1f, throwCharge));
+					ThrowShield((CameraManager.TopDownMode ? base.transform.forward : mainCamera.transform.forward) * (Mathf.Lerp(10f, 30f, throwCharge) * currentShield.throwForceMod), Mathf.Lerp(0.3f, 1f, throwCharge));
 					throwCharge = 0f;
 					pttrPlayer.lastThrowTime = Time.realtimeSinceStartup;
 				}
@@ -2574,7 +2574,7 @@ public class WeaponAttack : MonoBehaviour
 	{
 		if ((bool)currentWeapon)
 		{
-			if (canStoreWeapons && !onlyStoreIfNoneStored && (bool)storedWeapon)
+			if (canStoreWeapons && (!onlyStoreIfNoneStored || !storedWeapon))
 			{
 				SwapStoreWeapon();
 			}
