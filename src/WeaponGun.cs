@@ -157,10 +157,10 @@ public class WeaponGun : Weapon
 			}
 			else
 			{
-				// First hit in a new frame resets the list; the count stays at 0 here, so the next
-				// hit in this frame overwrites slot 0 before incrementing.
+				// First hit in a new frame resets the list and records this piece in slot 0.
 				this.voxelWeaponsHitThisFrame = 0;
 				this.voxelWeaponHitsHandled[this.voxelWeaponsHitThisFrame] = voxelWeapon;
+				this.voxelWeaponsHitThisFrame++;
 				this.lastHitFrame = Time.frameCount;
 			}
 		}
