@@ -55,7 +55,7 @@ public class WorldButtonCleanUpSandbox : WorldButtonAction {
         enemies = FindObjectsOfType<Enemy>();
 		int numEnemies = 0;
 		for(int i = 0; i < enemies.Length; ++i) {
-            if(enemies[i] != null && !enemies[i].IsDead()) {
+            if(enemies[i] != null && enemies[i].enabled && !enemies[i].IsDead()) {
                 numEnemies++;
             }
 		}
