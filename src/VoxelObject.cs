@@ -1936,6 +1936,7 @@ public class VoxelObject : MonoBehaviour
 									this.bodyPart.enemy.Kill(this.bodyPart.enemy.RecentlyDamagedByPlayer());
 								}
 								connectedTransform3.disconnected = true;
+								this.connectedTransforms[blockChunk6.connections[num15]].disconnected = true;
 								if (connectedTransform3.jointBone)
 								{
 									connectedTransform3.jointBone.GetComponent<MeshRenderer>().enabled = false;
