@@ -601,7 +601,7 @@ public class VoxelObject : MonoBehaviour
 	/// </summary>
 	private void OnDisable()
 	{
-		if (this.voxelMesh != null && !this.meshIsCommon)
+		if (this.voxelMesh != null && !this.meshIsCommon && this.commonVoxelType < 0)
 		{
 			UnityEngine.Object.DestroyImmediate(this.voxelMesh);
 		}
