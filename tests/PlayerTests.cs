@@ -83,6 +83,30 @@ public class PlayerTests
     }
 
     [Fact]
+    public void SpectresSpeedPowerPlaysTheHandsFasterUntilItEnds()
+    {
+        try
+        {
+            var player = PlayLevel(0, "BikerBar", "Toggle-Spectre");
+            Assert.Equal(PTTRPlayer.PlayerClass.Spectre, player.playerClass);
+            var hands = player.GetComponent<WeaponAttack>().handsAnimator;
+            player.PickupPower();
+            player.Power1();
+            Assert.True(player.speedPowerTime > 0f);
+            EngineLoop.RunFrames(2);
+            Assert.Equal(1.6f, hands.speed);
+            Assert.True(Game.RunUntil(() => !(player.speedPowerTime > 0f), 700));
+            EngineLoop.RunFrame();
+            Assert.Equal(1f, hands.speed);
+        }
+        finally
+        {
+            LevelModifiers.ClearModifiers();
+        }
+        Game.ToMainMenu();
+    }
+
+    [Fact]
     public void PlayerPowerMeterPaysForBerserkWhoseRageRunsInRealTimeAndKicksRefillWithStamina()
     {
         var player = PlayLevel(6, "Sandbox", null);
