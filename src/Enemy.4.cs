@@ -76,9 +76,6 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
         if (netClientUpdates != null && netClientUpdates[0] != null) {
             netClientLastUpdateBufferIndex = netClientUpdateBufferIndex;
             NetClientUpdate netClientUpdate = netClientUpdates[netClientUpdateBufferIndex];
-            if ((bool)hipsTransform) {
-                _ = hipsTransform.position;
-            }
             bool flag = length == 25 || length == 23 || length == 13 || length == 11;
             bool flag2 = false;
             // The hips are three raw 4-byte floats. They come after the position when one is

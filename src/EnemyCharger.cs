@@ -679,7 +679,6 @@ public class EnemyCharger : EnemyBeneathMelee
 
 	public virtual bool ChargePrepareUpdate()
 	{
-		_ = timePreparing / prepareTime;
 		if (!isEntangled)
 		{
 			// Turns toward the charge rotation at 80 degrees per second. While entangled the turn

@@ -534,7 +534,6 @@ public class EnemyHydra : EnemyBeneathMelee
 			{
 				emissionAmount = 0f;
 			}
-			_ = emissionAmount;
 			if (isDead)
 			{
 				break;
@@ -571,7 +570,6 @@ public class EnemyHydra : EnemyBeneathMelee
 				{
 					emissionAmount = 0f;
 				}
-				_ = emissionAmount;
 				if (target != null)
 				{
 					Vector3 targetShootPosition = target.GetTargetShootPosition();
@@ -632,7 +630,6 @@ public class EnemyHydra : EnemyBeneathMelee
 				yield return null;
 			}
 		}
-		_ = isDead;
 		if (shot != null)
 		{
 			shot.transform.SetParent(null);

@@ -681,7 +681,6 @@ public class EnemyLeaper : EnemyBeneathMelee
 
 	public virtual bool ChargePrepareUpdate()
 	{
-		_ = timePreparing / prepareTime;
 		xform.localRotation = Quaternion.RotateTowards(xform.localRotation, chargeRotation, 80f * Time.deltaTime * 1f);
 		return Quaternion.Angle(xform.localRotation, chargeRotation) < 5f;
 	}

@@ -425,7 +425,6 @@ public class EnemyMinionShardLord : EnemyBeneathMelee
         canRotate = true;
         canAutoStartMoving = false;
         StopMoving(true);
-        _ = attackDamageMultiplier;
         thisAnimation.CrossFade("shoot", BoxerJabDamage, PlayMode.StopSameLayer);
         chargeParticles.SetActive(true);
         shootyWeapon.currentHitForce = shootyWeapon.hitForce;

@@ -100,7 +100,6 @@ public class IslandAltar : MonoBehaviour
 			{
 				t = 1f;
 				PTTRPlayer.CanControl = true;
-				_ = GameManager.HasWon;
 			}
 			if (!startedClosing)
 			{
