@@ -18,7 +18,7 @@ using FMOD.Studio.Unity;
 /// </summary>
 public class EnemyFloatingHead : EnemyBeneathMelee
 {
-	// Time scales of the Enemy update code, all 1 (as the literal 1f in Enemy.3.cs).
+	// Time scales of the Enemy update code, all 1 (as the literal 1f in Enemy.Update.cs).
 	private const float TimeMultiplier = 1f, ImpactMultiplier = 1f, TimeMultiplierGroundedLinear = 1f, TimeMultiplierMovingAngular = 1f;
 	public bool movesOnGround;
 
