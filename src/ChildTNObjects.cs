@@ -1,4 +1,4 @@
-// The game's own component, absent from the first commit: written from its callers (NetObjectManager, VoxelObject, VoxelElement.2).
+// The game's own component, absent from the first commit: written from its callers (NetObjectManager, VoxelObject, VoxelElement.Lifecycle).
 using TNet;
 using UnityEngine;
 
