@@ -10,8 +10,8 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		// blocks give 20/8+1 = 3 bytes, which holds bits 0..23.
 		baseBlockMaskArrayLength = Mathf.CeilToInt(blocksArrayLength / 8 + 1);
 		baseBlockMask = (byte*)Unmanaged.NewAndInit(baseBlockMaskArrayLength, 1);
-		int num = baseBlocks.Length;
-		for (int i = 0; i < num; i++)
+		int baseBlockCount = baseBlocks.Length;
+		for (int i = 0; i < baseBlockCount; i++)
 		{
 			// Block n sets bit n%8 of byte n/8. Block 13 sets bit 5 of byte 1.
 			byte* ptr = baseBlockMask + Mathf.FloorToInt(baseBlocks[i] / 8 + Mathf.Epsilon);
@@ -24,8 +24,8 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 	/// </summary>
 	public int BaseBlockIndex(int i)
 	{
-		int num = baseBlocks.Length;
-		for (int j = 0; j < num; j++)
+		int baseBlockCount = baseBlocks.Length;
+		for (int j = 0; j < baseBlockCount; j++)
 		{
 			if (baseBlocks[j] == i)
 			{
@@ -42,8 +42,8 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 	{
 		bool result = false;
 		baseBlockIndex = -1;
-		int num = baseBlocks.Length;
-		for (int j = 0; j < num; j++)
+		int baseBlockCount = baseBlocks.Length;
+		for (int j = 0; j < baseBlockCount; j++)
 		{
 			if (baseBlocks[j] == i)
 			{
@@ -65,14 +65,14 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		Vector3 center = base.transform.InverseTransformPoint(point);
 		// The fourth argument is the inverse of destroyHitBlocks, so the block query is made
 		// differently when blocks may be destroyed.
-		int* array = BlocksNearPoint(center, radius, !destroyHitBlocks, out hitBlocksLength);
-		bool[] array2 = null;
+		int* hitBlocks = BlocksNearPoint(center, radius, !destroyHitBlocks, out hitBlocksLength);
+		bool[] blocksToDestroy = null;
 		if (destroyHitBlocks)
 		{
 			// Marks are collected first and destroyed only after the colouring pass. This keeps
 			// removals from changing the neighbour tests that IsBlockTouchingAir makes for later
 			// blocks in the same list.
-			array2 = new bool[hitBlocksLength];
+			blocksToDestroy = new bool[hitBlocksLength];
 		}
 		if (bloodType == EntityManager.BloodType.Normal)
 		{
@@ -80,15 +80,15 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 			{
 				// Blocks already at effect 1 or 3 are left alone. A block at effect 2 moves to 3,
 				// and any other block moves to 1.
-				if (IsBlockTouchingAir(array[i]) && blockEffects[array[i]] != 3 && blockEffects[array[i]] != 1)
+				if (IsBlockTouchingAir(hitBlocks[i]) && blockEffects[hitBlocks[i]] != 3 && blockEffects[hitBlocks[i]] != 1)
 				{
-					if (blockEffects[array[i]] == 2)
+					if (blockEffects[hitBlocks[i]] == 2)
 					{
-						SetBlockEffect(array[i], 3);
+						SetBlockEffect(hitBlocks[i], 3);
 					}
 					else
 					{
-						SetBlockEffect(array[i], 1);
+						SetBlockEffect(hitBlocks[i], 1);
 					}
 				}
 			}
@@ -97,17 +97,17 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		{
 			for (int j = 0; j < hitBlocksLength; j++)
 			{
-				if (IsBlockTouchingAir(array[j]) && blockEffects[array[j]] != 7 && blockEffects[array[j]] != 5)
+				if (IsBlockTouchingAir(hitBlocks[j]) && blockEffects[hitBlocks[j]] != 7 && blockEffects[hitBlocks[j]] != 5)
 				{
 					// Blocks at effects 2, 3, 8 or the orange bruise value move to 7, and any
 					// other block moves to 5. Blocks already at 5 or 7 are skipped.
-					if (blockEffects[array[j]] == 2 || blockEffects[array[j]] == 3 || blockEffects[array[j]] == 8 || blockEffects[array[j]] == VoxelEffect_BloodBruiseOrange)
+					if (blockEffects[hitBlocks[j]] == 2 || blockEffects[hitBlocks[j]] == 3 || blockEffects[hitBlocks[j]] == 8 || blockEffects[hitBlocks[j]] == VoxelEffect_BloodBruiseOrange)
 					{
-						SetBlockEffect(array[j], 7);
+						SetBlockEffect(hitBlocks[j], 7);
 					}
 					else
 					{
-						SetBlockEffect(array[j], 5);
+						SetBlockEffect(hitBlocks[j], 5);
 					}
 				}
 			}
@@ -116,24 +116,24 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		{
 			for (int k = 0; k < hitBlocksLength; k++)
 			{
-				if (IsBlockTouchingAir(array[k]))
+				if (IsBlockTouchingAir(hitBlocks[k]))
 				{
 					// Only green blood destroys blocks. A surface block that already holds effect
 					// 6 or 8 is marked for removal instead of being recoloured.
-					if (blockEffects[array[k]] != 8 && blockEffects[array[k]] != 6)
+					if (blockEffects[hitBlocks[k]] != 8 && blockEffects[hitBlocks[k]] != 6)
 					{
-						if (blockEffects[array[k]] == 2 || blockEffects[array[k]] == 3 || blockEffects[array[k]] == 7 || blockEffects[array[k]] == VoxelEffect_BloodBruiseOrange)
+						if (blockEffects[hitBlocks[k]] == 2 || blockEffects[hitBlocks[k]] == 3 || blockEffects[hitBlocks[k]] == 7 || blockEffects[hitBlocks[k]] == VoxelEffect_BloodBruiseOrange)
 						{
-							SetBlockEffect(array[k], 8);
+							SetBlockEffect(hitBlocks[k], 8);
 						}
 						else
 						{
-							SetBlockEffect(array[k], 6);
+							SetBlockEffect(hitBlocks[k], 6);
 						}
 					}
 					else if (destroyHitBlocks)
 					{
-						array2[k] = true;
+						blocksToDestroy[k] = true;
 					}
 				}
 			}
@@ -142,22 +142,22 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		{
 			for (int l = 0; l < hitBlocksLength; l++)
 			{
-				if (IsBlockTouchingAir(array[l]) && blockEffects[array[l]] != VoxelEffect_BloodBruiseOrange && blockEffects[array[l]] != 9)
+				if (IsBlockTouchingAir(hitBlocks[l]) && blockEffects[hitBlocks[l]] != VoxelEffect_BloodBruiseOrange && blockEffects[hitBlocks[l]] != 9)
 				{
 					// Blocks at effects 2, 3, 7 or 8 take the orange bruise value, and any other
 					// block takes 9.
-					if (blockEffects[array[l]] == 2 || blockEffects[array[l]] == 3 || blockEffects[array[l]] == 7 || blockEffects[array[l]] == 8)
+					if (blockEffects[hitBlocks[l]] == 2 || blockEffects[hitBlocks[l]] == 3 || blockEffects[hitBlocks[l]] == 7 || blockEffects[hitBlocks[l]] == 8)
 					{
-						SetBlockEffect(array[l], VoxelEffect_BloodBruiseOrange);
+						SetBlockEffect(hitBlocks[l], VoxelEffect_BloodBruiseOrange);
 					}
 					else
 					{
-						SetBlockEffect(array[l], 9);
+						SetBlockEffect(hitBlocks[l], 9);
 					}
 				}
 			}
 		}
-		// Without destroyHitBlocks, array2 is null, so the method must return here before the
+		// Without destroyHitBlocks, blocksToDestroy is null, so the method must return here before the
 		// removal loop.
 		if (!destroyHitBlocks)
 		{
@@ -165,9 +165,9 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		}
 		for (int m = 0; m < hitBlocksLength; m++)
 		{
-			if (array2[m])
+			if (blocksToDestroy[m])
 			{
-				DestroyBlock(array[m], destroyHitBones);
+				DestroyBlock(hitBlocks[m], destroyHitBones);
 			}
 		}
 	}
@@ -209,8 +209,8 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		{
 			if (burnNextIndices[i] >= 0)
 			{
-				int num = burnNextIndices[i];
-				SetBlockEffect(num, 4);
+				int blockIndex = burnNextIndices[i];
+				SetBlockEffect(blockIndex, 4);
 			}
 		}
 		numBurnVoxelsPicked = 0;
@@ -230,11 +230,11 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		}
 		// Index layout is x*heightTimesDepth + y*depth + z. With height=depth=4 (heightTimesDepth
 		// 16), index 21 gives x=1, y=1, z=1.
-		int num = (int)((float)blockIndex / (float)heightTimesDepth);
-		int num2 = (int)(((float)blockIndex - (float)num * (float)heightTimesDepth) / (float)depth);
-		int num3 = blockIndex - num * heightTimesDepth - num2 * depth;
+		int x = (int)((float)blockIndex / (float)heightTimesDepth);
+		int y = (int)(((float)blockIndex - (float)x * (float)heightTimesDepth) / (float)depth);
+		int z = blockIndex - x * heightTimesDepth - y * depth;
 		// Edge blocks return here, so the ±1 neighbour reads below never step outside the grid.
-		if (num == 0 || num2 == 0 || num3 == 0 || num == width - 1 || num2 == height - 1 || num3 == depth - 1)
+		if (x == 0 || y == 0 || z == 0 || x == width - 1 || y == height - 1 || z == depth - 1)
 		{
 			return true;
 		}
@@ -345,20 +345,20 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 			return false;
 		}
 		WeaponBase weaponBase = weapon.parentWeapon;
-		bool flag = weaponBase != null;
+		bool hasWeaponBase = weaponBase != null;
 		// A weapon with no parent counts as this player's when it carries a non-visual bullet.
-		bool isHeldByThisPlayer = (flag && weaponBase.wasLastHeldByThisPlayer) || (!weaponBase && weapon.hasBullet && !weapon.bullet.IsVisualOnly());
+		bool isHeldByThisPlayer = (hasWeaponBase && weaponBase.wasLastHeldByThisPlayer) || (!weaponBase && weapon.hasBullet && !weapon.bullet.IsVisualOnly());
 		// In multiplayer, clients process only hits from their own weapons. Other hits reach them
 		// through RFC 63.
 		if (NetworkManager.IsMultiplayerAndNotHost && !isHeldByThisPlayer)
 		{
 			return false;
 		}
-		bool flag2 = bodyPart != null;
-		bool wasLastHeldByPlayer = isHeldByThisPlayer || !flag || weapon.parentWeapon.wasLastHeldByPlayer;
-		IEnemyTarget enemyTargetHolding = ((!flag) ? null : weapon.parentWeapon.characterHolding);
+		bool hasBodyPart = bodyPart != null;
+		bool wasLastHeldByPlayer = isHeldByThisPlayer || !hasWeaponBase || weapon.parentWeapon.wasLastHeldByPlayer;
+		IEnemyTarget enemyTargetHolding = ((!hasWeaponBase) ? null : weapon.parentWeapon.characterHolding);
 		Enemy enemy = ((enemyTargetHolding == null) ? null : enemyTargetHolding.GetEnemy());
-		Enemy enemyIAmAttachedTo = ((flag2 && !bodyPart.severed) ? bodyPart.enemy : null);
+		Enemy enemyIAmAttachedTo = ((hasBodyPart && !bodyPart.severed) ? bodyPart.enemy : null);
 		bool isHoldingEnemy = enemyTargetHolding != null;
 		bool isAttachedToEnemy = enemyIAmAttachedTo != null;
 		if ((bool)enemyIAmAttachedTo && !enemyIAmAttachedTo.CanDamageVoxels())
@@ -394,22 +394,22 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		{
 			// The radius is converted to local units using x scale only, which assumes uniform
 			// scaling.
-			float num = weapon.damageRadius / base.transform.localScale.x;
+			float localRadius = weapon.damageRadius / base.transform.localScale.x;
 			Vector3 currentPosition = weapon.CurrentPosition;
 			attackOrigin = weapon.PreviousPosition;
 			Vector3 direction = (currentPosition - weapon.PreviousPosition).normalized;
 			// The swept segment is extended by the radius at both ends, so blocks just past the
 			// start or end points are included.
-			Vector3 lineEnd = base.transform.InverseTransformPoint(currentPosition + direction * num);
-			Vector3 lineStart = base.transform.InverseTransformPoint(weapon.PreviousPosition - direction * num);
+			Vector3 lineEnd = base.transform.InverseTransformPoint(currentPosition + direction * localRadius);
+			Vector3 lineStart = base.transform.InverseTransformPoint(weapon.PreviousPosition - direction * localRadius);
 			NetSendWeaponLocalData[0] = lineEnd;
 			NetSendWeaponLocalData[1] = lineStart;
 			int hitBlocksLength = 0;
-			int* array = BlocksNearLine(lineStart, lineEnd, num, false, out hitBlocksLength);
+			int* hitBlocks = BlocksNearLine(lineStart, lineEnd, localRadius, false, out hitBlocksLength);
 			if (hitBlocksLength > 0)
 			{
 				float blockStrengthMod = 1f;
-				if (isAttachedToEnemy && flag && weaponBase.isHammer && enemyIAmAttachedTo.hammerDamageMultiplier > 1f)
+				if (isAttachedToEnemy && hasWeaponBase && weaponBase.isHammer && enemyIAmAttachedTo.hammerDamageMultiplier > 1f)
 				{
 					// A hammer against an enemy with a hammer multiplier above 1 pays only 10% of
 					// block strength.
@@ -417,16 +417,16 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 				}
 				// The first block is taken before sorting, so hit effects use the query's first
 				// block rather than the nearest one.
-				hitStartBlockIndex = *array;
+				hitStartBlockIndex = *hitBlocks;
 				Vector3 localDirection = base.transform.InverseTransformDirection(direction);
 				NetSendWeaponLocalData[2] = localDirection;
 				Plane plane = new Plane(localDirection, lineStart);
 				// Sorting along the swing direction makes the force drain from the first block
 				// struck onward.
-				SortBlocksByDistance(ref array, hitBlocksLength, localDirection, plane.distance);
+				SortBlocksByDistance(ref hitBlocks, hitBlocksLength, localDirection, plane.distance);
 				// The out named hitDownwards receives DoDamageToBlocks' hasBlood result: true only
 				// if a removed block had type bit 0x80.
-				DoDamageToBlocks(ref array, hitBlocksLength, weapon, isSuperficial, true, blockStrengthMod, out var numBrainRemoved, out hitDownwards, out hitBaseBlocks);
+				DoDamageToBlocks(ref hitBlocks, hitBlocksLength, weapon, isSuperficial, true, blockStrengthMod, out var numBrainRemoved, out hitDownwards, out hitBaseBlocks);
 				hasBlood = true;
 				if (isAttachedToEnemy && !enemyIAmAttachedTo.survivesBrainDamage)
 				{
@@ -436,38 +436,38 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		}
 		else
 		{
-			Vector3[] array2 = weapon.TriangleTestPoints();
+			Vector3[] testPoints = weapon.TriangleTestPoints();
 			// This is a squared distance: (damageRadius + halfBlockSize) / scale, squared.
-			float num2 = Mathf.Pow((weapon.damageRadius + halfBlockSize) / base.transform.localScale.x, 2f);
+			float localRadiusSqr = Mathf.Pow((weapon.damageRadius + halfBlockSize) / base.transform.localScale.x, 2f);
 			if (!weapon.hasBullet)
 			{
 				// Melee attacks originate halfway between the first two test points. Bullets use
 				// the first point.
-				attackOrigin = array2[0] * 0.5f + array2[1] * 0.5f;
+				attackOrigin = testPoints[0] * 0.5f + testPoints[1] * 0.5f;
 			}
 			else
 			{
-				attackOrigin = array2[0];
+				attackOrigin = testPoints[0];
 			}
 			for (int i = 0; i < 4; i++)
 			{
-				array2[i] = base.transform.InverseTransformPoint(array2[i]);
+				testPoints[i] = base.transform.InverseTransformPoint(testPoints[i]);
 			}
-			NetSendWeaponLocalData[0] = array2[0];
-			NetSendWeaponLocalData[1] = array2[1];
-			NetSendWeaponLocalData[2] = array2[2];
-			NetSendWeaponLocalData[3] = array2[3];
+			NetSendWeaponLocalData[0] = testPoints[0];
+			NetSendWeaponLocalData[1] = testPoints[1];
+			NetSendWeaponLocalData[2] = testPoints[2];
+			NetSendWeaponLocalData[3] = testPoints[3];
 			int hitBlocksLength = 0;
-			int* array = BlocksNearTrianglesAndSort(array2, num2, out hitBlocksLength);
+			int* hitBlocks = BlocksNearTrianglesAndSort(testPoints, localRadiusSqr, out hitBlocksLength);
 			if (hitBlocksLength > 0)
 			{
 				float blockStrengthMod = 1f;
-				if (isAttachedToEnemy && flag && weaponBase.isHammer && enemyIAmAttachedTo.hammerDamageMultiplier > 1f)
+				if (isAttachedToEnemy && hasWeaponBase && weaponBase.isHammer && enemyIAmAttachedTo.hammerDamageMultiplier > 1f)
 				{
 					blockStrengthMod = 0.1f;
 				}
-				hitStartBlockIndex = *array;
-				DoDamageToBlocks(ref array, hitBlocksLength, weapon, isSuperficial, true, blockStrengthMod, out var numBrainRemoved, out hitDownwards, out hitBaseBlocks);
+				hitStartBlockIndex = *hitBlocks;
+				DoDamageToBlocks(ref hitBlocks, hitBlocksLength, weapon, isSuperficial, true, blockStrengthMod, out var numBrainRemoved, out hitDownwards, out hitBaseBlocks);
 				hasBlood = true;
 				if (isAttachedToEnemy && !enemyIAmAttachedTo.survivesBrainDamage)
 				{
@@ -477,7 +477,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		}
 		// A kill shot set on the holding enemy against this enemy forces a brain kill, even if no
 		// block was removed.
-		if (!wasLastHeldByPlayer && flag2 && flag && isHoldingEnemy && (bool)enemy.killShotOnEnemy && enemy.killShotOnEnemy == enemyIAmAttachedTo)
+		if (!wasLastHeldByPlayer && hasBodyPart && hasWeaponBase && isHoldingEnemy && (bool)enemy.killShotOnEnemy && enemy.killShotOnEnemy == enemyIAmAttachedTo)
 		{
 			hasBlood = true;
 			destroyedBrain = true;
@@ -486,12 +486,12 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		bool syncHitForce = false;
 		if (weapon.hasBullet && !weapon.bullet.IsVisualOnly())
 		{
-			if (!flag)
+			if (!hasWeaponBase)
 			{
 				weaponBase = weapon.bullet.parentWeapon;
 				if ((bool)weaponBase)
 				{
-					flag = true;
+					hasWeaponBase = true;
 				}
 			}
 			if (hasBlood)
@@ -514,19 +514,19 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 			if (weapon.alwaysDamages && hitBaseBlocks && isAttachedToEnemy)
 			{
 				Vector3 v = default(Vector3);
-				int num3 = hitStartBlockIndex;
-				int num4 = (int)((float)num3 / (float)heightTimesDepth);
-				int num5 = (int)(((float)num3 - (float)num4 * (float)heightTimesDepth) / (float)depth);
-				int num6 = num3 - num4 * heightTimesDepth - num5 * depth;
+				int startIndex = hitStartBlockIndex;
+				int cellX = (int)((float)startIndex / (float)heightTimesDepth);
+				int cellY = (int)(((float)startIndex - (float)cellX * (float)heightTimesDepth) / (float)depth);
+				int cellZ = startIndex - cellX * heightTimesDepth - cellY * depth;
 				// This turns a block index back into a world position: the block centre is
 				// (cell+0.5)*blockSize plus the element's offset.
-				v.x = ((float)num4 + 0.5f) * blockSize + xOffset;
-				v.y = ((float)num5 + 0.5f) * blockSize + yOffset;
-				v.z = ((float)num6 + 0.5f) * blockSize + zOffset;
+				v.x = ((float)cellX + 0.5f) * blockSize + xOffset;
+				v.y = ((float)cellY + 0.5f) * blockSize + yOffset;
+				v.z = ((float)cellZ + 0.5f) * blockSize + zOffset;
 				v = base.transform.localToWorldMatrix.MultiplyPoint3x4(v);
 				enemyIAmAttachedTo.Damage(100000f, v, PrideTor.Vector3Zero, PrideTor.Vector3Zero);
 			}
-			if (hasBlood && flag2 && !bodyPart.severed && (bool)enemyIAmAttachedTo)
+			if (hasBlood && hasBodyPart && !bodyPart.severed && (bool)enemyIAmAttachedTo)
 			{
 				if (weapon.bullet.knockbackForceMax > 0f)
 				{
@@ -551,18 +551,18 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 			}
 			didSendDamageRPC = true;
 		}
-		if (hasBlood && flag)
+		if (hasBlood && hasWeaponBase)
 		{
 			Vector3 a = default(Vector3);
-			int num7 = hitStartBlockIndex;
-			int num8 = (int)((float)num7 / (float)heightTimesDepth);
-			int num9 = (int)(((float)num7 - (float)num8 * (float)heightTimesDepth) / (float)depth);
-			int num10 = num7 - num8 * heightTimesDepth - num9 * depth;
-			a.x = ((float)num8 + 0.5f) * blockSize + xOffset;
-			a.y = ((float)num9 + 0.5f) * blockSize + yOffset;
-			a.z = ((float)num10 + 0.5f) * blockSize + zOffset;
+			int startIndex = hitStartBlockIndex;
+			int cellX = (int)((float)startIndex / (float)heightTimesDepth);
+			int cellY = (int)(((float)startIndex - (float)cellX * (float)heightTimesDepth) / (float)depth);
+			int cellZ = startIndex - cellX * heightTimesDepth - cellY * depth;
+			a.x = ((float)cellX + 0.5f) * blockSize + xOffset;
+			a.y = ((float)cellY + 0.5f) * blockSize + yOffset;
+			a.z = ((float)cellZ + 0.5f) * blockSize + zOffset;
 			a = base.transform.localToWorldMatrix.MultiplyPoint3x4(a);
-			if (flag2 && isAttachedToEnemy)
+			if (hasBodyPart && isAttachedToEnemy)
 			{
 				if (!syncHitForce)
 				{
@@ -639,13 +639,13 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		if (isAttachedToEnemy && hasBlood && weapon.standaloneDamageAmount > 0f && hitBaseBlocks)
 		{
 			Vector3 v2 = default(Vector3);
-			int num11 = hitStartBlockIndex;
-			int num12 = (int)((float)num11 / (float)heightTimesDepth);
-			int num13 = (int)(((float)num11 - (float)num12 * (float)heightTimesDepth) / (float)depth);
-			int num14 = num11 - num12 * heightTimesDepth - num13 * depth;
-			v2.x = ((float)num12 + 0.5f) * blockSize + xOffset;
-			v2.y = ((float)num13 + 0.5f) * blockSize + yOffset;
-			v2.z = ((float)num14 + 0.5f) * blockSize + zOffset;
+			int startIndex = hitStartBlockIndex;
+			int cellX = (int)((float)startIndex / (float)heightTimesDepth);
+			int cellY = (int)(((float)startIndex - (float)cellX * (float)heightTimesDepth) / (float)depth);
+			int cellZ = startIndex - cellX * heightTimesDepth - cellY * depth;
+			v2.x = ((float)cellX + 0.5f) * blockSize + xOffset;
+			v2.y = ((float)cellY + 0.5f) * blockSize + yOffset;
+			v2.z = ((float)cellZ + 0.5f) * blockSize + zOffset;
 			v2 = base.transform.localToWorldMatrix.MultiplyPoint3x4(v2);
 			enemyIAmAttachedTo.Damage(weapon.standaloneDamageAmount, v2, PrideTor.Vector3Zero, PrideTor.Vector3Zero, null, true);
 		}
@@ -655,33 +655,33 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		}
 		// The host and other clients replay only confirmed, non-superficial player hits on
 		// attached enemies. Clones are never synced.
-		if (!isClone && hasBlood && !isSuperficial && isAttachedToEnemy && isHoldingEnemy && wasLastHeldByPlayer && flag && NetworkManager.IsMultiplayer && weaponBase != null && weapon != null && tnObject != null && weaponBase.tnObject != null)
+		if (!isClone && hasBlood && !isSuperficial && isAttachedToEnemy && isHoldingEnemy && wasLastHeldByPlayer && hasWeaponBase && NetworkManager.IsMultiplayer && weaponBase != null && weapon != null && tnObject != null && weaponBase.tnObject != null)
 		{
 			uint uid = weaponBase.tnObject.uid;
 			byte indexOfVoxelWeapon = weaponBase.GetIndexOfVoxelWeapon(weapon);
-			bool flag3 = enemyIAmAttachedTo.IsDeadOrWillDie();
+			bool isKill = enemyIAmAttachedTo.IsDeadOrWillDie();
 			// Packet layout, 34 bytes: 0-3 weapon TNet uid, 4 voxel-weapon index, 5 kill flag,
 			// 6-29 four vectors at 6 bytes each, 30-33 starting hit force.
-			byte[] array3 = new byte[34];
+			byte[] packet = new byte[34];
 			byte[] bytes = BitConverter.GetBytes(uid);
-			array3[0] = bytes[0];
-			array3[1] = bytes[1];
-			array3[2] = bytes[2];
-			array3[3] = bytes[3];
-			array3[4] = indexOfVoxelWeapon;
+			packet[0] = bytes[0];
+			packet[1] = bytes[1];
+			packet[2] = bytes[2];
+			packet[3] = bytes[3];
+			packet[4] = indexOfVoxelWeapon;
 			// Regenerating parts always send the kill flag. That lets receivers remove brain and
 			// base blocks just as this side did.
-			array3[5] = ((flag3 || canRegenerate) ? ((byte)1) : ((byte)0));
-			JALVIRIOCompression.CompressVector3To6Bytes(NetSendWeaponLocalData[0], ref array3, 6);
-			JALVIRIOCompression.CompressVector3To6Bytes(NetSendWeaponLocalData[1], ref array3, 12);
-			JALVIRIOCompression.CompressVector3To6Bytes(NetSendWeaponLocalData[2], ref array3, 18);
-			JALVIRIOCompression.CompressVector3To6Bytes(NetSendWeaponLocalData[3], ref array3, 24);
+			packet[5] = ((isKill || canRegenerate) ? ((byte)1) : ((byte)0));
+			JALVIRIOCompression.CompressVector3To6Bytes(NetSendWeaponLocalData[0], ref packet, 6);
+			JALVIRIOCompression.CompressVector3To6Bytes(NetSendWeaponLocalData[1], ref packet, 12);
+			JALVIRIOCompression.CompressVector3To6Bytes(NetSendWeaponLocalData[2], ref packet, 18);
+			JALVIRIOCompression.CompressVector3To6Bytes(NetSendWeaponLocalData[3], ref packet, 24);
 			bytes = BitConverter.GetBytes(hitForce);
-			array3[30] = bytes[0];
-			array3[31] = bytes[1];
-			array3[32] = bytes[2];
-			array3[33] = bytes[3];
-			NetworkManager.Instance.TNObjectSendMessage(canRegenerate, NetworkManager.SendTarget.Others, false, null, tnObject, 63, array3);
+			packet[30] = bytes[0];
+			packet[31] = bytes[1];
+			packet[32] = bytes[2];
+			packet[33] = bytes[3];
+			NetworkManager.Instance.TNObjectSendMessage(canRegenerate, NetworkManager.SendTarget.Others, false, null, tnObject, 63, packet);
 		}
 		return hasBlood;
 	}
@@ -698,13 +698,13 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 			{
 				return;
 			}
-			WeaponBase component = gameObjectFromTNetID.GetComponent<WeaponBase>();
-			if (!component)
+			WeaponBase weaponBase = gameObjectFromTNetID.GetComponent<WeaponBase>();
+			if (!weaponBase)
 			{
 				return;
 			}
 			byte indexOfVoxelWeapon = data[4];
-			VoxelWeapon voxelWeaponFromIndex = component.GetVoxelWeaponFromIndex(indexOfVoxelWeapon);
+			VoxelWeapon voxelWeaponFromIndex = weaponBase.GetVoxelWeaponFromIndex(indexOfVoxelWeapon);
 			if ((bool)voxelWeaponFromIndex)
 			{
 				// The kill flag becomes canDestroyBrainOrBase on the receiver.
@@ -734,66 +734,66 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 			return false;
 		}
 		WeaponBase weaponBase = weapon.parentWeapon;
-		bool flag = weaponBase != null;
-		bool flag2 = bodyPart != null;
-		Enemy enemy = (flag2 && !bodyPart.severed) ? bodyPart.enemy : null;
+		bool hasWeaponBase = weaponBase != null;
+		bool hasBodyPart = bodyPart != null;
+		Enemy enemy = (hasBodyPart && !bodyPart.severed) ? bodyPart.enemy : null;
 		bool hasBlood = false;
 		bool hitDownwards = true;
-		bool flag4 = false;
-		int num = 0;
+		bool hitBaseBlocks = false;
+		int hitStartBlockIndex = 0;
 		heightTimesDepthRecip = 1f / (float)heightTimesDepth;
 		depthRecip = 1f / (float)depth;
 		if (weapon.usePointLineTest)
 		{
-			float num2 = weapon.damageRadius / base.transform.localScale.x;
+			float localRadius = weapon.damageRadius / base.transform.localScale.x;
 			// In line mode the slots hold segment end, segment start and direction, in the order
 			// WeaponHit wrote them.
-			Vector3 vector = localPositionData[0];
-			Vector3 vector2 = localPositionData[1];
-			Vector3 vector3 = localPositionData[2];
+			Vector3 lineEnd = localPositionData[0];
+			Vector3 lineStart = localPositionData[1];
+			Vector3 localDirection = localPositionData[2];
 			int hitBlocksLength = 0;
-			int* array = BlocksNearLine(vector2, vector, num2, false, out hitBlocksLength);
+			int* hitBlocks = BlocksNearLine(lineStart, lineEnd, localRadius, false, out hitBlocksLength);
 			if (hitBlocksLength > 0)
 			{
 				float blockStrengthMod = 1f;
-				if (enemy != null && flag && weaponBase.isHammer && enemy.hammerDamageMultiplier > 1f)
+				if (enemy != null && hasWeaponBase && weaponBase.isHammer && enemy.hammerDamageMultiplier > 1f)
 				{
 					blockStrengthMod = 0.1f;
 				}
-				num = *array;
-				Plane plane = new Plane(vector3, vector2);
-				SortBlocksByDistance(ref array, hitBlocksLength, vector3, plane.distance);
-				DoDamageToBlocks(ref array, hitBlocksLength, weapon, false, doKill, blockStrengthMod, out var numBrainRemoved, out hitDownwards, out flag4);
+				hitStartBlockIndex = *hitBlocks;
+				Plane plane = new Plane(localDirection, lineStart);
+				SortBlocksByDistance(ref hitBlocks, hitBlocksLength, localDirection, plane.distance);
+				DoDamageToBlocks(ref hitBlocks, hitBlocksLength, weapon, false, doKill, blockStrengthMod, out var numBrainRemoved, out hitDownwards, out hitBaseBlocks);
 				hasBlood = true;
 			}
 		}
 		else
 		{
-			Vector3[] array2 = localPositionData;
-			float num3 = Mathf.Pow((weapon.damageRadius + halfBlockSize) / base.transform.localScale.x, 2f);
+			Vector3[] testPoints = localPositionData;
+			float localRadiusSqr = Mathf.Pow((weapon.damageRadius + halfBlockSize) / base.transform.localScale.x, 2f);
 			int hitBlocksLength = 0;
-			int* array = BlocksNearTrianglesAndSort(array2, num3, out hitBlocksLength);
+			int* hitBlocks = BlocksNearTrianglesAndSort(testPoints, localRadiusSqr, out hitBlocksLength);
 			if (hitBlocksLength > 0)
 			{
 				float blockStrengthMod2 = 1f;
-				if (enemy != null && flag && weaponBase.isHammer && enemy.hammerDamageMultiplier > 1f)
+				if (enemy != null && hasWeaponBase && weaponBase.isHammer && enemy.hammerDamageMultiplier > 1f)
 				{
 					blockStrengthMod2 = 0.1f;
 				}
-				num = *array;
-				DoDamageToBlocks(ref array, hitBlocksLength, weapon, false, doKill, blockStrengthMod2, out var numBrainRemoved, out hitDownwards, out flag4);
+				hitStartBlockIndex = *hitBlocks;
+				DoDamageToBlocks(ref hitBlocks, hitBlocksLength, weapon, false, doKill, blockStrengthMod2, out var numBrainRemoved, out hitDownwards, out hitBaseBlocks);
 				hasBlood = true;
 			}
 		}
 		bool didSendDamageRPC = false;
 		if (weapon.hasBullet && !weapon.bullet.IsVisualOnly())
 		{
-			if (!flag)
+			if (!hasWeaponBase)
 			{
 				weaponBase = weapon.bullet.parentWeapon;
 				if ((bool)weaponBase)
 				{
-					flag = true;
+					hasWeaponBase = true;
 				}
 			}
 			if (hasBlood)
@@ -813,18 +813,18 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 				}
 			}
 		}
-		if (hasBlood && flag)
+		if (hasBlood && hasWeaponBase)
 		{
 			Vector3 v = default(Vector3);
-			int num4 = num;
-			int num5 = (int)((float)num4 / (float)heightTimesDepth);
-			int num6 = (int)(((float)num4 - (float)num5 * (float)heightTimesDepth) / (float)depth);
-			int num7 = num4 - num5 * heightTimesDepth - num6 * depth;
-			v.x = ((float)num5 + 0.5f) * blockSize + xOffset;
-			v.y = ((float)num6 + 0.5f) * blockSize + yOffset;
-			v.z = ((float)num7 + 0.5f) * blockSize + zOffset;
+			int startIndex = hitStartBlockIndex;
+			int cellX = (int)((float)startIndex / (float)heightTimesDepth);
+			int cellY = (int)(((float)startIndex - (float)cellX * (float)heightTimesDepth) / (float)depth);
+			int cellZ = startIndex - cellX * heightTimesDepth - cellY * depth;
+			v.x = ((float)cellX + 0.5f) * blockSize + xOffset;
+			v.y = ((float)cellY + 0.5f) * blockSize + yOffset;
+			v.z = ((float)cellZ + 0.5f) * blockSize + zOffset;
 			v = base.transform.localToWorldMatrix.MultiplyPoint3x4(v);
-			if (flag2)
+			if (hasBodyPart)
 			{
 				if (!didSendDamageRPC)
 				{
@@ -857,17 +857,17 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 			// The SoftVoxels modifier replaces any strength modifier, including the hammer's 0.1.
 			blockStrengthMod = 0.03f;
 		}
-		bool flag = false;
-		int num = 0;
+		bool forceSpent = false;
+		int numBruised = 0;
 		numBrainRemoved = 0;
 		hasBlood = false;
 		didDamage = false;
-		bool flag2 = weapon.CanCutHair;
+		bool canCutHair = weapon.CanCutHair;
 		// Bone and base blocks can break only when attacksCanDamageBone is set. The part must also
 		// be unattached, or its enemy must be dying or have bones that may break while alive.
-		bool flag3 = attacksCanDamageBone && (!bodyPart || (bool)bodyPart.enemy && (bodyPart.enemy.IsDeadOrWillDie() || !bodyPart.enemy.bonesCantBreakWhileAlive));
+		bool canBreakBones = attacksCanDamageBone && (!bodyPart || (bool)bodyPart.enemy && (bodyPart.enemy.IsDeadOrWillDie() || !bodyPart.enemy.bonesCantBreakWhileAlive));
 		// While the main player rages, non-superficial hits cost 20% of block strength.
-		float num2 = ((!superficialOnly && EntityManager.MainPlayer.raging) ? 0.2f : 1f) * blockStrengthMod;
+		float costMultiplier = ((!superficialOnly && EntityManager.MainPlayer.raging) ? 0.2f : 1f) * blockStrengthMod;
 		if (NetworkManager.IsMultiplayerAndNotHost)
 		{
 			// Marks that a client changed blocks locally during this frame.
@@ -875,81 +875,81 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		}
 		for (int i = 0; i < numHitBlocks; i++)
 		{
-			int num3 = hitBlocks[i];
-			byte b = blocks[num3];
+			int blockIndex = hitBlocks[i];
+			byte b = blocks[blockIndex];
 			byte b2 = blockTypeInfo[b - 1];
-			bool flag4 = (b2 & 2) == 2;
-			bool flag5 = (b2 & 4) == 4;
-			bool flag6 = b == 0 || b == byte.MaxValue;
-			bool flag7 = (b2 & 8) == 8;
-			byte b3 = blockEffects[num3];
+			bool isBone = (b2 & 2) == 2;
+			bool isBrain = (b2 & 4) == 4;
+			bool isEmpty = b == 0 || b == byte.MaxValue;
+			bool needsHairCutter = (b2 & 8) == 8;
+			byte b3 = blockEffects[blockIndex];
 			byte b4 = blockTypeIndexMap[b - 1];
 			// Cost is type strength minus the weaken value for the block's current effect, so
 			// bruised blocks break more easily.
-			float num4 = blockTypeStrengths[b4] - VoxelEffectSubtractStrengths[b3];
-			float num5 = blockTypeDamageAmounts[b4];
-			float num6 = num4 * num2;
-			bool flag8;
-			if (!flag6)
+			float strength = blockTypeStrengths[b4] - VoxelEffectSubtractStrengths[b3];
+			float damageAmount = blockTypeDamageAmounts[b4];
+			float cost = strength * costMultiplier;
+			bool isDestructible;
+			if (!isEmpty)
 			{
 				// Blocks with type bit 8 can only be cut by weapons that can cut hair.
-				if (!flag7 || (flag7 && flag2))
+				if (!needsHairCutter || (needsHairCutter && canCutHair))
 				{
-					if (!indestructibleBones || !flag4)
+					if (!indestructibleBones || !isBone)
 					{
 						// Brain blocks (type bit 4) and base blocks are protected unless
 						// canDestroyBrainOrBase is set. indestructibleBaseBlocks protects base
 						// blocks in either case.
-						if (canDestroyBrainOrBase || (!flag5 && !IsBaseBlock(num3)))
+						if (canDestroyBrainOrBase || (!isBrain && !IsBaseBlock(blockIndex)))
 						{
-							flag8 = !indestructibleBaseBlocks || !IsBaseBlock(num3);
+							isDestructible = !indestructibleBaseBlocks || !IsBaseBlock(blockIndex);
 						}
 						else
 						{
-							flag8 = false;
+							isDestructible = false;
 						}
 					}
 					else
 					{
-						flag8 = false;
+						isDestructible = false;
 					}
 				}
 				else
 				{
-					flag8 = false;
+					isDestructible = false;
 				}
 			}
 			else
 			{
-				flag8 = false;
+				isDestructible = false;
 			}
-			bool flag9 = flag8;
+			bool canRemove = isDestructible;
 			if (superficialOnly)
 			{
-				if (flag9)
+				if (canRemove)
 				{
-					flag9 = !flag4 && !flag5;
-					if (flag9)
+					canRemove = !isBone && !isBrain;
+					if (canRemove)
 					{
-						byte b5 = (byte)(1 << num3 % 8);
-						if ((b5 & baseBlockMask[Mathf.FloorToInt((float)num3 / 8f + Mathf.Epsilon)]) == b5)
+						byte b5 = (byte)(1 << blockIndex % 8);
+						if ((b5 & baseBlockMask[Mathf.FloorToInt((float)blockIndex / 8f + Mathf.Epsilon)]) == b5)
 						{
-							flag9 = false;
+							canRemove = false;
 						}
 					}
 				}
 				// Superficial hits cost double, so the weapon's force drains faster.
-				num6 *= 2f;
+				cost *= 2f;
 			}
-			if (flag9)
+			if (canRemove)
 			{
-				if (num5 > 0f)
+				if (damageAmount > 0f)
 				{
 					didDamage = true;
 				}
 				if (IsDead)
 				{
-					num6 *= weapon.HitForceDeadMod;
+					cost *= weapon.HitForceDeadMod;
 				}
 				if (weapon.hasParentWeapon && weapon.parentWeapon.wasLastHeldByThisPlayer)
 				{
@@ -958,28 +958,28 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 					{
 						// Dividing the cost by the player's multipliers makes each block cheaper,
 						// which stretches the same force over more blocks.
-						num6 /= pTTRPlayer.playerClassObj.damageMultiplier;
-						num6 /= pTTRPlayer.DamageUpgradeMultiplier;
-						num6 /= pTTRPlayer.ZoneDamageBoostMultiplier;
+						cost /= pTTRPlayer.playerClassObj.damageMultiplier;
+						cost /= pTTRPlayer.DamageUpgradeMultiplier;
+						cost /= pTTRPlayer.ZoneDamageBoostMultiplier;
 					}
 				}
-				if (!flag3 && flag9)
+				if (!canBreakBones && canRemove)
 				{
-					flag9 = !flag4;
-					if (flag9)
+					canRemove = !isBone;
+					if (canRemove)
 					{
-						byte b6 = (byte)(1 << num3 % 8);
-						if ((b6 & baseBlockMask[Mathf.FloorToInt((float)num3 / 8f + Mathf.Epsilon)]) == b6)
+						byte b6 = (byte)(1 << blockIndex % 8);
+						if ((b6 & baseBlockMask[Mathf.FloorToInt((float)blockIndex / 8f + Mathf.Epsilon)]) == b6)
 						{
-							flag9 = false;
+							canRemove = false;
 						}
 					}
 				}
-				if (flag9)
+				if (canRemove)
 				{
-					// After the force first runs out, flag stays set, so all later blocks can only
+					// After the force first runs out, forceSpent stays set, so all later blocks can only
 					// be bruised.
-					if (!flag && weapon.HitForce >= num6)
+					if (!forceSpent && weapon.HitForce >= cost)
 					{
 						SetBlock(hitBlocks[i], 0);
 						if (!hasSeparatedExtraObjects)
@@ -990,7 +990,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 						{
 							hasBlood = true;
 						}
-						if (flag5)
+						if (isBrain)
 						{
 							numBrainRemoved++;
 						}
@@ -1003,37 +1003,37 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 						{
 							if (b3 == 1)
 							{
-								SetBlockEffect(num3, 3);
+								SetBlockEffect(blockIndex, 3);
 							}
 							else if (b3 == 7)
 							{
-								SetBlockEffect(num3, 7);
+								SetBlockEffect(blockIndex, 7);
 							}
 							else if (b3 == 8)
 							{
-								SetBlockEffect(num3, 8);
+								SetBlockEffect(blockIndex, 8);
 							}
 							else
 							{
-								SetBlockEffect(num3, 2);
+								SetBlockEffect(blockIndex, 2);
 							}
 						}
-						num++;
+						numBruised++;
 					}
 				}
 			}
 			// The cost is subtracted even for blocks that were skipped, so protected blocks still
 			// absorb force.
-			weapon.HitForce -= num6;
+			weapon.HitForce -= cost;
 			if (!(weapon.HitForce <= 0f))
 			{
 				continue;
 			}
 			weapon.HitForce = 0f;
-			flag = true;
+			forceSpent = true;
 			// Once the force is spent, the loop stops only if the bruise count is exactly 6 at
 			// that moment. Otherwise it keeps bruising later blocks.
-			if (num == 6)
+			if (numBruised == 6)
 			{
 				break;
 			}
