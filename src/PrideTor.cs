@@ -876,65 +876,65 @@ public class PrideTor
         float m21 = forwardN.y;
         float m22 = forwardN.z;
 
-        float num8 = (m00 + m11) + m22;
+        float trace = (m00 + m11) + m22;
 
-        Quaternion quaternion;
+        Quaternion rotation;
 
         // The branch is picked by the trace, or otherwise the largest diagonal term. This keeps
         // the square root argument positive and the divisor away from zero.
-        if (num8 > 0f)
+        if (trace > 0f)
         {
-            float num = Mathf.Sqrt(num8 + 1f);
+            float traceRoot = Mathf.Sqrt(trace + 1f);
 
-            quaternion.w = num * 0.5f;
+            rotation.w = traceRoot * 0.5f;
 
-            num = 0.5f / num;
+            traceRoot = 0.5f / traceRoot;
 
-            quaternion.x = (m12 - m21) * num;
-            quaternion.y = (m20 - m02) * num;
-            quaternion.z = (m01 - m10) * num;
+            rotation.x = (m12 - m21) * traceRoot;
+            rotation.y = (m20 - m02) * traceRoot;
+            rotation.z = (m01 - m10) * traceRoot;
 
-            return quaternion;
+            return rotation;
         }
 
         if ((m00 >= m11) && (m00 >= m22))
         {
-            float num7 = Mathf.Sqrt(((1f + m00) - m11) - m22);
+            float rootX = Mathf.Sqrt(((1f + m00) - m11) - m22);
 
-            float num4 = 0.5f / num7;
+            float halfInvRootX = 0.5f / rootX;
 
-            quaternion.x = 0.5f * num7;
-            quaternion.y = (m01 + m10) * num4;
-            quaternion.z = (m02 + m20) * num4;
-            quaternion.w = (m12 - m21) * num4;
+            rotation.x = 0.5f * rootX;
+            rotation.y = (m01 + m10) * halfInvRootX;
+            rotation.z = (m02 + m20) * halfInvRootX;
+            rotation.w = (m12 - m21) * halfInvRootX;
 
-            return quaternion;
+            return rotation;
         }
 
         if (m11 > m22)
         {
-            float num6 = Mathf.Sqrt(((1f + m11) - m00) - m22);
+            float rootY = Mathf.Sqrt(((1f + m11) - m00) - m22);
 
-            float num3 = 0.5f / num6;
+            float halfInvRootY = 0.5f / rootY;
 
-            quaternion.x = (m10 + m01) * num3;
-            quaternion.y = 0.5f * num6;
-            quaternion.z = (m21 + m12) * num3;
-            quaternion.w = (m20 - m02) * num3;
+            rotation.x = (m10 + m01) * halfInvRootY;
+            rotation.y = 0.5f * rootY;
+            rotation.z = (m21 + m12) * halfInvRootY;
+            rotation.w = (m20 - m02) * halfInvRootY;
 
-            return quaternion;
+            return rotation;
         }
 
-        float num5 = Mathf.Sqrt(((1f + m22) - m00) - m11);
+        float rootZ = Mathf.Sqrt(((1f + m22) - m00) - m11);
 
-        float num2 = 0.5f / num5;
+        float halfInvRootZ = 0.5f / rootZ;
 
-        quaternion.x = (m20 + m02) * num2;
-        quaternion.y = (m21 + m12) * num2;
-        quaternion.z = 0.5f * num5;
-        quaternion.w = (m01 - m10) * num2;
+        rotation.x = (m20 + m02) * halfInvRootZ;
+        rotation.y = (m21 + m12) * halfInvRootZ;
+        rotation.z = 0.5f * rootZ;
+        rotation.w = (m01 - m10) * halfInvRootZ;
 
-        return quaternion;
+        return rotation;
     }
 
     //assuming up is always 0 1 0 and right is always 1 0 0
@@ -955,63 +955,63 @@ public class PrideTor
         float m21 = 0;
         float m22 = forwardN.z;
 
-        float num8 = (m00 + m11) + m22;
+        float trace = (m00 + m11) + m22;
 
-        Quaternion quaternion = default;
+        Quaternion rotation = default;
 
-        if (num8 > 0f)
+        if (trace > 0f)
         {
-            float num = Mathf.Sqrt(num8 + 1f);
+            float traceRoot = Mathf.Sqrt(trace + 1f);
 
-            quaternion.w = num * 0.5f;
+            rotation.w = traceRoot * 0.5f;
 
-            num = 0.5f / num;
+            traceRoot = 0.5f / traceRoot;
 
-            quaternion.x = (m12 - m21) * num;
-            quaternion.y = (m20 - m02) * num;
-            quaternion.z = (m01 - m10) * num;
+            rotation.x = (m12 - m21) * traceRoot;
+            rotation.y = (m20 - m02) * traceRoot;
+            rotation.z = (m01 - m10) * traceRoot;
 
-            return quaternion;
+            return rotation;
         }
 
         if ((m00 >= m11) && (m00 >= m22))
         {
-            float num7 = Mathf.Sqrt(((1f + m00) - m11) - m22);
+            float rootX = Mathf.Sqrt(((1f + m00) - m11) - m22);
 
-            float num4 = 0.5f / num7;
+            float halfInvRootX = 0.5f / rootX;
 
-            quaternion.x = 0.5f * num7;
-            quaternion.y = (m01 + m10) * num4;
-            quaternion.z = (m02 + m20) * num4;
-            quaternion.w = (m12 - m21) * num4;
+            rotation.x = 0.5f * rootX;
+            rotation.y = (m01 + m10) * halfInvRootX;
+            rotation.z = (m02 + m20) * halfInvRootX;
+            rotation.w = (m12 - m21) * halfInvRootX;
 
-            return quaternion;
+            return rotation;
         }
 
         if (m11 > m22)
         {
-            float num6 = Mathf.Sqrt(((1f + m11) - m00) - m22);
+            float rootY = Mathf.Sqrt(((1f + m11) - m00) - m22);
 
-            float num3 = 0.5f / num6;
+            float halfInvRootY = 0.5f / rootY;
 
-            quaternion.x = (m10 + m01) * num3;
-            quaternion.y = 0.5f * num6;
-            quaternion.z = (m21 + m12) * num3;
-            quaternion.w = (m20 - m02) * num3;
+            rotation.x = (m10 + m01) * halfInvRootY;
+            rotation.y = 0.5f * rootY;
+            rotation.z = (m21 + m12) * halfInvRootY;
+            rotation.w = (m20 - m02) * halfInvRootY;
 
-            return quaternion;
+            return rotation;
         }
 
-        float num5 = Mathf.Sqrt(((1f + m22) - m00) - m11);
+        float rootZ = Mathf.Sqrt(((1f + m22) - m00) - m11);
 
-        float num2 = 0.5f / num5;
+        float halfInvRootZ = 0.5f / rootZ;
 
-        quaternion.x = (m20 + m02) * num2;
-        quaternion.y = (m21 + m12) * num2;
-        quaternion.z = 0.5f * num5;
-        quaternion.w = (m01 - m10) * num2;
+        rotation.x = (m20 + m02) * halfInvRootZ;
+        rotation.y = (m21 + m12) * halfInvRootZ;
+        rotation.z = 0.5f * rootZ;
+        rotation.w = (m01 - m10) * halfInvRootZ;
 
-        return quaternion;
+        return rotation;
     }
 
     /// <summary>
