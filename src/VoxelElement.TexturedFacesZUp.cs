@@ -10,22 +10,22 @@ public unsafe partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable {
     /// </summary>
     public void AddLowQualityMeshDataForFaceWithTexPOSZSWAP(Vector3 blockPosition, int faceNormal, Vector4 faceTangent, Color32 voxelColour, float alpha, byte boneIndex, Vector2 voxelUV2, bool separatePosZTex, int vertexOffset = 0)
     {
-        int num = VoxelElement.vertIndex;
-        int num2 = VoxelElement.vertIndex + 1;
-        int num3 = VoxelElement.vertIndex + 2;
-        int num4 = VoxelElement.vertIndex + 3;
-        float num5 = 0f;
-        float num6 = 0f;
-        float num7 = 0f;
-        float num8 = 0f;
+        int vert0 = VoxelElement.vertIndex;
+        int vert1 = VoxelElement.vertIndex + 1;
+        int vert2 = VoxelElement.vertIndex + 2;
+        int vert3 = VoxelElement.vertIndex + 3;
+        float offsetU = 0f;
+        float offsetV = 0f;
+        float uMax = 0f;
+        float vMax = 0f;
         // These UVs are based on the clone offset, but the values are overwritten at line 49
         // before anything reads them, so only the recomputed values reach the buffers.
-        num5 = (blockPosition.x + (float)this.cloneXMin) * this.widthUVRecip;
-        num6 = (blockPosition.y + (float)this.cloneYMin) * this.heightUVRecip;
-        float num9 = (blockPosition.z + (float)this.cloneZMin) * this.depthUVRecip;
-        num7 = num5 + this.widthUVRecip;
-        num8 = num6 + this.heightUVRecip;
-        float num10 = this.depthUVRecip;
+        offsetU = (blockPosition.x + (float)this.cloneXMin) * this.widthUVRecip;
+        offsetV = (blockPosition.y + (float)this.cloneYMin) * this.heightUVRecip;
+        float offsetW = (blockPosition.z + (float)this.cloneZMin) * this.depthUVRecip;
+        uMax = offsetU + this.widthUVRecip;
+        vMax = offsetV + this.heightUVRecip;
+        float wSize = this.depthUVRecip;
         // The alpha byte carries the bone index in its low bits, and the top bit (128) marks an
         // opaque voxel. The sum wraps as a byte, so a boneIndex of 128 or more would clash with
         // the flag. For example, boneIndex 5 gives 5 when alpha is 0.9 or less and 133 above it.
@@ -57,32 +57,32 @@ public unsafe partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable {
 
         // The UVs here are local to the block grid, with no clone offset. V runs along y and U
         // along x. For example, with y=2 and heightUVRecip=0.25, the U span is 0.5 to 0.75.
-        num5 = blockPosition.y * this.heightUVRecip;
-        num6 = blockPosition.x * this.widthUVRecip;
-        num7 = num5 + this.heightUVRecip;
-        num8 = num6 + this.widthUVRecip;
+        offsetU = blockPosition.y * this.heightUVRecip;
+        offsetV = blockPosition.x * this.widthUVRecip;
+        uMax = offsetU + this.heightUVRecip;
+        vMax = offsetV + this.widthUVRecip;
 
         // This remaps the 0..1 value into the +Z atlas rectangle uvArray[1], where .x and .y are
         // the origin and .z and .w the size.
-        num5 = uvArray[1].x + uvArray[1].z * num5;
-        num6 = uvArray[1].y + uvArray[1].w * num6;
-        num7 = uvArray[1].x + uvArray[1].z * num7;
-        num8 = uvArray[1].y + uvArray[1].w * num8;
+        offsetU = uvArray[1].x + uvArray[1].z * offsetU;
+        offsetV = uvArray[1].y + uvArray[1].w * offsetV;
+        uMax = uvArray[1].x + uvArray[1].z * uMax;
+        vMax = uvArray[1].y + uvArray[1].w * vMax;
 
         // The integer face normal is added to U, so the whole part of U identifies the face and
         // the fraction is the texture coordinate. This only works while the atlas values stay
         // inside 0..1.
-        this.v2.x = (float)faceNormal + num7;
-        this.v2.y = num8;
+        this.v2.x = (float)faceNormal + uMax;
+        this.v2.y = vMax;
         VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
         VoxelElement.GlobalUVListLength++;
-        this.v2.y = num6;
+        this.v2.y = offsetV;
         VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
         VoxelElement.GlobalUVListLength++;
-        this.v2.x = (float)faceNormal + num5;
+        this.v2.x = (float)faceNormal + offsetU;
         VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
         VoxelElement.GlobalUVListLength++;
-        this.v2.y = num8;
+        this.v2.y = vMax;
         VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
         VoxelElement.GlobalUVListLength++;
 
@@ -91,12 +91,12 @@ public unsafe partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable {
         // Both triangles use corners 0-1-2 and 0-2-3, which gives the same winding as the vertex
         // order above. vertexOffset shifts the indices when this quad is part of a larger combined
         // mesh.
-        VoxelElement.GlobalTriangleList[VoxelElement.GlobalTriangleListLength] = num + vertexOffset;
-        VoxelElement.GlobalTriangleList[VoxelElement.GlobalTriangleListLength + 1] = num2 + vertexOffset;
-        VoxelElement.GlobalTriangleList[VoxelElement.GlobalTriangleListLength + 2] = num3 + vertexOffset;
-        VoxelElement.GlobalTriangleList[VoxelElement.GlobalTriangleListLength + 3] = num + vertexOffset;
-        VoxelElement.GlobalTriangleList[VoxelElement.GlobalTriangleListLength + 4] = num3 + vertexOffset;
-        VoxelElement.GlobalTriangleList[VoxelElement.GlobalTriangleListLength + 5] = num4 + vertexOffset;
+        VoxelElement.GlobalTriangleList[VoxelElement.GlobalTriangleListLength] = vert0 + vertexOffset;
+        VoxelElement.GlobalTriangleList[VoxelElement.GlobalTriangleListLength + 1] = vert1 + vertexOffset;
+        VoxelElement.GlobalTriangleList[VoxelElement.GlobalTriangleListLength + 2] = vert2 + vertexOffset;
+        VoxelElement.GlobalTriangleList[VoxelElement.GlobalTriangleListLength + 3] = vert0 + vertexOffset;
+        VoxelElement.GlobalTriangleList[VoxelElement.GlobalTriangleListLength + 4] = vert2 + vertexOffset;
+        VoxelElement.GlobalTriangleList[VoxelElement.GlobalTriangleListLength + 5] = vert3 + vertexOffset;
         VoxelElement.GlobalTriangleListLength += 6;
         VoxelElement.GlobalColourList[VoxelElement.GlobalColourListLength] = voxelColour;
         VoxelElement.GlobalColourList[VoxelElement.GlobalColourListLength + 1] = voxelColour;
@@ -121,20 +121,20 @@ public unsafe partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable {
     /// </summary>
     public void AddLowQualityMeshDataForFaceWithTexPOSZ(Vector3 blockPosition, int faceNormal, Vector4 faceTangent, Color32 voxelColour, float alpha, byte boneIndex, Vector2 voxelUV2, bool separatePosZTex, int vertexOffset = 0)
     {
-        int num = VoxelElement.vertIndex;
-        int num2 = VoxelElement.vertIndex + 1;
-        int num3 = VoxelElement.vertIndex + 2;
-        int num4 = VoxelElement.vertIndex + 3;
-        float num5 = 0f;
-        float num6 = 0f;
-        float num7 = 0f;
-        float num8 = 0f;
-        num5 = (blockPosition.x + (float)this.cloneXMin) * this.widthUVRecip;
-        num6 = (blockPosition.y + (float)this.cloneYMin) * this.heightUVRecip;
-        float num9 = (blockPosition.z + (float)this.cloneZMin) * this.depthUVRecip;
-        num7 = num5 + this.widthUVRecip;
-        num8 = num6 + this.heightUVRecip;
-        float num10 = this.depthUVRecip;
+        int vert0 = VoxelElement.vertIndex;
+        int vert1 = VoxelElement.vertIndex + 1;
+        int vert2 = VoxelElement.vertIndex + 2;
+        int vert3 = VoxelElement.vertIndex + 3;
+        float offsetU = 0f;
+        float offsetV = 0f;
+        float uMax = 0f;
+        float vMax = 0f;
+        offsetU = (blockPosition.x + (float)this.cloneXMin) * this.widthUVRecip;
+        offsetV = (blockPosition.y + (float)this.cloneYMin) * this.heightUVRecip;
+        float offsetW = (blockPosition.z + (float)this.cloneZMin) * this.depthUVRecip;
+        uMax = offsetU + this.widthUVRecip;
+        vMax = offsetV + this.heightUVRecip;
+        float wSize = this.depthUVRecip;
         if (alpha <= 0.9f)
         {
             voxelColour.a = boneIndex;
@@ -170,15 +170,15 @@ public unsafe partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable {
         // example, a U of 0.25 becomes 0.75.
         if (!separatePosZTex)
         {
-            num5 = this.uvArray[1].x + this.uvArray[1].z * num5;
-            num6 = this.uvArray[1].y + this.uvArray[1].w * num6;
-            num7 = this.uvArray[1].x + this.uvArray[1].z * num7;
-            num8 = this.uvArray[1].y + this.uvArray[1].w * num8;
+            offsetU = this.uvArray[1].x + this.uvArray[1].z * offsetU;
+            offsetV = this.uvArray[1].y + this.uvArray[1].w * offsetV;
+            uMax = this.uvArray[1].x + this.uvArray[1].z * uMax;
+            vMax = this.uvArray[1].y + this.uvArray[1].w * vMax;
         }
         else
         {
-            num5 = 1f - num5;
-            num7 = 1f - num7;
+            offsetU = 1f - offsetU;
+            uMax = 1f - uMax;
             // The else branch can never run, because alpha is either 0.9 or less or above it. With
             // a separate texture the opaque flag is therefore 64, not 128. For example, boneIndex
             // 5 gives 69.
@@ -197,28 +197,28 @@ public unsafe partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable {
         }
         // UV corners (u1,v1), (u0,v1), (u0,v0), (u1,v0) line up with the four vertices above in
         // the same order.
-        this.v2.x = (float)faceNormal + num7;
-        this.v2.y = num8;
+        this.v2.x = (float)faceNormal + uMax;
+        this.v2.y = vMax;
         VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
         VoxelElement.GlobalUVListLength++;
-        this.v2.x = (float)faceNormal + num5;
-        this.v2.y = num8;
+        this.v2.x = (float)faceNormal + offsetU;
+        this.v2.y = vMax;
         VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
         VoxelElement.GlobalUVListLength++;
-        this.v2.x = (float)faceNormal + num5;
-        this.v2.y = num6;
+        this.v2.x = (float)faceNormal + offsetU;
+        this.v2.y = offsetV;
         VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
         VoxelElement.GlobalUVListLength++;
-        this.v2.x = (float)faceNormal + num7;
-        this.v2.y = num6;
+        this.v2.x = (float)faceNormal + uMax;
+        this.v2.y = offsetV;
         VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
         VoxelElement.GlobalUVListLength++;
-        VoxelElement.GlobalTriangleList[VoxelElement.GlobalTriangleListLength] = num + vertexOffset;
-        VoxelElement.GlobalTriangleList[VoxelElement.GlobalTriangleListLength + 1] = num2 + vertexOffset;
-        VoxelElement.GlobalTriangleList[VoxelElement.GlobalTriangleListLength + 2] = num3 + vertexOffset;
-        VoxelElement.GlobalTriangleList[VoxelElement.GlobalTriangleListLength + 3] = num + vertexOffset;
-        VoxelElement.GlobalTriangleList[VoxelElement.GlobalTriangleListLength + 4] = num3 + vertexOffset;
-        VoxelElement.GlobalTriangleList[VoxelElement.GlobalTriangleListLength + 5] = num4 + vertexOffset;
+        VoxelElement.GlobalTriangleList[VoxelElement.GlobalTriangleListLength] = vert0 + vertexOffset;
+        VoxelElement.GlobalTriangleList[VoxelElement.GlobalTriangleListLength + 1] = vert1 + vertexOffset;
+        VoxelElement.GlobalTriangleList[VoxelElement.GlobalTriangleListLength + 2] = vert2 + vertexOffset;
+        VoxelElement.GlobalTriangleList[VoxelElement.GlobalTriangleListLength + 3] = vert0 + vertexOffset;
+        VoxelElement.GlobalTriangleList[VoxelElement.GlobalTriangleListLength + 4] = vert2 + vertexOffset;
+        VoxelElement.GlobalTriangleList[VoxelElement.GlobalTriangleListLength + 5] = vert3 + vertexOffset;
         VoxelElement.GlobalTriangleListLength += 6;
         VoxelElement.GlobalColourList[VoxelElement.GlobalColourListLength] = voxelColour;
         VoxelElement.GlobalColourList[VoxelElement.GlobalColourListLength + 1] = voxelColour;
@@ -242,24 +242,24 @@ public unsafe partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable {
     /// </summary>
     public void AddLowQualityMeshDataForFaceWithTexZUp(Vector3 blockPosition, int faceNormal, Vector4 faceTangent, Color32 voxelColour, float alpha, byte boneIndex, Vector2 voxelUV2, bool separatePosZTex, bool flipPosX = false, int vertexOffset = 0)
     {
-        int num = VoxelElement.vertIndex;
-        int num2 = VoxelElement.vertIndex + 1;
-        int num3 = VoxelElement.vertIndex + 2;
-        int num4 = VoxelElement.vertIndex + 3;
-        float num5 = 0f;
-        float num6 = 0f;
-        float num7 = 0f;
-        float num8 = 0f;
-        float num9 = 0f;
-        float num10 = 0f;
-        // Each axis has start and end values in clone space: x runs 5..8, y 6..9 and z 7..10.
+        int vert0 = VoxelElement.vertIndex;
+        int vert1 = VoxelElement.vertIndex + 1;
+        int vert2 = VoxelElement.vertIndex + 2;
+        int vert3 = VoxelElement.vertIndex + 3;
+        float offsetU = 0f;
+        float offsetV = 0f;
+        float offsetW = 0f;
+        float uMax = 0f;
+        float vMax = 0f;
+        float wMax = 0f;
+        // Each axis has start and end values in clone space: x runs offsetU..uMax, y offsetV..vMax and z offsetW..wMax.
         // Every face uses the two axes that lie in its plane.
-        num5 = (blockPosition.x + (float)this.cloneXMin) * this.widthUVRecip;
-        num6 = (blockPosition.y + (float)this.cloneYMin) * this.heightUVRecip;
-        num7 = (blockPosition.z + (float)this.cloneZMin) * this.depthUVRecip;
-        num8 = num5 + this.widthUVRecip;
-        num9 = num6 + this.heightUVRecip;
-        num10 = num7 + this.depthUVRecip;
+        offsetU = (blockPosition.x + (float)this.cloneXMin) * this.widthUVRecip;
+        offsetV = (blockPosition.y + (float)this.cloneYMin) * this.heightUVRecip;
+        offsetW = (blockPosition.z + (float)this.cloneZMin) * this.depthUVRecip;
+        uMax = offsetU + this.widthUVRecip;
+        vMax = offsetV + this.heightUVRecip;
+        wMax = offsetW + this.depthUVRecip;
         if (faceNormal == BlockMath.IVec3Left)
         {
             if (alpha <= 0.9f)
@@ -294,21 +294,21 @@ public unsafe partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable {
             // to V. For example, a y of 0.25 gives U = x + z*0.75.
             if (!this.uvFixes.swapNegX)
             {
-                num7 = this.uvArray[4].y + this.uvArray[4].w * num7;
-                num6 = this.uvArray[4].x + this.uvArray[4].z + this.uvArray[4].z * -num6;
-                num10 = this.uvArray[4].y + this.uvArray[4].w * num10;
-                num9 = this.uvArray[4].x + this.uvArray[4].z + this.uvArray[4].z * -num9;
-                this.v2.x = (float)faceNormal + num6;
-                this.v2.y = num10;
+                offsetW = this.uvArray[4].y + this.uvArray[4].w * offsetW;
+                offsetV = this.uvArray[4].x + this.uvArray[4].z + this.uvArray[4].z * -offsetV;
+                wMax = this.uvArray[4].y + this.uvArray[4].w * wMax;
+                vMax = this.uvArray[4].x + this.uvArray[4].z + this.uvArray[4].z * -vMax;
+                this.v2.x = (float)faceNormal + offsetV;
+                this.v2.y = wMax;
                 VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
                 VoxelElement.GlobalUVListLength++;
-                this.v2.x = (float)faceNormal + num9;
+                this.v2.x = (float)faceNormal + vMax;
                 VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
                 VoxelElement.GlobalUVListLength++;
-                this.v2.y = num7;
+                this.v2.y = offsetW;
                 VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
                 VoxelElement.GlobalUVListLength++;
-                this.v2.x = (float)faceNormal + num6;
+                this.v2.x = (float)faceNormal + offsetV;
                 VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
                 VoxelElement.GlobalUVListLength++;
             }
@@ -316,25 +316,25 @@ public unsafe partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable {
             {
                 // The swap path drops the clone offset and maps z to U and y to V without
                 // mirroring. The UVs are written rotated relative to the default path.
-                num6 = blockPosition.z * this.depthUVRecip;
-                num7 = blockPosition.y * this.heightUVRecip;
-                num9 = num6 + this.depthUVRecip;
-                num10 = num7 + this.heightUVRecip;
-                num7 = this.uvArray[4].y + this.uvArray[4].w * num7;
-                num6 = this.uvArray[4].x + this.uvArray[4].z * num6;
-                num10 = this.uvArray[4].y + this.uvArray[4].w * num10;
-                num9 = this.uvArray[4].x + this.uvArray[4].z * num9;
-                this.v2.x = (float)faceNormal + num9;
-                this.v2.y = num7;
+                offsetV = blockPosition.z * this.depthUVRecip;
+                offsetW = blockPosition.y * this.heightUVRecip;
+                vMax = offsetV + this.depthUVRecip;
+                wMax = offsetW + this.heightUVRecip;
+                offsetW = this.uvArray[4].y + this.uvArray[4].w * offsetW;
+                offsetV = this.uvArray[4].x + this.uvArray[4].z * offsetV;
+                wMax = this.uvArray[4].y + this.uvArray[4].w * wMax;
+                vMax = this.uvArray[4].x + this.uvArray[4].z * vMax;
+                this.v2.x = (float)faceNormal + vMax;
+                this.v2.y = offsetW;
                 VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
                 VoxelElement.GlobalUVListLength++;
-                this.v2.y = num10;
+                this.v2.y = wMax;
                 VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
                 VoxelElement.GlobalUVListLength++;
-                this.v2.x = (float)faceNormal + num6;
+                this.v2.x = (float)faceNormal + offsetV;
                 VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
                 VoxelElement.GlobalUVListLength++;
-                this.v2.y = num7;
+                this.v2.y = offsetW;
                 VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
                 VoxelElement.GlobalUVListLength++;
             }
@@ -375,29 +375,29 @@ public unsafe partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable {
                 // so the two side faces line up.
                 if (flipPosX)
                 {
-                    num7 = this.uvArray[5].y + this.uvArray[5].w * num7;
-                    num6 = this.uvArray[5].x + this.uvArray[5].z * num6;
-                    num10 = this.uvArray[5].y + this.uvArray[5].w * num10;
-                    num9 = this.uvArray[5].x + this.uvArray[5].z * num9;
+                    offsetW = this.uvArray[5].y + this.uvArray[5].w * offsetW;
+                    offsetV = this.uvArray[5].x + this.uvArray[5].z * offsetV;
+                    wMax = this.uvArray[5].y + this.uvArray[5].w * wMax;
+                    vMax = this.uvArray[5].x + this.uvArray[5].z * vMax;
                 }
                 else
                 {
-                    num7 = this.uvArray[5].y + this.uvArray[5].w * num7;
-                    num6 = this.uvArray[5].x + this.uvArray[5].z + this.uvArray[5].z * -num6;
-                    num10 = this.uvArray[5].y + this.uvArray[5].w * num10;
-                    num9 = this.uvArray[5].x + this.uvArray[5].z + this.uvArray[5].z * -num9;
+                    offsetW = this.uvArray[5].y + this.uvArray[5].w * offsetW;
+                    offsetV = this.uvArray[5].x + this.uvArray[5].z + this.uvArray[5].z * -offsetV;
+                    wMax = this.uvArray[5].y + this.uvArray[5].w * wMax;
+                    vMax = this.uvArray[5].x + this.uvArray[5].z + this.uvArray[5].z * -vMax;
                 }
-                this.v2.x = (float)faceNormal + num9;
-                this.v2.y = num10;
+                this.v2.x = (float)faceNormal + vMax;
+                this.v2.y = wMax;
                 VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
                 VoxelElement.GlobalUVListLength++;
-                this.v2.x = (float)faceNormal + num6;
+                this.v2.x = (float)faceNormal + offsetV;
                 VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
                 VoxelElement.GlobalUVListLength++;
-                this.v2.y = num7;
+                this.v2.y = offsetW;
                 VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
                 VoxelElement.GlobalUVListLength++;
-                this.v2.x = (float)faceNormal + num9;
+                this.v2.x = (float)faceNormal + vMax;
                 VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
                 VoxelElement.GlobalUVListLength++;
             }
@@ -405,25 +405,25 @@ public unsafe partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable {
             {
                 // The swapped +X path uses block-local z and y, like the -X swap, and gets its
                 // rectangle from atlas slot 5.
-                num6 = blockPosition.z * this.depthUVRecip;
-                num7 = blockPosition.y * this.heightUVRecip;
-                num9 = num6 + this.depthUVRecip;
-                num10 = num7 + this.heightUVRecip;
-                num7 = this.uvArray[5].y + this.uvArray[5].w * num7;
-                num6 = this.uvArray[5].x + this.uvArray[5].z * num6;
-                num10 = this.uvArray[5].y + this.uvArray[5].w * num10;
-                num9 = this.uvArray[5].x + this.uvArray[5].z * num9;
-                this.v2.x = (float)faceNormal + num9;
-                this.v2.y = num10;
+                offsetV = blockPosition.z * this.depthUVRecip;
+                offsetW = blockPosition.y * this.heightUVRecip;
+                vMax = offsetV + this.depthUVRecip;
+                wMax = offsetW + this.heightUVRecip;
+                offsetW = this.uvArray[5].y + this.uvArray[5].w * offsetW;
+                offsetV = this.uvArray[5].x + this.uvArray[5].z * offsetV;
+                wMax = this.uvArray[5].y + this.uvArray[5].w * wMax;
+                vMax = this.uvArray[5].x + this.uvArray[5].z * vMax;
+                this.v2.x = (float)faceNormal + vMax;
+                this.v2.y = wMax;
                 VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
                 VoxelElement.GlobalUVListLength++;
-                this.v2.y = num7;
+                this.v2.y = offsetW;
                 VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
                 VoxelElement.GlobalUVListLength++;
-                this.v2.x = (float)faceNormal + num6;
+                this.v2.x = (float)faceNormal + offsetV;
                 VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
                 VoxelElement.GlobalUVListLength++;
-                this.v2.y = num10;
+                this.v2.y = wMax;
                 VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
                 VoxelElement.GlobalUVListLength++;
             }
@@ -463,15 +463,15 @@ public unsafe partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable {
             // does.
             if (!separatePosZTex)
             {
-                num5 = this.uvArray[1].x + this.uvArray[1].z * num5;
-                num7 = this.uvArray[1].y + this.uvArray[1].w * num7;
-                num8 = this.uvArray[1].x + this.uvArray[1].z * num8;
-                num10 = this.uvArray[1].y + this.uvArray[1].w * num10;
+                offsetU = this.uvArray[1].x + this.uvArray[1].z * offsetU;
+                offsetW = this.uvArray[1].y + this.uvArray[1].w * offsetW;
+                uMax = this.uvArray[1].x + this.uvArray[1].z * uMax;
+                wMax = this.uvArray[1].y + this.uvArray[1].w * wMax;
             }
             else
             {
-                num5 = 1f - num5;
-                num8 = 1f - num8;
+                offsetU = 1f - offsetU;
+                uMax = 1f - uMax;
                 if (alpha <= 0.9f)
                 {
                     voxelColour.a = boneIndex;
@@ -485,17 +485,17 @@ public unsafe partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable {
                     voxelColour.a = (byte)(boneIndex + 128);
                 }
             }
-            this.v2.x = (float)faceNormal + num8;
-            this.v2.y = num10;
+            this.v2.x = (float)faceNormal + uMax;
+            this.v2.y = wMax;
             VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
             VoxelElement.GlobalUVListLength++;
-            this.v2.x = (float)faceNormal + num5;
+            this.v2.x = (float)faceNormal + offsetU;
             VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
             VoxelElement.GlobalUVListLength++;
-            this.v2.y = num7;
+            this.v2.y = offsetW;
             VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
             VoxelElement.GlobalUVListLength++;
-            this.v2.x = (float)faceNormal + num8;
+            this.v2.x = (float)faceNormal + uMax;
             VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
             VoxelElement.GlobalUVListLength++;
         }
@@ -530,21 +530,21 @@ public unsafe partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable {
             VoxelElement.GlobalVertexList[VoxelElement.GlobalVertexListLength] = this.v3;
             VoxelElement.GlobalVertexListLength++;
             // The +Y face maps x to U and z to V inside atlas slot 3.
-            num5 = this.uvArray[3].x + this.uvArray[3].z * num5;
-            num7 = this.uvArray[3].y + this.uvArray[3].w * num7;
-            num8 = this.uvArray[3].x + this.uvArray[3].z * num8;
-            num10 = this.uvArray[3].y + this.uvArray[3].w * num10;
-            this.v2.x = (float)faceNormal + num5;
-            this.v2.y = num10;
+            offsetU = this.uvArray[3].x + this.uvArray[3].z * offsetU;
+            offsetW = this.uvArray[3].y + this.uvArray[3].w * offsetW;
+            uMax = this.uvArray[3].x + this.uvArray[3].z * uMax;
+            wMax = this.uvArray[3].y + this.uvArray[3].w * wMax;
+            this.v2.x = (float)faceNormal + offsetU;
+            this.v2.y = wMax;
             VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
             VoxelElement.GlobalUVListLength++;
-            this.v2.x = (float)faceNormal + num8;
+            this.v2.x = (float)faceNormal + uMax;
             VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
             VoxelElement.GlobalUVListLength++;
-            this.v2.y = num7;
+            this.v2.y = offsetW;
             VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
             VoxelElement.GlobalUVListLength++;
-            this.v2.x = (float)faceNormal + num5;
+            this.v2.x = (float)faceNormal + offsetU;
             VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
             VoxelElement.GlobalUVListLength++;
         }
@@ -580,21 +580,21 @@ public unsafe partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable {
             VoxelElement.GlobalVertexListLength++;
             // The -Z face mirrors both axes within slot 0, so the back face reads the same way
             // when seen from behind.
-            num5 = this.uvArray[0].x + this.uvArray[0].z + this.uvArray[0].z * -num5;
-            num6 = this.uvArray[0].y + this.uvArray[0].w + this.uvArray[0].w * -num6;
-            num8 = this.uvArray[0].x + this.uvArray[0].z + this.uvArray[0].z * -num8;
-            num9 = this.uvArray[0].y + this.uvArray[0].w + this.uvArray[0].w * -num9;
-            this.v2.x = (float)faceNormal + num5;
-            this.v2.y = num9;
+            offsetU = this.uvArray[0].x + this.uvArray[0].z + this.uvArray[0].z * -offsetU;
+            offsetV = this.uvArray[0].y + this.uvArray[0].w + this.uvArray[0].w * -offsetV;
+            uMax = this.uvArray[0].x + this.uvArray[0].z + this.uvArray[0].z * -uMax;
+            vMax = this.uvArray[0].y + this.uvArray[0].w + this.uvArray[0].w * -vMax;
+            this.v2.x = (float)faceNormal + offsetU;
+            this.v2.y = vMax;
             VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
             VoxelElement.GlobalUVListLength++;
-            this.v2.x = (float)faceNormal + num8;
+            this.v2.x = (float)faceNormal + uMax;
             VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
             VoxelElement.GlobalUVListLength++;
-            this.v2.y = num6;
+            this.v2.y = offsetV;
             VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
             VoxelElement.GlobalUVListLength++;
-            this.v2.x = (float)faceNormal + num5;
+            this.v2.x = (float)faceNormal + offsetU;
             VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
             VoxelElement.GlobalUVListLength++;
         }
@@ -630,30 +630,30 @@ public unsafe partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable {
             VoxelElement.GlobalVertexListLength++;
             // The +Z face in this method always uses slot 2, whatever separatePosZTex says, unlike
             // the dedicated +Z methods.
-            num5 = this.uvArray[2].x + this.uvArray[2].z * num5;
-            num6 = this.uvArray[2].y + this.uvArray[2].w * num6;
-            num8 = this.uvArray[2].x + this.uvArray[2].z * num8;
-            num9 = this.uvArray[2].y + this.uvArray[2].w * num9;
-            this.v2.x = (float)faceNormal + num8;
-            this.v2.y = num9;
+            offsetU = this.uvArray[2].x + this.uvArray[2].z * offsetU;
+            offsetV = this.uvArray[2].y + this.uvArray[2].w * offsetV;
+            uMax = this.uvArray[2].x + this.uvArray[2].z * uMax;
+            vMax = this.uvArray[2].y + this.uvArray[2].w * vMax;
+            this.v2.x = (float)faceNormal + uMax;
+            this.v2.y = vMax;
             VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
             VoxelElement.GlobalUVListLength++;
-            this.v2.x = (float)faceNormal + num5;
+            this.v2.x = (float)faceNormal + offsetU;
             VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
             VoxelElement.GlobalUVListLength++;
-            this.v2.y = num6;
+            this.v2.y = offsetV;
             VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
             VoxelElement.GlobalUVListLength++;
-            this.v2.x = (float)faceNormal + num8;
+            this.v2.x = (float)faceNormal + uMax;
             VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
             VoxelElement.GlobalUVListLength++;
         }
-        VoxelElement.GlobalTriangleList[VoxelElement.GlobalTriangleListLength] = num + vertexOffset;
-        VoxelElement.GlobalTriangleList[VoxelElement.GlobalTriangleListLength + 1] = num2 + vertexOffset;
-        VoxelElement.GlobalTriangleList[VoxelElement.GlobalTriangleListLength + 2] = num3 + vertexOffset;
-        VoxelElement.GlobalTriangleList[VoxelElement.GlobalTriangleListLength + 3] = num + vertexOffset;
-        VoxelElement.GlobalTriangleList[VoxelElement.GlobalTriangleListLength + 4] = num3 + vertexOffset;
-        VoxelElement.GlobalTriangleList[VoxelElement.GlobalTriangleListLength + 5] = num4 + vertexOffset;
+        VoxelElement.GlobalTriangleList[VoxelElement.GlobalTriangleListLength] = vert0 + vertexOffset;
+        VoxelElement.GlobalTriangleList[VoxelElement.GlobalTriangleListLength + 1] = vert1 + vertexOffset;
+        VoxelElement.GlobalTriangleList[VoxelElement.GlobalTriangleListLength + 2] = vert2 + vertexOffset;
+        VoxelElement.GlobalTriangleList[VoxelElement.GlobalTriangleListLength + 3] = vert0 + vertexOffset;
+        VoxelElement.GlobalTriangleList[VoxelElement.GlobalTriangleListLength + 4] = vert2 + vertexOffset;
+        VoxelElement.GlobalTriangleList[VoxelElement.GlobalTriangleListLength + 5] = vert3 + vertexOffset;
         VoxelElement.GlobalTriangleListLength += 6;
         VoxelElement.GlobalColourList[VoxelElement.GlobalColourListLength] = voxelColour;
         VoxelElement.GlobalColourList[VoxelElement.GlobalColourListLength + 1] = voxelColour;
@@ -745,12 +745,12 @@ public unsafe partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable {
 
     public static void LogAllVoxelElements()
     {
-        string text = "All Voxel Elements:\n";
+        string message = "All Voxel Elements:\n";
         for (int i = 0; i < VoxelElement.AllVoxelElements.Count; i++)
         {
-            text = text + VoxelElement.AllVoxelElements[i].name + "\n";
+            message = message + VoxelElement.AllVoxelElements[i].name + "\n";
         }
-        Debug.Log(text);
+        Debug.Log(message);
     }
 
     /// <summary>
