@@ -124,13 +124,13 @@ public class HardElementHitCollider : MonoBehaviour, VoxelWeaponHittable
 					float radius = this.radius;
 					// Squared distances are compared, so no square root is needed. For example,
 					// radius 0.5 plus damageRadius 0.1 gives a threshold of 0.36.
-					float num = (radius + voxelWeapon.damageRadius) * (radius + voxelWeapon.damageRadius);
-					Vector3 vector = PrideTor.ClosestPointOnLineSegment(previousPosition, currentPosition, position);
-					if (PrideTor.DistanceSqr(position, vector) < num)
+					float hitRadiusSqr = (radius + voxelWeapon.damageRadius) * (radius + voxelWeapon.damageRadius);
+					Vector3 closestPoint = PrideTor.ClosestPointOnLineSegment(previousPosition, currentPosition, position);
+					if (PrideTor.DistanceSqr(position, closestPoint) < hitRadiusSqr)
 					{
 						// The hit direction points from the element centre towards the weapon's
 						// previous position.
-						parentWeapon.HitHardElement(this, parentWeapon.minDamage, vector, (previousPosition - position).normalized);
+						parentWeapon.HitHardElement(this, parentWeapon.minDamage, closestPoint, (previousPosition - position).normalized);
 						if (voxelWeapon.hasBullet)
 						{
 							// A projectile is stopped: it plays its surface hit, loses its force
@@ -151,39 +151,39 @@ public class HardElementHitCollider : MonoBehaviour, VoxelWeaponHittable
 				}
 				else
 				{
-					Vector3[] array = voxelWeapon.TriangleTestPoints();
-					Vector3 vector2;
+					Vector3[] testPoints = voxelWeapon.TriangleTestPoints();
+					Vector3 hitOrigin;
 					if (!voxelWeapon.hasBullet)
 					{
 						// For melee, the direction starts at the midpoint of the first two test
 						// points; a bullet uses the first point.
-						vector2 = array[0] * 0.5f + array[1] * 0.5f;
+						hitOrigin = testPoints[0] * 0.5f + testPoints[1] * 0.5f;
 					}
 					else
 					{
-						vector2 = array[0];
+						hitOrigin = testPoints[0];
 					}
-					float radius2 = this.radius;
-					float num2 = (radius2 + voxelWeapon.damageRadius) * (radius2 + voxelWeapon.damageRadius);
-					Vector3 vector3 = PrideTor.ClosestPointOnTriangle(position, array[0], array[3], array[2]);
-					Vector3 vector4 = PrideTor.ClosestPointOnTriangle(position, array[0], array[1], array[3]);
-					float num3 = PrideTor.DistanceSqr(position, vector3);
-					float num4 = PrideTor.DistanceSqr(position, vector4);
-					Vector3 vector5;
-					float num;
-					if (num3 < num4)
+					float radius = this.radius;
+					float hitRadiusSqr = (radius + voxelWeapon.damageRadius) * (radius + voxelWeapon.damageRadius);
+					Vector3 closestPointA = PrideTor.ClosestPointOnTriangle(position, testPoints[0], testPoints[3], testPoints[2]);
+					Vector3 closestPointB = PrideTor.ClosestPointOnTriangle(position, testPoints[0], testPoints[1], testPoints[3]);
+					float distanceSqrA = PrideTor.DistanceSqr(position, closestPointA);
+					float distanceSqrB = PrideTor.DistanceSqr(position, closestPointB);
+					Vector3 closestPoint;
+					float closestDistanceSqr;
+					if (distanceSqrA < distanceSqrB)
 					{
-						vector5 = vector3;
-						num = num3;
+						closestPoint = closestPointA;
+						closestDistanceSqr = distanceSqrA;
 					}
 					else
 					{
-						vector5 = vector4;
-						num = num4;
+						closestPoint = closestPointB;
+						closestDistanceSqr = distanceSqrB;
 					}
-					if (num < num2)
+					if (closestDistanceSqr < hitRadiusSqr)
 					{
-						parentWeapon.HitHardElement(this, parentWeapon.minDamage, vector5, (vector2 - position).normalized);
+						parentWeapon.HitHardElement(this, parentWeapon.minDamage, closestPoint, (hitOrigin - position).normalized);
 						if (voxelWeapon.hasBullet)
 						{
 							voxelWeapon.bullet.PlayProjectileHit(WeaponSoundData.GetProjectileHitValues(voxelWeapon.bullet.soundType, false, this.soundSurface, true));
@@ -206,32 +206,32 @@ public class HardElementHitCollider : MonoBehaviour, VoxelWeaponHittable
 			BoxCollider boxCollider = this.thisCollider as BoxCollider;
 			if (voxelWeapon.usePointLineTest)
 			{
-				Vector3 vector6 = voxelWeapon.CurrentPosition;
-				Vector3 vector7 = voxelWeapon.PreviousPosition;
-				Vector3 fromPosition = vector7;
+				Vector3 currentPosition = voxelWeapon.CurrentPosition;
+				Vector3 previousPosition = voxelWeapon.PreviousPosition;
+				Vector3 fromPosition = previousPosition;
 				// The test runs in the box's local space so the box is axis-aligned. The
 				// damageRadius is divided by the x scale to give local units, and then it grows
 				// every half-extent.
-				vector6 = base.transform.InverseTransformPoint(vector6);
-				vector7 = base.transform.InverseTransformPoint(vector7);
-				Vector3 vector8 = boxCollider.size * 0.5f;
-				float num5 = voxelWeapon.damageRadius / base.transform.lossyScale.x;
-				vector8.x += num5;
-				vector8.y += num5;
-				vector8.z += num5;
-				Vector3 lbound = -vector8;
-				Vector3 vector9 = default(Vector3);
-				float num6 = 0f;
-				Vector3 direction5 = vector6 - vector7;
-				float num13 = direction5.magnitude;
+				currentPosition = base.transform.InverseTransformPoint(currentPosition);
+				previousPosition = base.transform.InverseTransformPoint(previousPosition);
+				Vector3 halfExtents = boxCollider.size * 0.5f;
+				float localDamageRadius = voxelWeapon.damageRadius / base.transform.lossyScale.x;
+				halfExtents.x += localDamageRadius;
+				halfExtents.y += localDamageRadius;
+				halfExtents.z += localDamageRadius;
+				Vector3 lbound = -halfExtents;
+				Vector3 hitPoint = default(Vector3);
+				float hitDistance = 0f;
+				Vector3 direction = currentPosition - previousPosition;
+				float travelDistance = direction.magnitude;
 				// The normalized direction plus the length limits the ray to the distance
 				// travelled this frame.
-				direction5 /= num13;
-				if (PrideTor.AABBRayIntersection(vector7, direction5, num13, lbound, vector8, ref num6, ref vector9))
+				direction /= travelDistance;
+				if (PrideTor.AABBRayIntersection(previousPosition, direction, travelDistance, lbound, halfExtents, ref hitDistance, ref hitPoint))
 				{
 					// The hit point comes back from local space into world space.
-					Vector3 vector10 = base.transform.TransformPoint(vector9);
-					parentWeapon.HitHardElement(this, parentWeapon.minDamage, vector10, (fromPosition - position2).normalized);
+					Vector3 worldHitPoint = base.transform.TransformPoint(hitPoint);
+					parentWeapon.HitHardElement(this, parentWeapon.minDamage, worldHitPoint, (fromPosition - position2).normalized);
 					if (voxelWeapon.hasBullet)
 					{
 						voxelWeapon.bullet.PlayProjectileHit(WeaponSoundData.GetProjectileHitValues(voxelWeapon.bullet.soundType, false, this.soundSurface, true));
@@ -250,47 +250,47 @@ public class HardElementHitCollider : MonoBehaviour, VoxelWeaponHittable
 			{
 				// The blade is four rays from base to tip: previous, current, and two in between
 				// at 0.33 and 0.66, so a fast swing is caught between frames.
-				Vector3 vector11 = voxelWeapon.CurrentPosition;
-				Vector3 vector12 = voxelWeapon.CurrentPosition + voxelWeapon.CurrentUp * voxelWeapon.damageHeight;
-				Vector3 vector13 = voxelWeapon.PreviousPosition;
-				Vector3 vector14 = voxelWeapon.PreviousPosition + voxelWeapon.PreviousUp * voxelWeapon.damageHeight;
+				Vector3 baseCurrent = voxelWeapon.CurrentPosition;
+				Vector3 tipCurrent = voxelWeapon.CurrentPosition + voxelWeapon.CurrentUp * voxelWeapon.damageHeight;
+				Vector3 basePrevious = voxelWeapon.PreviousPosition;
+				Vector3 tipPrevious = voxelWeapon.PreviousPosition + voxelWeapon.PreviousUp * voxelWeapon.damageHeight;
 				Vector3 fromPosition2;
 				if (!voxelWeapon.hasBullet)
 				{
-					fromPosition2 = vector13 * 0.5f + vector14 * 0.5f;
+					fromPosition2 = basePrevious * 0.5f + tipPrevious * 0.5f;
 				}
 				else
 				{
-					fromPosition2 = vector13;
+					fromPosition2 = basePrevious;
 				}
-				vector11 = base.transform.InverseTransformPoint(vector11);
-				vector12 = base.transform.InverseTransformPoint(vector12);
-				vector13 = base.transform.InverseTransformPoint(vector13);
-				vector14 = base.transform.InverseTransformPoint(vector14);
+				baseCurrent = base.transform.InverseTransformPoint(baseCurrent);
+				tipCurrent = base.transform.InverseTransformPoint(tipCurrent);
+				basePrevious = base.transform.InverseTransformPoint(basePrevious);
+				tipPrevious = base.transform.InverseTransformPoint(tipPrevious);
 				// This branch tests the bare box and does not grow it by damageRadius.
-				Vector3 vector15 = boxCollider.size * 0.5f;
-				Vector3 lbound2 = -vector15;
-				Vector3 vector16 = default(Vector3);
-				float num12 = 0f;
-				Vector3 direction = vector14 - vector13;
-				float num8 = direction.magnitude;
-				direction /= num8;
-				Vector3 direction2 = vector12 - vector11;
-				float num9 = direction2.magnitude;
-				direction2 /= num9;
-				Vector3 fromPosition3 = Vector3.LerpUnclamped(vector13, vector11, 0.33f);
-				Vector3 direction3 = Vector3.LerpUnclamped(vector14, vector12, 0.33f) - fromPosition3;
-				float num10 = direction3.magnitude;
-				direction3 /= num10;
-				Vector3 fromPosition4 = Vector3.LerpUnclamped(vector13, vector11, 0.66f);
-				Vector3 direction4 = Vector3.LerpUnclamped(vector14, vector12, 0.66f) - fromPosition4;
-				float num11 = direction4.magnitude;
-				direction4 /= num11;
-				if (PrideTor.AABBRayIntersection(vector13, direction, num8, lbound2, vector15, ref num12, ref vector16) || PrideTor.AABBRayIntersection(vector11, direction2, num9, lbound2, vector15, ref num12, ref vector16) || PrideTor.AABBRayIntersection(fromPosition3, direction3, num10, lbound2, vector15, ref num12, ref vector16) || PrideTor.AABBRayIntersection(fromPosition4, direction4, num11, lbound2, vector15, ref num12, ref vector16))
+				Vector3 halfExtents = boxCollider.size * 0.5f;
+				Vector3 lbound2 = -halfExtents;
+				Vector3 hitPoint = default(Vector3);
+				float hitDistance = 0f;
+				Vector3 direction = tipPrevious - basePrevious;
+				float previousLength = direction.magnitude;
+				direction /= previousLength;
+				Vector3 direction2 = tipCurrent - baseCurrent;
+				float currentLength = direction2.magnitude;
+				direction2 /= currentLength;
+				Vector3 fromPosition3 = Vector3.LerpUnclamped(basePrevious, baseCurrent, 0.33f);
+				Vector3 direction3 = Vector3.LerpUnclamped(tipPrevious, tipCurrent, 0.33f) - fromPosition3;
+				float thirdLength = direction3.magnitude;
+				direction3 /= thirdLength;
+				Vector3 fromPosition4 = Vector3.LerpUnclamped(basePrevious, baseCurrent, 0.66f);
+				Vector3 direction4 = Vector3.LerpUnclamped(tipPrevious, tipCurrent, 0.66f) - fromPosition4;
+				float twoThirdsLength = direction4.magnitude;
+				direction4 /= twoThirdsLength;
+				if (PrideTor.AABBRayIntersection(basePrevious, direction, previousLength, lbound2, halfExtents, ref hitDistance, ref hitPoint) || PrideTor.AABBRayIntersection(baseCurrent, direction2, currentLength, lbound2, halfExtents, ref hitDistance, ref hitPoint) || PrideTor.AABBRayIntersection(fromPosition3, direction3, thirdLength, lbound2, halfExtents, ref hitDistance, ref hitPoint) || PrideTor.AABBRayIntersection(fromPosition4, direction4, twoThirdsLength, lbound2, halfExtents, ref hitDistance, ref hitPoint))
 				{
-					vector16 = base.transform.TransformPoint(vector16);
+					hitPoint = base.transform.TransformPoint(hitPoint);
 					// The direction runs from the world hit point towards the swing's origin.
-					parentWeapon.HitHardElement(this, parentWeapon.minDamage, vector16, (fromPosition2 - vector16).normalized);
+					parentWeapon.HitHardElement(this, parentWeapon.minDamage, hitPoint, (fromPosition2 - hitPoint).normalized);
 					if (voxelWeapon.hasBullet)
 					{
 						voxelWeapon.bullet.PlayProjectileHit(WeaponSoundData.GetProjectileHitValues(voxelWeapon.bullet.soundType, false, this.soundSurface, true));
