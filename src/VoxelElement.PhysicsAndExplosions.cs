@@ -25,9 +25,9 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 					VoxelElement.CacheVoxelElementObjectsParent = new GameObject("CacheVoxelElementParent").transform;
 				}
 			}
-			VoxelElement component = UnityEngine.Object.Instantiate<GameObject>(EntityManager.Instance.voxelElementPrefabMeshCollider).GetComponent<VoxelElement>();
-			component.transform.SetParent(VoxelElement.CacheVoxelElementObjectsParent);
-			VoxelElement.CacheVoxelElementObjects.Enqueue(component);
+			VoxelElement cachedElement = UnityEngine.Object.Instantiate<GameObject>(EntityManager.Instance.voxelElementPrefabMeshCollider).GetComponent<VoxelElement>();
+			cachedElement.transform.SetParent(VoxelElement.CacheVoxelElementObjectsParent);
+			VoxelElement.CacheVoxelElementObjects.Enqueue(cachedElement);
 			VoxelElement.CacheVoxelElementObjectsAddedLastFrame++;
 			VoxelElement.CacheVoxelElementObjectsCount++;
 		}
@@ -45,7 +45,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		}
 		VoxelElement.HasVoxelElementInAltRecreateList = false;
 		VoxelElement.IsInRecreationLoop = true;
-		int num = 0;
+		int extraPasses = 0;
 		// DoLateUpdate can queue more elements while this loop runs; those go to the alt list and
 		// get another pass here. There is no hard cap on passes: the error is logged once, on the
 		// second extra pass, and the loop keeps going until no element is re-queued.
@@ -72,8 +72,8 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 			VoxelElement.VoxelElementsToRecreate.AddRange(VoxelElement.VoxelElementsToRecreateAlt);
 			VoxelElement.VoxelElementsToRecreateAlt.Clear();
 			VoxelElement.HasVoxelElementInAltRecreateList = false;
-			num++;
-			if (num == 2)
+			extraPasses++;
+			if (extraPasses == 2)
 			{
 				Debug.LogError("Probably something bad and recursive");
 			}
@@ -84,13 +84,13 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		// This is a round-robin over all elements. At most VoxelElementsToCheckPerFrame are
 		// visited, and at most 100 successful partition updates happen per frame. The cursor
 		// persists between frames and wraps to 0 at the end of the list.
-		int num2 = Mathf.Min(VoxelElement.VoxelElementsToCheckPerFrame, count3);
-		int num3 = Mathf.Min(100, count3);
+		int maxToCheck = Mathf.Min(VoxelElement.VoxelElementsToCheckPerFrame, count3);
+		int maxUpdates = Mathf.Min(100, count3);
 		float spatialPartitionThatHaveNotBeenUpdatedForTime = Time.time - VoxelElement.ClearAfterTime;
-		int num4 = 0;
-		for (int k = 0; k < num2; k++)
+		int numUpdated = 0;
+		for (int k = 0; k < maxToCheck; k++)
 		{
-			if (num4 >= num3)
+			if (numUpdated >= maxUpdates)
 			{
 				break;
 			}
@@ -113,7 +113,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 				Transform transform = voxelElement2.transform;
 				if (SpatialPartitioning.UpdateVoxelElement(voxelElement2, transform.position, transform.rotation, spatialPartitionThatHaveNotBeenUpdatedForTime))
 				{
-					num4++;
+					numUpdated++;
 				}
 			}
 			VoxelElement.AllVoxelElementsUpdateIndex++;
@@ -158,7 +158,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		}
 		VoxelElement.HasVoxelElementInAltRecreateList = false;
 		VoxelElement.IsInRecreationLoop = true;
-		int num = 0;
+		int extraPasses = 0;
 		for (;;)
 		{
 			int count = VoxelElement.VoxelElementsToRecreate.Count;
@@ -182,8 +182,8 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 			VoxelElement.VoxelElementsToRecreate.AddRange(VoxelElement.VoxelElementsToRecreateAlt);
 			VoxelElement.VoxelElementsToRecreateAlt.Clear();
 			VoxelElement.HasVoxelElementInAltRecreateList = false;
-			num++;
-			if (num == 2)
+			extraPasses++;
+			if (extraPasses == 2)
 			{
 				Debug.LogError("Probably something bad and recursive");
 			}
@@ -258,22 +258,22 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 				if (gameObject && !this.extraObjects[i].extraEnemyObject.isVoxelObject && this.extraObjects[i].extraEnemyObject.removeOnHit)
 				{
 					Collider[] componentsInChildren = gameObject.GetComponentsInChildren<Collider>();
-					int num = componentsInChildren.Length;
-					for (int j = 0; j < num; j++)
+					int colliderCount = componentsInChildren.Length;
+					for (int j = 0; j < colliderCount; j++)
 					{
 						componentsInChildren[j].enabled = true;
 					}
 					Rigidbody[] componentsInChildren2 = gameObject.GetComponentsInChildren<Rigidbody>();
-					int num2 = componentsInChildren2.Length;
-					for (int k = 0; k < num2; k++)
+					int rigidbodyCount = componentsInChildren2.Length;
+					for (int k = 0; k < rigidbodyCount; k++)
 					{
 						componentsInChildren2[k].isKinematic = false;
 						if (NetworkManager.IsMultiplayer)
 						{
-							JALVIRIOSyncRigidbody component = componentsInChildren2[k].GetComponent<JALVIRIOSyncRigidbody>();
-							if (component)
+							JALVIRIOSyncRigidbody syncRigidbody = componentsInChildren2[k].GetComponent<JALVIRIOSyncRigidbody>();
+							if (syncRigidbody)
 							{
-								component.isActive = true;
+								syncRigidbody.isActive = true;
 							}
 						}
 					}
@@ -318,12 +318,12 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 	public void DisableProximityCollision()
 	{
 		this.proximityCollisionEnabled = false;
-		bool flag = this.thisRigidbody != null;
+		bool hasRigidbody = this.thisRigidbody != null;
 		if (!this.hasAliveEnemy)
 		{
 			// A loose body more than 10 units below the lowest nav-mesh height is destroyed
 			// instead of being frozen.
-			if (flag && !this.thisRigidbody.isKinematic && base.transform.position.y - Level.GetLowestNavMeshHeight(false) < -10f)
+			if (hasRigidbody && !this.thisRigidbody.isKinematic && base.transform.position.y - Level.GetLowestNavMeshHeight(false) < -10f)
 			{
 				UnityEngine.Object.Destroy(base.gameObject);
 				return;
@@ -331,7 +331,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		}
 		// Loose bodies are frozen when proximity collision turns off. When a live enemy is
 		// managed, it switches to its capsule collider instead.
-		if (!this.hasAliveEnemy && flag)
+		if (!this.hasAliveEnemy && hasRigidbody)
 		{
 			this.thisRigidbody.collisionDetectionMode = CollisionDetectionMode.Discrete;
 			this.thisRigidbody.isKinematic = true;
@@ -565,8 +565,8 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 	{
 		// The removal recurses through child connections before removing this element's own
 		// reliant objects. Parent and transform-child links are not followed.
-		int num = this.connections.Length;
-		for (int i = 0; i < num; i++)
+		int connectionCount = this.connections.Length;
+		for (int i = 0; i < connectionCount; i++)
 		{
 			if (!this.connections[i].removed)
 			{
@@ -582,8 +582,8 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 
 	public void RemoveAllNonBoneTree(bool removeConnectionReliantObjects = true)
 	{
-		int num = this.connections.Length;
-		for (int i = 0; i < num; i++)
+		int connectionCount = this.connections.Length;
+		for (int i = 0; i < connectionCount; i++)
 		{
 			if (!this.connections[i].removed && !this.connections[i].otherIsParent && this.connections[i].other)
 			{
@@ -677,8 +677,8 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		{
 			return;
 		}
-		int num = this.connections.Length;
-		for (int i = 0; i < num; i++)
+		int connectionCount = this.connections.Length;
+		for (int i = 0; i < connectionCount; i++)
 		{
 			if (!this.connections[i].removed && !this.connections[i].otherIsParent && !this.connections[i].otherIsTransformChild && this.connections[i].other)
 			{
@@ -739,7 +739,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		{
 			this.RemoveBaseBlocksAndConnections(0f);
 		}
-		int num = 0;
+		int numGroups = 0;
 		this.numConnections = ((this.connections != null) ? this.connections.Length : 0);
 		for (int i = 0; i < this.numConnections; i++)
 		{
@@ -765,11 +765,11 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		}
 		VoxelElement.BlockGroupsArrayLength = 0;
 		VoxelElement.voronoiGroups.Clear();
-		float num5 = 0.65f * sizeModifier * this.explodeSizeMod;
+		float voronoiScale = 0.65f * sizeModifier * this.explodeSizeMod;
 		Vector3 position = base.transform.position;
-		float num6 = Mathf.Abs(position.x);
+		float x = Mathf.Abs(position.x);
 		float y = Mathf.Abs(position.y);
-		float num7 = Mathf.Abs(position.z);
+		float z = Mathf.Abs(position.z);
 		for (int j = 0; j < this.width; j++)
 		{
 			for (int k = 0; k < this.height; k++)
@@ -779,36 +779,36 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 					// The index is laid out x-major: x × height × depth + y × depth + z. For
 					// example, with height 4 and depth 5, block (2, 1, 3) has index 2 × 20 + 1 × 5
 					// + 3 = 48.
-					int num9 = j * this.heightTimesDepth + k * this.depth + l;
-					byte b = this.blocks[num9];
+					int blockIndex = j * this.heightTimesDepth + k * this.depth + l;
+					byte b = this.blocks[blockIndex];
 					if (b != 0 && b != 255)
 					{
 						byte b2 = this.blockTypeInfo[(int)(b - 1)];
 						int baseBlockIndex;
-						bool flag = this.IsBaseBlock(num9, out baseBlockIndex);
-						double num10;
+						bool isBaseBlock = this.IsBaseBlock(blockIndex, out baseBlockIndex);
+						double chunkKey;
 						// Every kept block (skeleton, brain, random keepAmount roll, or base block
 						// under keepSkeleton) gets the same key of 2.0, so all kept blocks gather
 						// into one chunk rather than being split across Voronoi cells.
-						if ((keepSkeleton && (b2 & 2) == 2) || (keepBrain && (b2 & 4) == 4) || UnityEngine.Random.value <= keepAmount || (keepSkeleton && flag))
+						if ((keepSkeleton && (b2 & 2) == 2) || (keepBrain && (b2 & 4) == 4) || UnityEngine.Random.value <= keepAmount || (keepSkeleton && isBaseBlock))
 						{
-							num10 = 2.0;
+							chunkKey = 2.0;
 						}
 						else
 						{
 							// Blocks are assigned to chunks by sampling a shared Voronoi table at
 							// the element's absolute world position plus the block offset, scaled
-							// by num5 and wrapped to VoronoiCacheSize. Each distinct cell value
-							// becomes one chunk. With sizeModifier 1 and explodeSizeMod 1, num5 =
+							// by voronoiScale and wrapped to VoronoiCacheSize. Each distinct cell value
+							// becomes one chunk. With sizeModifier 1 and explodeSizeMod 1, voronoiScale =
 							// 0.65, so block x = 4 at world x = 10 samples cell round(12.6) = 13.
-							int num11 = Mathf.RoundToInt(num6 + (float)j * num5) % VoxelElement.VoronoiCacheSize;
-							int num12 = Mathf.RoundToInt(y + (float)k * num5) % VoxelElement.VoronoiCacheSize;
-							int num13 = Mathf.RoundToInt(num7 + (float)l * num5) % VoxelElement.VoronoiCacheSize;
-							int num14 = num11 * VoxelElement.VoronoiCacheSizeBySize + num12 * VoxelElement.VoronoiCacheSize + num13;
-							num10 = (double)VoxelElement.VoronoiCacheData.VoronoiCache[num14];
+							int cellX = Mathf.RoundToInt(x + (float)j * voronoiScale) % VoxelElement.VoronoiCacheSize;
+							int cellY = Mathf.RoundToInt(y + (float)k * voronoiScale) % VoxelElement.VoronoiCacheSize;
+							int cellZ = Mathf.RoundToInt(z + (float)l * voronoiScale) % VoxelElement.VoronoiCacheSize;
+							int cellIndex = cellX * VoxelElement.VoronoiCacheSizeBySize + cellY * VoxelElement.VoronoiCacheSize + cellZ;
+							chunkKey = (double)VoxelElement.VoronoiCacheData.VoronoiCache[cellIndex];
 						}
 						VoxelElement.BlockChunk blockChunk2;
-						VoxelElement.BlockChunk blockChunk = (!VoxelElement.voronoiGroups.TryGetValue(num10, out blockChunk2)) ? null : blockChunk2;
+						VoxelElement.BlockChunk blockChunk = (!VoxelElement.voronoiGroups.TryGetValue(chunkKey, out blockChunk2)) ? null : blockChunk2;
 						if (blockChunk == null)
 						{
 							if ((blockChunk = VoxelElement.BlockGroups[VoxelElement.BlockGroupsArrayLength]) == null)
@@ -829,22 +829,22 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 								Array.Resize<bool>(ref VoxelElement.BlockGroupsUtilised, VoxelElement.MaxBlockGroupsArrayLength);
 								Debug.Log("Resizing BlockChunk arrays in DoExplodeIntoChunks from " + (VoxelElement.MaxBlockGroupsArrayLength - 256).ToString() + " to " + VoxelElement.MaxBlockGroupsArrayLength.ToString());
 							}
-							num++;
-							VoxelElement.voronoiGroups[num10] = blockChunk;
+							numGroups++;
+							VoxelElement.voronoiGroups[chunkKey] = blockChunk;
 						}
-						blockChunk.BlocksAdd(num9, j, k, l);
-						if (!keepSkeleton && flag)
+						blockChunk.BlocksAdd(blockIndex, j, k, l);
+						if (!keepSkeleton && isBaseBlock)
 						{
-							int num15 = this.baseBlocksConnections[baseBlockIndex];
+							int connectionIndex = this.baseBlocksConnections[baseBlockIndex];
 							// Without keepSkeleton, the first chunk that reaches a base block
 							// claims that block's connection. With keepSkeleton, each later base
 							// block overwrites the claim, so the last one wins.
-							if (VoxelElement.ConnectionGroups[num15] == null)
+							if (VoxelElement.ConnectionGroups[connectionIndex] == null)
 							{
-								VoxelElement.ConnectionGroups[num15] = blockChunk;
+								VoxelElement.ConnectionGroups[connectionIndex] = blockChunk;
 							}
 						}
-						else if (keepSkeleton && flag)
+						else if (keepSkeleton && isBaseBlock)
 						{
 							VoxelElement.ConnectionGroups[this.baseBlocksConnections[baseBlockIndex]] = blockChunk;
 						}
@@ -855,7 +855,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		VoxelElement.voronoiGroups.Clear();
 		// This is the world-space center of the width × height × depth box, scaled by blockSize
 		// and measured from the transform's corner.
-		Vector3 vector = base.transform.position + (base.transform.right * (float)this.width * 0.5f + base.transform.up * (float)this.height * 0.5f + base.transform.forward * (float)this.depth * 0.5f) * this.blockSize;
+		Vector3 boxCenter = base.transform.position + (base.transform.right * (float)this.width * 0.5f + base.transform.up * (float)this.height * 0.5f + base.transform.forward * (float)this.depth * 0.5f) * this.blockSize;
 		VoxelElement.ExplosionForceMin = forceMin;
 		VoxelElement.ExplosionForceMax = forceMax;
 		if (LevelModifiers.IsModifierSet(LevelModifiers.Modifier.Splatter, false))
@@ -867,7 +867,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		// instead. A real explosion at the world origin is therefore treated the same way.
 		if (explosionCenter.x == 0f && explosionCenter.y == 0f && explosionCenter.z == 0f)
 		{
-			VoxelElement.ExplosionPosition = vector;
+			VoxelElement.ExplosionPosition = boxCenter;
 		}
 		else
 		{
@@ -875,22 +875,22 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		}
 		// Blood becomes one-shot, and the separated chunks are treated as a final break-up, when
 		// the enemy is dying or nothing is meant to be kept.
-		bool flag2 = (this.enemy && this.enemy.IsDeadOrWillDie()) || keepAmount == 0f;
+		bool isFinalBreakUp = (this.enemy && this.enemy.IsDeadOrWillDie()) || keepAmount == 0f;
 		if (this.bodyPart && this.canDoExplosionBlood)
 		{
 			if (EntityManager.MainPlayer && (EntityManager.MainPlayer.raging || LevelModifiers.IsModifierSet(LevelModifiers.Modifier.BoomHands, false)))
 			{
-				EntityManager.BloodExplosionEffectDirectional(vector, (vector - explosionCenter).normalized, this.bodyPart.isHead, (this.bodyPart != null) ? this.bodyPart.bloodType : EntityManager.BloodType.Normal);
-				EntityManager.BloodExplosionEffect(vector, this.bodyPart.isHead, (this.bodyPart != null) ? this.bodyPart.bloodType : EntityManager.BloodType.Normal);
-				if (flag2)
+				EntityManager.BloodExplosionEffectDirectional(boxCenter, (boxCenter - explosionCenter).normalized, this.bodyPart.isHead, (this.bodyPart != null) ? this.bodyPart.bloodType : EntityManager.BloodType.Normal);
+				EntityManager.BloodExplosionEffect(boxCenter, this.bodyPart.isHead, (this.bodyPart != null) ? this.bodyPart.bloodType : EntityManager.BloodType.Normal);
+				if (isFinalBreakUp)
 				{
 					this.canDoExplosionBlood = false;
 				}
 			}
 			else
 			{
-				EntityManager.BloodExplosionEffect(vector, this.bodyPart.isHead, (this.bodyPart != null) ? this.bodyPart.bloodType : EntityManager.BloodType.Normal);
-				if (flag2)
+				EntityManager.BloodExplosionEffect(boxCenter, this.bodyPart.isHead, (this.bodyPart != null) ? this.bodyPart.bloodType : EntityManager.BloodType.Normal);
+				if (isFinalBreakUp)
 				{
 					this.canDoExplosionBlood = false;
 				}
@@ -903,19 +903,19 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		// SeparateChunks fills NewClones with the pieces it splits off, and each of those is then
 		// separated again as a clone.
 		VoxelElement.NewClones.Clear();
-		VoxelElement.NumSeparateGroups = num;
+		VoxelElement.NumSeparateGroups = numGroups;
 		this.blocksChangedThisFrame = true;
 		this.lastChangeWasRegen = false;
 		this.skipRegenForFrame = true;
 		this.modified = true;
-		this.SeparateChunks(false, flag2, true);
+		this.SeparateChunks(false, isFinalBreakUp, true);
 		this.Recreate = true;
 		int count = VoxelElement.NewClones.Count;
 		for (int m = 0; m < count; m++)
 		{
 			if (VoxelElement.NewClones[m])
 			{
-				VoxelElement.NewClones[m].SeparateChunks(true, flag2, false);
+				VoxelElement.NewClones[m].SeparateChunks(true, isFinalBreakUp, false);
 			}
 		}
 		// Physics is added here only when nothing split off and nothing was kept, or when the
