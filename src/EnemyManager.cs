@@ -153,8 +153,8 @@ public class EnemyManager : MonoBehaviour
 	{
 		bool result = false;
 		float time = Time.time;
-		float num = vocalsLimit.range * vocalsLimit.range;
-		int num2 = 0;
+		float rangeSqr = vocalsLimit.range * vocalsLimit.range;
+		int numInRange = 0;
 		int i = 0;
 		int count = enemyVocalisations.Count;
 		while (i < count)
@@ -170,7 +170,7 @@ public class EnemyManager : MonoBehaviour
 			}
 			else
 			{
-				if (PrideTor.DistanceSqr(position, enemyVocalisation.position) < num)
+				if (PrideTor.DistanceSqr(position, enemyVocalisation.position) < rangeSqr)
 				{
 					if (enemyVocalisation.priority < priority)
 					{
@@ -181,8 +181,8 @@ public class EnemyManager : MonoBehaviour
 						// Stop at the first takeover, so one call replaces at most one entry.
 						break;
 					}
-					num2++;
-					if (num2 >= vocalsLimit.maxVocalsInRange)
+					numInRange++;
+					if (numInRange >= vocalsLimit.maxVocalsInRange)
 					{
 						// Once the cap is reached, later entries are neither pruned nor checked in
 						// this call.
@@ -193,8 +193,8 @@ public class EnemyManager : MonoBehaviour
 			i++;
 		}
 		// Reached both after a full walk and after a takeover break. A takeover normally leaves
-		// num2 under the cap, so a new entry is usually added as well.
-		if (num2 < vocalsLimit.maxVocalsInRange)
+		// numInRange under the cap, so a new entry is usually added as well.
+		if (numInRange < vocalsLimit.maxVocalsInRange)
 		{
 			enemyVocalisations.Add(new EnemyManager.EnemyVocalisation(time, position, priority));
 			result = true;
@@ -207,16 +207,16 @@ public class EnemyManager : MonoBehaviour
 	{
 		for (int i = 0; i + 4 <= length; i += 4)
 		{
-			uint num = BitConverter.ToUInt32(bytes, i);
-			if (num > 0U)
+			uint networkID = BitConverter.ToUInt32(bytes, i);
+			if (networkID > 0U)
 			{
-				GameObject gameObjectFromTNetID = EntityManager.GetGameObjectFromTNetID(num);
+				GameObject gameObjectFromTNetID = EntityManager.GetGameObjectFromTNetID(networkID);
 				if (gameObjectFromTNetID)
 				{
-					Enemy component = gameObjectFromTNetID.GetComponent<Enemy>();
-					if (component)
+					Enemy enemy = gameObjectFromTNetID.GetComponent<Enemy>();
+					if (enemy)
 					{
-						EnemyManager.EnemiesToDestroy.Add(component);
+						EnemyManager.EnemiesToDestroy.Add(enemy);
 					}
 				}
 			}
@@ -225,13 +225,13 @@ public class EnemyManager : MonoBehaviour
 
 	private void Update()
 	{
-		bool flag = NetworkManager.IsMultiplayer;
+		bool isMultiplayer = NetworkManager.IsMultiplayer;
 		bool isHost = NetworkManager.IsHost;
-		bool flag2 = !flag || isHost;
+		bool isSinglePlayerOrHost = !isMultiplayer || isHost;
 		// Below this local height a fighting enemy is moved back to its reset point. UGC levels
 		// allow -100, sandbox -15, and everything else -10.
-		float num = GameManager.IsUGC ? -100f : (GameManager.IsSandbox ? -15f : -10f);
-		bool flag3 = Level.Instance;
+		float resetHeight = GameManager.IsUGC ? -100f : (GameManager.IsSandbox ? -15f : -10f);
+		bool hasLevel = Level.Instance;
 		float deltaTime = Time.deltaTime;
 		RichAI.MostRecentTime = Time.time;
 		if (EntityManager.MainPlayer && EntityManager.MainPlayer.mainCamera)
@@ -241,21 +241,21 @@ public class EnemyManager : MonoBehaviour
 		int count = EnemyManager.EnemiesToDestroy.Count;
 		if (count > 0)
 		{
-			if (flag && isHost)
+			if (isMultiplayer && isHost)
 			{
 				// Payload is 4 bytes per enemy plus one trailing packet ID byte. Example: 3
 				// enemies make 13 bytes. Null slots stay zero, and receivers skip zeros.
-				byte[] array = new byte[4 * count + 1];
+				byte[] packet = new byte[4 * count + 1];
 				for (int i = 0; i < count; i++)
 				{
 					Enemy enemy = EnemyManager.EnemiesToDestroy[i];
 					if (enemy != null)
 					{
-						Array.Copy(BitConverter.GetBytes(enemy.GetNetworkID()), 0, array, i * 4, 4);
+						Array.Copy(BitConverter.GetBytes(enemy.GetNetworkID()), 0, packet, i * 4, 4);
 					}
 				}
-				array[array.Length - 1] = NetworkManager.InsertLevelPacketIDIntoUpperBit(24);
-				NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, array, 24);
+				packet[packet.Length - 1] = NetworkManager.InsertLevelPacketIDIntoUpperBit(24);
+				NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, packet, 24);
 			}
 			for (int j = 0; j < count; j++)
 			{
@@ -267,7 +267,7 @@ public class EnemyManager : MonoBehaviour
 			}
 			EnemyManager.EnemiesToDestroy.Clear();
 		}
-		if (flag2)
+		if (isSinglePlayerOrHost)
 		{
 			int count2 = EnemyManager.EnemiesRequiringReactionAnimationUpdate.Count;
 			int k = 0;
@@ -294,12 +294,12 @@ public class EnemyManager : MonoBehaviour
 		}
 		if (!GameManager.IsBeneath || !ModuleLevelGenerator.GeneratingLevel)
 		{
-			float num2 = (float)Time.frameCount;
+			float frameNumber = (float)Time.frameCount;
 			// Nav step is capped at twice the smoothed delta and at the raw delta, so a single
 			// long frame cannot launch agents.
-			float num3 = Mathf.Min(Time.smoothDeltaTime * 2f, Time.deltaTime) * 1f;
+			float navDeltaTime = Mathf.Min(Time.smoothDeltaTime * 2f, Time.deltaTime) * 1f;
 			int count3 = CharacterManager.enemies.Count;
-			int num4 = 0;
+			int numNavUpdates = 0;
 			for (int l = 0; l < count3; l++)
 			{
 				Enemy enemy4 = CharacterManager.enemies[l];
@@ -309,7 +309,7 @@ public class EnemyManager : MonoBehaviour
 					{
 						enemy4.ForceCheckLOD();
 					}
-					if (flag2)
+					if (isSinglePlayerOrHost)
 					{
 						if (enemy4.navAgentActivated)
 						{
@@ -323,10 +323,10 @@ public class EnemyManager : MonoBehaviour
 						}
 						if (enemy4.inCombat)
 						{
-							if (flag3)
+							if (hasLevel)
 							{
 								Vector3 localPosition = enemy4.transform.localPosition;
-								if (enemy4.forcePositionReset || localPosition.y < num)
+								if (enemy4.forcePositionReset || localPosition.y < resetHeight)
 								{
 									enemy4.MoveToResetPoint();
 								}
@@ -337,17 +337,17 @@ public class EnemyManager : MonoBehaviour
 						{
 							enemy4.DoUpdatePreCombat(deltaTime);
 						}
-						// num4 is never incremented, so this test always passes while it stays 0.
-						if (enemy4.navAgentActivated && num4 < 300)
+						// numNavUpdates is never incremented, so this test always passes while it stays 0.
+						if (enemy4.navAgentActivated && numNavUpdates < 300)
 						{
 							Transform navMeshAgentTransform = enemy4.navMeshAgentTransform;
 							Quaternion localRotation = navMeshAgentTransform.localRotation;
 							Vector3 position = localRotation * Vector3.forward;
-							enemy4.navMeshAgent.DoUpdate(num3, navMeshAgentTransform.localPosition, localRotation, position, num2);
-							enemy4.navMeshAgent.DoUpdateEnd(num3);
+							enemy4.navMeshAgent.DoUpdate(navDeltaTime, navMeshAgentTransform.localPosition, localRotation, position, frameNumber);
+							enemy4.navMeshAgent.DoUpdateEnd(navDeltaTime);
 						}
 					}
-					else if (flag)
+					else if (isMultiplayer)
 					{
 						enemy4.DoUpdateMuliplayerClient();
 					}
@@ -364,7 +364,7 @@ public class EnemyManager : MonoBehaviour
 			int count5;
 			int count6;
 			int count7;
-			if (flag2)
+			if (isSinglePlayerOrHost)
 			{
 				count5 = CharacterManager.enemiesOnFire.Count;
 				int m = 0;
@@ -415,26 +415,26 @@ public class EnemyManager : MonoBehaviour
 				}
 			}
 			count7 = CharacterManager.enemiesStunned.Count;
-			int num5 = 0;
-			while (num5 < count7)
+			int stunnedIndex = 0;
+			while (stunnedIndex < count7)
 			{
-				Enemy enemy7 = CharacterManager.enemiesStunned[num5];
+				Enemy enemy7 = CharacterManager.enemiesStunned[stunnedIndex];
 				if (enemy7 != null)
 				{
 					enemy7.EntangleUpdate();
 					if (!enemy7.isEntangled)
 					{
-						num5--;
+						stunnedIndex--;
 						count7--;
 					}
 				}
 				else
 				{
-					CharacterManager.enemiesStunned.RemoveAt(num5);
-					num5--;
+					CharacterManager.enemiesStunned.RemoveAt(stunnedIndex);
+					stunnedIndex--;
 					count7--;
 				}
-				num5++;
+				stunnedIndex++;
 			}
 			// Relation icons are refreshed for one full pass only. Setting the flag again requests
 			// another pass.
@@ -444,24 +444,24 @@ public class EnemyManager : MonoBehaviour
 
 	private void LateUpdate()
 	{
-		bool flag = NetworkManager.IsMultiplayer;
+		bool isMultiplayer = NetworkManager.IsMultiplayer;
 		bool isHost = NetworkManager.IsHost;
 		int count = EnemyManager.EnemiesToDestroy.Count;
 		if (count > 0)
 		{
-			if (flag && isHost)
+			if (isMultiplayer && isHost)
 			{
-				byte[] array = new byte[4 * count + 1];
+				byte[] packet = new byte[4 * count + 1];
 				for (int i = 0; i < count; i++)
 				{
 					Enemy enemy = EnemyManager.EnemiesToDestroy[i];
 					if (enemy != null)
 					{
-						Array.Copy(BitConverter.GetBytes(enemy.GetNetworkID()), 0, array, i * 4, 4);
+						Array.Copy(BitConverter.GetBytes(enemy.GetNetworkID()), 0, packet, i * 4, 4);
 					}
 				}
-				array[array.Length - 1] = NetworkManager.InsertLevelPacketIDIntoUpperBit(24);
-				NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, array, 24);
+				packet[packet.Length - 1] = NetworkManager.InsertLevelPacketIDIntoUpperBit(24);
+				NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, packet, 24);
 			}
 			for (int j = 0; j < EnemyManager.EnemiesToDestroy.Count; j++)
 			{
@@ -474,41 +474,41 @@ public class EnemyManager : MonoBehaviour
 		}
 		if (!GameManager.IsBeneath || !ModuleLevelGenerator.GeneratingLevel)
 		{
-			int num = CharacterManager.enemies.Count;
-			if (num > 0)
+			int enemyCount = CharacterManager.enemies.Count;
+			if (enemyCount > 0)
 			{
-				bool flag2 = false;
-				int num2 = 1;
-				if (flag && isHost && CharacterManager.LastEnemyMovePacketTime < Time.realtimeSinceStartup - CharacterManager.EnemyMovePacketFrequency)
+				bool sendMovePacket = false;
+				int numGroups = 1;
+				if (isMultiplayer && isHost && CharacterManager.LastEnemyMovePacketTime < Time.realtimeSinceStartup - CharacterManager.EnemyMovePacketFrequency)
 				{
 					// Live enemies are split into groups of 65, and each move-packet tick sends
 					// one group. Example: 200 live enemies make 4 groups. Once the current group
 					// reaches the group count, it wraps to 0 and the packet index advances.
-					num2 = Mathf.CeilToInt((float)(CharacterManager.totalEnemiesAdded - CharacterManager.EnemiesKilled) / 65f);
-					if (CharacterManager.EnemyUpdatePacketGroupCurrent >= num2)
+					numGroups = Mathf.CeilToInt((float)(CharacterManager.totalEnemiesAdded - CharacterManager.EnemiesKilled) / 65f);
+					if (CharacterManager.EnemyUpdatePacketGroupCurrent >= numGroups)
 					{
 						CharacterManager.EnemyUpdatePacketGroupCurrent = 0;
 						CharacterManager.EnemyUpdatePacketIndex++;
 					}
-					flag2 = true;
+					sendMovePacket = true;
 					CharacterManager.BeginEnemyMovePacket();
 				}
 				int enemyUpdatePacketGroupCurrent = CharacterManager.EnemyUpdatePacketGroupCurrent;
-				int num3 = enemyUpdatePacketGroupCurrent * 65;
-				int num4 = num3 + 65;
-				int num5 = 0;
-				short num6 = 0;
-				short num7 = 0;
+				int groupStart = enemyUpdatePacketGroupCurrent * 65;
+				int groupEnd = groupStart + 65;
+				int liveIndex = 0;
+				short firstEnemyIndex = 0;
+				short lastEnemyIndex = 0;
 				float time = Time.time;
-				bool flag3 = !flag || isHost;
-				for (int i = 0; i < num; i++)
+				bool isSinglePlayerOrHost = !isMultiplayer || isHost;
+				for (int i = 0; i < enemyCount; i++)
 				{
 					Enemy enemy2 = CharacterManager.enemies[i];
 					if (enemy2 != null && enemy2.hasRunStart)
 					{
 						if (!enemy2.isDead)
 						{
-							if (flag3)
+							if (isSinglePlayerOrHost)
 							{
 								// Health can drop to zero during the frame. The kill is deferred
 								// until at least one LateUpdate has already run for this enemy.
@@ -547,21 +547,21 @@ public class EnemyManager : MonoBehaviour
 											}
 										}
 									}
-									if (flag2)
+									if (sendMovePacket)
 									{
-										// num5 counts only living host-simulated enemies. Those in
+										// liveIndex counts only living host-simulated enemies. Those in
 										// positions [group*65, group*65+65) go into this packet,
 										// and the first and last enemyIndex mark the range sent.
-										if (num5 >= num3 && num5 < num4)
+										if (liveIndex >= groupStart && liveIndex < groupEnd)
 										{
-											if (num5 == num3)
+											if (liveIndex == groupStart)
 											{
-												num6 = enemy2.enemyIndex;
+												firstEnemyIndex = enemy2.enemyIndex;
 											}
-											num7 = enemy2.enemyIndex;
+											lastEnemyIndex = enemy2.enemyIndex;
 											enemy2.DoLateUpdateMultiplayerHost(enemyUpdatePacketGroupCurrent);
 										}
-										num5++;
+										liveIndex++;
 									}
 									if (!enemy2.navAgentActivated)
 									{
@@ -570,7 +570,7 @@ public class EnemyManager : MonoBehaviour
 									enemy2.UpdateLOD();
 								}
 							}
-							else if (flag)
+							else if (isMultiplayer)
 							{
 								enemy2.DoLateUpdateMultiplayerClient();
 							}
@@ -579,9 +579,9 @@ public class EnemyManager : MonoBehaviour
 							if (enemy2 == null || !enemy2.enabled || enemy2.isDead)
 							{
 								int count2 = CharacterManager.enemies.Count;
-								if (num != count2)
+								if (enemyCount != count2)
 								{
-									num = count2;
+									enemyCount = count2;
 									i--;
 								}
 							}
@@ -597,9 +597,9 @@ public class EnemyManager : MonoBehaviour
 						}
 					}
 				}
-				if (flag2)
+				if (sendMovePacket)
 				{
-					CharacterManager.SendEnemyMovePacket((byte)num2, num6, num7);
+					CharacterManager.SendEnemyMovePacket((byte)numGroups, firstEnemyIndex, lastEnemyIndex);
 				}
 			}
 			// Dead bodies still need LOD updates from their hips. An entry is dropped once the
