@@ -156,15 +156,15 @@ public class EnemyLeaper : EnemyBeneathMelee
 		// a second, and the clip is then disabled.
 		if (animStateLeaperLand.enabled && animStateLeaperLand.normalizedTime >= 1f)
 		{
-			float num = animStateLeaperLand.weight;
-			num -= Time.deltaTime * 3f;
-			if (num <= 0f)
+			float landWeight = animStateLeaperLand.weight;
+			landWeight -= Time.deltaTime * 3f;
+			if (landWeight <= 0f)
 			{
-				num = 0f;
+				landWeight = 0f;
 				animStateLeaperLand.enabled = false;
 			}
-			animStateLeaperLand.weight = num;
-			animStateLeaperIdle.weight = 1f - num;
+			animStateLeaperLand.weight = landWeight;
+			animStateLeaperIdle.weight = 1f - landWeight;
 		}
 		else
 		{
@@ -175,21 +175,21 @@ public class EnemyLeaper : EnemyBeneathMelee
 			// The rotate blend is used only at close LOD levels, and is zeroed farther away.
 			if (lodDistance < 3)
 			{
-				float num2 = base.transform.localEulerAngles.y;
+				float yRotation = base.transform.localEulerAngles.y;
 				// Yaw speed here is measured in degrees per second. It can spike when the angle
 				// wraps between 359 and 0.
-				float num3 = Mathf.Abs(num2 - previousYRotation) / Time.deltaTime;
+				float yawSpeed = Mathf.Abs(yRotation - previousYRotation) / Time.deltaTime;
 				animStateLeaperRotate.enabled = true;
 				animStateLeaperRotate.speed = 1f;
-				float num4 = PrideTor.InverseLerpClamped(0.01f, 10f, num3);
-				animStateLeaperRotate.weight = Mathf.Lerp(animStateLeaperRotate.weight, num4, Time.deltaTime * 2f);
+				float rotateWeight = PrideTor.InverseLerpClamped(0.01f, 10f, yawSpeed);
+				animStateLeaperRotate.weight = Mathf.Lerp(animStateLeaperRotate.weight, rotateWeight, Time.deltaTime * 2f);
 				// Snaps the weight once it is within 0.03, so the lerp does not creep toward its
 				// target forever.
-				if (Mathf.Abs(animStateLeaperRotate.weight - num4) < 0.03f)
+				if (Mathf.Abs(animStateLeaperRotate.weight - rotateWeight) < 0.03f)
 				{
-					animStateLeaperRotate.weight = num4;
+					animStateLeaperRotate.weight = rotateWeight;
 				}
-				previousYRotation = num2;
+				previousYRotation = yRotation;
 			}
 			else
 			{
@@ -215,10 +215,10 @@ public class EnemyLeaper : EnemyBeneathMelee
 		if (!IsKnockedDown && (bool)bodyPartHead)
 		{
 			impactAnimating = true;
-			Vector3 vector = base.transform.InverseTransformPoint(hitFromPoint);
-			vector.y = 0f;
-			vector.Normalize();
-			SetImpactAnimation(vector * impactAnimationAmount, impactHead, impactBody);
+			Vector3 localHitDirection = base.transform.InverseTransformPoint(hitFromPoint);
+			localHitDirection.y = 0f;
+			localHitDirection.Normalize();
+			SetImpactAnimation(localHitDirection * impactAnimationAmount, impactHead, impactBody);
 			StartCoroutine(EndImpactAnimation());
 		}
 	}
@@ -348,16 +348,16 @@ public class EnemyLeaper : EnemyBeneathMelee
 			// the body.
 			if (!charging && (!stopped || target == null))
 			{
-				bool flag = !pickingUpWeapon && (bool)weaponToPickUp;
-				if (flag && ((bool)weapon && !weaponToPickUp.isShield || (hasShield && weaponToPickUp.isShield)))
+				bool rotatingToPickup = !pickingUpWeapon && (bool)weaponToPickUp;
+				if (rotatingToPickup && ((bool)weapon && !weaponToPickUp.isShield || (hasShield && weaponToPickUp.isShield)))
 				{
-					flag = false;
+					rotatingToPickup = false;
 				}
-				if (flag)
+				if (rotatingToPickup)
 				{
-					flag = RotateToFacePickup();
+					rotatingToPickup = RotateToFacePickup();
 				}
-				if (!flag && !pickingUpWeapon)
+				if (!rotatingToPickup && !pickingUpWeapon)
 				{
 					Quaternion localRotation = navMeshAgentTransform.localRotation;
 					if (previousRotation.x != localRotation.x || previousRotation.z != localRotation.z || previousRotation.y != localRotation.y || previousRotation.w != localRotation.w)
@@ -392,9 +392,9 @@ public class EnemyLeaper : EnemyBeneathMelee
 		dirToTarget.z = targetPosition.z - localPosition.z;
 		if (canRotate && (dirToTarget.x != 0f || dirToTarget.z != 0f))
 		{
-			float num = 1f / Mathf.Sqrt(dirToTarget.x * dirToTarget.x + dirToTarget.z * dirToTarget.z);
-			dirToTarget.x *= num;
-			dirToTarget.z *= num;
+			float inverseLength = 1f / Mathf.Sqrt(dirToTarget.x * dirToTarget.x + dirToTarget.z * dirToTarget.z);
+			dirToTarget.x *= inverseLength;
+			dirToTarget.z *= inverseLength;
 			Quaternion localRotation = base.transform.localRotation;
 			Quaternion to = Quaternion.LookRotation(dirToTarget, PrideTor.Vector3Up);
 			if (Quaternion.Angle(localRotation, to) > 2f)
@@ -444,21 +444,21 @@ public class EnemyLeaper : EnemyBeneathMelee
 
 	public override void ClientSyncSubState(byte[] data)
 	{
-		bool num = (data[0] & 1) == 1;
+		bool isCharging = (data[0] & 1) == 1;
 		// A client that sees charging switch on runs the launch effects itself, because only the
 		// host runs ChargeUpdate's start logic.
-		if (num && !charging)
+		if (isCharging && !charging)
 		{
 			EndChargePrepare();
 		}
-		bool flag = (data[0] & 2) == 2;
+		bool isSoundMoving = (data[0] & 2) == 2;
 		if ((data[0] & 4) == 4)
 		{
 			EndChargeAnimation();
 		}
-		if (flag != soundMovingIsPlaying)
+		if (isSoundMoving != soundMovingIsPlaying)
 		{
-			soundMovingIsPlaying = flag;
+			soundMovingIsPlaying = isSoundMoving;
 			if (!soundMovingIsPlaying)
 			{
 				soundMoving.Stop(true, false);
@@ -466,7 +466,7 @@ public class EnemyLeaper : EnemyBeneathMelee
 		}
 		// This is assigned last, so the check above still compares against the state from before
 		// this packet.
-		charging = num;
+		charging = isCharging;
 	}
 
 	public void ChargeUpdate()
@@ -477,8 +477,8 @@ public class EnemyLeaper : EnemyBeneathMelee
 			Vector3 localPosition = xform.localPosition;
 			Vector3 localPosition2 = navMeshAgentTransform.localPosition;
 			Vector3 targetPosition = target.GetTargetPosition();
-			float num = PrideTor.DistanceXZSqr(targetPosition, localPosition2);
-			if (!target.IsInShop() && num <= chargeDistance * chargeDistance && Mathf.Abs(targetPosition.y - localPosition2.y) < chargeDistance * 0.66f)
+			float distanceSqr = PrideTor.DistanceXZSqr(targetPosition, localPosition2);
+			if (!target.IsInShop() && distanceSqr <= chargeDistance * chargeDistance && Mathf.Abs(targetPosition.y - localPosition2.y) < chargeDistance * 0.66f)
 			{
 				Vector3 direction = target.GetTargetPoint() - localPosition;
 				float magnitude = direction.magnitude;
@@ -538,15 +538,15 @@ public class EnemyLeaper : EnemyBeneathMelee
 			lastChargeTimeComplete = Time.time;
 			Debug.DrawLine(xform.localPosition, targetEstimate, Color.magenta, Time.deltaTime);
 			xform.localRotation = Quaternion.RotateTowards(xform.localRotation, chargeRotation, Time.deltaTime * rotationSpeed);
-			float num2 = timeCharging;
+			float previousTimeCharging = timeCharging;
 			// A leap with no hit ends once timeCharging reaches 1. Its duration depends only on
 			// chargeDistance and chargeSpeed, not on how far away the estimate actually is.
 			timeCharging += Time.deltaTime * chargeTSpeed * 1f;
-			bool flag = false;
+			bool endCharge = false;
 			if (timeCharging >= 1f)
 			{
 				timeCharging = 1f;
-				flag = true;
+				endCharge = true;
 				navMeshAgent.useForcedVelocity = true;
 				rvoController.doAvoidance = false;
 				navMeshAgent.forcedVelocity.Set(0f, 0f, 0f);
@@ -563,9 +563,9 @@ public class EnemyLeaper : EnemyBeneathMelee
 					PlayAnimation("fly", PlayMode.StopAll, 0f, sync: true);
 				}
 				// Fires once, on the frame progress crosses StopMovingRangeMultiplier, by
-				// comparing against the progress from the previous frame (num2). This starts the
+				// comparing against the progress from the previous frame (previousTimeCharging). This starts the
 				// landing animation before the movement finishes.
-				if (timeCharging >= StopMovingRangeMultiplier && num2 < StopMovingRangeMultiplier)
+				if (timeCharging >= StopMovingRangeMultiplier && previousTimeCharging < StopMovingRangeMultiplier)
 				{
 					EndChargeAnimation();
 				}
@@ -580,7 +580,7 @@ public class EnemyLeaper : EnemyBeneathMelee
 				// If the hit comes before the landing point was crossed, the landing animation has
 				// not played yet, so it is triggered here. Otherwise only the travel sound is
 				// stopped, because EndChargeAnimation already ran.
-				if (num2 < StopMovingRangeMultiplier)
+				if (previousTimeCharging < StopMovingRangeMultiplier)
 				{
 					EndChargeAnimation();
 				}
@@ -590,12 +590,12 @@ public class EnemyLeaper : EnemyBeneathMelee
 					soundMovingIsPlaying = false;
 					SyncSubState();
 				}
-				flag = true;
+				endCharge = true;
 			}
 			// Ending the leap clears charging before syncing, so clients receive the cleared
 			// charge bit. The agent is then pointed along the body's flattened forward so it does
 			// not snap back to its old heading.
-			if (flag)
+			if (endCharge)
 			{
 				charging = false;
 				SyncSubState();
@@ -619,12 +619,12 @@ public class EnemyLeaper : EnemyBeneathMelee
 		{
 			return;
 		}
-		float num = 3f;
-		float num2 = leftHandPunchWeapon.damageAmountForEnemies;
+		float impactTime = 3f;
+		float damage = leftHandPunchWeapon.damageAmountForEnemies;
 		byte impactLiveGlove = 0;
 		if (target.IsLocalPlayer())
 		{
-			if (EnemyAttackPlayer(num2, num, target != null && target.IsAPlayer(), impactLiveGlove, null))
+			if (EnemyAttackPlayer(damage, impactTime, target != null && target.IsAPlayer(), impactLiveGlove, null))
 			{
 				hitSomethingThisAttack = true;
 				JALVIRIOSoundManager.PlayOneShot("LeaperLeapHit", base.transform.position, JALVIRIOSoundManager.SoundType.Effect);
@@ -632,20 +632,20 @@ public class EnemyLeaper : EnemyBeneathMelee
 		}
 		else if (NetworkManager.IsMultiplayer && target != null && target.IsAPlayer())
 		{
-			byte[] array = new byte[9];
-			System.Array.Copy(System.BitConverter.GetBytes(num2), 0, array, 0, 4);
-			System.Array.Copy(System.BitConverter.GetBytes(num), 0, array, 4, 4);
-			array[8] = impactLiveGlove;
-			CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Specific, NetworkManager.Instance.GetNetPlayer(target.GetPlayerID()).implementationObject, enemyIndex, 9, array);
+			byte[] packet = new byte[9];
+			System.Array.Copy(System.BitConverter.GetBytes(damage), 0, packet, 0, 4);
+			System.Array.Copy(System.BitConverter.GetBytes(impactTime), 0, packet, 4, 4);
+			packet[8] = impactLiveGlove;
+			CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Specific, NetworkManager.Instance.GetNetPlayer(target.GetPlayerID()).implementationObject, enemyIndex, 9, packet);
 		}
 	}
 
 	public override void EnemyAttackPlayerSync(byte[] data)
 	{
-		float num = System.BitConverter.ToSingle(data, 0);
+		float damage = System.BitConverter.ToSingle(data, 0);
 		float impactTime = System.BitConverter.ToSingle(data, 4);
 		byte impactLiveGlove = data[8];
-		if ((bool)EntityManager.MainPlayer && base.transform != null && EntityManager.MainPlayer.GetPunched(base.transform, num, 1f, impactTime, (weapon != null) ? weapon : leftHandPunchWeapon, Vector3.zero, impactLiveGlove, baseImpactForce, this))
+		if ((bool)EntityManager.MainPlayer && base.transform != null && EntityManager.MainPlayer.GetPunched(base.transform, damage, 1f, impactTime, (weapon != null) ? weapon : leftHandPunchWeapon, Vector3.zero, impactLiveGlove, baseImpactForce, this))
 		{
 			hitSomethingThisAttack = true;
 			JALVIRIOSoundManager.PlayOneShot("LeaperLeapHit", base.transform.position, JALVIRIOSoundManager.SoundType.Effect);
