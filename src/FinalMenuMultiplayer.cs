@@ -107,8 +107,8 @@ public class FinalMenuMultiplayer : MonoBehaviour
 		{
 			// The Play button needs a host, no scene load, at least one other player and everyone
 			// fully connected.
-			bool flag = NetworkManager.IsMultiplayerAndHost && !NetSceneManager.Instance.IsLoading() && NetworkManager.Instance.numPlayers > 1 && NetworkManager.AllPlayersConnected;
-			if (flag)
+			bool showPlayButton = NetworkManager.IsMultiplayerAndHost && !NetSceneManager.Instance.IsLoading() && NetworkManager.Instance.numPlayers > 1 && NetworkManager.AllPlayersConnected;
+			if (showPlayButton)
 			{
 				this.showPlayButtonTimer += Time.unscaledDeltaTime;
 				// With two players the button appears after 1 second of these conditions holding;
@@ -117,21 +117,21 @@ public class FinalMenuMultiplayer : MonoBehaviour
 				{
 					if (this.showPlayButtonTimer < 1f)
 					{
-						flag = false;
+						showPlayButton = false;
 					}
 				}
 				else if (this.showPlayButtonTimer < 4f)
 				{
-					flag = false;
+					showPlayButton = false;
 				}
 			}
 			else
 			{
 				this.showPlayButtonTimer = 0f;
 			}
-			if (this.connectedObjectsHostWithPlayers[l].activeSelf != flag)
+			if (this.connectedObjectsHostWithPlayers[l].activeSelf != showPlayButton)
 			{
-				this.connectedObjectsHostWithPlayers[l].SetActive(flag);
+				this.connectedObjectsHostWithPlayers[l].SetActive(showPlayButton);
 			}
 		}
 		for (int m = 0; m < this.disconnectedObjects.Length; m++)
@@ -173,10 +173,10 @@ public class FinalMenuMultiplayer : MonoBehaviour
 			this.backButton.Label = this.translationDISCONNECT;
 		}
 		// The download failure hint only matters for user-created (workshop) levels.
-		bool flag2 = this.anyLevelSelect.IsUGCLevel();
-		if (flag2 != this.downloadFailHint.activeSelf)
+		bool isUGCLevel = this.anyLevelSelect.IsUGCLevel();
+		if (isUGCLevel != this.downloadFailHint.activeSelf)
 		{
-			this.downloadFailHint.SetActive(flag2);
+			this.downloadFailHint.SetActive(isUGCLevel);
 		}
 		if (NetworkManager.IsMultiplayer)
 		{
@@ -237,24 +237,24 @@ public class FinalMenuMultiplayer : MonoBehaviour
 						// In Beneath mode the UGC value holds progress: bits 0-3 mark each boss
 						// beaten, bits 8-13 the energy upgrades (0..63) and bits 14-18 the shard
 						// upgrades (0..31).
-						bool flag3 = (NetworkManager.CurrentServerUGCLevelInfo & 1UL) == 1UL;
-						bool flag4 = (NetworkManager.CurrentServerUGCLevelInfo & 2UL) == 2UL;
-						bool flag5 = (NetworkManager.CurrentServerUGCLevelInfo & 4UL) == 4UL;
-						bool flag6 = (NetworkManager.CurrentServerUGCLevelInfo & 8UL) == 8UL;
+						bool boss1Beaten = (NetworkManager.CurrentServerUGCLevelInfo & 1UL) == 1UL;
+						bool boss2Beaten = (NetworkManager.CurrentServerUGCLevelInfo & 2UL) == 2UL;
+						bool boss3Beaten = (NetworkManager.CurrentServerUGCLevelInfo & 4UL) == 4UL;
+						bool boss4Beaten = (NetworkManager.CurrentServerUGCLevelInfo & 8UL) == 8UL;
 						// Example: a value of 0x2A05 gives bosses 1 and 3 beaten, energy 0x2A05>>8
 						// & 63 = 42, and shards 0.
-						int num = (int)((uint)(NetworkManager.CurrentServerUGCLevelInfo >> 8) & 63U);
-						int num2 = (int)((uint)(NetworkManager.CurrentServerUGCLevelInfo >> 14) & 31U);
-						this.bossesUnbeaten[0].enabled = !flag3;
-						this.bossesUnbeaten[1].enabled = !flag4;
-						this.bossesUnbeaten[2].enabled = !flag5;
-						this.bossesUnbeaten[3].enabled = !flag6;
-						this.bossesBeaten[0].enabled = flag3;
-						this.bossesBeaten[1].enabled = flag4;
-						this.bossesBeaten[2].enabled = flag5;
-						this.bossesBeaten[3].enabled = flag6;
-						this.beneathEnergyUpgrades.text = num.ToString() + "/45";
-						this.beneathShardUpgrades.text = num2.ToString() + "/21";
+						int energyUpgrades = (int)((uint)(NetworkManager.CurrentServerUGCLevelInfo >> 8) & 63U);
+						int shardUpgrades = (int)((uint)(NetworkManager.CurrentServerUGCLevelInfo >> 14) & 31U);
+						this.bossesUnbeaten[0].enabled = !boss1Beaten;
+						this.bossesUnbeaten[1].enabled = !boss2Beaten;
+						this.bossesUnbeaten[2].enabled = !boss3Beaten;
+						this.bossesUnbeaten[3].enabled = !boss4Beaten;
+						this.bossesBeaten[0].enabled = boss1Beaten;
+						this.bossesBeaten[1].enabled = boss2Beaten;
+						this.bossesBeaten[2].enabled = boss3Beaten;
+						this.bossesBeaten[3].enabled = boss4Beaten;
+						this.beneathEnergyUpgrades.text = energyUpgrades.ToString() + "/45";
+						this.beneathShardUpgrades.text = shardUpgrades.ToString() + "/21";
 					}
 					else if (NetworkManager.CurrentServerLevelInfo >= 0)
 					{
@@ -333,14 +333,14 @@ public class FinalMenuMultiplayer : MonoBehaviour
 		}
 		if (NetworkManager.Instance.IsTryingToConnect)
 		{
-			string text = this.translationSEARCHING;
+			string searchingLabel = this.translationSEARCHING;
 			// Cycles one to three dots each second while searching.
-			int num4 = (int)Time.realtimeSinceStartup % 3 + 1;
-			for (int i = 0; i < num4; i++)
+			int numDots = (int)Time.realtimeSinceStartup % 3 + 1;
+			for (int i = 0; i < numDots; i++)
 			{
-				text += ".";
+				searchingLabel += ".";
 			}
-			this.findGameButton.Label = text;
+			this.findGameButton.Label = searchingLabel;
 		}
 		else
 		{
@@ -490,19 +490,19 @@ public class FinalMenuMultiplayer : MonoBehaviour
 	{
 		if (NetworkManager.IsMultiplayerAndHost)
 		{
-			int num;
-			ulong num2;
-			string text = this.LevelNameFromLevelSelect(out num, out num2);
+			int levelId;
+			ulong ugcId;
+			string levelName = this.LevelNameFromLevelSelect(out levelId, out ugcId);
 			// The session is resent only when the level id, UGC id or name differs from what the
 			// lobby advertises.
-			if (num != (int)ServerListManager.thisServer.levelInfo || num2 != ServerListManager.thisServer.ugcLevelInfo || ServerListManager.thisServer.levelName != text)
+			if (levelId != (int)ServerListManager.thisServer.levelInfo || ugcId != ServerListManager.thisServer.ugcLevelInfo || ServerListManager.thisServer.levelName != levelName)
 			{
-				ServerListManager.thisServer.levelName = text;
-				ServerListManager.thisServer.levelInfo = num;
-				ServerListManager.thisServer.ugcLevelInfo = num2;
+				ServerListManager.thisServer.levelName = levelName;
+				ServerListManager.thisServer.levelInfo = levelId;
+				ServerListManager.thisServer.ugcLevelInfo = ugcId;
 				// Beneath (254) is not an arena challenge, so the challenge index is cleared to
 				// -1.
-				Arena.CurrentChallengeIndex = ((num == 254) ? -1 : num);
+				Arena.CurrentChallengeIndex = ((levelId == 254) ? -1 : levelId);
 				NetworkManager.SendSessionInfo();
 			}
 		}
@@ -543,23 +543,23 @@ public class FinalMenuMultiplayer : MonoBehaviour
 		this.ClearServerList();
 		if (this.serverList != null)
 		{
-			int num = this.serverList.Length;
-			this.serverEntryObjects = new GameObject[num];
-			for (int i = 0; i < num; i++)
+			int serverCount = this.serverList.Length;
+			this.serverEntryObjects = new GameObject[serverCount];
+			for (int i = 0; i < serverCount; i++)
 			{
-				RectTransform component = this.serverEntryTemplate.GetComponent<RectTransform>();
+				RectTransform templateRect = this.serverEntryTemplate.GetComponent<RectTransform>();
 				this.serverEntryObjects[i] = UnityEngine.Object.Instantiate<GameObject>(this.serverEntryTemplate);
-				RectTransform component2 = this.serverEntryObjects[i].GetComponent<RectTransform>();
+				RectTransform entryRect = this.serverEntryObjects[i].GetComponent<RectTransform>();
 				this.serverEntryObjects[i].SetActive(true);
-				component2.SetParent(component.parent);
-				Vector2 anchoredPosition = component.anchoredPosition;
+				entryRect.SetParent(templateRect.parent);
+				Vector2 anchoredPosition = templateRect.anchoredPosition;
 				// Entries are placed 75 units apart, copying the template's size and scale.
 				anchoredPosition.y += -75f * (float)i;
-				component2.anchoredPosition = anchoredPosition;
-				component2.sizeDelta = component.sizeDelta;
-				component2.right = component.right;
-				component2.localScale = component.localScale;
-				FinalMenuServerEntryUI component3 = this.serverEntryObjects[i].GetComponent<FinalMenuServerEntryUI>();
+				entryRect.anchoredPosition = anchoredPosition;
+				entryRect.sizeDelta = templateRect.sizeDelta;
+				entryRect.right = templateRect.right;
+				entryRect.localScale = templateRect.localScale;
+				FinalMenuServerEntryUI entryUI = this.serverEntryObjects[i].GetComponent<FinalMenuServerEntryUI>();
 				string name = this.serverList[i].serverName;
 				string error = "";
 				// Servers on another version show an error and are passed as not joinable.
@@ -567,12 +567,12 @@ public class FinalMenuMultiplayer : MonoBehaviour
 				{
 					error = "Wrong Version (" + this.serverList[i].version + ")";
 				}
-				component3.Set(name, error, this.serverList[i].levelName, this.serverList[i].numPlayers, this.serverList[i].maxPlayers, this.serverList[i].ping, this.serverList[i].data, this, this.serverList[i].version == PaintTheTownRed.RuntimeVersion);
+				entryUI.Set(name, error, this.serverList[i].levelName, this.serverList[i].numPlayers, this.serverList[i].maxPlayers, this.serverList[i].ping, this.serverList[i].data, this, this.serverList[i].version == PaintTheTownRed.RuntimeVersion);
 			}
 			Vector2 sizeDelta = this.serverListScrollContent.GetComponent<RectTransform>().sizeDelta;
 			// The height grows by 75 per entry plus 20, matching the row spacing, e.g. 3 servers
 			// give 245.
-			sizeDelta.y = (float)num * 75f + 20f;
+			sizeDelta.y = (float)serverCount * 75f + 20f;
 			this.serverListScrollContent.GetComponent<RectTransform>().sizeDelta = sizeDelta;
 		}
 	}
@@ -602,17 +602,17 @@ public class FinalMenuMultiplayer : MonoBehaviour
 			{
 				// Assumes connectedPlayers holds at least numPlayers entries.
 				NetworkManager.NetPlayer netPlayer = NetworkManager.Instance.connectedPlayers[i];
-				RectTransform component = this.playerListEntryTemplate.GetComponent<RectTransform>();
+				RectTransform templateRect = this.playerListEntryTemplate.GetComponent<RectTransform>();
 				this.playerListEntryObjects[i] = UnityEngine.Object.Instantiate<GameObject>(this.playerListEntryTemplate);
-				RectTransform component2 = this.playerListEntryObjects[i].GetComponent<RectTransform>();
+				RectTransform entryRect = this.playerListEntryObjects[i].GetComponent<RectTransform>();
 				this.playerListEntryObjects[i].SetActive(true);
-				component2.SetParent(component.parent);
-				Vector2 anchoredPosition = component.anchoredPosition;
+				entryRect.SetParent(templateRect.parent);
+				Vector2 anchoredPosition = templateRect.anchoredPosition;
 				anchoredPosition.y += -40f * (float)i;
-				component2.anchoredPosition = anchoredPosition;
-				component2.sizeDelta = component.sizeDelta;
-				component2.right = component.right;
-				component2.localScale = component.localScale;
+				entryRect.anchoredPosition = anchoredPosition;
+				entryRect.sizeDelta = templateRect.sizeDelta;
+				entryRect.right = templateRect.right;
+				entryRect.localScale = templateRect.localScale;
 				this.playerListEntryObjects[i].GetComponent<ConnectedPlayerEntryUI>().Set(netPlayer.playerName, netPlayer.state != NetworkManager.NetPlayer.State.Connected);
 				if (netPlayer.state != NetworkManager.NetPlayer.State.Connected)
 				{
