@@ -61,10 +61,10 @@ public class LevelEditorPrimitive : LogicTrigger
                 // loop. Each is read only if the array is long enough.
                 if (extraObjectInfoForProp.intValues != null && extraObjectInfoForProp.intValues.Length != 0)
                 {
-                    MeshRenderer component = child.gameObject.GetComponent<MeshRenderer>();
-                    if ((bool)component)
+                    MeshRenderer meshRenderer = child.gameObject.GetComponent<MeshRenderer>();
+                    if ((bool)meshRenderer)
                     {
-                        component.sharedMaterial = LevelEditor.GetMaterial((ushort)extraObjectInfoForProp.intValues[0].value, true);
+                        meshRenderer.sharedMaterial = LevelEditor.GetMaterial((ushort)extraObjectInfoForProp.intValues[0].value, true);
                     }
                     if (extraObjectInfoForProp.intValues.Length > 1)
                     {
@@ -99,20 +99,20 @@ public class LevelEditorPrimitive : LogicTrigger
                 }
                 if (extraObjectInfoForProp.floatValues != null && extraObjectInfoForProp.floatValues.Length > 2)
                 {
-                    float num = extraObjectInfoForProp.floatValues[0].value;
-                    float num2 = extraObjectInfoForProp.floatValues[1].value;
-                    float num3 = extraObjectInfoForProp.floatValues[2].value;
-                    child.localScale = new Vector3(num, num2, num3);
+                    float scaleX = extraObjectInfoForProp.floatValues[0].value;
+                    float scaleY = extraObjectInfoForProp.floatValues[1].value;
+                    float scaleZ = extraObjectInfoForProp.floatValues[2].value;
+                    child.localScale = new Vector3(scaleX, scaleY, scaleZ);
                     // A primitive collider cannot follow uneven scale. For example, scale (1,2,1)
                     // swaps it for a convex mesh collider.
-                    if (meshColliderIfNonUniform && (num != num2 || num != num3 || num2 != num3))
+                    if (meshColliderIfNonUniform && (scaleX != scaleY || scaleX != scaleZ || scaleY != scaleZ))
                     {
-                        Collider component2 = child.gameObject.GetComponent<Collider>();
-                        if ((bool)component2)
+                        Collider primitiveCollider = child.gameObject.GetComponent<Collider>();
+                        if ((bool)primitiveCollider)
                         {
                             // Destroy only takes effect at the end of the frame, so the old
                             // collider exists alongside the new one until then.
-                            Object.Destroy(component2);
+                            Object.Destroy(primitiveCollider);
                         }
                         if (hasCollision)
                         {
@@ -130,27 +130,27 @@ public class LevelEditorPrimitive : LogicTrigger
                         }
                         if (extraObjectInfoForProp.floatValues.Length > 6)
                         {
-                            float num4 = extraObjectInfoForProp.floatValues[5].value;
-                            float num5 = extraObjectInfoForProp.floatValues[6].value;
+                            float tilingX = extraObjectInfoForProp.floatValues[5].value;
+                            float tilingY = extraObjectInfoForProp.floatValues[6].value;
                             // Tiling of (1,1) keeps the shared mesh. Any other value copies it, so
                             // other props that share the mesh are left unchanged.
-                            if (num4 != 1f || num5 != 1f)
+                            if (tilingX != 1f || tilingY != 1f)
                             {
                                 hasCustomMesh = true;
                                 customMesh = new Mesh();
                                 Mesh sharedMesh = child.gameObject.GetComponent<MeshFilter>().sharedMesh;
                                 customMesh.vertices = sharedMesh.vertices;
-                                int num6 = sharedMesh.uv.Length;
-                                Vector2[] array = new Vector2[num6];
-                                for (int i = 0; i < num6; i++)
+                                int uvCount = sharedMesh.uv.Length;
+                                Vector2[] tiledUVs = new Vector2[uvCount];
+                                for (int i = 0; i < uvCount; i++)
                                 {
-                                    Vector2 vector = sharedMesh.uv[i];
+                                    Vector2 uv = sharedMesh.uv[i];
                                     // For example, tiling (2,3) turns uv (0.5,0.5) into (1,1.5).
-                                    vector.x *= num4;
-                                    vector.y *= num5;
-                                    array[i] = vector;
+                                    uv.x *= tilingX;
+                                    uv.y *= tilingY;
+                                    tiledUVs[i] = uv;
                                 }
-                                customMesh.uv = array;
+                                customMesh.uv = tiledUVs;
                                 customMesh.normals = sharedMesh.normals;
                                 customMesh.tangents = sharedMesh.tangents;
                                 customMesh.triangles = sharedMesh.triangles;
@@ -185,7 +185,7 @@ public class LevelEditorPrimitive : LogicTrigger
         numWaypoints = followPath.Length;
         hasPath = numWaypoints > 0;
         pathProgress = Mathf.Clamp01(pathStartPoint);
-        // With no waypoints this throws on array[0], so only call it with a path that has points.
+        // With no waypoints this throws on segmentLengths[0], so only call it with a path that has points.
         CalculatePathLength();
     }
 
@@ -254,9 +254,9 @@ public class LevelEditorPrimitive : LogicTrigger
         {
             if (pointAlongPath <= waypointRelativeTimes[i])
             {
-                float num = PrideTor.InverseLerp(waypointRelativeTimes[i - 1], waypointRelativeTimes[i], pointAlongPath);
-                rotation = Quaternion.SlerpUnclamped(followPathRotations[i - 1], followPathRotations[i], num);
-                return Vector3.LerpUnclamped(followPath[i - 1], followPath[i], num);
+                float segmentT = PrideTor.InverseLerp(waypointRelativeTimes[i - 1], waypointRelativeTimes[i], pointAlongPath);
+                rotation = Quaternion.SlerpUnclamped(followPathRotations[i - 1], followPathRotations[i], segmentT);
+                return Vector3.LerpUnclamped(followPath[i - 1], followPath[i], segmentT);
             }
         }
         // Falls back to the first point if no segment matched.
@@ -266,15 +266,15 @@ public class LevelEditorPrimitive : LogicTrigger
 
     private void CalculatePathLength()
     {
-        float[] array = new float[numWaypoints];
+        float[] segmentLengths = new float[numWaypoints];
         waypointRelativeTimes = new float[numWaypoints];
-        array[0] = 0f;
+        segmentLengths[0] = 0f;
         totalPathDistance = 0f;
         for (int i = 1; i < numWaypoints; i++)
         {
-            float num = PrideTor.Distance(followPath[i], followPath[i - 1]);
-            array[i] = num;
-            totalPathDistance += num;
+            float segmentLength = PrideTor.Distance(followPath[i], followPath[i - 1]);
+            segmentLengths[i] = segmentLength;
+            totalPathDistance += segmentLength;
         }
         // A path whose points all sit in one place gets a length of 1, which avoids dividing by
         // zero.
@@ -282,13 +282,13 @@ public class LevelEditorPrimitive : LogicTrigger
         {
             totalPathDistance = 1f;
         }
-        float num2 = 0f;
+        float runningTime = 0f;
         // Running totals, for example segment lengths 3 and 1 give 0, 0.75, 1.
         for (int j = 0; j < numWaypoints; j++)
         {
-            float num3 = array[j] / totalPathDistance;
-            waypointRelativeTimes[j] = num2 + num3;
-            num2 += num3;
+            float segmentFraction = segmentLengths[j] / totalPathDistance;
+            waypointRelativeTimes[j] = runningTime + segmentFraction;
+            runningTime += segmentFraction;
         }
         // The last value is forced to exactly 1 so rounding cannot leave a gap at the end.
         waypointRelativeTimes[numWaypoints - 1] = 1f;
