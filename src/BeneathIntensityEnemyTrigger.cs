@@ -45,16 +45,16 @@ public class BeneathIntensityEnemyTrigger : MonoBehaviour
 		float time = Time.time;
 		this.numEnemies = this.enemies.Count;
 		this.numDetectedEnemies = 0;
-		int num = 0;
-		int num2 = 0;
-		int num3 = 0;
+		int numInCombat = 0;
+		int numTier2 = 0;
+		int numTier3 = 0;
 		for (int i = 0; i < this.numEnemies; i++)
 		{
 			Enemy enemy = this.enemies[i];
-			float num4;
+			float distanceIntensity;
 			// Dead, disabled or far-away enemies are removed; the index and count step back so no
 			// entry is skipped.
-			if (enemy == null || enemy.IsDeadOrWillDie() || !enemy.enabled || !this.IntensityAtDistance(position, enemy.GetTargetPosition(), out num4))
+			if (enemy == null || enemy.IsDeadOrWillDie() || !enemy.enabled || !this.IntensityAtDistance(position, enemy.GetTargetPosition(), out distanceIntensity))
 			{
 				this.enemies.RemoveAt(i);
 				this.numEnemies--;
@@ -64,38 +64,38 @@ public class BeneathIntensityEnemyTrigger : MonoBehaviour
 			{
 				// Weight is 1 when fighting a player, 0.4 in combat with others, 0.1 out of
 				// combat.
-				bool flag = enemy.InCombat();
-				bool flag2 = enemy.IsFightingAPlayer();
-				float num5 = 1f;
-				if (!flag)
+				bool inCombat = enemy.InCombat();
+				bool fightingPlayer = enemy.IsFightingAPlayer();
+				float weight = 1f;
+				if (!inCombat)
 				{
-					num5 = 0.1f;
+					weight = 0.1f;
 				}
-				else if (!flag2)
+				else if (!fightingPlayer)
 				{
 					if (enemy.beneathIntensityTier == 2)
 					{
-						num2++;
+						numTier2++;
 					}
 					else if (enemy.beneathIntensityTier == 3)
 					{
-						num3++;
+						numTier3++;
 					}
-					num5 = 0.4f;
-					num++;
+					weight = 0.4f;
+					numInCombat++;
 				}
 				else
 				{
 					if (enemy.beneathIntensityTier == 2)
 					{
-						num2++;
+						numTier2++;
 					}
 					else if (enemy.beneathIntensityTier == 3)
 					{
-						num3++;
+						numTier3++;
 					}
 					this.numDetectedEnemies++;
-					num++;
+					numInCombat++;
 				}
 				// Each recent attack or hit by a player within 15 s adds 1 to combat intensity.
 				if (time - enemy.lastAttackTime < 15f)
@@ -106,22 +106,22 @@ public class BeneathIntensityEnemyTrigger : MonoBehaviour
 				{
 					this.combatIntensity += 1f;
 				}
-				this.intensity += num4 * enemy.beneathIntensity * num5;
+				this.intensity += distanceIntensity * enemy.beneathIntensity * weight;
 			}
 		}
 		// Without any enemy in combat, pressure from idle enemies counts for nothing.
-		if (num == 0)
+		if (numInCombat == 0)
 		{
 			this.intensity = 0f;
 		}
 		// The tier cap allows full intensity only with enough tier 2 or any tier 3 enemies; larger
 		// crowds unlock 0.7, otherwise 0.5.
-		if (num2 >= 3 || num3 >= 1 || (this.numDetectedEnemies > 10 && num2 >= 2))
+		if (numTier2 >= 3 || numTier3 >= 1 || (this.numDetectedEnemies > 10 && numTier2 >= 2))
 		{
 			this.maxIntensityFromTier = 1f;
 			return;
 		}
-		if (this.numDetectedEnemies > 15 && num2 >= 1)
+		if (this.numDetectedEnemies > 15 && numTier2 >= 1)
 		{
 			this.maxIntensityFromTier = 0.7f;
 			return;
@@ -131,18 +131,18 @@ public class BeneathIntensityEnemyTrigger : MonoBehaviour
 
 	private bool IntensityAtDistance(Vector3 a, Vector3 enemyPosition, out float intensity)
 	{
-		float num = a.x - enemyPosition.x;
-		float num2 = Mathf.Abs(a.y - enemyPosition.y);
-		float num3 = a.z - enemyPosition.z;
-		float num4 = num * num + num3 * num3;
+		float dx = a.x - enemyPosition.x;
+		float dy = Mathf.Abs(a.y - enemyPosition.y);
+		float dz = a.z - enemyPosition.z;
+		float distanceXZSqr = dx * dx + dz * dz;
 		intensity = 0f;
 		// Beyond 70 units on the ground plane the enemy is dropped; beyond 60 or 10 vertically it
 		// stays but adds nothing.
-		if (num4 > 4900f)
+		if (distanceXZSqr > 4900f)
 		{
 			return false;
 		}
-		if (num2 > 10f || num4 > 3600f)
+		if (dy > 10f || distanceXZSqr > 3600f)
 		{
 			return true;
 		}
