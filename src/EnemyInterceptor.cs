@@ -90,9 +90,9 @@ public class EnemyInterceptor : EnemyBeneathMelee
 		// Shield elements are made indestructible so normal damage cannot strip them; they break
 		// only when SubclassKillVoxelElements explodes them. The GameObject array is nulled
 		// afterwards, so this runs once per instance.
-		int num = shieldElementsObs.Length;
-		shieldElements = new VoxelElement[num];
-		for (int i = 0; i < num; i++)
+		int numShieldElements = shieldElementsObs.Length;
+		shieldElements = new VoxelElement[numShieldElements];
+		for (int i = 0; i < numShieldElements; i++)
 		{
 			shieldElements[i] = shieldElementsObs[i].GetComponent<VoxelElement>();
 			// Entries without a VoxelElement stay null in shieldElements, and later loops skip
@@ -235,8 +235,8 @@ public class EnemyInterceptor : EnemyBeneathMelee
 			}
 			if (currentState == State.Moving && target != null)
 			{
-				float num = RemainingPathDistance();
-				if (num < 6f)
+				float remainingDistance = RemainingPathDistance();
+				if (remainingDistance < 6f)
 				{
 					speedMod = 1f;
 				}
@@ -244,7 +244,7 @@ public class EnemyInterceptor : EnemyBeneathMelee
 				{
 					// Speed ramps from 1x at 6 units of path left to 2x at 21 units or more. For
 					// example, 13.5 units gives (13.5-6)/15 = 0.5, which is a 1.5x speed modifier.
-					speedMod = Mathf.LerpUnclamped(1f, 2f, Mathf.Clamp01((num - 6f) / 15f));
+					speedMod = Mathf.LerpUnclamped(1f, 2f, Mathf.Clamp01((remainingDistance - 6f) / 15f));
 				}
 			}
 		}
@@ -353,13 +353,13 @@ public class EnemyInterceptor : EnemyBeneathMelee
 		if (NetworkManager.IsSinglePlayerOrHost)
 		{
 			// One flags byte: bit 0 set means shielding. ClientSyncSubState reads the same bit.
-			byte[] array = new byte[1];
+			byte[] packet = new byte[1];
 			if (currentState == State.Shielding)
 			{
-				array[0] |= 1;
+				packet[0] |= 1;
 			}
 			// 19 is the enemy packet type that clients route to ClientSyncSubState.
-			CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Others, null, enemyIndex, 19, array);
+			CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Others, null, enemyIndex, 19, packet);
 		}
 	}
 
@@ -396,36 +396,36 @@ public class EnemyInterceptor : EnemyBeneathMelee
 	{
 		if (currentState == State.Shielding || (!stunned && stopped && !IsLunging && hasTarget && !pickingUpWeapon && !mustPickUpStartingWeapon))
 		{
-			Vector3 vector;
-			vector = (hasTarget ? target.GetTargetPosition() : default(Vector3));
-			Vector3 vector2 = vector;
-			Vector3 vector3 = base.transform.localPosition;
+			Vector3 targetPosition;
+			targetPosition = (hasTarget ? target.GetTargetPosition() : default(Vector3));
+			Vector3 lookTo = targetPosition;
+			Vector3 lookFrom = base.transform.localPosition;
 			// While shielding, the enemy faces away from the protected mage, looking outward along
 			// the line from the mage to itself.
 			if (currentState == State.Shielding)
 			{
-				vector2 = base.transform.localPosition;
-				vector3 = protectInfo.transform.localPosition;
+				lookTo = base.transform.localPosition;
+				lookFrom = protectInfo.transform.localPosition;
 			}
-			dirToTarget.x = vector2.x - vector3.x;
+			dirToTarget.x = lookTo.x - lookFrom.x;
 			dirToTarget.y = 0f;
-			dirToTarget.z = vector2.z - vector3.z;
+			dirToTarget.z = lookTo.z - lookFrom.z;
 			if (dirToTarget.x != 0f || dirToTarget.z != 0f)
 			{
 				// Manual normalisation on the XZ plane. The guard above prevents division by zero
 				// when the two points share XZ.
-				float num = 1f / Mathf.Sqrt(dirToTarget.x * dirToTarget.x + dirToTarget.z * dirToTarget.z);
-				dirToTarget.x *= num;
-				dirToTarget.z *= num;
+				float inverseLength = 1f / Mathf.Sqrt(dirToTarget.x * dirToTarget.x + dirToTarget.z * dirToTarget.z);
+				dirToTarget.x *= inverseLength;
+				dirToTarget.z *= inverseLength;
 				Quaternion localRotation = base.transform.localRotation;
 				Quaternion to = Quaternion.LookRotation(dirToTarget, PrideTor.Vector3Up);
 				if (stopped)
 				{
-					float num2 = Quaternion.Dot(localRotation, to);
+					float dot = Quaternion.Dot(localRotation, to);
 					// Rotation is skipped when the dot product is within 0.0002 of ±1, meaning the
 					// enemy is already facing the target; both signs are needed because q and -q
 					// are the same rotation.
-					if (num2 < 0.9998f && num2 > -0.9998f)
+					if (dot < 0.9998f && dot > -0.9998f)
 					{
 						Quaternion localRotation2 = Quaternion.RotateTowards(localRotation, to, Time.deltaTime * navMeshAgent.rotationSpeed * stationaryRotationSpeedMultiplier * (isAttacking ? rotationRatioWhileAttacking : 1f) * 1f * stunnedSpeed);
 						base.transform.localRotation = localRotation2;
@@ -450,8 +450,8 @@ public class EnemyInterceptor : EnemyBeneathMelee
 		{
 			thisAnimator.speed = 1f;
 		}
-		Vector3 vector = Velocity;
-		float sqrMagnitude = vector.sqrMagnitude;
+		Vector3 velocity = Velocity;
+		float sqrMagnitude = velocity.sqrMagnitude;
 		if (sqrMagnitude < 0.01f)
 		{
 			if (thisAnimator.isInitialized)
@@ -473,9 +473,9 @@ public class EnemyInterceptor : EnemyBeneathMelee
 		{
 			// Strafing blend parameters are used only while shielding, so the enemy can sidestep
 			// while keeping its facing.
-			vector = base.transform.InverseTransformDirection(vector.normalized);
-			thisAnimator.SetFloat("SpeedX", vector.x);
-			thisAnimator.SetFloat("SpeedZ", vector.z);
+			velocity = base.transform.InverseTransformDirection(velocity.normalized);
+			thisAnimator.SetFloat("SpeedX", velocity.x);
+			thisAnimator.SetFloat("SpeedZ", velocity.z);
 		}
 	}
 
@@ -593,16 +593,16 @@ public class EnemyInterceptor : EnemyBeneathMelee
 		// payload plus one flag byte (255) in packet type 9.
 		if (NetworkManager.IsSinglePlayerOrHost && target != null && !IsDeadOrWillDie() && isAttacking && !IsKnockedDown)
 		{
-			float num = target.GetTargetAttackDistance() + (weapon ? weapon.extraWeaponRangeForEnemies : 0f) + extraAttackRange + extraAttackRange2;
+			float attackDistance = target.GetTargetAttackDistance() + (weapon ? weapon.extraWeaponRangeForEnemies : 0f) + extraAttackRange + extraAttackRange2;
 			byte b = byte.MaxValue;
-			EnemyAttackPlayer(attackDamage, num, target != null && target.IsAPlayer(), byte.MaxValue);
+			EnemyAttackPlayer(attackDamage, attackDistance, target != null && target.IsAPlayer(), byte.MaxValue);
 			if (NetworkManager.IsMultiplayer && target != null && target.IsAPlayer())
 			{
-				byte[] array = new byte[9];
-				System.Array.Copy(System.BitConverter.GetBytes(attackDamage), 0, array, 0, 4);
-				System.Array.Copy(System.BitConverter.GetBytes(num), 0, array, 4, 4);
-				array[8] = b;
-				CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Others, null, enemyIndex, 9, array);
+				byte[] packet = new byte[9];
+				System.Array.Copy(System.BitConverter.GetBytes(attackDamage), 0, packet, 0, 4);
+				System.Array.Copy(System.BitConverter.GetBytes(attackDistance), 0, packet, 4, 4);
+				packet[8] = b;
+				CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Others, null, enemyIndex, 9, packet);
 			}
 		}
 		t = 2f;
@@ -633,8 +633,8 @@ public class EnemyInterceptor : EnemyBeneathMelee
 	protected override void SubclassKillVoxelElements()
 	{
 		base.SubclassKillVoxelElements();
-		int num = shieldElements.Length;
-		for (int i = 0; i < num; i++)
+		int numShieldElements = shieldElements.Length;
+		for (int i = 0; i < numShieldElements; i++)
 		{
 			if ((bool)shieldElements[i])
 			{
