@@ -20,12 +20,12 @@ public class GraphicsOptionsMenu : SettingsUI
 		// apply/cancel state.
 		if (!this.hasSetup)
 		{
-			int num = this.graphicsOptions.Length;
-			this.graphicsMenuButtons = new FinalMenuScrollerGraphicsOption[num];
+			int numOptions = this.graphicsOptions.Length;
+			this.graphicsMenuButtons = new FinalMenuScrollerGraphicsOption[numOptions];
 			RectTransform rectTransform = this.templateButton.transform as RectTransform;
 			// Index 0 is the resolution scroller and index 1 the fullscreen scroller, both wired
 			// after this loop; only indices 2 and up are cloned from the template.
-			for (int i = 1; i < num; i++)
+			for (int i = 1; i < numOptions; i++)
 			{
 				GraphicsOptionsMenu.GraphicsMenuOption graphicsMenuOption = this.graphicsOptions[i];
 				GameObject gameObject;
@@ -47,40 +47,40 @@ public class GraphicsOptionsMenu : SettingsUI
 				rectTransform2.anchoredPosition = anchoredPosition;
 				rectTransform2.localRotation = rectTransform.localRotation;
 				rectTransform2.localScale = rectTransform.localScale;
-				FinalMenuScrollerGraphicsOption component = gameObject.GetComponent<FinalMenuScrollerGraphicsOption>();
+				FinalMenuScrollerGraphicsOption optionButton = gameObject.GetComponent<FinalMenuScrollerGraphicsOption>();
 				// The fullscreen scroller is not given a graphicsMenuOption and is initialised
 				// only after the resolution button is linked to it.
 				if (i == 1)
 				{
-					GraphicsMenuButtonFullscreen fullscreenButton = (GraphicsMenuButtonFullscreen)component;
+					GraphicsMenuButtonFullscreen fullscreenButton = (GraphicsMenuButtonFullscreen)optionButton;
 					fullscreenButton.graphicsOptionsMenu = this;
 					this.graphicsMenuButtons[i] = fullscreenButton;
 					fullscreenButton.Label = graphicsMenuOption.name.ToUpper();
 				}
 				else
 				{
-					this.graphicsMenuButtons[i] = component;
-					component.graphicsOptionsMenu = this;
-					component.graphicsMenuOption = graphicsMenuOption;
-					component.Label = graphicsMenuOption.name.ToUpper();
-					component.Init();
+					this.graphicsMenuButtons[i] = optionButton;
+					optionButton.graphicsOptionsMenu = this;
+					optionButton.graphicsMenuOption = graphicsMenuOption;
+					optionButton.Label = graphicsMenuOption.name.ToUpper();
+					optionButton.Init();
 				}
 			}
 			Vector2 sizeDelta = this.scrollContent.GetComponent<RectTransform>().sizeDelta;
 			// Content height covers every row plus a 20 unit margin, e.g. 8 options at -50 gives
 			// 420.
-			sizeDelta.y = (float)num * Mathf.Abs(this.yOffset) + 20f;
+			sizeDelta.y = (float)numOptions * Mathf.Abs(this.yOffset) + 20f;
 			this.scrollContent.GetComponent<RectTransform>().sizeDelta = sizeDelta;
-			GraphicsMenuButtonResolution component2 = this.resolutionScroller.GetComponent<GraphicsMenuButtonResolution>();
+			GraphicsMenuButtonResolution resolutionButton = this.resolutionScroller.GetComponent<GraphicsMenuButtonResolution>();
 			// Resolution and fullscreen reference each other, so both must exist before either
 			// Init runs.
-			component2.fullscreenButton = (GraphicsMenuButtonFullscreen)this.graphicsMenuButtons[1];
-			this.graphicsMenuButtons[0] = component2;
-			component2.graphicsOptionsMenu = this;
-			component2.doTranslation = false;
-			component2.Label = this.graphicsOptions[0].name.ToUpper();
-			component2.Init();
-			((GraphicsMenuButtonFullscreen)this.graphicsMenuButtons[1]).resolutionButton = component2;
+			resolutionButton.fullscreenButton = (GraphicsMenuButtonFullscreen)this.graphicsMenuButtons[1];
+			this.graphicsMenuButtons[0] = resolutionButton;
+			resolutionButton.graphicsOptionsMenu = this;
+			resolutionButton.doTranslation = false;
+			resolutionButton.Label = this.graphicsOptions[0].name.ToUpper();
+			resolutionButton.Init();
+			((GraphicsMenuButtonFullscreen)this.graphicsMenuButtons[1]).resolutionButton = resolutionButton;
 			this.graphicsMenuButtons[1].Init();
 			this.hasSetup = true;
 		}
@@ -177,8 +177,8 @@ public class GraphicsOptionsMenu : SettingsUI
 		this.numOptionsChanged = 0;
 		this.applyButton.SetActive(false);
 		this.cancelButton.SetActive(false);
-		int num = this.graphicsOptions.Length;
-		for (int i = 0; i < num; i++)
+		int numOptions = this.graphicsOptions.Length;
+		for (int i = 0; i < numOptions; i++)
 		{
 			// Unity null check; index slots may be empty if setup has not finished.
 			if (this.graphicsMenuButtons[i])
@@ -195,8 +195,8 @@ public class GraphicsOptionsMenu : SettingsUI
 		this.numOptionsChanged = 0;
 		this.applyButton.SetActive(false);
 		this.cancelButton.SetActive(false);
-		int num = this.graphicsOptions.Length;
-		for (int i = 0; i < num; i++)
+		int numOptions = this.graphicsOptions.Length;
+		for (int i = 0; i < numOptions; i++)
 		{
 			if (this.graphicsMenuButtons[i])
 			{
@@ -231,29 +231,29 @@ public class GraphicsOptionsMenu : SettingsUI
 	/// </summary>
 	public void FindPresetForCurrentSettings()
 	{
-		int num = this.selectedPreset;
+		int previousPreset = this.selectedPreset;
 		this.selectedPreset = -1;
-		int num2 = this.graphicsOptions.Length;
-		int num3 = this.presets.Length;
-		for (int i = 0; i < num3; i++)
+		int numOptions = this.graphicsOptions.Length;
+		int numPresets = this.presets.Length;
+		for (int i = 0; i < numPresets; i++)
 		{
 			// A preset must list one entry per graphics option, otherwise it is skipped and
 			// logged.
-			if (num2 != this.presets[i].optionQualities.Length)
+			if (numOptions != this.presets[i].optionQualities.Length)
 			{
 				Debug.LogError("Preset has incorrect number of options. " + this.presets[i].name);
 			}
 			else
 			{
 				int j;
-				for (j = 0; j < num2; j++)
+				for (j = 0; j < numOptions; j++)
 				{
 					if (this.presets[i].optionQualities[j] >= 0 && this.presets[i].optionQualities[j] != this.graphicsMenuButtons[j].graphicsOptionsIndex)
 					{
 						break;
 					}
 				}
-				if (j >= num2)
+				if (j >= numOptions)
 				{
 					this.selectedPreset = i;
 					break;
@@ -264,26 +264,26 @@ public class GraphicsOptionsMenu : SettingsUI
 		// presets.Length.
 		if (this.selectedPreset < 0)
 		{
-			this.selectedPreset = num3;
-			string[] array = new string[this.presets.Length + 1];
+			this.selectedPreset = numPresets;
+			string[] labelsWithCustom = new string[this.presets.Length + 1];
 			for (int k = 0; k < this.presets.Length; k++)
 			{
-				array[k] = this.presets[k].name;
+				labelsWithCustom[k] = this.presets[k].name;
 			}
-			array[this.presets.Length] = "CUSTOM";
-			this.presetScroller.Labels = array;
+			labelsWithCustom[this.presets.Length] = "CUSTOM";
+			this.presetScroller.Labels = labelsWithCustom;
 			this.presetScroller.Index = this.selectedPreset;
 			return;
 		}
-		string[] array2 = new string[this.presets.Length];
+		string[] labels = new string[this.presets.Length];
 		for (int l = 0; l < this.presets.Length; l++)
 		{
-			array2[l] = this.presets[l].name;
+			labels[l] = this.presets[l].name;
 		}
-		this.presetScroller.Labels = array2;
+		this.presetScroller.Labels = labels;
 		// Reapplies only when the matched preset changed, so a match never triggers a loop back
 		// into this method.
-		if (num != this.selectedPreset)
+		if (previousPreset != this.selectedPreset)
 		{
 			this.ApplyPreset();
 		}
@@ -292,13 +292,13 @@ public class GraphicsOptionsMenu : SettingsUI
 	[Beebyte.Obfuscator.SkipRename]
 	public void ApplyPreset()
 	{
-		int num = this.presets.Length;
-		int num2 = this.graphicsOptions.Length;
+		int numPresets = this.presets.Length;
+		int numOptions = this.graphicsOptions.Length;
 		this.presetScroller.Index = this.selectedPreset;
 		// The CUSTOM index equals presets.Length, so it leaves every option untouched.
-		if (this.selectedPreset < num)
+		if (this.selectedPreset < numPresets)
 		{
-			for (int i = 0; i < num2; i++)
+			for (int i = 0; i < numOptions; i++)
 			{
 				if (this.presets[this.selectedPreset].optionQualities[i] >= 0)
 				{
