@@ -356,11 +356,11 @@ public class EnemyTentacleRanged : EnemyBeneathMelee
 
 	public override void BulletHitPlayer(PTTRPlayer player)
 	{
-		int num = 0;
+		int hit = 0;
 		bool hitScan = false;
 		bool hitRock = false;
 		// With all three values fixed false, the flags byte is always 0.
-		byte hitPlayerFlags = (byte)(((num != 0) ? 1 : 0) | (hitScan ? 2 : 0) | (hitRock ? 4 : 0));
+		byte hitPlayerFlags = (byte)(((hit != 0) ? 1 : 0) | (hitScan ? 2 : 0) | (hitRock ? 4 : 0));
 		EnemyAttackPlayer(shootyWeapon.damageAmountForEnemies, 1f, true, hitPlayerFlags, shootyWeapon);
 	}
 
@@ -368,23 +368,23 @@ public class EnemyTentacleRanged : EnemyBeneathMelee
 	{
 		if (NetworkManager.IsSinglePlayerOrHost && target != null && !IsDeadOrWillDie() && isAttacking && !IsKnockedDown)
 		{
-			float num = leftHandPunchWeapon.damageAmountForEnemies * damageMultiplier;
-			float num2 = target.GetTargetAttackDistance() + (weapon ? weapon.extraWeaponRangeForEnemies : 0f) + extraAttackRange;
-			int num3 = 1;
+			float damage = leftHandPunchWeapon.damageAmountForEnemies * damageMultiplier;
+			float attackDistance = target.GetTargetAttackDistance() + (weapon ? weapon.extraWeaponRangeForEnemies : 0f) + extraAttackRange;
+			int hit = 1;
 			bool hitScan = true;
-			// Flags packed as bit 1 = hit, bit 2 = hit scan, bit 4 = check direction; with num3 =
+			// Flags packed as bit 1 = hit, bit 2 = hit scan, bit 4 = check direction; with hit =
 			// 1 and hitScan true the byte is 3, or 7 when checkDirection is set.
-			byte hitPlayerFlags = (byte)(((num3 != 0) ? 1 : 0) | (hitScan ? 2 : 0) | (checkDirection ? 4 : 0));
-			EnemyAttackPlayer(num, num2, target != null && target.IsAPlayer(), byte.MaxValue, null);
+			byte hitPlayerFlags = (byte)(((hit != 0) ? 1 : 0) | (hitScan ? 2 : 0) | (checkDirection ? 4 : 0));
+			EnemyAttackPlayer(damage, attackDistance, target != null && target.IsAPlayer(), byte.MaxValue, null);
 			if (NetworkManager.IsMultiplayer && target != null && target.IsAPlayer())
 			{
 				// Nine-byte payload: damage float in bytes 0–3, range float in bytes 4–7, flags in
 				// byte 8.
-				byte[] array = new byte[9];
-				Array.Copy(BitConverter.GetBytes(num), 0, array, 0, 4);
-				Array.Copy(BitConverter.GetBytes(num2), 0, array, 4, 4);
-				array[8] = hitPlayerFlags;
-				CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 9, array);
+				byte[] packet = new byte[9];
+				Array.Copy(BitConverter.GetBytes(damage), 0, packet, 0, 4);
+				Array.Copy(BitConverter.GetBytes(attackDistance), 0, packet, 4, 4);
+				packet[8] = hitPlayerFlags;
+				CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 9, packet);
 			}
 		}
 	}
@@ -409,8 +409,8 @@ public class EnemyTentacleRanged : EnemyBeneathMelee
 
 	protected override void UnCull()
 	{
-		int num = lodRenderers.Length;
-		for (int i = 0; i < num; i++)
+		int numLodRenderers = lodRenderers.Length;
+		for (int i = 0; i < numLodRenderers; i++)
 		{
 			if ((bool)lodRenderers[i])
 			{
@@ -441,21 +441,21 @@ public class EnemyTentacleRanged : EnemyBeneathMelee
 			vemc.SetRendererVisibility(visible, false);
 			return;
 		}
-		int num = voxelElements.Length;
-		for (int i = 0; i < num; i++)
+		int numVoxelElements = voxelElements.Length;
+		for (int i = 0; i < numVoxelElements; i++)
 		{
 			VoxelElement voxelElement = voxelElements[i];
 			if (voxelElement != null)
 			{
-				Bodypart component = voxelElement.GetComponent<Bodypart>();
+				Bodypart bodypart = voxelElement.GetComponent<Bodypart>();
 				// Severed parts keep their renderer state, so hiding and showing again does not
 				// bring back a lost part.
-				if ((bool)component && !component.severed)
+				if ((bool)bodypart && !bodypart.severed)
 				{
-					Renderer component2 = component.GetComponent<Renderer>();
-					if ((bool)component2)
+					Renderer bodypartRenderer = bodypart.GetComponent<Renderer>();
+					if ((bool)bodypartRenderer)
 					{
-						component2.enabled = visible;
+						bodypartRenderer.enabled = visible;
 					}
 				}
 			}
@@ -533,8 +533,8 @@ public class EnemyTentacleRanged : EnemyBeneathMelee
 			if (fireTimeUntilBurn < 0f)
 			{
 				fireTimeUntilBurn = 1f;
-				int num = voxelElements.Length;
-				for (int i = 0; i < num; i++)
+				int numVoxelElements = voxelElements.Length;
+				for (int i = 0; i < numVoxelElements; i++)
 				{
 					if ((bool)voxelElements[i])
 					{
