@@ -117,16 +117,16 @@ public class CaptiveRoom : MonoBehaviour
 			if (CharacterManager.EnemiesKilled != enemiesKilled)
 			{
 				enemiesKilled = CharacterManager.EnemiesKilled;
-				bool flag = true;
+				bool allDead = true;
 				for (int i = 0; i < enemies.Count; i++)
 				{
 					if (enemies[i] != null && !enemies[i].isDead)
 					{
-						flag = false;
+						allDead = false;
 						break;
 					}
 				}
-				if (flag)
+				if (allDead)
 				{
 					isActive = false;
 					captiveSaved = true;
@@ -172,40 +172,40 @@ public class CaptiveRoom : MonoBehaviour
 	public void ResolveEnemies()
 	{
 		int count = enemies.Count;
-		uint num = 0u;
-		int num2 = 0;
+		uint biggestArea = 0u;
+		int biggestAreaCount = 0;
 		for (int i = 0; i < count; i++)
 		{
-			uint num3 = enemyAreas[i];
-			if (num3 != uint.MaxValue)
+			uint area = enemyAreas[i];
+			if (area != uint.MaxValue)
 			{
-				int num4 = enemyAreaCounts[num3];
-				if (num4 > num2)
+				int areaCount = enemyAreaCounts[area];
+				if (areaCount > biggestAreaCount)
 				{
-					num2 = num4;
-					num = num3;
+					biggestAreaCount = areaCount;
+					biggestArea = area;
 				}
 			}
 		}
-		bool[] array = new bool[count];
+		bool[] toRemove = new bool[count];
 		for (int j = 0; j < count; j++)
 		{
-			uint num5 = enemyAreas[j];
-			if (num5 != num && num5 != uint.MaxValue)
+			uint area = enemyAreas[j];
+			if (area != biggestArea && area != uint.MaxValue)
 			{
-				array[j] = true;
+				toRemove[j] = true;
 			}
 		}
-		int num6 = 0;
+		int originalIndex = 0;
 		for (int k = 0; k < count; k++)
 		{
-			if (array[num6])
+			if (toRemove[originalIndex])
 			{
 				enemies.RemoveAt(k);
 				count--;
 				k--;
 			}
-			num6++;
+			originalIndex++;
 		}
 	}
 
