@@ -233,29 +233,29 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 	private void FindPortalConnections()
 	{
 		float sqrtRoomDist = 1f;
-		PortalCullingRoom[] array = FindObjectsOfType<PortalCullingRoom>();
-		int numRooms = array.Length;
+		PortalCullingRoom[] rooms = FindObjectsOfType<PortalCullingRoom>();
+		int numRooms = rooms.Length;
 		for (int i = 0; i < numRooms; i++)
 		{
-			array[i].UpdateBounds();
+			rooms[i].UpdateBounds();
 		}
 		for (int i = 0; i < numRooms; i++)
 		{
-			int numPortals = array[i].portals.Count;
+			int numPortals = rooms[i].portals.Count;
 			for (int p = 0; p < numPortals; p++)
 			{
-				array[i].portals[p].UpdateBounds();
+				rooms[i].portals[p].UpdateBounds();
 				for (int j = 0; j < numRooms; j++)
 				{
 					if (j == i) continue;
 
 					bool roomFound = false;
-					int numPortal2 = array[j].portals.Count;
+					int numPortal2 = rooms[j].portals.Count;
 					for (int p2 = 0; p2 < numPortal2; p2++)
 					{
 						// Portals of two rooms count as linked when within 1 unit, as sqrtRoomDist
 						// holds a squared distance.
-						if (Vector3.SqrMagnitude(array[j].portals[p2].thisTransform.position - array[i].portals[p].thisTransform.position) < sqrtRoomDist)
+						if (Vector3.SqrMagnitude(rooms[j].portals[p2].thisTransform.position - rooms[i].portals[p].thisTransform.position) < sqrtRoomDist)
 						{
 							roomFound = true;
 							break;
@@ -264,7 +264,7 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 
 					if (roomFound)
 					{
-						array[i].portals[p].connectedRooms.Add(array[j]);
+						rooms[i].portals[p].connectedRooms.Add(rooms[j]);
 					}
 				}
 			}
@@ -340,8 +340,8 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 			{
 				// With a boss room present the last progress-order module is excluded, since
 				// Range's int upper bound is exclusive.
-				int num = levelRNG.Range(0, Beneath.CurrentLevelHasBossRoom() ? sceneModulesProgressOrder.Count - 1 : sceneModulesProgressOrder.Count);
-				Module module = sceneModulesProgressOrder[num];
+				int moduleIndex = levelRNG.Range(0, Beneath.CurrentLevelHasBossRoom() ? sceneModulesProgressOrder.Count - 1 : sceneModulesProgressOrder.Count);
+				Module module = sceneModulesProgressOrder[moduleIndex];
 				if (!module.isStartingRoom && !module.isShop && !module.isBossRoom)
 				{
 					BoxCollider boxCollider = module.GetComponent<BoxCollider>();
@@ -405,9 +405,9 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 			// bound is exclusive.
 			int minModuleIndex = Mathf.Max(portalPosModIndex - (1), 0);
 			int maxModuleIndex = Mathf.Min(portalPosModIndex + (1), Beneath.CurrentLevelHasBossRoom() ? sceneModulesProgressOrder.Count - 1 : sceneModulesProgressOrder.Count);
-			int num = levelRNG.Range(minModuleIndex, maxModuleIndex);
+			int moduleIndex = levelRNG.Range(minModuleIndex, maxModuleIndex);
 
-			Module module = sceneModulesProgressOrder[num];
+			Module module = sceneModulesProgressOrder[moduleIndex];
 			if (!module.isStartingRoom && !module.isShop)
 			{
 				BoxCollider boxCollider = module.GetComponent<BoxCollider>();
@@ -602,30 +602,30 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 				weaponAreas[p].SetupBounds();
 			}
 			BoxCollider boxCollider = modules.GetComponent<BoxCollider>();
-			int num = modules.currentDecorationData != null ? modules.currentDecorationData.propAreas.Length : 0;
-			int num2 = 0;
+			int numPropAreas = modules.currentDecorationData != null ? modules.currentDecorationData.propAreas.Length : 0;
+			int numPoolWeapons = 0;
 			if (modules.isChallengeRoom)
 			{
-				// Per module, num2 rolls use the weighted pool, the next num3 use the extra list,
+				// Per module, numPoolWeapons rolls use the weighted pool, the next numExtraListWeapons use the extra list,
 				// and the rest spawn containers instead of weapons.
-				num2 = levelRNG.Range(8, 11);
+				numPoolWeapons = levelRNG.Range(8, 11);
 			}
 			else if (modules.isCaptiveRoom)
 			{
-				num2 = levelRNG.Range(8, 11);
+				numPoolWeapons = levelRNG.Range(8, 11);
 			}
 			else if (Beneath.CurrentArea == 5)
 			{
-				num2 = levelRNG.Range(8, 10);
+				numPoolWeapons = levelRNG.Range(8, 10);
 			}
 			else
 			{
-				num2 = levelRNG.Range(6, 9);
+				numPoolWeapons = levelRNG.Range(6, 9);
 			}
-			int num3 = 0, numExtraWeaponLocations = 0;
+			int numExtraListWeapons = 0, numExtraWeaponLocations = 0;
 			if (Beneath.CurrentArea == 0)
 			{
-				num3 = levelRNG.Range(2, 7);
+				numExtraListWeapons = levelRNG.Range(2, 7);
 			}
 			else if (Beneath.CurrentArea == 1)
 			{
@@ -633,39 +633,39 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 			}
 			else if (Beneath.CurrentArea == 2)
 			{
-				num3 = levelRNG.Range(0, 3);
+				numExtraListWeapons = levelRNG.Range(0, 3);
 				numExtraWeaponLocations = levelRNG.Range(1, 6);
 			}
 			else if (Beneath.CurrentArea == 5)
 			{
-				num3 = levelRNG.Range(5, 8);
+				numExtraListWeapons = levelRNG.Range(5, 8);
 			}
-			int count = num2 + num3 + numExtraWeaponLocations;
+			int count = numPoolWeapons + numExtraListWeapons + numExtraWeaponLocations;
 			for (int j = 0; j < count; j++)
 			{
-				Vector3 vector;
+				Vector3 spawnPosition;
 				// Falls back to the module's whole collider volume only when it has neither weapon
 				// areas nor prop areas.
-				if (num == 0 && numWeaponLayoutAreas == 0)
+				if (numPropAreas == 0 && numWeaponLayoutAreas == 0)
 				{
-					vector = new Vector3(levelRNG.Range(boxCollider.bounds.min.x, boxCollider.bounds.max.x), levelRNG.Range(boxCollider.bounds.min.y + 3, boxCollider.bounds.max.y), levelRNG.Range(boxCollider.bounds.min.z, boxCollider.bounds.max.z));
+					spawnPosition = new Vector3(levelRNG.Range(boxCollider.bounds.min.x, boxCollider.bounds.max.x), levelRNG.Range(boxCollider.bounds.min.y + 3, boxCollider.bounds.max.y), levelRNG.Range(boxCollider.bounds.min.z, boxCollider.bounds.max.z));
 				}
 				else if (numWeaponLayoutAreas > 0)
 				{
-					vector = weaponAreas[levelRNG.Range(0, numWeaponLayoutAreas)].GetRandomPosition();
+					spawnPosition = weaponAreas[levelRNG.Range(0, numWeaponLayoutAreas)].GetRandomPosition();
 				}
 				else
 				{
-					vector = modules.currentDecorationData.propAreas[levelRNG.Range(0, num)].GetRandomPosition();
+					spawnPosition = modules.currentDecorationData.propAreas[levelRNG.Range(0, numPropAreas)].GetRandomPosition();
 				}
 				uint area;
-				vector = GetNearestWalkablePoint(vector, out area);
+				spawnPosition = GetNearestWalkablePoint(spawnPosition, out area);
 				BeneathWeaponInfo weaponInfo = null;
-				if (j < num2)
+				if (j < numPoolWeapons)
 				{
 					weaponInfo = GetRandomWeaponFromAvailable();
 				}
-				else if (j < num2 + num3)
+				else if (j < numPoolWeapons + numExtraListWeapons)
 				{
 					weaponInfo = area1WeaponsExtra[levelRNG.Range(0, numWeaponLayouts)];
 				}
@@ -676,9 +676,9 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 					bool placeOnSurface = false;
 					if (Beneath.CurrentArea == 1)
 					{
-						if (UnityEngine.Physics.Raycast(vector + new Vector3(0, 0.5f, 0), PrideTor.Vector3Down, out hit, 2f, LayerManager.StaticDefaultMask))
+						if (UnityEngine.Physics.Raycast(spawnPosition + new Vector3(0, 0.5f, 0), PrideTor.Vector3Down, out hit, 2f, LayerManager.StaticDefaultMask))
 						{
-							vector = hit.point;
+							spawnPosition = hit.point;
 							// Containers in area 1 are aligned to the surface normal they land on.
 							rotation = Quaternion.LookRotation(hit.normal, -Vector3.forward);
 							placeOnSurface = true;
@@ -690,9 +690,9 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 					}
 					else if (Beneath.CurrentArea == 2)
 					{
-						if (UnityEngine.Physics.Raycast(vector + new Vector3(0, 0.5f, 0), PrideTor.Vector3Down, out hit, 2f, LayerManager.StaticDefaultMask))
+						if (UnityEngine.Physics.Raycast(spawnPosition + new Vector3(0, 0.5f, 0), PrideTor.Vector3Down, out hit, 2f, LayerManager.StaticDefaultMask))
 						{
-							vector = hit.point;
+							spawnPosition = hit.point;
 							placeOnSurface = true;
 						}
 						rotation = Quaternion.Euler(0, levelRNG.Range(0f, 360f), 0);
@@ -702,7 +702,7 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 						rotation = Quaternion.Euler(0, levelRNG.Range(0f, 360f), 0);
 						hit = new RaycastHit();
 					}
-					GameObject obj = UnityEngine.Object.Instantiate(extraWeaponContainers[levelRNG.Range(0, numContainerVariations)], vector, rotation);
+					GameObject obj = UnityEngine.Object.Instantiate(extraWeaponContainers[levelRNG.Range(0, numContainerVariations)], spawnPosition, rotation);
 					// A container on a module or decoration surface registers its lights and cull
 					// components with that surface's visibility object, so they are culled
 					// together with the room.
@@ -740,10 +740,10 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 				}
 				// Weapons spawn one unit above the walkable point to avoid clipping into the
 				// floor.
-				vector.y++;
+				spawnPosition.y++;
 				if (weaponInfo != null)
 				{
-					EntityManager.CreateWeapon(weaponInfo.weaponInfo.assetRef, vector, Quaternion.Euler(0, levelRNG.Range(0f, 360f), 0), PrideTor.Vector3Zero, 0, 0);
+					EntityManager.CreateWeapon(weaponInfo.weaponInfo.assetRef, spawnPosition, Quaternion.Euler(0, levelRNG.Range(0f, 360f), 0), PrideTor.Vector3Zero, 0, 0);
 				}
 			}
 		}
