@@ -65,11 +65,11 @@ public class BeneathAreaUI : MonoBehaviour
 							{
 								components[i].startSound = "TextShortcutConstruction";
 							}
-							Text text = this.areaInfo;
+							Text infoLabel = this.areaInfo;
 							string format = BeneathAreaUI.infoShortcutProgress;
 							string arg = value.ToString();
-							int num = 5;
-							text.text = LocalisationManager.Translate(string.Format(format, arg, num.ToString()));
+							int shortcutTarget = 5;
+							infoLabel.text = LocalisationManager.Translate(string.Format(format, arg, shortcutTarget.ToString()));
 							forceAreaInfo = true;
 						}
 						else if (value == 5)
@@ -94,11 +94,11 @@ public class BeneathAreaUI : MonoBehaviour
 							{
 								components[i].startSound = "TextShortcutConstruction";
 							}
-							Text text2 = this.areaInfo;
+							Text infoLabel = this.areaInfo;
 							string format2 = BeneathAreaUI.infoShortcutProgress;
 							string arg2 = value2.ToString();
-							int num = 8;
-							text2.text = LocalisationManager.Translate(string.Format(format2, arg2, num.ToString()));
+							int shortcutTarget = 8;
+							infoLabel.text = LocalisationManager.Translate(string.Format(format2, arg2, shortcutTarget.ToString()));
 							forceAreaInfo = true;
 						}
 						else if (value2 == 8)
@@ -139,23 +139,23 @@ public class BeneathAreaUI : MonoBehaviour
 				this.areaText.text = Beneath.LevelName(Beneath.CurrentArea);
 				if (Beneath.CurrentTricksterRoom == 0)
 				{
-					Text text3 = this.areaText;
-					text3.text = text3.text + "\n" + LocalisationManager.Translate("BIKER BAR");
+					Text areaLabel = this.areaText;
+					areaLabel.text = areaLabel.text + "\n" + LocalisationManager.Translate("BIKER BAR");
 				}
 				else if (Beneath.CurrentTricksterRoom == 1)
 				{
-					Text text4 = this.areaText;
-					text4.text = text4.text + "\n" + LocalisationManager.Translate("DISCO");
+					Text areaLabel = this.areaText;
+					areaLabel.text = areaLabel.text + "\n" + LocalisationManager.Translate("DISCO");
 				}
 				else if (Beneath.CurrentTricksterRoom == 2)
 				{
-					Text text5 = this.areaText;
-					text5.text = text5.text + "\n" + LocalisationManager.Translate("PRISON");
+					Text areaLabel = this.areaText;
+					areaLabel.text = areaLabel.text + "\n" + LocalisationManager.Translate("PRISON");
 				}
 				else if (Beneath.CurrentTricksterRoom == 3)
 				{
-					Text text6 = this.areaText;
-					text6.text = text6.text + "\n" + LocalisationManager.Translate("PIRATE COVE");
+					Text areaLabel = this.areaText;
+					areaLabel.text = areaLabel.text + "\n" + LocalisationManager.Translate("PIRATE COVE");
 				}
 			}
 			else
@@ -168,7 +168,7 @@ public class BeneathAreaUI : MonoBehaviour
 			}
 			// Hints start 3 seconds after the level begins fading in.
 			yield return new WaitForSeconds(3f);
-			bool flag = true;
+			bool showedAreaInfo = true;
 			// Area 4 gets its own pursuer text through ShowPursuerText instead of this watch
 			// message.
 			bool pursuerMessage = Beneath.LevelHasPursuer && Beneath.CurrentArea != 4;
@@ -194,7 +194,7 @@ public class BeneathAreaUI : MonoBehaviour
 			}
 			else if (!forceAreaInfo)
 			{
-				flag = false;
+				showedAreaInfo = false;
 				this.areaInfo.gameObject.SetActive(false);
 				UIAnimation[] components = this.findExit.GetComponents<UIAnimation>();
 				for (int i = 0; i < components.Length; i++)
@@ -203,12 +203,12 @@ public class BeneathAreaUI : MonoBehaviour
 					components[i].endTime -= 10f;
 				}
 			}
-			bool flag2 = false;
+			bool bloodyMassMessage = false;
 			if (Beneath.CurrentArea == 0 && Beneath.CurrentLevel == 0 && Beneath.progression.GetValue(Beneath.SavedValues.AssholeKilled).GetBool() && Beneath.progression.GetValue(Beneath.SavedValues.AssholeMassProgress).GetInt() < 4)
 			{
-				flag2 = true;
+				bloodyMassMessage = true;
 			}
-			bool flag3 = Beneath.progression.GetValue(Beneath.SavedValues.TimesBeatenBoss1).GetInt() > 0 && !Beneath.progression.GetValue(Beneath.SavedValues.CRYArtifactHasBeenSeen).GetBool();
+			bool altarMessage = Beneath.progression.GetValue(Beneath.SavedValues.TimesBeatenBoss1).GetInt() > 0 && !Beneath.progression.GetValue(Beneath.SavedValues.CRYArtifactHasBeenSeen).GetBool();
 			// Each later message (pursuer, bloody mass, altar) pushes find-exit back another 11
 			// seconds so they never overlap.
 			UIAnimation[] components2 = this.findExit.GetComponents<UIAnimation>();
@@ -219,12 +219,12 @@ public class BeneathAreaUI : MonoBehaviour
 					components2[i].startTime += 11f;
 					components2[i].endTime += 11f;
 				}
-				if (flag2)
+				if (bloodyMassMessage)
 				{
 					components2[i].startTime += 11f;
 					components2[i].endTime += 11f;
 				}
-				if (flag3)
+				if (altarMessage)
 				{
 					components2[i].startTime += 11f;
 					components2[i].endTime += 11f;
@@ -232,7 +232,7 @@ public class BeneathAreaUI : MonoBehaviour
 			}
 			bool showedInfo2 = false;
 			// Secondary messages wait 14 seconds after a hint was shown, or 5 seconds if none was.
-			float delay = flag ? 14f : 5f;
+			float delay = showedAreaInfo ? 14f : 5f;
 			while (delay > 0f)
 			{
 				delay -= Time.deltaTime;
