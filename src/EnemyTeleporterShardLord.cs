@@ -139,25 +139,25 @@ public class EnemyTeleporterShardLord : EnemyBeneathMelee
 				StartMoving();
 			}
 		}
-		bool flag = false;
+		bool stateChanged = false;
 		if (!flying && hasMoved)
 		{
 			flying = true;
 			thisAnimator.SetBool(AnimationFlying, true);
 			JALVIRIOSoundManager.PlayOneShot(!shardLord ? SoundLiftOff : SoundLiftOffShardLord, base.transform.position);
-			flag = true;
+			stateChanged = true;
 		}
 		if (!attackMode && Target != null)
 		{
 			attackMode = true;
 			thisAnimator.SetBool(AnimationAttackMode, true);
-			flag = true;
+			stateChanged = true;
 		}
 		else if (attackMode && Target == null)
 		{
 			attackMode = false;
 			thisAnimator.SetBool(AnimationAttackMode, false);
-			flag = true;
+			stateChanged = true;
 		}
 		bool result = false;
 		if (attackMode)
@@ -188,8 +188,8 @@ public class EnemyTeleporterShardLord : EnemyBeneathMelee
 			}
 			// Ranged reach only applies when the shot is ready and the target is not in a shop;
 			// otherwise only melee range counts.
-			bool flag2 = !target.IsInShop() && timeUntilAbleToShoot <= 0f;
-			if (flag2)
+			bool canShoot = !target.IsInShop() && timeUntilAbleToShoot <= 0f;
+			if (canShoot)
 			{
 				attackRange = 25f;
 			}
@@ -200,7 +200,7 @@ public class EnemyTeleporterShardLord : EnemyBeneathMelee
 			result = this.distanceToTarget < attackRange;
 		}
 		// State is broadcast only on a change of flying or attack mode, not every frame.
-		if (flag)
+		if (stateChanged)
 		{
 			SyncSubState();
 		}
@@ -397,20 +397,20 @@ public class EnemyTeleporterShardLord : EnemyBeneathMelee
 	{
 		if (NetworkManager.IsSinglePlayerOrHost)
 		{
-			byte[] array = new byte[1];
+			byte[] packet = new byte[1];
 			if (flying)
 			{
-				array[0] |= 1;
+				packet[0] |= 1;
 			}
 			if (attackMode)
 			{
-				array[0] |= 2;
+				packet[0] |= 2;
 			}
 			if (teleporting)
 			{
-				array[0] |= 4;
+				packet[0] |= 4;
 			}
-			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 19, array);
+			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 19, packet);
 		}
 	}
 
@@ -521,9 +521,9 @@ public class EnemyTeleporterShardLord : EnemyBeneathMelee
 		{
 			// The horizontal direction is normalised by hand; the zero check above prevents
 			// dividing by zero when directly above the target.
-			float num = 1f / Mathf.Sqrt(dirToTarget.x * dirToTarget.x + dirToTarget.z * dirToTarget.z);
-			dirToTarget.x *= num;
-			dirToTarget.z *= num;
+			float inverseLength = 1f / Mathf.Sqrt(dirToTarget.x * dirToTarget.x + dirToTarget.z * dirToTarget.z);
+			dirToTarget.x *= inverseLength;
+			dirToTarget.z *= inverseLength;
 			Quaternion localRotation = base.transform.localRotation;
 			Quaternion b = Quaternion.LookRotation(dirToTarget, PrideTor.Vector3Up);
 			// Turns under 2 degrees are skipped to avoid jitter from tiny corrections.
@@ -705,17 +705,17 @@ public class EnemyTeleporterShardLord : EnemyBeneathMelee
 			waitingForAttackDamage = false;
 			if (NetworkManager.IsSinglePlayerOrHost && target != null && !IsDeadOrWillDie() && isAttacking && !IsKnockedDown)
 			{
-				float num = target.GetTargetAttackDistance() + (weapon ? weapon.extraWeaponRangeForEnemies : 0f) + extraAttackRange + additionalAttackRange;
+				float attackDistance = target.GetTargetAttackDistance() + (weapon ? weapon.extraWeaponRangeForEnemies : 0f) + extraAttackRange + additionalAttackRange;
 				byte b = byte.MaxValue;
-				EnemyAttackPlayer(attackDamageAmount, num, target != null && target.IsAPlayer());
+				EnemyAttackPlayer(attackDamageAmount, attackDistance, target != null && target.IsAPlayer());
 				if (NetworkManager.IsMultiplayer && target != null && target.IsAPlayer())
 				{
 					// Packet layout: 4 bytes damage, 4 bytes range, then one flag byte.
-					byte[] array = new byte[9];
-					System.Array.Copy(System.BitConverter.GetBytes(attackDamageAmount), 0, array, 0, 4);
-					System.Array.Copy(System.BitConverter.GetBytes(num), 0, array, 4, 4);
-					array[8] = b;
-					CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 9, array);
+					byte[] packet = new byte[9];
+					System.Array.Copy(System.BitConverter.GetBytes(attackDamageAmount), 0, packet, 0, 4);
+					System.Array.Copy(System.BitConverter.GetBytes(attackDistance), 0, packet, 4, 4);
+					packet[8] = b;
+					CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 9, packet);
 				}
 			}
 			timer = 2f;
