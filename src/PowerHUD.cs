@@ -25,10 +25,10 @@ public class PowerHUD : MonoBehaviour
 		if (!this.arenaOffsetApplied && SceneManager.GetActiveScene().name == "Arena")
 		{
 			this.arenaOffsetApplied = true;
-			RectTransform component = this.GetComponent<RectTransform>();
-			Vector2 anchoredPosition = component.anchoredPosition;
+			RectTransform rectTransform = this.GetComponent<RectTransform>();
+			Vector2 anchoredPosition = rectTransform.anchoredPosition;
 			anchoredPosition.y -= 40f;
-			component.anchoredPosition = anchoredPosition;
+			rectTransform.anchoredPosition = anchoredPosition;
 		}
 		this.notificationPower1Transform = this.notificationPower1.transform;
 		this.notificationPower2Transform = this.notificationPower2.transform;
@@ -257,7 +257,7 @@ public class PowerHUD : MonoBehaviour
 		}
 		if (this.powerCatchup != power)
 		{
-			float num = this.powerCatchup;
+			float previousCatchup = this.powerCatchup;
 			if (this.catchupWait <= 0f)
 			{
 				// The catch-up moves 20 units per second toward power, clamped so it never goes
@@ -268,9 +268,9 @@ public class PowerHUD : MonoBehaviour
 			}
 			// The values are shifted by half a bit so that bit k counts as filled once the value
 			// reaches k + 0.5. For example, 3.4 gives bit 2 and 3.6 gives bit 3.
-			int num2 = Mathf.FloorToInt(num - 0.5f);
-			int num3 = Mathf.FloorToInt(this.powerCatchup - 0.5f);
-			int num4 = Mathf.FloorToInt(power - 0.5f);
+			int previousCatchupBit = Mathf.FloorToInt(previousCatchup - 0.5f);
+			int catchupBit = Mathf.FloorToInt(this.powerCatchup - 0.5f);
+			int powerBit = Mathf.FloorToInt(power - 0.5f);
 			// Exact float equality is needed here to clear all white bits at once.
 			if (power == this.powerCatchup)
 			{
@@ -283,14 +283,14 @@ public class PowerHUD : MonoBehaviour
 			{
 				// While rising, white marks the bits between the catch-up and the power, and bits
 				// the catch-up has passed are cleared.
-				if (num2 >= 0 && num2 != num3)
+				if (previousCatchupBit >= 0 && previousCatchupBit != catchupBit)
 				{
-					for (int j = num2; j < num3; j++)
+					for (int j = previousCatchupBit; j < catchupBit; j++)
 					{
 						this.whiteBits[j].enabled = false;
 					}
 				}
-				for (int k = num3 + 1; k <= num4; k++)
+				for (int k = catchupBit + 1; k <= powerBit; k++)
 				{
 					this.whiteBits[k].enabled = true;
 				}
@@ -299,14 +299,14 @@ public class PowerHUD : MonoBehaviour
 			{
 				// While falling, white marks the bits that were lost and have not yet drained
 				// away.
-				if (num2 != num3)
+				if (previousCatchupBit != catchupBit)
 				{
-					for (int l = num2; l > num3; l--)
+					for (int l = previousCatchupBit; l > catchupBit; l--)
 					{
 						this.whiteBits[l].enabled = false;
 					}
 				}
-				for (int m = num3; m > num4; m--)
+				for (int m = catchupBit; m > powerBit; m--)
 				{
 					this.whiteBits[m].enabled = true;
 				}
