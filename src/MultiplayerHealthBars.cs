@@ -64,10 +64,10 @@ public class MultiplayerHealthBars : MonoBehaviour
 		{
 			// Health is treated as a 0–1 fraction of maxWidth, e.g. 0.4 × 500 gives a 200-wide
 			// bar.
-			float num = otherPlayers[0].health;
-			if (num != player2HealthAmount)
+			float player2NewHealth = otherPlayers[0].health;
+			if (player2NewHealth != player2HealthAmount)
 			{
-				player2HealthAmount = num;
+				player2HealthAmount = player2NewHealth;
 				Vector2 sizeDelta = player2Health.sizeDelta;
 				sizeDelta.x = player2HealthAmount * maxWidth;
 				player2Health.sizeDelta = sizeDelta;
@@ -75,10 +75,10 @@ public class MultiplayerHealthBars : MonoBehaviour
 		}
 		if (numPlayers > 2 && otherPlayers[1] != null)
 		{
-			float num2 = otherPlayers[1].health;
-			if (num2 != player3HealthAmount)
+			float player3NewHealth = otherPlayers[1].health;
+			if (player3NewHealth != player3HealthAmount)
 			{
-				player3HealthAmount = num2;
+				player3HealthAmount = player3NewHealth;
 				Vector2 sizeDelta2 = player3Health.sizeDelta;
 				sizeDelta2.x = player3HealthAmount * maxWidth;
 				player3Health.sizeDelta = sizeDelta2;
@@ -88,10 +88,10 @@ public class MultiplayerHealthBars : MonoBehaviour
 		{
 			return;
 		}
-		float num3 = otherPlayers[2].health;
-		if (num3 != player4HealthAmount)
+		float player4NewHealth = otherPlayers[2].health;
+		if (player4NewHealth != player4HealthAmount)
 		{
-			player4HealthAmount = num3;
+			player4HealthAmount = player4NewHealth;
 			Vector2 sizeDelta3 = player4Health.sizeDelta;
 			sizeDelta3.x = player4HealthAmount * maxWidth;
 			player4Health.sizeDelta = sizeDelta3;
@@ -100,7 +100,7 @@ public class MultiplayerHealthBars : MonoBehaviour
 
 	private void SetupBars()
 	{
-		int num = 0;
+		int numOthers = 0;
 		for (int i = 0; i < numPlayers; i++)
 		{
 			// Collects up to three connected players other than self into otherPlayers in order,
@@ -108,17 +108,17 @@ public class MultiplayerHealthBars : MonoBehaviour
 			NetworkManager.NetPlayer netPlayer = NetworkManager.Instance.connectedPlayers[i];
 			if (netPlayer != null && netPlayer.state == NetworkManager.NetPlayer.State.Connected && !netPlayer.self)
 			{
-				otherPlayers[num] = netPlayer;
-				num++;
+				otherPlayers[numOthers] = netPlayer;
+				numOthers++;
 			}
 		}
-		for (int j = num; j < 3; j++)
+		for (int j = numOthers; j < 3; j++)
 		{
 			otherPlayers[j] = null;
 		}
 		// Replaced by the count of connected others plus one, which may differ from the network's
 		// count; Update will then call SetupBars again next frame.
-		numPlayers = num + 1;
+		numPlayers = numOthers + 1;
 		if (numPlayers > 1)
 		{
 			player2CanvasGroup.alpha = 1f;
