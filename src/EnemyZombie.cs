@@ -17,18 +17,18 @@ public class EnemyZombie : Enemy
 
 	protected override void SubclassEnemyInit()
 	{
-		float num;
+		float scale;
 		if (this.zombie || this.zombieFast)
 		{
 			// Picks a random uniform scale between two bounds; the curve from SmoothCos shapes how
 			// the random values spread between them.
-			num = PrideTor.Lerp(Enemy.BoxerTimeBetweenAttacksMod, Enemy.LungeMovementTime, Enemy.SmoothCos(UnityEngine.Random.value));
+			scale = PrideTor.Lerp(Enemy.BoxerTimeBetweenAttacksMod, Enemy.LungeMovementTime, Enemy.SmoothCos(UnityEngine.Random.value));
 		}
 		else
 		{
-			num = PrideTor.Lerp(Enemy.LungeMovementTime, 1.08f, Enemy.SmoothCos(UnityEngine.Random.value));
+			scale = PrideTor.Lerp(Enemy.LungeMovementTime, 1.08f, Enemy.SmoothCos(UnityEngine.Random.value));
 		}
-		base.transform.localScale = new Vector3(num, num, num);
+		base.transform.localScale = new Vector3(scale, scale, scale);
 		if (this.zombie || this.zombieFast)
 		{
 			base.GetComponent<Animator>().SetBool("Zombie", true);
@@ -101,8 +101,8 @@ public class EnemyZombie : Enemy
 		// Skeletons keep their head renderers untouched.
 		if (!this.skeleton)
 		{
-			int num = this.headRenderers.Length;
-			for (int i = 0; i < num; i++)
+			int numHeadRenderers = this.headRenderers.Length;
+			for (int i = 0; i < numHeadRenderers; i++)
 			{
 				if (this.headRenderers[i])
 				{
@@ -201,13 +201,13 @@ public class EnemyZombie : Enemy
 
 	public override bool DoUpdateReactionAnimation()
 	{
-		// flag is true while knocked down; detached hands then do not count as an arm loss.
-		bool flag = this.knockedDownTime > 0f;
-		bool flag2 = false;
+		// knockedDown is true while knocked down; detached hands then do not count as an arm loss.
+		bool knockedDown = this.knockedDownTime > 0f;
+		bool keepUpdating = false;
 		if (this.hadSeverOrDamage > 0)
 		{
 			this.hadSeverOrDamage--;
-			if (this.leftArmInTact && (this.leftArmCut || !flag && (this.handTransformLeft == null || !this.handTransformLeft.IsChildOf(base.transform))))
+			if (this.leftArmInTact && (this.leftArmCut || !knockedDown && (this.handTransformLeft == null || !this.handTransformLeft.IsChildOf(base.transform))))
 			{
 				if (this.usingCombatAnimator || !this.doAnimatorControllerChanges)
 				{
@@ -220,7 +220,7 @@ public class EnemyZombie : Enemy
 					this.hadSeverOrDamage++;
 				}
 			}
-			else if (this.rightArmInTact && (this.rightArmCut || !flag && (this.handTransformRight == null || !this.handTransformRight.IsChildOf(base.transform))))
+			else if (this.rightArmInTact && (this.rightArmCut || !knockedDown && (this.handTransformRight == null || !this.handTransformRight.IsChildOf(base.transform))))
 			{
 				if (this.usingCombatAnimator || !this.doAnimatorControllerChanges)
 				{
@@ -234,7 +234,7 @@ public class EnemyZombie : Enemy
 			// A remaining count keeps reaction updates running next frame.
 			if (this.hadSeverOrDamage > 0)
 			{
-				flag2 = true;
+				keepUpdating = true;
 			}
 		}
 		if (this.inArmCutAnimation)
@@ -245,7 +245,7 @@ public class EnemyZombie : Enemy
 			}
 			else
 			{
-				flag2 = true;
+				keepUpdating = true;
 			}
 		}
 		else if (this.inFaceClutchAnimation)
@@ -256,7 +256,7 @@ public class EnemyZombie : Enemy
 			}
 			else
 			{
-				flag2 = true;
+				keepUpdating = true;
 			}
 		}
 		else if (this.inShieldStaggerAnimation)
@@ -267,7 +267,7 @@ public class EnemyZombie : Enemy
 			}
 			else
 			{
-				flag2 = true;
+				keepUpdating = true;
 			}
 		}
 		else if (this.inSpecialAnimation)
@@ -278,15 +278,15 @@ public class EnemyZombie : Enemy
 			}
 			else
 			{
-				flag2 = true;
+				keepUpdating = true;
 			}
 		}
 		// Once nothing is pending or playing, this enemy stops asking for reaction updates.
-		if (!flag2)
+		if (!keepUpdating)
 		{
 			this.setToUpdateReactionAnimations = false;
 		}
-		return flag2;
+		return keepUpdating;
 	}
 
 	protected override void DoArmCutReaction(bool left)
@@ -445,11 +445,11 @@ public class EnemyZombie : Enemy
 			this.EnemyAttackPlayer(attackDamage, extraAttackRange, this.target != null && this.target.IsAPlayer(), 255, null);
 			if (NetworkManager.IsMultiplayer && this.target != null && this.target.IsAPlayer())
 			{
-				byte[] array = new byte[9];
-				Array.Copy(BitConverter.GetBytes(attackDamage), 0, array, 0, 4);
-				Array.Copy(BitConverter.GetBytes(extraAttackRange), 0, array, 4, 4);
-				array[8] = b;
-				CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, 9, array);
+				byte[] packet = new byte[9];
+				Array.Copy(BitConverter.GetBytes(attackDamage), 0, packet, 0, 4);
+				Array.Copy(BitConverter.GetBytes(extraAttackRange), 0, packet, 4, 4);
+				packet[8] = b;
+				CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, 9, packet);
 			}
 		}
 		// Allows up to 2 more seconds, scaled by stunnedSpeed, for the animation to finish before
