@@ -674,8 +674,8 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		if (!isClone)
 		{
 			// This uses Unity's implicit bool, so a destroyed body part counts as absent.
-			bool flag = bodyPart;
-			if (enemy == null && flag && bodyPart.enemy != null)
+			bool hasBodyPart = bodyPart;
+			if (enemy == null && hasBodyPart && bodyPart.enemy != null)
 			{
 				enemy = bodyPart.enemy;
 			}
@@ -685,7 +685,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 				cloneExplodeChance = enemy.explodeChance;
 				thisSoundType = enemy.thisSoundType;
 			}
-			if (flag)
+			if (hasBodyPart)
 			{
 				cloneBodyPartBlood = bodyPart.blood;
 				cloneBodyPartBloodType = bodyPart.bloodType;
@@ -771,24 +771,24 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		{
 			return;
 		}
-		int num3 = 1;
+		int useBoxCollider = 1;
 		if (forceIdentityRotationAtStart)
 		{
 			// The rotation is reset before the collider is added, so the box is sized in an
 			// unrotated frame.
 			base.transform.localRotation = Quaternion.identity;
 		}
-		if (num3 != 0 && !thisBoxCollider)
+		if (useBoxCollider != 0 && !thisBoxCollider)
 		{
 			thisBoxCollider = base.gameObject.AddComponent<BoxCollider>();
 		}
-		if (num3 != 0)
+		if (useBoxCollider != 0)
 		{
 			// The box spans the whole block grid from its corner. For example, 10 x 20 x 10 blocks
 			// at 0.1 give size (1, 2, 1) and center (0.5, 1, 0.5) plus the offsets.
-			Vector3 vector = new Vector3((float)width * blockSize, (float)height * blockSize, (float)depth * blockSize);
-			thisBoxCollider.center = vector * 0.5f + new Vector3(xOffset, yOffset, zOffset);
-			thisBoxCollider.size = vector;
+			Vector3 gridSize = new Vector3((float)width * blockSize, (float)height * blockSize, (float)depth * blockSize);
+			thisBoxCollider.center = gridSize * 0.5f + new Vector3(xOffset, yOffset, zOffset);
+			thisBoxCollider.size = gridSize;
 		}
 		// The added box starts disabled and is switched on and off through proximity collision.
 		thisBoxCollider.enabled = false;
