@@ -100,54 +100,54 @@ public partial class LevelEditorUI : MonoBehaviour
 	{
 		GameObject gameObject = Instantiate(prefabCustomBool, weaponCustomFieldsParent);
 		gameObject.transform.localScale = Vector3.one;
-		LevelEditorCustomField component = gameObject.GetComponent<LevelEditorCustomField>();
+		LevelEditorCustomField customField = gameObject.GetComponent<LevelEditorCustomField>();
 		Vector2 anchoredPosition = prefabCustomBool.GetComponent<RectTransform>().anchoredPosition;
-		component.GetComponent<RectTransform>().anchoredPosition = new Vector2(anchoredPosition.x, yOffset * -30f);
-		component.GetComponent<RectTransform>().sizeDelta = prefabCustomBool.GetComponent<RectTransform>().sizeDelta;
-		component.SetupBool(defaultIntValue, intValue);
+		customField.GetComponent<RectTransform>().anchoredPosition = new Vector2(anchoredPosition.x, yOffset * -30f);
+		customField.GetComponent<RectTransform>().sizeDelta = prefabCustomBool.GetComponent<RectTransform>().sizeDelta;
+		customField.SetupBool(defaultIntValue, intValue);
 		// Tracked so that ClearCustomFields can destroy it later.
-		customFields.Add(component);
+		customFields.Add(customField);
 	}
 
 	public void AddCustomIntWeapon(int yOffset, UGCExtraObjectInfo.IntValue defaultIntValue, UGCExtraObjectInfo.IntValue intValue)
 	{
 		GameObject gameObject = Instantiate(prefabCustomField, weaponCustomFieldsParent);
 		gameObject.transform.localScale = Vector3.one;
-		LevelEditorCustomField component = gameObject.GetComponent<LevelEditorCustomField>();
+		LevelEditorCustomField customField = gameObject.GetComponent<LevelEditorCustomField>();
 		Vector2 anchoredPosition = prefabCustomField.GetComponent<RectTransform>().anchoredPosition;
-		component.GetComponent<RectTransform>().anchoredPosition = new Vector2(anchoredPosition.x, yOffset * -30f);
-		component.GetComponent<RectTransform>().sizeDelta = prefabCustomField.GetComponent<RectTransform>().sizeDelta;
-		component.SetupInt(defaultIntValue, intValue);
-		customFields.Add(component);
+		customField.GetComponent<RectTransform>().anchoredPosition = new Vector2(anchoredPosition.x, yOffset * -30f);
+		customField.GetComponent<RectTransform>().sizeDelta = prefabCustomField.GetComponent<RectTransform>().sizeDelta;
+		customField.SetupInt(defaultIntValue, intValue);
+		customFields.Add(customField);
 	}
 
 	public void AddCustomFloatWeapon(int yOffset, UGCExtraObjectInfo.FloatValue defaultFloatValue, UGCExtraObjectInfo.FloatValue floatValue)
 	{
 		GameObject gameObject = Instantiate(prefabCustomField, weaponCustomFieldsParent);
 		gameObject.transform.localScale = Vector3.one;
-		LevelEditorCustomField component = gameObject.GetComponent<LevelEditorCustomField>();
+		LevelEditorCustomField customField = gameObject.GetComponent<LevelEditorCustomField>();
 		Vector2 anchoredPosition = prefabCustomField.GetComponent<RectTransform>().anchoredPosition;
-		component.GetComponent<RectTransform>().anchoredPosition = new Vector2(anchoredPosition.x, yOffset * -30f);
-		component.GetComponent<RectTransform>().sizeDelta = prefabCustomField.GetComponent<RectTransform>().sizeDelta;
-		component.SetupFloat(defaultFloatValue, floatValue);
-		customFields.Add(component);
+		customField.GetComponent<RectTransform>().anchoredPosition = new Vector2(anchoredPosition.x, yOffset * -30f);
+		customField.GetComponent<RectTransform>().sizeDelta = prefabCustomField.GetComponent<RectTransform>().sizeDelta;
+		customField.SetupFloat(defaultFloatValue, floatValue);
+		customFields.Add(customField);
 	}
 
 	public void AddCustomMusicListWeapon(int yOffset, UGCExtraObjectInfo.IntValue defaultIntValue, UGCExtraObjectInfo.IntValue intValue)
 	{
 		GameObject gameObject = Instantiate(prefabCustomDropdown, weaponCustomFieldsParent);
 		gameObject.transform.localScale = Vector3.one;
-		LevelEditorCustomField component = gameObject.GetComponent<LevelEditorCustomField>();
+		LevelEditorCustomField customField = gameObject.GetComponent<LevelEditorCustomField>();
 		Vector2 anchoredPosition = prefabCustomDropdown.GetComponent<RectTransform>().anchoredPosition;
-		component.GetComponent<RectTransform>().anchoredPosition = new Vector2(anchoredPosition.x, yOffset * -30f);
-		component.GetComponent<RectTransform>().sizeDelta = prefabCustomDropdown.GetComponent<RectTransform>().sizeDelta;
+		customField.GetComponent<RectTransform>().anchoredPosition = new Vector2(anchoredPosition.x, yOffset * -30f);
+		customField.GetComponent<RectTransform>().sizeDelta = prefabCustomDropdown.GetComponent<RectTransform>().sizeDelta;
 
 
 		// Set before SetupDropdown so the field is already flagged as a music list when its
 		// options are filled.
-		component.isMusicList = true;
-		component.SetupDropdown(defaultIntValue, intValue, MusicNamesForDropdowns);
-		customFields.Add(component);
+		customField.isMusicList = true;
+		customField.SetupDropdown(defaultIntValue, intValue, MusicNamesForDropdowns);
+		customFields.Add(customField);
 	}
 
 	public void AddCustomToggleProp(int yOffset, UGCExtraObjectInfo.IntValue defaultIntValue, UGCExtraObjectInfo.IntValue intValue)
@@ -155,64 +155,64 @@ public partial class LevelEditorUI : MonoBehaviour
 		// Same layout as the weapon rows, but placed under the prop panel.
 		GameObject gameObject = Instantiate(prefabCustomBool, propCustomFieldsParent);
 		gameObject.transform.localScale = Vector3.one;
-		LevelEditorCustomField component = gameObject.GetComponent<LevelEditorCustomField>();
+		LevelEditorCustomField customField = gameObject.GetComponent<LevelEditorCustomField>();
 		Vector2 anchoredPosition = prefabCustomBool.GetComponent<RectTransform>().anchoredPosition;
-		component.GetComponent<RectTransform>().anchoredPosition = new Vector2(anchoredPosition.x, yOffset * -30f);
-		component.GetComponent<RectTransform>().sizeDelta = prefabCustomBool.GetComponent<RectTransform>().sizeDelta;
-		component.SetupBool(defaultIntValue, intValue);
-		customFields.Add(component);
+		customField.GetComponent<RectTransform>().anchoredPosition = new Vector2(anchoredPosition.x, yOffset * -30f);
+		customField.GetComponent<RectTransform>().sizeDelta = prefabCustomBool.GetComponent<RectTransform>().sizeDelta;
+		customField.SetupBool(defaultIntValue, intValue);
+		customFields.Add(customField);
 	}
 
 	public void AddCustomIntProp(int yOffset, UGCExtraObjectInfo.IntValue defaultIntValue, UGCExtraObjectInfo.IntValue intValue)
 	{
 		GameObject gameObject = Instantiate(prefabCustomField, propCustomFieldsParent);
 		gameObject.transform.localScale = Vector3.one;
-		LevelEditorCustomField component = gameObject.GetComponent<LevelEditorCustomField>();
+		LevelEditorCustomField customField = gameObject.GetComponent<LevelEditorCustomField>();
 		Vector2 anchoredPosition = prefabCustomField.GetComponent<RectTransform>().anchoredPosition;
-		component.GetComponent<RectTransform>().anchoredPosition = new Vector2(anchoredPosition.x, yOffset * -30f);
-		component.GetComponent<RectTransform>().sizeDelta = prefabCustomField.GetComponent<RectTransform>().sizeDelta;
-		component.SetupInt(defaultIntValue, intValue);
-		customFields.Add(component);
+		customField.GetComponent<RectTransform>().anchoredPosition = new Vector2(anchoredPosition.x, yOffset * -30f);
+		customField.GetComponent<RectTransform>().sizeDelta = prefabCustomField.GetComponent<RectTransform>().sizeDelta;
+		customField.SetupInt(defaultIntValue, intValue);
+		customFields.Add(customField);
 	}
 
 	public void AddCustomFloatProp(int yOffset, UGCExtraObjectInfo.FloatValue defaultFloatValue, UGCExtraObjectInfo.FloatValue floatValue)
 	{
 		GameObject gameObject = Instantiate(prefabCustomField, propCustomFieldsParent);
 		gameObject.transform.localScale = Vector3.one;
-		LevelEditorCustomField component = gameObject.GetComponent<LevelEditorCustomField>();
+		LevelEditorCustomField customField = gameObject.GetComponent<LevelEditorCustomField>();
 		Vector2 anchoredPosition = prefabCustomField.GetComponent<RectTransform>().anchoredPosition;
-		component.GetComponent<RectTransform>().anchoredPosition = new Vector2(anchoredPosition.x, yOffset * -30f);
-		component.GetComponent<RectTransform>().sizeDelta = prefabCustomField.GetComponent<RectTransform>().sizeDelta;
-		component.SetupFloat(defaultFloatValue, floatValue);
-		customFields.Add(component);
+		customField.GetComponent<RectTransform>().anchoredPosition = new Vector2(anchoredPosition.x, yOffset * -30f);
+		customField.GetComponent<RectTransform>().sizeDelta = prefabCustomField.GetComponent<RectTransform>().sizeDelta;
+		customField.SetupFloat(defaultFloatValue, floatValue);
+		customFields.Add(customField);
 	}
 
 	public void AddCustomStringProp(int yOffset, UGCExtraObjectInfo.StringValue defaultStringValue, UGCExtraObjectInfo.StringValue stringValue)
 	{
 		GameObject gameObject = Instantiate(prefabCustomString, propCustomFieldsParent);
 		gameObject.transform.localScale = Vector3.one;
-		LevelEditorCustomField component = gameObject.GetComponent<LevelEditorCustomField>();
+		LevelEditorCustomField customField = gameObject.GetComponent<LevelEditorCustomField>();
 		// Position and size come from prefabCustomField, not from prefabCustomString.
 		Vector2 anchoredPosition = prefabCustomField.GetComponent<RectTransform>().anchoredPosition;
-		component.GetComponent<RectTransform>().anchoredPosition = new Vector2(anchoredPosition.x, yOffset * -30f);
-		component.GetComponent<RectTransform>().sizeDelta = prefabCustomField.GetComponent<RectTransform>().sizeDelta;
-		component.SetupString(defaultStringValue, stringValue);
-		customFields.Add(component);
+		customField.GetComponent<RectTransform>().anchoredPosition = new Vector2(anchoredPosition.x, yOffset * -30f);
+		customField.GetComponent<RectTransform>().sizeDelta = prefabCustomField.GetComponent<RectTransform>().sizeDelta;
+		customField.SetupString(defaultStringValue, stringValue);
+		customFields.Add(customField);
 	}
 
 	public void AddCustomMusicListProp(int yOffset, UGCExtraObjectInfo.IntValue defaultIntValue, UGCExtraObjectInfo.IntValue intValue)
 	{
 		GameObject gameObject = Instantiate(prefabCustomDropdown, propCustomFieldsParent);
 		gameObject.transform.localScale = Vector3.one;
-		LevelEditorCustomField component = gameObject.GetComponent<LevelEditorCustomField>();
+		LevelEditorCustomField customField = gameObject.GetComponent<LevelEditorCustomField>();
 		Vector2 anchoredPosition = prefabCustomDropdown.GetComponent<RectTransform>().anchoredPosition;
-		component.GetComponent<RectTransform>().anchoredPosition = new Vector2(anchoredPosition.x, yOffset * -30f);
-		component.GetComponent<RectTransform>().sizeDelta = prefabCustomDropdown.GetComponent<RectTransform>().sizeDelta;
+		customField.GetComponent<RectTransform>().anchoredPosition = new Vector2(anchoredPosition.x, yOffset * -30f);
+		customField.GetComponent<RectTransform>().sizeDelta = prefabCustomDropdown.GetComponent<RectTransform>().sizeDelta;
 
 
-		component.isMusicList = true;
-		component.SetupDropdown(defaultIntValue, intValue, MusicNamesForDropdowns);
-		customFields.Add(component);
+		customField.isMusicList = true;
+		customField.SetupDropdown(defaultIntValue, intValue, MusicNamesForDropdowns);
+		customFields.Add(customField);
 	}
 
 	/// <summary>
