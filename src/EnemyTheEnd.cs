@@ -772,11 +772,11 @@ public class EnemyTheEnd : Enemy
         {
             if (target != null)
             {
-                Vector3 vector = target.GetTargetPosition();
+                Vector3 targetPosition = target.GetTargetPosition();
                 Vector3 localPosition = base.transform.localPosition;
-                this.dirToTarget.x = vector.x - localPosition.x;
+                this.dirToTarget.x = targetPosition.x - localPosition.x;
                 this.dirToTarget.y = 0f;
-                this.dirToTarget.z = vector.z - localPosition.z;
+                this.dirToTarget.z = targetPosition.z - localPosition.z;
                 if (firBossSetup && firBossSetup.fightingLords)
                 {
                     // Within 1 unit of the boss position, the boss faces that point's forward
@@ -789,17 +789,17 @@ public class EnemyTheEnd : Enemy
                 }
                 if (this.dirToTarget.x != 0f || this.dirToTarget.z != 0f)
                 {
-                    float num = 1f / Mathf.Sqrt(this.dirToTarget.x * this.dirToTarget.x + this.dirToTarget.z * this.dirToTarget.z);
-                    this.dirToTarget.x *= num;
-                    this.dirToTarget.z *= num;
+                    float inverseLength = 1f / Mathf.Sqrt(this.dirToTarget.x * this.dirToTarget.x + this.dirToTarget.z * this.dirToTarget.z);
+                    this.dirToTarget.x *= inverseLength;
+                    this.dirToTarget.z *= inverseLength;
                     Quaternion localRotation = base.transform.localRotation;
                     Quaternion to = Quaternion.LookRotation(this.dirToTarget, PrideTor.Vector3Up);
                     if (this.stopped)
                     {
-                        float num2 = Quaternion.Dot(localRotation, to);
+                        float dot = Quaternion.Dot(localRotation, to);
                         // Skips rotating when already aligned; the check accepts either quaternion
                         // sign because q and -q describe the same rotation.
-                        if (num2 < 0.9998f && num2 > -0.9998f)
+                        if (dot < 0.9998f && dot > -0.9998f)
                         {
                             Quaternion localRotation2 = Quaternion.RotateTowards(localRotation, to, (Time.deltaTime * base.navMeshAgent.rotationSpeed * this.stationaryRotationSpeedMultiplier * (throneSit ? .1f : 1f)) * stunnedSpeed);
                             base.transform.localRotation = localRotation2;
