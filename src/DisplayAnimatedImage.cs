@@ -66,14 +66,14 @@ public class DisplayAnimatedImage : MonoBehaviour
 
 	private void OnEnable()
 	{
-		Renderer component = GetComponent<Renderer>();
+		Renderer thisRenderer = GetComponent<Renderer>();
 		// Both renderers need exactly one material and noise textures must exist; otherwise the
 		// component removes itself.
-		if (whiteNoiseTextures != null && whiteNoiseTextures.Length != 0 && (bool)whiteNoiseRenderer && (bool)whiteNoiseRenderer.sharedMaterial && whiteNoiseRenderer.sharedMaterials.Length == 1 && (bool)component && (bool)component.sharedMaterial && component.sharedMaterials.Length == 1)
+		if (whiteNoiseTextures != null && whiteNoiseTextures.Length != 0 && (bool)whiteNoiseRenderer && (bool)whiteNoiseRenderer.sharedMaterial && whiteNoiseRenderer.sharedMaterials.Length == 1 && (bool)thisRenderer && (bool)thisRenderer.sharedMaterial && thisRenderer.sharedMaterials.Length == 1)
 		{
-			materialInstance = new Material(component.sharedMaterial);
+			materialInstance = new Material(thisRenderer.sharedMaterial);
 			materialInstance.mainTextureScale = AtlasTextureScale;
-			component.sharedMaterial = materialInstance;
+			thisRenderer.sharedMaterial = materialInstance;
 			numWhiteNoise = whiteNoiseTextures.Length;
 			whiteNoiseMaterialInstance = new Material(whiteNoiseRenderer.sharedMaterial);
 			whiteNoiseRenderer.sharedMaterial = whiteNoiseMaterialInstance;
@@ -165,10 +165,10 @@ public class DisplayAnimatedImage : MonoBehaviour
 						string name = currentAtlas.name;
 						// The frame rate comes from the text after the last '-' in the atlas name;
 						// names without a number leave the noise on and show no frames.
-						int num = name.LastIndexOf('-');
-						if (num > 0)
+						int dashIndex = name.LastIndexOf('-');
+						if (dashIndex > 0)
 						{
-							string s = name.Substring(num + 1, name.Length - num - 1);
+							string s = name.Substring(dashIndex + 1, name.Length - dashIndex - 1);
 							float result = 1f;
 							if (float.TryParse(s, out result))
 							{
@@ -184,12 +184,12 @@ public class DisplayAnimatedImage : MonoBehaviour
 										t -= Time.deltaTime;
 										yield return null;
 									}
-									int num2 = i % 8;
-									int num3 = Mathf.FloorToInt((float)(i / 8));
-									imageOffset.x = (float)num2 * 0.125f;
+									int column = i % 8;
+									int row = Mathf.FloorToInt((float)(i / 8));
+									imageOffset.x = (float)column * 0.125f;
 									// Row 0 is the top of the sheet, so Y counts down from the
 									// top: frame 9 sits at offset (0.125, 0.75).
-									imageOffset.y = 1f - (float)num3 * 0.125f - 0.125f;
+									imageOffset.y = 1f - (float)row * 0.125f - 0.125f;
 									materialInstance.mainTextureOffset = imageOffset;
 									// Leftover negative time is carried into the next frame so the
 									// clip keeps its overall pace.
