@@ -17,9 +17,9 @@ public class TransformMoveCombatTrigger : MonoBehaviour
 	private void OnEnable()
 	{
 		// Positions are captured again every time the component is enabled.
-		int num = this.watchTransforms.Length;
+		int numWatchTransforms = this.watchTransforms.Length;
 		this.originalPositions = new Vector3[this.watchTransforms.Length];
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < numWatchTransforms; i++)
 		{
 			this.originalPositions[i] = this.watchTransforms[i].position;
 		}
@@ -27,7 +27,7 @@ public class TransformMoveCombatTrigger : MonoBehaviour
 
 	private IEnumerator Start()
 	{
-		int num = this.watchTransforms.Length;
+		int numWatchTransforms = this.watchTransforms.Length;
 		while (base.enabled)
 		{
 			// Stops watching once everyone is already angry, since there is nothing left to start.
@@ -41,7 +41,7 @@ public class TransformMoveCombatTrigger : MonoBehaviour
 				wait -= Time.deltaTime;
 				yield return null;
 			}
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < numWatchTransforms; i++)
 			{
 				Transform watched = this.watchTransforms[i];
 				if (watched)
