@@ -50,30 +50,30 @@ public class PlayerGravestone : MonoBehaviour
 		if (rising)
 		{
 			age += Time.deltaTime;
-			float num = age * RiseDurationRecip;
-			if (num >= 1f)
+			float riseProgress = age * RiseDurationRecip;
+			if (riseProgress >= 1f)
 			{
 				rising = false;
 				base.transform.localPosition = endPosition;
 			}
 			else
 			{
-				base.transform.localPosition = Vector3.LerpUnclamped(startPosition, endPosition, num);
+				base.transform.localPosition = Vector3.LerpUnclamped(startPosition, endPosition, riseProgress);
 			}
 		}
 		if (CameraManager.MainCameraTransform() != null)
 		{
 			// 2500 is 50 units squared; text shows only within 50 units of the camera.
-			bool flag = PrideTor.DistanceSqr(CameraManager.MainCameraTransform().position, base.transform.localPosition) > 2500f;
+			bool tooFar = PrideTor.DistanceSqr(CameraManager.MainCameraTransform().position, base.transform.localPosition) > 2500f;
 			// renderingText holds true while hidden and false while shown, the opposite of its
 			// name.
-			if (flag && !renderingText)
+			if (tooFar && !renderingText)
 			{
 				renderingText = true;
 				textRenderers[0].enabled = false;
 				textRenderers[1].enabled = false;
 			}
-			else if (!flag && renderingText)
+			else if (!tooFar && renderingText)
 			{
 				renderingText = false;
 				textRenderers[0].enabled = true;
