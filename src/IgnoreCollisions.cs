@@ -17,13 +17,13 @@ public class IgnoreCollisions : MonoBehaviour
 		{
 			return;
 		}
-		int num = ignoreColliders.Length;
-		for (int i = 0; i < num; i++)
+		int numColliders = ignoreColliders.Length;
+		for (int i = 0; i < numColliders; i++)
 		{
 			Collider collider = ignoreColliders[i];
 			if (!(collider == null) && collider.enabled)
 			{
-				for (int j = 0; j < num; j++)
+				for (int j = 0; j < numColliders; j++)
 				{
 					Collider collider2 = ignoreColliders[j];
 					if (i != j && !(collider2 == null) && collider2.enabled)
@@ -44,13 +44,13 @@ public class IgnoreCollisions : MonoBehaviour
 		// Without doImmediately the pairing waits one frame, so colliders enabled during startup
 		// are included.
 		yield return null;
-		int num = ignoreColliders.Length;
-		for (int i = 0; i < num; i++)
+		int numColliders = ignoreColliders.Length;
+		for (int i = 0; i < numColliders; i++)
 		{
 			Collider collider = ignoreColliders[i];
 			if (!(collider == null) && collider.enabled)
 			{
-				for (int j = 0; j < num; j++)
+				for (int j = 0; j < numColliders; j++)
 				{
 					Collider collider2 = ignoreColliders[j];
 					if (i != j && !(collider2 == null) && collider2.enabled)
