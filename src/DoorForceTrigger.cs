@@ -17,9 +17,9 @@ public class DoorForceTrigger : MonoBehaviour
 			Rigidbody attachedRigidbody = other.attachedRigidbody;
 			if ((bool)attachedRigidbody)
 			{
-				Vector3 vector = attachedRigidbody.worldCenterOfMass - base.transform.position;
-				vector.Normalize();
-				attachedRigidbody.AddForceAtPosition(vector * 50f, base.transform.position);
+				Vector3 pushDirection = attachedRigidbody.worldCenterOfMass - base.transform.position;
+				pushDirection.Normalize();
+				attachedRigidbody.AddForceAtPosition(pushDirection * 50f, base.transform.position);
 			}
 		}
 	}
@@ -31,9 +31,9 @@ public class DoorForceTrigger : MonoBehaviour
 			Rigidbody attachedRigidbody = other.attachedRigidbody;
 			if ((bool)attachedRigidbody)
 			{
-				Vector3 vector = attachedRigidbody.worldCenterOfMass - base.transform.position;
-				vector.Normalize();
-				attachedRigidbody.AddForceAtPosition(vector * 2f, base.transform.position);
+				Vector3 pushDirection = attachedRigidbody.worldCenterOfMass - base.transform.position;
+				pushDirection.Normalize();
+				attachedRigidbody.AddForceAtPosition(pushDirection * 2f, base.transform.position);
 			}
 		}
 	}
