@@ -388,7 +388,7 @@ public class AdvancedLight : MonoBehaviour {
 
     public Light SetupProbeLight(bool canDestroy) {
 		Light[] comp = GetComponents<Light>();
-		int num = comp.Length;
+		int numLights = comp.Length;
 		Light probeLight = null;
 
 		bool noShadows = (AdvancedLightRenderer.NoShadows || (!useBakedShadowMap && copyShadowMap == null))
@@ -398,9 +398,9 @@ public class AdvancedLight : MonoBehaviour {
 		SetupLights setupLights = SetupLights.Instance;
 		if ((setupLights == null || !setupLights.bakedLighting) || noShadows || !Application.isPlaying) {
 			if (lightProbeContribution > 0f) {
-				Light fl = num > 0 ? comp[0] : null;
+				Light fl = numLights > 0 ? comp[0] : null;
 
-				for (int i = 0; i < num; i++) {
+				for (int i = 0; i < numLights; i++) {
 					if (comp[i].intensity == 1.0f && comp[i].color.a == 0.0f) {
 						probeLight = comp[i];
 						break;
@@ -430,7 +430,7 @@ public class AdvancedLight : MonoBehaviour {
 			else {
 				lightProbeContribution = 0f;
 
-				for (int i = 0; i < num; i++) {
+				for (int i = 0; i < numLights; i++) {
 					if (comp[i].intensity == 1.0f && comp[i].color.a == 0.0f && comp[i].renderMode == LightRenderMode.ForceVertex) {
 						if (canDestroy) {
 							DestroyImmediate(comp[i]);
@@ -909,13 +909,13 @@ public class AdvancedLight : MonoBehaviour {
 							if (renderersInSphere) {
 								if (drawFace || dynamicShadowRenderer.overrideLightsDynamicFaceList) {
 									System.Collections.Generic.List<MeshFilter> renderers = dynamicShadowRenderer.renderersInDirections[i];
-									int num = renderers.Count;
-									for (int j = 0; j < num; j++) {
+									int numRenderers = renderers.Count;
+									for (int j = 0; j < numRenderers; j++) {
 										MeshFilter ren = renderers[j];
 										if (ren == null) {
 											renderers.RemoveAt(j);
 											j--;
-											num--;
+											numRenderers--;
 											continue;
 										}
 										Mesh sm = ren.sharedMesh;
@@ -926,13 +926,13 @@ public class AdvancedLight : MonoBehaviour {
 									if (dynamicShadowRenderer.drawRendersInNeighbouringFaces) {
 										for (int n = 0; n < 4; n++) {
 											renderers = dynamicShadowRenderer.renderersInDirections[NeighbouringFaces[i][n]];
-											num = renderers.Count;
-											for (int j = 0; j < num; j++) {
+											numRenderers = renderers.Count;
+											for (int j = 0; j < numRenderers; j++) {
 												MeshFilter ren = renderers[j];
 												if (ren == null) {
 													renderers.RemoveAt(j);
 													j--;
-													num--;
+													numRenderers--;
 													continue;
 												}
 												Mesh sm = ren.sharedMesh;
