@@ -8,7 +8,7 @@ public class RandomString : MonoBehaviour
 
 	private void Start()
 	{
-		string text = "";
+		string result = "";
 		int length = saltValues.Length;
 		using (RandomNumberGenerator rng = RandomNumberGenerator.Create())
 		{
@@ -19,10 +19,10 @@ public class RandomString : MonoBehaviour
 			{
 				rng.GetBytes(buffer);
 				uint value = BitConverter.ToUInt32(buffer, 0);
-				text += saltValues[(int)(value % (uint)length)];
+				result += saltValues[(int)(value % (uint)length)];
 			}
 		}
 		// The result is only logged, not stored.
-		Debug.Log(text);
+		Debug.Log(result);
 	}
 }
