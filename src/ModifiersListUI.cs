@@ -21,17 +21,17 @@ public class ModifiersListUI : MonoBehaviour
 	{
 		if (LevelModifiers.AreModifiersAllowedOnLevel())
 		{
-			int num = default(int);
-			string[] activeNames = LevelModifiers.GetActiveNames(GameManager.IsUGC, out num);
-			int i = num;
+			int numActive = default(int);
+			string[] activeNames = LevelModifiers.GetActiveNames(GameManager.IsUGC, out numActive);
+			int i = numActive;
 			if (i > 0)
 			{
 				modifierListLabel.text = LocalisationManager.Translate("MODIFIERS") + "\n\n";
 				// All but the last name get a trailing newline so the label ends without one.
 				for (int j = 0; j < i - 1; j++)
 				{
-					Text text = modifierListLabel;
-					text.text = text.text + LocalisationManager.Translate(activeNames[j].ToUpper()).ToUpper() + "\n";
+					Text label = modifierListLabel;
+					label.text = label.text + LocalisationManager.Translate(activeNames[j].ToUpper()).ToUpper() + "\n";
 				}
 				modifierListLabel.text += LocalisationManager.Translate(activeNames[i - 1].ToUpper()).ToUpper();
 				float t = 0f;
