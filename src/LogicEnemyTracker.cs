@@ -63,7 +63,7 @@ public class LogicEnemyTracker : LogicTrigger
         {
             return;
         }
-        int num = 0;
+        int numAlive = 0;
         for (int i = 0; i < enemyCount; i++)
         {
             Enemy enemy = enemies[i];
@@ -71,7 +71,7 @@ public class LogicEnemyTracker : LogicTrigger
             // living one.
             if (enemy != null && !enemy.IsDead())
             {
-                num++;
+                numAlive++;
                 if (allMustDie)
                 {
                     break;
@@ -79,7 +79,7 @@ public class LogicEnemyTracker : LogicTrigger
             }
         }
         // For example, with three enemies and any-death mode, two alive is enough to fire.
-        if (num == 0 || (!allMustDie && num < enemyCount))
+        if (numAlive == 0 || (!allMustDie && numAlive < enemyCount))
         {
             sufficientEnemiesKilled = true;
             if (isOn)
