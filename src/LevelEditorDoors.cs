@@ -17,8 +17,8 @@ public class LevelEditorDoors : MonoBehaviour
 	/// </summary>
 	public GameObject GetProxyForDoor(GameObject door)
 	{
-		int num = this.all.Length;
-		for (int i = 0; i < num; i++)
+		int numDoors = this.all.Length;
+		for (int i = 0; i < numDoors; i++)
 		{
 			if (this.all[i] == door)
 			{
