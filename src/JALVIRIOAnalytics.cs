@@ -9,15 +9,15 @@ public static class JALVIRIOAnalytics
 {
 	public static void LogUnityEvent(string eventName, Dictionary<string, object> eventData)
 	{
-		string text = "Analytics event: " + eventName;
+		string message = "Analytics event: " + eventName;
 		if (eventData != null)
 		{
 			foreach (KeyValuePair<string, object> pair in eventData)
 			{
-				text += " " + pair.Key + "=" + pair.Value;
+				message += " " + pair.Key + "=" + pair.Value;
 			}
 		}
-		Debug.Log(text);
+		Debug.Log(message);
 	}
 
 	public static void LogGoogleEvent(string eventCategory, string eventAction, int value)
