@@ -272,8 +272,8 @@ public class FIRBossSetup : MonoBehaviour
             }
             if (NetworkManager.IsMultiplayer)
             {
-                int num = NetworkManager.Instance.numPlayers;
-                for (int i = 0; i < num; i++)
+                int numPlayers = NetworkManager.Instance.numPlayers;
+                for (int i = 0; i < numPlayers; i++)
                 {
                     // The furthest-forward living player decides the position. A segment sinks
                     // only once every living player is more than 20 units past it along z.
