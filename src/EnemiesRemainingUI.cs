@@ -99,21 +99,21 @@ public class EnemiesRemainingUI : MonoBehaviour
 			}
 			else if (t > 0f)
 			{
-				// num falls from 1 to 0 over the fade and alpha is its square. When the level is
+				// fade falls from 1 to 0 over the fade and alpha is its square. When the level is
 				// complete, the counter fades out while the complete text fades in.
-				float num = t * 0.2f;
+				float fade = t * 0.2f;
 				if (levelComplete)
 				{
-					colour.a = num * num;
+					colour.a = fade * fade;
 					subText.color = colour;
 					counterText.color = colour;
-					num = 1f - num;
-					colour.a = num * num;
+					fade = 1f - fade;
+					colour.a = fade * fade;
 					levelCompleteText.color = colour;
 				}
 				else
 				{
-					canvasGroup.alpha = num * num;
+					canvasGroup.alpha = fade * fade;
 				}
 			}
 			else if (levelComplete)
