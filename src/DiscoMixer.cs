@@ -41,9 +41,9 @@ public class DiscoMixer : UnityEngine.MonoBehaviour
         // Each pass toggles one random button in one random row between lit and normal.
         while (enabled)
         {
-            int num = UnityEngine.Random.Range(0, 3);
+            int row = UnityEngine.Random.Range(0, 3);
 
-            if (num == 0)
+            if (row == 0)
             {
                 Renderer renderer = greenButtons[UnityEngine.Random.Range(0, numButtonsInRow)];
 
@@ -58,7 +58,7 @@ public class DiscoMixer : UnityEngine.MonoBehaviour
                     renderer.sharedMaterial = normalButton;
                 }
             }
-            else if (num == 1)
+            else if (row == 1)
             {
                 Renderer renderer3 = redButtons[UnityEngine.Random.Range(0, numButtonsInRow)];
 
