@@ -48,10 +48,10 @@ public class ConsoleLanguageSelect : MonoBehaviour
 	private void Start()
 	{
 		showing = false;
-		CanvasGroup component = GetComponent<CanvasGroup>();
-		component.alpha = 0f;
-		component.interactable = false;
-		component.blocksRaycasts = false;
+		CanvasGroup canvasGroup = GetComponent<CanvasGroup>();
+		canvasGroup.alpha = 0f;
+		canvasGroup.interactable = false;
+		canvasGroup.blocksRaycasts = false;
 		for (int i = 0; i < buttons.Length; i++)
 		{
 			buttons[i].dontTranslate = true;
@@ -65,10 +65,10 @@ public class ConsoleLanguageSelect : MonoBehaviour
 	{
 		LocalisationManager.SetLanguage(languages[index]);
 		showing = false;
-		CanvasGroup component = GetComponent<CanvasGroup>();
-		component.alpha = 0f;
-		component.interactable = false;
-		component.blocksRaycasts = false;
+		CanvasGroup canvasGroup = GetComponent<CanvasGroup>();
+		canvasGroup.alpha = 0f;
+		canvasGroup.interactable = false;
+		canvasGroup.blocksRaycasts = false;
 	}
 
 	public void Show()
@@ -78,22 +78,22 @@ public class ConsoleLanguageSelect : MonoBehaviour
 			return;
 		}
 		showing = true;
-		CanvasGroup component = GetComponent<CanvasGroup>();
-		component.alpha = 1f;
-		component.interactable = true;
-		component.blocksRaycasts = true;
-		bool flag = false;
+		CanvasGroup canvasGroup = GetComponent<CanvasGroup>();
+		canvasGroup.alpha = 1f;
+		canvasGroup.interactable = true;
+		canvasGroup.blocksRaycasts = true;
+		bool foundButton = false;
 		for (int i = 0; i < buttons.Length; i++)
 		{
 			if (LocalisationManager.CurrentLanguage == languages[i])
 			{
 				InputSystem.SelectUIObject(buttons[i].gameObject);
-				flag = true;
+				foundButton = true;
 				break;
 			}
 		}
 		// Falls back to the first button when the current language has no button.
-		if (!flag)
+		if (!foundButton)
 		{
 			InputSystem.SelectUIObject(buttons[0].gameObject);
 		}
