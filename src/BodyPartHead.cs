@@ -44,10 +44,10 @@ public class BodyPartHead : Bodypart
 		{
 			return;
 		}
-		Vector3 vector = base.transform.InverseTransformPoint(hitFromPoint);
+		Vector3 localHitFrom = base.transform.InverseTransformPoint(hitFromPoint);
 		// Weapons that hurt the face always cause a clutch; otherwise a hit from below the head,
 		// local y under -0.3, causes one at most every 30 seconds.
-		if (!noWeaponPlayerAttack && ((!weapon.thrown && weapon.hurtsFace) || (Time.time - faceClutchTime > MinTimeBetweenFaceClutch && vector.y < -0.3f)))
+		if (!noWeaponPlayerAttack && ((!weapon.thrown && weapon.hurtsFace) || (Time.time - faceClutchTime > MinTimeBetweenFaceClutch && localHitFrom.y < -0.3f)))
 		{
 			faceClutchTime = Time.time;
 			enemy.FaceClutchReaction();
@@ -58,7 +58,7 @@ public class BodyPartHead : Bodypart
 			return;
 		}
 		// Blood comes from the mouth side facing the hit: positive local x uses the left point.
-		if (vector.x > 0f)
+		if (localHitFrom.x > 0f)
 		{
 			if (!blackBlood)
 			{
