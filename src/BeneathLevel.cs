@@ -181,44 +181,44 @@ public class BeneathLevel : MonoBehaviour
 		bool result = false;
 		Transform transform = room.transform;
 		Vector3 position = transform.position;
-		int[] array = this.WorldToGridPoint(transform.position);
-		int num = room.numExtraLevels + 1;
-		for (int i = -room.numExtraLevelsUnder; i < num; i++)
+		int[] gridPoint = this.WorldToGridPoint(transform.position);
+		int levelEnd = room.numExtraLevels + 1;
+		for (int i = -room.numExtraLevelsUnder; i < levelEnd; i++)
 		{
-			int num2 = levelI + i;
-			if (num2 >= 0 && num2 < this.numLevels)
+			int gridLevel = levelI + i;
+			if (gridLevel >= 0 && gridLevel < this.numLevels)
 			{
-				int num3 = 0;
+				int tileOffset = 0;
 				if (i < 0)
 				{
 					// A room's tile list stacks one size*size block per level. Levels below come
 					// first, then levels above. The room's own level uses index 0 and is read
 					// through TileTypesForLevel(0).
-					num3 = (room.numExtraLevelsUnder + i) * room.size * room.size;
+					tileOffset = (room.numExtraLevelsUnder + i) * room.size * room.size;
 				}
 				else if (i > 0)
 				{
-					num3 = (i - 1) * room.size * room.size;
+					tileOffset = (i - 1) * room.size * room.size;
 				}
 				// The footprint runs size cells of 5 units, centred on the transform. For size 3
 				// the offsets are -5, 0 and 5, because the loop stops before 10.
-				float num4 = (float)room.size * -2.5f + 2.5f;
-				float num5 = (float)room.size * 2.5f + 2.5f;
-				float num6 = (float)room.size * -2.5f + 2.5f;
-				float num7 = (float)room.size * 2.5f + 2.5f;
-				int num8 = 0;
-				for (float num9 = num6; num9 < num7; num9 += 5f)
+				float minOffsetX = (float)room.size * -2.5f + 2.5f;
+				float maxOffsetX = (float)room.size * 2.5f + 2.5f;
+				float minOffsetZ = (float)room.size * -2.5f + 2.5f;
+				float maxOffsetZ = (float)room.size * 2.5f + 2.5f;
+				int tileIndex = 0;
+				for (float offsetZ = minOffsetZ; offsetZ < maxOffsetZ; offsetZ += 5f)
 				{
-					for (float num10 = num4; num10 < num5; num10 += 5f)
+					for (float offsetX = minOffsetX; offsetX < maxOffsetX; offsetX += 5f)
 					{
-						this.WorldToGridPoint(transform.position + new Vector3(num10, 0f, num9), ref array);
-						// Footprint cells that fall off the grid are skipped, but num8 still
+						this.WorldToGridPoint(transform.position + new Vector3(offsetX, 0f, offsetZ), ref gridPoint);
+						// Footprint cells that fall off the grid are skipped, but tileIndex still
 						// advances so the tile index stays aligned.
-						if (array[0] >= 0 && array[1] >= 0 && 1023 > array[0] && 1023 > array[1])
+						if (gridPoint[0] >= 0 && gridPoint[1] >= 0 && 1023 > gridPoint[0] && 1023 > gridPoint[1])
 						{
-							Module.TileType tileType = room.TileTypesForLevel(i)[num3 + num8];
-							Module.TileType tileType2 = BeneathLevel.tileTypes[num2][array[0], array[1]];
-							if (tileType != Module.TileType.Blank && tileType2 != Module.TileType.Blank && tileType2 != Module.TileType.LevelEdge)
+							Module.TileType tileType = room.TileTypesForLevel(i)[tileOffset + tileIndex];
+							Module.TileType gridTileType = BeneathLevel.tileTypes[gridLevel][gridPoint[0], gridPoint[1]];
+							if (tileType != Module.TileType.Blank && gridTileType != Module.TileType.Blank && gridTileType != Module.TileType.LevelEdge)
 							{
 								result = true;
 								break;
@@ -228,19 +228,19 @@ public class BeneathLevel : MonoBehaviour
 								// Each door keeps clear a 9 by 9 tile area, from -3 to +5 around
 								// its cell. A room with a single exit widens this area by that
 								// exit's offset on both sides.
-								int num11 = -3;
-								int num12 = 6;
+								int doorMarginMin = -3;
+								int doorMarginMax = 6;
 								if (room.exits.Length == 1)
 								{
-									num11 -= room.exits[0].offset;
-									num12 += room.exits[0].offset;
+									doorMarginMin -= room.exits[0].offset;
+									doorMarginMax += room.exits[0].offset;
 								}
-								for (int j = num11; j < num12; j++)
+								for (int j = doorMarginMin; j < doorMarginMax; j++)
 								{
-									for (int k = num11; k < num12; k++)
+									for (int k = doorMarginMin; k < doorMarginMax; k++)
 									{
-										tileType2 = BeneathLevel.tileTypes[num2][array[0] + j, array[1] + k];
-										if (tileType2 == Module.TileType.Wall || tileType2 == Module.TileType.Room || tileType2 == Module.TileType.Corridor || tileType2 == Module.TileType.SpecialRed || tileType2 == Module.TileType.SpecialGreen || tileType2 == Module.TileType.SpecialGreenWall || tileType2 == Module.TileType.SpecialRed20 || tileType2 == Module.TileType.SpecialRed40 || tileType2 == Module.TileType.SpecialRed60 || tileType2 == Module.TileType.SpecialRed80)
+										gridTileType = BeneathLevel.tileTypes[gridLevel][gridPoint[0] + j, gridPoint[1] + k];
+										if (gridTileType == Module.TileType.Wall || gridTileType == Module.TileType.Room || gridTileType == Module.TileType.Corridor || gridTileType == Module.TileType.SpecialRed || gridTileType == Module.TileType.SpecialGreen || gridTileType == Module.TileType.SpecialGreenWall || gridTileType == Module.TileType.SpecialRed20 || gridTileType == Module.TileType.SpecialRed40 || gridTileType == Module.TileType.SpecialRed60 || gridTileType == Module.TileType.SpecialRed80)
 										{
 											result = true;
 											break;
@@ -249,7 +249,7 @@ public class BeneathLevel : MonoBehaviour
 								}
 							}
 						}
-						num8++;
+						tileIndex++;
 					}
 					if (result)
 					{
@@ -272,13 +272,13 @@ public class BeneathLevel : MonoBehaviour
 	public bool AnyModulesInRange(int gridX, int gridZ, int levelI, int range)
 	{
 		bool result = false;
-		int num = gridX - range;
-		int num2 = gridX + range + 1;
-		int num3 = gridZ - range;
-		int num4 = gridZ + range + 1;
-		for (int i = num; i < num2; i++)
+		int minX = gridX - range;
+		int maxX = gridX + range + 1;
+		int minZ = gridZ - range;
+		int maxZ = gridZ + range + 1;
+		for (int i = minX; i < maxX; i++)
 		{
-			for (int j = num3; j < num4; j++)
+			for (int j = minZ; j < maxZ; j++)
 			{
 				if (BeneathLevel.tileTypes[levelI][i, j] != Module.TileType.Blank)
 				{
@@ -298,12 +298,12 @@ public class BeneathLevel : MonoBehaviour
 	{
 		// Start from the bounds already recorded, so that repeated calls for the same level only
 		// grow them.
-		int num = this.levelMinMax[levelIndex][0];
-		int num2 = this.levelMinMax[levelIndex][1];
-		int num3 = this.levelMinMax[levelIndex][2];
-		int num4 = this.levelMinMax[levelIndex][3];
-		int num5 = this.rooms[levelIndex].Length;
-		for (int i = 0; i < num5; i++)
+		int minX = this.levelMinMax[levelIndex][0];
+		int maxX = this.levelMinMax[levelIndex][1];
+		int minZ = this.levelMinMax[levelIndex][2];
+		int maxZ = this.levelMinMax[levelIndex][3];
+		int roomCount = this.rooms[levelIndex].Length;
+		for (int i = 0; i < roomCount; i++)
 		{
 			Module module = this.rooms[levelIndex][i];
 			// A levelFloor of 0 or more marks a module as already stamped. This stops a room from
@@ -314,16 +314,16 @@ public class BeneathLevel : MonoBehaviour
 				Vector3 position = transform.position;
 				// The quarter-unit nudge keeps positions that lie exactly on a cell boundary from
 				// flooring into the neighbouring cell.
-				int[] array = this.WorldToGridPoint(transform.position + new Vector3(0.25f, 0f, 0.25f));
+				int[] gridPoint = this.WorldToGridPoint(transform.position + new Vector3(0.25f, 0f, 0.25f));
 				module.exitLevelPositions.Clear();
 				for (int j = 0; j < module.exits.Length; j++)
 				{
-					Vector3 position2 = transform.TransformPoint(module.exits[j].position);
-					this.WorldToGridPoint(position2 + new Vector3(0.25f, 0f, 0.25f), ref array);
+					Vector3 exitWorldPosition = transform.TransformPoint(module.exits[j].position);
+					this.WorldToGridPoint(exitWorldPosition + new Vector3(0.25f, 0f, 0.25f), ref gridPoint);
 					// The exit's level comes from its height. For example, y = 30 with height 15
 					// gives level 2.
-					int num6 = Mathf.RoundToInt(position2.y * BeneathLevel.LevelHeightRecip);
-					module.exitLevelPositions.Add(new Vector3((float)array[0], (float)num6, (float)array[1]));
+					int exitLevel = Mathf.RoundToInt(exitWorldPosition.y * BeneathLevel.LevelHeightRecip);
+					module.exitLevelPositions.Add(new Vector3((float)gridPoint[0], (float)exitLevel, (float)gridPoint[1]));
 					if (addTempCorridorTiles)
 					{
 						// Temporary corridor tiles fill a 9 by 9 pad around each exit, overwriting
@@ -333,87 +333,87 @@ public class BeneathLevel : MonoBehaviour
 						{
 							for (int l = -4; l < 5; l++)
 							{
-								if (BeneathLevel.tileTypes[num6][array[0] + k, array[1] + l] == Module.TileType.Blank)
+								if (BeneathLevel.tileTypes[exitLevel][gridPoint[0] + k, gridPoint[1] + l] == Module.TileType.Blank)
 								{
-									BeneathLevel.tileTypes[num6][array[0] + k, array[1] + l] = Module.TileType.Corridor;
+									BeneathLevel.tileTypes[exitLevel][gridPoint[0] + k, gridPoint[1] + l] = Module.TileType.Corridor;
 								}
 							}
 						}
-						array[0] += Mathf.RoundToInt(module.exits[j].direction.x) * 4;
-						array[1] += Mathf.RoundToInt(module.exits[j].direction.z) * 4;
-						if (array[0] < num)
+						gridPoint[0] += Mathf.RoundToInt(module.exits[j].direction.x) * 4;
+						gridPoint[1] += Mathf.RoundToInt(module.exits[j].direction.z) * 4;
+						if (gridPoint[0] < minX)
 						{
-							num = array[0];
+							minX = gridPoint[0];
 						}
-						else if (array[0] > num2)
+						else if (gridPoint[0] > maxX)
 						{
-							num2 = array[0];
+							maxX = gridPoint[0];
 						}
-						if (array[1] < num3)
+						if (gridPoint[1] < minZ)
 						{
-							num3 = array[1];
+							minZ = gridPoint[1];
 						}
-						else if (array[1] > num4)
+						else if (gridPoint[1] > maxZ)
 						{
-							num4 = array[1];
+							maxZ = gridPoint[1];
 						}
 					}
 				}
 				module.levelFloor = levelIndex;
-				float num7 = (float)module.size * -2.5f + 2.5f;
-				float num8 = (float)module.size * 2.5f + 2.5f;
-				float num9 = (float)module.size * -2.5f + 2.5f;
-				float num10 = (float)module.size * 2.5f + 2.5f;
-				int num11 = module.numExtraLevels + 1;
-				for (int m = -module.numExtraLevelsUnder; m < num11; m++)
+				float minOffsetX = (float)module.size * -2.5f + 2.5f;
+				float maxOffsetX = (float)module.size * 2.5f + 2.5f;
+				float minOffsetZ = (float)module.size * -2.5f + 2.5f;
+				float maxOffsetZ = (float)module.size * 2.5f + 2.5f;
+				int levelEnd = module.numExtraLevels + 1;
+				for (int m = -module.numExtraLevelsUnder; m < levelEnd; m++)
 				{
-					int num12 = levelIndex + m;
-					if (num12 < this.numLevels && num12 >= 0)
+					int gridLevel = levelIndex + m;
+					if (gridLevel < this.numLevels && gridLevel >= 0)
 					{
-						int num13 = 0;
-						for (float num14 = num9; num14 < num10; num14 += 5f)
+						int tileIndex = 0;
+						for (float offsetZ = minOffsetZ; offsetZ < maxOffsetZ; offsetZ += 5f)
 						{
-							for (float num15 = num7; num15 < num8; num15 += 5f)
+							for (float offsetX = minOffsetX; offsetX < maxOffsetX; offsetX += 5f)
 							{
-								Module.TileType tileType = module.GetTileType(m, num13);
+								Module.TileType tileType = module.GetTileType(m, tileIndex);
 								if (tileType != Module.TileType.Blank)
 								{
-									this.WorldToGridPoint(transform.position + new Vector3(num15 + 0.25f, 0f, num14 + 0.25f), ref array);
-									Module.TileType tileType2 = BeneathLevel.tileTypes[num12][array[0], array[1]];
+									this.WorldToGridPoint(transform.position + new Vector3(offsetX + 0.25f, 0f, offsetZ + 0.25f), ref gridPoint);
+									Module.TileType gridTileType = BeneathLevel.tileTypes[gridLevel][gridPoint[0], gridPoint[1]];
 									// Room tiles may overwrite Blank tiles or temporary Corridor
 									// tiles, but never another room's tiles.
-									if (tileType2 == Module.TileType.Blank || tileType2 == Module.TileType.Corridor)
+									if (gridTileType == Module.TileType.Blank || gridTileType == Module.TileType.Corridor)
 									{
-										BeneathLevel.tileTypes[num12][array[0], array[1]] = tileType;
-										if (array[0] < num)
+										BeneathLevel.tileTypes[gridLevel][gridPoint[0], gridPoint[1]] = tileType;
+										if (gridPoint[0] < minX)
 										{
-											num = array[0];
+											minX = gridPoint[0];
 										}
-										else if (array[0] > num2)
+										else if (gridPoint[0] > maxX)
 										{
-											num2 = array[0];
+											maxX = gridPoint[0];
 										}
-										if (array[1] < num3)
+										if (gridPoint[1] < minZ)
 										{
-											num3 = array[1];
+											minZ = gridPoint[1];
 										}
-										else if (array[1] > num4)
+										else if (gridPoint[1] > maxZ)
 										{
-											num4 = array[1];
+											maxZ = gridPoint[1];
 										}
 									}
 								}
-								num13++;
+								tileIndex++;
 							}
 						}
 					}
 				}
 			}
 		}
-		this.levelMinMax[levelIndex][0] = num;
-		this.levelMinMax[levelIndex][1] = num2;
-		this.levelMinMax[levelIndex][2] = num3;
-		this.levelMinMax[levelIndex][3] = num4;
+		this.levelMinMax[levelIndex][0] = minX;
+		this.levelMinMax[levelIndex][1] = maxX;
+		this.levelMinMax[levelIndex][2] = minZ;
+		this.levelMinMax[levelIndex][3] = maxZ;
 	}
 
 	/// <summary>
@@ -484,8 +484,8 @@ public class BeneathLevel : MonoBehaviour
 	public void CreateVolumetricFogTexture(LevelRNG levelRNG, Color32 defaultFog)
 	{
 		// 1048576 is 1024 * 1024.
-		int num = 1048576;
-		for (int i = 0; i < num; i++)
+		int texelCount = 1048576;
+		for (int i = 0; i < texelCount; i++)
 		{
 			VolumetricFog.ColoursArray[i] = defaultFog;
 		}
@@ -493,8 +493,8 @@ public class BeneathLevel : MonoBehaviour
 		{
 			if (this.rooms.Length > j)
 			{
-				int num2 = this.rooms[j].Length;
-				for (int k = 0; k < num2; k++)
+				int roomCount = this.rooms[j].Length;
+				for (int k = 0; k < roomCount; k++)
 				{
 					Module module = this.rooms[j][k];
 					if (!(module == null))
@@ -504,33 +504,33 @@ public class BeneathLevel : MonoBehaviour
 						if (!module.doneFog)
 						{
 							module.doneFog = true;
-							float num3 = levelRNG.Range(0f, 1f);
+							float hue = levelRNG.Range(0f, 1f);
 							float s = 0.73f;
 							float v = 0.16f;
 							// The hue is random, while saturation 0.73 and value 0.16 keep every
 							// room fog dark. Alpha comes from levelRNG.Range(178, 255).
-							module.fogColour = Color.HSVToRGB(num3, s, v);
+							module.fogColour = Color.HSVToRGB(hue, s, v);
 							module.fogColour.a = (byte)levelRNG.Range(178, 255);
 						}
 						Color32 fogColour = module.fogColour;
 						Transform transform = module.transform;
 						Vector3 position = transform.position;
-						float num4 = (float)module.size * -2.5f + 2.5f;
-						float num5 = (float)module.size * 2.5f + 2.5f;
-						float num6 = (float)module.size * -2.5f + 2.5f;
-						float num7 = (float)module.size * 2.5f + 2.5f;
-						int num8 = module.numExtraLevels + 1;
-						for (int l = -module.numExtraLevelsUnder; l < num8; l++)
+						float minOffsetX = (float)module.size * -2.5f + 2.5f;
+						float maxOffsetX = (float)module.size * 2.5f + 2.5f;
+						float minOffsetZ = (float)module.size * -2.5f + 2.5f;
+						float maxOffsetZ = (float)module.size * 2.5f + 2.5f;
+						int levelEnd = module.numExtraLevels + 1;
+						for (int l = -module.numExtraLevelsUnder; l < levelEnd; l++)
 						{
-							int num9 = j + l;
-							if (num9 < this.numLevels && num9 >= 0)
+							int gridLevel = j + l;
+							if (gridLevel < this.numLevels && gridLevel >= 0)
 							{
-								int num10 = 0;
-								for (float num11 = num6; num11 < num7; num11 += 5f)
+								int tileIndex = 0;
+								for (float offsetZ = minOffsetZ; offsetZ < maxOffsetZ; offsetZ += 5f)
 								{
-									for (float num12 = num4; num12 < num5; num12 += 5f)
+									for (float offsetX = minOffsetX; offsetX < maxOffsetX; offsetX += 5f)
 									{
-										Module.TileType tileType = module.GetTileType(l, num10);
+										Module.TileType tileType = module.GetTileType(l, tileIndex);
 										if (tileType != Module.TileType.Blank)
 										{
 											Color32 color = fogColour;
@@ -561,105 +561,105 @@ public class BeneathLevel : MonoBehaviour
 											{
 												color = Color.Lerp(fogColour, BeneathLevel.SpecialRed80FogColour, BeneathLevel.SpecialRed80FogColour.a);
 											}
-											Vector3 vector = position + new Vector3(num12 + 0.25f, 0f, num11 + 0.25f);
+											Vector3 tilePosition = position + new Vector3(offsetX + 0.25f, 0f, offsetZ + 0.25f);
 											if (this.numLevels > 1)
 											{
 												// A texel index is round(x / 5) + 256 plus 512 for
 												// each level. For example, x = 0 on level 1 gives
 												// 768.
-												int num13 = Mathf.RoundToInt(vector.x / 5f) + 256 + 512 * num9;
-												int num14 = Mathf.RoundToInt(vector.z / 5f) + 256 + 512 * num9;
-												if (num13 < 0)
+												int texelX = Mathf.RoundToInt(tilePosition.x / 5f) + 256 + 512 * gridLevel;
+												int texelZ = Mathf.RoundToInt(tilePosition.z / 5f) + 256 + 512 * gridLevel;
+												if (texelX < 0)
 												{
-													num13 = 0;
+													texelX = 0;
 												}
-												else if (num13 > 1023)
+												else if (texelX > 1023)
 												{
-													num13 = 1023;
+													texelX = 1023;
 												}
-												if (num14 < 0)
+												if (texelZ < 0)
 												{
-													num14 = 0;
+													texelZ = 0;
 												}
-												else if (num14 > 1023)
+												else if (texelZ > 1023)
 												{
-													num14 = 1023;
+													texelZ = 1023;
 												}
-												VolumetricFog.ColoursArray[num14 * 1024 + num13] = color;
+												VolumetricFog.ColoursArray[texelZ * 1024 + texelX] = color;
 												// The same cell is copied into the other level's
 												// block, but only where no room has already written
 												// there. Real rooms on that level take priority over
 												// mirrored ones.
-												int num15 = 1 - num9;
-												num13 = Mathf.RoundToInt(vector.x / 5f) + 256 + 512 * num15;
-												num14 = Mathf.RoundToInt(vector.z / 5f) + 256 + 512 * num15;
-												if (num13 < 0)
+												int otherLevel = 1 - gridLevel;
+												texelX = Mathf.RoundToInt(tilePosition.x / 5f) + 256 + 512 * otherLevel;
+												texelZ = Mathf.RoundToInt(tilePosition.z / 5f) + 256 + 512 * otherLevel;
+												if (texelX < 0)
 												{
-													num13 = 0;
+													texelX = 0;
 												}
-												else if (num13 > 1023)
+												else if (texelX > 1023)
 												{
-													num13 = 1023;
+													texelX = 1023;
 												}
-												if (num14 < 0)
+												if (texelZ < 0)
 												{
-													num14 = 0;
+													texelZ = 0;
 												}
-												else if (num14 > 1023)
+												else if (texelZ > 1023)
 												{
-													num14 = 1023;
+													texelZ = 1023;
 												}
-												Color32 color2 = VolumetricFog.ColoursArray[num14 * 1024 + num13];
-												if (color2.r == defaultFog.r && color2.g == defaultFog.g && color2.b == defaultFog.b && color2.a == defaultFog.a)
+												Color32 existingColor = VolumetricFog.ColoursArray[texelZ * 1024 + texelX];
+												if (existingColor.r == defaultFog.r && existingColor.g == defaultFog.g && existingColor.b == defaultFog.b && existingColor.a == defaultFog.a)
 												{
-													VolumetricFog.ColoursArray[num14 * 1024 + num13] = color;
+													VolumetricFog.ColoursArray[texelZ * 1024 + texelX] = color;
 												}
 											}
 											else
 											{
-												int num13 = Mathf.RoundToInt(vector.x / 5f) + 256;
-												int num14 = Mathf.RoundToInt(vector.z / 5f) + 256;
-												if (num13 < 0)
+												int texelX = Mathf.RoundToInt(tilePosition.x / 5f) + 256;
+												int texelZ = Mathf.RoundToInt(tilePosition.z / 5f) + 256;
+												if (texelX < 0)
 												{
-													num13 = 0;
+													texelX = 0;
 												}
-												else if (num13 > 1023)
+												else if (texelX > 1023)
 												{
-													num13 = 1023;
+													texelX = 1023;
 												}
-												if (num14 < 0)
+												if (texelZ < 0)
 												{
-													num14 = 0;
+													texelZ = 0;
 												}
-												else if (num14 > 1023)
+												else if (texelZ > 1023)
 												{
-													num14 = 1023;
+													texelZ = 1023;
 												}
 												// With a single level, the cell is written to both
 												// blocks, offset by 512.
-												VolumetricFog.ColoursArray[num14 * 1024 + num13] = color;
-												num13 += 512;
-												num14 += 512;
-												if (num13 < 0)
+												VolumetricFog.ColoursArray[texelZ * 1024 + texelX] = color;
+												texelX += 512;
+												texelZ += 512;
+												if (texelX < 0)
 												{
-													num13 = 0;
+													texelX = 0;
 												}
-												else if (num13 > 1023)
+												else if (texelX > 1023)
 												{
-													num13 = 1023;
+													texelX = 1023;
 												}
-												if (num14 < 0)
+												if (texelZ < 0)
 												{
-													num14 = 0;
+													texelZ = 0;
 												}
-												else if (num14 > 1023)
+												else if (texelZ > 1023)
 												{
-													num14 = 1023;
+													texelZ = 1023;
 												}
-												VolumetricFog.ColoursArray[num14 * 1024 + num13] = color;
+												VolumetricFog.ColoursArray[texelZ * 1024 + texelX] = color;
 											}
 										}
-										num10++;
+										tileIndex++;
 									}
 								}
 							}
@@ -677,8 +677,8 @@ public class BeneathLevel : MonoBehaviour
 	/// </summary>
 	public void CreateVolumetricFogTextureSimple(Color32 fogColour)
 	{
-		int num = 1048576;
-		for (int i = 0; i < num; i++)
+		int texelCount = 1048576;
+		for (int i = 0; i < texelCount; i++)
 		{
 			VolumetricFog.ColoursArray[i] = fogColour;
 		}
@@ -692,31 +692,31 @@ public class BeneathLevel : MonoBehaviour
 		{
 			this.debugShowLevel = this.numLevels;
 		}
-		float num = -2555f;
-		float num2 = 2560f;
-		float num3 = -2555f;
-		float num4 = 2560f;
+		float minX = -2555f;
+		float maxX = 2560f;
+		float minZ = -2555f;
+		float maxZ = 2560f;
 		for (int i = 0; i < this.numLevels; i++)
 		{
 			if (!this.debugShowSpecificLevel || this.debugShowLevel == i)
 			{
-				int num5 = 0;
-				int num6 = 0;
+				int cellX = 0;
+				int cellZ = 0;
 				// This walks the same 1023 cells per axis as the grid, from world -2555 in steps
 				// of 5.
-				for (float num7 = num3; num7 < num4; num7 += 5f)
+				for (float worldZ = minZ; worldZ < maxZ; worldZ += 5f)
 				{
-					num5 = 0;
-					for (float num8 = num; num8 < num2; num8 += 5f)
+					cellX = 0;
+					for (float worldX = minX; worldX < maxX; worldX += 5f)
 					{
-						if (BeneathLevel.tileTypes[i][num5, num6] != Module.TileType.Blank)
+						if (BeneathLevel.tileTypes[i][cellX, cellZ] != Module.TileType.Blank)
 						{
-							Gizmos.color = Module.TileTypeColours[(int)BeneathLevel.tileTypes[i][num5, num6]];
-							Gizmos.DrawCube(new Vector3(num8, (float)i * BeneathLevel.LevelHeight, num7), new Vector3(4.8f, 0.1f, 4.8f));
+							Gizmos.color = Module.TileTypeColours[(int)BeneathLevel.tileTypes[i][cellX, cellZ]];
+							Gizmos.DrawCube(new Vector3(worldX, (float)i * BeneathLevel.LevelHeight, worldZ), new Vector3(4.8f, 0.1f, 4.8f));
 						}
-						num5++;
+						cellX++;
 					}
-					num6++;
+					cellZ++;
 				}
 			}
 		}
