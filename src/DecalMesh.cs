@@ -76,21 +76,21 @@ public class DecalMesh : MonoBehaviour
 
     private bool GrowArrays()
     {
-        int num = currentVertexArrayLength + 1000;
+        int newVertexCapacity = currentVertexArrayLength + 1000;
         // Example: from 63000 the next step would be 64000, which is allowed; from 64000 the next
         // step, 65000, sets atCapacity.
-        if (num > MaxVertices)
+        if (newVertexCapacity > MaxVertices)
         {
             atCapacity = true;
             return false;
         }
 
-        int num2 = triangles.Length + 3000;
-        System.Array.Resize(ref vertices, num);
-        System.Array.Resize(ref normals, num);
-        System.Array.Resize(ref tangents, num);
-        System.Array.Resize(ref triangles, num2);
-        currentVertexArrayLength = num;
+        int newTriangleCapacity = triangles.Length + 3000;
+        System.Array.Resize(ref vertices, newVertexCapacity);
+        System.Array.Resize(ref normals, newVertexCapacity);
+        System.Array.Resize(ref tangents, newVertexCapacity);
+        System.Array.Resize(ref triangles, newTriangleCapacity);
+        currentVertexArrayLength = newVertexCapacity;
         return true;
     }
 
@@ -132,15 +132,15 @@ public class DecalMesh : MonoBehaviour
         Matrix4x4 inverse = localToWorldMatrix.inverse;
         Matrix4x4 worldToLocalMatrix = transform.worldToLocalMatrix;
         Matrix4x4 obj = localToWorldMatrix * worldToLocalMatrix;
-        Vector3 vector = -Vector3.forward;
+        Vector3 projectorBack = -Vector3.forward;
         // Example: the default 90 degrees gives about 1.571 radians, keeping every triangle whose
         // normal does not point away from the projector.
-        float num = allowedNormalAngle * ((float)Mathf.PI / 180f);
+        float maxAngleRadians = allowedNormalAngle * ((float)Mathf.PI / 180f);
         Mesh mesh = null;
-        MeshFilter component = otherObject.GetComponent<MeshFilter>();
-        if (component != null)
+        MeshFilter meshFilter = otherObject.GetComponent<MeshFilter>();
+        if (meshFilter != null)
         {
-            mesh = component.sharedMesh;
+            mesh = meshFilter.sharedMesh;
         }
 
         if (mesh == null)
@@ -162,9 +162,9 @@ public class DecalMesh : MonoBehaviour
         Vector3[] normals = mesh.normals;
         Vector4[] tangents = mesh.tangents;
         int[] triangles = mesh.triangles;
-        int num2 = triangles.Length;
-        Matrix4x4 localToWorldMatrix2 = otherObject.localToWorldMatrix;
-        for (int i = 0; i < num2; i += 3)
+        int triangleIndexCount = triangles.Length;
+        Matrix4x4 otherLocalToWorld = otherObject.localToWorldMatrix;
+        for (int i = 0; i < triangleIndexCount; i += 3)
         {
             // One cut triangle can add up to four vertices, so room for four is checked before
             // each triangle.
@@ -173,56 +173,56 @@ public class DecalMesh : MonoBehaviour
                 break;
             }
 
-            Vector3 vector2 = vertices[triangles[i]];
-            Vector3 vector3 = vertices[triangles[i + 1]];
-            Vector3 vector4 = vertices[triangles[i + 2]];
+            Vector3 corner0 = vertices[triangles[i]];
+            Vector3 corner1 = vertices[triangles[i + 1]];
+            Vector3 corner2 = vertices[triangles[i + 2]];
             // Only the first vertex's normal decides whether the whole triangle faces the
             // projector.
-            Vector3 vector5 = inverse.MultiplyVector(localToWorldMatrix2.MultiplyVector(normals.Length > 0 ? normals[triangles[i]] : Vector3.Cross(vector3 - vector2, vector4 - vector2))).normalized;
+            Vector3 faceNormal = inverse.MultiplyVector(otherLocalToWorld.MultiplyVector(normals.Length > 0 ? normals[triangles[i]] : Vector3.Cross(corner1 - corner0, corner2 - corner0))).normalized;
             // Comparing against -forward means surfaces must face back toward the projector along
             // its negative z.
-            if (Mathf.Acos(Vector3.Dot(vector5, vector)) > num)
+            if (Mathf.Acos(Vector3.Dot(faceNormal, projectorBack)) > maxAngleRadians)
             {
                 continue;
             }
 
-            vector5 = obj.MultiplyVector(vector5);
-            Vector4 vector6 = tangents.Length > 0 ? tangents[triangles[i]] : Vector4.zero;
-            tangentXYZ.x = vector6.x;
-            tangentXYZ.y = vector6.y;
-            tangentXYZ.z = vector6.z;
-            tangentXYZ = worldToLocalMatrix.MultiplyVector(localToWorldMatrix2.MultiplyVector(tangentXYZ));
-            vector6.x = tangentXYZ.x;
-            vector6.y = tangentXYZ.y;
-            vector6.z = tangentXYZ.z;
-            vector2 = localToWorldMatrix2.MultiplyPoint(vector2);
-            vector3 = localToWorldMatrix2.MultiplyPoint(vector3);
-            vector4 = localToWorldMatrix2.MultiplyPoint(vector4);
-            vLs[0] = inverse.MultiplyPoint(vector2);
-            vLs[1] = inverse.MultiplyPoint(vector3);
-            vLs[2] = inverse.MultiplyPoint(vector4);
-            bool flag2 = vLs[0].x >= -0.5f && vLs[0].x <= 0.5f && vLs[0].y >= -0.5f && vLs[0].y <= 0.5f && vLs[0].z >= 0f && vLs[0].z <= 1f;
-            bool flag3 = vLs[1].x >= -0.5f && vLs[1].x <= 0.5f && vLs[1].y >= -0.5f && vLs[1].y <= 0.5f && vLs[1].z >= 0f && vLs[1].z <= 1f;
-            bool flag4 = vLs[2].x >= -0.5f && vLs[2].x <= 0.5f && vLs[2].y >= -0.5f && vLs[2].y <= 0.5f && vLs[2].z >= 0f && vLs[2].z <= 1f;
+            faceNormal = obj.MultiplyVector(faceNormal);
+            Vector4 tangent = tangents.Length > 0 ? tangents[triangles[i]] : Vector4.zero;
+            tangentXYZ.x = tangent.x;
+            tangentXYZ.y = tangent.y;
+            tangentXYZ.z = tangent.z;
+            tangentXYZ = worldToLocalMatrix.MultiplyVector(otherLocalToWorld.MultiplyVector(tangentXYZ));
+            tangent.x = tangentXYZ.x;
+            tangent.y = tangentXYZ.y;
+            tangent.z = tangentXYZ.z;
+            corner0 = otherLocalToWorld.MultiplyPoint(corner0);
+            corner1 = otherLocalToWorld.MultiplyPoint(corner1);
+            corner2 = otherLocalToWorld.MultiplyPoint(corner2);
+            vLs[0] = inverse.MultiplyPoint(corner0);
+            vLs[1] = inverse.MultiplyPoint(corner1);
+            vLs[2] = inverse.MultiplyPoint(corner2);
+            bool inside0 = vLs[0].x >= -0.5f && vLs[0].x <= 0.5f && vLs[0].y >= -0.5f && vLs[0].y <= 0.5f && vLs[0].z >= 0f && vLs[0].z <= 1f;
+            bool inside1 = vLs[1].x >= -0.5f && vLs[1].x <= 0.5f && vLs[1].y >= -0.5f && vLs[1].y <= 0.5f && vLs[1].z >= 0f && vLs[1].z <= 1f;
+            bool inside2 = vLs[2].x >= -0.5f && vLs[2].x <= 0.5f && vLs[2].y >= -0.5f && vLs[2].y <= 0.5f && vLs[2].z >= 0f && vLs[2].z <= 1f;
             // Triangles with no corner inside are skipped even if an edge crosses the box.
-            if (!flag2 && !flag3 && !flag4)
+            if (!inside0 && !inside1 && !inside2)
             {
                 continue;
             }
 
-            if (flag2 && flag3 && flag4)
+            if (inside0 && inside1 && inside2)
             {
-                Vector3 vector7 = vector5;
-                Vector3 vector8 = vector5;
+                Vector3 normal1 = faceNormal;
+                Vector3 normal2 = faceNormal;
                 this.vertices[vertexCount] = obj.MultiplyPoint(vLs[0]);
                 this.vertices[vertexCount + 1] = obj.MultiplyPoint(vLs[1]);
                 this.vertices[vertexCount + 2] = obj.MultiplyPoint(vLs[2]);
-                this.normals[vertexCount] = vector5;
-                this.normals[vertexCount + 1] = vector7;
-                this.normals[vertexCount + 2] = vector8;
-                this.tangents[vertexCount] = vector6;
-                this.tangents[vertexCount + 1] = vector6;
-                this.tangents[vertexCount + 2] = vector6;
+                this.normals[vertexCount] = faceNormal;
+                this.normals[vertexCount + 1] = normal1;
+                this.normals[vertexCount + 2] = normal2;
+                this.tangents[vertexCount] = tangent;
+                this.tangents[vertexCount + 1] = tangent;
+                this.tangents[vertexCount + 2] = tangent;
                 this.triangles[triangleCount] = vertexCount;
                 this.triangles[triangleCount + 1] = vertexCount + 1;
                 this.triangles[triangleCount + 2] = vertexCount + 2;
@@ -231,56 +231,56 @@ public class DecalMesh : MonoBehaviour
                 continue;
             }
 
-            int num3 = (flag2 ? 1 : 0) + (flag3 ? 1 : 0) + (flag4 ? 1 : 0);
+            int insideCount = (inside0 ? 1 : 0) + (inside1 ? 1 : 0) + (inside2 ? 1 : 0);
             // One corner inside: the two outside corners are pulled to where their edges leave the
             // box along rays from the inside corner.
-            if (num3 == 1)
+            if (insideCount == 1)
             {
-                int num4 = (flag2 ? 0 : (flag3 ? 1 : 2));
-                int[] array = new int[2];
-                if (flag2)
+                int insideCorner = (inside0 ? 0 : (inside1 ? 1 : 2));
+                int[] outsideCorners = new int[2];
+                if (inside0)
                 {
-                    array[0] = 1;
-                    array[1] = 2;
+                    outsideCorners[0] = 1;
+                    outsideCorners[1] = 2;
                 }
-                else if (flag3)
+                else if (inside1)
                 {
-                    array[0] = 0;
-                    array[1] = 2;
+                    outsideCorners[0] = 0;
+                    outsideCorners[1] = 2;
                 }
-                else if (flag4)
+                else if (inside2)
                 {
-                    array[0] = 0;
-                    array[1] = 1;
+                    outsideCorners[0] = 0;
+                    outsideCorners[1] = 1;
                 }
 
-                Vector3 dir = vLs[array[0]] - vLs[num4];
+                Vector3 dir = vLs[outsideCorners[0]] - vLs[insideCorner];
                 float magnitude = dir.magnitude;
                 // A zero-length edge gives infinity here and the clipped vertex ends up
                 // non-finite.
-                float num5 = 1f / magnitude;
-                dir *= num5;
-                Vector3 dir2 = vLs[array[1]] - vLs[num4];
+                float inverseLength = 1f / magnitude;
+                dir *= inverseLength;
+                Vector3 dir2 = vLs[outsideCorners[1]] - vLs[insideCorner];
                 float magnitude2 = dir2.magnitude;
-                float num6 = 1f / magnitude2;
-                dir2 *= num6;
+                float inverseLength2 = 1f / magnitude2;
+                dir2 *= inverseLength2;
                 int faceHit = 6;
-                float num7 = IntersectRayKnown(vLs[num4], dir, out faceHit);
+                float hitDistance = IntersectRayKnown(vLs[insideCorner], dir, out faceHit);
                 int faceHit2 = 6;
-                float num8 = IntersectRayKnown(vLs[num4], dir2, out faceHit2);
-                vLs[array[0]] = vLs[num4] + dir * num7;
-                vLs[array[1]] = vLs[num4] + dir2 * num8;
-                Vector3 vector9 = vector5;
-                Vector3 vector10 = vector5;
+                float hitDistance2 = IntersectRayKnown(vLs[insideCorner], dir2, out faceHit2);
+                vLs[outsideCorners[0]] = vLs[insideCorner] + dir * hitDistance;
+                vLs[outsideCorners[1]] = vLs[insideCorner] + dir2 * hitDistance2;
+                Vector3 normal1 = faceNormal;
+                Vector3 normal2 = faceNormal;
                 this.vertices[vertexCount] = obj.MultiplyPoint(vLs[0]);
                 this.vertices[vertexCount + 1] = obj.MultiplyPoint(vLs[1]);
                 this.vertices[vertexCount + 2] = obj.MultiplyPoint(vLs[2]);
-                this.normals[vertexCount] = vector5;
-                this.normals[vertexCount + 1] = vector9;
-                this.normals[vertexCount + 2] = vector10;
-                this.tangents[vertexCount] = vector6;
-                this.tangents[vertexCount + 1] = vector6;
-                this.tangents[vertexCount + 2] = vector6;
+                this.normals[vertexCount] = faceNormal;
+                this.normals[vertexCount + 1] = normal1;
+                this.normals[vertexCount + 2] = normal2;
+                this.tangents[vertexCount] = tangent;
+                this.tangents[vertexCount + 1] = tangent;
+                this.tangents[vertexCount + 2] = tangent;
                 this.triangles[triangleCount] = vertexCount;
                 this.triangles[triangleCount + 1] = vertexCount + 1;
                 this.triangles[triangleCount + 2] = vertexCount + 2;
@@ -289,28 +289,28 @@ public class DecalMesh : MonoBehaviour
                 // corner between them fills the gap as a second triangle.
                 if (faceHit != faceHit2)
                 {
-                    Vector3 vector11 = vector5;
+                    Vector3 normal3 = faceNormal;
                     // Each axis takes the clipped point that lies on a face of that axis, or their
                     // midpoint when neither does.
-                    v3.x = ((faceHit == 1 || faceHit == 0) ? vLs[array[0]].x : ((faceHit2 == 1 || faceHit2 == 0) ? vLs[array[1]].x : (vLs[array[0]].x * 0.5f + vLs[array[1]].x * 0.5f)));
-                    v3.y = ((faceHit == 3 || faceHit == 2) ? vLs[array[0]].y : ((faceHit2 == 3 || faceHit2 == 2) ? vLs[array[1]].y : (vLs[array[0]].y * 0.5f + vLs[array[1]].y * 0.5f)));
-                    v3.z = ((faceHit == 5 || faceHit == 4) ? vLs[array[0]].z : ((faceHit2 == 5 || faceHit2 == 4) ? vLs[array[1]].z : (vLs[array[0]].z * 0.5f + vLs[array[1]].z * 0.5f)));
+                    v3.x = ((faceHit == 1 || faceHit == 0) ? vLs[outsideCorners[0]].x : ((faceHit2 == 1 || faceHit2 == 0) ? vLs[outsideCorners[1]].x : (vLs[outsideCorners[0]].x * 0.5f + vLs[outsideCorners[1]].x * 0.5f)));
+                    v3.y = ((faceHit == 3 || faceHit == 2) ? vLs[outsideCorners[0]].y : ((faceHit2 == 3 || faceHit2 == 2) ? vLs[outsideCorners[1]].y : (vLs[outsideCorners[0]].y * 0.5f + vLs[outsideCorners[1]].y * 0.5f)));
+                    v3.z = ((faceHit == 5 || faceHit == 4) ? vLs[outsideCorners[0]].z : ((faceHit2 == 5 || faceHit2 == 4) ? vLs[outsideCorners[1]].z : (vLs[outsideCorners[0]].z * 0.5f + vLs[outsideCorners[1]].z * 0.5f)));
                     this.vertices[vertexCount + 3] = obj.MultiplyPoint(v3);
-                    this.normals[vertexCount + 3] = vector11;
-                    this.tangents[vertexCount + 3] = vector6;
+                    this.normals[vertexCount + 3] = normal3;
+                    this.tangents[vertexCount + 3] = tangent;
                     // Winding of the filler triangle flips for the middle corner so it matches the
                     // first triangle.
-                    if (!flag3)
+                    if (!inside1)
                     {
-                        this.triangles[triangleCount] = vertexCount + array[0];
+                        this.triangles[triangleCount] = vertexCount + outsideCorners[0];
                         this.triangles[triangleCount + 1] = vertexCount + 3;
-                        this.triangles[triangleCount + 2] = vertexCount + array[1];
+                        this.triangles[triangleCount + 2] = vertexCount + outsideCorners[1];
                     }
                     else
                     {
                         this.triangles[triangleCount] = vertexCount + 3;
-                        this.triangles[triangleCount + 1] = vertexCount + array[0];
-                        this.triangles[triangleCount + 2] = vertexCount + array[1];
+                        this.triangles[triangleCount + 1] = vertexCount + outsideCorners[0];
+                        this.triangles[triangleCount + 2] = vertexCount + outsideCorners[1];
                     }
 
                     triangleCount += 3;
@@ -321,62 +321,62 @@ public class DecalMesh : MonoBehaviour
                 // to the filler vertex.
                 vertexCount += 3;
             }
-            else if (num3 == 2)
+            else if (insideCount == 2)
             {
-                // Index of the single outside corner; array2 then holds the two inside corners in
+                // Index of the single outside corner; insideCorners then holds the two inside corners in
                 // ascending order.
-                int num9 = ((flag3 && flag4) ? 0 : ((flag2 && flag4) ? 1 : 2));
-                int[] array2 = new int[2];
-                int num10 = 0;
-                if (flag2)
+                int outsideCorner = ((inside1 && inside2) ? 0 : ((inside0 && inside2) ? 1 : 2));
+                int[] insideCorners = new int[2];
+                int insideSlot = 0;
+                if (inside0)
                 {
-                    array2[num10] = 0;
-                    num10++;
+                    insideCorners[insideSlot] = 0;
+                    insideSlot++;
                 }
 
-                if (flag3)
+                if (inside1)
                 {
-                    array2[num10] = 1;
-                    num10++;
+                    insideCorners[insideSlot] = 1;
+                    insideSlot++;
                 }
 
-                if (flag4)
+                if (inside2)
                 {
-                    array2[num10] = 2;
+                    insideCorners[insideSlot] = 2;
                 }
 
-                Vector3 dir3 = vLs[num9] - vLs[array2[0]];
+                Vector3 dir3 = vLs[outsideCorner] - vLs[insideCorners[0]];
                 float magnitude3 = dir3.magnitude;
-                float num11 = 1f / magnitude3;
-                dir3 *= num11;
-                Vector3 dir4 = vLs[num9] - vLs[array2[1]];
+                float inverseLength3 = 1f / magnitude3;
+                dir3 *= inverseLength3;
+                Vector3 dir4 = vLs[outsideCorner] - vLs[insideCorners[1]];
                 float magnitude4 = dir4.magnitude;
-                float num12 = 1f / magnitude4;
-                dir4 *= num12;
+                float inverseLength4 = 1f / magnitude4;
+                dir4 *= inverseLength4;
                 int faceHit3 = 6;
-                float num13 = IntersectRayKnown(vLs[array2[0]], dir3, out faceHit3);
+                float hitDistance3 = IntersectRayKnown(vLs[insideCorners[0]], dir3, out faceHit3);
                 int faceHit4 = 6;
-                float num14 = IntersectRayKnown(vLs[array2[1]], dir4, out faceHit4);
-                Vector3 vector12 = vLs[array2[0]] + dir3 * num13;
-                Vector3 vector13 = vLs[array2[1]] + dir4 * num14;
-                Vector3 vector14 = vector5;
-                Vector3 vector15 = vector5;
-                Vector3 vector16 = vector5;
-                this.vertices[vertexCount] = obj.MultiplyPoint(vLs[array2[0]]);
-                this.vertices[vertexCount + 1] = obj.MultiplyPoint(vector12);
-                this.vertices[vertexCount + 2] = obj.MultiplyPoint(vector13);
-                this.vertices[vertexCount + 3] = obj.MultiplyPoint(vLs[array2[1]]);
-                this.normals[vertexCount] = vector5;
-                this.normals[vertexCount + 1] = vector14;
-                this.normals[vertexCount + 2] = vector15;
-                this.normals[vertexCount + 3] = vector16;
-                this.tangents[vertexCount] = vector6;
-                this.tangents[vertexCount + 1] = vector6;
-                this.tangents[vertexCount + 2] = vector6;
-                this.tangents[vertexCount + 3] = vector6;
+                float hitDistance4 = IntersectRayKnown(vLs[insideCorners[1]], dir4, out faceHit4);
+                Vector3 clippedPoint = vLs[insideCorners[0]] + dir3 * hitDistance3;
+                Vector3 clippedPoint2 = vLs[insideCorners[1]] + dir4 * hitDistance4;
+                Vector3 normal1 = faceNormal;
+                Vector3 normal2 = faceNormal;
+                Vector3 normal3 = faceNormal;
+                this.vertices[vertexCount] = obj.MultiplyPoint(vLs[insideCorners[0]]);
+                this.vertices[vertexCount + 1] = obj.MultiplyPoint(clippedPoint);
+                this.vertices[vertexCount + 2] = obj.MultiplyPoint(clippedPoint2);
+                this.vertices[vertexCount + 3] = obj.MultiplyPoint(vLs[insideCorners[1]]);
+                this.normals[vertexCount] = faceNormal;
+                this.normals[vertexCount + 1] = normal1;
+                this.normals[vertexCount + 2] = normal2;
+                this.normals[vertexCount + 3] = normal3;
+                this.tangents[vertexCount] = tangent;
+                this.tangents[vertexCount + 1] = tangent;
+                this.tangents[vertexCount + 2] = tangent;
+                this.tangents[vertexCount + 3] = tangent;
                 // The outer-pair case needs the other winding because corners 0 and 2 sit in
                 // reverse order around the triangle.
-                if ((flag2 && flag3) || (flag3 && flag4))
+                if ((inside0 && inside1) || (inside1 && inside2))
                 {
                     this.triangles[triangleCount] = vertexCount;
                     this.triangles[triangleCount + 1] = vertexCount + 3;
@@ -385,7 +385,7 @@ public class DecalMesh : MonoBehaviour
                     this.triangles[triangleCount + 4] = vertexCount + 2;
                     this.triangles[triangleCount + 5] = vertexCount + 1;
                 }
-                else if (flag2 && flag4)
+                else if (inside0 && inside2)
                 {
                     this.triangles[triangleCount] = vertexCount;
                     this.triangles[triangleCount + 1] = vertexCount + 1;
@@ -430,9 +430,9 @@ public class DecalMesh : MonoBehaviour
     {
         if (rayDirection.x != 0f)
         {
-            float num = 1f / rayDirection.x;
-            times[0] = (-0.5f - rayOrigin.x) * num;
-            times[1] = (0.5f - rayOrigin.x) * num;
+            float inverseX = 1f / rayDirection.x;
+            times[0] = (-0.5f - rayOrigin.x) * inverseX;
+            times[1] = (0.5f - rayOrigin.x) * inverseX;
         }
         else
         {
@@ -442,9 +442,9 @@ public class DecalMesh : MonoBehaviour
 
         if (rayDirection.y != 0f)
         {
-            float num2 = 1f / rayDirection.y;
-            times[2] = (-0.5f - rayOrigin.y) * num2;
-            times[3] = (0.5f - rayOrigin.y) * num2;
+            float inverseY = 1f / rayDirection.y;
+            times[2] = (-0.5f - rayOrigin.y) * inverseY;
+            times[3] = (0.5f - rayOrigin.y) * inverseY;
         }
         else
         {
@@ -454,9 +454,9 @@ public class DecalMesh : MonoBehaviour
 
         if (rayDirection.z != 0f)
         {
-            float num3 = 1f / rayDirection.z;
-            times[4] = -rayOrigin.z * num3;
-            times[5] = (1f - rayOrigin.z) * num3;
+            float inverseZ = 1f / rayDirection.z;
+            times[4] = -rayOrigin.z * inverseZ;
+            times[5] = (1f - rayOrigin.z) * inverseZ;
         }
         else
         {
@@ -465,7 +465,7 @@ public class DecalMesh : MonoBehaviour
         }
 
         faceHit = 6;
-        float num4 = 0f;
+        float nearestTime = 0f;
         for (int i = 0; i < 6; i++)
         {
             if (times[i] <= 0f)
@@ -474,10 +474,10 @@ public class DecalMesh : MonoBehaviour
             }
 
             // A zero minimum marks "none found yet", so the first positive time always wins.
-            if (times[i] < num4 || num4 == 0f)
+            if (times[i] < nearestTime || nearestTime == 0f)
             {
                 faceHit = i;
-                num4 = times[i];
+                nearestTime = times[i];
             }
         }
 
