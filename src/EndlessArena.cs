@@ -299,11 +299,11 @@ public class EndlessArena : MonoBehaviour
 			leaderboardUI.GetComponent<CanvasGroup>().interactable = false;
 			leaderboardUI.GetComponent<CanvasGroup>().blocksRaycasts = false;
 		}
-		CrowdSection[] array = UnityEngine.Object.FindObjectsOfType<CrowdSection>();
-		int num = array.Length;
-		for (int m = 0; m < num; m++)
+		CrowdSection[] crowdSections = UnityEngine.Object.FindObjectsOfType<CrowdSection>();
+		int crowdSectionCount = crowdSections.Length;
+		for (int m = 0; m < crowdSectionCount; m++)
 		{
-			array[m].CreateCrowd(UnityEngine.Random.Range(6, 10), Arena.ChallengeEnemy.Type.Random, 0f, null, this, arenaCrowdMaterials, crowdPrefab);
+			crowdSections[m].CreateCrowd(UnityEngine.Random.Range(6, 10), Arena.ChallengeEnemy.Type.Random, 0f, null, this, arenaCrowdMaterials, crowdPrefab);
 		}
 	}
 
@@ -340,23 +340,23 @@ public class EndlessArena : MonoBehaviour
 			// 0 before the curves are sampled.
 			if (countdown > 2.7f && countdown <= 4f)
 			{
-				float num = Mathf.InverseLerp(2.7f, 4f, countdown);
-				countdown3Colour.a = countdownAlphaCurve.Evaluate(num);
-				countdown3.rectTransform.localScale = Vector3.one * countdownTransformCurve.Evaluate(num);
+				float digit3Fade = Mathf.InverseLerp(2.7f, 4f, countdown);
+				countdown3Colour.a = countdownAlphaCurve.Evaluate(digit3Fade);
+				countdown3.rectTransform.localScale = Vector3.one * countdownTransformCurve.Evaluate(digit3Fade);
 				countdown3.color = countdown3Colour;
 			}
 			if (countdown > 1.7f && countdown <= 3f)
 			{
-				float num2 = Mathf.InverseLerp(1.7f, 3f, countdown);
-				countdown2Colour.a = countdownAlphaCurve.Evaluate(num2);
-				countdown2.rectTransform.localScale = Vector3.one * countdownTransformCurve.Evaluate(num2);
+				float digit2Fade = Mathf.InverseLerp(1.7f, 3f, countdown);
+				countdown2Colour.a = countdownAlphaCurve.Evaluate(digit2Fade);
+				countdown2.rectTransform.localScale = Vector3.one * countdownTransformCurve.Evaluate(digit2Fade);
 				countdown2.color = countdown2Colour;
 			}
 			if (countdown > 0.7f && countdown <= 2f)
 			{
-				float num3 = Mathf.InverseLerp(0.7f, 2f, countdown);
-				countdown1Colour.a = countdownAlphaCurve.Evaluate(num3);
-				countdown1.rectTransform.localScale = Vector3.one * countdownTransformCurve.Evaluate(num3);
+				float digit1Fade = Mathf.InverseLerp(0.7f, 2f, countdown);
+				countdown1Colour.a = countdownAlphaCurve.Evaluate(digit1Fade);
+				countdown1.rectTransform.localScale = Vector3.one * countdownTransformCurve.Evaluate(digit1Fade);
 				countdown1.color = countdown1Colour;
 			}
 		}
@@ -368,29 +368,29 @@ public class EndlessArena : MonoBehaviour
 			{
 				timerSpeed = Mathf.Clamp01(timerSpeed - Time.deltaTime * 0.025f);
 			}
-			float num4 = Mathf.Clamp01(timerSpeed);
-			int num5 = 0;
-			if (num4 > 0f)
+			float clampedSpeed = Mathf.Clamp01(timerSpeed);
+			int speedStep = 0;
+			if (clampedSpeed > 0f)
 			{
 				// Maps speed in (0,1] to display steps 1..5, e.g. 0.5 gives 3, 0.95 gives 5, and
 				// exactly 1 gives 6 before the clamp below pulls it back to 5. Only a speed of
 				// exactly 0 shows step 0.
-				num5 = Mathf.FloorToInt(num4 * 5f) + 1;
+				speedStep = Mathf.FloorToInt(clampedSpeed * 5f) + 1;
 			}
-			if (num5 > 5)
+			if (speedStep > 5)
 			{
-				num5 = 5;
+				speedStep = 5;
 			}
-			else if (num5 < 0)
+			else if (speedStep < 0)
 			{
-				num5 = 0;
+				speedStep = 0;
 			}
-			timerSpeedText.text = TimeSpeedTexts[num5];
+			timerSpeedText.text = TimeSpeedTexts[speedStep];
 			age += Time.deltaTime;
 			// The survival time that is shown and saved advances at 0, 20, 40, 60, 80 or 100
 			// percent of real time according to the step, while age and difficulty always use real
 			// time.
-			GameManager.LevelTimeInCombat += Time.deltaTime * TimeSpeedMultipliers[num5];
+			GameManager.LevelTimeInCombat += Time.deltaTime * TimeSpeedMultipliers[speedStep];
 			SetTimeText();
 			// Difficulty is 0 at the start, reaches 1 after 600 s and keeps growing past it; the
 			// LerpUnclamped calls that use it therefore extrapolate beyond the authored min/max
@@ -474,27 +474,27 @@ public class EndlessArena : MonoBehaviour
 			{
 				// The replacement is created at the old case's pose before the old one is
 				// destroyed, because the pose is read from it.
-				BeneathDisplayCase beneathDisplayCase = CreateHealthCase(healthCases[i].transform.position, healthCases[i].transform.rotation);
+				BeneathDisplayCase newHealthCase = CreateHealthCase(healthCases[i].transform.position, healthCases[i].transform.rotation);
 				UnityEngine.Object.Destroy(healthCases[i].gameObject);
-				healthCases[i] = beneathDisplayCase;
+				healthCases[i] = newHealthCase;
 			}
 		}
 		for (int j = 0; j < powerCases.Length; j++)
 		{
 			if (powerCases[j].hasBeenUsed)
 			{
-				BeneathDisplayCase beneathDisplayCase2 = CreatePowerCase(powerCases[j].transform.position, powerCases[j].transform.rotation);
+				BeneathDisplayCase newPowerCase = CreatePowerCase(powerCases[j].transform.position, powerCases[j].transform.rotation);
 				UnityEngine.Object.Destroy(powerCases[j].gameObject);
-				powerCases[j] = beneathDisplayCase2;
+				powerCases[j] = newPowerCase;
 			}
 		}
 		for (int k = 0; k < powerUpCases.Length; k++)
 		{
 			if (powerUpCases[k].hasBeenUsed)
 			{
-				BeneathDisplayCase beneathDisplayCase3 = CreatePowerUpCase(powerUpCases[k].transform.position, powerUpCases[k].transform.rotation);
+				BeneathDisplayCase newPowerUpCase = CreatePowerUpCase(powerUpCases[k].transform.position, powerUpCases[k].transform.rotation);
 				UnityEngine.Object.Destroy(powerUpCases[k].gameObject);
-				powerUpCases[k] = beneathDisplayCase3;
+				powerUpCases[k] = newPowerUpCase;
 			}
 		}
 		for (int l = 0; l < weaponsToBuy.Length; l++)
@@ -579,9 +579,9 @@ public class EndlessArena : MonoBehaviour
 	/// </summary>
 	private BeneathDisplayCase CreatePowerUpCase(Vector3 position, Quaternion rotation)
 	{
-		int num = UnityEngine.Random.Range(0, 2);
-		num = ((num != 0) ? 2 : 4);
-		return EntityManager.CreateVendingMachine(position, rotation, num).GetComponent<BeneathDisplayCase>();
+		int vendingMachineType = UnityEngine.Random.Range(0, 2);
+		vendingMachineType = ((vendingMachineType != 0) ? 2 : 4);
+		return EntityManager.CreateVendingMachine(position, rotation, vendingMachineType).GetComponent<BeneathDisplayCase>();
 	}
 
 	private void CreateWeaponSpawn(int index, Transform itemPoint)
@@ -610,11 +610,11 @@ public class EndlessArena : MonoBehaviour
 		{
 			totalBatchChances += Mathf.LerpUnclamped(batches[i].chance, batches[i].chance2, difficulty);
 		}
-		float num = UnityEngine.Random.Range(0f, totalBatchChances);
+		float roll = UnityEngine.Random.Range(0f, totalBatchChances);
 		for (int j = 0; j < batches.Length; j++)
 		{
-			num -= Mathf.LerpUnclamped(batches[j].chance, batches[j].chance2, difficulty);
-			if (num <= 0f)
+			roll -= Mathf.LerpUnclamped(batches[j].chance, batches[j].chance2, difficulty);
+			if (roll <= 0f)
 			{
 				AddBatch(j);
 				break;
@@ -720,18 +720,18 @@ public class EndlessArena : MonoBehaviour
 	{
 		// The timer is rescheduled whether or not a weapon actually drops.
 		nextWeaponTime = age + UnityEngine.Random.Range(8f, 12f);
-		int num = 0;
-		Weapon[] array = UnityEngine.Object.FindObjectsOfType<Weapon>();
-		foreach (Weapon weapon in array)
+		int freeWeaponCount = 0;
+		Weapon[] sceneWeapons = UnityEngine.Object.FindObjectsOfType<Weapon>();
+		foreach (Weapon weapon in sceneWeapons)
 		{
 			// Only unheld weapons with zero gold count toward the 20 free-weapon cap, so shop
 			// weapons and weapons that have been picked up are excluded.
 			if ((bool)weapon && !weapon.hasBeenHeld && weapon.gold == 0)
 			{
-				num++;
+				freeWeaponCount++;
 			}
 		}
-		if (num < 20)
+		if (freeWeaponCount < 20)
 		{
 			EntityManager.CreateWeapon(weapons[UnityEngine.Random.Range(0, weapons.Length)].weaponInfo.assetRef, GetRandomPosition() + Vector3.up, Quaternion.LookRotation(UnityEngine.Random.onUnitSphere.normalized), PrideTor.Vector3Zero, 0uL, 0u, 0u, 0, false, false, false, true, false, false, false, false, false, 0, 0);
 		}
@@ -745,8 +745,8 @@ public class EndlessArena : MonoBehaviour
 	{
 		// The spawn area is an ellipse centred on the origin: radius spawnRadiusX on x and
 		// spawnRadiusZ on z.
-		Vector2 vector = UnityEngine.Random.insideUnitCircle;
-		return new Vector3(vector.x * spawnRadiusX, 0f, vector.y * spawnRadiusZ);
+		Vector2 unitCirclePoint = UnityEngine.Random.insideUnitCircle;
+		return new Vector3(unitCirclePoint.x * spawnRadiusX, 0f, unitCirclePoint.y * spawnRadiusZ);
 	}
 
 	private bool IsInZRange(Vector3 position, float minZ, float maxZ)
@@ -764,21 +764,21 @@ public class EndlessArena : MonoBehaviour
 	/// </summary>
 	private void DestroyGarbageInZRange(float minZ, float maxZ)
 	{
-		int num = voxelEnemies.Length;
-		for (int i = 0; i < num; i++)
+		int enemyCount = voxelEnemies.Length;
+		for (int i = 0; i < enemyCount; i++)
 		{
 			if (voxelEnemies[i] == null)
 			{
 				continue;
 			}
-			Enemy component = voxelEnemies[i].GetComponent<Enemy>();
-			if (component != null && !component.enabled && IsInZRange(voxelEnemies[i].transform.position, minZ, maxZ))
+			Enemy enemy = voxelEnemies[i].GetComponent<Enemy>();
+			if (enemy != null && !enemy.enabled && IsInZRange(voxelEnemies[i].transform.position, minZ, maxZ))
 			{
 				UnityEngine.Object.Destroy(voxelEnemies[i].gameObject);
 			}
 		}
-		int num2 = bps.Length;
-		for (int j = 0; j < num2; j++)
+		int bodypartCount = bps.Length;
+		for (int j = 0; j < bodypartCount; j++)
 		{
 			if (bps[j] == null)
 			{
@@ -791,8 +791,8 @@ public class EndlessArena : MonoBehaviour
 				UnityEngine.Object.Destroy(bps[j].gameObject);
 			}
 		}
-		int num3 = ves.Length;
-		for (int k = 0; k < num3; k++)
+		int elementCount = ves.Length;
+		for (int k = 0; k < elementCount; k++)
 		{
 			if (ves[k] == null)
 			{
@@ -803,16 +803,16 @@ public class EndlessArena : MonoBehaviour
 				UnityEngine.Object.Destroy(ves[k].gameObject);
 			}
 		}
-		int num4 = dajs.Length;
-		for (int l = 0; l < num4; l++)
+		int dajCount = dajs.Length;
+		for (int l = 0; l < dajCount; l++)
 		{
 			if (!(dajs[l] == null) && IsInZRange(dajs[l].transform.position, minZ, maxZ))
 			{
 				UnityEngine.Object.Destroy(dajs[l].gameObject);
 			}
 		}
-		int num5 = joints.Count;
-		for (int m = 0; m < num5; m++)
+		int jointCount = joints.Count;
+		for (int m = 0; m < jointCount; m++)
 		{
 			// Only root-level hand and foot joints with no connected body are removed; this
 			// repeats the filter from CleanupRoutine because objects may have changed since then.
@@ -825,8 +825,8 @@ public class EndlessArena : MonoBehaviour
 				UnityEngine.Object.Destroy(joints[m].gameObject);
 			}
 		}
-		int num6 = colliders.Count;
-		for (int n = 0; n < num6; n++)
+		int colliderCount = colliders.Count;
+		for (int n = 0; n < colliderCount; n++)
 		{
 			if (colliders[n] == null || (bool)colliders[n].GetComponentInParent<Enemy>())
 			{
@@ -860,48 +860,48 @@ public class EndlessArena : MonoBehaviour
 		colliders.AddRange(UnityEngine.Object.FindObjectsOfType<Collider>());
 		joints.Clear();
 		joints.AddRange(UnityEngine.Object.FindObjectsOfType<CharacterJoint>());
-		// Stepping num back after RemoveAt keeps the next item from being skipped.
-		for (int num = 0; num < colliders.Count; num++)
+		// Stepping colliderIndex back after RemoveAt keeps the next item from being skipped.
+		for (int colliderIndex = 0; colliderIndex < colliders.Count; colliderIndex++)
 		{
-			if (colliders[num] == null)
+			if (colliders[colliderIndex] == null)
 			{
-				colliders.RemoveAt(num);
-				num--;
+				colliders.RemoveAt(colliderIndex);
+				colliderIndex--;
 			}
-			else if ((bool)colliders[num].GetComponentInParent<Enemy>())
+			else if ((bool)colliders[colliderIndex].GetComponentInParent<Enemy>())
 			{
-				colliders.RemoveAt(num);
-				num--;
+				colliders.RemoveAt(colliderIndex);
+				colliderIndex--;
 			}
-			else if (colliders[num].name == "CrabCore" && colliders[num].transform.parent != null)
+			else if (colliders[colliderIndex].name == "CrabCore" && colliders[colliderIndex].transform.parent != null)
 			{
-				colliders.RemoveAt(num);
-				num--;
+				colliders.RemoveAt(colliderIndex);
+				colliderIndex--;
 			}
-			else if (!colliders[num].name.Contains("CrabCrystals") && !colliders[num].name.StartsWith("GiantMageStaff") && !colliders[num].name.StartsWith("MinionStaff") && !colliders[num].name.StartsWith("TowerShield_Broken") && !colliders[num].name.StartsWith("ChefHat"))
+			else if (!colliders[colliderIndex].name.Contains("CrabCrystals") && !colliders[colliderIndex].name.StartsWith("GiantMageStaff") && !colliders[colliderIndex].name.StartsWith("MinionStaff") && !colliders[colliderIndex].name.StartsWith("TowerShield_Broken") && !colliders[colliderIndex].name.StartsWith("ChefHat"))
 			{
-				colliders.RemoveAt(num);
-				num--;
+				colliders.RemoveAt(colliderIndex);
+				colliderIndex--;
 			}
 		}
-		for (int num2 = 0; num2 < joints.Count; num2++)
+		for (int jointIndex = 0; jointIndex < joints.Count; jointIndex++)
 		{
-			if (joints[num2] == null || joints[num2].connectedBody != null)
+			if (joints[jointIndex] == null || joints[jointIndex].connectedBody != null)
 			{
-				joints.RemoveAt(num2);
-				num2--;
+				joints.RemoveAt(jointIndex);
+				jointIndex--;
 			}
-			else if (!(joints[num2].transform.parent == null) || (!(joints[num2].name == "RightFoot") && !(joints[num2].name == "LeftFoot") && !(joints[num2].name == "LeftHand") && !(joints[num2].name == "RightHand")))
+			else if (!(joints[jointIndex].transform.parent == null) || (!(joints[jointIndex].name == "RightFoot") && !(joints[jointIndex].name == "LeftFoot") && !(joints[jointIndex].name == "LeftHand") && !(joints[jointIndex].name == "RightHand")))
 			{
-				joints.RemoveAt(num2);
-				num2--;
+				joints.RemoveAt(jointIndex);
+				jointIndex--;
 			}
 		}
 		float t = 0f;
 		Vector3 startPos = new Vector3(0f, -50f, -80f);
-		Vector3 startPos2 = new Vector3(0f, 50f, -80f);
+		Vector3 sweepStartPos = new Vector3(0f, 50f, -80f);
 		Vector3 endPos = new Vector3(0f, 50f, 80f);
-		Vector3 endPos2 = new Vector3(0f, -50f, 80f);
+		Vector3 loweredEndPos = new Vector3(0f, -50f, 80f);
 		cleanupVisual.transform.localPosition = startPos;
 		cleanupVisual.gameObject.SetActive(value: true);
 		while (t < 1f)
@@ -911,7 +911,7 @@ public class EndlessArena : MonoBehaviour
 			{
 				t = 1f;
 			}
-			cleanupVisual.transform.localPosition = Vector3.LerpUnclamped(startPos, startPos2, t);
+			cleanupVisual.transform.localPosition = Vector3.LerpUnclamped(startPos, sweepStartPos, t);
 			yield return null;
 		}
 		t = 0f;
@@ -923,10 +923,10 @@ public class EndlessArena : MonoBehaviour
 			{
 				t = 1f;
 			}
-			float z = cleanupVisual.transform.localPosition.z;
-			cleanupVisual.transform.localPosition = Vector3.LerpUnclamped(startPos2, endPos, t);
-			float z2 = cleanupVisual.transform.localPosition.z;
-			DestroyGarbageInZRange(z, z2);
+			float oldZ = cleanupVisual.transform.localPosition.z;
+			cleanupVisual.transform.localPosition = Vector3.LerpUnclamped(sweepStartPos, endPos, t);
+			float newZ = cleanupVisual.transform.localPosition.z;
+			DestroyGarbageInZRange(oldZ, newZ);
 			yield return null;
 		}
 		t = 0f;
@@ -937,7 +937,7 @@ public class EndlessArena : MonoBehaviour
 			{
 				t = 1f;
 			}
-			cleanupVisual.transform.localPosition = Vector3.LerpUnclamped(endPos, endPos2, t);
+			cleanupVisual.transform.localPosition = Vector3.LerpUnclamped(endPos, loweredEndPos, t);
 			yield return null;
 		}
 		cleanupVisual.gameObject.SetActive(value: false);
@@ -947,41 +947,41 @@ public class EndlessArena : MonoBehaviour
 	{
 		// Splits seconds into h:mm:ss and leaves out hours when there are none; for example, 3725
 		// s gives "1:02:05" and 65 s gives "01:05".
-		int num = Mathf.FloorToInt(GameManager.LevelTimeInCombat * 0.00027777778f);
-		int num2 = Mathf.FloorToInt((GameManager.LevelTimeInCombat - (float)num * 3600f) * (60f / 3600f));
-		int num3 = Mathf.FloorToInt(GameManager.LevelTimeInCombat - (float)num * 3600f - (float)num2 * 60f);
+		int hours = Mathf.FloorToInt(GameManager.LevelTimeInCombat * 0.00027777778f);
+		int minutes = Mathf.FloorToInt((GameManager.LevelTimeInCombat - (float)hours * 3600f) * (60f / 3600f));
+		int seconds = Mathf.FloorToInt(GameManager.LevelTimeInCombat - (float)hours * 3600f - (float)minutes * 60f);
 		timeString.Clear();
-		if (num > 0)
+		if (hours > 0)
 		{
-			timeString.Append(num);
+			timeString.Append(hours);
 			timeString.Append(":");
 		}
-		if (num2 < 10)
+		if (minutes < 10)
 		{
 			timeString.Append("0");
 		}
-		timeString.Append(num2);
+		timeString.Append(minutes);
 		timeString.Append(":");
-		if (num3 < 10)
+		if (seconds < 10)
 		{
 			timeString.Append("0");
 		}
-		timeString.Append(num3);
+		timeString.Append(seconds);
 		timerText.text = timeString.ToString();
 	}
 
 	private void OnDrawGizmos()
 	{
-		int num = 40;
-		float num2 = 1f / (float)num * ((float)Math.PI * 2f);
+		int segmentCount = 40;
+		float segmentAngle = 1f / (float)segmentCount * ((float)Math.PI * 2f);
 		Gizmos.color = Color.yellow;
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < segmentCount; i++)
 		{
-			float num3 = Mathf.Sin((float)i * num2) * spawnRadiusX;
-			float num4 = Mathf.Cos((float)i * num2) * spawnRadiusZ;
-			float num5 = Mathf.Sin((float)(i + 1) * num2) * spawnRadiusX;
-			float num6 = Mathf.Cos((float)(i + 1) * num2) * spawnRadiusZ;
-			Gizmos.DrawLine(new Vector3(num3, 0.1f, num4), new Vector3(num5, 0.1f, num6));
+			float startX = Mathf.Sin((float)i * segmentAngle) * spawnRadiusX;
+			float startZ = Mathf.Cos((float)i * segmentAngle) * spawnRadiusZ;
+			float endX = Mathf.Sin((float)(i + 1) * segmentAngle) * spawnRadiusX;
+			float endZ = Mathf.Cos((float)(i + 1) * segmentAngle) * spawnRadiusZ;
+			Gizmos.DrawLine(new Vector3(startX, 0.1f, startZ), new Vector3(endX, 0.1f, endZ));
 		}
 	}
 
@@ -997,7 +997,7 @@ public class EndlessArena : MonoBehaviour
 		smallCheerTime = Time.realtimeSinceStartup;
 		SoundLibrary.Sound sound = SoundLibrary.GetSound("CrowdSmallReaction");
 		int i = 0;
-		for (int num = smallCrowdSounds.Length; i < num; i++)
+		for (int soundCount = smallCrowdSounds.Length; i < soundCount; i++)
 		{
 			// The FMOD branch plays bigCrowdSounds indexed by the small array's length.
 			if (sound.hasFmod)
@@ -1016,7 +1016,7 @@ public class EndlessArena : MonoBehaviour
 	{
 		SoundLibrary.Sound sound = SoundLibrary.GetSound("CrowdBigReaction");
 		int i = 0;
-		for (int num = bigCrowdSounds.Length; i < num; i++)
+		for (int soundCount = bigCrowdSounds.Length; i < soundCount; i++)
 		{
 			if (sound.hasFmod)
 			{
@@ -1032,7 +1032,7 @@ public class EndlessArena : MonoBehaviour
 	{
 		SoundLibrary.Sound sound = SoundLibrary.GetSound("CrowdGlobalBigReaction");
 		int i = 0;
-		for (int num = bigCrowdGlobalSounds.Length; i < num; i++)
+		for (int soundCount = bigCrowdGlobalSounds.Length; i < soundCount; i++)
 		{
 			if (sound.hasFmod)
 			{
