@@ -161,15 +161,15 @@ public class CharacterManager
     {
         if (enemiesAfterPlayer != null)
         {
-            int num = enemiesAfterPlayer.Count;
+            int afterPlayerCount = enemiesAfterPlayer.Count;
             int i = 0;
-            while (i < num)
+            while (i < afterPlayerCount)
             {
                 if (enemiesAfterPlayer[i])
                 {
                     enemiesAfterPlayer[i].Target = null;
                     i--;
-                    num--;
+                    afterPlayerCount--;
                 }
                 i++;
             }
@@ -292,20 +292,20 @@ public class CharacterManager
                 n--;
             }
         }
-        for (int num3 = 0; num3 < enemiesPoisoned.Count; num3++)
+        for (int poisonedIndex = 0; poisonedIndex < enemiesPoisoned.Count; poisonedIndex++)
         {
-            if (enemiesPoisoned[num3] == null)
+            if (enemiesPoisoned[poisonedIndex] == null)
             {
-                enemiesPoisoned.RemoveAt(num3);
-                num3--;
+                enemiesPoisoned.RemoveAt(poisonedIndex);
+                poisonedIndex--;
             }
         }
-        for (int num4 = 0; num4 < enemiesStunned.Count; num4++)
+        for (int stunnedIndex = 0; stunnedIndex < enemiesStunned.Count; stunnedIndex++)
         {
-            if (enemiesStunned[num4] == null)
+            if (enemiesStunned[stunnedIndex] == null)
             {
-                enemiesStunned.RemoveAt(num4);
-                num4--;
+                enemiesStunned.RemoveAt(stunnedIndex);
+                stunnedIndex--;
             }
         }
         giantMages.Clear();
@@ -318,9 +318,9 @@ public class CharacterManager
             && level.enemies.Length > 0
             )
         {
-            int num5 = level.enemies.Length;
+            int levelEnemyCount = level.enemies.Length;
             int i = 0;
-            while (i < num5)
+            while (i < levelEnemyCount)
             {
                 if (level.enemies[i])
                 {
@@ -375,7 +375,7 @@ public class CharacterManager
     public static MinionShieldable GetNearbyGiantMageToShield(Vector3 position, int faction)
     {
         MinionShieldable result = null;
-        float num = 900f;
+        float closestDistanceSqr = 900f;
         int i = 0;
         int count = giantMages.Count;
         while (i < count)
@@ -393,10 +393,10 @@ public class CharacterManager
                     Mathf.Abs(targetPosition.y - position.y) < 5f
                     )
                 {
-                    float num2 = PrideTor.DistanceXZSqr(targetPosition, position);
-                    if (num2 < num)
+                    float distanceSqr = PrideTor.DistanceXZSqr(targetPosition, position);
+                    if (distanceSqr < closestDistanceSqr)
                     {
-                        num = num2;
+                        closestDistanceSqr = distanceSqr;
                         result = minionShieldable;
                     }
                 }
@@ -409,7 +409,7 @@ public class CharacterManager
     public static MinionShieldable GetNearbyGiantMageForInterceptor(Vector3 position, int faction)
     {
         MinionShieldable result = null;
-        float num = 900f;
+        float closestDistanceSqr = 900f;
         int i = 0;
         int count = giantMages.Count;
         while (i < count)
@@ -428,10 +428,10 @@ public class CharacterManager
                     Mathf.Abs(targetPosition.y - position.y) < 5f
                     )
                 {
-                    float num2 = PrideTor.DistanceXZSqr(targetPosition, position);
-                    if (num2 < num)
+                    float distanceSqr = PrideTor.DistanceXZSqr(targetPosition, position);
+                    if (distanceSqr < closestDistanceSqr)
                     {
-                        num = num2;
+                        closestDistanceSqr = distanceSqr;
                         result = minionShieldable;
                     }
                 }
@@ -644,7 +644,7 @@ public class CharacterManager
 
     public static void Update()
     {
-        bool flag = false;
+        bool relationsChanged = false;
         float deltaTime = UnityEngine.Time.deltaTime;
         for (int i = 0; i < CharacterManager.MaxFactions; i++)
         {
@@ -655,7 +655,7 @@ public class CharacterManager
                     CharacterManager.FactionUneasyTime[i] = 0f;
                     CharacterManager.FactionRelations[i] = Enemy.PlayerRelation.Angry;
                     CharacterManager.FactionUneasyHits[i] = 0;
-                    flag = true;
+                    relationsChanged = true;
                 }
             }
             else if (CharacterManager.FactionUneasyTime[i] > 0f && CharacterManager.FactionRelations[i] == Enemy.PlayerRelation.FriendlyUnsure)
@@ -665,11 +665,11 @@ public class CharacterManager
                 {
                     CharacterManager.FactionUneasyHits[i] = 0;
                     CharacterManager.FactionRelations[i] = Enemy.PlayerRelation.Friendly;
-                    flag = true;
+                    relationsChanged = true;
                 }
             }
         }
-        if (flag)
+        if (relationsChanged)
         {
             NetObjectManager.Instance.SyncFactionRelations();
             EnemyManager.RequiresRelationIconUpdate = true;
@@ -728,17 +728,17 @@ public class CharacterManager
 
     public static void KillEverything()
     {
-        int num = enemies.Count;
+        int enemyCount = enemies.Count;
         int i = 0;
-        while (i < num)
+        while (i < enemyCount)
         {
             if (enemies[i] != null)
             {
                 enemies[i].Kill(false);
                 int count = enemies.Count;
-                if (num != count)
+                if (enemyCount != count)
                 {
-                    num = count;
+                    enemyCount = count;
                     i--;
                 }
             }
@@ -748,9 +748,9 @@ public class CharacterManager
 
     public static void DestroyAllEnemies()
     {
-        int num = enemies.Count;
+        int enemyCount = enemies.Count;
         int i = 0;
-        while (i < num)
+        while (i < enemyCount)
         {
             if (enemies[i] != null)
             {
@@ -764,9 +764,9 @@ public class CharacterManager
     {
         if (enemies != null)
         {
-            int num = enemies.Count;
+            int enemyCount = enemies.Count;
             int i = 0;
-            while (i < num)
+            while (i < enemyCount)
             {
                 if (enemies[i] && enemies[i].HasCustomAppearance())
                 {
@@ -847,8 +847,8 @@ public class CharacterManager
                 enemiesAfterPlayer.Remove(enemy);
                 NumEnemiesAfterAllPlayers--;
             }
-            int num = enemies.Count;
-            for (int i = 0; i < num; i++)
+            int enemyCount = enemies.Count;
+            for (int i = 0; i < enemyCount; i++)
             {
                 if (enemies[i].Target == enemy)
                 {
@@ -1063,40 +1063,40 @@ public class CharacterManager
         IEnemyTarget playerTarget = null;
         if (NetworkManager.IsSinglePlayer)
         {
-            List<Enemy> list = enemiesAfterPlayer;
-            if (list.Count < UnityEngine.Random.Range(2, 5))
+            List<Enemy> attackers = enemiesAfterPlayer;
+            if (attackers.Count < UnityEngine.Random.Range(2, 5))
             {
                 playerTarget = player;
-                if (!list.Contains(enemy))
+                if (!attackers.Contains(enemy))
                 {
-                    list.Add(enemy);
+                    attackers.Add(enemy);
                     NumEnemiesAfterAllPlayers++;
                 }
             }
         }
         else
         {
-            int num = NetworkManager.Instance.numPlayers;
-            int startNum = UnityEngine.Random.Range(0, num);
+            int playerCount = NetworkManager.Instance.numPlayers;
+            int startNum = UnityEngine.Random.Range(0, playerCount);
             int i = 0;
-            while (i < num)
+            while (i < playerCount)
             {
-                int k = (i + startNum) % num;
+                int k = (i + startNum) % playerCount;
                 NetworkManager.NetPlayer p = NetworkManager.Instance.connectedPlayers[k];
                 if (p != null && p.GetEnemyTarget() != null && !p.IsDead())
                 {
                     if (
                         limitDistanceSqr <= 0f || DistanceXZSqrBetweenTargets(enemy, p.GetEnemyTarget()) < limitDistanceSqr)
                     {
-                        List<Enemy> list = GetEnemiesAfterPlayer(p.playerID);
-                        if (list.Count < UnityEngine.Random.Range(2, 5))
+                        List<Enemy> attackers = GetEnemiesAfterPlayer(p.playerID);
+                        if (attackers.Count < UnityEngine.Random.Range(2, 5))
                         {
                             playerTarget = p.GetEnemyTarget();
-                            if (list.Contains(enemy))
+                            if (attackers.Contains(enemy))
                             {
                                 break;
                             }
-                            list.Add(enemy);
+                            attackers.Add(enemy);
                             NumEnemiesAfterAllPlayers++;
                             break;
                         }
@@ -1111,7 +1111,7 @@ public class CharacterManager
     public static void FindTargetForEnemy(Enemy enemy, bool pickAtRandom = false, bool targetAttack = false, bool attackPlayerIfFewEnemies = true, float limitDistanceSqr = -1)
     {
         IEnemyTarget newTarget = null;
-        bool flag = false;
+        bool targetingPlayer = false;
 
         if (
             (!GameManager.AllDead && attackPlayerIfFewEnemies && !enemy.LikesPlayerHost() && !CharacterManager.EnemiesIgnorePlayer && !enemy.forcedIgnorePlayer && !enemy.HasChaos() && (!GameManager.IsUGC || !GameManager.HasWon)))
@@ -1130,7 +1130,7 @@ public class CharacterManager
                         enemiesAfterPlayer.Add(enemy);
                         NumEnemiesAfterAllPlayers++;
                     }
-                    flag = true;
+                    targetingPlayer = true;
                 }
             }
             else
@@ -1140,22 +1140,22 @@ public class CharacterManager
                     //If there's not too many enemies, force a random player to be attacked
                     NetworkManager.NetPlayer p = NetworkManager.Instance.GetRandomLivingPlayer();
                     newTarget = p.GetEnemyTarget();
-                    List<Enemy> list = GetEnemiesAfterPlayer(p.playerID);
-                    if (!list.Contains(enemy))
+                    List<Enemy> attackers = GetEnemiesAfterPlayer(p.playerID);
+                    if (!attackers.Contains(enemy))
                     {
-                        list.Add(enemy);
+                        attackers.Add(enemy);
                         NumEnemiesAfterAllPlayers++;
                     }
-                    flag = true;
+                    targetingPlayer = true;
                 }
                 else
                 {
-                    int num = NetworkManager.Instance.numPlayers;
-                    int startNum = UnityEngine.Random.Range(0, num);
+                    int playerCount = NetworkManager.Instance.numPlayers;
+                    int startNum = UnityEngine.Random.Range(0, playerCount);
                     int i = 0;
-                    while (i < num)
+                    while (i < playerCount)
                     {
-                        int k = (i + startNum) % num;
+                        int k = (i + startNum) % playerCount;
                         NetworkManager.NetPlayer p = NetworkManager.Instance.connectedPlayers[k];
                         if (
                             p != null
@@ -1164,16 +1164,16 @@ public class CharacterManager
                             && !p.GetEnemyTarget().Equals(null)
                             )
                         {
-                            List<Enemy> list = GetEnemiesAfterPlayer(p.playerID);
-                            if (list.Count < UnityEngine.Random.Range(2, 5))
+                            List<Enemy> attackers = GetEnemiesAfterPlayer(p.playerID);
+                            if (attackers.Count < UnityEngine.Random.Range(2, 5))
                             {
                                 newTarget = p.GetEnemyTarget();
-                                if (!list.Contains(enemy))
+                                if (!attackers.Contains(enemy))
                                 {
-                                    list.Add(enemy);
+                                    attackers.Add(enemy);
                                     NumEnemiesAfterAllPlayers++;
                                 }
-                                flag = true;
+                                targetingPlayer = true;
                                 break;
                             }
                         }
@@ -1183,7 +1183,7 @@ public class CharacterManager
             }
         }
 
-        if (!flag)
+        if (!targetingPlayer)
         {
             // Before trying to target a different enemy, make sure we get removed as targeting this player.
             if (
@@ -1229,20 +1229,20 @@ public class CharacterManager
             {
                 if (newTarget == null || newTarget.Equals(null) || newTarget.IsAPlayer())
                 {
-                    bool flag2 = true;
-                    int num2 = enemies.Count;
-                    int num3 = 0;
-                    while (num3 < num2)
+                    bool allFriendly = true;
+                    int enemyCount = enemies.Count;
+                    int enemyListIndex = 0;
+                    while (enemyListIndex < enemyCount)
                     {
-                        if (!enemies[num3].LikesPlayerHost())
+                        if (!enemies[enemyListIndex].LikesPlayerHost())
                         {
-                            flag2 = false;
+                            allFriendly = false;
                             break;
                         }
-                        num3++;
+                        enemyListIndex++;
                     }
                     if (
-                        flag2
+                        allFriendly
                         && !GameManager.IsArena
                         && !GameManager.IsEndlessArena
                         && !GameManager.IsBeneath
@@ -1264,7 +1264,7 @@ public class CharacterManager
     public static void ChangeToTargetPlayerIfLowCount(Enemy enemy)
     {
         IEnemyTarget newTarget = null;
-        bool flag = false;
+        bool targetingPlayer = false;
 
         if ((!GameManager.AllDead && !enemy.LikesPlayerHost() && !CharacterManager.EnemiesIgnorePlayer && !enemy.forcedIgnorePlayer && !enemy.HasChaos() && (!GameManager.IsUGC || !GameManager.HasWon)))
         {
@@ -1278,7 +1278,7 @@ public class CharacterManager
                         enemiesAfterPlayer.Add(enemy);
                         NumEnemiesAfterAllPlayers++;
                     }
-                    flag = true;
+                    targetingPlayer = true;
                 }
             }
             else
@@ -1288,22 +1288,22 @@ public class CharacterManager
                     //force target a random player if too few enemies
                     NetworkManager.NetPlayer p = NetworkManager.Instance.GetRandomLivingPlayer();
                     newTarget = p.GetEnemyTarget();
-                    List<Enemy> list = GetEnemiesAfterPlayer(p.playerID);
-                    if (!list.Contains(enemy))
+                    List<Enemy> attackers = GetEnemiesAfterPlayer(p.playerID);
+                    if (!attackers.Contains(enemy))
                     {
-                        list.Add(enemy);
+                        attackers.Add(enemy);
                         NumEnemiesAfterAllPlayers++;
                     }
-                    flag = true;
+                    targetingPlayer = true;
                 }
                 else
                 {
-                    int num = NetworkManager.Instance.numPlayers;
-                    int startNum = UnityEngine.Random.Range(0, num);
+                    int playerCount = NetworkManager.Instance.numPlayers;
+                    int startNum = UnityEngine.Random.Range(0, playerCount);
                     int i = 0;
-                    while (i < num)
+                    while (i < playerCount)
                     {
-                        int k = (i + startNum) % num;
+                        int k = (i + startNum) % playerCount;
                         NetworkManager.NetPlayer p = NetworkManager.Instance.connectedPlayers[k];
                         if (
                             p != null
@@ -1312,16 +1312,16 @@ public class CharacterManager
                             && !p.IsDead()
                             )
                         {
-                            List<Enemy> list = GetEnemiesAfterPlayer(p.playerID);
-                            if (list.Count < UnityEngine.Random.Range(2, 5))
+                            List<Enemy> attackers = GetEnemiesAfterPlayer(p.playerID);
+                            if (attackers.Count < UnityEngine.Random.Range(2, 5))
                             {
                                 newTarget = p.GetEnemyTarget();
-                                if (!list.Contains(enemy))
+                                if (!attackers.Contains(enemy))
                                 {
-                                    list.Add(enemy);
+                                    attackers.Add(enemy);
                                     NumEnemiesAfterAllPlayers++;
                                 }
-                                flag = true;
+                                targetingPlayer = true;
                                 break;
                             }
                         }
@@ -1332,7 +1332,7 @@ public class CharacterManager
         }
 
         // Because this function is only called if the enemy currently has a null target or is targeting a player.
-        if (flag)
+        if (targetingPlayer)
         {
             enemy.Target = newTarget;
         }
@@ -1341,7 +1341,7 @@ public class CharacterManager
     private static IEnemyTarget FindNearbyEnemyTarget(Enemy enemy, bool targetAttack = false, float limitDistanceSqr = -1)
     {
         Enemy newTarget = null;
-        float num = float.PositiveInfinity;
+        float closestDistance = float.PositiveInfinity;
         int count = enemies.Count;
         Vector3 position = enemy.transform.position;
         bool includeFactions = (!CharacterManager.EnemiesIgnoreFaction) && !enemy.HasChaos();
@@ -1360,10 +1360,10 @@ public class CharacterManager
                 && (!(limitDistanceSqr > 0f) || !(DistanceXZSqrBetweenTargets(enemy, enemyI) > limitDistanceSqr))
                 )
             {
-                float num2 = PrideTor.Vector3MagnitudeWeightedY(enemies[i].transform.position - position);
-                if (num > num2)
+                float distance = PrideTor.Vector3MagnitudeWeightedY(enemies[i].transform.position - position);
+                if (closestDistance > distance)
                 {
-                    num = num2;
+                    closestDistance = distance;
                     newTarget = enemyI;
                 }
             }
@@ -1425,8 +1425,8 @@ public class CharacterManager
         }
         while (index > 0)
         {
-            int num = UnityEngine.Random.Range(0, index);
-            Enemy enemyNum = enemies[enemyIndices[num]];
+            int randomSlot = UnityEngine.Random.Range(0, index);
+            Enemy enemyNum = enemies[enemyIndices[randomSlot]];
             if (enemy == enemyNum
                 || (!enemyNum.canTarget)
                 || (!enemyNum.InCombat())
@@ -1439,7 +1439,7 @@ public class CharacterManager
                 )
             {
                 index--;
-                enemyIndices.RemoveAt(num);
+                enemyIndices.RemoveAt(randomSlot);
             }
             else
             {
@@ -1480,20 +1480,20 @@ public class CharacterManager
 
     public static void CheckIfAllEnemiesAreFriendly()
     {
-        bool flag = true;
-        int num = CharacterManager.enemies.Count;
+        bool allFriendly = true;
+        int enemyCount = CharacterManager.enemies.Count;
         int i = 0;
-        while (i < num)
+        while (i < enemyCount)
         {
             if (!CharacterManager.enemies[i].LikesPlayerHost())
             {
-                flag = false;
+                allFriendly = false;
                 break;
             }
             i++;
         }
         if (
-            flag
+            allFriendly
             && !GameManager.IsArena
             && !GameManager.IsEndlessArena
             )
@@ -1988,9 +1988,9 @@ public class CharacterManager
         {
             if (enemies != null)
             {
-                int num = enemies.Count;
+                int enemyCount = enemies.Count;
                 int i = 0;
-                while (i < num)
+                while (i < enemyCount)
                 {
                     if (enemies[i] != null && enemies[i].Target == netPlayerModel)
                     {
