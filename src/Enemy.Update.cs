@@ -39,13 +39,13 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
         // combat. The loop then breaks, so combat starts only once per frame.
         if (this.enterCombatWithOthers != null)
         {
-            int num = this.enterCombatWithOthers.Length;
-            int num2 = 0;
-            while (num2 < num)
+            int companionCount = this.enterCombatWithOthers.Length;
+            int companionIndex = 0;
+            while (companionIndex < companionCount)
             {
-                if (this.enterCombatWithOthers[num2] != null)
+                if (this.enterCombatWithOthers[companionIndex] != null)
                 {
-                    if (this.enterCombatWithOthers[num2].isDead || this.enterCombatWithOthers[num2].InCombat())
+                    if (this.enterCombatWithOthers[companionIndex].isDead || this.enterCombatWithOthers[companionIndex].InCombat())
                     {
                         this.StartCombat(0.3f, true, 15f);
                         if (!this.everyoneIgnoresThisGuy)
@@ -62,14 +62,14 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
                         break;
                     }
                 }
-                num2++;
+                companionIndex++;
             }
         }
         // Combat starts as soon as any one of the watched weapons is held.
         if (this.enterCombatWhenWeaponPickedUp != null)
         {
-            int num3 = this.enterCombatWhenWeaponPickedUp.Length;
-            for (int j = 0; j < num3; j++)
+            int watchedWeaponCount = this.enterCombatWhenWeaponPickedUp.Length;
+            for (int j = 0; j < watchedWeaponCount; j++)
             {
                 if (this.enterCombatWhenWeaponPickedUp[j].held)
                 {
@@ -103,22 +103,22 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
         }
         // Set only while this enemy is doing pre-combat movement. It keeps the velocity-driven
         // animation running below.
-        bool flag = false;
+        bool doingPreCombatMove = false;
         // Pre-combat movement only runs at LOD distance 5 or closer.
         if (!this.inCombat && this.lodDistance <= 5 && this.WillMoveBeforeCombat())
         {
             if (!this.setupPreCombatMove)
             {
-                bool flag2 = true;
+                bool canMoveToTarget = true;
                 // With no start target, no random roaming, no external control and no move points,
                 // there is nothing to walk to. The agent is left off, but the setup is still
                 // marked done so this check doesn't run again.
                 if (this.startTarget == null && !this.randomlyMoveBeforeCombat && !this.externallyControlledPreCombatMovement && this.preCombatMovePoints.Length == 0)
                 {
                     this.followPreCombatMovePoints = false;
-                    flag2 = false;
+                    canMoveToTarget = false;
                 }
-                if (flag2)
+                if (canMoveToTarget)
                 {
                     if (this.rvoController)
                     {
@@ -146,14 +146,14 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
             // motion doesn't stretch the interval.
             if (!this.stopped && !this.externallyControlledPreCombatMovement && Time.unscaledTime - this.lastPreCombatMoveChangeTime > 0.2f)
             {
-                bool flag3 = false;
+                bool pickNewDestination = false;
                 if (!this.navMeshAgent.hasPath)
                 {
-                    flag3 = true;
+                    pickNewDestination = true;
                 }
                 else if (this.navMeshAgent.remainingDistance < (this.startTarget == null ? Enemy.StopMovingRangeMultiplier : 0.25f))
                 {
-                    flag3 = true;
+                    pickNewDestination = true;
                     // Arriving at the start target ends that walk. Outside the arena, the combat
                     // animation is also stopped and the velocity parameter is zeroed.
                     if (this.startTarget != null)
@@ -172,15 +172,15 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
                 }
                 // Random roaming waits out its pause before picking the next point. The pause only
                 // counts down on frames where a new destination would otherwise be chosen.
-                if (flag3 && this.startTarget == null && !this.followPreCombatMovePoints && this.randomlyMoveBeforeCombat)
+                if (pickNewDestination && this.startTarget == null && !this.followPreCombatMovePoints && this.randomlyMoveBeforeCombat)
                 {
                     this.preCombatMovePauseTimeRemaining -= deltaTime;
                     if (this.preCombatMovePauseTimeRemaining > 0f)
                     {
-                        flag3 = false;
+                        pickNewDestination = false;
                     }
                 }
-                if (flag3)
+                if (pickNewDestination)
                 {
                     if (this.startTarget != null)
                     {
@@ -226,7 +226,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
                     this.lastPreCombatMoveChangeTime = Time.unscaledTime;
                 }
             }
-            flag = true;
+            doingPreCombatMove = true;
         }
         if (this.hasAnimator)
         {
@@ -244,7 +244,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
             }
             // Outside pre-combat movement, the velocity still drives the animation while the enemy
             // has moved and the avoidance velocity is not zero.
-            if (flag || (this.hasMoved && this.rvoController.hostVelocity.sqrMagnitude > 0f))
+            if (doingPreCombatMove || (this.hasMoved && this.rvoController.hostVelocity.sqrMagnitude > 0f))
             {
                 if (!this.stunned)
                 {
@@ -276,10 +276,10 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
                     {
                         // The looping sound's moving parameter is 1 at squared speed 0.1 or more,
                         // which is about 0.32 units/s. It is sent only when it changes.
-                        float num4 = (sqrMagnitude >= 0.1f) ? 1f : 0f;
-                        if (this.loopSoundTypeParameterValues[4] != num4)
+                        float movingParameter = (sqrMagnitude >= 0.1f) ? 1f : 0f;
+                        if (this.loopSoundTypeParameterValues[4] != movingParameter)
                         {
-                            this.loopSoundTypeParameterValues[4] = num4;
+                            this.loopSoundTypeParameterValues[4] = movingParameter;
                             this.idleSound.FMODSetParameter(this.parameterLoopMovingId, this.loopSoundTypeParameterValues[4]);
                         }
                     }
@@ -327,15 +327,15 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
     public virtual bool DoUpdateReactionAnimation() {
         // A knocked-down enemy does not start the face clutch reaction or expire timed reactions.
         // A missing hand then only causes an arm-cut reaction if that arm is flagged as cut.
-        bool flag = this.knockedDownTime > 0f || this.isInKnockdownAnimation;
-        bool flag2 = false;
+        bool knockedDown = this.knockedDownTime > 0f || this.isInKnockdownAnimation;
+        bool stillReacting = false;
         if (this.hadSeverOrDamage > 0)
         {
             // One queued event is used per frame.
             this.hadSeverOrDamage--;
             // An arm reacts if it is flagged as cut, or, when not knocked down, if its hand is
             // missing or no longer a child of this body. The left arm wins when both qualify.
-            if (this.canArmCutReact && this.leftArmInTact && (this.leftArmCut || (!flag && (this.handTransformLeft == null || !this.handTransformLeft.IsChildOf(base.transform)))))
+            if (this.canArmCutReact && this.leftArmInTact && (this.leftArmCut || (!knockedDown && (this.handTransformLeft == null || !this.handTransformLeft.IsChildOf(base.transform)))))
             {
                 if (this.usingCombatAnimator || !this.doAnimatorControllerChanges)
                 {
@@ -348,7 +348,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
                     this.hadSeverOrDamage++;
                 }
             }
-            else if (this.canArmCutReact && this.rightArmInTact && (this.rightArmCut || (!flag && (this.handTransformRight == null || !this.handTransformRight.IsChildOf(base.transform)))))
+            else if (this.canArmCutReact && this.rightArmInTact && (this.rightArmCut || (!knockedDown && (this.handTransformRight == null || !this.handTransformRight.IsChildOf(base.transform)))))
             {
                 if (this.usingCombatAnimator || !this.doAnimatorControllerChanges)
                 {
@@ -362,10 +362,10 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
             // Events still queued keep the reaction update alive.
             if (this.hadSeverOrDamage > 0)
             {
-                flag2 = true;
+                stillReacting = true;
             }
         }
-        if (!flag)
+        if (!knockedDown)
         {
             if (this.requiresFaceClutchAnimation && this.usingCombatAnimator)
             {
@@ -381,7 +381,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
                 }
                 else
                 {
-                    flag2 = true;
+                    stillReacting = true;
                 }
             }
             else if (this.inFaceClutchAnimation)
@@ -392,7 +392,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
                 }
                 else
                 {
-                    flag2 = true;
+                    stillReacting = true;
                 }
             }
             else if (this.inShieldStaggerAnimation)
@@ -403,7 +403,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
                 }
                 else
                 {
-                    flag2 = true;
+                    stillReacting = true;
                 }
             }
             else if (this.inSpecialAnimation)
@@ -414,15 +414,15 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
                 }
                 else
                 {
-                    flag2 = true;
+                    stillReacting = true;
                 }
             }
         }
-        if (!flag2)
+        if (!stillReacting)
         {
             this.setToUpdateReactionAnimations = false;
         }
-        return flag2;
+        return stillReacting;
     }
     public virtual void StopSpecialAnimation() {
         if (this.inSpecialAnimation)
@@ -477,7 +477,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
     /// knockdown, weapon pickup, closing distance and attacking, lunges, speed and the shield pose.
     /// </summary>
     public virtual void DoUpdate(float deltaTime) {
-        bool flag = this.knockedDownTime > 0f;
+        bool knockedDown = this.knockedDownTime > 0f;
         if (this.explodeTime > 0f)
         {
             // The bomb countdown runs before the knockdown and ragdoll early returns, so it keeps
@@ -502,7 +502,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
         }
         // A knocked-down enemy only counts down its knockdown, scaled by stunnedSpeed, and skips
         // the rest of the tick unless stuck.
-        if (flag && !this.IsStuck())
+        if (knockedDown && !this.IsStuck())
         {
             this.knockedDownTime -= deltaTime * 1f * this.stunnedSpeed;
             return;
@@ -542,19 +542,19 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
             this.SetAnimationTrigger(Enemy.AnimationJump, true);
             base.StartCoroutine(this.CompleteOffMeshLink(Enemy.HitEnemyRange));
         }
-        bool flag2 = true;
+        bool continueUpdate = true;
         if (this.hasTarget && !this.target.IsDead())
         {
-            Vector3 vector = this.target.GetTargetPosition() - this.xform.localPosition;
-            flag2 = this.SubClassEnemyUpdateWithTarget();
+            Vector3 toTarget = this.target.GetTargetPosition() - this.xform.localPosition;
+            continueUpdate = this.SubClassEnemyUpdateWithTarget();
             // Within 10 units (100 squared) of the local player, combat influence is added.
-            if (this.target.IsLocalPlayer() && vector.sqrMagnitude < 100f)
+            if (this.target.IsLocalPlayer() && toTarget.sqrMagnitude < 100f)
             {
                 CharacterManager.player.CombatInfluence();
             }
-            if (flag2)
+            if (continueUpdate)
             {
-                bool flag3 = false;
+                bool forcedSwing = false;
                 if (!this.isAttacking && this.swingEverySeconds > 0f && !this.inArmCutAnimation && !this.inFaceClutchAnimation && !this.inShieldStaggerAnimation&& !this.inSpecialAnimation)
                 {
                     // Forced swings count down only when not already attacking or in a reaction.
@@ -564,30 +564,30 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
                     if (this.timeUntilForcedSwing <= 0f)
                     {
                         this.timeUntilForcedSwing += this.swingEverySeconds;
-                        flag3 = true;
+                        forcedSwing = true;
                     }
                 }
                 bool doZapAttack = false;
                 // The target counts as in reach when the vertical gap is under
                 // MaxHealthBeforeAngryRecip, the flat (XZ) distance is under the reach or a lunge
                 // is allowed, and the target is within the facing angle.
-                float num = Mathf.Abs(vector.y);
-                float num2 = vector.x * vector.x + vector.z * vector.z;
+                float verticalGap = Mathf.Abs(toTarget.y);
+                float flatDistanceSqr = toTarget.x * toTarget.x + toTarget.z * toTarget.z;
                 // The reach is 0.5 plus the extra range, the target's attack distance and the
                 // weapon range. For example, 0.5 + 0 + 1 + 0.5 gives 2, which is compared against
                 // 4 squared. Movement stops inside reach × StopMovingRangeMultiplier.
-                float num3 = 0.5f + this.extraAttackRange + (this.target.GetTargetAttackDistance() + this.ExtraWeaponRange());
-                float num4 = num3 * num3;
-                float num5 = num3 * Enemy.StopMovingRangeMultiplier;
-                if (flag3 || (num < Enemy.MaxHealthBeforeAngryRecip && (num2 < num4 || (this.allowLunge && this.CheckLungeConditions(num2, out doZapAttack))) && this.IsFacingTargetForAttack()))
+                float attackReach = 0.5f + this.extraAttackRange + (this.target.GetTargetAttackDistance() + this.ExtraWeaponRange());
+                float attackReachSqr = attackReach * attackReach;
+                float stopRange = attackReach * Enemy.StopMovingRangeMultiplier;
+                if (forcedSwing || (verticalGap < Enemy.MaxHealthBeforeAngryRecip && (flatDistanceSqr < attackReachSqr || (this.allowLunge && this.CheckLungeConditions(flatDistanceSqr, out doZapAttack))) && this.IsFacingTargetForAttack()))
                 {
-                    if (!this.stopped && !this.fixingPosition && num2 < num5 * num5)
+                    if (!this.stopped && !this.fixingPosition && flatDistanceSqr < stopRange * stopRange)
                     {
                         this.StopMoving(true);
                     }
                     if (!this.isAttacking && !this.inArmCutAnimation && !this.inFaceClutchAnimation && !this.inShieldStaggerAnimation && !this.inSpecialAnimation)
                     {
-                        if (flag3)
+                        if (forcedSwing)
                         {
                             // A forced swing attacks at once, skipping the normal attack wait.
                             this.timeUntilNextAttack = 0f;
@@ -618,7 +618,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
                     // Movement restarts only beyond the stop radius. The gap between that radius
                     // and the reach keeps the enemy from flickering between stopping and moving at
                     // the edge.
-                    if (!this.isAttacking && this.stopped && !this.fixingPosition && num2 > num5 * num5)
+                    if (!this.isAttacking && this.stopped && !this.fixingPosition && flatDistanceSqr > stopRange * stopRange)
                     {
                         this.StartMoving();
                     }
@@ -642,7 +642,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
         {
             this.StartMoving();
         }
-        if (flag2)
+        if (continueUpdate)
         {
             // Forced velocity is cleared every tick. Only an active lunge sets it again below.
             this.navMeshAgent.useForcedVelocity = false;
@@ -668,12 +668,12 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
             {
                 this.lungeTime = 1f;
             }
-            float num6 = this.lungeMovement.Evaluate(this.lungeTime);
-            Vector3 vector2 = this.lungeDirection * ((num6 - this.lungeTLastFrame) / (deltaTime * 1f)) * 3.5f;
-            this.lungeAmountLastFrame = vector2;
-            this.lungeTLastFrame = num6;
+            float lungeT = this.lungeMovement.Evaluate(this.lungeTime);
+            Vector3 lungeVelocity = this.lungeDirection * ((lungeT - this.lungeTLastFrame) / (deltaTime * 1f)) * 3.5f;
+            this.lungeAmountLastFrame = lungeVelocity;
+            this.lungeTLastFrame = lungeT;
             this.navMeshAgent.useForcedVelocity = true;
-            this.navMeshAgent.forcedVelocity = vector2;
+            this.navMeshAgent.forcedVelocity = lungeVelocity;
         }
         else
         {
@@ -794,10 +794,10 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
                 }
                 if (this.hasPlayedIdleSound)
                 {
-                    float num = (velocitySqr >= 0.1f) ? 1f : 0f;
-                    if (this.loopSoundTypeParameterValues[4] != num)
+                    float movingParameter = (velocitySqr >= 0.1f) ? 1f : 0f;
+                    if (this.loopSoundTypeParameterValues[4] != movingParameter)
                     {
-                        this.loopSoundTypeParameterValues[4] = num;
+                        this.loopSoundTypeParameterValues[4] = movingParameter;
                         this.idleSound.FMODSetParameter(this.parameterLoopMovingId, this.loopSoundTypeParameterValues[4]);
                         return;
                     }
@@ -811,8 +811,8 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
         }
     }
     /// <summary>
-    /// The flash speeds up as the timer nears zero. num is 0 at 5 s left, 0.5 at 2.5 s and close to
-    /// 1 at the end. The decay rate 3^(0.1+2·num) goes from about 1.1 to about 10 per second.
+    /// The flash speeds up as the timer nears zero. countdownProgress is 0 at 5 s left, 0.5 at 2.5 s and close to
+    /// 1 at the end. The decay rate 3^(0.1+2·countdownProgress) goes from about 1.1 to about 10 per second.
     /// </summary>
     protected virtual void ExplodeUpdate(float deltaTime, bool isSinglePlayerOrHost)
     {
@@ -829,8 +829,8 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
         }
         else
         {
-            float num = 1f - this.explodeTime * 0.2f;
-            this.explodeFlash -= deltaTime * Mathf.Pow(3f, 0.1f + num * 2f);
+            float countdownProgress = 1f - this.explodeTime * 0.2f;
+            this.explodeFlash -= deltaTime * Mathf.Pow(3f, 0.1f + countdownProgress * 2f);
             if (this.explodeFlash < 0f)
             {
                 this.explodeFlash = 0f;
@@ -849,7 +849,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
                 this.explodeFlash = 1f;
             }
             this.explosionLoopSound.FMODSetParameter(this.ExplosionSoundParamID_BombFlash, this.explodeFlash);
-            this.explosionLoopSound.FMODSetParameter(this.ExplosionSoundParamID_BombTime, num);
+            this.explosionLoopSound.FMODSetParameter(this.ExplosionSoundParamID_BombTime, countdownProgress);
         }
     }
     /// <summary>
@@ -903,7 +903,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
     /// them exists at a time.
     /// </summary>
     public void UpdateRelationIcon(Enemy.PlayerRelation currentPlayerRelaction) {
-        bool flag = false;
+        bool iconChanged = false;
         if (currentPlayerRelaction == Enemy.PlayerRelation.Angry)
         {
             if (this.faction == 26)
@@ -918,7 +918,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
                     this.emotionIconFriendyInstance = null;
                 }
                 this.hasEmotionIconFriendy = false;
-                flag = true;
+                iconChanged = true;
             }
             if (this.hasEmotionIconUnsure)
             {
@@ -928,7 +928,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
                     this.emotionIconFriendyUnsureInstance = null;
                 }
                 this.hasEmotionIconUnsure = false;
-                flag = true;
+                iconChanged = true;
             }
         }
         else if (currentPlayerRelaction == Enemy.PlayerRelation.Friendly && this.emotionIconFriendyInstance == null)
@@ -946,7 +946,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
                 this.emotionIconFriendyUnsureInstance = null;
                 this.hasEmotionIconUnsure = false;
             }
-            flag = true;
+            iconChanged = true;
         }
         else if (currentPlayerRelaction == Enemy.PlayerRelation.FriendlyUnsure && this.emotionIconFriendyUnsureInstance == null)
         {
@@ -962,11 +962,11 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
                 this.emotionIconFriendyInstance = null;
                 this.hasEmotionIconFriendy = false;
             }
-            flag = true;
+            iconChanged = true;
         }
         // Only the host broadcasts, and only when an icon actually changed. Calling this every
         // frame therefore sends nothing extra.
-        if (flag && NetworkManager.IsMultiplayerAndHost)
+        if (iconChanged && NetworkManager.IsMultiplayerAndHost)
         {
             this.SyncEnemyPlayerRelation();
         }
@@ -979,13 +979,13 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
     public void SyncEnemyTarget(byte[] data, int dataLength) {
         if (dataLength == 8)
         {
-            ulong num = BitConverter.ToUInt64(data, 0);
-            if (num == NetworkManager.PlayerID)
+            ulong playerId = BitConverter.ToUInt64(data, 0);
+            if (playerId == NetworkManager.PlayerID)
             {
                 this.target = CharacterManager.player;
                 return;
             }
-            NetworkManager.NetPlayer netPlayer = NetworkManager.Instance.GetNetPlayer(num);
+            NetworkManager.NetPlayer netPlayer = NetworkManager.Instance.GetNetPlayer(playerId);
             if (netPlayer != null && netPlayer.netPlayerModel != null)
             {
                 this.target = netPlayer.netPlayerModel;
@@ -1001,17 +1001,17 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
                 this.Target = null;
                 return;
             }
-            uint num2 = BitConverter.ToUInt32(data, 0);
+            uint netObjectId = BitConverter.ToUInt32(data, 0);
             if (NetworkManager.IsMultiplayer)
             {
-                if (num2 == 0U)
+                if (netObjectId == 0U)
                 {
                     this.Target = null;
                     return;
                 }
                 // If no object has this ID, the current target is kept. The components are tried
                 // in the order Enemy, PTTRPlayer, NetPlayerModel.
-                GameObject gameObjectFromTNetID = EntityManager.GetGameObjectFromTNetID(num2);
+                GameObject gameObjectFromTNetID = EntityManager.GetGameObjectFromTNetID(netObjectId);
                 if (gameObjectFromTNetID)
                 {
                     IEnemyTarget enemyTarget = gameObjectFromTNetID.GetComponent<Enemy>();
@@ -1054,8 +1054,8 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
             }
             // Ring buffer: the index wraps at NetClientUpdatesBufferLength and overwrites the
             // oldest sample.
-            int num = (this.netClientUpdateBufferIndex + 1) % NetClientUpdatesBufferLength;
-            this.netClientUpdateBufferIndex = num;
+            int nextBufferIndex = (this.netClientUpdateBufferIndex + 1) % NetClientUpdatesBufferLength;
+            this.netClientUpdateBufferIndex = nextBufferIndex;
             this.numClientUpdatesReceived++;
         }
     }
