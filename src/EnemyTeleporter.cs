@@ -30,8 +30,8 @@ public class EnemyTeleporter : EnemyBeneathMelee
 
 	protected override void SubclassEnemyLateInit()
 	{
-		int num = this.voxelElements.Length;
-		for (int i = 0; i < num; i++)
+		int elementCount = this.voxelElements.Length;
+		for (int i = 0; i < elementCount; i++)
 		{
 			if (this.voxelElements[i])
 			{
@@ -54,27 +54,27 @@ public class EnemyTeleporter : EnemyBeneathMelee
 		{
 			this.timeUntilAbleToTeleport -= Time.deltaTime;
 		}
-		bool flag = false;
+		bool subStateChanged = false;
 		if (!this.flying && this.hasMoved)
 		{
 			this.flying = true;
 			this.thisAnimator.SetBool(EnemyTeleporter.AnimationFlying, true);
 			JALVIRIOSoundManager.PlayOneShot("TeleporterLiftOff", base.transform.position, JALVIRIOSoundManager.SoundType.Effect);
-			flag = true;
+			subStateChanged = true;
 		}
 		if (!this.attackMode && this.Target != null)
 		{
 			this.attackMode = true;
 			this.thisAnimator.SetBool(EnemyTeleporter.AnimationAttackMode, true);
-			flag = true;
+			subStateChanged = true;
 		}
 		else if (this.attackMode && this.Target == null)
 		{
 			this.attackMode = false;
 			this.thisAnimator.SetBool(EnemyTeleporter.AnimationAttackMode, false);
-			flag = true;
+			subStateChanged = true;
 		}
-		bool flag2 = false;
+		bool inAttackRange = false;
 		if (this.attackMode)
 		{
 			this.timeUntilCanAttack -= Time.deltaTime;
@@ -105,11 +105,11 @@ public class EnemyTeleporter : EnemyBeneathMelee
 			// shop; otherwise it is 3, so the enemy only attacks when it is close enough to
 			// strike.
 			this.attackRange = ((!this.target.IsInShop() && this.timeUntilAbleToShoot <= 0f) ? 25f : 3f);
-			flag2 = (this.distanceToTarget < this.attackRange);
+			inAttackRange = (this.distanceToTarget < this.attackRange);
 		}
 		// Flying and attack mode changed this frame, so clients get the new bitmask; teleporting
 		// is sent with them but never sets this flag on its own.
-		if (flag)
+		if (subStateChanged)
 		{
 			this.SyncSubState();
 		}
@@ -144,7 +144,7 @@ public class EnemyTeleporter : EnemyBeneathMelee
 		}
 		// Returning true asks the base class to start an attack, which needs the target inside
 		// attackRange, no teleport running and the shared attack cooldown at zero.
-		return flag2 && !this.teleporting && this.timeUntilCanAttack <= 0f;
+		return inAttackRange && !this.teleporting && this.timeUntilCanAttack <= 0f;
 	}
 
 	protected override bool SubClassEnemyUpdateWithTarget()
@@ -183,8 +183,8 @@ public class EnemyTeleporter : EnemyBeneathMelee
 		{
 			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, 32, CharacterManager.EmptyByteArray);
 		}
-		int num = this.voxelElements.Length;
-		for (int i = 0; i < num; i++)
+		int elementCount = this.voxelElements.Length;
+		for (int i = 0; i < elementCount; i++)
 		{
 			// With destroyAll set, every non-null element fades and is destroyed, severed parts
 			// included; SubclassKillVoxelElements uses this path.
@@ -234,31 +234,31 @@ public class EnemyTeleporter : EnemyBeneathMelee
 		if (!GameManager.IsArena)
 		{
 			Vector3 position = base.transform.position;
-			Vector2 vector = UnityEngine.Random.insideUnitCircle;
+			Vector2 randomOffset = UnityEngine.Random.insideUnitCircle;
 			// Outside the arena each horizontal axis is pushed at least 5 units away from the
 			// current position before random spread is added. For example x = 0.5 gives 5 + 0.5 *
 			// 7 = 8.5; the point is then snapped to the nearest walkable spot.
-			newPosition = ModuleLevelGenerator.GetNearestWalkablePoint(new Vector3(position.x + (Mathf.Sign(vector.x) * 5f + vector.x * UnityEngine.Random.Range(5f, 10f)), position.y + UnityEngine.Random.Range(-3f, 3f), position.z + (Mathf.Sign(vector.y) * 5f + vector.y * UnityEngine.Random.Range(5f, 10f))));
+			newPosition = ModuleLevelGenerator.GetNearestWalkablePoint(new Vector3(position.x + (Mathf.Sign(randomOffset.x) * 5f + randomOffset.x * UnityEngine.Random.Range(5f, 10f)), position.y + UnityEngine.Random.Range(-3f, 3f), position.z + (Mathf.Sign(randomOffset.y) * 5f + randomOffset.y * UnityEngine.Random.Range(5f, 10f))));
 		}
 		else
 		{
-			Vector2 vector2 = UnityEngine.Random.insideUnitCircle;
+			Vector2 randomPoint = UnityEngine.Random.insideUnitCircle;
 			// In the arena the new position is a random point in an ellipse of half-widths 17.5 by
 			// 26 around the world origin at height 0, with no walkability check.
-			newPosition = new Vector3(vector2.x * 17.5f, 0f, vector2.y * 26f);
+			newPosition = new Vector3(randomPoint.x * 17.5f, 0f, randomPoint.y * 26f);
 		}
 		EntityManager.CreateTeleporterEntryEffect(newPosition, Quaternion.Euler(0f, UnityEngine.Random.value * 360f, 0f), true);
-		float num = Enemy.MaxHealthBeforeAngryRecip;
-		while (num > 0f)
+		float waitTime = Enemy.MaxHealthBeforeAngryRecip;
+		while (waitTime > 0f)
 		{
-			num -= Time.deltaTime;
+			waitTime -= Time.deltaTime;
 			yield return null;
 		}
 		this.invincibleTeleport = true;
-		num = 2f;
-		while (num > 0f)
+		waitTime = 2f;
+		while (waitTime > 0f)
 		{
-			num -= Time.deltaTime;
+			waitTime -= Time.deltaTime;
 			yield return null;
 		}
 		// If the enemy dies during the wait, the routine stops here and teleporting stays true, so
@@ -272,10 +272,10 @@ public class EnemyTeleporter : EnemyBeneathMelee
 		{
 			this.navMeshAgent.UpdatePath(this.navMeshAgentTransform.localPosition);
 		}
-		num = Enemy.MaxAttackDamageWaitTime;
-		while (num > 0f)
+		waitTime = Enemy.MaxAttackDamageWaitTime;
+		while (waitTime > 0f)
 		{
-			num -= Time.deltaTime;
+			waitTime -= Time.deltaTime;
 			yield return null;
 		}
 		this.invincibleTeleport = false;
@@ -299,20 +299,20 @@ public class EnemyTeleporter : EnemyBeneathMelee
 	{
 		if (NetworkManager.IsSinglePlayerOrHost)
 		{
-			byte[] array = new byte[1];
+			byte[] packet = new byte[1];
 			if (this.flying)
 			{
-				array[0] |= 1;
+				packet[0] |= 1;
 			}
 			if (this.attackMode)
 			{
-				array[0] |= 2;
+				packet[0] |= 2;
 			}
 			if (this.teleporting)
 			{
-				array[0] |= 4;
+				packet[0] |= 4;
 			}
-			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, 19, array);
+			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, 19, packet);
 		}
 	}
 
@@ -427,17 +427,17 @@ public class EnemyTeleporter : EnemyBeneathMelee
 			this.dirToTarget.z = targetPosition.z - localPosition.z;
 			if (this.dirToTarget.x != 0f || this.dirToTarget.z != 0f)
 			{
-				float num = 1f / Mathf.Sqrt(this.dirToTarget.x * this.dirToTarget.x + this.dirToTarget.z * this.dirToTarget.z);
-				this.dirToTarget.x = this.dirToTarget.x * num;
-				this.dirToTarget.z = this.dirToTarget.z * num;
+				float inverseFlatLength = 1f / Mathf.Sqrt(this.dirToTarget.x * this.dirToTarget.x + this.dirToTarget.z * this.dirToTarget.z);
+				this.dirToTarget.x = this.dirToTarget.x * inverseFlatLength;
+				this.dirToTarget.z = this.dirToTarget.z * inverseFlatLength;
 				Quaternion localRotation = base.transform.localRotation;
-				Quaternion quaternion = Quaternion.LookRotation(this.dirToTarget, PrideTor.Vector3Up);
-				if (Quaternion.Angle(localRotation, quaternion) > 2f)
+				Quaternion targetRotation = Quaternion.LookRotation(this.dirToTarget, PrideTor.Vector3Up);
+				if (Quaternion.Angle(localRotation, targetRotation) > 2f)
 				{
 					// The slerp factor is scaled down to a fifth of the agent rotation speed, and
 					// turns under 2 degrees are skipped to avoid jitter.
-					Quaternion localRotation2 = Quaternion.Lerp(localRotation, quaternion, Time.deltaTime * this.navMeshAgent.rotationSpeed * 0.2f * 1f);
-					base.transform.localRotation = localRotation2;
+					Quaternion newRotation = Quaternion.Lerp(localRotation, targetRotation, Time.deltaTime * this.navMeshAgent.rotationSpeed * 0.2f * 1f);
+					base.transform.localRotation = newRotation;
 				}
 			}
 		}
@@ -451,8 +451,8 @@ public class EnemyTeleporter : EnemyBeneathMelee
 			{
 				this.thisAnimator.speed = 1f;
 			}
-			Vector3 vector = this.rvoController.hostVelocity;
-			float sqrMagnitude = vector.sqrMagnitude;
+			Vector3 velocity = this.rvoController.hostVelocity;
+			float sqrMagnitude = velocity.sqrMagnitude;
 			if (sqrMagnitude < 0.01f)
 			{
 				if (this.thisAnimator.isInitialized)
@@ -474,8 +474,8 @@ public class EnemyTeleporter : EnemyBeneathMelee
 			}
 			if (this.attackMode)
 			{
-				vector = base.transform.InverseTransformDirection(vector.normalized);
-				this.thisAnimator.SetFloat("SpeedZ", vector.z);
+				velocity = base.transform.InverseTransformDirection(velocity.normalized);
+				this.thisAnimator.SetFloat("SpeedZ", velocity.z);
 			}
 		}
 	}
@@ -600,18 +600,18 @@ public class EnemyTeleporter : EnemyBeneathMelee
 			this.waitingForAttackDamage = false;
 			if (NetworkManager.IsSinglePlayerOrHost && this.target != null && !this.IsDeadOrWillDie() && this.isAttacking && !this.IsKnockedDown)
 			{
-				float num = this.target.GetTargetAttackDistance() + ((this.weapon != null) ? this.weapon.extraWeaponRangeForEnemies : 0f) + this.extraAttackRange + extraAttackRange;
+				float attackReach = this.target.GetTargetAttackDistance() + ((this.weapon != null) ? this.weapon.extraWeaponRangeForEnemies : 0f) + this.extraAttackRange + extraAttackRange;
 				byte hitForce = byte.MaxValue;
-				this.EnemyAttackPlayer(waitForAttackTime, num, this.target != null && this.target.IsAPlayer(), byte.MaxValue, null);
+				this.EnemyAttackPlayer(waitForAttackTime, attackReach, this.target != null && this.target.IsAPlayer(), byte.MaxValue, null);
 				if (NetworkManager.IsMultiplayer && this.target != null && this.target.IsAPlayer())
 				{
 					// Packet 9 layout: 4 bytes of float damage, 4 bytes of float reach, then 1
 					// byte of hit force.
-					byte[] array = new byte[9];
-					Array.Copy(BitConverter.GetBytes(waitForAttackTime), 0, array, 0, 4);
-					Array.Copy(BitConverter.GetBytes(num), 0, array, 4, 4);
-					array[8] = hitForce;
-					CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, 9, array);
+					byte[] packet = new byte[9];
+					Array.Copy(BitConverter.GetBytes(waitForAttackTime), 0, packet, 0, 4);
+					Array.Copy(BitConverter.GetBytes(attackReach), 0, packet, 4, 4);
+					packet[8] = hitForce;
+					CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, 9, packet);
 				}
 			}
 			timeLeft = 2f;
@@ -638,7 +638,7 @@ public class EnemyTeleporter : EnemyBeneathMelee
 			// The ranged branch resets the shot timer to 12 but leaves timeUntilCanAttack as it
 			// was.
 			this.timeUntilAbleToShoot = 12f;
-			float waitForAttackTime2 = 0.7f;
+			float rangedWaitTime = 0.7f;
 			this.PlayAttackSound(3, false);
 			if (this.hasAnimator && this.thisAnimator)
 			{
@@ -647,17 +647,17 @@ public class EnemyTeleporter : EnemyBeneathMelee
 			JALVIRIOSoundManager.PlayOneShot("TeleporterRangedAttack", base.transform.position, JALVIRIOSoundManager.SoundType.Effect);
 			// Ranged timing: 0.7 seconds of wind-up, 1 second of charge effects, the shot, then 2
 			// seconds before the attack ends.
-			while (waitForAttackTime2 > 0f)
+			while (rangedWaitTime > 0f)
 			{
-				waitForAttackTime2 -= Time.deltaTime;
+				rangedWaitTime -= Time.deltaTime;
 				yield return null;
 			}
 			if (this.isDead)
 			{
 				yield break;
 			}
-			int num3 = this.preShootParticles.Length;
-			for (int i = 0; i < num3; i++)
+			int chargeParticleCount = this.preShootParticles.Length;
+			for (int i = 0; i < chargeParticleCount; i++)
 			{
 				if (this.preShootParticles[i])
 				{
@@ -665,25 +665,25 @@ public class EnemyTeleporter : EnemyBeneathMelee
 					emission.enabled = true;
 				}
 			}
-			int num4 = this.preShootGameobjects.Length;
-			for (int j = 0; j < num4; j++)
+			int chargeObjectCount = this.preShootGameobjects.Length;
+			for (int j = 0; j < chargeObjectCount; j++)
 			{
 				if (this.preShootGameobjects[j])
 				{
 					this.preShootGameobjects[j].SetActive(true);
 				}
 			}
-			waitForAttackTime2 = 1f;
-			while (waitForAttackTime2 > 0f)
+			rangedWaitTime = 1f;
+			while (rangedWaitTime > 0f)
 			{
-				waitForAttackTime2 -= Time.deltaTime;
+				rangedWaitTime -= Time.deltaTime;
 				yield return null;
 			}
 			// Charge effects are switched off on death so they do not stay active on the corpse.
 			if (this.isDead)
 			{
-				int num5 = this.preShootParticles.Length;
-				for (int k = 0; k < num5; k++)
+				int deathParticleCount = this.preShootParticles.Length;
+				for (int k = 0; k < deathParticleCount; k++)
 				{
 					if (this.preShootParticles[k])
 					{
@@ -691,8 +691,8 @@ public class EnemyTeleporter : EnemyBeneathMelee
 						emission.enabled = false;
 					}
 				}
-				int num6 = this.preShootGameobjects.Length;
-				for (int l = 0; l < num6; l++)
+				int deathObjectCount = this.preShootGameobjects.Length;
+				for (int l = 0; l < deathObjectCount; l++)
 				{
 					if (this.preShootGameobjects[l])
 					{
@@ -710,8 +710,8 @@ public class EnemyTeleporter : EnemyBeneathMelee
 				this.shootyWeapon.currentHitForce = this.shootyWeapon.hitForce;
 				this.shootyWeapon.StartAttacking();
 			}
-			int num7 = this.preShootParticles.Length;
-			for (int m = 0; m < num7; m++)
+			int shotParticleCount = this.preShootParticles.Length;
+			for (int m = 0; m < shotParticleCount; m++)
 			{
 				if (this.preShootParticles[m])
 				{
@@ -719,18 +719,18 @@ public class EnemyTeleporter : EnemyBeneathMelee
 					emission.enabled = false;
 				}
 			}
-			int num8 = this.preShootGameobjects.Length;
-			for (int n = 0; n < num8; n++)
+			int shotObjectCount = this.preShootGameobjects.Length;
+			for (int n = 0; n < shotObjectCount; n++)
 			{
 				if (this.preShootGameobjects[n])
 				{
 					this.preShootGameobjects[n].SetActive(false);
 				}
 			}
-			waitForAttackTime2 = 2f;
-			while (waitForAttackTime2 > 0f)
+			rangedWaitTime = 2f;
+			while (rangedWaitTime > 0f)
 			{
-				waitForAttackTime2 -= Time.deltaTime;
+				rangedWaitTime -= Time.deltaTime;
 				yield return null;
 			}
 			if (this.isAttacking)
