@@ -40,12 +40,12 @@ public class EnemyBeneathMelee : Enemy
 	protected override IEnumerator Start()
 	{
 		this.hasRunStart = true;
-		int num;
+		int updateIndex;
 		if (NetworkManager.IsMultiplayerAndNotHost)
 		{
-			for (num = 0; num < 12; num++)
+			for (updateIndex = 0; updateIndex < 12; updateIndex++)
 			{
-				this.netClientUpdates[num] = new Enemy.NetClientUpdate(Time.realtimeSinceStartup, base.transform.localPosition, base.transform.localRotation, Vector3.zero, false);
+				this.netClientUpdates[updateIndex] = new Enemy.NetClientUpdate(Time.realtimeSinceStartup, base.transform.localPosition, base.transform.localRotation, Vector3.zero, false);
 			}
 			this.childColliders = base.GetComponentsInChildren<BoxCollider>();
 			yield break;
@@ -305,8 +305,8 @@ public class EnemyBeneathMelee : Enemy
 								targetVelocity.x = UnityEngine.Random.Range(-1f, 1f);
 								targetVelocity.z = UnityEngine.Random.Range(-1f, 1f);
 							}
-							Vector3 desiredPos2 = ModuleLevelGenerator.GetNearestWalkablePoint(targetPos + targetVelocity * this.moveToInFrontOfPlayerDistance);
-							this.SetDestination(desiredPos2);
+							Vector3 inFrontPos = ModuleLevelGenerator.GetNearestWalkablePoint(targetPos + targetVelocity * this.moveToInFrontOfPlayerDistance);
+							this.SetDestination(inFrontPos);
 						}
 						else
 						{
@@ -377,7 +377,7 @@ public class EnemyBeneathMelee : Enemy
 		}
 		// SubclassUpdate returning false blocks attacking for this frame, but movement and
 		// animation still update.
-		bool flag = true;
+		bool canAttack = true;
 		if (this.timeUntilHurtSound > 0f)
 		{
 			this.timeUntilHurtSound -= deltaTime;
@@ -386,17 +386,17 @@ public class EnemyBeneathMelee : Enemy
 				this.PlayHurtSoundInstant(this.hurtSoundDamageAmount);
 			}
 		}
-		flag = this.SubclassUpdate();
+		canAttack = this.SubclassUpdate();
 		if (this.target != null && !this.target.Equals(null) && !this.deploying && !this.deployed && !this.target.IsDead())
 		{
-			if (flag && this.allowAttack)
+			if (canAttack && this.allowAttack)
 			{
-				Vector3 vector = this.hasCustomTargetPosition ? this.customTargetPosition : this.target.GetTargetPosition();
+				Vector3 toTarget = this.hasCustomTargetPosition ? this.customTargetPosition : this.target.GetTargetPosition();
 				Vector3 localPosition = this.xform.localPosition;
-				vector.x -= localPosition.x;
-				vector.y -= localPosition.y;
-				vector.z -= localPosition.z;
-				bool flag2 = false;
+				toTarget.x -= localPosition.x;
+				toTarget.y -= localPosition.y;
+				toTarget.z -= localPosition.z;
+				bool forcedSwing = false;
 				// With swingEverySeconds above zero, a swing is forced on that period whether or
 				// not the target is in range. The period is added to the timer, not set, so the
 				// timing does not drift.
@@ -406,25 +406,25 @@ public class EnemyBeneathMelee : Enemy
 					if (this.timeUntilForcedSwing <= 0f)
 					{
 						this.timeUntilForcedSwing += this.swingEverySeconds;
-						flag2 = true;
+						forcedSwing = true;
 					}
 				}
 				// This is rolled every frame, not once per attack. attack2Chance is the chance,
 				// per attack start, of the lunge attack.
 				bool forceAttackHere = UnityEngine.Random.value < this.attack2Chance;
-				float num = Mathf.Abs(vector.y);
-				float num2 = vector.x * vector.x + vector.z * vector.z;
-				float num3 = this.attackRange * this.attackRange;
+				float verticalGap = Mathf.Abs(toTarget.y);
+				float flatDistanceSqr = toTarget.x * toTarget.x + toTarget.z * toTarget.z;
+				float attackRangeSqr = this.attackRange * this.attackRange;
 				// The stop and resume distance is attackRange scaled by StopMovingRangeMultiplier.
 				// It is compared squared against the horizontal distance only.
-				float num4 = this.attackRange * Enemy.StopMovingRangeMultiplier;
+				float stopRange = this.attackRange * Enemy.StopMovingRangeMultiplier;
 				// Height is checked only when ignoreHeightDifference is set; the limit is
 				// MaxHealthBeforeAngryRecip.
-				if (flag2 || ((!this.ignoreHeightDifference || num < Enemy.MaxHealthBeforeAngryRecip) && num2 < num3 && this.IsFacingTargetForAttack()))
+				if (forcedSwing || ((!this.ignoreHeightDifference || verticalGap < Enemy.MaxHealthBeforeAngryRecip) && flatDistanceSqr < attackRangeSqr && this.IsFacingTargetForAttack()))
 				{
 					if (!this.isAttacking && !this.handleAttackTimingBySelf)
 					{
-						if (flag2)
+						if (forcedSwing)
 						{
 							this.timeUntilNextAttack = 0f;
 						}
@@ -433,12 +433,12 @@ public class EnemyBeneathMelee : Enemy
 							this.timeUntilNextAttack -= deltaTime * this.attackSpeedMultiplier * 1f;
 						}
 					}
-					bool flag3 = !this.isAttacking && this.timeUntilNextAttack <= 0f;
-					if (!this.stopped && !this.fixingPosition && this.allowStopForAttack && (!this.onlyStopWhenAttacking || flag3) && num2 < num4 * num4)
+					bool startAttack = !this.isAttacking && this.timeUntilNextAttack <= 0f;
+					if (!this.stopped && !this.fixingPosition && this.allowStopForAttack && (!this.onlyStopWhenAttacking || startAttack) && flatDistanceSqr < stopRange * stopRange)
 					{
 						this.StopMoving(true);
 					}
-					if (flag3)
+					if (startAttack)
 					{
 						this.wasInRange = true;
 						base.StartCoroutine(this.DoAttack(forceAttackHere));
@@ -448,7 +448,7 @@ public class EnemyBeneathMelee : Enemy
 				else
 				{
 					this.wasInRange = false;
-					if (!this.isAttacking && this.stopped && !this.fixingPosition && num2 > num4 * num4)
+					if (!this.isAttacking && this.stopped && !this.fixingPosition && flatDistanceSqr > stopRange * stopRange)
 					{
 						this.StartMoving();
 					}
@@ -569,9 +569,9 @@ public class EnemyBeneathMelee : Enemy
 					// This turns on the ground plane only. The zero check above prevents a divide
 					// by zero when the target is straight above or below. The 2 degree dead zone
 					// stops jitter.
-					float num = 1f / Mathf.Sqrt(this.dirToTarget.x * this.dirToTarget.x + this.dirToTarget.z * this.dirToTarget.z);
-					this.dirToTarget.x = this.dirToTarget.x * num;
-					this.dirToTarget.z = this.dirToTarget.z * num;
+					float inverseFlatLength = 1f / Mathf.Sqrt(this.dirToTarget.x * this.dirToTarget.x + this.dirToTarget.z * this.dirToTarget.z);
+					this.dirToTarget.x = this.dirToTarget.x * inverseFlatLength;
+					this.dirToTarget.z = this.dirToTarget.z * inverseFlatLength;
 					Quaternion localRotation = base.transform.localRotation;
 					Quaternion b = Quaternion.LookRotation(this.dirToTarget, PrideTor.Vector3Up);
 					if (Quaternion.Angle(localRotation, b) > 2f)
@@ -601,11 +601,11 @@ public class EnemyBeneathMelee : Enemy
 		{
 			if (this.allowAnimation)
 			{
-				float num = 1f - this.attackAnimWeight;
+				float locomotionWeight = 1f - this.attackAnimWeight;
 				// Speed is scaled to 0-1 against the lower of 2 and standardSpeed. For example,
 				// with standardSpeed 4 and velocity 1, the ratio is 0.5.
-				float num2 = Mathf.Clamp(this.Velocity.magnitude, 0f, Mathf.Min(2f, this.standardSpeed)) / Mathf.Min(2f, this.standardSpeed);
-				if (num2 > 0.05f)
+				float speedRatio = Mathf.Clamp(this.Velocity.magnitude, 0f, Mathf.Min(2f, this.standardSpeed)) / Mathf.Min(2f, this.standardSpeed);
+				if (speedRatio > 0.05f)
 				{
 					if (Time.time - this.lastWalkSound > this.moveSoundFrequency)
 					{
@@ -616,22 +616,22 @@ public class EnemyBeneathMelee : Enemy
 						}
 					}
 					this.animStateWalkForward.enabled = true;
-					if (num2 < Enemy.BoxerJabDamage)
+					if (speedRatio < Enemy.BoxerJabDamage)
 					{
-						float num3 = 1f;
-						this.animStateWalkForward.weight = Mathf.MoveTowards(this.animStateWalkForward.weight, num3 * num, Time.deltaTime);
+						float walkWeight = 1f;
+						this.animStateWalkForward.weight = Mathf.MoveTowards(this.animStateWalkForward.weight, walkWeight * locomotionWeight, Time.deltaTime);
 						this.animStateIdle.enabled = true;
-						this.animStateIdle.weight = Mathf.MoveTowards(this.animStateIdle.weight, (1f - num3) * num, Time.deltaTime);
+						this.animStateIdle.weight = Mathf.MoveTowards(this.animStateIdle.weight, (1f - walkWeight) * locomotionWeight, Time.deltaTime);
 					}
 					else
 					{
-						this.animStateWalkForward.weight = Mathf.MoveTowards(this.animStateWalkForward.weight, 1f * num, Time.deltaTime);
+						this.animStateWalkForward.weight = Mathf.MoveTowards(this.animStateWalkForward.weight, 1f * locomotionWeight, Time.deltaTime);
 						this.animStateIdle.enabled = false;
 						this.animStateIdle.weight = 0f;
 					}
 					// The factor 1.0526316 is 1/0.95, so walk playback speed maps the ratio 0.05
 					// to 1 onto 0 to 1.
-					this.animStateWalkForward.speed = PrideTor.SmoothStep(0f, 1f, (num2 - 0.05f) * 1.0526316f);
+					this.animStateWalkForward.speed = PrideTor.SmoothStep(0f, 1f, (speedRatio - 0.05f) * 1.0526316f);
 				}
 				else
 				{
@@ -640,7 +640,7 @@ public class EnemyBeneathMelee : Enemy
 					this.animStateWalkForward.speed = 0f;
 					this.animStateWalkForward.time = 0f;
 					this.animStateIdle.enabled = true;
-					this.animStateIdle.weight = num;
+					this.animStateIdle.weight = locomotionWeight;
 					this.animStateIdle.speed = this.animationIdleSpeed;
 				}
 				if (this.attackAnimWeight > 0f)
@@ -867,25 +867,25 @@ public class EnemyBeneathMelee : Enemy
 			{
 				this.attackAnimWeight = 1f;
 			}
-			float num = 1f - this.attackAnimWeight;
+			float locomotionWeight = 1f - this.attackAnimWeight;
 			if (this.isDead)
 			{
 				yield break;
 			}
-			this.animStateWalkForward.weight = num;
+			this.animStateWalkForward.weight = locomotionWeight;
 			if (this.animStateWalkForwardCombat != null)
 			{
-				this.animStateWalkForwardCombat.weight = num;
+				this.animStateWalkForwardCombat.weight = locomotionWeight;
 			}
 			if (this.animStateWalkBackward != null)
 			{
-				this.animStateWalkBackward.weight = num;
+				this.animStateWalkBackward.weight = locomotionWeight;
 			}
 			if (this.animStateWalkBackwardCombat != null)
 			{
-				this.animStateWalkBackwardCombat.weight = num;
+				this.animStateWalkBackwardCombat.weight = locomotionWeight;
 			}
-			this.animStateIdle.weight = num;
+			this.animStateIdle.weight = locomotionWeight;
 			attackAnimState.weight = this.attackAnimWeight;
 			yield return null;
 		}
@@ -928,12 +928,12 @@ public class EnemyBeneathMelee : Enemy
 				{
 					// The index is cast to a byte, so subclasses must keep animation indices in
 					// 0-255 or the client plays the wrong clip.
-					byte[] array = new byte[4];
+					byte[] packet = new byte[4];
 					int animationIndexFromString = this.GetAnimationIndexFromString(animationName);
-					array[0] = (byte)animationIndexFromString;
-					array[1] = (byte)playMode;
-					Array.Copy(BitConverter.GetBytes(Mathf.FloatToHalf(fadeLength)), 0, array, 2, 2);
-					CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, 31, array);
+					packet[0] = (byte)animationIndexFromString;
+					packet[1] = (byte)playMode;
+					Array.Copy(BitConverter.GetBytes(Mathf.FloatToHalf(fadeLength)), 0, packet, 2, 2);
+					CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, 31, packet);
 				}
 			}
 		}
@@ -963,13 +963,13 @@ public class EnemyBeneathMelee : Enemy
 				PlayMode playMode = (PlayMode)data[1];
 				// A fade length of zero or less round-trips through the half float as zero, so the
 				// client uses Play rather than CrossFade, the same as the host did.
-				float num = Mathf.HalfToFloat(BitConverter.ToUInt16(data, 2));
-				if (num <= 0f)
+				float fadeLength = Mathf.HalfToFloat(BitConverter.ToUInt16(data, 2));
+				if (fadeLength <= 0f)
 				{
 					this.thisAnimation.Play(animationStringFromIndex, playMode);
 					return;
 				}
-				this.thisAnimation.CrossFade(animationStringFromIndex, num, playMode);
+				this.thisAnimation.CrossFade(animationStringFromIndex, fadeLength, playMode);
 			}
 		}
 	}
@@ -979,21 +979,21 @@ public class EnemyBeneathMelee : Enemy
 		bool result = false;
 		if (NetworkManager.IsSinglePlayerOrHost && this.target != null && !this.IsDeadOrWillDie() && this.isAttacking && !this.IsKnockedDown)
 		{
-			float num = this.leftHandPunchWeapon.damageAmountForEnemies * damageMultiplier;
+			float damage = this.leftHandPunchWeapon.damageAmountForEnemies * damageMultiplier;
 			// Reach is the target's attack distance plus any weapon bonus plus extraAttackRange.
-			float num2 = this.target.GetTargetAttackDistance() + (this.weapon ? this.weapon.extraWeaponRangeForEnemies : 0f) + this.extraAttackRange;
+			float attackReach = this.target.GetTargetAttackDistance() + (this.weapon ? this.weapon.extraWeaponRangeForEnemies : 0f) + this.extraAttackRange;
 			byte hitPositionIndex = byte.MaxValue;
-			result = this.EnemyAttackPlayer(num, num2, this.target != null && this.target.IsAPlayer(), byte.MaxValue, null);
+			result = this.EnemyAttackPlayer(damage, attackReach, this.target != null && this.target.IsAPlayer(), byte.MaxValue, null);
 			if (NetworkManager.IsMultiplayer && this.target != null && this.target.IsAPlayer())
 			{
 				// Hit packet: damage as a 4-byte float at offset 0, reach as a 4-byte float at
 				// offset 4, hit position index at byte 8. It is sent only when the target is a
 				// player, so clients can apply the hit on their side.
-				byte[] array = new byte[9];
-				Array.Copy(BitConverter.GetBytes(num), 0, array, 0, 4);
-				Array.Copy(BitConverter.GetBytes(num2), 0, array, 4, 4);
-				array[8] = hitPositionIndex;
-				CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, 9, array);
+				byte[] packet = new byte[9];
+				Array.Copy(BitConverter.GetBytes(damage), 0, packet, 0, 4);
+				Array.Copy(BitConverter.GetBytes(attackReach), 0, packet, 4, 4);
+				packet[8] = hitPositionIndex;
+				CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, 9, packet);
 			}
 		}
 		return result;
