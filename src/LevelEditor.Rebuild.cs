@@ -97,13 +97,13 @@ public partial class LevelEditor : MonoBehaviour
             levelEditorRoom.BasicRecordState();
             rooms.Add(levelEditorRoom);
         }
-        bool flag = LevelEditorUI.Instance.hideWalls.isOn;
+        bool hideWalls = LevelEditorUI.Instance.hideWalls.isOn;
         for (int l = 0; l < rooms.Count; l++)
         {
-            LevelEditorRoom levelEditorRoom2 = rooms[l];
-            if (selectedRoomID >= 0 && levelEditorRoom2.roomState.roomID == selectedRoomID)
+            LevelEditorRoom editorRoom = rooms[l];
+            if (selectedRoomID >= 0 && editorRoom.roomState.roomID == selectedRoomID)
             {
-                selectedRoom = levelEditorRoom2;
+                selectedRoom = editorRoom;
                 selectedRoom.Selected = true;
                 selectedRoom.RemoveHighlight();
                 if (LevelEditor.CurrentSubMode == LevelEditor.SubMode.PaintRooms)
@@ -112,20 +112,20 @@ public partial class LevelEditor : MonoBehaviour
                 }
                 LevelEditorUI.Instance.UpdateRoomProperties();
             }
-            levelEditorRoom2.FullRegenerate();
-            if (flag)
+            editorRoom.FullRegenerate();
+            if (hideWalls)
             {
-                levelEditorRoom2.wallsRenderer.enabled = false;
+                editorRoom.wallsRenderer.enabled = false;
             }
-            if (levelEditorRoom2.HasAWallConnection(true))
+            if (editorRoom.HasAWallConnection(true))
             {
-                for (int m = 0; m < levelEditorRoom2.roomState.wallConnections.Count; m++)
+                for (int m = 0; m < editorRoom.roomState.wallConnections.Count; m++)
                 {
                     // A door proxy is made only from the master side of a connection, so a shared
                     // wall gets one door rather than two.
-                    if (levelEditorRoom2.roomState.wallConnections[m].NeedsDoor() && levelEditorRoom2.roomState.wallConnections[m].ThisRoomIsMaster(levelEditorRoom2, m))
+                    if (editorRoom.roomState.wallConnections[m].NeedsDoor() && editorRoom.roomState.wallConnections[m].ThisRoomIsMaster(editorRoom, m))
                     {
-                        CreateDoorProxy(levelEditorRoom2.roomState.wallConnections[m].doorProp, levelEditorRoom2, m);
+                        CreateDoorProxy(editorRoom.roomState.wallConnections[m].doorProp, editorRoom, m);
                     }
                 }
             }
@@ -302,116 +302,116 @@ public partial class LevelEditor : MonoBehaviour
         {
             List<GameObject> selectedGameObjects = RTEditor.MonoSingletonBase<RTEditor.EditorObjectSelection>.Instance.SelectedGameObjects;
         }
-        int count = proxyProps.Count;
-        int count2 = proxyWeapons.Count;
-        int count3 = ugcLevel.props.Count;
-        int count4 = ugcLevel.weapons.Count;
+        int proxyPropCount = proxyProps.Count;
+        int proxyWeaponCount = proxyWeapons.Count;
+        int levelPropCount = ugcLevel.props.Count;
+        int levelWeaponCount = ugcLevel.weapons.Count;
         bool needsRecordState = false;
-        bool[] array = null;
-        bool[] array2 = null;
+        bool[] propHasProxy = null;
+        bool[] weaponHasProxy = null;
         if (!fullClear)
         {
-            array = new bool[count3];
-            array2 = new bool[count4];
+            propHasProxy = new bool[levelPropCount];
+            weaponHasProxy = new bool[levelWeaponCount];
         }
         // With fullClear false, proxies whose id is still in ugcLevel.props are kept and
-        // re-synced; array[j] marks which level props already have a proxy so the creation loop
+        // re-synced; propHasProxy[j] marks which level props already have a proxy so the creation loop
         // skips them.
-        for (int i = 0; i < count; i++)
+        for (int i = 0; i < proxyPropCount; i++)
         {
-            GameObject gameObject = proxyProps[i];
+            GameObject propObject = proxyProps[i];
             if (!fullClear)
             {
-                bool flag = false;
-                LevelEditorProxy component = gameObject.GetComponent<LevelEditorProxy>();
-                for (int j = 0; j < count3; j++)
+                bool propStillInLevel = false;
+                LevelEditorProxy propProxy = propObject.GetComponent<LevelEditorProxy>();
+                for (int j = 0; j < levelPropCount; j++)
                 {
-                    if (component.id == ugcLevel.props[j].id)
+                    if (propProxy.id == ugcLevel.props[j].id)
                     {
-                        flag = true;
-                        array[j] = true;
-                        gameObject.transform.position = ugcLevel.props[j].position;
-                        gameObject.transform.rotation = ugcLevel.props[j].rotation;
-                        component.isProp = true;
-                        component.levelEditorObject = ugcLevel.props[j];
-                        component.id = component.levelEditorObject.id;
-                        component.levelEditorObject.gameObject = gameObject;
+                        propStillInLevel = true;
+                        propHasProxy[j] = true;
+                        propObject.transform.position = ugcLevel.props[j].position;
+                        propObject.transform.rotation = ugcLevel.props[j].rotation;
+                        propProxy.isProp = true;
+                        propProxy.levelEditorObject = ugcLevel.props[j];
+                        propProxy.id = propProxy.levelEditorObject.id;
+                        propProxy.levelEditorObject.gameObject = propObject;
                         if (LevelEditor.CurrentMainMode == LevelEditor.EditMode.Props)
                         {
-                            component.SelectLayer();
+                            propProxy.SelectLayer();
                         }
-                        if (selectedPropID >= 0 && component.id == selectedPropID)
+                        if (selectedPropID >= 0 && propProxy.id == selectedPropID)
                         {
                             selectedProp = ugcLevel.props[j];
-                            if (gameObject.GetComponent<LevelEditorChangeUVs>())
+                            if (propObject.GetComponent<LevelEditorChangeUVs>())
                             {
-                                LevelEditor.SetUVsOnProxyPrimitive(gameObject, component.id, ugcLevel.props[j].objectIndex);
+                                LevelEditor.SetUVsOnProxyPrimitive(propObject, propProxy.id, ugcLevel.props[j].objectIndex);
                             }
-                            if (gameObject.GetComponent<LevelEditorProxyLight>())
+                            if (propObject.GetComponent<LevelEditorProxyLight>())
                             {
-                                LevelEditor.SetLightOnProxyPrimitive(gameObject, component.id, ugcLevel.props[j].objectIndex);
+                                LevelEditor.SetLightOnProxyPrimitive(propObject, propProxy.id, ugcLevel.props[j].objectIndex);
                             }
-                            if (gameObject.GetComponent<LevelEditorText>())
+                            if (propObject.GetComponent<LevelEditorText>())
                             {
-                                LevelEditor.SetTextOnLevelEditorTextProxy(gameObject, component.id, ugcLevel.props[j].objectIndex);
+                                LevelEditor.SetTextOnLevelEditorTextProxy(propObject, propProxy.id, ugcLevel.props[j].objectIndex);
                             }
                         }
                         break;
                     }
                 }
-                if (flag)
+                if (propStillInLevel)
                 {
                     continue;
                 }
-                // Removing the stale proxy shifts later entries down, so count and i are stepped
+                // Removing the stale proxy shifts later entries down, so proxyPropCount and i are stepped
                 // back to visit the item that moved into slot i.
                 proxyProps.RemoveAt(i);
-                count--;
+                proxyPropCount--;
                 i--;
             }
             // Reached only for stale proxies or when fullClear is true; matched proxies continue
             // before this line.
-            UnityEngine.Object.Destroy(gameObject);
+            UnityEngine.Object.Destroy(propObject);
         }
-        for (int k = 0; k < count2; k++)
+        for (int k = 0; k < proxyWeaponCount; k++)
         {
-            GameObject gameObject2 = proxyWeapons[k];
+            GameObject weaponObject = proxyWeapons[k];
             if (!fullClear)
             {
-                bool flag2 = false;
-                LevelEditorProxy component2 = gameObject2.GetComponent<LevelEditorProxy>();
-                for (int l = 0; l < count4; l++)
+                bool weaponStillInLevel = false;
+                LevelEditorProxy weaponProxy = weaponObject.GetComponent<LevelEditorProxy>();
+                for (int l = 0; l < levelWeaponCount; l++)
                 {
-                    if (component2.id == ugcLevel.weapons[l].id)
+                    if (weaponProxy.id == ugcLevel.weapons[l].id)
                     {
-                        flag2 = true;
-                        array2[l] = true;
-                        gameObject2.transform.position = ugcLevel.weapons[l].position;
-                        gameObject2.transform.rotation = ugcLevel.weapons[l].rotation;
-                        component2.isWeapon = true;
-                        component2.levelEditorObject = ugcLevel.weapons[l];
-                        component2.id = component2.levelEditorObject.id;
-                        component2.levelEditorObject.gameObject = gameObject2;
+                        weaponStillInLevel = true;
+                        weaponHasProxy[l] = true;
+                        weaponObject.transform.position = ugcLevel.weapons[l].position;
+                        weaponObject.transform.rotation = ugcLevel.weapons[l].rotation;
+                        weaponProxy.isWeapon = true;
+                        weaponProxy.levelEditorObject = ugcLevel.weapons[l];
+                        weaponProxy.id = weaponProxy.levelEditorObject.id;
+                        weaponProxy.levelEditorObject.gameObject = weaponObject;
                         if (LevelEditor.CurrentMainMode == LevelEditor.EditMode.Props)
                         {
-                            component2.SelectLayer();
+                            weaponProxy.SelectLayer();
                         }
-                        if (selectedWeaponID >= 0 && component2.id == (ushort)selectedWeaponID)
+                        if (selectedWeaponID >= 0 && weaponProxy.id == (ushort)selectedWeaponID)
                         {
                             selectedWeapon = ugcLevel.weapons[l];
                         }
                         break;
                     }
                 }
-                if (flag2)
+                if (weaponStillInLevel)
                 {
                     continue;
                 }
                 proxyWeapons.RemoveAt(k);
-                count2--;
+                proxyWeaponCount--;
                 k--;
             }
-            UnityEngine.Object.Destroy(gameObject2);
+            UnityEngine.Object.Destroy(weaponObject);
         }
         // On a full clear every proxy was destroyed above, so the lists are emptied here before
         // new proxies are added.
@@ -422,51 +422,51 @@ public partial class LevelEditor : MonoBehaviour
         }
         // Props without a surviving proxy are instantiated from props.proxies by objectIndex;
         // props that kept one only have scale, material and text refreshed.
-        for (int m = 0; m < count3; m++)
+        for (int m = 0; m < levelPropCount; m++)
         {
-            if (fullClear || !array[m])
+            if (fullClear || !propHasProxy[m])
             {
-                GameObject gameObject3 = UnityEngine.Object.Instantiate<GameObject>(props.proxies[(int)ugcLevel.props[m].objectIndex], ugcLevel.props[m].position, ugcLevel.props[m].rotation, null);
-                LevelEditorProxy component3 = gameObject3.GetComponent<LevelEditorProxy>();
-                proxyProps.Add(gameObject3);
-                if (component3.canScale)
+                GameObject newPropObject = UnityEngine.Object.Instantiate<GameObject>(props.proxies[(int)ugcLevel.props[m].objectIndex], ugcLevel.props[m].position, ugcLevel.props[m].rotation, null);
+                LevelEditorProxy newPropProxy = newPropObject.GetComponent<LevelEditorProxy>();
+                proxyProps.Add(newPropObject);
+                if (newPropProxy.canScale)
                 {
-                    component3.scaleTransform.localScale = this.GetPropScale(ugcLevel.props[m]);
+                    newPropProxy.scaleTransform.localScale = this.GetPropScale(ugcLevel.props[m]);
                 }
-                if (component3.canChangeMaterial && component3.scaleTransform)
+                if (newPropProxy.canChangeMaterial && newPropProxy.scaleTransform)
                 {
-                    MeshRenderer component4 = component3.scaleTransform.GetComponent<MeshRenderer>();
-                    if (component4)
+                    MeshRenderer propRenderer = newPropProxy.scaleTransform.GetComponent<MeshRenderer>();
+                    if (propRenderer)
                     {
-                        component4.sharedMaterial = LevelEditor.GetMaterial((ushort)this.GetPropMaterialValue(ugcLevel.props[m]), true);
+                        propRenderer.sharedMaterial = LevelEditor.GetMaterial((ushort)this.GetPropMaterialValue(ugcLevel.props[m]), true);
                     }
                 }
-                component3.isProp = true;
-                component3.levelEditorObject = ugcLevel.props[m];
-                component3.id = component3.levelEditorObject.id;
+                newPropProxy.isProp = true;
+                newPropProxy.levelEditorObject = ugcLevel.props[m];
+                newPropProxy.id = newPropProxy.levelEditorObject.id;
                 // snapPropId marks the prop to snap once on creation; it is reset to 65535 after
                 // both loops, and the snap is recorded as an undo state at the end.
-                if (component3.id == snapPropId)
+                if (newPropProxy.id == snapPropId)
                 {
-                    translationGizmo.SnapObject(gameObject3, component3.snapOffset);
+                    translationGizmo.SnapObject(newPropObject, newPropProxy.snapOffset);
                     needsRecordState = true;
                 }
-                component3.levelEditorObject.gameObject = gameObject3;
+                newPropProxy.levelEditorObject.gameObject = newPropObject;
                 if (LevelEditor.CurrentMainMode == LevelEditor.EditMode.Props)
                 {
-                    component3.SelectLayer();
+                    newPropProxy.SelectLayer();
                 }
-                if (component3.canChangeMaterial)
+                if (newPropProxy.canChangeMaterial)
                 {
-                    LevelEditor.SetUVsOnProxyPrimitive(gameObject3, component3.id, ugcLevel.props[m].objectIndex);
+                    LevelEditor.SetUVsOnProxyPrimitive(newPropObject, newPropProxy.id, ugcLevel.props[m].objectIndex);
                 }
-                if (component3.hasLight)
+                if (newPropProxy.hasLight)
                 {
-                    LevelEditor.SetLightOnProxyPrimitive(gameObject3, component3.id, ugcLevel.props[m].objectIndex);
+                    LevelEditor.SetLightOnProxyPrimitive(newPropObject, newPropProxy.id, ugcLevel.props[m].objectIndex);
                 }
-                if (component3.GetComponent<LevelEditorText>())
+                if (newPropProxy.GetComponent<LevelEditorText>())
                 {
-                    LevelEditor.SetTextOnLevelEditorTextProxy(gameObject3, component3.id, ugcLevel.props[m].objectIndex);
+                    LevelEditor.SetTextOnLevelEditorTextProxy(newPropObject, newPropProxy.id, ugcLevel.props[m].objectIndex);
                 }
                 if (selectedPropID >= 0 && ugcLevel.props[m].id == (ushort)selectedPropID)
                 {
@@ -476,48 +476,48 @@ public partial class LevelEditor : MonoBehaviour
             else
             {
                 LevelEditorProxy propProxyFromID = this.GetPropProxyFromID(ugcLevel.props[m].id);
-                GameObject gameObject4 = propProxyFromID.gameObject;
+                GameObject existingPropObject = propProxyFromID.gameObject;
                 if (propProxyFromID.canScale)
                 {
                     propProxyFromID.scaleTransform.localScale = this.GetPropScale(ugcLevel.props[m]);
                 }
                 if (propProxyFromID.canChangeMaterial)
                 {
-                    MeshRenderer component5 = gameObject4.GetComponent<MeshRenderer>();
-                    if (component5)
+                    MeshRenderer existingPropRenderer = existingPropObject.GetComponent<MeshRenderer>();
+                    if (existingPropRenderer)
                     {
-                        component5.sharedMaterial = LevelEditor.GetMaterial((ushort)this.GetPropMaterialValue(ugcLevel.props[m]), true);
+                        existingPropRenderer.sharedMaterial = LevelEditor.GetMaterial((ushort)this.GetPropMaterialValue(ugcLevel.props[m]), true);
                     }
                 }
                 if (propProxyFromID.GetComponent<LevelEditorText>())
                 {
-                    LevelEditor.SetTextOnLevelEditorTextProxy(gameObject4, propProxyFromID.id, ugcLevel.props[m].objectIndex);
+                    LevelEditor.SetTextOnLevelEditorTextProxy(existingPropObject, propProxyFromID.id, ugcLevel.props[m].objectIndex);
                 }
             }
         }
-        for (int n = 0; n < count4; n++)
+        for (int n = 0; n < levelWeaponCount; n++)
         {
-            if (fullClear || !array2[n])
+            if (fullClear || !weaponHasProxy[n])
             {
                 // A weapon whose objectIndex has no proxy prefab is removed from the level, its id
                 // freed, and a state recorded.
                 if (ugcLevel.weapons[n].objectIndex < weapons.proxies.Length)
                 {
-                    GameObject gameObject5 = UnityEngine.Object.Instantiate<GameObject>(weapons.proxies[(int)ugcLevel.weapons[n].objectIndex], ugcLevel.weapons[n].position, ugcLevel.weapons[n].rotation, null);
-                    LevelEditorProxy component6 = gameObject5.GetComponent<LevelEditorProxy>();
-                    proxyWeapons.Add(gameObject5);
-                    component6.isWeapon = true;
-                    component6.levelEditorObject = ugcLevel.weapons[n];
-                    component6.id = component6.levelEditorObject.id;
-                    if (component6.id == snapWeaponId)
+                    GameObject newWeaponObject = UnityEngine.Object.Instantiate<GameObject>(weapons.proxies[(int)ugcLevel.weapons[n].objectIndex], ugcLevel.weapons[n].position, ugcLevel.weapons[n].rotation, null);
+                    LevelEditorProxy newWeaponProxy = newWeaponObject.GetComponent<LevelEditorProxy>();
+                    proxyWeapons.Add(newWeaponObject);
+                    newWeaponProxy.isWeapon = true;
+                    newWeaponProxy.levelEditorObject = ugcLevel.weapons[n];
+                    newWeaponProxy.id = newWeaponProxy.levelEditorObject.id;
+                    if (newWeaponProxy.id == snapWeaponId)
                     {
-                        translationGizmo.SnapObject(gameObject5, component6.snapOffset);
+                        translationGizmo.SnapObject(newWeaponObject, newWeaponProxy.snapOffset);
                         needsRecordState = true;
                     }
-                    component6.levelEditorObject.gameObject = gameObject5;
+                    newWeaponProxy.levelEditorObject.gameObject = newWeaponObject;
                     if (LevelEditor.CurrentMainMode == LevelEditor.EditMode.Props)
                     {
-                        component6.SelectLayer();
+                        newWeaponProxy.SelectLayer();
                     }
                     if (selectedWeaponID >= 0 && ugcLevel.weapons[n].id == selectedWeaponID)
                     {
@@ -537,10 +537,10 @@ public partial class LevelEditor : MonoBehaviour
                         ugcLevel.FreePropID(ugcLevel.weapons[n].id);
                     }
                     ugcLevel.weapons.RemoveAt(n);
-                    // The removal shifts later weapons down, so n and count4 are stepped back to
-                    // keep the index aligned; array2 is not shifted with them.
+                    // The removal shifts later weapons down, so n and levelWeaponCount are stepped back to
+                    // keep the index aligned; weaponHasProxy is not shifted with them.
                     n--;
-                    count4--;
+                    levelWeaponCount--;
                     RecordState();
                 }
             }
@@ -556,8 +556,8 @@ public partial class LevelEditor : MonoBehaviour
         }
         else if (HasSelectedProp())
         {
-            List<GameObject> allChildrenIncludingSelf2 = RTEditor.GameObjectExtensions.GetAllChildrenIncludingSelf(selectedProp.gameObject);
-            RTEditor.MonoSingletonBase<RTEditor.EditorObjectSelection>.Instance.SelectGameObjectCollection(allChildrenIncludingSelf2);
+            List<GameObject> propHierarchy = RTEditor.GameObjectExtensions.GetAllChildrenIncludingSelf(selectedProp.gameObject);
+            RTEditor.MonoSingletonBase<RTEditor.EditorObjectSelection>.Instance.SelectGameObjectCollection(propHierarchy);
             RTEditor.ObjectSelectionChangedMessage.SendToInterestedListeners();
             if (LevelEditor.CurrentMainMode == LevelEditor.EditMode.Props)
             {
@@ -580,8 +580,8 @@ public partial class LevelEditor : MonoBehaviour
         }
         else if (HasSelectedWeapon())
         {
-            List<GameObject> allChildrenIncludingSelf3 = RTEditor.GameObjectExtensions.GetAllChildrenIncludingSelf(selectedWeapon.gameObject);
-            RTEditor.MonoSingletonBase<RTEditor.EditorObjectSelection>.Instance.SelectGameObjectCollection(allChildrenIncludingSelf3);
+            List<GameObject> weaponHierarchy = RTEditor.GameObjectExtensions.GetAllChildrenIncludingSelf(selectedWeapon.gameObject);
+            RTEditor.MonoSingletonBase<RTEditor.EditorObjectSelection>.Instance.SelectGameObjectCollection(weaponHierarchy);
             RTEditor.ObjectSelectionChangedMessage.SendToInterestedListeners();
             LevelEditorUI.Instance.UpdateWeaponProperties();
         }
@@ -599,54 +599,54 @@ public partial class LevelEditor : MonoBehaviour
     {
         // Every prop is first unparented (keeping world position) so links removed since the last
         // call do not linger in the hierarchy.
-        int count = ugcLevel.props.Count;
-        for (int i = 0; i < count; i++)
+        int propCount = ugcLevel.props.Count;
+        for (int i = 0; i < propCount; i++)
         {
             if (ugcLevel.props[i].gameObject)
             {
                 ugcLevel.props[i].gameObject.transform.SetParent(null, true);
             }
         }
-        int count2 = ugcLevel.parentChildRelationships.Count;
-        int num = 0;
-        for (int j = 0; j < count2; j++)
+        int relationshipCount = ugcLevel.parentChildRelationships.Count;
+        int maxOrder = 0;
+        for (int j = 0; j < relationshipCount; j++)
         {
             // A relationship's order sets its depth: the highest order is applied first, so nested
             // links are attached outer-level before inner ones; order 0 is applied last.
-            if (ugcLevel.parentChildRelationships[j].order > num)
+            if (ugcLevel.parentChildRelationships[j].order > maxOrder)
             {
-                num = ugcLevel.parentChildRelationships[j].order;
+                maxOrder = ugcLevel.parentChildRelationships[j].order;
             }
         }
-        for (int k = num; k >= 0; k--)
+        for (int k = maxOrder; k >= 0; k--)
         {
-            for (int l = 0; l < count2; l++)
+            for (int l = 0; l < relationshipCount; l++)
             {
                 if (ugcLevel.parentChildRelationships[l].order == k)
                 {
-                    Transform transform = null;
+                    Transform parentTransform = null;
                     LevelEditorProp propFromID = LevelEditor.GetPropFromID(ugcLevel, ugcLevel.parentChildRelationships[l].parentProp);
                     if (propFromID != null)
                     {
                         // A parent whose proxy has not been built yet is still flagged isParent,
                         // but its children stay unparented.
-                        transform = ((!(propFromID.gameObject != null)) ? null : propFromID.gameObject.transform);
+                        parentTransform = ((!(propFromID.gameObject != null)) ? null : propFromID.gameObject.transform);
                         propFromID.isParent = true;
                     }
-                    if (transform != null)
+                    if (parentTransform != null)
                     {
-                        int count3 = ugcLevel.parentChildRelationships[l].childProps.Count;
-                        for (int m = 0; m < count3; m++)
+                        int childCount = ugcLevel.parentChildRelationships[l].childProps.Count;
+                        for (int m = 0; m < childCount; m++)
                         {
-                            LevelEditorProp propFromID2 = LevelEditor.GetPropFromID(ugcLevel, ugcLevel.parentChildRelationships[l].childProps[m]);
-                            if (propFromID2 != null && propFromID2.gameObject != null)
+                            LevelEditorProp childProp = LevelEditor.GetPropFromID(ugcLevel, ugcLevel.parentChildRelationships[l].childProps[m]);
+                            if (childProp != null && childProp.gameObject != null)
                             {
                                 // worldPositionStays is true, so a child keeps its world placement
                                 // when attached; its local transform is derived from the parent's
                                 // current pose.
-                                propFromID2.gameObject.transform.SetParent(transform, true);
-                                propFromID2.isChild = true;
-                                propFromID2.parentID = propFromID.id;
+                                childProp.gameObject.transform.SetParent(parentTransform, true);
+                                childProp.isChild = true;
+                                childProp.parentID = propFromID.id;
                             }
                         }
                     }
@@ -689,8 +689,8 @@ public partial class LevelEditor : MonoBehaviour
                 componentInChildren.aLight.enabled = extraObjectInfoForProp.intValues[0].boolValue;
                 if (extraObjectInfoForProp.intValues != null && extraObjectInfoForProp.intValues.Length > 1)
                 {
-                    bool flag = extraObjectInfoForProp.intValues[1].boolValue;
-                    componentInChildren.aLight.useBakedShadowMap = flag;
+                    bool useBakedShadows = extraObjectInfoForProp.intValues[1].boolValue;
+                    componentInChildren.aLight.useBakedShadowMap = useBakedShadows;
                 }
             }
             if (componentInChildren.hasExtraSettings)
@@ -704,12 +704,12 @@ public partial class LevelEditor : MonoBehaviour
                 }
                 if (extraObjectInfoForProp.floatValues != null && extraObjectInfoForProp.floatValues.Length > 1)
                 {
-                    float num = extraObjectInfoForProp.floatValues[0].value;
-                    float num2 = extraObjectInfoForProp.floatValues[1].value;
+                    float lightRange = extraObjectInfoForProp.floatValues[0].value;
+                    float lightIntensity = extraObjectInfoForProp.floatValues[1].value;
                     // Range is clamped to 0..100 and intensity to 0..10 regardless of the stored
                     // value.
-                    componentInChildren.aLight.m_Range = Mathf.Clamp(num, 0f, 100f);
-                    componentInChildren.aLight.m_Intensity = Mathf.Clamp(num2, 0f, 10f);
+                    componentInChildren.aLight.m_Range = Mathf.Clamp(lightRange, 0f, 100f);
+                    componentInChildren.aLight.m_Intensity = Mathf.Clamp(lightIntensity, 0f, 10f);
                 }
             }
             // Reinitialised even when no values applied, so the light reflects its current
@@ -775,9 +775,9 @@ public partial class LevelEditor : MonoBehaviour
         }
         for (int i = 0; i < 14; i++)
         {
-            int num = i + index * 14;
-            LevelEditor.CustomMusicFiles[num] = null;
-            LevelEditor.CustomMusicNames[num] = null;
+            int musicSlot = i + index * 14;
+            LevelEditor.CustomMusicFiles[musicSlot] = null;
+            LevelEditor.CustomMusicNames[musicSlot] = null;
         }
     }
 
@@ -798,28 +798,28 @@ public partial class LevelEditor : MonoBehaviour
         // Each slot owns five appearances; slot 1 uses material indices 5..9.
         for (int i = 0; i < 5; i++)
         {
-            int num = i + index * 5;
+            int appearanceSlot = i + index * 5;
             // Face materials are only updated when the pack has that appearance's normal texture;
             // otherwise the previous textures stay.
             if (ugctexturePack.normal[i])
             {
-                EntityManager.customAppearancesHeadMaterials[num].SetTexture("_MainTex", ugctexturePack.head[i]);
-                EntityManager.customAppearancesHeadMaterials[num].SetTexture("_DetailAlbedoMap", ugctexturePack.normal[i]);
-                EntityManager.customAppearancesWinceMaterials[num].SetTexture("_MainTex", ugctexturePack.head[i]);
-                EntityManager.customAppearancesWinceMaterials[num].SetTexture("_DetailAlbedoMap", ugctexturePack.wince[i]);
-                EntityManager.customAppearancesPainMaterials[num].SetTexture("_MainTex", ugctexturePack.head[i]);
-                EntityManager.customAppearancesPainMaterials[num].SetTexture("_DetailAlbedoMap", ugctexturePack.wince[i]);
-                EntityManager.customAppearancesDeadMaterials[num].SetTexture("_MainTex", ugctexturePack.head[i]);
-                EntityManager.customAppearancesDeadMaterials[num].SetTexture("_DetailAlbedoMap", ugctexturePack.dead[i]);
-                EntityManager.customAppearancesAngryMaterials[num].SetTexture("_MainTex", ugctexturePack.head[i]);
-                EntityManager.customAppearancesAngryMaterials[num].SetTexture("_DetailAlbedoMap", ugctexturePack.angry[i]);
-                EntityManager.customAppearancesBlinkMaterials[num].SetTexture("_MainTex", ugctexturePack.head[i]);
-                EntityManager.customAppearancesBlinkMaterials[num].SetTexture("_DetailAlbedoMap", ugctexturePack.blink[i]);
+                EntityManager.customAppearancesHeadMaterials[appearanceSlot].SetTexture("_MainTex", ugctexturePack.head[i]);
+                EntityManager.customAppearancesHeadMaterials[appearanceSlot].SetTexture("_DetailAlbedoMap", ugctexturePack.normal[i]);
+                EntityManager.customAppearancesWinceMaterials[appearanceSlot].SetTexture("_MainTex", ugctexturePack.head[i]);
+                EntityManager.customAppearancesWinceMaterials[appearanceSlot].SetTexture("_DetailAlbedoMap", ugctexturePack.wince[i]);
+                EntityManager.customAppearancesPainMaterials[appearanceSlot].SetTexture("_MainTex", ugctexturePack.head[i]);
+                EntityManager.customAppearancesPainMaterials[appearanceSlot].SetTexture("_DetailAlbedoMap", ugctexturePack.wince[i]);
+                EntityManager.customAppearancesDeadMaterials[appearanceSlot].SetTexture("_MainTex", ugctexturePack.head[i]);
+                EntityManager.customAppearancesDeadMaterials[appearanceSlot].SetTexture("_DetailAlbedoMap", ugctexturePack.dead[i]);
+                EntityManager.customAppearancesAngryMaterials[appearanceSlot].SetTexture("_MainTex", ugctexturePack.head[i]);
+                EntityManager.customAppearancesAngryMaterials[appearanceSlot].SetTexture("_DetailAlbedoMap", ugctexturePack.angry[i]);
+                EntityManager.customAppearancesBlinkMaterials[appearanceSlot].SetTexture("_MainTex", ugctexturePack.head[i]);
+                EntityManager.customAppearancesBlinkMaterials[appearanceSlot].SetTexture("_DetailAlbedoMap", ugctexturePack.blink[i]);
             }
             if (ugctexturePack.body[i])
             {
-                EntityManager.customAppearancesBodyMaterials[num].SetTexture("_MainTex", ugctexturePack.body[i]);
-                EntityManager.customAppearancesBodyNonVoxelMaterials[num].SetTexture("_MainTex", ugctexturePack.body[i]);
+                EntityManager.customAppearancesBodyMaterials[appearanceSlot].SetTexture("_MainTex", ugctexturePack.body[i]);
+                EntityManager.customAppearancesBodyNonVoxelMaterials[appearanceSlot].SetTexture("_MainTex", ugctexturePack.body[i]);
             }
         }
     }
@@ -840,17 +840,17 @@ public partial class LevelEditor : MonoBehaviour
         // previous one.
         for (int i = 0; i < 14; i++)
         {
-            int num = i + index * 14;
-            LevelEditor.CustomMusicFiles[num] = null;
-            LevelEditor.CustomMusicNames[num] = null;
+            int musicSlot = i + index * 14;
+            LevelEditor.CustomMusicFiles[musicSlot] = null;
+            LevelEditor.CustomMusicNames[musicSlot] = null;
         }
         // Entries past 14 would spill into the next slot's range; numFiles is used as given.
         for (int j = 0; j < ugcmusicPack.numFiles; j++)
         {
-            int num2 = j + index * 14;
-            LevelEditor.CustomMusicFiles[num2] = ugcmusicPack.files[j];
+            int musicSlot = j + index * 14;
+            LevelEditor.CustomMusicFiles[musicSlot] = ugcmusicPack.files[j];
             // Shown names are file names without path or extension.
-            LevelEditor.CustomMusicNames[num2] = SaveManager.StripExtension(SaveManager.StripPath(ugcmusicPack.files[j]));
+            LevelEditor.CustomMusicNames[musicSlot] = SaveManager.StripExtension(SaveManager.StripPath(ugcmusicPack.files[j]));
         }
     }
 
@@ -864,8 +864,8 @@ public partial class LevelEditor : MonoBehaviour
         for (int i = 0; i < 4; i++)
         {
             ulong headSteamID = level.customCharacterTextures[i].headSteamID;
-            bool flag = false;
-            if (headSteamID > 0UL && !JALVIRIOSteamUGC.IsSubscribedTexturePackUsable(headSteamID, true, out flag))
+            bool isSubscribing = false;
+            if (headSteamID > 0UL && !JALVIRIOSteamUGC.IsSubscribedTexturePackUsable(headSteamID, true, out isSubscribing))
             {
                 result = false;
             }
@@ -882,8 +882,8 @@ public partial class LevelEditor : MonoBehaviour
         for (int i = 0; i < 4; i++)
         {
             ulong bodySteamID = level.customCharacterTextures[i].bodySteamID;
-            bool flag = false;
-            if (bodySteamID > 0UL && !JALVIRIOSteamUGC.IsSubscribedMusicPackUsable(bodySteamID, true, out flag))
+            bool isSubscribing = false;
+            if (bodySteamID > 0UL && !JALVIRIOSteamUGC.IsSubscribedMusicPackUsable(bodySteamID, true, out isSubscribing))
             {
                 result = false;
             }
