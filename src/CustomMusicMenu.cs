@@ -179,23 +179,23 @@ public class CustomMusicMenu : MonoBehaviour
 	public void FindAllLocalMusics()
 	{
 		this.validMusicFiles.Clear();
-		string[] array = SaveManager.GetAllFilesOfType(SaveManager.LocalCustomMusicsDirectory(), "*.wav|*.WAV|*.ogg|*.OGG|*.mp3|*.MP3|*.flac|*.FLAC", false);
-		array = SaveManager.StripPaths(array);
-		int num = array.Length;
-		for (int i = 0; i < num; i++)
+		string[] musicFiles = SaveManager.GetAllFilesOfType(SaveManager.LocalCustomMusicsDirectory(), "*.wav|*.WAV|*.ogg|*.OGG|*.mp3|*.MP3|*.flac|*.FLAC", false);
+		musicFiles = SaveManager.StripPaths(musicFiles);
+		int fileCount = musicFiles.Length;
+		for (int i = 0; i < fileCount; i++)
 		{
-			string value = array[i];
-			string text = value.ToLower();
-			bool flag = false;
+			string value = musicFiles[i];
+			string lowerName = value.ToLower();
+			bool alreadyLoaded = false;
 			for (int j = 0; j < this.numLoadedMusic; j++)
 			{
-				if (text == this.loadedMusicNames[j].ToLower())
+				if (lowerName == this.loadedMusicNames[j].ToLower())
 				{
-					flag = true;
+					alreadyLoaded = true;
 					break;
 				}
 			}
-			if (!flag)
+			if (!alreadyLoaded)
 			{
 				this.validMusicFiles.Add(value);
 			}
@@ -209,33 +209,33 @@ public class CustomMusicMenu : MonoBehaviour
 	/// </summary>
 	public void LoadMusicFile(int index)
 	{
-		string text = this.validMusicFiles[index];
-		bool flag = true;
-		if (text.Contains("#"))
+		string fileName = this.validMusicFiles[index];
+		bool validName = true;
+		if (fileName.Contains("#"))
 		{
 			CustomMusicMenu.DisplayError("File cannot contain '#' character", false);
-			flag = false;
+			validName = false;
 		}
-		else if (text.Contains("+"))
+		else if (fileName.Contains("+"))
 		{
 			CustomMusicMenu.DisplayError("File cannot contain '+' character", false);
-			flag = false;
+			validName = false;
 		}
-		if (flag)
+		if (validName)
 		{
-			string text2 = Path.Combine(SaveManager.LocalCustomMusicsDirectory(), text);
-			if (File.Exists(text2))
+			string filePath = Path.Combine(SaveManager.LocalCustomMusicsDirectory(), fileName);
+			if (File.Exists(filePath))
 			{
 				// This writes to slot numLoadedMusic without checking it; this relies on the add
 				// row being offered only while the pack holds fewer than 14 tracks.
-				this.loadedMusicNames[this.numLoadedMusic] = text;
-				this.loadedMusic[this.numLoadedMusic] = text2;
+				this.loadedMusicNames[this.numLoadedMusic] = fileName;
+				this.loadedMusic[this.numLoadedMusic] = filePath;
 				this.numLoadedMusic++;
 			}
 			this.SetMusicsInPack();
 			// The FMOD load check runs after the track is added; if FMOD cannot open the file, the
 			// check removes the track again.
-			base.StartCoroutine(this.LoadAndCheckMusic(text2));
+			base.StartCoroutine(this.LoadAndCheckMusic(filePath));
 		}
 		this.ButtonCloseMenuOverlay();
 	}
@@ -247,9 +247,9 @@ public class CustomMusicMenu : MonoBehaviour
 	/// </summary>
 	private void SetMusicsInPack()
 	{
-		string[] array = new string[14];
-		string[] array2 = new string[14];
-		int num = 0;
+		string[] packedMusic = new string[14];
+		string[] packedNames = new string[14];
+		int packedCount = 0;
 		this.packSize = 0L;
 		this.packSizeTooLarge.SetActive(false);
 		for (int i = 0; i < 14; i++)
@@ -257,25 +257,25 @@ public class CustomMusicMenu : MonoBehaviour
 			this.listElements[i].Clear();
 			if (!string.IsNullOrEmpty(this.loadedMusicNames[i]) && File.Exists(this.loadedMusic[i]))
 			{
-				array[num] = this.loadedMusic[i];
-				array2[num] = this.loadedMusicNames[i];
-				this.listElements[num].Set(num, this.loadedMusicNames[i]);
+				packedMusic[packedCount] = this.loadedMusic[i];
+				packedNames[packedCount] = this.loadedMusicNames[i];
+				this.listElements[packedCount].Set(packedCount, this.loadedMusicNames[i]);
 				this.packSize += new FileInfo(this.loadedMusic[i]).Length;
-				num++;
+				packedCount++;
 			}
 		}
 		// The add row is shown only while fewer than 14 tracks are in the pack.
-		if (num < 14)
+		if (packedCount < 14)
 		{
-			this.listElements[num].SetAdd();
+			this.listElements[packedCount].SetAdd();
 		}
 		if (this.packSize > 104857600L)
 		{
 			this.packSizeTooLarge.SetActive(true);
 		}
-		this.loadedMusic = array;
-		this.loadedMusicNames = array2;
-		this.numLoadedMusic = num;
+		this.loadedMusic = packedMusic;
+		this.loadedMusicNames = packedNames;
+		this.numLoadedMusic = packedCount;
 		// Called after compaction so the playing track is matched against its new index.
 		this.StopMusicIfNotInList();
 	}
@@ -465,10 +465,10 @@ public class CustomMusicMenu : MonoBehaviour
 		CustomMusicMenu.CurrentNameUniqueness = ((result.totalMatchingResults == 0u) ? CustomMusicMenu.NameCheckResult.Unique : CustomMusicMenu.NameCheckResult.NotUnique);
 		if (this.uploadOverlayPanel != null)
 		{
-			CustomMusicUploadUI component = this.uploadOverlayPanel.GetComponent<CustomMusicUploadUI>();
-			if (component != null && component.gameObject.activeInHierarchy)
+			CustomMusicUploadUI uploadUI = this.uploadOverlayPanel.GetComponent<CustomMusicUploadUI>();
+			if (uploadUI != null && uploadUI.gameObject.activeInHierarchy)
 			{
-				component.UpdateNameCheck();
+				uploadUI.UpdateNameCheck();
 			}
 		}
 	}
@@ -654,9 +654,9 @@ public class CustomMusicMenu : MonoBehaviour
 		this.StopMusic();
 		// index is a slot in the compacted loadedMusic array, the same index used for the list
 		// rows.
-		string text = this.loadedMusic[index];
-		this.loadedClip = text;
-		this.musicSource.FMODStreamFile(text, false, false);
+		string musicPath = this.loadedMusic[index];
+		this.loadedClip = musicPath;
+		this.musicSource.FMODStreamFile(musicPath, false, false);
 	}
 
 	private IEnumerator LoadAndCheckMusic(string file)
