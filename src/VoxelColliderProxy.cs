@@ -20,8 +20,8 @@ public class VoxelColliderProxy : MonoBehaviour
     public void FindPossibleVoxelElementHits(VoxelWeapon voxelWeapon)
     {
         VoxelElement[] voxelElements = enemy.GetVoxelElements();
-        int num = voxelElements.Length;
-        for (int i = 0; i < num; i++)
+        int elementCount = voxelElements.Length;
+        for (int i = 0; i < elementCount; i++)
         {
             VoxelElement voxelElement = voxelElements[i];
             float distanceSqr;
@@ -47,19 +47,19 @@ public class VoxelColliderProxy : MonoBehaviour
         {
             float damageRadius = voxelWeapon.damageRadius;
             Vector3 previousPosition = voxelWeapon.PreviousPosition;
-            Vector3 vector = voxelWeapon.CurrentPosition + voxelWeapon.CurrentUp * voxelWeapon.damageHeight;
-            Vector3 vector2 = vector - previousPosition;
-            float num = vector2.magnitude;
+            Vector3 bulletEnd = voxelWeapon.CurrentPosition + voxelWeapon.CurrentUp * voxelWeapon.damageHeight;
+            Vector3 moveDirection = bulletEnd - previousPosition;
+            float moveDistance = moveDirection.magnitude;
             // A zero-length move divides by zero here; the direction is used for the stepped
             // checks below.
-            vector2 /= num;
+            moveDirection /= moveDistance;
             // Gives the number of samples spaced one bullet diameter apart along the path; for
             // example, a length of 1 with a radius of 0.1 gives 5.
-            int num2 = Mathf.FloorToInt(num / (damageRadius * 2f));
+            int sampleCount = Mathf.FloorToInt(moveDistance / (damageRadius * 2f));
             // The spatial query gets a fifth of the samples, with at least one; the precise test
             // below uses all of them.
-            int num3 = SpatialPartitioning.GetVoxelElementsBasic(previousPosition, vector, vector2, num, Mathf.Max(1, num2 / 5), damageRadius, ref foundVoxelElements);
-            for (int i = 0; i < num3; i++)
+            int foundCount = SpatialPartitioning.GetVoxelElementsBasic(previousPosition, bulletEnd, moveDirection, moveDistance, Mathf.Max(1, sampleCount / 5), damageRadius, ref foundVoxelElements);
+            for (int i = 0; i < foundCount; i++)
             {
                 VoxelWeaponHittable voxelWeaponHittable = foundVoxelElements[i];
                 // The Equals(null) check catches destroyed Unity objects that a plain null test
@@ -69,25 +69,25 @@ public class VoxelColliderProxy : MonoBehaviour
                     continue;
                 }
                 float distanceSqr;
-                if (voxelWeapon.HitVoxelElementChecks(voxelWeaponHittable, frameCount) && IsPossibleCollisionBullet(voxelWeaponHittable, voxelWeapon, previousPosition, vector, vector2, num, num2, damageRadius, out distanceSqr))
+                if (voxelWeapon.HitVoxelElementChecks(voxelWeaponHittable, frameCount) && IsPossibleCollisionBullet(voxelWeaponHittable, voxelWeapon, previousPosition, bulletEnd, moveDirection, moveDistance, sampleCount, damageRadius, out distanceSqr))
                 {
                     voxelWeapon.HitVoxelElementSkipChecks(voxelWeaponHittable, distanceSqr);
                 }
             }
             return;
         }
-        int num4 = SpatialPartitioning.GetVoxelElementsBasic(sphereExtentCenter, sphereExtentRadius, ref foundVoxelElements);
-        for (int j = 0; j < num4; j++)
+        int sphereFoundCount = SpatialPartitioning.GetVoxelElementsBasic(sphereExtentCenter, sphereExtentRadius, ref foundVoxelElements);
+        for (int j = 0; j < sphereFoundCount; j++)
         {
-            VoxelWeaponHittable voxelWeaponHittable2 = foundVoxelElements[j];
-            if (voxelWeaponHittable2 == null || voxelWeaponHittable2.Equals(null) || (voxelWeaponHittable2.IsVoxelElement() && voxelWeaponHittable2.GetVoxelElement().indestructible))
+            VoxelWeaponHittable voxelWeaponHittable = foundVoxelElements[j];
+            if (voxelWeaponHittable == null || voxelWeaponHittable.Equals(null) || (voxelWeaponHittable.IsVoxelElement() && voxelWeaponHittable.GetVoxelElement().indestructible))
             {
                 continue;
             }
-            float distanceSqr2;
-            if (voxelWeapon.HitVoxelElementChecks(voxelWeaponHittable2, frameCount) && IsPossibleCollision(voxelWeaponHittable2, voxelWeapon, out distanceSqr2))
+            float distanceSqr;
+            if (voxelWeapon.HitVoxelElementChecks(voxelWeaponHittable, frameCount) && IsPossibleCollision(voxelWeaponHittable, voxelWeapon, out distanceSqr))
             {
-                voxelWeapon.HitVoxelElementSkipChecks(voxelWeaponHittable2, distanceSqr2);
+                voxelWeapon.HitVoxelElementSkipChecks(voxelWeaponHittable, distanceSqr);
             }
         }
     }
@@ -125,20 +125,20 @@ public class VoxelColliderProxy : MonoBehaviour
         {
             float radius = voxelElement.GetRadius();
             Vector3 worldCenter = voxelElement.GetWorldCenter();
-            float num = bulletRadius * 2f;
-            float num2 = (radius + bulletRadius) * (radius + bulletRadius);
+            float stepLength = bulletRadius * 2f;
+            float hitDistanceSqr = (radius + bulletRadius) * (radius + bulletRadius);
             distanceSqr = PrideTor.DistanceSqr(startPos, worldCenter);
-            if (distanceSqr < num2)
+            if (distanceSqr < hitDistanceSqr)
             {
                 return true;
             }
             for (int i = 0; i < Mathf.Max(1, numChecks); i++)
             {
-                float num3 = (float)i * num;
-                float x = endPos.x - direction.x * num3;
-                float y = endPos.y - direction.y * num3;
-                float z = endPos.z - direction.z * num3;
-                if (PrideTor.DistanceSqr(worldCenter, x, y, z) < num2)
+                float stepOffset = (float)i * stepLength;
+                float x = endPos.x - direction.x * stepOffset;
+                float y = endPos.y - direction.y * stepOffset;
+                float z = endPos.z - direction.z * stepOffset;
+                if (PrideTor.DistanceSqr(worldCenter, x, y, z) < hitDistanceSqr)
                 {
                     return true;
                 }
