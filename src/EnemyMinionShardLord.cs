@@ -15,9 +15,9 @@ public class EnemyMinionShardLord : EnemyBeneathMelee
         // that share the asset. The renderer needs at least three material slots, and slot 2 gets
         // the copy. Cleanup destroys it.
         emissiveMaterialInstance = new Material(emissiveMaterial);
-        Material[] array = emissiveRenderer.sharedMaterials;
-        array[2] = emissiveMaterialInstance;
-        emissiveRenderer.sharedMaterials = array;
+        Material[] emissiveMaterials = emissiveRenderer.sharedMaterials;
+        emissiveMaterials[2] = emissiveMaterialInstance;
+        emissiveRenderer.sharedMaterials = emissiveMaterials;
         animStateIdle = thisAnimation["idle"];
         animStateWalk = thisAnimation["minion_walk"];
         animStateShoot = thisAnimation["shoot"];
@@ -75,13 +75,13 @@ public class EnemyMinionShardLord : EnemyBeneathMelee
             // This is a hysteresis band around attackRange. With attackRange 10 it chases beyond
             // 12, backs away under 7 and holds position between them, so it does not flip every
             // frame at one distance.
-            float num = PrideTor.Distance(GetTargetPosition(), target.GetTargetPosition());
-            if (num > attackRange + 2f)
+            float targetDistance = PrideTor.Distance(GetTargetPosition(), target.GetTargetPosition());
+            if (targetDistance > attackRange + 2f)
             {
                 avoidPlayer = false;
                 chasePlayer = true;
             }
-            else if (num < attackRange - 3f)
+            else if (targetDistance < attackRange - 3f)
             {
                 avoidPlayer = true;
                 chasePlayer = false;
@@ -114,14 +114,14 @@ public class EnemyMinionShardLord : EnemyBeneathMelee
         {
             if (!stopped && Velocity.sqrMagnitude > 0.01f)
             {
-                float num = animStateWalk.normalizedTime % 1f;
+                float walkPhase = animStateWalk.normalizedTime % 1f;
                 // A footstep time is stored when the loop wraps from its second half back into its
                 // first half.
-                if (num < 0.5f && lastNormalizedTime > 0.5f)
+                if (walkPhase < 0.5f && lastNormalizedTime > 0.5f)
                 {
                     lastWalkSound = Time.time;
                 }
-                lastNormalizedTime = num;
+                lastNormalizedTime = walkPhase;
                 animStateIdle.enabled = false;
                 animStateIdle.weight = 0f;
                 animStateIdle.speed = 0f;
@@ -131,21 +131,21 @@ public class EnemyMinionShardLord : EnemyBeneathMelee
                 // Walk speed follows the gait phase, shifted by 0.1. Phase 0.2 gives 0.3, and
                 // 0.3/0.35 gives about 0.86. From 0.35 up the value goes negative and is clamped
                 // to 0.05.
-                float num2 = (lastNormalizedTime + 0.1f) % 1f;
+                float walkSpeed = (lastNormalizedTime + 0.1f) % 1f;
                 // Above 0.7 the speed is set to 0.05 directly, with speedMod not applied.
-                if (num2 > 0.7f)
+                if (walkSpeed > 0.7f)
                 {
-                    num2 = 0.05f;
-                    SetSpeed(num2);
+                    walkSpeed = 0.05f;
+                    SetSpeed(walkSpeed);
                     return;
                 }
-                if (num2 > 0.35f)
+                if (walkSpeed > 0.35f)
                 {
-                    num2 = 0.35f - num2;
+                    walkSpeed = 0.35f - walkSpeed;
                 }
-                num2 /= 0.35f;
-                num2 = Mathf.Max(0.05f, num2);
-                SetSpeed(num2 * speedMod);
+                walkSpeed /= 0.35f;
+                walkSpeed = Mathf.Max(0.05f, walkSpeed);
+                SetSpeed(walkSpeed * speedMod);
                 return;
             }
             else if (animStateWalk.enabled)
@@ -173,10 +173,10 @@ public class EnemyMinionShardLord : EnemyBeneathMelee
             impactAnimating = true;
             // The hit point is nudged 0.1 back along forward before it is made local. y is then
             // zeroed, so only the horizontal direction drives the snap.
-            Vector3 vector = base.transform.InverseTransformPoint(hitFromPoint - base.transform.forward * 0.1f);
-            vector.y = 0f;
-            vector.Normalize();
-            SetImpactAnimation(vector * impactAnimationAmount, impactHead, impactBody);
+            Vector3 localHitDirection = base.transform.InverseTransformPoint(hitFromPoint - base.transform.forward * 0.1f);
+            localHitDirection.y = 0f;
+            localHitDirection.Normalize();
+            SetImpactAnimation(localHitDirection * impactAnimationAmount, impactHead, impactBody);
             base.StartCoroutine(EndImpactAnimation());
         }
     }
@@ -298,15 +298,15 @@ public class EnemyMinionShardLord : EnemyBeneathMelee
                     // Within 2 degrees of facing the target, no rotation is applied.
                     if (Quaternion.Angle(localRotation, to) > 2f)
                     {
-                        Quaternion localRotation2 = Quaternion.RotateTowards(localRotation, to, Time.deltaTime * navMeshAgent.rotationSpeed * stationaryRotationSpeedMultiplier * 1f * stunnedSpeed);
-                        base.transform.localRotation = localRotation2;
+                        Quaternion newRotation = Quaternion.RotateTowards(localRotation, to, Time.deltaTime * navMeshAgent.rotationSpeed * stationaryRotationSpeedMultiplier * 1f * stunnedSpeed);
+                        base.transform.localRotation = newRotation;
                         return;
                     }
                 }
                 else
                 {
-                    Quaternion localRotation3 = Quaternion.RotateTowards(localRotation, to, Time.deltaTime * navMeshAgent.rotationSpeed * stationaryRotationSpeedMultiplier * 1f * stunnedSpeed);
-                    navMeshAgentTransform.localRotation = localRotation3;
+                    Quaternion newRotation = Quaternion.RotateTowards(localRotation, to, Time.deltaTime * navMeshAgent.rotationSpeed * stationaryRotationSpeedMultiplier * 1f * stunnedSpeed);
+                    navMeshAgentTransform.localRotation = newRotation;
                 }
             }
         }
@@ -359,11 +359,11 @@ public class EnemyMinionShardLord : EnemyBeneathMelee
                 // The packet is 9 bytes: damage as a float in bytes 0–3, range as a float in bytes
                 // 4–7, and the check mask in byte 8. It is sent as enemy message 9 to the other
                 // peers.
-                byte[] array = new byte[9];
-                Array.Copy(BitConverter.GetBytes(attackDamage), 0, array, 0, 4);
-                Array.Copy(BitConverter.GetBytes(attackRange), 0, array, 4, 4);
-                array[8] = checkMask;
-                CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 9, array);
+                byte[] packet = new byte[9];
+                Array.Copy(BitConverter.GetBytes(attackDamage), 0, packet, 0, 4);
+                Array.Copy(BitConverter.GetBytes(attackRange), 0, packet, 4, 4);
+                packet[8] = checkMask;
+                CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 9, packet);
             }
         }
     }
@@ -687,10 +687,10 @@ public class EnemyMinionShardLord : EnemyBeneathMelee
             // Staff pieces are unparented but keep their world pose. Each gets a rigidbody so it
             // falls, and that rigidbody is handed to RemovePhysicsAndCollision.
             staffElements[i].transform.SetParent(null, true);
-            ImpactEffects component = staffElements[i].GetComponent<ImpactEffects>();
-            if (component)
+            ImpactEffects impactEffects = staffElements[i].GetComponent<ImpactEffects>();
+            if (impactEffects)
             {
-                component.enabled = true;
+                impactEffects.enabled = true;
             }
             Rigidbody rigidbody = staffElements[i].AddComponent<Rigidbody>();
             RemovePhysicsAndCollision removePhysicsAndCollision = staffElements[i].AddComponent<RemovePhysicsAndCollision>();
