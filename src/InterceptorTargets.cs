@@ -95,7 +95,7 @@ public class InterceptorTargets : MonoBehaviour
 	{
 		Vector3 position = this.protect.position;
 		this.numCirclePositions = 0;
-		float num = 0f;
+		float angle = 0f;
 		if (NetworkManager.IsSinglePlayer)
 		{
 			this.attackers[0] = CharacterManager.player.GetTransform();
@@ -103,7 +103,7 @@ public class InterceptorTargets : MonoBehaviour
 		else
 		{
 			int numPlayers = NetworkManager.Instance.numPlayers;
-			int num2 = 0;
+			int livingCount = 0;
 			for (int i = 0; i < numPlayers; i++)
 			{
 				NetworkManager.NetPlayer netPlayer = NetworkManager.Instance.connectedPlayers[i];
@@ -111,17 +111,17 @@ public class InterceptorTargets : MonoBehaviour
 				{
 					if (netPlayer.self)
 					{
-						this.attackers[num2] = CharacterManager.player.GetTransform();
+						this.attackers[livingCount] = CharacterManager.player.GetTransform();
 					}
 					else
 					{
-						this.attackers[num2] = netPlayer.netPlayerModel.GetTransform();
+						this.attackers[livingCount] = netPlayer.netPlayerModel.GetTransform();
 					}
-					num2++;
+					livingCount++;
 				}
 			}
 			// Clears slots of dead players so stale transforms aren't used as attackers.
-			for (int j = num2; j < numPlayers; j++)
+			for (int j = livingCount; j < numPlayers; j++)
 			{
 				this.attackers[j] = null;
 			}
@@ -130,93 +130,93 @@ public class InterceptorTargets : MonoBehaviour
 		{
 			if (this.attackers[k])
 			{
-				Vector3 vector = this.attackers[k].position - position;
-				vector.y = 0f;
-				float magnitude = vector.magnitude;
+				Vector3 toAttacker = this.attackers[k].position - position;
+				toAttacker.y = 0f;
+				float magnitude = toAttacker.magnitude;
 				// Attackers within the radius add no points; each one outside adds three: its
 				// bearing and one arc either side.
 				if (magnitude >= this.radius)
 				{
-					vector /= magnitude;
-					num = Mathf.Atan2(vector.z, vector.x);
-					this.MakePositionPositive(ref num);
-					this.circlePositions[this.numCirclePositions] = num;
+					toAttacker /= magnitude;
+					angle = Mathf.Atan2(toAttacker.z, toAttacker.x);
+					this.MakePositionPositive(ref angle);
+					this.circlePositions[this.numCirclePositions] = angle;
 					this.numCirclePositions++;
-					num += this.arcRad;
-					if (num > 6.28318548f)
+					angle += this.arcRad;
+					if (angle > 6.28318548f)
 					{
-						num -= 6.28318548f;
+						angle -= 6.28318548f;
 					}
-					this.circlePositions[this.numCirclePositions] = num;
+					this.circlePositions[this.numCirclePositions] = angle;
 					this.numCirclePositions++;
-					num -= this.arcRad * 2f;
-					if (num < 0f)
+					angle -= this.arcRad * 2f;
+					if (angle < 0f)
 					{
-						num += 6.28318548f;
+						angle += 6.28318548f;
 					}
-					this.circlePositions[this.numCirclePositions] = num;
+					this.circlePositions[this.numCirclePositions] = angle;
 					this.numCirclePositions++;
 				}
 			}
 		}
 		// Repeatedly merges any two points closer than the arc into their midpoint on the circle
 		// until none remain, restarting the scan after each merge since indices shift.
-		bool flag;
+		bool merged;
 		do
 		{
-			flag = false;
+			merged = false;
 			for (int l = 0; l < this.numCirclePositions; l++)
 			{
 				for (int m = l + 1; m < this.numCirclePositions; m++)
 				{
 					if (this.RadianDistance(this.circlePositions[l], this.circlePositions[m]) < this.arcRad - 0.001f)
 					{
-						num = this.circlePositions[l];
-						float num3 = this.circlePositions[m] - num;
+						angle = this.circlePositions[l];
+						float angleGap = this.circlePositions[m] - angle;
 						// Unwraps across 0 / 2π so the midpoint of e.g. 6.2 and 0.1 lands near 0,
 						// not near π.
-						if (num3 > 3.14159274f)
+						if (angleGap > 3.14159274f)
 						{
-							num += 6.28318548f;
+							angle += 6.28318548f;
 						}
-						else if (num3 < -3.14159274f)
+						else if (angleGap < -3.14159274f)
 						{
-							num -= 6.28318548f;
+							angle -= 6.28318548f;
 						}
-						num += (this.circlePositions[m] - num) * 0.5f;
-						if (num > 6.28318548f)
+						angle += (this.circlePositions[m] - angle) * 0.5f;
+						if (angle > 6.28318548f)
 						{
-							num -= 6.28318548f;
+							angle -= 6.28318548f;
 						}
-						else if (num < 0f)
+						else if (angle < 0f)
 						{
-							num += 6.28318548f;
+							angle += 6.28318548f;
 						}
-						this.circlePositions[l] = num;
+						this.circlePositions[l] = angle;
 						this.numCirclePositions--;
 						for (int n = m; n < this.numCirclePositions; n++)
 						{
 							this.circlePositions[n] = this.circlePositions[n + 1];
 						}
-						flag = true;
+						merged = true;
 						break;
 					}
 				}
-				if (flag)
+				if (merged)
 				{
 					break;
 				}
 			}
 		}
-		while (flag);
+		while (merged);
 	}
 
 	private float RadianDistance(float cP1, float cP2)
 	{
-		float num = Mathf.Abs(cP1 - cP2);
+		float directGap = Mathf.Abs(cP1 - cP2);
 		// Also compares both angles shifted by π, catching pairs that straddle the 0 / 2π seam.
-		float num2 = Mathf.Abs(this.GetPositivePosition(cP1 - 3.14159274f) - this.GetPositivePosition(cP2 - 3.14159274f));
-		return Mathf.Min(num, num2);
+		float wrappedGap = Mathf.Abs(this.GetPositivePosition(cP1 - 3.14159274f) - this.GetPositivePosition(cP2 - 3.14159274f));
+		return Mathf.Min(directGap, wrappedGap);
 	}
 
 	private bool FoundValidPoint(ref float cP)
@@ -225,17 +225,17 @@ public class InterceptorTargets : MonoBehaviour
 		{
 			for (int i = 0; i < this.numCirclePositions; i++)
 			{
-				float num = this.circlePositions[i] + this.arcRad;
-				if (this.IsCirclePositionValid(num))
+				float candidate = this.circlePositions[i] + this.arcRad;
+				if (this.IsCirclePositionValid(candidate))
 				{
-					cP = num;
+					cP = candidate;
 					return true;
 				}
-				num -= this.arcRad * 2f;
-				this.MakePositionPositive(ref num);
-				if (this.IsCirclePositionValid(num))
+				candidate -= this.arcRad * 2f;
+				this.MakePositionPositive(ref candidate);
+				if (this.IsCirclePositionValid(candidate))
 				{
-					cP = num;
+					cP = candidate;
 					return true;
 				}
 			}
@@ -304,12 +304,12 @@ public class InterceptorTargets : MonoBehaviour
 	{
 		Gizmos.DrawWireSphere(this.protect.position, this.radius);
 		Gizmos.color = Color.cyan;
-		Vector3 vector = new Vector3(0f, this.protect.position.y, 0f);
+		Vector3 pointPosition = new Vector3(0f, this.protect.position.y, 0f);
 		for (int i = 0; i < this.numCirclePositions; i++)
 		{
-			vector.x = Mathf.Cos(this.circlePositions[i]) * this.radius;
-			vector.z = Mathf.Sin(this.circlePositions[i]) * this.radius;
-			Gizmos.DrawSphere(vector, 0.5f);
+			pointPosition.x = Mathf.Cos(this.circlePositions[i]) * this.radius;
+			pointPosition.z = Mathf.Sin(this.circlePositions[i]) * this.radius;
+			Gizmos.DrawSphere(pointPosition, 0.5f);
 		}
 	}
 }
