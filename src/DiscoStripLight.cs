@@ -95,20 +95,20 @@ public class DiscoStripLight : MonoBehaviour
 		{
 			return;
 		}
-		float num = fft.lowEnd * preMultiplier;
-		num = Mathf.Pow(num, power) * multiplier;
+		float bass = fft.lowEnd * preMultiplier;
+		bass = Mathf.Pow(bass, power) * multiplier;
 		// Held bass decays by 1 per second, so a peak of 0.8 falls back under 0.2 in 0.6 seconds.
 		currentBass = Mathf.Clamp01(currentBass - Time.deltaTime * 1f);
 		// Only a jump of more than 0.2 above the held level counts as a beat; loud beats light
 		// every bulb and medium beats alternate odd and even.
-		if (num > currentBass + 0.2f)
+		if (bass > currentBass + 0.2f)
 		{
-			currentBass = num;
-			if (num > 0.7f)
+			currentBass = bass;
+			if (bass > 0.7f)
 			{
 				SetLightPattern(2);
 			}
-			else if (num > 0.45f)
+			else if (bass > 0.45f)
 			{
 				lastLowPattern = ((lastLowPattern != 1) ? 1 : 0);
 				SetLightPattern(lastLowPattern);
@@ -120,10 +120,10 @@ public class DiscoStripLight : MonoBehaviour
 		}
 		for (int i = 0; i < numLights; i++)
 		{
-			float num2 = 5f;
-			float num3 = ((!lightOn[i]) ? 0f : 10f);
-			lights[i].intensity = num2;
-			lightMaterials[i].SetColor("_EmissionColor", new Color(num3, num3, num3, 1f));
+			float stripIntensity = 5f;
+			float emission = ((!lightOn[i]) ? 0f : 10f);
+			lights[i].intensity = stripIntensity;
+			lightMaterials[i].SetColor("_EmissionColor", new Color(emission, emission, emission, 1f));
 		}
 		for (int j = 0; j < pointLights.Length; j++)
 		{
@@ -137,25 +137,25 @@ public class DiscoStripLight : MonoBehaviour
 	private void SetLightPattern(int patternIndex)
 	{
 		currentLightPattern = patternIndex;
-		int num = LightPatterns[patternIndex].Length;
-		int num2 = 0;
+		int patternLength = LightPatterns[patternIndex].Length;
+		int patternCursor = 0;
 		// Loops over lightRenderers but writes into arrays sized from lights, so both lengths must
 		// match.
-		int num3 = lightRenderers.Length;
-		for (int i = 0; i < num3; i++)
+		int rendererCount = lightRenderers.Length;
+		for (int i = 0; i < rendererCount; i++)
 		{
-			bool flag = false;
+			bool isOn = false;
 			if (LightPatterns[patternIndex].Length != 0)
 			{
 				// Advances a single cursor through the sorted pattern, making the whole pass
 				// linear in renderer count.
-				for (; num2 < num && LightPatterns[patternIndex][num2] < i; num2++)
+				for (; patternCursor < patternLength && LightPatterns[patternIndex][patternCursor] < i; patternCursor++)
 				{
 				}
-				flag = num2 < num && LightPatterns[patternIndex][num2] == i;
+				isOn = patternCursor < patternLength && LightPatterns[patternIndex][patternCursor] == i;
 			}
-			lightOn[i] = flag;
-			lights[i].enabled = flag;
+			lightOn[i] = isOn;
+			lights[i].enabled = isOn;
 		}
 	}
 }
