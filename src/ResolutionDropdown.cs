@@ -10,58 +10,58 @@ public class ResolutionDropdown : MonoBehaviour
 	{
 		ResolutionDropdown.Instance = this;
 		this.supportedResolutions = Screen.resolutions;
-		int num = this.supportedResolutions.Length;
-		List<Resolution> list = new List<Resolution>();
+		int resolutionCount = this.supportedResolutions.Length;
+		List<Resolution> uniqueResolutions = new List<Resolution>();
 		// Screen.resolutions is walked in order, and the highest refresh rate is kept for each run
 		// of equal sizes. This relies on equal sizes being next to each other, and it throws if
 		// the list is empty.
 		Resolution resolution = this.supportedResolutions[0];
-		if (num == 1)
+		if (resolutionCount == 1)
 		{
-			list.Add(resolution);
+			uniqueResolutions.Add(resolution);
 		}
-		for (int i = 1; i < num; i++)
+		for (int i = 1; i < resolutionCount; i++)
 		{
-			Resolution resolution2 = this.supportedResolutions[i];
-			if (resolution2.width == resolution.width && resolution2.height == resolution.height)
+			Resolution nextResolution = this.supportedResolutions[i];
+			if (nextResolution.width == resolution.width && nextResolution.height == resolution.height)
 			{
-				if (resolution2.refreshRate > resolution.refreshRate)
+				if (nextResolution.refreshRate > resolution.refreshRate)
 				{
-					resolution = resolution2;
+					resolution = nextResolution;
 					// The last entry is added here only when it also raises the refresh rate.
 					// Otherwise the run ending at the last index is never added.
-					if (i == num - 1)
+					if (i == resolutionCount - 1)
 					{
-						list.Add(resolution);
+						uniqueResolutions.Add(resolution);
 					}
 				}
 			}
 			else
 			{
-				list.Add(resolution);
-				if (i == num - 1)
+				uniqueResolutions.Add(resolution);
+				if (i == resolutionCount - 1)
 				{
-					list.Add(resolution2);
+					uniqueResolutions.Add(nextResolution);
 				}
-				resolution = resolution2;
+				resolution = nextResolution;
 			}
 		}
-		this.supportedResolutions = list.ToArray();
-		num = this.supportedResolutions.Length;
+		this.supportedResolutions = uniqueResolutions.ToArray();
+		resolutionCount = this.supportedResolutions.Length;
 		this.supportedResolutionsStrings = ResolutionDropdown.ConvertResolutionsToStringList(this.supportedResolutions);
-		int num2 = 0;
-		List<Dropdown.OptionData> list2 = new List<Dropdown.OptionData>(num);
-		for (int j = 0; j < num; j++)
+		int currentIndex = 0;
+		List<Dropdown.OptionData> options = new List<Dropdown.OptionData>(resolutionCount);
+		for (int j = 0; j < resolutionCount; j++)
 		{
 			// The dropdown defaults to index 0 when the current screen size is not in the list.
 			if (Screen.width == this.supportedResolutions[j].width && Screen.height == this.supportedResolutions[j].height)
 			{
-				num2 = j;
+				currentIndex = j;
 			}
-			list2.Add(new Dropdown.OptionData(this.supportedResolutionsStrings[j]));
+			options.Add(new Dropdown.OptionData(this.supportedResolutionsStrings[j]));
 		}
-		this.resolutionDropdown.options = list2;
-		this.resolutionDropdown.value = num2;
+		this.resolutionDropdown.options = options;
+		this.resolutionDropdown.value = currentIndex;
 	}
 
 	private void OnDestroy()
@@ -79,7 +79,7 @@ public class ResolutionDropdown : MonoBehaviour
 
 	public void SetResolution()
 	{
-		int num = this.resolutionDropdown.value;
+		int selectedIndex = this.resolutionDropdown.value;
 		// This destroys child canvases under the dropdown, such as its open list, before the
 		// resolution changes.
 		foreach (Canvas canvas in this.resolutionDropdown.GetComponentsInChildren<Canvas>())
@@ -89,7 +89,7 @@ public class ResolutionDropdown : MonoBehaviour
 				UnityEngine.Object.Destroy(canvas.gameObject);
 			}
 		}
-		Resolution resolution = this.supportedResolutions[num];
+		Resolution resolution = this.supportedResolutions[selectedIndex];
 		if (resolution.width != Screen.width || resolution.height != Screen.height)
 		{
 			GraphicsManager.SetResolution(resolution.width, resolution.height, Screen.fullScreen, -1, false);
@@ -113,37 +113,37 @@ public class ResolutionDropdown : MonoBehaviour
 
 	public static string[] ConvertResolutionsToStringList(Resolution[] resolutions)
 	{
-		int num = resolutions.Length;
-		string[] array = new string[num];
-		for (int i = 0; i < num; i++)
+		int resolutionCount = resolutions.Length;
+		string[] labels = new string[resolutionCount];
+		for (int i = 0; i < resolutionCount; i++)
 		{
-			string text;
+			string aspectLabel;
 			// The ratio label is matched within ±0.03; anything else, such as 21:9, gets an empty
 			// label and the text ends with a trailing space.
-			float num2 = (float)resolutions[i].width * 1f / ((float)resolutions[i].height * 1f);
-			if (Mathf.Abs(num2 - 1.3333334f) < 0.03f)
+			float aspectRatio = (float)resolutions[i].width * 1f / ((float)resolutions[i].height * 1f);
+			if (Mathf.Abs(aspectRatio - 1.3333334f) < 0.03f)
 			{
-				text = "4:3";
+				aspectLabel = "4:3";
 			}
-			else if (Mathf.Abs(num2 - 1.25f) < 0.03f)
+			else if (Mathf.Abs(aspectRatio - 1.25f) < 0.03f)
 			{
-				text = "5:4";
+				aspectLabel = "5:4";
 			}
-			else if (Mathf.Abs(num2 - 1.6f) < 0.03f)
+			else if (Mathf.Abs(aspectRatio - 1.6f) < 0.03f)
 			{
-				text = "16:10";
+				aspectLabel = "16:10";
 			}
-			else if (Mathf.Abs(num2 - 1.7777778f) < 0.03f)
+			else if (Mathf.Abs(aspectRatio - 1.7777778f) < 0.03f)
 			{
-				text = "16:9";
+				aspectLabel = "16:9";
 			}
 			else
 			{
-				text = "";
+				aspectLabel = "";
 			}
-			array[i] = string.Format("{0}x{1} {2}", resolutions[i].width, resolutions[i].height, text);
+			labels[i] = string.Format("{0}x{1} {2}", resolutions[i].width, resolutions[i].height, aspectLabel);
 		}
-		return array;
+		return labels;
 	}
 
 	private const float MinAllowedRatio = 1.25f;
