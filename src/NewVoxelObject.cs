@@ -503,19 +503,19 @@ public class NewVoxelObject : MonoBehaviour
 					RemoveConnection(i);
 			}
 
-			for (int num = 0; num < NumSeparateGroups; num++)
+			for (int groupIndex = 0; groupIndex < NumSeparateGroups; groupIndex++)
 			{
 				int numConnectionsPer = 0;
 
-				for (int num2 = 0; num2 < numConnections; num2++)
+				for (int connectionIndex = 0; connectionIndex < numConnections; connectionIndex++)
 				{
 					// Reference comparison: a link belongs to a cluster when BuildChunkList stored
 					// that same chunk object for it.
-					if (ConnectionGroups[num2] == BlockGroups[num])
+					if (ConnectionGroups[connectionIndex] == BlockGroups[groupIndex])
 					{
 						// Indices go into a shared static buffer of 10. A cluster must not anchor
 						// more than 10 links.
-						ConnectionCache[numConnectionsPer] = num2;
+						ConnectionCache[numConnectionsPer] = connectionIndex;
 						numConnectionsPer++;
                     }
 				}
@@ -566,9 +566,9 @@ public class NewVoxelObject : MonoBehaviour
 					if (blocks[b] == 0)
 						continue;
 
-					for (int num = 0; num < numSeparateGroups; num++)
+					for (int groupIndex = 0; groupIndex < numSeparateGroups; groupIndex++)
 					{
-						BlocksAdjacent[num] = false;
+						BlocksAdjacent[groupIndex] = false;
 					}
 
 					// Block indices of the -x and -y neighbours. For b = 234 in a 10x10x10 grid,
@@ -578,19 +578,19 @@ public class NewVoxelObject : MonoBehaviour
 
 					int numAdjacentBlockGroups = 0;
 
-					for (int num = 0; num < numSeparateGroups; num++)
+					for (int groupIndex = 0; groupIndex < numSeparateGroups; groupIndex++)
 					{
-						int[] CurrentBlocksInGroup = BlockGroups[num].blocks;
-						int NumBlocksInGroup = BlockGroups[num].numBlocks;
-						for (int num2 = 0; num2 < NumBlocksInGroup; num2++)
+						int[] CurrentBlocksInGroup = BlockGroups[groupIndex].blocks;
+						int NumBlocksInGroup = BlockGroups[groupIndex].numBlocks;
+						for (int blockIndex = 0; blockIndex < NumBlocksInGroup; blockIndex++)
 						{
-							int val = CurrentBlocksInGroup[num2];
+							int val = CurrentBlocksInGroup[blockIndex];
 
 							// A linear search through every group's block list for a face
 							// neighbour. Only one hit per group is needed.
 							if ((nx && (val == left)) || (ny && (val == back)) || (nz && (val == b - 1)))
 							{
-								BlocksAdjacent[num] = true;
+								BlocksAdjacent[groupIndex] = true;
 								numAdjacentBlockGroups++;
 								break;
                             }
@@ -605,9 +605,9 @@ public class NewVoxelObject : MonoBehaviour
 					int index = 0;
 					if (numAdjacentBlockGroups > 0)
 					{
-						for (int num = 0; num < numGroups; num++)
+						for (int groupIndex = 0; groupIndex < numGroups; groupIndex++)
 						{
-							if (BlocksAdjacent[num])
+							if (BlocksAdjacent[groupIndex])
 							{
 								// The first adjacent group becomes the target. Every later
 								// adjacent group is merged into it, because this block joins them
@@ -627,7 +627,7 @@ public class NewVoxelObject : MonoBehaviour
 											ConnectionGroups[c] = groupA;
 									}
 									// The merged group goes back to the pool. Stepping index back
-									// keeps it in line with BlockGroups after RemoveAt, while num
+									// keeps it in line with BlockGroups after RemoveAt, while groupIndex
 									// keeps stepping through the old flags.
 									BlockGroupsCache.Enqueue(BlockGroups[index]);
                                     BlockGroups.RemoveAt(index);
