@@ -66,32 +66,32 @@ public class EnemyTriggerZone : MonoBehaviour
 	{
 		if (this.enemies != null)
 		{
-			int num = this.enemies.Length;
-			for (int i = 0; i < num; i++)
+			int enemyCount = this.enemies.Length;
+			for (int i = 0; i < enemyCount; i++)
 			{
 				if (this.enemies[i] != null)
 				{
 					this.enemies[i].waitForTrigger = true;
 					if (this.enterCombatWithOthers)
 					{
-						for (int j = 0; j < num; j++)
+						for (int j = 0; j < enemyCount; j++)
 						{
 							if (i != j)
 							{
-								bool flag = false;
-								int num2 = this.enemies[i].enterCombatWithOthers.Length;
-								for (int k = 0; k < num2; k++)
+								bool alreadyLinked = false;
+								int linkCount = this.enemies[i].enterCombatWithOthers.Length;
+								for (int k = 0; k < linkCount; k++)
 								{
 									if (this.enemies[i].enterCombatWithOthers[k] == this.enemies[j])
 									{
-										flag = true;
+										alreadyLinked = true;
 										break;
 									}
 								}
-								if (!flag)
+								if (!alreadyLinked)
 								{
-									Array.Resize<Enemy>(ref this.enemies[i].enterCombatWithOthers, num2 + 1);
-									this.enemies[i].enterCombatWithOthers[num2] = this.enemies[j];
+									Array.Resize<Enemy>(ref this.enemies[i].enterCombatWithOthers, linkCount + 1);
+									this.enemies[i].enterCombatWithOthers[linkCount] = this.enemies[j];
 								}
 							}
 						}
@@ -169,12 +169,12 @@ public class EnemyTriggerZone : MonoBehaviour
 		bool result = false;
 		if (base.enabled)
 		{
-			bool flag = true;
+			bool canTrigger = true;
 			if (this.requireRaycast && this.rayOrigin)
 			{
-				flag = this.RaycastTest();
+				canTrigger = this.RaycastTest();
 			}
-			if (flag)
+			if (canTrigger)
 			{
 				this.DoTrigger();
 				result = true;
@@ -235,8 +235,8 @@ public class EnemyTriggerZone : MonoBehaviour
 			}
 			if (this.enemies != null)
 			{
-				int num = this.enemies.Length;
-				for (int i = 0; i < num; i++)
+				int enemyCount = this.enemies.Length;
+				for (int i = 0; i < enemyCount; i++)
 				{
 					Enemy enemy = this.enemies[i];
 					if (!(enemy == null))
@@ -317,10 +317,10 @@ public class EnemyTriggerZone : MonoBehaviour
 		RaycastHit raycastHit;
 		Vector3 position = this.rayOrigin.position;
 		Vector3 a = EntityManager.MainPlayer.GetTargetLookAtPosition() - this.rayOrigin.position;
-		float num = a.magnitude;
+		float distance = a.magnitude;
 		// Passes when nothing is hit, or when the hit is within 1 unit of the player's look-at
 		// point; a 10-unit ray hitting at 9.5 counts as clear.
-		if (!Physics.Raycast(position, a / num, out raycastHit, this.raycastDistance, LayerManager.StaticAndDynamicDefaultAndDoorMask) || num - raycastHit.distance < 1f)
+		if (!Physics.Raycast(position, a / distance, out raycastHit, this.raycastDistance, LayerManager.StaticAndDynamicDefaultAndDoorMask) || distance - raycastHit.distance < 1f)
 		{
 			result = true;
 		}
