@@ -88,30 +88,30 @@ public class LevelEditorGrid : MonoBehaviour
 		Vector3 floorPositionAtScreenPoint = IsoCamera.Current.GetFloorPositionAtScreenPoint(mousePosition.x, mousePosition.y);
 		// Line count spans the 10 units around the cursor plus one cell; at spacing 2.5 that is 5
 		// cells, 12.5 units wide.
-		int num = Mathf.CeilToInt(10f / LevelEditorGrid.GridSpacings[LevelEditorGrid.GridSpacingIndex]) + 1;
-		float d = (float)num * LevelEditorGrid.GridSpacings[LevelEditorGrid.GridSpacingIndex];
+		int cellCount = Mathf.CeilToInt(10f / LevelEditorGrid.GridSpacings[LevelEditorGrid.GridSpacingIndex]) + 1;
+		float d = (float)cellCount * LevelEditorGrid.GridSpacings[LevelEditorGrid.GridSpacingIndex];
 		// Origin sits 5 units before the cursor and is floored onto the grid, so lines stay fixed
 		// as the cursor moves.
-		float num2 = floorPositionAtScreenPoint.x - 5f;
-		num2 = Mathf.Floor(num2 / LevelEditorGrid.GridSpacings[LevelEditorGrid.GridSpacingIndex]) * LevelEditorGrid.GridSpacings[LevelEditorGrid.GridSpacingIndex];
-		float num3 = floorPositionAtScreenPoint.z - 5f;
-		num3 = Mathf.Floor(num3 / LevelEditorGrid.GridSpacings[LevelEditorGrid.GridSpacingIndex]) * LevelEditorGrid.GridSpacings[LevelEditorGrid.GridSpacingIndex];
-		Vector3 vector = new Vector3(num2, 0f, num3);
-		Vector3 vector2 = new Vector3(num2, 0f, num3 + d);
-		// num + 1 lines close num cells; the first pass draws lines along z, the second along x.
-		for (int i = 0; i < num + 1; i++)
+		float originX = floorPositionAtScreenPoint.x - 5f;
+		originX = Mathf.Floor(originX / LevelEditorGrid.GridSpacings[LevelEditorGrid.GridSpacingIndex]) * LevelEditorGrid.GridSpacings[LevelEditorGrid.GridSpacingIndex];
+		float originZ = floorPositionAtScreenPoint.z - 5f;
+		originZ = Mathf.Floor(originZ / LevelEditorGrid.GridSpacings[LevelEditorGrid.GridSpacingIndex]) * LevelEditorGrid.GridSpacings[LevelEditorGrid.GridSpacingIndex];
+		Vector3 lineStart = new Vector3(originX, 0f, originZ);
+		Vector3 lineEnd = new Vector3(originX, 0f, originZ + d);
+		// cellCount + 1 lines close cellCount cells; the first pass draws lines along z, the second along x.
+		for (int i = 0; i < cellCount + 1; i++)
 		{
-			GLRendering.DrawLine(vector, vector2, this.linesColour);
-			vector.x += LevelEditorGrid.GridSpacings[LevelEditorGrid.GridSpacingIndex];
-			vector2.x += LevelEditorGrid.GridSpacings[LevelEditorGrid.GridSpacingIndex];
+			GLRendering.DrawLine(lineStart, lineEnd, this.linesColour);
+			lineStart.x += LevelEditorGrid.GridSpacings[LevelEditorGrid.GridSpacingIndex];
+			lineEnd.x += LevelEditorGrid.GridSpacings[LevelEditorGrid.GridSpacingIndex];
 		}
-		vector.Set(num2, 0f, num3);
-		vector2.Set(num2 + d, 0f, num3);
-		for (int j = 0; j < num + 1; j++)
+		lineStart.Set(originX, 0f, originZ);
+		lineEnd.Set(originX + d, 0f, originZ);
+		for (int j = 0; j < cellCount + 1; j++)
 		{
-			GLRendering.DrawLine(vector, vector2, this.linesColour);
-			vector.z += LevelEditorGrid.GridSpacings[LevelEditorGrid.GridSpacingIndex];
-			vector2.z += LevelEditorGrid.GridSpacings[LevelEditorGrid.GridSpacingIndex];
+			GLRendering.DrawLine(lineStart, lineEnd, this.linesColour);
+			lineStart.z += LevelEditorGrid.GridSpacings[LevelEditorGrid.GridSpacingIndex];
+			lineEnd.z += LevelEditorGrid.GridSpacings[LevelEditorGrid.GridSpacingIndex];
 		}
 	}
 
