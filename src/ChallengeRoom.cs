@@ -208,9 +208,9 @@ public class ChallengeRoom : MonoBehaviour
 		                if (this.timeUntilSpawnEnemy <= 0f)
 		                {
 			                this.timeUntilSpawnEnemy = UnityEngine.Random.Range(5f, 9f);
-			                Vector3 vector = this.acceptableSpawnPoints[UnityEngine.Random.Range(0, this.acceptableSpawnPoints.Count)];
-			                ModuleLevelGenerator.SpawnRandomEnemy(vector);
-			                EntityManager.CreateRessurectSpawnEffect(vector, Quaternion.identity, true);
+			                Vector3 spawnPoint = this.acceptableSpawnPoints[UnityEngine.Random.Range(0, this.acceptableSpawnPoints.Count)];
+			                ModuleLevelGenerator.SpawnRandomEnemy(spawnPoint);
+			                EntityManager.CreateRessurectSpawnEffect(spawnPoint, Quaternion.identity, true);
 		                }
 		                else
 		                {
@@ -276,9 +276,9 @@ public class ChallengeRoom : MonoBehaviour
 			Enemy enemy = this.enemies[j];
 			if (enemy != null && !enemy.IsDead())
 			{
-				uint num;
-				ModuleLevelGenerator.GetNearestWalkablePoint(enemy.transform.position, out num);
-				if (num != area)
+				uint enemyArea;
+				ModuleLevelGenerator.GetNearestWalkablePoint(enemy.transform.position, out enemyArea);
+				if (enemyArea != area)
 				{
 					Debug.LogWarning("********* Enemy found outside challenge room. Teleporting into room ********");
 					enemy.Teleport(nearestWalkablePoint);
@@ -306,11 +306,11 @@ public class ChallengeRoom : MonoBehaviour
 	/// </summary>
 	public void ResolveEnemies()
 	{
-		int num = this.enemies.Count;
+		int enemyCount = this.enemies.Count;
 	    // If every area is unknown this stays 0, so enemies in area 0 are also kept.
 	    uint mostCommonLocation = 0;
         int mostCommonLocationCount = 0;
-        for (int i = 0; i < num; i++)
+        for (int i = 0; i < enemyCount; i++)
 	    {
 		    uint location = this.enemyAreas[i];
 		    if (location != uint.MaxValue)
@@ -323,33 +323,33 @@ public class ChallengeRoom : MonoBehaviour
 				}
 			}
 	    }
-        bool[] array = new bool[num];
-		for (int k = 0; k < num; k++)
+        bool[] outsideArea = new bool[enemyCount];
+		for (int k = 0; k < enemyCount; k++)
 		{
-			uint num2 = this.enemyAreas[k];
-			if (num2 != mostCommonLocation && num2 != uint.MaxValue)
+			uint enemyArea = this.enemyAreas[k];
+			if (enemyArea != mostCommonLocation && enemyArea != uint.MaxValue)
 			{
-				array[k] = true;
+				outsideArea[k] = true;
 			}
 			else
 			{
 				this.acceptableSpawnPoints.Add(this.enemies[k].transform.localPosition);
 			}
 		}
-        // num3 follows the original index while l is shifted back after each removal, so array is
+        // originalIndex follows the original index while l is shifted back after each removal, so outsideArea is
         // read by the pre-removal position.
-        int num3 = 0;
-		for (int l = 0; l < num; l++)
+        int originalIndex = 0;
+		for (int l = 0; l < enemyCount; l++)
 		{
-			if (array[num3])
+			if (outsideArea[originalIndex])
 			{
 				// enemyAreas is not shrunk here, so after removals it no longer lines up with
 				// enemies.
 				this.enemies.RemoveAt(l);
-				num--;
+				enemyCount--;
 				l--;
 			}
-			num3++;
+			originalIndex++;
 		}
 	}
 	
