@@ -202,10 +202,10 @@ public class GraphicsManager : MonoBehaviour
 	public static void SetUseMaxFramerate(bool useMaxFramerate)
 	{
 		// The old value is kept so the handler gets both the previous and the new value.
-		bool useMaxFramerate2 = GraphicsManager.UseMaxFramerate;
+		bool previousUseMaxFramerate = GraphicsManager.UseMaxFramerate;
 		GraphicsManager.UseMaxFramerate = useMaxFramerate;
 		SettingsManager.SaveSetting(SettingsManager.SettingKeys.UseMaxFramerate, useMaxFramerate, false);
-		GraphicsManager.UseMaxFramerateChanged(SettingsManager.SettingKeys.UseMaxFramerate, useMaxFramerate2, useMaxFramerate);
+		GraphicsManager.UseMaxFramerateChanged(SettingsManager.SettingKeys.UseMaxFramerate, previousUseMaxFramerate, useMaxFramerate);
 	}
 
 	public static void RegisterResolutionChangedCallback(GraphicsManager.ResolutionChanged callback)
@@ -529,8 +529,8 @@ public class GraphicsManager : MonoBehaviour
 			graphicsOption = new GraphicsManager.GraphicsOption();
 			GraphicsManager.GraphicsOptions[graphicsOptionID] = graphicsOption;
 		}
-		int num = components.Length;
-		for (int i = 0; i < num; i++)
+		int componentCount = components.Length;
+		for (int i = 0; i < componentCount; i++)
 		{
 			Behaviour behaviour = components[i];
 			GraphicsManager.GraphicsOption.GraphicsOptionComponent item = new GraphicsManager.GraphicsOption.GraphicsOptionComponent(behaviour, enableOnQuality);
@@ -551,8 +551,8 @@ public class GraphicsManager : MonoBehaviour
 			return;
 		}
 		// Removes only the first match for each behaviour.
-		int num = components.Length;
-		for (int i = 0; i < num; i++)
+		int componentCount = components.Length;
+		for (int i = 0; i < componentCount; i++)
 		{
 			Behaviour behaviour = components[i];
 			int count = graphicsOption.optionComponents.Count;
@@ -738,10 +738,10 @@ public class GraphicsManager : MonoBehaviour
 	public static void GetNativeResolutionint(ref int width, ref int height)
 	{
 		Resolution[] resolutions = Screen.resolutions;
-		int num = resolutions.Length;
+		int resolutionCount = resolutions.Length;
 		width = 0;
 		height = 0;
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < resolutionCount; i++)
 		{
 			if (resolutions[i].width > width)
 			{
@@ -756,19 +756,19 @@ public class GraphicsManager : MonoBehaviour
 
 	public static Resolution[] GetResolutionsWithRatio(float ratio)
 	{
-		List<Resolution> list = new List<Resolution>(10);
+		List<Resolution> matching = new List<Resolution>(10);
 		Resolution[] resolutions = Screen.resolutions;
-		int num = resolutions.Length;
-		for (int i = 0; i < num; i++)
+		int resolutionCount = resolutions.Length;
+		for (int i = 0; i < resolutionCount; i++)
 		{
 			// Tolerance 0.03: for a 16:9 ratio (1.778), 1920x1080 and 1366x768 (1.779) pass, while
 			// 16:10 (1.6) fails.
 			if (Mathf.Abs((float)resolutions[i].width * 1f / ((float)resolutions[i].height * 1f) - ratio) < 0.03f)
 			{
-				list.Add(resolutions[i]);
+				matching.Add(resolutions[i]);
 			}
 		}
-		return list.ToArray();
+		return matching.ToArray();
 	}
 
 	public static Dictionary<short, GraphicsManager.GraphicsOption> GraphicsOptions = new Dictionary<short, GraphicsManager.GraphicsOption>(50);
