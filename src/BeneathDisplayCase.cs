@@ -205,9 +205,9 @@ public class BeneathDisplayCase : WorldButtonAction
                 }
                 else
                 {
-                    string text = LocalisationManager.TranslateAndReplace("collect {REPLITEM}", "{REPLITEM}", itemInfo.name);
+                    string collectText = LocalisationManager.TranslateAndReplace("collect {REPLITEM}", "{REPLITEM}", itemInfo.name);
                     string description = itemInfo.description;
-                    GetComponent<WorldButton>().interactUIText = text;
+                    GetComponent<WorldButton>().interactUIText = collectText;
                     GetComponent<WorldButton>().interactUIDescription = description;
 
                     textType = 1;
@@ -259,8 +259,8 @@ public class BeneathDisplayCase : WorldButtonAction
             unbrokenGlass.GetComponent<Renderer>().enabled = !isFreebie;
             unbrokenTop.GetComponent<Renderer>().enabled = !isFreebie;
 
-            string text2 = String.Format(LocalisationManager.TranslateAndReplace("take {REPLITEM}", "{REPLITEM}", LocalisationManager.UppercaseFirst(LocalisationManager.Translate(Names[_type]))));
-            GetComponent<WorldButton>().interactUIText = text2;
+            string takeText = String.Format(LocalisationManager.TranslateAndReplace("take {REPLITEM}", "{REPLITEM}", LocalisationManager.UppercaseFirst(LocalisationManager.Translate(Names[_type]))));
+            GetComponent<WorldButton>().interactUIText = takeText;
             GetComponent<WorldButton>().interactUIDescription = string.Empty;
 
             textType = 3;
@@ -275,13 +275,13 @@ public class BeneathDisplayCase : WorldButtonAction
     {
         if (textType == 0)
         {
-            string text = String.Format(textGoldReplace, playerHasCoupon ? "0" : regularGoldAmount.ToString());
-            GetComponent<WorldButton>().interactUIText = text;
+            string priceText = String.Format(textGoldReplace, playerHasCoupon ? "0" : regularGoldAmount.ToString());
+            GetComponent<WorldButton>().interactUIText = priceText;
         }
         else if (textType == 2)
         {
-            string text2 = String.Format(textGoldReplace, playerHasCoupon ? "0" : regularGoldAmount.ToString());
-            GetComponent<WorldButton>().interactUIText = text2;
+            string priceText = String.Format(textGoldReplace, playerHasCoupon ? "0" : regularGoldAmount.ToString());
+            GetComponent<WorldButton>().interactUIText = priceText;
         }
     }
 }
