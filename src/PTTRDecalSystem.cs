@@ -624,17 +624,17 @@ public class PTTRDecalSystem : MonoBehaviour
         /// </summary>
         public bool Raycast(Vector3 rayOrigin, Vector3 rayDirection, out float enter)
         {
-            float num = this.normal.x * rayDirection.x + this.normal.y * rayDirection.y + this.normal.z * rayDirection.z;
+            float normalDotDirection = this.normal.x * rayDirection.x + this.normal.y * rayDirection.y + this.normal.z * rayDirection.z;
             bool result;
-            if (Mathf.Abs(num) < Mathf.Epsilon)
+            if (Mathf.Abs(normalDotDirection) < Mathf.Epsilon)
             {
                 enter = 0f;
                 result = false;
             }
             else
             {
-                float num2 = this.normal.x * rayOrigin.x + this.normal.y * rayOrigin.y + this.normal.z * rayOrigin.z + this.distance;
-                enter = -(num2 / num);
+                float originDistance = this.normal.x * rayOrigin.x + this.normal.y * rayOrigin.y + this.normal.z * rayOrigin.z + this.distance;
+                enter = -(originDistance / normalDotDirection);
                 result = (enter >= 0f);
             }
             return result;
@@ -645,8 +645,8 @@ public class PTTRDecalSystem : MonoBehaviour
         /// </summary>
         public bool GetSide(Vector3 point)
         {
-            float num = this.normal.x * point.x + this.normal.y * point.y + this.normal.z * point.z + this.distance;
-            return num >= 0d;
+            float signedDistance = this.normal.x * point.x + this.normal.y * point.y + this.normal.z * point.z + this.distance;
+            return signedDistance >= 0d;
         }
     }
 
