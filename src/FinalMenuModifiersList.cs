@@ -42,21 +42,21 @@ public class FinalMenuModifiersList : MonoBehaviour
     private void Setup()
     {
         this.modifiersBitmask = LevelModifiers.ModifiersBitmask;
-        int num;
-        string[] activeNames = LevelModifiers.GetActiveNames(this.isForUGCLevels, out num);
-        int num2 = num;
-        string text = "";
-        if (num2 > 0)
+        int activeCount;
+        string[] activeNames = LevelModifiers.GetActiveNames(this.isForUGCLevels, out activeCount);
+        int nameCount = activeCount;
+        string modifierLines = "";
+        if (nameCount > 0)
         {
             // Each line but the last ends in a newline. The last name is translated without being
             // upper-cased first.
-            for (int i = 0; i < num2 - 1; i++)
+            for (int i = 0; i < nameCount - 1; i++)
             {
-                text = text + LocalisationManager.Translate(activeNames[i].ToUpper()).ToUpper() + "\n";
+                modifierLines = modifierLines + LocalisationManager.Translate(activeNames[i].ToUpper()).ToUpper() + "\n";
             }
-            text += LocalisationManager.Translate(activeNames[num2 - 1]).ToUpper();
+            modifierLines += LocalisationManager.Translate(activeNames[nameCount - 1]).ToUpper();
         }
-        this.listText.text = text;
+        this.listText.text = modifierLines;
         // Height is the text height plus 100 and never less than 300; 250 of text gives 350.
         this.containerTransform.sizeDelta = new Vector2(this.containerTransform.sizeDelta.x, Mathf.Max(300f, this.listText.preferredHeight + 100f));
     }
