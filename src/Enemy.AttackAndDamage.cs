@@ -216,11 +216,11 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 				EnemyAttackPlayer(attackDamage, attackRange, target != null && !target.Equals(null) && target.IsAPlayer(), byte.MaxValue);
 				if (NetworkManager.IsMultiplayer && target != null && !target.Equals(null) && target.IsAPlayer())
 				{
-					byte[] array = new byte[9];
-					Array.Copy(BitConverter.GetBytes(attackDamage), 0, array, 0, 4);
-					Array.Copy(BitConverter.GetBytes(attackRange), 0, array, 4, 4);
-					array[8] = checkMask;
-					CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Others, null, enemyIndex, 9, array);
+					byte[] packet = new byte[9];
+					Array.Copy(BitConverter.GetBytes(attackDamage), 0, packet, 0, 4);
+					Array.Copy(BitConverter.GetBytes(attackRange), 0, packet, 4, 4);
+					packet[8] = checkMask;
+					CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Others, null, enemyIndex, 9, packet);
 				}
 			}
 		}
@@ -341,20 +341,20 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		if (!sync || NetworkManager.IsSinglePlayerOrHost)
 		{
 			thisAnimator.SetInteger(animationHash, value);
-			byte[] array = new byte[8];
-			byte[] bytes = BitConverter.GetBytes(animationHash);
-			byte[] bytes2 = BitConverter.GetBytes(value);
-			array[0] = bytes[0];
-			array[1] = bytes[1];
-			array[2] = bytes[2];
-			array[3] = bytes[3];
-			array[4] = bytes2[0];
-			array[5] = bytes2[1];
-			array[6] = bytes2[2];
-			array[7] = bytes2[3];
+			byte[] packet = new byte[8];
+			byte[] hashBytes = BitConverter.GetBytes(animationHash);
+			byte[] valueBytes = BitConverter.GetBytes(value);
+			packet[0] = hashBytes[0];
+			packet[1] = hashBytes[1];
+			packet[2] = hashBytes[2];
+			packet[3] = hashBytes[3];
+			packet[4] = valueBytes[0];
+			packet[5] = valueBytes[1];
+			packet[6] = valueBytes[2];
+			packet[7] = valueBytes[3];
 			if (sync && NetworkManager.IsMultiplayerAndHost)
 			{
-				CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Others, null, enemyIndex, 44, array);
+				CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Others, null, enemyIndex, 44, packet);
 			}
 		}
 	}
@@ -424,8 +424,8 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		Vector3 hitDirectionLocal = base.transform.InverseTransformPoint(hitFromPoint);
 		if (impactHead && hitDirectionLocal.z > 0f && hitFromPoint.y + 0.2f < bodyPartHead.transform.position.y)
 		{
-			float num = Mathf.Abs(hitFromPoint.y + 0.2f - bodyPartHead.transform.position.y);
-			hitDirectionLocal.z += Mathf.Abs(num * 2f);
+			float headHeightGap = Mathf.Abs(hitFromPoint.y + 0.2f - bodyPartHead.transform.position.y);
+			hitDirectionLocal.z += Mathf.Abs(headHeightGap * 2f);
 		}
 		hitDirectionLocal.y = 0f;
 		hitDirectionLocal.Normalize();
@@ -520,13 +520,13 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		{
 			return;
 		}
-		Vector3 vector = new Vector3(BitConverter.ToSingle(data, 4), BitConverter.ToSingle(data, 8), BitConverter.ToSingle(data, 12));
+		Vector3 receivedHitPoint = new Vector3(BitConverter.ToSingle(data, 4), BitConverter.ToSingle(data, 8), BitConverter.ToSingle(data, 12));
 		Vector3 hitDirectionLocal = new Vector3(BitConverter.ToSingle(data, 16), BitConverter.ToSingle(data, 20), BitConverter.ToSingle(data, 24));
-		ushort value = BitConverter.ToUInt16(data, 28);
-		ushort value2 = BitConverter.ToUInt16(data, 30);
+		ushort packedForceDirection = BitConverter.ToUInt16(data, 28);
+		ushort packedForceMagnitude = BitConverter.ToUInt16(data, 30);
 		ulong playerID = NetworkManager.Instance.CurrentPacketSender.playerID;
-		Vector3 force = JALVIRIOCompression.DecompressDirectionVectorFromUInt16(value) * Mathf.HalfToFloat(value2);
-		Damage(damageAmount, vector, hitDirectionLocal, force, NetworkManager.Instance.GetNetPlayer(playerID).netPlayerModel);
+		Vector3 force = JALVIRIOCompression.DecompressDirectionVectorFromUInt16(packedForceDirection) * Mathf.HalfToFloat(packedForceMagnitude);
+		Damage(damageAmount, receivedHitPoint, hitDirectionLocal, force, NetworkManager.Instance.GetNetPlayer(playerID).netPlayerModel);
 	}
 
 	public virtual bool CanDamageVoxels()
@@ -549,8 +549,8 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		Enemy enemy = hittingCharacter?.GetEnemy();
 		if (amount > 0f && enemy != null && enemy.faction == faction && cantBeHurtByFriendlyEnemiesOfType != null && cantBeHurtByFriendlyEnemiesOfType.Length != 0)
 		{
-			int num = cantBeHurtByFriendlyEnemiesOfType.Length;
-			for (int i = 0; i < num; i++)
+			int immuneTypeCount = cantBeHurtByFriendlyEnemiesOfType.Length;
+			for (int i = 0; i < immuneTypeCount; i++)
 			{
 				if (cantBeHurtByFriendlyEnemiesOfType[i] == enemy.thisEnemyType)
 				{
@@ -577,17 +577,17 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		{
 			if (hitByMainPlayer)
 			{
-				byte[] array = new byte[32];
-				Array.Copy(BitConverter.GetBytes(amount), 0, array, 0, 4);
-				Array.Copy(BitConverter.GetBytes(hitPoint.x), 0, array, 4, 4);
-				Array.Copy(BitConverter.GetBytes(hitPoint.y), 0, array, 8, 4);
-				Array.Copy(BitConverter.GetBytes(hitPoint.z), 0, array, 12, 4);
-				Array.Copy(BitConverter.GetBytes(hitDirectionLocal.x), 0, array, 16, 4);
-				Array.Copy(BitConverter.GetBytes(hitDirectionLocal.y), 0, array, 20, 4);
-				Array.Copy(BitConverter.GetBytes(hitDirectionLocal.z), 0, array, 24, 4);
-				Array.Copy(BitConverter.GetBytes(JALVIRIOCompression.CompressDirectionVectorToUInt16(force.normalized)), 0, array, 28, 2);
-				Array.Copy(BitConverter.GetBytes(Mathf.FloatToHalf(force.magnitude)), 0, array, 30, 2);
-				CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Host, null, enemyIndex, 20, array);
+				byte[] packet = new byte[32];
+				Array.Copy(BitConverter.GetBytes(amount), 0, packet, 0, 4);
+				Array.Copy(BitConverter.GetBytes(hitPoint.x), 0, packet, 4, 4);
+				Array.Copy(BitConverter.GetBytes(hitPoint.y), 0, packet, 8, 4);
+				Array.Copy(BitConverter.GetBytes(hitPoint.z), 0, packet, 12, 4);
+				Array.Copy(BitConverter.GetBytes(hitDirectionLocal.x), 0, packet, 16, 4);
+				Array.Copy(BitConverter.GetBytes(hitDirectionLocal.y), 0, packet, 20, 4);
+				Array.Copy(BitConverter.GetBytes(hitDirectionLocal.z), 0, packet, 24, 4);
+				Array.Copy(BitConverter.GetBytes(JALVIRIOCompression.CompressDirectionVectorToUInt16(force.normalized)), 0, packet, 28, 2);
+				Array.Copy(BitConverter.GetBytes(Mathf.FloatToHalf(force.magnitude)), 0, packet, 30, 2);
+				CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Host, null, enemyIndex, 20, packet);
 				if (CheatsManager.WeakEnemies)
 				{
 					amount = 10000f;
