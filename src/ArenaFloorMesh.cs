@@ -56,86 +56,86 @@ public class ArenaFloorMesh : MonoBehaviour
 		FloorGrid floorGrid = Object.FindObjectOfType<FloorGrid>();
 		floorMesh = new Mesh();
 		Vector3 tilePosition = FloorGrid.GetTilePosition(0, 0);
-		Vector3 tilePosition2 = FloorGrid.GetTilePosition(19, 29);
+		Vector3 lastTilePosition = FloorGrid.GetTilePosition(19, 29);
 		// Half of a 1.9-unit tile, i.e. 0.95.
-		float num = 1.8999999f * 0.5f;
-		// Last z index. The final row stretches out to max.z - num so its quad ends at the border.
-		int num2 = 29;
-		List<Vector3> list = new List<Vector3>();
-		List<int> list2 = new List<int>();
-		list.Add(min);
-		list.Add(new Vector3(tilePosition.x - num, 0f, min.z));
-		list.Add(new Vector3(tilePosition.x - num, 0f, max.z));
-		list.Add(new Vector3(min.x, 0f, max.z));
-		AddQuad(ref list2, list.Count);
+		float halfTile = 1.8999999f * 0.5f;
+		// Last z index. The final row stretches out to max.z - halfTile so its quad ends at the border.
+		int lastRow = 29;
+		List<Vector3> vertices = new List<Vector3>();
+		List<int> triangles = new List<int>();
+		vertices.Add(min);
+		vertices.Add(new Vector3(tilePosition.x - halfTile, 0f, min.z));
+		vertices.Add(new Vector3(tilePosition.x - halfTile, 0f, max.z));
+		vertices.Add(new Vector3(min.x, 0f, max.z));
+		AddQuad(ref triangles, vertices.Count);
 		for (int i = 0; i < 20; i++)
 		{
-			Vector3 tilePosition3 = FloorGrid.GetTilePosition(i, 0);
-			Vector3 tilePosition4 = FloorGrid.GetTilePosition(i + 1, 0);
-			list.Add(new Vector3(tilePosition3.x + num, 0f, min.z));
-			list.Add(new Vector3(tilePosition4.x - num, 0f, min.z));
-			list.Add(new Vector3(tilePosition4.x - num, 0f, max.z));
-			list.Add(new Vector3(tilePosition3.x + num, 0f, max.z));
-			AddQuad(ref list2, list.Count);
+			Vector3 columnTile = FloorGrid.GetTilePosition(i, 0);
+			Vector3 nextColumnTile = FloorGrid.GetTilePosition(i + 1, 0);
+			vertices.Add(new Vector3(columnTile.x + halfTile, 0f, min.z));
+			vertices.Add(new Vector3(nextColumnTile.x - halfTile, 0f, min.z));
+			vertices.Add(new Vector3(nextColumnTile.x - halfTile, 0f, max.z));
+			vertices.Add(new Vector3(columnTile.x + halfTile, 0f, max.z));
+			AddQuad(ref triangles, vertices.Count);
 			for (int j = 0; j < 30; j++)
 			{
-				Vector3 tilePosition5 = FloorGrid.GetTilePosition(i, j);
+				Vector3 rowTile = FloorGrid.GetTilePosition(i, j);
 				if (j == 0)
 				{
-					// The first row starts at min.z + num, so after num is subtracted its quad
+					// The first row starts at min.z + halfTile, so after halfTile is subtracted its quad
 					// meets the border at min.z.
-					tilePosition5 = new Vector3(tilePosition5.x, 0f, min.z + num);
+					rowTile = new Vector3(rowTile.x, 0f, min.z + halfTile);
 				}
-				Vector3 vector2;
-				if (j == num2)
+				Vector3 nextRowTile;
+				if (j == lastRow)
 				{
-					vector2 = new Vector3(tilePosition5.x, 0f, max.z - num);
+					nextRowTile = new Vector3(rowTile.x, 0f, max.z - halfTile);
 				}
 				else
 				{
-					vector2 = FloorGrid.GetTilePosition(i, j + 1);
+					nextRowTile = FloorGrid.GetTilePosition(i, j + 1);
 				}
-				// A trap tile's quad starts at z + num instead of z - num, which cuts a 1.9-unit
+				// A trap tile's quad starts at z + halfTile instead of z - halfTile, which cuts a 1.9-unit
 				// hole. For a tile at z 10, the quad starts at 10.95 instead of 9.05.
-				if (floorGrid.HasTrap(i, j) && FloorGrid.PositionInsideOval(tilePosition5.x, tilePosition5.z))
+				if (floorGrid.HasTrap(i, j) && FloorGrid.PositionInsideOval(rowTile.x, rowTile.z))
 				{
-					list.Add(new Vector3(tilePosition5.x - num, 0f, tilePosition5.z + num));
-					list.Add(new Vector3(tilePosition5.x + num, 0f, tilePosition5.z + num));
-					list.Add(new Vector3(tilePosition5.x + num, 0f, vector2.z - num));
-					list.Add(new Vector3(tilePosition5.x - num, 0f, vector2.z - num));
+					vertices.Add(new Vector3(rowTile.x - halfTile, 0f, rowTile.z + halfTile));
+					vertices.Add(new Vector3(rowTile.x + halfTile, 0f, rowTile.z + halfTile));
+					vertices.Add(new Vector3(rowTile.x + halfTile, 0f, nextRowTile.z - halfTile));
+					vertices.Add(new Vector3(rowTile.x - halfTile, 0f, nextRowTile.z - halfTile));
 				}
 				else
 				{
-					list.Add(new Vector3(tilePosition5.x - num, 0f, tilePosition5.z - num));
-					list.Add(new Vector3(tilePosition5.x + num, 0f, tilePosition5.z - num));
-					list.Add(new Vector3(tilePosition5.x + num, 0f, vector2.z - num));
-					list.Add(new Vector3(tilePosition5.x - num, 0f, vector2.z - num));
+					vertices.Add(new Vector3(rowTile.x - halfTile, 0f, rowTile.z - halfTile));
+					vertices.Add(new Vector3(rowTile.x + halfTile, 0f, rowTile.z - halfTile));
+					vertices.Add(new Vector3(rowTile.x + halfTile, 0f, nextRowTile.z - halfTile));
+					vertices.Add(new Vector3(rowTile.x - halfTile, 0f, nextRowTile.z - halfTile));
 				}
-				AddQuad(ref list2, list.Count);
+				AddQuad(ref triangles, vertices.Count);
 			}
 		}
-		list.Add(new Vector3(tilePosition2.x + num, 0f, min.z));
-		list.Add(new Vector3(max.x, 0f, min.z));
-		list.Add(max);
-		list.Add(new Vector3(tilePosition2.x + num, 0f, max.z));
-		AddQuad(ref list2, list.Count);
+		vertices.Add(new Vector3(lastTilePosition.x + halfTile, 0f, min.z));
+		vertices.Add(new Vector3(max.x, 0f, min.z));
+		vertices.Add(max);
+		vertices.Add(new Vector3(lastTilePosition.x + halfTile, 0f, max.z));
+		AddQuad(ref triangles, vertices.Count);
 		// Every vertex faces straight up. UVs are the world X and Z coordinates, so the material
 		// tiles in world space; for example, (3, 0, 7) gets UV (3, 7).
 		Vector3 normalized = Vector3.up;
-		int count = list.Count;
-		Vector3[] array = new Vector3[count];
-		Vector2[] array2 = new Vector2[count];
+		int count = vertices.Count;
+		Vector3[] normals = new Vector3[count];
+		Vector2[] uvs = new Vector2[count];
 		Vector2 result = default(Vector2);
 		for (int k = 0; k < count; k++)
 		{
-			array[k] = normalized;
-			result.Set(list[k].x, list[k].z);
-			array2[k] = result;
+			normals[k] = normalized;
+			result.Set(vertices[k].x, vertices[k].z);
+			uvs[k] = result;
 		}
-		floorMesh.SetVertices(list);
-		floorMesh.normals = array;
-		floorMesh.uv = array2;
-		floorMesh.SetTriangles(list2, 0);
+		floorMesh.SetVertices(vertices);
+		floorMesh.normals = normals;
+		floorMesh.uv = uvs;
+		floorMesh.SetTriangles(triangles, 0);
 		floorMesh.RecalculateBounds();
 		GetComponent<MeshFilter>().sharedMesh = floorMesh;
 	}
@@ -166,7 +166,7 @@ public class ArenaFloorMesh : MonoBehaviour
 	public void CreateFloorMeshNoFuckOff()
 	{
 		floorMesh = new Mesh();
-		List<Gap> list = new List<Gap>(4);
+		List<Gap> columnGaps = new List<Gap>(4);
 		for (int i = 0; i < 20; i++)
 		{
 			for (int j = 0; j < 30; j++)
@@ -174,10 +174,10 @@ public class ArenaFloorMesh : MonoBehaviour
 				Gap gap = gaps[i, j];
 				if (gap != null)
 				{
-					list.Add(gap);
+					columnGaps.Add(gap);
 				}
 			}
-			list.Clear();
+			columnGaps.Clear();
 		}
 		GetComponent<MeshFilter>().sharedMesh = floorMesh;
 	}
