@@ -166,10 +166,10 @@ public class SlidingDoors : MonoBehaviour
 		}
 		if (mainPlayerRigidbody != null)
 		{
-			float num = Vector3.SqrMagnitude(mainPlayerRigidbody.position - triggerCenter);
+			float distanceSqr = Vector3.SqrMagnitude(mainPlayerRigidbody.position - triggerCenter);
 			// The flag makes enter and leave fire once per crossing, so the network message is
 			// sent only on change and not every frame.
-			if (num < openDistanceSqr && !playerInRange)
+			if (distanceSqr < openDistanceSqr && !playerInRange)
 			{
 				playerInRange = true;
 				AddRigidbodyInRange(mainPlayerRigidbody);
@@ -179,7 +179,7 @@ public class SlidingDoors : MonoBehaviour
 					NetworkManager.Instance.SendBasicMessage(reliable: true, NetworkManager.SendTarget.Others, null, PTTRNet.TwoByteArray(1, doorID, 35), 35);
 				}
 			}
-			else if (num > openDistanceSqr && playerInRange)
+			else if (distanceSqr > openDistanceSqr && playerInRange)
 			{
 				playerInRange = false;
 				RemoveRigidbodyInRange(mainPlayerRigidbody);
@@ -219,19 +219,19 @@ public class SlidingDoors : MonoBehaviour
 
 	public float GetOpenAmount()
 	{
-		float num = 0f;
+		float openAmount = 0f;
 		if (state == State.Open || state == State.Closing)
 		{
 			// The first 30% of the open clip counts as still shut, so the value only climbs from 0
 			// to 1 over the remaining 70%; at 0.65 normalized time it is 0.5.
-			num = Mathf.Clamp01((animationOpenState.normalizedTime - 0.3f) / 0.7f);
+			openAmount = Mathf.Clamp01((animationOpenState.normalizedTime - 0.3f) / 0.7f);
 		}
 		else if (state == State.Closed || state == State.Opening)
 		{
 			// The close clip reaches fully shut at 70% of its length; at 0.35 it returns 0.5.
-			num = 1f - Mathf.InverseLerp(0f, 0.7f, animationCloseState.normalizedTime);
+			openAmount = 1f - Mathf.InverseLerp(0f, 0.7f, animationCloseState.normalizedTime);
 		}
-		return num;
+		return openAmount;
 	}
 
 	public bool IsACharacterInRange()
