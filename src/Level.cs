@@ -88,9 +88,9 @@ public class Level : MonoBehaviour
     {
         // Only the center is transformed; the extents are used unscaled and unrotated in world
         // axes. Requires a live Instance.
-        Vector3 vector = Instance.transform.TransformPoint(Instance.levelBounds.center);
+        Vector3 boundsCenter = Instance.transform.TransformPoint(Instance.levelBounds.center);
         Vector3 extents = Instance.levelBounds.extents;
-        return new Vector3(vector.x + Random.Range(-extents.x, extents.x), vector.y + Random.Range(-extents.y, extents.y), vector.z + Random.Range(-extents.z, extents.z));
+        return new Vector3(boundsCenter.x + Random.Range(-extents.x, extents.x), boundsCenter.y + Random.Range(-extents.y, extents.y), boundsCenter.z + Random.Range(-extents.z, extents.z));
     }
 
     public static Vector3 GetRandomPositionWithinRange(Vector3 center, float radius)
@@ -118,10 +118,10 @@ public class Level : MonoBehaviour
                 {
                     navGraph.GetNodes(delegate(GraphNode node)
                     {
-                        Vector3 vector = (Vector3)node.position;
-                        if (vector.y - lowestHeight < 0f)
+                        Vector3 nodePosition = (Vector3)node.position;
+                        if (nodePosition.y - lowestHeight < 0f)
                         {
-                            lowestHeight = vector.y;
+                            lowestHeight = nodePosition.y;
                         }
                         return true;
                     });
