@@ -22,13 +22,13 @@ public class EnableComponentsAfterTime : MonoBehaviour
 		// Nothing changes if this component was disabled before the time ran out.
 		if (base.enabled)
 		{
-			int num = behaviours.Length;
-			for (int j = 0; j < num; j++)
+			int behaviourCount = behaviours.Length;
+			for (int j = 0; j < behaviourCount; j++)
 			{
 				behaviours[j].enabled = doEnable;
 			}
-			int num2 = colliders.Length;
-			for (int k = 0; k < num2; k++)
+			int colliderCount = colliders.Length;
+			for (int k = 0; k < colliderCount; k++)
 			{
 				colliders[k].enabled = doEnable;
 			}
