@@ -102,15 +102,15 @@ public class BeneathEnchantStation : MonoBehaviour
             Vector3 normalized = (base.transform.position - CharacterManager.player.transform.position).normalized;
             if (Vector3.Dot(CharacterManager.player.transform.forward, normalized) > 0.2f)
             {
-                bool flag = CharacterManager.player.HasHeldWeapons();
-                bool flag2 = CharacterManager.player.HeldWeaponsAreEnchanted();
+                bool hasWeapons = CharacterManager.player.HasHeldWeapons();
+                bool weaponsEnchanted = CharacterManager.player.HeldWeaponsAreEnchanted();
                 // No weapons takes precedence over already enchanted, and neither of these prompts
                 // accepts input.
-                if (!flag)
+                if (!hasWeapons)
                 {
                     InteractUI.ShowInteract(this.interactionTextNoWeapons, true, null, true);
                 }
-                else if (flag2)
+                else if (weaponsEnchanted)
                 {
                     InteractUI.ShowInteract(this.interactionTextAlready, true, null, true);
                 }
@@ -152,10 +152,10 @@ public class BeneathEnchantStation : MonoBehaviour
 
     private void OnTriggerEnter(Collider other)
     {
-        PTTRPlayer component = other.GetComponent<PTTRPlayer>();
+        PTTRPlayer player = other.GetComponent<PTTRPlayer>();
         // Dead players are ignored on both enter and exit, so a player who dies inside leaves
         // playerIsInside set.
-        if (component && component.health > 0f)
+        if (player && player.health > 0f)
         {
             this.playerIsInside = true;
             this.animator.enabled = true;
@@ -164,8 +164,8 @@ public class BeneathEnchantStation : MonoBehaviour
 
     private void OnTriggerExit(Collider other)
     {
-        PTTRPlayer component = other.GetComponent<PTTRPlayer>();
-        if (component && component.health > 0f)
+        PTTRPlayer player = other.GetComponent<PTTRPlayer>();
+        if (player && player.health > 0f)
         {
             this.playerIsInside = false;
         }
