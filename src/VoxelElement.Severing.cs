@@ -512,10 +512,10 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 					}
 					transform.SetParent(null, true);
 					transform.position = position;
-					Rigidbody component = transform.GetComponent<Rigidbody>();
-					if ((bool)component)
+					Rigidbody detachedRigidbody = transform.GetComponent<Rigidbody>();
+					if ((bool)detachedRigidbody)
 					{
-						component.MovePosition(position);
+						detachedRigidbody.MovePosition(position);
 					}
 					hasParent = false;
 				}
@@ -570,11 +570,11 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 					connection.other.transform.SetParent(null, true);
 					if (thisRigidbody != null)
 					{
-						Joint component = connection.other.GetComponent<Joint>();
-						if (component != null)
+						Joint joint = connection.other.GetComponent<Joint>();
+						if (joint != null)
 						{
-							component.connectedBody = null;
-							UnityEngine.Object.Destroy(component);
+							joint.connectedBody = null;
+							UnityEngine.Object.Destroy(joint);
 						}
 					}
 					if ((bool)ragdoll)
@@ -594,9 +594,9 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 			{
 				if ((bool)connection.other)
 				{
-					if (GetVoxelElementFromGameObject(connection.other.gameObject, out var voxelElement2))
+					if (GetVoxelElementFromGameObject(connection.other.gameObject, out var otherElement))
 					{
-						voxelElement2.RemoveConnection(transform);
+						otherElement.RemoveConnection(transform);
 					}
 					if (!connection.dontSeverIfThisIsLost)
 					{
@@ -631,26 +631,26 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 			}
 			else if (controlledByCombinedMesh && (bool)controllingCombinedMesh)
 			{
-				MeshFilter component = connection.other.GetComponent<MeshFilter>();
-				if ((bool)component)
+				MeshFilter meshFilter = connection.other.GetComponent<MeshFilter>();
+				if ((bool)meshFilter)
 				{
-					controllingCombinedMesh.RemoveMeshFilter(component);
-					MeshRenderer component2 = component.GetComponent<MeshRenderer>();
-					if ((bool)component2)
+					controllingCombinedMesh.RemoveMeshFilter(meshFilter);
+					MeshRenderer meshRenderer = meshFilter.GetComponent<MeshRenderer>();
+					if ((bool)meshRenderer)
 					{
-						component2.enabled = true;
+						meshRenderer.enabled = true;
 					}
 				}
 				if ((bool)connection.otherExtra)
 				{
-					component = connection.otherExtra.GetComponent<MeshFilter>();
-					if ((bool)component)
+					meshFilter = connection.otherExtra.GetComponent<MeshFilter>();
+					if ((bool)meshFilter)
 					{
-						controllingCombinedMesh.RemoveMeshFilter(component);
-						MeshRenderer component3 = component.GetComponent<MeshRenderer>();
-						if ((bool)component3)
+						controllingCombinedMesh.RemoveMeshFilter(meshFilter);
+						MeshRenderer extraMeshRenderer = meshFilter.GetComponent<MeshRenderer>();
+						if ((bool)extraMeshRenderer)
 						{
-							component3.enabled = true;
+							extraMeshRenderer.enabled = true;
 						}
 					}
 				}
@@ -696,28 +696,28 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 	/// </summary>
 	private void DeleteReliantObjects(Connection connection)
 	{
-		int num = ((connection.connectionReliantGameObjects != null) ? connection.connectionReliantGameObjects.Length : 0);
-		for (int i = 0; i < num; i++)
+		int reliantCount = ((connection.connectionReliantGameObjects != null) ? connection.connectionReliantGameObjects.Length : 0);
+		for (int i = 0; i < reliantCount; i++)
 		{
-			GameObject gameObject = connection.connectionReliantGameObjects[i];
-			if (gameObject == null)
+			GameObject reliantObject = connection.connectionReliantGameObjects[i];
+			if (reliantObject == null)
 			{
 				continue;
 			}
 			if (controlledByCombinedMesh)
 			{
-				MeshFilter component = gameObject.GetComponent<MeshFilter>();
-				if ((bool)component)
+				MeshFilter meshFilter = reliantObject.GetComponent<MeshFilter>();
+				if ((bool)meshFilter)
 				{
-					controllingCombinedMesh.RemoveMeshFilter(component);
+					controllingCombinedMesh.RemoveMeshFilter(meshFilter);
 				}
 			}
 			else if ((bool)enemy && (bool)enemy.VoxelMeshCombined)
 			{
-				MeshFilter component2 = gameObject.GetComponent<MeshFilter>();
-				if ((bool)component2)
+				MeshFilter meshFilter = reliantObject.GetComponent<MeshFilter>();
+				if ((bool)meshFilter)
 				{
-					enemy.VoxelMeshCombined.RemoveMeshFilter(component2);
+					enemy.VoxelMeshCombined.RemoveMeshFilter(meshFilter);
 				}
 			}
 		}
