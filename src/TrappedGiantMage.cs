@@ -38,23 +38,23 @@ public class TrappedGiantMage : MonoBehaviour
 		Material tendrilMat = new Material(this.tendrilRenderers[0].sharedMaterial);
 		for (int i = 0; i < this.tendrilRenderers.Length; i++)
 		{
-			Material[] array = this.tendrilRenderers[i].sharedMaterials;
+			Material[] materials = this.tendrilRenderers[i].sharedMaterials;
 			// Only slot 0 is replaced on renderers that have several materials; the other slots
 			// are kept.
-			if (array.Length == 1)
+			if (materials.Length == 1)
 			{
 				this.tendrilRenderers[i].sharedMaterial = tendrilMat;
 			}
 			else
 			{
-				array[0] = tendrilMat;
-				this.tendrilRenderers[i].sharedMaterials = array;
+				materials[0] = tendrilMat;
+				this.tendrilRenderers[i].sharedMaterials = materials;
 			}
 		}
 		VoxelElement[] componentsInChildren = base.GetComponentsInChildren<VoxelElement>();
 		int j = 0;
-		int num = componentsInChildren.Length;
-		while (j < num)
+		int elementCount = componentsInChildren.Length;
+		while (j < elementCount)
 		{
 			componentsInChildren[j].RemoveAllNonBone();
 			j++;
