@@ -6,13 +6,13 @@ public class RatioBasedUIDisplay : MonoBehaviour
 	private void LateUpdate()
 	{
 		// This is true for aspect ratios narrower than 16:9; exactly 16:9 counts as not below.
-		bool flag = (float)Screen.width / (float)Screen.height < 1.7777778f;
-		if (this.forBelow16By9 && !flag)
+		bool below16By9 = (float)Screen.width / (float)Screen.height < 1.7777778f;
+		if (this.forBelow16By9 && !below16By9)
 		{
 			this.image.enabled = false;
 			return;
 		}
-		if (!this.forBelow16By9 && flag)
+		if (!this.forBelow16By9 && below16By9)
 		{
 			this.image.enabled = false;
 			return;
