@@ -57,8 +57,8 @@ public class NearbyEnemyTriggerBeneath : MonoBehaviour
 
     public void AlertEnemies()
     {
-        int num = this.enemies.Count;
-        for (int i = 0; i < num; i++)
+        int enemyCount = this.enemies.Count;
+        for (int i = 0; i < enemyCount; i++)
         {
             Enemy ene = this.enemies[i];
             // Destroyed, dead or already fighting enemies are removed, and the loop stays on the
@@ -67,7 +67,7 @@ public class NearbyEnemyTriggerBeneath : MonoBehaviour
             {
                 this.enemies.Remove(ene);
                 i--;
-                num--;
+                enemyCount--;
                 continue;
             }
 
@@ -96,7 +96,7 @@ public class NearbyEnemyTriggerBeneath : MonoBehaviour
                 // Alerted enemies are removed so they don't start combat twice.
                 this.enemies.Remove(ene);
                 i--;
-                num--;
+                enemyCount--;
             }
         }
     }
