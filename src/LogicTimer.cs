@@ -138,11 +138,11 @@ public class LogicTimer : MonoBehaviour
             {
                 return;
             }
-            int num = enemies.Length;
-            if (num > 0)
+            int enemyCount = enemies.Length;
+            if (enemyCount > 0)
             {
                 EntityManager.StartCombat();
-                for (int j = 0; j < num; j++)
+                for (int j = 0; j < enemyCount; j++)
                 {
                     if (enemies[j] != null)
                     {
