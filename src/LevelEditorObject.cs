@@ -112,28 +112,28 @@ public class LevelEditorObject
     /// bytes; without it, 30.
     /// </summary>
     public virtual byte[] Serialize(bool noIndex) {
-        byte[] array;
-        int num;
+        byte[] data;
+        int byteShift;
         if (noIndex) {
-            array = new byte[30];
+            data = new byte[30];
             // A base of -2 shifts every later offset down by two, so objectIndex lands at byte 0
             // when the id is left out.
-            num = -2;
+            byteShift = -2;
         } else {
-            array = new byte[32];
-            num = 0;
-            Array.Copy(BitConverter.GetBytes(id), 0, array, 0, 2);
+            data = new byte[32];
+            byteShift = 0;
+            Array.Copy(BitConverter.GetBytes(id), 0, data, 0, 2);
         }
         // Raw fields are written, not the properties, so NaN values pass through unchanged here.
-        Array.Copy(BitConverter.GetBytes(objectIndex), 0, array, 2 + num, 2);
-        Array.Copy(BitConverter.GetBytes(positionX), 0, array, 4 + num, 4);
-        Array.Copy(BitConverter.GetBytes(positionY), 0, array, 8 + num, 4);
-        Array.Copy(BitConverter.GetBytes(positionZ), 0, array, 12 + num, 4);
-        Array.Copy(BitConverter.GetBytes(rotationX), 0, array, 16 + num, 4);
-        Array.Copy(BitConverter.GetBytes(rotationY), 0, array, 20 + num, 4);
-        Array.Copy(BitConverter.GetBytes(rotationZ), 0, array, 24 + num, 4);
-        Array.Copy(BitConverter.GetBytes(rotationW), 0, array, 28 + num, 4);
-        return array;
+        Array.Copy(BitConverter.GetBytes(objectIndex), 0, data, 2 + byteShift, 2);
+        Array.Copy(BitConverter.GetBytes(positionX), 0, data, 4 + byteShift, 4);
+        Array.Copy(BitConverter.GetBytes(positionY), 0, data, 8 + byteShift, 4);
+        Array.Copy(BitConverter.GetBytes(positionZ), 0, data, 12 + byteShift, 4);
+        Array.Copy(BitConverter.GetBytes(rotationX), 0, data, 16 + byteShift, 4);
+        Array.Copy(BitConverter.GetBytes(rotationY), 0, data, 20 + byteShift, 4);
+        Array.Copy(BitConverter.GetBytes(rotationZ), 0, data, 24 + byteShift, 4);
+        Array.Copy(BitConverter.GetBytes(rotationW), 0, data, 28 + byteShift, 4);
+        return data;
     }
 
     /// <summary>
