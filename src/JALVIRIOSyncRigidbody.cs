@@ -398,8 +398,8 @@ public class JALVIRIOSyncRigidbody : MonoBehaviour
 		ushort velocityMagnitude = 0;
 		ushort angularDirection = 0;
 		ushort angularMagnitude = 0;
-		byte[] array = new byte[9];
-		array[0] = (byte)(desiredKinematic ? 1 : 0);
+		byte[] packet = new byte[9];
+		packet[0] = (byte)(desiredKinematic ? 1 : 0);
 		if (!mRbVal.IsSleeping())
 		{
 			float magnitude = mRbVal.velocity.magnitude;
@@ -407,19 +407,19 @@ public class JALVIRIOSyncRigidbody : MonoBehaviour
 			{
 				velocityDirection = JALVIRIOCompression.CompressDirectionVectorToUInt16(mRbVal.velocity / magnitude);
 				velocityMagnitude = Mathf.FloatToHalf(magnitude);
-				float magnitude2 = mRbVal.angularVelocity.magnitude;
-				if (Mathf.Abs(magnitude2) > 0.1f)
+				float angularSpeed = mRbVal.angularVelocity.magnitude;
+				if (Mathf.Abs(angularSpeed) > 0.1f)
 				{
-					angularDirection = JALVIRIOCompression.CompressDirectionVectorToUInt16(mRbVal.angularVelocity / magnitude2);
-					angularMagnitude = Mathf.FloatToHalf(magnitude2);
+					angularDirection = JALVIRIOCompression.CompressDirectionVectorToUInt16(mRbVal.angularVelocity / angularSpeed);
+					angularMagnitude = Mathf.FloatToHalf(angularSpeed);
 				}
 			}
 		}
-		Array.Copy(BitConverter.GetBytes(velocityDirection), 0, array, 1, 2);
-		Array.Copy(BitConverter.GetBytes(velocityMagnitude), 0, array, 3, 2);
-		Array.Copy(BitConverter.GetBytes(angularDirection), 0, array, 5, 2);
-		Array.Copy(BitConverter.GetBytes(angularMagnitude), 0, array, 7, 2);
-		return array;
+		Array.Copy(BitConverter.GetBytes(velocityDirection), 0, packet, 1, 2);
+		Array.Copy(BitConverter.GetBytes(velocityMagnitude), 0, packet, 3, 2);
+		Array.Copy(BitConverter.GetBytes(angularDirection), 0, packet, 5, 2);
+		Array.Copy(BitConverter.GetBytes(angularMagnitude), 0, packet, 7, 2);
+		return packet;
 	}
 
 	/// <summary>
@@ -432,13 +432,13 @@ public class JALVIRIOSyncRigidbody : MonoBehaviour
 		Vector3 up = rot * PrideTor.Vector3Up;
 		ushort forwardCompressed = JALVIRIOCompression.CompressDirectionVectorToUInt16(forward);
 		ushort upCompressed = JALVIRIOCompression.CompressDirectionVectorToUInt16(up);
-		byte[] array = new byte[13];
-		array[0] = syncId;
+		byte[] packet = new byte[13];
+		packet[0] = syncId;
 		syncId++;
-		PTTRNet.CompressPosition(pos, ref array, 1, desiredKinematic);
-		Array.Copy(BitConverter.GetBytes(forwardCompressed), 0, array, 9, 2);
-		Array.Copy(BitConverter.GetBytes(upCompressed), 0, array, 11, 2);
-		return array;
+		PTTRNet.CompressPosition(pos, ref packet, 1, desiredKinematic);
+		Array.Copy(BitConverter.GetBytes(forwardCompressed), 0, packet, 9, 2);
+		Array.Copy(BitConverter.GetBytes(upCompressed), 0, packet, 11, 2);
+		return packet;
 	}
 
 	[RFC(50)]
@@ -472,7 +472,7 @@ public class JALVIRIOSyncRigidbody : MonoBehaviour
 		}
 		Vector3 forward = JALVIRIOCompression.DecompressDirectionVectorFromUInt16(forwardCompressed);
 		Vector3 up = JALVIRIOCompression.DecompressDirectionVectorFromUInt16(upCompressed);
-		Quaternion quaternion = Quaternion.LookRotation(forward, up);
+		Quaternion receivedRotation = Quaternion.LookRotation(forward, up);
 		if (doLOD)
 		{
 			float sqrDistance = Vector3.SqrMagnitude(pos - EntityManager.MainPlayerTransform.position);
@@ -484,13 +484,13 @@ public class JALVIRIOSyncRigidbody : MonoBehaviour
 		}
 		numSyncPacketsReceived++;
 		netNextPosition = pos;
-		netNextRotation = quaternion;
+		netNextRotation = receivedRotation;
 		// Each record is scheduled one interval in the future, so the remote copy trails by one
 		// send period and has a target to ease toward.
 		netNextTime = Time.realtimeSinceStartup + currentUpdateRate;
 		netIndex = (netIndex + 1) % 4;
 		netPositions[netIndex] = pos;
-		netRotations[netIndex] = quaternion;
+		netRotations[netIndex] = receivedRotation;
 		netTimes[netIndex] = netNextTime;
 		if (NetworkManager.IsMultiplayerAndNotHost)
 		{
