@@ -140,9 +140,9 @@ public class GraphicsMenuButtonResolution : FinalMenuScrollerGraphicsOption
 
     public static string[] ConvertResolutionsToStringList(Resolution[] resolutions)
     {
-        int num = resolutions.Length;
-        string[] ret = new string[num];
-        for (int c = 0; c < num; c++)
+        int resolutionCount = resolutions.Length;
+        string[] ret = new string[resolutionCount];
+        for (int c = 0; c < resolutionCount; c++)
         {
             string ratioString;
             // Ratios within 0.03 of a known one are labelled, e.g. 1366x768 gives 1.778, which is
