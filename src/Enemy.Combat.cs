@@ -429,11 +429,11 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 			float tRecip = 1f / t;
 			while (t > 0f)
 			{
-				float num = 1f - t * tRecip;
+				float transitionProgress = 1f - t * tRecip;
 				if (hasAnimator && doAnimatorControllerChanges && !hasChangedToCombatAnimation)
 				{
-					SetAnimatorLayerWeight(2, Mathf.LerpUnclamped(nonCombatWeightStart, nonCombatWeightGoal, num));
-					SetAnimatorLayerWeight(3, Mathf.LerpUnclamped(nonCombatWeightStart, nonCombatWeightGoal, num));
+					SetAnimatorLayerWeight(2, Mathf.LerpUnclamped(nonCombatWeightStart, nonCombatWeightGoal, transitionProgress));
+					SetAnimatorLayerWeight(3, Mathf.LerpUnclamped(nonCombatWeightStart, nonCombatWeightGoal, transitionProgress));
 				}
 
 				// The countdown is scaled by stunnedSpeed, so a slowed enemy takes longer to
