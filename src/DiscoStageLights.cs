@@ -30,9 +30,9 @@ public class DiscoStageLights : MonoBehaviour
 		// 0.02 to 0.5 seconds.
 		while (base.enabled)
 		{
-			bool flag = UnityEngine.Random.Range(0, 2) == 1;
-			thisLight.enabled = flag;
-			bulbRenderer.sharedMaterials = (flag ? lightsOnMaterials : lightsOffMaterials);
+			bool lightOn = UnityEngine.Random.Range(0, 2) == 1;
+			thisLight.enabled = lightOn;
+			bulbRenderer.sharedMaterials = (lightOn ? lightsOnMaterials : lightsOffMaterials);
 			yield return new WaitForSeconds(UnityEngine.Random.Range(0.02f, 0.5f));
 		}
 	}
