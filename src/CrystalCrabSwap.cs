@@ -8,7 +8,7 @@ public class CrystalCrabSwap : MonoBehaviour
 {
 	public void Start()
 	{
-		float num = UnityEngine.Random.Range(1.3f, 1.5f);
-		base.transform.localScale = new Vector3(num, num, num);
+		float scale = UnityEngine.Random.Range(1.3f, 1.5f);
+		base.transform.localScale = new Vector3(scale, scale, scale);
 	}
 }
