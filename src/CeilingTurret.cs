@@ -98,11 +98,11 @@ public class CeilingTurret : MonoBehaviour
 			float z = Mathf.Sqrt(this.relativeAimTargetCurrent.x * this.relativeAimTargetCurrent.x + this.relativeAimTargetCurrent.z * this.relativeAimTargetCurrent.z);
 			// Pitch target: height y and horizontal distance z. The IK solver updates only when
 			// these change.
-			Vector3 vector = new Vector3(0f, y, z);
-			if (vector.y != this.previousPosition.y || vector.z != this.previousPosition.z)
+			Vector3 aimPosition = new Vector3(0f, y, z);
+			if (aimPosition.y != this.previousPosition.y || aimPosition.z != this.previousPosition.z)
 			{
-				this.previousPosition = vector;
-				this.aimTarget.localPosition = vector;
+				this.previousPosition = aimPosition;
+				this.aimTarget.localPosition = aimPosition;
 				this.aimIK.solver.Update();
 			}
 			if (this.doSound)
