@@ -140,9 +140,9 @@ public class AOEZone : MonoBehaviour
 			{
 				// The result may include enemies outside the radius, so each one is checked again
 				// below. The ref list is reused to avoid allocating.
-				int num = SpatialPartitioning.GetEnemies(position, radius, ref enemies);
+				int enemyCount = SpatialPartitioning.GetEnemies(position, radius, ref enemies);
 				nextDamageTime += redamageTime;
-				for (int i = 0; i < num; i++)
+				for (int i = 0; i < enemyCount; i++)
 				{
 					Enemy enemy = enemies[i];
 					if (enemy && !enemy.isDead &&
@@ -155,7 +155,7 @@ public class AOEZone : MonoBehaviour
 					}
 					else
 					{
-						// Removing in place means i and num step back so the next enemy is not
+						// Removing in place means i and enemyCount step back so the next enemy is not
 						// skipped.
 						enemies.RemoveAt(i);
 						
@@ -165,7 +165,7 @@ public class AOEZone : MonoBehaviour
 						}
 						
 						i--;
-						num--;
+						enemyCount--;
 						numEnemiesHit--;
 					}
 				}
