@@ -337,9 +337,9 @@ public class EnemyMinionShardLord : EnemyBeneathMelee
                 }
             }
             float attackRange = 0.4f;
-            int num = 0;
-            bool flag = true;
-            bool flag2 = true;
+            int checkRange = 0;
+            bool checkBlock = true;
+            bool checkFacing = true;
             // When the beam hits a held weapon or shield, it aims at the holder's position instead
             // of the raw hit point.
             Vector3 point = (weaponBase != null && weaponBase.held) ? weaponBase.characterHolding.GetTransform().position : e.Hit.point;
@@ -350,9 +350,9 @@ public class EnemyMinionShardLord : EnemyBeneathMelee
             // EnemyAttackPlayer reads it, so it must be set before that call.
             attackHelper.position = point - normalized * 0.1f;
             attackHelper.rotation = Quaternion.LookRotation(normalized);
-            // Bit 0 is set when num is nonzero, bit 1 by flag and bit 2 by flag2. Here num is 0
+            // Bit 0 is set when checkRange is nonzero, bit 1 by checkBlock and bit 2 by checkFacing. Here checkRange is 0
             // and both flags are true, so the mask is 6.
-            byte checkMask = (byte)(((num == 0) ? 0 : 1) | (flag ? 2 : 0) | (flag2 ? 4 : 0));
+            byte checkMask = (byte)(((checkRange == 0) ? 0 : 1) | (checkBlock ? 2 : 0) | (checkFacing ? 4 : 0));
             this.EnemyAttackPlayer(attackDamage, attackRange, true, checkMask, null);
             if (NetworkManager.IsMultiplayer)
             {
@@ -667,11 +667,11 @@ public class EnemyMinionShardLord : EnemyBeneathMelee
 
     public override void BulletHitPlayer(PTTRPlayer player)
     {
-        int num = 0;
-        bool flag = false;
-        bool flag2 = false;
+        int checkRange = 0;
+        bool checkBlock = false;
+        bool checkFacing = false;
         // All inputs are zero or false here, so the mask is 0, unlike the 6 used by the beam hit.
-        byte checkMask = (byte)(((num == 0) ? 0 : 1) | (flag ? 2 : 0) | (flag2 ? 4 : 0));
+        byte checkMask = (byte)(((checkRange == 0) ? 0 : 1) | (checkBlock ? 2 : 0) | (checkFacing ? 4 : 0));
         this.EnemyAttackPlayer(shootyWeapon.damageAmountForEnemies, 1f, true, checkMask, null);
     }
 
