@@ -556,15 +556,13 @@ public class EnemyTeleporter : EnemyBeneathMelee
 		if (((this.target != null && this.target.IsInShop()) || this.distanceToTarget <= 3f) && !NetworkManager.IsMultiplayerAndNotHost)
 		{
 			this.timeUntilCanAttack = 3f;
-			float waitForAttackTime = 0f;
+			float hitDamage = 0f;
 			if (this.leftHandPunchWeapon)
 			{
 				this.leftHandPunchWeapon.isAttacking = true;
-				// The weapon's damage for enemies is reused as the hit damage here despite the
-				// variable name.
-				waitForAttackTime = this.leftHandPunchWeapon.damageAmountForEnemies;
+				hitDamage = this.leftHandPunchWeapon.damageAmountForEnemies;
 			}
-			waitForAttackTime *= this.attackDamageMultiplier;
+			hitDamage *= this.attackDamageMultiplier;
 			this.PlayAttackSound(4, true);
 			this.SetAnimationTrigger(EnemyTeleporter.AnimationMelee, true);
 			JALVIRIOSoundManager.PlayOneShot("TeleporterMeleeAttack", base.transform.position, JALVIRIOSoundManager.SoundType.Effect);
@@ -602,13 +600,13 @@ public class EnemyTeleporter : EnemyBeneathMelee
 			{
 				float attackReach = this.target.GetTargetAttackDistance() + ((this.weapon != null) ? this.weapon.extraWeaponRangeForEnemies : 0f) + this.extraAttackRange + extraAttackRange;
 				byte hitForce = byte.MaxValue;
-				this.EnemyAttackPlayer(waitForAttackTime, attackReach, this.target != null && this.target.IsAPlayer(), byte.MaxValue, null);
+				this.EnemyAttackPlayer(hitDamage, attackReach, this.target != null && this.target.IsAPlayer(), byte.MaxValue, null);
 				if (NetworkManager.IsMultiplayer && this.target != null && this.target.IsAPlayer())
 				{
 					// Packet 9 layout: 4 bytes of float damage, 4 bytes of float reach, then 1
 					// byte of hit force.
 					byte[] packet = new byte[9];
-					Array.Copy(BitConverter.GetBytes(waitForAttackTime), 0, packet, 0, 4);
+					Array.Copy(BitConverter.GetBytes(hitDamage), 0, packet, 0, 4);
 					Array.Copy(BitConverter.GetBytes(attackReach), 0, packet, 4, 4);
 					packet[8] = hitForce;
 					CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, 9, packet);
