@@ -840,10 +840,9 @@ public class SoundOcclusionListener : MonoBehaviour
                                 SoundOcclusionPathNode node = SoundOcclusionPathfinder.SoundOcclusionPathCalculation[n];
                                 Vector3 nodePosition = node.portal.triggerBounds.center;
                                 // Each hop is eased through the falloff curve and then scaled by
-                                // the node's occlusion and the portal's multiplier. It is a
-                                // distance, not a square, despite the name.
-                                float sqrDistance = SoundOcclusionListener.CalculateSoundFalloffForDistance(Vector3.Distance(lastPosition, nodePosition)) * node.occlusionAmount * node.portal.occlusionMultiplier;
-                                newConnection.distance += sqrDistance;
+                                // the node's occlusion and the portal's multiplier.
+                                float hopDistance = SoundOcclusionListener.CalculateSoundFalloffForDistance(Vector3.Distance(lastPosition, nodePosition)) * node.occlusionAmount * node.portal.occlusionMultiplier;
+                                newConnection.distance += hopDistance;
                                 lastPosition = nodePosition;
 
                                 newConnection.endPortalID = node.portal.uniqueId;
