@@ -2334,21 +2334,21 @@ public class VoxelObject : MonoBehaviour
 	public void BloodCollide(Vector3 point, Vector3 fromPoint, float radius)
 	{
 		Vector3 normalized = (point - fromPoint).normalized;
-		Vector3 point2 = base.transform.InverseTransformPoint(point + normalized * radius);
-		Vector3 point3 = base.transform.InverseTransformPoint(fromPoint - normalized * radius);
-		int num = 0;
-		int[] array = this.BlocksNearLine(point3, point2, radius, true, out num);
-		for (int i = 0; i < num; i++)
+		Vector3 localLineEnd = base.transform.InverseTransformPoint(point + normalized * radius);
+		Vector3 localLineStart = base.transform.InverseTransformPoint(fromPoint - normalized * radius);
+		int numNearBlocks = 0;
+		int[] nearBlocks = this.BlocksNearLine(localLineStart, localLineEnd, radius, true, out numNearBlocks);
+		for (int i = 0; i < numNearBlocks; i++)
 		{
-			if (this.IsBlockTouchingAir(array[i]) && this.blockEffects[array[i]] != 3 && this.blockEffects[array[i]] != 1)
+			if (this.IsBlockTouchingAir(nearBlocks[i]) && this.blockEffects[nearBlocks[i]] != 3 && this.blockEffects[nearBlocks[i]] != 1)
 			{
-				if (this.blockEffects[array[i]] == 2)
+				if (this.blockEffects[nearBlocks[i]] == 2)
 				{
-					this.SetBlockEffect(array[i], 3);
+					this.SetBlockEffect(nearBlocks[i], 3);
 				}
 				else
 				{
-					this.SetBlockEffect(array[i], 1);
+					this.SetBlockEffect(nearBlocks[i], 1);
 				}
 			}
 		}
@@ -2433,15 +2433,15 @@ public class VoxelObject : MonoBehaviour
 	{
 		if (this.commonVoxelType >= 0)
 		{
-			bool flag = !forceNonCommon && !this.effectsApplied && this.numActiveBlocks == this.numBlocks;
-			if (flag && !VoxelObject.CommonVoxelTypeMeshesCreated[this.commonVoxelType])
+			bool canShareMesh = !forceNonCommon && !this.effectsApplied && this.numActiveBlocks == this.numBlocks;
+			if (canShareMesh && !VoxelObject.CommonVoxelTypeMeshesCreated[this.commonVoxelType])
 			{
 				this.meshIsCommon = true;
 				this.CreateMesh();
 				VoxelObject.CommonVoxelTypeMeshesCreated[this.commonVoxelType] = true;
 				return;
 			}
-			if (flag && !this.hasAssignedMesh)
+			if (canShareMesh && !this.hasAssignedMesh)
 			{
 				this.hasAssignedMesh = true;
 				this.thisMeshFilter.sharedMesh = this.voxelMesh;
@@ -2454,7 +2454,7 @@ public class VoxelObject : MonoBehaviour
 				this.meshIsCommon = true;
 				return;
 			}
-			if (!flag)
+			if (!canShareMesh)
 			{
 				this.commonVoxelType = -1;
 				this.voxelMesh = new Mesh();
@@ -2494,22 +2494,22 @@ public class VoxelObject : MonoBehaviour
 	public void SliceByPlane(Vector3 worldNormal, Vector3 worldPoint)
 	{
 		Plane plane = new Plane(base.transform.InverseTransformDirection(worldNormal), base.transform.InverseTransformPoint(worldPoint));
-		Vector3 vector = default(Vector3);
+		Vector3 blockCorner = default(Vector3);
 		for (int i = 0; i < this.width; i++)
 		{
 			for (int j = 0; j < this.height; j++)
 			{
 				for (int k = 0; k < this.depth; k++)
 				{
-					int num = i * this.heightTimesDepth + j * this.depth + k;
-					if (this.blocks[num] > 0)
+					int blockIndex = i * this.heightTimesDepth + j * this.depth + k;
+					if (this.blocks[blockIndex] > 0)
 					{
-						vector.x = (float)i * this.blockSize;
-						vector.y = (float)j * this.blockSize;
-						vector.z = (float)k * this.blockSize;
-						if (plane.GetSide(vector))
+						blockCorner.x = (float)i * this.blockSize;
+						blockCorner.y = (float)j * this.blockSize;
+						blockCorner.z = (float)k * this.blockSize;
+						if (plane.GetSide(blockCorner))
 						{
-							this.SetBlock(num, 0);
+							this.SetBlock(blockIndex, 0);
 						}
 					}
 				}
@@ -2522,37 +2522,37 @@ public class VoxelObject : MonoBehaviour
 	/// </summary>
 	public void SliceByPlane(Vector3[] boundWorldNormals, Vector3[] boundWorldPoints)
 	{
-		int num = boundWorldNormals.Length;
-		Plane[] array = new Plane[num];
-		for (int i = 0; i < num; i++)
+		int numPlanes = boundWorldNormals.Length;
+		Plane[] localPlanes = new Plane[numPlanes];
+		for (int i = 0; i < numPlanes; i++)
 		{
-			array[i] = new Plane(base.transform.InverseTransformDirection(boundWorldNormals[i]), base.transform.InverseTransformPoint(boundWorldPoints[i]));
+			localPlanes[i] = new Plane(base.transform.InverseTransformDirection(boundWorldNormals[i]), base.transform.InverseTransformPoint(boundWorldPoints[i]));
 		}
-		Vector3 vector = default(Vector3);
+		Vector3 blockCorner = default(Vector3);
 		for (int j = 0; j < this.width; j++)
 		{
 			for (int k = 0; k < this.height; k++)
 			{
 				for (int l = 0; l < this.depth; l++)
 				{
-					int num2 = j * this.heightTimesDepth + k * this.depth + l;
-					if (this.blocks[num2] > 0)
+					int blockIndex = j * this.heightTimesDepth + k * this.depth + l;
+					if (this.blocks[blockIndex] > 0)
 					{
-						vector.x = (float)j * this.blockSize;
-						vector.y = (float)k * this.blockSize;
-						vector.z = (float)l * this.blockSize;
-						bool flag = true;
-						for (int m = 0; m < num; m++)
+						blockCorner.x = (float)j * this.blockSize;
+						blockCorner.y = (float)k * this.blockSize;
+						blockCorner.z = (float)l * this.blockSize;
+						bool onPositiveSideOfAll = true;
+						for (int m = 0; m < numPlanes; m++)
 						{
-							if (!array[m].GetSide(vector))
+							if (!localPlanes[m].GetSide(blockCorner))
 							{
-								flag = false;
+								onPositiveSideOfAll = false;
 								break;
 							}
 						}
-						if (flag)
+						if (onPositiveSideOfAll)
 						{
-							this.SetBlock(num2, 0);
+							this.SetBlock(blockIndex, 0);
 						}
 					}
 				}
@@ -2562,37 +2562,37 @@ public class VoxelObject : MonoBehaviour
 
 	public void SliceByPlane(VoxelSlicePlane[] slicePlanes)
 	{
-		int num = slicePlanes.Length;
-		Plane[] array = new Plane[num];
-		for (int i = 0; i < num; i++)
+		int numPlanes = slicePlanes.Length;
+		Plane[] localPlanes = new Plane[numPlanes];
+		for (int i = 0; i < numPlanes; i++)
 		{
-			array[i] = new Plane(base.transform.InverseTransformDirection(slicePlanes[i].transform.up), base.transform.InverseTransformPoint(slicePlanes[i].transform.position));
+			localPlanes[i] = new Plane(base.transform.InverseTransformDirection(slicePlanes[i].transform.up), base.transform.InverseTransformPoint(slicePlanes[i].transform.position));
 		}
-		Vector3 vector = default(Vector3);
+		Vector3 blockCorner = default(Vector3);
 		for (int j = 0; j < this.width; j++)
 		{
 			for (int k = 0; k < this.height; k++)
 			{
 				for (int l = 0; l < this.depth; l++)
 				{
-					int num2 = j * this.heightTimesDepth + k * this.depth + l;
-					if (this.blocks[num2] > 0)
+					int blockIndex = j * this.heightTimesDepth + k * this.depth + l;
+					if (this.blocks[blockIndex] > 0)
 					{
-						vector.x = (float)j * this.blockSize;
-						vector.y = (float)k * this.blockSize;
-						vector.z = (float)l * this.blockSize;
-						bool flag = true;
-						for (int m = 0; m < num; m++)
+						blockCorner.x = (float)j * this.blockSize;
+						blockCorner.y = (float)k * this.blockSize;
+						blockCorner.z = (float)l * this.blockSize;
+						bool onPositiveSideOfAll = true;
+						for (int m = 0; m < numPlanes; m++)
 						{
-							if (!array[m].GetSide(vector))
+							if (!localPlanes[m].GetSide(blockCorner))
 							{
-								flag = false;
+								onPositiveSideOfAll = false;
 								break;
 							}
 						}
-						if (flag)
+						if (onPositiveSideOfAll)
 						{
-							this.SetBlock(num2, 0);
+							this.SetBlock(blockIndex, 0);
 						}
 					}
 				}
@@ -2610,147 +2610,147 @@ public class VoxelObject : MonoBehaviour
 		{
 			VoxelObject.bnlReturnBlocks = new int[16];
 		}
-		int num = VoxelObject.bnlReturnBlocks.Length;
-		int num2 = 0;
-		float num3 = maxDistance * maxDistance;
+		int bufferLength = VoxelObject.bnlReturnBlocks.Length;
+		int numFound = 0;
+		float maxDistanceSqr = maxDistance * maxDistance;
 		float x = lineEnd.x - lineStart.x;
 		float y = lineEnd.y - lineStart.y;
 		float z = lineEnd.z - lineStart.z;
-		float num4 = x * x + y * y + z * z;
+		float lineLengthSqr = x * x + y * y + z * z;
 		x = lineStart.x + x * 0.5f;
 		y = lineStart.y + y * 0.5f;
 		z = lineStart.z + z * 0.5f;
 		// Compares against the segment midpoint as a cheap test before the exact point-to-line
 		// distance.
-		float num5 = num4 + num3;
+		float nearMidpointSqr = lineLengthSqr + maxDistanceSqr;
 		for (int i = 0; i < this.width; i++)
 		{
 			for (int j = 0; j < this.height; j++)
 			{
 				for (int k = 0; k < this.depth; k++)
 				{
-					int num6 = i * this.heightTimesDepth + j * this.depth + k;
-					if (this.blocks[num6] > 0 && (!ignoreBlood || (this.blockEffects[num6] != 1 && this.blockEffects[num6] != 3)))
+					int blockIndex = i * this.heightTimesDepth + j * this.depth + k;
+					if (this.blocks[blockIndex] > 0 && (!ignoreBlood || (this.blockEffects[blockIndex] != 1 && this.blockEffects[blockIndex] != 3)))
 					{
-						float num7 = ((float)i + 0.5f) * this.blockSize + this.xOffset;
-						float num8 = ((float)j + 0.5f) * this.blockSize + this.yOffset;
-						float num9 = ((float)k + 0.5f) * this.blockSize + this.zOffset;
-						float num10 = num7 - x;
-						float num11 = num8 - y;
-						float num12 = num9 - z;
-						float num13;
-						if (num10 * num10 + num11 * num11 + num12 * num12 < num5 && PrideTor.DistancePointLineSqr(num7, num8, num9, lineStart, lineEnd, num4, out num13) && num13 < num3)
+						float blockX = ((float)i + 0.5f) * this.blockSize + this.xOffset;
+						float blockY = ((float)j + 0.5f) * this.blockSize + this.yOffset;
+						float blockZ = ((float)k + 0.5f) * this.blockSize + this.zOffset;
+						float toMidX = blockX - x;
+						float toMidY = blockY - y;
+						float toMidZ = blockZ - z;
+						float distanceSqr;
+						if (toMidX * toMidX + toMidY * toMidY + toMidZ * toMidZ < nearMidpointSqr && PrideTor.DistancePointLineSqr(blockX, blockY, blockZ, lineStart, lineEnd, lineLengthSqr, out distanceSqr) && distanceSqr < maxDistanceSqr)
 						{
-							VoxelObject.bnlReturnBlocks[num2] = num6;
-							num2++;
-							if (num2 == num)
+							VoxelObject.bnlReturnBlocks[numFound] = blockIndex;
+							numFound++;
+							if (numFound == bufferLength)
 							{
-								num += 16;
-								Array.Resize<int>(ref VoxelObject.bnlReturnBlocks, num);
+								bufferLength += 16;
+								Array.Resize<int>(ref VoxelObject.bnlReturnBlocks, bufferLength);
 							}
 						}
 					}
 				}
 			}
 		}
-		returnArrayLength = num2;
+		returnArrayLength = numFound;
 		return VoxelObject.bnlReturnBlocks;
 	}
 
 	public int[] BlocksInsidePlanes(Vector3[] boundWorldNormals, Vector3[] boundWorldPoints)
 	{
-		int num = boundWorldNormals.Length;
-		Plane[] array = new Plane[num];
-		for (int i = 0; i < num; i++)
+		int numPlanes = boundWorldNormals.Length;
+		Plane[] planes = new Plane[numPlanes];
+		for (int i = 0; i < numPlanes; i++)
 		{
-			array[i] = new Plane(boundWorldNormals[i], boundWorldPoints[i]);
+			planes[i] = new Plane(boundWorldNormals[i], boundWorldPoints[i]);
 		}
-		Vector3 vector = default(Vector3);
-		List<int> list = new List<int>(16);
+		Vector3 blockCorner = default(Vector3);
+		List<int> insideBlocks = new List<int>(16);
 		for (int j = 0; j < this.width; j++)
 		{
 			for (int k = 0; k < this.height; k++)
 			{
 				for (int l = 0; l < this.depth; l++)
 				{
-					int num2 = j * this.heightTimesDepth + k * this.depth + l;
-					if (this.blocks[num2] > 0)
+					int blockIndex = j * this.heightTimesDepth + k * this.depth + l;
+					if (this.blocks[blockIndex] > 0)
 					{
-						vector.x = (float)j * this.blockSize - this.xOffset;
-						vector.y = (float)k * this.blockSize - this.yOffset;
-						vector.z = (float)l * this.blockSize - this.zOffset;
-						bool flag = true;
-						for (int m = 0; m < num; m++)
+						blockCorner.x = (float)j * this.blockSize - this.xOffset;
+						blockCorner.y = (float)k * this.blockSize - this.yOffset;
+						blockCorner.z = (float)l * this.blockSize - this.zOffset;
+						bool insideAll = true;
+						for (int m = 0; m < numPlanes; m++)
 						{
-							if (!array[m].GetSide(vector))
+							if (!planes[m].GetSide(blockCorner))
 							{
-								flag = false;
+								insideAll = false;
 								break;
 							}
 						}
-						if (flag)
+						if (insideAll)
 						{
-							list.Add(num2);
+							insideBlocks.Add(blockIndex);
 						}
 					}
 				}
 			}
 		}
-		return list.ToArray();
+		return insideBlocks.ToArray();
 	}
 
 	public int[] BlocksInsideBounds(Bounds bounds, Matrix4x4 boundsMatrix)
 	{
-		Vector3 vector = default(Vector3);
-		List<int> list = new List<int>(16);
+		Vector3 blockCorner = default(Vector3);
+		List<int> insideBlocks = new List<int>(16);
 		for (int i = 0; i < this.width; i++)
 		{
 			for (int j = 0; j < this.height; j++)
 			{
 				for (int k = 0; k < this.depth; k++)
 				{
-					int num = i * this.heightTimesDepth + j * this.depth + k;
-					if (this.blocks[num] > 0)
+					int blockIndex = i * this.heightTimesDepth + j * this.depth + k;
+					if (this.blocks[blockIndex] > 0)
 					{
-						vector.x = (float)i * this.blockSize - this.xOffset;
-						vector.y = (float)j * this.blockSize - this.yOffset;
-						vector.z = (float)k * this.blockSize - this.zOffset;
-						if (bounds.Contains(boundsMatrix.MultiplyPoint(vector)))
+						blockCorner.x = (float)i * this.blockSize - this.xOffset;
+						blockCorner.y = (float)j * this.blockSize - this.yOffset;
+						blockCorner.z = (float)k * this.blockSize - this.zOffset;
+						if (bounds.Contains(boundsMatrix.MultiplyPoint(blockCorner)))
 						{
-							list.Add(num);
+							insideBlocks.Add(blockIndex);
 						}
 					}
 				}
 			}
 		}
-		return list.ToArray();
+		return insideBlocks.ToArray();
 	}
 
 	public int[] BlocksNearPlane(Plane checkPlane, Plane limitPlane, float damageDistance)
 	{
-		Vector3 vector = default(Vector3);
-		List<int> list = new List<int>(16);
+		Vector3 blockCorner = default(Vector3);
+		List<int> nearBlocks = new List<int>(16);
 		for (int i = 0; i < this.width; i++)
 		{
 			for (int j = 0; j < this.height; j++)
 			{
 				for (int k = 0; k < this.depth; k++)
 				{
-					int num = i * this.heightTimesDepth + j * this.depth + k;
-					if (this.blocks[num] > 0)
+					int blockIndex = i * this.heightTimesDepth + j * this.depth + k;
+					if (this.blocks[blockIndex] > 0)
 					{
-						vector.x = (float)i * this.blockSize - this.xOffset;
-						vector.y = (float)j * this.blockSize - this.yOffset;
-						vector.z = (float)k * this.blockSize - this.zOffset;
-						if (limitPlane.GetSide(vector) && Mathf.Abs(checkPlane.GetDistanceToPoint(vector)) <= damageDistance)
+						blockCorner.x = (float)i * this.blockSize - this.xOffset;
+						blockCorner.y = (float)j * this.blockSize - this.yOffset;
+						blockCorner.z = (float)k * this.blockSize - this.zOffset;
+						if (limitPlane.GetSide(blockCorner) && Mathf.Abs(checkPlane.GetDistanceToPoint(blockCorner)) <= damageDistance)
 						{
-							list.Add(num);
+							nearBlocks.Add(blockIndex);
 						}
 					}
 				}
 			}
 		}
-		return list.ToArray();
+		return nearBlocks.ToArray();
 	}
 
 	/// <summary>
@@ -2765,37 +2765,37 @@ public class VoxelObject : MonoBehaviour
 		this.tri2[0] = quadTrianglePoints[2];
 		this.tri2[1] = quadTrianglePoints[3];
 		this.tri2[2] = quadTrianglePoints[0];
-		Vector3 vector = default(Vector3);
-		int num = this.hitBlocksCache.Length;
-		int num2 = 0;
+		Vector3 blockCentre = default(Vector3);
+		int cacheLength = this.hitBlocksCache.Length;
+		int blockIndex = 0;
 		numHitBlocks = 0;
 		for (int i = 0; i < this.width; i++)
 		{
-			vector.x = (float)i * this.blockSize + this.xOffset + this.halfBlock.x;
+			blockCentre.x = (float)i * this.blockSize + this.xOffset + this.halfBlock.x;
 			for (int j = 0; j < this.height; j++)
 			{
 				for (int k = 0; k < this.depth; k++)
 				{
-					vector.y = (float)j * this.blockSize + this.yOffset + this.halfBlock.y;
-					// num2 steps in the same x, y, z order as the index formula, so it always
+					blockCentre.y = (float)j * this.blockSize + this.yOffset + this.halfBlock.y;
+					// blockIndex steps in the same x, y, z order as the index formula, so it always
 					// equals the block's index.
-					if (this.blocks[num2] > 0)
+					if (this.blocks[blockIndex] > 0)
 					{
-						vector.z = (float)k * this.blockSize + this.zOffset + this.halfBlock.z;
+						blockCentre.z = (float)k * this.blockSize + this.zOffset + this.halfBlock.z;
 						// ClosesPointOnTriangle returns a shared buffer; each result is consumed
 						// by DistanceSqr before the next call overwrites it.
-						if (PrideTor.DistanceSqr(this.ClosesPointOnTriangle(this.tri1, vector), vector) <= damageDistanceSqr || PrideTor.DistanceSqr(this.ClosesPointOnTriangle(this.tri2, vector), vector) <= damageDistanceSqr)
+						if (PrideTor.DistanceSqr(this.ClosesPointOnTriangle(this.tri1, blockCentre), blockCentre) <= damageDistanceSqr || PrideTor.DistanceSqr(this.ClosesPointOnTriangle(this.tri2, blockCentre), blockCentre) <= damageDistanceSqr)
 						{
-							this.hitBlocksCache[numHitBlocks] = num2;
+							this.hitBlocksCache[numHitBlocks] = blockIndex;
 							numHitBlocks++;
-							if (numHitBlocks >= num)
+							if (numHitBlocks >= cacheLength)
 							{
-								num += 128;
-								Array.Resize<int>(ref this.hitBlocksCache, num);
+								cacheLength += 128;
+								Array.Resize<int>(ref this.hitBlocksCache, cacheLength);
 							}
 						}
 					}
-					num2++;
+					blockIndex++;
 				}
 			}
 		}
@@ -2804,8 +2804,8 @@ public class VoxelObject : MonoBehaviour
 
 	public void InverseTransformPlanes(ref Vector3[] planeWorldNormals, ref Vector3[] planeWorldPoints)
 	{
-		int num = planeWorldNormals.Length;
-		for (int i = 0; i < num; i++)
+		int numPlanes = planeWorldNormals.Length;
+		for (int i = 0; i < numPlanes; i++)
 		{
 			planeWorldNormals[i] = base.transform.InverseTransformDirection(planeWorldNormals[i]);
 			planeWorldPoints[i] = base.transform.InverseTransformPoint(planeWorldPoints[i]);
@@ -2819,96 +2819,96 @@ public class VoxelObject : MonoBehaviour
 	public bool WeaponHit(VoxelWeapon weapon)
 	{
 		// True unless the weapon is held by someone other than the player.
-		bool flag = !weapon.hasParentWeapon || weapon.parentWeapon.wasLastHeldByPlayer;
+		bool notHeldByOther = !weapon.hasParentWeapon || weapon.parentWeapon.wasLastHeldByPlayer;
 		// True for this player's own weapon, or for a real bullet. A client applies only those
 		// hits, so the same hit is not processed on several peers.
-		bool flag2 = (weapon.hasParentWeapon && weapon.parentWeapon.wasLastHeldByThisPlayer) || (weapon.hasBullet && !weapon.bullet.IsVisualOnly());
-		if (NetworkManager.IsMultiplayerAndNotHost && !flag2)
+		bool isLocalHit = (weapon.hasParentWeapon && weapon.parentWeapon.wasLastHeldByThisPlayer) || (weapon.hasBullet && !weapon.bullet.IsVisualOnly());
+		if (NetworkManager.IsMultiplayerAndNotHost && !isLocalHit)
 		{
 			return false;
 		}
 		// Non-player weapons only graze when enemies cannot kill each other. This is lifted if the
 		// holder or this enemy likes the player.
-		bool flag3 = !flag && !CharacterManager.EnemiesKillEachother;
-		if (flag3 && ((weapon.hasParentWeapon && weapon.parentWeapon.characterHolding != null && weapon.parentWeapon.characterHolding.GetEnemy().LikesPlayer()) || (this.bodyPart && !this.bodyPart.severed && this.bodyPart.enemy && this.bodyPart.enemy.LikesPlayer())))
+		bool grazeOnly = !notHeldByOther && !CharacterManager.EnemiesKillEachother;
+		if (grazeOnly && ((weapon.hasParentWeapon && weapon.parentWeapon.characterHolding != null && weapon.parentWeapon.characterHolding.GetEnemy().LikesPlayer()) || (this.bodyPart && !this.bodyPart.severed && this.bodyPart.enemy && this.bodyPart.enemy.LikesPlayer())))
 		{
-			flag3 = false;
+			grazeOnly = false;
 		}
-		bool flag4 = false;
-		bool flag5 = false;
-		Vector3 vector;
-		int num = 0;
+		bool didHit = false;
+		bool fatalHit = false;
+		Vector3 swingFromPosition;
+		int firstHitBlock = 0;
 		if (weapon.usePointLineTest)
 		{
-			Vector3 vector2 = weapon.CurrentPosition;
-			vector = weapon.PreviousPosition;
-			Vector3 normalized = (vector2 - weapon.PreviousPosition).normalized;
-			Vector3 point = base.transform.InverseTransformPoint(vector2 + normalized * weapon.damageRadius);
-			Vector3 point2 = base.transform.InverseTransformPoint(weapon.PreviousPosition - normalized * weapon.damageRadius);
-			UnityEngine.Debug.DrawLine(vector2, Vector3.zero, Color.green, 0.01f);
-			UnityEngine.Debug.DrawLine(vector2, vector, Color.cyan, 0.01f);
-			UnityEngine.Debug.DrawLine(base.transform.TransformPoint(point), base.transform.TransformPoint(point2), Color.yellow, 0.01f);
-			int num2 = 0;
-			int[] array = this.BlocksNearLine(point2, point, weapon.damageRadius, false, out num2);
-			if (num2 > 0)
+			Vector3 currentPosition = weapon.CurrentPosition;
+			swingFromPosition = weapon.PreviousPosition;
+			Vector3 normalized = (currentPosition - weapon.PreviousPosition).normalized;
+			Vector3 localLineEnd = base.transform.InverseTransformPoint(currentPosition + normalized * weapon.damageRadius);
+			Vector3 localLineStart = base.transform.InverseTransformPoint(weapon.PreviousPosition - normalized * weapon.damageRadius);
+			UnityEngine.Debug.DrawLine(currentPosition, Vector3.zero, Color.green, 0.01f);
+			UnityEngine.Debug.DrawLine(currentPosition, swingFromPosition, Color.cyan, 0.01f);
+			UnityEngine.Debug.DrawLine(base.transform.TransformPoint(localLineEnd), base.transform.TransformPoint(localLineStart), Color.yellow, 0.01f);
+			int numNearBlocks = 0;
+			int[] nearBlocks = this.BlocksNearLine(localLineStart, localLineEnd, weapon.damageRadius, false, out numNearBlocks);
+			if (numNearBlocks > 0)
 			{
-				num = array[0];
+				firstHitBlock = nearBlocks[0];
 				Vector3 comparePlaneNormal = base.transform.InverseTransformDirection(normalized);
-				Plane plane = new Plane(comparePlaneNormal, point2);
+				Plane plane = new Plane(comparePlaneNormal, localLineStart);
 				// Blocks are sorted by signed distance along the swing direction from its start,
 				// so the first blocks met take the force first.
-				this.SortBlocksByDistance(ref array, num2, comparePlaneNormal, plane.distance);
-				int num3;
-				this.DoDamageToBlocks(ref array, num2, weapon, flag3, out num3);
-				flag4 = true;
+				this.SortBlocksByDistance(ref nearBlocks, numNearBlocks, comparePlaneNormal, plane.distance);
+				int numBrainRemoved;
+				this.DoDamageToBlocks(ref nearBlocks, numNearBlocks, weapon, grazeOnly, out numBrainRemoved);
+				didHit = true;
 				// Losing any brain block is fatal unless the enemy survives brain damage.
 				if (this.bodyPart && !this.bodyPart.severed && this.bodyPart.enemy && !this.bodyPart.enemy.survivesBrainDamage)
 				{
-					flag5 = (num3 > 0);
+					fatalHit = (numBrainRemoved > 0);
 				}
 			}
 		}
 		else
 		{
-			Vector3[] array2 = weapon.TriangleTestPoints();
-			vector = array2[0] * 0.5f + array2[1] * 0.5f;
+			Vector3[] trianglePoints = weapon.TriangleTestPoints();
+			swingFromPosition = trianglePoints[0] * 0.5f + trianglePoints[1] * 0.5f;
 			for (int j = 0; j < 4; j++)
 			{
-				array2[j] = base.transform.InverseTransformPoint(array2[j]);
+				trianglePoints[j] = base.transform.InverseTransformPoint(trianglePoints[j]);
 			}
-			int num4;
-			int[] array3 = this.BlocksNearTriangles(array2, weapon.damageRadius * weapon.damageRadius + this.halfBlockSizeSqr, out num4);
-			if (num4 > 0)
+			int numNearBlocks;
+			int[] nearBlocks = this.BlocksNearTriangles(trianglePoints, weapon.damageRadius * weapon.damageRadius + this.halfBlockSizeSqr, out numNearBlocks);
+			if (numNearBlocks > 0)
 			{
-				this.SortBlocksByDistance(ref array3, array2[0], num4);
+				this.SortBlocksByDistance(ref nearBlocks, trianglePoints[0], numNearBlocks);
 			}
-			if (num4 > 0)
+			if (numNearBlocks > 0)
 			{
 				// The nearest block becomes the reported hit position for effects and damage
 				// below.
-				num = array3[0];
-				int num5;
-				this.DoDamageToBlocks(ref array3, num4, weapon, flag3, out num5);
-				flag4 = true;
+				firstHitBlock = nearBlocks[0];
+				int numBrainRemoved;
+				this.DoDamageToBlocks(ref nearBlocks, numNearBlocks, weapon, grazeOnly, out numBrainRemoved);
+				didHit = true;
 				if (this.bodyPart && !this.bodyPart.severed && this.bodyPart.enemy && !this.bodyPart.enemy.survivesBrainDamage)
 				{
-					flag5 = (num5 > 0);
+					fatalHit = (numBrainRemoved > 0);
 				}
 			}
 		}
-		if (!flag && this.bodyPart != null && weapon && weapon.hasParentWeapon && weapon.parentWeapon.characterHolding != null && weapon.parentWeapon.characterHolding.GetEnemy().killShotOnEnemy == this.bodyPart.enemy)
+		if (!notHeldByOther && this.bodyPart != null && weapon && weapon.hasParentWeapon && weapon.parentWeapon.characterHolding != null && weapon.parentWeapon.characterHolding.GetEnemy().killShotOnEnemy == this.bodyPart.enemy)
 		{
-			flag4 = true;
-			flag5 = true;
+			didHit = true;
+			fatalHit = true;
 		}
 		WeaponBase weaponBase = weapon.parentWeapon;
-		bool flag6 = weapon.hasParentWeapon;
-		if (!flag6 && weapon.hasBullet && !weapon.bullet.IsVisualOnly())
+		bool hasWeaponBase = weapon.hasParentWeapon;
+		if (!hasWeaponBase && weapon.hasBullet && !weapon.bullet.IsVisualOnly())
 		{
-			Vector3 vector3 = Vector3.zero;
+			Vector3 hitWorldPosition = Vector3.zero;
 			weaponBase = weapon.bullet.parentWeapon;
-			flag6 = (weaponBase != null);
-			if (flag4)
+			hasWeaponBase = (weaponBase != null);
+			if (didHit)
 			{
 				weapon.bullet.HitEnemy(this.bodyPart.enemy);
 			}
@@ -2916,38 +2916,38 @@ public class VoxelObject : MonoBehaviour
 			// no blocks were hit.
 			if (weapon.alwaysDamages)
 			{
-				Vector3 vector4 = default(Vector3);
-				int blockX = (int)((float)num / (float)this.heightTimesDepth);
-				int blockY = (int)((float)(num - blockX * this.heightTimesDepth) / (float)this.depth);
-				int blockZ = num - blockX * this.heightTimesDepth - blockY * this.depth;
-				vector4.x = ((float)blockX + 0.5f) * this.blockSize + this.xOffset;
-				vector4.y = ((float)blockY + 0.5f) * this.blockSize + this.yOffset;
-				vector4.z = ((float)blockZ + 0.5f) * this.blockSize + this.zOffset;
-				vector3 = base.transform.localToWorldMatrix.MultiplyPoint3x4(vector4);
-				this.bodyPart.enemy.Damage(100000f, vector3, PrideTor.Vector3Zero, PrideTor.Vector3Zero, null, false, false, false);
+				Vector3 hitLocalPosition = default(Vector3);
+				int blockX = (int)((float)firstHitBlock / (float)this.heightTimesDepth);
+				int blockY = (int)((float)(firstHitBlock - blockX * this.heightTimesDepth) / (float)this.depth);
+				int blockZ = firstHitBlock - blockX * this.heightTimesDepth - blockY * this.depth;
+				hitLocalPosition.x = ((float)blockX + 0.5f) * this.blockSize + this.xOffset;
+				hitLocalPosition.y = ((float)blockY + 0.5f) * this.blockSize + this.yOffset;
+				hitLocalPosition.z = ((float)blockZ + 0.5f) * this.blockSize + this.zOffset;
+				hitWorldPosition = base.transform.localToWorldMatrix.MultiplyPoint3x4(hitLocalPosition);
+				this.bodyPart.enemy.Damage(100000f, hitWorldPosition, PrideTor.Vector3Zero, PrideTor.Vector3Zero, null, false, false, false);
 			}
-			if (flag4 && this.bodyPart && !this.bodyPart.severed && this.bodyPart.enemy && weapon.bullet.knockbackForceMax > 0f)
+			if (didHit && this.bodyPart && !this.bodyPart.severed && this.bodyPart.enemy && weapon.bullet.knockbackForceMax > 0f)
 			{
-				Vector3 normalized2 = weapon.bullet.velocity.normalized;
-				this.bodyPart.enemy.Knockdown(UnityEngine.Random.Range(weapon.bullet.knockbackForceMin, weapon.bullet.knockbackForceMax) * normalized2, weapon.bullet.transform.position - normalized2 * 2.5f, true);
+				Vector3 bulletDirection = weapon.bullet.velocity.normalized;
+				this.bodyPart.enemy.Knockdown(UnityEngine.Random.Range(weapon.bullet.knockbackForceMin, weapon.bullet.knockbackForceMax) * bulletDirection, weapon.bullet.transform.position - bulletDirection * 2.5f, true);
 			}
 		}
-		if (flag4 && weapon && flag6 && this.bodyPart)
+		if (didHit && weapon && hasWeaponBase && this.bodyPart)
 		{
-			Vector3 vector5 = default(Vector3);
-			int blockX = (int)((float)num / (float)this.heightTimesDepth);
-			int blockY = (int)((float)(num - blockX * this.heightTimesDepth) / (float)this.depth);
-			int blockZ = num - blockX * this.heightTimesDepth - blockY * this.depth;
-			vector5.x = ((float)blockX + 0.5f) * this.blockSize + this.xOffset;
-			vector5.y = ((float)blockY + 0.5f) * this.blockSize + this.yOffset;
-			vector5.z = ((float)blockZ + 0.5f) * this.blockSize + this.zOffset;
-			Vector3 worldPosition = base.transform.localToWorldMatrix.MultiplyPoint3x4(vector5);
+			Vector3 hitLocalPosition = default(Vector3);
+			int blockX = (int)((float)firstHitBlock / (float)this.heightTimesDepth);
+			int blockY = (int)((float)(firstHitBlock - blockX * this.heightTimesDepth) / (float)this.depth);
+			int blockZ = firstHitBlock - blockX * this.heightTimesDepth - blockY * this.depth;
+			hitLocalPosition.x = ((float)blockX + 0.5f) * this.blockSize + this.xOffset;
+			hitLocalPosition.y = ((float)blockY + 0.5f) * this.blockSize + this.yOffset;
+			hitLocalPosition.z = ((float)blockZ + 0.5f) * this.blockSize + this.zOffset;
+			Vector3 worldPosition = base.transform.localToWorldMatrix.MultiplyPoint3x4(hitLocalPosition);
 			Vector3 a = Vector3.zero;
 			Vector3 difference;
-			weaponBase.Hit(this.bodyPart, worldPosition, a, (vector - worldPosition).normalized, vector, flag && !flag3, weapon, true, 1f, out difference);
+			weaponBase.Hit(this.bodyPart, worldPosition, a, (swingFromPosition - worldPosition).normalized, swingFromPosition, notHeldByOther && !grazeOnly, weapon, true, 1f, out difference);
 			// A raging player finishing an enemy makes the part explode. Only the host or single
 			// player calls Kill; a client uses KillByClient.
-			if (flag2 && CharacterManager.player.raging && !this.bodyPart.severed && this.bodyPart.enemy && this.bodyPart.enemy.IsDeadOrWillDie())
+			if (isLocalHit && CharacterManager.player.raging && !this.bodyPart.severed && this.bodyPart.enemy && this.bodyPart.enemy.IsDeadOrWillDie())
 			{
 				if (this.bodyPart && this.bodyPart.enemy)
 				{
@@ -2960,10 +2960,10 @@ public class VoxelObject : MonoBehaviour
 						this.bodyPart.enemy.KillByClient();
 					}
 				}
-				this.ExplodeIntoChunks(300f, 600f, vector, false, false, UnityEngine.Random.Range(0.5f, 1.8f), 0f);
-				flag5 = true;
+				this.ExplodeIntoChunks(300f, 600f, swingFromPosition, false, false, UnityEngine.Random.Range(0.5f, 1.8f), 0f);
+				fatalHit = true;
 			}
-			else if (flag5 && !this.bodyPart.enemy.IsDeadOrWillDie())
+			else if (fatalHit && !this.bodyPart.enemy.IsDeadOrWillDie())
 			{
 				this.bodyPart.enemy.Damage(100000f, worldPosition, PrideTor.Vector3Zero, PrideTor.Vector3Zero, weaponBase.wasLastHeldByThisPlayer ? (IEnemyTarget)EntityManager.MainPlayer : weaponBase.characterHolding, false, false, false);
 			}
@@ -2973,19 +2973,19 @@ public class VoxelObject : MonoBehaviour
 				weaponBase.HitSomething(true);
 			}
 		}
-		if (flag4 && weapon.standaloneDamageAmount > 0f)
+		if (didHit && weapon.standaloneDamageAmount > 0f)
 		{
-			Vector3 vector6 = default(Vector3);
-			int blockX = (int)((float)num / (float)this.heightTimesDepth);
-			int blockY = (int)((float)(num - blockX * this.heightTimesDepth) / (float)this.depth);
-			int blockZ = num - blockX * this.heightTimesDepth - blockY * this.depth;
-			vector6.x = ((float)blockX + 0.5f) * this.blockSize + this.xOffset;
-			vector6.y = ((float)blockY + 0.5f) * this.blockSize + this.yOffset;
-			vector6.z = ((float)blockZ + 0.5f) * this.blockSize + this.zOffset;
-			Vector3 worldPosition2 = base.transform.localToWorldMatrix.MultiplyPoint3x4(vector6);
+			Vector3 hitLocalPosition = default(Vector3);
+			int blockX = (int)((float)firstHitBlock / (float)this.heightTimesDepth);
+			int blockY = (int)((float)(firstHitBlock - blockX * this.heightTimesDepth) / (float)this.depth);
+			int blockZ = firstHitBlock - blockX * this.heightTimesDepth - blockY * this.depth;
+			hitLocalPosition.x = ((float)blockX + 0.5f) * this.blockSize + this.xOffset;
+			hitLocalPosition.y = ((float)blockY + 0.5f) * this.blockSize + this.yOffset;
+			hitLocalPosition.z = ((float)blockZ + 0.5f) * this.blockSize + this.zOffset;
+			Vector3 worldPosition2 = base.transform.localToWorldMatrix.MultiplyPoint3x4(hitLocalPosition);
 			this.bodyPart.enemy.Damage(weapon.standaloneDamageAmount, worldPosition2, PrideTor.Vector3Zero, PrideTor.Vector3Zero, null, true, false, false);
 		}
-		return flag4;
+		return didHit;
 	}
 
 	/// <summary>
@@ -3109,116 +3109,116 @@ public class VoxelObject : MonoBehaviour
 	/// </summary>
 	private void DoDamageToBlocks(ref int[] hitBlocks, int numHitBlocks, VoxelWeapon weapon, bool superficialOnly, out int numBrainRemoved)
 	{
-		bool flag = false;
-		int num = 0;
+		bool forceSpent = false;
+		int numBruised = 0;
 		numBrainRemoved = 0;
 		bool canCutHair = weapon.CanCutHair;
-		bool flag2 = !this.bodyPart || (this.bodyPart.enemy && (this.bodyPart.enemy.IsDeadOrWillDie() || !this.bodyPart.enemy.bonesCantBreakWhileAlive));
-		int num2 = this.baseBlocks.Length;
+		bool bonesCanBreak = !this.bodyPart || (this.bodyPart.enemy && (this.bodyPart.enemy.IsDeadOrWillDie() || !this.bodyPart.enemy.bonesCantBreakWhileAlive));
+		int numBaseBlocks = this.baseBlocks.Length;
 		// A raging player makes blocks five times weaker (factor 0.2), except on superficial hits.
-		float num3 = (!superficialOnly && EntityManager.MainPlayer.raging) ? 0.2f : 1f;
+		float strengthScale = (!superficialOnly && EntityManager.MainPlayer.raging) ? 0.2f : 1f;
 		if (NetworkManager.IsMultiplayerAndNotHost)
 		{
 			this.clientChangedBlocksThisFrame = true;
 		}
 		for (int i = 0; i < numHitBlocks; i++)
 		{
-			int num4 = hitBlocks[i];
-			byte b = this.blocks[num4];
-			byte b2 = this.blockEffects[num4];
+			int blockIndex = hitBlocks[i];
+			byte blockType = this.blocks[blockIndex];
+			byte blockEffect = this.blockEffects[blockIndex];
 			// Strength is the type's base value minus the weakening from its current effect.
 			// Example: bruised bone is 4 - 0.5 = 3.5, or 0.7 while raging. Weak types can go
 			// negative (bruised hair is 0.05 - 0.5), which adds force back.
-			float num5 = (VoxelObject.VoxelStrengths[(int)b] - VoxelObject.VoxelEffectSubtractStrengths[(int)b2]) * num3;
+			float blockStrength = (VoxelObject.VoxelStrengths[(int)blockType] - VoxelObject.VoxelEffectSubtractStrengths[(int)blockEffect]) * strengthScale;
 			// Hair is removable only by weapons that can cut hair. Uncut hair still absorbs force
 			// below.
-			bool flag3 = b != 5 || (b == 5 && canCutHair);
+			bool canRemove = blockType != 5 || (blockType == 5 && canCutHair);
 			// Superficial hits cannot remove bone, brain or base blocks, and every block costs
 			// them double force.
 			if (superficialOnly)
 			{
-				if (flag3)
+				if (canRemove)
 				{
-					flag3 = (b != 3 && b != 4);
-					if (flag3)
+					canRemove = (blockType != 3 && blockType != 4);
+					if (canRemove)
 					{
-						for (int j = 0; j < num2; j++)
+						for (int j = 0; j < numBaseBlocks; j++)
 						{
-							if (this.baseBlocks[j] == num4)
+							if (this.baseBlocks[j] == blockIndex)
 							{
-								flag3 = false;
+								canRemove = false;
 								break;
 							}
 						}
 					}
 				}
-				num5 *= 2f;
+				blockStrength *= 2f;
 			}
-			if (flag3)
+			if (canRemove)
 			{
 				if (this.IsDead)
 				{
-					num5 *= weapon.HitForceDeadMod;
+					blockStrength *= weapon.HitForceDeadMod;
 				}
 				// While the enemy is alive and its bones cannot break, bone and base blocks are
 				// protected as well.
-				if (!flag2 && flag3)
+				if (!bonesCanBreak && canRemove)
 				{
-					flag3 = (b != 3);
-					if (flag3)
+					canRemove = (blockType != 3);
+					if (canRemove)
 					{
-						for (int k = 0; k < num2; k++)
+						for (int k = 0; k < numBaseBlocks; k++)
 						{
-							if (this.baseBlocks[k] == num4)
+							if (this.baseBlocks[k] == blockIndex)
 							{
-								flag3 = false;
+								canRemove = false;
 								break;
 							}
 						}
 					}
 				}
-				if (flag3)
+				if (canRemove)
 				{
 					// A block is removed only while force remains and the weapon's force covers
 					// its strength. After that, skin blocks can only bruise.
-					if (!flag && weapon.HitForce >= num5)
+					if (!forceSpent && weapon.HitForce >= blockStrength)
 					{
 						this.SetBlock(hitBlocks[i], 0);
 						if (!this.hasSeparatedExtraObjects)
 						{
 							this.SeparateExtraObjects();
 						}
-						if (b == 4)
+						if (blockType == 4)
 						{
 							numBrainRemoved++;
 						}
 					}
-					else if (b == 1)
+					else if (blockType == 1)
 					{
-						if (b2 != 3 && b2 != 2)
+						if (blockEffect != 3 && blockEffect != 2)
 						{
-							if (b2 == 1)
+							if (blockEffect == 1)
 							{
-								this.SetBlockEffect(num4, 3);
+								this.SetBlockEffect(blockIndex, 3);
 							}
 							else
 							{
-								this.SetBlockEffect(num4, 2);
+								this.SetBlockEffect(blockIndex, 2);
 							}
 						}
-						num++;
+						numBruised++;
 					}
 				}
 			}
 			// Force is spent even on protected blocks, so protected blocks absorb force.
-			weapon.HitForce -= num5;
+			weapon.HitForce -= blockStrength;
 			if (weapon.HitForce <= 0f)
 			{
 				weapon.HitForce = 0f;
-				flag = true;
+				forceSpent = true;
 				// Once force runs out, the loop keeps visiting blocks so skin can bruise, and it
 				// stops when six blocks have been bruised.
-				if (num == 6)
+				if (numBruised == 6)
 				{
 					break;
 				}
@@ -3232,41 +3232,41 @@ public class VoxelObject : MonoBehaviour
 	/// </summary>
 	public void SortBlocksByDistance(ref int[] blocksToSort, Vector3 fromPoint, int arrayLength)
 	{
-		Vector3 vector = default(Vector3);
-		int num = arrayLength;
-		float[] array = new float[num];
-		for (int i = 0; i < num; i++)
+		Vector3 blockCorner = default(Vector3);
+		int numToSort = arrayLength;
+		float[] sqrDistances = new float[numToSort];
+		for (int i = 0; i < numToSort; i++)
 		{
-			int num2 = blocksToSort[i];
-			int num3 = (int)((float)num2 / (float)this.heightTimesDepth);
-			int num4 = (int)((float)(num2 - num3 * this.heightTimesDepth) / (float)this.depth);
-			int num5 = num2 - num3 * this.heightTimesDepth - num4 * this.depth;
-			vector.x = (float)num3 * this.blockSize;
-			vector.y = (float)num4 * this.blockSize;
-			vector.z = (float)num5 * this.blockSize;
-			array[i] = Vector3.SqrMagnitude(vector - fromPoint);
+			int blockIndex = blocksToSort[i];
+			int blockX = (int)((float)blockIndex / (float)this.heightTimesDepth);
+			int blockY = (int)((float)(blockIndex - blockX * this.heightTimesDepth) / (float)this.depth);
+			int blockZ = blockIndex - blockX * this.heightTimesDepth - blockY * this.depth;
+			blockCorner.x = (float)blockX * this.blockSize;
+			blockCorner.y = (float)blockY * this.blockSize;
+			blockCorner.z = (float)blockZ * this.blockSize;
+			sqrDistances[i] = Vector3.SqrMagnitude(blockCorner - fromPoint);
 		}
-		VoxelObject.QuicksortBlocks(ref blocksToSort, ref array, 0, num - 1);
+		VoxelObject.QuicksortBlocks(ref blocksToSort, ref sqrDistances, 0, numToSort - 1);
 	}
 
 	public void SortBlocksByDistance(ref int[] blocksToSort, int arrayLength, Vector3 comparePlaneNormal, float comparePlaneDistance)
 	{
-		Vector3 vector = default(Vector3);
-		int num = arrayLength;
-		float[] array = new float[num];
-		for (int i = 0; i < num; i++)
+		Vector3 blockCorner = default(Vector3);
+		int numToSort = arrayLength;
+		float[] planeDistances = new float[numToSort];
+		for (int i = 0; i < numToSort; i++)
 		{
-			int num2 = blocksToSort[i];
-			int num3 = (int)((float)num2 / (float)this.heightTimesDepth);
-			int num4 = (int)((float)(num2 - num3 * this.heightTimesDepth) / (float)this.depth);
-			int num5 = num2 - num3 * this.heightTimesDepth - num4 * this.depth;
-			vector.x = (float)num3 * this.blockSize;
-			vector.y = (float)num4 * this.blockSize;
-			vector.z = (float)num5 * this.blockSize;
+			int blockIndex = blocksToSort[i];
+			int blockX = (int)((float)blockIndex / (float)this.heightTimesDepth);
+			int blockY = (int)((float)(blockIndex - blockX * this.heightTimesDepth) / (float)this.depth);
+			int blockZ = blockIndex - blockX * this.heightTimesDepth - blockY * this.depth;
+			blockCorner.x = (float)blockX * this.blockSize;
+			blockCorner.y = (float)blockY * this.blockSize;
+			blockCorner.z = (float)blockZ * this.blockSize;
 			// Signed distance to the plane: dot(normal, p) + distance.
-			array[i] = comparePlaneNormal.x * vector.x + comparePlaneNormal.y * vector.y + comparePlaneNormal.z * vector.z + comparePlaneDistance;
+			planeDistances[i] = comparePlaneNormal.x * blockCorner.x + comparePlaneNormal.y * blockCorner.y + comparePlaneNormal.z * blockCorner.z + comparePlaneDistance;
 		}
-		VoxelObject.QuicksortBlocks(ref blocksToSort, ref array, 0, num - 1);
+		VoxelObject.QuicksortBlocks(ref blocksToSort, ref planeDistances, 0, numToSort - 1);
 	}
 
 	/// <summary>
@@ -3275,39 +3275,39 @@ public class VoxelObject : MonoBehaviour
 	/// </summary>
 	public static void QuicksortBlocks(ref int[] blocksToSort, ref float[] sqrMagnitudes, int left, int right)
 	{
-		int num = left;
-		int num2 = right;
-		int num3 = left + (right - left >> 1);
-		float num4 = sqrMagnitudes[num3];
-		while (num <= num2)
+		int low = left;
+		int high = right;
+		int pivotIndex = left + (right - left >> 1);
+		float pivot = sqrMagnitudes[pivotIndex];
+		while (low <= high)
 		{
-			while (sqrMagnitudes[num] < num4)
+			while (sqrMagnitudes[low] < pivot)
 			{
-				num++;
+				low++;
 			}
-			while (sqrMagnitudes[num2] > num4)
+			while (sqrMagnitudes[high] > pivot)
 			{
-				num2--;
+				high--;
 			}
-			if (num <= num2)
+			if (low <= high)
 			{
-				int num5 = blocksToSort[num];
-				blocksToSort[num] = blocksToSort[num2];
-				blocksToSort[num2] = num5;
-				float num6 = sqrMagnitudes[num];
-				sqrMagnitudes[num] = sqrMagnitudes[num2];
-				sqrMagnitudes[num2] = num6;
-				num++;
-				num2--;
+				int swapBlock = blocksToSort[low];
+				blocksToSort[low] = blocksToSort[high];
+				blocksToSort[high] = swapBlock;
+				float swapKey = sqrMagnitudes[low];
+				sqrMagnitudes[low] = sqrMagnitudes[high];
+				sqrMagnitudes[high] = swapKey;
+				low++;
+				high--;
 			}
 		}
-		if (left < num2)
+		if (left < high)
 		{
-			VoxelObject.QuicksortBlocks(ref blocksToSort, ref sqrMagnitudes, left, num2);
+			VoxelObject.QuicksortBlocks(ref blocksToSort, ref sqrMagnitudes, left, high);
 		}
-		if (num < right)
+		if (low < right)
 		{
-			VoxelObject.QuicksortBlocks(ref blocksToSort, ref sqrMagnitudes, num, right);
+			VoxelObject.QuicksortBlocks(ref blocksToSort, ref sqrMagnitudes, low, right);
 		}
 	}
 
