@@ -106,11 +106,11 @@ public class EnemyHydra : EnemyBeneathMelee
 		// The head 2 and head 3 object arrays must be at least as long as head 1's, or the loop
 		// below indexes past their end. ShouldDie, AreAllHeadsIntact and ExplodeHeads further
 		// assume at least four elements per head.
-		int num = regenElementsHead1Ob.Length;
-		regenElementsHead1 = new VoxelElement[num];
-		regenElementsHead2 = new VoxelElement[num];
-		regenElementsHead3 = new VoxelElement[num];
-		for (int i = 0; i < num; i++)
+		int numElements = regenElementsHead1Ob.Length;
+		regenElementsHead1 = new VoxelElement[numElements];
+		regenElementsHead2 = new VoxelElement[numElements];
+		regenElementsHead3 = new VoxelElement[numElements];
+		for (int i = 0; i < numElements; i++)
 		{
 			regenElementsHead1[i] = regenElementsHead1Ob[i].GetComponent<VoxelElement>();
 			regenElementsHead2[i] = regenElementsHead2Ob[i].GetComponent<VoxelElement>();
@@ -236,46 +236,46 @@ public class EnemyHydra : EnemyBeneathMelee
 		}
 		if (Target != null && !isAttacking)
 		{
-			bool flag = AreAllHeadsIntact();
+			bool allHeadsIntact = AreAllHeadsIntact();
 			if (NetworkManager.IsMultiplayerAndHost)
 			{
 				SyncSubState();
 			}
-			if (flag && playingRegenSound)
+			if (allHeadsIntact && playingRegenSound)
 			{
 				regenerateSound.Stop();
 				playingRegenSound = false;
 			}
-			else if (!flag && !playingRegenSound)
+			else if (!allHeadsIntact && !playingRegenSound)
 			{
 				regenerateSound.Play();
 				playingRegenSound = true;
 			}
-			// flag2 means at least one head is whole; melee needs only one head, while the ranged
+			// hasAnyHead means at least one head is whole; melee needs only one head, while the ranged
 			// fire attack needs all three.
-			bool flag2 = flag || hasHead1 || hasHead2 || hasHead3;
-			float num = PrideTor.Distance(GetTargetPosition(), target.GetTargetPosition());
-			bool flag3 = num < 10f;
-			inMeleeRange = num < 4.3f;
-			if (flag3)
+			bool hasAnyHead = allHeadsIntact || hasHead1 || hasHead2 || hasHead3;
+			float targetDistance = PrideTor.Distance(GetTargetPosition(), target.GetTargetPosition());
+			bool inAttackDistance = targetDistance < 10f;
+			inMeleeRange = targetDistance < 4.3f;
+			if (inAttackDistance)
 			{
 				// Inside 10 units an attack is allowed: in melee range with any whole head, and
 				// beyond melee range only when all heads are whole.
-				result = ((!inMeleeRange) ? flag : flag2);
+				result = ((!inMeleeRange) ? allHeadsIntact : hasAnyHead);
 			}
 			// With all heads whole it holds position inside 7 units and relies on the beam rather
 			// than closing in.
-			if (flag && num < 7f)
+			if (allHeadsIntact && targetDistance < 7f)
 			{
 				chasePlayer = false;
 				avoidPlayer = false;
 			}
-			else if (!inMeleeRange && flag2)
+			else if (!inMeleeRange && hasAnyHead)
 			{
 				chasePlayer = true;
 				avoidPlayer = false;
 			}
-			else if (!inMeleeRange && !flag2 && flag3)
+			else if (!inMeleeRange && !hasAnyHead && inAttackDistance)
 			{
 				chasePlayer = false;
 				avoidPlayer = true;
@@ -283,7 +283,7 @@ public class EnemyHydra : EnemyBeneathMelee
 			else if (inMeleeRange)
 			{
 				chasePlayer = false;
-				avoidPlayer = !flag2;
+				avoidPlayer = !hasAnyHead;
 				if (stopped)
 				{
 					StartMoving();
@@ -296,7 +296,7 @@ public class EnemyHydra : EnemyBeneathMelee
 			}
 			// Attack range follows the attack it can make: 10 for the beam with all heads whole,
 			// otherwise 4.3 for a bite.
-			attackRange = (flag ? 10f : 4.3f);
+			attackRange = (allHeadsIntact ? 10f : 4.3f);
 		}
 		return result;
 	}
@@ -304,13 +304,13 @@ public class EnemyHydra : EnemyBeneathMelee
 	public override void DoUpdateMuliplayerClient()
 	{
 		base.DoUpdateMuliplayerClient();
-		bool flag = hasHead1 && hasHead2 && hasHead3;
-		if (flag && playingRegenSound)
+		bool allHeadsIntact = hasHead1 && hasHead2 && hasHead3;
+		if (allHeadsIntact && playingRegenSound)
 		{
 			regenerateSound.Stop();
 			playingRegenSound = false;
 		}
-		else if (!flag && !playingRegenSound)
+		else if (!allHeadsIntact && !playingRegenSound)
 		{
 			regenerateSound.Play();
 			playingRegenSound = true;
@@ -365,25 +365,25 @@ public class EnemyHydra : EnemyBeneathMelee
 		isAttacking = true;
 		lastAttackTime = Time.time;
 		waitingForAttackDamage = true;
-		int num = 0;
+		int numHeads = 0;
 		if (hasHead1)
 		{
-			num++;
+			numHeads++;
 		}
 		if (hasHead2)
 		{
-			num++;
+			numHeads++;
 		}
 		if (hasHead3)
 		{
-			num++;
+			numHeads++;
 		}
 		// attackR indexes among the heads still present (0 to count-1), not the head number
 		// itself; the branches below map it onto actual heads.
-		int attackR = Random.Range(0, num);
+		int attackR = Random.Range(0, numHeads);
 		// Missing any head forces melee even when out of melee range, because the fire attack
 		// needs all three heads.
-		bool doMelee = inMeleeRange || num < 3;
+		bool doMelee = inMeleeRange || numHeads < 3;
 		if (NetworkManager.IsMultiplayerAndHost)
 		{
 			byte[] data = PTTRNet.GetCachedByteArray(1, false);
@@ -573,12 +573,12 @@ public class EnemyHydra : EnemyBeneathMelee
 				if (target != null)
 				{
 					Vector3 targetShootPosition = target.GetTargetShootPosition();
-					Vector3 vector = beamLook.position + beamLook.forward * PrideTor.Distance(targetShootPosition, beamObjectTransform.position);
-					vector.y = targetShootPosition.y;
+					Vector3 aimPoint = beamLook.position + beamLook.forward * PrideTor.Distance(targetShootPosition, beamObjectTransform.position);
+					aimPoint.y = targetShootPosition.y;
 					// The beam turns at most 60 degrees per second toward the target, aimed along
 					// the beam's own forward at the target's height, so a fast-moving target can
 					// outrun it.
-					beamObjectTransform.rotation = Quaternion.RotateTowards(beamObjectTransform.rotation, Quaternion.LookRotation(vector - beamLook.position), Time.deltaTime * 1f * 60f);
+					beamObjectTransform.rotation = Quaternion.RotateTowards(beamObjectTransform.rotation, Quaternion.LookRotation(aimPoint - beamLook.position), Time.deltaTime * 1f * 60f);
 				}
 				if (timeUntilShoot < 0f)
 				{
@@ -840,15 +840,15 @@ public class EnemyHydra : EnemyBeneathMelee
 		{
 			return;
 		}
-		float num = 1f / Mathf.Sqrt(dirToTarget.x * dirToTarget.x + dirToTarget.z * dirToTarget.z);
-		dirToTarget.x *= num;
-		dirToTarget.z *= num;
+		float inverseLength = 1f / Mathf.Sqrt(dirToTarget.x * dirToTarget.x + dirToTarget.z * dirToTarget.z);
+		dirToTarget.x *= inverseLength;
+		dirToTarget.z *= inverseLength;
 		Quaternion localRotation = base.transform.localRotation;
-		Quaternion quaternion = Quaternion.LookRotation(dirToTarget, PrideTor.Vector3Up);
-		if (Quaternion.Angle(localRotation, quaternion) > 2f)
+		Quaternion targetRotation = Quaternion.LookRotation(dirToTarget, PrideTor.Vector3Up);
+		if (Quaternion.Angle(localRotation, targetRotation) > 2f)
 		{
-			Quaternion localRotation2 = Quaternion.Lerp(localRotation, quaternion, Time.deltaTime * navMeshAgent.rotationSpeed * 0.2f * ((!isAttacking) ? 1f : rotationRatioWhileAttacking) * 1f);
-			base.transform.localRotation = localRotation2;
+			Quaternion newRotation = Quaternion.Lerp(localRotation, targetRotation, Time.deltaTime * navMeshAgent.rotationSpeed * 0.2f * ((!isAttacking) ? 1f : rotationRatioWhileAttacking) * 1f);
+			base.transform.localRotation = newRotation;
 		}
 	}
 
@@ -906,10 +906,10 @@ public class EnemyHydra : EnemyBeneathMelee
 			{
 				hitFromPoint += base.transform.right * -0.3f;
 			}
-			Vector3 vector = base.transform.InverseTransformPoint(hitFromPoint);
-			vector.y = 0f;
-			vector.Normalize();
-			SetImpactAnimationHydra(vector * impactAnimationAmount, impactMeta);
+			Vector3 localHitDirection = base.transform.InverseTransformPoint(hitFromPoint);
+			localHitDirection.y = 0f;
+			localHitDirection.Normalize();
+			SetImpactAnimationHydra(localHitDirection * impactAnimationAmount, impactMeta);
 			StartCoroutine(EndImpactAnimation());
 		}
 	}
@@ -1067,8 +1067,8 @@ public class EnemyHydra : EnemyBeneathMelee
 		hasHead3 = true;
 		// All three arrays share the length of head 1's array, as set up in SubclassEnemyInit, so
 		// every head must be given the same number of regen objects.
-		int num = regenElementsHead1.Length;
-		for (int i = 0; i < num; i++)
+		int numElements = regenElementsHead1.Length;
+		for (int i = 0; i < numElements; i++)
 		{
 			if (regenElementsHead1[i].isRegenerating)
 			{
@@ -1076,7 +1076,7 @@ public class EnemyHydra : EnemyBeneathMelee
 				break;
 			}
 		}
-		for (int j = 0; j < num; j++)
+		for (int j = 0; j < numElements; j++)
 		{
 			if (regenElementsHead2[j].isRegenerating)
 			{
@@ -1084,7 +1084,7 @@ public class EnemyHydra : EnemyBeneathMelee
 				break;
 			}
 		}
-		for (int k = 0; k < num; k++)
+		for (int k = 0; k < numElements; k++)
 		{
 			if (regenElementsHead3[k].isRegenerating)
 			{
@@ -1134,17 +1134,17 @@ public class EnemyHydra : EnemyBeneathMelee
 		Vector3 position = base.transform.position;
 		// Only elements 3 down to 0 of each head explode, so each head needs at least four
 		// elements.
-		for (int num = 3; num >= 0; num--)
+		for (int elementIndex = 3; elementIndex >= 0; elementIndex--)
 		{
-			regenElementsHead1[num].ExplodeIntoChunks(100f, 400f, position, false, false, 1f, 0f, false, false);
+			regenElementsHead1[elementIndex].ExplodeIntoChunks(100f, 400f, position, false, false, 1f, 0f, false, false);
 		}
-		for (int num2 = 3; num2 >= 0; num2--)
+		for (int elementIndex = 3; elementIndex >= 0; elementIndex--)
 		{
-			regenElementsHead2[num2].ExplodeIntoChunks(100f, 400f, position, false, false, 1f, 0f, false, false);
+			regenElementsHead2[elementIndex].ExplodeIntoChunks(100f, 400f, position, false, false, 1f, 0f, false, false);
 		}
-		for (int num3 = 3; num3 >= 0; num3--)
+		for (int elementIndex = 3; elementIndex >= 0; elementIndex--)
 		{
-			regenElementsHead3[num3].ExplodeIntoChunks(100f, 400f, position, false, false, 1f, 0f, false, false);
+			regenElementsHead3[elementIndex].ExplodeIntoChunks(100f, 400f, position, false, false, 1f, 0f, false, false);
 		}
 	}
 
@@ -1179,8 +1179,8 @@ public class EnemyHydra : EnemyBeneathMelee
 	/// </summary>
 	protected override void SubclassKillVoxelElements()
 	{
-		int num = regenElementsHead1.Length;
-		for (int i = 0; i < num; i++)
+		int numElements = regenElementsHead1.Length;
+		for (int i = 0; i < numElements; i++)
 		{
 			if ((bool)regenElementsHead1[i])
 			{
@@ -1188,7 +1188,7 @@ public class EnemyHydra : EnemyBeneathMelee
 				regenElementsHead1[i].isRegenerating = false;
 			}
 		}
-		for (int j = 0; j < num; j++)
+		for (int j = 0; j < numElements; j++)
 		{
 			if ((bool)regenElementsHead2[j])
 			{
@@ -1196,7 +1196,7 @@ public class EnemyHydra : EnemyBeneathMelee
 				regenElementsHead2[j].isRegenerating = false;
 			}
 		}
-		for (int k = 0; k < num; k++)
+		for (int k = 0; k < numElements; k++)
 		{
 			if ((bool)regenElementsHead3[k])
 			{
