@@ -300,24 +300,24 @@ public class WeaponBase : MonoBehaviour
 
 	public ushort ModifiedCost()
 	{
-		ushort num = gold;
+		ushort cost = gold;
 		if (Beneath.IsUpgradeUnlocked(Beneath.ProgressionUpgrades.CheaperShop3))
 		{
-			num = (ushort)Mathf.FloorToInt((float)(int)num * 0.8f);
+			cost = (ushort)Mathf.FloorToInt((float)(int)cost * 0.8f);
 		}
 		else if (Beneath.IsUpgradeUnlocked(Beneath.ProgressionUpgrades.CheaperShop2))
 		{
-			num = (ushort)Mathf.FloorToInt((float)(int)num * 0.9f);
+			cost = (ushort)Mathf.FloorToInt((float)(int)cost * 0.9f);
 		}
 		else if (Beneath.IsUpgradeUnlocked(Beneath.ProgressionUpgrades.CheaperShop1))
 		{
-			num = (ushort)Mathf.FloorToInt((float)(int)num * 0.95f);
+			cost = (ushort)Mathf.FloorToInt((float)(int)cost * 0.95f);
 		}
 		if (CharacterManager.player.HasItem(Beneath.Item.Coupon))
 		{
-			num = 0;
+			cost = 0;
 		}
-		return num;
+		return cost;
 	}
 
 	public TNet.TNObject tnObject => thisTNObject;
@@ -471,19 +471,19 @@ public class WeaponBase : MonoBehaviour
 		nonVoxelWeaponChildren = new GameObject[numNonVoxelWeaponChildren];
 		// The counter is declared outside the loop so its final value, the full child count, is
 		// still available after the loop ends.
-		int num;
-		for (num = 0; num < numNonVoxelWeaponChildren; num++)
+		int childIndex;
+		for (childIndex = 0; childIndex < numNonVoxelWeaponChildren; childIndex++)
 		{
 			// Voxel weapon and shield hit collider objects are left as null slots rather than
 			// removed. The array keeps the same indices as the children, and SetLayerRecursive
 			// skips the null slots.
-			if (!componentsInChildren[num].GetComponent<VoxelWeapon>() && !componentsInChildren[num].GetComponent<ShieldHitCollider>())
+			if (!componentsInChildren[childIndex].GetComponent<VoxelWeapon>() && !componentsInChildren[childIndex].GetComponent<ShieldHitCollider>())
 			{
-				nonVoxelWeaponChildren[num] = componentsInChildren[num].gameObject;
+				nonVoxelWeaponChildren[childIndex] = componentsInChildren[childIndex].gameObject;
 			}
 		}
 		// After the loop the counter equals the array length, so this leaves the count unchanged.
-		numNonVoxelWeaponChildren = num;
+		numNonVoxelWeaponChildren = childIndex;
 	}
 
 	public virtual void HitSomething(bool allowCameraShake = true)
@@ -587,10 +587,10 @@ public class WeaponBase : MonoBehaviour
 		hitShieldFrame = Time.frameCount;
 		if (thrown && (bool)thisRigidbody)
 		{
-			Vector3 vector = thisRigidbody.velocity;
+			Vector3 incomingVelocity = thisRigidbody.velocity;
 			// A thrown weapon bounces back off the shield at a fifth of its speed in the reverse
 			// direction.
-			thisRigidbody.velocity = vector * -0.2f;
+			thisRigidbody.velocity = incomingVelocity * -0.2f;
 		}
 		// A negative hit force means no further effect, but the frame and damage bookkeeping above
 		// has already run.
@@ -658,8 +658,8 @@ public class WeaponBase : MonoBehaviour
 			shield.PlayBlockSound();
 			// Example: damage 0.9 gives 0.9 % 0.75 = 0.15, which floors to 0, so 1 block is
 			// counted. Any damage below 0.75 also counts as 1.
-			int num = 1 + Mathf.FloorToInt(damage % 0.75f);
-			shield.blockCount += num;
+			int numBlocksCounted = 1 + Mathf.FloorToInt(damage % 0.75f);
+			shield.blockCount += numBlocksCounted;
 			if (shield.DamageWeapon(shield.weaponDamageAmountOnBlock * damage, wasBlocking: true))
 			{
 				shield.CheckForBreak(-base.transform.forward, otherWeaponHit: false, 1f);
@@ -686,8 +686,8 @@ public class WeaponBase : MonoBehaviour
 		hitHardElementFrame = Time.frameCount;
 		if (thrown && (bool)thisRigidbody)
 		{
-			Vector3 vector = thisRigidbody.velocity;
-			thisRigidbody.velocity = vector * -0.2f;
+			Vector3 incomingVelocity = thisRigidbody.velocity;
+			thisRigidbody.velocity = incomingVelocity * -0.2f;
 		}
 		if (currentHitForce < 0f)
 		{
@@ -901,8 +901,8 @@ public class WeaponBase : MonoBehaviour
 
 	protected void SetChildCollision(bool collisionActive)
 	{
-		int num = voxelWeapons.Length;
-		for (int i = 0; i < num; i++)
+		int numVoxelWeapons = voxelWeapons.Length;
+		for (int i = 0; i < numVoxelWeapons; i++)
 		{
 			if ((bool)voxelWeapons[i])
 			{
@@ -932,8 +932,8 @@ public class WeaponBase : MonoBehaviour
 
 	public byte GetIndexOfVoxelWeapon(VoxelWeapon weapon)
 	{
-		int num = voxelWeapons.Length;
-		for (byte b = 0; b < num; b++)
+		int numVoxelWeapons = voxelWeapons.Length;
+		for (byte b = 0; b < numVoxelWeapons; b++)
 		{
 			if (voxelWeapons[b] == weapon)
 			{
