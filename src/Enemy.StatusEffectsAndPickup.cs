@@ -7,8 +7,8 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 {
     public void UpdateSpatialPartitioningForVoxelElements()
     {
-        int num = this.voxelElements.Length;
-        for (int i = 0; i < num; i++)
+        int numElements = this.voxelElements.Length;
+        for (int i = 0; i < numElements; i++)
         {
             VoxelElement voxelElement = this.voxelElements[i];
             // Elements driven by a combined mesh are skipped here, so their partition entries are
@@ -137,22 +137,22 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
         // Each Add here is balanced by the Remove in UnEntangle; the isEntangled guard above stops
         // a second add while already entangled.
         CharacterManager.enemiesStunned.Add(this);
-        int num1 = 5;
-        int index1 = 0;
-        Vector3[] vector3Array = new Vector3[num1];
+        int numSpears = 5;
+        int numSpearPositions = 0;
+        Vector3[] spearPositions = new Vector3[numSpears];
         int length = this.voxelElements.Length;
         // This keeps drawing random elements until five valid ones are found. If fewer than one
         // element can be entangled, the loop never ends; elements may repeat, so two spears can
         // share a position.
-        while (index1 < num1)
+        while (numSpearPositions < numSpears)
         {
             VoxelElement voxelElement = this.voxelElements[UnityEngine.Random.Range(0, length)];
             if ((bool)(UnityEngine.Object)voxelElement && (bool)(UnityEngine.Object)voxelElement.bodyPart && voxelElement.bodyPart.canEntangle && !voxelElement.bodyPart.severed)
             {
                 if (this.hasRagdoll)
                     voxelElement.Stick();
-                vector3Array[index1] = voxelElement.transform.position;
-                ++index1;
+                spearPositions[numSpearPositions] = voxelElement.transform.position;
+                ++numSpearPositions;
             }
         }
         this.SubclassEntangle();
@@ -161,18 +161,18 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
         // leaves the slots, which the next Entangle overwrites.
         if (this.entangleSpears == null)
             this.entangleSpears = new GameObject[5];
-        bool flag = false;
-        for (int index2 = 0; index2 < num1; ++index2)
+        bool playedStartSound = false;
+        for (int index2 = 0; index2 < numSpears; ++index2)
         {
-            if (!flag)
+            if (!playedStartSound)
             {
-                flag = true;
-                JALVIRIOSoundManager.PlayOneShot(Enemy.FirstEntangle ? "EntangleSpearsStartFirst" : "EntangleSpearsStart", vector3Array[index2], JALVIRIOSoundManager.SoundType.Effect);
+                playedStartSound = true;
+                JALVIRIOSoundManager.PlayOneShot(Enemy.FirstEntangle ? "EntangleSpearsStartFirst" : "EntangleSpearsStart", spearPositions[index2], JALVIRIOSoundManager.SoundType.Effect);
                 Enemy.FirstEntangle = false;
             }
             // The upper bound of both tilt ranges is MinTimeBetweenTeleportToPlayerFollow, so the
             // spread of spear tilt follows that field.
-            this.entangleSpears[index2] = EntityManager.CreateEntangleSpear(vector3Array[index2], Quaternion.LookRotation(Quaternion.Euler(UnityEngine.Random.Range(-30f, Enemy.MinTimeBetweenTeleportToPlayerFollow), 0.0f, UnityEngine.Random.Range(-30f, Enemy.MinTimeBetweenTeleportToPlayerFollow)) * Vector3.up), false);
+            this.entangleSpears[index2] = EntityManager.CreateEntangleSpear(spearPositions[index2], Quaternion.LookRotation(Quaternion.Euler(UnityEngine.Random.Range(-30f, Enemy.MinTimeBetweenTeleportToPlayerFollow), 0.0f, UnityEngine.Random.Range(-30f, Enemy.MinTimeBetweenTeleportToPlayerFollow)) * Vector3.up), false);
         }
     }
 
@@ -184,7 +184,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
     {
         if (!this.isEntangled)
             return;
-        bool flag = false;
+        bool playedEndSound = false;
         this.entangleTime = 0.0f;
         this.isEntangled = false;
         CharacterManager.enemiesStunned.Remove(this);
@@ -194,9 +194,9 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
         {
             if ((UnityEngine.Object)this.entangleSpears[index1] != (UnityEngine.Object)null)
             {
-                if (!flag)
+                if (!playedEndSound)
                 {
-                    flag = true;
+                    playedEndSound = true;
                     JALVIRIOSoundManager.PlayOneShot("EntangleSpearsEnd", this.entangleSpears[index1].transform.position, JALVIRIOSoundManager.SoundType.Effect);
                 }
                 this.entangleSpears[index1].GetComponent<EntangleSpear>().remove = true;
@@ -327,21 +327,21 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
             this.facingWeapon = true;
             return true;
         }
-        Vector3 vector3 = this.weaponToPickUp.transform.localPosition - this.transform.localPosition;
+        Vector3 toWeapon = this.weaponToPickUp.transform.localPosition - this.transform.localPosition;
         // This compares squared horizontal distance against 4, so the enemy turns only when it is
         // within 2 units. A required starting weapon is always turned toward.
-        if (vector3.x * vector3.x + vector3.z * vector3.z >= 4f && !this.mustPickUpStartingWeapon)
+        if (toWeapon.x * toWeapon.x + toWeapon.z * toWeapon.z >= 4f && !this.mustPickUpStartingWeapon)
             return false;
-        Vector3 localPosition1 = this.weaponToPickUp.transform.localPosition;
-        Vector3 localPosition2 = this.transform.localPosition;
-        this.dirToTarget.x = localPosition1.x - localPosition2.x;
+        Vector3 weaponPosition = this.weaponToPickUp.transform.localPosition;
+        Vector3 ownPosition = this.transform.localPosition;
+        this.dirToTarget.x = weaponPosition.x - ownPosition.x;
         this.dirToTarget.y = 0.0f;
-        this.dirToTarget.z = localPosition1.z - localPosition2.z;
+        this.dirToTarget.z = weaponPosition.z - ownPosition.z;
         // If the weapon sits exactly above the enemy this divides by zero, and the zero-direction
         // check below then guards the rotation.
-        float num = 1f / Mathf.Sqrt(this.dirToTarget.x * this.dirToTarget.x + this.dirToTarget.z * this.dirToTarget.z);
-        this.dirToTarget.x *= num;
-        this.dirToTarget.z *= num;
+        float inverseLength = 1f / Mathf.Sqrt(this.dirToTarget.x * this.dirToTarget.x + this.dirToTarget.z * this.dirToTarget.z);
+        this.dirToTarget.x *= inverseLength;
+        this.dirToTarget.z *= inverseLength;
         Vector3 forward = this.transform.forward;
         // A dot product of 0.85 is about 32 degrees either side of forward.
         if ((double)this.dirToTarget.x * (double)forward.x + (double)this.dirToTarget.z * (double)forward.z < 0.85000002384185791)
@@ -362,23 +362,23 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
             this.facingWeapon = false;
             Vector3 localPosition = this.transform.localPosition;
             ++localPosition.y;
-            Vector3 vector3_1 = (!this.weaponToPickUp.isShield && !this.leftHanded || this.weaponToPickUp.isShield && this.leftHanded ? this.weaponToPickUp.handHoldEnemyRight : this.weaponToPickUp.handHoldEnemy).position;
-            float num = vector3_1.y - localPosition.y;
+            Vector3 handHoldPosition = (!this.weaponToPickUp.isShield && !this.leftHanded || this.weaponToPickUp.isShield && this.leftHanded ? this.weaponToPickUp.handHoldEnemyRight : this.weaponToPickUp.handHoldEnemy).position;
+            float handHeightDifference = handHoldPosition.y - localPosition.y;
             // A hand-hold height difference under 0.33 from a point 1 unit above the feet counts
             // as the medium pickup. Below that is the low pickup and above it the high one. The
             // byte sent to clients is 1, 0 or 2 to match.
-            if ((double)Mathf.Abs(num) < 0.33000001311302185)
+            if ((double)Mathf.Abs(handHeightDifference) < 0.33000001311302185)
             {
-                Debug.DrawLine(localPosition, vector3_1, UnityEngine.Color.yellow, 1f);
+                Debug.DrawLine(localPosition, handHoldPosition, UnityEngine.Color.yellow, 1f);
                 if (this.hasAnimator && (bool)(UnityEngine.Object)this.thisAnimator)
                     this.thisAnimator.SetTrigger(Enemy.AnimationPickUpMedium);
                 if (NetworkManager.IsMultiplayerAndHost)
                     CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, 26, new byte[1] { (byte)1 });
                 yield return (object)new WaitForSeconds(0.5f);
             }
-            else if ((double)num < 0.0)
+            else if ((double)handHeightDifference < 0.0)
             {
-                Debug.DrawLine(localPosition, vector3_1, UnityEngine.Color.cyan, 1f);
+                Debug.DrawLine(localPosition, handHoldPosition, UnityEngine.Color.cyan, 1f);
                 if (this.hasAnimator && (bool)(UnityEngine.Object)this.thisAnimator)
                     this.thisAnimator.SetTrigger(Enemy.AnimationPickUpLow);
                 if (NetworkManager.IsMultiplayerAndHost)
@@ -387,7 +387,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
             }
             else
             {
-                Debug.DrawLine(localPosition, vector3_1, UnityEngine.Color.magenta, 1f);
+                Debug.DrawLine(localPosition, handHoldPosition, UnityEngine.Color.magenta, 1f);
                 if (this.hasAnimator && (bool)(UnityEngine.Object)this.thisAnimator)
                     this.thisAnimator.SetTrigger(Enemy.AnimationPickUpHigh);
                 if (NetworkManager.IsMultiplayerAndHost)
@@ -437,9 +437,9 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
         localPosition.y += 0.5f;
         Collider[] all = Physics.OverlapSphere(localPosition, 5f, LayerManager.UnusedWeaponsAndUnusedWeaponsCollidableMask, QueryTriggerInteraction.Ignore);
         int length = all.Length;
-        int index1 = 0;
+        int numFoundWeapons = 0;
         this.weaponToPickUp = (Weapon)null;
-        float num1 = 10000f;
+        float bestScore = 10000f;
         for (int index2 = 0; index2 < length; ++index2)
         {
             Weapon weapon;
@@ -457,47 +457,47 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
             // intact and a right arm that can hold a weapon.
             if ((bool)(UnityEngine.Object)weapon && weapon.canBePickedUpByEnemies && !weapon.claimed && (weapon.weaponHoldType == Weapon.WeaponHoldType.OneHanded || this.leftArmInTact && this.rightArmInTact && this.rightArmCanHoldWeapon))
             {
-                bool flag = false;
-                for (int index3 = 0; index3 < index1; ++index3)
+                bool alreadyScored = false;
+                for (int index3 = 0; index3 < numFoundWeapons; ++index3)
                 {
                     // A weapon with several colliders is returned once per collider, so this list
                     // makes sure each weapon is scored only once.
                     if ((UnityEngine.Object)Enemy.foundWeapons[index3] == (UnityEngine.Object)weapon)
                     {
-                        flag = true;
+                        alreadyScored = true;
                         break;
                     }
                 }
-                if (!flag)
+                if (!alreadyScored)
                 {
                     Vector3 position = weapon.transform.position;
                     Enemy.weaponToEnemy.x = position.x - localPosition.x;
                     Enemy.weaponToEnemy.y = position.y - localPosition.y;
                     Enemy.weaponToEnemy.z = position.z - localPosition.z;
-                    float b = Mathf.Sqrt(Enemy.weaponToEnemy.x * Enemy.weaponToEnemy.x + Enemy.weaponToEnemy.z * Enemy.weaponToEnemy.z);
+                    float horizontalDistance = Mathf.Sqrt(Enemy.weaponToEnemy.x * Enemy.weaponToEnemy.x + Enemy.weaponToEnemy.z * Enemy.weaponToEnemy.z);
                     float y = Enemy.weaponToEnemy.y;
                     float num2 = 0.0f;
                     // Height counts three times as much as horizontal distance. For example, a
                     // weapon 2 units away and 0.5 units up scores 3.5.
-                    float num3 = (float)((double)b + (double)y * 3.0 + (double)num2);
+                    float score = (float)((double)horizontalDistance + (double)y * 3.0 + (double)num2);
                     // The ray origin is raised by 0.5 more for each weapon scored, so later
                     // candidates are tested from higher up.
                     localPosition.y += 0.5f;
-                    if ((double)num3 < (double)num1 && !Physics.Raycast(localPosition, Enemy.weaponToEnemy.normalized, b - 0.05f, LayerManager.StaticDefaultMask, QueryTriggerInteraction.Ignore))
+                    if ((double)score < (double)bestScore && !Physics.Raycast(localPosition, Enemy.weaponToEnemy.normalized, horizontalDistance - 0.05f, LayerManager.StaticDefaultMask, QueryTriggerInteraction.Ignore))
                     {
-                        num1 = num3;
+                        bestScore = score;
                         this.weaponToPickUp = weapon;
                     }
-                    Enemy.foundWeapons[index1] = weapon;
-                    ++index1;
+                    Enemy.foundWeapons[numFoundWeapons] = weapon;
+                    ++numFoundWeapons;
                     // Scoring stops at 100 distinct weapons, which bounds foundWeapons.
-                    if (index1 >= 100)
+                    if (numFoundWeapons >= 100)
                         break;
                 }
             }
         }
         // The scratch list is cleared so it does not keep references to the weapons.
-        for (int index4 = 0; index4 < index1; ++index4)
+        for (int index4 = 0; index4 < numFoundWeapons; ++index4)
             Enemy.foundWeapons[index4] = (Weapon)null;
         if ((UnityEngine.Object)this.weaponToPickUp == (UnityEngine.Object)null)
             return;
@@ -602,8 +602,8 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
             return;
         // In the arena, an enemy immune to fire burns for a tenth of the usual time and only on
         // large-fire parts.
-        bool flag = GameManager.IsArena && (double)this.fireDamageReceivedMultiplier == 0.0;
-        this.fireTimeRemaining = flag ? UnityEngine.Random.Range(this.onFireTimeMin * 0.1f, this.onFireTimeMax * 0.1f) : UnityEngine.Random.Range(this.onFireTimeMin, this.onFireTimeMax);
+        bool fireImmuneInArena = GameManager.IsArena && (double)this.fireDamageReceivedMultiplier == 0.0;
+        this.fireTimeRemaining = fireImmuneInArena ? UnityEngine.Random.Range(this.onFireTimeMin * 0.1f, this.onFireTimeMax * 0.1f) : UnityEngine.Random.Range(this.onFireTimeMin, this.onFireTimeMax);
         // Re-igniting a burning enemy only refreshes its remaining time; the effects and sounds
         // are not spawned again.
         if (this.onFire)
@@ -636,14 +636,14 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
         {
             // This assumes every voxelElements entry is non-null, unlike the checks in DoShock.
             Bodypart bodyPart = this.voxelElements[index].bodyPart;
-            if ((bool)(UnityEngine.Object)bodyPart && !bodyPart.severed && (!flag || bodyPart.largeFire))
+            if ((bool)(UnityEngine.Object)bodyPart && !bodyPart.severed && (!fireImmuneInArena || bodyPart.largeFire))
             {
-                Transform transform = UnityEngine.Object.Instantiate<GameObject>(!flag && bodyPart.largeFire ? bodypartFire : (!bodyPart.tinyFire ? fireSmall : fireTiny)).transform;
+                Transform transform = UnityEngine.Object.Instantiate<GameObject>(!fireImmuneInArena && bodyPart.largeFire ? bodypartFire : (!bodyPart.tinyFire ? fireSmall : fireTiny)).transform;
                 transform.transform.parent = this.voxelElements[index].transform;
                 transform.transform.localPosition = PrideTor.Vector3Zero;
-                BodypartFire component = transform.GetComponent<BodypartFire>();
-                component.SetMeshRenderer(this.voxelElements[index].GetComponent<MeshRenderer>());
-                this.bodypartFires[index] = component;
+                BodypartFire elementFire = transform.GetComponent<BodypartFire>();
+                elementFire.SetMeshRenderer(this.voxelElements[index].GetComponent<MeshRenderer>());
+                this.bodypartFires[index] = elementFire;
                 this.voxelElements[index].SetOnFire();
             }
         }
@@ -692,8 +692,8 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
             return;
         // This mirrors SetOnFire: immune arena enemies are poisoned for a tenth of the time and
         // only on large parts.
-        bool flag = GameManager.IsArena && (double)this.poisonDamageReceivedMultiplier == 0.0;
-        this.poisonTimeRemaining = flag ? UnityEngine.Random.Range(this.poisonTimeMin * 0.1f, this.poisonTimeMax * 0.1f) : UnityEngine.Random.Range(this.poisonTimeMin, this.poisonTimeMax);
+        bool poisonImmuneInArena = GameManager.IsArena && (double)this.poisonDamageReceivedMultiplier == 0.0;
+        this.poisonTimeRemaining = poisonImmuneInArena ? UnityEngine.Random.Range(this.poisonTimeMin * 0.1f, this.poisonTimeMax * 0.1f) : UnityEngine.Random.Range(this.poisonTimeMin, this.poisonTimeMax);
         // Poisoning again only refreshes the remaining time.
         if (this.poisoned)
             return;
@@ -716,14 +716,14 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
         for (int index = 0; index < length; ++index)
         {
             Bodypart bodyPart = this.voxelElements[index].bodyPart;
-            if ((bool)(UnityEngine.Object)bodyPart && !bodyPart.severed && (!flag || bodyPart.largeFire))
+            if ((bool)(UnityEngine.Object)bodyPart && !bodyPart.severed && (!poisonImmuneInArena || bodyPart.largeFire))
             {
-                Transform transform = UnityEngine.Object.Instantiate<GameObject>(!flag && bodyPart.largeFire ? bodypartPoison : (!bodyPart.tinyFire ? poisonSmall : poisonTiny)).transform;
+                Transform transform = UnityEngine.Object.Instantiate<GameObject>(!poisonImmuneInArena && bodyPart.largeFire ? bodypartPoison : (!bodyPart.tinyFire ? poisonSmall : poisonTiny)).transform;
                 transform.transform.parent = this.voxelElements[index].transform;
                 transform.transform.localPosition = PrideTor.Vector3Zero;
-                BodypartFire component = transform.GetComponent<BodypartFire>();
-                component.SetMeshRenderer(this.voxelElements[index].GetComponent<MeshRenderer>());
-                this.bodypartPoisons[index] = component;
+                BodypartFire elementPoison = transform.GetComponent<BodypartFire>();
+                elementPoison.SetMeshRenderer(this.voxelElements[index].GetComponent<MeshRenderer>());
+                this.bodypartPoisons[index] = elementPoison;
                 this.voxelElements[index].poisoned = true;
             }
         }
