@@ -64,35 +64,35 @@ public class ISLPortal : MonoBehaviour
 		if (!hasSentSpecialEnemyInfo && NetworkManager.IsMultiplayerAndHost)
 		{
 			hasSentSpecialEnemyInfo = true;
-			byte[] array = new byte[8];
-			array[0] = 26;
+			byte[] packet = new byte[8];
+			packet[0] = 26;
 			if ((bool)enemy1)
 			{
-				byte[] bytes = BitConverter.GetBytes(enemy1.enemyIndex);
-				array[1] = bytes[0];
-				array[2] = bytes[1];
+				byte[] indexBytes = BitConverter.GetBytes(enemy1.enemyIndex);
+				packet[1] = indexBytes[0];
+				packet[2] = indexBytes[1];
 			}
 			if ((bool)enemy2)
 			{
-				byte[] bytes2 = BitConverter.GetBytes(enemy2.enemyIndex);
-				array[3] = bytes2[0];
-				array[4] = bytes2[1];
+				byte[] indexBytes = BitConverter.GetBytes(enemy2.enemyIndex);
+				packet[3] = indexBytes[0];
+				packet[4] = indexBytes[1];
 			}
 			if ((bool)enemy3)
 			{
-				byte[] bytes3 = BitConverter.GetBytes(enemy3.enemyIndex);
-				array[5] = bytes3[0];
-				array[6] = bytes3[1];
+				byte[] indexBytes = BitConverter.GetBytes(enemy3.enemyIndex);
+				packet[5] = indexBytes[0];
+				packet[6] = indexBytes[1];
 			}
-			array[7] = NetworkManager.InsertLevelPacketIDIntoUpperBit(16);
-			NetworkManager.Instance.SendBasicMessage(reliable: true, NetworkManager.SendTarget.Others, null, array, 16);
+			packet[7] = NetworkManager.InsertLevelPacketIDIntoUpperBit(16);
+			NetworkManager.Instance.SendBasicMessage(reliable: true, NetworkManager.SendTarget.Others, null, packet, 16);
 		}
 		// Counts living tethered enemies. SetupLine returns 1 for each one.
-		int num = 0;
+		int numLivingEnemies = 0;
 		if ((bool)enemy1 && !enemy1.IsDeadOrWillDie())
 		{
 			pos1 = enemy1.headTransform.position;
-			num += SetupLine(line1, pos1);
+			numLivingEnemies += SetupLine(line1, pos1);
 		}
 		else if (line1RemoveT > 0f)
 		{
@@ -107,7 +107,7 @@ public class ISLPortal : MonoBehaviour
 		if ((bool)enemy2 && !enemy2.IsDeadOrWillDie())
 		{
 			pos2 = enemy2.headTransform.position;
-			num += SetupLine(line2, pos2);
+			numLivingEnemies += SetupLine(line2, pos2);
 		}
 		else if (line2RemoveT > 0f)
 		{
@@ -121,7 +121,7 @@ public class ISLPortal : MonoBehaviour
 		if ((bool)enemy3 && !enemy3.IsDeadOrWillDie())
 		{
 			pos3 = enemy3.headTransform.position;
-			num += SetupLine(line3, pos3);
+			numLivingEnemies += SetupLine(line3, pos3);
 		}
 		else if (line3RemoveT > 0f)
 		{
@@ -134,7 +134,7 @@ public class ISLPortal : MonoBehaviour
 		}
 		// The portal opens once every enemy is dead or missing, and only on the first frame that
 		// happens.
-		if (num == 0 && !exitShown)
+		if (numLivingEnemies == 0 && !exitShown)
 		{
 			exitComponent.Show();
 			exitShown = true;
@@ -151,18 +151,18 @@ public class ISLPortal : MonoBehaviour
 	private int SetupLine(LineRenderer line, Vector3 to)
 	{
 		positions[0] = default(Vector3);
-		Vector3 vector = line.transform.InverseTransformPoint(to);
-		float y = vector.y;
-		vector.y = 0f;
-		Vector3 normalized = vector;
-		float num = normalized.magnitude;
-		normalized /= num;
-		float num2 = Mathf.Min(num, 8f);
-		float num3 = num2 / 7f;
-		positions[1] = normalized * (num - num2);
+		Vector3 localTarget = line.transform.InverseTransformPoint(to);
+		float y = localTarget.y;
+		localTarget.y = 0f;
+		Vector3 normalized = localTarget;
+		float flatDistance = normalized.magnitude;
+		normalized /= flatDistance;
+		float curveLength = Mathf.Min(flatDistance, 8f);
+		float curveStep = curveLength / 7f;
+		positions[1] = normalized * (flatDistance - curveLength);
 		for (int i = 2; i < 9; i++)
 		{
-			positions[i] = normalized * (num - (num2 - num3 * (float)i));
+			positions[i] = normalized * (flatDistance - (curveLength - curveStep * (float)i));
 			positions[i].y = y * PrideTor.Acceleration(0f, 1f, (float)(i - 1) / 7f);
 		}
 		line.SetPositions(positions);
@@ -176,17 +176,17 @@ public class ISLPortal : MonoBehaviour
 	private void SetupLine(LineRenderer line, Vector3 to, float drawDistance)
 	{
 		positions[0] = default(Vector3);
-		Vector3 vector = line.transform.InverseTransformPoint(to);
-		float y = vector.y;
-		vector.y = 0f;
-		Vector3 normalized = vector;
-		float num = normalized.magnitude;
-		normalized /= num;
-		float num2 = Mathf.Min(num, 8f);
-		float f = 1f - num2 / num;
-		float num3 = drawDistance / f;
-		float num4 = num2 / 7f;
-		positions[1] = normalized * (num - num2) * num3;
+		Vector3 localTarget = line.transform.InverseTransformPoint(to);
+		float y = localTarget.y;
+		localTarget.y = 0f;
+		Vector3 normalized = localTarget;
+		float flatDistance = normalized.magnitude;
+		normalized /= flatDistance;
+		float curveLength = Mathf.Min(flatDistance, 8f);
+		float f = 1f - curveLength / flatDistance;
+		float flatDrawFraction = drawDistance / f;
+		float curveStep = curveLength / 7f;
+		positions[1] = normalized * (flatDistance - curveLength) * flatDrawFraction;
 		if (drawDistance < f)
 		{
 			for (int i = 2; i < 9; i++)
@@ -199,7 +199,7 @@ public class ISLPortal : MonoBehaviour
 			drawDistance = 1f - (drawDistance - f) / (1f - f);
 			for (int j = 2; j < 9; j++)
 			{
-				positions[j] = normalized * (num - (num2 - num4 * (float)j) * drawDistance);
+				positions[j] = normalized * (flatDistance - (curveLength - curveStep * (float)j) * drawDistance);
 				positions[j].y = y * PrideTor.Acceleration(0f, 1f, (float)(j - 1) / 7f * (1f - drawDistance));
 			}
 		}
