@@ -12,14 +12,14 @@ public class PowersRadialMenu : MonoBehaviour
 	private void OnEnable()
 	{
 		GameManager.UsingRadialMenu = false;
-		int num = this.icons.Length;
+		int numIcons = this.icons.Length;
 		// There are 30 power type values. A type with no matching icon stays mapped to index 0,
 		// which is the first icon.
-		int num2 = 30;
-		this.iconMap = new int[num2];
-		for (int i = 0; i < num2; i++)
+		int numPowerTypes = 30;
+		this.iconMap = new int[numPowerTypes];
+		for (int i = 0; i < numPowerTypes; i++)
 		{
-			for (int j = 0; j < num; j++)
+			for (int j = 0; j < numIcons; j++)
 			{
 				if (this.icons[j].power == (PTTRPlayer.PowerType)i)
 				{
@@ -45,7 +45,7 @@ public class PowersRadialMenu : MonoBehaviour
 		{
 			this.requireActionPowerRaise = false;
 		}
-		bool flag = PTTRPlayer.CanControl && ((InputSystem.SwapAttackThrow ? InputSystem.GetButtonDown(5) : InputSystem.GetButtonDown(2)) ? 1 : 0) != 0;
+		bool attackPressed = PTTRPlayer.CanControl && ((InputSystem.SwapAttackThrow ? InputSystem.GetButtonDown(5) : InputSystem.GetButtonDown(2)) ? 1 : 0) != 0;
 		bool usingRadialMenu;
 		if (PTTRPlayer.CanControl && ((!GameManager.IsBeneath && !GameManager.IsBeneathHub) || !PersistentUpgradeUI.Show) && !this.requireActionPowerRaise)
 		{
@@ -63,7 +63,7 @@ public class PowersRadialMenu : MonoBehaviour
 			usingRadialMenu = false;
 		}
 		bool flag2 = usingRadialMenu;
-		if (!EntityManager.MainPlayer.inPowerEffect && flag2 && !flag)
+		if (!EntityManager.MainPlayer.inPowerEffect && flag2 && !attackPressed)
 		{
 			// The game slows to 0.2 only in single player and when the NoSlowMo modifier is off.
 			if (!NetworkManager.IsMultiplayer && !LevelModifiers.IsModifierSet(LevelModifiers.Modifier.NoSlowMo, false))
@@ -76,18 +76,18 @@ public class PowersRadialMenu : MonoBehaviour
 			}
 			GameManager.UsingRadialMenu = true;
 			this.group.alpha = 0.9f;
-			Vector2 vector;
+			Vector2 selectInput;
 			// The mouse needs a raw delta of at least 5 per frame to change the selection, and the
 			// stick needs 0.5. Small moves keep the current pick.
-			float num = 5f;
+			float selectThreshold = 5f;
 			if (InputSystem.GetButton(18))
 			{
-				vector = new Vector2(ReInput.controllers.Mouse.GetAxisRaw(0), ReInput.controllers.Mouse.GetAxisRaw(1));
+				selectInput = new Vector2(ReInput.controllers.Mouse.GetAxisRaw(0), ReInput.controllers.Mouse.GetAxisRaw(1));
 			}
 			else
 			{
-				num = 0.5f;
-				vector = new Vector2(InputSystem.GetAxis(22), InputSystem.GetAxis(21));
+				selectThreshold = 0.5f;
+				selectInput = new Vector2(InputSystem.GetAxis(22), InputSystem.GetAxis(21));
 			}
 			PTTRPlayer mainPlayer = EntityManager.MainPlayer;
 			if (this.previousPower != mainPlayer.power || this.previousClass != mainPlayer.playerClass)
@@ -96,40 +96,40 @@ public class PowersRadialMenu : MonoBehaviour
 			}
 			this.previousPower = mainPlayer.power;
 			this.previousClass = mainPlayer.playerClass;
-			float num2 = vector.magnitude;
-			if (num2 >= num)
+			float inputMagnitude = selectInput.magnitude;
+			if (inputMagnitude >= selectThreshold)
 			{
-				vector /= num2;
+				selectInput /= inputMagnitude;
 				// The angle is measured clockwise from up, in degrees 0-360. Up is power 2, right
 				// power 3, down none and left power 1, each spanning ±30°. The gaps between these
 				// sectors select nothing.
-				float num3 = Mathf.Atan2(vector.x, vector.y) * 57.29578f;
-				if (num3 < 0f)
+				float selectAngle = Mathf.Atan2(selectInput.x, selectInput.y) * 57.29578f;
+				if (selectAngle < 0f)
 				{
-					num3 = 360f + num3;
+					selectAngle = 360f + selectAngle;
 				}
-				if (mainPlayer.CanDoPower2() && (num3 > 330f || Mathf.Abs(num3 - 0f) <= 30f))
+				if (mainPlayer.CanDoPower2() && (selectAngle > 330f || Mathf.Abs(selectAngle - 0f) <= 30f))
 				{
 					if (this.powerSelected != 2)
 					{
 						this.HighlightPower(mainPlayer, 2);
 					}
 				}
-				else if (mainPlayer.CanDoPower3() && Mathf.Abs(num3 - 90f) <= 30f)
+				else if (mainPlayer.CanDoPower3() && Mathf.Abs(selectAngle - 90f) <= 30f)
 				{
 					if (this.powerSelected != 3)
 					{
 						this.HighlightPower(mainPlayer, 3);
 					}
 				}
-				else if (Mathf.Abs(num3 - 180f) <= 30f)
+				else if (Mathf.Abs(selectAngle - 180f) <= 30f)
 				{
 					if (this.powerSelected != 0)
 					{
 						this.HighlightPower(mainPlayer, 0);
 					}
 				}
-				else if (mainPlayer.CanDoPower1() && Mathf.Abs(num3 - 270f) <= 30f && this.powerSelected != 1)
+				else if (mainPlayer.CanDoPower1() && Mathf.Abs(selectAngle - 270f) <= 30f && this.powerSelected != 1)
 				{
 					this.HighlightPower(mainPlayer, 1);
 				}
@@ -142,7 +142,7 @@ public class PowersRadialMenu : MonoBehaviour
 		{
 			// An attack pressed on release closes the menu, and the power chosen so far is still
 			// used.
-			if (flag)
+			if (attackPressed)
 			{
 				this.requireActionPowerRaise = true;
 			}
@@ -165,8 +165,8 @@ public class PowersRadialMenu : MonoBehaviour
 		for (int i = 0; i < 4; i++)
 		{
 			// Slot i shows power i-1, and slot 0 has no power or lock.
-			bool flag = i > 0;
-			if (flag)
+			bool hasPower = i > 0;
+			if (hasPower)
 			{
 				PTTRPlayer.Power power = mainPlayer.playerClassObj.powers[i - 1];
 				PowersRadialMenu.Icon icon = this.icons[this.iconMap[(int)power.powerType]];
@@ -174,7 +174,7 @@ public class PowersRadialMenu : MonoBehaviour
 				this.powerIcons[i].rectTransform.anchoredPosition = icon.offset;
 				this.powerTexts[i].text = power.name.ToUpper();
 			}
-			if (flag && !mainPlayer.CanDoPower(i - 1))
+			if (hasPower && !mainPlayer.CanDoPower(i - 1))
 			{
 				this.powerBackgrounds[i].sprite = this.powerBGUnavailable;
 				this.powerIcons[i].color = this.unavailableIconColor;
@@ -184,9 +184,9 @@ public class PowersRadialMenu : MonoBehaviour
 			else if (this.powerSelected != i)
 			{
 				this.powerBackgrounds[i].sprite = this.powerBGNormal;
-				this.powerIcons[i].color = (flag ? this.normalIconColor : this.normalNoPowerIconColor);
+				this.powerIcons[i].color = (hasPower ? this.normalIconColor : this.normalNoPowerIconColor);
 				this.powerTexts[i].color = this.normalTextColor;
-				if (flag)
+				if (hasPower)
 				{
 					this.powerLocks[i].enabled = false;
 				}
@@ -194,9 +194,9 @@ public class PowersRadialMenu : MonoBehaviour
 			else
 			{
 				this.powerBackgrounds[i].sprite = this.powerBGHighlight;
-				this.powerIcons[i].color = (flag ? this.highlightIconColor : this.highlightNoPowerIconColor);
+				this.powerIcons[i].color = (hasPower ? this.highlightIconColor : this.highlightNoPowerIconColor);
 				this.powerTexts[i].color = this.highlightTextColor;
-				if (flag)
+				if (hasPower)
 				{
 					this.powerLocks[i].enabled = false;
 				}
