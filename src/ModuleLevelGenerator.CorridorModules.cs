@@ -19,15 +19,15 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 				Module module = this.sceneModules[i][j];
 				if (module.isChallengeRoom || module.isCaptiveRoom)
 				{
-					ChallengeRoom component = module.GetComponent<ChallengeRoom>();
-					CaptiveRoom component2 = module.GetComponent<CaptiveRoom>();
-					if (component)
+					ChallengeRoom moduleChallengeRoom = module.GetComponent<ChallengeRoom>();
+					CaptiveRoom moduleCaptiveRoom = module.GetComponent<CaptiveRoom>();
+					if (moduleChallengeRoom)
 					{
-						component.SetAirlocksToInitialState();
+						moduleChallengeRoom.SetAirlocksToInitialState();
 					}
-					if (component2)
+					if (moduleCaptiveRoom)
 					{
-						component2.SetAirlocksToInitialState();
+						moduleCaptiveRoom.SetAirlocksToInitialState();
 					}
 				}
 			}
@@ -1035,8 +1035,8 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 		{
 			for (int j = 0; j < numZ; j++)
 			{
-				int num = i * numZ + j;
-				if (matchThis[num] == 1 && !this.TileIsCorridorOrDoor(BeneathLevel.tileTypes[levelIndex][x + i, z + j]))
+				int patternIndex = i * numZ + j;
+				if (matchThis[patternIndex] == 1 && !this.TileIsCorridorOrDoor(BeneathLevel.tileTypes[levelIndex][x + i, z + j]))
 				{
 					result = false;
 					break;
@@ -1060,10 +1060,10 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 		{
 			for (int j = 0; j < numZ; j++)
 			{
-				int num = i * numZ + j;
-				byte b = matchThis[num];
-				bool flag = this.TileIsCorridorOrDoor(BeneathLevel.tileTypes[levelIndex][x + i, z + j]);
-				if ((b == 1 && !flag) || (b == 0 && flag))
+				int patternIndex = i * numZ + j;
+				byte patternCell = matchThis[patternIndex];
+				bool isCorridor = this.TileIsCorridorOrDoor(BeneathLevel.tileTypes[levelIndex][x + i, z + j]);
+				if ((patternCell == 1 && !isCorridor) || (patternCell == 0 && isCorridor))
 				{
 					result = false;
 					break;
@@ -1087,14 +1087,14 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 		{
 			for (int j = 0; j < numZ; j++)
 			{
-				int num = i * numZ + j;
-				byte b = matchThis[num];
-				bool flag = this.TileIsCorridorOrDoor(BeneathLevel.tileTypes[levelIndex][x + i, z + j]);
-				if (b == 1 && !flag)
+				int patternIndex = i * numZ + j;
+				byte patternCell = matchThis[patternIndex];
+				bool isCorridor = this.TileIsCorridorOrDoor(BeneathLevel.tileTypes[levelIndex][x + i, z + j]);
+				if (patternCell == 1 && !isCorridor)
 				{
 					BeneathLevel.tileTypes[levelIndex][x + i, z + j] = Module.TileType.Corridor;
 				}
-				else if (b == 0 && flag)
+				else if (patternCell == 0 && isCorridor)
 				{
 					BeneathLevel.tileTypes[levelIndex][x + i, z + j] = Module.TileType.Blank;
 				}
@@ -1126,14 +1126,14 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 						if (this.TileIsCorridorOrDoor(tileType))
 						{
 							int xDistance = 0;
-							Module.TileType tileType2 = BeneathLevel.tileTypes[i][x - xDistance, z];
+							Module.TileType backTileType = BeneathLevel.tileTypes[i][x - xDistance, z];
 							// These walks have no bounds check. They stop only at the first tile
 							// that is not corridor or door, so each run must end before the grid
 							// edge.
-							while (this.TileIsCorridorOrDoor(tileType2))
+							while (this.TileIsCorridorOrDoor(backTileType))
 							{
 								xDistance++;
-								tileType2 = BeneathLevel.tileTypes[i][x - xDistance, z];
+								backTileType = BeneathLevel.tileTypes[i][x - xDistance, z];
 							}
 							// start and end are the first and last tiles of the run, doors
 							// included.
@@ -1152,11 +1152,11 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 						else
 						{
 							int zDistance = 0;
-							Module.TileType tileType3 = BeneathLevel.tileTypes[i][x, z - zDistance];
-							while (this.TileIsCorridorOrDoor(tileType3))
+							Module.TileType backTileType = BeneathLevel.tileTypes[i][x, z - zDistance];
+							while (this.TileIsCorridorOrDoor(backTileType))
 							{
 								zDistance++;
-								tileType3 = BeneathLevel.tileTypes[i][x, z - zDistance];
+								backTileType = BeneathLevel.tileTypes[i][x, z - zDistance];
 							}
 							start[0] = x;
 							start[1] = z - zDistance + 1;
