@@ -34,32 +34,32 @@ public class EnemyAppearance : ScriptableObject
 	/// </summary>
 	public static string EnemyApparanceEnumCleanName(EnemyAppearance.EnumEnemyAppearance appearance)
 	{
-		string text = appearance.ToString();
-		int num = text.IndexOf('_');
-		// A leading underscore (index 0) is kept, since only num > 0 strips.
-		if (num > 0)
+		string cleanName = appearance.ToString();
+		int underscoreIndex = cleanName.IndexOf('_');
+		// A leading underscore (index 0) is kept, since only underscoreIndex > 0 strips.
+		if (underscoreIndex > 0)
 		{
-			text = text.Substring(num + 1, text.Length - (num + 1));
+			cleanName = cleanName.Substring(underscoreIndex + 1, cleanName.Length - (underscoreIndex + 1));
 		}
-		int length = text.Length;
-		int num2 = 0;
+		int length = cleanName.Length;
+		int numSpacesInserted = 0;
 		for (int i = 1; i < length; i++)
 		{
-			if (char.IsUpper(text[i]))
+			if (char.IsUpper(cleanName[i]))
 			{
-				text = text.Insert(i, " ");
+				cleanName = cleanName.Insert(i, " ");
 				// Skips past the inserted space so the same capital is not matched again.
 				i++;
 				length++;
-				num2++;
+				numSpacesInserted++;
 				// Stops after four inserted spaces; later capitals stay joined.
-				if (num2 > 3)
+				if (numSpacesInserted > 3)
 				{
 					break;
 				}
 			}
 		}
-		return text;
+		return cleanName;
 	}
 
 	/// <summary>
@@ -69,11 +69,11 @@ public class EnemyAppearance : ScriptableObject
 	{
 		if (EnemyAppearance.EnemyAppearancePaths == null)
 		{
-			int num = Enum.GetValues(typeof(EnemyAppearance.EnumEnemyAppearance)).Length;
-			EnemyAppearance.EnemyAppearancePaths = new string[num];
+			int numAppearances = Enum.GetValues(typeof(EnemyAppearance.EnumEnemyAppearance)).Length;
+			EnemyAppearance.EnemyAppearancePaths = new string[numAppearances];
 			// Starts at 1, so None keeps a null path. Indexing by value assumes members are
 			// numbered 0..count-1 in order.
-			for (int i = 1; i < num; i++)
+			for (int i = 1; i < numAppearances; i++)
 			{
 				EnemyAppearance.EnemyAppearancePaths[i] = EnemyAppearance.BuildEnemyAppearancePath((EnemyAppearance.EnumEnemyAppearance)i);
 			}
@@ -95,29 +95,29 @@ public class EnemyAppearance : ScriptableObject
 	/// </summary>
 	public static string BuildEnemyAppearancePath(EnemyAppearance.EnumEnemyAppearance enemyAppearance)
 	{
-		string[] array = enemyAppearance.ToString().Split(new char[]
+		string[] nameParts = enemyAppearance.ToString().Split(new char[]
 		{
 			'_'
 		});
-		int num = array.Length;
-		string text = "EnemyAppearances/";
-		for (int i = 0; i < num - 1; i++)
+		int numParts = nameParts.Length;
+		string path = "EnemyAppearances/";
+		for (int i = 0; i < numParts - 1; i++)
 		{
-			text = text + array[i] + "/";
+			path = path + nameParts[i] + "/";
 		}
-		return text + "Appearance" + array[num - 1];
+		return path + "Appearance" + nameParts[numParts - 1];
 	}
 
 	public static EnemyAppearance.EnumEnemyAppearance GetEnemyAppearanceEnum(EnemyAppearance appearance)
 	{
 		// Removes every "Appearance" in the asset name, not just the leading one.
-		string text = appearance.name.Replace("Appearance", "");
+		string baseName = appearance.name.Replace("Appearance", "");
 		string[] names = Enum.GetNames(typeof(EnemyAppearance.EnumEnemyAppearance));
 		for (int i = 0; i < names.Length; i++)
 		{
 			// Matches an exact name or a name ending in "_" plus the text; the first match in enum
 			// order wins.
-			if (names[i] == text || names[i].EndsWith("_" + text))
+			if (names[i] == baseName || names[i].EndsWith("_" + baseName))
 			{
 				return (EnemyAppearance.EnumEnemyAppearance)i;
 			}
