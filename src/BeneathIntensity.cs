@@ -130,19 +130,19 @@ public class BeneathIntensity : MonoBehaviour
 			this.intensityEnemyTrigger.UpdateEnemyIntensity();
 		}
 		this.intensityImmediate = this.GetCurrentIntensity() + this.frameExtraIntensity;
-		float num = this.intensityEnemyTrigger.combatIntensity;
+		float combatIntensity = this.intensityEnemyTrigger.combatIntensity;
 		int numEnemies = this.intensityEnemyTrigger.numEnemies;
-		int num2 = this.intensityEnemyTrigger.numDetectedEnemies;
+		int numDetectedEnemies = this.intensityEnemyTrigger.numDetectedEnemies;
 		float maxIntensityFromTier = this.intensityEnemyTrigger.maxIntensityFromTier;
-		this.player.numEnemiesDetected = num2;
+		this.player.numEnemiesDetected = numDetectedEnemies;
 		// Extra intensity added through AddIntensity lasts for one frame only.
 		this.frameExtraIntensity = 0f;
 		if (this.zeroIntensity)
 		{
 			this.intensityImmediate = 0f;
-			num = 0f;
+			combatIntensity = 0f;
 			numEnemies = 0;
-			num2 = 0;
+			numDetectedEnemies = 0;
 			maxIntensityFromTier = 0f;
 		}
 		Vector3 targetPosition = this.player.GetTargetPosition();
@@ -153,7 +153,7 @@ public class BeneathIntensity : MonoBehaviour
 			this.highIntensity = this.intensityImmediate;
 			this.highIntensityTime = Time.time;
 			this.highIntensityPosition = targetPosition;
-			this.highIntensityEnemyCount = num2;
+			this.highIntensityEnemyCount = numDetectedEnemies;
 		}
 		if (this.highIntensity > 0f)
 		{
@@ -162,7 +162,7 @@ public class BeneathIntensity : MonoBehaviour
 			{
 				// Ratio of detected enemies now to those seen at the peak, e.g. 3 now of 6 at the
 				// peak gives 0.5.
-				this.enemyRatioComparedToHighIntensity = (float)num2 / (float)this.highIntensityEnemyCount;
+				this.enemyRatioComparedToHighIntensity = (float)numDetectedEnemies / (float)this.highIntensityEnemyCount;
 			}
 		}
 		// The peak is held while enough of its enemies remain and either the peak is recent or the
@@ -178,57 +178,57 @@ public class BeneathIntensity : MonoBehaviour
 			this.highIntensity = 0f;
 			this.highIntensityTime = 0f;
 		}
-		float num3;
+		float newSmoothIntensity;
 		// Smoothing rises quickly (5/s) and falls slowly (0.3/s), so music escalates fast and
 		// calms gradually.
 		if (this.intensityImmediate > this.intensitySmooth)
 		{
-			num3 = Mathf.MoveTowards(this.intensitySmooth, this.intensityImmediate, Time.deltaTime * this.smoothChangeIncreaseRate);
+			newSmoothIntensity = Mathf.MoveTowards(this.intensitySmooth, this.intensityImmediate, Time.deltaTime * this.smoothChangeIncreaseRate);
 		}
 		else if (this.intensityImmediate < this.intensitySmooth)
 		{
-			num3 = Mathf.MoveTowards(this.intensitySmooth, this.intensityImmediate, Time.deltaTime * this.smoothChangeDecreaseRate);
+			newSmoothIntensity = Mathf.MoveTowards(this.intensitySmooth, this.intensityImmediate, Time.deltaTime * this.smoothChangeDecreaseRate);
 		}
 		else
 		{
-			num3 = this.intensitySmooth;
+			newSmoothIntensity = this.intensitySmooth;
 		}
-		num3 = Mathf.Max(0f, num3);
+		newSmoothIntensity = Mathf.Max(0f, newSmoothIntensity);
 		// Any recent attack or hit adds 0.15 to the value compared with stage thresholds.
-		float num4 = (num > 0f) ? 0.15f : 0f;
+		float combatBonus = (combatIntensity > 0f) ? 0.15f : 0f;
 		BeneathMusicStages.MusicStage musicStage = this.levelMusicStage.stages[this.intensityLevel];
 		if (musicStage.setProximity)
 		{
 			// Proximity grows by 0.1 per undetected enemy, e.g. 4 nearby with 1 detected gives
 			// 0.3; detection grows by 0.15 per detected enemy.
-			PTTRMusicManager.SetProximity(Mathf.Clamp01((float)(numEnemies - num2) * 0.1f));
+			PTTRMusicManager.SetProximity(Mathf.Clamp01((float)(numEnemies - numDetectedEnemies) * 0.1f));
 		}
 		if (musicStage.setDetection)
 		{
-			PTTRMusicManager.SetDetection(Mathf.Clamp01((float)num2 * 0.15f));
+			PTTRMusicManager.SetDetection(Mathf.Clamp01((float)numDetectedEnemies * 0.15f));
 		}
 		if (!Beneath.InChallenge && musicStage.setIntensity)
 		{
 			// Smoothed intensity is mapped into the stage's range, then capped by the tier limit
 			// from the enemy scan.
-			float num5 = PrideTor.InverseLerpClamped(musicStage.minCombatIntensity, musicStage.maxCombatIntensity, num3);
-			if (num5 > maxIntensityFromTier)
+			float stageIntensity = PrideTor.InverseLerpClamped(musicStage.minCombatIntensity, musicStage.maxCombatIntensity, newSmoothIntensity);
+			if (stageIntensity > maxIntensityFromTier)
 			{
-				num5 = maxIntensityFromTier;
+				stageIntensity = maxIntensityFromTier;
 			}
-			if (num5 > this.intensityParameterCurrent)
+			if (stageIntensity > this.intensityParameterCurrent)
 			{
 				// Rising speed scales with the gap: a gap of 0.1 or less rises at 0.1/s, 0.3 or
 				// more at 0.3/s.
-				this.intensityParameterCurrent = Mathf.MoveTowards(this.intensityParameterCurrent, num5, Time.deltaTime * PrideTor.Lerp(this.intensityIncreasePerSecondMin, this.intensityIncreasePerSecondMax, Mathf.InverseLerp(this.intensityIncreaseMinDistance, this.intensityIncreaseMaxDistance, num5 - this.intensityParameterCurrent)));
+				this.intensityParameterCurrent = Mathf.MoveTowards(this.intensityParameterCurrent, stageIntensity, Time.deltaTime * PrideTor.Lerp(this.intensityIncreasePerSecondMin, this.intensityIncreasePerSecondMax, Mathf.InverseLerp(this.intensityIncreaseMinDistance, this.intensityIncreaseMaxDistance, stageIntensity - this.intensityParameterCurrent)));
 			}
 			else
 			{
-				this.intensityParameterCurrent = Mathf.MoveTowards(this.intensityParameterCurrent, num5, Time.deltaTime * this.intensityDecreasePerSecond);
+				this.intensityParameterCurrent = Mathf.MoveTowards(this.intensityParameterCurrent, stageIntensity, Time.deltaTime * this.intensityDecreasePerSecond);
 			}
 			PTTRMusicManager.SetIntensity(musicStage.intensityCurve.Evaluate(this.intensityParameterCurrent));
 		}
-		bool flag = false;
+		bool dropWaitingForFade = false;
 		this.timeAtIntensityLevel += Time.deltaTime;
 		// Special states are checked in priority order; the first match wins and stage changes are
 		// skipped that frame.
@@ -329,30 +329,30 @@ public class BeneathIntensity : MonoBehaviour
 					this.wasStoppedFromChallenge = false;
 					PTTRMusicManager.SetState(this.levelMusicStage.stages[this.intensityLevel].musicState);
 				}
-				bool flag2 = false;
+				bool cascadingDrop = false;
 				// Loops so one frame can move several stages: drops cascade once the first drop is
 				// allowed, rises need each stage's minimum time.
 				for (;;)
 				{
-					if (num3 + num4 < this.levelMusicStage.stages[this.intensityLevel].exitThreshold)
+					if (newSmoothIntensity + combatBonus < this.levelMusicStage.stages[this.intensityLevel].exitThreshold)
 					{
 						bool requiresVolumeFade0ToDecrease = this.levelMusicStage.stages[this.intensityLevel].requiresVolumeFade0ToDecrease;
 						// Dropping may require the volume fade to reach 0 first and a minimum time
 						// in the stage, unless already cascading.
-						if ((!requiresVolumeFade0ToDecrease || PTTRMusicManager.currentVolumeFade <= 0f) && (flag2 || this.timeAtIntensityLevel > this.levelMusicStage.stages[this.intensityLevel].minTimeInStageBeforeDecreasing))
+						if ((!requiresVolumeFade0ToDecrease || PTTRMusicManager.currentVolumeFade <= 0f) && (cascadingDrop || this.timeAtIntensityLevel > this.levelMusicStage.stages[this.intensityLevel].minTimeInStageBeforeDecreasing))
 						{
-							this.intensitySmooth = num3;
+							this.intensitySmooth = newSmoothIntensity;
 							if (this.intensityLevel <= 0)
 							{
 								break;
 							}
 							this.SetLevels(this.intensityLevel - 1);
-							flag2 = true;
+							cascadingDrop = true;
 							continue;
 						}
 						if (requiresVolumeFade0ToDecrease)
 						{
-							flag = true;
+							dropWaitingForFade = true;
 						}
 						// When a drop is blocked the smoothed value is pinned at the exit
 						// threshold so it does not sink further while waiting.
@@ -361,9 +361,9 @@ public class BeneathIntensity : MonoBehaviour
 					}
 					// Rising needs intensity, combat intensity and detected count all to reach the
 					// next stage's thresholds.
-					if (this.intensityLevel >= this.intensityLevels - 1 || !(num3 + num4 >= this.levelMusicStage.stages[this.intensityLevel + 1].enterThreshold) || !(num >= this.levelMusicStage.stages[this.intensityLevel + 1].combatIntensityThreshold) || num2 < this.levelMusicStage.stages[this.intensityLevel + 1].detectedThreshold)
+					if (this.intensityLevel >= this.intensityLevels - 1 || !(newSmoothIntensity + combatBonus >= this.levelMusicStage.stages[this.intensityLevel + 1].enterThreshold) || !(combatIntensity >= this.levelMusicStage.stages[this.intensityLevel + 1].combatIntensityThreshold) || numDetectedEnemies < this.levelMusicStage.stages[this.intensityLevel + 1].detectedThreshold)
 					{
-						this.intensitySmooth = num3;
+						this.intensitySmooth = newSmoothIntensity;
 						break;
 					}
 					if (!(this.timeAtIntensityLevel > this.levelMusicStage.stages[this.intensityLevel].minTimeInStageBeforeIncreasing))
@@ -373,7 +373,7 @@ public class BeneathIntensity : MonoBehaviour
 						this.intensitySmooth = this.levelMusicStage.stages[this.intensityLevel].enterThreshold;
 						break;
 					}
-					this.intensitySmooth = num3;
+					this.intensitySmooth = newSmoothIntensity;
 					this.SetLevels(this.intensityLevel + 1);
 					this.timeAtIntensityLevel = 0f;
 				}
@@ -390,7 +390,7 @@ public class BeneathIntensity : MonoBehaviour
 		// there and lowers elsewhere.
 		if (this.levelMusicStage.stages[this.intensityLevel].requiresVolumeFade0ToDecrease)
 		{
-			if (!flag)
+			if (!dropWaitingForFade)
 			{
 				PTTRMusicManager.IncreaseVolumeFade(Time.deltaTime);
 				return;
