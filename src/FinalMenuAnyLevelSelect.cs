@@ -134,18 +134,18 @@ public class FinalMenuAnyLevelSelect : MonoBehaviour
 			result = "BeneathHub";
 			arenaId = 254;
 			// Each boss becomes one bit: set if beaten at least once.
-			int value = SaveManager.BeneathSlotProgressions[SaveManager.CurrentBeneathSlot].GetValue(Beneath.SavedValues.TimesBeatenBoss1).intValue.GetValue() > 0 ? 1 : 0;
-			int value2 = SaveManager.BeneathSlotProgressions[SaveManager.CurrentBeneathSlot].GetValue(Beneath.SavedValues.TimesBeatenBoss2).intValue.GetValue() > 0 ? 1 : 0;
-			int value3 = SaveManager.BeneathSlotProgressions[SaveManager.CurrentBeneathSlot].GetValue(Beneath.SavedValues.TimesBeatenBoss3).intValue.GetValue() > 0 ? 1 : 0;
-			int value4 = SaveManager.BeneathSlotProgressions[SaveManager.CurrentBeneathSlot].GetValue(Beneath.SavedValues.TimesBeatenBoss4).intValue.GetValue() > 0 ? 1 : 0;
-			int num = (int)SaveManager.BeneathSlotProgressions[SaveManager.CurrentBeneathSlot].numEnergyUpgrades;
-			int num2 = (int)SaveManager.BeneathSlotProgressions[SaveManager.CurrentBeneathSlot].numShardUpgrades;
-			int num3 = 0;
+			int beatenBoss1 = SaveManager.BeneathSlotProgressions[SaveManager.CurrentBeneathSlot].GetValue(Beneath.SavedValues.TimesBeatenBoss1).intValue.GetValue() > 0 ? 1 : 0;
+			int beatenBoss2 = SaveManager.BeneathSlotProgressions[SaveManager.CurrentBeneathSlot].GetValue(Beneath.SavedValues.TimesBeatenBoss2).intValue.GetValue() > 0 ? 1 : 0;
+			int beatenBoss3 = SaveManager.BeneathSlotProgressions[SaveManager.CurrentBeneathSlot].GetValue(Beneath.SavedValues.TimesBeatenBoss3).intValue.GetValue() > 0 ? 1 : 0;
+			int beatenBoss4 = SaveManager.BeneathSlotProgressions[SaveManager.CurrentBeneathSlot].GetValue(Beneath.SavedValues.TimesBeatenBoss4).intValue.GetValue() > 0 ? 1 : 0;
+			int numEnergyUpgrades = (int)SaveManager.BeneathSlotProgressions[SaveManager.CurrentBeneathSlot].numEnergyUpgrades;
+			int numShardUpgrades = (int)SaveManager.BeneathSlotProgressions[SaveManager.CurrentBeneathSlot].numShardUpgrades;
+			int reservedBits = 0;
 			// Packs the save summary into ugcId: bits 0-3 bosses, 4-7 zero, energy upgrades from
 			// bit 8, shard upgrades from bit 14. Example: bosses 1 and 2 beaten, 5 energy, 2 shard
 			// = 3 + 1280 + 32768 = 34051. More than 63 energy upgrades would spill into the shard
 			// bits.
-			ugcId = (ulong)(num2 << 14 | num << 8 | num3 << 4 | value4 << 3 | value3 << 2 | value2 << 1 | value);
+			ugcId = (ulong)(numShardUpgrades << 14 | numEnergyUpgrades << 8 | reservedBits << 4 | beatenBoss4 << 3 | beatenBoss3 << 2 | beatenBoss2 << 1 | beatenBoss1);
 		}
 		else if (this.scrollerMode.index == 2)
 		{
@@ -172,12 +172,12 @@ public class FinalMenuAnyLevelSelect : MonoBehaviour
 	{
 		// The returned mode is discarded here.
 		DifficultyManager.GetMode();
-		string text = GameManager.CurrentLevel;
-		if (PaintTheTownRed.IsBeneath(text))
+		string currentLevel = GameManager.CurrentLevel;
+		if (PaintTheTownRed.IsBeneath(currentLevel))
 		{
 			this.scrollerMode.Index = 3;
 		}
-		else if (PaintTheTownRed.IsArena(text))
+		else if (PaintTheTownRed.IsArena(currentLevel))
 		{
 			this.scrollerMode.Index = 1;
 			// The challenge index is applied only if it is within the scroller's labels, so a
@@ -187,11 +187,11 @@ public class FinalMenuAnyLevelSelect : MonoBehaviour
 				this.scrollerChallenge.Index = Arena.CurrentChallengeIndex;
 			}
 		}
-		else if (PaintTheTownRed.IsScenario(text))
+		else if (PaintTheTownRed.IsScenario(currentLevel))
 		{
 			this.scrollerMode.Index = 0;
 			bool isNight;
-			int scenarioIndex = PaintTheTownRed.LevelIndexFromSceneName(text, out isNight);
+			int scenarioIndex = PaintTheTownRed.LevelIndexFromSceneName(currentLevel, out isNight);
 			this.scrollerScenario.Index = FinalMenuAnyLevelSelect.LevelIndexToLevelScrollerIndex(scenarioIndex, isNight);
 		}
 		else
@@ -211,19 +211,19 @@ public class FinalMenuAnyLevelSelect : MonoBehaviour
 		if (NetworkManager.IsMultiplayerAndHost)
 		{
 			DifficultyManager.SetMode(true);
-			int num = -1;
-			string text = null;
+			int arenaIndex = -1;
+			string levelName = null;
 			if (this.scrollerMode.index == 2)
 			{
-				num = -1;
-				text = null;
+				arenaIndex = -1;
+				levelName = null;
 				// With no community level selected nothing is loaded or sent.
 				if (FinalMenuUGCLevels.SelectedLevel != null)
 				{
-					text = FinalMenuUGCLevels.SelectedLevel.title;
+					levelName = FinalMenuUGCLevels.SelectedLevel.title;
 					// Session info is sent before the load so clients see the new level name; -1
 					// marks it as not an arena.
-					ServerListManager.thisServer.levelName = text;
+					ServerListManager.thisServer.levelName = levelName;
 					ServerListManager.thisServer.levelInfo = -1;
 					NetworkManager.SendSessionInfo();
 					GameManager.PlayUGCLevel(FinalMenuUGCLevels.SelectedLevel);
@@ -234,27 +234,27 @@ public class FinalMenuAnyLevelSelect : MonoBehaviour
 			{
 				if (this.scrollerMode.index == 0)
 				{
-					num = -1;
-					text = PaintTheTownRed.GetLevelName(FinalMenuAnyLevelSelect.LevelScrollerIndexToLevelIndex(this.scrollerScenario.index));
+					arenaIndex = -1;
+					levelName = PaintTheTownRed.GetLevelName(FinalMenuAnyLevelSelect.LevelScrollerIndexToLevelIndex(this.scrollerScenario.index));
 				}
 				else if (this.scrollerMode.index == 1)
 				{
-					num = this.scrollerChallenge.index;
-					text = "Arena";
+					arenaIndex = this.scrollerChallenge.index;
+					levelName = "Arena";
 				}
 				else if (this.scrollerMode.index == 3)
 				{
-					num = -1;
-					text = "BeneathHub";
+					arenaIndex = -1;
+					levelName = "BeneathHub";
 				}
 				// Night is set from the scenario scroller whatever the mode, so it can stay set
 				// outside scenario mode.
 				PaintTheTownRed.PirateCoveNight = (this.scrollerScenario.index == 4);
-				ServerListManager.thisServer.levelName = text;
-				ServerListManager.thisServer.levelInfo = num;
+				ServerListManager.thisServer.levelName = levelName;
+				ServerListManager.thisServer.levelInfo = arenaIndex;
 				NetworkManager.SendSessionInfo();
 				DifficultyManager.GetMode();
-				GameManager.LoadLevel(text, false, num, 0UL);
+				GameManager.LoadLevel(levelName, false, arenaIndex, 0UL);
 			}
 		}
 	}
