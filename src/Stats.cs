@@ -68,14 +68,14 @@ public class Stats
 			if (!string.IsNullOrEmpty(statNameForLevelTime))
 			{
 				int statInt = StatsManager.GetStatInt(statNameForLevelTime);
-				int num = Mathf.RoundToInt(time * 1000f);
-				if (num > 1)
+				int timeMs = Mathf.RoundToInt(time * 1000f);
+				if (timeMs > 1)
 				{
-					if (statInt <= 0 || statInt > num)
+					if (statInt <= 0 || statInt > timeMs)
 					{
-						StatsManager.SetStat(statNameForLevelTime, num);
+						StatsManager.SetStat(statNameForLevelTime, timeMs);
 					}
-					Stats.SetLeaderboardScoreForLevel(levelIndex, num);
+					Stats.SetLeaderboardScoreForLevel(levelIndex, timeMs);
 				}
 			}
 			else
@@ -99,14 +99,14 @@ public class Stats
 		{
 			string statNameForChallengeTime = Stats.GetStatNameForChallengeTime(challengeNumber);
 			int statInt = StatsManager.GetStatInt(statNameForChallengeTime);
-			int num = Mathf.RoundToInt(time * 1000f);
-			if (num > 1)
+			int timeMs = Mathf.RoundToInt(time * 1000f);
+			if (timeMs > 1)
 			{
-				if (statInt <= 0 || statInt > num)
+				if (statInt <= 0 || statInt > timeMs)
 				{
-					StatsManager.SetStat(statNameForChallengeTime, num);
+					StatsManager.SetStat(statNameForChallengeTime, timeMs);
 				}
-				Stats.SetLeaderboardScoreForChallenge(challengeNumber, num);
+				Stats.SetLeaderboardScoreForChallenge(challengeNumber, timeMs);
 			}
 		}
 		else
@@ -123,14 +123,14 @@ public class Stats
 		}
 		string statName = Stats.EndlessArenaTime;
 		int statInt = StatsManager.GetStatInt(statName);
-		int num = Mathf.RoundToInt(time * 1000f);
-		if (num > 1)
+		int timeMs = Mathf.RoundToInt(time * 1000f);
+		if (timeMs > 1)
 		{
-			if (statInt <= 0 || statInt < num)
+			if (statInt <= 0 || statInt < timeMs)
 			{
-				StatsManager.SetStat(statName, num);
+				StatsManager.SetStat(statName, timeMs);
 			}
-			Stats.SetLeaderboardScoreForEndlessArena(num);
+			Stats.SetLeaderboardScoreForEndlessArena(timeMs);
 		}
 	}
 
@@ -143,8 +143,8 @@ public class Stats
 		if (challengeNumber > 0)
 		{
 			string statName = Stats.GetStatNameForChallengeTime(challengeNumber);
-			int num = Mathf.RoundToInt(time * 1000f);
-			StatsManager.SetStat(statName, num);
+			int timeMs = Mathf.RoundToInt(time * 1000f);
+			StatsManager.SetStat(statName, timeMs);
 		}
 		else
 		{
@@ -185,8 +185,8 @@ public class Stats
 				{
 					settingKeys = SettingsManager.SettingKeys.Arena5Progress;
 				}
-				int num = (!SettingsManager.HasSetting(settingKeys)) ? 0 : SettingsManager.GetInt(settingKeys);
-				if (num <= 0 || wavesCompleted > num)
+				int savedWaves = (!SettingsManager.HasSetting(settingKeys)) ? 0 : SettingsManager.GetInt(settingKeys);
+				if (savedWaves <= 0 || wavesCompleted > savedWaves)
 				{
 					SettingsManager.SaveSetting(settingKeys, wavesCompleted, false);
 				}
