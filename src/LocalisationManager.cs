@@ -60,10 +60,10 @@ public class LocalisationManager : MonoBehaviour
 	private IEnumerator Start()
 	{
 		SystemLanguage = "English";
-		string text = ConvertSteamLanguageString(SystemLanguage);
-		if (!string.IsNullOrEmpty(text) && LocalizationManager.HasLanguage(text))
+		string languageName = ConvertSteamLanguageString(SystemLanguage);
+		if (!string.IsNullOrEmpty(languageName) && LocalizationManager.HasLanguage(languageName))
 		{
-			LocalizationManager.CurrentLanguage = text;
+			LocalizationManager.CurrentLanguage = languageName;
 			CurrentLanguageCached = LocalizationManager.CurrentLanguage;
 			Debug.Log("Force Set Localisation Language to: " + CurrentLanguageCached);
 		}
@@ -86,10 +86,10 @@ public class LocalisationManager : MonoBehaviour
 			if (!string.IsNullOrEmpty(SystemLanguage))
 			{
 				Debug.Log("Steam System Language: " + SystemLanguage);
-				text = ConvertSteamLanguageString(SystemLanguage);
-				if (!string.IsNullOrEmpty(text) && LocalizationManager.HasLanguage(text))
+				languageName = ConvertSteamLanguageString(SystemLanguage);
+				if (!string.IsNullOrEmpty(languageName) && LocalizationManager.HasLanguage(languageName))
 				{
-					LocalizationManager.CurrentLanguage = text;
+					LocalizationManager.CurrentLanguage = languageName;
 					CurrentLanguageCached = LocalizationManager.CurrentLanguage;
 					Debug.Log("Set Localisation Language to: " + CurrentLanguageCached);
 				}
@@ -135,9 +135,9 @@ public class LocalisationManager : MonoBehaviour
 		{
 			return string.Empty;
 		}
-		char[] array = s.ToLower().ToCharArray();
-		array[0] = char.ToUpper(array[0]);
-		return new string(array);
+		char[] chars = s.ToLower().ToCharArray();
+		chars[0] = char.ToUpper(chars[0]);
+		return new string(chars);
 	}
 
 	/// <summary>
@@ -146,36 +146,36 @@ public class LocalisationManager : MonoBehaviour
 	/// </summary>
 	public static string Translate(string term)
 	{
-		string text = term;
-		if (LocalizationManager.TryGetTranslation(term, out text))
+		string translation = term;
+		if (LocalizationManager.TryGetTranslation(term, out translation))
 		{
-			if (string.IsNullOrEmpty(text))
+			if (string.IsNullOrEmpty(translation))
 			{
-				text = term;
+				translation = term;
 			}
-			return text;
+			return translation;
 		}
 		// The whitespace check also keeps ToUpper from being called on a null term.
-		if (!string.IsNullOrWhiteSpace(term) && LocalizationManager.TryGetTranslation(term.ToUpper(), out text))
+		if (!string.IsNullOrWhiteSpace(term) && LocalizationManager.TryGetTranslation(term.ToUpper(), out translation))
 		{
-			if (string.IsNullOrEmpty(text))
+			if (string.IsNullOrEmpty(translation))
 			{
-				text = term;
+				translation = term;
 			}
-			return text;
+			return translation;
 		}
 		// Reached when both lookups fail. Text is whatever the last lookup wrote out, so it is
 		// reset to the term when empty.
-		if (string.IsNullOrEmpty(text))
+		if (string.IsNullOrEmpty(translation))
 		{
-			text = term;
+			translation = term;
 		}
-		if (text == null)
+		if (translation == null)
 		{
 			Debug.Log("Null translation");
-			text = "";
+			translation = "";
 		}
-		return text;
+		return translation;
 	}
 
 	/// <summary>
@@ -185,31 +185,31 @@ public class LocalisationManager : MonoBehaviour
 	/// </summary>
 	public static string TranslateAndReplace(string term, string key, string value)
 	{
-		string text = Translate(term);
-		if (!text.Contains(key))
+		string result = Translate(term);
+		if (!result.Contains(key))
 		{
-			text = term;
+			result = term;
 		}
-		text = text.Replace(key, value);
-		return text;
+		result = result.Replace(key, value);
+		return result;
 	}
 
 	public static string TranslateAndReplace(string term, string key1, string value1, string key2, string value2)
 	{
-		string text = Translate(term);
-		if (!text.Contains(key1))
+		string result = Translate(term);
+		if (!result.Contains(key1))
 		{
-			text = term;
+			result = term;
 		}
-		text = text.Replace(key1, value1);
+		result = result.Replace(key1, value1);
 		// Falls back to the term with key1 already replaced, so value1 is not lost when only key2
 		// is missing.
-		if (!text.Contains(key2))
+		if (!result.Contains(key2))
 		{
-			text = term.Replace(key1, value1);
+			result = term.Replace(key1, value1);
 		}
-		text = text.Replace(key2, value2);
-		return text;
+		result = result.Replace(key2, value2);
+		return result;
 	}
 
 	public static bool IsEnglish()
