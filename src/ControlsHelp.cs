@@ -203,18 +203,18 @@ public class ControlsHelp : MonoBehaviour
 			}
 			if (ShowControlsHelp)
 			{
-				int a = EntityManager.MainPlayer.numKicks;
-				bool flag = EntityManager.MainPlayer.HasWeapon();
-				bool flag2 = EntityManager.MainPlayer.power >= CharacterManager.player.playerClassObj.powers[0].powerRequirement;
+				int numKicks = EntityManager.MainPlayer.numKicks;
+				bool hasWeapon = EntityManager.MainPlayer.HasWeapon();
+				bool hasPowerAvailable = EntityManager.MainPlayer.power >= CharacterManager.player.playerClassObj.powers[0].powerRequirement;
 				// The kick count only triggers a rebuild when it crosses up to 2, because that is
 				// when the ability line moves from the first block to the second.
-				if (flag2 != powerAvailable || flag != playerHasWeapon || (prevNumKicks < 2 && a >= 2) || wasButtonHighlighted != (EntityManager.HighlightedButton != null) || wasWeaponHighlighted != (EntityManager.HighlightedWeapon != null))
+				if (hasPowerAvailable != powerAvailable || hasWeapon != playerHasWeapon || (prevNumKicks < 2 && numKicks >= 2) || wasButtonHighlighted != (EntityManager.HighlightedButton != null) || wasWeaponHighlighted != (EntityManager.HighlightedWeapon != null))
 				{
-					prevNumKicks = a;
-					playerHasWeapon = flag;
+					prevNumKicks = numKicks;
+					playerHasWeapon = hasWeapon;
 					wasButtonHighlighted = EntityManager.HighlightedButton != null;
 					wasWeaponHighlighted = EntityManager.HighlightedWeapon != null;
-					powerAvailable = flag2;
+					powerAvailable = hasPowerAvailable;
 					SetControlsText();
 				}
 				else if (wasPaused || wasControllerFocused != InputSystem.ControllerFocused)
@@ -246,10 +246,10 @@ public class ControlsHelp : MonoBehaviour
 						{
 							controlText2TM.enabled = true;
 						}
-						// Quadratic fade over 1.5 s of unscaled time: at 0.75 s, num = 0.5 and
+						// Quadratic fade over 1.5 s of unscaled time: at 0.75 s, fadeRemaining = 0.5 and
 						// alpha = 0.25.
-						float num = 1f - timeSincePaused * 0.6666667f;
-						colour.a = num * num;
+						float fadeRemaining = 1f - timeSincePaused * 0.6666667f;
+						colour.a = fadeRemaining * fadeRemaining;
 						controlText2TM.color = colour;
 					}
 					else if (controlText2TM.enabled)
