@@ -144,7 +144,7 @@ public class GuidingLight : MonoBehaviour
 			{
 				// Checked before pathTimer advances, so the trail is cleared on the first frame of
 				// each new path.
-				bool flag = this.pathTimer <= 0f;
+				bool startingPath = this.pathTimer <= 0f;
 				this.pathTimer += Time.deltaTime;
 				this.SetToPosition();
 				if(this.reachedEndOfPath)
@@ -161,7 +161,7 @@ public class GuidingLight : MonoBehaviour
 					this.mat.SetColor("_TintColor", this.matColour);
 					this.light.intensity = (this.show ? Mathf.Clamp01(this.pathTimer * this.pathTimer) : 0f);
 				}
-				if(flag)
+				if(startingPath)
 				{
 					this.lineRenderer.Clear();
 				}
@@ -204,25 +204,25 @@ public class GuidingLight : MonoBehaviour
 	{
 		// Distance travelled along the path; at speed 20 and 0.5 s that is 10 units, walked
 		// segment by segment.
-		float num = this.pathTimer * this.speed;
+		float distanceLeft = this.pathTimer * this.speed;
 		int count = this.vectorPath.Count;
-		bool flag = false;
+		bool placedOnPath = false;
 		int i = 0;
 		while(i < count - 1)
 		{
-			Vector3 vector = this.vectorPath[i + 1] - this.vectorPath[i];
-			float magnitude = vector.magnitude;
-			if(magnitude >= num)
+			Vector3 segment = this.vectorPath[i + 1] - this.vectorPath[i];
+			float magnitude = segment.magnitude;
+			if(magnitude >= distanceLeft)
 			{
 				// Raised 1.1 units above the path.
-				base.transform.localPosition = this.vectorPath[i] + vector / magnitude * num + new Vector3(0f, 1.1f, 0f);
-				flag = true;
+				base.transform.localPosition = this.vectorPath[i] + segment / magnitude * distanceLeft + new Vector3(0f, 1.1f, 0f);
+				placedOnPath = true;
 				break;
 			}
-			num -= magnitude;
+			distanceLeft -= magnitude;
 			i++;
 		}
-		if(!flag)
+		if(!placedOnPath)
 		{
 			if(count > 1)
 			{
