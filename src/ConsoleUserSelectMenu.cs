@@ -61,13 +61,13 @@ public class ConsoleUserSelectMenu : MonoBehaviour
 		}
 		if (asyncLoadComplete)
 		{
-			bool flag = InputSystem.GamepadButtonPressedBottomRow1();
-			bool flag2 = InputSystem.GamepadButtonPressedBottomRow2();
-			bool flag3 = InputSystem.GamepadButtonPressedTopRow1();
-			bool flag4 = InputSystem.GamepadButtonPressedStart();
+			bool pressedBottomRow1 = InputSystem.GamepadButtonPressedBottomRow1();
+			bool pressedBottomRow2 = InputSystem.GamepadButtonPressedBottomRow2();
+			bool pressedTopRow1 = InputSystem.GamepadButtonPressedTopRow1();
+			bool pressedStart = InputSystem.GamepadButtonPressedStart();
 			// A 0.25 s delay after the language list closes keeps the press that closed it from
 			// also starting the game.
-			if (timeUnshowingLanguages > 0.25f && (flag || flag2 || flag3 || flag4))
+			if (timeUnshowingLanguages > 0.25f && (pressedBottomRow1 || pressedBottomRow2 || pressedTopRow1 || pressedStart))
 			{
 				tryLoad = true;
 			}
