@@ -11,7 +11,7 @@ public class SyncDoDestroyParent : MonoBehaviour
 	{
 		tnObject = GetComponent<TNObject>();
 		int i = 0;
-		for (int num = destroyOnHits.Length; i < num; i++)
+		for (int numDestroyOnHits = destroyOnHits.Length; i < numDestroyOnHits; i++)
 		{
 			if ((bool)destroyOnHits[i])
 			{
@@ -25,19 +25,19 @@ public class SyncDoDestroyParent : MonoBehaviour
 	/// </summary>
 	public void ChildDestroyed(DestroyOnHit destroyThis)
 	{
-		int num = -1;
+		int destroyedIndex = -1;
 		int i = 0;
-		for (int num2 = destroyOnHits.Length; i < num2; i++)
+		for (int numDestroyOnHits = destroyOnHits.Length; i < numDestroyOnHits; i++)
 		{
 			if (destroyOnHits[i] == destroyThis)
 			{
-				num = i;
+				destroyedIndex = i;
 				break;
 			}
 		}
-		if (num >= 0)
+		if (destroyedIndex >= 0)
 		{
-			NetworkManager.Instance.TNObjectSendMessage(reliable: true, NetworkManager.SendTarget.Others, bufferTCP: false, null, tnObject, 111, new object[1] { num });
+			NetworkManager.Instance.TNObjectSendMessage(reliable: true, NetworkManager.SendTarget.Others, bufferTCP: false, null, tnObject, 111, new object[1] { destroyedIndex });
 		}
 	}
 
