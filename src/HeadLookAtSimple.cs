@@ -69,18 +69,18 @@ public class HeadLookAtSimple : MonoBehaviour, BeneathCull
                     // While dead, the target is one unit along the head's own forward.
                     position = base.transform.position + base.transform.forward;
                 }
-                Vector3 vector = helper.InverseTransformPoint(position);
-                vector.Normalize();
+                Vector3 localTarget = helper.InverseTransformPoint(position);
+                localTarget.Normalize();
                 // This is zero when the target lies on the helper's +z axis. For example, a target
                 // at (1,0,1) gives atan2(0.707, 0.707) − π/2 ≈ −0.785 rad.
-                float num = Mathf.Atan2(vector.z, vector.x) - HalfPI;
-                float num2 = Mathf.Atan2(vector.z, 0f - vector.y) - HalfPI;
-                if (Mathf.Abs(num) < leftRightMaxAngleRads && Mathf.Abs(num2) < downUpMaxAngleRads)
+                float leftRightAngle = Mathf.Atan2(localTarget.z, localTarget.x) - HalfPI;
+                float downUpAngle = Mathf.Atan2(localTarget.z, 0f - localTarget.y) - HalfPI;
+                if (Mathf.Abs(leftRightAngle) < leftRightMaxAngleRads && Mathf.Abs(downUpAngle) < downUpMaxAngleRads)
                 {
                     // Each angle is divided by its limit before converting to degrees, so reaching
                     // the limit always gives 57.3°. For example, 0.5 rad against a 1 rad limit
                     // turns the head 28.6°.
-                    headRotation = forwardLookRotation * Quaternion.Euler(leftRightAxis * (num / leftRightMaxAngleRads) * 57.29578f) * Quaternion.Euler(downUpAxis * (num2 / downUpMaxAngleRads) * 57.29578f);
+                    headRotation = forwardLookRotation * Quaternion.Euler(leftRightAxis * (leftRightAngle / leftRightMaxAngleRads) * 57.29578f) * Quaternion.Euler(downUpAxis * (downUpAngle / downUpMaxAngleRads) * 57.29578f);
                 }
                 else
                 {
