@@ -736,10 +736,10 @@ public class EnemyCrystalEntity : EnemyBeneathMelee
             if (this.hasAnimator && this.thisAnimator.isInitialized)
             {
                 this.impactAnimating = true;
-                Vector3 vector = base.transform.InverseTransformPoint(hitFromPoint);
-                vector.y = 0f;
-                vector.Normalize();
-                this.SetImpactAnimation(vector * impactAnimationAmount, impactHead, impactBody);
+                Vector3 localHitDirection = base.transform.InverseTransformPoint(hitFromPoint);
+                localHitDirection.y = 0f;
+                localHitDirection.Normalize();
+                this.SetImpactAnimation(localHitDirection * impactAnimationAmount, impactHead, impactBody);
                 StartCoroutine(EndImpactAnimation());
             }
         }
@@ -825,17 +825,17 @@ public class EnemyCrystalEntity : EnemyBeneathMelee
 
     protected override void SubclassKillVoxelElements()
     {
-        float num = Time.time;
+        float killTime = Time.time;
         int k = 0;
-        int num2 = this.voxelElements.Length;
-        while (k < num2)
+        int numElements = this.voxelElements.Length;
+        while (k < numElements)
         {
             VoxelElement voxelElement = this.voxelElements[k];
             if (voxelElement)
             {
                 voxelElement.hasAliveEnemy = false;
                 voxelElement.ExplodeIntoChunks(5f, 40f, voxelElements[k].transform.position, false, false, 0.5f, 0f, false, false);
-                voxelElement.clearTime = num + 15f;
+                voxelElement.clearTime = killTime + 15f;
             }
             k++;
         }
