@@ -196,11 +196,11 @@ public class ArenaSetup : MonoBehaviour
     /// </summary>
     public static Vector3 FindClosestStartPosition(Vector3 pos)
     {
-        var num = StartPositions.Length;
+        var numPositions = StartPositions.Length;
         var closestIndex = 0;
         var closestDist = 1000000f;
 
-        for (int i = 0; i < num; i++)
+        for (int i = 0; i < numPositions; i++)
         {
             var dist = Vector3.SqrMagnitude(StartPositions[i] - pos);
 
@@ -221,11 +221,11 @@ public class ArenaSetup : MonoBehaviour
     /// </summary>
     public static Vector3 FindClosestStartPosition(Vector3 pos, ref bool[] occupied)
     {
-        var num = StartPositions.Length;
+        var numPositions = StartPositions.Length;
         var closestIndex = 0;
         var closestDist = 1000000f;
 
-        for (int i = 0; i < num; i++)
+        for (int i = 0; i < numPositions; i++)
         {
             if (!occupied[i])
             {
@@ -250,29 +250,29 @@ public class ArenaSetup : MonoBehaviour
     /// </summary>
     public static Vector3[] FindStartPositionsForEnemies(List<Arena.ChallengeEnemy> enemies)
     {
-        var num = enemies.Count;
-        var vec = new Vector3[num];
+        var numEnemies = enemies.Count;
+        var enemyStartPositions = new Vector3[numEnemies];
         var occupied = new bool[StartPositions.Length];
 
         // Only logs; with more walkout enemies than spots the extras all land on index 0.
-        if (num >= StartPositions.Length)
+        if (numEnemies >= StartPositions.Length)
         {
             Debug.LogError("Not enough Start Positions for number of enemies");
         }
 
-        for (int i = 0; i < num; i++)
+        for (int i = 0; i < numEnemies; i++)
         {
             if (enemies[i].noWalkout)
             {
-                vec[i] = enemies[i].position;
+                enemyStartPositions[i] = enemies[i].position;
             }
             else
             {
-                vec[i] = FindClosestStartPosition(enemies[i].position, ref occupied);
+                enemyStartPositions[i] = FindClosestStartPosition(enemies[i].position, ref occupied);
             }
         }
 
-        return vec;
+        return enemyStartPositions;
     }
 
     void OnDrawGizmos()
