@@ -125,8 +125,8 @@ public class SoundOcclusionManager : MonoBehaviour
     public static int ZoneIndex(SoundOcclusionZone zone)
     {
         // Scans the whole capacity, not just zonesLength; unused slots are null.
-        int num = zones.Length;
-        for (int i = 0; i < num; i++)
+        int zoneCapacity = zones.Length;
+        for (int i = 0; i < zoneCapacity; i++)
         {
             if (zones[i] == zone)
             {
@@ -138,8 +138,8 @@ public class SoundOcclusionManager : MonoBehaviour
 
     public static int PortalIndex(SoundOcclusionPortal portal)
     {
-        int num = portals.Length;
-        for (int i = 0; i < num; i++)
+        int portalCapacity = portals.Length;
+        for (int i = 0; i < portalCapacity; i++)
         {
             if (portals[i] == portal)
             {
