@@ -78,12 +78,12 @@ public class NetChat
 		stringBuilder.Capacity = 0;
 		int count = Messages.Count;
 		// For example, 20 messages with 15 requested start at index 5; fewer than 15 start at 0.
-		int num = count - numRecentMessages;
-		if (num < 0)
+		int firstIndex = count - numRecentMessages;
+		if (firstIndex < 0)
 		{
-			num = 0;
+			firstIndex = 0;
 		}
-		for (int i = num; i < count; i++)
+		for (int i = firstIndex; i < count; i++)
 		{
 			if (Messages[i].playerName == null)
 			{
@@ -100,11 +100,11 @@ public class NetChat
 	public static void ClearNotifications()
 	{
 		// Iterates backward so RemoveAt does not shift entries that are still unvisited.
-		for (int num = Messages.Count - 1; num >= 0; num--)
+		for (int messageIndex = Messages.Count - 1; messageIndex >= 0; messageIndex--)
 		{
-			if (Messages[num].type == ChatMessage.Type.Notification)
+			if (Messages[messageIndex].type == ChatMessage.Type.Notification)
 			{
-				Messages.RemoveAt(num);
+				Messages.RemoveAt(messageIndex);
 			}
 		}
 	}
