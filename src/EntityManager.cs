@@ -410,14 +410,14 @@ public partial class EntityManager : MonoBehaviour {
 			gameObject.AddComponent<VoxelWeaponManager>();
 		}
 		// prefabs is a runtime copy of the serialized enemy list; it is not serialized itself.
-		int num = enemyPrefabs.Length;
-		prefabs = new GameObject[num];
-		for (int i = 0; i < num; i++)
+		int numEnemyPrefabs = enemyPrefabs.Length;
+		prefabs = new GameObject[numEnemyPrefabs];
+		for (int i = 0; i < numEnemyPrefabs; i++)
 		{
 			prefabs[i] = enemyPrefabs[i];
 		}
-		int num2 = weaponReferences.Length;
-		for (int j = 0; j < num2; j++)
+		int numWeaponReferences = weaponReferences.Length;
+		for (int j = 0; j < numWeaponReferences; j++)
 		{
 			// The GUID maps to the array index, stored as a short. If a GUID appears twice, the
 			// later index replaces the earlier one.
