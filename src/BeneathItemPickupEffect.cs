@@ -8,8 +8,8 @@ public class BeneathItemPickupEffect : MonoBehaviour
     public void SetColour(Color colour)
     {
         this.light.color = colour;
-        int num = this.particleTrails.Length;
-        for (int i = 0; i < num; i++)
+        int numTrails = this.particleTrails.Length;
+        for (int i = 0; i < numTrails; i++)
         {
             ParticleSystem.MainModule main = this.particleTrails[i].main;
             main.startColor = colour;
@@ -22,8 +22,8 @@ public class BeneathItemPickupEffect : MonoBehaviour
         // seconds.
         base.gameObject.AddComponent<DestroySelf>().SetLifetime(5f);
         this.light.enabled = false;
-        int num = this.particleTrailParents.Length;
-        for (int i = 0; i < num; i++)
+        int numTrailParents = this.particleTrailParents.Length;
+        for (int i = 0; i < numTrailParents; i++)
         {
             ParticleSystem.EmissionModule emission = this.particleTrailParents[i].emission;
             emission.enabled = false;
