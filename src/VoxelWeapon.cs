@@ -605,8 +605,8 @@ public class VoxelWeapon : MonoBehaviour {
                         Vector3 dir = p1 - p0;
                         float mag = dir.magnitude;
                         dir = dir.normalized;
-                        int num = Mathf.FloorToInt(mag / d);
-                        for(int i = 0; i < num; ++i) {
+                        int numSpheres = Mathf.FloorToInt(mag / d);
+                        for(int i = 0; i < numSpheres; ++i) {
                             Gizmos.DrawSphere(p0 + dir * i * d, r);
                         }
                         Gizmos.DrawSphere(p1, r);
