@@ -579,7 +579,7 @@ public class UGCExtraItemInfo
 		// Clearing first means an object with no defaults ends with an empty panel rather than
 		// stale fields.
 		LevelEditorUI.Instance.ClearCustomFields();
-		int num = 0;
+		int fieldSlot = 0;
 		// The key is the weapon's objectIndex when a weapon is given, otherwise MaxWeapons plus
 		// the prop's objectIndex; objects with no entry in Defaults get an empty panel because the
 		// fields were already cleared above.
@@ -599,50 +599,50 @@ public class UGCExtraItemInfo
 					// as absent and the prop path is taken.
 					if (weapon != null)
 					{
-						LevelEditorUI.Instance.AddCustomToggleWeapon(num, value.intValues[i], extraInfo.intValues[i]);
+						LevelEditorUI.Instance.AddCustomToggleWeapon(fieldSlot, value.intValues[i], extraInfo.intValues[i]);
 					}
 					else
 					{
-						LevelEditorUI.Instance.AddCustomToggleProp(num, value.intValues[i], extraInfo.intValues[i]);
+						LevelEditorUI.Instance.AddCustomToggleProp(fieldSlot, value.intValues[i], extraInfo.intValues[i]);
 					}
-					num++;
+					fieldSlot++;
 				}
 				else if (value.intValues[i].isMusicList)
 				{
 					if (weapon != null)
 					{
-						LevelEditorUI.Instance.AddCustomMusicListWeapon(num, value.intValues[i], extraInfo.intValues[i]);
+						LevelEditorUI.Instance.AddCustomMusicListWeapon(fieldSlot, value.intValues[i], extraInfo.intValues[i]);
 					}
 					else
 					{
-						LevelEditorUI.Instance.AddCustomMusicListProp(num, value.intValues[i], extraInfo.intValues[i]);
+						LevelEditorUI.Instance.AddCustomMusicListProp(fieldSlot, value.intValues[i], extraInfo.intValues[i]);
 					}
-					num++;
+					fieldSlot++;
 				}
 				else if (!value.intValues[i].isMaterial)
 				{
 					if (weapon != null)
 					{
-						LevelEditorUI.Instance.AddCustomIntWeapon(num, value.intValues[i], extraInfo.intValues[i]);
+						LevelEditorUI.Instance.AddCustomIntWeapon(fieldSlot, value.intValues[i], extraInfo.intValues[i]);
 					}
 					else
 					{
-						LevelEditorUI.Instance.AddCustomIntProp(num, value.intValues[i], extraInfo.intValues[i]);
+						LevelEditorUI.Instance.AddCustomIntProp(fieldSlot, value.intValues[i], extraInfo.intValues[i]);
 					}
-					num++;
+					fieldSlot++;
 				}
 			}
 			for (int j = 0; j < value.floatValues.Length; j++)
 			{
 				if (weapon != null)
 				{
-					LevelEditorUI.Instance.AddCustomFloatWeapon(num, value.floatValues[j], extraInfo.floatValues[j]);
+					LevelEditorUI.Instance.AddCustomFloatWeapon(fieldSlot, value.floatValues[j], extraInfo.floatValues[j]);
 				}
 				else
 				{
-					LevelEditorUI.Instance.AddCustomFloatProp(num, value.floatValues[j], extraInfo.floatValues[j]);
+					LevelEditorUI.Instance.AddCustomFloatProp(fieldSlot, value.floatValues[j], extraInfo.floatValues[j]);
 				}
-				num++;
+				fieldSlot++;
 			}
 			for (int k = 0; k < value.stringValues.Length; k++)
 			{
@@ -650,11 +650,11 @@ public class UGCExtraItemInfo
 				// this branch adds nothing for weapons today.
 				if (weapon == null)
 				{
-					LevelEditorUI.Instance.AddCustomStringProp(num, value.stringValues[k], extraInfo.stringValues[k]);
+					LevelEditorUI.Instance.AddCustomStringProp(fieldSlot, value.stringValues[k], extraInfo.stringValues[k]);
 				}
-				// num still advances for a weapon even though no string field is added, keeping
+				// fieldSlot still advances for a weapon even though no string field is added, keeping
 				// slot numbers aligned with the prop layout.
-				num++;
+				fieldSlot++;
 			}
 		}
 	}
