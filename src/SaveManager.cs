@@ -888,7 +888,7 @@ public class SaveManager
                 string txt = System.Text.Encoding.UTF8.GetString(subBytes);
 
                 var lines = txt.Split('\n');
-                for (int k = 0, len2 = lines.Length; k < len2; k++)
+                for (int k = 0, numLines = lines.Length; k < numLines; k++)
                 {
                     var line = lines[k];
                     int lineLength = line.Length;
