@@ -853,9 +853,9 @@ public class NetObjectManager : MonoBehaviour
 
     public static uint[] GetNewObjectIDs ()
     {
-        int num = NewObjects.Count;
-        uint[] ids = new uint[num];
-        for (int i = 0; i < num; ++i) ids[i] = NewObjects[i];
+        int numNewObjects = NewObjects.Count;
+        uint[] ids = new uint[numNewObjects];
+        for (int i = 0; i < numNewObjects; ++i) ids[i] = NewObjects[i];
         return ids;
     }
 
