@@ -204,10 +204,10 @@ public class MenuElementUGCLevel : FinalMenuElement, IPointerEnterHandler, IEven
 			}
 		}
 		// With controller focus the pointer is ignored and only the button highlight counts.
-		float num = (!InputSystem.ControllerFocused && this.pointerInside) || this.playButton.IsHighlighted() ? 1f : 0.5f;
-		if (num != this.canvasGroup.alpha)
+		float targetAlpha = (!InputSystem.ControllerFocused && this.pointerInside) || this.playButton.IsHighlighted() ? 1f : 0.5f;
+		if (targetAlpha != this.canvasGroup.alpha)
 		{
-			this.canvasGroup.alpha = num;
+			this.canvasGroup.alpha = targetAlpha;
 		}
 	}
 
