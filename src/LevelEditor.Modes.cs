@@ -525,11 +525,11 @@ public partial class LevelEditor : MonoBehaviour
         }
         if (musicIndex >= 100)
         {
-            string text = CustomMusicFiles[musicIndex - 100];
-            if (text != null && (currentMusicIndex != musicIndex || !musicSource.FMODResume()))
+            string musicFilePath = CustomMusicFiles[musicIndex - 100];
+            if (musicFilePath != null && (currentMusicIndex != musicIndex || !musicSource.FMODResume()))
             {
                 currentMusicIndex = musicIndex;
-                musicSource.FMODStreamFile(text, false, false);
+                musicSource.FMODStreamFile(musicFilePath, false, false);
             }
         }
         else
