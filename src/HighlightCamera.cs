@@ -43,15 +43,15 @@ public class HighlightCamera : MonoBehaviour
 
 	private void LateUpdate()
 	{
-		bool flag = IsRequiredThisFrame();
+		bool isRequired = IsRequiredThisFrame();
 		// The camera and the overlay are switched only on a change, and always together, so the
 		// overlay never shows a stale texture.
-		if (thisCamera.enabled && !flag)
+		if (thisCamera.enabled && !isRequired)
 		{
 			thisCamera.enabled = false;
 			screenOverlay.enabled = false;
 		}
-		else if (!thisCamera.enabled && flag)
+		else if (!thisCamera.enabled && isRequired)
 		{
 			thisCamera.enabled = true;
 			screenOverlay.enabled = true;
