@@ -137,12 +137,12 @@ public class FinalMenuLeaderboardUI : MonoBehaviour
         // below the rows.
         if (this.scrollContent)
         {
-            RectTransform component = this.scrollContent.GetComponent<RectTransform>();
-            if (component)
+            RectTransform contentRect = this.scrollContent.GetComponent<RectTransform>();
+            if (contentRect)
             {
-                Vector2 sizeDelta = component.sizeDelta;
+                Vector2 sizeDelta = contentRect.sizeDelta;
                 sizeDelta.y = 20f;
-                component.sizeDelta = sizeDelta;
+                contentRect.sizeDelta = sizeDelta;
             }
         }
         this.entryObjects = null;
@@ -153,38 +153,38 @@ public class FinalMenuLeaderboardUI : MonoBehaviour
         this.ClearList();
         if (this.currentEntries != null && this.entryTemplate)
         {
-            int num = this.currentEntries.Length;
-            this.entryObjects = new GameObject[num];
-            for (int i = 0; i < num; i++)
+            int numEntries = this.currentEntries.Length;
+            this.entryObjects = new GameObject[numEntries];
+            for (int i = 0; i < numEntries; i++)
             {
-                RectTransform component = this.entryTemplate.GetComponent<RectTransform>();
+                RectTransform templateRect = this.entryTemplate.GetComponent<RectTransform>();
                 this.entryObjects[i] = UnityEngine.Object.Instantiate<GameObject>(this.entryTemplate);
-                RectTransform component2 = this.entryObjects[i].GetComponent<RectTransform>();
+                RectTransform entryRect = this.entryObjects[i].GetComponent<RectTransform>();
                 this.entryObjects[i].SetActive(true);
-                component2.SetParent(component.parent);
-                Vector2 anchoredPosition = component.anchoredPosition;
+                entryRect.SetParent(templateRect.parent);
+                Vector2 anchoredPosition = templateRect.anchoredPosition;
                 // Row i sits 40 units below the template, so the third row (i = 2) is 80 units
                 // lower.
                 anchoredPosition.y += -40f * i;
-                component2.anchoredPosition = anchoredPosition;
-                component2.sizeDelta = component.sizeDelta;
-                component2.right = component.right;
-                component2.localScale = component.localScale;
-                LeaderboardEntryUI component3 = this.entryObjects[i].GetComponent<LeaderboardEntryUI>();
-                component3.Set(this.currentEntries[i].globalRank, this.currentEntries[i].username, this.currentEntries[i].score);
+                entryRect.anchoredPosition = anchoredPosition;
+                entryRect.sizeDelta = templateRect.sizeDelta;
+                entryRect.right = templateRect.right;
+                entryRect.localScale = templateRect.localScale;
+                LeaderboardEntryUI entryUI = this.entryObjects[i].GetComponent<LeaderboardEntryUI>();
+                entryUI.Set(this.currentEntries[i].globalRank, this.currentEntries[i].username, this.currentEntries[i].score);
                 // The entry's userID is compared as text with GameManager.GetUserID().
                 if (this.currentEntries[i].userID.ToString() == GameManager.GetUserID())
                 {
-                    component3.SetColour(Color.yellow);
+                    entryUI.SetColour(Color.yellow);
                 }
             }
             if (this.scrollContent)
             {
-                RectTransform component4 = this.scrollContent.GetComponent<RectTransform>();
-                Vector2 sizeDelta = component4.sizeDelta;
+                RectTransform contentRect = this.scrollContent.GetComponent<RectTransform>();
+                Vector2 sizeDelta = contentRect.sizeDelta;
                 // Sizes the scroll area to fit all rows plus 20 of padding, so 10 entries give 10
                 // * 40 + 20 = 420.
-                sizeDelta.y = (float)num * 40f + 20f;
+                sizeDelta.y = (float)numEntries * 40f + 20f;
                 this.scrollContent.GetComponent<RectTransform>().sizeDelta = sizeDelta;
             }
         }
