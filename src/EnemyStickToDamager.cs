@@ -23,10 +23,10 @@ public class EnemyStickToDamager : MonoBehaviour
 
 	public void EnemyUnstuck(Enemy enemy)
 	{
-		int num = damagedEnemies.IndexOf(enemy);
-		if (num >= 0)
+		int listIndex = damagedEnemies.IndexOf(enemy);
+		if (listIndex >= 0)
 		{
-			damagedEnemies.RemoveAt(num);
+			damagedEnemies.RemoveAt(listIndex);
 		}
 	}
 }
