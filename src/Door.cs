@@ -32,9 +32,9 @@ public class Door : MonoBehaviour
 		// but not tilt or move it.
 		if (!(base.transform.forward.y >= 1f))
 		{
-			Vector3 vector = -base.transform.up;
-			vector.y = 0f;
-			base.transform.rotation = Quaternion.LookRotation(vector.normalized);
+			Vector3 flatDown = -base.transform.up;
+			flatDown.y = 0f;
+			base.transform.rotation = Quaternion.LookRotation(flatDown.normalized);
 			base.transform.Rotate(270f, 0f, 0f, Space.Self);
 		}
 	}
