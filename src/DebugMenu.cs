@@ -380,13 +380,13 @@ public class DebugMenu : MonoBehaviour
 		}
 		if (toggleMusic.isOn)
 		{
-			string text = PTTRMusicManager.CurrentParameters();
+			string musicText = PTTRMusicManager.CurrentParameters();
 			if ((bool)CharacterManager.player)
 			{
-				text = text + " : Player on Sound Surface: " + JALVIRIOSoundManager.SurfaceTypeUnderFoot(CharacterManager.player.GetFeetPosition());
+				musicText = musicText + " : Player on Sound Surface: " + JALVIRIOSoundManager.SurfaceTypeUnderFoot(CharacterManager.player.GetFeetPosition());
 			}
-			text = text + " | " + JALVIRIOSoundManager.DebugSourcesInfo();
-			textMusic.text = text;
+			musicText = musicText + " | " + JALVIRIOSoundManager.DebugSourcesInfo();
+			textMusic.text = musicText;
 			textMusic.enabled = true;
 		}
 		else
