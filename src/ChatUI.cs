@@ -83,11 +83,11 @@ public class ChatUI : MonoBehaviour
 			}
 			else if (typing && (Input.GetKeyDown(KeyCode.KeypadEnter) || Input.GetKeyDown(KeyCode.Return)))
 			{
-				string text = chatInput.text.Trim();
-				if (!string.IsNullOrEmpty(text))
+				string message = chatInput.text.Trim();
+				if (!string.IsNullOrEmpty(message))
 				{
-					NetChat.AddChatMessage(GameManager.GetUsername(), text);
-					NetworkManager.SendChatMessage(text);
+					NetChat.AddChatMessage(GameManager.GetUsername(), message);
+					NetworkManager.SendChatMessage(message);
 				}
 				chatInput.text = "";
 				typing = false;
