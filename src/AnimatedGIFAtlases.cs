@@ -334,8 +334,8 @@ public class AnimatedGIFAtlases : MonoBehaviour
 
 			if (textures != null)
 			{
-				int num = textures.Length;
-				for (int i = 0; i < num; i++)
+				int numTextures = textures.Length;
+				for (int i = 0; i < numTextures; i++)
 				{
 					if (textures [i] != null)
 					{
