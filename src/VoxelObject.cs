@@ -1547,86 +1547,86 @@ public class VoxelObject : MonoBehaviour
 	/// </summary>
 	public byte[] GetBlockBitMask()
 	{
-		int num = Mathf.CeilToInt((float)this.blocks.Length / 8f);
-		byte[] array = new byte[num];
-		int num2 = 0;
-		for (int i = 0; i < num; i++)
+		int numMaskBytes = Mathf.CeilToInt((float)this.blocks.Length / 8f);
+		byte[] bitmask = new byte[numMaskBytes];
+		int firstBlock = 0;
+		for (int i = 0; i < numMaskBytes; i++)
 		{
 			// The last byte may be partial, so each bit there is bounds-checked. Every earlier
 			// byte is known to have all eight blocks in range.
-			if (i == num - 1)
+			if (i == numMaskBytes - 1)
 			{
-				if (this.blocks.Length > num2 && this.blocks[num2] != 0)
+				if (this.blocks.Length > firstBlock && this.blocks[firstBlock] != 0)
 				{
-					array[i] |= 1;
+					bitmask[i] |= 1;
 				}
-				if (this.blocks.Length > num2 + 1 && this.blocks[num2 + 1] != 0)
+				if (this.blocks.Length > firstBlock + 1 && this.blocks[firstBlock + 1] != 0)
 				{
-					array[i] |= 2;
+					bitmask[i] |= 2;
 				}
-				if (this.blocks.Length > num2 + 2 && this.blocks[num2 + 2] != 0)
+				if (this.blocks.Length > firstBlock + 2 && this.blocks[firstBlock + 2] != 0)
 				{
-					array[i] |= 4;
+					bitmask[i] |= 4;
 				}
-				if (this.blocks.Length > num2 + 3 && this.blocks[num2 + 3] != 0)
+				if (this.blocks.Length > firstBlock + 3 && this.blocks[firstBlock + 3] != 0)
 				{
-					array[i] |= 8;
+					bitmask[i] |= 8;
 				}
-				if (this.blocks.Length > num2 + 4 && this.blocks[num2 + 4] != 0)
+				if (this.blocks.Length > firstBlock + 4 && this.blocks[firstBlock + 4] != 0)
 				{
-					array[i] |= 16;
+					bitmask[i] |= 16;
 				}
-				if (this.blocks.Length > num2 + 5 && this.blocks[num2 + 5] != 0)
+				if (this.blocks.Length > firstBlock + 5 && this.blocks[firstBlock + 5] != 0)
 				{
-					array[i] |= 32;
+					bitmask[i] |= 32;
 				}
-				if (this.blocks.Length > num2 + 6 && this.blocks[num2 + 6] != 0)
+				if (this.blocks.Length > firstBlock + 6 && this.blocks[firstBlock + 6] != 0)
 				{
-					array[i] |= 64;
+					bitmask[i] |= 64;
 				}
-				if (this.blocks.Length > num2 + 7 && this.blocks[num2 + 7] != 0)
+				if (this.blocks.Length > firstBlock + 7 && this.blocks[firstBlock + 7] != 0)
 				{
-					array[i] |= 128;
+					bitmask[i] |= 128;
 				}
 			}
 			else
 			{
-				if (this.blocks[num2] != 0)
+				if (this.blocks[firstBlock] != 0)
 				{
-					array[i] |= 1;
+					bitmask[i] |= 1;
 				}
-				if (this.blocks[num2 + 1] != 0)
+				if (this.blocks[firstBlock + 1] != 0)
 				{
-					array[i] |= 2;
+					bitmask[i] |= 2;
 				}
-				if (this.blocks[num2 + 2] != 0)
+				if (this.blocks[firstBlock + 2] != 0)
 				{
-					array[i] |= 4;
+					bitmask[i] |= 4;
 				}
-				if (this.blocks[num2 + 3] != 0)
+				if (this.blocks[firstBlock + 3] != 0)
 				{
-					array[i] |= 8;
+					bitmask[i] |= 8;
 				}
-				if (this.blocks[num2 + 4] != 0)
+				if (this.blocks[firstBlock + 4] != 0)
 				{
-					array[i] |= 16;
+					bitmask[i] |= 16;
 				}
-				if (this.blocks[num2 + 5] != 0)
+				if (this.blocks[firstBlock + 5] != 0)
 				{
-					array[i] |= 32;
+					bitmask[i] |= 32;
 				}
-				if (this.blocks[num2 + 6] != 0)
+				if (this.blocks[firstBlock + 6] != 0)
 				{
-					array[i] |= 64;
+					bitmask[i] |= 64;
 				}
-				if (this.blocks[num2 + 7] != 0)
+				if (this.blocks[firstBlock + 7] != 0)
 				{
-					array[i] |= 128;
+					bitmask[i] |= 128;
 				}
 			}
-			num2 += 8;
+			firstBlock += 8;
 		}
-		return array;
+		return bitmask;
 	}
 
 	/// <summary>
@@ -2055,16 +2055,16 @@ public class VoxelObject : MonoBehaviour
 		{
 			return;
 		}
-		int num = x * this.heightTimesDepth + y * this.depth + z;
-		if (blockType == 0 && this.blocks[num] != 0)
+		int blockIndex = x * this.heightTimesDepth + y * this.depth + z;
+		if (blockType == 0 && this.blocks[blockIndex] != 0)
 		{
 			this.numActiveBlocks--;
 		}
-		else if (blockType != 0 && this.blocks[num] == 0)
+		else if (blockType != 0 && this.blocks[blockIndex] == 0)
 		{
 			this.numActiveBlocks++;
 		}
-		this.blocks[num] = blockType;
+		this.blocks[blockIndex] = blockType;
 		this.Recreate = true;
 		this.numBlocksChanged = true;
 	}
@@ -2097,8 +2097,8 @@ public class VoxelObject : MonoBehaviour
 	{
 		this.blocks = blocks;
 		this.numActiveBlocks = 0;
-		int num = this.blocks.Length;
-		for (int i = 0; i < num; i++)
+		int blocksLength = this.blocks.Length;
+		for (int i = 0; i < blocksLength; i++)
 		{
 			if (this.blocks[i] != 0)
 			{
@@ -2123,28 +2123,28 @@ public class VoxelObject : MonoBehaviour
 	/// </summary>
 	public bool SetBlocksBitmask(byte[] blocksBitmask)
 	{
-		int num = this.blocks.Length;
-		int num2 = blocksBitmask.Length;
-		int num3 = 0;
-		for (int i = 0; i < num2; i++)
+		int blocksLength = this.blocks.Length;
+		int maskLength = blocksBitmask.Length;
+		int blockIndex = 0;
+		for (int i = 0; i < maskLength; i++)
 		{
-			byte b = blocksBitmask[i];
-			byte b2 = 1;
+			byte maskByte = blocksBitmask[i];
+			byte bit = 1;
 			for (int j = 0; j < 8; j++)
 			{
-				bool flag = (b & b2) == b2;
-				b2 = (byte)((int)b2 << 1);
-				if (!flag)
+				bool bitSet = (maskByte & bit) == bit;
+				bit = (byte)((int)bit << 1);
+				if (!bitSet)
 				{
-					this.blocks[num3] = 0;
+					this.blocks[blockIndex] = 0;
 				}
-				num3++;
-				if (num3 >= num)
+				blockIndex++;
+				if (blockIndex >= blocksLength)
 				{
 					break;
 				}
 			}
-			if (num3 >= num)
+			if (blockIndex >= blocksLength)
 			{
 				break;
 			}
@@ -2152,7 +2152,7 @@ public class VoxelObject : MonoBehaviour
 		// The active count is rebuilt from scratch, because the loop above wrote zeros without
 		// checking whether the block was already empty.
 		this.numActiveBlocks = 0;
-		for (int k = 0; k < num; k++)
+		for (int k = 0; k < blocksLength; k++)
 		{
 			if (this.blocks[k] != 0)
 			{
