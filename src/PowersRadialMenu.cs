@@ -62,8 +62,7 @@ public class PowersRadialMenu : MonoBehaviour
 		{
 			usingRadialMenu = false;
 		}
-		bool flag2 = usingRadialMenu;
-		if (!EntityManager.MainPlayer.inPowerEffect && flag2 && !attackPressed)
+		if (!EntityManager.MainPlayer.inPowerEffect && usingRadialMenu && !attackPressed)
 		{
 			// The game slows to 0.2 only in single player and when the NoSlowMo modifier is off.
 			if (!NetworkManager.IsMultiplayer && !LevelModifiers.IsModifierSet(LevelModifiers.Modifier.NoSlowMo, false))
