@@ -323,18 +323,18 @@ public class UGCLevel
 
 		public void IncrementOtherRoomsWallConnections(UGCLevel ugcLevel, int incrementAfterIndex)
 		{
-			List<RoomState> list = new List<RoomState>(5);
+			List<RoomState> visitedRooms = new List<RoomState>(5);
 			int count = this.wallConnections.Count;
 			for (int i = 0; i < count; i++)
 			{
 				if (this.wallConnections[i].otherRoomWallIndex >= 0)
 				{
 					RoomState roomFromID = ugcLevel.GetRoomFromID(this.wallConnections[i].otherRoomID);
-					if (roomFromID != null && !list.Contains(roomFromID))
+					if (roomFromID != null && !visitedRooms.Contains(roomFromID))
 					{
-						list.Add(roomFromID);
-						int count2 = roomFromID.wallConnections.Count;
-						for (int j = 0; j < count2; j++)
+						visitedRooms.Add(roomFromID);
+						int otherWallCount = roomFromID.wallConnections.Count;
+						for (int j = 0; j < otherWallCount; j++)
 						{
 							if ((int)roomFromID.wallConnections[j].otherRoomID == (int)this.roomID && roomFromID.wallConnections[j].otherRoomWallIndex >= incrementAfterIndex)
 							{
@@ -353,72 +353,72 @@ public class UGCLevel
 				WallConnection wallConnection = this.wallConnections[i];
 				if (this.wallConnections[i].otherRoomWallIndex >= 0)
 				{
-					float num = this.WallLength(i);
+					float wallLength = this.WallLength(i);
 					RoomState roomFromID = ugcLevel.GetRoomFromID(wallConnection.otherRoomID);
-					float num2 = roomFromID.WallLength(wallConnection.otherRoomWallIndex);
-					if (num > num2 && Mathf.Abs(num - num2) > 0.01f)
+					float otherWallLength = roomFromID.WallLength(wallConnection.otherRoomWallIndex);
+					if (wallLength > otherWallLength && Mathf.Abs(wallLength - otherWallLength) > 0.01f)
 					{
-						int num3 = (i + 1) % this.corners.Count;
-						int num4 = (wallConnection.otherRoomWallIndex + 1) % roomFromID.corners.Count;
-						UGCVector2 ugcvector = this.corners[i];
-						UGCVector2 ugcvector2 = this.corners[num3];
-						UGCVector2 ugcvector3 = roomFromID.corners[wallConnection.otherRoomWallIndex];
-						UGCVector2 ugcvector4 = roomFromID.corners[num4];
-						float num5 = UGCVector2.Distance(ugcvector, ugcvector3);
-						float num6 = UGCVector2.Distance(ugcvector, ugcvector4);
-						if (num5 < num6)
+						int nextCornerIndex = (i + 1) % this.corners.Count;
+						int otherNextCornerIndex = (wallConnection.otherRoomWallIndex + 1) % roomFromID.corners.Count;
+						UGCVector2 wallStart = this.corners[i];
+						UGCVector2 wallEnd = this.corners[nextCornerIndex];
+						UGCVector2 otherWallStart = roomFromID.corners[wallConnection.otherRoomWallIndex];
+						UGCVector2 otherWallEnd = roomFromID.corners[otherNextCornerIndex];
+						float startToOtherStart = UGCVector2.Distance(wallStart, otherWallStart);
+						float startToOtherEnd = UGCVector2.Distance(wallStart, otherWallEnd);
+						if (startToOtherStart < startToOtherEnd)
 						{
-							if (num5 > 0.05f)
+							if (startToOtherStart > 0.05f)
 							{
-								this.AddCorner(ugcLevel, i, ugcvector3, true);
+								this.AddCorner(ugcLevel, i, otherWallStart, true);
 								i++;
 								this.wallConnections[i].Set(wallConnection.otherRoomID, wallConnection.otherRoomWallIndex);
 								this.wallConnections[i].doorProp = wallConnection.doorProp;
 								this.wallConnections[i].doorType = wallConnection.doorType;
 								wallConnection.Set(byte.MaxValue, -1);
 								wallConnection.doorType = 0;
-								num3 = (i + 1) % this.corners.Count;
+								nextCornerIndex = (i + 1) % this.corners.Count;
 							}
 							else
 							{
-								this.corners[i] = ugcvector3;
+								this.corners[i] = otherWallStart;
 							}
 						}
-						else if (num6 > 0.05f)
+						else if (startToOtherEnd > 0.05f)
 						{
-							this.AddCorner(ugcLevel, i, ugcvector4, true);
+							this.AddCorner(ugcLevel, i, otherWallEnd, true);
 							i++;
 							this.wallConnections[i].Set(wallConnection.otherRoomID, wallConnection.otherRoomWallIndex);
 							this.wallConnections[i].doorProp = wallConnection.doorProp;
 							this.wallConnections[i].doorType = wallConnection.doorType;
 							wallConnection.Set(byte.MaxValue, -1);
 							wallConnection.doorType = 0;
-							num3 = (i + 1) % this.corners.Count;
+							nextCornerIndex = (i + 1) % this.corners.Count;
 						}
 						else
 						{
-							this.corners[i] = ugcvector4;
+							this.corners[i] = otherWallEnd;
 						}
-						float num7 = UGCVector2.Distance(ugcvector2, ugcvector3);
-						float num8 = UGCVector2.Distance(ugcvector2, ugcvector4);
-						if (num7 < num8)
+						float endToOtherStart = UGCVector2.Distance(wallEnd, otherWallStart);
+						float endToOtherEnd = UGCVector2.Distance(wallEnd, otherWallEnd);
+						if (endToOtherStart < endToOtherEnd)
 						{
-							if (num7 > 0.05f)
+							if (endToOtherStart > 0.05f)
 							{
-								this.AddCorner(ugcLevel, i, ugcvector3, false);
+								this.AddCorner(ugcLevel, i, otherWallStart, false);
 							}
 							else
 							{
-								this.corners[num3] = ugcvector3;
+								this.corners[nextCornerIndex] = otherWallStart;
 							}
 						}
-						else if (num8 > 0.05f)
+						else if (endToOtherEnd > 0.05f)
 						{
-							this.AddCorner(ugcLevel, i, ugcvector4, false);
+							this.AddCorner(ugcLevel, i, otherWallEnd, false);
 						}
 						else
 						{
-							this.corners[num3] = ugcvector4;
+							this.corners[nextCornerIndex] = otherWallEnd;
 						}
 					}
 				}
@@ -737,56 +737,56 @@ public class UGCLevel
 
 		public virtual byte[] Serialize()
 		{
-			int count = this.spawners.Count;
-			int count2 = this.characters.Count;
-			int count3 = this.props.Count;
-			int count4 = this.doors.Count;
-			byte[] array = new byte[6 + count + count2 + count3 * 2 + count4 * 2];
-			Array.Copy(BitConverter.GetBytes(this.fromProp), 0, array, 0, 2);
-			array[2] = (byte)count;
-			array[3] = (byte)count2;
-			array[4] = (byte)count3;
-			array[5] = (byte)count4;
-			int num = 6;
-			for (int i = 0; i < count; i++)
+			int spawnerCount = this.spawners.Count;
+			int characterCount = this.characters.Count;
+			int propCount = this.props.Count;
+			int doorCount = this.doors.Count;
+			byte[] data = new byte[6 + spawnerCount + characterCount + propCount * 2 + doorCount * 2];
+			Array.Copy(BitConverter.GetBytes(this.fromProp), 0, data, 0, 2);
+			data[2] = (byte)spawnerCount;
+			data[3] = (byte)characterCount;
+			data[4] = (byte)propCount;
+			data[5] = (byte)doorCount;
+			int offset = 6;
+			for (int i = 0; i < spawnerCount; i++)
 			{
-				array[num] = this.spawners[i];
-				num++;
+				data[offset] = this.spawners[i];
+				offset++;
 			}
-			for (int j = 0; j < count2; j++)
+			for (int j = 0; j < characterCount; j++)
 			{
-				array[num] = this.characters[j];
-				num++;
+				data[offset] = this.characters[j];
+				offset++;
 			}
-			for (int k = 0; k < count3; k++)
+			for (int k = 0; k < propCount; k++)
 			{
-				Array.Copy(BitConverter.GetBytes(this.props[k]), 0, array, num, 2);
-				num += 2;
+				Array.Copy(BitConverter.GetBytes(this.props[k]), 0, data, offset, 2);
+				offset += 2;
 			}
-			for (int l = 0; l < count4; l++)
+			for (int l = 0; l < doorCount; l++)
 			{
-				Array.Copy(BitConverter.GetBytes(this.doors[l]), 0, array, num, 2);
-				num += 2;
+				Array.Copy(BitConverter.GetBytes(this.doors[l]), 0, data, offset, 2);
+				offset += 2;
 			}
-			return array;
+			return data;
 		}
 
 		public virtual int Deserialize(byte[] bytes, int start)
 		{
-			int num = start;
-			this.fromProp = BitConverter.ToUInt16(bytes, num);
-			int num2 = (int)bytes[num + 2];
-			int num3 = (int)bytes[num + 3];
-			int num4 = (int)bytes[num + 4];
-			int num5 = (int)bytes[num + 5];
-			num += 6;
+			int offset = start;
+			this.fromProp = BitConverter.ToUInt16(bytes, offset);
+			int spawnerCount = (int)bytes[offset + 2];
+			int characterCount = (int)bytes[offset + 3];
+			int propCount = (int)bytes[offset + 4];
+			int doorCount = (int)bytes[offset + 5];
+			offset += 6;
 			if (this.spawners != null)
 			{
 				this.spawners.Clear();
 			}
 			else
 			{
-				this.spawners = new List<byte>(num2);
+				this.spawners = new List<byte>(spawnerCount);
 			}
 			if (this.characters != null)
 			{
@@ -794,7 +794,7 @@ public class UGCLevel
 			}
 			else
 			{
-				this.characters = new List<byte>(num3);
+				this.characters = new List<byte>(characterCount);
 			}
 			if (this.props != null)
 			{
@@ -802,7 +802,7 @@ public class UGCLevel
 			}
 			else
 			{
-				this.props = new List<ushort>(num4);
+				this.props = new List<ushort>(propCount);
 			}
 			if (this.doors != null)
 			{
@@ -810,29 +810,29 @@ public class UGCLevel
 			}
 			else
 			{
-				this.doors = new List<ushort>(num5);
+				this.doors = new List<ushort>(doorCount);
 			}
-			for (int i = 0; i < num2; i++)
+			for (int i = 0; i < spawnerCount; i++)
 			{
-				this.spawners.Add(bytes[num]);
-				num++;
+				this.spawners.Add(bytes[offset]);
+				offset++;
 			}
-			for (int j = 0; j < num3; j++)
+			for (int j = 0; j < characterCount; j++)
 			{
-				this.characters.Add(bytes[num]);
-				num++;
+				this.characters.Add(bytes[offset]);
+				offset++;
 			}
-			for (int k = 0; k < num4; k++)
+			for (int k = 0; k < propCount; k++)
 			{
-				this.props.Add(BitConverter.ToUInt16(bytes, num));
-				num += 2;
+				this.props.Add(BitConverter.ToUInt16(bytes, offset));
+				offset += 2;
 			}
-			for (int l = 0; l < num5; l++)
+			for (int l = 0; l < doorCount; l++)
 			{
-				this.doors.Add(BitConverter.ToUInt16(bytes, num));
-				num += 2;
+				this.doors.Add(BitConverter.ToUInt16(bytes, offset));
+				offset += 2;
 			}
-			return num - start;
+			return offset - start;
 		}
 
 		public bool LogicToggle
@@ -923,40 +923,40 @@ public class UGCLevel
 
 		public virtual byte[] Serialize()
 		{
-			int count = this.childProps.Count;
-			byte[] array = new byte[4 + count * 2];
-			Array.Copy(BitConverter.GetBytes(this.parentProp), 0, array, 0, 2);
-			Array.Copy(BitConverter.GetBytes((ushort)count), 0, array, 2, 2);
-			int num = 4;
-			for (int i = 0; i < count; i++)
+			int childCount = this.childProps.Count;
+			byte[] data = new byte[4 + childCount * 2];
+			Array.Copy(BitConverter.GetBytes(this.parentProp), 0, data, 0, 2);
+			Array.Copy(BitConverter.GetBytes((ushort)childCount), 0, data, 2, 2);
+			int offset = 4;
+			for (int i = 0; i < childCount; i++)
 			{
-				Array.Copy(BitConverter.GetBytes(this.childProps[i]), 0, array, num, 2);
-				num += 2;
+				Array.Copy(BitConverter.GetBytes(this.childProps[i]), 0, data, offset, 2);
+				offset += 2;
 			}
-			return array;
+			return data;
 		}
 
 		public virtual int Deserialize(byte[] bytes, int start)
 		{
-			int num = start;
-			this.parentProp = BitConverter.ToUInt16(bytes, num);
-			num += 2;
-			int num2 = (int)BitConverter.ToUInt16(bytes, num);
-			num += 2;
+			int offset = start;
+			this.parentProp = BitConverter.ToUInt16(bytes, offset);
+			offset += 2;
+			int childCount = (int)BitConverter.ToUInt16(bytes, offset);
+			offset += 2;
 			if (this.childProps != null)
 			{
 				this.childProps.Clear();
 			}
 			else
 			{
-				this.childProps = new List<ushort>(num2);
+				this.childProps = new List<ushort>(childCount);
 			}
-			for (int i = 0; i < num2; i++)
+			for (int i = 0; i < childCount; i++)
 			{
-				this.childProps.Add(BitConverter.ToUInt16(bytes, num));
-				num += 2;
+				this.childProps.Add(BitConverter.ToUInt16(bytes, offset));
+				offset += 2;
 			}
-			return num - start;
+			return offset - start;
 		}
 
 		public ushort parentProp;
@@ -997,14 +997,14 @@ public class UGCLevel
 
 		public int Deserialize(byte[] bytes, int start)
 		{
-			int num = start;
-			this.r = bytes[num];
-			this.g = bytes[num + 1];
-			this.b = bytes[num + 2];
-			this.spec = bytes[num + 3];
-			this.gloss = bytes[num + 4];
-			this.tex1 = bytes[num + 5];
-			this.tex2 = bytes[num + 6];
+			int offset = start;
+			this.r = bytes[offset];
+			this.g = bytes[offset + 1];
+			this.b = bytes[offset + 2];
+			this.spec = bytes[offset + 3];
+			this.gloss = bytes[offset + 4];
+			this.tex1 = bytes[offset + 5];
+			this.tex2 = bytes[offset + 6];
 			return 7;
 		}
 
@@ -1341,10 +1341,10 @@ public class UGCLevel
 					{
 						this.rotationY = 0f;
 					}
-					int num = UGCLevel.Character.SingleToInt32Bits(this.rotationY);
-					ushort num2 = (ushort)(num >> 16);
-					ushort value = (ushort)(num & 65535);
-					return Quaternion.LookRotation(JALVIRIOCompression.DecompressDirectionVectorFromUInt16(value), JALVIRIOCompression.DecompressDirectionVectorFromUInt16(num2));
+					int rotationBits = UGCLevel.Character.SingleToInt32Bits(this.rotationY);
+					ushort upBits = (ushort)(rotationBits >> 16);
+					ushort forwardBits = (ushort)(rotationBits & 65535);
+					return Quaternion.LookRotation(JALVIRIOCompression.DecompressDirectionVectorFromUInt16(forwardBits), JALVIRIOCompression.DecompressDirectionVectorFromUInt16(upBits));
 				}
 				if (float.IsNaN(this.rotationY))
 				{
@@ -1372,12 +1372,12 @@ public class UGCLevel
 					{
 						value.w = 1f;
 					}
-					Vector3 value2 = value * PrideTor.Vector3Up;
-					Vector3 value3 = value * PrideTor.Vector3Forward;
-					ushort value4 = JALVIRIOCompression.CompressDirectionVectorToUInt16(value2);
-					ushort value5 = JALVIRIOCompression.CompressDirectionVectorToUInt16(value3);
-					int value6 = (int)value4 << 16 | (int)value5;
-					this.rotationY = UGCLevel.Character.Int32BitsToSingle(value6);
+					Vector3 upDirection = value * PrideTor.Vector3Up;
+					Vector3 forwardDirection = value * PrideTor.Vector3Forward;
+					ushort upBits = JALVIRIOCompression.CompressDirectionVectorToUInt16(upDirection);
+					ushort forwardBits = JALVIRIOCompression.CompressDirectionVectorToUInt16(forwardDirection);
+					int rotationBits = (int)upBits << 16 | (int)forwardBits;
+					this.rotationY = UGCLevel.Character.Int32BitsToSingle(rotationBits);
 					return;
 				}
 				if (float.IsNaN(value.x))
@@ -2055,25 +2055,25 @@ public class UGCLevel
 		if (this.undoStackSize > 52428800UL)
 		{
 			Debug.Log("Undo stack is too large. Removing early entries.");
-			UndoState[] array = this.previousStates.ToArray();
-			List<UndoState> list = new List<UndoState>();
+			UndoState[] oldStates = this.previousStates.ToArray();
+			List<UndoState> keptStates = new List<UndoState>();
 			this.previousStates.Clear();
 			this.undoStackSize = 0UL;
-			int num = array.Length;
-			for (int i = 0; i < num; i++)
+			int stateCount = oldStates.Length;
+			for (int i = 0; i < stateCount; i++)
 			{
-				undoState = array[i];
+				undoState = oldStates[i];
 				this.undoStackSize += (ulong)((long)undoState.Length);
 				if (this.undoStackSize >= 41943040UL)
 				{
 					this.undoStackSize -= (ulong)((long)undoState.Length);
 					break;
 				}
-				list.Add(undoState);
+				keptStates.Add(undoState);
 			}
-			for (int j = list.Count - 1; j >= 0; j--)
+			for (int j = keptStates.Count - 1; j >= 0; j--)
 			{
-				this.previousStates.Push(list[j]);
+				this.previousStates.Push(keptStates[j]);
 			}
 		}
 		RuntimeEditorApplication.RequiresUpdate = true;
@@ -2118,17 +2118,17 @@ public class UGCLevel
 
 	public void RemovePropFromLogicConnections(ushort propId)
 	{
-		int count = this.logicConnections.Count;
-		for (int i = 0; i < count; i++)
+		int connectionCount = this.logicConnections.Count;
+		for (int i = 0; i < connectionCount; i++)
 		{
-			int count2 = this.logicConnections[i].props.Count;
-			for (int j = 0; j < count2; j++)
+			int propCount = this.logicConnections[i].props.Count;
+			for (int j = 0; j < propCount; j++)
 			{
 				if (this.logicConnections[i].props[j] == propId)
 				{
 					this.logicConnections[i].props.RemoveAt(j);
 					j--;
-					count2--;
+					propCount--;
 				}
 			}
 		}
@@ -2136,17 +2136,17 @@ public class UGCLevel
 
 	public void RemoveCharacterFromLogicConnections(byte characterId)
 	{
-		int count = this.logicConnections.Count;
-		for (int i = 0; i < count; i++)
+		int connectionCount = this.logicConnections.Count;
+		for (int i = 0; i < connectionCount; i++)
 		{
-            int count3 = this.logicConnections[i].characters.Count;
-			for (int k = 0; k < count3; k++)
+            int characterCount = this.logicConnections[i].characters.Count;
+			for (int k = 0; k < characterCount; k++)
 			{
 				if (this.logicConnections[i].characters[k] == characterId)
 				{
 					this.logicConnections[i].characters.RemoveAt(k);
 					k--;
-					count3--;
+					characterCount--;
 				}
 			}
 		}
@@ -2154,65 +2154,65 @@ public class UGCLevel
 
 	public void CleanUpLogicConnections()
 	{
-		int count = this.props.Count;
-		int count2 = this.logicConnections.Count;
-		List<ushort> list = new List<ushort>();
-		for (int i = 0; i < count2; i++)
+		int propCount = this.props.Count;
+		int connectionCount = this.logicConnections.Count;
+		List<ushort> seenFromProps = new List<ushort>();
+		for (int i = 0; i < connectionCount; i++)
 		{
-			bool flag = false;
-			bool flag2 = false;
+			bool isDuplicate = false;
+			bool fromPropExists = false;
 			ushort fromProp = this.logicConnections[i].fromProp;
-			for (int j = 0; j < count; j++)
+			for (int j = 0; j < propCount; j++)
 			{
 				if (this.props[j].id == fromProp)
 				{
-					flag2 = true;
-					if (list.Contains(fromProp))
+					fromPropExists = true;
+					if (seenFromProps.Contains(fromProp))
 					{
-						flag = true;
+						isDuplicate = true;
 						break;
 					}
-					list.Add(fromProp);
+					seenFromProps.Add(fromProp);
 					break;
 				}
 			}
-			if (!flag2 || flag)
+			if (!fromPropExists || isDuplicate)
 			{
 				this.logicConnections.RemoveAt(i);
 				i--;
-				count2--;
+				connectionCount--;
 			}
 			else
 			{
-				int count3 = this.logicConnections[i].props.Count;
-				int count4 = this.logicConnections[i].characters.Count;
-				for (int k = 0; k < count3; k++)
+				int connectedPropCount = this.logicConnections[i].props.Count;
+				int connectedCharacterCount = this.logicConnections[i].characters.Count;
+				for (int k = 0; k < connectedPropCount; k++)
 				{
 					if (LevelEditor.GetPropOrWeaponFromID(this, this.logicConnections[i].props[k]) == null)
 					{
 						this.logicConnections[i].props.RemoveAt(k);
 						k--;
-						count3--;
+						connectedPropCount--;
 					}
 				}
-				int count5 = this.characters.Count;
-				for (int l = 0; l < count4; l++)
+				int characterCount = this.characters.Count;
+				for (int l = 0; l < connectedCharacterCount; l++)
 				{
-					bool flag3 = true;
-					byte b = this.logicConnections[i].characters[l];
-					for (int m = 0; m < count5; m++)
+					bool characterMissing = true;
+					byte connectedCharacterId = this.logicConnections[i].characters[l];
+					for (int m = 0; m < characterCount; m++)
 					{
-						if (this.characters[m].id == b)
+						if (this.characters[m].id == connectedCharacterId)
 						{
-							flag3 = (this.characters[m] == null);
+							characterMissing = (this.characters[m] == null);
 							break;
 						}
 					}
-					if (flag3)
+					if (characterMissing)
 					{
 						this.logicConnections[i].characters.RemoveAt(l);
 						l--;
-						count4--;
+						connectedCharacterCount--;
 					}
 				}
 			}
@@ -2248,11 +2248,11 @@ public class UGCLevel
 		}
 		if (ugcextraObjectInfo == null & createIfNew)
 		{
-			uint defaultValueId2 = UGCExtraItemInfo.GetDefaultValueId(weaponTypeId, propTypeId);
+			uint newDefaultValueId = UGCExtraItemInfo.GetDefaultValueId(weaponTypeId, propTypeId);
 			UGCExtraObjectInfo ugcextraItemInfo;
-			if (UGCExtraItemInfo.Defaults.TryGetValue(defaultValueId2, out ugcextraItemInfo))
+			if (UGCExtraItemInfo.Defaults.TryGetValue(newDefaultValueId, out ugcextraItemInfo))
 			{
-				ugcextraObjectInfo = new UGCExtraObjectInfo(defaultValueId2, UGCExtraItemInfo.Defaults[defaultValueId2]);
+				ugcextraObjectInfo = new UGCExtraObjectInfo(newDefaultValueId, UGCExtraItemInfo.Defaults[newDefaultValueId]);
 				ugcextraObjectInfo.index = id;
 				this.propData.Add(ugcextraObjectInfo);
 			}
@@ -2263,8 +2263,8 @@ public class UGCLevel
 		}
 		else if (ugcextraObjectInfo == null & returnDefaultsOnFail && LevelEditorPlay.Instance != null)
 		{
-			uint defaultValueId3 = UGCExtraItemInfo.GetDefaultValueId(weaponTypeId, propTypeId);
-			ugcextraObjectInfo = new UGCExtraObjectInfo(defaultValueId3, UGCExtraItemInfo.Defaults[defaultValueId3]);
+			uint fallbackDefaultValueId = UGCExtraItemInfo.GetDefaultValueId(weaponTypeId, propTypeId);
+			ugcextraObjectInfo = new UGCExtraObjectInfo(fallbackDefaultValueId, UGCExtraItemInfo.Defaults[fallbackDefaultValueId]);
 			ugcextraObjectInfo.index = id;
 		}
 		return ugcextraObjectInfo;
@@ -2298,118 +2298,118 @@ public class UGCLevel
 
 	public byte GetNewRoomID(out bool success)
 	{
-		byte b = 0;
-		bool flag = false;
+		byte candidateId = 0;
+		bool idIsFree = false;
 		int count = this.roomStates.Count;
-		while (!flag)
+		while (!idIsFree)
 		{
-			if ((int)b == 254)
+			if ((int)candidateId == 254)
 			{
 				Debug.Log("Reached Room limit");
 				LevelEditorUI.WarningText("Reached Room limit");
 				success = false;
 				return 0;
 			}
-			flag = true;
+			idIsFree = true;
 			for (int i = 0; i < count; i++)
 			{
-				if (this.roomStates[i].roomID == b)
+				if (this.roomStates[i].roomID == candidateId)
 				{
-					flag = false;
-					b += 1;
+					idIsFree = false;
+					candidateId += 1;
 					break;
 				}
 			}
 		}
 		success = true;
-		return b;
+		return candidateId;
 	}
 
 	public byte GetNewPlatformID(out bool success)
 	{
-		byte b = 0;
-		bool flag = false;
+		byte candidateId = 0;
+		bool idIsFree = false;
 		int count = this.platformStates.Count;
-		while (!flag)
+		while (!idIsFree)
 		{
-			if ((int)b == 254)
+			if ((int)candidateId == 254)
 			{
 				Debug.Log("Reached Platform limit");
 				LevelEditorUI.WarningText("Reached Platform limit");
 				success = false;
 				return 0;
 			}
-			flag = true;
+			idIsFree = true;
 			for (int i = 0; i < count; i++)
 			{
-				if (this.platformStates[i].platformID == b)
+				if (this.platformStates[i].platformID == candidateId)
 				{
-					flag = false;
-					b += 1;
+					idIsFree = false;
+					candidateId += 1;
 					break;
 				}
 			}
 		}
 		success = true;
-		return b;
+		return candidateId;
 	}
 
 	public byte GetNewZoneID(out bool success)
 	{
-		byte b = 0;
-		bool flag = false;
+		byte candidateId = 0;
+		bool idIsFree = false;
 		int count = this.zoneStates.Count;
-		while (!flag)
+		while (!idIsFree)
 		{
-			if ((int)b == 254)
+			if ((int)candidateId == 254)
 			{
 				Debug.Log("Reached Logic Zone limit");
 				LevelEditorUI.WarningText("Reached Logic Zone limit");
 				success = false;
 				return 0;
 			}
-			flag = true;
+			idIsFree = true;
 			for (int i = 0; i < count; i++)
 			{
-				if (this.zoneStates[i].zoneID == b)
+				if (this.zoneStates[i].zoneID == candidateId)
 				{
-					flag = false;
-					b += 1;
+					idIsFree = false;
+					candidateId += 1;
 					break;
 				}
 			}
 		}
 		success = true;
-		return b;
+		return candidateId;
 	}
 
 	public byte GetNewStairsID(out bool success)
 	{
-		byte b = 0;
-		bool flag = false;
+		byte candidateId = 0;
+		bool idIsFree = false;
 		int count = this.stairs.Count;
-		while (!flag)
+		while (!idIsFree)
 		{
-			if ((int)b == 254)
+			if ((int)candidateId == 254)
 			{
 				Debug.Log("Reached Stair limit");
 				LevelEditorUI.WarningText("Reached Stair limit");
 				success = false;
 				return 0;
 			}
-			flag = true;
+			idIsFree = true;
 			for (int i = 0; i < count; i++)
 			{
-				if (this.stairs[i].stairsID == b)
+				if (this.stairs[i].stairsID == candidateId)
 				{
-					flag = false;
-					b += 1;
+					idIsFree = false;
+					candidateId += 1;
 					break;
 				}
 			}
 		}
 		success = true;
-		return b;
+		return candidateId;
 	}
 
 	public void FreeAllPropIDs()
@@ -2422,35 +2422,35 @@ public class UGCLevel
 
 	public void FreePropID(ushort id)
 	{
-		int num = (int)(id % 8);
-		int num2 = ((int)id - num) / 8;
-		this.availablePropIDsBitmask[num2] &= (byte)(~(byte)(1 << num));
+		int bitIndex = (int)(id % 8);
+		int byteIndex = ((int)id - bitIndex) / 8;
+		this.availablePropIDsBitmask[byteIndex] &= (byte)(~(byte)(1 << bitIndex));
 	}
 
 	public ushort GetNewPropID(out bool fail)
 	{
-		ushort num = 256;
-		int num2 = 0;
-		int num3 = (int)(num / 8);
-		byte b = this.availablePropIDsBitmask[num3];
-		while (b == 255)
+		ushort candidateId = 256;
+		int bitIndex = 0;
+		int byteIndex = (int)(candidateId / 8);
+		byte maskByte = this.availablePropIDsBitmask[byteIndex];
+		while (maskByte == 255)
 		{
-			num += 8;
-			num3++;
-			b = this.availablePropIDsBitmask[num3];
+			candidateId += 8;
+			byteIndex++;
+			maskByte = this.availablePropIDsBitmask[byteIndex];
 		}
-		int num4 = Mathf.Min((int)(num + 8), 65023);
-		while ((int)num < num4)
+		int searchEnd = Mathf.Min((int)(candidateId + 8), 65023);
+		while ((int)candidateId < searchEnd)
 		{
-			byte b2 = (byte)(1 << num2);
-			if ((b & b2) == 0)
+			byte bitMask = (byte)(1 << bitIndex);
+			if ((maskByte & bitMask) == 0)
 			{
-				this.availablePropIDsBitmask[num3] |= b2;
+				this.availablePropIDsBitmask[byteIndex] |= bitMask;
 				fail = false;
-				return num;
+				return candidateId;
 			}
-			num2++;
-			num += 1;
+			bitIndex++;
+			candidateId += 1;
 		}
 		fail = true;
 		return 0;
@@ -2458,31 +2458,31 @@ public class UGCLevel
 
 	public byte GetNewCharacterID(out bool success)
 	{
-		byte b = 0;
-		bool flag = false;
+		byte candidateId = 0;
+		bool idIsFree = false;
 		int count = this.characters.Count;
-		while (!flag)
+		while (!idIsFree)
 		{
-			if ((int)b == 255)
+			if ((int)candidateId == 255)
 			{
 				Debug.Log("Hit Character Limit");
 				LevelEditorUI.WarningText("Reached character limit");
 				success = false;
 				return 0;
 			}
-			flag = true;
+			idIsFree = true;
 			for (int i = 0; i < count; i++)
 			{
-				if (this.characters[i].id == b)
+				if (this.characters[i].id == candidateId)
 				{
-					flag = false;
-					b += 1;
+					idIsFree = false;
+					candidateId += 1;
 					break;
 				}
 			}
 		}
 		success = true;
-		return b;
+		return candidateId;
 	}
 
 	public Character GetCharacterFromID(byte id)
@@ -2524,165 +2524,165 @@ public class UGCLevel
 		{
 			return this.CombineGroups(objectA, objectB);
 		}
-		bool flag;
-		bool flag2;
-		UGCLevel.IsObjectAWaypointFollowerAndAttachedToAWaypoint(this, objectA, out flag, out flag2);
-		bool flag3;
-		bool flag4;
-		UGCLevel.IsObjectAWaypointFollowerAndAttachedToAWaypoint(this, objectB, out flag3, out flag4);
-		LevelEditorObject levelEditorObject;
-		LevelEditorObject levelEditorObject2;
-		if (flag && flag2)
+		bool aIsWaypointFollower;
+		bool aIsAttachedToWaypoint;
+		UGCLevel.IsObjectAWaypointFollowerAndAttachedToAWaypoint(this, objectA, out aIsWaypointFollower, out aIsAttachedToWaypoint);
+		bool bIsWaypointFollower;
+		bool bIsAttachedToWaypoint;
+		UGCLevel.IsObjectAWaypointFollowerAndAttachedToAWaypoint(this, objectB, out bIsWaypointFollower, out bIsAttachedToWaypoint);
+		LevelEditorObject parentObject;
+		LevelEditorObject childObject;
+		if (aIsWaypointFollower && aIsAttachedToWaypoint)
 		{
-			levelEditorObject = objectA;
-			levelEditorObject2 = objectB;
+			parentObject = objectA;
+			childObject = objectB;
 		}
-		else if (flag3 && flag4)
+		else if (bIsWaypointFollower && bIsAttachedToWaypoint)
 		{
-			levelEditorObject = objectB;
-			levelEditorObject2 = objectA;
+			parentObject = objectB;
+			childObject = objectA;
 		}
-		else if (flag3 && !flag)
+		else if (bIsWaypointFollower && !aIsWaypointFollower)
 		{
-			levelEditorObject = objectB;
-			levelEditorObject2 = objectA;
+			parentObject = objectB;
+			childObject = objectA;
 		}
 		else if (objectA.isParent)
 		{
-			levelEditorObject = objectA;
-			levelEditorObject2 = objectB;
+			parentObject = objectA;
+			childObject = objectB;
 		}
 		else
 		{
-			levelEditorObject = objectB;
-			levelEditorObject2 = objectA;
+			parentObject = objectB;
+			childObject = objectA;
 		}
 		int count = this.parentChildRelationships.Count;
-		UGCLevel.ParentChildRelationship parentChildRelationship = null;
-		if (levelEditorObject2.isParent)
+		UGCLevel.ParentChildRelationship childGroup = null;
+		if (childObject.isParent)
 		{
 			for (int i = 0; i < count; i++)
 			{
-				if (this.parentChildRelationships[i].parentProp == levelEditorObject2.id)
+				if (this.parentChildRelationships[i].parentProp == childObject.id)
 				{
-					parentChildRelationship = this.parentChildRelationships[i];
+					childGroup = this.parentChildRelationships[i];
 				}
 			}
 		}
-		ushort id = levelEditorObject.id;
-		levelEditorObject2.isChild = true;
-		levelEditorObject2.parentID = id;
-		levelEditorObject.isParent = true;
-		bool flag5 = false;
+		ushort parentId = parentObject.id;
+		childObject.isChild = true;
+		childObject.parentID = parentId;
+		parentObject.isParent = true;
+		bool addedToParentGroup = false;
 		for (int j = 0; j < count; j++)
 		{
-			if (this.parentChildRelationships[j].parentProp == id && !this.parentChildRelationships[j].childProps.Contains(levelEditorObject2.id))
+			if (this.parentChildRelationships[j].parentProp == parentId && !this.parentChildRelationships[j].childProps.Contains(childObject.id))
 			{
-				this.parentChildRelationships[j].childProps.Add(levelEditorObject2.id);
-				flag5 = true;
+				this.parentChildRelationships[j].childProps.Add(childObject.id);
+				addedToParentGroup = true;
 				break;
 			}
 		}
-		if (!flag5)
+		if (!addedToParentGroup)
 		{
-			UGCLevel.ParentChildRelationship parentChildRelationship2 = new UGCLevel.ParentChildRelationship();
-			parentChildRelationship2.parentProp = id;
-			if (parentChildRelationship2.childProps == null)
+			UGCLevel.ParentChildRelationship newGroup = new UGCLevel.ParentChildRelationship();
+			newGroup.parentProp = parentId;
+			if (newGroup.childProps == null)
 			{
-				parentChildRelationship2.childProps = new List<ushort>(10);
+				newGroup.childProps = new List<ushort>(10);
 			}
-			parentChildRelationship2.childProps.Add(levelEditorObject2.id);
-			this.parentChildRelationships.Add(parentChildRelationship2);
-			if (parentChildRelationship != null)
+			newGroup.childProps.Add(childObject.id);
+			this.parentChildRelationships.Add(newGroup);
+			if (childGroup != null)
 			{
-				this.parentChildRelationships.Remove(parentChildRelationship);
-				for (int k = 0; k < parentChildRelationship.childProps.Count; k++)
+				this.parentChildRelationships.Remove(childGroup);
+				for (int k = 0; k < childGroup.childProps.Count; k++)
 				{
-					LevelEditorObject propOrWeaponFromID = LevelEditor.GetPropOrWeaponFromID(this, parentChildRelationship.childProps[k]);
+					LevelEditorObject propOrWeaponFromID = LevelEditor.GetPropOrWeaponFromID(this, childGroup.childProps[k]);
 					if (propOrWeaponFromID != null)
 					{
-						if (!parentChildRelationship2.childProps.Contains(parentChildRelationship.childProps[k]))
+						if (!newGroup.childProps.Contains(childGroup.childProps[k]))
 						{
-							parentChildRelationship2.childProps.Add(parentChildRelationship.childProps[k]);
+							newGroup.childProps.Add(childGroup.childProps[k]);
 						}
-						propOrWeaponFromID.parentID = id;
+						propOrWeaponFromID.parentID = parentId;
 					}
 				}
 			}
 		}
 		this.ProcessParentChildRelationships();
-		return levelEditorObject;
+		return parentObject;
 	}
 
 	public LevelEditorObject CombineGroups(LevelEditorObject objectA, LevelEditorObject objectB)
 	{
-		bool flag;
-		bool flag2;
-		UGCLevel.IsObjectAWaypointFollowerAndAttachedToAWaypoint(this, objectA, out flag, out flag2);
-		bool flag3;
-		bool flag4;
-		UGCLevel.IsObjectAWaypointFollowerAndAttachedToAWaypoint(this, objectB, out flag3, out flag4);
-		LevelEditorObject levelEditorObject;
-		LevelEditorObject levelEditorObject2;
-		if (flag && flag2)
+		bool aIsWaypointFollower;
+		bool aIsAttachedToWaypoint;
+		UGCLevel.IsObjectAWaypointFollowerAndAttachedToAWaypoint(this, objectA, out aIsWaypointFollower, out aIsAttachedToWaypoint);
+		bool bIsWaypointFollower;
+		bool bIsAttachedToWaypoint;
+		UGCLevel.IsObjectAWaypointFollowerAndAttachedToAWaypoint(this, objectB, out bIsWaypointFollower, out bIsAttachedToWaypoint);
+		LevelEditorObject parentObject;
+		LevelEditorObject childObject;
+		if (aIsWaypointFollower && aIsAttachedToWaypoint)
 		{
-			levelEditorObject = objectA;
-			levelEditorObject2 = objectB;
+			parentObject = objectA;
+			childObject = objectB;
 		}
-		else if (flag3 && flag4)
+		else if (bIsWaypointFollower && bIsAttachedToWaypoint)
 		{
-			levelEditorObject = objectB;
-			levelEditorObject2 = objectA;
+			parentObject = objectB;
+			childObject = objectA;
 		}
-		else if (flag3 && !flag)
+		else if (bIsWaypointFollower && !aIsWaypointFollower)
 		{
-			levelEditorObject = objectB;
-			levelEditorObject2 = objectA;
+			parentObject = objectB;
+			childObject = objectA;
 		}
 		else
 		{
-			levelEditorObject = objectA;
-			levelEditorObject2 = objectB;
+			parentObject = objectA;
+			childObject = objectB;
 		}
-		ushort id = levelEditorObject.id;
-		ushort id2 = levelEditorObject2.id;
-		levelEditorObject2.isChild = true;
-		levelEditorObject2.isParent = false;
-		levelEditorObject2.parentID = id;
-		levelEditorObject.isParent = true;
-		UGCLevel.ParentChildRelationship parentChildRelationship = null;
-		UGCLevel.ParentChildRelationship parentChildRelationship2 = null;
+		ushort parentId = parentObject.id;
+		ushort childId = childObject.id;
+		childObject.isChild = true;
+		childObject.isParent = false;
+		childObject.parentID = parentId;
+		parentObject.isParent = true;
+		UGCLevel.ParentChildRelationship childGroup = null;
+		UGCLevel.ParentChildRelationship parentGroup = null;
 		int count = this.parentChildRelationships.Count;
 		for (int i = 0; i < count; i++)
 		{
-			if (this.parentChildRelationships[i].parentProp == id)
+			if (this.parentChildRelationships[i].parentProp == parentId)
 			{
-				parentChildRelationship2 = this.parentChildRelationships[i];
+				parentGroup = this.parentChildRelationships[i];
 			}
-			else if (this.parentChildRelationships[i].parentProp == id2)
+			else if (this.parentChildRelationships[i].parentProp == childId)
 			{
-				parentChildRelationship = this.parentChildRelationships[i];
+				childGroup = this.parentChildRelationships[i];
 			}
 		}
-		if (!parentChildRelationship2.childProps.Contains(levelEditorObject2.id))
+		if (!parentGroup.childProps.Contains(childObject.id))
 		{
-			parentChildRelationship2.childProps.Add(levelEditorObject2.id);
+			parentGroup.childProps.Add(childObject.id);
 		}
-		this.parentChildRelationships.Remove(parentChildRelationship);
-		for (int j = 0; j < parentChildRelationship.childProps.Count; j++)
+		this.parentChildRelationships.Remove(childGroup);
+		for (int j = 0; j < childGroup.childProps.Count; j++)
 		{
-			LevelEditorObject propOrWeaponFromID = LevelEditor.GetPropOrWeaponFromID(this, parentChildRelationship.childProps[j]);
+			LevelEditorObject propOrWeaponFromID = LevelEditor.GetPropOrWeaponFromID(this, childGroup.childProps[j]);
 			if (propOrWeaponFromID != null)
 			{
-				if (!parentChildRelationship2.childProps.Contains(parentChildRelationship.childProps[j]))
+				if (!parentGroup.childProps.Contains(childGroup.childProps[j]))
 				{
-					parentChildRelationship2.childProps.Add(parentChildRelationship.childProps[j]);
+					parentGroup.childProps.Add(childGroup.childProps[j]);
 				}
-				propOrWeaponFromID.parentID = id;
+				propOrWeaponFromID.parentID = parentId;
 			}
 		}
 		this.ProcessParentChildRelationships();
-		return levelEditorObject;
+		return parentObject;
 	}
 
 	public void RemoveAllChildrenFromParent(LevelEditorObject parent)
@@ -2694,8 +2694,8 @@ public class UGCLevel
 		{
 			if (this.parentChildRelationships[i].parentProp == id)
 			{
-				int count2 = this.parentChildRelationships[i].childProps.Count;
-				for (int j = 0; j < count2; j++)
+				int childCount = this.parentChildRelationships[i].childProps.Count;
+				for (int j = 0; j < childCount; j++)
 				{
 					LevelEditorObject propOrWeaponFromID = LevelEditor.GetPropOrWeaponFromID(this, this.parentChildRelationships[i].childProps[j]);
 					if (propOrWeaponFromID != null)
@@ -2758,47 +2758,47 @@ public class UGCLevel
 
 	public void CleanParentChildRelationships()
 	{
-		int count = this.props.Count;
-		int count2 = this.parentChildRelationships.Count;
-		for (int i = 0; i < count2; i++)
+		int propCount = this.props.Count;
+		int relationshipCount = this.parentChildRelationships.Count;
+		for (int i = 0; i < relationshipCount; i++)
 		{
-			bool flag = false;
+			bool parentPropExists = false;
 			ushort parentProp = this.parentChildRelationships[i].parentProp;
-			for (int j = 0; j < count; j++)
+			for (int j = 0; j < propCount; j++)
 			{
 				if (this.props[j].id == parentProp)
 				{
-					flag = true;
+					parentPropExists = true;
 					break;
 				}
 			}
-			if (!flag || this.parentChildRelationships[i].childProps == null)
+			if (!parentPropExists || this.parentChildRelationships[i].childProps == null)
 			{
 				Debug.Log("A Removing PCR " + this.parentChildRelationships[i].parentProp.ToString());
 				this.parentChildRelationships.RemoveAt(i);
 				i--;
-				count2--;
+				relationshipCount--;
 			}
 			else
 			{
-				int count3 = this.parentChildRelationships[i].childProps.Count;
-				for (int k = 0; k < count3; k++)
+				int childCount = this.parentChildRelationships[i].childProps.Count;
+				for (int k = 0; k < childCount; k++)
 				{
-					ushort item = this.parentChildRelationships[i].childProps[k];
-					bool flag2 = false;
-					for (int l = 0; l < count; l++)
+					ushort childProp = this.parentChildRelationships[i].childProps[k];
+					bool childPropExists = false;
+					for (int l = 0; l < propCount; l++)
 					{
-						if (this.props[l].id == item)
+						if (this.props[l].id == childProp)
 						{
-							flag2 = true;
+							childPropExists = true;
 							break;
 						}
 					}
-					if (!flag2)
+					if (!childPropExists)
 					{
 						this.parentChildRelationships[i].childProps.RemoveAt(k);
 						k--;
-						count3--;
+						childCount--;
 					}
 				}
 				if (this.parentChildRelationships[i].childProps.Count == 0)
@@ -2806,7 +2806,7 @@ public class UGCLevel
 					Debug.Log("B Removing PCR " + this.parentChildRelationships[i].parentProp.ToString());
 					this.parentChildRelationships.RemoveAt(i);
 					i--;
-					count2--;
+					relationshipCount--;
 				}
 			}
 		}
@@ -2818,7 +2818,7 @@ public class UGCLevel
 		for (int i = 0; i < count; i++)
 		{
 			LevelEditorProp propFromID = LevelEditor.GetPropFromID(ugcLevel, ugcLevel.parentChildRelationships[i].parentProp);
-			string text = string.Concat(new string[]
+			string log = string.Concat(new string[]
 			{
 				"\\\\\\\\\\\\\\\\\\\\\\\\\\\n",
 				(propFromID != null) ? propFromID.gameObject.name : "NULL",
@@ -2829,9 +2829,9 @@ public class UGCLevel
 			for (int j = 0; j < ugcLevel.parentChildRelationships[i].childProps.Count; j++)
 			{
 				propFromID = LevelEditor.GetPropFromID(ugcLevel, ugcLevel.parentChildRelationships[i].childProps[j]);
-				text = string.Concat(new string[]
+				log = string.Concat(new string[]
 				{
-					text,
+					log,
 					"   -> ",
 					(propFromID != null) ? propFromID.gameObject.name : "NULL",
 					" (",
@@ -2839,7 +2839,7 @@ public class UGCLevel
 					")\n"
 				});
 			}
-			Debug.Log(text);
+			Debug.Log(log);
 		}
 	}
 
@@ -2847,30 +2847,30 @@ public class UGCLevel
 	{
 		isAWaypointFollower = false;
 		isAttachedToAWaypoint = false;
-		LevelEditorProxy component = leObject.gameObject.GetComponent<LevelEditorProxy>();
-		if (component)
+		LevelEditorProxy proxy = leObject.gameObject.GetComponent<LevelEditorProxy>();
+		if (proxy)
 		{
-			isAWaypointFollower = component.isWaypointFollower;
-			ushort id = leObject.id;
-			int count = ugcLevel.logicConnections.Count;
-			int count2 = ugcLevel.props.Count;
-			for (int i = 0; i < count; i++)
+			isAWaypointFollower = proxy.isWaypointFollower;
+			ushort objectId = leObject.id;
+			int connectionCount = ugcLevel.logicConnections.Count;
+			int propCount = ugcLevel.props.Count;
+			for (int i = 0; i < connectionCount; i++)
 			{
 				ushort fromProp = ugcLevel.logicConnections[i].fromProp;
-				bool flag = false;
-				for (int j = 0; j < count2; j++)
+				bool fromPropIsWaypoint = false;
+				for (int j = 0; j < propCount; j++)
 				{
 					if (ugcLevel.props[j].id == fromProp)
 					{
-						flag = ugcLevel.props[j].gameObject.GetComponent<LevelEditorProxy>().isWaypoint;
+						fromPropIsWaypoint = ugcLevel.props[j].gameObject.GetComponent<LevelEditorProxy>().isWaypoint;
 					}
 				}
-				if (flag)
+				if (fromPropIsWaypoint)
 				{
-					int count3 = ugcLevel.logicConnections[i].props.Count;
-					for (int k = 0; k < count3; k++)
+					int connectedPropCount = ugcLevel.logicConnections[i].props.Count;
+					for (int k = 0; k < connectedPropCount; k++)
 					{
-						if (ugcLevel.logicConnections[i].props[k] == id)
+						if (ugcLevel.logicConnections[i].props[k] == objectId)
 						{
 							isAttachedToAWaypoint = true;
 						}
@@ -2955,14 +2955,14 @@ public class UGCLevel
 
 	public byte[] SerializeToByteArray()
 	{
-		byte[] array = null;
+		byte[] serialized = null;
 		using (MemoryStream memoryStream = new MemoryStream())
 		{
 			new BinaryFormatter().Serialize(memoryStream, this);
-			array = memoryStream.ToArray();
+			serialized = memoryStream.ToArray();
 			memoryStream.Close();
 		}
-		return array;
+		return serialized;
 	}
 
 	public void DeserializeFromByteArray(byte[] byteArray)
@@ -3024,21 +3024,21 @@ public class UGCLevel
 			{
 				this.availablePropIDsBitmask[j] = 0;
 			}
-			int count = this.props.Count;
-			int count2 = this.weapons.Count;
-			for (int k = 0; k < count; k++)
+			int propCount = this.props.Count;
+			int weaponCount = this.weapons.Count;
+			for (int k = 0; k < propCount; k++)
 			{
-				ushort id = this.props[k].id;
-				int num = (int)(id % 8);
-				int num2 = ((int)id - num) / 8;
-				this.availablePropIDsBitmask[num2] |= (byte)(1 << num);
+				ushort usedPropId = this.props[k].id;
+				int propBitIndex = (int)(usedPropId % 8);
+				int propByteIndex = ((int)usedPropId - propBitIndex) / 8;
+				this.availablePropIDsBitmask[propByteIndex] |= (byte)(1 << propBitIndex);
 			}
-			for (int l = 0; l < count2; l++)
+			for (int l = 0; l < weaponCount; l++)
 			{
-				ushort id2 = this.weapons[l].id;
-				int num3 = (int)(id2 % 8);
-				int num4 = ((int)id2 - num3) / 8;
-				this.availablePropIDsBitmask[num4] |= (byte)(1 << num3);
+				ushort usedWeaponId = this.weapons[l].id;
+				int weaponBitIndex = (int)(usedWeaponId % 8);
+				int weaponByteIndex = ((int)usedWeaponId - weaponBitIndex) / 8;
+				this.availablePropIDsBitmask[weaponByteIndex] |= (byte)(1 << weaponBitIndex);
 			}
 		}
 		catch (Exception ex)
