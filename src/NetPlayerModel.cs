@@ -477,10 +477,10 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 	{
 		if ((bool)headRenderer)
 		{
-			MeshFilter component = headRenderer.GetComponent<MeshFilter>();
-			if ((bool)component)
+			MeshFilter meshFilter = headRenderer.GetComponent<MeshFilter>();
+			if ((bool)meshFilter)
 			{
-				component.sharedMesh = topDownHeadMesh;
+				meshFilter.sharedMesh = topDownHeadMesh;
 			}
 		}
 	}
@@ -592,51 +592,51 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 
 	public void AddGlowRenderers(Renderer[] renderers)
 	{
-		int num = glowRenderers.Length;
-		int num2 = num + renderers.Length;
-		Array.Resize(ref glowRenderers, num2);
-		for (int i = num; i < num2; i++)
+		int oldCount = glowRenderers.Length;
+		int newCount = oldCount + renderers.Length;
+		Array.Resize(ref glowRenderers, newCount);
+		for (int i = oldCount; i < newCount; i++)
 		{
-			glowRenderers[i] = renderers[i - num];
+			glowRenderers[i] = renderers[i - oldCount];
 		}
 	}
 
 	private void InitGlowRenderers()
 	{
-		int nameID = Shader.PropertyToID("_GrowVectorX");
-		int nameID2 = Shader.PropertyToID("_GrowVectorY");
-		int nameID3 = Shader.PropertyToID("_GrowVectorZ");
-		Material[] array = new Material[EntityManager.Instance.HightlightMaterials.Length];
-		int num = array.Length;
-		int proxyID = num - 1;
-		glowOuterInstances = new Material[proxyID];
-		for (int i = 0; i < proxyID; i++)
+		int growVectorXId = Shader.PropertyToID("_GrowVectorX");
+		int growVectorYId = Shader.PropertyToID("_GrowVectorY");
+		int growVectorZId = Shader.PropertyToID("_GrowVectorZ");
+		Material[] glowMaterials = new Material[EntityManager.Instance.HightlightMaterials.Length];
+		int materialCount = glowMaterials.Length;
+		int outerMaterialCount = materialCount - 1;
+		glowOuterInstances = new Material[outerMaterialCount];
+		for (int i = 0; i < outerMaterialCount; i++)
 		{
 			Material material = EntityManager.Instance.HightlightMaterials[i];
 			glowOuterInstances[i] = new Material(glowOuter);
-			glowOuterInstances[i].SetFloat(nameID, material.GetFloat(nameID));
-			glowOuterInstances[i].SetFloat(nameID2, material.GetFloat(nameID2));
-			glowOuterInstances[i].SetFloat(nameID3, material.GetFloat(nameID3));
+			glowOuterInstances[i].SetFloat(growVectorXId, material.GetFloat(growVectorXId));
+			glowOuterInstances[i].SetFloat(growVectorYId, material.GetFloat(growVectorYId));
+			glowOuterInstances[i].SetFloat(growVectorZId, material.GetFloat(growVectorZId));
 			glowOuterInstances[i].SetFloat(GlowIntensityProperty, 0f);
 			glowOuterInstances[i].SetFloat("_GrowDistance", 0.05f);
-			array[i] = glowOuterInstances[i];
+			glowMaterials[i] = glowOuterInstances[i];
 		}
-		array[num - 1] = EntityManager.Instance.HightlightMaterials[num - 1];
-		int num2 = glowRenderers.Length;
-		glowRenderersInstances = new Renderer[num2];
-		for (int j = 0; j < num2; j++)
+		glowMaterials[materialCount - 1] = EntityManager.Instance.HightlightMaterials[materialCount - 1];
+		int rendererCount = glowRenderers.Length;
+		glowRenderersInstances = new Renderer[rendererCount];
+		for (int j = 0; j < rendererCount; j++)
 		{
 			if ((bool)glowRenderers[j])
 			{
-				GameObject gameObject = new GameObject();
-				gameObject.layer = LayerManager.WeaponHighlightLayer;
-				gameObject.transform.parent = glowRenderers[j].transform;
-				gameObject.transform.localPosition = default(Vector3);
-				gameObject.transform.localRotation = Quaternion.identity;
+				GameObject glowObject = new GameObject();
+				glowObject.layer = LayerManager.WeaponHighlightLayer;
+				glowObject.transform.parent = glowRenderers[j].transform;
+				glowObject.transform.localPosition = default(Vector3);
+				glowObject.transform.localRotation = Quaternion.identity;
 				Mesh sharedMesh = glowRenderers[j].GetComponent<MeshFilter>().sharedMesh;
-				gameObject.AddComponent<MeshFilter>().sharedMesh = sharedMesh;
-				MeshRenderer meshRenderer = gameObject.AddComponent<MeshRenderer>();
-				meshRenderer.sharedMaterials = array;
+				glowObject.AddComponent<MeshFilter>().sharedMesh = sharedMesh;
+				MeshRenderer meshRenderer = glowObject.AddComponent<MeshRenderer>();
+				meshRenderer.sharedMaterials = glowMaterials;
 				meshRenderer.shadowCastingMode = ShadowCastingMode.Off;
 				meshRenderer.receiveShadows = false;
 				meshRenderer.lightProbeUsage = LightProbeUsage.Off;
@@ -652,13 +652,13 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 
 	public void HideGlowRenderers()
 	{
-		int num = glowOuterInstances.Length;
-		for (int i = 0; i < num; i++)
+		int count = glowOuterInstances.Length;
+		for (int i = 0; i < count; i++)
 		{
 			glowOuterInstances[i].SetFloat(GlowIntensityProperty, 0f);
 		}
-		num = glowRenderersInstances.Length;
-		for (int j = 0; j < num; j++)
+		count = glowRenderersInstances.Length;
+		for (int j = 0; j < count; j++)
 		{
 			if ((bool)glowRenderersInstances[j])
 			{
@@ -669,13 +669,13 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 
 	public void SetGlowRenderers(float intensity)
 	{
-		int num = glowOuterInstances.Length;
-		for (int i = 0; i < num; i++)
+		int count = glowOuterInstances.Length;
+		for (int i = 0; i < count; i++)
 		{
 			glowOuterInstances[i].SetFloat(GlowIntensityProperty, intensity);
 		}
-		num = glowRenderersInstances.Length;
-		for (int j = 0; j < num; j++)
+		count = glowRenderersInstances.Length;
+		for (int j = 0; j < count; j++)
 		{
 			if ((bool)glowRenderersInstances[j])
 			{
@@ -694,8 +694,8 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 				stoneSkinMat
 			};
 		}
-		int num = bodyRenderers.Length;
-		for (int i = 0; i < num; i++)
+		int rendererCount = bodyRenderers.Length;
+		for (int i = 0; i < rendererCount; i++)
 		{
 			if (bodyRenderers[i].sharedMaterials.Length == 1)
 			{
@@ -717,8 +717,8 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 				headRenderer.sharedMaterials[0]
 			};
 		}
-		int num = bodyRenderers.Length;
-		for (int i = 0; i < num; i++)
+		int rendererCount = bodyRenderers.Length;
+		for (int i = 0; i < rendererCount; i++)
 		{
 			if (bodyRenderers[i].sharedMaterials.Length == 2)
 			{
@@ -763,72 +763,72 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 		// Playback runs 1/6 s behind real time so that, at typical update rates, two buffered
 		// states usually bracket the render time. Example: now = 10.0 s gives a target time of
 		// about 9.833 s.
-		float num = UnityEngine.Time.realtimeSinceStartup - 0.16666667f;
-		int num2 = -1;
-		int num3 = -1;
-		int num4 = -1;
-		float num5 = -1f;
+		float targetTime = UnityEngine.Time.realtimeSinceStartup - 0.16666667f;
+		int olderIndex = -1;
+		int newerIndex = -1;
+		int newestIndex = -1;
+		float newestTime = -1f;
 		// The buffer is walked newest first, starting one slot behind the write index and wrapping
 		// from 0 back to 9.
-		int num6 = netStateBufferWriteIndex - 1;
-		if (num6 < 0)
+		int index = netStateBufferWriteIndex - 1;
+		if (index < 0)
 		{
-			num6 += 10;
+			index += 10;
 		}
 		for (int i = 0; i < 10; i++)
 		{
 			// Any state at or after the target time becomes the upper bound. Because the walk goes
 			// backwards in time, the last one kept is the earliest such state.
-			if (netStateBuffer[num6].time >= num)
+			if (netStateBuffer[index].time >= targetTime)
 			{
-				num3 = num6;
+				newerIndex = index;
 			}
-			else if (num3 >= 0 && netStateBuffer[num6].time <= num)
+			else if (newerIndex >= 0 && netStateBuffer[index].time <= targetTime)
 			{
 				// The first older state found after an upper bound exists becomes the lower bound.
 				// Both bounds are now known, so the walk stops.
-				num2 = num6;
+				olderIndex = index;
 				break;
 			}
 			// This tracks the newest state seen, used as a fallback when no bracketing pair
 			// exists. Slots never written have time 0, so they only win when nothing newer exists.
-			if (netStateBuffer[num6].time >= num5)
+			if (netStateBuffer[index].time >= newestTime)
 			{
-				num4 = num6;
-				num5 = netStateBuffer[num6].time;
+				newestIndex = index;
+				newestTime = netStateBuffer[index].time;
 			}
-			num6--;
-			if (num6 < 0)
+			index--;
+			if (index < 0)
 			{
-				num6 += 10;
+				index += 10;
 			}
 		}
 		// With no bracketing pair (packets stopped, or all states are newer than the target), both
 		// ends use the newest state. The model then holds that pose instead of extrapolating.
-		if (num2 == -1 || num3 == -1)
+		if (olderIndex == -1 || newerIndex == -1)
 		{
-			num2 = num4;
-			num3 = num4;
+			olderIndex = newestIndex;
+			newerIndex = newestIndex;
 		}
-		float time = netStateBuffer[num2].time;
-		float time2 = netStateBuffer[num3].time;
+		float olderTime = netStateBuffer[olderIndex].time;
+		float newerTime = netStateBuffer[newerIndex].time;
 		// This is the blend factor between the two states. Example: states at 9.80 and 9.90 with a
 		// target of 9.833 give 0.33. When both ends are the same state the divisor is zero and the
 		// result is NaN or infinite; Mathf.Lerp clamps that factor, but Slerp on the rotation
 		// receives it as is.
-		float num7 = (num - time) / (time2 - time);
-		float num8 = Mathf.Lerp(netStateBuffer[num2].standAmount, netStateBuffer[num3].standAmount, num7);
-		if (standAmountTarget != num8)
+		float blend = (targetTime - olderTime) / (newerTime - olderTime);
+		float blendedStandAmount = Mathf.Lerp(netStateBuffer[olderIndex].standAmount, netStateBuffer[newerIndex].standAmount, blend);
+		if (standAmountTarget != blendedStandAmount)
 		{
-			standAmountTarget = num8;
+			standAmountTarget = blendedStandAmount;
 		}
 		// The body is raised by up to 0.13 as stand amount falls toward 0, so the fully crouched
 		// pose sits higher than the standing one.
-		base.transform.position = Vector3.Lerp(netStateBuffer[num2].position, netStateBuffer[num3].position, num7) + crouchPositionMod * Mathf.Clamp01(1f - num8);
-		base.transform.rotation = Quaternion.Slerp(netStateBuffer[num2].rotation, netStateBuffer[num3].rotation, num7);
-		lookUpAmount = Mathf.Lerp(netStateBuffer[num2].lookUpAmount, netStateBuffer[num3].lookUpAmount, num7);
-		float x = Mathf.Lerp(netStateBuffer[num2].moveX, netStateBuffer[num3].moveX, num7);
-		float z = Mathf.Lerp(netStateBuffer[num2].moveZ, netStateBuffer[num3].moveZ, num7);
+		base.transform.position = Vector3.Lerp(netStateBuffer[olderIndex].position, netStateBuffer[newerIndex].position, blend) + crouchPositionMod * Mathf.Clamp01(1f - blendedStandAmount);
+		base.transform.rotation = Quaternion.Slerp(netStateBuffer[olderIndex].rotation, netStateBuffer[newerIndex].rotation, blend);
+		lookUpAmount = Mathf.Lerp(netStateBuffer[olderIndex].lookUpAmount, netStateBuffer[newerIndex].lookUpAmount, blend);
+		float x = Mathf.Lerp(netStateBuffer[olderIndex].moveX, netStateBuffer[newerIndex].moveX, blend);
+		float z = Mathf.Lerp(netStateBuffer[olderIndex].moveZ, netStateBuffer[newerIndex].moveZ, blend);
 		// Network movement is in world space. It is turned into local space so strafe and forward
 		// blend values follow the body's facing.
 		localMovement = base.transform.InverseTransformDirection(x, 0f, z);
@@ -870,11 +870,11 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 		// Layer 1's current state is checked for kick or jump. Those states get a full-weight
 		// movement layer regardless of crouch, and a kick also redirects the crouch weight to the
 		// kicking layer further down.
-		bool num = thisAnimator.GetCurrentAnimatorStateInfo(1).shortNameHash == animKick;
-		bool flag = thisAnimator.GetCurrentAnimatorStateInfo(1).shortNameHash == animJump;
+		bool isKicking = thisAnimator.GetCurrentAnimatorStateInfo(1).shortNameHash == animKick;
+		bool isJumping = thisAnimator.GetCurrentAnimatorStateInfo(1).shortNameHash == animJump;
 		thisAnimator.SetFloat(animLookUpDown, lookUpAmount);
 		// When crouching, the movement layer is faded down to 0.25 rather than off.
-		thisAnimator.SetLayerWeight(1, (num || flag) ? 1f : Mathf.Lerp(0.25f, 1f, standAmount));
+		thisAnimator.SetLayerWeight(1, (isKicking || isJumping) ? 1f : Mathf.Lerp(0.25f, 1f, standAmount));
 		if (!topDownGuy)
 		{
 			if (inIslandArtifactSequence)
@@ -931,24 +931,24 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 			{
 				if (!GameManager.IsDead)
 				{
-					Vector3 vector = nameTagTransform.position - CameraManager.MainCameraTransform().position;
-					vector.y = 0f;
+					Vector3 awayFromCamera = nameTagTransform.position - CameraManager.MainCameraTransform().position;
+					awayFromCamera.y = 0f;
 					// The tag turns on the horizontal plane to face away from the camera. A
 					// direction with zero x or z is skipped, which also avoids normalizing a zero
 					// vector.
-					if (vector.x != 0f && vector.z != 0f)
+					if (awayFromCamera.x != 0f && awayFromCamera.z != 0f)
 					{
-						vector.Normalize();
-						nameTagTransform.LookAt(nameTagTransform.position + vector);
+						awayFromCamera.Normalize();
+						nameTagTransform.LookAt(nameTagTransform.position + awayFromCamera);
 					}
-					float num2 = Vector3.Distance(CameraManager.MainCameraTransform().position, nameTagTransform.position);
-					if (num2 > startScalingNameAtDistance)
+					float cameraDistance = Vector3.Distance(CameraManager.MainCameraTransform().position, nameTagTransform.position);
+					if (cameraDistance > startScalingNameAtDistance)
 					{
 						// Beyond the start distance the tag grows linearly, 0.0111 being 1/90, so
 						// it gains scaleAmountAt100m by 100 m. Example: 55 m with start 10 and
 						// amount 5 gives +2.5 on each axis.
-						float num3 = (num2 - startScalingNameAtDistance) * 0.011111111f * scaleAmountAt100m;
-						nameTagScale.Set(standardNameScaleX + num3, standardNameScaleY + num3, standardNameScaleZ + num3);
+						float extraScale = (cameraDistance - startScalingNameAtDistance) * 0.011111111f * scaleAmountAt100m;
+						nameTagScale.Set(standardNameScaleX + extraScale, standardNameScaleY + extraScale, standardNameScaleZ + extraScale);
 						nameTagTransform.localScale = nameTagScale;
 					}
 					else if (previousNameTagCameraDistance > startScalingNameAtDistance)
@@ -956,7 +956,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 						nameTagScale.Set(standardNameScaleX, standardNameScaleY, standardNameScaleZ);
 						nameTagTransform.localScale = nameTagScale;
 					}
-					previousNameTagCameraDistance = num2;
+					previousNameTagCameraDistance = cameraDistance;
 					if (!topDownGuy && !nameTagActive)
 					{
 						nameTagTransform.gameObject.SetActive(value: true);
@@ -971,18 +971,18 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 			}
 			// Moving or crouching uses the upper-body action layer. Standing still uses the
 			// full-body action layer. Layer weights are written only when the mode flips.
-			bool flag2 = standAmount < 0.5f || Mathf.Abs(velocityRight) > 0.05f || Mathf.Abs(velocityForward) > 0.05f;
-			if (flag2 && usingFullBodyAnimations)
+			bool useFullBody = standAmount < 0.5f || Mathf.Abs(velocityRight) > 0.05f || Mathf.Abs(velocityForward) > 0.05f;
+			if (useFullBody && usingFullBodyAnimations)
 			{
 				thisAnimator.SetLayerWeight(2, 1f);
 				thisAnimator.SetLayerWeight(3, 0f);
 			}
-			else if (!flag2 && !usingFullBodyAnimations)
+			else if (!useFullBody && !usingFullBodyAnimations)
 			{
 				thisAnimator.SetLayerWeight(2, 0f);
 				thisAnimator.SetLayerWeight(3, 1f);
 			}
-			usingFullBodyAnimations = !flag2;
+			usingFullBodyAnimations = !useFullBody;
 		}
 		if (standAmount != standAmountTarget)
 		{
@@ -994,7 +994,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 			{
 				standAmount = standAmountTarget;
 			}
-			if (num)
+			if (isKicking)
 			{
 				thisAnimator.SetLayerWeight(5, 0f);
 				thisAnimator.SetLayerWeight(6, 1f - standAmount);
@@ -1005,7 +1005,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 				thisAnimator.SetLayerWeight(6, 0f);
 			}
 		}
-		if (num)
+		if (isKicking)
 		{
 			if (lookUpAmount > 0.5f)
 			{
@@ -1319,10 +1319,10 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 				GameObject gameObjectFromTNetID = EntityManager.GetGameObjectFromTNetID(data);
 				if (gameObjectFromTNetID != null)
 				{
-					Weapon component = gameObjectFromTNetID.GetComponent<Weapon>();
-					if ((bool)component)
+					Weapon pickedWeapon = gameObjectFromTNetID.GetComponent<Weapon>();
+					if ((bool)pickedWeapon)
 					{
-						PickUpWeapon(component);
+						PickUpWeapon(pickedWeapon);
 						break;
 					}
 					Debug.LogError("No Weapon component on found object on HandleActionWithData Action_PickUp");
@@ -1354,8 +1354,8 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 		{
 			// The damage sound parameter is rounded to one decimal place. Example: 34567 gives
 			// 0.3456, which becomes 0.3.
-			float num = (float)Mathf.RoundToInt((float)data / 100000f * 10f) * 0.1f;
-			soundTypeParameterValues[3] = num;
+			float hurtSoundValue = (float)Mathf.RoundToInt((float)data / 100000f * 10f) * 0.1f;
+			soundTypeParameterValues[3] = hurtSoundValue;
 			JALVIRIOSoundManager.PlayOneShotSimple(hurtSoundObject, GetTargetLookAtPosition(), headTransform, hasParams: true, HurtSoundTypeParameterNames, soundTypeParameterValues);
 			break;
 		}
@@ -1403,16 +1403,16 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 
 	public void PickUpWeapon(Weapon weapon)
 	{
-		bool flag = true;
+		bool shouldPickUp = true;
 		// On the host, if another character already holds this weapon, the current holder is sent
 		// out again and this pickup is ignored.
 		if (NetworkManager.IsMultiplayerAndHost && weapon.characterHolding != null)
 		{
 			NetPlayerManager.Instance.HostForceWeaponToPlayer(weapon.tnObject.uid, weapon.characterHolding.GetPlayerID());
 			Debug.Log("Authority! PickUpWeapon. Already got a holder for weapon so lettin' everyone know who's da man");
-			flag = false;
+			shouldPickUp = false;
 		}
-		if (flag)
+		if (shouldPickUp)
 		{
 			if (weapon != null)
 			{
@@ -1804,8 +1804,8 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 		hidingVisuals = true;
 		nameTagTransform.gameObject.SetActive(value: false);
 		nameTagActive = false;
-		int num = bodyRenderers.Length;
-		for (int i = 0; i < num; i++)
+		int rendererCount = bodyRenderers.Length;
+		for (int i = 0; i < rendererCount; i++)
 		{
 			bodyRenderers[i].enabled = false;
 		}
@@ -1817,8 +1817,8 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 		hidingVisuals = false;
 		nameTagTransform.gameObject.SetActive(value: true);
 		nameTagActive = true;
-		int num = bodyRenderers.Length;
-		for (int i = 0; i < num; i++)
+		int rendererCount = bodyRenderers.Length;
+		for (int i = 0; i < rendererCount; i++)
 		{
 			bodyRenderers[i].enabled = true;
 		}
@@ -1827,8 +1827,8 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 
 	public void SetName(string name)
 	{
-		int num = nameTexts.Length;
-		for (int i = 0; i < num; i++)
+		int textCount = nameTexts.Length;
+		for (int i = 0; i < textCount; i++)
 		{
 			nameTexts[i].text = name;
 		}
@@ -1842,12 +1842,12 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 		// down by 6, so the killed-sound values match the hurt ones.
 		soundTypeParameterValues[1] = ((gender != 0) ? 1 : 0);
 		killedSoundTypeParameterValues[1] = soundTypeParameterValues[1];
-		int num = (int)playerClass;
-		if (num > 6)
+		int classIndex = (int)playerClass;
+		if (classIndex > 6)
 		{
-			num -= 6;
+			classIndex -= 6;
 		}
-		soundTypeParameterValues[2] = num;
+		soundTypeParameterValues[2] = classIndex;
 		killedSoundTypeParameterValues[2] = soundTypeParameterValues[2];
 		StartCoroutine(SetBodyMaterialForLevel());
 	}
@@ -1858,18 +1858,18 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 		EnemyAppearance appearanceToUse;
 		if ((bool)thisAnimator)
 		{
-			int num = (int)playerClass;
-			if (num > 6)
+			int classIndex = (int)playerClass;
+			if (classIndex > 6)
 			{
-				num -= 6;
+				classIndex -= 6;
 			}
 			// The animator class index is kept within 0..5, with any other value falling back to
 			// 0.
-			if (num < 0 || num > 5)
+			if (classIndex < 0 || classIndex > 5)
 			{
-				num = 0;
+				classIndex = 0;
 			}
-			thisAnimator.SetInteger(animPlayerClass, num);
+			thisAnimator.SetInteger(animPlayerClass, classIndex);
 		}
 		// Beneath, or any non-zero class, picks an appearance from the class, gender, skin and
 		// rank. Otherwise the appearance comes from the level name.
@@ -1949,26 +1949,26 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 			yield return null;
 		}
 		Enemy.HeadMaterialGroupInstance headGroup = new Enemy.HeadMaterialGroupInstance();
-		Enemy.HeadMaterialGroup headGroup2 = appearance.overrideHeadMaterial[UnityEngine.Random.Range(0, appearance.overrideHeadMaterial.Length)];
+		Enemy.HeadMaterialGroup headMaterialGroup = appearance.overrideHeadMaterial[UnityEngine.Random.Range(0, appearance.overrideHeadMaterial.Length)];
 		if (bodyMat == null)
 		{
-			int num;
+			int bodyMaterialIndex;
 			if (hasRandomHelper)
 			{
 				// The tens digit and above of the appearance index pick the body variant, so every
 				// client picks the same one. Example: 37 with 4 variants gives 3 % 4 = 3.
-				num = Mathf.FloorToInt((float)randomHelper / 10f) % headGroup2.randomBodyMaterials.Length;
+				bodyMaterialIndex = Mathf.FloorToInt((float)randomHelper / 10f) % headMaterialGroup.randomBodyMaterials.Length;
 			}
 			else
 			{
-				num = UnityEngine.Random.Range(0, headGroup2.randomBodyMaterials.Length);
+				bodyMaterialIndex = UnityEngine.Random.Range(0, headMaterialGroup.randomBodyMaterials.Length);
 			}
-			yield return StartCoroutine(headGroup.LoadMaterialsPlusBody(headGroup2, num));
+			yield return StartCoroutine(headGroup.LoadMaterialsPlusBody(headMaterialGroup, bodyMaterialIndex));
 			bodyMat = headGroup.bodyNonVoxel;
 		}
 		else
 		{
-			yield return StartCoroutine(headGroup.LoadMaterials(headGroup2));
+			yield return StartCoroutine(headGroup.LoadMaterials(headMaterialGroup));
 		}
 		SetMaterials(bodyMat, headGroup.face);
 	}
@@ -1986,45 +1986,45 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 	public EnemyAppearance GetAppearanceForBeneathClass(out bool foundValid)
 	{
 		foundValid = false;
-		string text = PTTRPlayer.PlayerClassEnumNames[(int)playerClass];
-		string text2 = PTTRPlayer.GenderNames[(int)gender];
-		string text3 = PTTRPlayer.SkinColourNames[(int)skinColour];
-		string text4 = "Captain";
+		string className = PTTRPlayer.PlayerClassEnumNames[(int)playerClass];
+		string genderName = PTTRPlayer.GenderNames[(int)gender];
+		string skinName = PTTRPlayer.SkinColourNames[(int)skinColour];
+		string rankName = "Captain";
 		// The rank name is Captain for rank 0 or below, Major for rank 1, and Colonel for rank 2
 		// and above.
 		if (Beneath.Rank > 1)
 		{
-			text4 = "Colonel";
+			rankName = "Colonel";
 		}
 		else if (Beneath.Rank > 0)
 		{
-			text4 = "Major";
+			rankName = "Major";
 		}
-		System.Collections.Generic.List<string> list = new System.Collections.Generic.List<string>(2);
-		int num = EntityManager.Instance.enemyAppearances.Length;
-		for (int i = 0; i < num; i++)
+		System.Collections.Generic.List<string> matchingNames = new System.Collections.Generic.List<string>(2);
+		int appearanceCount = EntityManager.Instance.enemyAppearances.Length;
+		for (int i = 0; i < appearanceCount; i++)
 		{
-			string name = EntityManager.Instance.enemyAppearances[i].name;
+			string appearanceName = EntityManager.Instance.enemyAppearances[i].name;
 			// Name matching is by substring, so all four parts must appear in the appearance name.
-			if (name.Contains(text) && name.Contains(text3) && name.Contains(text4) && name.Contains(text2))
+			if (appearanceName.Contains(className) && appearanceName.Contains(skinName) && appearanceName.Contains(rankName) && appearanceName.Contains(genderName))
 			{
-				list.Add(name);
+				matchingNames.Add(appearanceName);
 			}
 		}
-		if (list.Count > 0)
+		if (matchingNames.Count > 0)
 		{
 			foundValid = true;
 			// The shared random index selects among matches, so all clients choose the same
 			// outfit.
-			return PTTRResourceManager.GetEnemyAppearance(list[randomAppearanceIndex % list.Count]);
+			return PTTRResourceManager.GetEnemyAppearance(matchingNames[randomAppearanceIndex % matchingNames.Count]);
 		}
 		return PTTRResourceManager.GetEnemyAppearance(EnemyAppearance.EnumEnemyAppearance.ArenaGuard);
 	}
 
 	public void SetLeftArmVisibility(bool show)
 	{
-		int num = leftArmRenderers.Length;
-		for (int i = 0; i < num; i++)
+		int rendererCount = leftArmRenderers.Length;
+		for (int i = 0; i < rendererCount; i++)
 		{
 			leftArmRenderers[i].enabled = show;
 		}
@@ -2032,8 +2032,8 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 
 	public void SetRightArmVisibility(bool show)
 	{
-		int num = rightArmRenderers.Length;
-		for (int i = 0; i < num; i++)
+		int rendererCount = rightArmRenderers.Length;
+		for (int i = 0; i < rendererCount; i++)
 		{
 			rightArmRenderers[i].enabled = show;
 		}
