@@ -14,7 +14,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
             // from the newest update.
             netClientLastUpdateBufferIndex = netClientUpdateBufferIndex;
             NetClientUpdate netClientUpdate = netClientUpdates[netClientUpdateBufferIndex];
-            float num = 0f;
+            float receivedSpeed = 0f;
             // Lengths 19 and 17 come from the full-rotation packer, which writes three half-float
             // Euler angles (6 bytes) after the position. Lengths 15 and 13 come from the yaw-only
             // packer, which writes one half-float yaw (2 bytes).
@@ -24,26 +24,26 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
                 if (length == 19) {
                     lastReceivedRotation = Quaternion.Euler(0f, DecompressYAngleFromUInt16(BitConverter.ToUInt16(data, start + 8)), 0f);
                     lastReceivedRotation = Quaternion.Euler(Mathf.HalfToFloat(BitConverter.ToUInt16(data, start + 8)), Mathf.HalfToFloat(BitConverter.ToUInt16(data, start + 10)), Mathf.HalfToFloat(BitConverter.ToUInt16(data, start + 12)));
-                    num = Mathf.HalfToFloat(BitConverter.ToUInt16(data, start + 14));
+                    receivedSpeed = Mathf.HalfToFloat(BitConverter.ToUInt16(data, start + 14));
                 } else if (!hasFullRotation) {
                     lastReceivedRotation = Quaternion.Euler(Mathf.HalfToFloat(BitConverter.ToUInt16(data, start + 8)), Mathf.HalfToFloat(BitConverter.ToUInt16(data, start + 10)), Mathf.HalfToFloat(BitConverter.ToUInt16(data, start + 12)));
                 } else {
-                    num = Mathf.HalfToFloat(BitConverter.ToUInt16(data, start + 8));
+                    receivedSpeed = Mathf.HalfToFloat(BitConverter.ToUInt16(data, start + 8));
                 }
             } else if (length == 15 || length == 13) {
-                bool hasFullRotation2;
-                lastReceivedPosition = PTTRNet.DecompressPosition(data, start, out hasFullRotation2);
+                bool hasFullRotation;
+                lastReceivedPosition = PTTRNet.DecompressPosition(data, start, out hasFullRotation);
                 if (length == 15) {
                     lastReceivedRotation = Quaternion.Euler(0f, DecompressYAngleFromUInt16(BitConverter.ToUInt16(data, start + 8)), 0f);
-                    num = Mathf.HalfToFloat(BitConverter.ToUInt16(data, start + 10));
-                } else if (!hasFullRotation2) {
+                    receivedSpeed = Mathf.HalfToFloat(BitConverter.ToUInt16(data, start + 10));
+                } else if (!hasFullRotation) {
                     lastReceivedRotation = Quaternion.Euler(0f, DecompressYAngleFromUInt16(BitConverter.ToUInt16(data, start + 8)), 0f);
                 } else {
-                    num = Mathf.HalfToFloat(BitConverter.ToUInt16(data, start + 8));
+                    receivedSpeed = Mathf.HalfToFloat(BitConverter.ToUInt16(data, start + 8));
                 }
             } else if (length == 11) {
-                bool hasFullRotation3;
-                lastReceivedPosition = PTTRNet.DecompressPosition(data, start, out hasFullRotation3);
+                bool hasFullRotation;
+                lastReceivedPosition = PTTRNet.DecompressPosition(data, start, out hasFullRotation);
             } else if (length == 9) {
                 lastReceivedRotation = Quaternion.Euler(Mathf.HalfToFloat(BitConverter.ToUInt16(data, start)), Mathf.HalfToFloat(BitConverter.ToUInt16(data, start + 2)), Mathf.HalfToFloat(BitConverter.ToUInt16(data, start + 4)));
             } else if (length == 5) {
@@ -52,11 +52,11 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
             // Speed is sent as a scalar, so velocity is rebuilt as that speed along the received
             // facing. For example, speed 2 facing +X gives (2, 0, 0). If the packet carried no
             // speed, the speed is 0.
-            netClientUpdate.Set(receivedTime, lastReceivedPosition, lastReceivedRotation, lastReceivedRotation * new Vector3(0f, 0f, num), false);
+            netClientUpdate.Set(receivedTime, lastReceivedPosition, lastReceivedRotation, lastReceivedRotation * new Vector3(0f, 0f, receivedSpeed), false);
             netClientUpdate.hasBasicRagdollData = false;
             // The slot index wraps, so the oldest update is overwritten once the buffer is full.
-            int num2 = (netClientUpdateBufferIndex + 1) % NetClientUpdatesBufferLength;
-            netClientUpdateBufferIndex = num2;
+            int nextIndex = (netClientUpdateBufferIndex + 1) % NetClientUpdatesBufferLength;
+            netClientUpdateBufferIndex = nextIndex;
             numClientUpdatesReceived++;
             netClientLastUpdateHadRagdoll = false;
             centerPoint = lastReceivedPosition;
@@ -76,38 +76,38 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
         if (netClientUpdates != null && netClientUpdates[0] != null) {
             netClientLastUpdateBufferIndex = netClientUpdateBufferIndex;
             NetClientUpdate netClientUpdate = netClientUpdates[netClientUpdateBufferIndex];
-            bool flag = length == 25 || length == 23 || length == 13 || length == 11;
-            bool flag2 = false;
+            bool hasPosition = length == 25 || length == 23 || length == 13 || length == 11;
+            bool hasRotation = false;
             // The hips are three raw 4-byte floats. They come after the position when one is
             // present, otherwise straight after the header.
-            bool flag3 = length == 25 || length == 23 || length == 17 || length == 15;
-            netClientUpdates[netClientUpdateBufferIndex].hasBasicRagdollData = flag3;
-            int num = 0;
-            if (flag) {
+            bool hasHips = length == 25 || length == 23 || length == 17 || length == 15;
+            netClientUpdates[netClientUpdateBufferIndex].hasBasicRagdollData = hasHips;
+            int hipsOffset = 0;
+            if (hasPosition) {
                 bool hasFullRotation;
                 lastReceivedPosition = PTTRNet.DecompressPosition(data, start, out hasFullRotation);
-                num = 8;
-                if (flag2) {
+                hipsOffset = 8;
+                if (hasRotation) {
                     lastReceivedRotation = Quaternion.Euler(0f, DecompressYAngleFromUInt16(BitConverter.ToUInt16(data, start + 8)), 0f);
                 }
-            } else if (flag2) {
+            } else if (hasRotation) {
                 lastReceivedRotation = Quaternion.Euler(0f, DecompressYAngleFromUInt16(BitConverter.ToUInt16(data, start)), 0f);
             }
-            if (flag2) {
-                num += 2;
+            if (hasRotation) {
+                hipsOffset += 2;
             }
-            if (flag3) {
-                netUpdateLastHipsX = BitConverter.ToSingle(data, start + num);
-                netUpdateLastHipsY = BitConverter.ToSingle(data, start + num + 4);
-                netUpdateLastHipsZ = BitConverter.ToSingle(data, start + num + 8);
+            if (hasHips) {
+                netUpdateLastHipsX = BitConverter.ToSingle(data, start + hipsOffset);
+                netUpdateLastHipsY = BitConverter.ToSingle(data, start + hipsOffset + 4);
+                netUpdateLastHipsZ = BitConverter.ToSingle(data, start + hipsOffset + 8);
             }
             // If this packet carries no hips, the last values received are reused. The
             // interpolation step still sees a continuous hips track.
             Vector3 ragdollPos = new Vector3(netUpdateLastHipsX, netUpdateLastHipsY, netUpdateLastHipsZ);
             netClientUpdate.Set(receivedTime, lastReceivedPosition, lastReceivedRotation, PrideTor.Vector3Zero, true, ragdollPos);
             netClientUpdate.hasBasicRagdollData = true;
-            int num2 = (netClientUpdateBufferIndex + 1) % NetClientUpdatesBufferLength;
-            netClientUpdateBufferIndex = num2;
+            int nextIndex = (netClientUpdateBufferIndex + 1) % NetClientUpdatesBufferLength;
+            netClientUpdateBufferIndex = nextIndex;
             numClientUpdatesReceived++;
             netClientLastUpdateHadRagdoll = true;
             centerPoint = lastReceivedPosition;
@@ -127,35 +127,35 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
         if (numClientUpdatesReceived < 2) {
             return false;
         }
-        int num = -1;
-        int num2 = -1;
-        int num3 = netClientLastUpdateBufferIndex;
+        int fromIndex = -1;
+        int toIndex = -1;
+        int bufferIndex = netClientLastUpdateBufferIndex;
         // Walks backwards from the newest slot. It keeps the oldest update at or after `time`,
         // then stops at the first update before it. That gives the tightest bracket even when the
         // buffer has wrapped.
         for (int i = 0; i < NetClientUpdatesBufferLength; i++) {
-            if (netClientUpdates[num3].time >= time) {
-                num2 = num3;
-            } else if (num2 >= 0 && netClientUpdates[num3].time <= time) {
-                num = num3;
+            if (netClientUpdates[bufferIndex].time >= time) {
+                toIndex = bufferIndex;
+            } else if (toIndex >= 0 && netClientUpdates[bufferIndex].time <= time) {
+                fromIndex = bufferIndex;
                 break;
             }
-            num3--;
-            if (num3 < 0) {
-                num3 += NetClientUpdatesBufferLength;
+            bufferIndex--;
+            if (bufferIndex < 0) {
+                bufferIndex += NetClientUpdatesBufferLength;
             }
         }
-        if (num >= 0 && num2 >= 0) {
-            NetClientUpdate from = netClientUpdates[num];
-            NetClientUpdate to = netClientUpdates[num2];
-            float num4 = from.time;
-            float num5 = to.time;
+        if (fromIndex >= 0 && toIndex >= 0) {
+            NetClientUpdate from = netClientUpdates[fromIndex];
+            NetClientUpdate to = netClientUpdates[toIndex];
+            float fromTime = from.time;
+            float toTime = to.time;
             // A stale pair, such as after a long gap in packets, is rejected instead of being
             // blended across.
-            if (num4 < time - 2f || num5 < time - 2f) {
+            if (fromTime < time - 2f || toTime < time - 2f) {
                 return false;
             }
-            float t = (time - num4) / (num5 - num4);
+            float t = (time - fromTime) / (toTime - fromTime);
             position = Vector3.LerpUnclamped(from.position, to.position, t);
             rotation = Quaternion.Slerp(from.rotation, to.rotation, t);
             velocity = Vector3.LerpUnclamped(from.velocity, to.velocity, t);
@@ -164,45 +164,45 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
             if (hasRagdoll && IsKnockedDown && from.hasRagdollData && to.hasRagdollData && (from.hasBasicRagdollData || to.hasBasicRagdollData)) {
                 Rigidbody rigidbody = ragdoll.ragdollRigidbodies[ragdoll.ragdollRigidbodiesToSync[0]];
                 if ((bool)rigidbody && hipsTransform != null) {
-                    Vector3 ragdollPosition = from.ragdollPosition;
+                    Vector3 fromRagdollPosition = from.ragdollPosition;
                     // The sender adds 1000 to the hips height before packing. This subtracts it
                     // back out.
-                    ragdollPosition.y -= 1000f;
-                    Vector3 ragdollPosition2 = to.ragdollPosition;
-                    ragdollPosition2.y -= 1000f;
-                    Vector3 lhs = Vector3.LerpUnclamped(ragdollPosition, ragdollPosition2, t) - rigidbody.position;
-                    float sqrMagnitude = lhs.sqrMagnitude;
+                    fromRagdollPosition.y -= 1000f;
+                    Vector3 toRagdollPosition = to.ragdollPosition;
+                    toRagdollPosition.y -= 1000f;
+                    Vector3 hipsError = Vector3.LerpUnclamped(fromRagdollPosition, toRagdollPosition, t) - rigidbody.position;
+                    float hipsErrorSqr = hipsError.sqrMagnitude;
                     // Corrects only when the hips error is large relative to the frame time, and
                     // the body is still moving (speed above 0.25, since 0.0625 = 0.25²) or the
                     // error exceeds 0.1 units (0.01 = 0.1²).
-                    if (sqrMagnitude / Time.unscaledDeltaTime > 0.010000001f && (rigidbody.velocity.sqrMagnitude > 0.0625f || sqrMagnitude > 0.010000001f)) {
-                        int num6 = ragdoll.ragdollRigidbodies.Length;
+                    if (hipsErrorSqr / Time.unscaledDeltaTime > 0.010000001f && (rigidbody.velocity.sqrMagnitude > 0.0625f || hipsErrorSqr > 0.010000001f)) {
+                        int bodyCount = ragdoll.ragdollRigidbodies.Length;
                         // Velocities are captured before the move and restored after it.
                         // MovePosition then shifts the ragdoll without changing its motion.
-                        Vector3[] array = new Vector3[num6];
-                        Vector3[] array2 = new Vector3[num6];
-                        Vector3[] array3 = new Vector3[num6];
-                        for (int j = 0; j < num6; j++) {
+                        Vector3[] velocities = new Vector3[bodyCount];
+                        Vector3[] angularVelocities = new Vector3[bodyCount];
+                        Vector3[] targetPositions = new Vector3[bodyCount];
+                        for (int j = 0; j < bodyCount; j++) {
                             if (ragdoll.ragdollRigidbodies[j] != null) {
-                                array[j] = ragdoll.ragdollRigidbodies[j].velocity;
-                                array2[j] = ragdoll.ragdollRigidbodies[j].angularVelocity;
+                                velocities[j] = ragdoll.ragdollRigidbodies[j].velocity;
+                                angularVelocities[j] = ragdoll.ragdollRigidbodies[j].angularVelocity;
                                 // Every body moves by a quarter of the hips error each frame, so
                                 // the ragdoll converges over several frames instead of snapping.
                                 // For example, an error of 0.4 moves each body 0.1.
-                                array3[j] = ragdoll.ragdollRigidbodies[j].position + lhs * 0.25f;
+                                targetPositions[j] = ragdoll.ragdollRigidbodies[j].position + hipsError * 0.25f;
                             }
                         }
-                        for (int k = 0; k < num6; k++) {
+                        for (int k = 0; k < bodyCount; k++) {
                             // A NaN target, which can come from a bad hips value, is skipped so it
                             // does not reach the physics engine.
-                            if (ragdoll.ragdollRigidbodies[k] != null && !float.IsNaN(array3[k].x)) {
-                                ragdoll.ragdollRigidbodies[k].MovePosition(array3[k]);
+                            if (ragdoll.ragdollRigidbodies[k] != null && !float.IsNaN(targetPositions[k].x)) {
+                                ragdoll.ragdollRigidbodies[k].MovePosition(targetPositions[k]);
                             }
                         }
-                        for (int l = 0; l < num6; l++) {
+                        for (int l = 0; l < bodyCount; l++) {
                             if (ragdoll.ragdollRigidbodies[l] != null) {
-                                ragdoll.ragdollRigidbodies[l].velocity = array[l];
-                                ragdoll.ragdollRigidbodies[l].angularVelocity = array2[l];
+                                ragdoll.ragdollRigidbodies[l].velocity = velocities[l];
+                                ragdoll.ragdollRigidbodies[l].angularVelocity = angularVelocities[l];
                             }
                         }
                     }
@@ -239,18 +239,18 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
     public void FindSittingWeapon() {
         // Editor helper. It picks the nearest Weapon in the scene by squared distance, and leaves
         // the current value alone if none exist.
-        Weapon[] array = FindObjectsOfType<Weapon>();
-        float num = float.PositiveInfinity;
-        Weapon weapon = null;
-        for (int i = 0; i < array.Length; i++) {
-            float num2 = PrideTor.DistanceSqr(base.transform.position, array[i].transform.position);
-            if (num2 < num) {
-                num = num2;
-                weapon = array[i];
+        Weapon[] weapons = FindObjectsOfType<Weapon>();
+        float nearestDistanceSqr = float.PositiveInfinity;
+        Weapon nearestWeapon = null;
+        for (int i = 0; i < weapons.Length; i++) {
+            float distanceSqr = PrideTor.DistanceSqr(base.transform.position, weapons[i].transform.position);
+            if (distanceSqr < nearestDistanceSqr) {
+                nearestDistanceSqr = distanceSqr;
+                nearestWeapon = weapons[i];
             }
         }
-        if (weapon != null) {
-            sittingOnWeapon = weapon;
+        if (nearestWeapon != null) {
+            sittingOnWeapon = nearestWeapon;
         }
     }
 
@@ -325,11 +325,11 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
         }
         if (navAgentActivated && !wasOnOffMeshLink) {
             Vector3 localPosition = navMeshAgentTransform.localPosition;
-            float num = previousPosition.x - localPosition.x;
-            float num2 = previousPosition.z - localPosition.z;
+            float deltaX = previousPosition.x - localPosition.x;
+            float deltaZ = previousPosition.z - localPosition.z;
             // Checks both signs of the x/z difference against 0.01 and the negative threshold
             // constant. This avoids calling Abs.
-            if (num > 0.01f || num < MinDifForPositionUpdateNeg || num2 > 0.01f || num2 < MinDifForPositionUpdateNeg) {
+            if (deltaX > 0.01f || deltaX < MinDifForPositionUpdateNeg || deltaZ > 0.01f || deltaZ < MinDifForPositionUpdateNeg) {
                 if (snapToGround && lodIsVisible) {
                     localPosition.y += StopMovingRangeMultiplier;
                     if (Physics.Raycast(localPosition, Vector3Down, out var hitInfo, MaxHealthBeforeAngryRecip, (1 << LayerManager.DefaultLayer) | (1 << LayerManager.EnvironmentOnlyLayer))) {
@@ -345,16 +345,16 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
             // Turning follows the agent only while moving, picking up, heading for a pickup, or
             // with no target. A stopped enemy holding a target keeps its facing.
             if (!stopped || pickingUpWeapon || (bool)weaponToPickUp || !hasTarget) {
-                bool flag = !pickingUpWeapon && (bool)weaponToPickUp;
+                bool facingPickup = !pickingUpWeapon && (bool)weaponToPickUp;
                 // A pickup the enemy cannot take (a second weapon or a second shield) does not
                 // turn it.
-                if (flag && (((bool)weapon && !weaponToPickUp.isShield) || (hasShield && weaponToPickUp.isShield))) {
-                    flag = false;
+                if (facingPickup && (((bool)weapon && !weaponToPickUp.isShield) || (hasShield && weaponToPickUp.isShield))) {
+                    facingPickup = false;
                 }
-                if (flag) {
-                    flag = RotateToFacePickup();
+                if (facingPickup) {
+                    facingPickup = RotateToFacePickup();
                 }
-                if (!flag && !pickingUpWeapon) {
+                if (!facingPickup && !pickingUpWeapon) {
                     Quaternion localRotation = navMeshAgentTransform.localRotation;
                     // Compares components directly, so the transform is written only when the
                     // agent's rotation has actually changed.
@@ -405,74 +405,74 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
             netUpdateLastHipsY = 65532f;
             netUpdateLastHipsZ = 65532f;
         }
-        float y = base.transform.localEulerAngles.y;
+        float yaw = base.transform.localEulerAngles.y;
         if (!IsKnockedDown) {
             if (!syncFullRotation) {
-                byte[] array = PackEnemyMoveData(base.transform.localPosition, CompressYAngleToUInt16(y), VelocityHost.magnitude);
-                if (array != null) {
-                    CharacterManager.AddEnemyMoveData(array);
+                byte[] packet = PackEnemyMoveData(base.transform.localPosition, CompressYAngleToUInt16(yaw), VelocityHost.magnitude);
+                if (packet != null) {
+                    CharacterManager.AddEnemyMoveData(packet);
                 }
             } else {
-                byte[] array2 = PackEnemyMoveData(base.transform.localPosition, base.transform.localRotation, VelocityHost.magnitude);
-                if (array2 != null) {
-                    CharacterManager.AddEnemyMoveData(array2);
+                byte[] packet = PackEnemyMoveData(base.transform.localPosition, base.transform.localRotation, VelocityHost.magnitude);
+                if (packet != null) {
+                    CharacterManager.AddEnemyMoveData(packet);
                 }
             }
             return;
         }
         if (thisPlayerIsRagdollController) {
             if (hipsTransform != null) {
-                Vector3 position = hipsTransform.position;
+                Vector3 sentHipsPosition = hipsTransform.position;
                 // Raises the hips height by 1000 for sending. The receiving side subtracts it.
-                position.y += 1000f;
-                byte[] array3 = PackEnemyMoveKOedFastData(base.transform.localPosition, CompressYAngleToUInt16(y), position);
-                if (array3 != null) {
-                    CharacterManager.AddEnemyMoveData(array3);
+                sentHipsPosition.y += 1000f;
+                byte[] packet = PackEnemyMoveKOedFastData(base.transform.localPosition, CompressYAngleToUInt16(yaw), sentHipsPosition);
+                if (packet != null) {
+                    CharacterManager.AddEnemyMoveData(packet);
                 }
             }
             return;
         }
-        Vector3 position2 = base.transform.localPosition;
-        Quaternion rotation = base.transform.localRotation;
-        Vector3 zero = default(Vector3);
+        Vector3 netPosition = base.transform.localPosition;
+        Quaternion netRotation = base.transform.localRotation;
+        Vector3 netVelocity = default(Vector3);
         float enemyMovePacketFrequency = CharacterManager.EnemyMovePacketFrequency;
         // Plays back behind real time by one packet interval plus at least 0.05. For example, an
         // interval of 0.2 gives 0.3, so two packets normally bracket the target time.
-        float num = enemyMovePacketFrequency + Mathf.Max(0.05f, enemyMovePacketFrequency * 0.5f);
-        if (GetInterpolatedInfo(Time.realtimeSinceStartup - num, ref position2, ref rotation, ref zero)) {
-            base.transform.localPosition = position2;
+        float playbackDelay = enemyMovePacketFrequency + Mathf.Max(0.05f, enemyMovePacketFrequency * 0.5f);
+        if (GetInterpolatedInfo(Time.realtimeSinceStartup - playbackDelay, ref netPosition, ref netRotation, ref netVelocity)) {
+            base.transform.localPosition = netPosition;
             if (!IsKnockedDown && !netIgnoreRotation) {
-                base.transform.localRotation = rotation;
+                base.transform.localRotation = netRotation;
             }
-            netClientVelocity = zero;
+            netClientVelocity = netVelocity;
         }
     }
 
     public virtual void DoLateUpdateMultiplayerClient() {
         if (IsKnockedDown && thisPlayerIsRagdollController) {
             if (hipsTransform != null) {
-                Vector3 position = hipsTransform.position;
-                position.y += 1000f;
-                float y = base.transform.localEulerAngles.y;
-                byte[] array = PackEnemyMoveKOedFastData(base.transform.localPosition, CompressYAngleToUInt16(y), position);
-                if (array != null) {
-                    CharacterManager.AddEnemyMoveData(array);
+                Vector3 sentHipsPosition = hipsTransform.position;
+                sentHipsPosition.y += 1000f;
+                float yaw = base.transform.localEulerAngles.y;
+                byte[] packet = PackEnemyMoveKOedFastData(base.transform.localPosition, CompressYAngleToUInt16(yaw), sentHipsPosition);
+                if (packet != null) {
+                    CharacterManager.AddEnemyMoveData(packet);
                 }
             }
             return;
         }
-        Vector3 position2 = base.transform.localPosition;
-        Quaternion rotation = base.transform.localRotation;
-        Vector3 zero = default(Vector3);
+        Vector3 netPosition = base.transform.localPosition;
+        Quaternion netRotation = base.transform.localRotation;
+        Vector3 netVelocity = default(Vector3);
         float enemyMovePacketFrequency = CharacterManager.EnemyMovePacketFrequency;
         // The client adds at most 0.05 instead. For example, an interval of 0.2 gives 0.25.
-        float num = enemyMovePacketFrequency + Mathf.Min(0.05f, enemyMovePacketFrequency * 0.5f);
-        if (GetInterpolatedInfo(Time.realtimeSinceStartup - num, ref position2, ref rotation, ref zero)) {
-            base.transform.localPosition = position2;
+        float playbackDelay = enemyMovePacketFrequency + Mathf.Min(0.05f, enemyMovePacketFrequency * 0.5f);
+        if (GetInterpolatedInfo(Time.realtimeSinceStartup - playbackDelay, ref netPosition, ref netRotation, ref netVelocity)) {
+            base.transform.localPosition = netPosition;
             if (!IsKnockedDown && !netIgnoreRotation) {
-                base.transform.localRotation = rotation;
+                base.transform.localRotation = netRotation;
             }
-            netClientVelocity = zero;
+            netClientVelocity = netVelocity;
         }
     }
 
@@ -482,23 +482,23 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
     /// speed as half floats.
     /// </summary>
     protected byte[] PackEnemyMoveData(Vector3 position, ushort rotationY, float velocityMag) {
-        bool flag = false;
-        bool flag2 = false;
-        bool flag3 = velocityMag > 0.01f;
+        bool sendPosition = false;
+        bool sendRotation = false;
+        bool sendVelocity = velocityMag > 0.01f;
         // A moving enemy always sends its position and speed.
-        if (flag3) {
-            flag = true;
+        if (sendVelocity) {
+            sendPosition = true;
             netUpdateIndexPositionChanged = CharacterManager.EnemyUpdatePacketIndex;
             netUpdateIndexVelocityChanged = CharacterManager.EnemyUpdatePacketIndex;
         }
         // A field keeps being resent until every client has acknowledged the packet index in which
         // it changed. A single lost packet therefore cannot leave a client stale.
         if (netUpdateIndexVelocityChanged > CharacterManager.EnemyUpdatePacketIndexClientsAllHave[(int)CharacterManager.EnemyUpdatePacketGroupCurrent]) {
-            flag3 = true;
+            sendVelocity = true;
         }
-        PTTRNet.CheckCompressPosition(position, flag3, out var z, out var x, out var y, out var w);
-        if (flag || z != netUpdateLastPositionZone || x != netUpdateLastPositionX || y != netUpdateLastPositionY || w != netUpdateLastPositionZ) {
-            flag = true;
+        PTTRNet.CheckCompressPosition(position, sendVelocity, out var z, out var x, out var y, out var w);
+        if (sendPosition || z != netUpdateLastPositionZone || x != netUpdateLastPositionX || y != netUpdateLastPositionY || w != netUpdateLastPositionZ) {
+            sendPosition = true;
             netUpdateIndexPositionChanged = CharacterManager.EnemyUpdatePacketIndex;
             netUpdateLastPositionZone = z;
             netUpdateLastPositionX = x;
@@ -507,55 +507,55 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
         }
         // Rotation is resent at least once a second even when unchanged.
         if (rotationY != netUpdateLastRotationY || netTimeLastSentRotation < Time.realtimeSinceStartup - 1f) {
-            flag2 = true;
+            sendRotation = true;
             netUpdateIndexRotationChanged = CharacterManager.EnemyUpdatePacketIndex;
             netUpdateLastRotationY = rotationY;
             netTimeLastSentRotation = Time.realtimeSinceStartup;
         }
         if (netUpdateIndexPositionChanged > CharacterManager.EnemyUpdatePacketIndexClientsAllHave[(int)CharacterManager.EnemyUpdatePacketGroupCurrent]) {
-            flag = true;
+            sendPosition = true;
         }
         if (netUpdateIndexRotationChanged > CharacterManager.EnemyUpdatePacketIndexClientsAllHave[(int)CharacterManager.EnemyUpdatePacketGroupCurrent]) {
-            flag2 = true;
+            sendRotation = true;
         }
         // Position with speed alone is 13, the same as position with yaw. The receiver uses the
         // flag in the compressed position to tell them apart.
-        if (flag || flag2 || flag3) {
-            int num = 11;
-            if (flag && flag2 && flag3) {
-                num = 15;
-            } else if (flag && flag3) {
-                num = 13;
-            } else if (flag && flag2) {
-                num = 13;
-            } else if (flag2) {
-                num = 5;
+        if (sendPosition || sendRotation || sendVelocity) {
+            int packetLength = 11;
+            if (sendPosition && sendRotation && sendVelocity) {
+                packetLength = 15;
+            } else if (sendPosition && sendVelocity) {
+                packetLength = 13;
+            } else if (sendPosition && sendRotation) {
+                packetLength = 13;
+            } else if (sendRotation) {
+                packetLength = 5;
             }
-            byte[] array = new byte[num];
-            array[0] = (byte)num;
-            Array.Copy(BitConverter.GetBytes(enemyIndex), 0, array, 1, 2);
-            if (flag) {
-                Array.Copy(BitConverter.GetBytes(z), 0, array, 3, 2);
-                Array.Copy(BitConverter.GetBytes(x), 0, array, 5, 2);
-                Array.Copy(BitConverter.GetBytes(y), 0, array, 7, 2);
-                Array.Copy(BitConverter.GetBytes(w), 0, array, 9, 2);
+            byte[] packet = new byte[packetLength];
+            packet[0] = (byte)packetLength;
+            Array.Copy(BitConverter.GetBytes(enemyIndex), 0, packet, 1, 2);
+            if (sendPosition) {
+                Array.Copy(BitConverter.GetBytes(z), 0, packet, 3, 2);
+                Array.Copy(BitConverter.GetBytes(x), 0, packet, 5, 2);
+                Array.Copy(BitConverter.GetBytes(y), 0, packet, 7, 2);
+                Array.Copy(BitConverter.GetBytes(w), 0, packet, 9, 2);
             }
-            if (flag2) {
-                if (flag) {
-                    Array.Copy(BitConverter.GetBytes(rotationY), 0, array, 11, 2);
+            if (sendRotation) {
+                if (sendPosition) {
+                    Array.Copy(BitConverter.GetBytes(rotationY), 0, packet, 11, 2);
                 } else {
-                    Array.Copy(BitConverter.GetBytes(rotationY), 0, array, 3, 2);
+                    Array.Copy(BitConverter.GetBytes(rotationY), 0, packet, 3, 2);
                 }
             }
-            if (flag3) {
-                ushort value = Mathf.FloatToHalf(velocityMag);
-                if (flag2) {
-                    Array.Copy(BitConverter.GetBytes(value), 0, array, 13, 2);
+            if (sendVelocity) {
+                ushort halfVelocity = Mathf.FloatToHalf(velocityMag);
+                if (sendRotation) {
+                    Array.Copy(BitConverter.GetBytes(halfVelocity), 0, packet, 13, 2);
                 } else {
-                    Array.Copy(BitConverter.GetBytes(value), 0, array, 11, 2);
+                    Array.Copy(BitConverter.GetBytes(halfVelocity), 0, packet, 11, 2);
                 }
             }
-            return array;
+            return packet;
         }
         return null;
     }
@@ -566,20 +566,20 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
     /// alone.
     /// </summary>
     protected byte[] PackEnemyMoveData(Vector3 position, Quaternion rotation, float velocityMag) {
-        bool flag = false;
-        bool flag2 = false;
-        bool flag3 = velocityMag > 0.01f;
-        if (flag3) {
-            flag = true;
+        bool sendPosition = false;
+        bool sendRotation = false;
+        bool sendVelocity = velocityMag > 0.01f;
+        if (sendVelocity) {
+            sendPosition = true;
             netUpdateIndexPositionChanged = CharacterManager.EnemyUpdatePacketIndex;
             netUpdateIndexVelocityChanged = CharacterManager.EnemyUpdatePacketIndex;
         }
         if (netUpdateIndexVelocityChanged > CharacterManager.EnemyUpdatePacketIndexClientsAllHave[(int)CharacterManager.EnemyUpdatePacketGroupCurrent]) {
-            flag3 = true;
+            sendVelocity = true;
         }
-        PTTRNet.CheckCompressPosition(position, flag3, out var z, out var x, out var y, out var w);
-        if (flag || z != netUpdateLastPositionZone || x != netUpdateLastPositionX || y != netUpdateLastPositionY || w != netUpdateLastPositionZ) {
-            flag = true;
+        PTTRNet.CheckCompressPosition(position, sendVelocity, out var z, out var x, out var y, out var w);
+        if (sendPosition || z != netUpdateLastPositionZone || x != netUpdateLastPositionX || y != netUpdateLastPositionY || w != netUpdateLastPositionZ) {
+            sendPosition = true;
             netUpdateIndexPositionChanged = CharacterManager.EnemyUpdatePacketIndex;
             netUpdateLastPositionZone = z;
             netUpdateLastPositionX = x;
@@ -587,63 +587,63 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
             netUpdateLastPositionZ = w;
         }
         Vector3 eulerAngles = rotation.eulerAngles;
-        ushort num = Mathf.FloatToHalf(eulerAngles.x);
-        ushort num2 = Mathf.FloatToHalf(eulerAngles.y);
-        ushort num3 = Mathf.FloatToHalf(eulerAngles.z);
-        if (num != netUpdateLastRotationX || num2 != netUpdateLastRotationY || num3 != netUpdateLastRotationZ || netTimeLastSentRotation < Time.realtimeSinceStartup - 1f) {
-            flag2 = true;
+        ushort halfEulerX = Mathf.FloatToHalf(eulerAngles.x);
+        ushort halfEulerY = Mathf.FloatToHalf(eulerAngles.y);
+        ushort halfEulerZ = Mathf.FloatToHalf(eulerAngles.z);
+        if (halfEulerX != netUpdateLastRotationX || halfEulerY != netUpdateLastRotationY || halfEulerZ != netUpdateLastRotationZ || netTimeLastSentRotation < Time.realtimeSinceStartup - 1f) {
+            sendRotation = true;
             netUpdateIndexRotationChanged = CharacterManager.EnemyUpdatePacketIndex;
-            netUpdateLastRotationX = num;
-            netUpdateLastRotationY = num2;
-            netUpdateLastRotationZ = num3;
+            netUpdateLastRotationX = halfEulerX;
+            netUpdateLastRotationY = halfEulerY;
+            netUpdateLastRotationZ = halfEulerZ;
             netTimeLastSentRotation = Time.realtimeSinceStartup;
         }
         if (netUpdateIndexPositionChanged > CharacterManager.EnemyUpdatePacketIndexClientsAllHave[(int)CharacterManager.EnemyUpdatePacketGroupCurrent]) {
-            flag = true;
+            sendPosition = true;
         }
         if (netUpdateIndexRotationChanged > CharacterManager.EnemyUpdatePacketIndexClientsAllHave[(int)CharacterManager.EnemyUpdatePacketGroupCurrent]) {
-            flag2 = true;
+            sendRotation = true;
         }
-        if (flag || flag2 || flag3) {
-            int num4 = 11;
-            if (flag && flag2 && flag3) {
-                num4 = 19;
-            } else if (flag && flag3) {
-                num4 = 13;
-            } else if (flag && flag2) {
-                num4 = 17;
-            } else if (flag2) {
-                num4 = 9;
+        if (sendPosition || sendRotation || sendVelocity) {
+            int packetLength = 11;
+            if (sendPosition && sendRotation && sendVelocity) {
+                packetLength = 19;
+            } else if (sendPosition && sendVelocity) {
+                packetLength = 13;
+            } else if (sendPosition && sendRotation) {
+                packetLength = 17;
+            } else if (sendRotation) {
+                packetLength = 9;
             }
-            byte[] array = new byte[num4];
-            array[0] = (byte)num4;
-            Array.Copy(BitConverter.GetBytes(enemyIndex), 0, array, 1, 2);
-            if (flag) {
-                Array.Copy(BitConverter.GetBytes(z), 0, array, 3, 2);
-                Array.Copy(BitConverter.GetBytes(x), 0, array, 5, 2);
-                Array.Copy(BitConverter.GetBytes(y), 0, array, 7, 2);
-                Array.Copy(BitConverter.GetBytes(w), 0, array, 9, 2);
+            byte[] packet = new byte[packetLength];
+            packet[0] = (byte)packetLength;
+            Array.Copy(BitConverter.GetBytes(enemyIndex), 0, packet, 1, 2);
+            if (sendPosition) {
+                Array.Copy(BitConverter.GetBytes(z), 0, packet, 3, 2);
+                Array.Copy(BitConverter.GetBytes(x), 0, packet, 5, 2);
+                Array.Copy(BitConverter.GetBytes(y), 0, packet, 7, 2);
+                Array.Copy(BitConverter.GetBytes(w), 0, packet, 9, 2);
             }
-            if (flag2) {
-                if (flag) {
-                    Array.Copy(BitConverter.GetBytes(num), 0, array, 11, 2);
-                    Array.Copy(BitConverter.GetBytes(num2), 0, array, 13, 2);
-                    Array.Copy(BitConverter.GetBytes(num3), 0, array, 15, 2);
+            if (sendRotation) {
+                if (sendPosition) {
+                    Array.Copy(BitConverter.GetBytes(halfEulerX), 0, packet, 11, 2);
+                    Array.Copy(BitConverter.GetBytes(halfEulerY), 0, packet, 13, 2);
+                    Array.Copy(BitConverter.GetBytes(halfEulerZ), 0, packet, 15, 2);
                 } else {
-                    Array.Copy(BitConverter.GetBytes(num), 0, array, 3, 2);
-                    Array.Copy(BitConverter.GetBytes(num2), 0, array, 5, 2);
-                    Array.Copy(BitConverter.GetBytes(num3), 0, array, 7, 2);
+                    Array.Copy(BitConverter.GetBytes(halfEulerX), 0, packet, 3, 2);
+                    Array.Copy(BitConverter.GetBytes(halfEulerY), 0, packet, 5, 2);
+                    Array.Copy(BitConverter.GetBytes(halfEulerZ), 0, packet, 7, 2);
                 }
             }
-            if (flag3) {
-                ushort value = Mathf.FloatToHalf(velocityMag);
-                if (flag2) {
-                    Array.Copy(BitConverter.GetBytes(value), 0, array, 17, 2);
+            if (sendVelocity) {
+                ushort halfVelocity = Mathf.FloatToHalf(velocityMag);
+                if (sendRotation) {
+                    Array.Copy(BitConverter.GetBytes(halfVelocity), 0, packet, 17, 2);
                 } else {
-                    Array.Copy(BitConverter.GetBytes(value), 0, array, 11, 2);
+                    Array.Copy(BitConverter.GetBytes(halfVelocity), 0, packet, 11, 2);
                 }
             }
-            return array;
+            return packet;
         }
         return null;
     }
@@ -653,80 +653,80 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
     /// in the length byte marks the type.
     /// </summary>
     protected byte[] PackEnemyMoveKOedFastData(Vector3 position, ushort rotationY, Vector3 hipsPosition) {
-        bool flag = false;
-        bool flag2 = false;
-        bool flag3 = false;
+        bool sendPosition = false;
+        bool sendRotation = false;
+        bool sendHips = false;
         PTTRNet.CheckCompressPosition(position, false, out var z, out var x, out var y, out var w);
         if (z != netUpdateLastPositionZone || x != netUpdateLastPositionX || y != netUpdateLastPositionY || w != netUpdateLastPositionZ) {
-            flag = true;
+            sendPosition = true;
             netUpdateIndexPositionChanged = CharacterManager.EnemyUpdatePacketIndex;
             netUpdateLastPositionZone = z;
             netUpdateLastPositionX = x;
             netUpdateLastPositionY = y;
             netUpdateLastPositionZ = w;
         }
-        float x2 = hipsPosition.x;
-        float y2 = hipsPosition.y;
-        float z2 = hipsPosition.z;
+        float hipsX = hipsPosition.x;
+        float hipsY = hipsPosition.y;
+        float hipsZ = hipsPosition.z;
         // Mathf.Approximately allows for float rounding, so hips that are effectively still do not
         // trigger a resend.
-        if (!Mathf.Approximately(x2, netUpdateLastHipsX) || !Mathf.Approximately(y2, netUpdateLastHipsY) || !Mathf.Approximately(z2, netUpdateLastHipsZ)) {
-            flag3 = true;
+        if (!Mathf.Approximately(hipsX, netUpdateLastHipsX) || !Mathf.Approximately(hipsY, netUpdateLastHipsY) || !Mathf.Approximately(hipsZ, netUpdateLastHipsZ)) {
+            sendHips = true;
             netUpdateIndexHipsChanged = CharacterManager.EnemyUpdatePacketIndex;
             netUpdateLastPositionZone = z;
-            netUpdateLastHipsX = x2;
-            netUpdateLastHipsY = y2;
-            netUpdateLastHipsZ = z2;
+            netUpdateLastHipsX = hipsX;
+            netUpdateLastHipsY = hipsY;
+            netUpdateLastHipsZ = hipsZ;
         }
         if (netUpdateIndexPositionChanged > CharacterManager.EnemyUpdatePacketIndexClientsAllHave[(int)CharacterManager.EnemyUpdatePacketGroupCurrent]) {
-            flag = true;
+            sendPosition = true;
         }
         if (netUpdateIndexHipsChanged > CharacterManager.EnemyUpdatePacketIndexClientsAllHave[(int)CharacterManager.EnemyUpdatePacketGroupCurrent]) {
-            flag3 = true;
+            sendHips = true;
         }
-        if (flag || flag2 || flag3) {
-            int num = 15;
-            if (flag && flag2 && flag3) {
-                num = 25;
-            } else if (flag && flag3) {
-                num = 23;
-            } else if (flag2 && flag3) {
-                num = 17;
-            } else if (flag && flag2) {
-                num = 13;
-            } else if (flag) {
-                num = 11;
-            } else if (flag2) {
-                num = 5;
+        if (sendPosition || sendRotation || sendHips) {
+            int packetLength = 15;
+            if (sendPosition && sendRotation && sendHips) {
+                packetLength = 25;
+            } else if (sendPosition && sendHips) {
+                packetLength = 23;
+            } else if (sendRotation && sendHips) {
+                packetLength = 17;
+            } else if (sendPosition && sendRotation) {
+                packetLength = 13;
+            } else if (sendPosition) {
+                packetLength = 11;
+            } else if (sendRotation) {
+                packetLength = 5;
             }
-            byte[] array = new byte[num];
-            array[0] = (byte)(num | 0x80);
-            Array.Copy(BitConverter.GetBytes(enemyIndex), 0, array, 1, 2);
-            if (flag) {
-                Array.Copy(BitConverter.GetBytes(z), 0, array, 3, 2);
-                Array.Copy(BitConverter.GetBytes(x), 0, array, 5, 2);
-                Array.Copy(BitConverter.GetBytes(y), 0, array, 7, 2);
-                Array.Copy(BitConverter.GetBytes(w), 0, array, 9, 2);
+            byte[] packet = new byte[packetLength];
+            packet[0] = (byte)(packetLength | 0x80);
+            Array.Copy(BitConverter.GetBytes(enemyIndex), 0, packet, 1, 2);
+            if (sendPosition) {
+                Array.Copy(BitConverter.GetBytes(z), 0, packet, 3, 2);
+                Array.Copy(BitConverter.GetBytes(x), 0, packet, 5, 2);
+                Array.Copy(BitConverter.GetBytes(y), 0, packet, 7, 2);
+                Array.Copy(BitConverter.GetBytes(w), 0, packet, 9, 2);
             }
-            if (flag2) {
-                int num2 = (flag ? 11 : 3);
-                Array.Copy(BitConverter.GetBytes(rotationY), 0, array, num2, 2);
+            if (sendRotation) {
+                int rotationOffset = (sendPosition ? 11 : 3);
+                Array.Copy(BitConverter.GetBytes(rotationY), 0, packet, rotationOffset, 2);
             }
-            if (flag3) {
+            if (sendHips) {
                 // The hips start after the header, plus 8 bytes of position and 2 of yaw when
                 // those are present.
-                int num3 = 3;
-                if (flag) {
-                    num3 += 8;
+                int hipsOffset = 3;
+                if (sendPosition) {
+                    hipsOffset += 8;
                 }
-                if (flag2) {
-                    num3 += 2;
+                if (sendRotation) {
+                    hipsOffset += 2;
                 }
-                Array.Copy(BitConverter.GetBytes(x2), 0, array, num3, 4);
-                Array.Copy(BitConverter.GetBytes(y2), 0, array, num3 + 4, 4);
-                Array.Copy(BitConverter.GetBytes(z2), 0, array, num3 + 8, 4);
+                Array.Copy(BitConverter.GetBytes(hipsX), 0, packet, hipsOffset, 4);
+                Array.Copy(BitConverter.GetBytes(hipsY), 0, packet, hipsOffset + 4, 4);
+                Array.Copy(BitConverter.GetBytes(hipsZ), 0, packet, hipsOffset + 8, 4);
             }
-            return array;
+            return packet;
         }
         return null;
     }
