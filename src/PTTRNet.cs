@@ -22,8 +22,8 @@ public class PTTRNet
 	{
 		if (length == 1)
 		{
-			bool flag = zero;
-			if (flag)
+			bool clearCache = zero;
+			if (clearCache)
 			{
 				PTTRNet.Cache1ByteArray[0] = 0;
 			}
@@ -31,8 +31,8 @@ public class PTTRNet
 		}
 		if (length == 2)
 		{
-			bool flag2 = zero;
-			if (flag2)
+			bool clearCache = zero;
+			if (clearCache)
 			{
 				PTTRNet.Cache2ByteArray[0] = 0;
 				PTTRNet.Cache2ByteArray[1] = 0;
@@ -41,8 +41,8 @@ public class PTTRNet
 		}
 		if (length == 4)
 		{
-			bool flag3 = zero;
-			if (flag3)
+			bool clearCache = zero;
+			if (clearCache)
 			{
 				PTTRNet.Cache4ByteArray[0] = 0;
 				PTTRNet.Cache4ByteArray[1] = 0;
@@ -53,8 +53,8 @@ public class PTTRNet
 		}
 		if (length == 5)
 		{
-			bool flag4 = zero;
-			if (flag4)
+			bool clearCache = zero;
+			if (clearCache)
 			{
 				PTTRNet.Cache5ByteArray[0] = 0;
 				PTTRNet.Cache5ByteArray[1] = 0;
@@ -66,8 +66,8 @@ public class PTTRNet
 		}
 		if (length == 12)
 		{
-			bool flag5 = zero;
-			if (flag5)
+			bool clearCache = zero;
+			if (clearCache)
 			{
 				for (int i = 0; i < 12; i++)
 				{
@@ -76,8 +76,8 @@ public class PTTRNet
 			}
 			return PTTRNet.Cache12ByteArray;
 		}
-		bool flag6 = zero;
-		if (flag6)
+		bool clearFallback = zero;
+		if (clearFallback)
 		{
 			PTTRNet.Cache1ByteArray[0] = 0;
 		}
@@ -211,40 +211,40 @@ public class PTTRNet
 	/// </summary>
 	public static void CompressPosition(Vector3 position, ref byte[] bytes, int offset, bool extraBool)
 	{
-		float num = Mathf.Clamp(position.x + 4000f, 0f, 8000f);
-		float num2 = Mathf.Clamp(position.y + 2000f, 0f, 4000f);
-		float num3 = Mathf.Clamp(position.z + 4000f, 0f, 8000f);
+		float shiftedX = Mathf.Clamp(position.x + 4000f, 0f, 8000f);
+		float shiftedY = Mathf.Clamp(position.y + 2000f, 0f, 4000f);
+		float shiftedZ = Mathf.Clamp(position.z + 4000f, 0f, 8000f);
 		// The zone index is the coarse cell: 256-unit cells on x and z, 128-unit cells on y. The
 		// largest shifted value (8000 or 4000) gives 31, so each index fits in 5 bits.
-		byte b = (byte)Mathf.FloorToInt(num / 256f);
-		byte b2 = (byte)Mathf.FloorToInt(num2 / 128f);
-		byte b3 = (byte)Mathf.FloorToInt(num3 / 256f);
+		byte cellX = (byte)Mathf.FloorToInt(shiftedX / 256f);
+		byte cellY = (byte)Mathf.FloorToInt(shiftedY / 128f);
+		byte cellZ = (byte)Mathf.FloorToInt(shiftedZ / 256f);
 		// Zone word layout: bits 0-4 x cell, bits 5-9 y cell, bits 10-14 z cell. Bit 15 is free
 		// and carries extraBool.
-		ushort num4 = (ushort)((int)b3 << 10 | (int)b2 << 5 | (int)b);
-		bool flag = extraBool;
-		if (flag)
+		ushort zoneWord = (ushort)((int)cellZ << 10 | (int)cellY << 5 | (int)cellX);
+		bool setExtraBit = extraBool;
+		if (setExtraBit)
 		{
-			num4 |= 32768;
+			zoneWord |= 32768;
 		}
 		// The remainder within the cell is below 256 (x, z) or 128 (y). At 0.004 and 0.002 steps
 		// this stays at or under 64000, so it fits a ushort. Example: x = 10 shifts to 4010, cell
 		// 15 (3840), remainder 170, packed as 42500.
-		num -= (float)(b * 256);
-		num2 -= (float)(b2 * 128);
-		float num5 = num3 - (float)(b3 * 256);
+		shiftedX -= (float)(cellX * 256);
+		shiftedY -= (float)(cellY * 128);
+		float remainderZ = shiftedZ - (float)(cellZ * 256);
 		// RoundToInt gives a resolution of 4 mm-units on x/z and 2 on y. A remainder just under
 		// the cell size rounds to 64000, not into the next cell.
-		ushort num6 = (ushort)Mathf.RoundToInt(num / 0.004f);
-		ushort num7 = (ushort)Mathf.RoundToInt(num2 / 0.002f);
-		ushort num8 = (ushort)Mathf.RoundToInt(num5 / 0.004f);
+		ushort packedX = (ushort)Mathf.RoundToInt(shiftedX / 0.004f);
+		ushort packedY = (ushort)Mathf.RoundToInt(shiftedY / 0.002f);
+		ushort packedZ = (ushort)Mathf.RoundToInt(remainderZ / 0.004f);
 		// BitConverter writes in the machine's byte order. DecompressPosition reads it back the
 		// same way, so both ends must share endianness. The caller's array needs at least offset +
 		// 8 bytes.
-		Array.Copy(BitConverter.GetBytes(num4), 0, bytes, offset, 2);
-		Array.Copy(BitConverter.GetBytes(num6), 0, bytes, offset + 2, 2);
-		Array.Copy(BitConverter.GetBytes(num7), 0, bytes, offset + 4, 2);
-		Array.Copy(BitConverter.GetBytes(num8), 0, bytes, offset + 6, 2);
+		Array.Copy(BitConverter.GetBytes(zoneWord), 0, bytes, offset, 2);
+		Array.Copy(BitConverter.GetBytes(packedX), 0, bytes, offset + 2, 2);
+		Array.Copy(BitConverter.GetBytes(packedY), 0, bytes, offset + 4, 2);
+		Array.Copy(BitConverter.GetBytes(packedZ), 0, bytes, offset + 6, 2);
 	}
 
 	/// <summary>
@@ -253,24 +253,24 @@ public class PTTRNet
 	/// </summary>
 	public static void CheckCompressPosition(Vector3 position, bool extraBool, out ushort zone, out ushort xPack, out ushort yPack, out ushort zPack)
 	{
-		float num = Mathf.Clamp(position.x + 4000f, 0f, 8000f);
-		float num2 = Mathf.Clamp(position.y + 2000f, 0f, 4000f);
-		float num3 = Mathf.Clamp(position.z + 4000f, 0f, 8000f);
-		byte b = (byte)Mathf.FloorToInt(num / 256f);
-		byte b2 = (byte)Mathf.FloorToInt(num2 / 128f);
-		byte b3 = (byte)Mathf.FloorToInt(num3 / 256f);
-		zone = (ushort)((int)b3 << 10 | (int)b2 << 5 | (int)b);
-		bool flag = extraBool;
-		if (flag)
+		float shiftedX = Mathf.Clamp(position.x + 4000f, 0f, 8000f);
+		float shiftedY = Mathf.Clamp(position.y + 2000f, 0f, 4000f);
+		float shiftedZ = Mathf.Clamp(position.z + 4000f, 0f, 8000f);
+		byte cellX = (byte)Mathf.FloorToInt(shiftedX / 256f);
+		byte cellY = (byte)Mathf.FloorToInt(shiftedY / 128f);
+		byte cellZ = (byte)Mathf.FloorToInt(shiftedZ / 256f);
+		zone = (ushort)((int)cellZ << 10 | (int)cellY << 5 | (int)cellX);
+		bool setExtraBit = extraBool;
+		if (setExtraBit)
 		{
 			zone |= 32768;
 		}
-		num -= (float)((int)b * 256);
-		num2 -= (float)((int)b2 * 128);
-		num3 -= (float)((int)b3 * 256);
-		xPack = (ushort)Mathf.RoundToInt(num / 0.004f);
-		yPack = (ushort)Mathf.RoundToInt(num2 / 0.002f);
-		zPack = (ushort)Mathf.RoundToInt(num3 / 0.004f);
+		shiftedX -= (float)((int)cellX * 256);
+		shiftedY -= (float)((int)cellY * 128);
+		shiftedZ -= (float)((int)cellZ * 256);
+		xPack = (ushort)Mathf.RoundToInt(shiftedX / 0.004f);
+		yPack = (ushort)Mathf.RoundToInt(shiftedY / 0.002f);
+		zPack = (ushort)Mathf.RoundToInt(shiftedZ / 0.004f);
 	}
 
 	/// <summary>
@@ -280,22 +280,22 @@ public class PTTRNet
 	/// </summary>
 	public static Vector3 DecompressPosition(byte[] bytes, int offset, out bool extraBool)
 	{
-		ushort num = BitConverter.ToUInt16(bytes, offset);
-		ushort num2 = BitConverter.ToUInt16(bytes, offset + 2);
-		ushort num3 = BitConverter.ToUInt16(bytes, offset + 4);
-		ushort num4 = BitConverter.ToUInt16(bytes, offset + 6);
-		byte b = (byte)(num & 31);
-		byte b2 = (byte)((int)(num >> 5) & 31);
-		byte b3 = (byte)((int)(num >> 10) & 31);
-		extraBool = ((int)num & 32768) == 32768;
+		ushort zoneWord = BitConverter.ToUInt16(bytes, offset);
+		ushort packedX = BitConverter.ToUInt16(bytes, offset + 2);
+		ushort packedY = BitConverter.ToUInt16(bytes, offset + 4);
+		ushort packedZ = BitConverter.ToUInt16(bytes, offset + 6);
+		byte cellX = (byte)(zoneWord & 31);
+		byte cellY = (byte)((int)(zoneWord >> 5) & 31);
+		byte cellZ = (byte)((int)(zoneWord >> 10) & 31);
+		extraBool = ((int)zoneWord & 32768) == 32768;
 		// Example: zone x 15, fine 42500 gives 3840 + 170 = 4010, and minus 4000 gives 10.
-		float num5 = (float)num2 * 0.004f;
-		float num6 = (float)num3 * 0.002f;
-		float num7 = (float)num4 * 0.004f;
-		float num8 = num5 + (float)((int)b * 256);
-		num6 += (float)((int)b2 * 128);
-		num7 += (float)((int)b3 * 256);
-		return new Vector3(num8 - 4000f, num6 - 2000f, num7 - 4000f);
+		float fineX = (float)packedX * 0.004f;
+		float shiftedY = (float)packedY * 0.002f;
+		float shiftedZ = (float)packedZ * 0.004f;
+		float shiftedX = fineX + (float)((int)cellX * 256);
+		shiftedY += (float)((int)cellY * 128);
+		shiftedZ += (float)((int)cellZ * 256);
+		return new Vector3(shiftedX - 4000f, shiftedY - 2000f, shiftedZ - 4000f);
 	}
 
 	/// <summary>
