@@ -36,114 +36,114 @@ public class VoxFile : MonoBehaviour
         /// </summary>
         public void Optimise(bool optimisePalette = true, bool logOptimisation = false)
         {
-            int num = 256;
-            int num2 = 256;
-            int num3 = 256;
-            int num4 = -1;
-            int num5 = -1;
-            int num6 = -1;
-            int num7 = sizeX;
-            int num8 = sizeY;
-            int num9 = sizeZ;
+            int minX = 256;
+            int minY = 256;
+            int minZ = 256;
+            int maxX = -1;
+            int maxY = -1;
+            int maxZ = -1;
+            int oldSizeX = sizeX;
+            int oldSizeY = sizeY;
+            int oldSizeZ = sizeZ;
             usedColours = new byte[256];
             colourMap = new byte[256];
-            int num10 = 0;
-            int num11 = voxelData.Length;
-            for (int i = 0; i < num11; i++)
+            int colourCount = 0;
+            int voxelCount = voxelData.Length;
+            for (int i = 0; i < voxelCount; i++)
             {
-                if (voxelData[i].x < num)
+                if (voxelData[i].x < minX)
                 {
-                    num = voxelData[i].x;
+                    minX = voxelData[i].x;
                 }
-                if (voxelData[i].y < num2)
+                if (voxelData[i].y < minY)
                 {
-                    num2 = voxelData[i].y;
+                    minY = voxelData[i].y;
                 }
-                if (voxelData[i].z < num3)
+                if (voxelData[i].z < minZ)
                 {
-                    num3 = voxelData[i].z;
+                    minZ = voxelData[i].z;
                 }
-                if (voxelData[i].x > num4)
+                if (voxelData[i].x > maxX)
                 {
-                    num4 = voxelData[i].x;
+                    maxX = voxelData[i].x;
                 }
-                if (voxelData[i].y > num5)
+                if (voxelData[i].y > maxY)
                 {
-                    num5 = voxelData[i].y;
+                    maxY = voxelData[i].y;
                 }
-                if (voxelData[i].z > num6)
+                if (voxelData[i].z > maxZ)
                 {
-                    num6 = voxelData[i].z;
+                    maxZ = voxelData[i].z;
                 }
-                byte b = voxelData[i].color;
-                bool flag = false;
-                for (int j = 0; j < num10; j++)
+                byte colour = voxelData[i].color;
+                bool colourSeen = false;
+                for (int j = 0; j < colourCount; j++)
                 {
                     // Voxel colours are 1-based (0 means empty), so the palette slot is colour -
                     // 1.
-                    if (usedColours[j] == b - 1)
+                    if (usedColours[j] == colour - 1)
                     {
                         if (optimisePalette)
                         {
                             voxelData[i].color = (byte)(j + 1);
                         }
-                        flag = true;
+                        colourSeen = true;
                         break;
                     }
                 }
-                if (!flag)
+                if (!colourSeen)
                 {
-                    usedColours[num10] = (byte)(b - 1);
+                    usedColours[colourCount] = (byte)(colour - 1);
                     if (optimisePalette)
                     {
                         // colourMap maps an original palette slot to its compacted slot; for
                         // example, if slot 41 is the third new colour, colourMap[41] = 2 and the
                         // voxel colour becomes 3.
-                        colourMap[b - 1] = (byte)num10;
-                        voxelData[i].color = (byte)(num10 + 1);
+                        colourMap[colour - 1] = (byte)colourCount;
+                        voxelData[i].color = (byte)(colourCount + 1);
                     }
                     else
                     {
-                        colourMap[b - 1] = (byte)(voxelData[i].color - 1);
+                        colourMap[colour - 1] = (byte)(voxelData[i].color - 1);
                     }
-                    num10++;
+                    colourCount++;
                 }
             }
             // With no voxels the min stays 256 and the max -1, giving a size of -256 on each axis.
-            sizeX = num4 - num + 1;
-            sizeY = num5 - num2 + 1;
-            sizeZ = num6 - num3 + 1;
-            for (int k = 0; k < num11; k++)
+            sizeX = maxX - minX + 1;
+            sizeY = maxY - minY + 1;
+            sizeZ = maxZ - minZ + 1;
+            for (int k = 0; k < voxelCount; k++)
             {
-                voxelData[k].x -= (byte)num;
-                voxelData[k].y -= (byte)num2;
-                voxelData[k].z -= (byte)num3;
+                voxelData[k].x -= (byte)minX;
+                voxelData[k].y -= (byte)minY;
+                voxelData[k].z -= (byte)minZ;
             }
             // Only a custom palette is compacted, so colours[l] matches the renumbered voxel
             // colour l + 1.
             if (hasCustomPalette && optimisePalette)
             {
-                byte[] array = new byte[num10];
-                Color[] array2 = new Color[num10];
-                for (int l = 0; l < num10; l++)
+                byte[] compactUsedColours = new byte[colourCount];
+                Color[] compactColours = new Color[colourCount];
+                for (int l = 0; l < colourCount; l++)
                 {
-                    array2[l] = colours[usedColours[l]];
-                    array[l] = (byte)l;
+                    compactColours[l] = colours[usedColours[l]];
+                    compactUsedColours[l] = (byte)l;
                 }
-                colours = array2;
-                usedColours = array;
+                colours = compactColours;
+                usedColours = compactUsedColours;
             }
             else
             {
-                Array.Resize(ref usedColours, num10);
+                Array.Resize(ref usedColours, colourCount);
             }
             if (logOptimisation && hasCustomPalette)
             {
-                Debug.Log($"Size Optimisation: {sizeX}/{num7}, {sizeY}/{num8}, {sizeZ}/{num9}. Colour Optimisation: {num10}/256");
+                Debug.Log($"Size Optimisation: {sizeX}/{oldSizeX}, {sizeY}/{oldSizeY}, {sizeZ}/{oldSizeZ}. Colour Optimisation: {colourCount}/256");
             }
             else if (logOptimisation)
             {
-                Debug.Log($"Size Optimisation: {sizeX}/{num7}, {sizeY}/{num8}, {sizeZ}/{num9}");
+                Debug.Log($"Size Optimisation: {sizeX}/{oldSizeX}, {sizeY}/{oldSizeY}, {sizeZ}/{oldSizeZ}");
             }
         }
     }
@@ -323,16 +323,16 @@ public class VoxFile : MonoBehaviour
         voxData.Optimise();
         // Every palette slot starts at the default spec/gloss, then material entries override
         // their colour slot. Gloss is 1 - roughness.
-        int num = 256;
-        int num2 = voxData.materialData.Length;
-        Vector2[] array = new Vector2[num];
-        for (int i = 0; i < num; i++)
+        int paletteSize = 256;
+        int materialCount = voxData.materialData.Length;
+        Vector2[] specGloss = new Vector2[paletteSize];
+        for (int i = 0; i < paletteSize; i++)
         {
-            array[i] = VoxelElementManager.DefaultSpecGloss;
+            specGloss[i] = VoxelElementManager.DefaultSpecGloss;
         }
-        for (int j = 0; j < num2; j++)
+        for (int j = 0; j < materialCount; j++)
         {
-            array[voxData.materialData[j].color] = new Vector2(voxData.materialData[j].specular, 1f - voxData.materialData[j].rough);
+            specGloss[voxData.materialData[j].color] = new Vector2(voxData.materialData[j].specular, 1f - voxData.materialData[j].rough);
         }
         // This writes to the shared palette slot 1, which every VoxFile uses, so the most recent
         // load wins.
@@ -343,39 +343,39 @@ public class VoxFile : MonoBehaviour
             voxelElement = base.gameObject.AddComponent<VoxelElement>();
         }
         voxelElement.palette = 1;
-        int num3 = voxData.sizeX;
-        int num4 = voxData.sizeY;
-        int num5 = voxData.sizeZ;
+        int gridWidth = voxData.sizeX;
+        int gridHeight = voxData.sizeY;
+        int gridDepth = voxData.sizeZ;
         // Flat index is x * (height * depth) + y * depth + z; in a 4x3x2 grid, voxel (1,2,1) maps
         // to 1*6 + 2*2 + 1 = 11.
-        int num6 = num4 * num5;
-        voxelElement.width = num3;
-        voxelElement.height = num4;
-        voxelElement.depth = num5;
-        int num7 = voxData.voxelData.Length;
-        voxelElement.blocksArrayLength = num3 * num6;
-        int num9 = voxelElement.blocksArrayLength;
-        voxelElement.blocksArrayLength = num9;
+        int sliceSize = gridHeight * gridDepth;
+        voxelElement.width = gridWidth;
+        voxelElement.height = gridHeight;
+        voxelElement.depth = gridDepth;
+        int voxelCount = voxData.voxelData.Length;
+        voxelElement.blocksArrayLength = gridWidth * sliceSize;
+        int blockCount = voxelElement.blocksArrayLength;
+        voxelElement.blocksArrayLength = blockCount;
         // Unmanaged memory is not cleared automatically, hence the zeroing loop below;
         // ownBlocksAllocation marks this element as responsible for it.
-        voxelElement.blocks = (byte*)(void*)Unmanaged.New(num9, 1, 4);
-        voxelElement.blockEffects = (byte*)(void*)Unmanaged.New(num9, 1, 4);
-        for (int k = 0; k < num9; k++)
+        voxelElement.blocks = (byte*)(void*)Unmanaged.New(blockCount, 1, 4);
+        voxelElement.blockEffects = (byte*)(void*)Unmanaged.New(blockCount, 1, 4);
+        for (int k = 0; k < blockCount; k++)
         {
             voxelElement.blocks[k] = 0;
             voxelElement.blockEffects[k] = 0;
         }
         voxelElement.ownBlocksAllocation = true;
         voxelElement.hasBlocksArray = true;
-        for (int l = 0; l < num7; l++)
+        for (int l = 0; l < voxelCount; l++)
         {
             MagicaVoxelData magicaVoxelData = voxData.voxelData[l];
             if (magicaVoxelData.color <= 0)
             {
                 continue;
             }
-            int num10 = magicaVoxelData.x * num6 + magicaVoxelData.y * num5 + magicaVoxelData.z;
-            voxelElement.blocks[num10] = magicaVoxelData.color;
+            int blockIndex = magicaVoxelData.x * sliceSize + magicaVoxelData.y * gridDepth + magicaVoxelData.z;
+            voxelElement.blocks[blockIndex] = magicaVoxelData.color;
         }
         voxelElement.colourMap = voxData.colourMap;
         if ((bool)voxelElement.GetComponent<MeshRenderer>())
@@ -413,35 +413,35 @@ public class VoxFile : MonoBehaviour
         VoxData voxData = new VoxData();
         // Only files starting with "VOX " are parsed; anything else comes back as an empty VoxData
         // with null arrays.
-        string text = new string(stream.ReadChars(4));
+        string magic = new string(stream.ReadChars(4));
         stream.ReadInt32();
-        if (text == "VOX ")
+        if (magic == "VOX ")
         {
             voxData.sizeX = (voxData.sizeY = (voxData.sizeZ = 0));
-            List<MagicaMaterialData> list = new List<MagicaMaterialData>(10);
+            List<MagicaMaterialData> materials = new List<MagicaMaterialData>(10);
             while (stream.BaseStream.Position < stream.BaseStream.Length)
             {
-                string value = new string(stream.ReadChars(4));
-                int count = stream.ReadInt32();
+                string chunkId = new string(stream.ReadChars(4));
+                int chunkSize = stream.ReadInt32();
                 stream.ReadInt32();
-                if (value == "SIZE")
+                if (chunkId == "SIZE")
                 {
                     voxData.sizeX = stream.ReadInt32();
                     voxData.sizeZ = stream.ReadInt32();
                     voxData.sizeY = stream.ReadInt32();
                     // Skips whatever follows the three size ints so the next chunk header stays
                     // aligned.
-                    stream.ReadBytes(count - 12);
+                    stream.ReadBytes(chunkSize - 12);
                     continue;
                 }
-                switch (value)
+                switch (chunkId)
                 {
                     case "XYZI":
                         {
-                            int num = stream.ReadInt32();
-                            byte[] bytes = stream.ReadBytes(num * 4);
-                            voxData.voxelData = new MagicaVoxelData[num];
-                            for (int i = 0; i < num; i++)
+                            int voxelCount = stream.ReadInt32();
+                            byte[] bytes = stream.ReadBytes(voxelCount * 4);
+                            voxData.voxelData = new MagicaVoxelData[voxelCount];
+                            for (int i = 0; i < voxelCount; i++)
                             {
                                 voxData.voxelData[i] = new MagicaVoxelData(bytes, i * 4);
                                 if (!zForward)
@@ -464,36 +464,36 @@ public class VoxFile : MonoBehaviour
                         {
                             voxData.colours = new Color[256];
                             voxData.hasCustomPalette = true;
-                            byte[] array = stream.ReadBytes(1024);
+                            byte[] paletteBytes = stream.ReadBytes(1024);
                             for (int j = 0; j < 256; j++)
                             {
-                                byte b = array[j * 4];
-                                byte b2 = array[j * 4 + 1];
-                                byte b3 = array[j * 4 + 2];
-                                _ = array[j * 4 + 3];
+                                byte red = paletteBytes[j * 4];
+                                byte green = paletteBytes[j * 4 + 1];
+                                byte blue = paletteBytes[j * 4 + 2];
+                                _ = paletteBytes[j * 4 + 3];
                                 // Palette bytes are gamma-encoded and converted to linear space
                                 // here. Alpha is read but dropped, so every colour gets alpha 0.
-                                voxData.colours[j] = new Color(Mathf.GammaToLinearSpace((float)(int)b / 255f), Mathf.GammaToLinearSpace((float)(int)b2 / 255f), Mathf.GammaToLinearSpace((float)(int)b3 / 255f), 0f);
+                                voxData.colours[j] = new Color(Mathf.GammaToLinearSpace((float)(int)red / 255f), Mathf.GammaToLinearSpace((float)(int)green / 255f), Mathf.GammaToLinearSpace((float)(int)blue / 255f), 0f);
                             }
                             break;
                         }
                     case "MATT":
                         {
-                            long position = stream.BaseStream.Position;
-                            MagicaMaterialData item = new MagicaMaterialData(stream, count);
-                            list.Add(item);
-                            long position2 = stream.BaseStream.Position;
+                            long chunkStart = stream.BaseStream.Position;
+                            MagicaMaterialData material = new MagicaMaterialData(stream, chunkSize);
+                            materials.Add(material);
+                            long chunkEnd = stream.BaseStream.Position;
                             // Skips any unread bytes of the declared chunk length so the next
                             // chunk stays aligned.
-                            stream.ReadBytes(count - (int)(position2 - position));
+                            stream.ReadBytes(chunkSize - (int)(chunkEnd - chunkStart));
                             break;
                         }
                     default:
-                        stream.ReadBytes(count);
+                        stream.ReadBytes(chunkSize);
                         break;
                 }
             }
-            voxData.materialData = list.ToArray();
+            voxData.materialData = materials.ToArray();
         }
         return voxData;
     }
