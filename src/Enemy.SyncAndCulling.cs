@@ -51,17 +51,17 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 				Destroy(vemc);
 				vemc = null;
 			}
-			int num = voxelElements.Length;
-			for (int i = 0; i < num; i++)
+			int voxelElementCount = voxelElements.Length;
+			for (int i = 0; i < voxelElementCount; i++)
 			{
 				VoxelElement voxelElement = voxelElements[i];
 				if (voxelElement)
 				{
-					Renderer component = voxelElement.GetComponent<Renderer>();
+					Renderer voxelRenderer = voxelElement.GetComponent<Renderer>();
 					Material origMat;
-					if (component && (origMat = GetOriginalMaterialFromCustom(component.sharedMaterial)))
+					if (voxelRenderer && (origMat = GetOriginalMaterialFromCustom(voxelRenderer.sharedMaterial)))
 					{
-						component.sharedMaterial = origMat;
+						voxelRenderer.sharedMaterial = origMat;
 					}
 				}
 			}
@@ -75,8 +75,8 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 				headMaterialGroup.faceDead = GetOriginalMaterialFromCustom(headMaterialGroup.faceDead);
 				headMaterialGroup.faceBlink = GetOriginalMaterialFromCustom(headMaterialGroup.faceBlink);
 				headMaterialGroup.facePain = GetOriginalMaterialFromCustom(headMaterialGroup.facePain);
-				int num2 = headRenderers.Length;
-				for (int j = 0; j < num2; j++)
+				int headRendererCount = headRenderers.Length;
+				for (int j = 0; j < headRendererCount; j++)
 				{
 					Renderer renderer = headRenderers[j];
 					if (renderer)
@@ -112,8 +112,8 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 			// at runtime and flagged DontSave, so nothing else unloads them.
 			for (int k = 0; k < MaxCustomMaterials; k++)
 			{
-				bool flag = customMaterials[k] != null;
-				if (flag)
+				bool hasCustomMaterial = customMaterials[k] != null;
+				if (hasCustomMaterial)
 				{
 					DestroyImmediate(customMaterials[k]);
 					customMaterials[k] = null;
@@ -316,49 +316,49 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 			// Each state is packed into one bit so eight flags fit in a single byte;
 			// ClientReceiveEnemyState reads them back with the same bit values, so the two must
 			// change together.
-			byte b = 0;
+			byte stateMask = 0;
 			if (inCombat)
 			{
-				b |= 1;
+				stateMask |= 1;
 			}
 			if (leftHanded)
 			{
-				b |= 2;
+				stateMask |= 2;
 			}
 			if (nonCombatAnimaton && nonCombatAnimaton.dontUseNonCombatHold)
 			{
-				b |= 4;
+				stateMask |= 4;
 			}
 			if (nonCombatAnimationWeightTarget >= 1f)
 			{
-				b |= 8;
+				stateMask |= 8;
 			}
 			if (onFire)
 			{
-				b |= 16;
+				stateMask |= 16;
 			}
 			if (IsFightingAPlayer())
 			{
-				b |= 32;
+				stateMask |= 32;
 			}
 			if (nonCombatAnimaton && !nonCombatAnimaton.canHeadLook)
 			{
-				b |= 64;
+				stateMask |= 64;
 			}
 			if (poisoned)
 			{
-				b |= 128;
+				stateMask |= 128;
 			}
-			byte b2 = 0;
+			byte factionByte = 0;
 			// Faction -1 is sent as 255, so real faction numbers must stay below 255; a faction of
 			// 255 or more is logged and sent as 0.
 			if (faction == -1)
 			{
-				b2 = 255;
+				factionByte = 255;
 			}
 			else if (faction < 255)
 			{
-				b2 = (byte)faction;
+				factionByte = (byte)faction;
 			}
 			else
 			{
@@ -366,15 +366,15 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 			}
 			// The packet goes out only when the mask or faction differs from the last one sent, so
 			// this can be called every frame.
-			if (lastStateSyncMask != b || lastStateSyncFaction != b2)
+			if (lastStateSyncMask != stateMask || lastStateSyncFaction != factionByte)
 			{
 				CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 5, new byte[]
 				{
-					b,
-					b2
+					stateMask,
+					factionByte
 				});
-				lastStateSyncMask = b;
-				lastStateSyncFaction = b2;
+				lastStateSyncMask = stateMask;
+				lastStateSyncFaction = factionByte;
 			}
 		}
 	}
@@ -388,28 +388,28 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 	{
 		if (NetworkManager.IsMultiplayerAndHost)
 		{
-			byte[] bytes = BitConverter.GetBytes((short)goldDropAmount);
-			byte[] bytes2 = BitConverter.GetBytes((short)energyDropAmount);
-			byte[] array;
+			byte[] goldToDropBytes = BitConverter.GetBytes((short)goldDropAmount);
+			byte[] energyToDropBytes = BitConverter.GetBytes((short)energyDropAmount);
+			byte[] packet;
 			if (goldAlreadyDropped > 0 || energyAlreadyDropped > 0)
 			{
-				array = new byte[8];
-				byte[] bytes3 = BitConverter.GetBytes((short)goldAlreadyDropped);
-				array[4] = bytes3[0];
-				array[5] = bytes3[1];
-				byte[] bytes4 = BitConverter.GetBytes((short)energyAlreadyDropped);
-				array[6] = bytes4[0];
-				array[7] = bytes4[1];
+				packet = new byte[8];
+				byte[] goldDroppedBytes = BitConverter.GetBytes((short)goldAlreadyDropped);
+				packet[4] = goldDroppedBytes[0];
+				packet[5] = goldDroppedBytes[1];
+				byte[] energyDroppedBytes = BitConverter.GetBytes((short)energyAlreadyDropped);
+				packet[6] = energyDroppedBytes[0];
+				packet[7] = energyDroppedBytes[1];
 			}
 			else
 			{
-				array = new byte[4];
+				packet = new byte[4];
 			}
-			array[0] = bytes[0];
-			array[1] = bytes[1];
-			array[2] = bytes2[0];
-			array[3] = bytes2[1];
-			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 45, array);
+			packet[0] = goldToDropBytes[0];
+			packet[1] = goldToDropBytes[1];
+			packet[2] = energyToDropBytes[0];
+			packet[3] = energyToDropBytes[1];
+			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 45, packet);
 		}
 	}
 
@@ -417,14 +417,14 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 	{
 		if (NetworkManager.IsMultiplayerAndNotHost)
 		{
-			byte[] bytes = BitConverter.GetBytes((short)goldDropped);
-			byte[] bytes2 = BitConverter.GetBytes((short)energyDropped);
+			byte[] goldBytes = BitConverter.GetBytes((short)goldDropped);
+			byte[] energyBytes = BitConverter.GetBytes((short)energyDropped);
 			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Host, null, enemyIndex, 45, new byte[]
 			{
-				bytes[0],
-				bytes[1],
-				bytes2[0],
-				bytes2[1]
+				goldBytes[0],
+				goldBytes[1],
+				energyBytes[0],
+				energyBytes[1]
 			});
 		}
 	}
@@ -491,69 +491,69 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 	/// </summary>
 	public void ClientReceiveEnemyState(byte[] data)
 	{
-		byte b = data[0];
-		byte b2 = data[1];
-		bool flag = (b & 1) == 1;
-		bool flag2 = (b & 2) == 2;
+		byte stateMask = data[0];
+		byte factionByte = data[1];
+		bool inCombatBit = (stateMask & 1) == 1;
+		bool isLeftHanded = (stateMask & 2) == 2;
 		// The previous value is kept so the hand hold is reset only when this flag actually
 		// changes.
-		bool flag3 = clientDontUseNonCombatHold;
-		clientDontUseNonCombatHold = ((b & 4) == 4);
-		bool flag4 = (b & 8) == 8;
-		bool flag5 = (b & 16) == 16;
-		bool flag6 = (b & 32) == 32;
+		bool wasDontUseNonCombatHold = clientDontUseNonCombatHold;
+		clientDontUseNonCombatHold = ((stateMask & 4) == 4);
+		bool nonCombatWeightFull = (stateMask & 8) == 8;
+		bool isOnFire = (stateMask & 16) == 16;
+		bool isFightingPlayer = (stateMask & 32) == 32;
 		// Head look is turned off only while the non-combat weight flag is also set, so a stale
 		// bit 64 has no effect in combat.
-		netClientNoHeadLookAnim = (flag4 && (b & 64) == 64);
-		bool flag7 = (b & 128) == 128;
-		leftHanded = flag2;
-		if (flag)
+		netClientNoHeadLookAnim = (nonCombatWeightFull && (stateMask & 64) == 64);
+		bool isPoisoned = (stateMask & 128) == 128;
+		leftHanded = isLeftHanded;
+		if (inCombatBit)
 		{
 			StartCombat(0f, true, 15f);
 		}
-		else if (weapon && flag3 != clientDontUseNonCombatHold)
+		else if (weapon && wasDontUseNonCombatHold != clientDontUseNonCombatHold)
 		{
-			bool flag8 = clientDontUseNonCombatHold;
-			weapon.SetHandHold(flag8, true, !flag2);
+			bool dontUseNonCombatHold = clientDontUseNonCombatHold;
+			weapon.SetHandHold(dontUseNonCombatHold, true, !isLeftHanded);
 			Transform handTransform = HandTransform;
 			if (handTransform)
 			{
 				weapon.SetHandHoldPosition(handTransform.position, handTransform.forward, handTransform.up);
 			}
 		}
-		if (b2 == 255)
+		if (factionByte == 255)
 		{
 			faction = -1;
 		}
 		else
 		{
-			faction = (int)b2;
+			faction = (int)factionByte;
 		}
 		if (faction == 26)
 		{
 			attackPlayerFirst = false;
 		}
-		if (flag5 && !onFire)
+		if (isOnFire && !onFire)
 		{
 			SetOnFire();
 		}
-		else if (!flag5 && onFire)
+		else if (!isOnFire && onFire)
 		{
 			StopFire();
 		}
 
-		if (flag7 && !poisoned)
+		if (isPoisoned && !poisoned)
 		{
 			SetPoisoned();
 		}
-		else if (!flag7 && poisoned)
+		else if (!isPoisoned && poisoned)
 		{
 			StopPoison();
 		}
-		clientIsFightingAPlayer = flag6;
+		clientIsFightingAPlayer = isFightingPlayer;
 		if (hasAnimator)
 		{
-			if (!flag && flag4)
+			if (!inCombatBit && nonCombatWeightFull)
 			{
 				ChangeAnimatorController(animatorControllerNonCombat, false);
 				SetAnimatorLayerWeight(2, 1f);
@@ -598,16 +598,16 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 	{
 		// Shield slowdown applies only here; SetSpeedAltAcceleration ignores it and its second
 		// argument.
-		float num = standardSpeed * speed * (hasShield ? shieldSpeedMod : 1f);
-		navMeshAgent.maxSpeed = num;
-		rvoController.maxSpeed = num;
+		float scaledSpeed = standardSpeed * speed * (hasShield ? shieldSpeedMod : 1f);
+		navMeshAgent.maxSpeed = scaledSpeed;
+		rvoController.maxSpeed = scaledSpeed;
 	}
 
 	public void SetSpeedAltAcceleration(float speed, float speedForAcceleration)
 	{
-		float num = standardSpeed * speed;
-		navMeshAgent.maxSpeed = num;
-		rvoController.maxSpeed = num;
+		float scaledSpeed = standardSpeed * speed;
+		navMeshAgent.maxSpeed = scaledSpeed;
+		rvoController.maxSpeed = scaledSpeed;
 	}
 
 	/// <summary>
@@ -650,15 +650,15 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 			return target != null && !target.Equals(null);
 		}
 		attackEnemyFirst = null;
-		IEnemyTarget target2 = target;
+		IEnemyTarget previousTarget = target;
 		// Random targeting and the provoke roll only happen on the first search for this enemy.
-		bool flag = timesSearchedForTarget == 0 && UnityEngine.Random.value < Level.Instance.enemiesPickRandomTargetsFirstChange;
-		bool increasesTimesSearchedForTarget = timesSearchedForTarget == 0 && UnityEngine.Random.value < (flag ? Level.Instance.enemiesProvokeInitialRandomTargetChance : Level.Instance.enemiesProvokeInitialNonRandomTargetChance);
+		bool pickRandomTarget = timesSearchedForTarget == 0 && UnityEngine.Random.value < Level.Instance.enemiesPickRandomTargetsFirstChange;
+		bool increasesTimesSearchedForTarget = timesSearchedForTarget == 0 && UnityEngine.Random.value < (pickRandomTarget ? Level.Instance.enemiesProvokeInitialRandomTargetChance : Level.Instance.enemiesProvokeInitialNonRandomTargetChance);
 		// Search radius is given squared: 8100 is 90 units and 250000 is 500 units.
-		CharacterManager.FindTargetForEnemy(this, flag, increasesTimesSearchedForTarget, attackPlayerIfFewEnemies, GameManager.IsBeneath ? 8100f : 250000f);
+		CharacterManager.FindTargetForEnemy(this, pickRandomTarget, increasesTimesSearchedForTarget, attackPlayerIfFewEnemies, GameManager.IsBeneath ? 8100f : 250000f);
 		timesSearchedForTarget++;
 		hasReachedPlayer = false;
-		return (target2 != target) ? (target != null && !target.Equals(null)) : (target != null && !target.Equals(null));
+		return (previousTarget != target) ? (target != null && !target.Equals(null)) : (target != null && !target.Equals(null));
 	}
 
 	public void TimeSlow()
@@ -686,8 +686,8 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 	{
 		if (!isDead)
 		{
-			int num = lodRenderers.Length;
-			for (int i = 0; i < num; i++)
+			int rendererCount = lodRenderers.Length;
+			for (int i = 0; i < rendererCount; i++)
 			{
 				if (lodRenderers[i])
 				{
@@ -709,8 +709,8 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 
 	protected virtual void UnCull()
 	{
-		int num = lodRenderers.Length;
-		for (int i = 0; i < num; i++)
+		int rendererCount = lodRenderers.Length;
+		for (int i = 0; i < rendererCount; i++)
 		{
 			if (lodRenderers[i])
 			{
@@ -734,17 +734,17 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 	{
 		// Hidden at any distance band of 1 or more, or beyond band 5 even when visible, culls
 		// rendering; full culling needs both hidden and beyond band 5.
-		bool flag = !isVisible && distanceLayer >= 1 || distanceLayer > 5;
-		bool flag2 = !isVisible && distanceLayer > 5;
-		if (!fullCulled && flag2)
+		bool shouldCull = !isVisible && distanceLayer >= 1 || distanceLayer > 5;
+		bool shouldFullCull = !isVisible && distanceLayer > 5;
+		if (!fullCulled && shouldFullCull)
 		{
 			Cull(true);
 		}
-		else if (lodIsVisible && flag)
+		else if (lodIsVisible && shouldCull)
 		{
 			Cull(false);
 		}
-		else if (!lodIsVisible && !flag)
+		else if (!lodIsVisible && !shouldCull)
 		{
 			UnCull();
 		}
@@ -966,8 +966,8 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 			if (fireTimeUntilBurn < 0f)
 			{
 				fireTimeUntilBurn = 1f;
-				int num = voxelElements.Length;
-				for (int i = 0; i < num; i++)
+				int voxelElementCount = voxelElements.Length;
+				for (int i = 0; i < voxelElementCount; i++)
 				{
 					if (voxelElements[i])
 					{
