@@ -230,13 +230,13 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		{
 			EntityManager.CreateWarpOut(base.transform.position + PrideTor.Vector3Up, PrideTor.QuaternionIdentity, this, true);
 			JALVIRIOSoundManager.PlayOneShotSimple(SoundLibrary.GetSound("WarpOut"), base.transform.position + PrideTor.Vector3Up, null, false, null, null, false, false, null);
-			Vector3 vector = targetPosition;
+			Vector3 landingPosition = targetPosition;
 			// The landing spot is scattered up to 4 units on x and z, then snapped to walkable
 			// ground.
-			vector.x += UnityEngine.Random.Range(-4f, 4f);
-			vector.z += UnityEngine.Random.Range(-4f, 4f);
-			vector = ModuleLevelGenerator.GetNearestWalkablePoint(vector);
-			vector.y += 1f;
+			landingPosition.x += UnityEngine.Random.Range(-4f, 4f);
+			landingPosition.z += UnityEngine.Random.Range(-4f, 4f);
+			landingPosition = ModuleLevelGenerator.GetNearestWalkablePoint(landingPosition);
+			landingPosition.y += 1f;
 			// The warp-in effect appears once 0.7 s of travel time remains; the teleport happens
 			// when it reaches zero. If travelTime is already 0.7 or less, the effect shows at
 			// once.
@@ -245,7 +245,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 				travelTime -= Time.deltaTime;
 				yield return null;
 			}
-			EntityManager.CreateWarpIn(vector, PrideTor.QuaternionIdentity, true);
+			EntityManager.CreateWarpIn(landingPosition, PrideTor.QuaternionIdentity, true);
 			JALVIRIOSoundManager.PlayOneShotSimple(SoundLibrary.GetSound("WarpIn"), targetPosition, null, false, null, null, false, false, null);
 			while (travelTime > 0f)
 			{
@@ -255,8 +255,8 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 			// Skipped when the enemy is dying, so a corpse never jumps.
 			if (!this.IsDeadOrWillDie())
 			{
-				vector.y += Enemy.MaxAttackDamageWaitTime;
-				this.Teleport(vector);
+				landingPosition.y += Enemy.MaxAttackDamageWaitTime;
+				this.Teleport(landingPosition);
 			}
 		}
 		yield break;
@@ -265,15 +265,15 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 	public IEnumerator WarpToPointRoutine(float travelTime, Vector3 targetPosition)
 	{
 		EntityManager.CreateWarpOut(base.transform.position + PrideTor.Vector3Up, PrideTor.QuaternionIdentity, this, true);
-		Vector3 vector = targetPosition;
-		vector = ModuleLevelGenerator.GetNearestWalkablePoint(vector);
-		vector.y += 1f;
+		Vector3 landingPosition = targetPosition;
+		landingPosition = ModuleLevelGenerator.GetNearestWalkablePoint(landingPosition);
+		landingPosition.y += 1f;
 		while (travelTime > 0.7f)
 		{
 			travelTime -= Time.deltaTime;
 			yield return null;
 		}
-		EntityManager.CreateWarpIn(vector, PrideTor.QuaternionIdentity, true);
+		EntityManager.CreateWarpIn(landingPosition, PrideTor.QuaternionIdentity, true);
 		while (travelTime > 0f)
 		{
 			travelTime -= Time.deltaTime;
@@ -281,8 +281,8 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		}
 		if (!this.IsDeadOrWillDie())
 		{
-			vector.y += Enemy.MaxAttackDamageWaitTime;
-			this.Teleport(vector);
+			landingPosition.y += Enemy.MaxAttackDamageWaitTime;
+			this.Teleport(landingPosition);
 		}
 		yield break;
 	}
@@ -456,9 +456,9 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 				Enemy.instanceSettings = new Enemy.EnemyInstanceSettings();
 				EnemySettings.Copy(ref this.enemySettings.enemyInstanceSettings, ref Enemy.instanceSettings);
 			}
-			bool flag = false;
-			float num = 0.925f;
-			float num2 = 1.03f;
+			bool customScaleOn = false;
+			float customMin = 0.925f;
+			float customMax = 1.03f;
 			if (Enemy.instanceSettings != null)
 			{
 				if (this.nonCombatAnimaton == null)
@@ -522,9 +522,9 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 				this.canPlantBombExplode = Enemy.instanceSettings.canPlantBombExplode;
 				this.canKnockdownFromImpacter = Enemy.instanceSettings.canKnockdownFromImpacter;
 				this.isPursuerTrickster = Enemy.instanceSettings.isPursuerTrickster;
-				flag = Enemy.instanceSettings.useCustomScale;
-				num = Enemy.instanceSettings.customScaleMin;
-				num2 = Enemy.instanceSettings.customScaleMax;
+				customScaleOn = Enemy.instanceSettings.useCustomScale;
+				customMin = Enemy.instanceSettings.customScaleMin;
+				customMax = Enemy.instanceSettings.customScaleMax;
 				if (Enemy.instanceSettings.overrideSoundType)
 				{
 					this.thisSoundType = Enemy.instanceSettings.soundType;
@@ -575,29 +575,29 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 					this.leftHandPunchWeapon.voxelWeapons[1]
 				};
 			}
-			int num3 = this.voxelElements.Length;
+			int voxelElementCount = this.voxelElements.Length;
 			// headTransform must not be null here, or GetComponent throws.
-			VoxelElement component = this.headTransform.GetComponent<VoxelElement>();
-			if (component)
+			VoxelElement headVoxelElement = this.headTransform.GetComponent<VoxelElement>();
+			if (headVoxelElement)
 			{
-				component.manageEnemy = true;
-				component.hasAliveEnemy = true;
+				headVoxelElement.manageEnemy = true;
+				headVoxelElement.hasAliveEnemy = true;
 			}
 			else
 			{
-				bool flag2 = false;
-				for (int i = 0; i < num3; i++)
+				bool foundCharacterBase = false;
+				for (int i = 0; i < voxelElementCount; i++)
 				{
 					this.voxelElements[i].hasAliveEnemy = true;
 					if (this.voxelElements[i].characterBase)
 					{
 						this.voxelElements[i].manageEnemy = true;
-						flag2 = true;
+						foundCharacterBase = true;
 					}
 				}
 				// If no element has characterBase, the first element manages the enemy so exactly
 				// one element owns that role.
-				if (!flag2 && num3 > 0 && this.voxelElements[0] != null)
+				if (!foundCharacterBase && voxelElementCount > 0 && this.voxelElements[0] != null)
 				{
 					this.voxelElements[0].manageEnemy = true;
 				}
@@ -615,21 +615,21 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 			{
 				this.energyDropAmount = UnityEngine.Random.Range(this.energyDropMin, this.energyDropMax + 1);
 			}
-			for (int j = 0; j < num3; j++)
+			for (int j = 0; j < voxelElementCount; j++)
 			{
 				this.voxelElements[j].originalVoxelElement = true;
 			}
-			float num4;
-			float num5;
-			if (flag)
+			float minScale;
+			float maxScale;
+			if (customScaleOn)
 			{
-				num4 = num;
-				num5 = num2;
+				minScale = customMin;
+				maxScale = customMax;
 			}
 			else
 			{
-				num4 = 0.925f;
-				num5 = 1.03f;
+				minScale = 0.925f;
+				maxScale = 1.03f;
 			}
 			if (!LevelModifiers.IsModifierSet(LevelModifiers.Modifier.LivingDead, false) && this.nonCombatAnimaton != null)
 			{
@@ -637,55 +637,55 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 				{
 					// extraObjects must be non-null here; the non-combat animation's objects are
 					// appended after the enemy's own.
-					int num6 = this.extraObjects.Length;
-					int num7 = this.nonCombatAnimaton.extraObjects.Length;
-					Array.Resize<Enemy.ExtraObject>(ref this.extraObjects, num6 + num7);
-					for (int k = 0; k < num7; k++)
+					int oldExtraObjectCount = this.extraObjects.Length;
+					int nonCombatExtraObjectCount = this.nonCombatAnimaton.extraObjects.Length;
+					Array.Resize<Enemy.ExtraObject>(ref this.extraObjects, oldExtraObjectCount + nonCombatExtraObjectCount);
+					for (int k = 0; k < nonCombatExtraObjectCount; k++)
 					{
-						this.extraObjects[num6 + k] = this.nonCombatAnimaton.extraObjects[k];
+						this.extraObjects[oldExtraObjectCount + k] = this.nonCombatAnimaton.extraObjects[k];
 					}
 				}
 				// The animation's scale limits override both the default and the custom scale
 				// range.
 				if (this.nonCombatAnimaton.limitScale)
 				{
-					num4 = this.nonCombatAnimaton.scaleMin;
-					num5 = this.nonCombatAnimaton.scaleMax;
+					minScale = this.nonCombatAnimaton.scaleMin;
+					maxScale = this.nonCombatAnimaton.scaleMax;
 				}
 			}
 			if (this.thisEnemyType == Enemy.Type.Normal || this.thisEnemyType == Enemy.Type.Muscles || this.thisEnemyType == Enemy.Type.BigGuy || this.thisEnemyType == Enemy.Type.PegLeg || this.thisEnemyType == Enemy.Type.HookHand)
 			{
-				float num8;
+				float randomScale;
 				if (this.thisEnemyType == Enemy.Type.BigGuy)
 				{
-					if (flag)
+					if (customScaleOn)
 					{
 						// BigGuy with a custom scale multiplies the custom min and max by the
 						// big-guy factors. Example: 0.9 and 1.1 give a range of 1.17 to 1.485.
-						num8 = PrideTor.Lerp(1.3f * num4, 1.35f * num5, SmoothCos(UnityEngine.Random.value));
+						randomScale = PrideTor.Lerp(1.3f * minScale, 1.35f * maxScale, SmoothCos(UnityEngine.Random.value));
 					}
 					else
 					{
-						num8 = PrideTor.Lerp(1.3f, 1.35f, SmoothCos(UnityEngine.Random.value));
+						randomScale = PrideTor.Lerp(1.3f, 1.35f, SmoothCos(UnityEngine.Random.value));
 					}
 				}
 				else
 				{
-					num8 = PrideTor.Lerp(num4, num5, SmoothCos(UnityEngine.Random.value));
+					randomScale = PrideTor.Lerp(minScale, maxScale, SmoothCos(UnityEngine.Random.value));
 				}
 				// Scale is uniform. A resulting y scale above HitEnemyRange later marks the enemy
 				// as a big guy.
-				base.transform.localScale = new Vector3(num8, num8, num8);
+				base.transform.localScale = new Vector3(randomScale, randomScale, randomScale);
 			}
-			int num9 = this.extraObjects.Length;
-			if (num9 > 0)
+			int extraObjectCount = this.extraObjects.Length;
+			if (extraObjectCount > 0)
 			{
-				for (int l = 0; l < num9; l++)
+				for (int l = 0; l < extraObjectCount; l++)
 				{
 					if (UnityEngine.Random.value < this.extraObjects[l].chance)
 					{
 						string value = ExtraEnemyObject.BodyPartNames[(int)this.extraObjects[l].extraEnemyObject.bodypart];
-						for (int m = 0; m < num3; m++)
+						for (int m = 0; m < voxelElementCount; m++)
 						{
 							if (value == this.voxelElements[m].name)
 							{
@@ -698,7 +698,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 									// The array is sized once, on the first match, as the current
 									// count plus all extra objects, so later matches on the same
 									// element still have room.
-									this.voxelElements[m].randomExtraObjectNumbers = new int[this.voxelElements[m].extraObjects.Count + num9];
+									this.voxelElements[m].randomExtraObjectNumbers = new int[this.voxelElements[m].extraObjects.Count + extraObjectCount];
 								}
 								// The slot index equals the count before the Add below, so each
 								// random option number lines up with its extra object.
@@ -742,11 +742,11 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		}
 		Enemy.EnemyRequestedIndex = -1;
 		int node = 0;
-		bool flag3 = false;
+		bool picksVoiceVariant = false;
 		// Only these sound types and sub types pick a voice variant; all others keep variant 0.
 		if ((this.thisSoundType == Enemy.SoundType.Human || this.thisSoundType == Enemy.SoundType.Zombie || this.thisSoundType == Enemy.SoundType.TentacleMutant || this.thisSoundType == Enemy.SoundType.Gremlin) && (this.thisSubSoundType == Enemy.SubSoundType.Default || this.thisSubSoundType == Enemy.SubSoundType.Female))
 		{
-			flag3 = true;
+			picksVoiceVariant = true;
 		}
 		if (this.applyAppearance)
 		{
@@ -755,7 +755,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 			this.appearanceRNG.SetSeed(UnityEngine.Random.Range(0, 4096));
 			this.ApplyAppearance();
 		}
-		if (flag3)
+		if (picksVoiceVariant)
 		{
 			if (this.thisSoundType == Enemy.SoundType.Human)
 			{
@@ -836,11 +836,11 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		// ushorts per rotation and per velocity.
 		if (this.hasRagdoll && NetworkManager.IsMultiplayerAndHost)
 		{
-			int num10 = this.ragdoll.ragdollRigidbodiesToSync.Length;
-			this.netRagdollPositions = new Vector3[num10];
-			this.netRagdollRotations = new ushort[num10 * 2];
-			this.netRagdollVelocities = new ushort[num10 * 2];
-			this.netRagdollAngularVelocities = new ushort[num10 * 2];
+			int syncedBodyCount = this.ragdoll.ragdollRigidbodiesToSync.Length;
+			this.netRagdollPositions = new Vector3[syncedBodyCount];
+			this.netRagdollRotations = new ushort[syncedBodyCount * 2];
+			this.netRagdollVelocities = new ushort[syncedBodyCount * 2];
+			this.netRagdollAngularVelocities = new ushort[syncedBodyCount * 2];
 		}
 		if (this.thisRigidbody)
 		{
@@ -856,15 +856,15 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		{
 			// Boxer gloves need an animator here; GetBoneTransform returns null when the rig has
 			// no such bone.
-			Transform boneTransform = this.thisAnimator.GetBoneTransform(HumanBodyBones.LeftHand);
-			Transform boneTransform2 = this.thisAnimator.GetBoneTransform(HumanBodyBones.RightHand);
-			if (boneTransform)
+			Transform leftHand = this.thisAnimator.GetBoneTransform(HumanBodyBones.LeftHand);
+			Transform rightHand = this.thisAnimator.GetBoneTransform(HumanBodyBones.RightHand);
+			if (leftHand)
 			{
-				boneTransform.localScale = Enemy.BoxerHandScale;
+				leftHand.localScale = Enemy.BoxerHandScale;
 			}
-			if (boneTransform2)
+			if (rightHand)
 			{
-				boneTransform2.localScale = Enemy.BoxerHandScale;
+				rightHand.localScale = Enemy.BoxerHandScale;
 			}
 		}
 		// The nav agent is a separate object placed at the enemy's pose; position changes go
