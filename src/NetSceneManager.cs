@@ -414,8 +414,8 @@ public class NetSceneManager : MonoBehaviour
 			{
 				LevelMusic.Instance.PlayMusic(LevelMusic.Instance.ambientMusic[0], true, 0);
 			}
-			bool flag = name == "BeneathLevel";
-			if (!flag || NetworkManager.IsSinglePlayerOrHost)
+			bool isBeneathLevel = name == "BeneathLevel";
+			if (!isBeneathLevel || NetworkManager.IsSinglePlayerOrHost)
 			{
 				if (LevelProgression.Instance)
 				{
@@ -426,7 +426,7 @@ public class NetSceneManager : MonoBehaviour
 			{
 				JALVIRIOSteamUGC.StopAllPlaytimeTracking();
 			}
-			if (flag)
+			if (isBeneathLevel)
 			{
 				if (NetworkManager.IsSinglePlayerOrHost)
 				{
@@ -454,9 +454,9 @@ public class NetSceneManager : MonoBehaviour
 			if (NetworkManager.IsSinglePlayer && DifficultyManager.ChallengeMode)
 			{
 				bool useBossRushDefaultLevels;
-				int num = PaintTheTownRed.LevelIndexFromSceneName(name, out useBossRushDefaultLevels);
-				Stats.SetTimeStatForLevelIfImproved(num, GameManager.LevelTimeInCombat);
-				if (num == 0)
+				int levelIndex = PaintTheTownRed.LevelIndexFromSceneName(name, out useBossRushDefaultLevels);
+				Stats.SetTimeStatForLevelIfImproved(levelIndex, GameManager.LevelTimeInCombat);
+				if (levelIndex == 0)
 				{
 					StatsManager.UnlockAchievement("Bar Brawler");
 					if (GameManager.LevelTimeInCombat <= 210f)
@@ -464,11 +464,11 @@ public class NetSceneManager : MonoBehaviour
 						StatsManager.UnlockAchievement("Biker Bar Speedrun");
 					}
 				}
-				else if (num == 1)
+				else if (levelIndex == 1)
 				{
 					StatsManager.UnlockAchievement("Blood on the Dance Floor");
 				}
-				else if (num == 2)
+				else if (levelIndex == 2)
 				{
 					StatsManager.UnlockAchievement("Jail Break");
 					if (GameManager.LevelTimeInCombat <= 150f)
@@ -476,11 +476,11 @@ public class NetSceneManager : MonoBehaviour
 						StatsManager.UnlockAchievement("Prison Speedrun");
 					}
 				}
-				else if (num == 3)
+				else if (levelIndex == 3)
 				{
 					StatsManager.UnlockAchievement("Swabbed the Deck");
 				}
-				else if (num == 5)
+				else if (levelIndex == 5)
 				{
 					StatsManager.UnlockAchievement("Rag Time");
 					if (GameManager.LevelTimeInCombat <= 210f)
@@ -495,11 +495,11 @@ public class NetSceneManager : MonoBehaviour
 			}
 			try
 			{
-				string text = NetworkManager.IsSinglePlayer ? "LevelWon" : "MPLevelWon";
+				string eventName = NetworkManager.IsSinglePlayer ? "LevelWon" : "MPLevelWon";
 				Dictionary<string, object> dictionary = new Dictionary<string, object>();
 				dictionary.Add("LevelName", name);
 				dictionary.Add("GameTime", GameManager.LevelTimeInCombat);
-				JALVIRIOAnalytics.LogUnityEvent(text, dictionary);
+				JALVIRIOAnalytics.LogUnityEvent(eventName, dictionary);
 				string eventId = NetworkManager.IsSinglePlayer ? "LevelWon" : "MPLevelWon";
 				JALVIRIOAnalytics.LogGoogleEvent(eventId, name, (int)GameManager.LevelTimeInCombat);
 			}
@@ -511,19 +511,19 @@ public class NetSceneManager : MonoBehaviour
 
 		private void ClientLoadedLevel(ulong playerID)
 		{
-			int num = this.waitingOnPlayers.Count;
-			for (int i = 0; i < num; i++)
+			int remainingCount = this.waitingOnPlayers.Count;
+			for (int i = 0; i < remainingCount; i++)
 			{
 				if (this.waitingOnPlayers[i].playerID == playerID)
 				{
 					NetworkManager.MakeAllHandshakesCurrent();
-					Debug.Log(string.Format("Client {0} completed load of level. {1} remaining", this.waitingOnPlayers[i].playerName, num));
+					Debug.Log(string.Format("Client {0} completed load of level. {1} remaining", this.waitingOnPlayers[i].playerName, remainingCount));
 					this.waitingOnPlayers.RemoveAt(i);
-					num--;
+					remainingCount--;
 					break;
 				}
 			}
-			Debug.Log("ClientLoadedLevel " + playerID.ToString() + ". Remaining count: " + num.ToString());
+			Debug.Log("ClientLoadedLevel " + playerID.ToString() + ". Remaining count: " + remainingCount.ToString());
 		}
 
 		public void RemoveWaitingPlayer(NetworkManager.NetPlayer netPlayer)
@@ -590,20 +590,20 @@ public class NetSceneManager : MonoBehaviour
 				}
 				if (File.Exists(LevelEditor.LevelFileToPlay))
 				{
-					byte[] array = File.ReadAllBytes(LevelEditor.LevelFileToPlay);
-					if (array.Length < NetSceneManager.MaxLevelFileSizeToTransfer)
+					byte[] levelBytes = File.ReadAllBytes(LevelEditor.LevelFileToPlay);
+					if (levelBytes.Length < NetSceneManager.MaxLevelFileSizeToTransfer)
 					{
 						this.clientLevelTransfers.Add(NetworkManager.Instance.CurrentPacketSender);
 						NetSceneManager.TimeWaiting -= 10f;
 						Debug.Log("Transferring UGC level to client: " + LevelEditor.LoadingLevelName);
 						NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Specific, false, NetworkManager.Instance.CurrentPacketSender.implementationObject, this.tnObject, 235, new object[]
 						{
-							array
+							levelBytes
 						});
 					}
 					else
 					{
-						Debug.LogError("Could not send level bytes to client. Level file is too large: " + array.Length.ToString() + " bytes");
+						Debug.LogError("Could not send level bytes to client. Level file is too large: " + levelBytes.Length.ToString() + " bytes");
 					}
 				}
 				else
@@ -622,15 +622,15 @@ public class NetSceneManager : MonoBehaviour
 				{
 					JALVIRIOSteamUGC.DownloadedLevel = new JALVIRIOSteamUGC.UGCInstalled();
 					JALVIRIOSteamUGC.DownloadedLevel.publishedFileId = new PublishedFileId_t(NetSceneManager.WaitingForLevelDownload);
-					string text = Path.Combine(SaveManager.LocalTempFilesDirectory(), "TempLevelTransfer.lev");
-					File.WriteAllBytes(text, compressedLevelBytes);
-					JALVIRIOSteamUGC.DownloadedLevel.levelFile = text;
+					string tempLevelPath = Path.Combine(SaveManager.LocalTempFilesDirectory(), "TempLevelTransfer.lev");
+					File.WriteAllBytes(tempLevelPath, compressedLevelBytes);
+					JALVIRIOSteamUGC.DownloadedLevel.levelFile = tempLevelPath;
 					JALVIRIOSteamUGC.DownloadedLevel.title = NetworkManager.CurrentServerLevelName;
 					LevelEditor.LoadingLevelCreator = "";
 					Debug.Log(string.Concat(new object[]
 					{
 						"Received level transfer from host and now loading it. ",
-						text,
+						tempLevelPath,
 						" := ",
 						NetworkManager.CurrentServerLevelName
 					}));
@@ -916,43 +916,43 @@ public class NetSceneManager : MonoBehaviour
 
 		public static void SendNetMessageLevelToLoad()
 		{
-			bool flag = NetSceneManager.LoadInfoArenaID == 254 || NetSceneManager.LoadInfoArenaID == 253;
-			int num2 = flag ? 13 : ((NetSceneManager.LoadInfoScenarioID >= 0) ? 6 : ((NetSceneManager.LoadInfoArenaID >= 0) ? 6 : 15));
-			byte[] array = new byte[num2];
-			array[0] = 0;
-			array[1] = NetSceneManager.Instance.newLevelID;
+			bool isBeneath = NetSceneManager.LoadInfoArenaID == 254 || NetSceneManager.LoadInfoArenaID == 253;
+			int loadMessageLength = isBeneath ? 13 : ((NetSceneManager.LoadInfoScenarioID >= 0) ? 6 : ((NetSceneManager.LoadInfoArenaID >= 0) ? 6 : 15));
+			byte[] loadMessage = new byte[loadMessageLength];
+			loadMessage[0] = 0;
+			loadMessage[1] = NetSceneManager.Instance.newLevelID;
 			if (NetSceneManager.LoadInfoScenarioID >= 0)
 			{
-				array[3] = (byte)NetSceneManager.LoadInfoScenarioID;
-				array[4] = (PaintTheTownRed.PirateCoveNight ? (byte)1 : (byte)0);
+				loadMessage[3] = (byte)NetSceneManager.LoadInfoScenarioID;
+				loadMessage[4] = (PaintTheTownRed.PirateCoveNight ? (byte)1 : (byte)0);
 			}
 			else if (NetSceneManager.LoadInfoArenaID >= 0)
 			{
-				array[3] = byte.MaxValue;
-				array[4] = (byte)NetSceneManager.LoadInfoArenaID;
-				if (flag)
+				loadMessage[3] = byte.MaxValue;
+				loadMessage[4] = (byte)NetSceneManager.LoadInfoArenaID;
+				if (isBeneath)
 				{
-					Beneath.GetBeneathLevelLoadData(array, 5);
+					Beneath.GetBeneathLevelLoadData(loadMessage, 5);
 				}
 			}
 			else
 			{
-				array[3] = byte.MaxValue;
-				array[4] = byte.MaxValue;
-				Array.Copy(BitConverter.GetBytes(NetSceneManager.LoadInfoUGCID), 0, array, 5, 8);
+				loadMessage[3] = byte.MaxValue;
+				loadMessage[4] = byte.MaxValue;
+				Array.Copy(BitConverter.GetBytes(NetSceneManager.LoadInfoUGCID), 0, loadMessage, 5, 8);
 			}
-			array[num2 - 1] = NetworkManager.InsertLevelPacketIDIntoUpperBit(8);
+			loadMessage[loadMessageLength - 1] = NetworkManager.InsertLevelPacketIDIntoUpperBit(8);
 			for (int i = 0; i < NetworkManager.Instance.numPlayers; i++)
 			{
 				NetworkManager.NetPlayer netPlayer = NetworkManager.Instance.connectedPlayers[i];
 				if (netPlayer != null && !netPlayer.self)
 				{
-					array[2] = (byte)NetSceneManager.RandomStartPositions[i];
-					NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Specific, netPlayer.implementationObject, array, 8);
+					loadMessage[2] = (byte)NetSceneManager.RandomStartPositions[i];
+					NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Specific, netPlayer.implementationObject, loadMessage, 8);
 				}
 			}
 			Debug.Log("Sent Level Load message to clients. " + NetSceneManager.LevelWeAreLoading);
-			if (flag)
+			if (isBeneath)
 			{
 				Debug.Log("Level is a Beneath level so send the save data to the clients");
 				NetSceneManager.Instance.TransferBeneathSaveData(null);
@@ -1014,7 +1014,7 @@ public class NetSceneManager : MonoBehaviour
 
 		public static void LevelLoadNetMessage(byte[] message, int messageLength)
 		{
-			int num = 0;
+			int errorCode = 0;
 			byte b = message[0];
 			if (b != 0)
 			{
@@ -1077,30 +1077,30 @@ public class NetSceneManager : MonoBehaviour
 				NetSceneManager.LoadInfoScenarioID = -1;
 				NetSceneManager.LoadInfoArenaID = -1;
 				NetSceneManager.LoadInfoUGCID = 0UL;
-				bool flag = false;
+				bool isBeneath = false;
 				if (messageLength <= 4)
 				{
-					num = 1;
+					errorCode = 1;
 				}
 				else
 				{
 					NetworkManager.CurrentLevelPacketID = ((message[1] == 0) ? 0U : 256U);
 					PlayerStartPositions.StartPositionIndex = (int)message[2];
-					int num2 = (int)message[3];
-					if (num2 == 255)
+					int scenarioId = (int)message[3];
+					if (scenarioId == 255)
 					{
 						if (messageLength <= 4)
 						{
-							num = 2;
+							errorCode = 2;
 						}
 						else
 						{
-							int num3 = (int)message[4];
-							if (num3 == 255)
+							int arenaId = (int)message[4];
+							if (arenaId == 255)
 							{
 								if (messageLength <= 13)
 								{
-									num = 3;
+									errorCode = 3;
 								}
 								else
 								{
@@ -1114,23 +1114,23 @@ public class NetSceneManager : MonoBehaviour
 							{
 								NetSceneManager.HostLoadComplete = false;
 								NetSceneManager.HostSentStartLevel = false;
-								if (num3 == 254)
+								if (arenaId == 254)
 								{
 									NetSceneManager.LevelWeAreLoading = "BeneathHub";
-									flag = true;
+									isBeneath = true;
 								}
-								else if (num3 == 253)
+								else if (arenaId == 253)
 								{
 									NetSceneManager.LevelWeAreLoading = "BeneathLevel";
-									flag = true;
+									isBeneath = true;
 								}
-								else if (num3 == 252)
+								else if (arenaId == 252)
 								{
 									NetSceneManager.LevelWeAreLoading = "CoveCreditsScene";
 								}
 								else
 								{
-									NetSceneManager.LoadInfoArenaID = num3;
+									NetSceneManager.LoadInfoArenaID = arenaId;
 									NetSceneManager.LevelWeAreLoading = "Arena";
 								}
 							}
@@ -1140,12 +1140,12 @@ public class NetSceneManager : MonoBehaviour
 					{
 						NetSceneManager.HostLoadComplete = false;
 						NetSceneManager.HostSentStartLevel = false;
-						NetSceneManager.LoadInfoScenarioID = num2;
+						NetSceneManager.LoadInfoScenarioID = scenarioId;
 						PaintTheTownRed.PirateCoveNight = (message[4] == 1);
-						NetSceneManager.LevelWeAreLoading = PaintTheTownRed.GetLevelName(num2);
+						NetSceneManager.LevelWeAreLoading = PaintTheTownRed.GetLevelName(scenarioId);
 					}
 				}
-				if (num == 0)
+				if (errorCode == 0)
 				{
 					if (NetSceneManager.LoadInfoUGCID > 0UL)
 					{
@@ -1165,7 +1165,7 @@ public class NetSceneManager : MonoBehaviour
 							LevelEditor.LoadingLevelName = ugcinstalled.title;
 							if (!NetSceneManager.ClientSetupUGCLevelForPlay(ugcinstalled))
 							{
-								num = 4;
+								errorCode = 4;
 							}
 							else
 							{
@@ -1173,7 +1173,7 @@ public class NetSceneManager : MonoBehaviour
 							}
 						}
 					}
-					else if (flag)
+					else if (isBeneath)
 					{
 						if (!Beneath.SetBeneathLevelDataFromHost(message, 5))
 						{
@@ -1194,9 +1194,9 @@ public class NetSceneManager : MonoBehaviour
 			{
 				Debug.Log("Only clients should receieve NetLevelLoadType_LevelToLoad message");
 			}
-			if (num > 0)
+			if (errorCode > 0)
 			{
-				Debug.Log("Error in LevelLoadNetMessage: " + num.ToString());
+				Debug.Log("Error in LevelLoadNetMessage: " + errorCode.ToString());
 				NetworkManager.Instance.Disconnect();
 				NetSceneManager.Instance.loadState = NetSceneManager.LoadState.Loaded;
 			}
@@ -1251,10 +1251,10 @@ public class NetSceneManager : MonoBehaviour
 			}
 			for (int j = 0; j < 4; j++)
 			{
-				int num = UnityEngine.Random.Range(0, 4);
-				int num2 = NetSceneManager.RandomStartPositions[num];
-				NetSceneManager.RandomStartPositions[num] = NetSceneManager.RandomStartPositions[j];
-				NetSceneManager.RandomStartPositions[j] = num2;
+				int swapIndex = UnityEngine.Random.Range(0, 4);
+				int swappedPosition = NetSceneManager.RandomStartPositions[swapIndex];
+				NetSceneManager.RandomStartPositions[swapIndex] = NetSceneManager.RandomStartPositions[j];
+				NetSceneManager.RandomStartPositions[j] = swappedPosition;
 			}
 		}
 
