@@ -104,20 +104,20 @@ public class ShieldHitCollider : MonoBehaviour, VoxelWeaponHittable
 			BoxCollider boxCollider = this.thisCollider as BoxCollider;
 			if (voxelWeapon.usePointLineTest)
 			{
-				Vector3 vector = voxelWeapon.CurrentPosition;
-				Vector3 vector2 = voxelWeapon.PreviousPosition;
-				vector = base.transform.InverseTransformPoint(vector);
-				vector2 = base.transform.InverseTransformPoint(vector2);
-				Vector3 vector3 = boxCollider.size * 0.5f;
+				Vector3 currentPoint = voxelWeapon.CurrentPosition;
+				Vector3 previousPoint = voxelWeapon.PreviousPosition;
+				currentPoint = base.transform.InverseTransformPoint(currentPoint);
+				previousPoint = base.transform.InverseTransformPoint(previousPoint);
+				Vector3 boxMax = boxCollider.size * 0.5f;
 				// The test runs in the box's local space, so damageRadius is converted by the x
 				// scale. For example, 0.1 at scale 2 grows each half-extent by 0.05.
-				float num = voxelWeapon.damageRadius / base.transform.lossyScale.x;
-				vector3.x += num;
-				vector3.y += num;
-				vector3.z += num;
-				Vector3 vector4 = -vector3;
+				float localRadius = voxelWeapon.damageRadius / base.transform.lossyScale.x;
+				boxMax.x += localRadius;
+				boxMax.y += localRadius;
+				boxMax.z += localRadius;
+				Vector3 boxMin = -boxMax;
 				// This is a segment test with no hit point, because HitShield takes no position.
-				if (PrideTor.AABBLineIntersection(vector2, vector, vector4, vector3))
+				if (PrideTor.AABBLineIntersection(previousPoint, currentPoint, boxMin, boxMax))
 				{
 					// The shield gets no block sound here. A bullet has its force zeroed and is
 					// removed next frame.
@@ -132,24 +132,24 @@ public class ShieldHitCollider : MonoBehaviour, VoxelWeaponHittable
 			}
 			else
 			{
-				Vector3 vector5 = voxelWeapon.CurrentPosition;
-				Vector3 vector6 = voxelWeapon.CurrentPosition + voxelWeapon.CurrentUp * voxelWeapon.damageHeight;
-				Vector3 vector7 = voxelWeapon.PreviousPosition;
-				Vector3 vector8 = voxelWeapon.PreviousPosition + voxelWeapon.PreviousUp * voxelWeapon.damageHeight;
-				vector5 = base.transform.InverseTransformPoint(vector5);
-				vector6 = base.transform.InverseTransformPoint(vector6);
-				vector7 = base.transform.InverseTransformPoint(vector7);
-				vector8 = base.transform.InverseTransformPoint(vector8);
-				Vector3 vector9 = boxCollider.size * 0.5f;
-				float num2 = voxelWeapon.damageRadius / base.transform.lossyScale.x;
-				vector9.x += num2;
-				vector9.y += num2;
-				vector9.z += num2;
-				Vector3 vector10 = -vector9;
+				Vector3 currentBase = voxelWeapon.CurrentPosition;
+				Vector3 currentTip = voxelWeapon.CurrentPosition + voxelWeapon.CurrentUp * voxelWeapon.damageHeight;
+				Vector3 previousBase = voxelWeapon.PreviousPosition;
+				Vector3 previousTip = voxelWeapon.PreviousPosition + voxelWeapon.PreviousUp * voxelWeapon.damageHeight;
+				currentBase = base.transform.InverseTransformPoint(currentBase);
+				currentTip = base.transform.InverseTransformPoint(currentTip);
+				previousBase = base.transform.InverseTransformPoint(previousBase);
+				previousTip = base.transform.InverseTransformPoint(previousTip);
+				Vector3 boxMax = boxCollider.size * 0.5f;
+				float localRadius = voxelWeapon.damageRadius / base.transform.lossyScale.x;
+				boxMax.x += localRadius;
+				boxMax.y += localRadius;
+				boxMax.z += localRadius;
+				Vector3 boxMin = -boxMax;
 				// The blade is tested as four lines from base to tip: previous, current, and two
 				// in between at 0.33 and 0.66. This catches a swing that jumps past the box
 				// between frames.
-				if (PrideTor.AABBLineIntersection(vector7, vector8, vector10, vector9) || PrideTor.AABBLineIntersection(vector5, vector6, vector10, vector9) || PrideTor.AABBLineIntersection(Vector3.LerpUnclamped(vector7, vector5, 0.33f), Vector3.LerpUnclamped(vector8, vector6, 0.33f), vector10, vector9) || PrideTor.AABBLineIntersection(Vector3.LerpUnclamped(vector7, vector5, 0.66f), Vector3.LerpUnclamped(vector8, vector6, 0.66f), vector10, vector9))
+				if (PrideTor.AABBLineIntersection(previousBase, previousTip, boxMin, boxMax) || PrideTor.AABBLineIntersection(currentBase, currentTip, boxMin, boxMax) || PrideTor.AABBLineIntersection(Vector3.LerpUnclamped(previousBase, currentBase, 0.33f), Vector3.LerpUnclamped(previousTip, currentTip, 0.33f), boxMin, boxMax) || PrideTor.AABBLineIntersection(Vector3.LerpUnclamped(previousBase, currentBase, 0.66f), Vector3.LerpUnclamped(previousTip, currentTip, 0.66f), boxMin, boxMax))
 				{
 					parentWeapon.HitShield(this.shield, parentWeapon.minDamage, false);
 					if (voxelWeapon.hasBullet)
