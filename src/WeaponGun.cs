@@ -124,8 +124,8 @@ public class WeaponGun : Weapon
 		}
 		if (this.isMageStaff)
 		{
-			int num = this.disableParticlesOnPickup.Length;
-			for (int i = 0; i < num; i++)
+			int particleCount = this.disableParticlesOnPickup.Length;
+			for (int i = 0; i < particleCount; i++)
 			{
 				ParticleSystem.EmissionModule emission = this.disableParticlesOnPickup[i].emission;
 				emission.enabled = false;
@@ -202,7 +202,7 @@ public class WeaponGun : Weapon
 		{
 			// Seeker ID before this shot's increments; sent so receivers number their seekers the
 			// same way.
-			int num = this.seekerCount;
+			int firstSeekerId = this.seekerCount;
 			if (this.ammo > 0)
 			{
 				if (this.startCombatOnShoot)
@@ -211,8 +211,8 @@ public class WeaponGun : Weapon
 				}
 				// The seed is used locally and also sent with RFC 72 / packet 26, so remote
 				// clients reproduce the same spread.
-				int num2 = (int)DateTime.Now.Ticks;
-				UnityEngine.Random.InitState(num2);
+				int shotSeed = (int)DateTime.Now.Ticks;
+				UnityEngine.Random.InitState(shotSeed);
 				this.shotTime = GameManager.LevelTime;
 				// Only the holder's client spends and broadcasts ammo. The value is truncated to
 				// short for the RFC.
@@ -229,22 +229,22 @@ public class WeaponGun : Weapon
 				}
 				if (!this.isMageStaff)
 				{
-					bool flag = false;
-					bool flag2 = false;
+					bool firedArcBomb = false;
+					bool firedSeeker = false;
 					this.seekerTargetsIndex = 0;
 					for (int i = 0; i < this.numShootPoints; i++)
 					{
-						Transform transform = (i == 0) ? this.shootPoint : this.shootPointExtra[i - 1];
+						Transform barrel = (i == 0) ? this.shootPoint : this.shootPointExtra[i - 1];
 						Vector3 position;
 						Quaternion rotation;
 						if (this.heldByThisPlayer)
 						{
-							position = transform.position;
+							position = barrel.position;
 							// Multi-barrel guns fire along each barrel; only single-barrel guns
 							// aim at the crosshair or the player's facing.
 							if (this.numShootPoints > 1)
 							{
-								rotation = transform.rotation;
+								rotation = barrel.rotation;
 							}
 							else
 							{
@@ -256,7 +256,7 @@ public class WeaponGun : Weapon
 									}
 									else
 									{
-										rotation = transform.rotation;
+										rotation = barrel.rotation;
 									}
 								}
 								else
@@ -274,78 +274,78 @@ public class WeaponGun : Weapon
 						}
 						else
 						{
-							position = transform.position;
-							rotation = transform.rotation;
+							position = barrel.position;
+							rotation = barrel.rotation;
 						}
 						for (int j = 0; j < this.numBullets; j++)
 						{
-							GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.bullet, position, rotation);
-							Transform transform2 = gameObject.transform;
+							GameObject bulletObject = UnityEngine.Object.Instantiate<GameObject>(this.bullet, position, rotation);
+							Transform bulletTransform = bulletObject.transform;
 							// Here currentAccuracy acts as inaccuracy: 0 means dead on, 1 means up
 							// to the full max deviation.
 							if (this.currentAccuracy > 0f)
 							{
-								transform2.Rotate(transform.right, UnityEngine.Random.Range(-this.accuracyChangeMaxUpDown, this.accuracyChangeMaxUpDown) * this.currentAccuracy, Space.World);
-								transform2.Rotate(transform.up, UnityEngine.Random.Range(-this.accuracyChangeMaxLeftRight, this.accuracyChangeMaxLeftRight) * this.currentAccuracy, Space.World);
+								bulletTransform.Rotate(barrel.right, UnityEngine.Random.Range(-this.accuracyChangeMaxUpDown, this.accuracyChangeMaxUpDown) * this.currentAccuracy, Space.World);
+								bulletTransform.Rotate(barrel.up, UnityEngine.Random.Range(-this.accuracyChangeMaxLeftRight, this.accuracyChangeMaxLeftRight) * this.currentAccuracy, Space.World);
 							}
 							if (!Mathf.Approximately(this.spreadAngle, 0f))
 							{
-								transform2.Rotate(transform.right, UnityEngine.Random.Range(-this.spreadAngleVertical, this.spreadAngleVertical), Space.World);
-								transform2.Rotate(transform.up, UnityEngine.Random.Range(-this.spreadAngle, this.spreadAngle), Space.World);
+								bulletTransform.Rotate(barrel.right, UnityEngine.Random.Range(-this.spreadAngleVertical, this.spreadAngleVertical), Space.World);
+								bulletTransform.Rotate(barrel.up, UnityEngine.Random.Range(-this.spreadAngle, this.spreadAngle), Space.World);
 							}
-							Bullet component = gameObject.GetComponent<Bullet>();
-							component.SetParentWeapon(this);
-							if (component.seeker && this.characterHolding != null)
+							Bullet firedBullet = bulletObject.GetComponent<Bullet>();
+							firedBullet.SetParentWeapon(this);
+							if (firedBullet.seeker && this.characterHolding != null)
 							{
-								flag2 = true;
+								firedSeeker = true;
 								if (this.characterHolding == CharacterManager.player)
 								{
 									// The player's seekers cycle through the chosen targets, so 5
 									// bullets over 2 targets go A, B, A, B, A. A null slot flies
 									// straight.
-									IEnemyTarget enemyTarget = this.seekerTargets[this.seekerTargetsIndex % this.seekerTargets.Length];
-									if (enemyTarget != null)
+									IEnemyTarget playerSeekerTarget = this.seekerTargets[this.seekerTargetsIndex % this.seekerTargets.Length];
+									if (playerSeekerTarget != null)
 									{
-										component.seekerTarget = enemyTarget.GetTargetShootPointTransform();
+										firedBullet.seekerTarget = playerSeekerTarget.GetTargetShootPointTransform();
 									}
 									else
 									{
-										component.SetVelocity(transform2.forward * component.speed);
+										firedBullet.SetVelocity(bulletTransform.forward * firedBullet.speed);
 									}
 									this.seekerTargetsIndex++;
 								}
 								else
 								{
-									IEnemyTarget target = this.characterHolding.GetTarget();
-									if (target != null)
+									IEnemyTarget holderTarget = this.characterHolding.GetTarget();
+									if (holderTarget != null)
 									{
-										component.seekerTarget = target.GetTargetShootPointTransform();
+										firedBullet.seekerTarget = holderTarget.GetTargetShootPointTransform();
 									}
 									else
 									{
-										component.SetVelocity(transform2.forward * component.speed);
+										firedBullet.SetVelocity(bulletTransform.forward * firedBullet.speed);
 									}
 								}
-								component.seekerID = this.seekerCount;
+								firedBullet.seekerID = this.seekerCount;
 								this.seekerCount += 1;
 							}
-							else if (component.arcBomb && this.characterHolding != null)
+							else if (firedBullet.arcBomb && this.characterHolding != null)
 							{
-								flag = true;
-								IEnemyTarget target2 = this.characterHolding.GetTarget();
-								if (target2 != null)
+								firedArcBomb = true;
+								IEnemyTarget arcTarget = this.characterHolding.GetTarget();
+								if (arcTarget != null)
 								{
-									component.arcBombTarget = target2.GetTargetPosition();
-									component.SetArcValues();
+									firedBullet.arcBombTarget = arcTarget.GetTargetPosition();
+									firedBullet.SetArcValues();
 								}
 							}
 							else
 							{
-								component.SetVelocity(transform2.forward * component.speed);
+								firedBullet.SetVelocity(bulletTransform.forward * firedBullet.speed);
 								if (this.nextBulletDoImpactCall)
 								{
-									component.doImpactCall = true;
-									component.bulletImpacted = this.bulletImpacted;
+									firedBullet.doImpactCall = true;
+									firedBullet.bulletImpacted = this.bulletImpacted;
 								}
 							}
 							// The impact callback applies to one bullet only and is cleared after
@@ -354,17 +354,17 @@ public class WeaponGun : Weapon
 						}
 						if (this.shootEffect)
 						{
-							UnityEngine.Object.Instantiate<GameObject>(this.shootEffect, position, transform.rotation).transform.SetParent(base.transform, true);
+							UnityEngine.Object.Instantiate<GameObject>(this.shootEffect, position, barrel.rotation).transform.SetParent(base.transform, true);
 						}
 					}
 					// With syncShots, shots are also broadcast when this client is not the holder,
 					// e.g. an enemy-held gun simulated here.
 					if (NetworkManager.IsMultiplayer && (this.syncShots || this.heldByThisPlayer))
 					{
-						if (flag)
+						if (firedArcBomb)
 						{
-							IEnemyTarget target3 = this.characterHolding.GetTarget();
-							Vector3 pos = (target3 != null) ? target3.GetTargetPosition() : (base.transform.position + base.transform.forward * 5f);
+							IEnemyTarget arcTarget = this.characterHolding.GetTarget();
+							Vector3 pos = (arcTarget != null) ? arcTarget.GetTargetPosition() : (base.transform.position + base.transform.forward * 5f);
 							// Gun ID 0 goes through the TNet RFC; other IDs use compact packets
 							// keyed by ID.
 							if (this.playerGunId == 0)
@@ -380,45 +380,45 @@ public class WeaponGun : Weapon
 								NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.PosByteArray(this.playerGunId, pos, 28), 28);
 							}
 						}
-						else if (flag2)
+						else if (firedSeeker)
 						{
 							if (this.characterHolding.IsLocalPlayer())
 							{
 								// Packet 27 layout: [0] gun ID, [1..2] starting seeker ID, [3..12]
 								// five 2-byte enemy indexes with short.MaxValue for none, [13]
 								// packet type with level ID in the upper bit.
-								byte[] array = new byte[14];
-								array[0] = this.playerGunId;
-								Array.Copy(BitConverter.GetBytes(num), 0, array, 1, 2);
+								byte[] seekerPacket = new byte[14];
+								seekerPacket[0] = this.playerGunId;
+								Array.Copy(BitConverter.GetBytes(firstSeekerId), 0, seekerPacket, 1, 2);
 								for (int k = 0; k < 5; k++)
 								{
-									IEnemyTarget enemyTarget2 = this.seekerTargets[k % this.seekerTargets.Length];
-									if (enemyTarget2 != null && enemyTarget2.GetEnemy())
+									IEnemyTarget packetTarget = this.seekerTargets[k % this.seekerTargets.Length];
+									if (packetTarget != null && packetTarget.GetEnemy())
 									{
-										Array.Copy(BitConverter.GetBytes(enemyTarget2.GetEnemy().enemyIndex), 0, array, 3 + k * 2, 2);
+										Array.Copy(BitConverter.GetBytes(packetTarget.GetEnemy().enemyIndex), 0, seekerPacket, 3 + k * 2, 2);
 									}
 									else
 									{
-										Array.Copy(BitConverter.GetBytes(short.MaxValue), 0, array, 3 + k * 2, 2);
+										Array.Copy(BitConverter.GetBytes(short.MaxValue), 0, seekerPacket, 3 + k * 2, 2);
 									}
 								}
-								array[13] = NetworkManager.InsertLevelPacketIDIntoUpperBit(27);
+								seekerPacket[13] = NetworkManager.InsertLevelPacketIDIntoUpperBit(27);
 								// The packet is only sent for a non-zero gun ID; ID 0 has no
 								// seeker broadcast from the local player.
 								if (this.playerGunId != 0)
 								{
-									NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, array, 27);
+									NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, seekerPacket, 27);
 								}
 							}
 							else
 							{
-								IEnemyTarget target4 = this.characterHolding.GetTarget();
-								if (target4 != null)
+								IEnemyTarget holderTarget = this.characterHolding.GetTarget();
+								if (holderTarget != null)
 								{
 									NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, 74, new object[]
 									{
 										this.heldByThisPlayer,
-										target4.GetPlayerID()
+										holderTarget.GetPlayerID()
 									});
 								}
 							}
@@ -429,60 +429,60 @@ public class WeaponGun : Weapon
 							{
 								this.heldByThisPlayer,
 								this.shootPoint.position + this.shootPoint.forward * 100f,
-								num2
+								shotSeed
 							});
 						}
 						else
 						{
 							// Packet 26 layout: [0] gun ID, [1..6] compressed aim point 100 units
 							// ahead, [7..10] spread seed, [11] packet type.
-							byte[] array2 = new byte[12];
-							array2[0] = this.playerGunId;
-							JALVIRIOCompression.CompressVector3To6Bytes(this.shootPoint.position + this.shootPoint.forward * 100f, ref array2, 1);
-							Array.Copy(BitConverter.GetBytes(num2), 0, array2, 7, 4);
-							array2[11] = NetworkManager.InsertLevelPacketIDIntoUpperBit(26);
-							NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, array2, 26);
+							byte[] shotPacket = new byte[12];
+							shotPacket[0] = this.playerGunId;
+							JALVIRIOCompression.CompressVector3To6Bytes(this.shootPoint.position + this.shootPoint.forward * 100f, ref shotPacket, 1);
+							Array.Copy(BitConverter.GetBytes(shotSeed), 0, shotPacket, 7, 4);
+							shotPacket[11] = NetworkManager.InsertLevelPacketIDIntoUpperBit(26);
+							NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, shotPacket, 26);
 						}
 					}
 				}
 				else
 				{
-					Vector3 position2 = this.shootPoint.position;
+					Vector3 staffPosition = this.shootPoint.position;
 					Transform cameraTransform = Camera.main.transform;
 					// The staff aims along the camera's horizontal heading.
-					Vector3 vector = cameraTransform.forward;
-					vector.y = 0f;
-					vector.Normalize();
-					bool flag3 = false;
+					Vector3 heading = cameraTransform.forward;
+					heading.y = 0f;
+					heading.Normalize();
+					bool aimAtPortal = false;
 					// Within 35 units and less than 90 degrees off the heading, the staff targets
 					// the pursuer portal instead.
 					if (PursuerPortal.Instance && (GameManager.IsSandbox || Beneath.LevelIsBloodTendril))
 					{
-						Vector3 vector2 = PursuerPortal.Instance.transform.position - cameraTransform.position;
-						float magnitude = vector2.magnitude;
-						if (magnitude < 35f && Vector3.Angle(vector, vector2 / magnitude) < 90f)
+						Vector3 toPortal = PursuerPortal.Instance.transform.position - cameraTransform.position;
+						float portalDistance = toPortal.magnitude;
+						if (portalDistance < 35f && Vector3.Angle(heading, toPortal / portalDistance) < 90f)
 						{
-							flag3 = true;
+							aimAtPortal = true;
 						}
 					}
-					if (!flag3)
+					if (!aimAtPortal)
 					{
-						Vector3 position3 = position2 + vector * 5f + cameraTransform.up * UnityEngine.Random.Range(1f, 3f);
-						float y = position3.y;
+						Vector3 beamEnd = staffPosition + heading * 5f + cameraTransform.up * UnityEngine.Random.Range(1f, 3f);
+						float beamHeight = beamEnd.y;
 						// Walkable-point search runs at the player's height, then the original
 						// height is restored so the beam end stays in the air.
-						position3.y = CharacterManager.player.transform.localPosition.y;
-						position3 = ModuleLevelGenerator.GetNearestWalkablePoint(position3);
-						position3.y = y;
-						Vector3 dirN = -(position3 - position2).normalized;
-						EntityManager.CreateGiantMagePortalBeam(position2 + dirN, position3, true);
-						EntityManager.CreateGiantMagePortalSkyFriendly(position3, Quaternion.LookRotation(-dirN), true);
+						beamEnd.y = CharacterManager.player.transform.localPosition.y;
+						beamEnd = ModuleLevelGenerator.GetNearestWalkablePoint(beamEnd);
+						beamEnd.y = beamHeight;
+						Vector3 dirN = -(beamEnd - staffPosition).normalized;
+						EntityManager.CreateGiantMagePortalBeam(staffPosition + dirN, beamEnd, true);
+						EntityManager.CreateGiantMagePortalSkyFriendly(beamEnd, Quaternion.LookRotation(-dirN), true);
 					}
 					else if (this.held)
 					{
-						Vector3 vector3 = PursuerPortal.Instance.transform.position + Vector3.up * 3f;
-						Vector3 dirN2 = -(vector3 - position2).normalized;
-						EntityManager.CreateGiantMagePortalBeam(position2 + dirN2, vector3, true);
+						Vector3 portalPoint = PursuerPortal.Instance.transform.position + Vector3.up * 3f;
+						Vector3 dirN = -(portalPoint - staffPosition).normalized;
+						EntityManager.CreateGiantMagePortalBeam(staffPosition + dirN, portalPoint, true);
 						PursuerPortal.Instance.DoBloodPortal();
 						NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(31, 16), 16);
 					}
@@ -619,23 +619,23 @@ public class WeaponGun : Weapon
 		UnityEngine.Random.InitState(spreadSeed);
 		for (int i = 0; i < this.numBullets; i++)
 		{
-			GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.bullet, this.shootPoint.position, Quaternion.LookRotation((farTargetPoint - this.shootPoint.position).normalized));
-			Transform transform = gameObject.transform;
+			GameObject bulletObject = UnityEngine.Object.Instantiate<GameObject>(this.bullet, this.shootPoint.position, Quaternion.LookRotation((farTargetPoint - this.shootPoint.position).normalized));
+			Transform bulletTransform = bulletObject.transform;
 			if (this.spreadAngle != 0f)
 			{
-				transform.Rotate(this.shootPoint.right, UnityEngine.Random.Range(-this.spreadAngleVertical, this.spreadAngleVertical), Space.World);
-				transform.Rotate(this.shootPoint.up, UnityEngine.Random.Range(-this.spreadAngle, this.spreadAngle), Space.World);
+				bulletTransform.Rotate(this.shootPoint.right, UnityEngine.Random.Range(-this.spreadAngleVertical, this.spreadAngleVertical), Space.World);
+				bulletTransform.Rotate(this.shootPoint.up, UnityEngine.Random.Range(-this.spreadAngle, this.spreadAngle), Space.World);
 			}
-			Bullet component = gameObject.GetComponent<Bullet>();
+			Bullet firedBullet = bulletObject.GetComponent<Bullet>();
 			// Only the holder's copy deals damage; the others are visual.
 			if (!firedByPlayer)
 			{
-				component.MakeVisualOnly();
+				firedBullet.MakeVisualOnly();
 			}
 			else
 			{
-				component.SetParentWeapon(this);
-				component.SetVelocity(transform.forward * component.speed);
+				firedBullet.SetParentWeapon(this);
+				firedBullet.SetVelocity(bulletTransform.forward * firedBullet.speed);
 			}
 		}
 		if (this.shootEffect)
@@ -676,26 +676,26 @@ public class WeaponGun : Weapon
 		}
 		for (int i = 0; i < this.numBullets; i++)
 		{
-			GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.bullet, this.shootPoint.position, Quaternion.LookRotation(this.shootPoint.forward.normalized));
+			GameObject bulletObject = UnityEngine.Object.Instantiate<GameObject>(this.bullet, this.shootPoint.position, Quaternion.LookRotation(this.shootPoint.forward.normalized));
 			if (this.spreadAngle != 0f)
 			{
-				Transform transform = gameObject.transform;
-				transform.Rotate(this.shootPoint.right, UnityEngine.Random.Range(-this.spreadAngleVertical, this.spreadAngleVertical), Space.World);
-				transform.Rotate(this.shootPoint.up, UnityEngine.Random.Range(-this.spreadAngle, this.spreadAngle), Space.World);
+				Transform bulletTransform = bulletObject.transform;
+				bulletTransform.Rotate(this.shootPoint.right, UnityEngine.Random.Range(-this.spreadAngleVertical, this.spreadAngleVertical), Space.World);
+				bulletTransform.Rotate(this.shootPoint.up, UnityEngine.Random.Range(-this.spreadAngle, this.spreadAngle), Space.World);
 			}
-			Bullet component = gameObject.GetComponent<Bullet>();
-			if (component.arcBomb)
+			Bullet firedBullet = bulletObject.GetComponent<Bullet>();
+			if (firedBullet.arcBomb)
 			{
-				component.arcBombTarget = arcTarget;
-				component.SetArcValues();
+				firedBullet.arcBombTarget = arcTarget;
+				firedBullet.SetArcValues();
 			}
 			if (!firedByPlayer)
 			{
-				component.MakeVisualOnly();
+				firedBullet.MakeVisualOnly();
 			}
 			else
 			{
-				component.SetParentWeapon(this);
+				firedBullet.SetParentWeapon(this);
 			}
 		}
 		if (this.shootEffect)
@@ -733,42 +733,42 @@ public class WeaponGun : Weapon
 		}
 		for (int i = 0; i < this.numBullets; i++)
 		{
-			GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.bullet, this.shootPoint.position, Quaternion.LookRotation(this.shootPoint.forward.normalized));
-			Transform transform = gameObject.transform;
+			GameObject bulletObject = UnityEngine.Object.Instantiate<GameObject>(this.bullet, this.shootPoint.position, Quaternion.LookRotation(this.shootPoint.forward.normalized));
+			Transform bulletTransform = bulletObject.transform;
 			if (this.spreadAngle != 0f)
 			{
-				transform.Rotate(this.shootPoint.right, UnityEngine.Random.Range(-this.spreadAngleVertical, this.spreadAngleVertical), Space.World);
-				transform.Rotate(this.shootPoint.up, UnityEngine.Random.Range(-this.spreadAngle, this.spreadAngle), Space.World);
+				bulletTransform.Rotate(this.shootPoint.right, UnityEngine.Random.Range(-this.spreadAngleVertical, this.spreadAngleVertical), Space.World);
+				bulletTransform.Rotate(this.shootPoint.up, UnityEngine.Random.Range(-this.spreadAngle, this.spreadAngle), Space.World);
 			}
-			Bullet component = gameObject.GetComponent<Bullet>();
-			if (component.seeker)
+			Bullet firedBullet = bulletObject.GetComponent<Bullet>();
+			if (firedBullet.seeker)
 			{
 				// A seeker aimed at this client homes on the local player; an unknown remote
 				// player makes it fly straight.
 				if (playerId == NetworkManager.PlayerID)
 				{
-					component.seekerTarget = CharacterManager.player.GetTargetShootPointTransform();
+					firedBullet.seekerTarget = CharacterManager.player.GetTargetShootPointTransform();
 				}
 				else
 				{
 					NetworkManager.NetPlayer netPlayer = NetworkManager.Instance.GetNetPlayer(playerId);
 					if (netPlayer != null && netPlayer.netPlayerModel)
 					{
-						component.seekerTarget = NetworkManager.Instance.GetNetPlayer(playerId).netPlayerModel.GetTargetShootPointTransform();
+						firedBullet.seekerTarget = NetworkManager.Instance.GetNetPlayer(playerId).netPlayerModel.GetTargetShootPointTransform();
 					}
 					else
 					{
-						component.SetVelocity(transform.forward * component.speed);
+						firedBullet.SetVelocity(bulletTransform.forward * firedBullet.speed);
 					}
 				}
 			}
 			if (!firedByPlayer)
 			{
-				component.MakeVisualOnly();
+				firedBullet.MakeVisualOnly();
 			}
 			else
 			{
-				component.SetParentWeapon(this);
+				firedBullet.SetParentWeapon(this);
 			}
 		}
 		if (this.shootEffect)
@@ -809,42 +809,42 @@ public class WeaponGun : Weapon
 		{
 			for (int j = 0; j < this.numShootPoints; j++)
 			{
-				Transform transform = (j == 0) ? this.shootPoint : this.shootPointExtra[j - 1];
-				Vector3 position = transform.position;
-				Quaternion rotation = transform.rotation;
-				GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.bullet, position, rotation);
-				Transform transform2 = gameObject.transform;
+				Transform barrel = (j == 0) ? this.shootPoint : this.shootPointExtra[j - 1];
+				Vector3 position = barrel.position;
+				Quaternion rotation = barrel.rotation;
+				GameObject bulletObject = UnityEngine.Object.Instantiate<GameObject>(this.bullet, position, rotation);
+				Transform bulletTransform = bulletObject.transform;
 				if (this.spreadAngle != 0f)
 				{
-					transform2.Rotate(this.shootPoint.right, UnityEngine.Random.Range(-this.spreadAngleVertical, this.spreadAngleVertical), Space.World);
-					transform2.Rotate(this.shootPoint.up, UnityEngine.Random.Range(-this.spreadAngle, this.spreadAngle), Space.World);
+					bulletTransform.Rotate(this.shootPoint.right, UnityEngine.Random.Range(-this.spreadAngleVertical, this.spreadAngleVertical), Space.World);
+					bulletTransform.Rotate(this.shootPoint.up, UnityEngine.Random.Range(-this.spreadAngle, this.spreadAngle), Space.World);
 				}
-				Bullet component = gameObject.GetComponent<Bullet>();
-				if (component.seeker)
+				Bullet firedBullet = bulletObject.GetComponent<Bullet>();
+				if (firedBullet.seeker)
 				{
 					// Wraps over the sent IDs the same way the shooter did. seekerCount still
 					// advances when the target is missing, keeping IDs in step with the shooter.
-					short num = enemyIds[this.seekerTargetsIndex % enemyIds.Length];
+					short targetEnemyId = enemyIds[this.seekerTargetsIndex % enemyIds.Length];
 					this.seekerTargetsIndex++;
-					Enemy component2;
-					if (CharacterManager.GetEnemyByID(num, out component2))
+					Enemy targetEnemy;
+					if (CharacterManager.GetEnemyByID(targetEnemyId, out targetEnemy))
 					{
-						component.seekerTarget = component2.GetTargetShootPointTransform();
-						component.seekerID = seekerCount;
+						firedBullet.seekerTarget = targetEnemy.GetTargetShootPointTransform();
+						firedBullet.seekerID = seekerCount;
 						if (playerModel)
 						{
 							// Assumes activeSeekers is long enough to take this seeker ID.
-							playerModel.activeSeekers[(int)seekerCount] = component;
+							playerModel.activeSeekers[(int)seekerCount] = firedBullet;
 						}
 						seekerCount += 1;
 					}
 					else
 					{
-						component.SetVelocity(transform2.forward * component.speed);
+						firedBullet.SetVelocity(bulletTransform.forward * firedBullet.speed);
 						seekerCount += 1;
 					}
 				}
-				component.MakeVisualOnly();
+				firedBullet.MakeVisualOnly();
 			}
 		}
 		if (this.shootEffect)
