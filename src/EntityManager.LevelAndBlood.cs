@@ -69,14 +69,14 @@ public partial class EntityManager : MonoBehaviour
 	/// </summary>
 	private void LateUpdate()
 	{
-		int count = EntityManager.WeaponAssignments.Count;
-		for (int i = 0; i < count; i++)
+		int assignmentCount = EntityManager.WeaponAssignments.Count;
+		for (int i = 0; i < assignmentCount; i++)
 		{
 			EntityManager.WeaponAssignments[i].Assign();
 		}
 		EntityManager.WeaponAssignments.Clear();
-		int count2 = EntityManager.ChargedWeapons.Count;
-		for (int j = 0; j < count2; j++)
+		int chargedCount = EntityManager.ChargedWeapons.Count;
+		for (int j = 0; j < chargedCount; j++)
 		{
 			EntityManager.ChargedWeapons[j].chargeWeaponTime -= Time.deltaTime;
 			if (EntityManager.ChargedWeapons[j].chargeWeaponTime <= 0f)
@@ -86,7 +86,7 @@ public partial class EntityManager : MonoBehaviour
 				EntityManager.UnchargeWeapon(EntityManager.ChargedWeapons[j]);
 				EntityManager.ChargedWeapons.RemoveAt(j);
 				j--;
-				count2--;
+				chargedCount--;
 			}
 		}
 	}
@@ -97,8 +97,8 @@ public partial class EntityManager : MonoBehaviour
 	/// </summary>
 	private void BuildCommonStringMap()
 	{
-		int num = this.allNetObjectPaths.Length;
-		for (int i = 0; i < num; i++)
+		int pathCount = this.allNetObjectPaths.Length;
+		for (int i = 0; i < pathCount; i++)
 		{
 			EntityManager.CommonStrings[this.allNetObjectPaths[i]] = (ushort)i;
 			EntityManager.CommonStringsIDs[(ushort)i] = this.allNetObjectPaths[i];
@@ -111,15 +111,15 @@ public partial class EntityManager : MonoBehaviour
 	/// </summary>
 	private void BuildArrayNamesHashesArrays()
 	{
-		int num = this.enemySettings.Length;
-		this.enemySettingsNamesHashes = new int[num];
-		for (int i = 0; i < num; i++)
+		int settingsCount = this.enemySettings.Length;
+		this.enemySettingsNamesHashes = new int[settingsCount];
+		for (int i = 0; i < settingsCount; i++)
 		{
 			this.enemySettingsNamesHashes[i] = this.enemySettings[i].name.GetHashCode();
 		}
-		int num2 = this.enemyAppearances.Length;
-		this.enemyAppearancesNamesHashes = new int[num2];
-		for (int j = 0; j < num2; j++)
+		int appearanceCount = this.enemyAppearances.Length;
+		this.enemyAppearancesNamesHashes = new int[appearanceCount];
+		for (int j = 0; j < appearanceCount; j++)
 		{
 			this.enemyAppearancesNamesHashes[j] = this.enemyAppearances[j].name.GetHashCode();
 		}
@@ -127,8 +127,8 @@ public partial class EntityManager : MonoBehaviour
 
 	public void BuildItemInfoMap()
 	{
-		int num = this.itemInfos.Length;
-		for (int i = 0; i < num; i++)
+		int itemInfoCount = this.itemInfos.Length;
+		for (int i = 0; i < itemInfoCount; i++)
 		{
 			// A duplicate itemType overwrites the earlier entry, so the last one in itemInfos
 			// wins.
@@ -172,14 +172,14 @@ public partial class EntityManager : MonoBehaviour
 		EntityManager.MainPlayerCollider = null;
 		EntityManager.MainPlayerTransform = null;
 		EntityManager.HighlightedWeapon = null;
-		int num = EntityManager.OutlinedWeapon.Length;
-		for (int i = 0; i < num; i++)
+		int outlinedCount = EntityManager.OutlinedWeapon.Length;
+		for (int i = 0; i < outlinedCount; i++)
 		{
 			EntityManager.OutlinedWeapon[i] = null;
 		}
 		EntityManager.HighlightedButton = null;
-		int num2 = EntityManager.HighlightedWeapons.Count;
-		for (int j = 0; j < num2; j++)
+		int highlightedCount = EntityManager.HighlightedWeapons.Count;
+		for (int j = 0; j < highlightedCount; j++)
 		{
 			EntityManager.HighlightedWeapons[j] = null;
 		}
@@ -194,13 +194,13 @@ public partial class EntityManager : MonoBehaviour
 			EntityManager.HighlightedWeaponsObjects[k] = null;
 		}
 		EntityManager.HighlightedWeaponsObjects.Clear();
-		int num3 = EntityManager.HighlightObjects.Length;
-		for (int m = 0; m < num3; m++)
+		int highlightObjectCount = EntityManager.HighlightObjects.Length;
+		for (int m = 0; m < highlightObjectCount; m++)
 		{
 			EntityManager.HighlightObjects[m] = null;
 		}
-		int num4 = EntityManager.OutlineObjects.Length;
-		for (int n = 0; n < num4; n++)
+		int outlineObjectCount = EntityManager.OutlineObjects.Length;
+		for (int n = 0; n < outlineObjectCount; n++)
 		{
 			EntityManager.OutlineObjects[n] = null;
 		}
@@ -413,16 +413,16 @@ public partial class EntityManager : MonoBehaviour
 		}
 		// The receiver presumably tells the layouts apart by length: 18, 16, 14, 12 or 6 bytes.
 		// Adding a field to one form can make its length collide with another.
-		byte[] array = new byte[18];
-		PTTRNet.CompressPosition(position, ref array, 0, false);
-		Array.Copy(BitConverter.GetBytes(JALVIRIOCompression.CompressDirectionVectorToUInt16(forward)), 0, array, 8, 2);
-		array[10] = effectType;
-		Array.Copy(BitConverter.GetBytes(JALVIRIOCompression.CompressDirectionVectorToUInt16(up)), 0, array, 11, 2);
+		byte[] packet = new byte[18];
+		PTTRNet.CompressPosition(position, ref packet, 0, false);
+		Array.Copy(BitConverter.GetBytes(JALVIRIOCompression.CompressDirectionVectorToUInt16(forward)), 0, packet, 8, 2);
+		packet[10] = effectType;
+		Array.Copy(BitConverter.GetBytes(JALVIRIOCompression.CompressDirectionVectorToUInt16(up)), 0, packet, 11, 2);
 		// BitConverter writes in the machine's byte order, so the bytes of the uid depend on the
 		// endianness of the platform.
-		Array.Copy(BitConverter.GetBytes(parentID), 0, array, 13, 4);
-		array[17] = NetworkManager.InsertLevelPacketIDIntoUpperBit(5);
-		return array;
+		Array.Copy(BitConverter.GetBytes(parentID), 0, packet, 13, 4);
+		packet[17] = NetworkManager.InsertLevelPacketIDIntoUpperBit(5);
+		return packet;
 	}
 
 	/// <summary>
@@ -435,34 +435,34 @@ public partial class EntityManager : MonoBehaviour
 		{
 			return EntityManager.PrepareEntityEffectPacket(position, forward, effectType);
 		}
-		byte[] array = new byte[16];
-		PTTRNet.CompressPosition(position, ref array, 0, false);
-		Array.Copy(BitConverter.GetBytes(JALVIRIOCompression.CompressDirectionVectorToUInt16(forward)), 0, array, 8, 2);
-		array[10] = effectType;
-		Array.Copy(BitConverter.GetBytes(parentID), 0, array, 11, 4);
-		array[15] = NetworkManager.InsertLevelPacketIDIntoUpperBit(5);
-		return array;
+		byte[] packet = new byte[16];
+		PTTRNet.CompressPosition(position, ref packet, 0, false);
+		Array.Copy(BitConverter.GetBytes(JALVIRIOCompression.CompressDirectionVectorToUInt16(forward)), 0, packet, 8, 2);
+		packet[10] = effectType;
+		Array.Copy(BitConverter.GetBytes(parentID), 0, packet, 11, 4);
+		packet[15] = NetworkManager.InsertLevelPacketIDIntoUpperBit(5);
+		return packet;
 	}
 
 	public static byte[] PrepareEntityEffectPacket(Vector3 position, Vector3 forward, Vector3 up, byte effectType)
 	{
-		byte[] array = new byte[14];
-		PTTRNet.CompressPosition(position, ref array, 0, false);
-		Array.Copy(BitConverter.GetBytes(JALVIRIOCompression.CompressDirectionVectorToUInt16(forward)), 0, array, 8, 2);
-		array[10] = effectType;
-		Array.Copy(BitConverter.GetBytes(JALVIRIOCompression.CompressDirectionVectorToUInt16(up)), 0, array, 11, 2);
-		array[13] = NetworkManager.InsertLevelPacketIDIntoUpperBit(5);
-		return array;
+		byte[] packet = new byte[14];
+		PTTRNet.CompressPosition(position, ref packet, 0, false);
+		Array.Copy(BitConverter.GetBytes(JALVIRIOCompression.CompressDirectionVectorToUInt16(forward)), 0, packet, 8, 2);
+		packet[10] = effectType;
+		Array.Copy(BitConverter.GetBytes(JALVIRIOCompression.CompressDirectionVectorToUInt16(up)), 0, packet, 11, 2);
+		packet[13] = NetworkManager.InsertLevelPacketIDIntoUpperBit(5);
+		return packet;
 	}
 
 	public static byte[] PrepareEntityEffectPacket(Vector3 position, Vector3 forward, byte effectType)
 	{
-		byte[] array = new byte[12];
-		PTTRNet.CompressPosition(position, ref array, 0, false);
-		Array.Copy(BitConverter.GetBytes(JALVIRIOCompression.CompressDirectionVectorToUInt16(forward)), 0, array, 8, 2);
-		array[10] = effectType;
-		array[11] = NetworkManager.InsertLevelPacketIDIntoUpperBit(5);
-		return array;
+		byte[] packet = new byte[12];
+		PTTRNet.CompressPosition(position, ref packet, 0, false);
+		Array.Copy(BitConverter.GetBytes(JALVIRIOCompression.CompressDirectionVectorToUInt16(forward)), 0, packet, 8, 2);
+		packet[10] = effectType;
+		packet[11] = NetworkManager.InsertLevelPacketIDIntoUpperBit(5);
+		return packet;
 	}
 
 	/// <summary>
@@ -471,11 +471,11 @@ public partial class EntityManager : MonoBehaviour
 	/// </summary>
 	public static byte[] PrepareEntityEffectPacket(uint parentID, byte effectType)
 	{
-		byte[] array = new byte[6];
-		Array.Copy(BitConverter.GetBytes(parentID), 0, array, 0, 4);
-		array[4] = effectType;
-		array[5] = NetworkManager.InsertLevelPacketIDIntoUpperBit(5);
-		return array;
+		byte[] packet = new byte[6];
+		Array.Copy(BitConverter.GetBytes(parentID), 0, packet, 0, 4);
+		packet[4] = effectType;
+		packet[5] = NetworkManager.InsertLevelPacketIDIntoUpperBit(5);
+		return packet;
 	}
 
 	/// <summary>
@@ -692,31 +692,31 @@ public partial class EntityManager : MonoBehaviour
 	{
 		if (sync)
 		{
-			TNObject component = parent.GetComponent<TNObject>();
-			uint num = 0U;
-			if (component != null)
+			TNObject parentTnObject = parent.GetComponent<TNObject>();
+			uint parentUid = 0U;
+			if (parentTnObject != null)
 			{
-				num = component.uid;
+				parentUid = parentTnObject.uid;
 			}
-			NetworkManager.Instance.SendBasicMessage(false, NetworkManager.SendTarget.Others, null, EntityManager.PrepareEntityEffectPacket(num, position, direction, EntityManager.BloodEffectType(arterialSpray, bloodType)), 52);
+			NetworkManager.Instance.SendBasicMessage(false, NetworkManager.SendTarget.Others, null, EntityManager.PrepareEntityEffectPacket(parentUid, position, direction, EntityManager.BloodEffectType(arterialSpray, bloodType)), 52);
 		}
-		GameObject gameObject = null;
-		if (!EntityManager.GetBloodEffectFromPool(arterialSpray ? BloodSpurtSoundBasic.BloodPoolType.Regular : BloodSpurtSoundBasic.BloodPoolType.RegularNoSpray, bloodType, out gameObject))
+		GameObject bloodEffect = null;
+		if (!EntityManager.GetBloodEffectFromPool(arterialSpray ? BloodSpurtSoundBasic.BloodPoolType.Regular : BloodSpurtSoundBasic.BloodPoolType.RegularNoSpray, bloodType, out bloodEffect))
 		{
 			// Pooled or new, the effect is offset 0.1 units along the direction. direction must be
 			// nonzero or LookRotation cannot build a rotation.
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(EntityManager.BloodEffectGameObject(arterialSpray, bloodType), position + direction * 0.1f, Quaternion.LookRotation(direction));
+			bloodEffect = UnityEngine.Object.Instantiate<GameObject>(EntityManager.BloodEffectGameObject(arterialSpray, bloodType), position + direction * 0.1f, Quaternion.LookRotation(direction));
 		}
 		else
 		{
-			gameObject.transform.SetPositionAndRotation(position + direction * 0.1f, Quaternion.LookRotation(direction));
+			bloodEffect.transform.SetPositionAndRotation(position + direction * 0.1f, Quaternion.LookRotation(direction));
 		}
 		if (removeCollision)
 		{
-			BloodCollision component2 = gameObject.GetComponent<BloodCollision>();
-			if (component2)
+			BloodCollision bloodCollision = bloodEffect.GetComponent<BloodCollision>();
+			if (bloodCollision)
 			{
-				UnityEngine.Object.Destroy(component2);
+				UnityEngine.Object.Destroy(bloodCollision);
 			}
 		}
 		if (parent)
@@ -726,9 +726,9 @@ public partial class EntityManager : MonoBehaviour
 			{
 				// The voxel element is given the effect's transform before the effect is parented,
 				// so it can find the wound later.
-				voxelElement.attachedBloodWouldEffect = gameObject.transform;
+				voxelElement.attachedBloodWouldEffect = bloodEffect.transform;
 			}
-			gameObject.transform.parent = parent;
+			bloodEffect.transform.parent = parent;
 		}
 	}
 
@@ -736,45 +736,45 @@ public partial class EntityManager : MonoBehaviour
 	{
 		if (sync)
 		{
-			TNObject component = parent.GetComponent<TNObject>();
-			uint num = 0U;
-			if (component != null)
+			TNObject parentTnObject = parent.GetComponent<TNObject>();
+			uint parentUid = 0U;
+			if (parentTnObject != null)
 			{
-				num = component.uid;
+				parentUid = parentTnObject.uid;
 			}
-			NetworkManager.Instance.SendBasicMessage(false, NetworkManager.SendTarget.Others, null, EntityManager.PrepareEntityEffectPacket(num, position, direction, EntityManager.BloodEffectTypeMinor(arterialSpray, bloodType)), 52);
+			NetworkManager.Instance.SendBasicMessage(false, NetworkManager.SendTarget.Others, null, EntityManager.PrepareEntityEffectPacket(parentUid, position, direction, EntityManager.BloodEffectTypeMinor(arterialSpray, bloodType)), 52);
 		}
-		GameObject gameObject = null;
-		if (!EntityManager.GetBloodEffectFromPool(arterialSpray ? BloodSpurtSoundBasic.BloodPoolType.Minor : BloodSpurtSoundBasic.BloodPoolType.MinorNoSpray, bloodType, out gameObject))
+		GameObject bloodEffect = null;
+		if (!EntityManager.GetBloodEffectFromPool(arterialSpray ? BloodSpurtSoundBasic.BloodPoolType.Minor : BloodSpurtSoundBasic.BloodPoolType.MinorNoSpray, bloodType, out bloodEffect))
 		{
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(EntityManager.BloodEffectGameObjectMinor(arterialSpray, bloodType), position + direction * 0.1f, Quaternion.LookRotation(direction));
+			bloodEffect = UnityEngine.Object.Instantiate<GameObject>(EntityManager.BloodEffectGameObjectMinor(arterialSpray, bloodType), position + direction * 0.1f, Quaternion.LookRotation(direction));
 		}
 		else
 		{
-			gameObject.transform.SetPositionAndRotation(position + direction * 0.1f, Quaternion.LookRotation(direction));
+			bloodEffect.transform.SetPositionAndRotation(position + direction * 0.1f, Quaternion.LookRotation(direction));
 		}
 		if (parent)
 		{
 			VoxelElement voxelElement;
 			if (VoxelElement.GetVoxelElementFromGameObject(parent.gameObject, out voxelElement))
 			{
-				voxelElement.attachedBloodWouldEffect = gameObject.transform;
+				voxelElement.attachedBloodWouldEffect = bloodEffect.transform;
 			}
-			gameObject.transform.parent = parent;
+			bloodEffect.transform.parent = parent;
 		}
 	}
 
 	public static void CreateLocalBloodPoolObject(BloodSpurtSoundBasic.BloodPoolType bloodPoolType, Vector3 position, Quaternion rotation)
 	{
-		GameObject gameObject = null;
+		GameObject bloodPool = null;
 		// Only Normal blood is pooled on this path. When the pool is empty, a new instance is
 		// created instead.
-		if (!EntityManager.GetBloodEffectFromPool(bloodPoolType, EntityManager.BloodType.Normal, out gameObject))
+		if (!EntityManager.GetBloodEffectFromPool(bloodPoolType, EntityManager.BloodType.Normal, out bloodPool))
 		{
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(EntityManager.BloodEffectGameObjectFromType(bloodPoolType), position, rotation);
+			bloodPool = UnityEngine.Object.Instantiate<GameObject>(EntityManager.BloodEffectGameObjectFromType(bloodPoolType), position, rotation);
 			return;
 		}
-		gameObject.transform.SetPositionAndRotation(position, rotation);
+		bloodPool.transform.SetPositionAndRotation(position, rotation);
 	}
 
 	public static void BloodExplosionEffect(Vector3 position, bool head = false, EntityManager.BloodType bloodType = EntityManager.BloodType.Normal)
