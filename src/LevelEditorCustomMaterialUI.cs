@@ -32,12 +32,12 @@ public class LevelEditorCustomMaterialUI : MonoBehaviour
 	{
 		// Visible only while painting rooms or editing a prop with a material, with a custom entry
 		// (index 10000 or more) selected in category 1.
-		bool flag = (LevelEditor.CurrentSubMode == LevelEditor.SubMode.PaintRooms || (LevelEditor.CurrentMainMode == LevelEditor.EditMode.Props && LevelEditor.Instance.DoesPropHaveMaterial())) && LevelEditorUI.Instance.selectorWindow.currentCategory == 1 && LevelEditorUI.Instance.selectorWindow.currentIndex >= 10000;
-		if (this.canvasGroup.blocksRaycasts && !flag)
+		bool shouldShow = (LevelEditor.CurrentSubMode == LevelEditor.SubMode.PaintRooms || (LevelEditor.CurrentMainMode == LevelEditor.EditMode.Props && LevelEditor.Instance.DoesPropHaveMaterial())) && LevelEditorUI.Instance.selectorWindow.currentCategory == 1 && LevelEditorUI.Instance.selectorWindow.currentIndex >= 10000;
+		if (this.canvasGroup.blocksRaycasts && !shouldShow)
 		{
 			this.Hide();
 		}
-		else if (!this.canvasGroup.blocksRaycasts && flag)
+		else if (!this.canvasGroup.blocksRaycasts && shouldShow)
 		{
 			this.Show();
 		}
@@ -68,20 +68,20 @@ public class LevelEditorCustomMaterialUI : MonoBehaviour
 			Color32 color = this.currentColour;
 			// Text is only replaced when it differs, so a field being typed into is not reset
 			// needlessly.
-			string text = (this.currentColour.r * 255f).ToString();
-			if (text != this.red.text)
+			string redText = (this.currentColour.r * 255f).ToString();
+			if (redText != this.red.text)
 			{
-				this.red.text = text;
+				this.red.text = redText;
 			}
-			string text2 = (this.currentColour.g * 255f).ToString();
-			if (text2 != this.green.text)
+			string greenText = (this.currentColour.g * 255f).ToString();
+			if (greenText != this.green.text)
 			{
-				this.green.text = text2;
+				this.green.text = greenText;
 			}
-			string text3 = (this.currentColour.b * 255f).ToString();
-			if (text3 != this.blue.text)
+			string blueText = (this.currentColour.b * 255f).ToString();
+			if (blueText != this.blue.text)
 			{
-				this.blue.text = text3;
+				this.blue.text = blueText;
 			}
 			LevelEditor.Instance.ugcLevel.customMaterials[LevelEditorUI.Instance.selectorWindow.currentIndex - 10000].r = color.r;
 			LevelEditor.Instance.ugcLevel.customMaterials[LevelEditorUI.Instance.selectorWindow.currentIndex - 10000].g = color.g;
@@ -157,50 +157,50 @@ public class LevelEditorCustomMaterialUI : MonoBehaviour
 			UGCLevel.CustomMaterial customMaterial = LevelEditor.Instance.ugcLevel.customMaterials[LevelEditorUI.Instance.selectorWindow.currentIndex - 10000];
 			if (this.specular.text != customMaterial.spec.ToString())
 			{
-				int num;
-				if (int.TryParse(this.specular.text, out num))
+				int specValue;
+				if (int.TryParse(this.specular.text, out specValue))
 				{
-					customMaterial.spec = (byte)Mathf.Clamp(num, 0, 255);
+					customMaterial.spec = (byte)Mathf.Clamp(specValue, 0, 255);
 					this.specular.text = customMaterial.spec.ToString();
-					this.specularSlider.value = (float)num;
+					this.specularSlider.value = (float)specValue;
 				}
 			}
 			if (this.smoothness.text != customMaterial.gloss.ToString())
 			{
-				int num2;
-				if (int.TryParse(this.smoothness.text, out num2))
+				int glossValue;
+				if (int.TryParse(this.smoothness.text, out glossValue))
 				{
-					customMaterial.gloss = (byte)Mathf.Clamp(num2, 0, 255);
+					customMaterial.gloss = (byte)Mathf.Clamp(glossValue, 0, 255);
 					this.smoothness.text = customMaterial.gloss.ToString();
-					this.smoothnessSlider.value = (float)num2;
+					this.smoothnessSlider.value = (float)glossValue;
 				}
 			}
 			if (this.red.text != customMaterial.r.ToString())
 			{
-				int num3;
-				if (int.TryParse(this.red.text, out num3))
+				int redValue;
+				if (int.TryParse(this.red.text, out redValue))
 				{
-					customMaterial.r = (byte)Mathf.Clamp(num3, 0, 255);
+					customMaterial.r = (byte)Mathf.Clamp(redValue, 0, 255);
 					this.red.text = customMaterial.r.ToString();
 					this.colourPicker.pickerGroup.alpha = 0f;
 				}
 			}
 			if (this.green.text != customMaterial.g.ToString())
 			{
-				int num4;
-				if (int.TryParse(this.green.text, out num4))
+				int greenValue;
+				if (int.TryParse(this.green.text, out greenValue))
 				{
-					customMaterial.g = (byte)Mathf.Clamp(num4, 0, 255);
+					customMaterial.g = (byte)Mathf.Clamp(greenValue, 0, 255);
 					this.green.text = customMaterial.g.ToString();
 					this.colourPicker.pickerGroup.alpha = 0f;
 				}
 			}
 			if (this.blue.text != customMaterial.b.ToString())
 			{
-				int num5;
-				if (int.TryParse(this.blue.text, out num5))
+				int blueValue;
+				if (int.TryParse(this.blue.text, out blueValue))
 				{
-					customMaterial.b = (byte)Mathf.Clamp(num5, 0, 255);
+					customMaterial.b = (byte)Mathf.Clamp(blueValue, 0, 255);
 					this.blue.text = customMaterial.b.ToString();
 					this.colourPicker.pickerGroup.alpha = 0f;
 				}
