@@ -472,19 +472,19 @@ public class EnemyTentacleMelee : EnemyBeneathMelee {
     /// </summary>
     protected void CheckPlayerHit2(float damageMultiplier, bool checkDirection) {
         if ( NetworkManager.IsSinglePlayerOrHost && target != null && !IsDeadOrWillDie() && isAttacking && !IsKnockedDown ) {
-            float num = leftHandPunchWeapon.damageAmountForEnemies * damageMultiplier;
-            float num2 = target.GetTargetAttackDistance() + (weapon ? weapon.extraWeaponRangeForEnemies : 0f) + extraAttackRange;
+            float punchDamage = leftHandPunchWeapon.damageAmountForEnemies * damageMultiplier;
+            float attackReach = target.GetTargetAttackDistance() + (weapon ? weapon.extraWeaponRangeForEnemies : 0f) + extraAttackRange;
             // Bit 0 and bit 1 are always set; bit 2 is set only when checkDirection is true.
             byte dirRequirementFlags = (byte) (((1) << 0) | ((true ? 1 : 0) << 1) | ((checkDirection ? 1 : 0) << 2));
 
-            EnemyAttackPlayer(num, num2, target != null && target.IsAPlayer(), 255, null);
+            EnemyAttackPlayer(punchDamage, attackReach, target != null && target.IsAPlayer(), 255, null);
             
             if ( NetworkManager.IsMultiplayer && target != null && target.IsAPlayer() ) {
                 // 9-byte payload laid out as EnemyAttackPlayerSync reads it. BitConverter uses the
                 // machine's byte order, so every peer must share that endianness.
                 byte[] data = new byte[9];
-                Array.Copy(BitConverter.GetBytes(num), 0, data, 0, 4);
-                Array.Copy(BitConverter.GetBytes(num2), 0, data, 4, 4);
+                Array.Copy(BitConverter.GetBytes(punchDamage), 0, data, 0, 4);
+                Array.Copy(BitConverter.GetBytes(attackReach), 0, data, 4, 4);
                 data[8] = dirRequirementFlags;
                 CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, 
                     null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyAttackPlayer, data);
@@ -513,8 +513,8 @@ public class EnemyTentacleMelee : EnemyBeneathMelee {
     }
 
     protected override void UnCull() {
-        int num = lodRenderers.Length;
-        for ( int i = 0; i < num; i = i + 1 ) {
+        int rendererCount = lodRenderers.Length;
+        for ( int i = 0; i < rendererCount; i = i + 1 ) {
             if ( lodRenderers[i] ) {
                 lodRenderers[i].enabled = true;
             }
@@ -543,15 +543,15 @@ public class EnemyTentacleMelee : EnemyBeneathMelee {
         if ( vemc && vemc.enabled ) {
             vemc.SetRendererVisibility(visible);
         } else {
-            int num = voxelElements.Length;
-            for ( int i = 0; i < num; i = i + 1 ) {
+            int voxelElementCount = voxelElements.Length;
+            for ( int i = 0; i < voxelElementCount; i = i + 1 ) {
                 VoxelElement voxelElement = voxelElements[i];
                 if ( voxelElement != null ) {
-                    Bodypart component = voxelElement.GetComponent<Bodypart>();
-                    if ( component && !component.severed ) {
-                        Renderer component2 = component.GetComponent<Renderer>();
-                        if ( component2 ) {
-                            component2.enabled = visible;
+                    Bodypart bodypart = voxelElement.GetComponent<Bodypart>();
+                    if ( bodypart && !bodypart.severed ) {
+                        Renderer bodypartRenderer = bodypart.GetComponent<Renderer>();
+                        if ( bodypartRenderer ) {
+                            bodypartRenderer.enabled = visible;
                         }
                     }
                 }
@@ -560,9 +560,9 @@ public class EnemyTentacleMelee : EnemyBeneathMelee {
     }
 
     private IEnumerator BoreWormExplodeEffect(float delay, Vector3 position) {
-        float num = delay;
-        while ( num > 0f ) {
-            num -= Time.deltaTime;
+        float timeLeft = delay;
+        while ( timeLeft > 0f ) {
+            timeLeft -= Time.deltaTime;
             yield return null;
         }
 
@@ -571,9 +571,9 @@ public class EnemyTentacleMelee : EnemyBeneathMelee {
     }
 
     private IEnumerator BoreWormExplodeSimpleEffect(float delay, Vector3 position) {
-        float num = delay;
-        while ( num > 0f ) {
-            num -= Time.deltaTime;
+        float timeLeft = delay;
+        while ( timeLeft > 0f ) {
+            timeLeft -= Time.deltaTime;
             yield return null;
         }
 
@@ -620,8 +620,8 @@ public class EnemyTentacleMelee : EnemyBeneathMelee {
                 fireTimeUntilBurn -= Time.deltaTime;
                 if ( fireTimeUntilBurn < 0f ) {
                     fireTimeUntilBurn = 1f;
-                    int num = voxelElements.Length;
-                    for ( int i = 0; i < num; i = i + 1 ) {
+                    int voxelElementCount = voxelElements.Length;
+                    for ( int i = 0; i < voxelElementCount; i = i + 1 ) {
                         if ( voxelElements[i] ) {
                             voxelElements[i].SetBurnOnOuterBlocks();
                         }
