@@ -184,8 +184,8 @@ public class BloodDecalsManager : MonoBehaviour
 		int count = DecalSystemsWithStoredData.Count;
 		// At most 100 stored-data systems are checked per frame; the read index persists so later
 		// frames continue round-robin.
-		int num = Mathf.Min(100, count);
-		for (int i = 0; i < num; i++)
+		int checkCount = Mathf.Min(100, count);
+		for (int i = 0; i < checkCount; i++)
 		{
 			if (DecalSystemsWithStoredDataReadIndex >= count)
 			{
@@ -208,18 +208,18 @@ public class BloodDecalsManager : MonoBehaviour
 
 	private PTTRDecalSystem SetupDecalMeshForOctreeZone(int zoneIndex, Vector3 zonePos)
 	{
-		int num = zoneIndex;
-		GameObject obj = Object.Instantiate(bloodDecalMeshPrefab);
-		obj.layer = base.gameObject.layer;
-		obj.transform.parent = base.transform;
-		PTTRDecalSystem pTTRDecalSystem = obj.GetComponent<PTTRDecalSystem>();
-		bloodDecalMeshes[num] = pTTRDecalSystem;
-		pTTRDecalSystem.Setup();
+		int meshIndex = zoneIndex;
+		GameObject decalMeshObject = Object.Instantiate(bloodDecalMeshPrefab);
+		decalMeshObject.layer = base.gameObject.layer;
+		decalMeshObject.transform.parent = base.transform;
+		PTTRDecalSystem zoneDecalSystem = decalMeshObject.GetComponent<PTTRDecalSystem>();
+		bloodDecalMeshes[meshIndex] = zoneDecalSystem;
+		zoneDecalSystem.Setup();
 		// The centre is the zone corner snapped from the hit point plus half a zone, so the box
 		// covers exactly that zone.
-		pTTRDecalSystem.SetBounds(new Bounds(Octree.ZonePositionToWorldPosition(Octree.WorldPositionToZonePosition(zonePos)) + Octree.HalfZoneSize, Octree.ZoneSize));
-		pTTRDecalSystem.normalOffset = 0.005f;
-		return pTTRDecalSystem;
+		zoneDecalSystem.SetBounds(new Bounds(Octree.ZonePositionToWorldPosition(Octree.WorldPositionToZonePosition(zonePos)) + Octree.HalfZoneSize, Octree.ZoneSize));
+		zoneDecalSystem.normalOffset = 0.005f;
+		return zoneDecalSystem;
 	}
 
 	public static void CreateDecal(Vector3 point, Vector3 normal, Collider otherCollider, Color colour, float size = -1f)
@@ -228,18 +228,18 @@ public class BloodDecalsManager : MonoBehaviour
 		{
 			return;
 		}
-		int num = Octree.WorldPositionToZoneIndex(point);
+		int zoneIndex = Octree.WorldPositionToZoneIndex(point);
 		// Points outside the octree give an out-of-range index and produce no decal.
-		if (num >= 0 && num < Octree.numZones)
+		if (zoneIndex >= 0 && zoneIndex < Octree.numZones)
 		{
-			PTTRDecalSystem pTTRDecalSystem = Instance.bloodDecalMeshes[num];
-			if (pTTRDecalSystem == null)
+			PTTRDecalSystem zoneDecalSystem = Instance.bloodDecalMeshes[zoneIndex];
+			if (zoneDecalSystem == null)
 			{
-				pTTRDecalSystem = Instance.SetupDecalMeshForOctreeZone(num, point);
+				zoneDecalSystem = Instance.SetupDecalMeshForOctreeZone(zoneIndex, point);
 			}
-			if (!pTTRDecalSystem.atCapacity)
+			if (!zoneDecalSystem.atCapacity)
 			{
-				CreateDecalInSystem(Instance.bloodDecalMeshes[num], point, normal, otherCollider.transform, colour, size);
+				CreateDecalInSystem(Instance.bloodDecalMeshes[zoneIndex], point, normal, otherCollider.transform, colour, size);
 			}
 		}
 	}
@@ -250,17 +250,17 @@ public class BloodDecalsManager : MonoBehaviour
 		{
 			return;
 		}
-		int num = Octree.WorldPositionToZoneIndex(point);
-		if (num >= 0 && num < Octree.numZones)
+		int zoneIndex = Octree.WorldPositionToZoneIndex(point);
+		if (zoneIndex >= 0 && zoneIndex < Octree.numZones)
 		{
-			PTTRDecalSystem pTTRDecalSystem = Instance.bloodDecalMeshes[num];
-			if (pTTRDecalSystem == null)
+			PTTRDecalSystem zoneDecalSystem = Instance.bloodDecalMeshes[zoneIndex];
+			if (zoneDecalSystem == null)
 			{
-				pTTRDecalSystem = Instance.SetupDecalMeshForOctreeZone(num, point);
+				zoneDecalSystem = Instance.SetupDecalMeshForOctreeZone(zoneIndex, point);
 			}
-			if (!pTTRDecalSystem.atCapacity)
+			if (!zoneDecalSystem.atCapacity)
 			{
-				pTTRDecalSystem.CreateDecal(otherCollider.transform, point, normal, tangent, size, colour);
+				zoneDecalSystem.CreateDecal(otherCollider.transform, point, normal, tangent, size, colour);
 			}
 		}
 	}
@@ -270,22 +270,22 @@ public class BloodDecalsManager : MonoBehaviour
 		// The tangent comes from whichever cross product with forward or up is longer, avoiding a
 		// near-zero tangent when the normal lies along one of those axes.
 		normal.Normalize();
-		Vector3 result = default(Vector3);
-		Vector3 result2 = default(Vector3);
-		PrideTor.CrossProductForwardWithV(ref result, normal);
-		PrideTor.CrossProductUpWithV(ref result2, normal);
-		if (result.sqrMagnitude < result2.sqrMagnitude)
+		Vector3 tangent = default(Vector3);
+		Vector3 upTangent = default(Vector3);
+		PrideTor.CrossProductForwardWithV(ref tangent, normal);
+		PrideTor.CrossProductUpWithV(ref upTangent, normal);
+		if (tangent.sqrMagnitude < upTangent.sqrMagnitude)
 		{
-			result.x = result2.x;
-			result.y = result2.y;
-			result.z = result2.z;
+			tangent.x = upTangent.x;
+			tangent.y = upTangent.y;
+			tangent.z = upTangent.z;
 		}
 		// A size of 0 or less picks a random width between the projector scale min and max x;
 		// either way half the width goes into all three axes, e.g. size 0.2 gives 0.1.
 		if (size <= 0f)
 		{
-			float num = Random.Range(Instance.m_DecalProjectorScaleMin.x, Instance.m_DecalProjectorScaleMax.x);
-			sizeVector.y = (sizeVector.x = num * 0.5f);
+			float width = Random.Range(Instance.m_DecalProjectorScaleMin.x, Instance.m_DecalProjectorScaleMax.x);
+			sizeVector.y = (sizeVector.x = width * 0.5f);
 			sizeVector.z = sizeVector.x;
 		}
 		else
@@ -294,8 +294,8 @@ public class BloodDecalsManager : MonoBehaviour
 			sizeVector.z = sizeVector.x;
 		}
 		// A random spin around the normal keeps repeated decals from lining up.
-		result = Quaternion.AngleAxis(Random.Range(0f, 360f), normal) * result;
-		decalSystem.CreateDecal(hitTransform, point, normal, result, sizeVector, colour);
+		tangent = Quaternion.AngleAxis(Random.Range(0f, 360f), normal) * tangent;
+		decalSystem.CreateDecal(hitTransform, point, normal, tangent, sizeVector, colour);
 	}
 
 	public static void AddModifiedDecalSystem(PTTRDecalSystem decalSystem)
@@ -317,11 +317,11 @@ public class BloodDecalsManager : MonoBehaviour
 		while (DecalJobsInPool > 0)
 		{
 			int decalJobPoolReadIndex = DecalJobPoolReadIndex;
-			int value = (decalJobPoolReadIndex + 1) % 300;
-			int num = Interlocked.CompareExchange(ref DecalJobPoolReadIndex, value, decalJobPoolReadIndex);
-			if (num == decalJobPoolReadIndex)
+			int nextIndex = (decalJobPoolReadIndex + 1) % 300;
+			int previousIndex = Interlocked.CompareExchange(ref DecalJobPoolReadIndex, nextIndex, decalJobPoolReadIndex);
+			if (previousIndex == decalJobPoolReadIndex)
 			{
-				DecalJob result = DecalJobPool[num];
+				DecalJob result = DecalJobPool[previousIndex];
 				Interlocked.Decrement(ref DecalJobsInPool);
 				return result;
 			}
@@ -335,19 +335,19 @@ public class BloodDecalsManager : MonoBehaviour
 
 	public static void AddJobToPool(DecalJob job)
 	{
-		int num;
+		int writeIndex;
 		while (true)
 		{
 			// The write slot is claimed the same way; the count rises only after the job is
 			// stored.
-			num = DecalJobPoolWriteIndex;
-			int value = (num + 1) % 300;
-			if (Interlocked.CompareExchange(ref DecalJobPoolWriteIndex, value, num) == num)
+			writeIndex = DecalJobPoolWriteIndex;
+			int nextIndex = (writeIndex + 1) % 300;
+			if (Interlocked.CompareExchange(ref DecalJobPoolWriteIndex, nextIndex, writeIndex) == writeIndex)
 			{
 				break;
 			}
 		}
-		DecalJobPool[num] = job;
+		DecalJobPool[writeIndex] = job;
 		Interlocked.Increment(ref DecalJobsInPool);
 	}
 }
