@@ -81,32 +81,32 @@ public class FinalMenuScrollerButton : FinalMenuElement, IPointerEnterHandler, I
 				this.originalLabels[i] = this.labels[i];
 			}
 		}
-		string text = LocalisationManager.Translate(this.originalLabel);
-		this.label = (this.forceUppercase ? text.ToUpper() : text);
+		string translatedLabel = LocalisationManager.Translate(this.originalLabel);
+		this.label = (this.forceUppercase ? translatedLabel.ToUpper() : translatedLabel);
 		for (int j = 0; j < this.originalLabels.Length; j++)
 		{
-			string text2 = "";
-			string text3 = this.originalLabels[j];
+			string suffix = "";
+			string labelKey = this.originalLabels[j];
 			// Only the prefix is translated and the rest is appended as is, e.g. "CHALLENGE 3"
 			// gives the translation of "CHALLENGE" plus " 3".
-			if (text3.StartsWith("CHALLENGE"))
+			if (labelKey.StartsWith("CHALLENGE"))
 			{
-				text2 = text3.Substring(9, text3.Length - 9);
-				text3 = "CHALLENGE";
+				suffix = labelKey.Substring(9, labelKey.Length - 9);
+				labelKey = "CHALLENGE";
 			}
-			else if (text3.StartsWith("SAVE STATE"))
+			else if (labelKey.StartsWith("SAVE STATE"))
 			{
-				text2 = text3.Substring(10, text3.Length - 10);
-				text3 = "SAVE STATE";
+				suffix = labelKey.Substring(10, labelKey.Length - 10);
+				labelKey = "SAVE STATE";
 			}
-			string text4 = LocalisationManager.Translate(text3) + text2;
+			string translatedOption = LocalisationManager.Translate(labelKey) + suffix;
 			if (this.forceUppercaseForOptions)
 			{
-				this.labels[j] = text4.ToUpper();
+				this.labels[j] = translatedOption.ToUpper();
 			}
 			else
 			{
-				this.labels[j] = text4;
+				this.labels[j] = translatedOption;
 			}
 		}
 		if (this.textHeaderLabel)
@@ -204,10 +204,10 @@ public class FinalMenuScrollerButton : FinalMenuElement, IPointerEnterHandler, I
 			}
 			this.previousHorizontalInput = axis;
 		}
-		float num = 1f;
-		if (this.highlighted && this.alpha < num)
+		float maxAlpha = 1f;
+		if (this.highlighted && this.alpha < maxAlpha)
 		{
-			this.alpha = Mathf.Clamp(this.alpha + Time.unscaledDeltaTime * this.fadeSpeed, 0f, num);
+			this.alpha = Mathf.Clamp(this.alpha + Time.unscaledDeltaTime * this.fadeSpeed, 0f, maxAlpha);
 			// Ease-out curve: alpha 0.5 shows as 1 - 0.5³ = 0.875. Unscaled time keeps fading
 			// while the game is paused.
 			this.canvasGroup.alpha = 1f - Mathf.Pow(1f - this.alpha, 3f);
@@ -222,9 +222,9 @@ public class FinalMenuScrollerButton : FinalMenuElement, IPointerEnterHandler, I
 		{
 			// With a controller, an arrow shows only while the row is highlighted and a step that
 			// way is possible.
-			if (this.highlighted && (this.index < this.labels.Length-1 || this.allowWrap) && this.alphaArrows[1] < num)
+			if (this.highlighted && (this.index < this.labels.Length-1 || this.allowWrap) && this.alphaArrows[1] < maxAlpha)
 			{
-				this.alphaArrows[1] = Mathf.Clamp(this.alphaArrows[1] + Time.unscaledDeltaTime * this.fadeSpeed, 0f, num);
+				this.alphaArrows[1] = Mathf.Clamp(this.alphaArrows[1] + Time.unscaledDeltaTime * this.fadeSpeed, 0f, maxAlpha);
 				this.rightButtonOn.alpha = 1f - Mathf.Pow(1f - this.alphaArrows[1], 3f);
 			}
 			else if ((!this.highlighted || (this.index >= this.labels.Length-1 && !this.allowWrap)) && this.alphaArrows[1] > 0f)
@@ -232,9 +232,9 @@ public class FinalMenuScrollerButton : FinalMenuElement, IPointerEnterHandler, I
 				this.alphaArrows[1] = Mathf.Clamp01(this.alphaArrows[1] - Time.unscaledDeltaTime * this.fadeSpeed);
 				this.rightButtonOn.alpha = 1f - Mathf.Pow(1f - this.alphaArrows[1], 3f);
 			}
-			if (this.highlighted && (this.index > 0 || this.allowWrap) && this.alphaArrows[0] < num)
+			if (this.highlighted && (this.index > 0 || this.allowWrap) && this.alphaArrows[0] < maxAlpha)
 			{
-				this.alphaArrows[0] = Mathf.Clamp(this.alphaArrows[0] + Time.unscaledDeltaTime * this.fadeSpeed, 0f, num);
+				this.alphaArrows[0] = Mathf.Clamp(this.alphaArrows[0] + Time.unscaledDeltaTime * this.fadeSpeed, 0f, maxAlpha);
 				this.leftButtonOn.alpha = 1f - Mathf.Pow(1f - this.alphaArrows[0], 3f);
 				// Returns end the method; nothing follows, so this only skips the fade-out check.
 				return;
@@ -249,9 +249,9 @@ public class FinalMenuScrollerButton : FinalMenuElement, IPointerEnterHandler, I
 		else
 		{
 			// With the mouse, hovering the left arrow shows that arrow and hides the right one.
-			if (this.highlighted && !this.arrowHovered[0] && this.alphaArrows[1] < num)
+			if (this.highlighted && !this.arrowHovered[0] && this.alphaArrows[1] < maxAlpha)
 			{
-				this.alphaArrows[1] = Mathf.Clamp(this.alphaArrows[1] + Time.unscaledDeltaTime * this.fadeSpeed, 0f, num);
+				this.alphaArrows[1] = Mathf.Clamp(this.alphaArrows[1] + Time.unscaledDeltaTime * this.fadeSpeed, 0f, maxAlpha);
 				this.rightButtonOn.alpha = 1f - Mathf.Pow(1f - this.alphaArrows[1], 3f);
 			}
 			else if ((!this.highlighted || this.arrowHovered[0]) && this.alphaArrows[1] > 0f)
@@ -259,9 +259,9 @@ public class FinalMenuScrollerButton : FinalMenuElement, IPointerEnterHandler, I
 				this.alphaArrows[1] = Mathf.Clamp01(this.alphaArrows[1] - Time.unscaledDeltaTime * this.fadeSpeed);
 				this.rightButtonOn.alpha = 1f - Mathf.Pow(1f - this.alphaArrows[1], 3f);
 			}
-			if (this.highlighted && this.arrowHovered[0] && this.alphaArrows[0] < num)
+			if (this.highlighted && this.arrowHovered[0] && this.alphaArrows[0] < maxAlpha)
 			{
-				this.alphaArrows[0] = Mathf.Clamp(this.alphaArrows[0] + Time.unscaledDeltaTime * this.fadeSpeed, 0f, num);
+				this.alphaArrows[0] = Mathf.Clamp(this.alphaArrows[0] + Time.unscaledDeltaTime * this.fadeSpeed, 0f, maxAlpha);
 				this.leftButtonOn.alpha = 1f - Mathf.Pow(1f - this.alphaArrows[0], 3f);
 				return;
 			}
@@ -311,7 +311,7 @@ public class FinalMenuScrollerButton : FinalMenuElement, IPointerEnterHandler, I
 	[SkipRename]
 	public bool SetToIndex(int newIndex, bool allowSound = true)
 	{
-		bool flag = true;
+		bool withinRange = true;
 		if (this.labels.Length != 0)
 		{
 			if (newIndex < 0 || newIndex >= this.labels.Length)
@@ -343,13 +343,13 @@ public class FinalMenuScrollerButton : FinalMenuElement, IPointerEnterHandler, I
 					{
 						FinalMenu.BackSound();
 					}
-					flag = false;
+					withinRange = false;
 				}
 			}
 			// text1 and text2 are used unchecked here, unlike in Setup and SetTranslations.
 			this.text1.text = this.labels[newIndex];
 			this.text2.text = this.labels[newIndex];
-			if (allowSound && flag && this.playClickSound)
+			if (allowSound && withinRange && this.playClickSound)
 			{
 				FinalMenu.SelectSound();
 			}
@@ -362,7 +362,7 @@ public class FinalMenuScrollerButton : FinalMenuElement, IPointerEnterHandler, I
 			this.rightButtonOff.blocksRaycasts = (newIndex < this.labels.Length - 1 || this.allowWrap);
 			this.index = newIndex;
 		}
-		return flag;
+		return withinRange;
 	}
 
 	public void OnPointerEnter(PointerEventData eventData)
