@@ -58,12 +58,12 @@ public class VoxelEnemy : MonoBehaviour
     /// </summary>
     public void CreateElements()
     {
-        int num = elements.Length;
+        int elementCount = elements.Length;
         // Old instances go first so the new array never mixes two generations.
         DestroyElementInstances();
-        elementInstances = new VoxelElement[num];
-        int num2 = -1;
-        bool[] array = null;
+        elementInstances = new VoxelElement[elementCount];
+        int altElementCount = -1;
+        bool[] useAltAsset = null;
         // Both limits at zero or above switch to the capped mode, where only elements picked here
         // may use an alternative asset.
         if (minAltVoxelElements >= 0 && maxAltVoxelElements >= 0)
@@ -81,19 +81,19 @@ public class VoxelEnemy : MonoBehaviour
             }
             // The upper bound is exclusive for ints, hence the +1. Picks may land on the same
             // slot, so fewer elements than the count can be flagged.
-            num2 = UnityEngine.Random.Range(minAltVoxelElements, maxAltVoxelElements + 1);
-            array = new bool[num];
-            for (int i = 0; i < num2; i++)
+            altElementCount = UnityEngine.Random.Range(minAltVoxelElements, maxAltVoxelElements + 1);
+            useAltAsset = new bool[elementCount];
+            for (int i = 0; i < altElementCount; i++)
             {
-                array[UnityEngine.Random.Range(0, num)] = true;
+                useAltAsset[UnityEngine.Random.Range(0, elementCount)] = true;
             }
         }
-        for (int j = 0; j < num; j++)
+        for (int j = 0; j < elementCount; j++)
         {
             VoxelAsset voxelAsset = elements[j].voxelAsset;
-            if (num2 >= 0)
+            if (altElementCount >= 0)
             {
-                if (array[j] && elements[j].altVoxelAssets != null && elements[j].altVoxelAssets.Length != 0)
+                if (useAltAsset[j] && elements[j].altVoxelAssets != null && elements[j].altVoxelAssets.Length != 0)
                 {
                     if (Application.isPlaying && enemy != null)
                     {
@@ -108,8 +108,8 @@ public class VoxelEnemy : MonoBehaviour
                             UnityEngine.Random.InitState(Mathf.Abs((int)DateTime.Now.Ticks * (j + 1)));
                         }
                     }
-                    int num3 = UnityEngine.Random.Range(0, elements[j].altVoxelAssets.Length);
-                    voxelAsset = elements[j].altVoxelAssets[num3];
+                    int altIndex = UnityEngine.Random.Range(0, elements[j].altVoxelAssets.Length);
+                    voxelAsset = elements[j].altVoxelAssets[altIndex];
                     // A null entry in the alternatives falls back to the default asset.
                     if (voxelAsset == null)
                     {
@@ -133,10 +133,10 @@ public class VoxelEnemy : MonoBehaviour
                 // Range includes one extra slot: 0 keeps the default asset and n picks
                 // altVoxelAssets[n - 1]. With 2 alternatives each outcome has a one in three
                 // chance.
-                int num4 = UnityEngine.Random.Range(0, elements[j].altVoxelAssets.Length + 1);
-                if (num4 > 0)
+                int assetChoice = UnityEngine.Random.Range(0, elements[j].altVoxelAssets.Length + 1);
+                if (assetChoice > 0)
                 {
-                    voxelAsset = elements[j].altVoxelAssets[num4 - 1];
+                    voxelAsset = elements[j].altVoxelAssets[assetChoice - 1];
                     if (voxelAsset == null)
                     {
                         voxelAsset = elements[j].voxelAsset;
@@ -200,8 +200,8 @@ public class VoxelEnemy : MonoBehaviour
     {
         if (elementInstances != null)
         {
-            int num = elementInstances.Length;
-            for (int i = 0; i < num; i++)
+            int instanceCount = elementInstances.Length;
+            for (int i = 0; i < instanceCount; i++)
             {
                 if ((bool)elementInstances[i])
                 {
