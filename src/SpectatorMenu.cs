@@ -91,36 +91,36 @@ public class SpectatorMenu : MonoBehaviour, IPointerEnterHandler, IEventSystemHa
 		{
 			if (NetworkManager.IsMultiplayer && GameManager.IsDead && !GameManager.HasWon && !GameManager.AllDead && spectatingPlayer != null)
 			{
-				Vector3 position = spectatingPlayer.spectatorCameraClose.position;
+				Vector3 cameraPoint = spectatingPlayer.spectatorCameraClose.position;
 				if ((bool)spectatingPlayer.headTransform)
 				{
 					// Casts from a point slightly above the head toward the close camera point. If
 					// static geometry is in the way, the camera target is moved to the head point
 					// so it does not sit inside a wall.
-					Vector3 vector = spectatingPlayer.headTransform.position + HeadCenterOffset;
-					Vector3 vector2 = position - vector;
-					float magnitude = vector2.magnitude;
-					vector2 /= magnitude;
-					if (Physics.Raycast(vector, vector2, magnitude, LayerManager.StaticDefaultMask))
+					Vector3 headPoint = spectatingPlayer.headTransform.position + HeadCenterOffset;
+					Vector3 toCamera = cameraPoint - headPoint;
+					float cameraDistance = toCamera.magnitude;
+					toCamera /= cameraDistance;
+					if (Physics.Raycast(headPoint, toCamera, cameraDistance, LayerManager.StaticDefaultMask))
 					{
-						position = vector;
+						cameraPoint = headPoint;
 					}
 				}
 				// Updated every frame while spectating, so it always holds the watched player's
 				// latest position.
 				CameraManager.LastSpectatedPlayerPosition = spectatingPlayer.GetTargetPosition();
-				CameraManager.LerpCameraPosition(CameraManager.FindValidCameraPoint(position, spectatingPlayer.spectatorCamera.position), spectatingPlayer.spectatorCamera.rotation, 3f);
+				CameraManager.LerpCameraPosition(CameraManager.FindValidCameraPoint(cameraPoint, spectatingPlayer.spectatorCamera.position), spectatingPlayer.spectatorCamera.rotation, 3f);
 			}
 			// Fades in at 5 per second (0.3 to 1 in about 0.14 s) and out at 0.35 per second (1 to
 			// 0.3 in 2 s).
-			float num = (pointerInside ? 1f : 0.3f);
-			if (alpha < num)
+			float targetAlpha = (pointerInside ? 1f : 0.3f);
+			if (alpha < targetAlpha)
 			{
-				alpha = Mathf.MoveTowards(alpha, num, Time.deltaTime * 5f);
+				alpha = Mathf.MoveTowards(alpha, targetAlpha, Time.deltaTime * 5f);
 			}
-			else if (alpha > num)
+			else if (alpha > targetAlpha)
 			{
-				alpha = Mathf.MoveTowards(alpha, num, Time.deltaTime * 0.35f);
+				alpha = Mathf.MoveTowards(alpha, targetAlpha, Time.deltaTime * 0.35f);
 			}
 			if (canvasGroup.alpha != alpha)
 			{
@@ -164,22 +164,22 @@ public class SpectatorMenu : MonoBehaviour, IPointerEnterHandler, IEventSystemHa
 	/// </summary>
 	private void SetSpectatingPlayer(int newIndex)
 	{
-		int num = NetworkManager.Instance.GetNumOtherLivingPlayers() - 1;
-		if (num < 0)
+		int lastIndex = NetworkManager.Instance.GetNumOtherLivingPlayers() - 1;
+		if (lastIndex < 0)
 		{
-			num = 0;
+			lastIndex = 0;
 		}
 		spectatingPlayerIndex = newIndex;
 		if (spectatingPlayerIndex < 0)
 		{
-			spectatingPlayerIndex = num;
+			spectatingPlayerIndex = lastIndex;
 		}
-		else if (spectatingPlayerIndex > num)
+		else if (spectatingPlayerIndex > lastIndex)
 		{
 			spectatingPlayerIndex = 0;
 		}
 		NetPlayerModel netPlayerModel = null;
-		int num2 = 0;
+		int livingIndex = 0;
 		// Counts with the same filter as GetNumOtherLivingPlayers, so the index lines up with the
 		// range computed above.
 		for (int i = 0; i < NetworkManager.Instance.numPlayers; i++)
@@ -187,11 +187,11 @@ public class SpectatorMenu : MonoBehaviour, IPointerEnterHandler, IEventSystemHa
 			NetworkManager.NetPlayer netPlayer = NetworkManager.Instance.connectedPlayers[i];
 			if (netPlayer != null && !netPlayer.self && !netPlayer.IsDead())
 			{
-				if (num2 == spectatingPlayerIndex)
+				if (livingIndex == spectatingPlayerIndex)
 				{
 					netPlayerModel = netPlayer.netPlayerModel;
 				}
-				num2++;
+				livingIndex++;
 			}
 		}
 		if (netPlayerModel != spectatingPlayer)
