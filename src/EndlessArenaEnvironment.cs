@@ -141,16 +141,16 @@ public class EndlessArenaEnvironment : MonoBehaviour
 	/// </summary>
 	private void SetToTime(float t)
 	{
-		int num = Mathf.FloorToInt(t * 4f);
-		int num2 = (num + 1) % 4;
-		EnviroSettings enviroSettings = settings[num];
-		EnviroSettings enviroSettings2 = settings[num2];
+		int fromIndex = Mathf.FloorToInt(t * 4f);
+		int toIndex = (fromIndex + 1) % 4;
+		EnviroSettings fromSettings = settings[fromIndex];
+		EnviroSettings toSettings = settings[toIndex];
 		t = t * 4f % 1f;
-		sunLight.transform.rotation = Quaternion.Slerp(Quaternion.Euler(enviroSettings.sunRotation), Quaternion.Euler(enviroSettings2.sunRotation), t);
+		sunLight.transform.rotation = Quaternion.Slerp(Quaternion.Euler(fromSettings.sunRotation), Quaternion.Euler(toSettings.sunRotation), t);
 		// Keeps the sun 1000 units back along its own direction, so its position always matches
 		// its rotation.
 		sunLight.transform.position = sunLight.transform.forward * -1000f;
-		sunLight.intensity = Mathf.Lerp(enviroSettings.sunIntensity, enviroSettings2.sunIntensity, t);
+		sunLight.intensity = Mathf.Lerp(fromSettings.sunIntensity, toSettings.sunIntensity, t);
 		// Shadows fade in from zero strength at intensity 0.4 to full strength at intensity 1. At
 		// 0.4 or below they are switched off entirely.
 		sunLight.shadowStrength = PrideTor.InverseLerpClamped(0.4f, 1f, sunLight.intensity);
@@ -166,10 +166,10 @@ public class EndlessArenaEnvironment : MonoBehaviour
 		{
 			nightLight.shadows = LightShadows.Soft;
 		}
-		RenderSettings.fogDensity = Mathf.Lerp(enviroSettings.fogDensity, enviroSettings2.fogDensity, t);
-		Color ambientSkyColor = Color.Lerp(enviroSettings.ambientSkyColour, enviroSettings2.ambientSkyColour, t);
-		Color ambientEquatorColor = Color.Lerp(enviroSettings.ambientEquatorColour, enviroSettings2.ambientEquatorColour, t);
-		Color ambientGroundColor = Color.Lerp(enviroSettings.ambientGroundColour, enviroSettings2.ambientGroundColour, t);
+		RenderSettings.fogDensity = Mathf.Lerp(fromSettings.fogDensity, toSettings.fogDensity, t);
+		Color ambientSkyColor = Color.Lerp(fromSettings.ambientSkyColour, toSettings.ambientSkyColour, t);
+		Color ambientEquatorColor = Color.Lerp(fromSettings.ambientEquatorColour, toSettings.ambientEquatorColour, t);
+		Color ambientGroundColor = Color.Lerp(fromSettings.ambientGroundColour, toSettings.ambientGroundColour, t);
 		RenderSettings.ambientSkyColor = ambientSkyColor;
 		RenderSettings.ambientEquatorColor = ambientEquatorColor;
 		RenderSettings.ambientGroundColor = ambientGroundColor;
@@ -177,10 +177,10 @@ public class EndlessArenaEnvironment : MonoBehaviour
 
 	public void SetRainAmount()
 	{
-		float num = Time.deltaTime * rainChangeSpeed;
+		float scaledDeltaTime = Time.deltaTime * rainChangeSpeed;
 		// Rain eases toward its goal at 0.1 per second times rainChangeSpeed, so going from 0 to 1
 		// takes 10 seconds at the default speed.
-		rainAmount = Mathf.MoveTowards(rainAmount, goalRainAmount, 0.1f * num);
+		rainAmount = Mathf.MoveTowards(rainAmount, goalRainAmount, 0.1f * scaledDeltaTime);
 		rain1Emitter.rateOverTimeMultiplier = rainAmount * 2000f;
 		rain2Emitter.rateOverTimeMultiplier = rainAmount * 2000f;
 		// The music manager is only notified on frames where the rain amount actually changed.
@@ -189,22 +189,22 @@ public class EndlessArenaEnvironment : MonoBehaviour
 			rainVolume = rainAmount;
 			PTTRMusicManager.SetRain(rainAmount);
 		}
-		float num2 = windAmount;
+		float previousWindAmount = windAmount;
 		// Wind follows the same goal and rate as rain. It scales the cloth animation speed between
 		// minWind and maxWind.
-		windAmount = Mathf.MoveTowards(windAmount, goalRainAmount, 0.1f * num);
-		if (num2 != windAmount)
+		windAmount = Mathf.MoveTowards(windAmount, goalRainAmount, 0.1f * scaledDeltaTime);
+		if (previousWindAmount != windAmount)
 		{
 			PTTRMusicManager.SetWind(windAmount);
 		}
-		float num3 = Mathf.Lerp(minWind, maxWind, windAmount);
-		windTime += Time.deltaTime * num3;
+		float windSpeed = Mathf.Lerp(minWind, maxWind, windAmount);
+		windTime += Time.deltaTime * windSpeed;
 		cloth1Material.SetFloat("_WindTime", windTime);
 		cloth2Material.SetFloat("_WindTime", windTime);
-		float value = goalRainAmount;
+		float puddleTarget = goalRainAmount;
 		// Puddles form at 0.02 per second and dry at 0.005 per second, so drying takes four times
 		// as long as forming.
-		puddleAmount = Mathf.MoveTowards(puddleAmount, value, ((!(value > puddleAmount)) ? 0.005f : 0.02f) * num);
+		puddleAmount = Mathf.MoveTowards(puddleAmount, puddleTarget, ((!(puddleTarget > puddleAmount)) ? 0.005f : 0.02f) * scaledDeltaTime);
 		floorMaterial.SetFloat("_GlossMapScale", puddleAmount);
 	}
 
