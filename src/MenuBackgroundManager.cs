@@ -41,10 +41,10 @@ public class MenuBackgroundManager : MonoBehaviour
 		this.screenOverlay2.texture2 = this.renderTexture2;
 		// All per-scene arrays are sized from the prefab key list. A scene index is therefore a
 		// position in pauseMenuScenePrefabsStrings.
-		int num = this.pauseMenuScenePrefabsStrings.Length;
-		this.resourceRequests = new ResourceRequest[num];
-		this.pauseMenuScenes = new PausedMenuScene[num];
-		this.pauseMenuAssets = new PausedMenuSceneAssets[num];
+		int sceneCount = this.pauseMenuScenePrefabsStrings.Length;
+		this.resourceRequests = new ResourceRequest[sceneCount];
+		this.pauseMenuScenes = new PausedMenuScene[sceneCount];
+		this.pauseMenuAssets = new PausedMenuSceneAssets[sceneCount];
 		// Zeroes the bone globals so shaders that read them get defined values while no rig has
 		// set them. zeroArray holds 32 entries.
 		Shader.SetGlobalVectorArray("_BonesPos", MenuBackgroundManager.zeroArray);
@@ -75,11 +75,11 @@ public class MenuBackgroundManager : MonoBehaviour
 
 		await UniTask.Yield(); 
 				
-		PausedMenuScene pausedMenuScene1 = this.pauseMenuScenes[sceneIndex];
-		RenderSettings.ambientSkyColor = pausedMenuScene1.sceneSkyColour;
-		RenderSettings.ambientEquatorColor = pausedMenuScene1.sceneEquatorColour;
-		RenderSettings.ambientGroundColor = pausedMenuScene1.sceneGroundColour;
-		RenderSettings.fogColor = pausedMenuScene1.fogColour;
+		PausedMenuScene startScene = this.pauseMenuScenes[sceneIndex];
+		RenderSettings.ambientSkyColor = startScene.sceneSkyColour;
+		RenderSettings.ambientEquatorColor = startScene.sceneEquatorColour;
+		RenderSettings.ambientGroundColor = startScene.sceneGroundColour;
+		RenderSettings.fogColor = startScene.fogColour;
 		MenuBackgroundManager.DisplayBackground(sceneIndex, true, 0.4f);			
 		int numPauseMenuScenePrefabs = this.pauseMenuScenePrefabsStrings.Length;
 
@@ -114,11 +114,11 @@ public class MenuBackgroundManager : MonoBehaviour
 
 		this.CreateBGFromPrefab(sceneIndex, obj);
 
-		PausedMenuScene pausedMenuScene1 = this.pauseMenuScenes[sceneIndex];
-		RenderSettings.ambientSkyColor = pausedMenuScene1.sceneSkyColour;
-		RenderSettings.ambientEquatorColor = pausedMenuScene1.sceneEquatorColour;
-		RenderSettings.ambientGroundColor = pausedMenuScene1.sceneGroundColour;
-		RenderSettings.fogColor = pausedMenuScene1.fogColour;
+		PausedMenuScene startScene = this.pauseMenuScenes[sceneIndex];
+		RenderSettings.ambientSkyColor = startScene.sceneSkyColour;
+		RenderSettings.ambientEquatorColor = startScene.sceneEquatorColour;
+		RenderSettings.ambientGroundColor = startScene.sceneGroundColour;
+		RenderSettings.fogColor = startScene.fogColour;
 		MenuBackgroundManager.DisplayBackground(sceneIndex, true, 0.4f);
 		int numPauseMenuScenePrefabs = this.pauseMenuScenePrefabsStrings.Length;
 
@@ -162,11 +162,11 @@ public class MenuBackgroundManager : MonoBehaviour
 		}
 		this.CreateBGFromPrefab(sceneIndex, prefab);
 		yield return null;
-		PausedMenuScene pausedMenuScene1 = this.pauseMenuScenes[sceneIndex];
-		RenderSettings.ambientSkyColor = pausedMenuScene1.sceneSkyColour;
-		RenderSettings.ambientEquatorColor = pausedMenuScene1.sceneEquatorColour;
-		RenderSettings.ambientGroundColor = pausedMenuScene1.sceneGroundColour;
-		RenderSettings.fogColor = pausedMenuScene1.fogColour;
+		PausedMenuScene startScene = this.pauseMenuScenes[sceneIndex];
+		RenderSettings.ambientSkyColor = startScene.sceneSkyColour;
+		RenderSettings.ambientEquatorColor = startScene.sceneEquatorColour;
+		RenderSettings.ambientGroundColor = startScene.sceneGroundColour;
+		RenderSettings.fogColor = startScene.fogColour;
 		MenuBackgroundManager.DisplayBackground(sceneIndex, true, 0.4f);
 		yield return null;
 		int numPauseMenuScenePrefabs = this.pauseMenuScenePrefabsStrings.Length;
@@ -176,9 +176,9 @@ public class MenuBackgroundManager : MonoBehaviour
 			{
 				// Spawns each scene at the y = 100 parking height. CreateBGFromPrefab sets the
 				// same position again.
-				var task2 = Addressables.InstantiateAsync(this.pauseMenuScenePrefabsStrings[i], new Vector3(0f, 100f, 0f), Quaternion.identity);
-				yield return task2;
-				prefab = task2.Result;
+				var sceneTask = Addressables.InstantiateAsync(this.pauseMenuScenePrefabsStrings[i], new Vector3(0f, 100f, 0f), Quaternion.identity);
+				yield return sceneTask;
+				prefab = sceneTask.Result;
 				if (this.destroyed)
 				{
 					Addressables.ReleaseInstance(prefab);
@@ -201,8 +201,8 @@ public class MenuBackgroundManager : MonoBehaviour
 		this.destroyed = true;
 		if (this.pauseMenuScenes != null)
 		{
-			int num = this.pauseMenuScenes.Length;
-			for (int i = 0; i < num; i++)
+			int sceneCount = this.pauseMenuScenes.Length;
+			for (int i = 0; i < sceneCount; i++)
 			{
 				if (this.pauseMenuScenes[i])
 				{
@@ -339,9 +339,9 @@ public class MenuBackgroundManager : MonoBehaviour
 		{
 			// Alpha drops by deltaTime each frame. From alpha 1 the placeholder is gone after
 			// about one second. It only starts once some backdrop has been shown.
-			float num = Mathf.Clamp01(this.placeholderCanvasGroup.alpha - Time.deltaTime);
-			this.placeholderCanvasGroup.alpha = num;
-			if (num <= 0f)
+			float placeholderAlpha = Mathf.Clamp01(this.placeholderCanvasGroup.alpha - Time.deltaTime);
+			this.placeholderCanvasGroup.alpha = placeholderAlpha;
+			if (placeholderAlpha <= 0f)
 			{
 				this.showingPlaceholder = false;
 				UnityEngine.Object.Destroy(this.placeholderCanvasGroup.gameObject);
@@ -485,11 +485,11 @@ public class MenuBackgroundManager : MonoBehaviour
 		pausedMenuScene.postVolume.priority = 2f;
 		// Any scene already in the incoming slot is dropped, so a new request replaces a crossfade
 		// in progress.
-		int num = MenuBackgroundManager.Instance.NextBackgroundSceneIndex();
-		if (num >= 0)
+		int nextSceneIndex = MenuBackgroundManager.Instance.NextBackgroundSceneIndex();
+		if (nextSceneIndex >= 0)
 		{
-			MenuBackgroundManager.Instance.pauseMenuScenes[num].sceneCamera.gameObject.SetActive(false);
-			MenuBackgroundManager.Instance.pauseMenuScenes[num].sceneCamera.targetTexture = null;
+			MenuBackgroundManager.Instance.pauseMenuScenes[nextSceneIndex].sceneCamera.gameObject.SetActive(false);
+			MenuBackgroundManager.Instance.pauseMenuScenes[nextSceneIndex].sceneCamera.targetTexture = null;
 			if (!MenuBackgroundManager.Instance.currentCamera1)
 			{
 				MenuBackgroundManager.Instance.camera1BackgroundSceneIndex = -1;
