@@ -50,9 +50,9 @@ public class EnemyStickTo : MonoBehaviour
 			return;
 		}
 		VoxelElement[] voxelElements = enemy.GetVoxelElements();
-		int num = voxelElements.Length;
+		int elementCount = voxelElements.Length;
 		Ray ray = new Ray(base.transform.position, base.transform.forward);
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < elementCount; i++)
 		{
 			VoxelElement voxelElement = voxelElements[i];
 			if (!voxelElement || voxelElement.stuck || (!voxelElement.bodyPart || !voxelElement.bodyPart.enemy || voxelElement.bodyPart.severed))
@@ -69,10 +69,10 @@ public class EnemyStickTo : MonoBehaviour
 			if ((bool)collider && collider.Raycast(ray, out var _, rayVersionLength))
 			{
 				Stick(voxelElement);
-				Vector3 vector = base.transform.TransformPoint(bloodPosition);
+				Vector3 bloodPoint = base.transform.TransformPoint(bloodPosition);
 				if (doBloodWound)
 				{
-					EntityManager.BluntWoundEffectMinor(base.transform, vector, base.transform.forward, voxelElement.bodyPart.ShouldSprayBlood(), voxelElement.bodyPart.bloodType, NetworkManager.IsMultiplayerAndHost);
+					EntityManager.BluntWoundEffectMinor(base.transform, bloodPoint, base.transform.forward, voxelElement.bodyPart.ShouldSprayBlood(), voxelElement.bodyPart.bloodType, NetworkManager.IsMultiplayerAndHost);
 				}
 				// Without a damager the loop ends after the first stick; with one it reports the
 				// hit and returns.
@@ -80,7 +80,7 @@ public class EnemyStickTo : MonoBehaviour
 				{
 					break;
 				}
-				damager.EnemyStuck(voxelElement.bodyPart.enemy, vector);
+				damager.EnemyStuck(voxelElement.bodyPart.enemy, bloodPoint);
 				return;
 			}
 		}
@@ -92,43 +92,43 @@ public class EnemyStickTo : MonoBehaviour
 		{
 			return;
 		}
-		VoxelElement componentInParent = other.GetComponentInParent<VoxelElement>();
-		bool flag = componentInParent != null;
-		if (flag && !componentInParent.stuck && (bool)componentInParent.bodyPart && (bool)componentInParent.bodyPart.enemy && !componentInParent.bodyPart.severed)
+		VoxelElement hitElement = other.GetComponentInParent<VoxelElement>();
+		bool hitVoxelElement = hitElement != null;
+		if (hitVoxelElement && !hitElement.stuck && (bool)hitElement.bodyPart && (bool)hitElement.bodyPart.enemy && !hitElement.bodyPart.severed)
 		{
-			Enemy enemy = componentInParent.bodyPart.enemy;
+			Enemy hitEnemy = hitElement.bodyPart.enemy;
 			Vector3 point = base.transform.TransformPoint(bloodPosition);
-			bool flag2 = damager != null;
+			bool hasDamager = damager != null;
 			// Enemies that cannot be knocked down only take a wound when a damager is present, and
 			// are never pinned.
-			if (componentInParent.bodyPart.enemy.canBeKnockedDown)
+			if (hitElement.bodyPart.enemy.canBeKnockedDown)
 			{
-				Stick(componentInParent);
+				Stick(hitElement);
 				// Each enemy gets at most one wound every 4 seconds from any pin.
-				if (doBloodWound && enemy.lastStickToWound < Time.time - 4f)
+				if (doBloodWound && hitEnemy.lastStickToWound < Time.time - 4f)
 				{
-					EntityManager.BluntWoundEffectMinor(base.transform, point, base.transform.forward, componentInParent.bodyPart.ShouldSprayBlood(), componentInParent.bodyPart.bloodType, NetworkManager.IsMultiplayerAndHost);
-					enemy.lastStickToWound = Time.time;
+					EntityManager.BluntWoundEffectMinor(base.transform, point, base.transform.forward, hitElement.bodyPart.ShouldSprayBlood(), hitElement.bodyPart.bloodType, NetworkManager.IsMultiplayerAndHost);
+					hitEnemy.lastStickToWound = Time.time;
 				}
 			}
-			else if (flag2 && doBloodWound && enemy.lastStickToWound < Time.time - 4f)
+			else if (hasDamager && doBloodWound && hitEnemy.lastStickToWound < Time.time - 4f)
 			{
-				EntityManager.BluntWoundEffectMinor(componentInParent.bodyPart.transform, point, base.transform.forward, componentInParent.bodyPart.ShouldSprayBlood(), componentInParent.bodyPart.bloodType, NetworkManager.IsMultiplayerAndHost);
-				enemy.lastStickToWound = Time.time;
+				EntityManager.BluntWoundEffectMinor(hitElement.bodyPart.transform, point, base.transform.forward, hitElement.bodyPart.ShouldSprayBlood(), hitElement.bodyPart.bloodType, NetworkManager.IsMultiplayerAndHost);
+				hitEnemy.lastStickToWound = Time.time;
 			}
-			if (flag2)
+			if (hasDamager)
 			{
-				damager.EnemyStuck(componentInParent.bodyPart.enemy, point);
+				damager.EnemyStuck(hitElement.bodyPart.enemy, point);
 			}
 		}
-		else if (!flag)
+		else if (!hitVoxelElement)
 		{
 			// A hit on the enemy's own collider instead of a body part turns on its proximity
 			// collision.
-			Enemy component = other.GetComponent<Enemy>();
-			if ((bool)component)
+			Enemy otherEnemy = other.GetComponent<Enemy>();
+			if ((bool)otherEnemy)
 			{
-				component.ForceEnableProximityCollision();
+				otherEnemy.ForceEnableProximityCollision();
 			}
 		}
 	}
