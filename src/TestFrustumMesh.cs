@@ -16,25 +16,25 @@ public class TestFrustumMesh : MonoBehaviour
 
 	private void Start()
 	{
-		Vector3 normalized = new Vector3(-1f, 1f, 1f).normalized;
-		Vector3 normalized2 = new Vector3(1f, 1f, 1f).normalized;
-		Vector3 normalized3 = new Vector3(-1f, -1f, 1f).normalized;
-		Vector3 normalized4 = new Vector3(1f, -1f, 1f).normalized;
+		Vector3 topLeftDir = new Vector3(-1f, 1f, 1f).normalized;
+		Vector3 topRightDir = new Vector3(1f, 1f, 1f).normalized;
+		Vector3 bottomLeftDir = new Vector3(-1f, -1f, 1f).normalized;
+		Vector3 bottomRightDir = new Vector3(1f, -1f, 1f).normalized;
 		// Scaling the unit diagonal (1,1,1)/|(1,1,1)| by d*1.7320509 gives (d,d,d). With near 0.01
 		// and far 30, the corners are (±0.01,±0.01,0.01) and (±30,±30,30), which is a 90-degree
 		// square frustum.
-		float num = nearClipPlane * 1.7320509f;
-		float num2 = farClipPlane * 1.7320509f;
+		float nearCornerScale = nearClipPlane * 1.7320509f;
+		float farCornerScale = farClipPlane * 1.7320509f;
 		vertices = new Vector3[8]
 		{
-			normalized * num,
-			normalized2 * num,
-			normalized4 * num,
-			normalized3 * num,
-			normalized * num2,
-			normalized2 * num2,
-			normalized4 * num2,
-			normalized3 * num2
+			topLeftDir * nearCornerScale,
+			topRightDir * nearCornerScale,
+			bottomRightDir * nearCornerScale,
+			bottomLeftDir * nearCornerScale,
+			topLeftDir * farCornerScale,
+			topRightDir * farCornerScale,
+			bottomRightDir * farCornerScale,
+			bottomLeftDir * farCornerScale
 		};
 		// There are 12 triangles: near, far, left, right, top, bottom.
 		triangles = new int[36]
@@ -103,17 +103,17 @@ public class TestFrustumMesh : MonoBehaviour
 
 	private void OnDrawGizmos()
 	{
-		Vector3 normalized = new Vector3(-1f, 1f, 1f).normalized;
-		Vector3 normalized2 = new Vector3(1f, 1f, 1f).normalized;
-		Vector3 normalized3 = new Vector3(-1f, -1f, 1f).normalized;
-		Vector3 normalized4 = new Vector3(1f, -1f, 1f).normalized;
+		Vector3 topLeftDir = new Vector3(-1f, 1f, 1f).normalized;
+		Vector3 topRightDir = new Vector3(1f, 1f, 1f).normalized;
+		Vector3 bottomLeftDir = new Vector3(-1f, -1f, 1f).normalized;
+		Vector3 bottomRightDir = new Vector3(1f, -1f, 1f).normalized;
 		// Sin(0.6154797) is about 0.57735, so num is about farClipPlane*1.7320509. That makes
 		// these lines reach the same far corners as the mesh.
 		float num = farClipPlane / Mathf.Sin(0.6154797f);
 		Gizmos.DrawLine(default(Vector3), Vector3.forward * farClipPlane);
-		Gizmos.DrawLine(default(Vector3), normalized * num);
-		Gizmos.DrawLine(default(Vector3), normalized2 * num);
-		Gizmos.DrawLine(default(Vector3), normalized3 * num);
-		Gizmos.DrawLine(default(Vector3), normalized4 * num);
+		Gizmos.DrawLine(default(Vector3), topLeftDir * num);
+		Gizmos.DrawLine(default(Vector3), topRightDir * num);
+		Gizmos.DrawLine(default(Vector3), bottomLeftDir * num);
+		Gizmos.DrawLine(default(Vector3), bottomRightDir * num);
 	}
 }
