@@ -25,91 +25,91 @@ public class LevelEditorLoadUI : MonoBehaviour
 		{
 			global::UnityEngine.Object.Destroy(this.buttonLastSuccessBackups[k]);
 		}
-		List<GameObject> list = new List<GameObject>();
-		List<GameObject> list2 = new List<GameObject>();
-		List<GameObject> list3 = new List<GameObject>();
+		List<GameObject> levelButtons = new List<GameObject>();
+		List<GameObject> backupButtons = new List<GameObject>();
+		List<GameObject> lastSuccessButtons = new List<GameObject>();
 		int num = 0;
 		for (int l = 0; l < levelNames.Length; l++)
 		{
-			string text = levelNames[l];
-			if (string.IsNullOrEmpty(searchString) || text.ToLower().Contains(searchString.ToLower()))
+			string levelName = levelNames[l];
+			if (string.IsNullOrEmpty(searchString) || levelName.ToLower().Contains(searchString.ToLower()))
 			{
-				RectTransform component = this.templateButton.GetComponent<RectTransform>();
-				GameObject gameObject = global::UnityEngine.Object.Instantiate<GameObject>(this.templateButton);
-				RectTransform component2 = gameObject.GetComponent<RectTransform>();
-				gameObject.SetActive(true);
-				gameObject.GetComponent<FinalMenuStandardButton>().SetLabel(text);
-				component2.SetParent(component.parent);
-				Vector2 anchoredPosition = component.anchoredPosition;
+				RectTransform templateRect = this.templateButton.GetComponent<RectTransform>();
+				GameObject button = global::UnityEngine.Object.Instantiate<GameObject>(this.templateButton);
+				RectTransform buttonRect = button.GetComponent<RectTransform>();
+				button.SetActive(true);
+				button.GetComponent<FinalMenuStandardButton>().SetLabel(levelName);
+				buttonRect.SetParent(templateRect.parent);
+				Vector2 anchoredPosition = templateRect.anchoredPosition;
 				// Rows use the filtered count num, so matching levels stack without gaps while
 				// buttons still load the original index.
 				anchoredPosition.y += this.offsetY * (float)num;
-				component2.anchoredPosition = anchoredPosition;
-				component2.sizeDelta = component.sizeDelta;
-				component2.right = component.right;
-				component2.localScale = component.localScale;
+				buttonRect.anchoredPosition = anchoredPosition;
+				buttonRect.sizeDelta = templateRect.sizeDelta;
+				buttonRect.right = templateRect.right;
+				buttonRect.localScale = templateRect.localScale;
 				// Copies the index so each listener keeps its own level rather than the loop's
 				// final value.
 				int thisI = l;
 				// Replacing the event drops any listeners cloned from the template.
-				gameObject.GetComponent<JALVIRIOButton>().onClick = new Button.ButtonClickedEvent();
-				gameObject.GetComponent<JALVIRIOButton>().onClick.AddListener(delegate()
+				button.GetComponent<JALVIRIOButton>().onClick = new Button.ButtonClickedEvent();
+				button.GetComponent<JALVIRIOButton>().onClick.AddListener(delegate()
 				{
 					this.LoadLevel(thisI);
 				});
-				list.Add(gameObject);
+				levelButtons.Add(button);
 				// A backup button shares its level's row and appears only when that level has a
 				// backup file.
 				if (!string.IsNullOrEmpty(backupFiles[l]))
 				{
-					component = this.templateBackupButton.GetComponent<RectTransform>();
-					gameObject = global::UnityEngine.Object.Instantiate<GameObject>(this.templateBackupButton);
-					component2 = gameObject.GetComponent<RectTransform>();
-					gameObject.SetActive(true);
-					gameObject.GetComponent<FinalMenuStandardButton>().SetLabel("OLD: " + text);
-					component2.SetParent(component.parent);
-					anchoredPosition = component.anchoredPosition;
+					templateRect = this.templateBackupButton.GetComponent<RectTransform>();
+					button = global::UnityEngine.Object.Instantiate<GameObject>(this.templateBackupButton);
+					buttonRect = button.GetComponent<RectTransform>();
+					button.SetActive(true);
+					button.GetComponent<FinalMenuStandardButton>().SetLabel("OLD: " + levelName);
+					buttonRect.SetParent(templateRect.parent);
+					anchoredPosition = templateRect.anchoredPosition;
 					anchoredPosition.y += this.offsetY * (float)num;
-					component2.anchoredPosition = anchoredPosition;
-					component2.sizeDelta = component.sizeDelta;
-					component2.right = component.right;
-					component2.localScale = component.localScale;
+					buttonRect.anchoredPosition = anchoredPosition;
+					buttonRect.sizeDelta = templateRect.sizeDelta;
+					buttonRect.right = templateRect.right;
+					buttonRect.localScale = templateRect.localScale;
 					thisI = l;
-					gameObject.GetComponent<JALVIRIOButton>().onClick = new Button.ButtonClickedEvent();
-					gameObject.GetComponent<JALVIRIOButton>().onClick.AddListener(delegate()
+					button.GetComponent<JALVIRIOButton>().onClick = new Button.ButtonClickedEvent();
+					button.GetComponent<JALVIRIOButton>().onClick.AddListener(delegate()
 					{
 						this.LoadLevelBackup(thisI);
 					});
-					list2.Add(gameObject);
+					backupButtons.Add(button);
 				}
 				if (!string.IsNullOrEmpty(lastSuccessfulFiles[l]))
 				{
-					component = this.templateBackupLastSuccessButton.GetComponent<RectTransform>();
-					gameObject = global::UnityEngine.Object.Instantiate<GameObject>(this.templateBackupLastSuccessButton);
-					component2 = gameObject.GetComponent<RectTransform>();
-					gameObject.SetActive(true);
-					gameObject.GetComponent<FinalMenuStandardButton>().SetLabel("OLD: " + text);
-					component2.SetParent(component.parent);
-					anchoredPosition = component.anchoredPosition;
+					templateRect = this.templateBackupLastSuccessButton.GetComponent<RectTransform>();
+					button = global::UnityEngine.Object.Instantiate<GameObject>(this.templateBackupLastSuccessButton);
+					buttonRect = button.GetComponent<RectTransform>();
+					button.SetActive(true);
+					button.GetComponent<FinalMenuStandardButton>().SetLabel("OLD: " + levelName);
+					buttonRect.SetParent(templateRect.parent);
+					anchoredPosition = templateRect.anchoredPosition;
 					anchoredPosition.y += this.offsetY * (float)num;
-					component2.anchoredPosition = anchoredPosition;
-					component2.sizeDelta = component.sizeDelta;
-					component2.right = component.right;
-					component2.localScale = component.localScale;
+					buttonRect.anchoredPosition = anchoredPosition;
+					buttonRect.sizeDelta = templateRect.sizeDelta;
+					buttonRect.right = templateRect.right;
+					buttonRect.localScale = templateRect.localScale;
 					thisI = l;
-					gameObject.GetComponent<JALVIRIOButton>().onClick = new Button.ButtonClickedEvent();
-					gameObject.GetComponent<JALVIRIOButton>().onClick.AddListener(delegate()
+					button.GetComponent<JALVIRIOButton>().onClick = new Button.ButtonClickedEvent();
+					button.GetComponent<JALVIRIOButton>().onClick.AddListener(delegate()
 					{
 						this.LoadLevelBackupLastSuccess(thisI);
 					});
-					list3.Add(gameObject);
+					lastSuccessButtons.Add(button);
 				}
 				num++;
 			}
 		}
-		this.buttons = list.ToArray();
-		this.buttonBackups = list2.ToArray();
-		this.buttonLastSuccessBackups = list3.ToArray();
+		this.buttons = levelButtons.ToArray();
+		this.buttonBackups = backupButtons.ToArray();
+		this.buttonLastSuccessBackups = lastSuccessButtons.ToArray();
 		Vector2 sizeDelta = this.scrollContent.GetComponent<RectTransform>().sizeDelta;
 		// Content height is 50 per row plus 20 padding, e.g. 4 levels give 220.
 		sizeDelta.y = (float)num * 50f + 20f;
@@ -119,12 +119,12 @@ public class LevelEditorLoadUI : MonoBehaviour
 	[SkipRename]
 	public void LoadLevel(int index)
 	{
-		string text;
+		string loadedFilePath;
 		// Only a successful load is recorded as the last-success backup and triggers a rescan; the
 		// menu closes either way.
-		if (LevelEditor.Instance.LoadLevel(index, out text))
+		if (LevelEditor.Instance.LoadLevel(index, out loadedFilePath))
 		{
-			LevelEditor.BackupUGCLevelFileAsLastSuccess(text);
+			LevelEditor.BackupUGCLevelFileAsLastSuccess(loadedFilePath);
 			LevelEditor.FindAllLevelFiles();
 		}
 		LevelEditorUI.Instance.ButtonCloseMenuOverlay();
