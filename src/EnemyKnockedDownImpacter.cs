@@ -87,17 +87,17 @@ public class EnemyKnockedDownImpacter : MonoBehaviour
 			return;
 		}
 		ContactPoint contact = collisionInfo.GetContact(0);
-		bool flag = false;
+		bool justFetchedRigidbody = false;
 		if (thisRigidbody == null)
 		{
 			thisRigidbody = GetComponent<Rigidbody>();
-			flag = true;
+			justFetchedRigidbody = true;
 		}
 		Collider collider = collisionInfo.collider;
 		int layer = collider.gameObject.layer;
 		if ((bool)thisRigidbody && (bool)bodyPart && (bool)enemy && thisRigidbody.collisionDetectionMode != CollisionDetectionMode.ContinuousDynamic)
 		{
-			if (flag)
+			if (justFetchedRigidbody)
 			{
 				sqrmag = thisRigidbody.velocity.sqrMagnitude;
 			}
@@ -105,10 +105,10 @@ public class EnemyKnockedDownImpacter : MonoBehaviour
 			{
 				if ((bool)collider.attachedRigidbody)
 				{
-					Enemy component = collisionInfo.collider.attachedRigidbody.GetComponent<Enemy>();
-					if ((bool)component && enemy != component && !component.isDead && !component.IsKnockedDown && component.CanKnockdownFromImpacter)
+					Enemy hitEnemy = collisionInfo.collider.attachedRigidbody.GetComponent<Enemy>();
+					if ((bool)hitEnemy && enemy != hitEnemy && !hitEnemy.isDead && !hitEnemy.IsKnockedDown && hitEnemy.CanKnockdownFromImpacter)
 					{
-						component.Knockdown(thisRigidbody.velocity * 10f, contact.point);
+						hitEnemy.Knockdown(thisRigidbody.velocity * 10f, contact.point);
 					}
 				}
 				else if (sqrmag > 64f && (!GameManager.IsUGC || LevelEditorPlay.Instance == null || LevelEditorPlay.Instance.ugcLevel.GameModeEnemyFallDamage) && LayerManager.IsStaticLayer(layer))
@@ -122,24 +122,24 @@ public class EnemyKnockedDownImpacter : MonoBehaviour
 						// Speed damage goes from 0.1 at 8 m/s to 0.7 at about 20 m/s (squared
 						// value 400). Falls longer than 2 seconds add another 0.1 to 0.7, capped
 						// at 6 seconds of falling, for a maximum total of 1.4.
-						float num = PrideTor.Lerp(0.1f, 0.7f, Mathf.Clamp01((sqrmag - 64f) / 336f));
+						float fallDamage = PrideTor.Lerp(0.1f, 0.7f, Mathf.Clamp01((sqrmag - 64f) / 336f));
 						if (fallTimeWithoutImpact > 2f)
 						{
-							num += PrideTor.Lerp(0.1f, 0.7f, Mathf.Clamp01((fallTimeWithoutImpact - 2f) / 4f));
+							fallDamage += PrideTor.Lerp(0.1f, 0.7f, Mathf.Clamp01((fallTimeWithoutImpact - 2f) / 4f));
 						}
 						if (bodyPart.blood)
 						{
-							if (num > 0.3f)
+							if (fallDamage > 0.3f)
 							{
 								EntityManager.BloodExplosionEffect(point, head: true, EntityManager.BloodType.Normal);
 							}
-							else if (num > 0.1f)
+							else if (fallDamage > 0.1f)
 							{
 								EntityManager.BloodExplosionEffect(point, head: false, EntityManager.BloodType.Normal);
 							}
 						}
 						int num2 = 0;
-						enemy.Damage(num * enemy.damageMultiplierFromKOCollisions, point, base.transform.InverseTransformDirection(normal), PrideTor.Vector3Zero, null, doHurtSound: true, forceHurtWeakSound: false, forceHurtStrongSound: false);
+						enemy.Damage(fallDamage * enemy.damageMultiplierFromKOCollisions, point, base.transform.InverseTransformDirection(normal), PrideTor.Vector3Zero, null, doHurtSound: true, forceHurtWeakSound: false, forceHurtStrongSound: false);
 						// The gib threshold is picked at random between 10 and 13.7 m/s so that
 						// the same impact does not always gib the part.
 						if (num2 == 0 && enemy.IsDeadOrWillDie() && sqrmag > Random.Range(100f, 187.69f))
@@ -150,8 +150,8 @@ public class EnemyKnockedDownImpacter : MonoBehaviour
 					}
 					else if (sqrmag > Random.Range(110.25f, 196f) && (bool)bodyPart && enemy.IsDeadOrWillDie())
 					{
-						Vector3 point2 = contact.point;
-						bodyPart.Explode(200f, 500f, point2);
+						Vector3 point = contact.point;
+						bodyPart.Explode(200f, 500f, point);
 					}
 				}
 			}
