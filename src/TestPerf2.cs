@@ -46,7 +46,7 @@ public class TestPerf2 : MonoBehaviour, TestInterface
     /// </summary>
     void Test14()
     {
-        int num = 0;
+        int outsideCount = 0;
         for (int i = 0; i < count; i++)
         {
             float test = UnityEngine.Random.Range(-5f, 5f);
@@ -54,7 +54,7 @@ public class TestPerf2 : MonoBehaviour, TestInterface
 
             if (Mathf.Abs(test) > 2f || Mathf.Abs(test2) > 2f)
             {
-                num++;
+                outsideCount++;
             }
         }
     }
@@ -64,7 +64,7 @@ public class TestPerf2 : MonoBehaviour, TestInterface
     /// </summary>
     void Test15()
     {
-        int num = 0;
+        int outsideCount = 0;
         for (int i = 0; i < count; i++)
         {
             float test2 = UnityEngine.Random.Range(-5f, 5f);
@@ -72,7 +72,7 @@ public class TestPerf2 : MonoBehaviour, TestInterface
 
             if (test > 2f || test < -2f || test2 > 2f || test2 < -2f)
             {
-                num++;
+                outsideCount++;
             }
         }
     }
