@@ -106,30 +106,30 @@ public class NewHealthHUD : MonoBehaviour
 			healthBarScale.y = 1f;
 			innerParent.parent.localScale = healthBarScale;
 		}
-		float num = ((!(CharacterManager.player != null) || CharacterManager.player.IsDead()) ? 0f : CharacterManager.player.health);
-		if (previousHealth != num || sizeChanged)
+		float currentHealth = ((!(CharacterManager.player != null) || CharacterManager.player.IsDead()) ? 0f : CharacterManager.player.health);
+		if (previousHealth != currentHealth || sizeChanged)
 		{
-			Vector2 sizeDelta = innerParent.sizeDelta;
+			Vector2 barSize = innerParent.sizeDelta;
 			// Health is clamped to 0–1 and fills up to 483 × multiplier.
-			sizeDelta.x = Mathf.Clamp01(num) * 483f * currentMultiplier;
-			innerParent.sizeDelta = sizeDelta;
-			float num2 = previousHealth;
-			float x = revealMask.sizeDelta.x;
+			barSize.x = Mathf.Clamp01(currentHealth) * 483f * currentMultiplier;
+			innerParent.sizeDelta = barSize;
+			float oldHealth = previousHealth;
+			float revealWidth = revealMask.sizeDelta.x;
 			// The reveal is briefly unparented so moving the mask to the new health edge does not
 			// drag it along; it stays pinned at full width.
 			reveal.SetParent(revealMask.parent, worldPositionStays: true);
-			revealMask.anchoredPosition = new Vector2(sizeDelta.x, 0f);
+			revealMask.anchoredPosition = new Vector2(barSize.x, 0f);
 			reveal.anchoredPosition = new Vector2(483f * currentMultiplier, 0f);
 			reveal.SetParent(revealMask, worldPositionStays: true);
 			// The mask widens by the health lost this frame plus the red still shown, e.g. 0.8→0.6
 			// at multiplier 1 adds 96.6.
-			revealMask.sizeDelta = new Vector2((num2 - num) * 483f * currentMultiplier + x, revealMask.sizeDelta.y);
+			revealMask.sizeDelta = new Vector2((oldHealth - currentHealth) * 483f * currentMultiplier + revealWidth, revealMask.sizeDelta.y);
 			// A resize clears the reveal instead of animating it.
 			if (sizeChanged)
 			{
-				Vector2 sizeDelta2 = revealMask.sizeDelta;
-				sizeDelta2.x = 0f;
-				revealMask.sizeDelta = sizeDelta2;
+				Vector2 clearedMaskSize = revealMask.sizeDelta;
+				clearedMaskSize.x = 0f;
+				revealMask.sizeDelta = clearedMaskSize;
 				timeUntilRevealCatchup = -1f;
 				catchingUp = false;
 			}
@@ -138,7 +138,7 @@ public class NewHealthHUD : MonoBehaviour
 				catchingUp = true;
 				timeUntilRevealCatchup = revealCatchupWaitTime;
 			}
-			previousHealth = num;
+			previousHealth = currentHealth;
 			timeSinceHit = 0f;
 			sizeChanged = false;
 		}
@@ -149,11 +149,11 @@ public class NewHealthHUD : MonoBehaviour
 		}
 		if (catchingUp && timeUntilRevealCatchup < 0f)
 		{
-			Vector2 sizeDelta3 = revealMask.sizeDelta;
+			Vector2 maskSize = revealMask.sizeDelta;
 			// Shrinks by revealCatchupSpeed units per second and stops at zero.
-			sizeDelta3.x = Mathf.Max(sizeDelta3.x - Time.deltaTime * revealCatchupSpeed, 0f);
-			catchingUp = sizeDelta3.x > 0f;
-			revealMask.sizeDelta = sizeDelta3;
+			maskSize.x = Mathf.Max(maskSize.x - Time.deltaTime * revealCatchupSpeed, 0f);
+			catchingUp = maskSize.x > 0f;
+			revealMask.sizeDelta = maskSize;
 		}
 	}
 }
