@@ -161,12 +161,12 @@ public class ISLBossSetup : MonoBehaviour
 		for (int i = 0; i < this.rangedSpawns.Length; i++)
 		{
 			this.rangedSpawns[i].Rotate(0f, UnityEngine.Random.Range(0f, 360f), 0f);
-			BeneathEnemyInfo enemyInfo2 = this.rangedTentacleInfo;
-			Enemy.Type enemyType2 = enemyInfo2.enemyType[levelRNG.Range(0, enemyInfo2.enemyType.Length)];
-			EnemySettings settings2 = (enemyInfo2.enemySettings.Length > 0) ? enemyInfo2.enemySettings[levelRNG.Range(0, enemyInfo2.enemySettings.Length)] : null;
-			EnemyAppearance.EnumEnemyAppearance appearance2 = (EnemyAppearance.EnumEnemyAppearance)((enemyInfo2.enemyAppearanceOptions.Length > 0) ? enemyInfo2.enemyAppearanceOptions[levelRNG.Range(0, enemyInfo2.enemyAppearanceOptions.Length)] : EnemyAppearance.EnumEnemyAppearance.None);
+			BeneathEnemyInfo enemyInfo = this.rangedTentacleInfo;
+			Enemy.Type enemyType = enemyInfo.enemyType[levelRNG.Range(0, enemyInfo.enemyType.Length)];
+			EnemySettings settings = (enemyInfo.enemySettings.Length > 0) ? enemyInfo.enemySettings[levelRNG.Range(0, enemyInfo.enemySettings.Length)] : null;
+			EnemyAppearance.EnumEnemyAppearance appearance = (EnemyAppearance.EnumEnemyAppearance)((enemyInfo.enemyAppearanceOptions.Length > 0) ? enemyInfo.enemyAppearanceOptions[levelRNG.Range(0, enemyInfo.enemyAppearanceOptions.Length)] : EnemyAppearance.EnumEnemyAppearance.None);
 			this.enemyMaxIndex = ModuleLevelGenerator.GetNextEnemyIndex();
-			EntityManager.SpawnEnemy(this.rangedSpawns[i], settings2, appearance2, additionalSpawnInfo, -1, -1, enemyType2, this.enemyMaxIndex, -1, -1);
+			EntityManager.SpawnEnemy(this.rangedSpawns[i], settings, appearance, additionalSpawnInfo, -1, -1, enemyType, this.enemyMaxIndex, -1, -1);
 		}
 	}
 
@@ -194,21 +194,21 @@ public class ISLBossSetup : MonoBehaviour
 		{
 			return 1f;
 		}
-		float num = 0f;
+		float totalHealth = 0f;
 		for (int i = 0; i < this.numEnemiesSpawned; i++)
 		{
 			if (this.tentacleEnemies[i] != null && !this.tentacleEnemies[i].IsDeadOrWillDie())
 			{
-				num += this.tentacleEnemies[i].health;
+				totalHealth += this.tentacleEnemies[i].health;
 			}
 		}
 		// Reading the health when every tentacle is dead also ends the fight, so the HUD poll is
 		// what triggers the kill.
-		if (num <= 0f)
+		if (totalHealth <= 0f)
 		{
 			this.EndFight();
 		}
-		return num / this.bossHealthMax;
+		return totalHealth / this.bossHealthMax;
 	}
 
 	/// <summary>
@@ -486,12 +486,12 @@ public class ISLBossSetup : MonoBehaviour
 	/// </summary>
 	private IEnumerator BloodSpraysRoutine()
 	{
-		float t2 = 6f;
-		while (t2 > 0f)
+		float remainingTime = 6f;
+		while (remainingTime > 0f)
 		{
 			this.BloodSprays();
 			float t = UnityEngine.Random.Range(2.3f, 3f);
-			t2 -= t;
+			remainingTime -= t;
 			while (t > 0f)
 			{
 				t -= Time.deltaTime;
@@ -503,8 +503,8 @@ public class ISLBossSetup : MonoBehaviour
 
 	public void BloodSprays()
 	{
-		int num = this.particlePoints.Length;
-		for (int i = 0; i < num; i++)
+		int pointCount = this.particlePoints.Length;
+		for (int i = 0; i < pointCount; i++)
 		{
 			// Each point sprays with 1 in 3 chance; after 20 sprays, 2 in 3 of new ones have their
 			// flag set.
