@@ -51,26 +51,26 @@ public class CrosshairUI : MonoBehaviour
 			Transform mainPlayerTransform = EntityManager.MainPlayerTransform;
 			if ((bool)mainPlayerTransform)
 			{
-				Vector3 vector = mainPlayerTransform.forward;
+				Vector3 playerForward = mainPlayerTransform.forward;
 				if (CameraManager.TopDownFlippedCam)
 				{
 					// Offsets the crosshair along the player's facing on screen; with the flipped
 					// camera both axes are negated.
-					thisTransform.localPosition = new Vector3((0f - vector.x) * topDownDistance * overheadDistancePercent, (0f - vector.z) * topDownDistance * overheadDistancePercent);
+					thisTransform.localPosition = new Vector3((0f - playerForward.x) * topDownDistance * overheadDistancePercent, (0f - playerForward.z) * topDownDistance * overheadDistancePercent);
 				}
 				else
 				{
-					thisTransform.localPosition = new Vector3(vector.x * topDownDistance * overheadDistancePercent, vector.z * topDownDistance * overheadDistancePercent);
+					thisTransform.localPosition = new Vector3(playerForward.x * topDownDistance * overheadDistancePercent, playerForward.z * topDownDistance * overheadDistancePercent);
 				}
 				if ((bool)EntityManager.MainPlayer && (bool)EntityManager.MainPlayer.CurrentWeapon() && EntityManager.MainPlayer.CurrentWeapon().IsGun())
 				{
 					if (CameraManager.TopDownFlippedCam)
 					{
-						topDownAimCrosshairImg.transform.localPosition = new Vector3((0f - vector.x) * topDownDistance, (0f - vector.z) * topDownDistance);
+						topDownAimCrosshairImg.transform.localPosition = new Vector3((0f - playerForward.x) * topDownDistance, (0f - playerForward.z) * topDownDistance);
 					}
 					else
 					{
-						topDownAimCrosshairImg.transform.localPosition = new Vector3(vector.x * topDownDistance, vector.z * topDownDistance);
+						topDownAimCrosshairImg.transform.localPosition = new Vector3(playerForward.x * topDownDistance, playerForward.z * topDownDistance);
 					}
 					topDownAimCrosshairImg.enabled = true;
 				}
@@ -80,16 +80,16 @@ public class CrosshairUI : MonoBehaviour
 				}
 			}
 		}
-		bool flag = (bool)EntityManager.MainPlayer && (EntityManager.MainPlayer.sniping || (EntityManager.MainPlayer.HasWeapon() && EntityManager.MainPlayer.CurrentWeapon() is WeaponGun));
+		bool aimingGun = (bool)EntityManager.MainPlayer && (EntityManager.MainPlayer.sniping || (EntityManager.MainPlayer.HasWeapon() && EntityManager.MainPlayer.CurrentWeapon() is WeaponGun));
 		bool permanentCrosshair = InputSystem.PermanentCrosshair;
 		// The shown flag avoids setting enabled every frame; the crosshair stays visible with a
 		// gun, while sniping, or when it is set to be permanent.
-		if (!shown && (flag || permanentCrosshair))
+		if (!shown && (aimingGun || permanentCrosshair))
 		{
 			crosshairImg.enabled = true;
 			shown = true;
 		}
-		else if (shown && !flag && !permanentCrosshair)
+		else if (shown && !aimingGun && !permanentCrosshair)
 		{
 			crosshairImg.enabled = false;
 			shown = false;
