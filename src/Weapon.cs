@@ -1362,9 +1362,9 @@ public class Weapon : WeaponBase {
         // So, if the offset amount is too large, we want to move the weapon back
         // Originally I was just checking for the range this made it, but after too much movement it causes the weapon to drop or not display for other players, so this just fixes that jank
         if (attemptToFixStabPosition) {
-            var hitOffset2 = hitPoint - transform.position;
+            var toHitPoint = hitPoint - transform.position;
 
-            var dist = hitOffset2.sqrMagnitude; // we use the squared distance here, thus the change of the whole condition
+            var dist = toHitPoint.sqrMagnitude; // we use the squared distance here, thus the change of the whole condition
             // If the weapon is farther than sqrt(0.2) from the hit point, it is pulled toward the
             // point until it is 0.2 away. The condition compares the squared distance with 0.2,
             // while the remaining offset uses the unsquared 0.2.
@@ -1374,7 +1374,7 @@ public class Weapon : WeaponBase {
                 var off = magnitude - MinDistanceForFixPosition;
                 // Example: a distance of 1.0 gives off = 0.8, so the weapon moves 80% of the way
                 // toward the hit point and ends 0.2 from it.
-                transform.position = transform.position + hitOffset2 * (off / magnitude);
+                transform.position = transform.position + toHitPoint * (off / magnitude);
             }
         }
 
@@ -1886,12 +1886,12 @@ public class Weapon : WeaponBase {
         }
         // A roll at or under the weapon's own chance explodes the part. Otherwise the enemy chance
         // can still allow it, using the same rule as the enemy hit path.
-        var flag =  splatterChance - realExplodeVoxelChance <= 0;
-        if (!flag) {
-            flag = realExplodeVoxelChance > 0f && enemyExplodeChange > 0 &&
+        var shouldExplode =  splatterChance - realExplodeVoxelChance <= 0;
+        if (!shouldExplode) {
+            shouldExplode = realExplodeVoxelChance > 0f && enemyExplodeChange > 0 &&
                    (realExplodeVoxelChance >= 0.1f || enemyExplodeChange >= splatterChance);
         }
-        return flag;
+        return shouldExplode;
     }
 
     public void BreakFromHit(Vector3 hitDirection, float hittingWeaponDamage) {
