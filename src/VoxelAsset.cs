@@ -54,8 +54,8 @@ public unsafe class VoxelAsset : ScriptableObject
     /// </summary>
     public static Color32[] Color32Array(Color[] colours)
     {
-        int num = colours.Length;
-        Color32[] color32s = new Color32[num];
+        int colourCount = colours.Length;
+        Color32[] color32s = new Color32[colourCount];
         for (int i = 0; i < colours.Length; i++)
         {
             color32s[i] = (Color32)colours[i];
