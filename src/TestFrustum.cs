@@ -11,10 +11,10 @@ public class TestFrustum : MonoBehaviour
 		if ((bool)testCollider)
 		{
 			Bounds bounds = testCollider.bounds;
-			Quaternion quaternion = base.transform.rotation * Quaternion.Euler(0f, 180f, 0f);
-			Matrix4x4 matrix4x = Matrix4x4.TRS(base.transform.position, quaternion, Vector3.one).inverse;
+			Quaternion flippedRotation = base.transform.rotation * Quaternion.Euler(0f, 180f, 0f);
+			Matrix4x4 worldToFrustum = Matrix4x4.TRS(base.transform.position, flippedRotation, Vector3.one).inverse;
 			// The test uses the collider's world AABB, so a partly visible box counts as Inside.
-			if (GeometryUtility.TestPlanesAABB(GeometryUtility.CalculateFrustumPlanes(Matrix4x4.Perspective(90f, 1f, 0.01f, 100f) * matrix4x), bounds))
+			if (GeometryUtility.TestPlanesAABB(GeometryUtility.CalculateFrustumPlanes(Matrix4x4.Perspective(90f, 1f, 0.01f, 100f) * worldToFrustum), bounds))
 			{
 				Debug.Log("Inside");
 			}
