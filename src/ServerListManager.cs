@@ -334,17 +334,17 @@ public class ServerListManager : MonoBehaviour
 	public void RemoveOutOfDateServers(int currentTime)
 	{
 		serversEnumerator = servers.GetEnumerator();
-		System.Collections.Generic.List<uint> list = new System.Collections.Generic.List<uint>();
+		System.Collections.Generic.List<uint> staleServerIds = new System.Collections.Generic.List<uint>();
 		while (serversEnumerator.MoveNext())
 		{
 			if (serversEnumerator.Current.Value.timeUpdated < currentTime - 10)
 			{
-				list.Add(serversEnumerator.Current.Key);
+				staleServerIds.Add(serversEnumerator.Current.Key);
 			}
 		}
-		for (int i = 0; i < list.Count; i++)
+		for (int i = 0; i < staleServerIds.Count; i++)
 		{
-			servers.Remove(list[i]);
+			servers.Remove(staleServerIds[i]);
 		}
 	}
 	public static void AddServerToDatabase()
@@ -361,21 +361,21 @@ public class ServerListManager : MonoBehaviour
 	{
 		WWW addServerWWW = new WWW("http://lobby.example/servers/addserver.php" + thisServer.URLStringForAdd);
 		yield return addServerWWW;
-		string text = addServerWWW.text;
-		if (string.IsNullOrEmpty(text) || thisServer == null || text.StartsWith("Error"))
+		string response = addServerWWW.text;
+		if (string.IsNullOrEmpty(response) || thisServer == null || response.StartsWith("Error"))
 		{
 			Debug.LogWarning("Failed to add server to database");
 			yield break;
 		}
-		int result = 0;
-		if (!int.TryParse(text, out result))
+		int startTime = 0;
+		if (!int.TryParse(response, out startTime))
 		{
 			Debug.LogWarning("Failed to add server to database");
 		}
 		else
 		{
 			// The reply to a successful add is the start time, which each later update sends back.
-			thisServer.timeStarted = result;
+			thisServer.timeStarted = startTime;
 		}
 	}
 	private IEnumerator UpdateServerCoroutine()
