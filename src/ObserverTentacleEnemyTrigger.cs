@@ -77,10 +77,10 @@ public class ObserverTentacleEnemyTrigger : MonoBehaviour
 		// valid target or the list is empty.
 		while (true)
 		{
-			int num = targetsInRange.Count;
-			if (num > 0)
+			int targetCount = targetsInRange.Count;
+			if (targetCount > 0)
 			{
-				IEnemyTarget enemyTarget = targetsInRange[Random.Range(0, num)];
+				IEnemyTarget enemyTarget = targetsInRange[Random.Range(0, targetCount)];
 				if (enemyTarget.GetFaction() != observer.faction || observer.faction < 0)
 				{
 					target = enemyTarget;
