@@ -156,18 +156,18 @@ public class MicroficheScroller : MonoBehaviour
 			// scaled from scrollSpeed, so at the full speed of 10 the animation runs at 3 and the
 			// loop volume is 0.3.
 			scrollPos.y += scrollSpeed * ((!scrollUp) ? (-1f) : 1f) * Time.deltaTime;
-			bool flag = false;
+			bool reachedStopPoint = false;
 			// While stopping in the final direction, the strip no longer wraps and instead stops
 			// as soon as the offset crosses zero, so it lands centred on images[1].
 			if (stopScroll && !changingDirectionA && !fixDirection)
 			{
 				if (!scrollUp && scrollPos.y < 0f)
 				{
-					flag = true;
+					reachedStopPoint = true;
 				}
 				else if (scrollUp && scrollPos.y > 0f)
 				{
-					flag = true;
+					reachedStopPoint = true;
 				}
 			}
 			else
@@ -183,7 +183,7 @@ public class MicroficheScroller : MonoBehaviour
 					// starts the stop sequence.
 					if (!scroll && scrollSpeed >= 10f)
 					{
-						flag = true;
+						reachedStopPoint = true;
 					}
 				}
 				while (scrollPos.y > 2.01f)
@@ -192,11 +192,11 @@ public class MicroficheScroller : MonoBehaviour
 					ShiftImagesUp();
 					if (!scroll && scrollSpeed >= 10f)
 					{
-						flag = true;
+						reachedStopPoint = true;
 					}
 				}
 			}
-			if (flag)
+			if (reachedStopPoint)
 			{
 				// On the second trigger the reel stops centred with the desired image in the
 				// middle; on the first it only places the desired image in the incoming slot and
