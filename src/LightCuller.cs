@@ -20,8 +20,8 @@ public static class LightCuller
 			float posZ = position.z;
 
 			// The count is cached before the loop, so the list must not change while it runs.
-			int num = lights.Count;
-			for(int i = 0; i < num; i++)
+			int lightCount = lights.Count;
+			for(int i = 0; i < lightCount; i++)
 			{
 				QualityDependantShadows light = lights[i];
 
