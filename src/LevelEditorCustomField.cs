@@ -223,16 +223,16 @@ public class LevelEditorCustomField : MonoBehaviour
 		}
 		if (this.stringValue != null)
 		{
-			string text = this.inputField.text;
-			if (this.stringValue.value != text)
+			string fieldText = this.inputField.text;
+			if (this.stringValue.value != fieldText)
 			{
 				// The length is checked only when the text changed; the trimmed result is saved
 				// but the field still shows the full text.
-				if (text.Length > (int)this.defaultStringValue.maxLength)
+				if (fieldText.Length > (int)this.defaultStringValue.maxLength)
 				{
-					text = text.Substring(0, (int)this.defaultStringValue.maxLength);
+					fieldText = fieldText.Substring(0, (int)this.defaultStringValue.maxLength);
 				}
-				this.stringValue.value = text;
+				this.stringValue.value = fieldText;
 				LevelEditor.Instance.ugcLevel.RecordState();
 				LevelEditor.Instance.RecreateObjects(false);
 			}
