@@ -34,25 +34,25 @@ public class InstantiateNetWeapon : MonoBehaviour
 		// parent, nothing is created.
 		if (doParentToBodypartExtra && (bool)weaponPrefabInfo)
 		{
-			Enemy componentInParent = GetComponentInParent<Enemy>();
-			if ((bool)componentInParent)
+			Enemy parentEnemy = GetComponentInParent<Enemy>();
+			if ((bool)parentEnemy)
 			{
-				EntityManager.CreateWeapon(weaponPrefabInfo.assetRef, base.transform.localPosition, base.transform.localRotation, PrideTor.Vector3Zero, 0uL, componentInParent.GetNetworkID(), 0u, 0, false, fixedJoint, kinematic, true, false, false, false, freezePositionAndRotation, false, 65435, 0);
+				EntityManager.CreateWeapon(weaponPrefabInfo.assetRef, base.transform.localPosition, base.transform.localRotation, PrideTor.Vector3Zero, 0uL, parentEnemy.GetNetworkID(), 0u, 0, false, fixedJoint, kinematic, true, false, false, false, freezePositionAndRotation, false, 65435, 0);
 			}
 		}
 		else
 		{
 			// Keeps the requested keepParent value. The field itself is cleared, and stays
 			// cleared, when the parent has no TNObject.
-			bool flag = keepParent;
+			bool requestedKeepParent = keepParent;
 			uint parentID = 0u;
 			if (keepParent && NetworkManager.IsMultiplayer)
 			{
 				// Requires transform.parent whenever keepParent is set in multiplayer.
-				TNet.TNObject component = base.transform.parent.GetComponent<TNet.TNObject>();
-				if ((bool)component)
+				TNet.TNObject parentTnObject = base.transform.parent.GetComponent<TNet.TNObject>();
+				if ((bool)parentTnObject)
 				{
-					parentID = component.uid;
+					parentID = parentTnObject.uid;
 				}
 				else
 				{
@@ -65,7 +65,7 @@ public class InstantiateNetWeapon : MonoBehaviour
 				{
 					// In multiplayer, if a parent was requested but had no TNObject, no weapon is
 					// spawned.
-					if (!flag || !NetworkManager.IsMultiplayer)
+					if (!requestedKeepParent || !NetworkManager.IsMultiplayer)
 					{
 						EntityManager.CreateWeapon(weaponPrefabInfo.assetRef, base.transform.position, base.transform.rotation, PrideTor.Vector3Zero, 0uL, 0u, parentID, 0, false, fixedJoint, kinematic, true, false, false, false, freezePositionAndRotation);
 					}
@@ -94,7 +94,7 @@ public class InstantiateNetWeapon : MonoBehaviour
 			{
 				if (!keepParent)
 				{
-					if (!flag || !NetworkManager.IsMultiplayer)
+					if (!requestedKeepParent || !NetworkManager.IsMultiplayer)
 					{
 						EntityManager.CreateWeapon(weaponPath, base.transform.position, base.transform.rotation, PrideTor.Vector3Zero, 0uL, 0u, parentID, 0, false, fixedJoint, kinematic, true, false, false, false, 0f, 0, 0, 0, false, freezePositionAndRotation);
 					}
