@@ -103,8 +103,8 @@ public class GiantMagePortal : MonoBehaviour
 	public void SpawnEnemy(int i)
 	{
 		BeneathEnemyInfo beneathEnemyInfo;
-		Transform[] array;
-		bool[] array2;
+		Transform[] spawnPoints;
+		bool[] usedSpawnPoints;
 		// Air portals choose crab or floating head at random for every spawn; ground portals spawn
 		// interceptors for the first two and a minion for the third.
 		if(this.airPortal)
@@ -112,40 +112,40 @@ public class GiantMagePortal : MonoBehaviour
 			if(UnityEngine.Random.value < 0.5f)
 			{
 				beneathEnemyInfo = this.crabInfo;
-				array = this.crystalCrabSpawnPoints;
-				array2 = this.usedCrystalCrabSpawnPoints;
+				spawnPoints = this.crystalCrabSpawnPoints;
+				usedSpawnPoints = this.usedCrystalCrabSpawnPoints;
 			}
 			else
 			{
 				beneathEnemyInfo = this.floatingHeadInfo;
-				array = this.floatingHeadSpawnPoints;
-				array2 = this.usedFloatingHeadSpawnPoints;
+				spawnPoints = this.floatingHeadSpawnPoints;
+				usedSpawnPoints = this.usedFloatingHeadSpawnPoints;
 			}
 		}
 		else if(i < 2)
 		{
 			beneathEnemyInfo = this.interceptorInfo;
-			array = this.interceptorSpawnPoints;
-			array2 = this.usedInterceptorSpawnPoints;
+			spawnPoints = this.interceptorSpawnPoints;
+			usedSpawnPoints = this.usedInterceptorSpawnPoints;
 		}
 		else
 		{
 			beneathEnemyInfo = this.minionInfo;
-			array = this.minionSpawnPoints;
-			array2 = this.usedMinionSpawnPoints;
+			spawnPoints = this.minionSpawnPoints;
+			usedSpawnPoints = this.usedMinionSpawnPoints;
 		}
 		Enemy.Type enemyType = beneathEnemyInfo.enemyType[this.GetRandom(0, beneathEnemyInfo.enemyType.Length)];
 		EnemySettings settings = (beneathEnemyInfo.enemySettings.Length == 0) ? null : beneathEnemyInfo.enemySettings[this.GetRandom(0, beneathEnemyInfo.enemySettings.Length)];
 		EnemyAppearance.EnumEnemyAppearance appearance = (EnemyAppearance.EnumEnemyAppearance)((beneathEnemyInfo.enemyAppearanceOptions.Length == 0) ? 0 : beneathEnemyInfo.enemyAppearanceOptions[this.GetRandom(0, beneathEnemyInfo.enemyAppearanceOptions.Length)]);
 		// Picks spawn points at random until it finds an unused one; each list needs more points
 		// than spawns drawn from it, or this loop never ends.
-		int num2 = UnityEngine.Random.Range(0, array.Length);
-		while(array2[num2])
+		int spawnPointIndex = UnityEngine.Random.Range(0, spawnPoints.Length);
+		while(usedSpawnPoints[spawnPointIndex])
 		{
-			num2 = UnityEngine.Random.Range(0, array.Length);
+			spawnPointIndex = UnityEngine.Random.Range(0, spawnPoints.Length);
 		}
-		Transform spawnPoint = array[num2];
-		array2[num2] = true;
+		Transform spawnPoint = spawnPoints[spawnPointIndex];
+		usedSpawnPoints[spawnPointIndex] = true;
 		Enemy.AdditionalSpawnInfo additionalSpawnInfo = new Enemy.AdditionalSpawnInfo();
 		additionalSpawnInfo.nonCombatAnimation = 32767;
 		// friendly overrides the configured faction with faction 26.
