@@ -52,13 +52,13 @@ public class ExampleServerListDisplay : MonoBehaviour
 		{
 			for (int i = 0; i < serverList.Length; i++)
 			{
-				string text = " " + serverList[i].ping + "ms";
+				string pingLabel = " " + serverList[i].ping + "ms";
 				// A negative ping means it has not been measured, so the ms label is hidden.
 				if (serverList[i].ping < 0)
 				{
-					text = "";
+					pingLabel = "";
 				}
-				if (GUILayout.Button(serverList[i].serverName + " (" + serverList[i].numPlayers + "/" + serverList[i].maxPlayers + ")" + text))
+				if (GUILayout.Button(serverList[i].serverName + " (" + serverList[i].numPlayers + "/" + serverList[i].maxPlayers + ")" + pingLabel))
 				{
 					NetworkManager.Instance.JoinServer(serverList[i]);
 				}
