@@ -62,10 +62,10 @@ public class EmissiveCycle : MonoBehaviour
 	{
 		// The point lies on a sphere of radius intensity. Taking the absolute value keeps every
 		// channel in 0..intensity and keeps the colour vector's length at intensity.
-		Vector3 vector = Random.onUnitSphere * intensity;
-		vector.x = Mathf.Abs(vector.x);
-		vector.y = Mathf.Abs(vector.y);
-		vector.z = Mathf.Abs(vector.z);
-		return new Color(vector.x, vector.y, vector.z, 1f);
+		Vector3 colourVector = Random.onUnitSphere * intensity;
+		colourVector.x = Mathf.Abs(colourVector.x);
+		colourVector.y = Mathf.Abs(colourVector.y);
+		colourVector.z = Mathf.Abs(colourVector.z);
+		return new Color(colourVector.x, colourVector.y, colourVector.z, 1f);
 	}
 }
