@@ -212,12 +212,12 @@ public class Decal2
                 result_vertex[1] = p2;
                 result_vertex[2] = p3;
                 // Clip triangle against six planes.
-                int num = ClipPolygon(3, ref result_vertex, ref result_normal, ref result_vertex, ref result_normal);
-                if (num != 0)
+                int clippedVertexCount = ClipPolygon(3, ref result_vertex, ref result_normal, ref result_vertex, ref result_normal);
+                if (clippedVertexCount != 0)
                 {
                     // Once the buffers are full, the remaining triangles are dropped and the decal
                     // keeps what it has so far.
-                    if (!AddPolygon(num, result_vertex, result_normal))
+                    if (!AddPolygon(clippedVertexCount, result_vertex, result_normal))
                         break;
                 }
             }
