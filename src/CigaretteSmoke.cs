@@ -67,20 +67,20 @@ public class CigaretteSmoke : MonoBehaviour
 
 	private void Update()
 	{
-		bool flag = false;
+		bool isBasePose = false;
 		if (thisAnimator != null && thisAnimator.layerCount >= 3)
 		{
 			// Layer index 3 needs four layers, yet only three are required here.
-			flag = thisAnimator.GetCurrentAnimatorStateInfo(3).shortNameHash == BasePoseHash;
+			isBasePose = thisAnimator.GetCurrentAnimatorStateInfo(3).shortNameHash == BasePoseHash;
 		}
 		// Smoke is puffed on the frame the animator comes back to base_pose, which is the end of a
 		// drag.
-		if (!wasBasePose && flag && !LevelModifiers.IsModifierSet(LevelModifiers.Modifier.LightsOut))
+		if (!wasBasePose && isBasePose && !LevelModifiers.IsModifierSet(LevelModifiers.Modifier.LightsOut))
 		{
 			StartCoroutine(BlowSmoke());
 		}
-		wasBasePose = flag;
-		if (!flag)
+		wasBasePose = isBasePose;
+		if (!isBasePose)
 		{
 			timeSinceBasePose += Time.deltaTime;
 		}
@@ -105,7 +105,7 @@ public class CigaretteSmoke : MonoBehaviour
 		}
 		// The glow fades once back in base pose or after 1.8 s away from it, taking a full second
 		// from 1 to 0.
-		if (cigaretteGlow > 0f && (flag || timeSinceBasePose > 1.8f))
+		if (cigaretteGlow > 0f && (isBasePose || timeSinceBasePose > 1.8f))
 		{
 			cigaretteGlow = Mathf.Clamp01(cigaretteGlow - Time.deltaTime * 1f);
 			cigarette.SetGlow(cigaretteGlow);
