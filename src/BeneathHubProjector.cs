@@ -18,17 +18,17 @@ public class BeneathHubProjector : MonoBehaviour
 		// Waits one frame so the VR machines have set beingUsed before we look for them.
 		yield return null;
 		vrMachines = Object.FindObjectsOfType<VRMachine>();
-		bool flag = false;
+		bool foundMachineInUse = false;
 		for (int i = 0; i < vrMachines.Length; i++)
 		{
 			if (vrMachines[i].beingUsed)
 			{
 				animatedImage = vrMachines[i].animatedImage;
-				flag = true;
+				foundMachineInUse = true;
 				break;
 			}
 		}
-		if (flag)
+		if (foundMachineInUse)
 		{
 			animatedImage.AddMaterialToAdditionalRenderers(regularRenderers);
 			animatedImage.AddWhiteNoiseMaterialToAdditionalRenderers(whiteNoiseRenderers);
