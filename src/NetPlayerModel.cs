@@ -1975,8 +1975,8 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 
 	public void SetMaterials(Material bodyMat, Material headMat)
 	{
-		int num = bodyRenderers.Length;
-		for (int i = 0; i < num; i++)
+		int rendererCount = bodyRenderers.Length;
+		for (int i = 0; i < rendererCount; i++)
 		{
 			bodyRenderers[i].sharedMaterial = bodyMat;
 		}
