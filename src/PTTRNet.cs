@@ -10,7 +10,7 @@ public class PTTRNet
 	/// </summary>
 	public static bool IsPacketSceneSpecific(byte messageType)
 	{
-		return messageType != 1 && messageType != 8 && messageType != 9 && messageType != 13 && messageType != 46 && messageType != 50;
+		return messageType != PTTRNet.MessageTypeTNObjectRFC && messageType != PTTRNet.MessageTypeLevelLoad && messageType != PTTRNet.MessageTypeDisconnect && messageType != PTTRNet.MessageTypeBeneathLoad && messageType != PTTRNet.MessageTypeBeneathNewRun && messageType != PTTRNet.MessageTypeHandshake;
 	}
 
 	/// <summary>
