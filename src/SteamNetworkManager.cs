@@ -441,10 +441,10 @@ public class SteamNetworkManager : NetworkManager
 
             byte[] message = new byte[2];
             message[0] = 0;
-            message[1] = InsertLevelPacketIDIntoUpperBit(9);
+            message[1] = InsertLevelPacketIDIntoUpperBit(PTTRNet.MessageTypeDisconnect);
 
-            SendBasicMessage(false, SendTarget.Others, null, message, 9);
-            SendBasicMessage(true, SendTarget.Others, null, message, 9);
+            SendBasicMessage(false, SendTarget.Others, null, message, PTTRNet.MessageTypeDisconnect);
+            SendBasicMessage(true, SendTarget.Others, null, message, PTTRNet.MessageTypeDisconnect);
             Instance.ForceSendReliablePackets();
             Instance.ForceSendUnreliablePackets();
         }
@@ -796,7 +796,7 @@ public class SteamNetworkManager : NetworkManager
                 }
                 switch (masked)
                 {
-                    case 1:
+                    case PTTRNet.MessageTypeTNObjectRFC:
                         {
                             memoryStream.Position = 0;
                             memoryStream.SetLength(0);
@@ -815,22 +815,22 @@ public class SteamNetworkManager : NetworkManager
                             HandshakeRequest(0);
                             break;
                         }
-                    case 3:
+                    case PTTRNet.MessageTypeEnemySync:
                         {
                             CharacterManager.EnemyNetworkPacket(message[length - 4], BitConverter.ToInt16(message, length - 3), message);
                             break;
                         }
-                    case 4:
+                    case PTTRNet.MessageTypeSetPlayerTransform:
                         {
                             NetPlayerManager.Instance.DoPlayerSetTransform(message, length - 1);
                             break;
                         }
-                    case 5:
+                    case PTTRNet.MessageTypeSyncEntityEffect:
                         {
                             NetObjectManager.Instance.SyncEntityEffect(message, length - 1);
                             break;
                         }
-                    case 7:
+                    case PTTRNet.MessageTypeLevelComplete:
                         {
                             if (message[0] == 0 && Beneath.CurrentTricksterRoom < 0 && message[1] > 200)
                             {
@@ -842,27 +842,27 @@ public class SteamNetworkManager : NetworkManager
                             }
                             break;
                         }
-                    case 8:
+                    case PTTRNet.MessageTypeLevelLoad:
                         {
                             NetSceneManager.LevelLoadNetMessage(message, length - 1);
                             break;
                         }
-                    case 9:
+                    case PTTRNet.MessageTypeDisconnect:
                         {
                             PlayerDisconnected(CurrentPacketSender);
                             break;
                         }
-                    case 10:
+                    case PTTRNet.MessageTypeEnemyMove:
                         {
                             CharacterManager.EnemyMoveNetworkPacket(message, length - 1);
                             break;
                         }
-                    case 11:
+                    case PTTRNet.MessageTypeEnemyMoveAck:
                         {
                             CharacterManager.ClientAckEnemyMovePacket(message, length - 1);
                             break;
                         }
-                    case 12:
+                    case PTTRNet.MessageTypeUGCStateChange:
                         {
                             if (LevelEditorPlay.Instance)
                             {
@@ -870,17 +870,17 @@ public class SteamNetworkManager : NetworkManager
                             }
                             break;
                         }
-                    case 13:
+                    case PTTRNet.MessageTypeBeneathLoad:
                         {
                             ModuleLevelGenerator.BeneathStateSync(message);
                             break;
                         }
-                    case 14:
+                    case PTTRNet.MessageTypeBeneathItems:
                         {
                             NetPlayerManager.Instance.DoPlayerSetItems(message, length - 1);
                             break;
                         }
-                    case 15:
+                    case PTTRNet.MessageTypeBeneathRemoveCrystal:
                         {
                             if (ModuleLevelGenerator.Instance != null)
                             {
@@ -888,12 +888,12 @@ public class SteamNetworkManager : NetworkManager
                             }
                             break;
                         }
-                    case 16:
+                    case PTTRNet.MessageTypeBeneathSync:
                         {
                             Beneath.BeneathSync(message, length - 1);
                             break;
                         }
-                    case 17:
+                    case PTTRNet.MessageTypeBeneathRunStartRequest:
                         {
                             if (NetworkManager.IsMultiplayerAndHost && GameManager.IsBeneathHub && !GameManager.LoadingNewLevel)
                             {
@@ -902,7 +902,7 @@ public class SteamNetworkManager : NetworkManager
                             }
                             break;
                         }
-                    case 18:
+                    case PTTRNet.MessageTypeBeneathCreateChest:
                         {
                             if (ModuleLevelGenerator.Instance != null)
                             {
@@ -910,7 +910,7 @@ public class SteamNetworkManager : NetworkManager
                             }
                             break;
                         }
-                    case 19:
+                    case PTTRNet.MessageTypeBeneathCreatePursuerPortal:
                         {
                             if (ModuleLevelGenerator.Instance != null)
                             {
@@ -918,32 +918,32 @@ public class SteamNetworkManager : NetworkManager
                             }
                             break;
                         }
-                    case 20:
+                    case PTTRNet.MessageTypeGeneralExplosionFromClient:
                         {
                             EntityManager.GeneralExplosionFromClient(message, length - 1);
                             break;
                         }
-                    case 21:
+                    case PTTRNet.MessageTypeSpawnBodyguard:
                         {
                             Beneath.NetSpawnBodyguard1(message, length - 1);
                             break;
                         }
-                    case 22:
+                    case PTTRNet.MessageTypeSpawnBodyguard2:
                         {
                             Beneath.NetSpawnBodyguard2(message, length - 1);
                             break;
                         }
-                    case 23:
+                    case PTTRNet.MessageTypeJerkUpdate:
                         {
                             Jerk.NetJerkUpdate(message, length - 1);
                             break;
                         }
-                    case 24:
+                    case PTTRNet.MessageTypeDestroyEnemies:
                         {
                             EnemyManager.DestroyEnemiesFromHost(message, length - 1);
                             break;
                         }
-                    case 25:
+                    case PTTRNet.MessageTypeBossHealth:
                         {
                             if (length > 4 && BossHealthHUD.Instance)
                             {
@@ -951,7 +951,7 @@ public class SteamNetworkManager : NetworkManager
                             }
                             break;
                         }
-                    case 26:
+                    case PTTRNet.MessageTypeCharacterShoot:
                         {
                             NetPlayerModel netPlayerModel = NetworkManager.Instance.CurrentPacketSender != null ? NetworkManager.Instance.CurrentPacketSender.netPlayerModel : null;
                             if (netPlayerModel != null && length >= 11 && IsGunIndexInRange(netPlayerModel.playerGuns, message[0]))
@@ -960,7 +960,7 @@ public class SteamNetworkManager : NetworkManager
                             }
                             break;
                         }
-                    case 27:
+                    case PTTRNet.MessageTypeCharacterShootSeeker:
                         {
                             NetPlayerModel netPlayerModel = NetworkManager.Instance.CurrentPacketSender != null ? NetworkManager.Instance.CurrentPacketSender.netPlayerModel : null;
                             if (netPlayerModel != null && length >= 13 && IsGunIndexInRange(netPlayerModel.playerGuns, message[0]))
@@ -974,7 +974,7 @@ public class SteamNetworkManager : NetworkManager
                             }
                             break;
                         }
-                    case 28:
+                    case PTTRNet.MessageTypeCharacterShootArc:
                         {
                             NetPlayerModel netPlayerModel = NetworkManager.Instance.CurrentPacketSender != null ? NetworkManager.Instance.CurrentPacketSender.netPlayerModel : null;
                             if (netPlayerModel != null && length >= 7 && IsGunIndexInRange(netPlayerModel.playerGuns, message[0]))
@@ -983,7 +983,7 @@ public class SteamNetworkManager : NetworkManager
                             }
                             break;
                         }
-                    case 29:
+                    case PTTRNet.MessageTypeSeekerBulletDestroy:
                         {
                             NetPlayerModel netPlayerModel = NetworkManager.Instance.CurrentPacketSender != null ? NetworkManager.Instance.CurrentPacketSender.netPlayerModel : null;
                             if (netPlayerModel != null)
@@ -1002,7 +1002,7 @@ public class SteamNetworkManager : NetworkManager
                             }
                             break;
                         }
-                    case 30:
+                    case PTTRNet.MessageTypeClientResurrect:
                         {
                             if (CharacterManager.player)
                             {
@@ -1010,7 +1010,7 @@ public class SteamNetworkManager : NetworkManager
                             }
                             break;
                         }
-                    case 31:
+                    case PTTRNet.MessageTypeChallengeAirlockTrigger:
                         {
                             if (GameManager.IsBeneath && ModuleLevelGenerator.Instance && length > 2)
                             {
@@ -1018,7 +1018,7 @@ public class SteamNetworkManager : NetworkManager
                             }
                             break;
                         }
-                    case 32:
+                    case PTTRNet.MessageTypeBossRoomEntranceTrigger:
                         {
                             if (GameManager.IsBeneath && ModuleLevelGenerator.Instance && length > 1)
                             {
@@ -1026,7 +1026,7 @@ public class SteamNetworkManager : NetworkManager
                             }
                             break;
                         }
-                    case 33:
+                    case PTTRNet.MessageTypeCaptiveAirlockTrigger:
                         {
                             if (GameManager.IsBeneath && ModuleLevelGenerator.Instance && length > 1)
                             {
@@ -1034,7 +1034,7 @@ public class SteamNetworkManager : NetworkManager
                             }
                             break;
                         }
-                    case 34:
+                    case PTTRNet.MessageTypeIslandAltarTrigger:
                         {
                             if (GameManager.IsBeneath && ModuleLevelGenerator.Instance)
                             {
@@ -1042,7 +1042,7 @@ public class SteamNetworkManager : NetworkManager
                             }
                             break;
                         }
-                    case 35:
+                    case PTTRNet.MessageTypeSlidingDoorTrigger:
                         {
                             if (length > 2)
                             {
@@ -1057,12 +1057,12 @@ public class SteamNetworkManager : NetworkManager
                             }
                             break;
                         }
-                    case 36:
+                    case PTTRNet.MessageTypeHubGunSync:
                         {
                             UnityEngine.Object.FindObjectOfType<GunFireZone>().Sync(message);
                             break;
                         }
-                    case 37:
+                    case PTTRNet.MessageTypeTricksterButtonPress:
                         {
                             if (ModuleLevelGenerator.Instance)
                             {
@@ -1070,7 +1070,7 @@ public class SteamNetworkManager : NetworkManager
                             }
                             break;
                         }
-                    case 38:
+                    case PTTRNet.MessageTypeTricksterCreateButton:
                         {
                             if (ModuleLevelGenerator.Instance)
                             {
@@ -1078,7 +1078,7 @@ public class SteamNetworkManager : NetworkManager
                             }
                             break;
                         }
-                    case 39:
+                    case PTTRNet.MessageTypeChangeExitVisibility:
                         {
                             BeneathLevelExit levelExit = UnityEngine.Object.FindObjectOfType<BeneathLevelExit>();
                             if (levelExit)
@@ -1094,7 +1094,7 @@ public class SteamNetworkManager : NetworkManager
                             }
                             break;
                         }
-                    case 40:
+                    case PTTRNet.MessageTypeLaserKatanaRoutine:
                         {
                             if (ModuleLevelGenerator.Instance)
                             {
@@ -1108,7 +1108,7 @@ public class SteamNetworkManager : NetworkManager
                                         if (NetworkManager.IsHost)
                                         {
                                             // Inform everyone else.
-                                            NetworkManager.Instance.SendBasicMessage(true, SendTarget.Others, null, PTTRNet.UIntByteArray(tnetID, 40), 40);
+                                            NetworkManager.Instance.SendBasicMessage(true, SendTarget.Others, null, PTTRNet.UIntByteArray(tnetID, PTTRNet.MessageTypeLaserKatanaRoutine), PTTRNet.MessageTypeLaserKatanaRoutine);
                                         }
                                         ModuleLevelGenerator.Instance.LaserKatanaRoutine(wpn);
                                     }
@@ -1116,7 +1116,7 @@ public class SteamNetworkManager : NetworkManager
                             }
                             break;
                         }
-                    case 41:
+                    case PTTRNet.MessageTypeEndBossFlash:
                         {
                             if (ModuleLevelGenerator.Instance && length >= 4)
                             {
@@ -1124,7 +1124,7 @@ public class SteamNetworkManager : NetworkManager
                             }
                             break;
                         }
-                    case 42:
+                    case PTTRNet.MessageTypeEndBossPillar:
                         {
                             if (ModuleLevelGenerator.Instance && length >= 1)
                             {
@@ -1132,7 +1132,7 @@ public class SteamNetworkManager : NetworkManager
                             }
                             break;
                         }
-                    case 43:
+                    case PTTRNet.MessageTypeEndBossThrone:
                         {
                             if (ModuleLevelGenerator.Instance && length >= 1)
                             {
@@ -1140,7 +1140,7 @@ public class SteamNetworkManager : NetworkManager
                             }
                             break;
                         }
-                    case 44:
+                    case PTTRNet.MessageTypeReadyAtTRIVR:
                     {
                             if (length >= 1 && message[0] >= 0 && message[0] < 4)
                             {
@@ -1149,12 +1149,12 @@ public class SteamNetworkManager : NetworkManager
                             TRIVRMachine.NumReadyAtMachines++;
                         break;
                     }
-                    case 45:
+                    case PTTRNet.MessageTypePlayerWasHurt:
                         {
                             CharacterManager.LastFrameAPlayerWasDamaged = Time.frameCount;
                             break;
                         }
-                    case 46:
+                    case PTTRNet.MessageTypeBeneathNewRun:
                         {
                             if (NetworkManager.IsMultiplayerAndNotHost)
                             {
@@ -1170,7 +1170,7 @@ public class SteamNetworkManager : NetworkManager
                             }
                             break;
                         }
-                    case 47:
+                    case PTTRNet.MessageTypeBeneathShopItemBought:
                         {
                             BeneathShop beneathShop = UnityEngine.Object.FindObjectOfType<BeneathShop>();
                             if (beneathShop)
@@ -1179,7 +1179,7 @@ public class SteamNetworkManager : NetworkManager
                             }
                             break;
                         }
-                    case 48:
+                    case PTTRNet.MessageTypePlaySound:
                         {
                             if (message[0] == 1 && length > 6)
                             {
@@ -1187,7 +1187,7 @@ public class SteamNetworkManager : NetworkManager
                             }
                             break;
                         }
-                    case 49:
+                    case PTTRNet.MessageTypeBounceSound:
                         {
                             if (message[0] == 0)
                             {
@@ -1207,12 +1207,12 @@ public class SteamNetworkManager : NetworkManager
                             }
                             break;
                         }
-                    case 51:
+                    case PTTRNet.MessageTypePlayCustomHitSound:
                         {
                             WeaponBase.RecNetSendCustomHitSound(message, length);
                             break;
                         }
-                    case 52:
+                    case PTTRNet.MessageTypeWorkshopLevelFinaliseWeapons:
                         {
                             if (LevelEditorPlay.Instance)
                             {
@@ -1220,13 +1220,13 @@ public class SteamNetworkManager : NetworkManager
                             }
                             break;
                         }
-                    case 53:
+                    case PTTRNet.MessageTypeUGCClientLoaded:
                         {
                             LevelEditorPlay.ClientLoadStateSync();
                             break;
                         }
 
-                        case 54:
+                        case PTTRNet.MessageTypeForceVictoryCondition:
                         {
                             if (LevelEditorPlay.Instance)
                             {
@@ -1234,7 +1234,7 @@ public class SteamNetworkManager : NetworkManager
                             }
                             break;
                         }
-                    case 55:
+                    case PTTRNet.MessageTypePlayerArmsBlock:
                         {
                             NetPlayerModel netPlayerModel = NetworkManager.Instance.CurrentPacketSender != null ? NetworkManager.Instance.CurrentPacketSender.netPlayerModel : null;
                             if (netPlayerModel != null)
@@ -1243,19 +1243,19 @@ public class SteamNetworkManager : NetworkManager
                             }
                             break;
                         }
-                    case 56:
+                    case PTTRNet.MessageTypeKOKickHit:
                         {
                             if (length >= 6)
                                 JALVIRIOSoundManager.PlayOneShot(SoundLibrary.GetSound("KickHitKnockdown"), JALVIRIOCompression.DecompressVector3From6Bytes(message, 0), null);
                             break;
                         }
-                    case 57:
+                    case PTTRNet.MessageTypeBerserkHit:
                         {
                             if (length >= 6)
                                 JALVIRIOSoundManager.PlayOneShot(SoundLibrary.GetSound("PowerBerserkHit"), JALVIRIOCompression.DecompressVector3From6Bytes(message, 0), null);
                             break;
                         }
-                    case 58:
+                    case PTTRNet.MessageTypeProjectileHitPlayer:
                         {
                             if (length >= 7) JALVIRIOSoundManager.PlayOneShotSimple(WeaponSoundData.SoundProjectileHit, JALVIRIOCompression.DecompressVector3From6Bytes(message, 1), null, true, WeaponSoundData.ProjectileHitParams, WeaponSoundData.GetProjectileHitValues((Bullet.SoundType)message[0], true, SoundSurface.SurfaceType.Flesh, false));
                             break;
