@@ -43,7 +43,7 @@ public class BeneathItemPickup : Weapon
         {
             if (this.isInShop)
             {
-                NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.ZeroByteArray(47), 47);
+                NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.ZeroByteArray(PTTRNet.MessageTypeBeneathShopItemBought), PTTRNet.MessageTypeBeneathShopItemBought);
             }
             this.destroyed = true;
             this.effect.DestroySelf();

@@ -73,7 +73,7 @@ public class BeneathLevelExit : MonoBehaviour
 		// visibility themselves.
 		if (!this.clientCanSetVisibility && NetworkManager.IsMultiplayerAndHost)
 		{
-			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(1, 39), 39);
+			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(1, PTTRNet.MessageTypeChangeExitVisibility), PTTRNet.MessageTypeChangeExitVisibility);
 		}
 		this.showing = true;
 		// When alternateRenderers are set, they are used instead of thisRenderer.
@@ -106,7 +106,7 @@ public class BeneathLevelExit : MonoBehaviour
 	{
 		if (!this.clientCanSetVisibility && NetworkManager.IsMultiplayerAndHost)
 		{
-			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(0, 39), 39);
+			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(0, PTTRNet.MessageTypeChangeExitVisibility), PTTRNet.MessageTypeChangeExitVisibility);
 		}
 		this.showing = false;
 		if (this.alternateRenderers != null && this.alternateRenderers.Length != 0)

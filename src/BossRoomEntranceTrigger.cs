@@ -99,7 +99,7 @@ public class BossRoomEntranceTrigger : MonoBehaviour
 			if (NetworkManager.IsMultiplayerAndNotHost)
 			{
 				// Clients report enter (1) and exit (0) to the host, which runs the check.
-				NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, PTTRNet.OneByteArray(1, 32), 32);
+				NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, PTTRNet.OneByteArray(1, PTTRNet.MessageTypeBossRoomEntranceTrigger), PTTRNet.MessageTypeBossRoomEntranceTrigger);
 			}
 		}
 	}
@@ -111,7 +111,7 @@ public class BossRoomEntranceTrigger : MonoBehaviour
 			this.playerIsInZone = false;
 			if (NetworkManager.IsMultiplayerAndNotHost)
 			{
-				NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, PTTRNet.OneByteArray(0, 32), 32);
+				NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, PTTRNet.OneByteArray(0, PTTRNet.MessageTypeBossRoomEntranceTrigger), PTTRNet.MessageTypeBossRoomEntranceTrigger);
 			}
 		}
 	}

@@ -258,7 +258,7 @@ public class Bullet : MonoBehaviour
         {
             if (seekerID >= 0 && NetworkManager.IsMultiplayer)
             {
-                NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.TwoByteArray(seekerID, (byte)29), (byte)29);
+                NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.TwoByteArray(seekerID, (byte)PTTRNet.MessageTypeSeekerBulletDestroy), (byte)PTTRNet.MessageTypeSeekerBulletDestroy);
             }
         }
 
@@ -536,7 +536,7 @@ public class Bullet : MonoBehaviour
                         PlayProjectileHit(WeaponSoundData.GetProjectileHitValues(soundType, true, SoundSurface.SurfaceType.Flesh, false));
                         if (NetworkManager.IsMultiplayer)
                         {
-                            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.PosByteArray((byte)soundType, transform.position, (byte)58), (byte)58);
+                            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.PosByteArray((byte)soundType, transform.position, (byte)PTTRNet.MessageTypeProjectileHitPlayer), (byte)PTTRNet.MessageTypeProjectileHitPlayer);
                         }
 
                         if (isFire)

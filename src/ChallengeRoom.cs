@@ -89,7 +89,7 @@ public class ChallengeRoom : MonoBehaviour
 		if (NetworkManager.IsMultiplayerAndHost && index >= 0)
         {
             NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null,
-                PTTRNet.TwoByteArray((byte)9, (byte)this.index, (byte)16), (byte)16);
+                PTTRNet.TwoByteArray((byte)9, (byte)this.index, (byte)PTTRNet.MessageTypeBeneathSync), (byte)PTTRNet.MessageTypeBeneathSync);
         }
 
 	    // Guards against starting twice; a repeat call neither resets timers nor reapplies the
@@ -361,7 +361,7 @@ public class ChallengeRoom : MonoBehaviour
             // Message byte 11 means success and 12 failure, both with this room's index.
             NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null,
                 PTTRNet.TwoByteArray((success ? (byte)11 : (byte)12),
-                                    (byte)this.index, (byte)16), (byte)16);
+                                    (byte)this.index, (byte)PTTRNet.MessageTypeBeneathSync), (byte)PTTRNet.MessageTypeBeneathSync);
 		}
 
 	    if (success)
@@ -413,7 +413,7 @@ public class ChallengeRoom : MonoBehaviour
 	        {
 	            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null,
 	                PTTRNet.TwoByteArray((byte)33, (byte) this.index,
-	                                    (byte)16), (byte)16);
+	                                    (byte)PTTRNet.MessageTypeBeneathSync), (byte)PTTRNet.MessageTypeBeneathSync);
 	        }
 
 	        if (chest)

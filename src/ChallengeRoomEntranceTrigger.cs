@@ -65,12 +65,12 @@ public class ChallengeRoomEntranceTrigger : MonoBehaviour
 			{
 				if(this.airlock.challengeRoom)
 				{
-					NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, PTTRNet.TwoByteArray((byte)this.airlock.challengeRoom.index, 1, 31), 31);
+					NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, PTTRNet.TwoByteArray((byte)this.airlock.challengeRoom.index, 1, PTTRNet.MessageTypeChallengeAirlockTrigger), PTTRNet.MessageTypeChallengeAirlockTrigger);
 					return;
 				}
 				if(this.airlock.captiveRoom)
 				{
-					NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, PTTRNet.OneByteArray(1, 33), 33);
+					NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, PTTRNet.OneByteArray(1, PTTRNet.MessageTypeCaptiveAirlockTrigger), PTTRNet.MessageTypeCaptiveAirlockTrigger);
 				}
 			}
 		}
@@ -85,12 +85,12 @@ public class ChallengeRoomEntranceTrigger : MonoBehaviour
 			{
 				if(this.airlock.challengeRoom)
 				{
-					NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, PTTRNet.TwoByteArray((byte)this.airlock.challengeRoom.index, 0, 31), 31);
+					NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, PTTRNet.TwoByteArray((byte)this.airlock.challengeRoom.index, 0, PTTRNet.MessageTypeChallengeAirlockTrigger), PTTRNet.MessageTypeChallengeAirlockTrigger);
 					return;
 				}
 				if(this.airlock.captiveRoom)
 				{
-					NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, PTTRNet.OneByteArray(0, 33), 33);
+					NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, PTTRNet.OneByteArray(0, PTTRNet.MessageTypeCaptiveAirlockTrigger), PTTRNet.MessageTypeCaptiveAirlockTrigger);
 				}
 			}
 		}

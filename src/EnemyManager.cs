@@ -254,8 +254,8 @@ public class EnemyManager : MonoBehaviour
 						Array.Copy(BitConverter.GetBytes(enemy.GetNetworkID()), 0, packet, i * 4, 4);
 					}
 				}
-				packet[packet.Length - 1] = NetworkManager.InsertLevelPacketIDIntoUpperBit(24);
-				NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, packet, 24);
+				packet[packet.Length - 1] = NetworkManager.InsertLevelPacketIDIntoUpperBit(PTTRNet.MessageTypeDestroyEnemies);
+				NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, packet, PTTRNet.MessageTypeDestroyEnemies);
 			}
 			for (int j = 0; j < count; j++)
 			{
@@ -460,8 +460,8 @@ public class EnemyManager : MonoBehaviour
 						Array.Copy(BitConverter.GetBytes(enemy.GetNetworkID()), 0, packet, i * 4, 4);
 					}
 				}
-				packet[packet.Length - 1] = NetworkManager.InsertLevelPacketIDIntoUpperBit(24);
-				NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, packet, 24);
+				packet[packet.Length - 1] = NetworkManager.InsertLevelPacketIDIntoUpperBit(PTTRNet.MessageTypeDestroyEnemies);
+				NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, packet, PTTRNet.MessageTypeDestroyEnemies);
 			}
 			for (int j = 0; j < EnemyManager.EnemiesToDestroy.Count; j++)
 			{

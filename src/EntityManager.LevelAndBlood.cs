@@ -421,7 +421,7 @@ public partial class EntityManager : MonoBehaviour
 		// BitConverter writes in the machine's byte order, so the bytes of the uid depend on the
 		// endianness of the platform.
 		Array.Copy(BitConverter.GetBytes(parentID), 0, packet, 13, 4);
-		packet[17] = NetworkManager.InsertLevelPacketIDIntoUpperBit(5);
+		packet[17] = NetworkManager.InsertLevelPacketIDIntoUpperBit(PTTRNet.MessageTypeSyncEntityEffect);
 		return packet;
 	}
 
@@ -440,7 +440,7 @@ public partial class EntityManager : MonoBehaviour
 		Array.Copy(BitConverter.GetBytes(JALVIRIOCompression.CompressDirectionVectorToUInt16(forward)), 0, packet, 8, 2);
 		packet[10] = effectType;
 		Array.Copy(BitConverter.GetBytes(parentID), 0, packet, 11, 4);
-		packet[15] = NetworkManager.InsertLevelPacketIDIntoUpperBit(5);
+		packet[15] = NetworkManager.InsertLevelPacketIDIntoUpperBit(PTTRNet.MessageTypeSyncEntityEffect);
 		return packet;
 	}
 
@@ -451,7 +451,7 @@ public partial class EntityManager : MonoBehaviour
 		Array.Copy(BitConverter.GetBytes(JALVIRIOCompression.CompressDirectionVectorToUInt16(forward)), 0, packet, 8, 2);
 		packet[10] = effectType;
 		Array.Copy(BitConverter.GetBytes(JALVIRIOCompression.CompressDirectionVectorToUInt16(up)), 0, packet, 11, 2);
-		packet[13] = NetworkManager.InsertLevelPacketIDIntoUpperBit(5);
+		packet[13] = NetworkManager.InsertLevelPacketIDIntoUpperBit(PTTRNet.MessageTypeSyncEntityEffect);
 		return packet;
 	}
 
@@ -461,7 +461,7 @@ public partial class EntityManager : MonoBehaviour
 		PTTRNet.CompressPosition(position, ref packet, 0, false);
 		Array.Copy(BitConverter.GetBytes(JALVIRIOCompression.CompressDirectionVectorToUInt16(forward)), 0, packet, 8, 2);
 		packet[10] = effectType;
-		packet[11] = NetworkManager.InsertLevelPacketIDIntoUpperBit(5);
+		packet[11] = NetworkManager.InsertLevelPacketIDIntoUpperBit(PTTRNet.MessageTypeSyncEntityEffect);
 		return packet;
 	}
 
@@ -474,7 +474,7 @@ public partial class EntityManager : MonoBehaviour
 		byte[] packet = new byte[6];
 		Array.Copy(BitConverter.GetBytes(parentID), 0, packet, 0, 4);
 		packet[4] = effectType;
-		packet[5] = NetworkManager.InsertLevelPacketIDIntoUpperBit(5);
+		packet[5] = NetworkManager.InsertLevelPacketIDIntoUpperBit(PTTRNet.MessageTypeSyncEntityEffect);
 		return packet;
 	}
 

@@ -116,9 +116,9 @@ public partial class EntityManager : MonoBehaviour
         JALVIRIOCompression.FloatToHalf(playerDamageClose, ref data, 17); //half = 2 bytes
         JALVIRIOCompression.FloatToHalf(playerDamageFar, ref data, 19); //half = 2 bytes
 
-        data[21] = NetworkManager.InsertLevelPacketIDIntoUpperBit(20);
+        data[21] = NetworkManager.InsertLevelPacketIDIntoUpperBit(PTTRNet.MessageTypeGeneralExplosionFromClient);
 
-        NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, data, (byte)20); //send as reliable
+        NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, data, (byte)PTTRNet.MessageTypeGeneralExplosionFromClient); //send as reliable
     }
 
     public static void GeneralExplosionFromClient(byte[] data, int dataLength)

@@ -209,7 +209,7 @@ public class GunFireZone : MonoBehaviour
 	public void SendSyncData()
 	{
 		// Message id 36 must match the handler that calls Sync.
-		NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(this.sendData, 36), 36);
+		NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(this.sendData, PTTRNet.MessageTypeHubGunSync), PTTRNet.MessageTypeHubGunSync);
 	}
 
 	// Token: 0x06001128 RID: 4392 RVA: 0x000949E4 File Offset: 0x00092BE4

@@ -84,8 +84,8 @@ public class ISLPortal : MonoBehaviour
 				packet[5] = indexBytes[0];
 				packet[6] = indexBytes[1];
 			}
-			packet[7] = NetworkManager.InsertLevelPacketIDIntoUpperBit(16);
-			NetworkManager.Instance.SendBasicMessage(reliable: true, NetworkManager.SendTarget.Others, null, packet, 16);
+			packet[7] = NetworkManager.InsertLevelPacketIDIntoUpperBit(PTTRNet.MessageTypeBeneathSync);
+			NetworkManager.Instance.SendBasicMessage(reliable: true, NetworkManager.SendTarget.Others, null, packet, PTTRNet.MessageTypeBeneathSync);
 		}
 		// Counts living tethered enemies. SetupLine returns 1 for each one.
 		int numLivingEnemies = 0;

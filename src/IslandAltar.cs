@@ -133,11 +133,11 @@ public class IslandAltar : MonoBehaviour
 			// sequence.
 			if (NetworkManager.IsMultiplayerAndNotHost)
 			{
-				NetworkManager.Instance.SendBasicMessage(reliable: true, NetworkManager.SendTarget.Host, null, PTTRNet.ZeroByteArray(34), 34);
+				NetworkManager.Instance.SendBasicMessage(reliable: true, NetworkManager.SendTarget.Host, null, PTTRNet.ZeroByteArray(PTTRNet.MessageTypeIslandAltarTrigger), PTTRNet.MessageTypeIslandAltarTrigger);
 			}
 			else if (NetworkManager.IsMultiplayerAndHost)
 			{
-				NetworkManager.Instance.SendBasicMessage(reliable: true, NetworkManager.SendTarget.Others, null, PTTRNet.ZeroByteArray(34), 34);
+				NetworkManager.Instance.SendBasicMessage(reliable: true, NetworkManager.SendTarget.Others, null, PTTRNet.ZeroByteArray(PTTRNet.MessageTypeIslandAltarTrigger), PTTRNet.MessageTypeIslandAltarTrigger);
 			}
 			BeginIslandArtifactSequence();
 			if ((bool)BeneathIntensity.Instance)

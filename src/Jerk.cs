@@ -207,7 +207,7 @@ public class Jerk : MonoBehaviour
 			if (nextUpdateTime < 0f && NetworkManager.IsMultiplayerAndHost)
 			{
 				nextUpdateTime = 0.1f;
-				NetworkManager.Instance.SendBasicMessage(false, NetworkManager.SendTarget.Others, null, PTTRNet.PosRotByteArray(0, Instance.jerk.transform.localPosition, Instance.jerk.transform.localRotation, 23), 23);
+				NetworkManager.Instance.SendBasicMessage(false, NetworkManager.SendTarget.Others, null, PTTRNet.PosRotByteArray(0, Instance.jerk.transform.localPosition, Instance.jerk.transform.localRotation, PTTRNet.MessageTypeJerkUpdate), PTTRNet.MessageTypeJerkUpdate);
 			}
 
 		}
@@ -326,7 +326,7 @@ public class Jerk : MonoBehaviour
 		// fromOther stops a received shove from being sent back out.
 		if (!fromOther && NetworkManager.IsMultiplayer)
 		{
-			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.TwoByteArray(1, didSplatter ? (byte)1 : (byte)0, 23), 23);
+			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.TwoByteArray(1, didSplatter ? (byte)1 : (byte)0, PTTRNet.MessageTypeJerkUpdate), PTTRNet.MessageTypeJerkUpdate);
 		}
 
 		if (didSplatter)
@@ -340,7 +340,7 @@ public class Jerk : MonoBehaviour
 	{
 		if (NetworkManager.IsMultiplayer)
 		{
-			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(2, 23), 23);
+			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(2, PTTRNet.MessageTypeJerkUpdate), PTTRNet.MessageTypeJerkUpdate);
 		}
 		DoSplatter(pos);
 	}

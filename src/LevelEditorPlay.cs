@@ -433,7 +433,7 @@ public class LevelEditorPlay : MonoBehaviour
 		        yield return null;
 	        }
 
-	        NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, PTTRNet.ZeroByteArray(53), 53);
+	        NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, PTTRNet.ZeroByteArray(PTTRNet.MessageTypeUGCClientLoaded), PTTRNet.MessageTypeUGCClientLoaded);
         }
         else if (NetworkManager.IsMultiplayerAndHost)
         {
@@ -1624,7 +1624,7 @@ public class LevelEditorPlay : MonoBehaviour
 	        if (NetworkManager.IsMultiplayer)
 	        {
 		        //Forces/syncs all clients with an accurate number of static weapons so they don't have to wait for 20s to finish
-		        NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.UIntByteArray((uint)NumStaticWeaponPropsToBeCreated, 52), 0);
+		        NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.UIntByteArray((uint)NumStaticWeaponPropsToBeCreated, PTTRNet.MessageTypeWorkshopLevelFinaliseWeapons), 0);
 	        }
 
 	        EntityManager.FinaliseStaticWeapons();
@@ -2009,8 +2009,8 @@ public class LevelEditorPlay : MonoBehaviour
 			byte[] b = new byte[6];
 			b[0] = (byte)NetworkManager.MessageIDs.DestroyKey;
 			Array.Copy(BitConverter.GetBytes(keyIndex), 0, b, 1, 4);
-			b[5] = NetworkManager.InsertLevelPacketIDIntoUpperBit((byte)12);
-			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, b, 12);
+			b[5] = NetworkManager.InsertLevelPacketIDIntoUpperBit((byte)PTTRNet.MessageTypeUGCStateChange);
+			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, b, PTTRNet.MessageTypeUGCStateChange);
 		}
 	}
 	public void DestroyKey(int keyIndex)
@@ -2029,8 +2029,8 @@ public class LevelEditorPlay : MonoBehaviour
 			byte[] b = new byte[6];
 			b[0] = (byte)NetworkManager.MessageIDs.UnlockDoor;
 			Array.Copy(BitConverter.GetBytes(doorIndex), 0, b, 1, 4);
-			b[5] = NetworkManager.InsertLevelPacketIDIntoUpperBit((byte)12);
-			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, b, 12);
+			b[5] = NetworkManager.InsertLevelPacketIDIntoUpperBit((byte)PTTRNet.MessageTypeUGCStateChange);
+			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, b, PTTRNet.MessageTypeUGCStateChange);
 		}
 	}
 	public void UnlockDoor(int doorIndex)

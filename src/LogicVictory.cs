@@ -35,7 +35,7 @@ public class LogicVictory : LogicTrigger
             LevelEditorPlay.Instance.forceVictoryCondition = true;
             if (NetworkManager.IsMultiplayer)
             {
-                NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.ZeroByteArray(54), (byte)54);
+                NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.ZeroByteArray(PTTRNet.MessageTypeForceVictoryCondition), (byte)PTTRNet.MessageTypeForceVictoryCondition);
             }
         }
     }

@@ -19,7 +19,7 @@ public class ModuleFIRTrigger : MonoBehaviour
                 {
                     roomIndexByte = 250;
                 }
-                NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, PTTRNet.TwoByteArray(Beneath.BeneathSyncID_FirRoomEntered, roomIndexByte, 16), 16);
+                NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, PTTRNet.TwoByteArray(Beneath.BeneathSyncID_FirRoomEntered, roomIndexByte, PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
             }
             else if (ModuleLevelGenerator.CanEnterFirRoom())
             {
@@ -47,7 +47,7 @@ public class ModuleFIRTrigger : MonoBehaviour
                 {
                     roomIndexByte = 250;
                 }
-                NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, PTTRNet.TwoByteArray(Beneath.BeneathSyncID_FirRoomEntered, roomIndexByte, 16), 16);
+                NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, PTTRNet.TwoByteArray(Beneath.BeneathSyncID_FirRoomEntered, roomIndexByte, PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
             }
             else if (ModuleLevelGenerator.CanEnterFirRoom())
             {

@@ -867,7 +867,7 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 
         if (NetworkManager.IsMultiplayerAndHost)
         {
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.ZeroByteArray(34), 34);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.ZeroByteArray(PTTRNet.MessageTypeIslandAltarTrigger), PTTRNet.MessageTypeIslandAltarTrigger);
             if (BeneathIntensity.Instance)
             {
                 BeneathIntensity.Instance.zeroIntensity = true;

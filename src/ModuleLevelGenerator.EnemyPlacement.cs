@@ -261,8 +261,8 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 			packet[1] = roomByte;
 			Array.Copy(BitConverter.GetBytes(moduleFIR.playerThatEnteredID), 0, packet, 2, 8);
 			packet[10] = ((!corridorsLowered) ? ((byte)0) : ((byte)1));
-			packet[11] = NetworkManager.InsertLevelPacketIDIntoUpperBit(16);
-			NetworkManager.Instance.SendBasicMessage(reliable: true, NetworkManager.SendTarget.Others, null, packet, 16);
+			packet[11] = NetworkManager.InsertLevelPacketIDIntoUpperBit(PTTRNet.MessageTypeBeneathSync);
+			NetworkManager.Instance.SendBasicMessage(reliable: true, NetworkManager.SendTarget.Others, null, packet, PTTRNet.MessageTypeBeneathSync);
 		}
 		if ((bool)moduleFIR && moduleFIR.roomIndex >= 0)
 		{
@@ -287,7 +287,7 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 		if (NetworkManager.IsMultiplayer)
 		{
 			// 255 in the room byte tells clients the room is finished (see FirRoomTriggered).
-			NetworkManager.Instance.SendBasicMessage(reliable: true, NetworkManager.SendTarget.Others, null, PTTRNet.TwoByteArray(27, 255, 16), 16);
+			NetworkManager.Instance.SendBasicMessage(reliable: true, NetworkManager.SendTarget.Others, null, PTTRNet.TwoByteArray(27, 255, PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
 		}
 		Instance.RaiseCorridors();
 		Instance.currentEnteredFirRoom = null;
@@ -796,8 +796,8 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 								(byte)swapIndex,
 								0
 							};
-							packet[2] = NetworkManager.InsertLevelPacketIDIntoUpperBit(15);
-							NetworkManager.Instance.SendBasicMessage(reliable: true, NetworkManager.SendTarget.Others, null, packet, 15);
+							packet[2] = NetworkManager.InsertLevelPacketIDIntoUpperBit(PTTRNet.MessageTypeBeneathRemoveCrystal);
+							NetworkManager.Instance.SendBasicMessage(reliable: true, NetworkManager.SendTarget.Others, null, packet, PTTRNet.MessageTypeBeneathRemoveCrystal);
 						}
 						validPosition = true;
 					}

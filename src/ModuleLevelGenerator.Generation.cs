@@ -461,8 +461,8 @@ public partial class ModuleLevelGenerator : MonoBehaviour
         // carries the packet id with the level bit set.
         byte[] s = new byte[2];
         s[0] = 2;
-        s[1] = NetworkManager.InsertLevelPacketIDIntoUpperBit(13);
-        NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, s, 13);
+        s[1] = NetworkManager.InsertLevelPacketIDIntoUpperBit(PTTRNet.MessageTypeBeneathLoad);
+        NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, s, PTTRNet.MessageTypeBeneathLoad);
 
         Debug.Log("Sending beneath finished load from client");
     }
@@ -501,8 +501,8 @@ public partial class ModuleLevelGenerator : MonoBehaviour
         byte[] s = new byte[6];
         s[0] = 1;
         Array.Copy(BitConverter.GetBytes(Beneath.CurrentMasterSeed), 0, s, 1, 4);
-        s[5] = NetworkManager.InsertLevelPacketIDIntoUpperBit(13);
-        NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, s, 13);
+        s[5] = NetworkManager.InsertLevelPacketIDIntoUpperBit(PTTRNet.MessageTypeBeneathLoad);
+        NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, s, PTTRNet.MessageTypeBeneathLoad);
 
         Debug.Log("Sending beneath load for clients");
 
@@ -516,8 +516,8 @@ public partial class ModuleLevelGenerator : MonoBehaviour
     {
         byte[] s = new byte[2];
         s[0] = 3;
-        s[1] = NetworkManager.InsertLevelPacketIDIntoUpperBit(13);
-        NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, s, 13);
+        s[1] = NetworkManager.InsertLevelPacketIDIntoUpperBit(PTTRNet.MessageTypeBeneathLoad);
+        NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, s, PTTRNet.MessageTypeBeneathLoad);
 
         Debug.Log("Sending beneath finished load from host");
     }

@@ -432,7 +432,7 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 					}
 					if (NetworkManager.IsMultiplayer)
 					{
-						NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.PosRotByteArray(pos, rotation, (byte)19), (byte)19);
+						NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.PosRotByteArray(pos, rotation, (byte)PTTRNet.MessageTypeBeneathCreatePursuerPortal), (byte)PTTRNet.MessageTypeBeneathCreatePursuerPortal);
 					}
 					pursuerSpawnPosition = pos;
 					pursuerPortalInstance = UnityEngine.Object.Instantiate(pursuerPortal, pos, rotation, null);

@@ -42,7 +42,7 @@ public class NetPlayerManager : MonoBehaviour
         int dataLen = data.Length + 1;
         byte[] fullBytes = new byte[dataLen];
         Array.Copy(data, fullBytes, data.Length);
-        fullBytes[dataLen - 1] = NetworkManager.InsertLevelPacketIDIntoUpperBit(4);
+        fullBytes[dataLen - 1] = NetworkManager.InsertLevelPacketIDIntoUpperBit(PTTRNet.MessageTypeSetPlayerTransform);
 
         NetworkManager.Instance.SendBasicMessage(reliable, NetworkManager.SendTarget.Others, null, fullBytes, 45);
     }

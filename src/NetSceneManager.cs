@@ -360,7 +360,7 @@ public class NetSceneManager : MonoBehaviour
 			{
 				b,
 				(Beneath.NextTricksterRoom < 0) ? byte.MaxValue : ((byte)Beneath.NextTricksterRoom),
-				NetworkManager.InsertLevelPacketIDIntoUpperBit(7)
+				NetworkManager.InsertLevelPacketIDIntoUpperBit(PTTRNet.MessageTypeLevelComplete)
 			};
 			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, data, 0);
 		}
@@ -941,14 +941,14 @@ public class NetSceneManager : MonoBehaviour
 				loadMessage[4] = byte.MaxValue;
 				Array.Copy(BitConverter.GetBytes(NetSceneManager.LoadInfoUGCID), 0, loadMessage, 5, 8);
 			}
-			loadMessage[loadMessageLength - 1] = NetworkManager.InsertLevelPacketIDIntoUpperBit(8);
+			loadMessage[loadMessageLength - 1] = NetworkManager.InsertLevelPacketIDIntoUpperBit(PTTRNet.MessageTypeLevelLoad);
 			for (int i = 0; i < NetworkManager.Instance.numPlayers; i++)
 			{
 				NetworkManager.NetPlayer netPlayer = NetworkManager.Instance.connectedPlayers[i];
 				if (netPlayer != null && !netPlayer.self)
 				{
 					loadMessage[2] = (byte)NetSceneManager.RandomStartPositions[i];
-					NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Specific, netPlayer.implementationObject, loadMessage, 8);
+					NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Specific, netPlayer.implementationObject, loadMessage, PTTRNet.MessageTypeLevelLoad);
 				}
 			}
 			Debug.Log("Sent Level Load message to clients. " + NetSceneManager.LevelWeAreLoading);
@@ -964,9 +964,9 @@ public class NetSceneManager : MonoBehaviour
 			byte[] data = new byte[]
 			{
 				1,
-				NetworkManager.InsertLevelPacketIDIntoUpperBit(8)
+				NetworkManager.InsertLevelPacketIDIntoUpperBit(PTTRNet.MessageTypeLevelLoad)
 			};
-			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, data, 8);
+			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, data, PTTRNet.MessageTypeLevelLoad);
 			Debug.Log("Sent Client Load Complete message to Host. " + NetSceneManager.LoadedSceneName);
 		}
 
@@ -975,9 +975,9 @@ public class NetSceneManager : MonoBehaviour
 			byte[] data = new byte[]
 			{
 				2,
-				NetworkManager.InsertLevelPacketIDIntoUpperBit(8)
+				NetworkManager.InsertLevelPacketIDIntoUpperBit(PTTRNet.MessageTypeLevelLoad)
 			};
-			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, data, 8);
+			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, data, PTTRNet.MessageTypeLevelLoad);
 			Debug.Log("Sent Host Starting Load message to Clients. " + NetSceneManager.LevelWeAreLoading);
 		}
 
@@ -986,9 +986,9 @@ public class NetSceneManager : MonoBehaviour
 			byte[] data = new byte[]
 			{
 				3,
-				NetworkManager.InsertLevelPacketIDIntoUpperBit(8)
+				NetworkManager.InsertLevelPacketIDIntoUpperBit(PTTRNet.MessageTypeLevelLoad)
 			};
-			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, data, 8);
+			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, data, PTTRNet.MessageTypeLevelLoad);
 			Debug.Log("Sent Host Load Complete message to clients. " + NetSceneManager.LevelWeAreLoading);
 		}
 
@@ -997,9 +997,9 @@ public class NetSceneManager : MonoBehaviour
 			byte[] data = new byte[]
 			{
 				4,
-				NetworkManager.InsertLevelPacketIDIntoUpperBit(8)
+				NetworkManager.InsertLevelPacketIDIntoUpperBit(PTTRNet.MessageTypeLevelLoad)
 			};
-			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, data, 8);
+			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, data, PTTRNet.MessageTypeLevelLoad);
 			Debug.Log("Sent Begin Play message to Clients. " + NetSceneManager.LevelWeAreLoading);
 		}
 

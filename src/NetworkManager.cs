@@ -1066,7 +1066,7 @@ public class NetworkManager : MonoBehaviour
 	// HANDSHAKES
 	public static void Handshake()
 	{
-		Instance.SendBasicMessage(false, SendTarget.Others, null, PTTRNet.ZeroByteArray(50), (byte)50);
+		Instance.SendBasicMessage(false, SendTarget.Others, null, PTTRNet.ZeroByteArray(PTTRNet.MessageTypeHandshake), (byte)PTTRNet.MessageTypeHandshake);
 	}
 
 	public void HandshakeRequest(byte request)

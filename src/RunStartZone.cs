@@ -53,7 +53,7 @@ public class RunStartZone : MonoBehaviour
 
 				if (NetworkManager.IsMultiplayerAndNotHost)
 				{
-					NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, PTTRNet.ZeroByteArray(17), 17);
+					NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, PTTRNet.ZeroByteArray(PTTRNet.MessageTypeBeneathRunStartRequest), PTTRNet.MessageTypeBeneathRunStartRequest);
 				}
 				else
 				{

@@ -176,7 +176,7 @@ public class SlidingDoors : MonoBehaviour
 				if (NetworkManager.IsMultiplayer)
 				{
 					// First byte is 1 for entering and 0 for leaving, followed by the door ID.
-					NetworkManager.Instance.SendBasicMessage(reliable: true, NetworkManager.SendTarget.Others, null, PTTRNet.TwoByteArray(1, doorID, 35), 35);
+					NetworkManager.Instance.SendBasicMessage(reliable: true, NetworkManager.SendTarget.Others, null, PTTRNet.TwoByteArray(1, doorID, PTTRNet.MessageTypeSlidingDoorTrigger), PTTRNet.MessageTypeSlidingDoorTrigger);
 				}
 			}
 			else if (distanceSqr > openDistanceSqr && playerInRange)
@@ -185,7 +185,7 @@ public class SlidingDoors : MonoBehaviour
 				RemoveRigidbodyInRange(mainPlayerRigidbody);
 				if (NetworkManager.IsMultiplayer)
 				{
-					NetworkManager.Instance.SendBasicMessage(reliable: true, NetworkManager.SendTarget.Others, null, PTTRNet.TwoByteArray(0, doorID, 35), 35);
+					NetworkManager.Instance.SendBasicMessage(reliable: true, NetworkManager.SendTarget.Others, null, PTTRNet.TwoByteArray(0, doorID, PTTRNet.MessageTypeSlidingDoorTrigger), PTTRNet.MessageTypeSlidingDoorTrigger);
 				}
 			}
 		}

@@ -161,7 +161,7 @@ public class TRIBossSetup : MonoBehaviour
 		// index.
 		if (NetworkManager.IsMultiplayerAndHost)
 		{
-			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray((byte)currentPowerButton, 38), (byte) 38);
+			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray((byte)currentPowerButton, PTTRNet.MessageTypeTricksterCreateButton), (byte) PTTRNet.MessageTypeTricksterCreateButton);
 		}
 		// Past 3 calls, the early return makes this a no-op.
 		currentPowerButton++;

@@ -143,7 +143,7 @@ public class TRIVRMachine : MonoBehaviour
 					EntityManager.MainPlayer.DropAllWeaponsAndShields();
 					// Tells other clients that this machine index is taken. The index is sent as
 					// one byte, so netIndex must fit in 0 to 255 and within OccupiedMachines.
-					NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray((byte)this.netIndex, 44), 44);
+					NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray((byte)this.netIndex, PTTRNet.MessageTypeReadyAtTRIVR), PTTRNet.MessageTypeReadyAtTRIVR);
 				}
 			}
 			return;

@@ -1791,7 +1791,7 @@ public class WeaponAttack : MonoBehaviour
 		}
 		if (NetworkManager.IsMultiplayer)
 		{
-			NetworkManager.Instance.SendBasicMessage(reliable: true, NetworkManager.SendTarget.Others, null, PTTRNet.PosByteArray(1, enemyPosition, 48), 48);
+			NetworkManager.Instance.SendBasicMessage(reliable: true, NetworkManager.SendTarget.Others, null, PTTRNet.PosByteArray(1, enemyPosition, PTTRNet.MessageTypePlaySound), PTTRNet.MessageTypePlaySound);
 		}
 		JALVIRIOSoundManager.PlayOneShot("PowerSmiteExplode", enemyPosition);
 		// The enemy may have been destroyed during the wait, so it is checked only after the

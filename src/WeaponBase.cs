@@ -975,7 +975,7 @@ public class WeaponBase : MonoBehaviour
 		// the weapon type, 9 the swing type, 10 the flaming flag, and 11 the message ID with the
 		// level bit.
 		byte[] cachedByteArray = PTTRNet.GetCachedByteArray(12);
-		cachedByteArray[11] = NetworkManager.InsertLevelPacketIDIntoUpperBit(51);
+		cachedByteArray[11] = NetworkManager.InsertLevelPacketIDIntoUpperBit(PTTRNet.MessageTypePlayCustomHitSound);
 		JALVIRIOCompression.CompressVector3To6Bytes(position, ref cachedByteArray, 0);
 		byte[] bytes = BitConverter.GetBytes((short)SoundLibrary.SoundIndexFromName(soundName));
 		cachedByteArray[6] = bytes[0];
@@ -983,7 +983,7 @@ public class WeaponBase : MonoBehaviour
 		cachedByteArray[8] = (byte)soundWeaponType;
 		cachedByteArray[9] = (byte)soundSwing;
 		cachedByteArray[10] = (flaming ? ((byte)1) : ((byte)0));
-		NetworkManager.Instance.SendBasicMessage(reliable: false, NetworkManager.SendTarget.Others, null, cachedByteArray, 51);
+		NetworkManager.Instance.SendBasicMessage(reliable: false, NetworkManager.SendTarget.Others, null, cachedByteArray, PTTRNet.MessageTypePlayCustomHitSound);
 	}
 
 	public static void RecNetSendCustomHitSound(byte[] data, int dataLength)

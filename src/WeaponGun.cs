@@ -377,7 +377,7 @@ public class WeaponGun : Weapon
 							}
 							else
 							{
-								NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.PosByteArray(this.playerGunId, pos, 28), 28);
+								NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.PosByteArray(this.playerGunId, pos, PTTRNet.MessageTypeCharacterShootArc), PTTRNet.MessageTypeCharacterShootArc);
 							}
 						}
 						else if (firedSeeker)
@@ -402,12 +402,12 @@ public class WeaponGun : Weapon
 										Array.Copy(BitConverter.GetBytes(short.MaxValue), 0, seekerPacket, 3 + k * 2, 2);
 									}
 								}
-								seekerPacket[13] = NetworkManager.InsertLevelPacketIDIntoUpperBit(27);
+								seekerPacket[13] = NetworkManager.InsertLevelPacketIDIntoUpperBit(PTTRNet.MessageTypeCharacterShootSeeker);
 								// The packet is only sent for a non-zero gun ID; ID 0 has no
 								// seeker broadcast from the local player.
 								if (this.playerGunId != 0)
 								{
-									NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, seekerPacket, 27);
+									NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, seekerPacket, PTTRNet.MessageTypeCharacterShootSeeker);
 								}
 							}
 							else
@@ -440,8 +440,8 @@ public class WeaponGun : Weapon
 							shotPacket[0] = this.playerGunId;
 							JALVIRIOCompression.CompressVector3To6Bytes(this.shootPoint.position + this.shootPoint.forward * 100f, ref shotPacket, 1);
 							Array.Copy(BitConverter.GetBytes(shotSeed), 0, shotPacket, 7, 4);
-							shotPacket[11] = NetworkManager.InsertLevelPacketIDIntoUpperBit(26);
-							NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, shotPacket, 26);
+							shotPacket[11] = NetworkManager.InsertLevelPacketIDIntoUpperBit(PTTRNet.MessageTypeCharacterShoot);
+							NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, shotPacket, PTTRNet.MessageTypeCharacterShoot);
 						}
 					}
 				}
@@ -484,7 +484,7 @@ public class WeaponGun : Weapon
 						Vector3 dirN = -(portalPoint - staffPosition).normalized;
 						EntityManager.CreateGiantMagePortalBeam(staffPosition + dirN, portalPoint, true);
 						PursuerPortal.Instance.DoBloodPortal();
-						NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(31, 16), 16);
+						NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(31, PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
 					}
 				}
 				if (!string.IsNullOrEmpty(this.shootSound))

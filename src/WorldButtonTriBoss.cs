@@ -31,7 +31,7 @@ public class WorldButtonTriBoss : WorldButtonAction
 			hasBeenPressed = true;
 			if (!fromOther && NetworkManager.IsMultiplayer)
 			{
-				NetworkManager.Instance.SendBasicMessage(reliable: true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray((byte)buttonNum, 37), 37);
+				NetworkManager.Instance.SendBasicMessage(reliable: true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray((byte)buttonNum, PTTRNet.MessageTypeTricksterButtonPress), PTTRNet.MessageTypeTricksterButtonPress);
 			}
 			triBossSetup.PowerButtonPressed(buttonNum);
 			JALVIRIOSoundManager.PlayOneShotSimple(SoundLibrary.GetSound("ConstructGlitchUse"), base.transform.position);
