@@ -374,7 +374,7 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 						sacrificialChestInstance = UnityEngine.Object.Instantiate(sacrificialChest, pos, rotation, null);
 						if (NetworkManager.IsMultiplayer)
 						{
-							NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.PosRotByteArray(pos, rotation, (byte)(NumTilesInARowForLongCorridor)), (byte)NumTilesInARowForLongCorridor);
+							NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.PosRotByteArray(pos, rotation, (byte)(PTTRNet.MessageTypeBeneathCreateChest)), (byte)PTTRNet.MessageTypeBeneathCreateChest);
 						}
 						success++;
 						// Only one chest is placed; the loop ends on the first success.
