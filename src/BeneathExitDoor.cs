@@ -26,7 +26,7 @@ public class BeneathExitDoor : MonoBehaviour
         {
             if (NetworkManager.IsMultiplayerAndHost)
             {
-                NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(2, PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
+                NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(Beneath.BeneathSyncID_ExitOpen, PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
             }
             // opened makes the opening run only once; later frames return at the top.
             this.opened = true;

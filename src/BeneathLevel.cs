@@ -77,7 +77,7 @@ public class BeneathLevel : MonoBehaviour
 					// created it locally.
 					if (NetworkManager.IsMultiplayerAndHost)
 					{
-						NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(1, PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
+						NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(Beneath.BeneathSyncID_PursuerArrive, PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
 					}
 				}
 			}
@@ -115,7 +115,7 @@ public class BeneathLevel : MonoBehaviour
 			// clients whose timers drift stay in step.
 			if (this.exitTimeSyncTime < Time.time && NetworkManager.IsMultiplayerAndHost)
 			{
-				NetworkManager.Instance.SendBasicMessage(false, NetworkManager.SendTarget.Others, null, PTTRNet.TwoByteArray(3, JALVIRIOCompression.Float01ToByte(Beneath.ExitOpenProgress), PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
+				NetworkManager.Instance.SendBasicMessage(false, NetworkManager.SendTarget.Others, null, PTTRNet.TwoByteArray(Beneath.BeneathSyncID_ExitTimeSync, JALVIRIOCompression.Float01ToByte(Beneath.ExitOpenProgress), PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
 				this.exitTimeSyncTime = Time.time + 10f;
 			}
 		}

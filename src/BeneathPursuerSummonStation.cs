@@ -140,7 +140,7 @@ public class BeneathPursuerSummonStation : MonoBehaviour
 						JALVIRIOSoundManager.PlayOneShotSimple(SoundLibrary.GetSound("PursuerBuy"), EntityManager.MainPlayerTransformPosition, EntityManager.MainPlayerTransform, false, null, null, false, false, null);
 						if (NetworkManager.IsMultiplayer)
 						{
-							NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(5, PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
+							NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(Beneath.BeneathSyncID_BoughtPursuerSummon, PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
 						}
 						this.TriggerPursuerSummonStation();
 					}

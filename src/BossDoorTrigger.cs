@@ -48,7 +48,7 @@ public class BossDoorTrigger : MonoBehaviour
 			this.rotationSpeed *= 1f + Mathf.Clamp01((180f - Quaternion.Angle(CharacterManager.player.transform.rotation, base.transform.rotation)) / 180f);
 			if (NetworkManager.IsMultiplayer)
 			{
-				NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(22, PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
+				NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(Beneath.BeneathSyncID_FirAreaDoorTrigger, PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
 			}
 		}
 	}

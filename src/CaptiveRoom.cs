@@ -98,7 +98,7 @@ public class CaptiveRoom : MonoBehaviour
 		isActive = true;
 		if (NetworkManager.IsMultiplayerAndHost)
 		{
-			NetworkManager.Instance.SendBasicMessage(reliable: true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(13, PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
+			NetworkManager.Instance.SendBasicMessage(reliable: true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(Beneath.BeneathSyncID_BeginCaptive, PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
 		}
 		Beneath.InCaptiveRoom = true;
 		for (int i = 0; i < numAirlocks; i++)
@@ -214,7 +214,7 @@ public class CaptiveRoom : MonoBehaviour
 	{
 		if (NetworkManager.IsMultiplayerAndHost)
 		{
-			NetworkManager.Instance.SendBasicMessage(reliable: true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(14, PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
+			NetworkManager.Instance.SendBasicMessage(reliable: true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(Beneath.BeneathSyncID_EndCaptive, PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
 		}
 		isActive = false;
 		captiveSaved = true;

@@ -89,7 +89,7 @@ public class ChallengeRoom : MonoBehaviour
 		if (NetworkManager.IsMultiplayerAndHost && index >= 0)
         {
             NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null,
-                PTTRNet.TwoByteArray((byte)9, (byte)this.index, (byte)PTTRNet.MessageTypeBeneathSync), (byte)PTTRNet.MessageTypeBeneathSync);
+                PTTRNet.TwoByteArray((byte)Beneath.BeneathSyncID_BeginChallenge, (byte)this.index, (byte)PTTRNet.MessageTypeBeneathSync), (byte)PTTRNet.MessageTypeBeneathSync);
         }
 
 	    // Guards against starting twice; a repeat call neither resets timers nor reapplies the
@@ -360,7 +360,7 @@ public class ChallengeRoom : MonoBehaviour
 		{
             // Message byte 11 means success and 12 failure, both with this room's index.
             NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null,
-                PTTRNet.TwoByteArray((success ? (byte)11 : (byte)12),
+                PTTRNet.TwoByteArray((success ? (byte)Beneath.BeneathSyncID_EndChallengeSuccess : (byte)Beneath.BeneathSyncID_EndChallengeFail),
                                     (byte)this.index, (byte)PTTRNet.MessageTypeBeneathSync), (byte)PTTRNet.MessageTypeBeneathSync);
 		}
 
@@ -412,7 +412,7 @@ public class ChallengeRoom : MonoBehaviour
 	        if (NetworkManager.IsMultiplayer && index >= 0)
 	        {
 	            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null,
-	                PTTRNet.TwoByteArray((byte)33, (byte) this.index,
+	                PTTRNet.TwoByteArray((byte)Beneath.BeneathSyncID_EndChallengeOpenChest, (byte) this.index,
 	                                    (byte)PTTRNet.MessageTypeBeneathSync), (byte)PTTRNet.MessageTypeBeneathSync);
 	        }
 

@@ -1815,7 +1815,7 @@ public class EnemyTrickster : Enemy {
             // routines and damage (see SubClassModifyDamage) are all inert.
             if (killing == false) {
                 killing = true;
-                NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(25, PTTRNet.MessageTypeBeneathSync), (byte)PTTRNet.MessageTypeBeneathSync);
+                NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(Beneath.BeneathSyncID_EndBossFight3Routine, PTTRNet.MessageTypeBeneathSync), (byte)PTTRNet.MessageTypeBeneathSync);
 
                 StartCoroutine(KillRoutine());
             }
@@ -1935,7 +1935,7 @@ public class EnemyTrickster : Enemy {
             }
 
             if (NetworkManager.IsMultiplayerAndHost) {
-                NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(24, PTTRNet.MessageTypeBeneathSync), (byte)PTTRNet.MessageTypeBeneathSync);
+                NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(Beneath.BeneathSyncID_EndBossFight3, PTTRNet.MessageTypeBeneathSync), (byte)PTTRNet.MessageTypeBeneathSync);
             }
 
             if (tricksterBossSetup) {

@@ -1050,7 +1050,7 @@ public class FIRBossSetup : MonoBehaviour
     {
         if (NetworkManager.IsMultiplayerAndHost)
         {
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(18, PTTRNet.MessageTypeBeneathSync), (byte)PTTRNet.MessageTypeBeneathSync);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(Beneath.BeneathSyncID_BeginBossFight4, PTTRNet.MessageTypeBeneathSync), (byte)PTTRNet.MessageTypeBeneathSync);
         }
         Beneath.InBossFightIntro = true;
         BeneathBossUI.ShowBossName(LocalisationManager.Translate("THE END"), 3);
@@ -1385,7 +1385,7 @@ public class FIRBossSetup : MonoBehaviour
             CharacterManager.KillEverything();
             if (NetworkManager.IsMultiplayer)
             {
-                NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(23, PTTRNet.MessageTypeBeneathSync), (byte)PTTRNet.MessageTypeBeneathSync);
+                NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(Beneath.BeneathSyncID_EndBossFight4, PTTRNet.MessageTypeBeneathSync), (byte)PTTRNet.MessageTypeBeneathSync);
             }
         }
         CameraEffects.Shake(0.1f, 0.1f, 60f);

@@ -220,7 +220,7 @@ public class ISLBossSetup : MonoBehaviour
 		{
 			if (NetworkManager.IsMultiplayerAndHost)
 			{
-				NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(21, PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
+				NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(Beneath.BeneathSyncID_EndBossFight2, PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
 			}
 			base.StartCoroutine(this.BloodSpraysRoutine());
 			base.StartCoroutine(this.DeathShakeRoutine());
@@ -258,7 +258,7 @@ public class ISLBossSetup : MonoBehaviour
 	{
 		if (NetworkManager.IsMultiplayerAndHost)
 		{
-			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(16, PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
+			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(Beneath.BeneathSyncID_BeginBossFight2, PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
 		}
 		Beneath.InBossFightIntro = true;
 		if (this.fixRoomZoneBounds)
@@ -280,7 +280,7 @@ public class ISLBossSetup : MonoBehaviour
 	{
 		if (NetworkManager.IsMultiplayerAndHost)
 		{
-			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(20, PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
+			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(Beneath.BeneathSyncID_CloseBossFight2Gate, PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
 		}
 		base.StartCoroutine(this.CloseMainGate());
 	}

@@ -65,7 +65,7 @@ public class ISLPortal : MonoBehaviour
 		{
 			hasSentSpecialEnemyInfo = true;
 			byte[] packet = new byte[8];
-			packet[0] = 26;
+			packet[0] = Beneath.BeneathSyncID_IslandPortalEnemies;
 			if ((bool)enemy1)
 			{
 				byte[] indexBytes = BitConverter.GetBytes(enemy1.enemyIndex);

@@ -91,7 +91,7 @@ public class IronMaiden : MonoBehaviour
 			{
 				// Multiplayer victims drop their gear and tell the other players.
 				CharacterManager.player.DropAllWeaponsAndShields();
-				NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(32, PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
+				NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(Beneath.BeneathSyncID_IronMaidenEnter, PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
 			}
 		}
 	}

@@ -252,7 +252,7 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 			// Layout: [0]=27 message, [1]=room (250 for -1, since a byte can't hold -1),
 			// [2..9]=player ID, [10]=corridors-lowered flag, [11]=level packet ID.
 			byte[] packet = new byte[12];
-			packet[0] = 27;
+			packet[0] = Beneath.BeneathSyncID_FirRoomEntered;
 			byte roomByte = (byte)moduleFIR.roomIndex;
 			if (moduleFIR.roomIndex == -1)
 			{
@@ -287,7 +287,7 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 		if (NetworkManager.IsMultiplayer)
 		{
 			// 255 in the room byte tells clients the room is finished (see FirRoomTriggered).
-			NetworkManager.Instance.SendBasicMessage(reliable: true, NetworkManager.SendTarget.Others, null, PTTRNet.TwoByteArray(27, 255, PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
+			NetworkManager.Instance.SendBasicMessage(reliable: true, NetworkManager.SendTarget.Others, null, PTTRNet.TwoByteArray(Beneath.BeneathSyncID_FirRoomEntered, 255, PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
 		}
 		Instance.RaiseCorridors();
 		Instance.currentEnteredFirRoom = null;

@@ -24,7 +24,7 @@ public class TrappedGiantMage : MonoBehaviour
 		// The host tells the other clients to run the same kill sequence.
 		if (NetworkManager.IsMultiplayerAndHost)
 		{
-			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(30, PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
+			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(Beneath.BeneathSyncID_SyncTrappedMageDeath, PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
 		}
 		base.StartCoroutine(this.KillRoutine());
 	}

@@ -484,7 +484,7 @@ public class WeaponGun : Weapon
 						Vector3 dirN = -(portalPoint - staffPosition).normalized;
 						EntityManager.CreateGiantMagePortalBeam(staffPosition + dirN, portalPoint, true);
 						PursuerPortal.Instance.DoBloodPortal();
-						NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(31, PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
+						NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(Beneath.BeneathSyncID_SyncBloodPortal, PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
 					}
 				}
 				if (!string.IsNullOrEmpty(this.shootSound))
