@@ -17,7 +17,7 @@ public partial class EntityManager : MonoBehaviour
             Vector3 up = (rotation * Vector3.up);
             // With no enemy the ID is sent as 0, so other machines create the beam without a
             // follow target.
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket((uint)(enemy ? enemy.GetNetworkID() : 0), position, forward, up, 3), 52);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket((uint)(enemy ? enemy.GetNetworkID() : 0), position, forward, up, NetObjectManager.EntityEffectType_SmiteBeam), 52);
         }
 
         newSmiteBeam = GameObject.Instantiate(Instance.smiteBeam, position, rotation);
@@ -63,7 +63,7 @@ public partial class EntityManager : MonoBehaviour
         {
             Vector3 forward = (rotation * Vector3.forward);
             Vector3 up = (rotation * Vector3.up);
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, 4), 52);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, NetObjectManager.EntityEffectType_ResurrectEffect), 52);
         }
         // Addressables loads asynchronously, so the effect appears after this call returns; the
         // handle is not kept for release.
@@ -75,7 +75,7 @@ public partial class EntityManager : MonoBehaviour
         {
             Vector3 forward = (rotation * Vector3.forward);
             Vector3 up = (rotation * Vector3.up);
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, 55), 52);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, NetObjectManager.EntityEffectType_ResurrectEffectBig), 52);
         }
         var cookOffEffect = Addressables.InstantiateAsync(Instance.ressurectEffectBigRef, position, rotation);
     }
@@ -85,7 +85,7 @@ public partial class EntityManager : MonoBehaviour
         {
             Vector3 forward = (rotation * Vector3.forward);
             Vector3 up = (rotation * Vector3.up);
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, 5), 52);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, NetObjectManager.EntityEffectType_ResurrectSpawnEffect), 52);
         }
         var cookOffEffect = Addressables.InstantiateAsync(Instance.ressurectSpawnEffectRef, position, rotation);
     }
@@ -95,7 +95,7 @@ public partial class EntityManager : MonoBehaviour
         {
             Vector3 forward = (rotation * Vector3.forward);
             Vector3 up = (rotation * Vector3.up);
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, 47), 52);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, NetObjectManager.EntityEffectType_AcidRain), 52);
         }
         var newAcidRain = GameObject.Instantiate(Instance.acidRain, position, rotation);
     }
@@ -105,7 +105,7 @@ public partial class EntityManager : MonoBehaviour
         {
             Vector3 forward = (rotation * Vector3.forward);
             Vector3 up = (rotation * Vector3.up);
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, 53), 52);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, NetObjectManager.EntityEffectType_AcidRainBig), 52);
         }
         var newAcidRain = GameObject.Instantiate(Instance.acidRainBig, position, rotation);
     }
@@ -115,7 +115,7 @@ public partial class EntityManager : MonoBehaviour
         {
             Vector3 forward = (rotation * Vector3.forward);
             Vector3 up = (rotation * Vector3.up);
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, 8), 52);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, NetObjectManager.EntityEffectType_AOEEntangle), 52);
         }
 
         // Set before spawning so the flag is already up when the new entangle area starts.
@@ -129,7 +129,7 @@ public partial class EntityManager : MonoBehaviour
         {
             Vector3 forward = (rotation * Vector3.forward);
             Vector3 up = (rotation * Vector3.up);
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, 54), 52);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, NetObjectManager.EntityEffectType_AOEEntangleBig), 52);
         }
 
         // Same ordering as CreateAOEEntangle: the flag is raised before the big area is spawned.
@@ -143,7 +143,7 @@ public partial class EntityManager : MonoBehaviour
         {
             Vector3 forward = (rotation * Vector3.forward);
             Vector3 up = (rotation * Vector3.up);
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, 10), 52);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, NetObjectManager.EntityEffectType_BoreWormExplosion), 52);
         }
         var boreWormExplosion = GameObject.Instantiate(Instance.boreWormExplode, position, rotation);
     }
@@ -153,7 +153,7 @@ public partial class EntityManager : MonoBehaviour
         {
             Vector3 forward = (rotation * Vector3.forward);
             Vector3 up = (rotation * Vector3.up);
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, 11), 52);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, NetObjectManager.EntityEffectType_BoreWormExplosionSimple), 52);
         }
         var boreWormExplosion = GameObject.Instantiate(Instance.boreWormExplodeSimple, position, rotation);
     }
@@ -164,7 +164,7 @@ public partial class EntityManager : MonoBehaviour
         {
             Vector3 forward = (rotation * Vector3.forward);
             Vector3 up = (rotation * Vector3.up);
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, 73), 52);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, NetObjectManager.EntityEffectType_BoreWormExplosionDirt), 52);
         }
         var boreWormExplosion = GameObject.Instantiate(Instance.boreWormExplodeDirt, position, rotation);
     }
@@ -174,7 +174,7 @@ public partial class EntityManager : MonoBehaviour
         {
             Vector3 forward = (rotation * Vector3.forward);
             Vector3 up = (rotation * Vector3.up);
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, 74), 52);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, NetObjectManager.EntityEffectType_BoreWormExplosionSimpleDirt), 52);
         }
         var boreWormExplosion = GameObject.Instantiate(Instance.boreWormExplodeSimpleDirt, position, rotation);
     }
@@ -185,7 +185,7 @@ public partial class EntityManager : MonoBehaviour
         {
             Vector3 forward = (rotation * Vector3.forward);
             Vector3 up = (rotation * Vector3.up);
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, 12), 52);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, NetObjectManager.EntityEffectType_Drain), 52);
         }
         var drainAttack = GameObject.Instantiate(Instance.drain, position, rotation);
     }
@@ -211,7 +211,7 @@ public partial class EntityManager : MonoBehaviour
         {
             if (sync)
             {
-                NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(parent.GetNetworkID(), 14), 52);
+                NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(parent.GetNetworkID(), NetObjectManager.EntityEffectType_Heal), 52);
             }
             // Spawned at the target's position and parented to it, so the effect moves with the
             // target.
@@ -228,7 +228,7 @@ public partial class EntityManager : MonoBehaviour
         {
             Vector3 forward = (rotation * Vector3.forward);
             Vector3 up = (rotation * Vector3.up);
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, 15), 52);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, NetObjectManager.EntityEffectType_HealAOE), 52);
         }
         var healZoneEffect = GameObject.Instantiate(Instance.healAOE, position, rotation);
     }
@@ -238,7 +238,7 @@ public partial class EntityManager : MonoBehaviour
         {
             Vector3 forward = (rotation * Vector3.forward);
             Vector3 up = (rotation * Vector3.up);
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, 48), 52);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, NetObjectManager.EntityEffectType_HealAOEPlus), 52);
         }
         var healZoneEffect = GameObject.Instantiate(Instance.healAOEPlus, position, rotation);
     }
@@ -248,7 +248,7 @@ public partial class EntityManager : MonoBehaviour
         {
             Vector3 forward = (rotation * Vector3.forward);
             Vector3 up = (rotation * Vector3.up);
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, 49), 52);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, NetObjectManager.EntityEffectType_InTheZone), 52);
         }
         var healZoneEffect = GameObject.Instantiate(Instance.inTheZoneAOE, position, rotation);
     }
@@ -265,7 +265,7 @@ public partial class EntityManager : MonoBehaviour
         {
             // The target point is sent in the forward slot and up is zeroed, so the receiving side
             // must read forward as a position, not a direction.
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, targetPosition, PrideTor.Vector3Zero, 16), 52);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, targetPosition, PrideTor.Vector3Zero, NetObjectManager.EntityEffectType_DamageTeleport), 52);
         }
         // If the target equals the start, the direction is zero and LookRotation gets a zero
         // vector; the trail then has no facing and a distance of 0.
@@ -287,7 +287,7 @@ public partial class EntityManager : MonoBehaviour
         Vector3 targetPosition = new Vector3(rotation.x, rotation.y, rotation.z);
         if (sync)
         {
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, targetPosition, PrideTor.Vector3Zero, 58), 52);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, targetPosition, PrideTor.Vector3Zero, NetObjectManager.EntityEffectType_DamageTeleportWraith), 52);
         }
         var newTeleportTrailObject = GameObject.Instantiate(Instance.damageTeleportWraith, position, Quaternion.LookRotation((targetPosition - position).normalized));
 
@@ -303,7 +303,7 @@ public partial class EntityManager : MonoBehaviour
         {
             Vector3 forward = (rotation * Vector3.forward);
             Vector3 up = (rotation * Vector3.up);
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, 17), 52);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, NetObjectManager.EntityEffectType_DamageTeleportExplosion), 52);
         }
         // Loaded through Addressables like the resurrect effects, so it appears a little later
         // than the immediate Instantiate effects.
@@ -318,7 +318,7 @@ public partial class EntityManager : MonoBehaviour
         {
             Vector3 forward = (rotation * Vector3.forward);
             Vector3 up = (rotation * Vector3.up);
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, 18), 52);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, NetObjectManager.EntityEffectType_Stun), 52);
         }
 
         var stunEffect = GameObject.Instantiate(Instance.stun, position, rotation);
@@ -330,7 +330,7 @@ public partial class EntityManager : MonoBehaviour
             Vector3 forward = (rotation * Vector3.forward);
             Vector3 up = (rotation * Vector3.up);
             // Needs a non-null enemy when sync is on, since its network ID goes into the packet.
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(enemy.GetNetworkID(), position, forward, up, 19), 52);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(enemy.GetNetworkID(), position, forward, up, NetObjectManager.EntityEffectType_StunnedEffect), 52);
         }
 
         // Assumes the prefab carries a StunnedEffect component; the enemy reference is set right
@@ -345,7 +345,7 @@ public partial class EntityManager : MonoBehaviour
         {
             Vector3 forward = (rotation * Vector3.forward);
             Vector3 up = (rotation * Vector3.up);
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, 20), 52);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, NetObjectManager.EntityEffectType_TeleporterExitEffect), 52);
         }
 
         var teleporterExitEffect = Addressables.InstantiateAsync(Instance.teleporterExitEffectRef, position, rotation);
@@ -356,7 +356,7 @@ public partial class EntityManager : MonoBehaviour
         {
             Vector3 forward = (rotation * Vector3.forward);
             Vector3 up = (rotation * Vector3.up);
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, 21), 52);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, NetObjectManager.EntityEffectType_TeleporterEntryEffect), 52);
         }
 
         var teleporterEntryEffect = Addressables.InstantiateAsync(Instance.teleporterEntryEffectRef, position, rotation);
@@ -367,7 +367,7 @@ public partial class EntityManager : MonoBehaviour
         {
             Vector3 forward = (rotation * Vector3.forward);
             Vector3 up = (rotation * Vector3.up);
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, 44), 52);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, NetObjectManager.EntityEffectType_TeleporterExitShardLordEffect), 52);
         }
 
         var teleporterExitEffect = Addressables.InstantiateAsync(Instance.teleporterExitShardLordEffectRef, position, rotation);
@@ -378,7 +378,7 @@ public partial class EntityManager : MonoBehaviour
         {
             Vector3 forward = (rotation * Vector3.forward);
             Vector3 up = (rotation * Vector3.up);
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, 45), 52);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, NetObjectManager.EntityEffectType_TeleporterEntryShardLordEffect), 52);
         }
 
         var teleporterEntryEffect = Addressables.InstantiateAsync(Instance.teleporterEntryShardLordEffectRef, position, rotation);
@@ -392,7 +392,7 @@ public partial class EntityManager : MonoBehaviour
             // read it as a position.
             Vector3 forward = endPoint;
             Vector3 up = PrideTor.Vector3Zero;
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, 22), 52);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, NetObjectManager.EntityEffectType_GiantMageBeamEffect), 52);
         }
         var giantMagePortal = GameObject.Instantiate(Instance.giantMagePortalBeamEffect, position, PrideTor.QuaternionIdentity).GetComponent<GiantMagePortalBeam>();
         // Setup receives both end points, since the spawn rotation is identity and gives no
@@ -409,7 +409,7 @@ public partial class EntityManager : MonoBehaviour
         {
             Vector3 forward = (rotation * Vector3.forward);
             Vector3 up = (rotation * Vector3.up);
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, 27), 52);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, NetObjectManager.EntityEffectType_GiantMagePortalSky), 52);
         }
         var giantMagePortal = GameObject.Instantiate(Instance.giantMagePortalSky, position, rotation).GetComponent<GiantMagePortal>();
         giantMagePortal.faction = faction;
@@ -420,7 +420,7 @@ public partial class EntityManager : MonoBehaviour
         {
             Vector3 forward = (rotation * Vector3.forward);
             Vector3 up = (rotation * Vector3.up);
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, 59), 52);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, NetObjectManager.EntityEffectType_GiantMagePortalSkyFriendly), 52);
         }
         var giantMagePortal = GameObject.Instantiate(Instance.giantMagePortalSkyFriendly, position, rotation);
     }
@@ -433,7 +433,7 @@ public partial class EntityManager : MonoBehaviour
         {
             Vector3 forward = (rotation * Vector3.forward);
             Vector3 up = (rotation * Vector3.up);
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, 28), 52);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, NetObjectManager.EntityEffectType_GiantMagePortalGround), 52);
         }
         var giantMagePortal = GameObject.Instantiate(Instance.giantMagePortalGround, position, rotation).GetComponent<GiantMagePortal>();
         giantMagePortal.faction = faction;
@@ -447,7 +447,7 @@ public partial class EntityManager : MonoBehaviour
             // with identity rotation.
             Vector3 forward = PrideTor.Vector3Zero;
             Vector3 up = PrideTor.Vector3Zero;
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, 25), 52);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, NetObjectManager.EntityEffectType_GiantMageSlamEffect), 52);
         }
         var newSlamEffect = GameObject.Instantiate(Instance.giantMageSlamEffect, position, PrideTor.QuaternionIdentity);
     }
@@ -457,7 +457,7 @@ public partial class EntityManager : MonoBehaviour
         {
             Vector3 forward = PrideTor.Vector3Zero;
             Vector3 up = PrideTor.Vector3Zero;
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, 61), 52);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, NetObjectManager.EntityEffectType_TricksterSlamEffect), 52);
         }
         var newSlamEffect = GameObject.Instantiate(Instance.tricksterSlamEffect, position, PrideTor.QuaternionIdentity);
     }
@@ -475,7 +475,7 @@ public partial class EntityManager : MonoBehaviour
             Vector3 up = (rotation * Vector3.up);
             // itemType is shifted up by one so the sent value is never negative: -1 (random) goes
             // as 0, 0 goes as 1, and so on; the receiver must subtract one.
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket((uint)(itemType + 1), position, forward, up, 26), 52);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket((uint)(itemType + 1), position, forward, up, NetObjectManager.EntityEffectType_VendingMachine), 52);
         }
 
         // A negative itemType asks for a case that picks its own contents; 0 to 4 are PowerUpType
@@ -521,7 +521,7 @@ public partial class EntityManager : MonoBehaviour
             Vector3 up = (rotation * Vector3.up);
             // The enum value is sent plus one, so the first ImpactEffect value goes as 1; the
             // receiver must subtract one.
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket((uint)(int)effectType + 1u, position, forward, up, 46), 52);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket((uint)(int)effectType + 1u, position, forward, up, NetObjectManager.EntityEffectType_ImpactEffect), 52);
         }
         GameObject.Instantiate(Instance.GetImpactEffectForType(effectType), position, rotation);
     }
@@ -536,7 +536,7 @@ public partial class EntityManager : MonoBehaviour
             Vector3 up = (rotation * Vector3.up);
             // With no enemy the ID is sent as 0, so other machines can create the effect without
             // parenting it.
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket((uint)(enemy ? enemy.GetNetworkID() : 0), position, forward, up, 37), 52);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket((uint)(enemy ? enemy.GetNetworkID() : 0), position, forward, up, NetObjectManager.EntityEffectType_WarpOut), 52);
         }
 
         // The rotation passed in is sent but ignored locally; the effect always spawns with
@@ -557,7 +557,7 @@ public partial class EntityManager : MonoBehaviour
         {
             Vector3 forward = (rotation * Vector3.forward);
             Vector3 up = (rotation * Vector3.up);
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, 38), 52);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, NetObjectManager.EntityEffectType_WarpIn), 52);
         }
         // Same as warp out: the local copy ignores the rotation that was sent.
         GameObject.Instantiate(Instance.warpIn, position, PrideTor.QuaternionIdentity);
@@ -569,7 +569,7 @@ public partial class EntityManager : MonoBehaviour
         {
             Vector3 forward = (rotation * Vector3.forward);
             Vector3 up = (rotation * Vector3.up);
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, 39), 52);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, NetObjectManager.EntityEffectType_DestroyChestEffect), 52);
         }
         GameObject.Instantiate(Instance.destroyChestEffect, position, rotation);
     }
@@ -593,7 +593,7 @@ public partial class EntityManager : MonoBehaviour
         {
             Vector3 forward = (rotation * Vector3.forward);
             Vector3 up = (rotation * Vector3.up);
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, 64), 52);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, NetObjectManager.EntityEffectType_ExplosionEffectNoDamage), 52);
         }
         GameObject.Instantiate(Instance.explosionEffectNoDamage, position, PrideTor.QuaternionIdentity);
     }
@@ -604,7 +604,7 @@ public partial class EntityManager : MonoBehaviour
         {
             Vector3 forward = (rotation * Vector3.forward);
             Vector3 up = (rotation * Vector3.up);
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, 66), 52);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, NetObjectManager.EntityEffectType_ExplosionEffectNoDamageRed), 52);
         }
         GameObject.Instantiate(Instance.explosionEffectNoDamageRed, position, PrideTor.QuaternionIdentity);
     }
@@ -618,7 +618,7 @@ public partial class EntityManager : MonoBehaviour
             // removal to match on every machine.
             Vector3 forward = rotation.w > 20 ? new Vector3(1, 0, 0) : Vector3.zero;
             Vector3 up = (rotation * Vector3.up);
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, 63), 52);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, NetObjectManager.EntityEffectType_TheEndExplosionEffect), 52);
         }
 
         GameObject impact = GameObject.Instantiate(Instance.theEndExplosionEffect, position, PrideTor.QuaternionIdentity);
@@ -638,7 +638,7 @@ public partial class EntityManager : MonoBehaviour
         {
             Vector3 forward = (rotation * Vector3.forward);
             Vector3 up = (rotation * Vector3.up);
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, 51), 52);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, NetObjectManager.EntityEffectType_GremlinPortal), 52);
         }
         var cookOffEffect = Addressables.InstantiateAsync(Instance.gremlinPortalRef, position, rotation);
     }

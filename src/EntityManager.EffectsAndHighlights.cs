@@ -21,7 +21,7 @@ public partial class EntityManager : MonoBehaviour
 			// The last argument of PrepareEntityEffectPacket selects the effect and is unique per
 			// method (52, 56, 60, 62, 65, 67 to 72), while the send channel is 52 for all of them,
 			// so a new effect needs a new id here and not a new channel.
-			var packet = PrepareEntityEffectPacket(position, forward, up, 52);
+			var packet = PrepareEntityEffectPacket(position, forward, up, NetObjectManager.EntityEffectType_LightBlastEffect);
 
 			NetworkManager.Instance.SendBasicMessage(
 				reliable: true,
@@ -43,7 +43,7 @@ public partial class EntityManager : MonoBehaviour
 			var forward = rotation * Vector3.forward;
 			var up = rotation * Vector3.up;
 
-			var packet = PrepareEntityEffectPacket(position, forward, up, 56);
+			var packet = PrepareEntityEffectPacket(position, forward, up, NetObjectManager.EntityEffectType_LightBlastEffectBig);
 
 			NetworkManager.Instance.SendBasicMessage(
 				reliable: true,
@@ -67,7 +67,7 @@ public partial class EntityManager : MonoBehaviour
 			var forward = rotation * Vector3.forward;
 			var up = rotation * Vector3.up;
 
-			var packet = PrepareEntityEffectPacket(position, forward, up, 60);
+			var packet = PrepareEntityEffectPacket(position, forward, up, NetObjectManager.EntityEffectType_DeadPursuer);
 
 			NetworkManager.Instance.SendBasicMessage(
 				reliable: true,
@@ -104,7 +104,7 @@ public partial class EntityManager : MonoBehaviour
 			var forward = rotation * Vector3.forward;
 			var up = rotation * Vector3.up;
 
-			var packet = PrepareEntityEffectPacket(position, forward, up, 62);
+			var packet = PrepareEntityEffectPacket(position, forward, up, NetObjectManager.EntityEffectType_Meteor);
 
 			NetworkManager.Instance.SendBasicMessage(
 				reliable: true,
@@ -126,7 +126,7 @@ public partial class EntityManager : MonoBehaviour
 			var forward = rotation * Vector3.forward;
 			var up = rotation * Vector3.up;
 
-			var packet = PrepareEntityEffectPacket(position, forward, up, 65);
+			var packet = PrepareEntityEffectPacket(position, forward, up, NetObjectManager.EntityEffectType_TheEndSwordBeamEffect);
 
 			NetworkManager.Instance.SendBasicMessage(
 				reliable: true,
@@ -151,7 +151,7 @@ public partial class EntityManager : MonoBehaviour
 			var forward = new Vector3(rotation.x, 0.0f, 0.0f);
 			var up = PrideTor.Vector3Zero;
 
-			var packet = PrepareEntityEffectPacket(position, forward, up, 67);
+			var packet = PrepareEntityEffectPacket(position, forward, up, NetObjectManager.EntityEffectType_ChunkBloodDrip);
 
 			NetworkManager.Instance.SendBasicMessage(
 				reliable: true,
@@ -176,7 +176,7 @@ public partial class EntityManager : MonoBehaviour
 			var forward = new Vector3(rotation.x, 0.0f, 0.0f);
 			var up = PrideTor.Vector3Zero;
 
-			var packet = PrepareEntityEffectPacket(position, forward, up, 69);
+			var packet = PrepareEntityEffectPacket(position, forward, up, NetObjectManager.EntityEffectType_ChunkBloodDripBlue);
 
 			NetworkManager.Instance.SendBasicMessage(
 				reliable: true,
@@ -199,7 +199,7 @@ public partial class EntityManager : MonoBehaviour
 			var forward = new Vector3(rotation.x, 0.0f, 0.0f);
 			var up = PrideTor.Vector3Zero;
 
-			var packet = PrepareEntityEffectPacket(position, forward, up, 68);
+			var packet = PrepareEntityEffectPacket(position, forward, up, NetObjectManager.EntityEffectType_ChunkBloodDripGreen);
 
 			NetworkManager.Instance.SendBasicMessage(
 				reliable: true,
@@ -222,7 +222,7 @@ public partial class EntityManager : MonoBehaviour
 			var forward = new Vector3(rotation.x, 0.0f, 0.0f);
 			var up = PrideTor.Vector3Zero;
 
-			var packet = PrepareEntityEffectPacket(position, forward, up, 70);
+			var packet = PrepareEntityEffectPacket(position, forward, up, NetObjectManager.EntityEffectType_ChunkBloodDripOrange);
 
 			NetworkManager.Instance.SendBasicMessage(
 				reliable: true,
@@ -243,7 +243,7 @@ public partial class EntityManager : MonoBehaviour
 			var forward = rotation * Vector3.forward;
 			var up = rotation * Vector3.up;
 
-			var packet = PrepareEntityEffectPacket(position, forward, up, 71);
+			var packet = PrepareEntityEffectPacket(position, forward, up, NetObjectManager.EntityEffectType_HealFromDeath);
 
 			NetworkManager.Instance.SendBasicMessage(
 				reliable: true,
@@ -283,7 +283,7 @@ public partial class EntityManager : MonoBehaviour
 			var forward = rotation * Vector3.forward;
 			var up = rotation * Vector3.up;
 
-			var packet = PrepareEntityEffectPacket(position, forward, up, 72);
+			var packet = PrepareEntityEffectPacket(position, forward, up, NetObjectManager.EntityEffectType_ClassChangeEffect);
 
 			NetworkManager.Instance.SendBasicMessage(
 				reliable: true,

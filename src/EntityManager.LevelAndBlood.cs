@@ -489,33 +489,33 @@ public partial class EntityManager : MonoBehaviour
 		{
 			if (!arterialSpray)
 			{
-				return 23;
+				return NetObjectManager.EntityEffectType_BloodWoundNoSpray;
 			}
-			return 0;
+			return NetObjectManager.EntityEffectType_BloodWound;
 		}
 		else if (bloodType == EntityManager.BloodType.Blue)
 		{
 			if (!arterialSpray)
 			{
-				return 31;
+				return NetObjectManager.EntityEffectType_BloodWoundNoSpray_Blue;
 			}
-			return 29;
+			return NetObjectManager.EntityEffectType_BloodWound_Blue;
 		}
 		else if (bloodType == EntityManager.BloodType.Orange)
 		{
 			if (!arterialSpray)
 			{
-				return 42;
+				return NetObjectManager.EntityEffectType_BloodWoundNoSpray_Orange;
 			}
-			return 40;
+			return NetObjectManager.EntityEffectType_BloodWound_Orange;
 		}
 		else
 		{
 			if (!arterialSpray)
 			{
-				return 35;
+				return NetObjectManager.EntityEffectType_BloodWoundNoSpray_Green;
 			}
-			return 33;
+			return NetObjectManager.EntityEffectType_BloodWound_Green;
 		}
 	}
 
@@ -565,33 +565,33 @@ public partial class EntityManager : MonoBehaviour
 		{
 			if (!arterialSpray)
 			{
-				return 24;
+				return NetObjectManager.EntityEffectType_BloodWoundMinorNoSpray;
 			}
-			return 1;
+			return NetObjectManager.EntityEffectType_BloodWoundMinor;
 		}
 		else if (bloodType == EntityManager.BloodType.Blue)
 		{
 			if (!arterialSpray)
 			{
-				return 32;
+				return NetObjectManager.EntityEffectType_BloodWoundMinorNoSpray_Blue;
 			}
-			return 30;
+			return NetObjectManager.EntityEffectType_BloodWoundMinor_Blue;
 		}
 		else if (bloodType == EntityManager.BloodType.Orange)
 		{
 			if (!arterialSpray)
 			{
-				return 43;
+				return NetObjectManager.EntityEffectType_BloodWoundMinorNoSpray_Orange;
 			}
-			return 41;
+			return NetObjectManager.EntityEffectType_BloodWoundMinor_Orange;
 		}
 		else
 		{
 			if (!arterialSpray)
 			{
-				return 36;
+				return NetObjectManager.EntityEffectType_BloodWoundMinorNoSpray_Green;
 			}
-			return 34;
+			return NetObjectManager.EntityEffectType_BloodWoundMinor_Green;
 		}
 	}
 
@@ -828,7 +828,7 @@ public partial class EntityManager : MonoBehaviour
 		{
 			Vector3 forward = rotation * Vector3.forward;
 			Vector3 up = rotation * Vector3.up;
-			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, EntityManager.PrepareEntityEffectPacket(position, forward, up, 2), 52);
+			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, EntityManager.PrepareEntityEffectPacket(position, forward, up, NetObjectManager.EntityEffectType_Shockwave), 52);
 		}
 		if (!syncOnly)
 		{
@@ -845,7 +845,7 @@ public partial class EntityManager : MonoBehaviour
 		{
 			Vector3 forward = rotation * Vector3.forward;
 			Vector3 up = rotation * Vector3.up;
-			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, EntityManager.PrepareEntityEffectPacket(position, forward, up, 57), 52);
+			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, EntityManager.PrepareEntityEffectPacket(position, forward, up, NetObjectManager.EntityEffectType_ShockwaveBig), 52);
 		}
 		if (!syncOnly)
 		{
