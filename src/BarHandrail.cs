@@ -214,7 +214,7 @@ public class BarHandrail : MonoBehaviour
             DoBreak(breakForce, hitVelocity);
             if (NetworkManager.IsMultiplayer)
             {
-                NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, GetComponent<TNObject>(), 110, new object[] { breakForce, hitVelocity});
+                NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, GetComponent<TNObject>(), PTTRNet.RFC_BreakHandrail, new object[] { breakForce, hitVelocity});
             }
         }
     }

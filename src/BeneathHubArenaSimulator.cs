@@ -77,7 +77,7 @@ public class BeneathHubArenaSimulator : MonoBehaviour
 			{
 				if (NetworkManager.IsMultiplayer)
 				{
-					NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, 141, new object[0]);
+					NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_BeneathHubRandomSync, new object[0]);
 				}
 
 				Destroy(gameObject);

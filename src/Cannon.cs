@@ -67,7 +67,7 @@ public class Cannon : WorldButtonAction
 			{
 				// Sent before ammo is decremented, so each remote copy spends its own ammo to
 				// match.
-				NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, 114, new object[] {(byte) 1});
+				NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_SyncButtonPress, new object[] {(byte) 1});
 			}
 
 			// sound

@@ -127,7 +127,7 @@ public class EnemyGhost : MonoBehaviour
                         BitConverter.GetBytes(lastTargetPlayer).CopyTo(data, 1);
 
                         if (tnObject != null)
-                            NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, 140, new object[] { data });
+                            NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_PursuerSync, new object[] { data });
                     }
                 }
                 else
@@ -195,7 +195,7 @@ public class EnemyGhost : MonoBehaviour
 
                 if (NetworkManager.IsMultiplayer)
                 {
-                    NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, 140, new object[] { new byte[] { 1 } });
+                    NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_PursuerSync, new object[] { new byte[] { 1 } });
                 }
             }
 
@@ -257,7 +257,7 @@ public class EnemyGhost : MonoBehaviour
                     byte[] data = new byte[7];
                     JALVIRIOCompression.CompressVector3To6Bytes(transform.position, ref data, 1);
 
-                    NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, 140, new object[] { data });
+                    NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_PursuerSync, new object[] { data });
                 }
 
             }
@@ -285,7 +285,7 @@ public class EnemyGhost : MonoBehaviour
 
                     if (NetworkManager.IsMultiplayer)
                     {
-                        NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, 140, new object[] { new byte[] { 2 } });
+                        NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_PursuerSync, new object[] { new byte[] { 2 } });
                     }
 
                 }
@@ -375,7 +375,7 @@ public class EnemyGhost : MonoBehaviour
             {
                 // The death message is sent after Destroy is called, because Unity destroys the
                 // object at the end of the frame and tnObject is still usable here.
-                NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, 140, new object[] { new byte[] { 7 } });
+                NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_PursuerSync, new object[] { new byte[] { 7 } });
             }
         }
     }
@@ -393,7 +393,7 @@ public class EnemyGhost : MonoBehaviour
         //Extra safety
         if (NetworkManager.IsMultiplayerAndHost && tnObject)
         {
-            NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, 140, new object[] { new byte[] { 4 } });
+            NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_PursuerSync, new object[] { new byte[] { 4 } });
         }
 
         heartSound.SetActive(true);
@@ -412,7 +412,7 @@ public class EnemyGhost : MonoBehaviour
             // with tag 4.
             if (NetworkManager.IsMultiplayerAndNotHost)
             {
-                NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Host, false, null, tnObject, 140, new object[] { new byte[] { 5 } });
+                NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Host, false, null, tnObject, PTTRNet.RFC_PursuerSync, new object[] { new byte[] { 5 } });
             }
             else
             {
@@ -436,7 +436,7 @@ public class EnemyGhost : MonoBehaviour
         JALVIRIOCompression.CompressVector3To6Bytes(transform.position, ref data, 1);
         data[0] = 6;
 
-        NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, 140, new object[] { data });
+        NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_PursuerSync, new object[] { data });
     }
 
     private Vector3 originalPosition;

@@ -201,7 +201,7 @@ public class EnemyTriggerZone : MonoBehaviour
 			{
 				// A client sends RFC 46 to the others with its own player ID, so the handler below
 				// runs on each receiver and the host does the real work.
-				NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, 46, new object[] { NetworkManager.PlayerID });
+				NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, PTTRNet.RFC_PlayerEnteredEnemyTriggerZone, new object[] { NetworkManager.PlayerID });
 				if (!GameManager.IsUGC)
 				{
 					UnityEngine.Object.Destroy(base.gameObject);

@@ -29,7 +29,7 @@ public class HospitalBed : MonoBehaviour
 			{
 				// The index is sent as a byte, so more than 256 prefabs would wrap; clients spawn
 				// through NetSync with that index.
-				NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, 141, new object[]
+				NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, PTTRNet.RFC_BeneathHubRandomSync, new object[]
 				{
 					(byte)prefabIndex
 				});

@@ -195,7 +195,7 @@ public class JALVIRIOSyncRigidbody : MonoBehaviour
 			owningPlayerID = NetworkManager.PlayerID;
 			bool ownsHost = false;
 			byte ownershipFlags = (byte)(1 | (ownsHost ? 2 : 0));
-			NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, 51, ownershipFlags);
+			NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_SyncRigidbodyOwnership, ownershipFlags);
 			// Zeroing the interval makes the next FixedUpdate send at once, so others get our pose
 			// right after the ownership message.
 			mNext = 0f;
@@ -255,8 +255,8 @@ public class JALVIRIOSyncRigidbody : MonoBehaviour
 			{
 				Vector3 pos = mTrans.position;
 				Quaternion rot = mTrans.rotation;
-				NetworkManager.Instance.TNObjectSendMessage(isImportant, NetworkManager.SendTarget.Others, false, null, tnObject, 50, BuildSyncPacket(pos, rot));
-				NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, 53, BuildEndOwnPacket());
+				NetworkManager.Instance.TNObjectSendMessage(isImportant, NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_SyncRigidbody, BuildSyncPacket(pos, rot));
+				NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_SyncRigidbodyEndOwnership, BuildEndOwnPacket());
 				owningPlayerID = 0uL;
 			}
 			else
@@ -299,7 +299,7 @@ public class JALVIRIOSyncRigidbody : MonoBehaviour
 						}
 						else
 						{
-							NetworkManager.Instance.TNObjectSendMessage(isImportant, NetworkManager.SendTarget.Others, false, null, tnObject, 50, BuildSyncPacket(position, rotation));
+							NetworkManager.Instance.TNObjectSendMessage(isImportant, NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_SyncRigidbody, BuildSyncPacket(position, rotation));
 							netNextPosition = base.transform.position;
 							netNextRotation = base.transform.rotation;
 							netNextTime = netLastTime;

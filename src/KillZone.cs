@@ -55,7 +55,7 @@ public class KillZone : MonoBehaviour
                 if (NetworkManager.IsMultiplayer)
                 {
                     // Message 115 calls SyncSplash on other peers so they see the same splash.
-                    NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, 115, new object[1] { enemyPosition });
+                    NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_SyncSplash, new object[1] { enemyPosition });
                 }
             }
             enemies.Add(enemy);
@@ -83,7 +83,7 @@ public class KillZone : MonoBehaviour
                     JALVIRIOSoundManager.PlayOneShot("EnemySplash", bodypartEnemyPosition);
                     if (NetworkManager.IsMultiplayer)
                     {
-                        NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, 115, new object[1] { bodypartEnemyPosition });
+                        NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_SyncSplash, new object[1] { bodypartEnemyPosition });
                     }
                 }
                 enemies.Add(bodypart.enemy);
@@ -134,7 +134,7 @@ public class KillZone : MonoBehaviour
         }
         else if (NetworkManager.IsMultiplayer && (bool)splash)
         {
-            NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, 115, new object[1] { position });
+            NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_SyncSplash, new object[1] { position });
         }
     }
 

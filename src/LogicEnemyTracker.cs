@@ -109,7 +109,7 @@ public class LogicEnemyTracker : LogicTrigger
         // The host sends RFC 48 to the others so they switch their linked logic too.
         if (NetworkManager.IsMultiplayerAndHost)
         {
-            NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, 48, NetworkManager.PlayerID, true, true);
+            NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_PlayerTriggeredLogic, NetworkManager.PlayerID, true, true);
         }
         if (logics == null)
         {

@@ -71,7 +71,7 @@ public class LogicMusic : LogicTrigger
             PlayMusic(musicIndex);
             if (NetworkManager.IsMultiplayer)
             {
-                NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, 116, musicIndex);
+                NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_PlayMusic, musicIndex);
             }
         }
     }

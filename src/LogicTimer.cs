@@ -114,7 +114,7 @@ public class LogicTimer : MonoBehaviour
         {
             if (NetworkManager.IsMultiplayer)
             {
-                NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, 48, (byte)1);
+                NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_PlayerTriggeredLogic, (byte)1);
             }
             timesRan++;
             if (logics != null)

@@ -64,7 +64,7 @@ public class LogicTriggerZone : MonoBehaviour
         {
             // Clients do not run the logic themselves; they send RFC 47 to the host, which relays
             // it to everyone.
-            NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Host, false, null, tnObject, 47, new object[] { NetworkManager.PlayerID });
+            NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Host, false, null, tnObject, PTTRNet.RFC_PlayerEnteredLogicTriggerZone, new object[] { NetworkManager.PlayerID });
         }
     }
 
@@ -79,7 +79,7 @@ public class LogicTriggerZone : MonoBehaviour
             if (NetworkManager.IsMultiplayer)
             {
                 //Tell everyone to trigger
-                NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, 47, new object[] { NetworkManager.PlayerID });
+                NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_PlayerEnteredLogicTriggerZone, new object[] { NetworkManager.PlayerID });
 
             }
         }

@@ -342,7 +342,7 @@ public class NetObjectManager : MonoBehaviour
 
 			if (NetworkManager.IsMultiplayer)
 			{
-				NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Host, false, null, tnObject, 225, (byte)rccID, weaponIndex, objs);
+				NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Host, false, null, tnObject, PTTRNet.RFC_InstantiateRequestWeaponIndex, (byte)rccID, weaponIndex, objs);
 			}
 			else if (goPrefab)
 			{
@@ -378,7 +378,7 @@ public class NetObjectManager : MonoBehaviour
 
 			if (NetworkManager.IsMultiplayer)
 			{
-				NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Host, false, null, tnObject, 223, (byte)rccID, objectID, objs);
+				NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Host, false, null, tnObject, PTTRNet.RFC_InstantiateRequestObjectID, (byte)rccID, objectID, objs);
 			}
 			else if (goPrefab)
 			{
@@ -418,11 +418,11 @@ public class NetObjectManager : MonoBehaviour
             {
 				if (path == null)
                 {
-                    NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Host, false, null, tnObject, 221, (byte)rccID, pathID, objs);
+                    NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Host, false, null, tnObject, PTTRNet.RFC_InstantiateRequestID, (byte)rccID, pathID, objs);
                 }
                 else
                 {
-                    NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Host, false, null, tnObject, 215, (byte)rccID, path, objs);
+                    NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Host, false, null, tnObject, PTTRNet.RFC_InstantiateRequest, (byte)rccID, path, objs);
                 }
             }
             else if (goPrefab)
@@ -476,7 +476,7 @@ public class NetObjectManager : MonoBehaviour
                 relations[i] = (byte)CharacterManager.FactionRelations[i];
             }
 
-            NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, 220, relations);
+            NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_SyncFactionRelations, relations);
         }
         else if (NetworkManager.IsMultiplayerAndNotHost)
         {
@@ -515,7 +515,7 @@ public class NetObjectManager : MonoBehaviour
 				}
 
 				go = null;
-				NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.All, false, null, tnObject, 222, rccID, ids, pathId, objs);
+				NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.All, false, null, tnObject, PTTRNet.RFC_InstantiateID, rccID, ids, pathId, objs);
 			}
 			else
 			{
@@ -556,7 +556,7 @@ public class NetObjectManager : MonoBehaviour
 				}
 
 				go = null;
-				NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.All, false, null, tnObject, 224, rccID, ids, objectID, objs);
+				NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.All, false, null, tnObject, PTTRNet.RFC_InstantiateObjectID, rccID, ids, objectID, objs);
 			}
 			else
 			{
@@ -610,7 +610,7 @@ public class NetObjectManager : MonoBehaviour
 				}
 
 				goPrefab = null;
-				NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.All, false, null, tnObject, 226, rccID, ids, weaponIndex, objs);
+				NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.All, false, null, tnObject, PTTRNet.RFC_InstantiateWeaponIndex, rccID, ids, weaponIndex, objs);
 			}
 			else
 			{
@@ -653,7 +653,7 @@ public class NetObjectManager : MonoBehaviour
 				}
 
 				go = null;
-				NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.All, false, null, tnObject, 216, rccID, ids, path, objs);
+				NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.All, false, null, tnObject, PTTRNet.RFC_Instantiate, rccID, ids, path, objs);
 			}
 			else
             {

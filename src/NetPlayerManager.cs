@@ -49,28 +49,28 @@ public class NetPlayerManager : MonoBehaviour
 
     public void SendPlayerBeneathSync(ushort playerClass, byte gender, byte skinColour, byte randomAppearanceIndex, float health)
     {
-        NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, 49, new object[] { playerClass, (byte)gender, (byte)skinColour, randomAppearanceIndex, health});
+        NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_PlayerBeneathSync, new object[] { playerClass, (byte)gender, (byte)skinColour, randomAppearanceIndex, health});
     }
 
     public void SendPlayerAction(ushort action, bool onlyToHost = false)
     {
-        NetworkManager.Instance.TNObjectSendMessage(true, onlyToHost ? NetworkManager.SendTarget.Host : NetworkManager.SendTarget.Others, false, null, tnObject, 40, new object[] { action });
+        NetworkManager.Instance.TNObjectSendMessage(true, onlyToHost ? NetworkManager.SendTarget.Host : NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_PlayerAction, new object[] { action });
     }
 
     public void SendPlayerActionWithData(ushort action, uint data, bool onlyToHost = false)
     {
-        NetworkManager.Instance.TNObjectSendMessage(true, onlyToHost ? NetworkManager.SendTarget.Host : NetworkManager.SendTarget.Others, false, null, tnObject, 41, new object[] { action, data });
+        NetworkManager.Instance.TNObjectSendMessage(true, onlyToHost ? NetworkManager.SendTarget.Host : NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_PlayerActionWithData, new object[] { action, data });
     }
     public void SendPlayerThrowAction(Vector3 position, Quaternion rotation, Vector3 velocity, Vector3 angularVelocity, byte weaponType)
     {
-        NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, 43, new object[] { position, rotation, velocity, angularVelocity, weaponType });
+        NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_PlayerThrowAction, new object[] { position, rotation, velocity, angularVelocity, weaponType });
     }
 
     public void HostForceWeaponToPlayer(uint weaponID, ulong playerID)
     {
         if (NetworkManager.IsMultiplayerAndHost)
         {
-            NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, 44, new object[] { weaponID, playerID });
+            NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_ForceWeaponToPlayer, new object[] { weaponID, playerID });
         }
         else
         {

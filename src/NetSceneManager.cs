@@ -540,7 +540,7 @@ public class NetSceneManager : MonoBehaviour
 		{
 			if (LevelProgression.EnemiesRemaining >= 0 && LevelProgression.EnemiesRemaining < 500)
 			{
-				NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, 219, new object[]
+				NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, PTTRNet.RFC_SyncMatchInfo, new object[]
 				{
 					EntityManager.EveryoneIsAngry,
 					(short)LevelProgression.EnemiesRemaining,
@@ -548,7 +548,7 @@ public class NetSceneManager : MonoBehaviour
 				});
 				return;
 			}
-			NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, 219, new object[]
+			NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, PTTRNet.RFC_SyncMatchInfo, new object[]
 			{
 				EntityManager.EveryoneIsAngry,
 				(short)(-1),
@@ -596,7 +596,7 @@ public class NetSceneManager : MonoBehaviour
 						this.clientLevelTransfers.Add(NetworkManager.Instance.CurrentPacketSender);
 						NetSceneManager.TimeWaiting -= 10f;
 						Debug.Log("Transferring UGC level to client: " + LevelEditor.LoadingLevelName);
-						NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Specific, false, NetworkManager.Instance.CurrentPacketSender.implementationObject, this.tnObject, 235, new object[]
+						NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Specific, false, NetworkManager.Instance.CurrentPacketSender.implementationObject, this.tnObject, PTTRNet.RFC_UGCLevelTransfer, new object[]
 						{
 							levelBytes
 						});
@@ -661,7 +661,7 @@ public class NetSceneManager : MonoBehaviour
 					Debug.LogError("Failed to compress data for TransferBeneathSaveData");
 					return;
 				}
-				NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, 236, new object[]
+				NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, PTTRNet.RFC_BeneathSaveTransfer, new object[]
 				{
 					data
 				});
@@ -807,7 +807,7 @@ public class NetSceneManager : MonoBehaviour
 								if (NetSceneManager.NumDownloadReattempts == 3)
 								{
 									Debug.Log("Failed to download level from Steam. Requesting level file directly from host");
-									NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Host, false, null, this.tnObject, 235, new object[]
+									NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Host, false, null, this.tnObject, PTTRNet.RFC_UGCLevelTransfer, new object[]
 									{
 										new byte[1]
 									});

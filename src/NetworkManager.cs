@@ -370,7 +370,7 @@ public class NetworkManager : MonoBehaviour
 			CurrentServerUGCLevelInfo = ServerListManager.thisServer.ugcLevelInfo;
 
 			Instance.TNObjectSendMessage(	true, SendTarget.Others, false, null, Instance.tnObject, 
-											217, SessionRandomSeed, ValidServerPlayerIDs, 
+											PTTRNet.RFC_SyncSessionInfo, SessionRandomSeed, ValidServerPlayerIDs, 
 											ServerListManager.thisServer.levelName, ServerListManager.thisServer.levelInfo, ServerListManager.thisServer.ugcLevelInfo);
 
 			Instance.SetServerData();
@@ -1008,11 +1008,11 @@ public class NetworkManager : MonoBehaviour
 
 	public static void SendChatMessage(string message)
 	{
-		Instance.TNObjectSendMessage(true, SendTarget.Others, false, null, Instance.tnObject, 202, message);
+		Instance.TNObjectSendMessage(true, SendTarget.Others, false, null, Instance.tnObject, PTTRNet.RFC_Chat, message);
 	}
 	public static void SendChatNotification(string message, Color32 colour)
 	{
-		Instance.TNObjectSendMessage(true, SendTarget.Others, false, null, Instance.tnObject, 203, message, colour.r, colour.g, colour.b);
+		Instance.TNObjectSendMessage(true, SendTarget.Others, false, null, Instance.tnObject, PTTRNet.RFC_ChatNotification, message, colour.r, colour.g, colour.b);
 	}
 
 	[TNet.RFC(202)]
@@ -1037,7 +1037,7 @@ public class NetworkManager : MonoBehaviour
 	{
 		CurrentMS = DateTime.UtcNow.Ticks / 10000;
 		LastPingMS = CurrentMS;
-		Instance.TNObjectSendMessage(false, SendTarget.Others, false, null, Instance.tnObject, 200, (byte)0);
+		Instance.TNObjectSendMessage(false, SendTarget.Others, false, null, Instance.tnObject, PTTRNet.RFC_Ping, (byte)0);
 	}
 
 	[TNet.RFC(200)]
@@ -1049,7 +1049,7 @@ public class NetworkManager : MonoBehaviour
 			if( request == 0 )
 			{
 				if(CurrentPacketSender.implementationObject != null)
-					Instance.TNObjectSendMessage(false, SendTarget.Specific, false, CurrentPacketSender.implementationObject, Instance.tnObject, 200, (byte)1);
+					Instance.TNObjectSendMessage(false, SendTarget.Specific, false, CurrentPacketSender.implementationObject, Instance.tnObject, PTTRNet.RFC_Ping, (byte)1);
 			}
 			else
 			{

@@ -36,7 +36,7 @@ public class RandomGameObjectOption : MonoBehaviour
             if (NetworkManager.IsMultiplayer)
             {
                 NetworkManager.Instance.TNObjectSendMessage(true,
-                    NetworkManager.SendTarget.Others,false, null, tnObject, 141, r);
+                    NetworkManager.SendTarget.Others,false, null, tnObject, PTTRNet.RFC_BeneathHubRandomSync, r);
             }
             
             for (var i = 0; i < options.Length; i++)

@@ -105,7 +105,7 @@ public class SharkKillZone : MonoBehaviour {
 
 				if (NetworkManager.IsMultiplayerAndHost)
 				{
-					NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, 113, new object[] {enemyPosition, rotationY});
+					NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_SharkSpawn, new object[] {enemyPosition, rotationY});
 				}
 			}
 		}

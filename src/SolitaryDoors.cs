@@ -55,7 +55,7 @@ public class SolitaryDoors : MonoBehaviour
 			{
 				// A client cannot open locally on action 0; it forwards the request to the host as
 				// action 1.
-				NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Host, false, null, tnObject, 112, new object[] { (byte)1 });
+				NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Host, false, null, tnObject, PTTRNet.RFC_SyncDoorOpen, new object[] { (byte)1 });
 			}
 			else if (action == 2)
 			{
@@ -78,7 +78,7 @@ public class SolitaryDoors : MonoBehaviour
 		if (NetworkManager.IsMultiplayerAndHost)
 		{
 			// Clients receive action 2 and play the same animation without starting combat.
-			NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, 112, new object[] { (byte)2 });
+			NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_SyncDoorOpen, new object[] { (byte)2 });
 		}
 
 		float t = 0.75f;

@@ -37,7 +37,7 @@ public class SyncDoDestroyParent : MonoBehaviour
 		}
 		if (destroyedIndex >= 0)
 		{
-			NetworkManager.Instance.TNObjectSendMessage(reliable: true, NetworkManager.SendTarget.Others, bufferTCP: false, null, tnObject, 111, new object[1] { destroyedIndex });
+			NetworkManager.Instance.TNObjectSendMessage(reliable: true, NetworkManager.SendTarget.Others, bufferTCP: false, null, tnObject, PTTRNet.RFC_SyncDestroyOnHit, new object[1] { destroyedIndex });
 		}
 	}
 

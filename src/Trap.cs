@@ -172,7 +172,7 @@ public class Trap : MonoBehaviour
 					const bool immediate = false;
 					// Sent only when the host's local stage actually changed, so a new message
 					// goes out at most once per light step.
-					NetworkManager.Instance.TNObjectSendMessage(immediate, NetworkManager.SendTarget.Others, false, null, tnObject, 93, stageByte);
+					NetworkManager.Instance.TNObjectSendMessage(immediate, NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_TrapSyncLights, stageByte);
 				}
 			}
 		}
@@ -189,7 +189,7 @@ public class Trap : MonoBehaviour
 			if (NetworkManager.IsMultiplayer)
 			{
 				const bool immediate = false;
-				NetworkManager.Instance.TNObjectSendMessage(immediate, NetworkManager.SendTarget.Others, false, null, tnObject, 93, stageByte);
+				NetworkManager.Instance.TNObjectSendMessage(immediate, NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_TrapSyncLights, stageByte);
 			}
 		}
 	}
@@ -233,7 +233,7 @@ public class Trap : MonoBehaviour
 		if (NetworkManager.IsMultiplayerAndHost)
 		{
 			const bool immediate = true;
-			NetworkManager.Instance.TNObjectSendMessage(immediate, NetworkManager.SendTarget.Others, false, null, tnObject, 94, slowSpin);
+			NetworkManager.Instance.TNObjectSendMessage(immediate, NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_TrapSyncState, slowSpin);
 		}
 	}
 	[RFC(94)]
@@ -401,7 +401,7 @@ public class Trap : MonoBehaviour
 			if (NetworkManager.IsMultiplayerAndHost)
 			{
 				const bool immediate = true;
-				NetworkManager.Instance.TNObjectSendMessage(immediate, NetworkManager.SendTarget.Others, false, null, tnObject, 91, force);
+				NetworkManager.Instance.TNObjectSendMessage(immediate, NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_TrapActivate, force);
 				// The host takes the same state that RFC 91 gives every client.
 				slowSpin = false;
 				transitionTime = activationTime;
@@ -418,7 +418,7 @@ public class Trap : MonoBehaviour
 		if (NetworkManager.IsMultiplayerAndNotHost)
 		{
 			const bool immediate = true;
-			NetworkManager.Instance.TNObjectSendMessage(immediate, NetworkManager.SendTarget.Host, false, null, tnObject, 91, force);
+			NetworkManager.Instance.TNObjectSendMessage(immediate, NetworkManager.SendTarget.Host, false, null, tnObject, PTTRNet.RFC_TrapActivate, force);
 		}
 	}
 
@@ -490,7 +490,7 @@ public class Trap : MonoBehaviour
 				const bool immediate = true;
 				// The payload byte is unused by the receiver. It is sent only because the RFC
 				// signature takes one argument.
-				NetworkManager.Instance.TNObjectSendMessage(immediate, NetworkManager.SendTarget.Others, false, null, tnObject, 92, (byte)1);
+				NetworkManager.Instance.TNObjectSendMessage(immediate, NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_TrapReset, (byte)1);
 			}
 		}
 	}
@@ -657,7 +657,7 @@ public class Trap : MonoBehaviour
 		// Flag bits: 1 timed, 2 touch, 4 sounds, 8 navmesh cut. SyncOnClient decodes this same
 		// layout.
 		byte boolMask = (byte)((timedActivation ? 1 : 0) | (touchActivation ? 2 : 0) | (playSounds ? 4 : 0) | (navmeshCut ? 8 : 0));
-		NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, 90, boolMask, timeToBeActive, timeToActivate, nextStateProgress, spinSpeed);
+		NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_TrapSync, boolMask, timeToBeActive, timeToActivate, nextStateProgress, spinSpeed);
 	}
 	[RFC(90)]
 	protected void SyncOnClient(byte boolMask, float timeToBeActive, float timeToActivate, float nextStateProgress, float spinSpeed)

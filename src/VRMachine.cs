@@ -30,7 +30,7 @@ public class VRMachine : MonoBehaviour
 			{
 				if (NetworkManager.IsMultiplayer)
 				{
-					NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others,false, null, tnObject, 141, true);
+					NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others,false, null, tnObject, PTTRNet.RFC_BeneathHubRandomSync, true);
 				}
 				beingUsed = true;
 				Instantiate(characterPrefab, characterPosition.position, characterPosition.rotation, characterPosition);
@@ -43,7 +43,7 @@ public class VRMachine : MonoBehaviour
 			{
 				if (NetworkManager.IsMultiplayer)
 				{
-					NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, 141, false);
+					NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_BeneathHubRandomSync, false);
 				}
 				beingUsed = false;
 				animatedImage = GetComponentInChildren<DisplayAnimatedImage>();

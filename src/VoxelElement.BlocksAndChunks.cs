@@ -318,7 +318,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
     // Message 64 runs SyncClearAllBlocksAndHide on the other peers. Clones and elements that
     // cannot regenerate are not synced.
     if (NetworkManager.IsMultiplayer && ve.canRegenerate && !ve.isClone && ve.tnObject)
-      NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, ve.tnObject, 64);//SyncClearAllBlocksAndHide;
+      NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, ve.tnObject, PTTRNet.RFC_RegenClearBlocksAndHide);//SyncClearAllBlocksAndHide;
 
   }
 
@@ -386,7 +386,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
       // Peers are notified before the local change, with message 83 carrying a dummy byte.
       if (!isClone && tnObject)
       {
-        NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, 83, (byte)0);//DoRemoveBaseBlocksAndConnections(byte);
+        NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_RemoveBaseBlocksAndConnections, (byte)0);//DoRemoveBaseBlocksAndConnections(byte);
       }
       DoRemoveBaseBlocksAndConnections();
     }
@@ -419,7 +419,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 
     if (!isClone && tnObject)
     {
-      NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, 83, (byte)0);//DoRemoveBaseBlocksAndConnections(byte);
+      NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_RemoveBaseBlocksAndConnections, (byte)0);//DoRemoveBaseBlocksAndConnections(byte);
     }
     DoRemoveBaseBlocksAndConnections();
   }

@@ -614,7 +614,7 @@ public unsafe partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
                                     SetBlock(blockIndex, currentBlock);
                                     if (NetworkManager.IsMultiplayerAndHost)
                                     {
-                                        NetworkManager.Instance.TNObjectSendMessage(false, NetworkManager.SendTarget.Others, false, null, tnObject, 61, blockIndex);
+                                        NetworkManager.Instance.TNObjectSendMessage(false, NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_RegenSetBlock, blockIndex);
                                     }
                                     lastChangeWasRegen = true;
                                     regeneratedBlock = true; // Regenerate one at a time for effect
@@ -647,7 +647,7 @@ public unsafe partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
                 stillRegenerating = false;
                 if (NetworkManager.IsMultiplayerAndHost)
                 {
-                    NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, 62);
+                    NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_RegenFull);
                 }
             }
         }

@@ -208,7 +208,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 				this.DoSeparateExtraObjects(0);
 				if (this.tnObject)
 				{
-					NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, 84, new object[]
+					NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, PTTRNet.RFC_VoxelObjectSeparateExtraObjects, new object[]
 					{
 						(byte)0
 					});
@@ -216,7 +216,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 			}
 			else if (this.tnObject)
 			{
-				NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Host, false, null, this.tnObject, 84, new object[]
+				NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Host, false, null, this.tnObject, PTTRNet.RFC_VoxelObjectSeparateExtraObjects, new object[]
 				{
 					(byte)1
 				});
@@ -241,7 +241,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		// performs it locally.
 		if (NetworkManager.IsMultiplayerAndHost && fromClient == 1)
 		{
-			NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, 84, new object[]
+			NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, PTTRNet.RFC_VoxelObjectSeparateExtraObjects, new object[]
 			{
 				(byte)0
 			});
@@ -289,7 +289,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		this.DoShock(shockTime);
 		if (sync && NetworkManager.IsMultiplayer)
 		{
-			NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, 89, new object[]
+			NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, PTTRNet.RFC_ShockVoxelObject, new object[]
 			{
 				shockTime
 			});
@@ -706,7 +706,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		// it. Receivers run DoExplodeIntoChunks directly, so the message is not echoed back.
 		if (!this.isClone && this.tnObject && (!this.enemy || this.enemy.IsDeadOrWillDie() || keepAmount > 0f))
 		{
-			NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, 88, new object[]
+			NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, PTTRNet.RFC_ExplodeVoxelObject, new object[]
 			{
 				forceMin,
 				forceMax,

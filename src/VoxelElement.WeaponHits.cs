@@ -193,7 +193,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 	{
 		if (NetworkManager.IsMultiplayerAndHost && tnObject)
 		{
-			NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, 82);
+			NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_BurnVoxels);
 		}
 		// The first call, before any voxels have been picked, seeds the burn with
 		// burnableBlockIndex alone.
@@ -681,7 +681,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 			packet[31] = bytes[1];
 			packet[32] = bytes[2];
 			packet[33] = bytes[3];
-			NetworkManager.Instance.TNObjectSendMessage(canRegenerate, NetworkManager.SendTarget.Others, false, null, tnObject, 63, packet);
+			NetworkManager.Instance.TNObjectSendMessage(canRegenerate, NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_SyncVoxelDamageVisual, packet);
 		}
 		return hasBlood;
 	}

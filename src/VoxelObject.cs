@@ -731,7 +731,7 @@ public class VoxelObject : MonoBehaviour
 						{
 							if (this.tnObject)
 							{
-								NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Host, false, null, NetObjectManager.GetTNObject(), 87, new object[]
+								NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Host, false, null, NetObjectManager.GetTNObject(), PTTRNet.RFC_HostReceiveVoxelObjectChange, new object[]
 								{
 									this.tnObject.uid,
 									NetObjectManager.NewBlocksCompressed
@@ -1513,7 +1513,7 @@ public class VoxelObject : MonoBehaviour
 			{
 				if (LZ4.compressBuffer(this.GetBlockBitMask(), ref NetObjectManager.NewBlocksCompressed, 8, true))
 				{
-					NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, NetObjectManager.GetTNObject(), 86, new object[]
+					NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, NetObjectManager.GetTNObject(), PTTRNet.RFC_VoxelObjectSyncNewChunks, new object[]
 					{
 						this.tnObject.uid,
 						NetObjectManager.NewBlocksCompressed,
@@ -1528,7 +1528,7 @@ public class VoxelObject : MonoBehaviour
 			{
 				if (LZ4.compressBuffer(this.GetBlockBitMask(), ref NetObjectManager.NewBlocksCompressed, 8, true))
 				{
-					NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, NetObjectManager.GetTNObject(), 85, new object[]
+					NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, NetObjectManager.GetTNObject(), PTTRNet.RFC_VoxelObjectSync, new object[]
 					{
 						this.tnObject.uid,
 						NetObjectManager.NewBlocksCompressed
@@ -1637,7 +1637,7 @@ public class VoxelObject : MonoBehaviour
 	{
 		if (this.tnObject)
 		{
-			NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, 88, new object[]
+			NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, PTTRNet.RFC_ExplodeVoxelObject, new object[]
 			{
 				forceMin,
 				forceMax,
@@ -3004,13 +3004,13 @@ public class VoxelObject : MonoBehaviour
 			if (NetworkManager.IsMultiplayerAndHost)
 			{
 				this.DoSeparateExtraObjects(0);
-				NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, 84, new object[]
+				NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, PTTRNet.RFC_VoxelObjectSeparateExtraObjects, new object[]
 				{
 					(byte)0
 				});
 				return;
 			}
-			NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Host, false, null, this.tnObject, 84, new object[]
+			NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Host, false, null, this.tnObject, PTTRNet.RFC_VoxelObjectSeparateExtraObjects, new object[]
 			{
 				(byte)1
 			});
@@ -3033,7 +3033,7 @@ public class VoxelObject : MonoBehaviour
 		{
 			if (NetworkManager.IsMultiplayerAndHost && fromClient == 1)
 			{
-				NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, 84, new object[]
+				NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, PTTRNet.RFC_VoxelObjectSeparateExtraObjects, new object[]
 				{
 					(byte)0
 				});
@@ -3081,7 +3081,7 @@ public class VoxelObject : MonoBehaviour
 		this.DoShock(shockTime);
 		if (sync && NetworkManager.IsMultiplayer)
 		{
-			NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, 89, new object[]
+			NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, PTTRNet.RFC_ShockVoxelObject, new object[]
 			{
 				shockTime
 			});

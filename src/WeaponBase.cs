@@ -414,7 +414,7 @@ public class WeaponBase : MonoBehaviour
 		{
 			// Other players get the unclamped value, before the negative check below. Each
 			// receiver clamps it to zero again in SyncWeaponHealth.
-			NetworkManager.Instance.TNObjectSendMessage(reliable: true, NetworkManager.SendTarget.Others, bufferTCP: false, null, tnObject, 70, num2);
+			NetworkManager.Instance.TNObjectSendMessage(reliable: true, NetworkManager.SendTarget.Others, bufferTCP: false, null, tnObject, PTTRNet.RFC_SyncWeaponDamage, num2);
 		}
 		// The clamp runs after the send, so only the local copy is clamped before it goes out.
 		// Health never stays below zero on either side.
@@ -521,7 +521,7 @@ public class WeaponBase : MonoBehaviour
 	{
 		if ((bool)tnObject)
 		{
-			NetworkManager.Instance.TNObjectSendMessage(reliable: false, NetworkManager.SendTarget.Others, bufferTCP: false, null, tnObject, 119);
+			NetworkManager.Instance.TNObjectSendMessage(reliable: false, NetworkManager.SendTarget.Others, bufferTCP: false, null, tnObject, PTTRNet.RFC_SyncWeaponBlockSound);
 		}
 	}
 
@@ -958,7 +958,7 @@ public class WeaponBase : MonoBehaviour
 	{
 		if ((bool)tnObject)
 		{
-			NetworkManager.Instance.TNObjectSendMessage(reliable: false, NetworkManager.SendTarget.Others, bufferTCP: false, null, tnObject, 118, position);
+			NetworkManager.Instance.TNObjectSendMessage(reliable: false, NetworkManager.SendTarget.Others, bufferTCP: false, null, tnObject, PTTRNet.RFC_SyncWeaponHitSound, position);
 		}
 	}
 

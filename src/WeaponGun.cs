@@ -108,7 +108,7 @@ public class WeaponGun : Weapon
 				this.hasAdjustedAmmo = true;
 				if (NetworkManager.IsMultiplayer && this.tnObject)
 				{
-					NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, 79, new object[]
+					NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, PTTRNet.RFC_SyncAmmoCount, new object[]
 					{
 						(short)this.ammo
 					});
@@ -221,7 +221,7 @@ public class WeaponGun : Weapon
 					this.ammo--;
 					if (NetworkManager.IsMultiplayer && this.tnObject)
 					{
-						NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, 79, new object[]
+						NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, PTTRNet.RFC_SyncAmmoCount, new object[]
 						{
 							(short)this.ammo
 						});
@@ -369,7 +369,7 @@ public class WeaponGun : Weapon
 							// keyed by ID.
 							if (this.playerGunId == 0)
 							{
-								NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, 73, new object[]
+								NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, PTTRNet.RFC_SyncWeaponShootVisualOnlyArc, new object[]
 								{
 									this.heldByThisPlayer,
 									pos
@@ -415,7 +415,7 @@ public class WeaponGun : Weapon
 								IEnemyTarget holderTarget = this.characterHolding.GetTarget();
 								if (holderTarget != null)
 								{
-									NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, 74, new object[]
+									NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, PTTRNet.RFC_SyncWeaponShootVisualOnlySeeker, new object[]
 									{
 										this.heldByThisPlayer,
 										holderTarget.GetPlayerID()
@@ -425,7 +425,7 @@ public class WeaponGun : Weapon
 						}
 						else if (this.playerGunId == 0)
 						{
-							NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, 72, new object[]
+							NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, PTTRNet.RFC_SyncWeaponShootVisualOnly, new object[]
 							{
 								this.heldByThisPlayer,
 								this.shootPoint.position + this.shootPoint.forward * 100f,
@@ -580,7 +580,7 @@ public class WeaponGun : Weapon
 
 	public void SyncAmmo()
 	{
-		NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, 79, new object[]
+		NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, this.tnObject, PTTRNet.RFC_SyncAmmoCount, new object[]
 		{
 			(short)this.ammo
 		});
