@@ -220,7 +220,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 					Array.Copy(BitConverter.GetBytes(attackDamage), 0, packet, 0, 4);
 					Array.Copy(BitConverter.GetBytes(attackRange), 0, packet, 4, 4);
 					packet[8] = checkMask;
-					CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Others, null, enemyIndex, 9, packet);
+					CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyAttackPlayer, packet);
 				}
 			}
 		}
@@ -307,7 +307,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 				if (sync && NetworkManager.IsMultiplayerAndHost)
 				{
 					byte[] intBytes = BitConverter.GetBytes(animationHash);
-					CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Others, null, enemyIndex, 7, intBytes);
+					CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyAnimationTrigger, intBytes);
 				}
 			}
 		}
@@ -328,7 +328,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		{
 			byte[] cachedByteArray = PTTRNet.GetCachedByteArray(1, zero: false);
 			cachedByteArray[0] = soundIndex;
-			CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Others, null, enemyIndex, 56, cachedByteArray);
+			CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyPlaySound, cachedByteArray);
 		}
 	}
 
@@ -354,7 +354,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 			packet[7] = valueBytes[3];
 			if (sync && NetworkManager.IsMultiplayerAndHost)
 			{
-				CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Others, null, enemyIndex, 44, packet);
+				CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyAnimationInt, packet);
 			}
 		}
 	}
@@ -587,7 +587,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 				Array.Copy(BitConverter.GetBytes(hitDirectionLocal.z), 0, packet, 24, 4);
 				Array.Copy(BitConverter.GetBytes(JALVIRIOCompression.CompressDirectionVectorToUInt16(force.normalized)), 0, packet, 28, 2);
 				Array.Copy(BitConverter.GetBytes(Mathf.FloatToHalf(force.magnitude)), 0, packet, 30, 2);
-				CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Host, null, enemyIndex, 20, packet);
+				CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Host, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyDamage, packet);
 				if (CheatsManager.WeakEnemies)
 				{
 					amount = 10000f;
@@ -738,7 +738,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 					}
 				}
 			}
-			CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Others, null, enemyIndex, 11, System.BitConverter.GetBytes(health));
+			CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemySyncHealth, System.BitConverter.GetBytes(health));
 		}
 	}
 
@@ -801,7 +801,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 			byte[] bytes = BitConverter.GetBytes(Mathf.FloatToHalf(damage));
 			hurtSoundBytes[1] = bytes[0];
 			hurtSoundBytes[2] = bytes[1];
-			CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Others, null, enemyIndex, 29, hurtSoundBytes);
+			CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemySound, hurtSoundBytes);
 		}
 	}
 
@@ -846,7 +846,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 				lastDetectionSoundTime = Time.time;
 				if (NetworkManager.IsMultiplayerAndHost)
 				{
-					CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Others, null, enemyIndex, 58, CharacterManager.EmptyByteArray);
+					CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyDetectionSound, CharacterManager.EmptyByteArray);
 				}
 			}
 		}
@@ -904,7 +904,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		if (sync && NetworkManager.IsMultiplayerAndHost)
 		{
 			attackSoundBytes[1] = (byte)attackType;
-			CharacterManager.SendEnemyPacket(reliable: false, NetworkManager.SendTarget.Others, null, enemyIndex, 29, attackSoundBytes);
+			CharacterManager.SendEnemyPacket(reliable: false, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemySound, attackSoundBytes);
 		}
 	}
 }

@@ -535,7 +535,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		}
 		else
 		{
-			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Host, null, enemyIndex, 30, new byte[0]);
+			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Host, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_SyncSpecialAnimation, new byte[0]);
 		}
 	}
 	public virtual void DoSpecialAnimation()
@@ -802,7 +802,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 			{
 				Debug.LogWarning("Weapon uid is zero: " + weaponPickingUp);
 			}
-			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 27, BitConverter.GetBytes(weaponPickingUp.tnObject.uid));
+			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyPickUpWeapon, BitConverter.GetBytes(weaponPickingUp.tnObject.uid));
 		}
 		else if (NetworkManager.IsMultiplayerAndNotHost && !forceOnClient)
 		{

@@ -229,7 +229,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 			if (NetworkManager.IsMultiplayerAndHost)
 			{
 				CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex,
-					27, BitConverter.GetBytes(0u));
+					PTTRNet.RFCEP_RELIABLE_EnemyPickUpWeapon, BitConverter.GetBytes(0u));
 			}
 			if (isAttacking)
 			{
@@ -275,7 +275,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 			if (NetworkManager.IsMultiplayerAndHost)
 			{
 				CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex,
-					27, BitConverter.GetBytes(uint.MaxValue));
+					PTTRNet.RFCEP_RELIABLE_EnemyPickUpWeapon, BitConverter.GetBytes(uint.MaxValue));
 			}
 			if (isAttacking)
 			{
@@ -358,7 +358,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		{
 			var netData = new byte[1];
 			netData[0] = 1;
-			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 2, netData);
+			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyKill, netData);
 		}
 		DoKill(true, Vector3.zero, Vector3.zero);
 	}
@@ -394,7 +394,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 				Array.Copy(BitConverter.GetBytes(Mathf.FloatToHalf(hitPoint.magnitude)), 0, netData, 3, 2);
 				Array.Copy(BitConverter.GetBytes(JALVIRIOCompression.CompressDirectionVectorToUInt16(applyForce.normalized)), 0, netData, 5, 2);
 				Array.Copy(BitConverter.GetBytes(Mathf.FloatToHalf(applyForce.magnitude)), 0, netData, 7, 2);
-				CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, false, enemyIndex, 2, netData);
+				CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, false, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyKill, netData);
 			}
 			DoKill(playerBenefitDeath, hitPoint, applyForce);
 		}
@@ -427,7 +427,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		// reaches other clients still as 1 byte.
 		if (NetworkManager.IsMultiplayerAndHost)
 		{
-			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 2, data);
+			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyKill, data);
 		}
 		DoKill(playerBenefitDeath, hitPoint, applyForce);
 	}
@@ -721,7 +721,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 				Array.Copy(BitConverter.GetBytes(forceAtPosition.z), 0, netData, 20, 4);
 
 				CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex,
-					22, netData);
+					PTTRNet.RFCEP_RELIABLE_EnemyApplyForce, netData);
 			}
 			return DoApplyForce(applyForce, forceAtPosition);
 		}
@@ -842,7 +842,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 			// Clients do not move enemies themselves. They send the force packed into 6 bytes to
 			// the host as message 59.
 			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Host, null, enemyIndex,
-				59, JALVIRIOCompression.CompressVector3To6Bytes(force));
+				PTTRNet.RFCEP_RELIABLE_EnemyKnockback, JALVIRIOCompression.CompressVector3To6Bytes(force));
 		}
 		else
 		{
@@ -878,7 +878,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 				netData[24] = 0; // fromClient
 
 				CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex,
-					4, netData);
+					PTTRNet.RFCEP_RELIABLE_EnemyKnockdown, netData);
 			}
 			// Whoever starts a knockdown marks itself as ragdoll controller. DoKnockdownSync then
 			// ignores the echoed packet so the ragdoll is not applied twice.
@@ -900,7 +900,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 			netData[24] = 1; // fromClient
 			
 			thisPlayerIsRagdollController = true;
-			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Host, null, enemyIndex, 4, netData);
+			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Host, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyKnockdown, netData);
 			DoKnockdown(applyForce, forceAtPosition, false);
 			return canBeKnockedDown;
 		}

@@ -52,7 +52,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
         // without sending again, so it is not re-broadcast.
         if (!NetworkManager.IsMultiplayer)
             return;
-        CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, 28, BitConverter.GetBytes(shockTime));
+        CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyShock, BitConverter.GetBytes(shockTime));
     }
 
     public void SyncShock(byte[] data)
@@ -131,7 +131,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
         // Only the host broadcasts, so a client that receives the packet and calls this again does
         // not echo it back.
         if (NetworkManager.IsMultiplayerAndHost)
-            CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, 51, BitConverter.GetBytes(Mathf.FloatToHalf(duration)));
+            CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, PTTRNet.RFCEP_RELIABLE_Entangle, BitConverter.GetBytes(Mathf.FloatToHalf(duration)));
         this.entangleTime = duration;
         this.isEntangled = true;
         // Each Add here is balanced by the Remove in UnEntangle; the isEntangled guard above stops
@@ -373,7 +373,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
                 if (this.hasAnimator && (bool)(UnityEngine.Object)this.thisAnimator)
                     this.thisAnimator.SetTrigger(Enemy.AnimationPickUpMedium);
                 if (NetworkManager.IsMultiplayerAndHost)
-                    CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, 26, new byte[1] { (byte)1 });
+                    CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyPickupAnimation, new byte[1] { (byte)1 });
                 yield return (object)new WaitForSeconds(0.5f);
             }
             else if ((double)handHeightDifference < 0.0)
@@ -382,7 +382,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
                 if (this.hasAnimator && (bool)(UnityEngine.Object)this.thisAnimator)
                     this.thisAnimator.SetTrigger(Enemy.AnimationPickUpLow);
                 if (NetworkManager.IsMultiplayerAndHost)
-                    CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, 26, new byte[1]);
+                    CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyPickupAnimation, new byte[1]);
                 yield return (object)new WaitForSeconds(0.7f);
             }
             else
@@ -391,7 +391,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
                 if (this.hasAnimator && (bool)(UnityEngine.Object)this.thisAnimator)
                     this.thisAnimator.SetTrigger(Enemy.AnimationPickUpHigh);
                 if (NetworkManager.IsMultiplayerAndHost)
-                    CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, 26, new byte[1] { (byte)2 });
+                    CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyPickupAnimation, new byte[1] { (byte)2 });
                 yield return (object)new WaitForSeconds(0.7f);
             }
             // The weapon may have been destroyed or taken during the wait, so it is checked again
@@ -592,7 +592,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 
     public virtual void SetOnFireClient()
     {
-        CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Host, null, this.enemyIndex, 50, CharacterManager.EmptyByteArray);
+        CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Host, null, this.enemyIndex, PTTRNet.RFCEP_RELIABLE_SetOnFire, CharacterManager.EmptyByteArray);
     }
 
     [ContextMenu("Set on Fire")]
@@ -682,7 +682,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 
     public void ClientSetPoisoned()
     {
-        CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Host, null, this.enemyIndex, 47, CharacterManager.EmptyByteArray);
+        CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Host, null, this.enemyIndex, PTTRNet.RFCEP_RELIABLE_SetPoisoned, CharacterManager.EmptyByteArray);
     }
 
     [ContextMenu("Set Poisoned")]
@@ -848,7 +848,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
         numArray[2] = sync ? (byte)1 : (byte)0;
         numArray[3] = startGlobalCombat ? (byte)1 : (byte)0;
         Array.Copy((Array)BitConverter.GetBytes(Mathf.FloatToHalf(alertRange)), 0, (Array)numArray, 4, 2);
-        CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Host, null, this.enemyIndex, 15, numArray);
+        CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Host, null, this.enemyIndex, PTTRNet.RFCEP_RELIABLE_SyncStartCombat, numArray);
     }
 
     public void SyncStartCombat(byte[] data)

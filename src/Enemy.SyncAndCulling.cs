@@ -27,7 +27,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		{
 			// Only the host broadcasts the explosion; clients run the same method from that packet
 			// without re-sending it.
-			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 49, CharacterManager.EmptyByteArray);
+			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_ExplodeFromItem, CharacterManager.EmptyByteArray);
 		}
 		if (onFire)
 		{
@@ -221,7 +221,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		{
 			if (NetworkManager.IsMultiplayerAndHost && (thisAnimator.runtimeAnimatorController != newController))
 			{
-				CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 3, AnimatorControllerIndex(newController));
+				CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemySyncChangeAnimController, AnimatorControllerIndex(newController));
 			}
 			if (newController == animatorControllerCombat || newController == animatorControllerCombatShield)
 			{
@@ -368,7 +368,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 			// this can be called every frame.
 			if (lastStateSyncMask != stateMask || lastStateSyncFaction != factionByte)
 			{
-				CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 5, new byte[]
+				CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_SyncEnemyState, new byte[]
 				{
 					stateMask,
 					factionByte
@@ -409,7 +409,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 			packet[1] = goldToDropBytes[1];
 			packet[2] = energyToDropBytes[0];
 			packet[3] = energyToDropBytes[1];
-			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 45, packet);
+			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_SyncEnemyBeneathData, packet);
 		}
 	}
 
@@ -419,7 +419,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		{
 			byte[] goldBytes = BitConverter.GetBytes((short)goldDropped);
 			byte[] energyBytes = BitConverter.GetBytes((short)energyDropped);
-			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Host, null, enemyIndex, 45, new byte[]
+			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Host, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_SyncEnemyBeneathData, new byte[]
 			{
 				goldBytes[0],
 				goldBytes[1],
@@ -464,7 +464,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		// so the receiver can tell them apart, which limits both values to 0-127.
 		if (lastStateSyncRelation != (byte)CurrentPlayerRelation && NetworkManager.IsMultiplayerAndHost)
 		{
-			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 14, new byte[]
+			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_SyncEnemyPlayerRelation, new byte[]
 			{
 				(byte)(128 | (byte)CurrentPlayerRelation)
 			});
@@ -476,7 +476,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 	{
 		if (lastStateSyncEmotionalState != (byte)emotionalState && NetworkManager.IsMultiplayerAndHost)
 		{
-			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 14, new byte[]
+			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_SyncEnemyPlayerRelation, new byte[]
 			{
 				(byte)emotionalState
 			});

@@ -838,7 +838,7 @@ public class EnemyBeneathMelee : Enemy
 		// packet is built from the current call's values only.
 		this.dataAttackAnimationSync[0] = (byte)(isAttacking ? 1 : 0);
 		this.dataAttackAnimationSync[1] = (byte)(attack1 ? 1 : 0);
-		CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, 34, this.dataAttackAnimationSync);
+		CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, PTTRNet.RFCEP_RELIABLE_SyncAttackAnimation, this.dataAttackAnimationSync);
 	}
 
 	public virtual void SyncAttackAnimation(byte[] data)
@@ -933,7 +933,7 @@ public class EnemyBeneathMelee : Enemy
 					packet[0] = (byte)animationIndexFromString;
 					packet[1] = (byte)playMode;
 					Array.Copy(BitConverter.GetBytes(Mathf.FloatToHalf(fadeLength)), 0, packet, 2, 2);
-					CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, 31, packet);
+					CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyAnimationPlay, packet);
 				}
 			}
 		}
@@ -993,7 +993,7 @@ public class EnemyBeneathMelee : Enemy
 				Array.Copy(BitConverter.GetBytes(damage), 0, packet, 0, 4);
 				Array.Copy(BitConverter.GetBytes(attackReach), 0, packet, 4, 4);
 				packet[8] = hitPositionIndex;
-				CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, 9, packet);
+				CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyAttackPlayer, packet);
 			}
 		}
 		return result;

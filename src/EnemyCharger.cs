@@ -614,7 +614,7 @@ public class EnemyCharger : EnemyBeneathMelee
 				Array.Copy(BitConverter.GetBytes(chargeHitDamage), 0, packet, 0, 4);
 				Array.Copy(BitConverter.GetBytes(attackRange), 0, packet, 4, 4);
 				packet[8] = checkMask;
-				CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Specific, NetworkManager.Instance.GetNetPlayer(target.GetPlayerID()).implementationObject, enemyIndex, 9, packet);
+				CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Specific, NetworkManager.Instance.GetNetPlayer(target.GetPlayerID()).implementationObject, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyAttackPlayer, packet);
 			}
 		}
 	}

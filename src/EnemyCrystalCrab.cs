@@ -919,7 +919,7 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 				System.Array.Copy(System.BitConverter.GetBytes(damage), 0, packet, 0, 4);
 				System.Array.Copy(System.BitConverter.GetBytes(attackRange), 0, packet, 4, 4);
 				packet[8] = data;
-				CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Others, null, enemyIndex, 9, packet);
+				CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyAttackPlayer, packet);
 			}
 		}
 		return result;
@@ -981,7 +981,7 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 		{
 			// Clients are told which kind of attack this is (1 = bite, 0 = shot) with message 35,
 			// so they can play the matching animation.
-			CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Others, null, enemyIndex, 35, lunge ? CharacterManager.ByteArray1 : CharacterManager.ByteArray0);
+			CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_SyncDoAttack, lunge ? CharacterManager.ByteArray1 : CharacterManager.ByteArray0);
 		}
 		if (lunge)
 		{

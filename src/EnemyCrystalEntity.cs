@@ -184,7 +184,7 @@ public class EnemyCrystalEntity : EnemyBeneathMelee
         {
             var voiceSoundPacket = PTTRNet.GetCachedByteArray(1);
             voiceSoundPacket[0] = (byte)voiceIndex;
-            CharacterManager.SendEnemyPacket(false, NetworkManager.SendTarget.Others, null, this.enemyIndex, 57, voiceSoundPacket);
+            CharacterManager.SendEnemyPacket(false, NetworkManager.SendTarget.Others, null, this.enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyCrystalEntityChargeSound, voiceSoundPacket);
         }
 
         // Slot 3 of the attack sound parameters selects which voice is played.
@@ -198,7 +198,7 @@ public class EnemyCrystalEntity : EnemyBeneathMelee
     {
         if (sync && NetworkManager.IsMultiplayerAndHost)
         {
-            CharacterManager.SendEnemyPacket(false, NetworkManager.SendTarget.Others, null, this.enemyIndex, 57, PTTRNet.EmptyByteArray);
+            CharacterManager.SendEnemyPacket(false, NetworkManager.SendTarget.Others, null, this.enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyCrystalEntityChargeSound, PTTRNet.EmptyByteArray);
         }
 
         if (chargeAttackVoiceSoundPlaying && chargeAttackVoiceSource)
@@ -876,7 +876,7 @@ public class EnemyCrystalEntity : EnemyBeneathMelee
         {
             if (NetworkManager.IsMultiplayerAndHost)
             {
-                CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 17,
+                CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_CrystalEntityPowerState,
                     new byte[]
                     {
                         (byte)Mathf.RoundToInt(t * 255f)
@@ -923,7 +923,7 @@ public class EnemyCrystalEntity : EnemyBeneathMelee
     {
         if (NetworkManager.IsMultiplayerAndHost)
         {
-            CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 18, new byte[]
+            CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_CrystalEntityPowerPos, new byte[]
             {
                 outerPos ? (byte)1 : (byte)0
             });

@@ -846,9 +846,9 @@ public class EnemyFloatingHead : EnemyBeneathMelee
 				// The first packet is sent as reliable, so the clients start the prepare. The
 				// later per-frame direction updates are sent unreliable.
 				if (!lastCharge && charging)
-					CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 38, BitConverter.GetBytes(JALVIRIOCompression.CompressDirectionVectorToUInt16(chargeDirection)));
+					CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_FloatingHeadChargePrepare, BitConverter.GetBytes(JALVIRIOCompression.CompressDirectionVectorToUInt16(chargeDirection)));
 				else if (charging)
-					CharacterManager.SendEnemyPacket(false, NetworkManager.SendTarget.Others, null, enemyIndex, 38, BitConverter.GetBytes(JALVIRIOCompression.CompressDirectionVectorToUInt16(chargeDirection)));
+					CharacterManager.SendEnemyPacket(false, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_FloatingHeadChargePrepare, BitConverter.GetBytes(JALVIRIOCompression.CompressDirectionVectorToUInt16(chargeDirection)));
 			}
 			chargeRotation = Quaternion.LookRotation(chargeDirection, PrideTor.Vector3Up);
 			// Turns a fixed speed into a fraction of the charge per second. Example: speed 2 over
@@ -886,7 +886,7 @@ public class EnemyFloatingHead : EnemyBeneathMelee
 				Array.Copy(BitConverter.GetBytes(chargeHitDamage), 0, buffer, 0, 4);
 				Array.Copy(BitConverter.GetBytes(stun), 0, buffer, 4, 4);
 				buffer[8] = directionEnum;
-				CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Specific, NetworkManager.Instance.GetNetPlayer(target.GetPlayerID()).implementationObject, enemyIndex, 9, buffer);
+				CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Specific, NetworkManager.Instance.GetNetPlayer(target.GetPlayerID()).implementationObject, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyAttackPlayer, buffer);
 			}
 		}
 	}
@@ -898,7 +898,7 @@ public class EnemyFloatingHead : EnemyBeneathMelee
 			byte[] buffer = new byte[1] { 0 };
 			// Bit 0 holds the charging flag. The other bits are always zero.
 			if (charging) buffer[0] |= 0x01;
-			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 19, buffer);
+			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemySubStateSync, buffer);
 		}
 	}
 	public override void ClientSyncSubState(byte[] data)
@@ -1012,7 +1012,7 @@ public class EnemyFloatingHead : EnemyBeneathMelee
 	public virtual void EndCharge()
 	{
 		if (NetworkManager.IsMultiplayerAndHost)
-			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 38, CharacterManager.EmptyByteArray);
+			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_FloatingHeadChargePrepare, CharacterManager.EmptyByteArray);
 		if (NetworkManager.IsSinglePlayerOrHost)
 			SetNewTargetHeight();
 		navMeshAgent.useForcedVelocity = false;

@@ -365,7 +365,7 @@ public class EnemyGiantMage : EnemyBeneathMelee, MinionShieldable
 			if (bubbleShield.activeSelf == false && NetworkManager.IsMultiplayerAndHost)
 			{
 				byte[] data = new byte[] { 1 };
-				CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 19, data);
+				CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemySubStateSync, data);
 			}
 
 			bubbleShield.SetActive(true);
@@ -382,7 +382,7 @@ public class EnemyGiantMage : EnemyBeneathMelee, MinionShieldable
 		if (NetworkManager.IsMultiplayerAndHost)
 		{
 			byte[] data = new byte[] { 0 };
-			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 19, data);
+			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemySubStateSync, data);
 		}
 
 		canSetOnFire = true;
@@ -484,7 +484,7 @@ public class EnemyGiantMage : EnemyBeneathMelee, MinionShieldable
 		{
 			// Packet 36 tells clients to start their copy of the wind-up.
 			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex,
-			   36, CharacterManager.EmptyByteArray);
+			   PTTRNet.RFCEP_RELIABLE_GiantMageCreatePortalRoutineA, CharacterManager.EmptyByteArray);
 		}
 
 		interruptPortal = false;
@@ -559,7 +559,7 @@ public class EnemyGiantMage : EnemyBeneathMelee, MinionShieldable
 			if (interruptPortal && NetworkManager.IsMultiplayerAndHost)
 			{
 				CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex,
-				   39, CharacterManager.EmptyByteArray);
+				   PTTRNet.RFCEP_RELIABLE_GiantMageInterruptPortal, CharacterManager.EmptyByteArray);
 			}
 
 			staffGemMaterial.SetColor(shaderEmissionColour, Black);
@@ -699,7 +699,7 @@ public class EnemyGiantMage : EnemyBeneathMelee, MinionShieldable
 			{
 				// Packet 37 sends the chosen end point, compressed to 6 bytes, to clients.
 				CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex,
-				   37, JALVIRIOCompression.CompressVector3To6Bytes(portalEnd));
+				   PTTRNet.RFCEP_RELIABLE_GiantMageCreatePortalRoutineB, JALVIRIOCompression.CompressVector3To6Bytes(portalEnd));
 			}
 		}
 
@@ -829,7 +829,7 @@ public class EnemyGiantMage : EnemyBeneathMelee, MinionShieldable
 				data[0] |= 1;
 			}
 
-			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 19, data);
+			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemySubStateSync, data);
 		}
 	}
 
@@ -1218,7 +1218,7 @@ public class EnemyGiantMage : EnemyBeneathMelee, MinionShieldable
 				if (NetworkManager.IsMultiplayerAndHost)
 				{
 					CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 
-						35, CharacterManager.EmptyByteArray);
+						PTTRNet.RFCEP_RELIABLE_SyncDoAttack, CharacterManager.EmptyByteArray);
 				}
 
 				timeUntilAbleToShoot = MinTimeBetweenShots;
@@ -1536,7 +1536,7 @@ public class EnemyGiantMage : EnemyBeneathMelee, MinionShieldable
 						Array.Copy(BitConverter.GetBytes(range), 0, data, 4, 4);
 						data[8] = meta;
 						CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 
-							9, data);
+							PTTRNet.RFCEP_RELIABLE_EnemyAttackPlayer, data);
 					}
 				}
 

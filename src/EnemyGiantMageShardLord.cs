@@ -247,7 +247,7 @@ public class EnemyGiantMageShardLord : EnemyBeneathMelee, MinionShieldable
             {
                 if (NetworkManager.IsMultiplayerAndHost)
                 {
-                    CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 19, new byte[] { 1 });
+                    CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemySubStateSync, new byte[] { 1 });
                 }
             }
             bubbleShield.SetActive(true);
@@ -263,7 +263,7 @@ public class EnemyGiantMageShardLord : EnemyBeneathMelee, MinionShieldable
         {
             // Value 0 in sub-state 19 tells clients the shield is down. This is sent even if the
             // bubble was never shown.
-            CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 19, new byte[] { 0 });
+            CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemySubStateSync, new byte[] { 0 });
         }
 
         canSetOnFire = true;
@@ -315,7 +315,7 @@ public class EnemyGiantMageShardLord : EnemyBeneathMelee, MinionShieldable
                 data[0] |= 0x01;
             }
 
-            CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 19, data);
+            CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemySubStateSync, data);
         }
     }
 
@@ -757,7 +757,7 @@ public class EnemyGiantMageShardLord : EnemyBeneathMelee, MinionShieldable
                             Array.Copy(BitConverter.GetBytes(thisAttackRange), 0, data, 4, 4);
                             data[8] = extraBits;
 
-                            CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 9, data);
+                            CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyAttackPlayer, data);
                         }
                     }
                 }

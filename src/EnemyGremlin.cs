@@ -189,7 +189,7 @@ public class EnemyGremlin : EnemyBeneathMelee
         {
             var data = new byte[1];
             data[0] = 1;
-            CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 19, data);
+            CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemySubStateSync, data);
         }
 
         if (weaponToPickUp)

@@ -208,7 +208,7 @@ public class EnemyHydra : EnemyBeneathMelee
 			{
 				cachedByteArray[0] |= 4;
 			}
-			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 19, cachedByteArray);
+			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemySubStateSync, cachedByteArray);
 		}
 	}
 
@@ -399,7 +399,7 @@ public class EnemyHydra : EnemyBeneathMelee
 					data[0] |= 4;
 				}
 			}
-			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 35, data);
+			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_SyncDoAttack, data);
 		}
 		else if (NetworkManager.IsMultiplayer)
 		{

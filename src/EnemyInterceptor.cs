@@ -359,7 +359,7 @@ public class EnemyInterceptor : EnemyBeneathMelee
 				packet[0] |= 1;
 			}
 			// 19 is the enemy packet type that clients route to ClientSyncSubState.
-			CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Others, null, enemyIndex, 19, packet);
+			CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemySubStateSync, packet);
 		}
 	}
 
@@ -602,7 +602,7 @@ public class EnemyInterceptor : EnemyBeneathMelee
 				System.Array.Copy(System.BitConverter.GetBytes(attackDamage), 0, packet, 0, 4);
 				System.Array.Copy(System.BitConverter.GetBytes(attackDistance), 0, packet, 4, 4);
 				packet[8] = b;
-				CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Others, null, enemyIndex, 9, packet);
+				CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyAttackPlayer, packet);
 			}
 		}
 		t = 2f;

@@ -438,7 +438,7 @@ public class EnemyLeaper : EnemyBeneathMelee
 			{
 				cachedByteArray[0] |= 4;
 			}
-			CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Others, null, enemyIndex, 19, cachedByteArray);
+			CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemySubStateSync, cachedByteArray);
 		}
 	}
 
@@ -636,7 +636,7 @@ public class EnemyLeaper : EnemyBeneathMelee
 			System.Array.Copy(System.BitConverter.GetBytes(damage), 0, packet, 0, 4);
 			System.Array.Copy(System.BitConverter.GetBytes(impactTime), 0, packet, 4, 4);
 			packet[8] = impactLiveGlove;
-			CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Specific, NetworkManager.Instance.GetNetPlayer(target.GetPlayerID()).implementationObject, enemyIndex, 9, packet);
+			CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Specific, NetworkManager.Instance.GetNetPlayer(target.GetPlayerID()).implementationObject, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyAttackPlayer, packet);
 		}
 	}
 
@@ -651,7 +651,7 @@ public class EnemyLeaper : EnemyBeneathMelee
 			JALVIRIOSoundManager.PlayOneShot("LeaperLeapHit", base.transform.position, JALVIRIOSoundManager.SoundType.Effect);
 			// Reports a landed hit back to the host, so the host can play the hit sound through
 			// EnemyHitClientPlayer.
-			CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Host, null, enemyIndex, 9, CharacterManager.ByteArray1);
+			CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Host, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyAttackPlayer, CharacterManager.ByteArray1);
 		}
 	}
 

@@ -363,7 +363,7 @@ public class EnemyMinionShardLord : EnemyBeneathMelee
                 Array.Copy(BitConverter.GetBytes(attackDamage), 0, packet, 0, 4);
                 Array.Copy(BitConverter.GetBytes(attackRange), 0, packet, 4, 4);
                 packet[8] = checkMask;
-                CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 9, packet);
+                CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyAttackPlayer, packet);
             }
         }
     }
@@ -417,7 +417,7 @@ public class EnemyMinionShardLord : EnemyBeneathMelee
         {
             // The host or single player tells the other peers that the attack has started, using
             // message 35 with no payload.
-            CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 35, CharacterManager.EmptyByteArray);
+            CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_SyncDoAttack, CharacterManager.EmptyByteArray);
         }
         isAttacking = true;
         lastAttackTime = Time.time;

@@ -745,7 +745,7 @@ public class EnemyNecromancer : EnemyBeneathMelee, MinionShieldable
         }
         else if (shootingAtTarget) {
             if (NetworkManager.IsMultiplayerAndHost) {
-                CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 35, CharacterManager.EmptyByteArray);
+                CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_SyncDoAttack, CharacterManager.EmptyByteArray);
             }
 
             timeUntilAbleToShoot = minTimeBetweenShots;

@@ -366,7 +366,7 @@ public class EnemyObserver : EnemyBeneathMelee
                                     byte[] bytes = new byte[(byte)7];
                                     bytes[0] = (byte)tentacleIndex;
                                     JALVIRIOCompression.CompressVector3To6Bytes(pos, ref bytes, 1);
-                                    CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 53, bytes);
+                                    CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_ObserverTentacleAttack, bytes);
                                 }
                                 break;
                             }
@@ -711,7 +711,7 @@ public class EnemyObserver : EnemyBeneathMelee
             bytes[0] |= (byte)1;
         }
 
-        CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 19, bytes);
+        CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemySubStateSync, bytes);
     }
 
     public override void ClientSyncSubState(byte[] data)
@@ -820,7 +820,7 @@ public class EnemyObserver : EnemyBeneathMelee
                 Array.Copy(BitConverter.GetBytes(attackDamage), 0, array, 0, 4);
                 Array.Copy(BitConverter.GetBytes(range), 0, array, 4, 4);
                 array[8] = bitPack;
-                CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, 9, array);
+                CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyAttackPlayer, array);
             }
         }
 

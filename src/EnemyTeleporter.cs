@@ -181,7 +181,7 @@ public class EnemyTeleporter : EnemyBeneathMelee
 	{
 		if (sync && NetworkManager.IsMultiplayerAndHost)
 		{
-			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, 32, CharacterManager.EmptyByteArray);
+			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, PTTRNet.RFCEP_RELIABLE_TeleporterMaterialsEffect, CharacterManager.EmptyByteArray);
 		}
 		int elementCount = this.voxelElements.Length;
 		for (int i = 0; i < elementCount; i++)
@@ -312,7 +312,7 @@ public class EnemyTeleporter : EnemyBeneathMelee
 			{
 				packet[0] |= 4;
 			}
-			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, 19, packet);
+			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemySubStateSync, packet);
 		}
 	}
 
@@ -609,7 +609,7 @@ public class EnemyTeleporter : EnemyBeneathMelee
 					Array.Copy(BitConverter.GetBytes(hitDamage), 0, packet, 0, 4);
 					Array.Copy(BitConverter.GetBytes(attackReach), 0, packet, 4, 4);
 					packet[8] = hitForce;
-					CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, 9, packet);
+					CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyAttackPlayer, packet);
 				}
 			}
 			timeLeft = 2f;
@@ -631,7 +631,7 @@ public class EnemyTeleporter : EnemyBeneathMelee
 		{
 			if (NetworkManager.IsMultiplayerAndHost)
 			{
-				CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, 35, CharacterManager.EmptyByteArray);
+				CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, PTTRNet.RFCEP_RELIABLE_SyncDoAttack, CharacterManager.EmptyByteArray);
 			}
 			// The ranged branch resets the shot timer to 12 but leaves timeUntilCanAttack as it
 			// was.

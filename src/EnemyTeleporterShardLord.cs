@@ -271,7 +271,7 @@ public class EnemyTeleporterShardLord : EnemyBeneathMelee
 		// ClientDoTeleportMaterialEffect with sync false so it is not resent.
 		if (sync && NetworkManager.IsMultiplayerAndHost)
 		{
-			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 33, CharacterManager.EmptyByteArray);
+			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_ShardLordTeleporterMaterialsEffect, CharacterManager.EmptyByteArray);
 		}
 		for (int index = 0; index < voxelElements.Length; index++)
 		{
@@ -410,7 +410,7 @@ public class EnemyTeleporterShardLord : EnemyBeneathMelee
 			{
 				packet[0] |= 4;
 			}
-			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 19, packet);
+			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemySubStateSync, packet);
 		}
 	}
 
@@ -715,7 +715,7 @@ public class EnemyTeleporterShardLord : EnemyBeneathMelee
 					System.Array.Copy(System.BitConverter.GetBytes(attackDamageAmount), 0, packet, 0, 4);
 					System.Array.Copy(System.BitConverter.GetBytes(attackDistance), 0, packet, 4, 4);
 					packet[8] = b;
-					CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 9, packet);
+					CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyAttackPlayer, packet);
 				}
 			}
 			timer = 2f;
@@ -736,7 +736,7 @@ public class EnemyTeleporterShardLord : EnemyBeneathMelee
 		}
 		if (NetworkManager.IsMultiplayerAndHost)
 		{
-			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 35, CharacterManager.EmptyByteArray);
+			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_SyncDoAttack, CharacterManager.EmptyByteArray);
 		}
 		timeUntilAbleToShoot = MinTimeBetweenShots;
 		float timer2 = 0.7f;

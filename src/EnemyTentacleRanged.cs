@@ -299,7 +299,7 @@ public class EnemyTentacleRanged : EnemyBeneathMelee
 		// ClientDoAttack runs this coroutine with no further sending.
 		if (NetworkManager.IsMultiplayerAndHost)
 		{
-			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 35, CharacterManager.ByteArray0);
+			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_SyncDoAttack, CharacterManager.ByteArray0);
 		}
 		isAttacking = true;
 		lastAttackTime = Time.time;
@@ -384,7 +384,7 @@ public class EnemyTentacleRanged : EnemyBeneathMelee
 				Array.Copy(BitConverter.GetBytes(damage), 0, packet, 0, 4);
 				Array.Copy(BitConverter.GetBytes(attackDistance), 0, packet, 4, 4);
 				packet[8] = hitPlayerFlags;
-				CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 9, packet);
+				CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyAttackPlayer, packet);
 			}
 		}
 	}

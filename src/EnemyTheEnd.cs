@@ -1317,7 +1317,7 @@ public class EnemyTheEnd : Enemy
             data[0] = (byte)attackMode;
             // lastAttackType starts at -1, which casts to 255 in this byte.
             data[1] = (byte)lastAttackType;
-            CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 19, data);
+            CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemySubStateSync, data);
         }
     }
 
@@ -1425,7 +1425,7 @@ public class EnemyTheEnd : Enemy
             if (NetworkManager.IsMultiplayerAndHost)
             {
                 SyncSubState();
-                CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 35, CharacterManager.EmptyByteArray);
+                CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_SyncDoAttack, CharacterManager.EmptyByteArray);
             }
             SetAnimationTrigger(Anim_HumanMeteorShower, false);
             otherAnimator.SetTrigger(Anim_MeteorShower);
@@ -1488,7 +1488,7 @@ public class EnemyTheEnd : Enemy
             if (NetworkManager.IsMultiplayerAndHost)
             {
                 SyncSubState();
-                CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 35, CharacterManager.EmptyByteArray);
+                CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_SyncDoAttack, CharacterManager.EmptyByteArray);
             }
             SetAnimationTrigger(Anim_HumanTheEndOverheadGroundStrike, false);
             otherAnimator.SetTrigger(Anim_TheEndOverheadGroundStrike);
@@ -1528,7 +1528,7 @@ public class EnemyTheEnd : Enemy
             if (NetworkManager.IsMultiplayerAndHost)
             {
                 SyncSubState();
-                CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 35, CharacterManager.EmptyByteArray);
+                CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_SyncDoAttack, CharacterManager.EmptyByteArray);
             }
             PlayAttackSound(5, false);
             SetAnimationTrigger(Anim_HumanExplode, false);
@@ -1600,7 +1600,7 @@ public class EnemyTheEnd : Enemy
             if (NetworkManager.IsMultiplayerAndHost)
             {
                 SyncSubState();
-                CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 35, CharacterManager.EmptyByteArray);
+                CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_SyncDoAttack, CharacterManager.EmptyByteArray);
             }
 
 
@@ -1709,7 +1709,7 @@ public class EnemyTheEnd : Enemy
                             Array.Copy(BitConverter.GetBytes(t), 0, data, 0, 4);
                             Array.Copy(BitConverter.GetBytes(attackDist), 0, data, 4, 4);
                             data[8] = weaponPackedData;
-                            CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 9, data);
+                            CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyAttackPlayer, data);
                         }
                     }
                 }

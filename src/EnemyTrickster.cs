@@ -601,7 +601,7 @@ public class EnemyTrickster : Enemy {
             if (nextFace) {
                 data[1] |= 1;
             }
-            CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 19, data);
+            CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemySubStateSync, data);
         }
     }
 
@@ -1230,7 +1230,7 @@ public class EnemyTrickster : Enemy {
             if (NetworkManager.IsMultiplayerAndHost) {
                 // For swords and shotgun, attack packet 35 carries no payload, since those attacks
                 // have no variant to sync.
-                CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 35, CharacterManager.EmptyByteArray);
+                CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_SyncDoAttack, CharacterManager.EmptyByteArray);
             }
             SetAnimationTrigger(Anim_TricksterStartSpin, false);
             StartCoroutine(PlayAndRampSpinSoundUp());
@@ -1320,7 +1320,7 @@ public class EnemyTrickster : Enemy {
             }
         } else if (tricksterMode == TricksterMode.Shotgun) {
             if (NetworkManager.IsMultiplayerAndHost) {
-                CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 35, CharacterManager.EmptyByteArray);
+                CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_SyncDoAttack, CharacterManager.EmptyByteArray);
             }
             SetAnimationTrigger(Anim_TricksterShotgunShoot, false);
             timeUntilAbleToShotgunShoot = MinTimeBetweenShotgunShots;
@@ -1399,7 +1399,7 @@ public class EnemyTrickster : Enemy {
                         // 2.
                         byte[] rangeMod = PTTRNet.GetCachedByteArray(1, true);
                         rangeMod[0] = lastCannonAttackWasSlam ? (byte)1 : (byte)0;
-                        CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 35, rangeMod);
+                        CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_SyncDoAttack, rangeMod);
                     } else if (NetworkManager.IsMultiplayer) {
                         lastCannonAttackWasSlam = clientCannonAttack == 1;
                     }
@@ -1488,7 +1488,7 @@ public class EnemyTrickster : Enemy {
                                 Array.Copy(BitConverter.GetBytes(t), 0, d, 0, 4);
                                 Array.Copy(BitConverter.GetBytes(attackRange), 0, d, 4, 4);
                                 d[8] = multiplayerHitModifiers;
-                                CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 9, d);
+                                CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyAttackPlayer, d);
                             }
                         }
                         if (cannonSlamWeapon.isAttacking) {
@@ -1527,7 +1527,7 @@ public class EnemyTrickster : Enemy {
                     if (NetworkManager.IsMultiplayerAndHost) {
                         byte[] attackReach = PTTRNet.GetCachedByteArray(1, true);
                         attackReach[0] = 2;
-                        CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 35, attackReach);
+                        CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_SyncDoAttack, attackReach);
                     }
                     SetAnimationTrigger(Anim_TricksterCannonShoot, false);
                     timeUntilAbleToCannonShoot = MinTimeBetweenCannonShots;
@@ -1593,7 +1593,7 @@ public class EnemyTrickster : Enemy {
                 if (NetworkManager.IsMultiplayerAndHost) {
                     byte[] attackReach = PTTRNet.GetCachedByteArray(1, true);
                     attackReach[0] = (byte)punchType;
-                    CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 35, attackReach);
+                    CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_SyncDoAttack, attackReach);
                 }
 
                 t = leftHandPunchWeapon.damageAmountForEnemies;
@@ -1662,7 +1662,7 @@ public class EnemyTrickster : Enemy {
                         Array.Copy(BitConverter.GetBytes(t), 0, d, 0, 4);
                         Array.Copy(BitConverter.GetBytes(attackRange), 0, d, 4, 4);
                         d[8] = multiplayerHitModifiers;
-                        CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 9, d);
+                        CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyAttackPlayer, d);
                     }
                 }
 
@@ -1782,7 +1782,7 @@ public class EnemyTrickster : Enemy {
         // A host receiving this packet passes it on to the other clients before applying it.
         if (NetworkManager.IsMultiplayerAndHost) {  // This also adjust for forces. No client should send this packet...
             Debug.Log("SYNC KILL KILL FROM CLIENT IS BAD");
-            CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, 2, data);
+            CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyKill, data);
         }
 
         DoKill(playerBenefitDeath, hitPoint, applyForce);
@@ -1904,7 +1904,7 @@ public class EnemyTrickster : Enemy {
             Array.Copy(BitConverter.GetBytes(JALVIRIOCompression.CompressDirectionVectorToUInt16(applyForce.normalized)), 0, d, 5, 2);
             Array.Copy(BitConverter.GetBytes(Mathf.FloatToHalf(applyForce.magnitude)), 0, d, 7, 2);
             
-            CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, false, enemyIndex, 2, d);
+            CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, false, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyKill, d);
         }
 
         bonesCantBreakWhileAlive = false; 

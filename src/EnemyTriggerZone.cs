@@ -215,7 +215,7 @@ public class EnemyTriggerZone : MonoBehaviour
 			{
 				// When the enemy already exists and there is exactly one, packet 52 is sent for
 				// that enemy instead of the zone message.
-				CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemies[0].enemyIndex, 52, CharacterManager.EmptyByteArray);
+				CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemies[0].enemyIndex, PTTRNet.RFCEP_RELIABLE_ZoneTrigger, CharacterManager.EmptyByteArray);
 			}
 			this.triggered = true;
 		}

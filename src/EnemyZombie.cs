@@ -449,7 +449,7 @@ public class EnemyZombie : Enemy
 				Array.Copy(BitConverter.GetBytes(attackDamage), 0, packet, 0, 4);
 				Array.Copy(BitConverter.GetBytes(extraAttackRange), 0, packet, 4, 4);
 				packet[8] = b;
-				CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, 9, packet);
+				CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyAttackPlayer, packet);
 			}
 		}
 		// Allows up to 2 more seconds, scaled by stunnedSpeed, for the animation to finish before
