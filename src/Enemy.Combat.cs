@@ -505,7 +505,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 			{
 				// Clients forward the stagger request to the host, which plays it and syncs the
 				// result.
-				CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Host, null, enemyIndex, MaxVoxelObjects, new byte[0]);
+				CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Host, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_SyncShieldStagger, new byte[0]);
 			}
 		}
 	}
