@@ -265,7 +265,7 @@ public partial class EntityManager : MonoBehaviour
 			// must not match this branch.
 			if (playerID == 0UL && parentID == 0U && metaData < 65435)
 			{
-				NetObjectManager.InstantiateWeapon(43, (short)weaponReferenceIndex, false, new object[]
+				NetObjectManager.InstantiateWeapon(PTTRNet.RCC_WeaponSpawnForEnemy, (short)weaponReferenceIndex, false, new object[]
 				{
 					enemyNetworkID,
 					EntityManager.CreateWeaponInstanceBoolsMask(fixedJoint, kinematicBeforePickup, false, canBePickedUpByEnemies, unbreakable, staticWeaponProp, shop, freezePositionAndRotation),
@@ -273,7 +273,7 @@ public partial class EntityManager : MonoBehaviour
 				});
 				return;
 			}
-			NetObjectManager.InstantiateWeapon(41, (short)weaponReferenceIndex, false, new object[]
+			NetObjectManager.InstantiateWeapon(PTTRNet.RCC_WeaponSpawn, (short)weaponReferenceIndex, false, new object[]
 			{
 				position,
 				rotation,
@@ -303,7 +303,7 @@ public partial class EntityManager : MonoBehaviour
 				rotation.w = -1f;
 				position.z = 0f;
 			}
-			NetObjectManager.InstantiateWeapon(41, (short)weaponReferenceIndex, false, new object[]
+			NetObjectManager.InstantiateWeapon(PTTRNet.RCC_WeaponSpawn, (short)weaponReferenceIndex, false, new object[]
 			{
 				position,
 				rotation,
@@ -339,7 +339,7 @@ public partial class EntityManager : MonoBehaviour
 			rotation.w = (store ? 1f : -1f);
 			position.z = (float)ammo;
 		}
-		NetObjectManager.InstantiateWeapon(41, EntityManager.Instance.WeaponIndexFromPath(weaponpath), false, new object[]
+		NetObjectManager.InstantiateWeapon(PTTRNet.RCC_WeaponSpawn, EntityManager.Instance.WeaponIndexFromPath(weaponpath), false, new object[]
 		{
 			position,
 			rotation,

@@ -278,7 +278,7 @@ public partial class EntityManager : MonoBehaviour
 
     private static void NetEnemySpawn(ushort enemyTypeIndex, Vector3 position, Quaternion rotation, short enemySettingsIndex, short enemyAppearanceIndex, ushort weaponAndShieldIndex, Enemy.AdditionalSpawnInfo additionalSpawnInfo, int enemyIndex, int randomSeed = -1, short originalIndex = -1)
     {
-        NetObjectManager.Instantiate(40, enemyTypeIndex, false, position, rotation, enemySettingsIndex, enemyAppearanceIndex, weaponAndShieldIndex, additionalSpawnInfo, enemyIndex, randomSeed, originalIndex); //special NetGroup for enemies
+        NetObjectManager.Instantiate(PTTRNet.RCC_EnemySpawn, enemyTypeIndex, false, position, rotation, enemySettingsIndex, enemyAppearanceIndex, weaponAndShieldIndex, additionalSpawnInfo, enemyIndex, randomSeed, originalIndex); //special NetGroup for enemies
     }
 
     [RCC(40)]

@@ -299,7 +299,7 @@ public class NetObjectManager : MonoBehaviour
 	/// </summary>
 	public static void Instantiate(string path, Vector3 position, Quaternion rotation)
 	{
-		Instantiate(0, 2, path, 0, false, position, rotation);
+		Instantiate(0, PTTRNet.DefaultInstantiate2, path, 0, false, position, rotation);
 	}
 
 	public static void Instantiate(int rccID, string path, bool persistent, params object[] objs)

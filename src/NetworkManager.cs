@@ -649,7 +649,7 @@ public class NetworkManager : MonoBehaviour
 	[Beebyte.Obfuscator.SkipRenameAttribute]
 	static public void CreateObject(string prefabName, Vector3 pos, Quaternion rot, bool persistent = false)
 	{
-		NetObjectManager.Instantiate(42, prefabName, persistent, pos, rot);
+		NetObjectManager.Instantiate(PTTRNet.RCC_NetCreateObject, prefabName, persistent, pos, rot);
 	}
 
 	/// <summary>
