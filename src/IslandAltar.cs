@@ -127,7 +127,7 @@ public class IslandAltar : MonoBehaviour
 			component.DropShield(true);
 			if (NetworkManager.IsMultiplayer)
 			{
-				NetPlayerManager.Instance.SendPlayerAction(46, false);
+				NetPlayerManager.Instance.SendPlayerAction(NetPlayerModel.Action_IslandArtifactSequence, false);
 			}
 			// A client tells the host and the host tells the others, so every machine plays the
 			// sequence.

@@ -1095,7 +1095,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 	{
 		switch (action)
 		{
-		case 1:
+		case Action_Jump:
 			CharacterManager.LastFrameAPlayerJumped = UnityEngine.Time.frameCount;
 			thisAnimator.SetTrigger(animJump);
 			if (!topDownGuy)
@@ -1103,41 +1103,41 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 				PlayJumpSound();
 			}
 			break;
-		case 2:
+		case Action_Drop:
 			DoDropWeapon();
 			break;
-		case 5:
+		case Action_BlockStart:
 			thisAnimator.SetBool(animBlock, value: true);
 			break;
-		case 6:
+		case Action_BlockEnd:
 			thisAnimator.SetBool(animBlock, value: false);
 			break;
-		case 7:
+		case Action_Swing:
 			thisAnimator.SetTrigger(animSwing);
 			break;
-		case 8:
+		case Action_Stab:
 			thisAnimator.SetTrigger(animStab);
 			break;
-		case 9:
+		case Action_Overhead:
 			thisAnimator.SetTrigger(animOverhead);
 			break;
-		case 10:
+		case Action_Uppercut:
 			thisAnimator.SetTrigger(animUppercut);
 			break;
-		case 11:
+		case Action_Kick:
 			thisAnimator.SetTrigger(animKick);
 			break;
-		case 12:
+		case Action_Shockwave:
 			JALVIRIOSoundManager.PlayOneShot("PowerShockWaveWoosh", headTransform.position, headTransform);
 			thisAnimator.SetTrigger(animShockwave);
 			break;
-		case 13:
+		case Action_Berserk:
 			StartBerserk();
 			break;
-		case 14:
+		case Action_BerserkEnd:
 			EndBerserk();
 			break;
-		case 15:
+		case Action_Smite:
 			if (!topDownGuy)
 			{
 				JALVIRIOSoundManager.PlayOneShot("PowerSmiteStart", headTransform.position, headTransform);
@@ -1146,33 +1146,33 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 			}
 			StartSmite();
 			break;
-		case 16:
+		case Action_SmiteShoot:
 			thisAnimator.SetTrigger(animSmiteShoot);
 			break;
-		case 17:
+		case Action_SmiteEnd:
 			EndSmite();
 			break;
-		case 19:
-		case 20:
+		case Action_Crouch:
+		case Action_CrouchEnd:
 			break;
-		case 21:
+		case Action_DropShield:
 			DoDropShield();
 			break;
-		case 22:
-		case 42:
+		case Action_SlowTime:
+		case Action_SlowTimeEnd:
 			break;
-		case 23:
+		case Action_StoneSkin:
 			thisAnimator.SetTrigger(animStoneSkin);
 			break;
-		case 24:
+		case Action_Fireball:
 			JALVIRIOSoundManager.PlayOneShot("PowerFireball", headTransform.position, headTransform);
 			thisAnimator.SetTrigger(animFireball);
 			break;
-		case 25:
+		case Action_ExplosiveFireball:
 			JALVIRIOSoundManager.PlayOneShot("PowerFireBomb", headTransform.position, headTransform);
 			thisAnimator.SetTrigger(animExplosiveFireball);
 			break;
-		case 26:
+		case Action_Chaos:
 			JALVIRIOSoundManager.PlayOneShot("PowerChaosStart", headTransform.position);
 			chaosLoopSound = JALVIRIOSoundManager.PlayOneShot(SoundLibrary.GetSound("PowerChaosLoop"), headTransform.position, headTransform, 1f, 1f, 200f, 1f, soundOcclusion: false, JALVIRIOSoundManager.SoundType.Effect, requireSoundSource: true, looping: true);
 			hasChaosSound = true;
@@ -1180,7 +1180,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 			chaosActive = true;
 			sphereVolume.gameObject.SetActive(value: true);
 			break;
-		case 49:
+		case Action_ChaosStop:
 			if (hasChaosSound && chaosLoopSound != null)
 			{
 				chaosLoopSound.Stop(allowFadeout: true, attemptDestroy: true);
@@ -1190,24 +1190,24 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 			JALVIRIOSoundManager.PlayOneShot("PowerChaosEnd", base.transform.position);
 			chaosActive = false;
 			break;
-		case 43:
+		case Action_Seeker:
 			JALVIRIOSoundManager.PlayOneShot("PowerSeeker", headTransform.position, headTransform);
 			thisAnimator.SetTrigger(animSeeker);
 			break;
-		case 27:
+		case Action_Drain:
 			thisAnimator.SetTrigger(animDrain);
 			JALVIRIOSoundManager.PlayOneShot("PowerDrainFire", base.transform.position, base.transform);
 			break;
-		case 28:
+		case Action_AcidRain:
 			thisAnimator.SetTrigger(animAcidRain);
 			break;
-		case 29:
+		case Action_Entangle:
 			thisAnimator.SetTrigger(animEntangle);
 			break;
-		case 30:
+		case Action_RaiseDead:
 			thisAnimator.SetTrigger(animRaiseDead);
 			break;
-		case 31:
+		case Action_Dash:
 			thisAnimator.SetTrigger(animDash);
 			if (!topDownGuy)
 			{
@@ -1229,22 +1229,22 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 				}
 			}
 			break;
-		case 32:
-		case 33:
+		case Action_Shield:
+		case Action_Stun:
 			break;
-		case 34:
+		case Action_DamageTeleport:
 			thisAnimator.SetTrigger(animDamageTeleport);
 			break;
-		case 35:
+		case Action_Speed:
 			JALVIRIOSoundManager.PlayOneShot("PowerSpeedStart", headTransform.position, headTransform);
 			speedLoopSound = JALVIRIOSoundManager.PlayOneShot(SoundLibrary.GetSound("PowerSpeedLoop"), headTransform.position, headTransform, 1f, 1f, 200f, 1f, soundOcclusion: false, JALVIRIOSoundManager.SoundType.Effect, requireSoundSource: true, looping: true);
 			hasSpeedSound = true;
 			thisAnimator.SetTrigger(animSpeed);
 			break;
-		case 50:
+		case Action_SpeedEnd1:
 			JALVIRIOSoundManager.PlayOneShot("PowerSpeedEnd", headTransform.position, headTransform);
 			break;
-		case 51:
+		case Action_SpeedEnd2:
 			if (hasSpeedSound && speedLoopSound != null)
 			{
 				speedLoopSound.Stop(allowFadeout: true, attemptDestroy: true);
@@ -1252,21 +1252,21 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 				hasSpeedSound = false;
 			}
 			break;
-		case 36:
-		case 37:
+		case Action_Charge:
+		case Action_Heal:
 			break;
-		case 38:
+		case Action_EnchantWeapon:
 			JALVIRIOSoundManager.PlayOneShot("PowerEnchantWeapon", headTransform.position, headTransform);
 			thisAnimator.SetTrigger(animEnchantWeapon);
 			break;
-		case 39:
+		case Action_ChargeWeapon:
 			thisAnimator.SetTrigger(animChargeWeapon);
 			break;
-		case 40:
+		case Action_LightBlast:
 			JALVIRIOSoundManager.PlayOneShot("PowerLightBlastFire", headTransform.position, headTransform);
 			thisAnimator.SetTrigger(animLightBlast);
 			break;
-		case 41:
+		case Action_AOEHeal:
 			if (playerClass == PTTRPlayer.PlayerClass.Vanguard)
 			{
 				JALVIRIOSoundManager.PlayOneShot("PowerRestorationStart", base.transform.position, base.transform);
@@ -1277,30 +1277,30 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 			}
 			thisAnimator.SetTrigger(animAOEHeal);
 			break;
-		case 44:
+		case Action_StoneSkinEffectStart:
 			if (!topDownGuy)
 			{
 				JALVIRIOSoundManager.PlayOneShot("PowerStoneSkin", headTransform.position, headTransform);
 			}
 			AddStoneSkinMaterial();
 			break;
-		case 45:
+		case Action_StoneSkinEffectEnd:
 			if (!topDownGuy)
 			{
 				JALVIRIOSoundManager.PlayOneShot("PowerStoneSkinEnd", headTransform.position, headTransform);
 			}
 			RemoveStoneSkinMaterial();
 			break;
-		case 46:
+		case Action_IslandArtifactSequence:
 			inIslandArtifactSequence = true;
 			break;
-		case 52:
+		case Action_Land:
 			if (!topDownGuy)
 			{
 				PlayLandingSound();
 			}
 			break;
-		case 53:
+		case Action_DashEnd:
 			if ((bool)dashCone)
 			{
 				dashCone.SetActive(value: false);
@@ -1314,7 +1314,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 	{
 		switch (action)
 		{
-		case 3:
+		case Action_PickUp:
 			{
 				GameObject gameObjectFromTNetID = EntityManager.GetGameObjectFromTNetID(data);
 				if (gameObjectFromTNetID != null)
@@ -1333,7 +1333,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 				}
 				break;
 			}
-		case 18:
+		case Action_Damage:
 			// Health arrives scaled by 100000. Example: 50000 gives 0.5. Zero kills the character.
 			// A positive value revives a dead one, except in Beneath.
 			health = (float)data / 100000f;
@@ -1350,7 +1350,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 				}
 			}
 			break;
-		case 47:
+		case Action_HurtSound:
 		{
 			// The damage sound parameter is rounded to one decimal place. Example: 34567 gives
 			// 0.3456, which becomes 0.3.
@@ -1359,7 +1359,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 			JALVIRIOSoundManager.PlayOneShotSimple(hurtSoundObject, GetTargetLookAtPosition(), headTransform, hasParams: true, HurtSoundTypeParameterNames, soundTypeParameterValues);
 			break;
 		}
-		case 48:
+		case Action_ClassSelectorTrigger:
 			if (data == 0)
 			{
 				JALVIRIOSoundManager.PlayOneShotSimple(SoundLibrary.GetSound("ClassSelect"), GetTargetLookAtPosition());

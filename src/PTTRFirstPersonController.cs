@@ -380,7 +380,7 @@ public class PTTRFirstPersonController : MonoBehaviour
 							pttrPlayer.FallDamage(nonGroundedTime);
 							if (NetworkManager.IsMultiplayer)
 							{
-								NetPlayerManager.Instance.SendPlayerAction(52);
+								NetPlayerManager.Instance.SendPlayerAction(NetPlayerModel.Action_Land);
 							}
 						}
 					}
@@ -666,12 +666,12 @@ public class PTTRFirstPersonController : MonoBehaviour
 								CharacterManager.LastFrameAPlayerJumped = Time.frameCount;
 								if(NetworkManager.IsMultiplayer)
 								{
-									NetPlayerManager.Instance.SendPlayerAction(1);
+									NetPlayerManager.Instance.SendPlayerAction(NetPlayerModel.Action_Jump);
 								}
 
 								if (CameraManager.TopDownMode)
 								{
-									pttrPlayer.thirdPersonModel.HandleAction(1);
+									pttrPlayer.thirdPersonModel.HandleAction(NetPlayerModel.Action_Jump);
 								}
 							}
 						}

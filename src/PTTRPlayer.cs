@@ -487,7 +487,7 @@ public class PTTRPlayer : MonoBehaviour, IEnemyTarget
 	{
 		ArmsWeapon dashWeapon = weaponAttack ? (wraith ? weaponAttack.dashWeaponWraith : weaponAttack.dashWeapon) : null;
 		if (dashWeapon) dashWeapon.StartAttacking();
-		SendAction(31);
+		SendAction(NetPlayerModel.Action_Dash);
 		// The dash moves along the input (or facing) through the controller, so walls stop it.
 		const float duration = 0.2f;
 		float distance = wraith ? 9f : 6f;
@@ -497,7 +497,7 @@ public class PTTRPlayer : MonoBehaviour, IEnemyTarget
 			yield return null;
 		}
 		if (dashWeapon) dashWeapon.StopAttacking();
-		SendAction(53);
+		SendAction(NetPlayerModel.Action_DashEnd);
 	}
 
 	// ----- Camera -----
@@ -645,7 +645,7 @@ public class PTTRPlayer : MonoBehaviour, IEnemyTarget
 		}
 		if (NetworkManager.IsMultiplayer)
 		{
-			NetPlayerManager.Instance.SendPlayerActionWithData(47, (uint)(Mathf.Clamp01(amount) * 100000f));
+			NetPlayerManager.Instance.SendPlayerActionWithData(NetPlayerModel.Action_HurtSound, (uint)(Mathf.Clamp01(amount) * 100000f));
 		}
 		SetHealth(health - amount);
 	}
@@ -667,7 +667,7 @@ public class PTTRPlayer : MonoBehaviour, IEnemyTarget
 		health = Mathf.Clamp01(value);
 		if (sync && NetworkManager.IsMultiplayer)
 		{
-			NetPlayerManager.Instance.SendPlayerActionWithData(18, (uint)(health * 100000f));
+			NetPlayerManager.Instance.SendPlayerActionWithData(NetPlayerModel.Action_Damage, (uint)(health * 100000f));
 		}
 		if (health <= 0f && !dead)
 		{
@@ -843,7 +843,7 @@ public class PTTRPlayer : MonoBehaviour, IEnemyTarget
 			if (used.powerType == PowerType.ShockwaveBig) EntityManager.CreateShockwaveEffectBig(transform.position, transform.rotation);
 			else EntityManager.CreateShockwaveEffect(transform.position, transform.rotation);
 			JALVIRIOSoundManager.PlayOneShot("PowerShockWaveWoosh", transform.position, transform);
-			SendAction(12);
+			SendAction(NetPlayerModel.Action_Shockwave);
 			break;
 		case PowerType.Berserk:
 			raging = true;
@@ -857,7 +857,7 @@ public class PTTRPlayer : MonoBehaviour, IEnemyTarget
 			JALVIRIOSoundManager.PlayOneShot("PowerBerserkStart", transform.position, transform);
 			JALVIRIOSoundManager.StartPowerBerserkSnapshot();
 			SetSlowMotion(0.2f);
-			SendAction(13);
+			SendAction(NetPlayerModel.Action_Berserk);
 			break;
 		case PowerType.Smite:
 			sniping = true;
@@ -866,15 +866,15 @@ public class PTTRPlayer : MonoBehaviour, IEnemyTarget
 			JALVIRIOSoundManager.PlayOneShot("PowerSmiteStart", transform.position, transform);
 			JALVIRIOSoundManager.StartPowerSmiteSnapshot();
 			SetSlowMotion(0.1f);
-			SendAction(15);
+			SendAction(NetPlayerModel.Action_Smite);
 			break;
 		case PowerType.StoneSkin:
 			stoneSkin = true;
 			stoneSkinTime = StoneSkinTime;
 			if (weaponAttack) weaponAttack.ShowStoneSkinRenderers();
 			JALVIRIOSoundManager.PlayOneShot("PowerStoneSkin", transform.position, transform);
-			SendAction(23);
-			SendAction(44);
+			SendAction(NetPlayerModel.Action_StoneSkin);
+			SendAction(NetPlayerModel.Action_StoneSkinEffectStart);
 			break;
 		case PowerType.Seeker:
 			if (hud) hud.SetPowerActive(index, true);
@@ -889,20 +889,20 @@ public class PTTRPlayer : MonoBehaviour, IEnemyTarget
 			CharacterManager.StartChaos(chaosTime);
 			JALVIRIOSoundManager.PlayOneShot("PowerChaosStart", transform.position, transform);
 			JALVIRIOSoundManager.StartPowerChaosSnapshot();
-			SendAction(26);
+			SendAction(NetPlayerModel.Action_Chaos);
 			break;
 		case PowerType.AcidRain:
 		case PowerType.AcidRainBig:
 			Vector3 rainPoint = PointInFront(12f);
 			if (used.powerType == PowerType.AcidRainBig) EntityManager.CreateAcidRainBig(rainPoint, Quaternion.identity);
 			else EntityManager.CreateAcidRain(rainPoint, Quaternion.identity);
-			SendAction(28);
+			SendAction(NetPlayerModel.Action_AcidRain);
 			break;
 		case PowerType.Entangle:
 		case PowerType.EntangleBig:
 			if (used.powerType == PowerType.EntangleBig) EntityManager.CreateAOEEntangleBig(feet, Quaternion.identity);
 			else EntityManager.CreateAOEEntangle(feet, Quaternion.identity);
-			SendAction(29);
+			SendAction(NetPlayerModel.Action_Entangle);
 			break;
 		case PowerType.RaiseDead:
 		case PowerType.RaiseDeadBig:
@@ -916,20 +916,20 @@ public class PTTRPlayer : MonoBehaviour, IEnemyTarget
 				// Only the host owns enemies, so a client asks it to raise them (message 30).
 				NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, PTTRNet.PosByteArray(big ? (byte)1 : (byte)0, feet, PTTRNet.MessageTypeClientResurrect), PTTRNet.MessageTypeClientResurrect);
 			}
-			SendAction(30);
+			SendAction(NetPlayerModel.Action_RaiseDead);
 			break;
 		case PowerType.Speed:
 			speedPowerTime = SpeedTime;
 			JALVIRIOSoundManager.PlayOneShot("PowerSpeedStart", transform.position, transform);
 			JALVIRIOSoundManager.StartPowerSpeedSnapshot();
 			if (CameraEffects.Instance) CameraEffects.Instance.SmoothSetSpeedEffectAmount(1f);
-			SendAction(35);
+			SendAction(NetPlayerModel.Action_Speed);
 			break;
 		case PowerType.SlowTime:
 			slowTime = SlowTimeTime;
 			EnemyManager.EnemySlowTime = true;
 			SetSlowMotion(0.4f);
-			SendAction(22);
+			SendAction(NetPlayerModel.Action_SlowTime);
 			break;
 		case PowerType.DamageTeleport:
 			if (!DamageTeleport(upgraded))
@@ -937,7 +937,7 @@ public class PTTRPlayer : MonoBehaviour, IEnemyTarget
 				power += CheatsManager.UnlimitedPower ? 0f : used.powerUsage;
 				return false;
 			}
-			SendAction(34);
+			SendAction(NetPlayerModel.Action_DamageTeleport);
 			break;
 		case PowerType.LightBlast:
 		case PowerType.LightBlastBig:
@@ -950,7 +950,7 @@ public class PTTRPlayer : MonoBehaviour, IEnemyTarget
 			if (plus) EntityManager.CreateHealAOEPlus(feet, Quaternion.identity);
 			else EntityManager.CreateHealAOE(feet, Quaternion.identity);
 			JALVIRIOSoundManager.PlayOneShot(plus ? "PowerRestorationPlusStart" : "PowerRestorationStart", transform.position, transform);
-			SendAction(41);
+			SendAction(NetPlayerModel.Action_AOEHeal);
 			break;
 		}
 		inPowerEffect = raging || sniping || stoneSkin || speedPowerTime > 0f || slowTime > 0f || chaosTime > 0f;
@@ -1035,7 +1035,7 @@ public class PTTRPlayer : MonoBehaviour, IEnemyTarget
 		raging = false;
 		if (weaponAttack) weaponAttack.HideGlowRenderers();
 		JALVIRIOSoundManager.StopPowerBerserkSnapshot();
-		SendAction(14);
+		SendAction(NetPlayerModel.Action_BerserkEnd);
 		PowerEnded();
 	}
 
@@ -1045,7 +1045,7 @@ public class PTTRPlayer : MonoBehaviour, IEnemyTarget
 		sniping = false;
 		if (weaponAttack) weaponAttack.StopSniping();
 		JALVIRIOSoundManager.StopPowerSmiteSnapshot();
-		SendAction(17);
+		SendAction(NetPlayerModel.Action_SmiteEnd);
 		PowerEnded();
 	}
 
@@ -1054,7 +1054,7 @@ public class PTTRPlayer : MonoBehaviour, IEnemyTarget
 		stoneSkinTime = 0f;
 		stoneSkin = false;
 		if (weaponAttack) weaponAttack.HideStoneSkinRenderers();
-		SendAction(45);
+		SendAction(NetPlayerModel.Action_StoneSkinEffectEnd);
 		PowerEnded();
 	}
 
@@ -1063,8 +1063,8 @@ public class PTTRPlayer : MonoBehaviour, IEnemyTarget
 		speedPowerTime = 0f;
 		JALVIRIOSoundManager.StopPowerSpeedSnapshot();
 		if (CameraEffects.Instance) CameraEffects.Instance.SmoothSetSpeedEffectAmount(0f);
-		SendAction(50);
-		SendAction(51);
+		SendAction(NetPlayerModel.Action_SpeedEnd1);
+		SendAction(NetPlayerModel.Action_SpeedEnd2);
 		PowerEnded();
 	}
 
@@ -1072,7 +1072,7 @@ public class PTTRPlayer : MonoBehaviour, IEnemyTarget
 	{
 		slowTime = 0f;
 		EnemyManager.EnemySlowTime = false;
-		SendAction(42);
+		SendAction(NetPlayerModel.Action_SlowTimeEnd);
 		PowerEnded();
 	}
 
@@ -1081,7 +1081,7 @@ public class PTTRPlayer : MonoBehaviour, IEnemyTarget
 		chaosTime = 0f;
 		CharacterManager.EndChaos();
 		JALVIRIOSoundManager.StopPowerChaosSnapshot();
-		SendAction(49);
+		SendAction(NetPlayerModel.Action_ChaosStop);
 		PowerEnded();
 	}
 
@@ -1161,7 +1161,7 @@ public class PTTRPlayer : MonoBehaviour, IEnemyTarget
 		if (HasStoredWeapon()) EntityManager.EnchantWeapon(StoredWeapon());
 		if (CurrentShield() != null) EntityManager.EnchantWeapon(CurrentShield());
 		JALVIRIOSoundManager.PlayOneShot("PowerEnchantWeapon", transform.position, transform);
-		SendAction(38);
+		SendAction(NetPlayerModel.Action_EnchantWeapon);
 	}
 
 	public void DropWeapon(bool takeTempOwnership)
@@ -1314,7 +1314,7 @@ public class PTTRPlayer : MonoBehaviour, IEnemyTarget
 	{
 		if (NetworkManager.IsMultiplayer && NetPlayerManager.Instance)
 		{
-			NetPlayerManager.Instance.SendPlayerActionWithData(48, soundIndex);
+			NetPlayerManager.Instance.SendPlayerActionWithData(NetPlayerModel.Action_ClassSelectorTrigger, soundIndex);
 		}
 	}
 

@@ -1053,22 +1053,22 @@ public class WeaponAttack : MonoBehaviour
 				// not every frame.
 				if (timeBlocking <= 0f && blocking)
 				{
-					NetPlayerManager.Instance.SendPlayerAction(5);
+					NetPlayerManager.Instance.SendPlayerAction(NetPlayerModel.Action_BlockStart);
 				}
 				else if (timeBlocking > 0f && !blocking)
 				{
-					NetPlayerManager.Instance.SendPlayerAction(6);
+					NetPlayerManager.Instance.SendPlayerAction(NetPlayerModel.Action_BlockEnd);
 				}
 			}
 			if (CameraManager.TopDownMode)
 			{
 				if (timeBlocking <= 0f && blocking)
 				{
-					pttrPlayer.thirdPersonModel.HandleAction(5);
+					pttrPlayer.thirdPersonModel.HandleAction(NetPlayerModel.Action_BlockStart);
 				}
 				else if (timeBlocking > 0f && !blocking)
 				{
-					pttrPlayer.thirdPersonModel.HandleAction(6);
+					pttrPlayer.thirdPersonModel.HandleAction(NetPlayerModel.Action_BlockEnd);
 				}
 			}
 			// Block blend rises at 12 per second, so about 0.083 s to full guard, and falls at 24
@@ -1417,7 +1417,7 @@ public class WeaponAttack : MonoBehaviour
 						handsAnimator.SetTrigger(animationHashJab);
 						if (NetworkManager.IsMultiplayer)
 						{
-							NetPlayerManager.Instance.SendPlayerAction(8);
+							NetPlayerManager.Instance.SendPlayerAction(NetPlayerModel.Action_Stab);
 						}
 						StartCoroutine(JabAttack());
 					}
@@ -1434,11 +1434,11 @@ public class WeaponAttack : MonoBehaviour
 						{
 							if (isPunch)
 							{
-								NetPlayerManager.Instance.SendPlayerAction(7);
+								NetPlayerManager.Instance.SendPlayerAction(NetPlayerModel.Action_Swing);
 							}
 							else
 							{
-								NetPlayerManager.Instance.SendPlayerAction(10);
+								NetPlayerManager.Instance.SendPlayerAction(NetPlayerModel.Action_Uppercut);
 							}
 						}
 						StartCoroutine(PunchAttack());
@@ -1529,11 +1529,11 @@ public class WeaponAttack : MonoBehaviour
 						StartCoroutine(FootAttack());
 						if (NetworkManager.IsMultiplayer)
 						{
-							NetPlayerManager.Instance.SendPlayerAction(11);
+							NetPlayerManager.Instance.SendPlayerAction(NetPlayerModel.Action_Kick);
 						}
 						if (CameraManager.TopDownMode)
 						{
-							pttrPlayer.thirdPersonModel.HandleAction(11);
+							pttrPlayer.thirdPersonModel.HandleAction(NetPlayerModel.Action_Kick);
 						}
 					}
 					else if ((pttrPlayer.playerClass == PTTRPlayer.PlayerClass.Warlock || pttrPlayer.playerClass == PTTRPlayer.PlayerClass.Sorcerer) && timeSinceKick > 0.5f && CharacterManager.player.kickCooldown >= 0.33333334f && fireballWeapon.CanAttack())
@@ -1550,7 +1550,7 @@ public class WeaponAttack : MonoBehaviour
 						StartCoroutine(FireballAttack());
 						if (NetworkManager.IsMultiplayer)
 						{
-							NetPlayerManager.Instance.SendPlayerAction(24);
+							NetPlayerManager.Instance.SendPlayerAction(NetPlayerModel.Action_Fireball);
 						}
 					}
 					else if ((pttrPlayer.playerClass == PTTRPlayer.PlayerClass.Vanguard || pttrPlayer.playerClass == PTTRPlayer.PlayerClass.Guardian) && CharacterManager.player.staminaPowerCooldown >= 1f && ((bool)currentWeapon || (bool)currentShield))
@@ -1569,7 +1569,7 @@ public class WeaponAttack : MonoBehaviour
 						}
 						if (NetworkManager.IsMultiplayer)
 						{
-							NetPlayerManager.Instance.SendPlayerAction(39);
+							NetPlayerManager.Instance.SendPlayerAction(NetPlayerModel.Action_ChargeWeapon);
 						}
 					}
 					else if ((pttrPlayer.playerClass == PTTRPlayer.PlayerClass.Spectre || pttrPlayer.playerClass == PTTRPlayer.PlayerClass.Wraith) && timeSinceKick > 0.5f && CharacterManager.player.kickCooldown >= 0.5f && (!GameManager.IsBeneath || Beneath.CurrentArea != 5 || Beneath.CurrentLevel != 1 || Beneath.InBossFight || Beneath.InBossFightIntro))
@@ -1593,7 +1593,7 @@ public class WeaponAttack : MonoBehaviour
 						EntityManager.CreateDrainAOE(position);
 						if (NetworkManager.IsMultiplayer)
 						{
-							NetPlayerManager.Instance.SendPlayerAction(27);
+							NetPlayerManager.Instance.SendPlayerAction(NetPlayerModel.Action_Drain);
 						}
 					}
 				}
@@ -1681,11 +1681,11 @@ public class WeaponAttack : MonoBehaviour
 						JALVIRIOSoundManager.PlayOneShot("PowerSmiteFire", base.transform.position, base.transform);
 						if (NetworkManager.IsMultiplayer)
 						{
-							NetPlayerManager.Instance.SendPlayerAction(16);
+							NetPlayerManager.Instance.SendPlayerAction(NetPlayerModel.Action_SmiteShoot);
 						}
 						if (CameraManager.TopDownMode)
 						{
-							pttrPlayer.thirdPersonModel.HandleAction(16);
+							pttrPlayer.thirdPersonModel.HandleAction(NetPlayerModel.Action_SmiteShoot);
 						}
 						StartCoroutine(Smite(enemy));
 					}
@@ -2049,7 +2049,7 @@ public class WeaponAttack : MonoBehaviour
 		StartCoroutine(BigFireballAttack(sorcerer));
 		if (NetworkManager.IsMultiplayer)
 		{
-			NetPlayerManager.Instance.SendPlayerAction(25);
+			NetPlayerManager.Instance.SendPlayerAction(NetPlayerModel.Action_ExplosiveFireball);
 		}
 	}
 	
@@ -2083,7 +2083,7 @@ public class WeaponAttack : MonoBehaviour
 		StartCoroutine(WarlockSeekerAttack());
 		if (NetworkManager.IsMultiplayer)
 		{
-			NetPlayerManager.Instance.SendPlayerAction(43);
+			NetPlayerManager.Instance.SendPlayerAction(NetPlayerModel.Action_Seeker);
 		}
 	}
 	
@@ -2117,7 +2117,7 @@ public class WeaponAttack : MonoBehaviour
 		StartCoroutine(SorcererSeekerAttack());
 		if (NetworkManager.IsMultiplayer)
 		{
-			NetPlayerManager.Instance.SendPlayerAction(43);
+			NetPlayerManager.Instance.SendPlayerAction(NetPlayerModel.Action_Seeker);
 		}
 	}
 	
@@ -2149,7 +2149,7 @@ public class WeaponAttack : MonoBehaviour
 		StartCoroutine(LightBlastAttack(guardian));
 		if (NetworkManager.IsMultiplayer)
 		{
-			NetPlayerManager.Instance.SendPlayerAction(40);
+			NetPlayerManager.Instance.SendPlayerAction(NetPlayerModel.Action_LightBlast);
 		}
 	}
 	
@@ -2495,7 +2495,7 @@ public class WeaponAttack : MonoBehaviour
 					}
 					else
 					{
-						NetPlayerManager.Instance.SendPlayerActionWithData(3, shield.tnObject.uid, true);
+						NetPlayerManager.Instance.SendPlayerActionWithData(NetPlayerModel.Action_PickUp, shield.tnObject.uid, true);
 					}
 				}
 			}
@@ -2524,7 +2524,7 @@ public class WeaponAttack : MonoBehaviour
 					}
 					else
 					{
-						NetPlayerManager.Instance.SendPlayerActionWithData(3, weapon.tnObject.uid, true);
+						NetPlayerManager.Instance.SendPlayerActionWithData(NetPlayerModel.Action_PickUp, weapon.tnObject.uid, true);
 					}
 				}
 			}
@@ -2599,12 +2599,12 @@ public class WeaponAttack : MonoBehaviour
 			}
 			else
 			{
-				NetPlayerManager.Instance.SendPlayerAction(2, true);
+				NetPlayerManager.Instance.SendPlayerAction(NetPlayerModel.Action_Drop, true);
 			}
 		}
 		if (CameraManager.TopDownMode)
 		{
-			pttrPlayer.thirdPersonModel.HandleAction(2);
+			pttrPlayer.thirdPersonModel.HandleAction(NetPlayerModel.Action_Drop);
 		}
 		currentWeapon.Drop(takeTempOwnership);
 		currentWeapon = null;
@@ -2670,7 +2670,7 @@ public class WeaponAttack : MonoBehaviour
 			}
 			else
 			{
-				NetPlayerManager.Instance.SendPlayerAction(21, true);
+				NetPlayerManager.Instance.SendPlayerAction(NetPlayerModel.Action_DropShield, true);
 			}
 		}
 		currentShield.Drop(takeTempOwnership);
@@ -2837,7 +2837,7 @@ public class WeaponAttack : MonoBehaviour
 		hitSomething = false;
 		if (NetworkManager.IsMultiplayer)
 		{
-			NetPlayerManager.Instance.SendPlayerAction(8);
+			NetPlayerManager.Instance.SendPlayerAction(NetPlayerModel.Action_Stab);
 		}
 		bool startedWoosh = false;
 		weaponAnimationT = 0f;
@@ -2969,7 +2969,7 @@ public class WeaponAttack : MonoBehaviour
 		Weapon weaponBeingUsed = currentWeapon;
 		if (NetworkManager.IsMultiplayer)
 		{
-			NetPlayerManager.Instance.SendPlayerAction((ushort)(overheadSwing ? 9 : 7));
+			NetPlayerManager.Instance.SendPlayerAction((ushort)(overheadSwing ? NetPlayerModel.Action_Overhead : NetPlayerModel.Action_Swing));
 		}
 		bool startedWoosh = false;
 		weaponAnimationT = 0f;
