@@ -870,11 +870,11 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 		// Layer 1's current state is checked for kick or jump. Those states get a full-weight
 		// movement layer regardless of crouch, and a kick also redirects the crouch weight to the
 		// kicking layer further down.
-		bool isKicking = thisAnimator.GetCurrentAnimatorStateInfo(1).shortNameHash == animKick;
-		bool isJumping = thisAnimator.GetCurrentAnimatorStateInfo(1).shortNameHash == animJump;
+		bool isKicking = thisAnimator.GetCurrentAnimatorStateInfo(LayerMovement).shortNameHash == animKick;
+		bool isJumping = thisAnimator.GetCurrentAnimatorStateInfo(LayerMovement).shortNameHash == animJump;
 		thisAnimator.SetFloat(animLookUpDown, lookUpAmount);
 		// When crouching, the movement layer is faded down to 0.25 rather than off.
-		thisAnimator.SetLayerWeight(1, (isKicking || isJumping) ? 1f : Mathf.Lerp(0.25f, 1f, standAmount));
+		thisAnimator.SetLayerWeight(LayerMovement, (isKicking || isJumping) ? 1f : Mathf.Lerp(0.25f, 1f, standAmount));
 		if (!topDownGuy)
 		{
 			if (inIslandArtifactSequence)
@@ -974,13 +974,13 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 			bool useFullBody = standAmount < 0.5f || Mathf.Abs(velocityRight) > 0.05f || Mathf.Abs(velocityForward) > 0.05f;
 			if (useFullBody && usingFullBodyAnimations)
 			{
-				thisAnimator.SetLayerWeight(2, 1f);
-				thisAnimator.SetLayerWeight(3, 0f);
+				thisAnimator.SetLayerWeight(LayerActionsUpperBody, 1f);
+				thisAnimator.SetLayerWeight(LayerActionsFullBody, 0f);
 			}
 			else if (!useFullBody && !usingFullBodyAnimations)
 			{
-				thisAnimator.SetLayerWeight(2, 0f);
-				thisAnimator.SetLayerWeight(3, 1f);
+				thisAnimator.SetLayerWeight(LayerActionsUpperBody, 0f);
+				thisAnimator.SetLayerWeight(LayerActionsFullBody, 1f);
 			}
 			usingFullBodyAnimations = !useFullBody;
 		}
@@ -996,13 +996,13 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 			}
 			if (isKicking)
 			{
-				thisAnimator.SetLayerWeight(5, 0f);
-				thisAnimator.SetLayerWeight(6, 1f - standAmount);
+				thisAnimator.SetLayerWeight(LayerCrouch, 0f);
+				thisAnimator.SetLayerWeight(LayerCrouchKicking, 1f - standAmount);
 			}
 			else
 			{
-				thisAnimator.SetLayerWeight(5, 1f - standAmount);
-				thisAnimator.SetLayerWeight(6, 0f);
+				thisAnimator.SetLayerWeight(LayerCrouch, 1f - standAmount);
+				thisAnimator.SetLayerWeight(LayerCrouchKicking, 0f);
 			}
 		}
 		if (isKicking)
@@ -1050,7 +1050,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 			{
 				deadLayerWeight = 1f;
 			}
-			thisAnimator.SetLayerWeight(7, deadLayerWeight);
+			thisAnimator.SetLayerWeight(AnimatorDeadLayer, deadLayerWeight);
 			thisAnimator.transform.localPosition = new Vector3(0f, -0.835f, 0f) * deadLayerWeight;
 		}
 		else if (!dead && deadLayerWeight > 0f)
@@ -1060,7 +1060,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 			{
 				deadLayerWeight = 0f;
 			}
-			thisAnimator.SetLayerWeight(7, deadLayerWeight);
+			thisAnimator.SetLayerWeight(AnimatorDeadLayer, deadLayerWeight);
 			thisAnimator.transform.localPosition = new Vector3(0f, -0.835f, 0f) * deadLayerWeight;
 		}
 		if (!topDownGuy && NetworkManager.IsMultiplayerAndHost && rvoAgent != null)
