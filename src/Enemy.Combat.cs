@@ -286,7 +286,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		if (HasShield())
 		{
 			shieldPoseLayerWeight = 1f;
-			SetAnimatorLayerWeight(2, shieldPoseLayerWeight * 0.7f);
+			SetAnimatorLayerWeight(AnimationLayerShieldPose, shieldPoseLayerWeight * MaxAnimationLayerWeightShieldPose);
 		}
 
 		if (NetworkManager.IsMultiplayerAndHost && sync)
@@ -342,7 +342,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 			if (HasShield())
 			{
 				shieldPoseLayerWeight = 1f;
-				SetAnimatorLayerWeight(2, shieldPoseLayerWeight * 0.7f);
+				SetAnimatorLayerWeight(AnimationLayerShieldPose, shieldPoseLayerWeight * MaxAnimationLayerWeightShieldPose);
 			}
 		}
 
@@ -473,7 +473,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 						// free. With a weapon held, layer 2 is zeroed so the weapon pose wins.
 						if (!hasWeapon)
 						{
-							SetAnimatorLayerWeight(2, shieldPoseLayerWeight * 0.7f);
+							SetAnimatorLayerWeight(AnimationLayerShieldPose, shieldPoseLayerWeight * MaxAnimationLayerWeightShieldPose);
 						}
 						else
 						{
@@ -867,7 +867,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 			shieldPoseLayerWeight = 1f;
 			if (!hasWeapon)
 			{
-				SetAnimatorLayerWeight(2, shieldPoseLayerWeight * 0.7f);
+				SetAnimatorLayerWeight(AnimationLayerShieldPose, shieldPoseLayerWeight * MaxAnimationLayerWeightShieldPose);
 			}
 			else
 			{

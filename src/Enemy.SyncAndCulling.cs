@@ -574,7 +574,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 				if (!hasWeapon)
 				{
 					// With a shield but no weapon, layer 2 holds the shield pose at 70% weight.
-					SetAnimatorLayerWeight(2, shieldPoseLayerWeight * 0.7f);
+					SetAnimatorLayerWeight(AnimationLayerShieldPose, shieldPoseLayerWeight * MaxAnimationLayerWeightShieldPose);
 					return;
 				}
 				SetAnimatorLayerWeight(2, 0f);

@@ -727,7 +727,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
                     {
                         this.shieldPoseLayerWeight = 0f;
                     }
-                    this.SetAnimatorLayerWeight(2, this.shieldPoseLayerWeight * 0.7f);
+                    this.SetAnimatorLayerWeight(AnimationLayerShieldPose, this.shieldPoseLayerWeight * MaxAnimationLayerWeightShieldPose);
                 }
             }
             else if (!this.hasWeapon && !this.isAttacking && this.shieldPoseLayerWeight < 1f)
@@ -737,7 +737,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
                 {
                     this.shieldPoseLayerWeight = 1f;
                 }
-                this.SetAnimatorLayerWeight(2, this.shieldPoseLayerWeight * 0.7f);
+                this.SetAnimatorLayerWeight(AnimationLayerShieldPose, this.shieldPoseLayerWeight * MaxAnimationLayerWeightShieldPose);
             }
         }
         if (this.hasAnimator)
@@ -878,7 +878,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
                     {
                         this.shieldPoseLayerWeight = 0f;
                     }
-                    this.SetAnimatorLayerWeight(2, this.shieldPoseLayerWeight * 0.7f);
+                    this.SetAnimatorLayerWeight(AnimationLayerShieldPose, this.shieldPoseLayerWeight * MaxAnimationLayerWeightShieldPose);
                 }
             }
             else if (!this.hasWeapon && !this.isAttacking && this.shieldPoseLayerWeight < 1f)
@@ -888,7 +888,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
                 {
                     this.shieldPoseLayerWeight = 1f;
                 }
-                this.SetAnimatorLayerWeight(2, this.shieldPoseLayerWeight * 0.7f);
+                this.SetAnimatorLayerWeight(AnimationLayerShieldPose, this.shieldPoseLayerWeight * MaxAnimationLayerWeightShieldPose);
             }
         }
         if (this.isHuman && !this.stunned && !this.IsStuck() && (!this.hasRagdoll || !this.ragdoll.Ragdolled) && !this.isEntangled)

@@ -662,7 +662,7 @@ public class EnemyCrystalEntity : EnemyBeneathMelee
                     {
                         this.shieldPoseLayerWeight = 0f;
                     }
-                    this.SetAnimatorLayerWeight(2, this.shieldPoseLayerWeight * 0.7f);
+                    this.SetAnimatorLayerWeight(AnimationLayerShieldPose, this.shieldPoseLayerWeight * MaxAnimationLayerWeightShieldPose);
                 }
             }
             else if (this.weapon == null && !this.isAttacking && this.shieldPoseLayerWeight < 1f)
@@ -672,7 +672,7 @@ public class EnemyCrystalEntity : EnemyBeneathMelee
                 {
                     this.shieldPoseLayerWeight = 1f;
                 }
-                this.SetAnimatorLayerWeight(2, this.shieldPoseLayerWeight * 0.7f);
+                this.SetAnimatorLayerWeight(AnimationLayerShieldPose, this.shieldPoseLayerWeight * MaxAnimationLayerWeightShieldPose);
             }
         }
 

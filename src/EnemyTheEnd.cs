@@ -723,7 +723,7 @@ public class EnemyTheEnd : Enemy
                                 {
                                     shieldPoseLayerWeight = 1f;
                                 }
-                                SetAnimatorLayerWeight(2, shieldPoseLayerWeight * 0.7f);
+                                SetAnimatorLayerWeight(AnimationLayerShieldPose, shieldPoseLayerWeight * MaxAnimationLayerWeightShieldPose);
                             }
                         }
                         else
@@ -735,7 +735,7 @@ public class EnemyTheEnd : Enemy
                                 {
                                     shieldPoseLayerWeight = 0f;
                                 }
-                                SetAnimatorLayerWeight(2, shieldPoseLayerWeight * 0.7f);
+                                SetAnimatorLayerWeight(AnimationLayerShieldPose, shieldPoseLayerWeight * MaxAnimationLayerWeightShieldPose);
                             }
                         }
                     }

@@ -895,7 +895,7 @@ public class EnemyTrickster : Enemy {
                     if (shieldPoseLayerWeight < 0) {
                         shieldPoseLayerWeight = 0;
                     }
-                    SetAnimatorLayerWeight(2, shieldPoseLayerWeight * 0.7f);
+                    SetAnimatorLayerWeight(AnimationLayerShieldPose, shieldPoseLayerWeight * MaxAnimationLayerWeightShieldPose);
                 }
             } else {
                 if (!hasWeapon && isAttacking == false && shieldPoseLayerWeight < 1) {
@@ -903,7 +903,7 @@ public class EnemyTrickster : Enemy {
                     if (shieldPoseLayerWeight > 1) {
                         shieldPoseLayerWeight = 1;
                     }
-                    SetAnimatorLayerWeight(2, shieldPoseLayerWeight * 0.7f);
+                    SetAnimatorLayerWeight(AnimationLayerShieldPose, shieldPoseLayerWeight * MaxAnimationLayerWeightShieldPose);
                 }
             }
         }
