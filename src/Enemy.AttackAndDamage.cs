@@ -445,17 +445,17 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		{
 			thisAnimator.SetTrigger(AnimationImpactBodyTrigger);
 		}
-		SetAnimatorLayerWeight(1, 1f);
+		SetAnimatorLayerWeight(AnimationLayerImpact, 1f);
 	}
 
 	protected virtual void ReduceImpactAnimationLayerWeight(float newWeight)
 	{
-		SetAnimatorLayerWeight(1, newWeight);
+		SetAnimatorLayerWeight(AnimationLayerImpact, newWeight);
 	}
 
 	protected virtual bool IsAnimatorImpactLayerNotReadyToReduce()
 	{
-		return thisAnimator.GetCurrentAnimatorStateInfo(1).normalizedTime < 0.99f;
+		return thisAnimator.GetCurrentAnimatorStateInfo(AnimationLayerImpact).normalizedTime < 0.99f;
 	}
 
 	protected virtual IEnumerator EndImpactAnimation()

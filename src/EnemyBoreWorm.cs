@@ -500,7 +500,7 @@ public class EnemyBoreWorm : EnemyBeneathMelee
 		thisAnimator.SetFloat(AnimationImpactHeadLeftRight, hitDirectionLocal.x);
 		thisAnimator.SetFloat(AnimationImpactHeadBackForward, hitDirectionLocal.z);
 
-		SetAnimatorLayerWeight(1, 1f);
+		SetAnimatorLayerWeight(AnimationLayerImpact, 1f);
 	}
 
 	protected override bool IsAnimatorImpactLayerNotReadyToReduce()

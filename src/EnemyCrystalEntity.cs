@@ -756,7 +756,7 @@ public class EnemyCrystalEntity : EnemyBeneathMelee
 
         this.thisAnimator.SetFloat(AnimationImpactSnapLeftRight, hitDirectionLocal.x);
         this.thisAnimator.SetFloat(AnimationImpactSnapBackForward, hitDirectionLocal.z);
-        this.SetAnimatorLayerWeight(1, 1f);
+        this.SetAnimatorLayerWeight(AnimationLayerImpact, 1f);
     }
 
     protected override bool IsAnimatorImpactLayerNotReadyToReduce()

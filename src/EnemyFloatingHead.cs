@@ -314,7 +314,7 @@ public class EnemyFloatingHead : EnemyBeneathMelee
 
 	protected override bool IsAnimatorImpactLayerNotReadyToReduce()
 	{
-		return thisAnimator.GetCurrentAnimatorStateInfo(1).normalizedTime < .99f;
+		return thisAnimator.GetCurrentAnimatorStateInfo(AnimationLayerImpact).normalizedTime < .99f;
 	}
 	protected override IEnumerator EndImpactAnimation()
 	{

@@ -319,7 +319,7 @@ public class EnemyGiantMage : EnemyBeneathMelee, MinionShieldable
 		hitDirectionLocal.z = Mathf.Clamp(hitDirectionLocal.z, 0f, 1f);
 		thisAnimator.SetFloat(AnimationImpactHeadLeftRight, hitDirectionLocal.x);
 		thisAnimator.SetFloat(AnimationImpactHeadBack, hitDirectionLocal.z);
-		SetAnimatorLayerWeight(1, 1f);
+		SetAnimatorLayerWeight(AnimationLayerImpact, 1f);
 	}
 
 	protected override bool IsAnimatorImpactLayerNotReadyToReduce()

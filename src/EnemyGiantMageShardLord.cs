@@ -204,7 +204,7 @@ public class EnemyGiantMageShardLord : EnemyBeneathMelee, MinionShieldable
         thisAnimator.SetFloat(AnimationImpactHeadLeftRight, hitDirectionLocal.x);
         thisAnimator.SetFloat(AnimationImpactHeadBack, hitDirectionLocal.z);
 
-        SetAnimatorLayerWeight(1, 1.0f);
+        SetAnimatorLayerWeight(AnimationLayerImpact, 1.0f);
     }
 
     protected override bool IsAnimatorImpactLayerNotReadyToReduce()

@@ -926,19 +926,19 @@ public class EnemyHydra : EnemyBeneathMelee
 		{
 			thisAnimator.SetFloat(AnimatorHeadLeftSnapLeftRight, hitDirectionLocal.x);
 			thisAnimator.SetFloat(AnimatorHeadLeftSnapBackForward, hitDirectionLocal.z);
-			SetAnimatorLayerWeight(1, 1f);
+			SetAnimatorLayerWeight(AnimationLayerImpactLeftHead, 1f);
 		}
 		else if (impactMeta == 1)
 		{
 			thisAnimator.SetFloat(AnimatorHeadMiddleSnapLeftRight, hitDirectionLocal.x);
 			thisAnimator.SetFloat(AnimatorHeadMiddleSnapBackForward, hitDirectionLocal.z);
-			SetAnimatorLayerWeight(3, 1f);
+			SetAnimatorLayerWeight(AnimationLayerImpactMiddleHead, 1f);
 		}
 		else if (impactMeta == 2)
 		{
 			thisAnimator.SetFloat(AnimatorHeadRightSnapLeftRight, hitDirectionLocal.x);
 			thisAnimator.SetFloat(AnimatorHeadRightSnapBackForward, hitDirectionLocal.z);
-			SetAnimatorLayerWeight(2, 1f);
+			SetAnimatorLayerWeight(AnimationLayerImpactRightHead, 1f);
 		}
 	}
 
@@ -946,9 +946,9 @@ public class EnemyHydra : EnemyBeneathMelee
 	{
 		// Impact layer weights only decrease here; a layer already below newWeight keeps its lower
 		// weight.
-		SetAnimatorLayerWeight(1, Mathf.Min(thisAnimator.GetLayerWeight(1), newWeight));
-		SetAnimatorLayerWeight(3, Mathf.Min(thisAnimator.GetLayerWeight(3), newWeight));
-		SetAnimatorLayerWeight(2, Mathf.Min(thisAnimator.GetLayerWeight(2), newWeight));
+		SetAnimatorLayerWeight(AnimationLayerImpactLeftHead, Mathf.Min(thisAnimator.GetLayerWeight(AnimationLayerImpactLeftHead), newWeight));
+		SetAnimatorLayerWeight(AnimationLayerImpactMiddleHead, Mathf.Min(thisAnimator.GetLayerWeight(AnimationLayerImpactMiddleHead), newWeight));
+		SetAnimatorLayerWeight(AnimationLayerImpactRightHead, Mathf.Min(thisAnimator.GetLayerWeight(AnimationLayerImpactRightHead), newWeight));
 	}
 
 	protected override bool IsAnimatorImpactLayerNotReadyToReduce()

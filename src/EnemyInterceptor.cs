@@ -493,20 +493,20 @@ public class EnemyInterceptor : EnemyBeneathMelee
 		if (impactHead)
 		{
 			// A head hit drives the head layer fully and adds a light body reaction at 0.25.
-			SetAnimatorLayerWeight(2, 1f);
-			SetAnimatorLayerWeight(1, 0.25f);
+			SetAnimatorLayerWeight(AnimationLayerImpactHead, 1f);
+			SetAnimatorLayerWeight(AnimationLayerImpactBody, 0.25f);
 		}
 		else if (impactBody)
 		{
-			SetAnimatorLayerWeight(1, 1f);
+			SetAnimatorLayerWeight(AnimationLayerImpactBody, 1f);
 		}
 	}
 
 	protected override void ReduceImpactAnimationLayerWeight(float newWeight)
 	{
 		// The weights are only ever lowered here, never raised above their current value.
-		SetAnimatorLayerWeight(2, Mathf.Min(thisAnimator.GetLayerWeight(2), newWeight));
-		SetAnimatorLayerWeight(1, Mathf.Min(thisAnimator.GetLayerWeight(1), newWeight));
+		SetAnimatorLayerWeight(AnimationLayerImpactHead, Mathf.Min(thisAnimator.GetLayerWeight(AnimationLayerImpactHead), newWeight));
+		SetAnimatorLayerWeight(AnimationLayerImpactBody, Mathf.Min(thisAnimator.GetLayerWeight(AnimationLayerImpactBody), newWeight));
 	}
 
 	protected override bool IsAnimatorImpactLayerNotReadyToReduce()

@@ -633,7 +633,7 @@ public class EnemyObserver : EnemyBeneathMelee
         {
             thisAnimator.SetFloat(AnimationImpactHeadLeftRight, hitDirectionLocal.x);
             thisAnimator.SetFloat(AnimationImpactHeadBackForward, hitDirectionLocal.z);
-            SetAnimatorLayerWeight(1, 1f);
+            SetAnimatorLayerWeight(AnimationLayerImpact, 1f);
         }
         for (int i = 0; i < tentacles.Length; i++)
         {
@@ -649,7 +649,7 @@ public class EnemyObserver : EnemyBeneathMelee
 
     protected override void ReduceImpactAnimationLayerWeight(float newWeight)
     {
-        SetAnimatorLayerWeight(1, newWeight);
+        SetAnimatorLayerWeight(AnimationLayerImpact, newWeight);
         for (int i = 0; i < tentacles.Length; i++)
         {
             tentacles[i].animator.SetLayerWeight(AnimationLayerImpactTentacle, newWeight);

@@ -495,7 +495,7 @@ public class EnemyTeleporter : EnemyBeneathMelee
 		hitDirectionLocal.z = -Mathf.Clamp(hitDirectionLocal.z, -1f, 1f);
 		this.thisAnimator.SetFloat(EnemyTeleporter.AnimationImpactHeadLeftRight, hitDirectionLocal.x);
 		this.thisAnimator.SetFloat(EnemyTeleporter.AnimationImpactHeadBackForward, hitDirectionLocal.z);
-		this.SetAnimatorLayerWeight(1, 1f);
+		this.SetAnimatorLayerWeight(AnimationLayerImpact, 1f);
 	}
 
 	protected override bool IsAnimatorImpactLayerNotReadyToReduce()

@@ -584,7 +584,7 @@ public class EnemyTeleporterShardLord : EnemyBeneathMelee
 		hitDirectionLocal.z = -Mathf.Clamp(hitDirectionLocal.z, -1f, 1f);
 		thisAnimator.SetFloat(AnimationImpactHeadLeftRight, hitDirectionLocal.x);
 		thisAnimator.SetFloat(AnimationImpactHeadBackForward, hitDirectionLocal.z);
-		SetAnimatorLayerWeight(1, 1f);
+		SetAnimatorLayerWeight(AnimationLayerImpact, 1f);
 	}
 
 	protected override bool IsAnimatorImpactLayerNotReadyToReduce()
