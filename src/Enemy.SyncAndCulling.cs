@@ -319,35 +319,35 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 			byte stateMask = 0;
 			if (inCombat)
 			{
-				stateMask |= 1;
+				stateMask |= EnemyStateBools1_InCombat;
 			}
 			if (leftHanded)
 			{
-				stateMask |= 2;
+				stateMask |= EnemyStateBools1_LeftHanded;
 			}
 			if (nonCombatAnimaton && nonCombatAnimaton.dontUseNonCombatHold)
 			{
-				stateMask |= 4;
+				stateMask |= EnemyStateBools1_CombatHoldInNonCombat;
 			}
 			if (nonCombatAnimationWeightTarget >= 1f)
 			{
-				stateMask |= 8;
+				stateMask |= EnemyStateBools1_DoNonCombatAnimation;
 			}
 			if (onFire)
 			{
-				stateMask |= 16;
+				stateMask |= EnemyStateBools1_OnFire;
 			}
 			if (IsFightingAPlayer())
 			{
-				stateMask |= 32;
+				stateMask |= EnemyStateBools1_TargettingPlayer;
 			}
 			if (nonCombatAnimaton && !nonCombatAnimaton.canHeadLook)
 			{
-				stateMask |= 64;
+				stateMask |= EnemyStateBools1_InNoHeadLookAnim;
 			}
 			if (poisoned)
 			{
-				stateMask |= 128;
+				stateMask |= EnemyStateBools1_Poisoned;
 			}
 			byte factionByte = 0;
 			// Faction -1 is sent as 255, so real faction numbers must stay below 255; a faction of
@@ -493,19 +493,19 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 	{
 		byte stateMask = data[0];
 		byte factionByte = data[1];
-		bool inCombatBit = (stateMask & 1) == 1;
-		bool isLeftHanded = (stateMask & 2) == 2;
+		bool inCombatBit = (stateMask & EnemyStateBools1_InCombat) == EnemyStateBools1_InCombat;
+		bool isLeftHanded = (stateMask & EnemyStateBools1_LeftHanded) == EnemyStateBools1_LeftHanded;
 		// The previous value is kept so the hand hold is reset only when this flag actually
 		// changes.
 		bool wasDontUseNonCombatHold = clientDontUseNonCombatHold;
-		clientDontUseNonCombatHold = ((stateMask & 4) == 4);
-		bool nonCombatWeightFull = (stateMask & 8) == 8;
-		bool isOnFire = (stateMask & 16) == 16;
-		bool isFightingPlayer = (stateMask & 32) == 32;
+		clientDontUseNonCombatHold = ((stateMask & EnemyStateBools1_CombatHoldInNonCombat) == EnemyStateBools1_CombatHoldInNonCombat);
+		bool nonCombatWeightFull = (stateMask & EnemyStateBools1_DoNonCombatAnimation) == EnemyStateBools1_DoNonCombatAnimation;
+		bool isOnFire = (stateMask & EnemyStateBools1_OnFire) == EnemyStateBools1_OnFire;
+		bool isFightingPlayer = (stateMask & EnemyStateBools1_TargettingPlayer) == EnemyStateBools1_TargettingPlayer;
 		// Head look is turned off only while the non-combat weight flag is also set, so a stale
 		// bit 64 has no effect in combat.
-		netClientNoHeadLookAnim = (nonCombatWeightFull && (stateMask & 64) == 64);
-		bool isPoisoned = (stateMask & 128) == 128;
+		netClientNoHeadLookAnim = (nonCombatWeightFull && (stateMask & EnemyStateBools1_InNoHeadLookAnim) == EnemyStateBools1_InNoHeadLookAnim);
+		bool isPoisoned = (stateMask & EnemyStateBools1_Poisoned) == EnemyStateBools1_Poisoned;
 		leftHanded = isLeftHanded;
 		if (inCombatBit)
 		{
