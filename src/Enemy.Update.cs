@@ -669,7 +669,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
                 this.lungeTime = 1f;
             }
             float lungeT = this.lungeMovement.Evaluate(this.lungeTime);
-            Vector3 lungeVelocity = this.lungeDirection * ((lungeT - this.lungeTLastFrame) / (deltaTime * 1f)) * 3.5f;
+            Vector3 lungeVelocity = this.lungeDirection * ((lungeT - this.lungeTLastFrame) / (deltaTime * 1f)) * Enemy.LungeDistance;
             this.lungeAmountLastFrame = lungeVelocity;
             this.lungeTLastFrame = lungeT;
             this.navMeshAgent.useForcedVelocity = true;

@@ -87,7 +87,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
         }
         startPosition = transform.position;
         if (LevelModifiers.IsModifierSet(LevelModifiers.Modifier.RandomFriends)) {
-            if (Random.value < 0.4f) {
+            if (Random.value < RandomFriendChance) {
                 AddToSpecialFriendlyFaction();
             }
         }

@@ -53,7 +53,7 @@ public class EnemyBeneathMelee : Enemy
 		this.startPosition = base.transform.position;
 		if (this.attackImmediately == null && LevelModifiers.IsModifierSet(LevelModifiers.Modifier.RandomFriends, false))
 		{
-			if (UnityEngine.Random.value < 0.4f)
+			if (UnityEngine.Random.value < Enemy.RandomFriendChance)
 			{
 				this.AddToSpecialFriendlyFaction();
 			}
@@ -217,7 +217,7 @@ public class EnemyBeneathMelee : Enemy
 								// A guard teleports to its player at most once every 30 seconds,
 								// and only when farther than
 								// MinDistanceSqrToTeleportToPlayerFollow.
-								if (Time.time - this.previousTeleportToPlayerFollowTime > 30f && distToBossSqr > Enemy.MinDistanceSqrToTeleportToPlayerFollow)
+								if (Time.time - this.previousTeleportToPlayerFollowTime > Enemy.MinTimeBetweenTeleportToPlayerFollow && distToBossSqr > Enemy.MinDistanceSqrToTeleportToPlayerFollow)
 								{
 									this.previousTeleportToPlayerFollowTime = Time.time;
 									this.WarpToPoint(desiredPos - Vector3.up * Enemy.MaxAttackDamageWaitTime, Enemy.WincePainTimeMax);

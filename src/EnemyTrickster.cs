@@ -855,7 +855,7 @@ public class EnemyTrickster : Enemy {
                 lungeTime = 1f;
             }
             float medianAll = lungeMovement.Evaluate(lungeTime);
-            Vector3 forcedVelocity = lungeDirection * ((medianAll - lungeTLastFrame) / (deltaTime * UpdateTimeAlwaysMultiplier)) * 3.5f;
+            Vector3 forcedVelocity = lungeDirection * ((medianAll - lungeTLastFrame) / (deltaTime * UpdateTimeAlwaysMultiplier)) * LungeDistance;
             lungeAmountLastFrame = forcedVelocity;
             lungeTLastFrame = medianAll;        
             
