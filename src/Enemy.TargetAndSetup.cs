@@ -847,7 +847,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 			this.rigidbodyMass = this.thisRigidbody.mass;
 			this.thisRigidbody.collisionDetectionMode = CollisionDetectionMode.ContinuousSpeculative;
 		}
-		this.SetFace((this.emotionalState == Enemy.EmotionalState.Normal) ? (byte)0 : (byte)2);
+		this.SetFace((this.emotionalState == Enemy.EmotionalState.Normal) ? (byte)Face.Normal : (byte)Face.Angry);
 		if (this.leftHandPunchWeapon)
 		{
 			this.leftHandPunchWeapon.characterHolding = this;

@@ -459,14 +459,14 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
         this.blinkTimer += deltaTime * 1f;
         if (this.blinkTimer > this.nextBlinkTime && !this.isWincing && this.health > 0f)
         {
-            if (this.currentFaceType == 0 || this.currentFaceType == 2)
+            if (this.currentFaceType == Face.Normal || this.currentFaceType == Face.Angry)
             {
-                this.SetFace(4);
+                this.SetFace(Face.Blink);
                 this.nextBlinkTime = 0.05f;
             }
-            else if (this.currentFaceType == 4 && !this.forceBlinkFace && !this.IsDeadOrWillDie())
+            else if (this.currentFaceType == Face.Blink && !this.forceBlinkFace && !this.IsDeadOrWillDie())
             {
-                this.SetFace((byte)((this.emotionalState == Enemy.EmotionalState.Normal) ? 0 : 2));
+                this.SetFace((byte)((this.emotionalState == Enemy.EmotionalState.Normal) ? Face.Normal : Face.Angry));
                 this.nextBlinkTime = UnityEngine.Random.Range(1f, 5f);
             }
             this.blinkTimer = 0f;

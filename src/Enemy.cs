@@ -654,7 +654,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
         }
         applyingAppearance = false;
         // Face index 0 is used when calm and 2 otherwise.
-        SetFace(emotionalState == EmotionalState.Normal ? (byte)0 : (byte)2);
+        SetFace(emotionalState == EmotionalState.Normal ? (byte)Face.Normal : (byte)Face.Angry);
     }
 
     public void ClientSetToExplode() {
