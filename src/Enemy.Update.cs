@@ -462,12 +462,12 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
             if (this.currentFaceType == Face.Normal || this.currentFaceType == Face.Angry)
             {
                 this.SetFace(Face.Blink);
-                this.nextBlinkTime = 0.05f;
+                this.nextBlinkTime = BlinkTime;
             }
             else if (this.currentFaceType == Face.Blink && !this.forceBlinkFace && !this.IsDeadOrWillDie())
             {
                 this.SetFace((byte)((this.emotionalState == Enemy.EmotionalState.Normal) ? Face.Normal : Face.Angry));
-                this.nextBlinkTime = UnityEngine.Random.Range(1f, 5f);
+                this.nextBlinkTime = UnityEngine.Random.Range(BlinkFrequencyMin, BlinkFrequencyMax);
             }
             this.blinkTimer = 0f;
         }
