@@ -43,7 +43,7 @@ public class EnemyBeneathMelee : Enemy
 		int updateIndex;
 		if (NetworkManager.IsMultiplayerAndNotHost)
 		{
-			for (updateIndex = 0; updateIndex < 12; updateIndex++)
+			for (updateIndex = 0; updateIndex < Enemy.NetClientUpdatesBufferLength; updateIndex++)
 			{
 				this.netClientUpdates[updateIndex] = new Enemy.NetClientUpdate(Time.realtimeSinceStartup, base.transform.localPosition, base.transform.localRotation, Vector3.zero, false);
 			}
