@@ -143,16 +143,16 @@ public class InterceptorTargets : MonoBehaviour
 					this.circlePositions[this.numCirclePositions] = angle;
 					this.numCirclePositions++;
 					angle += this.arcRad;
-					if (angle > 6.28318548f)
+					if (angle > TAU)
 					{
-						angle -= 6.28318548f;
+						angle -= TAU;
 					}
 					this.circlePositions[this.numCirclePositions] = angle;
 					this.numCirclePositions++;
 					angle -= this.arcRad * 2f;
 					if (angle < 0f)
 					{
-						angle += 6.28318548f;
+						angle += TAU;
 					}
 					this.circlePositions[this.numCirclePositions] = angle;
 					this.numCirclePositions++;
@@ -177,20 +177,20 @@ public class InterceptorTargets : MonoBehaviour
 						// not near π.
 						if (angleGap > 3.14159274f)
 						{
-							angle += 6.28318548f;
+							angle += TAU;
 						}
 						else if (angleGap < -3.14159274f)
 						{
-							angle -= 6.28318548f;
+							angle -= TAU;
 						}
 						angle += (this.circlePositions[m] - angle) * 0.5f;
-						if (angle > 6.28318548f)
+						if (angle > TAU)
 						{
-							angle -= 6.28318548f;
+							angle -= TAU;
 						}
 						else if (angle < 0f)
 						{
-							angle += 6.28318548f;
+							angle += TAU;
 						}
 						this.circlePositions[l] = angle;
 						this.numCirclePositions--;
@@ -275,7 +275,7 @@ public class InterceptorTargets : MonoBehaviour
 	{
 		while (cP < 0f)
 		{
-			cP += 6.28318548f;
+			cP += TAU;
 		}
 	}
 
@@ -283,7 +283,7 @@ public class InterceptorTargets : MonoBehaviour
 	{
 		while (cP < 0f)
 		{
-			cP += 6.28318548f;
+			cP += TAU;
 		}
 		return cP;
 	}
