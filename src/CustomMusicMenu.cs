@@ -91,7 +91,7 @@ public class CustomMusicMenu : MonoBehaviour
 	{
 		// 104857600 bytes is 100 * 1024 * 1024, the 100 MB limit. A pack needs at least one track,
 		// a size strictly below that limit and a name that is not blank after trimming.
-		return this.numLoadedMusic >= 1 && this.packSize < 104857600L && this.packName.text.Trim().Length > 0;
+		return this.numLoadedMusic >= 1 && this.packSize < MaxPackSize && this.packName.text.Trim().Length > 0;
 	}
 
 	private void LateUpdate()
@@ -269,7 +269,7 @@ public class CustomMusicMenu : MonoBehaviour
 		{
 			this.listElements[packedCount].SetAdd();
 		}
-		if (this.packSize > 104857600L)
+		if (this.packSize > MaxPackSize)
 		{
 			this.packSizeTooLarge.SetActive(true);
 		}
