@@ -80,7 +80,7 @@ public class CeilingTurret : MonoBehaviour
 			float yawRadians = Mathf.Atan2(this.relativeAimTargetCurrent.x, this.relativeAimTargetCurrent.z);
 			if (yawRadians != 0f)
 			{
-				float yawDegrees = 57.29578f * yawRadians;
+				float yawDegrees = Mathf.Rad2Deg * yawRadians;
 				float angle;
 				if (yawDegrees < 0f)
 				{

@@ -414,7 +414,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 			this.capsuleCollider = base.GetComponent<CapsuleCollider>();
 			this.hasCapsuleCollider = (this.capsuleCollider != null);
 			// Degrees to radians: 90 degrees gives about 1.571.
-			this.maxAttackAngleRads = this.maxAttackAngle * 0.017453292f;
+			this.maxAttackAngleRads = this.maxAttackAngle * Mathf.Deg2Rad;
 			if (NetworkManager.IsMultiplayerAndNotHost && this.netClientUpdates == null)
 			{
 				this.netClientUpdates = new Enemy.NetClientUpdate[NetClientUpdatesBufferLength];

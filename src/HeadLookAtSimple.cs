@@ -80,7 +80,7 @@ public class HeadLookAtSimple : MonoBehaviour, BeneathCull
                     // Each angle is divided by its limit before converting to degrees, so reaching
                     // the limit always gives 57.3°. For example, 0.5 rad against a 1 rad limit
                     // turns the head 28.6°.
-                    headRotation = forwardLookRotation * Quaternion.Euler(leftRightAxis * (leftRightAngle / leftRightMaxAngleRads) * 57.29578f) * Quaternion.Euler(downUpAxis * (downUpAngle / downUpMaxAngleRads) * 57.29578f);
+                    headRotation = forwardLookRotation * Quaternion.Euler(leftRightAxis * (leftRightAngle / leftRightMaxAngleRads) * Mathf.Rad2Deg) * Quaternion.Euler(downUpAxis * (downUpAngle / downUpMaxAngleRads) * Mathf.Rad2Deg);
                 }
                 else
                 {

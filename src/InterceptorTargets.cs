@@ -175,11 +175,11 @@ public class InterceptorTargets : MonoBehaviour
 						float angleGap = this.circlePositions[m] - angle;
 						// Unwraps across 0 / 2π so the midpoint of e.g. 6.2 and 0.1 lands near 0,
 						// not near π.
-						if (angleGap > 3.14159274f)
+						if (angleGap > Mathf.PI)
 						{
 							angle += TAU;
 						}
-						else if (angleGap < -3.14159274f)
+						else if (angleGap < -Mathf.PI)
 						{
 							angle -= TAU;
 						}
@@ -215,7 +215,7 @@ public class InterceptorTargets : MonoBehaviour
 	{
 		float directGap = Mathf.Abs(cP1 - cP2);
 		// Also compares both angles shifted by π, catching pairs that straddle the 0 / 2π seam.
-		float wrappedGap = Mathf.Abs(this.GetPositivePosition(cP1 - 3.14159274f) - this.GetPositivePosition(cP2 - 3.14159274f));
+		float wrappedGap = Mathf.Abs(this.GetPositivePosition(cP1 - Mathf.PI) - this.GetPositivePosition(cP2 - Mathf.PI));
 		return Mathf.Min(directGap, wrappedGap);
 	}
 

@@ -102,7 +102,7 @@ public class PowersRadialMenu : MonoBehaviour
 				// The angle is measured clockwise from up, in degrees 0-360. Up is power 2, right
 				// power 3, down none and left power 1, each spanning ±30°. The gaps between these
 				// sectors select nothing.
-				float selectAngle = Mathf.Atan2(selectInput.x, selectInput.y) * 57.29578f;
+				float selectAngle = Mathf.Atan2(selectInput.x, selectInput.y) * Mathf.Rad2Deg;
 				if (selectAngle < 0f)
 				{
 					selectAngle = 360f + selectAngle;
