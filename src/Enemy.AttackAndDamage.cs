@@ -647,7 +647,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 				{
 					weaponToPickUp.claimed = false;
 					weaponToPickUp = null;
-					nextCheckForWeaponTime = Time.time + (((int)emotionalState == 0) ? 5f : 3f);
+					nextCheckForWeaponTime = Time.time + (((int)emotionalState == 0) ? SearchForWeaponFrequency : SearchForWeaponFrequencyMad);
 				}
 			}
 			if (ragdolledAtStart)
@@ -728,7 +728,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 			if (health > 0f)
 			{
 				PlayHurtSound(amount);
-				if ((int)emotionalState == 0 && health < 0.4f && UnityEngine.Random.value < Mathf.LerpUnclamped(1f, 0.3f, health * MaxHealthBeforeAngryRecip))
+				if ((int)emotionalState == 0 && health < MaxHealthBeforeAngry && UnityEngine.Random.value < Mathf.LerpUnclamped(AngerChangeAtZero, AngerChanceAtMax, health * MaxHealthBeforeAngryRecip))
 				{
 					emotionalState = EmotionalState.Angry;
 					speedMod = 1f;

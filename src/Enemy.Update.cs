@@ -527,11 +527,11 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
                 }
                 // The chance to look for a weapon on each check is 60% when angry and 20%
                 // otherwise. The next check comes after 5 s when passive and 3 s otherwise.
-                if (!this.weaponToPickUp && UnityEngine.Random.value < ((this.emotionalState == Enemy.EmotionalState.Angry) ? 0.6f : 0.2f))
+                if (!this.weaponToPickUp && UnityEngine.Random.value < ((this.emotionalState == Enemy.EmotionalState.Angry) ? Enemy.chanceToPickUpWeaponAngry : Enemy.chanceToPickUpWeaponNormal))
                 {
                     this.FindWeaponToPickup((this.hasWeapon && this.leftArmInTact && this.rightArmInTact && this.rightArmCanHoldWeapon) ? true : false);
                 }
-                this.nextCheckForWeaponTime = Time.time + ((this.emotionalState == Enemy.EmotionalState.Normal) ? 5f : 3f);
+                this.nextCheckForWeaponTime = Time.time + ((this.emotionalState == Enemy.EmotionalState.Normal) ? Enemy.SearchForWeaponFrequency : Enemy.SearchForWeaponFrequencyMad);
             }
         }
         // The jump trigger fires on the first frame the agent is on an off-mesh link.

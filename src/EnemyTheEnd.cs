@@ -518,12 +518,12 @@ public class EnemyTheEnd : Enemy
 
                                 if (!weaponToPickUp)
                                 {
-                                    if (UnityEngine.Random.value < (emotionalState == EmotionalState.Angry ? .6f : .2f))
+                                    if (UnityEngine.Random.value < (emotionalState == EmotionalState.Angry ? chanceToPickUpWeaponAngry : chanceToPickUpWeaponNormal))
                                     {
                                         FindWeaponToPickup(hasWeapon && leftArmInTact && rightArmInTact);
                                     }
                                 }
-                                nextCheckForWeaponTime = Time.time + (emotionalState == 0 ? 5f : 3f);
+                                nextCheckForWeaponTime = Time.time + (emotionalState == 0 ? SearchForWeaponFrequency : SearchForWeaponFrequencyMad);
                             }
                         }
                     }

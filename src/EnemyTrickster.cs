@@ -698,7 +698,7 @@ public class EnemyTrickster : Enemy {
                     weaponToPickUp = null;
                 }
                 if (!weaponToPickUp) {
-                    if (UnityEngine.Random.value < (emotionalState == EmotionalState.Angry ? 0.6f : 0.2f)) {
+                    if (UnityEngine.Random.value < (emotionalState == EmotionalState.Angry ? chanceToPickUpWeaponAngry : chanceToPickUpWeaponNormal)) {
                         FindWeaponToPickup(hasWeapon && leftArmInTact && rightArmInTact);
                     }
                 }
