@@ -391,7 +391,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
             // there so the agent lines up with the body.
             Vector3 restingPos = transform.localPosition;
 
-            SetFace(emotionalState == 0 ? Face.Normal : Face.Angry);
+            SetFace(emotionalState == EmotionalState.Normal ? Face.Normal : Face.Angry);
 
             // Only the host or a single player turns local navigation and avoidance back on.
             if (NetworkManager.IsSinglePlayerOrHost)
@@ -457,7 +457,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
         // When the wince ends, a knocked-down enemy keeps the hit face and a dead one gets the
         // dead face.
         if (!isDead && !IsKnockedDown)
-            SetFace(emotionalState == 0 ? Face.Normal : Face.Angry);
+            SetFace(emotionalState == EmotionalState.Normal ? Face.Normal : Face.Angry);
         else
             SetFace(IsKnockedDown ? Face.Hit : Face.Dead);
 

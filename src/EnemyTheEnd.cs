@@ -523,7 +523,7 @@ public class EnemyTheEnd : Enemy
                                         FindWeaponToPickup(hasWeapon && leftArmInTact && rightArmInTact);
                                     }
                                 }
-                                nextCheckForWeaponTime = Time.time + (emotionalState == 0 ? SearchForWeaponFrequency : SearchForWeaponFrequencyMad);
+                                nextCheckForWeaponTime = Time.time + (emotionalState == EmotionalState.Normal ? SearchForWeaponFrequency : SearchForWeaponFrequencyMad);
                             }
                         }
                     }
