@@ -937,7 +937,7 @@ public class WeaponAttack : MonoBehaviour
 		// the slow-time check below only sees 1 or 1.6.
 		if (pttrPlayer.speedPowerTime > 0f)
 		{
-			handsAnimator.speed = 1.6f;
+			handsAnimator.speed = SpeedPowerAttackMultiplier;
 		}
 		else
 		{
@@ -1076,11 +1076,11 @@ public class WeaponAttack : MonoBehaviour
 			// guard is not slowed.
 			if (blocking && timeBlocking < 1f)
 			{
-				timeBlocking += ((EnemyManager.EnemySlowTime ? Time.unscaledDeltaTime : Time.deltaTime) * 12f);
+				timeBlocking += ((EnemyManager.EnemySlowTime ? Time.unscaledDeltaTime : Time.deltaTime) * BlockSpeed);
 			}
 			else if (!blocking && timeBlocking > 0f)
 			{
-				timeBlocking -= ((EnemyManager.EnemySlowTime ? Time.unscaledDeltaTime : Time.deltaTime) * 24f);
+				timeBlocking -= ((EnemyManager.EnemySlowTime ? Time.unscaledDeltaTime : Time.deltaTime) * BlockSpeedStopping);
 			}
 			timeBlocking = Mathf.Clamp01(timeBlocking);
 			EntityManager.MainPlayer.blocking = blocking;
@@ -1359,7 +1359,7 @@ public class WeaponAttack : MonoBehaviour
 				// Attack speed is the product of speed power (1.6), the class multiplier and the
 				// item bonus. Example: speed power, a class multiplier of 1 and HyperII give 1.6 ×
 				// 1 × 1.5 = 2.4.
-				currentAttackSpeed = (((pttrPlayer.speedPowerTime > 0f) ? 1.6f : 1f) * pttrPlayer.playerClassObj.attackSpeedMultiplier) * AttackSpeedFromItem();
+				currentAttackSpeed = (((pttrPlayer.speedPowerTime > 0f) ? SpeedPowerAttackMultiplier : 1f) * pttrPlayer.playerClassObj.attackSpeedMultiplier) * AttackSpeedFromItem();
 				forceSwingAttack = false;
 				forceStabAttack = false;
 				timeBlocking = 0f;
@@ -1481,7 +1481,7 @@ public class WeaponAttack : MonoBehaviour
 				}
 				else if ((currentWeapon != null || currentShield != null) && PTTRPlayer.CanControl && (forceThrowHeld || ((!InputSystem.SwapAttackThrow) ? InputSystem.GetButton(5) : InputSystem.GetButton(2))) && !(timeNotInCombat > 0f))
 				{
-					throwCharge += ((EnemyManager.EnemySlowTime || SuperhotMaterials.DoSuperhot) ? Time.unscaledDeltaTime : Time.deltaTime) * 1.3f;
+					throwCharge += ((EnemyManager.EnemySlowTime || SuperhotMaterials.DoSuperhot) ? Time.unscaledDeltaTime : Time.deltaTime) * ThrowChargeSpeed;
 					if (throwCharge > 1f)
 					{
 						throwCharge = 1f;
@@ -1496,11 +1496,11 @@ public class WeaponAttack : MonoBehaviour
 					{
 						if (CameraManager.TopDownMode)
 						{
-							ThrowWeapon(base.transform.forward * (Mathf.Lerp(10f, 30f, throwCharge) * currentWeapon.throwForceMod), Mathf.Lerp(0.3f, 1f, throwCharge));
+							ThrowWeapon(base.transform.forward * (Mathf.Lerp(ThrowWeaponForceMin, ThrowWeaponForceMax, throwCharge) * currentWeapon.throwForceMod), Mathf.Lerp(ThrowDamageMultiplierMin, ThrowDamageMultiplierMax, throwCharge));
 						}
 						else
 						{
-							ThrowWeapon(mainCamera.transform.forward * (Mathf.Lerp(10f, 30f, throwCharge) * currentWeapon.throwForceMod), Mathf.Lerp(0.3f, 1f, throwCharge));
+							ThrowWeapon(mainCamera.transform.forward * (Mathf.Lerp(ThrowWeaponForceMin, ThrowWeaponForceMax, throwCharge) * currentWeapon.throwForceMod), Mathf.Lerp(ThrowDamageMultiplierMin, ThrowDamageMultiplierMax, throwCharge));
 						}
 						throwCharge = 0f;
 						pttrPlayer.lastThrowTime = Time.realtimeSinceStartup;
@@ -1508,14 +1508,14 @@ public class WeaponAttack : MonoBehaviour
 				}
 				else if (currentShield != null && throwCharge > 0f && (InputSystem.SwapAttackThrow ? (!InputSystem.GetButton(2)) : (!InputSystem.GetButton(5))) && !(timeNotInCombat > 0f))
 				{
-					ThrowShield((CameraManager.TopDownMode ? base.transform.forward : mainCamera.transform.forward) * (Mathf.Lerp(10f, 30f, throwCharge) * currentShield.throwForceMod), Mathf.Lerp(0.3f, 1f, throwCharge));
+					ThrowShield((CameraManager.TopDownMode ? base.transform.forward : mainCamera.transform.forward) * (Mathf.Lerp(ThrowWeaponForceMin, ThrowWeaponForceMax, throwCharge) * currentShield.throwForceMod), Mathf.Lerp(ThrowDamageMultiplierMin, ThrowDamageMultiplierMax, throwCharge));
 					throwCharge = 0f;
 					pttrPlayer.lastThrowTime = Time.realtimeSinceStartup;
 				}
 				else if (PTTRPlayer.CanControl && Time.frameCount > GameManager.PausedFrame + 30 && InputSystem.GetButton(6) && !LevelModifiers.IsModifierSet(LevelModifiers.Modifier.PunchingOnly, skipCheck: false) && !GameManager.IsBeneathHub && !(timeNotInCombat > 0f))
 				{
 					pttrPlayer.numKicks++;
-					currentAttackSpeed = (((pttrPlayer.speedPowerTime > 0f) ? 1.6f : 1f) * pttrPlayer.playerClassObj.attackSpeedMultiplier) * AttackSpeedFromItem();
+					currentAttackSpeed = (((pttrPlayer.speedPowerTime > 0f) ? SpeedPowerAttackMultiplier : 1f) * pttrPlayer.playerClassObj.attackSpeedMultiplier) * AttackSpeedFromItem();
 					// The kick button does different things per class. Default, Brawler and Mauler
 					// kick. Warlock and Sorcerer throw a fireball. Vanguard and Guardian charge
 					// their weapon. Spectre and Wraith dash. Corrupted and Necromancer drain.
@@ -1615,8 +1615,8 @@ public class WeaponAttack : MonoBehaviour
 				// Bare-handed attacks end purely on elapsed time. attackStoppingBlock is released
 				// a little earlier, at 0.287 s for a jab or 0.617 s for a punch, so the block can
 				// start before the animation ends. In superhot mode both lengths are 0.15 shorter.
-				float jabLength = 0.33052632f;
-				float punchLength = 0.75f;
+				float jabLength = JabLength;
+				float punchLength = PunchLength;
 				if (SuperhotMaterials.DoSuperhot)
 				{
 					jabLength -= 0.15f;
@@ -1625,7 +1625,7 @@ public class WeaponAttack : MonoBehaviour
 				isAttacking = (jabbing && timeSinceJab < jabLength) || (punching && timeSincePunch < punchLength);
 				if (isAttacking && attackStoppingBlock)
 				{
-					attackStoppingBlock = (jabbing && timeSinceJab < 0.2868421f) || (punching && timeSincePunch < 0.6166667f);
+					attackStoppingBlock = (jabbing && timeSinceJab < JabLengthBeforeCanBlock) || (punching && timeSincePunch < PunchLengthBeforeCanBlock);
 				}
 				else if (wasAttacking && !isAttacking)
 				{
@@ -1639,10 +1639,10 @@ public class WeaponAttack : MonoBehaviour
 			if (isKicking)
 			{
 				bool wasKicking = isAttacking;
-				isAttacking = timeSinceKick < 0.63666666f;
+				isAttacking = timeSinceKick < KickLength;
 				if (isAttacking && attackStoppingBlock)
 				{
-					attackStoppingBlock = timeSinceKick < 0.55f;
+					attackStoppingBlock = timeSinceKick < KickLengthBeforeCanBlock;
 				}
 				else if (wasKicking && !isAttacking)
 				{
@@ -1704,7 +1704,7 @@ public class WeaponAttack : MonoBehaviour
 		// Jab, punch and kick timers advance with the same speed scaling as the attacks, so their
 		// fixed lengths shrink when attack speed rises. Example: at speed 2 a punch ends after
 		// 0.375 s of real time.
-		float attackDelta = ((EnemyManager.EnemySlowTime ? Time.unscaledDeltaTime : Time.deltaTime) * ((pttrPlayer.speedPowerTime > 0f) ? 1.6f : 1f) * pttrPlayer.playerClassObj.attackSpeedMultiplier) * AttackSpeedFromItem();
+		float attackDelta = ((EnemyManager.EnemySlowTime ? Time.unscaledDeltaTime : Time.deltaTime) * ((pttrPlayer.speedPowerTime > 0f) ? SpeedPowerAttackMultiplier : 1f) * pttrPlayer.playerClassObj.attackSpeedMultiplier) * AttackSpeedFromItem();
 		timeSinceJab += attackDelta;
 		timeSincePunch += attackDelta;
 		timeSinceKick += attackDelta;
@@ -1824,7 +1824,7 @@ public class WeaponAttack : MonoBehaviour
 			enemy.Explode(500f, 500f, Vector3.zero, true, true, 0.75f, 0.7f);
 			enemy.canMove = true;
 		}
-		else if (enemy.health <= 1.5f || enemy.weakToPowerAttacks)
+		else if (enemy.health <= MaxHealthForSniperKill || enemy.weakToPowerAttacks)
 		{
 			enemy.Damage(0.001f, enemy.transform.position, Vector3.zero, Vector3.zero, CharacterManager.player);
 			if (NetworkManager.IsSinglePlayerOrHost)
@@ -2843,8 +2843,8 @@ public class WeaponAttack : MonoBehaviour
 		weaponAnimationT = 0f;
 		while (weaponAnimationT < 1f)
 		{
-			weaponAnimationT += (EnemyManager.EnemySlowTime ? Time.unscaledDeltaTime : Time.deltaTime) * 5.2946467f * (pttrPlayer.speedPowerTime > 0f ? 1.6f : 1f) * pttrPlayer.playerClassObj.attackSpeedMultiplier * AttackSpeedFromItem();
-			if (!startedWoosh && weaponAnimationT > 0.47053534f)
+			weaponAnimationT += (EnemyManager.EnemySlowTime ? Time.unscaledDeltaTime : Time.deltaTime) * StabWindupSpeed * (pttrPlayer.speedPowerTime > 0f ? SpeedPowerAttackMultiplier : 1f) * pttrPlayer.playerClassObj.attackSpeedMultiplier * AttackSpeedFromItem();
+			if (!startedWoosh && weaponAnimationT > StabWindupWooshTime)
 			{
 				startedWoosh = true;
 				if (currentWeapon != null)
@@ -2890,7 +2890,7 @@ public class WeaponAttack : MonoBehaviour
 			{
 				break;
 			}
-			weaponAnimationT += (EnemyManager.EnemySlowTime ? Time.unscaledDeltaTime : Time.deltaTime) * 7.059106f * (pttrPlayer.speedPowerTime > 0f ? 1.6f : 1f) * pttrPlayer.playerClassObj.attackSpeedMultiplier * AttackSpeedFromItem();
+			weaponAnimationT += (EnemyManager.EnemySlowTime ? Time.unscaledDeltaTime : Time.deltaTime) * StabAttackSpeed * (pttrPlayer.speedPowerTime > 0f ? SpeedPowerAttackMultiplier : 1f) * pttrPlayer.playerClassObj.attackSpeedMultiplier * AttackSpeedFromItem();
 			if (weaponAnimationT > 1f)
 			{
 				weaponAnimationT = 1f;
@@ -2924,7 +2924,7 @@ public class WeaponAttack : MonoBehaviour
 		weaponAnimationT = 0f;
 		while (weaponAnimationT < 1f)
 		{
-			weaponAnimationT += (EnemyManager.EnemySlowTime ? Time.unscaledDeltaTime : Time.deltaTime) * 5.882353f * (pttrPlayer.speedPowerTime > 0f ? 1.6f : 1f) * pttrPlayer.playerClassObj.attackSpeedMultiplier * AttackSpeedFromItem();
+			weaponAnimationT += (EnemyManager.EnemySlowTime ? Time.unscaledDeltaTime : Time.deltaTime) * StabEndSpeed * (pttrPlayer.speedPowerTime > 0f ? SpeedPowerAttackMultiplier : 1f) * pttrPlayer.playerClassObj.attackSpeedMultiplier * AttackSpeedFromItem();
 			if (weaponAnimationT > 1f)
 			{
 				weaponAnimationT = 1f;
@@ -2938,7 +2938,7 @@ public class WeaponAttack : MonoBehaviour
 		float delay = 0.01f;
 		while (delay > 0f)
 		{
-			delay -= ((EnemyManager.EnemySlowTime ? Time.unscaledDeltaTime : Time.deltaTime) * (pttrPlayer.speedPowerTime > 0f ? 1.6f : 1f) * pttrPlayer.playerClassObj.attackSpeedMultiplier * AttackSpeedFromItem());
+			delay -= ((EnemyManager.EnemySlowTime ? Time.unscaledDeltaTime : Time.deltaTime) * (pttrPlayer.speedPowerTime > 0f ? SpeedPowerAttackMultiplier : 1f) * pttrPlayer.playerClassObj.attackSpeedMultiplier * AttackSpeedFromItem());
 			yield return null;
 		}
 		if ((bool)currentShield)
@@ -2948,7 +2948,7 @@ public class WeaponAttack : MonoBehaviour
 		delay = 0.14f;
 		while (delay > 0f)
 		{
-			delay -= ((EnemyManager.EnemySlowTime ? Time.unscaledDeltaTime : Time.deltaTime) * (pttrPlayer.speedPowerTime > 0f ? 1.6f : 1f) * pttrPlayer.playerClassObj.attackSpeedMultiplier * AttackSpeedFromItem());
+			delay -= ((EnemyManager.EnemySlowTime ? Time.unscaledDeltaTime : Time.deltaTime) * (pttrPlayer.speedPowerTime > 0f ? SpeedPowerAttackMultiplier : 1f) * pttrPlayer.playerClassObj.attackSpeedMultiplier * AttackSpeedFromItem());
 			yield return null;
 		}
 		isAttacking = false;
@@ -2973,15 +2973,15 @@ public class WeaponAttack : MonoBehaviour
 		}
 		bool startedWoosh = false;
 		weaponAnimationT = 0f;
-		float speed = (overheadSwing ? 7.059106f : 5.2946467f);
-		float wooshTime = (overheadSwing ? 0.29408938f : 0.47053534f);
+		float speed = (overheadSwing ? OverheadWindupSpeed : SwingWindupSpeed);
+		float wooshTime = (overheadSwing ? OverheadWindupWooshTime : SwingWindupWooshTime);
 		while (weaponAnimationT < 1f)
 		{
 			if (weaponBeingUsed != currentWeapon)
 			{
 				break;
 			}
-			weaponAnimationT += (EnemyManager.EnemySlowTime ? Time.unscaledDeltaTime : Time.deltaTime) * speed * (pttrPlayer.speedPowerTime > 0f ? 1.6f : 1f) * pttrPlayer.playerClassObj.attackSpeedMultiplier * AttackSpeedFromItem();
+			weaponAnimationT += (EnemyManager.EnemySlowTime ? Time.unscaledDeltaTime : Time.deltaTime) * speed * (pttrPlayer.speedPowerTime > 0f ? SpeedPowerAttackMultiplier : 1f) * pttrPlayer.playerClassObj.attackSpeedMultiplier * AttackSpeedFromItem();
 			if (!startedWoosh && weaponAnimationT > wooshTime)
 			{
 				startedWoosh = true;
@@ -3020,7 +3020,7 @@ public class WeaponAttack : MonoBehaviour
 		}
 		currentWeapon.StartAttacking();
 		hitSomething = false;
-		speed = (overheadSwing ? 7.059106f : 11.764706f);
+		speed = (overheadSwing ? OverheadAttack1Speed : SwingAttack1Speed);
 		weaponAnimationT = 0f;
 		while (weaponAnimationT < 1f)
 		{
@@ -3028,7 +3028,7 @@ public class WeaponAttack : MonoBehaviour
 			{
 				break;
 			}
-			weaponAnimationT += (EnemyManager.EnemySlowTime ? Time.unscaledDeltaTime : Time.deltaTime) * speed * (pttrPlayer.speedPowerTime > 0f ? 1.6f : 1f) * pttrPlayer.playerClassObj.attackSpeedMultiplier * AttackSpeedFromItem();
+			weaponAnimationT += (EnemyManager.EnemySlowTime ? Time.unscaledDeltaTime : Time.deltaTime) * speed * (pttrPlayer.speedPowerTime > 0f ? SpeedPowerAttackMultiplier : 1f) * pttrPlayer.playerClassObj.attackSpeedMultiplier * AttackSpeedFromItem();
 			if (weaponAnimationT > 1f)
 			{
 				weaponAnimationT = 1f;
@@ -3036,7 +3036,7 @@ public class WeaponAttack : MonoBehaviour
 			weaponAnimationState = 5;
 			yield return null;
 		}
-		speed = (overheadSwing ? 7.059106f : 9.411764f);
+		speed = (overheadSwing ? OverheadAttack2Speed : SwingAttack2Speed);
 		weaponAnimationT = 0f;
 		while (weaponAnimationT < 1f)
 		{
@@ -3044,7 +3044,7 @@ public class WeaponAttack : MonoBehaviour
 			{
 				break;
 			}
-			weaponAnimationT += (EnemyManager.EnemySlowTime ? Time.unscaledDeltaTime : Time.deltaTime) * speed * (pttrPlayer.speedPowerTime > 0f ? 1.6f : 1f) * pttrPlayer.playerClassObj.attackSpeedMultiplier * AttackSpeedFromItem();
+			weaponAnimationT += (EnemyManager.EnemySlowTime ? Time.unscaledDeltaTime : Time.deltaTime) * speed * (pttrPlayer.speedPowerTime > 0f ? SpeedPowerAttackMultiplier : 1f) * pttrPlayer.playerClassObj.attackSpeedMultiplier * AttackSpeedFromItem();
 			if (weaponAnimationT > 1f)
 			{
 				weaponAnimationT = 1f;
@@ -3072,7 +3072,7 @@ public class WeaponAttack : MonoBehaviour
 		shieldLerpFromForward = shieldForward;
 		shieldLerpFromUp = shieldUp;
 		hitSomething = false;
-		speed = (overheadSwing ? 5.882353f : 5.882353f);
+		speed = (overheadSwing ? OverheadEndSpeed : SwingEndSpeed);
 		weaponAnimationT = 0f;
 		while (weaponAnimationT < 1f)
 		{
@@ -3080,7 +3080,7 @@ public class WeaponAttack : MonoBehaviour
 			{
 				break;
 			}
-			weaponAnimationT += (EnemyManager.EnemySlowTime ? Time.unscaledDeltaTime : Time.deltaTime) * speed * (pttrPlayer.speedPowerTime > 0f ? 1.6f : 1f) * pttrPlayer.playerClassObj.attackSpeedMultiplier * AttackSpeedFromItem();
+			weaponAnimationT += (EnemyManager.EnemySlowTime ? Time.unscaledDeltaTime : Time.deltaTime) * speed * (pttrPlayer.speedPowerTime > 0f ? SpeedPowerAttackMultiplier : 1f) * pttrPlayer.playerClassObj.attackSpeedMultiplier * AttackSpeedFromItem();
 			if (weaponAnimationT > 1f)
 			{
 				weaponAnimationT = 1f;
@@ -3096,7 +3096,7 @@ public class WeaponAttack : MonoBehaviour
 			{
 				break;
 			}
-			delay -= ((EnemyManager.EnemySlowTime ? Time.unscaledDeltaTime : Time.deltaTime) * (pttrPlayer.speedPowerTime > 0f ? 1.6f : 1f) * pttrPlayer.playerClassObj.attackSpeedMultiplier * AttackSpeedFromItem());
+			delay -= ((EnemyManager.EnemySlowTime ? Time.unscaledDeltaTime : Time.deltaTime) * (pttrPlayer.speedPowerTime > 0f ? SpeedPowerAttackMultiplier : 1f) * pttrPlayer.playerClassObj.attackSpeedMultiplier * AttackSpeedFromItem());
 			yield return null;
 		}
 		if ((bool)currentShield)
@@ -3110,7 +3110,7 @@ public class WeaponAttack : MonoBehaviour
 			{
 				break;
 			}
-			delay -= ((EnemyManager.EnemySlowTime ? Time.unscaledDeltaTime : Time.deltaTime) * (pttrPlayer.speedPowerTime > 0f ? 1.6f : 1f) * pttrPlayer.playerClassObj.attackSpeedMultiplier * AttackSpeedFromItem());
+			delay -= ((EnemyManager.EnemySlowTime ? Time.unscaledDeltaTime : Time.deltaTime) * (pttrPlayer.speedPowerTime > 0f ? SpeedPowerAttackMultiplier : 1f) * pttrPlayer.playerClassObj.attackSpeedMultiplier * AttackSpeedFromItem());
 			yield return null;
 		}
 		isSwinging = false;
