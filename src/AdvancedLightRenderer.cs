@@ -134,7 +134,7 @@ public class AdvancedLightRenderer : MonoBehaviour
         ShaderParamShadowTextureID = Shader.PropertyToID(ShaderParamShadowTexture);
         ShaderParamLightShadowDataID = Shader.PropertyToID(ShaderParamLightShadowData);
 
-        if (GraphicsManager.GetGraphicsOptionQuality(55) == 0)
+        if (GraphicsManager.GetGraphicsOptionQuality(GraphicsManager.Shadows) == 0)
         {
             DownscaleShadows = 1;
         } else

@@ -158,7 +158,7 @@ public class EndlessArenaEnvironment : MonoBehaviour
 		// The night light grows as the sun's forward direction points upward, reaching full
 		// intensity once forward.y is 0.9.
 		nightLight.intensity = Mathf.Clamp01(sunLight.transform.forward.y + 0.1f);
-		if (nightLight.intensity <= 0.01f || GraphicsManager.GetGraphicsOptionQuality(55) > 0)
+		if (nightLight.intensity <= 0.01f || GraphicsManager.GetGraphicsOptionQuality(GraphicsManager.Shadows) > 0)
 		{
 			nightLight.shadows = LightShadows.None;
 		}

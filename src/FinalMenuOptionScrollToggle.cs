@@ -67,7 +67,7 @@ public class FinalMenuOptionScrollToggle : MonoBehaviour {
                 case Setting.MotionBlur:
                     // Motion blur is stored as graphics option 50, with quality 1 for on and 0 for
                     // off.
-                    GraphicsManager.SetGraphicsOptionQuality(50, scroller.index == 1 ? 1 : 0);
+                    GraphicsManager.SetGraphicsOptionQuality(GraphicsManager.MotionBlur, scroller.index == 1 ? 1 : 0);
                     break;
                 case Setting.SwapAttackThrow:
                     InputSystem.SetSwapAttackThrow(scroller.index == 1);
@@ -110,7 +110,7 @@ public class FinalMenuOptionScrollToggle : MonoBehaviour {
             case Setting.MotionBlur:
                 // Any quality of 1 or higher shows as on, so a value above 1 still lands on index
                 // 1.
-                scroller.SetToIndex(GraphicsManager.GetGraphicsOptionQuality(50) < 1 ? 0 : 1);
+                scroller.SetToIndex(GraphicsManager.GetGraphicsOptionQuality(GraphicsManager.MotionBlur) < 1 ? 0 : 1);
                 break;
             case Setting.SwapAttackThrow:
                 scroller.SetToIndex(InputSystem.SwapAttackThrow ? 1 : 0);

@@ -23,37 +23,37 @@ public class GraphicsManager : MonoBehaviour
 		Shader.globalMaximumLOD = 400;
 		// The later assignment wins, so the global shader LOD is left uncapped.
 		Shader.globalMaximumLOD = int.MaxValue;
-		GraphicsManager.SetDefaultGraphicsOptionQuality(50, 2, false);
-		GraphicsManager.SetDefaultGraphicsOptionQuality(51, 1, false);
-		GraphicsManager.SetDefaultGraphicsOptionQuality(52, 1, false);
-		GraphicsManager.SetDefaultGraphicsOptionQuality(53, 1, false);
-		GraphicsManager.SetDefaultGraphicsOptionQuality(54, 1, false);
-		GraphicsManager.SetDefaultGraphicsOptionQuality(55, localLowEnd ? 2 : 0, false);
-		GraphicsManager.SetDefaultGraphicsOptionQuality(56, 2, false);
-		GraphicsManager.SetDefaultGraphicsOptionQuality(57, 1, false);
-		GraphicsManager.SetDefaultGraphicsOptionQuality(58, localLowEnd ? 2 : 0, false);
-		GraphicsManager.SetDefaultGraphicsOptionQuality(59, 0, false);
-		GraphicsManager.SetDefaultGraphicsOptionQuality(60, 1, false);
-		GraphicsManager.SetDefaultGraphicsOptionQuality(61, 1, false);
+		GraphicsManager.SetDefaultGraphicsOptionQuality(GraphicsManager.MotionBlur, 2, false);
+		GraphicsManager.SetDefaultGraphicsOptionQuality(GraphicsManager.DynamicReflections, 1, false);
+		GraphicsManager.SetDefaultGraphicsOptionQuality(GraphicsManager.Bloom, 1, false);
+		GraphicsManager.SetDefaultGraphicsOptionQuality(GraphicsManager.Noise, 1, false);
+		GraphicsManager.SetDefaultGraphicsOptionQuality(GraphicsManager.VSync, 1, false);
+		GraphicsManager.SetDefaultGraphicsOptionQuality(GraphicsManager.Shadows, localLowEnd ? 2 : 0, false);
+		GraphicsManager.SetDefaultGraphicsOptionQuality(GraphicsManager.AntiAliasing, 2, false);
+		GraphicsManager.SetDefaultGraphicsOptionQuality(GraphicsManager.Vignette, 1, false);
+		GraphicsManager.SetDefaultGraphicsOptionQuality(GraphicsManager.TextureResolution, localLowEnd ? 2 : 0, false);
+		GraphicsManager.SetDefaultGraphicsOptionQuality(GraphicsManager.SSAO, 0, false);
+		GraphicsManager.SetDefaultGraphicsOptionQuality(GraphicsManager.AllowSmallChunks, 1, false);
+		GraphicsManager.SetDefaultGraphicsOptionQuality(GraphicsManager.AnimationLOD, 1, false);
 		// An antialiasing quality of 3 is pulled down to 2 and saved, so a stored 3 never survives
 		// startup.
-		if (GraphicsManager.GetGraphicsOptionQuality(56) == 3)
+		if (GraphicsManager.GetGraphicsOptionQuality(GraphicsManager.AntiAliasing) == 3)
 		{
-			GraphicsManager.SetGraphicsOptionQuality(56, 2);
+			GraphicsManager.SetGraphicsOptionQuality(GraphicsManager.AntiAliasing, 2);
 		}
 		// Each handler is attached after its default has been applied above, so the earlier
 		// ApplyQuality call did not reach it; the explicit Set call that follows applies the
 		// loaded value once.
-		GraphicsManager.AddQualityChangeHandler(54, new GraphicsManager.GraphicsOption.QualityHandler(GraphicsManager.HandleVSyncChange));
-		GraphicsManager.SetVSync(GraphicsManager.GetGraphicsOptionQuality(54));
-		GraphicsManager.AddQualityChangeHandler(55, new GraphicsManager.GraphicsOption.QualityHandler(GraphicsManager.HandleShadowsChange));
-		GraphicsManager.SetShadowsQuality(GraphicsManager.GetGraphicsOptionQuality(55));
-		GraphicsManager.AddQualityChangeHandler(58, new GraphicsManager.GraphicsOption.QualityHandler(GraphicsManager.HandleTextureResolutionChange));
-		GraphicsManager.SetTextureResolutionQuality(GraphicsManager.GetGraphicsOptionQuality(58));
-		GraphicsManager.AddQualityChangeHandler(60, new GraphicsManager.GraphicsOption.QualityHandler(GraphicsManager.HandleAllowSmallChunksChange));
-		GraphicsManager.SetAllowSmallChunks(GraphicsManager.GetGraphicsOptionQuality(60));
-		GraphicsManager.AddQualityChangeHandler(61, new GraphicsManager.GraphicsOption.QualityHandler(GraphicsManager.HandleAnimationLODChange));
-		GraphicsManager.SetAnimationLOD(GraphicsManager.GetGraphicsOptionQuality(61));
+		GraphicsManager.AddQualityChangeHandler(GraphicsManager.VSync, new GraphicsManager.GraphicsOption.QualityHandler(GraphicsManager.HandleVSyncChange));
+		GraphicsManager.SetVSync(GraphicsManager.GetGraphicsOptionQuality(GraphicsManager.VSync));
+		GraphicsManager.AddQualityChangeHandler(GraphicsManager.Shadows, new GraphicsManager.GraphicsOption.QualityHandler(GraphicsManager.HandleShadowsChange));
+		GraphicsManager.SetShadowsQuality(GraphicsManager.GetGraphicsOptionQuality(GraphicsManager.Shadows));
+		GraphicsManager.AddQualityChangeHandler(GraphicsManager.TextureResolution, new GraphicsManager.GraphicsOption.QualityHandler(GraphicsManager.HandleTextureResolutionChange));
+		GraphicsManager.SetTextureResolutionQuality(GraphicsManager.GetGraphicsOptionQuality(GraphicsManager.TextureResolution));
+		GraphicsManager.AddQualityChangeHandler(GraphicsManager.AllowSmallChunks, new GraphicsManager.GraphicsOption.QualityHandler(GraphicsManager.HandleAllowSmallChunksChange));
+		GraphicsManager.SetAllowSmallChunks(GraphicsManager.GetGraphicsOptionQuality(GraphicsManager.AllowSmallChunks));
+		GraphicsManager.AddQualityChangeHandler(GraphicsManager.AnimationLOD, new GraphicsManager.GraphicsOption.QualityHandler(GraphicsManager.HandleAnimationLODChange));
+		GraphicsManager.SetAnimationLOD(GraphicsManager.GetGraphicsOptionQuality(GraphicsManager.AnimationLOD));
 		// 0.025 s gives 40 physics steps per second.
 		Time.fixedDeltaTime = 0.025f;
 		SettingsManager.SetDefaultSetting(SettingsManager.SettingKeys.DynamicOptimiser, true);
@@ -615,40 +615,40 @@ public class GraphicsManager : MonoBehaviour
 		SettingsManager.SettingKeys result;
 		switch (option)
 		{
-		case 50:
+		case GraphicsManager.MotionBlur:
 			result = SettingsManager.SettingKeys.MotionBlur;
 			break;
-		case 51:
+		case GraphicsManager.DynamicReflections:
 			result = SettingsManager.SettingKeys.DynamicReflections;
 			break;
-		case 52:
+		case GraphicsManager.Bloom:
 			result = SettingsManager.SettingKeys.Bloom;
 			break;
-		case 53:
+		case GraphicsManager.Noise:
 			result = SettingsManager.SettingKeys.Noise;
 			break;
-		case 54:
+		case GraphicsManager.VSync:
 			result = SettingsManager.SettingKeys.VSync;
 			break;
-		case 55:
+		case GraphicsManager.Shadows:
 			result = SettingsManager.SettingKeys.Shadows;
 			break;
-		case 56:
+		case GraphicsManager.AntiAliasing:
 			result = SettingsManager.SettingKeys.AntiAliasing;
 			break;
-		case 57:
+		case GraphicsManager.Vignette:
 			result = SettingsManager.SettingKeys.Vignette;
 			break;
-		case 58:
+		case GraphicsManager.TextureResolution:
 			result = SettingsManager.SettingKeys.TextureResolution;
 			break;
-		case 59:
+		case GraphicsManager.SSAO:
 			result = SettingsManager.SettingKeys.SSAO;
 			break;
-		case 60:
+		case GraphicsManager.AllowSmallChunks:
 			result = SettingsManager.SettingKeys.AllowSmallChunks;
 			break;
-		case 61:
+		case GraphicsManager.AnimationLOD:
 			result = SettingsManager.SettingKeys.AnimationLOD;
 			break;
 		default:

@@ -30,36 +30,36 @@ public class GraphicsMenu : MonoBehaviour
     {
         // The button shows the action it would perform, so "ENABLE" appears while the effect is
         // off.
-        this.motionBlurButtonText.text = GraphicsManager.GetGraphicsOptionQuality(50) == 0 ? ButtonText_MotionBlurOff : ButtonText_MotionBlurOn;
-        this.reflectionsButtonText.text = GraphicsManager.GetGraphicsOptionQuality(51) == 0 ? ButtonText_SSRROff : ButtonText_SSRROn;
-        this.bloomButtonText.text = GraphicsManager.GetGraphicsOptionQuality(52) == 0 ? ButtonText_BloomOff : ButtonText_BloomOn;
-        this.noiseButtonText.text = GraphicsManager.GetGraphicsOptionQuality(53) == 0 ? ButtonText_NoiseOff : ButtonText_NoiseOn;
-        this.vsyncToggle.isOn = GraphicsManager.GetGraphicsOptionQuality(54) == 1;
-        this.antiAliasingToggle.isOn = GraphicsManager.GetGraphicsOptionQuality(56) == 1;
+        this.motionBlurButtonText.text = GraphicsManager.GetGraphicsOptionQuality(GraphicsManager.MotionBlur) == 0 ? ButtonText_MotionBlurOff : ButtonText_MotionBlurOn;
+        this.reflectionsButtonText.text = GraphicsManager.GetGraphicsOptionQuality(GraphicsManager.DynamicReflections) == 0 ? ButtonText_SSRROff : ButtonText_SSRROn;
+        this.bloomButtonText.text = GraphicsManager.GetGraphicsOptionQuality(GraphicsManager.Bloom) == 0 ? ButtonText_BloomOff : ButtonText_BloomOn;
+        this.noiseButtonText.text = GraphicsManager.GetGraphicsOptionQuality(GraphicsManager.Noise) == 0 ? ButtonText_NoiseOff : ButtonText_NoiseOn;
+        this.vsyncToggle.isOn = GraphicsManager.GetGraphicsOptionQuality(GraphicsManager.VSync) == 1;
+        this.antiAliasingToggle.isOn = GraphicsManager.GetGraphicsOptionQuality(GraphicsManager.AntiAliasing) == 1;
     }
 
     public void ToggleMotionBlur()
     {
         // The returned value is the new state and sets the label without a second read.
-        int value = GraphicsManager.ToggleGraphicsOptionQuality(50, 1);
+        int value = GraphicsManager.ToggleGraphicsOptionQuality(GraphicsManager.MotionBlur, 1);
         this.motionBlurButtonText.text = value == 0 ? ButtonText_MotionBlurOff : ButtonText_MotionBlurOn;
     }
 
     public void ToggleDynamicReflections()
     {
-        int value = GraphicsManager.ToggleGraphicsOptionQuality(51, 1);
+        int value = GraphicsManager.ToggleGraphicsOptionQuality(GraphicsManager.DynamicReflections, 1);
         this.reflectionsButtonText.text = value == 0 ? ButtonText_SSRROff : ButtonText_SSRROn;
     }
 
     public void ToggleBloom()
     {
-        int value = GraphicsManager.ToggleGraphicsOptionQuality(52, 1);
+        int value = GraphicsManager.ToggleGraphicsOptionQuality(GraphicsManager.Bloom, 1);
         this.bloomButtonText.text = value == 0 ? ButtonText_BloomOff : ButtonText_BloomOn;
     }
 
     public void ToggleNoise()
     {
-        int value = GraphicsManager.ToggleGraphicsOptionQuality(53, 1);
+        int value = GraphicsManager.ToggleGraphicsOptionQuality(GraphicsManager.Noise, 1);
         this.noiseButtonText.text = value == 0 ? ButtonText_NoiseOff : ButtonText_NoiseOn;
     }
 
@@ -67,17 +67,17 @@ public class GraphicsMenu : MonoBehaviour
     {
         // Writes only when the stored value differs from the toggle, so setting isOn in Start,
         // which can fire this callback, doesn't write a setting back.
-        if (GraphicsManager.GetGraphicsOptionQuality(54) == 1 != this.vsyncToggle.isOn)
+        if (GraphicsManager.GetGraphicsOptionQuality(GraphicsManager.VSync) == 1 != this.vsyncToggle.isOn)
         {
-            GraphicsManager.SetGraphicsOptionQuality(54, this.vsyncToggle.isOn ? 1 : 0);
+            GraphicsManager.SetGraphicsOptionQuality(GraphicsManager.VSync, this.vsyncToggle.isOn ? 1 : 0);
         }
     }
 
     public void SetAntiAliasing()
     {
-        if (GraphicsManager.GetGraphicsOptionQuality(56) == 1 != this.antiAliasingToggle.isOn)
+        if (GraphicsManager.GetGraphicsOptionQuality(GraphicsManager.AntiAliasing) == 1 != this.antiAliasingToggle.isOn)
         {
-            GraphicsManager.SetGraphicsOptionQuality(56, this.antiAliasingToggle.isOn ? 1 : 0);
+            GraphicsManager.SetGraphicsOptionQuality(GraphicsManager.AntiAliasing, this.antiAliasingToggle.isOn ? 1 : 0);
         }
     }
 }
