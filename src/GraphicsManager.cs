@@ -434,14 +434,14 @@ public class GraphicsManager : MonoBehaviour
 	public static void VerticalFOVChanged(SettingsManager.SettingKeys settingName, object oldValue, object newValue)
 	{
 		GraphicsManager.VerticalFOV = (float)newValue;
-		if (GraphicsManager.VerticalFOV < 55f)
+		if (GraphicsManager.VerticalFOV < GraphicsManager.MinVerticalFOV)
 		{
-			GraphicsManager.VerticalFOV = 55f;
+			GraphicsManager.VerticalFOV = GraphicsManager.MinVerticalFOV;
 			return;
 		}
-		if (GraphicsManager.VerticalFOV > 80f)
+		if (GraphicsManager.VerticalFOV > GraphicsManager.MaxVerticalFOV)
 		{
-			GraphicsManager.VerticalFOV = 80f;
+			GraphicsManager.VerticalFOV = GraphicsManager.MaxVerticalFOV;
 		}
 	}
 
@@ -449,13 +449,13 @@ public class GraphicsManager : MonoBehaviour
 	public static void UseMaxFramerateChanged(SettingsManager.SettingKeys settingName, object oldValue, object newValue)
 	{
 		GraphicsManager.UseMaxFramerate = (bool)newValue;
-		if (GraphicsManager.MaxFramerate < 10)
+		if (GraphicsManager.MaxFramerate < GraphicsManager.MinMaxFramerate)
 		{
-			GraphicsManager.MaxFramerate = 10;
+			GraphicsManager.MaxFramerate = GraphicsManager.MinMaxFramerate;
 		}
-		else if (GraphicsManager.MaxFramerate > 480)
+		else if (GraphicsManager.MaxFramerate > GraphicsManager.MaxMaxFramerate)
 		{
-			GraphicsManager.MaxFramerate = 480;
+			GraphicsManager.MaxFramerate = GraphicsManager.MaxMaxFramerate;
 		}
 		if (GraphicsManager.UseMaxFramerate)
 		{
@@ -484,13 +484,13 @@ public class GraphicsManager : MonoBehaviour
 	public static void MaxFramerateChanged(SettingsManager.SettingKeys settingName, object oldValue, object newValue)
 	{
 		GraphicsManager.MaxFramerate = (int)newValue;
-		if (GraphicsManager.MaxFramerate < 10)
+		if (GraphicsManager.MaxFramerate < GraphicsManager.MinMaxFramerate)
 		{
-			GraphicsManager.MaxFramerate = 10;
+			GraphicsManager.MaxFramerate = GraphicsManager.MinMaxFramerate;
 		}
-		else if (GraphicsManager.MaxFramerate > 480)
+		else if (GraphicsManager.MaxFramerate > GraphicsManager.MaxMaxFramerate)
 		{
-			GraphicsManager.MaxFramerate = 480;
+			GraphicsManager.MaxFramerate = GraphicsManager.MaxMaxFramerate;
 		}
 		if (GraphicsManager.UseMaxFramerate)
 		{
