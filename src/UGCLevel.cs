@@ -158,7 +158,7 @@ public class UGCLevel
 
 		public bool NeedsDoor()
 		{
-			return this.doorType == 201 || this.doorType == 202 || (this.otherRoomWallIndex >= 0 && (this.doorType == 1 || this.doorType == 4 || this.doorType == 5 || this.doorType == 6 || this.doorType == 2 || this.doorType == 7 || this.doorType == 8 || this.doorType == 9));
+			return this.doorType == DoorType_SingleNoConnection || this.doorType == DoorType_DoubleNoConnection || (this.otherRoomWallIndex >= 0 && (this.doorType == DoorType_Single || this.doorType == DoorType_SingleRedKey || this.doorType == DoorType_SingleBlueKey || this.doorType == DoorType_SingleYellowKey || this.doorType == DoorType_Double || this.doorType == DoorType_DoubleRedKey || this.doorType == DoorType_DoubleBlueKey || this.doorType == DoorType_DoubleYellowKey));
 		}
 
 		public bool ThisRoomIsMaster(LevelEditorRoom thisRoom, int thisRoomWallIndex)
@@ -168,7 +168,7 @@ public class UGCLevel
 
 		public bool IsConnectedToNothing()
 		{
-			return this.doorType == 200 || this.doorType == 201 || this.doorType == 202;
+			return this.doorType == DoorType_OpenNoConnection || this.doorType == DoorType_SingleNoConnection || this.doorType == DoorType_DoubleNoConnection;
 		}
 
 		public const byte DoorType_None = 0;
@@ -1725,7 +1725,7 @@ public class UGCLevel
 	[NonSerialized]
 	public bool approvedForOtherPlatforms = true;
 
-	private byte[] availablePropIDsBitmask = new byte[8192];
+	private byte[] availablePropIDsBitmask = new byte[PropIDBitmaskArrayLength];
 
 	[NonSerialized]
 	public UGCLevelVersion2Extra version2Extra = new UGCLevelVersion2Extra();
@@ -2414,7 +2414,7 @@ public class UGCLevel
 
 	public void FreeAllPropIDs()
 	{
-		for (int i = 0; i < 8192; i++)
+		for (int i = 0; i < PropIDBitmaskArrayLength; i++)
 		{
 			this.availablePropIDsBitmask[i] = 0;
 		}
@@ -3020,7 +3020,7 @@ public class UGCLevel
 					}
 				}
 			}
-			for (int j = 0; j < 8192; j++)
+			for (int j = 0; j < PropIDBitmaskArrayLength; j++)
 			{
 				this.availablePropIDsBitmask[j] = 0;
 			}
