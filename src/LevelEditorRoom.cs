@@ -1712,7 +1712,7 @@ public class LevelEditorRoom : MonoBehaviour
 			bool connectedToNothing = this.roomState.wallConnections[i].IsConnectedToNothing();
 			bool buildFront;
 			bool buildBack;
-			if ((this.roomState.wallConnections[i].otherRoomWallIndex < 0 || this.roomState.wallConnections[i].doorType == 3) && !connectedToNothing)
+			if ((this.roomState.wallConnections[i].otherRoomWallIndex < 0 || this.roomState.wallConnections[i].doorType == UGCLevel.WallConnection.DoorType_Wall) && !connectedToNothing)
 			{
 				buildFront = true;
 				buildBack = true;
@@ -1836,7 +1836,7 @@ public class LevelEditorRoom : MonoBehaviour
 				// Door types 1/4/5/6 cut an opening 1.28 wide, and types 2/7/8/9 cut one 2.56
 				// wide. Both are 2.485 tall, centred on the wall. Any other type opens the whole
 				// wall, up to the lower of the two rooms' ceilings.
-				if (doorType == 1 || doorType == 4 || doorType == 5 || doorType == 6)
+				if (doorType == UGCLevel.WallConnection.DoorType_Single || doorType == UGCLevel.WallConnection.DoorType_SingleRedKey || doorType == UGCLevel.WallConnection.DoorType_SingleBlueKey || doorType == UGCLevel.WallConnection.DoorType_SingleYellowKey)
 				{
 					openingTop = openingBottom + 2.485f;
 					openingStart = wallCenter;
@@ -1847,7 +1847,7 @@ public class LevelEditorRoom : MonoBehaviour
 					offset = openingEnd - points[i];
 					openingEndT = offset.magnitude / wallLength;
 				}
-				else if (doorType == 2 || doorType == 7 || doorType == 8 || doorType == 9)
+				else if (doorType == UGCLevel.WallConnection.DoorType_Double || doorType == UGCLevel.WallConnection.DoorType_DoubleRedKey || doorType == UGCLevel.WallConnection.DoorType_DoubleBlueKey || doorType == UGCLevel.WallConnection.DoorType_DoubleYellowKey)
 				{
 					openingTop = openingBottom + 2.485f;
 					openingStart = wallCenter;
