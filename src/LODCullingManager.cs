@@ -32,10 +32,10 @@ public class LODCullingManager : MonoBehaviour
 	{
 		this.cullingCamera = Camera.main;
 		LODCullingManager.LODCullingGroup = new CullingGroup();
-		LODCullingManager.UsedSpheres = new bool[400];
-		LODCullingManager.BoundingSpheres = new BoundingSphere[400];
-		LODCullingManager.Callbacks = new StateChangedCallback[400];
-		for (int i = 0; i < 400; i++)
+		LODCullingManager.UsedSpheres = new bool[LODCullingManager.MaxSpheres];
+		LODCullingManager.BoundingSpheres = new BoundingSphere[LODCullingManager.MaxSpheres];
+		LODCullingManager.Callbacks = new StateChangedCallback[LODCullingManager.MaxSpheres];
+		for (int i = 0; i < LODCullingManager.MaxSpheres; i++)
 		{
 			LODCullingManager.BoundingSpheres[i] = default(BoundingSphere);
 			LODCullingManager.UsedSpheres[i] = false;
@@ -113,7 +113,7 @@ public class LODCullingManager : MonoBehaviour
 	{
 		if (LODCullingManager.UsedSpheres != null)
 		{
-			for (int i = 0; i < 400; i++)
+			for (int i = 0; i < LODCullingManager.MaxSpheres; i++)
 			{
 				if (!LODCullingManager.UsedSpheres[i])
 				{
@@ -122,7 +122,7 @@ public class LODCullingManager : MonoBehaviour
 					LODCullingManager.BoundingSpheres[i].radius = radius;
 					LODCullingManager.Callbacks[i] = callback;
 					LODCullingManager.NumSpheres++;
-					LODCullingManager.LODCullingGroup.SetBoundingSphereCount(Mathf.Min(LODCullingManager.NumSpheres, 400));
+					LODCullingManager.LODCullingGroup.SetBoundingSphereCount(Mathf.Min(LODCullingManager.NumSpheres, LODCullingManager.MaxSpheres));
 					return i;
 				}
 			}
@@ -156,7 +156,7 @@ public class LODCullingManager : MonoBehaviour
 	/// </summary>
 	public static int RegisterLightObject(Vector3 position, float radius, StateChangedCallback callback)
 	{
-		for (int i = 0; i < 200; i++)
+		for (int i = 0; i < LODCullingManager.LightsMaxSpheres; i++)
 		{
 			if (!LODCullingManager.LightsUsedSpheres[i])
 			{
@@ -165,7 +165,7 @@ public class LODCullingManager : MonoBehaviour
 				LODCullingManager.LightsBoundingSpheres[i].radius = radius;
 				LODCullingManager.LightsCallbacks[i] = callback;
 				LODCullingManager.LightsNumSpheres++;
-				LODCullingManager.LightsLODCullingGroup.SetBoundingSphereCount(Mathf.Min(LODCullingManager.LightsNumSpheres, 200));
+				LODCullingManager.LightsLODCullingGroup.SetBoundingSphereCount(Mathf.Min(LODCullingManager.LightsNumSpheres, LODCullingManager.LightsMaxSpheres));
 				return i;
 			}
 		}
