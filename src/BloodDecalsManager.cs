@@ -59,9 +59,9 @@ public class BloodDecalsManager : MonoBehaviour
 
 	private const int DecalJobPoolSize = 300;
 
-	public static DecalJob[] DecalJobPool = new DecalJob[300];
+	public static DecalJob[] DecalJobPool = new DecalJob[DecalJobPoolSize];
 
-	private static int DecalJobsInPool = 300;
+	private static int DecalJobsInPool = DecalJobPoolSize;
 
 	private static int DecalJobPoolReadIndex = 0;
 
@@ -151,7 +151,7 @@ public class BloodDecalsManager : MonoBehaviour
 		if (!HasDecalJobsSetup)
 		{
 			HasDecalJobsSetup = true;
-			for (int i = 0; i < 300; i++)
+			for (int i = 0; i < DecalJobPoolSize; i++)
 			{
 				DecalJobPool[i] = new DecalJob();
 				DecalJobPool[i].fromPool = true;
@@ -317,7 +317,7 @@ public class BloodDecalsManager : MonoBehaviour
 		while (DecalJobsInPool > 0)
 		{
 			int decalJobPoolReadIndex = DecalJobPoolReadIndex;
-			int nextIndex = (decalJobPoolReadIndex + 1) % 300;
+			int nextIndex = (decalJobPoolReadIndex + 1) % DecalJobPoolSize;
 			int previousIndex = Interlocked.CompareExchange(ref DecalJobPoolReadIndex, nextIndex, decalJobPoolReadIndex);
 			if (previousIndex == decalJobPoolReadIndex)
 			{
@@ -341,7 +341,7 @@ public class BloodDecalsManager : MonoBehaviour
 			// The write slot is claimed the same way; the count rises only after the job is
 			// stored.
 			writeIndex = DecalJobPoolWriteIndex;
-			int nextIndex = (writeIndex + 1) % 300;
+			int nextIndex = (writeIndex + 1) % DecalJobPoolSize;
 			if (Interlocked.CompareExchange(ref DecalJobPoolWriteIndex, nextIndex, writeIndex) == writeIndex)
 			{
 				break;
