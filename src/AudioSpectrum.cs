@@ -40,8 +40,8 @@ public class AudioSpectrum : MonoBehaviour
 	private void OnEnable()
 	{
 		audioSource = aSource;
-		samples = new float[1024];
-		spectrum = new float[1024];
+		samples = new float[qSamples];
+		spectrum = new float[qSamples];
 		blackArray = new Color[524288];
 		for (int i = 0; i < blackArray.Length; i++)
 		{
@@ -102,7 +102,7 @@ public class AudioSpectrum : MonoBehaviour
 			audioSource.GetOutputData(samples, 0);
 			int i = 0;
 			float sumOfSquares = 0f;
-			for (; i < 1024; i++)
+			for (; i < qSamples; i++)
 			{
 				sumOfSquares += samples[i] * samples[i];
 			}
@@ -116,7 +116,7 @@ public class AudioSpectrum : MonoBehaviour
 			audioSource.GetSpectrumData(spectrum, 0, FFTWindow.BlackmanHarris);
 			float maxValue = 0f;
 			int maxIndex = 0;
-			for (i = 0; i < 1024; i++)
+			for (i = 0; i < qSamples; i++)
 			{
 				if (spectrum[i] > maxValue && spectrum[i] > threshold)
 				{
