@@ -1838,10 +1838,10 @@ public class LevelEditorRoom : MonoBehaviour
 				// wall, up to the lower of the two rooms' ceilings.
 				if (doorType == UGCLevel.WallConnection.DoorType_Single || doorType == UGCLevel.WallConnection.DoorType_SingleRedKey || doorType == UGCLevel.WallConnection.DoorType_SingleBlueKey || doorType == UGCLevel.WallConnection.DoorType_SingleYellowKey)
 				{
-					openingTop = openingBottom + 2.485f;
+					openingTop = openingBottom + UGCLevel.WallConnection.SingleDoorHeight;
 					openingStart = wallCenter;
-					openingStart -= wallDirection * 1.28f * 0.5f;
-					openingEnd = openingStart + wallDirection * 1.28f;
+					openingStart -= wallDirection * UGCLevel.WallConnection.SingleDoorWidth * 0.5f;
+					openingEnd = openingStart + wallDirection * UGCLevel.WallConnection.SingleDoorWidth;
 					UGCLevel.UGCVector2 offset = openingStart - points[i];
 					openingStartT = offset.magnitude / wallLength;
 					offset = openingEnd - points[i];
@@ -1849,10 +1849,10 @@ public class LevelEditorRoom : MonoBehaviour
 				}
 				else if (doorType == UGCLevel.WallConnection.DoorType_Double || doorType == UGCLevel.WallConnection.DoorType_DoubleRedKey || doorType == UGCLevel.WallConnection.DoorType_DoubleBlueKey || doorType == UGCLevel.WallConnection.DoorType_DoubleYellowKey)
 				{
-					openingTop = openingBottom + 2.485f;
+					openingTop = openingBottom + UGCLevel.WallConnection.DoubleDoorHeight;
 					openingStart = wallCenter;
-					openingStart -= wallDirection * 2.56f * 0.5f;
-					openingEnd = openingStart + wallDirection * 2.56f;
+					openingStart -= wallDirection * UGCLevel.WallConnection.DoubleDoorWidth * 0.5f;
+					openingEnd = openingStart + wallDirection * UGCLevel.WallConnection.DoubleDoorWidth;
 					UGCLevel.UGCVector2 offset = openingStart - points[i];
 					openingStartT = offset.magnitude / wallLength;
 					offset = openingEnd - points[i];
