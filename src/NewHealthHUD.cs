@@ -85,11 +85,11 @@ public class NewHealthHUD : MonoBehaviour
 		{
 			currentMultiplier = multiplier;
 		}
-		background.sizeDelta = new Vector2(966f * multiplier, background.sizeDelta.y);
-		innerParent.sizeDelta = new Vector2(483f * multiplier, innerParent.sizeDelta.y);
-		inner.sizeDelta = new Vector2(966f * multiplier, inner.sizeDelta.y);
-		revealMask.sizeDelta = new Vector2(483f * multiplier, revealMask.sizeDelta.y);
-		reveal.sizeDelta = new Vector2(966f * multiplier, reveal.sizeDelta.y);
+		background.sizeDelta = new Vector2(DefaultHealthBarWidthDouble * multiplier, background.sizeDelta.y);
+		innerParent.sizeDelta = new Vector2(DefaultHealthBarWidth * multiplier, innerParent.sizeDelta.y);
+		inner.sizeDelta = new Vector2(DefaultHealthBarWidthDouble * multiplier, inner.sizeDelta.y);
+		revealMask.sizeDelta = new Vector2(DefaultHealthBarWidth * multiplier, revealMask.sizeDelta.y);
+		reveal.sizeDelta = new Vector2(DefaultHealthBarWidthDouble * multiplier, reveal.sizeDelta.y);
 	}
 
 	private void LateUpdate()
@@ -111,7 +111,7 @@ public class NewHealthHUD : MonoBehaviour
 		{
 			Vector2 barSize = innerParent.sizeDelta;
 			// Health is clamped to 0–1 and fills up to 483 × multiplier.
-			barSize.x = Mathf.Clamp01(currentHealth) * 483f * currentMultiplier;
+			barSize.x = Mathf.Clamp01(currentHealth) * DefaultHealthBarWidth * currentMultiplier;
 			innerParent.sizeDelta = barSize;
 			float oldHealth = previousHealth;
 			float revealWidth = revealMask.sizeDelta.x;
@@ -119,11 +119,11 @@ public class NewHealthHUD : MonoBehaviour
 			// drag it along; it stays pinned at full width.
 			reveal.SetParent(revealMask.parent, worldPositionStays: true);
 			revealMask.anchoredPosition = new Vector2(barSize.x, 0f);
-			reveal.anchoredPosition = new Vector2(483f * currentMultiplier, 0f);
+			reveal.anchoredPosition = new Vector2(DefaultHealthBarWidth * currentMultiplier, 0f);
 			reveal.SetParent(revealMask, worldPositionStays: true);
 			// The mask widens by the health lost this frame plus the red still shown, e.g. 0.8→0.6
 			// at multiplier 1 adds 96.6.
-			revealMask.sizeDelta = new Vector2((oldHealth - currentHealth) * 483f * currentMultiplier + revealWidth, revealMask.sizeDelta.y);
+			revealMask.sizeDelta = new Vector2((oldHealth - currentHealth) * DefaultHealthBarWidth * currentMultiplier + revealWidth, revealMask.sizeDelta.y);
 			// A resize clears the reveal instead of animating it.
 			if (sizeChanged)
 			{
