@@ -121,19 +121,19 @@ public class ResolutionDropdown : MonoBehaviour
 			// The ratio label is matched within ±0.03; anything else, such as 21:9, gets an empty
 			// label and the text ends with a trailing space.
 			float aspectRatio = (float)resolutions[i].width * 1f / ((float)resolutions[i].height * 1f);
-			if (Mathf.Abs(aspectRatio - 1.3333334f) < 0.03f)
+			if (Mathf.Abs(aspectRatio - RatioFloat4by3) < 0.03f)
 			{
 				aspectLabel = "4:3";
 			}
-			else if (Mathf.Abs(aspectRatio - 1.25f) < 0.03f)
+			else if (Mathf.Abs(aspectRatio - RatioFloat5by4) < 0.03f)
 			{
 				aspectLabel = "5:4";
 			}
-			else if (Mathf.Abs(aspectRatio - 1.6f) < 0.03f)
+			else if (Mathf.Abs(aspectRatio - RatioFloat16by10) < 0.03f)
 			{
 				aspectLabel = "16:10";
 			}
-			else if (Mathf.Abs(aspectRatio - 1.7777778f) < 0.03f)
+			else if (Mathf.Abs(aspectRatio - RatioFloat16by9) < 0.03f)
 			{
 				aspectLabel = "16:9";
 			}
