@@ -735,7 +735,7 @@ public class NetSceneManager : MonoBehaviour
 						TimeScaleManager.SetTimeScale(0f);
 						GameManager.LoadLevel(NetSceneManager.LevelWeAreLoading, true, NetSceneManager.LoadInfoArenaID, NetSceneManager.LoadInfoUGCID);
 					}
-					else if (NetSceneManager.TimeWaiting > 55f)
+					else if (NetSceneManager.TimeWaiting > NetSceneManager.MaxWaitTime)
 					{
 						Debug.LogWarning("Timed out waiting for clients to load level: " + NetSceneManager.LevelWeAreLoading + ". Disconnecting.");
 						NetSceneManager.LevelWeAreLoading = null;
@@ -834,7 +834,7 @@ public class NetSceneManager : MonoBehaviour
 						Debug.LogError("In level download state in loading, but no level is downloading. Disconnecting and returning to menu");
 						DebugManager.PopupError("Disconnected", "Failed to download level correctly");
 					}
-					if (this.loadState == NetSceneManager.LoadState.ClientDownloading && NetSceneManager.TimeWaiting > 55f)
+					if (this.loadState == NetSceneManager.LoadState.ClientDownloading && NetSceneManager.TimeWaiting > NetSceneManager.ClientMaxWaitTime)
 					{
 						Debug.LogWarning("Timed out waiting for level to download: " + NetSceneManager.LevelWeAreLoading + ". Disconnecting.");
 						NetSceneManager.LevelWeAreLoading = null;
@@ -891,7 +891,7 @@ public class NetSceneManager : MonoBehaviour
 							EntityManager.MainPlayer.SendPositionAsTeleport();
 						}
 					}
-					else if (NetSceneManager.TimeWaiting > 55f)
+					else if (NetSceneManager.TimeWaiting > NetSceneManager.ClientMaxWaitTime)
 					{
 						Debug.LogWarning("Timed out waiting for host to load: " + NetSceneManager.LevelWeAreLoading + ". Disconnecting.");
 						NetSceneManager.LevelWeAreLoading = null;
