@@ -455,8 +455,8 @@ public class EnemyNecromancer : EnemyBeneathMelee, MinionShieldable
             // The ratio eases in as a square over 2 seconds. With 1 second left, ratio = 0.5² =
             // 0.25, giving emission 6.25 and light 0.75.
             float ratio = Mathf.Pow(1f - timer * 0.5f, 2f);
-            staffGemMaterial.SetColor(shaderEmissionColour, staffStandardColour * (25f * ratio));
-            portalChargeLight.intensity = 3f * ratio;
+            staffGemMaterial.SetColor(shaderEmissionColour, staffStandardColour * (StaffPortalGlowMax * ratio));
+            portalChargeLight.intensity = StaffPortalLightIntensity * ratio;
 
             timer -= Time.deltaTime;
             yield return null;
@@ -488,7 +488,7 @@ public class EnemyNecromancer : EnemyBeneathMelee, MinionShieldable
         }
 
         //im here charging up!
-        staffGemMaterial.SetColor(shaderEmissionColour, staffStandardColour * (25f));
+        staffGemMaterial.SetColor(shaderEmissionColour, staffStandardColour * (StaffPortalGlowMax));
         CreatePortalShootEffects();
 
         if (singlePlayerOrHost) {
@@ -523,8 +523,8 @@ public class EnemyNecromancer : EnemyBeneathMelee, MinionShieldable
             // Fades out over 1 second as timer². With 0.5 seconds left the light is 3 × 0.25 =
             // 0.75.
             float ratio = Mathf.Pow(timer * 1f, 2f);
-            staffGemMaterial.SetColor(shaderEmissionColour, staffStandardColour * (25f * ratio));
-            portalChargeLight.intensity = 3f * ratio;
+            staffGemMaterial.SetColor(shaderEmissionColour, staffStandardColour * (StaffPortalGlowMax * ratio));
+            portalChargeLight.intensity = StaffPortalLightIntensity * ratio;
 
             timer -= Time.deltaTime;
             yield return null;
@@ -696,13 +696,13 @@ public class EnemyNecromancer : EnemyBeneathMelee, MinionShieldable
     public override void ClientPlaySound(byte[] data, int dataLength) {
         // The codes match the SoundIndex constants sent through SyncSound: 1 punch, 2 staff, 3
         // kick.
-        if (data[0] == 3) {
+        if (data[0] == SoundIndex_SoundMeleeKick) {
             JALVIRIOSoundManager.PlayOneShot(SoundMeleeKick, staffPoint.position, JALVIRIOSoundManager.SoundType.Effect);
         }
-        else if (data[0] == 1) {
+        else if (data[0] == SoundIndex_SoundMeleePunch) {
             JALVIRIOSoundManager.PlayOneShot(SoundMeleePunch, staffPoint.position, JALVIRIOSoundManager.SoundType.Effect);
         }
-        else if (data[0] == 2) {
+        else if (data[0] == SoundIndex_SoundMeleeStaff) {
             JALVIRIOSoundManager.PlayOneShot(SoundMeleeStaff, staffPoint.position, JALVIRIOSoundManager.SoundType.Effect);
         }
     }
@@ -783,8 +783,8 @@ public class EnemyNecromancer : EnemyBeneathMelee, MinionShieldable
                 float ratio = 1 - timer * (1/0.65f);
                 Color c = Color.LerpUnclamped(staffStandardColour, staffShootColour, ratio);
                 staffGemMaterial.SetColor(shaderColour, c);
-                staffGemMaterial.SetColor(shaderEmissionColour, c * (15f * ratio));
-                shootLight.intensity = 1.7f * Mathf.Pow(ratio, 2);
+                staffGemMaterial.SetColor(shaderEmissionColour, c * (StaffShootGlowMax * ratio));
+                shootLight.intensity = StaffShootLightIntensity * Mathf.Pow(ratio, 2);
 
                 timer -= Time.deltaTime;
                 yield return null;
@@ -797,9 +797,9 @@ public class EnemyNecromancer : EnemyBeneathMelee, MinionShieldable
                 yield break;
             }
 
-            shootLight.intensity = 1.7f;
+            shootLight.intensity = StaffShootLightIntensity;
             staffGemMaterial.SetColor(shaderColour, staffShootColour);
-            staffGemMaterial.SetColor(shaderEmissionColour, staffShootColour * 15f);
+            staffGemMaterial.SetColor(shaderEmissionColour, staffShootColour * StaffShootGlowMax);
 
 
             timer = 0.45f;
@@ -858,8 +858,8 @@ public class EnemyNecromancer : EnemyBeneathMelee, MinionShieldable
             while (timer > 0 && !isDead) {
                 Color c = Color.LerpUnclamped(staffStandardColour, staffShootColour, effectT);
                 staffGemMaterial.SetColor(shaderColour, c);
-                staffGemMaterial.SetColor(shaderEmissionColour, c * (15f * effectT));
-                shootLight.intensity = 1.7f * Mathf.Pow(effectT, 2);
+                staffGemMaterial.SetColor(shaderEmissionColour, c * (StaffShootGlowMax * effectT));
+                shootLight.intensity = StaffShootLightIntensity * Mathf.Pow(effectT, 2);
 
                 timer -= Time.deltaTime;
                 // effectT reaches 0 after 0.5 seconds, which is the same time the loop ends.
@@ -946,20 +946,20 @@ public class EnemyNecromancer : EnemyBeneathMelee, MinionShieldable
                 PlayAttackSound(3, true);
                 SetAnimationTrigger(AnimationStaffSlam, true);
                 JALVIRIOSoundManager.PlayOneShot(SoundMeleeStaff, staffPoint.position, JALVIRIOSoundManager.SoundType.Effect);
-                SyncSound(2);
+                SyncSound(SoundIndex_SoundMeleeStaff);
             } else if (staffHit) {
                 leftHandPunchWeapon.customHitSound = SoundKickHit;
                 PlayAttackSound(5, true);
                 SetAnimationTrigger(AnimationMelee1, true);
                 JALVIRIOSoundManager.PlayOneShot(SoundMeleeKick, transform.position, JALVIRIOSoundManager.SoundType.Effect);
-                SyncSound(3);
+                SyncSound(SoundIndex_SoundMeleeKick);
             }
             else {
                 leftHandPunchWeapon.customHitSound = SoundPunchHit;
                 PlayAttackSound(6, true);
                 SetAnimationTrigger(AnimationMelee2, true);
                 JALVIRIOSoundManager.PlayOneShot(SoundMeleePunch, transform.position, JALVIRIOSoundManager.SoundType.Effect);
-                SyncSound(1);
+                SyncSound(SoundIndex_SoundMeleePunch);
             }
 
             bool transitionedFromLocomotion = false;
