@@ -939,15 +939,15 @@ public class EnemyGiantMage : EnemyBeneathMelee, MinionShieldable
 	{
 		// These indexes match the SoundIndex constants sent through SyncSound. Index 1 plays
 		// nothing.
-		if (data[0] == 0)
+		if (data[0] == SoundIndex_SoundSlam)
 		{
 			JALVIRIOSoundManager.PlayOneShot(SoundSlam, staffPoint.position, JALVIRIOSoundManager.SoundType.Effect);
 		}
-		else if (data[0] == 2)
+		else if (data[0] == SoundIndex_SoundMeleePunch)
 		{
 			JALVIRIOSoundManager.PlayOneShot(SoundMeleePunch, staffPoint.position, JALVIRIOSoundManager.SoundType.Effect);
 		}
-		else if (data[0] == 3)
+		else if (data[0] == SoundIndex_SoundMeleeStaff)
 		{
 			JALVIRIOSoundManager.PlayOneShot(SoundMeleeStaff, staffPoint.position, JALVIRIOSoundManager.SoundType.Effect);
 		}

@@ -516,7 +516,7 @@ public class EnemyInterceptor : EnemyBeneathMelee
 
 	public override void ClientPlaySound(byte[] data, int dataLength)
 	{
-		if (data[0] == 3)
+		if (data[0] == SoundIndex_SoundInterceptorMeleePunch)
 		{
 			JALVIRIOSoundManager.PlayOneShot("InterceptorMeleePunch", base.transform.localPosition, JALVIRIOSoundManager.SoundType.Effect);
 		}
@@ -538,7 +538,7 @@ public class EnemyInterceptor : EnemyBeneathMelee
 			leftHandPunchWeapon.customHitSound = "InterceptorPunchHit";
 			PlayAttackSound(3, sync: true);
 			JALVIRIOSoundManager.PlayOneShot("InterceptorMeleePunch", base.transform.localPosition, JALVIRIOSoundManager.SoundType.Effect);
-			SyncSound(3);
+			SyncSound(SoundIndex_SoundInterceptorMeleePunch);
 			SetAnimationTrigger(AnimationMelee, true);
 			leftHandPunchWeapon.voxelWeapons = punchVoxelWeapons;
 		}
@@ -547,7 +547,7 @@ public class EnemyInterceptor : EnemyBeneathMelee
 			leftHandPunchWeapon.customHitSound = "InterceptorBiteHit";
 			PlayAttackSound(4, sync: true);
 			JALVIRIOSoundManager.PlayOneShot("InterceptorMeleePunch", base.transform.localPosition, JALVIRIOSoundManager.SoundType.Effect);
-			SyncSound(3);
+			SyncSound(SoundIndex_SoundInterceptorMeleePunch);
 			SetAnimationTrigger(AnimationBite, true);
 			leftHandPunchWeapon.voxelWeapons = rightHandVoxelWeapons;
 		}

@@ -668,7 +668,7 @@ public class EnemyLeaper : EnemyBeneathMelee
 	public override void ClientPlaySound(byte[] data, int dataLength)
 	{
 		// Index 2 matches SoundIndex_SoundLand.
-		if (data[0] == 2)
+		if (data[0] == SoundIndex_SoundLand)
 		{
 			JALVIRIOSoundManager.PlayOneShot("LeaperLeapLand", base.transform.position, JALVIRIOSoundManager.SoundType.Effect);
 		}

@@ -262,7 +262,7 @@ public class EnemyStatue : EnemyBeneathMelee
 						this.footPreStepSound.Stop(true);
 					}
 					this.moveSoundPlaying = false;
-					this.SyncSound(0);
+					this.SyncSound(SoundIndex_StopMoving);
 				}
 			}
 		}
@@ -288,7 +288,7 @@ public class EnemyStatue : EnemyBeneathMelee
 			this.moveSoundPlaying = true;
 			this.footPreStepSound = JALVIRIOSoundManager.PlayFootPreStepAudio(base.transform.position, JALVIRIOSoundManager.FootstepMoveState.Walk, this.thisSoundType, this.thisSubSoundType, true);
 			this.footPreStepTime = Time.time;
-			this.SyncSound(1);
+			this.SyncSound(SoundIndex_StartMoving);
 		}
 		else if (this.moveSoundPlaying && (!this.allowMovement || !this.allowAnimation || (this.Velocity.sqrMagnitude < 0.04f && this.forceMoveSoundTime <= 0f)))
 		{
@@ -298,7 +298,7 @@ public class EnemyStatue : EnemyBeneathMelee
 				this.footPreStepSound.Stop(true);
 			}
 			this.moveSoundPlaying = false;
-			this.SyncSound(0);
+			this.SyncSound(SoundIndex_StopMoving);
 		}
 		if (this.allowMovement && this.allowAnimation)
 		{
@@ -319,7 +319,7 @@ public class EnemyStatue : EnemyBeneathMelee
 	/// </summary>
 	public override void ClientPlaySound(byte[] data, int dataLength)
 	{
-		if (data[0] == 0)
+		if (data[0] == SoundIndex_StopMoving)
 		{
 			if (this.moveSoundPlaying)
 			{
@@ -332,7 +332,7 @@ public class EnemyStatue : EnemyBeneathMelee
 				return;
 			}
 		}
-		else if (data[0] == 1 && !this.moveSoundPlaying)
+		else if (data[0] == SoundIndex_StartMoving && !this.moveSoundPlaying)
 		{
 			this.soundMoving.Play();
 			this.moveSoundPlaying = true;

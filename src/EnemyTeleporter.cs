@@ -229,7 +229,7 @@ public class EnemyTeleporter : EnemyBeneathMelee
 		this.SetAnimationTrigger(EnemyTeleporter.AnimationTeleport, true);
 		EntityManager.CreateTeleporterExitEffect(this.GetTargetPosition(), Quaternion.Euler(0f, UnityEngine.Random.value * 360f, 0f), true);
 		JALVIRIOSoundManager.PlayOneShot(SoundLibrary.GetSound("TeleporterTeleportPrepare"), base.transform.position, base.transform, 1f, 3f, 80f, 1f, true, JALVIRIOSoundManager.SoundType.Effect, true, false, null, null, true, false, false, null);
-		this.SyncSound(1);
+		this.SyncSound(SoundIndex_SoundPrepare);
 		Vector3 newPosition;
 		if (!GameManager.IsArena)
 		{
@@ -535,12 +535,12 @@ public class EnemyTeleporter : EnemyBeneathMelee
 
 	public override void ClientPlaySound(byte[] data, int dataLength)
 	{
-		if (data[0] == 2)
+		if (data[0] == SoundIndex_SoundMeleeAttack)
 		{
 			JALVIRIOSoundManager.PlayOneShot("TeleporterMeleeAttack", base.transform.position, JALVIRIOSoundManager.SoundType.Effect);
 			return;
 		}
-		if (data[0] == 1)
+		if (data[0] == SoundIndex_SoundPrepare)
 		{
 			JALVIRIOSoundManager.PlayOneShot(SoundLibrary.GetSound("TeleporterTeleportPrepare"), base.transform.position, base.transform, 1f, 3f, 80f, 1f, true, JALVIRIOSoundManager.SoundType.Effect, true, false, null, null, true, false, false, null);
 		}
@@ -566,7 +566,7 @@ public class EnemyTeleporter : EnemyBeneathMelee
 			this.PlayAttackSound(4, true);
 			this.SetAnimationTrigger(EnemyTeleporter.AnimationMelee, true);
 			JALVIRIOSoundManager.PlayOneShot("TeleporterMeleeAttack", base.transform.position, JALVIRIOSoundManager.SoundType.Effect);
-			this.SyncSound(2);
+			this.SyncSound(SoundIndex_SoundMeleeAttack);
 			float extraAttackRange = 0f;
 			bool transitionedFromLocomotion = false;
 			float timeLeft = Enemy.MaxAttackDamageWaitTime;

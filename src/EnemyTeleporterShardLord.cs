@@ -311,7 +311,7 @@ public class EnemyTeleporterShardLord : EnemyBeneathMelee
 		SetAnimationTrigger(AnimationTeleport);
 		EntityManager.CreateTeleporterExitShardLordEffect(GetTargetPosition(), Quaternion.Euler(0f, Random.value * 360f, 0f));
 		JALVIRIOSoundManager.PlayOneShot(!shardLord ? SoundPrepare : SoundPrepareShardLord, base.transform.position);
-		SyncSound(4);
+		SyncSound(SoundIndex_SoundPrepareShardLord);
 		Vector3 selfPosition = base.transform.position;
 		// Seven destinations are picked and all seven show an entry effect, so the real
 		// destination cannot be told from the decoys by the effect alone.
@@ -634,11 +634,11 @@ public class EnemyTeleporterShardLord : EnemyBeneathMelee
 	/// </summary>
 	public override void ClientPlaySound(byte[] data, int dataLength)
 	{
-		if (data[0] == 5)
+		if (data[0] == SoundIndex_SoundMeleeAttackShardLord)
 		{
 			JALVIRIOSoundManager.PlayOneShot(SoundMeleeAttackShardLord, base.transform.position);
 		}
-		else if (data[0] == 4)
+		else if (data[0] == SoundIndex_SoundPrepareShardLord)
 		{
 			JALVIRIOSoundManager.PlayOneShot(SoundPrepareShardLord, base.transform.position);
 		}
@@ -672,7 +672,7 @@ public class EnemyTeleporterShardLord : EnemyBeneathMelee
 			PlayAttackSound(4, true);
 			SetAnimationTrigger(AnimationMelee);
 			JALVIRIOSoundManager.PlayOneShot(!shardLord ? SoundMeleeAttack : SoundMeleeAttackShardLord, base.transform.position);
-			SyncSound(5);
+			SyncSound(SoundIndex_SoundMeleeAttackShardLord);
 			float additionalAttackRange = 0f;
 			bool transitionedFromLocomotion = false;
 			float timer = MaxAttackDamageWaitTime;

@@ -106,7 +106,7 @@ public class EnemyTentacleRanged : EnemyBeneathMelee
 			{
 				currentState = EnemyTentacleRanged.State.Decend;
 				JALVIRIOSoundManager.PlayOneShotSimple(SoundLibrary.GetSound("TentacleRangedDescend"), base.transform.position, null);
-				SyncSound(0);
+				SyncSound(SoundIndex_SoundDescend);
 				currentStateTimeLimit = decentTime;
 				canMove = false;
 				chasePlayer = false;
@@ -156,7 +156,7 @@ public class EnemyTentacleRanged : EnemyBeneathMelee
 			{
 				currentState = EnemyTentacleRanged.State.Decend;
 				JALVIRIOSoundManager.PlayOneShotSimple(SoundLibrary.GetSound("TentacleRangedDescend"), base.transform.position, null);
-				SyncSound(0);
+				SyncSound(SoundIndex_SoundDescend);
 				currentStateTimeLimit = decentTime;
 				canMove = false;
 				chasePlayer = false;
@@ -188,7 +188,7 @@ public class EnemyTentacleRanged : EnemyBeneathMelee
 				{
 					currentState = EnemyTentacleRanged.State.Breach;
 					JALVIRIOSoundManager.PlayOneShotSimple(SoundLibrary.GetSound("TentacleRangedBreach"), base.transform.position, null);
-					SyncSound(1);
+					SyncSound(SoundIndex_SoundBreach);
 					currentStateTimeLimit = breachTime;
 					canMove = false;
 					chasePlayer = false;
@@ -275,11 +275,11 @@ public class EnemyTentacleRanged : EnemyBeneathMelee
 	public override void ClientPlaySound(byte[] data, int dataLength)
 	{
 		// Byte 0 selects the sound: 0 is descend, 1 is breach; any other value plays nothing.
-		if (data[0] == 0)
+		if (data[0] == SoundIndex_SoundDescend)
 		{
 			JALVIRIOSoundManager.PlayOneShotSimple(SoundLibrary.GetSound("TentacleRangedDescend"), base.transform.position, null);
 		}
-		else if (data[0] == 1)
+		else if (data[0] == SoundIndex_SoundBreach)
 		{
 			JALVIRIOSoundManager.PlayOneShotSimple(SoundLibrary.GetSound("TentacleRangedBreach"), base.transform.position, null);
 		}
