@@ -23,14 +23,14 @@ public class BeneathLevel : MonoBehaviour
 			// Bounds are stored as [minX, maxX, minZ, maxZ]. The minimums start at the grid size
 			// and the maximums at 0, so the first tile written replaces them.
 			this.levelMinMax[i] = new int[4];
-			this.levelMinMax[i][0] = 1023;
-			this.levelMinMax[i][2] = 1023;
+			this.levelMinMax[i][0] = BeneathLevel.GridX;
+			this.levelMinMax[i][2] = BeneathLevel.GridZ;
 		}
 		for (int j = 0; j < numLevels; j++)
 		{
-			for (int k = 0; k < 1023; k++)
+			for (int k = 0; k < BeneathLevel.GridX; k++)
 			{
-				for (int l = 0; l < 1023; l++)
+				for (int l = 0; l < BeneathLevel.GridZ; l++)
 				{
 					BeneathLevel.tileTypes[j][k, l] = Module.TileType.Blank;
 				}
@@ -136,9 +136,9 @@ public class BeneathLevel : MonoBehaviour
 	/// </summary>
 	public void ChangeTileType(Module.TileType from, Module.TileType to)
 	{
-		for (int i = 0; i < 1023; i++)
+		for (int i = 0; i < BeneathLevel.GridX; i++)
 		{
-			for (int j = 0; j < 1023; j++)
+			for (int j = 0; j < BeneathLevel.GridZ; j++)
 			{
 				for (int k = 0; k < this.numLevels; k++)
 				{
@@ -157,9 +157,9 @@ public class BeneathLevel : MonoBehaviour
 	/// </summary>
 	public void SetLevelEdges()
 	{
-		for (int i = 0; i < 1023; i++)
+		for (int i = 0; i < BeneathLevel.GridX; i++)
 		{
-			for (int j = 0; j < 1023; j++)
+			for (int j = 0; j < BeneathLevel.GridZ; j++)
 			{
 				if (i <= 1 || i >= 1021 || j <= 1 || j >= 1021)
 				{
@@ -214,7 +214,7 @@ public class BeneathLevel : MonoBehaviour
 						this.WorldToGridPoint(transform.position + new Vector3(offsetX, 0f, offsetZ), ref gridPoint);
 						// Footprint cells that fall off the grid are skipped, but tileIndex still
 						// advances so the tile index stays aligned.
-						if (gridPoint[0] >= 0 && gridPoint[1] >= 0 && 1023 > gridPoint[0] && 1023 > gridPoint[1])
+						if (gridPoint[0] >= 0 && gridPoint[1] >= 0 && BeneathLevel.GridX > gridPoint[0] && BeneathLevel.GridZ > gridPoint[1])
 						{
 							Module.TileType tileType = room.TileTypesForLevel(i)[tileOffset + tileIndex];
 							Module.TileType gridTileType = BeneathLevel.tileTypes[gridLevel][gridPoint[0], gridPoint[1]];
@@ -422,8 +422,8 @@ public class BeneathLevel : MonoBehaviour
 	/// </summary>
 	public int[] WorldToGridPoint(Vector3 worldPosition)
 	{
-		worldPosition.x += 2555f;
-		worldPosition.z += 2555f;
+		worldPosition.x += BeneathLevel.gridXCenterOffset;
+		worldPosition.z += BeneathLevel.gridZCenterOffset;
 		return new int[]
 		{
 			Mathf.FloorToInt(worldPosition.x * 0.2f),
@@ -436,8 +436,8 @@ public class BeneathLevel : MonoBehaviour
 	/// </summary>
 	public void WorldToGridPoint(Vector3 worldPosition, ref int[] gridPoint)
 	{
-		worldPosition.x += 2555f;
-		worldPosition.z += 2555f;
+		worldPosition.x += BeneathLevel.gridXCenterOffset;
+		worldPosition.z += BeneathLevel.gridZCenterOffset;
 		gridPoint[0] = Mathf.FloorToInt(worldPosition.x * 0.2f);
 		gridPoint[1] = Mathf.FloorToInt(worldPosition.z * 0.2f);
 	}
@@ -448,7 +448,7 @@ public class BeneathLevel : MonoBehaviour
 	/// </summary>
 	public Vector3 GridToWorldPoint(int x, int z, int level = 0)
 	{
-		return new Vector3((float)x * 5f - 2555f, (float)level * BeneathLevel.LevelHeight, (float)z * 5f - 2555f);
+		return new Vector3((float)x * 5f - BeneathLevel.gridXCenterOffset, (float)level * BeneathLevel.LevelHeight, (float)z * 5f - BeneathLevel.gridZCenterOffset);
 	}
 
 	public void SetNoVolumetricFog()
@@ -745,8 +745,8 @@ public class BeneathLevel : MonoBehaviour
 
 	public static Module.TileType[][,] tileTypes = new Module.TileType[][,]
 	{
-		new Module.TileType[1023, 1023],
-		new Module.TileType[1023, 1023]
+		new Module.TileType[BeneathLevel.GridX, BeneathLevel.GridZ],
+		new Module.TileType[BeneathLevel.GridX, BeneathLevel.GridZ]
 	};
 
 	public int[][] levelMinMax;
