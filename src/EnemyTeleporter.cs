@@ -17,7 +17,7 @@ public class EnemyTeleporter : EnemyBeneathMelee
 		this.chasePlayer = false;
 		this.avoidPlayer = true;
 		this.canMoveWhileStopped = true;
-		this.timeUntilCanAttack = 3f;
+		this.timeUntilCanAttack = MinTimeBetweenMeleeAttacks;
 		this.thisAnimator = this.beAnimator;
 		this.hasAnimator = (this.thisAnimator != null);
 		this.forceAlwaysAnimate = true;
@@ -104,7 +104,7 @@ public class EnemyTeleporter : EnemyBeneathMelee
 			// Range is 25 only while the shot cooldown has run out and the target is not in a
 			// shop; otherwise it is 3, so the enemy only attacks when it is close enough to
 			// strike.
-			this.attackRange = ((!this.target.IsInShop() && this.timeUntilAbleToShoot <= 0f) ? 25f : 3f);
+			this.attackRange = ((!this.target.IsInShop() && this.timeUntilAbleToShoot <= 0f) ? AttackRangeRanged : AttackRangeMelee);
 			inAttackRange = (this.distanceToTarget < this.attackRange);
 		}
 		// Flying and attack mode changed this frame, so clients get the new bitmask; teleporting
@@ -161,9 +161,9 @@ public class EnemyTeleporter : EnemyBeneathMelee
 		{
 			// Every teleport resets all three timers: attacks wait 3 seconds, and both shooting
 			// and the next teleport wait 14.
-			this.timeUntilCanAttack = 3f;
+			this.timeUntilCanAttack = MinTimeBetweenMeleeAttacks;
 			this.timeUntilAbleToShoot = 14f;
-			this.timeUntilAbleToTeleport = 14f;
+			this.timeUntilAbleToTeleport = MinTimeBetweenTeleports;
 			base.StartCoroutine(this.TeleportRoutine());
 		}
 	}
@@ -553,9 +553,9 @@ public class EnemyTeleporter : EnemyBeneathMelee
 		this.waitingForAttackDamage = true;
 		// Melee is used when the target is within 3 units or inside a shop; in shops the ranged
 		// shot is never chosen. Clients without host authority always take the ranged branch.
-		if (((this.target != null && this.target.IsInShop()) || this.distanceToTarget <= 3f) && !NetworkManager.IsMultiplayerAndNotHost)
+		if (((this.target != null && this.target.IsInShop()) || this.distanceToTarget <= AttackRangeMelee) && !NetworkManager.IsMultiplayerAndNotHost)
 		{
-			this.timeUntilCanAttack = 3f;
+			this.timeUntilCanAttack = MinTimeBetweenMeleeAttacks;
 			float hitDamage = 0f;
 			if (this.leftHandPunchWeapon)
 			{
@@ -635,7 +635,7 @@ public class EnemyTeleporter : EnemyBeneathMelee
 			}
 			// The ranged branch resets the shot timer to 12 but leaves timeUntilCanAttack as it
 			// was.
-			this.timeUntilAbleToShoot = 12f;
+			this.timeUntilAbleToShoot = MinTimeBetweenShots;
 			float rangedWaitTime = 0.7f;
 			this.PlayAttackSound(3, false);
 			if (this.hasAnimator && this.thisAnimator)
