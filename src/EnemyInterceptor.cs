@@ -236,15 +236,15 @@ public class EnemyInterceptor : EnemyBeneathMelee
 			if (currentState == State.Moving && target != null)
 			{
 				float remainingDistance = RemainingPathDistance();
-				if (remainingDistance < 6f)
+				if (remainingDistance < SlowSpeedRange)
 				{
-					speedMod = 1f;
+					speedMod = SlowSpeedMod;
 				}
 				else
 				{
 					// Speed ramps from 1x at 6 units of path left to 2x at 21 units or more. For
 					// example, 13.5 units gives (13.5-6)/15 = 0.5, which is a 1.5x speed modifier.
-					speedMod = Mathf.LerpUnclamped(1f, 2f, Mathf.Clamp01((remainingDistance - 6f) / 15f));
+					speedMod = Mathf.LerpUnclamped(SlowSpeedMod, FastSpeedMod, Mathf.Clamp01((remainingDistance - SlowSpeedRange) / FastSpeedRange));
 				}
 			}
 		}
