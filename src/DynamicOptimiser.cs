@@ -188,13 +188,13 @@ public class DynamicOptimiser : MonoBehaviour
 			currentCapturePeriod += TimeScaleManager.UnscaledUnPausedDeltaTime;
 			numFramesInPeriod++;
 			// Periods are 6 seconds, so 126 frames means 21 fps and 324 frames means 54 fps.
-			if (currentCapturePeriod > 6f)
+			if (currentCapturePeriod > CapturePeriodLength)
 			{
 				CapturePeriods++;
 				// The first period is a warm-up and never triggers anything.
-				if (CapturePeriods > 1)
+				if (CapturePeriods > NumCapturePeriodsToIgnore)
 				{
-					if (numFramesInPeriod < 126)
+					if (numFramesInPeriod < MinDesiredFramesInPeriod)
 					{
 						bool stageApplied;
 						// Advances past stages that change nothing until one applies, so each slow
@@ -219,13 +219,13 @@ public class DynamicOptimiser : MonoBehaviour
 						}
 						while (!stageApplied);
 					}
-					else if (GraphicsManager.UseDynamicOptimiserFirstTime && numFramesInPeriod >= 324 && EntityManager.EveryoneIsAngry)
+					else if (GraphicsManager.UseDynamicOptimiserFirstTime && numFramesInPeriod >= MinFastFramesInPeriod && EntityManager.EveryoneIsAngry)
 					{
 						// The counter is never reset, so the 5 fast periods need not be
 						// consecutive. After them the first-time flag is cleared and optimisation
 						// switched off.
 						numCapturePeriodsOverFastTime++;
-						if (numCapturePeriodsOverFastTime >= 5)
+						if (numCapturePeriodsOverFastTime >= NumFastPeriodsBeforeFirstTimeDisable)
 						{
 							GraphicsManager.SetDynamicOptimisationFirstTime(firstTime: false);
 							if (GraphicsManager.UseDynamicOptimiser)
