@@ -101,7 +101,7 @@ public class EnemyKnockedDownImpacter : MonoBehaviour
 			{
 				sqrmag = thisRigidbody.velocity.sqrMagnitude;
 			}
-			if (sqrmag > 36f && sqrmag < 2500f)
+			if (sqrmag > minVelocityForKnockdownSqr && sqrmag < maxVelocityForKnockdownSqr)
 			{
 				if ((bool)collider.attachedRigidbody)
 				{
@@ -111,7 +111,7 @@ public class EnemyKnockedDownImpacter : MonoBehaviour
 						hitEnemy.Knockdown(thisRigidbody.velocity * 10f, contact.point);
 					}
 				}
-				else if (sqrmag > 64f && (!GameManager.IsUGC || LevelEditorPlay.Instance == null || LevelEditorPlay.Instance.ugcLevel.GameModeEnemyFallDamage) && LayerManager.IsStaticLayer(layer))
+				else if (sqrmag > minVelocityForDamageSqr && (!GameManager.IsUGC || LevelEditorPlay.Instance == null || LevelEditorPlay.Instance.ugcLevel.GameModeEnemyFallDamage) && LayerManager.IsStaticLayer(layer))
 				{
 					// Fall damage is limited to once per second per enemy, shared across all its
 					// body parts.
@@ -122,10 +122,10 @@ public class EnemyKnockedDownImpacter : MonoBehaviour
 						// Speed damage goes from 0.1 at 8 m/s to 0.7 at about 20 m/s (squared
 						// value 400). Falls longer than 2 seconds add another 0.1 to 0.7, capped
 						// at 6 seconds of falling, for a maximum total of 1.4.
-						float fallDamage = PrideTor.Lerp(0.1f, 0.7f, Mathf.Clamp01((sqrmag - 64f) / 336f));
-						if (fallTimeWithoutImpact > 2f)
+						float fallDamage = PrideTor.Lerp(minVelocityDamage, maxVelocityDamage, Mathf.Clamp01((sqrmag - minVelocityForDamageSqr) / velocityForDamageSqrRange));
+						if (fallTimeWithoutImpact > minFallTimeForDamage)
 						{
-							fallDamage += PrideTor.Lerp(0.1f, 0.7f, Mathf.Clamp01((fallTimeWithoutImpact - 2f) / 4f));
+							fallDamage += PrideTor.Lerp(minFallTimeDamage, maxFallTimeDamage, Mathf.Clamp01((fallTimeWithoutImpact - minFallTimeForDamage) / fallTimeForDamageRange));
 						}
 						if (bodyPart.blood)
 						{
@@ -142,13 +142,13 @@ public class EnemyKnockedDownImpacter : MonoBehaviour
 						enemy.Damage(fallDamage * enemy.damageMultiplierFromKOCollisions, point, base.transform.InverseTransformDirection(normal), PrideTor.Vector3Zero, null, doHurtSound: true, forceHurtWeakSound: false, forceHurtStrongSound: false);
 						// The gib threshold is picked at random between 10 and 13.7 m/s so that
 						// the same impact does not always gib the part.
-						if (num2 == 0 && enemy.IsDeadOrWillDie() && sqrmag > Random.Range(100f, 187.69f))
+						if (num2 == 0 && enemy.IsDeadOrWillDie() && sqrmag > Random.Range(minVelocityForExplodeSqrMin, minVelocityForExplodeSqrMax))
 						{
 							bodyPart.Explode(200f, 500f, point);
 						}
 						enemy.lastRagdollCollisionDamageTime = Time.time;
 					}
-					else if (sqrmag > Random.Range(110.25f, 196f) && (bool)bodyPart && enemy.IsDeadOrWillDie())
+					else if (sqrmag > Random.Range(minVelocityForDeadExplodeSqrMin, minVelocityForDeadExplodeSqrMax) && (bool)bodyPart && enemy.IsDeadOrWillDie())
 					{
 						Vector3 point = contact.point;
 						bodyPart.Explode(200f, 500f, point);
