@@ -244,7 +244,7 @@ public class EndlessArena : MonoBehaviour
 		GameManager.IsEndlessArena = true;
 		Beneath.Gold = 0;
 		cleanupVisual.gameObject.SetActive(value: false);
-		nextWeaponTime = UnityEngine.Random.Range(8f, 12f);
+		nextWeaponTime = UnityEngine.Random.Range(WeaponFrequencyMin, WeaponFrequencyMax);
 		for (int i = 0; i < batches.Length; i++)
 		{
 			if (batches[i].onlyOnLowConsoles)
@@ -453,7 +453,7 @@ public class EndlessArena : MonoBehaviour
 		// during the countdown and after death.
 		if (nextRainChangeTime < Time.time)
 		{
-			nextRainChangeTime = Time.time + UnityEngine.Random.Range(25f, 60f);
+			nextRainChangeTime = Time.time + UnityEngine.Random.Range(RainTimeMin, RainTimeMax);
 			// 1-(1-u)^2 leans toward high values; scaling by 1.4 and subtracting 0.2, then
 			// clamping, gives a floor of 0 for roughly the lowest 7 percent of rolls and a cap of
 			// 1 for the highest.
@@ -719,7 +719,7 @@ public class EndlessArena : MonoBehaviour
 	private void AddWeapon()
 	{
 		// The timer is rescheduled whether or not a weapon actually drops.
-		nextWeaponTime = age + UnityEngine.Random.Range(8f, 12f);
+		nextWeaponTime = age + UnityEngine.Random.Range(WeaponFrequencyMin, WeaponFrequencyMax);
 		int freeWeaponCount = 0;
 		Weapon[] sceneWeapons = UnityEngine.Object.FindObjectsOfType<Weapon>();
 		foreach (Weapon weapon in sceneWeapons)
@@ -947,9 +947,9 @@ public class EndlessArena : MonoBehaviour
 	{
 		// Splits seconds into h:mm:ss and leaves out hours when there are none; for example, 3725
 		// s gives "1:02:05" and 65 s gives "01:05".
-		int hours = Mathf.FloorToInt(GameManager.LevelTimeInCombat * 0.00027777778f);
-		int minutes = Mathf.FloorToInt((GameManager.LevelTimeInCombat - (float)hours * 3600f) * (60f / 3600f));
-		int seconds = Mathf.FloorToInt(GameManager.LevelTimeInCombat - (float)hours * 3600f - (float)minutes * 60f);
+		int hours = Mathf.FloorToInt(GameManager.LevelTimeInCombat * SecondsToHours);
+		int minutes = Mathf.FloorToInt((GameManager.LevelTimeInCombat - (float)hours * HoursToSeconds) * (60f / 3600f));
+		int seconds = Mathf.FloorToInt(GameManager.LevelTimeInCombat - (float)hours * HoursToSeconds - (float)minutes * 60f);
 		timeString.Clear();
 		if (hours > 0)
 		{
@@ -1048,7 +1048,7 @@ public class EndlessArena : MonoBehaviour
 	public void FullBigCrowdReaction()
 	{
 		// Calls made within 7 s of the last big reaction are ignored.
-		if (Time.realtimeSinceStartup - 7f <= bigCheerTime)
+		if (Time.realtimeSinceStartup - MinBigCheerTime <= bigCheerTime)
 		{
 			return;
 		}
