@@ -56,7 +56,7 @@ public class DisplayAnimatedImage : MonoBehaviour
 
 	private bool whiteNoise = true;
 
-	private static Vector2 AtlasTextureScale = new Vector2(0.125f, 0.125f);
+	private static Vector2 AtlasTextureScale = new Vector2(TextureScaleXRecip, TextureScaleYRecip);
 
 	private Material materialInstance;
 
@@ -177,19 +177,19 @@ public class DisplayAnimatedImage : MonoBehaviour
 								// 64-frame clip: 400 gives 4 seconds, or 0.0625 seconds per frame.
 								float updateRate = 0.015625f * (result * 0.01f);
 								float t = updateRate;
-								for (int i = 0; i < 64; i++)
+								for (int i = 0; i < NumImages; i++)
 								{
 									while (t > 0f)
 									{
 										t -= Time.deltaTime;
 										yield return null;
 									}
-									int column = i % 8;
-									int row = Mathf.FloorToInt((float)(i / 8));
-									imageOffset.x = (float)column * 0.125f;
+									int column = i % NumImagesX;
+									int row = Mathf.FloorToInt((float)(i / NumImagesX));
+									imageOffset.x = (float)column * TextureScaleXRecip;
 									// Row 0 is the top of the sheet, so Y counts down from the
 									// top: frame 9 sits at offset (0.125, 0.75).
-									imageOffset.y = 1f - (float)row * 0.125f - 0.125f;
+									imageOffset.y = 1f - (float)row * TextureScaleYRecip - TextureScaleYRecip;
 									materialInstance.mainTextureOffset = imageOffset;
 									// Leftover negative time is carried into the next frame so the
 									// clip keeps its overall pace.
@@ -226,7 +226,7 @@ public class DisplayAnimatedImage : MonoBehaviour
 	{
 		Vector2 imageOffset = default(Vector2);
 		float whiteNoiseT = 0f;
-		whiteNoiseTargetAlpha = Random.Range(0.01f, 0.15f);
+		whiteNoiseTargetAlpha = Random.Range(WhiteNoiseFadeMin, WhiteNoiseFadeMax);
 		while (base.enabled)
 		{
 			if (whiteNoise)
@@ -244,7 +244,7 @@ public class DisplayAnimatedImage : MonoBehaviour
 					if (whiteNoiseColour.a >= whiteNoiseTargetAlpha)
 					{
 						whiteNoiseColour.a = whiteNoiseTargetAlpha;
-						whiteNoiseTargetAlpha = Random.Range(0.01f, 0.15f);
+						whiteNoiseTargetAlpha = Random.Range(WhiteNoiseFadeMin, WhiteNoiseFadeMax);
 					}
 				}
 				else if (whiteNoiseColour.a >= whiteNoiseTargetAlpha)
@@ -253,7 +253,7 @@ public class DisplayAnimatedImage : MonoBehaviour
 					if (whiteNoiseColour.a <= whiteNoiseTargetAlpha)
 					{
 						whiteNoiseColour.a = whiteNoiseTargetAlpha;
-						whiteNoiseTargetAlpha = Random.Range(0.01f, 0.15f);
+						whiteNoiseTargetAlpha = Random.Range(WhiteNoiseFadeMin, WhiteNoiseFadeMax);
 					}
 				}
 				whiteNoiseMaterialInstance.color = whiteNoiseColour;
