@@ -138,28 +138,28 @@ public class BeneathIntensityEnemyTrigger : MonoBehaviour
 		intensity = 0f;
 		// Beyond 70 units on the ground plane the enemy is dropped; beyond 60 or 10 vertically it
 		// stays but adds nothing.
-		if (distanceXZSqr > 4900f)
+		if (distanceXZSqr > xzRangeRemoveRangeSqr)
 		{
 			return false;
 		}
-		if (dy > 10f || distanceXZSqr > 3600f)
+		if (dy > yRange || distanceXZSqr > xzRangeFarSqr)
 		{
 			return true;
 		}
 		float pointDistanceFromListener = this.SoundOcclusionListenerInstance.GetPointDistanceFromListener(enemyPosition);
-		if (pointDistanceFromListener < 25f)
+		if (pointDistanceFromListener < xzRangeClose)
 		{
 			intensity = 1f;
 		}
-		else if (pointDistanceFromListener > 60f)
+		else if (pointDistanceFromListener > xzRangeFar)
 		{
-			intensity = 0.5f;
+			intensity = intensityScaleFar;
 		}
 		else
 		{
 			// Between 25 and 60 units from the listener the weight falls from 1 to 0.5, e.g. 42.5
 			// units gives 0.75.
-			intensity = PrideTor.Lerp(0.5f, 1f, PrideTor.InverseLerp(60f, 25f, pointDistanceFromListener));
+			intensity = PrideTor.Lerp(intensityScaleFar, 1f, PrideTor.InverseLerp(xzRangeFar, xzRangeClose, pointDistanceFromListener));
 		}
 		return true;
 	}
