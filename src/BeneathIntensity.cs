@@ -115,7 +115,7 @@ public class BeneathIntensity : MonoBehaviour
 				// deathStateWait starts at 1, so the first time the death state takes about 0.5 s
 				// to arrive rather than 1.5 s.
 				this.deathStateWait += Time.deltaTime;
-				if (this.deathStateWait > 1.5f)
+				if (this.deathStateWait > DeathStateDelay)
 				{
 					PTTRMusicManager.SetState(PTTRMusicManager.State.Death);
 				}
@@ -240,7 +240,7 @@ public class BeneathIntensity : MonoBehaviour
 				if (PTTRMusicManager.GetCurrentState() != PTTRMusicManager.State.Death)
 				{
 					this.deathStateWait += Time.deltaTime;
-					if (this.deathStateWait > 1.5f)
+					if (this.deathStateWait > DeathStateDelay)
 					{
 						PTTRMusicManager.SetState(PTTRMusicManager.State.Death);
 					}
