@@ -852,13 +852,13 @@ public class BeneathDeathUI : MonoBehaviour
 			// Icons sit edge to edge while their total width fits in 1300 units. Beyond that the
 			// row is clamped to 1300 and spaced evenly, so icons overlap. For example, 20 icons of
 			// 100 each give a 2000 total, and the step becomes (1300 - 100) / 19, about 63.2.
-			if (totalWidth <= 1300f)
+			if (totalWidth <= maxKillFeedSize)
 			{
 				feedWidth = totalWidth;
 			}
 			else
 			{
-				feedWidth = 1300f;
+				feedWidth = maxKillFeedSize;
 				// This only runs when the total exceeds 1300, which needs at least two icons of at
 				// most 1300 each, so numKills - 1 is never zero here.
 				offset = (feedWidth - lastWidth) / (float)(numKills - 1);
