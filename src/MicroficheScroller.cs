@@ -116,12 +116,12 @@ public class MicroficheScroller : MonoBehaviour
 				}
 			}
 		}
-		else if (isScrolling && !stopScroll && scrollSpeed < 10f)
+		else if (isScrolling && !stopScroll && scrollSpeed < FullScrollSpeed)
 		{
 			scrollSpeed += scrollSpeedChangeSpeed * Time.deltaTime;
-			if (scrollSpeed > 10f)
+			if (scrollSpeed > FullScrollSpeed)
 			{
-				scrollSpeed = 10f;
+				scrollSpeed = FullScrollSpeed;
 			}
 		}
 		else if (stopScroll)
@@ -129,7 +129,7 @@ public class MicroficheScroller : MonoBehaviour
 			scrollSpeed -= scrollSpeedChangeSpeed * Time.deltaTime;
 			if (changingDirectionA)
 			{
-				if (scrollSpeed < 0.3f)
+				if (scrollSpeed < StopScrollSpeed)
 				{
 					changingDirectionA = false;
 					changingDirectionB = true;
@@ -175,22 +175,22 @@ public class MicroficheScroller : MonoBehaviour
 				// Each full frame of 2.01 travelled rotates the three images and resets the
 				// offset, so the strip looks endless; the while handles frames longer than one
 				// image.
-				while (scrollPos.y < -2.01f)
+				while (scrollPos.y < -SingleFrameHeight)
 				{
-					scrollPos.y += 2.01f;
+					scrollPos.y += SingleFrameHeight;
 					ShiftImagesDown();
 					// Once the scroll time has run out at full speed, the next frame boundary
 					// starts the stop sequence.
-					if (!scroll && scrollSpeed >= 10f)
+					if (!scroll && scrollSpeed >= FullScrollSpeed)
 					{
 						reachedStopPoint = true;
 					}
 				}
-				while (scrollPos.y > 2.01f)
+				while (scrollPos.y > SingleFrameHeight)
 				{
-					scrollPos.y -= 2.01f;
+					scrollPos.y -= SingleFrameHeight;
 					ShiftImagesUp();
-					if (!scroll && scrollSpeed >= 10f)
+					if (!scroll && scrollSpeed >= FullScrollSpeed)
 					{
 						reachedStopPoint = true;
 					}
@@ -233,8 +233,8 @@ public class MicroficheScroller : MonoBehaviour
 			}
 			// Sign follows scrollUp so the knob/reel animation plays backwards when scrolling
 			// down.
-			thisAnimation["Take 001"].speed = (float)((!scrollUp) ? (-1) : 1) * scrollSpeed * 0.1f * 3f;
-			audioScrollLoop.volume = scrollSpeed * 0.1f * 0.3f;
+			thisAnimation["Take 001"].speed = (float)((!scrollUp) ? (-1) : 1) * scrollSpeed * FullScrollSpeedRecip * AnimationSpeed;
+			audioScrollLoop.volume = scrollSpeed * FullScrollSpeedRecip * ScrollAudioVolume;
 			modifiersGroup.alpha = 0f;
 		}
 		else
@@ -291,11 +291,11 @@ public class MicroficheScroller : MonoBehaviour
 		}
 		if (scrollUp && dirCount > -1)
 		{
-			this.scrollTime = Mathf.Min(this.scrollTime + scrollTime, 4f);
+			this.scrollTime = Mathf.Min(this.scrollTime + scrollTime, MaxScrollTime);
 		}
 		else if (!scrollUp && dirCount < 1)
 		{
-			this.scrollTime = Mathf.Min(this.scrollTime + scrollTime, 4f);
+			this.scrollTime = Mathf.Min(this.scrollTime + scrollTime, MaxScrollTime);
 		}
 		dirCount += ((!scrollUp) ? (-1) : 1);
 		scroll = true;
@@ -308,8 +308,8 @@ public class MicroficheScroller : MonoBehaviour
 		this.scrollUp = scrollUp;
 		// Unity's float Random.Range accepts min above max, so this still yields a value between
 		// 17.5 and 22.5.
-		scrollSpeedChangeSpeed = Random.Range(22.5f, 17.5f);
-		slowScrollSpeed = Random.Range(0.8f, 1f);
+		scrollSpeedChangeSpeed = Random.Range(ScrollSpeedChangeSpeedMin, ScrollSpeedChangeSpeedMax);
+		slowScrollSpeed = Random.Range(SlowScrollSpeedMin, SlowScrollSpeedMax);
 		StartCoroutine(ZoomRoutineOne());
 	}
 
@@ -325,7 +325,7 @@ public class MicroficheScroller : MonoBehaviour
 		float t = Random.Range(0.1f, 0.4f);
 		float tR = 1f / t;
 		Vector3 from = scroller.localScale;
-		Vector3 to = Vector3.one * Mathf.Lerp(1f, 1.07f, Random.value);
+		Vector3 to = Vector3.one * Mathf.Lerp(ZoomMin, ZoomMax, Random.value);
 		while (t > 0f)
 		{
 			if (c != zoomRoutineCount)
@@ -365,7 +365,7 @@ public class MicroficheScroller : MonoBehaviour
 			float t = Random.Range(0.1f, 0.4f);
 			float tR = 1f / t;
 			Vector3 from = scroller.localScale;
-			Vector3 to = Vector3.one * Mathf.Lerp(1f, 1.07f, Random.value);
+			Vector3 to = Vector3.one * Mathf.Lerp(ZoomMin, ZoomMax, Random.value);
 			float rotateAmount = Mathf.Sign(to.x - from.x) * Random.Range(5f, 30f);
 			// The last zoom always returns to scale 1, though the knob turn direction was picked
 			// from the random target.
