@@ -191,11 +191,11 @@ public class EnemyTeleporterShardLord : EnemyBeneathMelee
 			bool canShoot = !target.IsInShop() && timeUntilAbleToShoot <= 0f;
 			if (canShoot)
 			{
-				attackRange = 25f;
+				attackRange = AttackRangeRanged;
 			}
 			else
 			{
-				attackRange = 3f;
+				attackRange = AttackRangeMelee;
 			}
 			result = this.distanceToTarget < attackRange;
 		}
@@ -652,7 +652,7 @@ public class EnemyTeleporterShardLord : EnemyBeneathMelee
 		float attackDamageAmount;
 		// Melee runs when within 3 units or the target is in a shop; non-host clients always take
 		// the ranged path.
-		if ((target.IsInShop() || distanceToTarget <= 3f) && !NetworkManager.IsMultiplayerAndNotHost)
+		if ((target.IsInShop() || distanceToTarget <= AttackRangeMelee) && !NetworkManager.IsMultiplayerAndNotHost)
 		{
 			if (fake)
 			{
