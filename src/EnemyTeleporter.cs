@@ -162,7 +162,7 @@ public class EnemyTeleporter : EnemyBeneathMelee
 			// Every teleport resets all three timers: attacks wait 3 seconds, and both shooting
 			// and the next teleport wait 14.
 			this.timeUntilCanAttack = MinTimeBetweenMeleeAttacks;
-			this.timeUntilAbleToShoot = 14f;
+			this.timeUntilAbleToShoot = MinTimeBetweenTeleports;
 			this.timeUntilAbleToTeleport = MinTimeBetweenTeleports;
 			base.StartCoroutine(this.TeleportRoutine());
 		}
