@@ -266,7 +266,7 @@ public class EnemyGiantMage : EnemyBeneathMelee, MinionShieldable
 				// Attack range follows the most ready attack: 25 (AttackRangeRanged) when a shot
 				// is ready, else 10 (AttackRangeSlam) when a slam is ready, else 5
 				// (AttackRangeMelee). The literals must stay in step with those constants.
-				attackRange = timeUntilAbleToShoot <= 0f ? 25f : (timeUntilAbleToSlam <= 0f ? 10f : 5f);
+				attackRange = timeUntilAbleToShoot <= 0f ? AttackRangeRanged : (timeUntilAbleToSlam <= 0f ? AttackRangeSlam : AttackRangeMelee);
 
 				outReturn = distanceToTarget < attackRange;
 			}
