@@ -255,8 +255,8 @@ public class EnemyHydra : EnemyBeneathMelee
 			// fire attack needs all three.
 			bool hasAnyHead = allHeadsIntact || hasHead1 || hasHead2 || hasHead3;
 			float targetDistance = PrideTor.Distance(GetTargetPosition(), target.GetTargetPosition());
-			bool inAttackDistance = targetDistance < 10f;
-			inMeleeRange = targetDistance < 4.3f;
+			bool inAttackDistance = targetDistance < AttackRangeRanged;
+			inMeleeRange = targetDistance < AttackRangeMelee;
 			if (inAttackDistance)
 			{
 				// Inside 10 units an attack is allowed: in melee range with any whole head, and
@@ -296,7 +296,7 @@ public class EnemyHydra : EnemyBeneathMelee
 			}
 			// Attack range follows the attack it can make: 10 for the beam with all heads whole,
 			// otherwise 4.3 for a bite.
-			attackRange = (allHeadsIntact ? 10f : 4.3f);
+			attackRange = (allHeadsIntact ? AttackRangeRanged : AttackRangeMelee);
 		}
 		return result;
 	}
