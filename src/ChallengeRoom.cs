@@ -207,7 +207,7 @@ public class ChallengeRoom : MonoBehaviour
 		                this.timeUntilSpawnEnemy -= Time.deltaTime;
 		                if (this.timeUntilSpawnEnemy <= 0f)
 		                {
-			                this.timeUntilSpawnEnemy = UnityEngine.Random.Range(5f, 9f);
+			                this.timeUntilSpawnEnemy = UnityEngine.Random.Range(ChallengeRoom.MinTimeBetweenSpawns, ChallengeRoom.MaxTimeBetweenSpawns);
 			                Vector3 spawnPoint = this.acceptableSpawnPoints[UnityEngine.Random.Range(0, this.acceptableSpawnPoints.Count)];
 			                ModuleLevelGenerator.SpawnRandomEnemy(spawnPoint);
 			                EntityManager.CreateRessurectSpawnEffect(spawnPoint, Quaternion.identity, true);
