@@ -358,7 +358,7 @@ public class CharacterManager
     {
         if (NetworkManager.IsSinglePlayerOrHost)
         {
-            FactionUneasyTime[faction] = 8f;
+            FactionUneasyTime[faction] = FriendlyUneasyTime;
             FactionRelations[faction] = Enemy.PlayerRelation.FriendlyUnsure;
             FactionUneasyHits[faction]++;
             if (FactionUneasyHits[faction] >= 2f)
