@@ -227,7 +227,7 @@ public class ControlsHelp : MonoBehaviour
 			if (ShowControlsHelp)
 			{
 				// For the first 8 seconds of level time the second block stays fully visible.
-				if (GameManager.LevelTime < 8f)
+				if (GameManager.LevelTime < Text2StartShowTime)
 				{
 					if (!controlText2TM.enabled)
 					{
@@ -240,7 +240,7 @@ public class ControlsHelp : MonoBehaviour
 				else
 				{
 					timeSincePaused += Time.unscaledDeltaTime;
-					if (timeSincePaused < 1.5f)
+					if (timeSincePaused < Text2FadeTime)
 					{
 						if (!controlText2TM.enabled)
 						{
@@ -248,7 +248,7 @@ public class ControlsHelp : MonoBehaviour
 						}
 						// Quadratic fade over 1.5 s of unscaled time: at 0.75 s, fadeRemaining = 0.5 and
 						// alpha = 0.25.
-						float fadeRemaining = 1f - timeSincePaused * 0.6666667f;
+						float fadeRemaining = 1f - timeSincePaused * Text2FadeTimeRecip;
 						colour.a = fadeRemaining * fadeRemaining;
 						controlText2TM.color = colour;
 					}
