@@ -128,7 +128,7 @@ public class CustomMusicMenu : MonoBehaviour
 	{
 		if (this.errorText.text != "")
 		{
-			this.errorTextColour.a = this.errorTextColour.a - Time.deltaTime * 0.3f;
+			this.errorTextColour.a = this.errorTextColour.a - Time.deltaTime * ErrorTextFadeSpeed;
 			this.infoText.enabled = false;
 			this.warningText.enabled = false;
 			this.errorText.enabled = true;
@@ -136,7 +136,7 @@ public class CustomMusicMenu : MonoBehaviour
 			// error clears.
 			if (this.warningText.text != "")
 			{
-				this.warningTextColour.a = this.warningTextColour.a - Time.deltaTime * 0.3f;
+				this.warningTextColour.a = this.warningTextColour.a - Time.deltaTime * WarningTextFadeSpeed;
 			}
 			if (this.errorTextColour.a <= 0f)
 			{
@@ -148,7 +148,7 @@ public class CustomMusicMenu : MonoBehaviour
 		}
 		if (this.warningText.text != "")
 		{
-			this.warningTextColour.a = this.warningTextColour.a - Time.deltaTime * 0.3f;
+			this.warningTextColour.a = this.warningTextColour.a - Time.deltaTime * WarningTextFadeSpeed;
 			this.infoText.enabled = false;
 			this.warningText.enabled = true;
 			this.errorText.enabled = false;
