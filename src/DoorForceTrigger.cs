@@ -19,7 +19,7 @@ public class DoorForceTrigger : MonoBehaviour
 			{
 				Vector3 pushDirection = attachedRigidbody.worldCenterOfMass - base.transform.position;
 				pushDirection.Normalize();
-				attachedRigidbody.AddForceAtPosition(pushDirection * 50f, base.transform.position);
+				attachedRigidbody.AddForceAtPosition(pushDirection * ForceEnter, base.transform.position);
 			}
 		}
 	}
@@ -33,7 +33,7 @@ public class DoorForceTrigger : MonoBehaviour
 			{
 				Vector3 pushDirection = attachedRigidbody.worldCenterOfMass - base.transform.position;
 				pushDirection.Normalize();
-				attachedRigidbody.AddForceAtPosition(pushDirection * 2f, base.transform.position);
+				attachedRigidbody.AddForceAtPosition(pushDirection * ForceStart, base.transform.position);
 			}
 		}
 	}
