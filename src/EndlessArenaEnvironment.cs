@@ -181,8 +181,8 @@ public class EndlessArenaEnvironment : MonoBehaviour
 		// Rain eases toward its goal at 0.1 per second times rainChangeSpeed, so going from 0 to 1
 		// takes 10 seconds at the default speed.
 		rainAmount = Mathf.MoveTowards(rainAmount, goalRainAmount, 0.1f * scaledDeltaTime);
-		rain1Emitter.rateOverTimeMultiplier = rainAmount * 2000f;
-		rain2Emitter.rateOverTimeMultiplier = rainAmount * 2000f;
+		rain1Emitter.rateOverTimeMultiplier = rainAmount * fullRain;
+		rain2Emitter.rateOverTimeMultiplier = rainAmount * fullRain;
 		// The music manager is only notified on frames where the rain amount actually changed.
 		if (rainVolume != rainAmount)
 		{
