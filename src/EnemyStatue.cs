@@ -132,7 +132,7 @@ public class EnemyStatue : EnemyBeneathMelee
 			// The freeze-when-seen rule is skipped for Totem faction, shard lords and statues that
 			// cannot deploy, and for 45 s after the statue was hit or last hit a player; in those
 			// cases it always acts.
-			if (this.faction == CharacterManager.SpecialFriendlyFaction || this.shardLord || this.CannotDeploy() || Time.time - this.lastHitTime < 45f || Time.time - this.lastHitPlayerTime < 45f)
+			if (this.faction == CharacterManager.SpecialFriendlyFaction || this.shardLord || this.CannotDeploy() || Time.time - this.lastHitTime < EnemyStatue.ActiveTimeAfterHit || Time.time - this.lastHitPlayerTime < EnemyStatue.ActiveTimeAfterHitPlayer)
 			{
 				if (this.deployed)
 				{
@@ -184,7 +184,7 @@ public class EnemyStatue : EnemyBeneathMelee
 					Vector3 lookerLookAtPosition = enemyTarget.GetTargetLookAtPosition();
 					// Only living lookers within 30 units (900 = 30 squared) can freeze the
 					// statue.
-					if (!enemyTarget.IsDead() && PrideTor.DistanceSqr(targetLookAtPosition, lookerLookAtPosition) <= 900f)
+					if (!enemyTarget.IsDead() && PrideTor.DistanceSqr(targetLookAtPosition, lookerLookAtPosition) <= EnemyStatue.MinDistanceForLookerRelevanceSqr)
 					{
 						Vector3 lookDirection = enemyTarget.GetLookDirection();
 						Vector3 toLooker = lookerLookAtPosition - targetLookAtPosition;
