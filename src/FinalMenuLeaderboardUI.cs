@@ -165,7 +165,7 @@ public class FinalMenuLeaderboardUI : MonoBehaviour
                 Vector2 anchoredPosition = templateRect.anchoredPosition;
                 // Row i sits 40 units below the template, so the third row (i = 2) is 80 units
                 // lower.
-                anchoredPosition.y += -40f * i;
+                anchoredPosition.y += offsetY * i;
                 entryRect.anchoredPosition = anchoredPosition;
                 entryRect.sizeDelta = templateRect.sizeDelta;
                 entryRect.right = templateRect.right;
