@@ -58,7 +58,7 @@ public class FinalMenuModifiersList : MonoBehaviour
         }
         this.listText.text = modifierLines;
         // Height is the text height plus 100 and never less than 300; 250 of text gives 350.
-        this.containerTransform.sizeDelta = new Vector2(this.containerTransform.sizeDelta.x, Mathf.Max(300f, this.listText.preferredHeight + 100f));
+        this.containerTransform.sizeDelta = new Vector2(this.containerTransform.sizeDelta.x, Mathf.Max(MinContainerSize, this.listText.preferredHeight + AdditionalContainerSize));
     }
 
     private const float AdditionalContainerSize = 100f;
