@@ -320,7 +320,7 @@ public class FinalMenuMultiplayer : MonoBehaviour
 				this.refreshButton.Label = this.translationREFRESH;
 				// Auto-refreshes the list every 15 seconds while disconnected; the -100 start
 				// value makes the first frame refresh at once.
-				if (this.lastServerRefreshTime < Time.realtimeSinceStartup - 15f)
+				if (this.lastServerRefreshTime < Time.realtimeSinceStartup - RefreshServerFrequency)
 				{
 					this.ButtonRefresh();
 					this.lastServerRefreshTime = Time.realtimeSinceStartup;
