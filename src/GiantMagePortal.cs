@@ -73,7 +73,7 @@ public class GiantMagePortal : MonoBehaviour
 		JALVIRIOSoundManager.PlayOneShotSimple(SoundLibrary.GetSound("GiantMagePortalOpen"), base.transform.position, null, false, null, null, false, false, null);
 		// Close time counts from opening: 1 s delay plus 3 spawns at 1 s each ends near 4 s, so it
 		// closes about 0.8 s later.
-		float closeTime = Time.time + 4.8f;
+		float closeTime = Time.time + CloseDelay;
 		float t = 1f;
 		while(t > 0f)
 		{
