@@ -185,12 +185,12 @@ public class GuidingLight : MonoBehaviour
 			this.loopingSound.UpdateVolume(true);
 		}
 		// The loop sound plays only during the first 4.25 s of travel.
-		if(this.show && !this.reachedEndOfPath && this.pathTimer < 4.25f && !this.loopingSoundPlaying)
+		if(this.show && !this.reachedEndOfPath && this.pathTimer < GuidingLight.StopSoundAfterTime && !this.loopingSoundPlaying)
 		{
 			this.loopingSoundPlaying = true;
 			this.loopingSound.Play(SoundLibrary.GetSound("GuidingLightLoop"), base.transform, 1f, false, null, null, true, true, false, null);
 		}
-		else if(!this.show || this.reachedEndOfPath || this.pathTimer >= 4.25f)
+		else if(!this.show || this.reachedEndOfPath || this.pathTimer >= GuidingLight.StopSoundAfterTime)
 		{
 			if(this.loopingSoundPlaying)
 			{
