@@ -763,7 +763,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 		// Playback runs 1/6 s behind real time so that, at typical update rates, two buffered
 		// states usually bracket the render time. Example: now = 10.0 s gives a target time of
 		// about 9.833 s.
-		float targetTime = UnityEngine.Time.realtimeSinceStartup - 0.16666667f;
+		float targetTime = UnityEngine.Time.realtimeSinceStartup - ReadTimeDelay;
 		int olderIndex = -1;
 		int newerIndex = -1;
 		int newestIndex = -1;
@@ -1076,7 +1076,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 			textureRedoTimer -= UnityEngine.Time.deltaTime;
 			if (textureRedoTimer < 0f)
 			{
-				textureRedoTimer = 0.334f;
+				textureRedoTimer = TextureRedoFrequency;
 				numTextureRedos--;
 				if (GameManager.IsArena)
 				{
@@ -2065,7 +2065,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 		{
 			Transform transform = CameraManager.MainCameraTransform();
 			// Footsteps play only within 40 m of the camera. 1600 is that distance squared.
-			if ((bool)base.transform && (bool)transform && PrideTor.DistanceSqr(base.transform.localPosition, CameraManager.MainCameraTransform().position) < 1600f)
+			if ((bool)base.transform && (bool)transform && PrideTor.DistanceSqr(base.transform.localPosition, CameraManager.MainCameraTransform().position) < RangeForFootstepsSqr)
 			{
 				// Crouch takes priority. After that, forward blend below 1.1 counts as a walk and
 				// anything higher as a run.
