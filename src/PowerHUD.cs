@@ -248,7 +248,7 @@ public class PowerHUD : MonoBehaviour
 			// hits during catch-up do not keep delaying it.
 			if (this.catchupWait <= 0f && this.powerCatchup == this.previousPower)
 			{
-				this.catchupWait = 0.4f;
+				this.catchupWait = CatchupWaitTime;
 			}
 			this.numBits = Mathf.FloorToInt(power);
 			this.SetBits();
