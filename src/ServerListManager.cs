@@ -303,7 +303,7 @@ public class ServerListManager : MonoBehaviour
 						break;
 					}
 					// After 1.75 s with no reply the server is marked unreachable.
-					if (Time.time > startTime + 1.75f)
+					if (Time.time > startTime + PingTimeoutSeconds)
 					{
 						if (server != null)
 						{
