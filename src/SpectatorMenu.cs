@@ -113,7 +113,7 @@ public class SpectatorMenu : MonoBehaviour, IPointerEnterHandler, IEventSystemHa
 			}
 			// Fades in at 5 per second (0.3 to 1 in about 0.14 s) and out at 0.35 per second (1 to
 			// 0.3 in 2 s).
-			float targetAlpha = (pointerInside ? 1f : 0.3f);
+			float targetAlpha = (pointerInside ? 1f : AlphaUnimportant);
 			if (alpha < targetAlpha)
 			{
 				alpha = Mathf.MoveTowards(alpha, targetAlpha, Time.deltaTime * 5f);
