@@ -176,7 +176,7 @@ public class WinLoseUI : MonoBehaviour
 				ObjectUtils.ActivateGameobjects(multiplayerObjects);
 				RectTransform component = GetComponent<RectTransform>();
 				Vector2 sizeDelta = component.sizeDelta;
-				sizeDelta.y = 450f;
+				sizeDelta.y = MultiplayerHeight;
 				component.sizeDelta = sizeDelta;
 			}
 			else
@@ -184,7 +184,7 @@ public class WinLoseUI : MonoBehaviour
 				ObjectUtils.DeactivateGameobjects(multiplayerObjects);
 				RectTransform component2 = GetComponent<RectTransform>();
 				Vector2 sizeDelta2 = component2.sizeDelta;
-				sizeDelta2.y = 280f;
+				sizeDelta2.y = SinglePlayerHeight;
 				component2.sizeDelta = sizeDelta2;
 			}
 		}
