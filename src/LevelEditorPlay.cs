@@ -589,16 +589,16 @@ public class LevelEditorPlay : MonoBehaviour
 			byte[] recastCache = AstarPath.active.astarData.SerializeGraphs(settings);
 			int recastCacheLength = recastCache.Length;
 
-			LevelEditorCacheHeaderBytes[10] = PathfindingCacheVersion;
-			LevelEditorCacheHeaderBytes[11] = ugcLevel.version;
+			LevelEditorCacheHeaderBytes[LevelCacheHeaderPathfindingVersionIndex] = PathfindingCacheVersion;
+			LevelEditorCacheHeaderBytes[LevelCacheHeaderLevelVersionIndex] = ugcLevel.version;
 
 			byte[] levelHashBytes = new UTF8Encoding().GetBytes(ugcLevel.md5Hash);
 			int levelHashLength = levelHashBytes.Length;
-			Array.Copy(BitConverter.GetBytes(levelHashLength), 0, LevelEditorCacheHeaderBytes, 12, 4);
+			Array.Copy(BitConverter.GetBytes(levelHashLength), 0, LevelEditorCacheHeaderBytes, LevelCacheHeaderHashLengthIndex, 4);
 
 			// The total is the 16 header bytes, then the hash bytes, then the graph bytes. The
 			// hash starts at LevelCacheHashIndex.
-			byte[] outBytes = new byte[16 + levelHashLength + recastCacheLength];
+			byte[] outBytes = new byte[NumLevelCacheHeaderBytes + levelHashLength + recastCacheLength];
 
 			Array.Copy(LevelEditorCacheHeaderBytes, 0, outBytes, 0, NumLevelCacheHeaderBytes);
 			Array.Copy(levelHashBytes, 0, outBytes, 16, levelHashLength);
