@@ -3832,9 +3832,9 @@ public class VoxelObject : MonoBehaviour
 		new Vector2(0.15f, 0.05f)
 	};
 
-	public static Mesh[] CommonVoxelTypeMeshes = new Mesh[11];
+	public static Mesh[] CommonVoxelTypeMeshes = new Mesh[MaxCommonVoxelTypeMeshes];
 
-	public static bool[] CommonVoxelTypeMeshesCreated = new bool[11];
+	public static bool[] CommonVoxelTypeMeshesCreated = new bool[MaxCommonVoxelTypeMeshes];
 
 	public static bool DontAddToNetObjectManager = false;
 
@@ -3963,7 +3963,7 @@ public class VoxelObject : MonoBehaviour
 		{
 			if (this.blocks == null)
 			{
-				this.blocks = new int[1848];
+				this.blocks = new int[MaxBlocksInObject];
 			}
 			this.numBlocks = 0;
 			this.baseBlocks.Clear();
