@@ -601,8 +601,8 @@ public class LevelEditorPlay : MonoBehaviour
 			byte[] outBytes = new byte[NumLevelCacheHeaderBytes + levelHashLength + recastCacheLength];
 
 			Array.Copy(LevelEditorCacheHeaderBytes, 0, outBytes, 0, NumLevelCacheHeaderBytes);
-			Array.Copy(levelHashBytes, 0, outBytes, 16, levelHashLength);
-			Array.Copy(recastCache, 0, outBytes, 16 + levelHashLength, recastCacheLength);
+			Array.Copy(levelHashBytes, 0, outBytes, LevelCacheHashIndex, levelHashLength);
+			Array.Copy(recastCache, 0, outBytes, LevelCacheHashIndex + levelHashLength, recastCacheLength);
 
 			File.WriteAllBytes(cacheFile, outBytes);
 			return true;
