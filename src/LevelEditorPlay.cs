@@ -36,7 +36,7 @@ public class LevelEditorPlay : MonoBehaviour
     private List<LevelEditorStairs> stairs;
 
     public static bool ClientLevelLoaded = false;
-    public static bool[] PlayerLoadedLevel = new bool[4];
+    public static bool[] PlayerLoadedLevel = new bool[NetworkManager.MaxPlayers];
 
     public static bool StartedPlaying = false;
 
@@ -445,7 +445,7 @@ public class LevelEditorPlay : MonoBehaviour
 		        stopWaitingForPlayersToLoad -= Time.deltaTime;
 		        bool allPlayersReady = true;
 
-		        for (int i = 0; i < 4; i++)
+		        for (int i = 0; i < NetworkManager.MaxPlayers; i++)
 		        {
 			        if (NetworkManager.Instance.connectedPlayers.Count > i)
 			        {
@@ -503,7 +503,7 @@ public class LevelEditorPlay : MonoBehaviour
     public static void ClientLoadStateSync()
     {
 	    Debug.Log("Received client message that level has been loaded: " + NetworkManager.Instance.CurrentPacketSender.playerName);
-	    for (int i = 0; i < 4; i++)
+	    for (int i = 0; i < NetworkManager.MaxPlayers; i++)
 	    {
 		    if (NetworkManager.Instance.connectedPlayers.Count > i)
 		    {

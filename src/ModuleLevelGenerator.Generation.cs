@@ -476,7 +476,7 @@ public partial class ModuleLevelGenerator : MonoBehaviour
         HaveClientsGeneratedLevel = false;
         // Four slots, indexed the same way as connectedPlayers. Empty slots and the local player
         // are never waited on.
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < NetworkManager.MaxPlayers; i++)
         {
             if (NetworkManager.Instance.connectedPlayers.Count > i)
             {
@@ -529,7 +529,7 @@ public partial class ModuleLevelGenerator : MonoBehaviour
     void CheckIfLoadingPlayersAreStillConnected()
     {
         int numWaiting = 0;
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < NetworkManager.MaxPlayers; i++)
         {
             if (NetworkManager.Instance.connectedPlayers.Count > i)
             {

@@ -24,7 +24,7 @@ public partial class ModuleLevelGenerator : MonoBehaviour
     public static bool HasMasterSeedFromHost = false;
     public static bool HasBeginPlayingFromHost = false;
     public static bool HaveClientsGeneratedLevel = false;
-    public static bool[] WaitingOnPlayersToGenerateLevel = new bool[4];
+    public static bool[] WaitingOnPlayersToGenerateLevel = new bool[NetworkManager.MaxPlayers];
 
     public static RecastGraph CurrentGraph = null;
     static NNConstraint nnConstraint = NNConstraint.Default;

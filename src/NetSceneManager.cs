@@ -79,7 +79,7 @@ public class NetSceneManager : MonoBehaviour
 
 		private static bool ClientWaitingFramesToInformHost = false;
 
-		private static int[] RandomStartPositions = new int[4];
+		private static int[] RandomStartPositions = new int[NetworkManager.MaxPlayers];
 
 		private void OnEnable()
 		{
@@ -1245,13 +1245,13 @@ public class NetSceneManager : MonoBehaviour
 
 		private static void ShuffleStartPositionOrder()
 		{
-			for (int i = 0; i < 4; i++)
+			for (int i = 0; i < NetworkManager.MaxPlayers; i++)
 			{
 				NetSceneManager.RandomStartPositions[i] = i;
 			}
-			for (int j = 0; j < 4; j++)
+			for (int j = 0; j < NetworkManager.MaxPlayers; j++)
 			{
-				int swapIndex = UnityEngine.Random.Range(0, 4);
+				int swapIndex = UnityEngine.Random.Range(0, NetworkManager.MaxPlayers);
 				int swappedPosition = NetSceneManager.RandomStartPositions[swapIndex];
 				NetSceneManager.RandomStartPositions[swapIndex] = NetSceneManager.RandomStartPositions[j];
 				NetSceneManager.RandomStartPositions[j] = swappedPosition;

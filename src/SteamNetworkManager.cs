@@ -471,8 +471,8 @@ public class SteamNetworkManager : NetworkManager
         connectedPlayers.Clear();
         numPlayers = 0;
         PlayerID = 0;
-        ConstantPlayerIDs = new ulong[4];
-        ConstantPlayerPositions = new Vector3[4];
+        ConstantPlayerIDs = new ulong[MaxPlayers];
+        ConstantPlayerPositions = new Vector3[MaxPlayers];
         OurPlayerListIndex = 0;
 
         NetChat.ClearMessages();
@@ -647,7 +647,7 @@ public class SteamNetworkManager : NetworkManager
         {
             if (eP2PSendType == EP2PSend.k_EP2PSendReliable)
             {
-                for (int i = 0; i < 4; i++)
+                for (int i = 0; i < MaxPlayers; i++)
                 {
                     if (ConstantPlayerIDs[i] == (ulong)steamIDRemote && PacketsToSendReliableLengths[i] > 0)
                     {
@@ -674,7 +674,7 @@ public class SteamNetworkManager : NetworkManager
         else
         {
             bool sent = false;
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < MaxPlayers; i++)
             {
                 if (ConstantPlayerIDs[i] == (ulong)steamIDRemote)
                 {
