@@ -856,15 +856,15 @@ public class VoxelObject : MonoBehaviour
 	/// </summary>
 	public void InitBlocks()
 	{
-		List<int> list = new List<int>(8);
+		List<int> newBaseBlocks = new List<int>(8);
 		this.numActiveBlocks = 0;
 		for (int i = this.blocks.Length - 1; i >= 0; i--)
 		{
 			// Index to grid: index = x * heightTimesDepth + y * depth + z. Example with 10 x 10 x
 			// 10: index 347 gives x 3, y 4, z 7.
-			int num = (int)((float)i / (float)this.heightTimesDepth);
-			int num2 = (int)((float)(i - num * this.heightTimesDepth) / (float)this.depth);
-			int num3 = i - num * this.heightTimesDepth - num2 * this.depth;
+			int x = (int)((float)i / (float)this.heightTimesDepth);
+			int y = (int)((float)(i - x * this.heightTimesDepth) / (float)this.depth);
+			int z = i - x * this.heightTimesDepth - y * this.depth;
 			switch (this.internalStructure)
 			{
 			case VoxelObject.InternalStructure.Head:
@@ -883,9 +883,9 @@ public class VoxelObject : MonoBehaviour
 					// Bone blocks on any outer face of the grid become base blocks. In Head, Body
 					// and Hips, characters other than those matched leave the block's previous
 					// value.
-					if (num == 0 || num == this.width - 1 || num2 == 0 || num2 == this.height - 1 || num3 == 0 || num3 == this.depth - 1)
+					if (x == 0 || x == this.width - 1 || y == 0 || y == this.height - 1 || z == 0 || z == this.depth - 1)
 					{
-						list.Add(i);
+						newBaseBlocks.Add(i);
 					}
 				}
 				else if (VoxelObject.headStructure[i] == 'P')
@@ -896,30 +896,30 @@ public class VoxelObject : MonoBehaviour
 			// In limbs, the outer ring of each cross-section is skin and the interior is bone.
 			// Bone on the two end caps forms the base blocks.
 			case VoxelObject.InternalStructure.LimbZUp:
-				if (num == 0 || num == this.width - 1 || num2 == 0 || num2 == this.height - 1)
+				if (x == 0 || x == this.width - 1 || y == 0 || y == this.height - 1)
 				{
 					this.blocks[i] = 1;
 				}
 				else
 				{
 					this.blocks[i] = 3;
-					if (num3 == 0 || num3 == this.depth - 1)
+					if (z == 0 || z == this.depth - 1)
 					{
-						list.Add(i);
+						newBaseBlocks.Add(i);
 					}
 				}
 				break;
 			case VoxelObject.InternalStructure.LimbYUp:
-				if (num == 0 || num == this.width - 1 || num3 == 0 || num3 == this.depth - 1)
+				if (x == 0 || x == this.width - 1 || z == 0 || z == this.depth - 1)
 				{
 					this.blocks[i] = 1;
 				}
 				else
 				{
 					this.blocks[i] = 3;
-					if (num2 == 0 || num2 == this.height - 1)
+					if (y == 0 || y == this.height - 1)
 					{
-						list.Add(i);
+						newBaseBlocks.Add(i);
 					}
 				}
 				break;
@@ -935,14 +935,14 @@ public class VoxelObject : MonoBehaviour
 				else if (VoxelObject.bodyStructure[i] == 'B')
 				{
 					this.blocks[i] = 3;
-					if (num == 0 || num == this.width - 1 || num2 == 0 || num2 == this.height - 1 || num3 == 0 || num3 == this.depth - 1)
+					if (x == 0 || x == this.width - 1 || y == 0 || y == this.height - 1 || z == 0 || z == this.depth - 1)
 					{
-						list.Add(i);
+						newBaseBlocks.Add(i);
 					}
 				}
-				if (num3 == this.depth - 1 && num2 == 3 && (num == 0 || num == this.width - 1))
+				if (z == this.depth - 1 && y == 3 && (x == 0 || x == this.width - 1))
 				{
-					list.Add(i);
+					newBaseBlocks.Add(i);
 				}
 				break;
 			case VoxelObject.InternalStructure.BodyBigMan:
@@ -957,18 +957,18 @@ public class VoxelObject : MonoBehaviour
 				else if (VoxelObject.bodyBigManStructure[i] == 'B')
 				{
 					this.blocks[i] = 3;
-					if (num == 0 || num == this.width - 1 || num2 == 0 || num2 == this.height - 1 || num3 == 0 || num3 == this.depth - 1)
+					if (x == 0 || x == this.width - 1 || y == 0 || y == this.height - 1 || z == 0 || z == this.depth - 1)
 					{
-						list.Add(i);
+						newBaseBlocks.Add(i);
 					}
 				}
 				else
 				{
 					this.blocks[i] = 0;
 				}
-				if (num3 == this.depth - 1 && num2 == 3 && (num == 0 || num == this.width - 1))
+				if (z == this.depth - 1 && y == 3 && (x == 0 || x == this.width - 1))
 				{
-					list.Add(i);
+					newBaseBlocks.Add(i);
 				}
 				break;
 			case VoxelObject.InternalStructure.BodyMuscles:
@@ -983,18 +983,18 @@ public class VoxelObject : MonoBehaviour
 				else if (VoxelObject.bodyMusclesStructure[i] == 'B')
 				{
 					this.blocks[i] = 3;
-					if (num == 0 || num == this.width - 1 || num2 == 0 || num2 == this.height - 1 || num3 == 0 || num3 == this.depth - 1)
+					if (x == 0 || x == this.width - 1 || y == 0 || y == this.height - 1 || z == 0 || z == this.depth - 1)
 					{
-						list.Add(i);
+						newBaseBlocks.Add(i);
 					}
 				}
 				else
 				{
 					this.blocks[i] = 0;
 				}
-				if (num3 == this.depth - 1 && num2 == 3 && (num == 0 || num == this.width - 1))
+				if (z == this.depth - 1 && y == 3 && (x == 0 || x == this.width - 1))
 				{
-					list.Add(i);
+					newBaseBlocks.Add(i);
 				}
 				break;
 			case VoxelObject.InternalStructure.FleshOnly:
@@ -1051,30 +1051,30 @@ public class VoxelObject : MonoBehaviour
 		}
 		if (this.internalStructure == VoxelObject.InternalStructure.Hips)
 		{
-			list.Add(102);
-			list.Add(18);
-			list.Add(68);
-			list.Add(56);
+			newBaseBlocks.Add(102);
+			newBaseBlocks.Add(18);
+			newBaseBlocks.Add(68);
+			newBaseBlocks.Add(56);
 		}
 		else if (this.internalStructure == VoxelObject.InternalStructure.Afro)
 		{
 			// Eight runs of eight consecutive indices, with run starts 132 apart: 470, 602, 734
 			// and so on.
-			int num4 = 470;
+			int afroBaseBlock = 470;
 			for (int j = 0; j < 8; j++)
 			{
 				for (int k = 0; k < 8; k++)
 				{
-					list.Add(num4);
-					num4++;
+					newBaseBlocks.Add(afroBaseBlock);
+					afroBaseBlock++;
 				}
-				num4 += 124;
+				afroBaseBlock += 124;
 			}
 		}
 		// NonHuman and BigBeard keep their serialized baseBlocks.
 		if (this.internalStructure != VoxelObject.InternalStructure.NonHuman && this.internalStructure != VoxelObject.InternalStructure.BigBeard)
 		{
-			this.baseBlocks = list.ToArray();
+			this.baseBlocks = newBaseBlocks.ToArray();
 		}
 		this.blocksChangedSinceInit = false;
 	}
