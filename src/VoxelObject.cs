@@ -1151,10 +1151,10 @@ public class VoxelObject : MonoBehaviour
 		}
 		if (!this.baseMesh)
 		{
-			MeshFilter component = base.transform.GetComponent<MeshFilter>();
-			if (component)
+			MeshFilter baseMeshFilter = base.transform.GetComponent<MeshFilter>();
+			if (baseMeshFilter)
 			{
-				this.baseMesh = component.sharedMesh;
+				this.baseMesh = baseMeshFilter.sharedMesh;
 			}
 			else
 			{
@@ -1168,187 +1168,187 @@ public class VoxelObject : MonoBehaviour
 		Vector3[] vertices = this.baseMesh.vertices;
 		Vector3[] normals = this.baseMesh.normals;
 		Vector2[] uv = this.baseMesh.uv;
-		int num = vertices.Length;
-		Vector3 a = new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity);
-		Vector3 a2 = new Vector3(float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity);
-		for (int i = 0; i < num; i++)
+		int numVertices = vertices.Length;
+		Vector3 boundsMin = new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity);
+		Vector3 boundsMax = new Vector3(float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity);
+		for (int i = 0; i < numVertices; i++)
 		{
-			Vector3 vector = vertices[i];
-			if (vector.x <= a.x)
+			Vector3 vertex = vertices[i];
+			if (vertex.x <= boundsMin.x)
 			{
-				a.x = vector.x;
+				boundsMin.x = vertex.x;
 			}
-			if (vector.x >= a2.x)
+			if (vertex.x >= boundsMax.x)
 			{
-				a2.x = vector.x;
+				boundsMax.x = vertex.x;
 			}
-			if (vector.y <= a.y)
+			if (vertex.y <= boundsMin.y)
 			{
-				a.y = vector.y;
+				boundsMin.y = vertex.y;
 			}
-			if (vector.y >= a2.y)
+			if (vertex.y >= boundsMax.y)
 			{
-				a2.y = vector.y;
+				boundsMax.y = vertex.y;
 			}
-			if (vector.z <= a.z)
+			if (vertex.z <= boundsMin.z)
 			{
-				a.z = vector.z;
+				boundsMin.z = vertex.z;
 			}
-			if (vector.z >= a2.z)
+			if (vertex.z >= boundsMax.z)
 			{
-				a2.z = vector.z;
+				boundsMax.z = vertex.z;
 			}
 		}
-		Vector3 b = new Vector3(a.x, a.y, a.z);
-		Vector3 b2 = new Vector3(a.x, a2.y, a2.z);
-		Vector3 b3 = new Vector3(a2.x, a.y, a.z);
-		Vector3 b4 = new Vector3(a2.x, a2.y, a2.z);
-		Vector3 b5 = new Vector3(a2.x, a.y, a2.z);
-		Vector3 b6 = new Vector3(a.x, a2.y, a.z);
-		Vector3 b7 = new Vector3(a2.x, a2.y, a.z);
-		Vector3 b8 = new Vector3(a.x, a.y, a2.z);
-		for (int j = 0; j < num; j++)
+		Vector3 minCorner = new Vector3(boundsMin.x, boundsMin.y, boundsMin.z);
+		Vector3 xNegMaxCorner = new Vector3(boundsMin.x, boundsMax.y, boundsMax.z);
+		Vector3 xPosMinCorner = new Vector3(boundsMax.x, boundsMin.y, boundsMin.z);
+		Vector3 maxCorner = new Vector3(boundsMax.x, boundsMax.y, boundsMax.z);
+		Vector3 yNegMaxCorner = new Vector3(boundsMax.x, boundsMin.y, boundsMax.z);
+		Vector3 yPosMinCorner = new Vector3(boundsMin.x, boundsMax.y, boundsMin.z);
+		Vector3 zNegMaxCorner = new Vector3(boundsMax.x, boundsMax.y, boundsMin.z);
+		Vector3 zPosMinCorner = new Vector3(boundsMin.x, boundsMin.y, boundsMax.z);
+		for (int j = 0; j < numVertices; j++)
 		{
-			Vector3 vector2 = vertices[j];
-			Vector3 normalized = normals[j].normalized;
-			Vector2 vector3 = uv[j];
+			Vector3 vertex = vertices[j];
+			Vector3 vertexNormal = normals[j].normalized;
+			Vector2 vertexUV = uv[j];
 			// A vertex counts as a corner within 0.1 units (squared distance 0.01) when its normal
 			// points along that face's axis. The chain stops at the first match, so each vertex
 			// feeds only one face.
-			if (Vector3.SqrMagnitude(vector2 - b) < 0.01f && normalized.x < -0.9f)
+			if (Vector3.SqrMagnitude(vertex - minCorner) < 0.01f && vertexNormal.x < -0.9f)
 			{
-				this.baseMeshUVFaceXNegMin = vector3;
+				this.baseMeshUVFaceXNegMin = vertexUV;
 			}
-			else if (Vector3.SqrMagnitude(vector2 - b2) < 0.01f && normalized.x < -0.9f)
+			else if (Vector3.SqrMagnitude(vertex - xNegMaxCorner) < 0.01f && vertexNormal.x < -0.9f)
 			{
-				this.baseMeshUVFaceXNegMax = vector3;
+				this.baseMeshUVFaceXNegMax = vertexUV;
 			}
-			else if (Vector3.SqrMagnitude(vector2 - b3) < 0.01f && normalized.x > 0.9f)
+			else if (Vector3.SqrMagnitude(vertex - xPosMinCorner) < 0.01f && vertexNormal.x > 0.9f)
 			{
-				this.baseMeshUVFaceXPosMin = vector3;
+				this.baseMeshUVFaceXPosMin = vertexUV;
 			}
-			else if (Vector3.SqrMagnitude(vector2 - b4) < 0.01f && normalized.x > 0.9f)
+			else if (Vector3.SqrMagnitude(vertex - maxCorner) < 0.01f && vertexNormal.x > 0.9f)
 			{
-				this.baseMeshUVFaceXPosMax = vector3;
+				this.baseMeshUVFaceXPosMax = vertexUV;
 			}
-			else if (Vector3.SqrMagnitude(vector2 - b) < 0.01f && normalized.y < -0.9f)
+			else if (Vector3.SqrMagnitude(vertex - minCorner) < 0.01f && vertexNormal.y < -0.9f)
 			{
-				this.baseMeshUVFaceYNegMin = vector3;
+				this.baseMeshUVFaceYNegMin = vertexUV;
 			}
-			else if (Vector3.SqrMagnitude(vector2 - b5) < 0.01f && normalized.y < -0.9f)
+			else if (Vector3.SqrMagnitude(vertex - yNegMaxCorner) < 0.01f && vertexNormal.y < -0.9f)
 			{
-				this.baseMeshUVFaceYNegMax = vector3;
+				this.baseMeshUVFaceYNegMax = vertexUV;
 			}
-			else if (Vector3.SqrMagnitude(vector2 - b6) < 0.01f && normalized.y > 0.9f)
+			else if (Vector3.SqrMagnitude(vertex - yPosMinCorner) < 0.01f && vertexNormal.y > 0.9f)
 			{
-				this.baseMeshUVFaceYPosMin = vector3;
+				this.baseMeshUVFaceYPosMin = vertexUV;
 			}
-			else if (Vector3.SqrMagnitude(vector2 - b4) < 0.01f && normalized.y > 0.9f)
+			else if (Vector3.SqrMagnitude(vertex - maxCorner) < 0.01f && vertexNormal.y > 0.9f)
 			{
-				this.baseMeshUVFaceYPosMax = vector3;
+				this.baseMeshUVFaceYPosMax = vertexUV;
 			}
-			else if (Vector3.SqrMagnitude(vector2 - b) < 0.01f && normalized.z < -0.9f)
+			else if (Vector3.SqrMagnitude(vertex - minCorner) < 0.01f && vertexNormal.z < -0.9f)
 			{
-				this.baseMeshUVFaceZNegMin = vector3;
+				this.baseMeshUVFaceZNegMin = vertexUV;
 			}
-			else if (Vector3.SqrMagnitude(vector2 - b7) < 0.01f && normalized.z < -0.9f)
+			else if (Vector3.SqrMagnitude(vertex - zNegMaxCorner) < 0.01f && vertexNormal.z < -0.9f)
 			{
-				this.baseMeshUVFaceZNegMax = vector3;
+				this.baseMeshUVFaceZNegMax = vertexUV;
 			}
-			else if (Vector3.SqrMagnitude(vector2 - b8) < 0.01f && normalized.z > 0.9f)
+			else if (Vector3.SqrMagnitude(vertex - zPosMinCorner) < 0.01f && vertexNormal.z > 0.9f)
 			{
-				this.baseMeshUVFaceZPosMin = vector3;
+				this.baseMeshUVFaceZPosMin = vertexUV;
 			}
-			else if (Vector3.SqrMagnitude(vector2 - b4) < 0.01f && normalized.z > 0.9f)
+			else if (Vector3.SqrMagnitude(vertex - maxCorner) < 0.01f && vertexNormal.z > 0.9f)
 			{
-				this.baseMeshUVFaceZPosMax = vector3;
+				this.baseMeshUVFaceZPosMax = vertexUV;
 			}
 		}
 		// The messWith flags swap u and v on that face's corners, turning its mapping by a quarter
 		// turn.
 		if (this.messWithPosZUV)
 		{
-			float y = this.baseMeshUVFaceZPosMax.y;
-			float y2 = this.baseMeshUVFaceZPosMin.y;
-			float x = this.baseMeshUVFaceZPosMin.x;
-			float x2 = this.baseMeshUVFaceZPosMax.x;
-			this.baseMeshUVFaceZPosMin.x = y;
-			this.baseMeshUVFaceZPosMin.y = x;
-			this.baseMeshUVFaceZPosMax.x = y2;
-			this.baseMeshUVFaceZPosMax.y = x2;
+			float newMinU = this.baseMeshUVFaceZPosMax.y;
+			float newMaxU = this.baseMeshUVFaceZPosMin.y;
+			float newMinV = this.baseMeshUVFaceZPosMin.x;
+			float newMaxV = this.baseMeshUVFaceZPosMax.x;
+			this.baseMeshUVFaceZPosMin.x = newMinU;
+			this.baseMeshUVFaceZPosMin.y = newMinV;
+			this.baseMeshUVFaceZPosMax.x = newMaxU;
+			this.baseMeshUVFaceZPosMax.y = newMaxV;
 		}
 		if (this.messWithNegZUV)
 		{
-			float x3 = this.baseMeshUVFaceZNegMin.y;
-			float y3 = this.baseMeshUVFaceZNegMax.y;
-			float x4 = this.baseMeshUVFaceZNegMax.x;
-			float x5 = this.baseMeshUVFaceZNegMin.x;
-			this.baseMeshUVFaceZNegMin.x = x3;
-			this.baseMeshUVFaceZNegMin.y = x4;
-			this.baseMeshUVFaceZNegMax.x = y3;
-			this.baseMeshUVFaceZNegMax.y = x5;
+			float newMinU = this.baseMeshUVFaceZNegMin.y;
+			float newMaxU = this.baseMeshUVFaceZNegMax.y;
+			float newMinV = this.baseMeshUVFaceZNegMax.x;
+			float newMaxV = this.baseMeshUVFaceZNegMin.x;
+			this.baseMeshUVFaceZNegMin.x = newMinU;
+			this.baseMeshUVFaceZNegMin.y = newMinV;
+			this.baseMeshUVFaceZNegMax.x = newMaxU;
+			this.baseMeshUVFaceZNegMax.y = newMaxV;
 		}
 		if (this.messWithPosYUV)
 		{
-			float x6 = this.baseMeshUVFaceYPosMin.y;
-			float y4 = this.baseMeshUVFaceYPosMax.y;
-			float x7 = this.baseMeshUVFaceYPosMax.x;
-			float x8 = this.baseMeshUVFaceYPosMin.x;
-			this.baseMeshUVFaceYPosMin.x = x6;
-			this.baseMeshUVFaceYPosMin.y = x7;
-			this.baseMeshUVFaceYPosMax.x = y4;
-			this.baseMeshUVFaceYPosMax.y = x8;
+			float newMinU = this.baseMeshUVFaceYPosMin.y;
+			float newMaxU = this.baseMeshUVFaceYPosMax.y;
+			float newMinV = this.baseMeshUVFaceYPosMax.x;
+			float newMaxV = this.baseMeshUVFaceYPosMin.x;
+			this.baseMeshUVFaceYPosMin.x = newMinU;
+			this.baseMeshUVFaceYPosMin.y = newMinV;
+			this.baseMeshUVFaceYPosMax.x = newMaxU;
+			this.baseMeshUVFaceYPosMax.y = newMaxV;
 		}
 		if (this.messWithNegYUV)
 		{
-			float y5 = this.baseMeshUVFaceYNegMax.y;
-			float y6 = this.baseMeshUVFaceYNegMin.y;
-			float x9 = this.baseMeshUVFaceYNegMin.x;
-			float x10 = this.baseMeshUVFaceYNegMax.x;
-			this.baseMeshUVFaceYNegMin.x = y5;
-			this.baseMeshUVFaceYNegMin.y = x9;
-			this.baseMeshUVFaceYNegMax.x = y6;
-			this.baseMeshUVFaceYNegMax.y = x10;
+			float newMinU = this.baseMeshUVFaceYNegMax.y;
+			float newMaxU = this.baseMeshUVFaceYNegMin.y;
+			float newMinV = this.baseMeshUVFaceYNegMin.x;
+			float newMaxV = this.baseMeshUVFaceYNegMax.x;
+			this.baseMeshUVFaceYNegMin.x = newMinU;
+			this.baseMeshUVFaceYNegMin.y = newMinV;
+			this.baseMeshUVFaceYNegMax.x = newMaxU;
+			this.baseMeshUVFaceYNegMax.y = newMaxV;
 		}
 		if (this.messWithPosXUV)
 		{
-			float y7 = this.baseMeshUVFaceXPosMax.y;
-			float y8 = this.baseMeshUVFaceXPosMin.y;
-			float x11 = this.baseMeshUVFaceXPosMin.x;
-			float x12 = this.baseMeshUVFaceXPosMax.x;
-			this.baseMeshUVFaceXPosMin.x = y7;
-			this.baseMeshUVFaceXPosMin.y = x11;
-			this.baseMeshUVFaceXPosMax.x = y8;
-			this.baseMeshUVFaceXPosMax.y = x12;
+			float newMinU = this.baseMeshUVFaceXPosMax.y;
+			float newMaxU = this.baseMeshUVFaceXPosMin.y;
+			float newMinV = this.baseMeshUVFaceXPosMin.x;
+			float newMaxV = this.baseMeshUVFaceXPosMax.x;
+			this.baseMeshUVFaceXPosMin.x = newMinU;
+			this.baseMeshUVFaceXPosMin.y = newMinV;
+			this.baseMeshUVFaceXPosMax.x = newMaxU;
+			this.baseMeshUVFaceXPosMax.y = newMaxV;
 		}
 		if (this.messWithNegXUV)
 		{
-			float x13 = this.baseMeshUVFaceXNegMin.y;
-			float y9 = this.baseMeshUVFaceXNegMax.y;
-			float x14 = this.baseMeshUVFaceXNegMax.x;
-			float x15 = this.baseMeshUVFaceXNegMin.x;
-			this.baseMeshUVFaceXNegMin.x = x13;
-			this.baseMeshUVFaceXNegMin.y = x14;
-			this.baseMeshUVFaceXNegMax.x = y9;
-			this.baseMeshUVFaceXNegMax.y = x15;
+			float newMinU = this.baseMeshUVFaceXNegMin.y;
+			float newMaxU = this.baseMeshUVFaceXNegMax.y;
+			float newMinV = this.baseMeshUVFaceXNegMax.x;
+			float newMaxV = this.baseMeshUVFaceXNegMin.x;
+			this.baseMeshUVFaceXNegMin.x = newMinU;
+			this.baseMeshUVFaceXNegMin.y = newMinV;
+			this.baseMeshUVFaceXNegMax.x = newMaxU;
+			this.baseMeshUVFaceXNegMax.y = newMaxV;
 		}
 		// Block size comes from the z extent only. Example: a z extent of 0.8 with depth 8 gives
 		// 0.1. A positive desiredVoxelSize leaves blockSize unchanged.
 		if (desiredVoxelSize <= 0f)
 		{
-			this.blockSize = Mathf.Abs(a2.z - a.z) / (float)this.depth;
+			this.blockSize = Mathf.Abs(boundsMax.z - boundsMin.z) / (float)this.depth;
 		}
 		if (!this.onlyUseParentMeshUVs)
 		{
-			this.xOffset = a.x;
-			this.yOffset = a.y;
-			this.zOffset = a.z;
-			this.centerOffset = Vector3.Lerp(a, a2, 0.5f);
+			this.xOffset = boundsMin.x;
+			this.yOffset = boundsMin.y;
+			this.zOffset = boundsMin.z;
+			this.centerOffset = Vector3.Lerp(boundsMin, boundsMax, 0.5f);
 		}
 		if (this.thisBoxCollider && !this.onlyUseParentMeshUVs)
 		{
 			this.thisBoxCollider.center = this.centerOffset;
-			this.thisBoxCollider.size = new Vector3(a2.x - a.x, a2.y - a.y, a2.z - a.z);
+			this.thisBoxCollider.size = new Vector3(boundsMax.x - boundsMin.x, boundsMax.y - boundsMin.y, boundsMax.z - boundsMin.z);
 		}
 	}
 
