@@ -1375,12 +1375,12 @@ public class VoxelObject : MonoBehaviour
 		{
 			noSync = true;
 		}
-		int num = 0;
+		int numBlockGroups = 0;
 		VoxelObject.blockGroups.Clear();
-		int num2 = this.baseBlocks.Length;
-		int num3 = 0;
-		int num4 = 0;
-		bool[] array = new bool[num];
+		int numBaseBlocks = this.baseBlocks.Length;
+		int numBaseBlocksFound = 0;
+		int numGroupsWithBaseBlocks = 0;
+		bool[] adjacentGroups = new bool[numBlockGroups];
 		// The scan runs in x, y, z order, the same order as the index formula. So when a block is
 		// reached, only its -x, -y and -z neighbours have been visited, and those are the only
 		// ones it needs to test.
@@ -1389,110 +1389,110 @@ public class VoxelObject : MonoBehaviour
 			// The i, j and k > 0 flags stop the neighbour offsets from wrapping into the previous
 			// row or slice. Example with height and depth 10: index 30 is (0,3,0), and index 29 is
 			// (0,2,9), which is not adjacent, so at k = 0 the -z test must be skipped.
-			bool flag = i > 0;
+			bool hasXNeighbour = i > 0;
 			for (int j = 0; j < this.height; j++)
 			{
-				bool flag2 = j > 0;
+				bool hasYNeighbour = j > 0;
 				for (int k = 0; k < this.depth; k++)
 				{
-					bool flag3 = k > 0;
-					int num5 = i * this.heightTimesDepth + j * this.depth + k;
-					if (this.blocks[num5] != 0)
+					bool hasZNeighbour = k > 0;
+					int blockIndex = i * this.heightTimesDepth + j * this.depth + k;
+					if (this.blocks[blockIndex] != 0)
 					{
-						for (int l = 0; l < num; l++)
+						for (int l = 0; l < numBlockGroups; l++)
 						{
-							array[l] = false;
+							adjacentGroups[l] = false;
 						}
-						int num6 = num5 - this.heightTimesDepth;
-						int num7 = num5 - this.depth;
-						int num8 = num5 - 1;
-						int num9 = 0;
+						int xNeighbour = blockIndex - this.heightTimesDepth;
+						int yNeighbour = blockIndex - this.depth;
+						int zNeighbour = blockIndex - 1;
+						int numAdjacentGroups = 0;
 						// A block can touch up to three existing groups at once. Every group
 						// holding one of its earlier neighbours is flagged here, so that those
 						// groups can be merged into one.
-						for (int m = 0; m < num; m++)
+						for (int m = 0; m < numBlockGroups; m++)
 						{
-							int[] blocks = VoxelObject.blockGroups[m].blocks;
-							int numBlocks = VoxelObject.blockGroups[m].numBlocks;
-							for (int n = 0; n < numBlocks; n++)
+							int[] groupBlocks = VoxelObject.blockGroups[m].blocks;
+							int numGroupBlocks = VoxelObject.blockGroups[m].numBlocks;
+							for (int n = 0; n < numGroupBlocks; n++)
 							{
-								int num10 = blocks[n];
-								if ((flag && num10 == num6) || (flag2 && num10 == num7) || (flag3 && num10 == num8))
+								int groupBlock = groupBlocks[n];
+								if ((hasXNeighbour && groupBlock == xNeighbour) || (hasYNeighbour && groupBlock == yNeighbour) || (hasZNeighbour && groupBlock == zNeighbour))
 								{
-									array[m] = true;
-									num9++;
+									adjacentGroups[m] = true;
+									numAdjacentGroups++;
 									break;
 								}
 							}
 						}
-						int num11 = -1;
-						int num12 = num;
-						int num13 = 0;
-						if (num9 > 0)
+						int targetGroupIndex = -1;
+						int numGroupsBefore = numBlockGroups;
+						int liveGroupIndex = 0;
+						if (numAdjacentGroups > 0)
 						{
-							// num14 walks the flags as they were before any merge, while num13
+							// oldGroupIndex walks the flags as they were before any merge, while liveGroupIndex
 							// tracks the live position in the shrinking list. After a RemoveAt,
-							// num13 is stepped back so the two stay aligned. Merged-away chunks go
+							// liveGroupIndex is stepped back so the two stay aligned. Merged-away chunks go
 							// back to the pool.
-							for (int num14 = 0; num14 < num12; num14++)
+							for (int oldGroupIndex = 0; oldGroupIndex < numGroupsBefore; oldGroupIndex++)
 							{
-								if (array[num14])
+								if (adjacentGroups[oldGroupIndex])
 								{
-									if (num11 < 0)
+									if (targetGroupIndex < 0)
 									{
-										num11 = num13;
+										targetGroupIndex = liveGroupIndex;
 									}
 									else
 									{
-										VoxelObject.BlockChunk blockChunk = VoxelObject.blockGroups[num11];
-										VoxelObject.BlockChunk blockChunk2 = VoxelObject.blockGroups[num13];
-										blockChunk.BlocksAddRange(blockChunk2.blocks, blockChunk2.numBlocks);
-										blockChunk.baseBlocks.AddRange(blockChunk2.baseBlocks);
-										VoxelObject.BlockGroupsCache.Enqueue(VoxelObject.blockGroups[num13]);
-										VoxelObject.blockGroups.RemoveAt(num13);
-										num--;
-										num13--;
+										VoxelObject.BlockChunk targetChunk = VoxelObject.blockGroups[targetGroupIndex];
+										VoxelObject.BlockChunk mergedChunk = VoxelObject.blockGroups[liveGroupIndex];
+										targetChunk.BlocksAddRange(mergedChunk.blocks, mergedChunk.numBlocks);
+										targetChunk.baseBlocks.AddRange(mergedChunk.baseBlocks);
+										VoxelObject.BlockGroupsCache.Enqueue(VoxelObject.blockGroups[liveGroupIndex]);
+										VoxelObject.blockGroups.RemoveAt(liveGroupIndex);
+										numBlockGroups--;
+										liveGroupIndex--;
 									}
 								}
-								num13++;
+								liveGroupIndex++;
 							}
 						}
-						if (num11 < 0)
+						if (targetGroupIndex < 0)
 						{
-							num11 = num;
-							VoxelObject.BlockChunk blockChunk3 = null;
+							targetGroupIndex = numBlockGroups;
+							VoxelObject.BlockChunk newChunk = null;
 							if (VoxelObject.BlockGroupsCache.Count == 0)
 							{
-								blockChunk3 = new VoxelObject.BlockChunk();
+								newChunk = new VoxelObject.BlockChunk();
 							}
 							else
 							{
-								blockChunk3 = VoxelObject.BlockGroupsCache.Dequeue();
+								newChunk = VoxelObject.BlockGroupsCache.Dequeue();
 							}
-							blockChunk3.Init();
-							VoxelObject.blockGroups.Add(blockChunk3);
-							num++;
+							newChunk.Init();
+							VoxelObject.blockGroups.Add(newChunk);
+							numBlockGroups++;
 						}
 						// The flag array must cover every group, so it is reallocated whenever
 						// this block changed the group count.
-						if (num12 != num)
+						if (numGroupsBefore != numBlockGroups)
 						{
-							array = new bool[num];
+							adjacentGroups = new bool[numBlockGroups];
 						}
-						VoxelObject.BlockChunk blockChunk4 = VoxelObject.blockGroups[num11];
-						blockChunk4.BlocksAdd(num5);
+						VoxelObject.BlockChunk ownerChunk = VoxelObject.blockGroups[targetGroupIndex];
+						ownerChunk.BlocksAdd(blockIndex);
 						// Base blocks are counted as groups are built. numGroupsWithBaseBlocks is
 						// bumped when a group receives its first base block.
-						for (int num15 = 0; num15 < num2; num15++)
+						for (int baseIndex = 0; baseIndex < numBaseBlocks; baseIndex++)
 						{
-							if (this.baseBlocks[num15] == num5)
+							if (this.baseBlocks[baseIndex] == blockIndex)
 							{
-								if (blockChunk4.baseBlocks.Count == 0)
+								if (ownerChunk.baseBlocks.Count == 0)
 								{
-									num4++;
+									numGroupsWithBaseBlocks++;
 								}
-								num3++;
-								blockChunk4.baseBlocks.Add(num5);
+								numBaseBlocksFound++;
+								ownerChunk.baseBlocks.Add(blockIndex);
 								break;
 							}
 						}
@@ -1504,7 +1504,7 @@ public class VoxelObject : MonoBehaviour
 		// explosion impulse.
 		VoxelObject.ExplosionForceMin = 0f;
 		VoxelObject.ExplosionForceMax = 0f;
-		this.SeparateChunks(num, num3, num4, 0f);
+		this.SeparateChunks(numBlockGroups, numBaseBlocksFound, numGroupsWithBaseBlocks, 0f);
 		// If chunks were spawned, message 86 carries the bitmask plus their new IDs. Otherwise
 		// message 85 carries the bitmask only, and only when blocks changed after Init.
 		if (!noSync)
