@@ -1662,43 +1662,43 @@ public class VoxelObject : MonoBehaviour
 		{
 			return;
 		}
-		int num = 0;
+		int numBlockGroups = 0;
 		VoxelObject.blockGroups.Clear();
-		int num2 = (this.baseBlocks != null) ? this.baseBlocks.Length : 0;
-		int num3 = 0;
-		int num4 = 0;
+		int numBaseBlocks = (this.baseBlocks != null) ? this.baseBlocks.Length : 0;
+		int numBaseBlocksFound = 0;
+		int numGroupsWithBaseBlocks = 0;
 		VoxelObject.voronoiGroups.Clear();
 		// Larger sizeModifier spreads the samples further apart, so more cells cross the object
 		// and the chunks get smaller. Example: modifier 1 gives a 0.3 step per block. The world
 		// position is added so the pattern differs between objects.
-		float num5 = sizeModifier * 0.3f;
+		float sampleStep = sizeModifier * 0.3f;
 		for (int i = 0; i < this.width; i++)
 		{
 			for (int j = 0; j < this.height; j++)
 			{
 				for (int k = 0; k < this.depth; k++)
 				{
-					int num6 = i * this.heightTimesDepth + j * this.depth + k;
-					if (this.blocks[num6] != 0)
+					int blockIndex = i * this.heightTimesDepth + j * this.depth + k;
+					if (this.blocks[blockIndex] != 0)
 					{
-						Vector3 vector = base.transform.position;
-						double num7;
+						Vector3 objectPosition = base.transform.position;
+						double cellValue;
 						// Kept bone or brain blocks all share the key 2.0, so together they form a
 						// single group.
-						if ((keepSkeleton && this.blocks[num6] == 3) || (keepBrain && this.blocks[num6] == 4))
+						if ((keepSkeleton && this.blocks[blockIndex] == 3) || (keepBrain && this.blocks[blockIndex] == 4))
 						{
-							num7 = 2.0;
+							cellValue = 2.0;
 						}
 						else
 						{
-							num7 = VoxelObject.voronoi.GetValue((double)(vector.x + (float)i * num5), (double)(vector.y + (float)j * num5), (double)(vector.z + (float)k * num5));
+							cellValue = VoxelObject.voronoi.GetValue((double)(objectPosition.x + (float)i * sampleStep), (double)(objectPosition.y + (float)j * sampleStep), (double)(objectPosition.z + (float)k * sampleStep));
 						}
-						int num8;
+						int groupIndex;
 						VoxelObject.BlockChunk blockChunk;
-						if (!VoxelObject.voronoiGroups.TryGetValue(num7, out num8))
+						if (!VoxelObject.voronoiGroups.TryGetValue(cellValue, out groupIndex))
 						{
-							num8 = num;
-							VoxelObject.voronoiGroups[num7] = num8;
+							groupIndex = numBlockGroups;
+							VoxelObject.voronoiGroups[cellValue] = groupIndex;
 							if (VoxelObject.BlockGroupsCache.Count == 0)
 							{
 								blockChunk = new VoxelObject.BlockChunk();
@@ -1709,23 +1709,23 @@ public class VoxelObject : MonoBehaviour
 							}
 							blockChunk.Init();
 							VoxelObject.blockGroups.Add(blockChunk);
-							num++;
+							numBlockGroups++;
 						}
 						else
 						{
-							blockChunk = VoxelObject.blockGroups[num8];
+							blockChunk = VoxelObject.blockGroups[groupIndex];
 						}
-						blockChunk.BlocksAdd(num6);
-						for (int l = 0; l < num2; l++)
+						blockChunk.BlocksAdd(blockIndex);
+						for (int l = 0; l < numBaseBlocks; l++)
 						{
-							if (this.baseBlocks[l] == num6)
+							if (this.baseBlocks[l] == blockIndex)
 							{
 								if (blockChunk.baseBlocks.Count == 0)
 								{
-									num4++;
+									numGroupsWithBaseBlocks++;
 								}
-								num3++;
-								blockChunk.baseBlocks.Add(num6);
+								numBaseBlocksFound++;
+								blockChunk.baseBlocks.Add(blockIndex);
 								break;
 							}
 						}
@@ -1760,7 +1760,7 @@ public class VoxelObject : MonoBehaviour
 				EntityManager.BloodExplosionEffect(this.CenterPosition, this.bodyPart.isHead, EntityManager.BloodType.Normal);
 			}
 		}
-		this.SeparateChunks(num, num3, num4, keepAmount);
+		this.SeparateChunks(numBlockGroups, numBaseBlocksFound, numGroupsWithBaseBlocks, keepAmount);
 		// After the explosion, any blocks that remain are regrouped by connectivity with sync off.
 		// The explode message itself already carries the outcome to the other peers.
 		this.CheckForDisconnectedChunks(true);
@@ -1778,52 +1778,52 @@ public class VoxelObject : MonoBehaviour
 	/// </summary>
 	private void SeparateChunks(int numBlockGroups, int numBaseBlocksFound, int numGroupsWithBaseBlocks, float keepChance = 0f)
 	{
-		int num = (this.connectedTransforms != null) ? this.connectedTransforms.Length : 0;
+		int numConnections = (this.connectedTransforms != null) ? this.connectedTransforms.Length : 0;
 		// For composite parts with base blocks in more than one group, groups reached through the
 		// same connected transform are merged. This keeps each connection bound to a single group;
 		// merged-away groups are flagged deleteMe and removed after the loop.
 		if (numBaseBlocksFound > 1 && numGroupsWithBaseBlocks > 1 && (this.internalStructure == VoxelObject.InternalStructure.Head || this.internalStructure == VoxelObject.InternalStructure.Body || this.internalStructure == VoxelObject.InternalStructure.BodyBigMan || this.internalStructure == VoxelObject.InternalStructure.BodyMuscles))
 		{
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < numConnections; i++)
 			{
 				ConnectedTransform connectedTransform = this.connectedTransforms[i];
 				if (!connectedTransform.disconnected)
 				{
-					int num2 = -1;
-					int num3 = connectedTransform.baseBlocks.Length;
-					for (int j = 0; j < num3; j++)
+					int targetGroupIndex = -1;
+					int numConnectionBaseBlocks = connectedTransform.baseBlocks.Length;
+					for (int j = 0; j < numConnectionBaseBlocks; j++)
 					{
-						int num4 = connectedTransform.baseBlocks[j];
+						int baseBlock = connectedTransform.baseBlocks[j];
 						for (int k = 0; k < numBlockGroups; k++)
 						{
-							VoxelObject.BlockChunk blockChunk = VoxelObject.blockGroups[k];
-							if (!blockChunk.deleteMe)
+							VoxelObject.BlockChunk chunk = VoxelObject.blockGroups[k];
+							if (!chunk.deleteMe)
 							{
-								int count = blockChunk.baseBlocks.Count;
-								for (int l = 0; l < count; l++)
+								int numChunkBaseBlocks = chunk.baseBlocks.Count;
+								for (int l = 0; l < numChunkBaseBlocks; l++)
 								{
-									if (num4 == blockChunk.baseBlocks[l])
+									if (baseBlock == chunk.baseBlocks[l])
 									{
-										int num5 = k;
-										VoxelObject.BlockChunk blockChunk2 = VoxelObject.blockGroups[num5];
-										if (num2 >= 0 && num2 != k)
+										int holdingGroupIndex = k;
+										VoxelObject.BlockChunk holdingChunk = VoxelObject.blockGroups[holdingGroupIndex];
+										if (targetGroupIndex >= 0 && targetGroupIndex != k)
 										{
-											VoxelObject.BlockChunk blockChunk3 = VoxelObject.blockGroups[num2];
-											blockChunk3.BlocksAddRange(blockChunk2.blocks, blockChunk2.numBlocks);
-											blockChunk3.baseBlocks.AddRange(blockChunk2.baseBlocks);
-											blockChunk2.deleteMe = true;
-											num5 = num2;
-											blockChunk2 = VoxelObject.blockGroups[num5];
+											VoxelObject.BlockChunk targetChunk = VoxelObject.blockGroups[targetGroupIndex];
+											targetChunk.BlocksAddRange(holdingChunk.blocks, holdingChunk.numBlocks);
+											targetChunk.baseBlocks.AddRange(holdingChunk.baseBlocks);
+											holdingChunk.deleteMe = true;
+											holdingGroupIndex = targetGroupIndex;
+											holdingChunk = VoxelObject.blockGroups[holdingGroupIndex];
 										}
 										else
 										{
-											num2 = num5;
-											if (blockChunk2.connections.IndexOf(i) < 0)
+											targetGroupIndex = holdingGroupIndex;
+											if (holdingChunk.connections.IndexOf(i) < 0)
 											{
-												blockChunk2.connections.Add(i);
+												holdingChunk.connections.Add(i);
 											}
 										}
-										blockChunk2.hasAttachPoint = (blockChunk2.hasAttachPoint || connectedTransform.isAttachPoint);
+										holdingChunk.hasAttachPoint = (holdingChunk.hasAttachPoint || connectedTransform.isAttachPoint);
 										break;
 									}
 								}
@@ -1845,30 +1845,30 @@ public class VoxelObject : MonoBehaviour
 		}
 		else
 		{
-			for (int n = 0; n < num; n++)
+			for (int n = 0; n < numConnections; n++)
 			{
-				ConnectedTransform connectedTransform2 = this.connectedTransforms[n];
-				if (!connectedTransform2.disconnected)
+				ConnectedTransform connectedTransform = this.connectedTransforms[n];
+				if (!connectedTransform.disconnected)
 				{
-					int num6 = connectedTransform2.baseBlocks.Length;
-					for (int num7 = 0; num7 < num6; num7++)
+					int numConnectionBaseBlocks = connectedTransform.baseBlocks.Length;
+					for (int baseIndex = 0; baseIndex < numConnectionBaseBlocks; baseIndex++)
 					{
-						int num8 = connectedTransform2.baseBlocks[num7];
-						for (int num9 = 0; num9 < numBlockGroups; num9++)
+						int baseBlock = connectedTransform.baseBlocks[baseIndex];
+						for (int groupIndex = 0; groupIndex < numBlockGroups; groupIndex++)
 						{
-							VoxelObject.BlockChunk blockChunk4 = VoxelObject.blockGroups[num9];
-							int count2 = blockChunk4.baseBlocks.Count;
-							for (int num10 = 0; num10 < count2; num10++)
+							VoxelObject.BlockChunk chunk = VoxelObject.blockGroups[groupIndex];
+							int numChunkBaseBlocks = chunk.baseBlocks.Count;
+							for (int chunkBaseIndex = 0; chunkBaseIndex < numChunkBaseBlocks; chunkBaseIndex++)
 							{
-								if (num8 == blockChunk4.baseBlocks[num10])
+								if (baseBlock == chunk.baseBlocks[chunkBaseIndex])
 								{
-									int num11 = num9;
-									VoxelObject.BlockChunk blockChunk5 = VoxelObject.blockGroups[num11];
-									if (blockChunk5.connections.IndexOf(n) < 0)
+									int holdingGroupIndex = groupIndex;
+									VoxelObject.BlockChunk holdingChunk = VoxelObject.blockGroups[holdingGroupIndex];
+									if (holdingChunk.connections.IndexOf(n) < 0)
 									{
-										blockChunk5.connections.Add(n);
+										holdingChunk.connections.Add(n);
 									}
-									blockChunk5.hasAttachPoint = (blockChunk5.hasAttachPoint || connectedTransform2.isAttachPoint);
+									holdingChunk.hasAttachPoint = (holdingChunk.hasAttachPoint || connectedTransform.isAttachPoint);
 									break;
 								}
 							}
@@ -1877,112 +1877,112 @@ public class VoxelObject : MonoBehaviour
 				}
 			}
 		}
-		bool[] array = new bool[num];
-		for (int num12 = 0; num12 < numBlockGroups; num12++)
+		bool[] heldConnections = new bool[numConnections];
+		for (int groupIndex = 0; groupIndex < numBlockGroups; groupIndex++)
 		{
-			VoxelObject.BlockChunk blockChunk6 = VoxelObject.blockGroups[num12];
+			VoxelObject.BlockChunk chunk = VoxelObject.blockGroups[groupIndex];
 			// When keepChance is positive, groups holding base blocks are left untouched and are
 			// not returned to the pool. Their connections are also not marked as kept.
-			if (keepChance <= 0f || blockChunk6.baseBlocks.Count <= 0)
+			if (keepChance <= 0f || chunk.baseBlocks.Count <= 0)
 			{
-				int count3 = blockChunk6.connections.Count;
-				for (int num13 = 0; num13 < count3; num13++)
+				int numChunkConnections = chunk.connections.Count;
+				for (int chunkConnectionIndex = 0; chunkConnectionIndex < numChunkConnections; chunkConnectionIndex++)
 				{
-					array[blockChunk6.connections[num13]] = true;
+					heldConnections[chunk.connections[chunkConnectionIndex]] = true;
 				}
 				// A single group with no connections on an object that does have connected
 				// transforms means the whole part has come loose. It is severed as a copy, and
 				// this object is destroyed.
-				if (count3 == 0 && numBlockGroups == 1 && num > 0)
+				if (numChunkConnections == 0 && numBlockGroups == 1 && numConnections > 0)
 				{
 					if (this.bodyPart.dieOnSever && this.bodyPart.enemy)
 					{
 						this.bodyPart.enemy.Kill(this.bodyPart.enemy.RecentlyDamagedByPlayer());
 					}
 					this.bodyPart.Severing();
-					this.SplitChunkIntoNewObject(blockChunk6.blocks, blockChunk6.numBlocks, null, false);
+					this.SplitChunkIntoNewObject(chunk.blocks, chunk.numBlocks, null, false);
 					UnityEngine.Object.Destroy(base.gameObject);
 				}
-				else if (count3 == 0 && numBlockGroups > 1)
+				else if (numChunkConnections == 0 && numBlockGroups > 1)
 				{
-					this.SplitChunkIntoNewObject(blockChunk6.blocks, blockChunk6.numBlocks, null, false);
-					int numBlocks = blockChunk6.numBlocks;
-					for (int num14 = 0; num14 < numBlocks; num14++)
+					this.SplitChunkIntoNewObject(chunk.blocks, chunk.numBlocks, null, false);
+					int numChunkBlocks = chunk.numBlocks;
+					for (int chunkBlockIndex = 0; chunkBlockIndex < numChunkBlocks; chunkBlockIndex++)
 					{
-						this.SetBlock(blockChunk6.blocks[num14], 0);
+						this.SetBlock(chunk.blocks[chunkBlockIndex], 0);
 					}
 				}
 				else if (this.requiresAttachPoint || numBlockGroups > 1)
 				{
-					if (!blockChunk6.hasAttachPoint)
+					if (!chunk.hasAttachPoint)
 					{
-						Transform transform = this.SplitChunkIntoNewObject(blockChunk6.blocks, blockChunk6.numBlocks, null, true);
-						for (int num15 = 0; num15 < count3; num15++)
+						Transform newChunkTransform = this.SplitChunkIntoNewObject(chunk.blocks, chunk.numBlocks, null, true);
+						for (int chunkConnectionIndex = 0; chunkConnectionIndex < numChunkConnections; chunkConnectionIndex++)
 						{
-							ConnectedTransform connectedTransform3 = this.connectedTransforms[blockChunk6.connections[num15]];
-							if (!connectedTransform3.disconnected)
+							ConnectedTransform connectedTransform = this.connectedTransforms[chunk.connections[chunkConnectionIndex]];
+							if (!connectedTransform.disconnected)
 							{
-								Rigidbody rigidbody = this.Sever(connectedTransform3);
-								if (rigidbody)
+								Rigidbody severedBody = this.Sever(connectedTransform);
+								if (severedBody)
 								{
-									Joint component = rigidbody.GetComponent<Joint>();
-									if (component)
+									Joint severedJoint = severedBody.GetComponent<Joint>();
+									if (severedJoint)
 									{
-										component.connectedBody = transform.GetComponent<Rigidbody>();
+										severedJoint.connectedBody = newChunkTransform.GetComponent<Rigidbody>();
 									}
 								}
 								if (this.bodyPart.dieOnSever && this.bodyPart.enemy)
 								{
 									this.bodyPart.enemy.Kill(this.bodyPart.enemy.RecentlyDamagedByPlayer());
 								}
-								connectedTransform3.disconnected = true;
-								this.connectedTransforms[blockChunk6.connections[num15]].disconnected = true;
-								if (connectedTransform3.jointBone)
+								connectedTransform.disconnected = true;
+								this.connectedTransforms[chunk.connections[chunkConnectionIndex]].disconnected = true;
+								if (connectedTransform.jointBone)
 								{
-									connectedTransform3.jointBone.GetComponent<MeshRenderer>().enabled = false;
+									connectedTransform.jointBone.GetComponent<MeshRenderer>().enabled = false;
 								}
 							}
 						}
-						int numBlocks2 = blockChunk6.numBlocks;
-						for (int num16 = 0; num16 < numBlocks2; num16++)
+						int numChunkBlocks = chunk.numBlocks;
+						for (int chunkBlockIndex = 0; chunkBlockIndex < numChunkBlocks; chunkBlockIndex++)
 						{
-							this.SetBlock(blockChunk6.blocks[num16], 0);
+							this.SetBlock(chunk.blocks[chunkBlockIndex], 0);
 						}
 					}
 				}
-				VoxelObject.BlockGroupsCache.Enqueue(VoxelObject.blockGroups[num12]);
+				VoxelObject.BlockGroupsCache.Enqueue(VoxelObject.blockGroups[groupIndex]);
 			}
 		}
 		// Any connection that no surviving group referenced is severed, unless it is an attach
 		// point. This is skipped whenever keepChance is positive.
-		for (int num17 = 0; num17 < num; num17++)
+		for (int connectionIndex = 0; connectionIndex < numConnections; connectionIndex++)
 		{
-			ConnectedTransform connectedTransform4 = this.connectedTransforms[num17];
-			if (!connectedTransform4.disconnected && !array[num17] && keepChance <= 0f)
+			ConnectedTransform connectedTransform = this.connectedTransforms[connectionIndex];
+			if (!connectedTransform.disconnected && !heldConnections[connectionIndex] && keepChance <= 0f)
 			{
-				connectedTransform4.disconnected = true;
-				this.connectedTransforms[num17].disconnected = true;
-				if (connectedTransform4.jointBone)
+				connectedTransform.disconnected = true;
+				this.connectedTransforms[connectionIndex].disconnected = true;
+				if (connectedTransform.jointBone)
 				{
-					connectedTransform4.jointBone.GetComponent<MeshRenderer>().enabled = false;
+					connectedTransform.jointBone.GetComponent<MeshRenderer>().enabled = false;
 				}
-				if (!connectedTransform4.isAttachPoint)
+				if (!connectedTransform.isAttachPoint)
 				{
-					Rigidbody rigidbody2 = this.Sever(connectedTransform4);
-					if (rigidbody2)
+					Rigidbody severedBody = this.Sever(connectedTransform);
+					if (severedBody)
 					{
-						if (rigidbody2.GetComponent<Joint>())
+						if (severedBody.GetComponent<Joint>())
 						{
-							UnityEngine.Object.Destroy(rigidbody2.GetComponent<Joint>());
+							UnityEngine.Object.Destroy(severedBody.GetComponent<Joint>());
 						}
-						Bodypart component2 = rigidbody2.GetComponent<Bodypart>();
-						if (component2)
+						Bodypart severedBodyPart = severedBody.GetComponent<Bodypart>();
+						if (severedBodyPart)
 						{
-							if (component2.dieOnSever && component2.enemy)
+							if (severedBodyPart.dieOnSever && severedBodyPart.enemy)
 							{
-								component2.enemy.Kill(component2.enemy.RecentlyDamagedByPlayer());
+								severedBodyPart.enemy.Kill(severedBodyPart.enemy.RecentlyDamagedByPlayer());
 							}
-							component2.Severing();
+							severedBodyPart.Severing();
 						}
 					}
 				}
