@@ -3537,103 +3537,103 @@ public class VoxelObject : MonoBehaviour
 	/// </summary>
 	private float[] ClosesPointOnTriangle(Vector3[] triangle, Vector3 sourcePosition)
 	{
-		float num = triangle[1].x - triangle[0].x;
-		float num2 = triangle[1].y - triangle[0].y;
-		float num3 = triangle[1].z - triangle[0].z;
-		float num4 = triangle[2].x - triangle[0].x;
-		float num5 = triangle[2].y - triangle[0].y;
-		float num6 = triangle[2].z - triangle[0].z;
-		float num7 = triangle[0].x - sourcePosition.x;
-		float num8 = triangle[0].y - sourcePosition.y;
-		float num9 = triangle[0].z - sourcePosition.z;
-		float num10 = num * num + num2 * num2 + num3 * num3;
-		float num11 = num * num4 + num2 * num5 + num3 * num6;
-		float num12 = num4 * num4 + num5 * num5 + num6 * num6;
-		float d = num * num7 + num2 * num8 + num3 * num9;
-		float d2 = num4 * num7 + num5 * num8 + num6 * num9;
-		float num13 = num10 * num12 - num11 * num11;
-		float num14 = num11 * d2 - num12 * d;
-		float num15 = num11 * d - num10 * d2;
+		float edge0X = triangle[1].x - triangle[0].x;
+		float edge0Y = triangle[1].y - triangle[0].y;
+		float edge0Z = triangle[1].z - triangle[0].z;
+		float edge1X = triangle[2].x - triangle[0].x;
+		float edge1Y = triangle[2].y - triangle[0].y;
+		float edge1Z = triangle[2].z - triangle[0].z;
+		float toV0X = triangle[0].x - sourcePosition.x;
+		float toV0Y = triangle[0].y - sourcePosition.y;
+		float toV0Z = triangle[0].z - sourcePosition.z;
+		float edge0LengthSqr = edge0X * edge0X + edge0Y * edge0Y + edge0Z * edge0Z;
+		float edgeDot = edge0X * edge1X + edge0Y * edge1Y + edge0Z * edge1Z;
+		float edge1LengthSqr = edge1X * edge1X + edge1Y * edge1Y + edge1Z * edge1Z;
+		float edge0DotToV0 = edge0X * toV0X + edge0Y * toV0Y + edge0Z * toV0Z;
+		float edge1DotToV0 = edge1X * toV0X + edge1Y * toV0Y + edge1Z * toV0Z;
+		float det = edge0LengthSqr * edge1LengthSqr - edgeDot * edgeDot;
+		float s = edgeDot * edge1DotToV0 - edge1LengthSqr * edge0DotToV0;
+		float t = edgeDot * edge0DotToV0 - edge0LengthSqr * edge1DotToV0;
 		// Inside this branch the unclamped projection lies on the near side of the far edge.
 		// Negative parameters clamp the result to an edge or a vertex.
-		if (num14 + num15 < num13)
+		if (s + t < det)
 		{
-			if (num14 < 0f)
+			if (s < 0f)
 			{
-				if (num15 < 0f)
+				if (t < 0f)
 				{
-					if (d < 0f)
+					if (edge0DotToV0 < 0f)
 					{
-						num14 = Mathf.Clamp01(-d / num10);
-						num15 = 0f;
+						s = Mathf.Clamp01(-edge0DotToV0 / edge0LengthSqr);
+						t = 0f;
 					}
 					else
 					{
-						num14 = 0f;
-						num15 = Mathf.Clamp01(-d2 / num12);
+						s = 0f;
+						t = Mathf.Clamp01(-edge1DotToV0 / edge1LengthSqr);
 					}
 				}
 				else
 				{
-					num14 = 0f;
-					num15 = Mathf.Clamp01(-d2 / num12);
+					s = 0f;
+					t = Mathf.Clamp01(-edge1DotToV0 / edge1LengthSqr);
 				}
 			}
-			else if (num15 < 0f)
+			else if (t < 0f)
 			{
-				num14 = Mathf.Clamp01(-d / num10);
-				num15 = 0f;
+				s = Mathf.Clamp01(-edge0DotToV0 / edge0LengthSqr);
+				t = 0f;
 			}
 			else
 			{
-				float num16 = 1f / num13;
-				num14 *= num16;
-				num15 *= num16;
+				float invDet = 1f / det;
+				s *= invDet;
+				t *= invDet;
 			}
 		}
-		else if (num14 < 0f)
+		else if (s < 0f)
 		{
-			float d3 = num11 + d;
-			float d4 = num12 + d2;
-			if (d4 > d3)
+			float gradSAtV2 = edgeDot + edge0DotToV0;
+			float gradTAtV2 = edge1LengthSqr + edge1DotToV0;
+			if (gradTAtV2 > gradSAtV2)
 			{
-				float num17 = d4 - d3;
-				float num18 = num10 - 2f * num11 + num12;
-				num14 = Mathf.Clamp01(num17 / num18);
-				num15 = 1f - num14;
+				float numer = gradTAtV2 - gradSAtV2;
+				float denom = edge0LengthSqr - 2f * edgeDot + edge1LengthSqr;
+				s = Mathf.Clamp01(numer / denom);
+				t = 1f - s;
 			}
 			else
 			{
-				num15 = Mathf.Clamp01(-d2 / num12);
-				num14 = 0f;
+				t = Mathf.Clamp01(-edge1DotToV0 / edge1LengthSqr);
+				s = 0f;
 			}
 		}
-		else if (num15 < 0f)
+		else if (t < 0f)
 		{
-			if (num10 + d > num11 + d2)
+			if (edge0LengthSqr + edge0DotToV0 > edgeDot + edge1DotToV0)
 			{
-				float num19 = num12 + d2 - num11 - d;
-				float num20 = num10 - 2f * num11 + num12;
-				num14 = Mathf.Clamp01(num19 / num20);
-				num15 = 1f - num14;
+				float numer = edge1LengthSqr + edge1DotToV0 - edgeDot - edge0DotToV0;
+				float denom = edge0LengthSqr - 2f * edgeDot + edge1LengthSqr;
+				s = Mathf.Clamp01(numer / denom);
+				t = 1f - s;
 			}
 			else
 			{
-				num14 = Mathf.Clamp01(-d2 / num12);
-				num15 = 0f;
+				s = Mathf.Clamp01(-edge1DotToV0 / edge1LengthSqr);
+				t = 0f;
 			}
 		}
 		else
 		{
-			float num21 = num12 + d2 - num11 - d;
-			float num22 = num10 - 2f * num11 + num12;
-			num14 = Mathf.Clamp01(num21 / num22);
-			num15 = 1f - num14;
+			float numer = edge1LengthSqr + edge1DotToV0 - edgeDot - edge0DotToV0;
+			float denom = edge0LengthSqr - 2f * edgeDot + edge1LengthSqr;
+			s = Mathf.Clamp01(numer / denom);
+			t = 1f - s;
 		}
 		// Result = v0 + s * e0 + t * e1.
-		this.float3[0] = triangle[0].x + num14 * num + num15 * num4;
-		this.float3[1] = triangle[0].y + num14 * num2 + num15 * num5;
-		this.float3[2] = triangle[0].z + num14 * num3 + num15 * num6;
+		this.float3[0] = triangle[0].x + s * edge0X + t * edge1X;
+		this.float3[1] = triangle[0].y + s * edge0Y + t * edge1Y;
+		this.float3[2] = triangle[0].z + s * edge0Z + t * edge1Z;
 		return this.float3;
 	}
 
