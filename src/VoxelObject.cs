@@ -375,112 +375,112 @@ public class VoxelObject : MonoBehaviour
 		if (this.extraObjects != null)
 		{
 			VoxelObject.InEnemyCreator = true;
-			int count = this.extraObjects.Count;
-			this.extraObjectInstances = new List<GameObject>(count);
-			int num = 0;
-			int num2 = 0;
+			int numExtraObjects = this.extraObjects.Count;
+			this.extraObjectInstances = new List<GameObject>(numExtraObjects);
+			int storedIDIndex = 0;
+			int numStoredIDs = 0;
 			ChildTNObjects childTNObjects = (this.bodyPart && this.bodyPart.enemy) ? this.bodyPart.enemy.GetComponent<ChildTNObjects>() : null;
 			if (childTNObjects)
 			{
-				num2 = childTNObjects.sceneStoredAdditionalNetObjectIDs.Length;
+				numStoredIDs = childTNObjects.sceneStoredAdditionalNetObjectIDs.Length;
 			}
-			for (int i = 0; i < count; i++)
+			for (int i = 0; i < numExtraObjects; i++)
 			{
 				ExtraEnemyObject extraEnemyObject = this.extraObjects[i].extraEnemyObject;
-				GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(extraEnemyObject.prefab);
-				TNet.TNObject component = gameObject.GetComponent<TNet.TNObject>();
-				if (component && component.uid == 0u)
+				GameObject newExtraObject = UnityEngine.Object.Instantiate<GameObject>(extraEnemyObject.prefab);
+				TNet.TNObject extraTNObject = newExtraObject.GetComponent<TNet.TNObject>();
+				if (extraTNObject && extraTNObject.uid == 0u)
 				{
 					// Network IDs are taken from the enemy's stored list in instantiation order,
 					// first the object and then its child TNObjects. That order must match on
 					// every peer. When the list runs out, the NetObjectManager assigns IDs
 					// instead.
-					if (num < num2)
+					if (storedIDIndex < numStoredIDs)
 					{
-						component.uid = (uint)childTNObjects.sceneStoredAdditionalNetObjectIDs[num];
-						num++;
-						component.Register();
+						extraTNObject.uid = (uint)childTNObjects.sceneStoredAdditionalNetObjectIDs[storedIDIndex];
+						storedIDIndex++;
+						extraTNObject.Register();
 					}
 					else
 					{
-						NetObjectManager.AddAdditionalNetObject(component);
+						NetObjectManager.AddAdditionalNetObject(extraTNObject);
 					}
 				}
-				ChildTNObjects component2 = gameObject.GetComponent<ChildTNObjects>();
-				if (component2)
+				ChildTNObjects extraChildTNObjects = newExtraObject.GetComponent<ChildTNObjects>();
+				if (extraChildTNObjects)
 				{
-					int numChildTNObjects = component2.numChildTNObjects;
+					int numChildTNObjects = extraChildTNObjects.numChildTNObjects;
 					for (int j = 0; j < numChildTNObjects; j++)
 					{
-						TNet.TNObject tnobject = component2.childTNObjects[j];
-						if (tnobject != null && tnobject.uid == 0u)
+						TNet.TNObject childTNObject = extraChildTNObjects.childTNObjects[j];
+						if (childTNObject != null && childTNObject.uid == 0u)
 						{
-							if (num < num2)
+							if (storedIDIndex < numStoredIDs)
 							{
-								tnobject.uid = (uint)childTNObjects.sceneStoredAdditionalNetObjectIDs[num];
-								num++;
-								tnobject.Register();
+								childTNObject.uid = (uint)childTNObjects.sceneStoredAdditionalNetObjectIDs[storedIDIndex];
+								storedIDIndex++;
+								childTNObject.Register();
 							}
 							else
 							{
-								NetObjectManager.AddAdditionalNetObject(tnobject);
+								NetObjectManager.AddAdditionalNetObject(childTNObject);
 							}
 						}
 					}
 				}
-				Transform transform = gameObject.transform;
-				transform.SetParent(base.transform, true);
-				transform.localPosition = extraEnemyObject.localPosition;
-				transform.localRotation = Quaternion.Euler(extraEnemyObject.localRotation);
+				Transform extraTransform = newExtraObject.transform;
+				extraTransform.SetParent(base.transform, true);
+				extraTransform.localPosition = extraEnemyObject.localPosition;
+				extraTransform.localRotation = Quaternion.Euler(extraEnemyObject.localRotation);
 				// An extra voxel object is bound to this transform through connection 0 and loses
 				// its own rigidbody, so that it moves with this part.
 				if (extraEnemyObject.isVoxelObject)
 				{
-					VoxelObject voxelObject = gameObject.GetComponent<VoxelObject>();
+					VoxelObject voxelObject = newExtraObject.GetComponent<VoxelObject>();
 					voxelObject.Init(true);
 					voxelObject.connectedTransforms[0].connectedTransform = base.transform;
 					voxelObject.connectedTransforms[0].Setup();
-					int num3 = voxelObject.baseBlocks.Length;
-					voxelObject.connectedTransforms[0].baseBlocks = new int[num3];
-					for (int k = 0; k < num3; k++)
+					int numBaseBlocks = voxelObject.baseBlocks.Length;
+					voxelObject.connectedTransforms[0].baseBlocks = new int[numBaseBlocks];
+					for (int k = 0; k < numBaseBlocks; k++)
 					{
 						voxelObject.connectedTransforms[0].baseBlocks[k] = voxelObject.baseBlocks[k];
 					}
 					UnityEngine.Object.Destroy(voxelObject.thisRigidbody);
-					Collider component3 = voxelObject.GetComponent<Collider>();
-					if (component3)
+					Collider extraCollider = voxelObject.GetComponent<Collider>();
+					if (extraCollider)
 					{
-						component3.enabled = false;
-						component3.enabled = true;
+						extraCollider.enabled = false;
+						extraCollider.enabled = true;
 					}
-					this.extraObjectInstances.Add(gameObject);
+					this.extraObjectInstances.Add(newExtraObject);
 				}
 				else
 				{
 					if (!extraEnemyObject.allowCollision)
 					{
-						Collider[] componentsInChildren = gameObject.GetComponentsInChildren<Collider>();
-						int num4 = componentsInChildren.Length;
-						for (int l = 0; l < num4; l++)
+						Collider[] extraColliders = newExtraObject.GetComponentsInChildren<Collider>();
+						int numExtraColliders = extraColliders.Length;
+						for (int l = 0; l < numExtraColliders; l++)
 						{
-							componentsInChildren[l].enabled = false;
+							extraColliders[l].enabled = false;
 						}
 					}
-					Rigidbody[] componentsInChildren2 = gameObject.GetComponentsInChildren<Rigidbody>();
-					int num5 = componentsInChildren2.Length;
-					for (int m = 0; m < num5; m++)
+					Rigidbody[] extraRigidbodies = newExtraObject.GetComponentsInChildren<Rigidbody>();
+					int numExtraRigidbodies = extraRigidbodies.Length;
+					for (int m = 0; m < numExtraRigidbodies; m++)
 					{
-						componentsInChildren2[m].isKinematic = true;
+						extraRigidbodies[m].isKinematic = true;
 						if (NetworkManager.IsMultiplayer)
 						{
-							JALVIRIOSyncRigidbody component4 = componentsInChildren2[m].GetComponent<JALVIRIOSyncRigidbody>();
-							if (component4)
+							JALVIRIOSyncRigidbody syncRigidbody = extraRigidbodies[m].GetComponent<JALVIRIOSyncRigidbody>();
+							if (syncRigidbody)
 							{
-								component4.isActive = false;
+								syncRigidbody.isActive = false;
 							}
 						}
 					}
-					this.extraObjectInstances.Add(gameObject);
+					this.extraObjectInstances.Add(newExtraObject);
 				}
 			}
 			VoxelObject.InEnemyCreator = false;
@@ -557,26 +557,26 @@ public class VoxelObject : MonoBehaviour
 		// An object missing at most six blocks is treated as whole and gets a box collider;
 		// anything more gets a convex mesh collider. Example: with 1000 blocks, 994 or more active
 		// keeps the box.
-		bool flag = this.numActiveBlocks >= this.numBlocks - 6;
+		bool useBoxCollider = this.numActiveBlocks >= this.numBlocks - 6;
 		this.thisBoxCollider = base.GetComponent<BoxCollider>();
-		if (!flag && this.thisBoxCollider)
+		if (!useBoxCollider && this.thisBoxCollider)
 		{
 			UnityEngine.Object.Destroy(this.thisBoxCollider);
 		}
-		else if (flag && !this.thisBoxCollider)
+		else if (useBoxCollider && !this.thisBoxCollider)
 		{
 			this.thisBoxCollider = base.gameObject.AddComponent<BoxCollider>();
 		}
 		this.thisMeshCollider = base.GetComponent<MeshCollider>();
-		if (flag && this.thisMeshCollider)
+		if (useBoxCollider && this.thisMeshCollider)
 		{
 			UnityEngine.Object.Destroy(this.thisMeshCollider);
 		}
-		else if (!flag && !this.thisMeshCollider)
+		else if (!useBoxCollider && !this.thisMeshCollider)
 		{
 			this.thisMeshCollider = base.gameObject.AddComponent<MeshCollider>();
 		}
-		if (!flag)
+		if (!useBoxCollider)
 		{
 			// Unity requires a convex MeshCollider on a non-kinematic Rigidbody.
 			this.thisMeshCollider.convex = true;
@@ -635,9 +635,9 @@ public class VoxelObject : MonoBehaviour
 	/// </summary>
 	public static void LateUpdateVoxelObjects()
 	{
-		int num = 0;
-		int count = VoxelObject.VoxelObjectsToRecreate.Count;
-		for (int i = 0; i < count; i++)
+		int numStillQueued = 0;
+		int numQueued = VoxelObject.VoxelObjectsToRecreate.Count;
+		for (int i = 0; i < numQueued; i++)
 		{
 			VoxelObject voxelObject = VoxelObject.VoxelObjectsToRecreate[i];
 			if (voxelObject != null)
@@ -645,13 +645,13 @@ public class VoxelObject : MonoBehaviour
 				voxelObject.DoLateUpdate();
 				if (voxelObject.recreate)
 				{
-					num++;
+					numStillQueued++;
 					VoxelObject.VoxelObjectsToRecreateAlt.Add(voxelObject);
 				}
 			}
 		}
 		VoxelObject.VoxelObjectsToRecreate.Clear();
-		for (int j = 0; j < num; j++)
+		for (int j = 0; j < numStillQueued; j++)
 		{
 			VoxelObject.VoxelObjectsToRecreate.Add(VoxelObject.VoxelObjectsToRecreateAlt[j]);
 		}
@@ -694,8 +694,8 @@ public class VoxelObject : MonoBehaviour
 				{
 					this.thisBoxCollider.enabled = false;
 				}
-				int num = this.connectedTransforms.Length;
-				for (int i = 0; i < num; i++)
+				int numConnections = this.connectedTransforms.Length;
+				for (int i = 0; i < numConnections; i++)
 				{
 					if (this.connectedTransforms[i].jointBoneRenderer)
 					{
@@ -791,28 +791,28 @@ public class VoxelObject : MonoBehaviour
 	/// </summary>
 	public void HostReceiveVoxelObjectChange(byte[] newBlocks, byte[] newBlockEffects)
 	{
-		int num = this.blocks.Length;
-		int num2 = newBlocks.Length;
+		int numLocalBlocks = this.blocks.Length;
+		int numMaskBytes = newBlocks.Length;
 		int i = 0;
-		for (int j = 0; j < num2; j++)
+		for (int j = 0; j < numMaskBytes; j++)
 		{
-			byte b = newBlocks[j];
-			byte b2 = 1;
+			byte maskByte = newBlocks[j];
+			byte bitMask = 1;
 			for (int k = 0; k < 8; k++)
 			{
-				bool flag = (b & b2) == b2;
-				b2 = (byte)((int)b2 << 1);
-				if (!flag && this.blocks[i] != 0)
+				bool blockPresent = (maskByte & bitMask) == bitMask;
+				bitMask = (byte)((int)bitMask << 1);
+				if (!blockPresent && this.blocks[i] != 0)
 				{
 					this.SetBlock(i, 0);
 				}
 				i++;
-				if (i >= num)
+				if (i >= numLocalBlocks)
 				{
 					break;
 				}
 			}
-			if (i >= num)
+			if (i >= numLocalBlocks)
 			{
 				break;
 			}
@@ -832,18 +832,18 @@ public class VoxelObject : MonoBehaviour
 	{
 		Gizmos.matrix = base.transform.localToWorldMatrix;
 		Gizmos.color = Color.cyan;
-		Vector3 vector = default(Vector3);
+		Vector3 cubeCenter = default(Vector3);
 		Vector3 size = new Vector3(this.blockSize, this.blockSize, this.blockSize);
 		Gizmos.color = Color.yellow;
 		for (int i = 0; i < this.baseBlocks.Length; i++)
 		{
-			int num = (int)((float)this.baseBlocks[i] / (float)this.heightTimesDepth);
-			int num2 = (int)((float)(this.baseBlocks[i] - num * this.heightTimesDepth) / (float)this.depth);
-			int num3 = this.baseBlocks[i] - num * this.heightTimesDepth - num2 * this.depth;
-			vector.x = ((float)num + 0.5f) * this.blockSize + this.xOffset;
-			vector.y = ((float)num2 + 0.5f) * this.blockSize + this.yOffset;
-			vector.z = ((float)num3 + 0.5f) * this.blockSize + this.zOffset;
-			Gizmos.DrawCube(vector, size);
+			int x = (int)((float)this.baseBlocks[i] / (float)this.heightTimesDepth);
+			int y = (int)((float)(this.baseBlocks[i] - x * this.heightTimesDepth) / (float)this.depth);
+			int z = this.baseBlocks[i] - x * this.heightTimesDepth - y * this.depth;
+			cubeCenter.x = ((float)x + 0.5f) * this.blockSize + this.xOffset;
+			cubeCenter.y = ((float)y + 0.5f) * this.blockSize + this.yOffset;
+			cubeCenter.z = ((float)z + 0.5f) * this.blockSize + this.zOffset;
+			Gizmos.DrawCube(cubeCenter, size);
 		}
 		Gizmos.color = Color.white;
 		Gizmos.matrix = Matrix4x4.identity;
@@ -1119,8 +1119,8 @@ public class VoxelObject : MonoBehaviour
 	/// </summary>
 	private void DestroyAllAttachedRenderers()
 	{
-		int num = this.connectedTransforms.Length;
-		for (int i = 0; i < num; i++)
+		int numConnections = this.connectedTransforms.Length;
+		for (int i = 0; i < numConnections; i++)
 		{
 			ConnectedTransform connectedTransform = this.connectedTransforms[i];
 			if (!connectedTransform.connectedTransformVoxelObject && connectedTransform.connectedTransformRenderer)
@@ -2007,11 +2007,11 @@ public class VoxelObject : MonoBehaviour
 		{
 			if (this.ignoreColliders != null)
 			{
-				Collider component = connectedTransform.connectedTransform.GetComponent<Collider>();
-				int num = this.ignoreColliders.Length;
-				for (int i = 0; i < num; i++)
+				Collider connectedCollider = connectedTransform.connectedTransform.GetComponent<Collider>();
+				int numIgnoreColliders = this.ignoreColliders.Length;
+				for (int i = 0; i < numIgnoreColliders; i++)
 				{
-					if (this.ignoreColliders[i] == component)
+					if (this.ignoreColliders[i] == connectedCollider)
 					{
 						this.ignoreColliders[i] = null;
 						break;
