@@ -2210,15 +2210,15 @@ public class VoxelObject : MonoBehaviour
 		this.uvModZ = 1f / (float)this.depth;
 		if (recreateBlocksArray)
 		{
-			int num = this.width * this.heightTimesDepth;
-			this.blocks = new byte[num];
-			this.blockEffects = new byte[num];
+			int blockCount = this.width * this.heightTimesDepth;
+			this.blocks = new byte[blockCount];
+			this.blockEffects = new byte[blockCount];
 			return;
 		}
 		if (this.blockEffects == null || this.blockEffects.Length == 0)
 		{
-			int num2 = this.width * this.heightTimesDepth;
-			this.blockEffects = new byte[num2];
+			int blockCount = this.width * this.heightTimesDepth;
+			this.blockEffects = new byte[blockCount];
 		}
 	}
 
@@ -2228,14 +2228,14 @@ public class VoxelObject : MonoBehaviour
 	/// </summary>
 	private void GetSurroundingBlockTypes(ref ushort[] blockArray, int x, int y, int z)
 	{
-		int num = x * this.heightTimesDepth + y * this.depth + z;
+		int blockIndex = x * this.heightTimesDepth + y * this.depth + z;
 		if (x == this.width - 1)
 		{
 			blockArray[0] = 0;
 		}
 		else
 		{
-			blockArray[0] = (ushort)this.blocks[num + this.heightTimesDepth];
+			blockArray[0] = (ushort)this.blocks[blockIndex + this.heightTimesDepth];
 		}
 		if (x == 0)
 		{
@@ -2243,7 +2243,7 @@ public class VoxelObject : MonoBehaviour
 		}
 		else
 		{
-			blockArray[1] = (ushort)this.blocks[num - this.heightTimesDepth];
+			blockArray[1] = (ushort)this.blocks[blockIndex - this.heightTimesDepth];
 		}
 		if (y == this.height - 1)
 		{
@@ -2251,7 +2251,7 @@ public class VoxelObject : MonoBehaviour
 		}
 		else
 		{
-			blockArray[2] = (ushort)this.blocks[num + this.depth];
+			blockArray[2] = (ushort)this.blocks[blockIndex + this.depth];
 		}
 		if (y == 0)
 		{
@@ -2259,7 +2259,7 @@ public class VoxelObject : MonoBehaviour
 		}
 		else
 		{
-			blockArray[3] = (ushort)this.blocks[num - this.depth];
+			blockArray[3] = (ushort)this.blocks[blockIndex - this.depth];
 		}
 		if (z == this.depth - 1)
 		{
@@ -2267,14 +2267,14 @@ public class VoxelObject : MonoBehaviour
 		}
 		else
 		{
-			blockArray[4] = (ushort)this.blocks[num + 1];
+			blockArray[4] = (ushort)this.blocks[blockIndex + 1];
 		}
 		if (z == 0)
 		{
 			blockArray[5] = 0;
 			return;
 		}
-		blockArray[5] = (ushort)this.blocks[num - 1];
+		blockArray[5] = (ushort)this.blocks[blockIndex - 1];
 	}
 
 	private void GetSurroundingBlockTypes(int index, ref ushort[] blockArray, int x, int y, int z)
@@ -2333,9 +2333,9 @@ public class VoxelObject : MonoBehaviour
 	/// </summary>
 	public void BloodCollide(Vector3 point, Vector3 fromPoint, float radius)
 	{
-		Vector3 normalized = (point - fromPoint).normalized;
-		Vector3 localLineEnd = base.transform.InverseTransformPoint(point + normalized * radius);
-		Vector3 localLineStart = base.transform.InverseTransformPoint(fromPoint - normalized * radius);
+		Vector3 lineDirection = (point - fromPoint).normalized;
+		Vector3 localLineEnd = base.transform.InverseTransformPoint(point + lineDirection * radius);
+		Vector3 localLineStart = base.transform.InverseTransformPoint(fromPoint - lineDirection * radius);
 		int numNearBlocks = 0;
 		int[] nearBlocks = this.BlocksNearLine(localLineStart, localLineEnd, radius, true, out numNearBlocks);
 		for (int i = 0; i < numNearBlocks; i++)
@@ -2842,9 +2842,9 @@ public class VoxelObject : MonoBehaviour
 		{
 			Vector3 currentPosition = weapon.CurrentPosition;
 			swingFromPosition = weapon.PreviousPosition;
-			Vector3 normalized = (currentPosition - weapon.PreviousPosition).normalized;
-			Vector3 localLineEnd = base.transform.InverseTransformPoint(currentPosition + normalized * weapon.damageRadius);
-			Vector3 localLineStart = base.transform.InverseTransformPoint(weapon.PreviousPosition - normalized * weapon.damageRadius);
+			Vector3 swingDirection = (currentPosition - weapon.PreviousPosition).normalized;
+			Vector3 localLineEnd = base.transform.InverseTransformPoint(currentPosition + swingDirection * weapon.damageRadius);
+			Vector3 localLineStart = base.transform.InverseTransformPoint(weapon.PreviousPosition - swingDirection * weapon.damageRadius);
 			UnityEngine.Debug.DrawLine(currentPosition, Vector3.zero, Color.green, 0.01f);
 			UnityEngine.Debug.DrawLine(currentPosition, swingFromPosition, Color.cyan, 0.01f);
 			UnityEngine.Debug.DrawLine(base.transform.TransformPoint(localLineEnd), base.transform.TransformPoint(localLineStart), Color.yellow, 0.01f);
@@ -2853,7 +2853,7 @@ public class VoxelObject : MonoBehaviour
 			if (numNearBlocks > 0)
 			{
 				firstHitBlock = nearBlocks[0];
-				Vector3 comparePlaneNormal = base.transform.InverseTransformDirection(normalized);
+				Vector3 comparePlaneNormal = base.transform.InverseTransformDirection(swingDirection);
 				Plane plane = new Plane(comparePlaneNormal, localLineStart);
 				// Blocks are sorted by signed distance along the swing direction from its start,
 				// so the first blocks met take the force first.
@@ -2942,9 +2942,9 @@ public class VoxelObject : MonoBehaviour
 			hitLocalPosition.y = ((float)blockY + 0.5f) * this.blockSize + this.yOffset;
 			hitLocalPosition.z = ((float)blockZ + 0.5f) * this.blockSize + this.zOffset;
 			Vector3 worldPosition = base.transform.localToWorldMatrix.MultiplyPoint3x4(hitLocalPosition);
-			Vector3 a = Vector3.zero;
-			Vector3 difference;
-			weaponBase.Hit(this.bodyPart, worldPosition, a, (swingFromPosition - worldPosition).normalized, swingFromPosition, notHeldByOther && !grazeOnly, weapon, true, 1f, out difference);
+			Vector3 farPoint = Vector3.zero;
+			Vector3 knockoutForce;
+			weaponBase.Hit(this.bodyPart, worldPosition, farPoint, (swingFromPosition - worldPosition).normalized, swingFromPosition, notHeldByOther && !grazeOnly, weapon, true, 1f, out knockoutForce);
 			// A raging player finishing an enemy makes the part explode. Only the host or single
 			// player calls Kill; a client uses KillByClient.
 			if (isLocalHit && CharacterManager.player.raging && !this.bodyPart.severed && this.bodyPart.enemy && this.bodyPart.enemy.IsDeadOrWillDie())
@@ -2982,8 +2982,8 @@ public class VoxelObject : MonoBehaviour
 			hitLocalPosition.x = ((float)blockX + 0.5f) * this.blockSize + this.xOffset;
 			hitLocalPosition.y = ((float)blockY + 0.5f) * this.blockSize + this.yOffset;
 			hitLocalPosition.z = ((float)blockZ + 0.5f) * this.blockSize + this.zOffset;
-			Vector3 worldPosition2 = base.transform.localToWorldMatrix.MultiplyPoint3x4(hitLocalPosition);
-			this.bodyPart.enemy.Damage(weapon.standaloneDamageAmount, worldPosition2, PrideTor.Vector3Zero, PrideTor.Vector3Zero, null, true, false, false);
+			Vector3 worldPosition = base.transform.localToWorldMatrix.MultiplyPoint3x4(hitLocalPosition);
+			this.bodyPart.enemy.Damage(weapon.standaloneDamageAmount, worldPosition, PrideTor.Vector3Zero, PrideTor.Vector3Zero, null, true, false, false);
 		}
 		return didHit;
 	}
@@ -3041,35 +3041,35 @@ public class VoxelObject : MonoBehaviour
 			this.hasSeparatedExtraObjects = true;
 			if (this.extraObjectInstances != null)
 			{
-				int count = this.extraObjectInstances.Count;
-				for (int i = 0; i < count; i++)
+				int numInstances = this.extraObjectInstances.Count;
+				for (int i = 0; i < numInstances; i++)
 				{
-					GameObject gameObject = this.extraObjectInstances[i];
+					GameObject extraInstance = this.extraObjectInstances[i];
 					// Instances line up with extraObjects by index, because Init adds one instance
 					// per entry in order.
-					if (gameObject && !this.extraObjects[i].extraEnemyObject.isVoxelObject && this.extraObjects[i].extraEnemyObject.removeOnHit)
+					if (extraInstance && !this.extraObjects[i].extraEnemyObject.isVoxelObject && this.extraObjects[i].extraEnemyObject.removeOnHit)
 					{
-						Collider[] componentsInChildren = gameObject.GetComponentsInChildren<Collider>();
-						int num = componentsInChildren.Length;
-						for (int j = 0; j < num; j++)
+						Collider[] instanceColliders = extraInstance.GetComponentsInChildren<Collider>();
+						int numInstanceColliders = instanceColliders.Length;
+						for (int j = 0; j < numInstanceColliders; j++)
 						{
-							componentsInChildren[j].enabled = true;
+							instanceColliders[j].enabled = true;
 						}
-						Rigidbody[] componentsInChildren2 = gameObject.GetComponentsInChildren<Rigidbody>();
-						int num2 = componentsInChildren2.Length;
-						for (int k = 0; k < num2; k++)
+						Rigidbody[] instanceRigidbodies = extraInstance.GetComponentsInChildren<Rigidbody>();
+						int numInstanceRigidbodies = instanceRigidbodies.Length;
+						for (int k = 0; k < numInstanceRigidbodies; k++)
 						{
-							componentsInChildren2[k].isKinematic = false;
+							instanceRigidbodies[k].isKinematic = false;
 							if (NetworkManager.IsMultiplayer)
 							{
-								JALVIRIOSyncRigidbody component = componentsInChildren2[k].GetComponent<JALVIRIOSyncRigidbody>();
-								if (component)
+								JALVIRIOSyncRigidbody syncRigidbody = instanceRigidbodies[k].GetComponent<JALVIRIOSyncRigidbody>();
+								if (syncRigidbody)
 								{
-									component.isActive = true;
+									syncRigidbody.isActive = true;
 								}
 							}
 						}
-						gameObject.transform.parent = null;
+						extraInstance.transform.parent = null;
 					}
 				}
 			}
@@ -3322,17 +3322,17 @@ public class VoxelObject : MonoBehaviour
 		// Keeps the new component's OnEnable from running setup before its size, structure and
 		// connections are copied.
 		VoxelObject.InEnemyCreator = true;
-		GameObject gameObject = new GameObject();
-		gameObject.layer = LayerManager.VoxelObjectIgnoreOthersLayer;
+		GameObject chunkObject = new GameObject();
+		chunkObject.layer = LayerManager.VoxelObjectIgnoreOthersLayer;
 		if (this.thisMeshRenderer == null || this.thisMeshRenderer.sharedMaterial == null)
 		{
 			Debug.LogError("thisMeshRenderer.sharedMaterial == null in SplitChunkIntoNewObject for " + base.name);
 		}
 		else
 		{
-			gameObject.AddComponent<MeshRenderer>().sharedMaterial = this.thisMeshRenderer.sharedMaterial;
+			chunkObject.AddComponent<MeshRenderer>().sharedMaterial = this.thisMeshRenderer.sharedMaterial;
 		}
-		VoxelObject voxelObject = gameObject.AddComponent<VoxelObject>();
+		VoxelObject voxelObject = chunkObject.AddComponent<VoxelObject>();
 		voxelObject.width = this.width;
 		voxelObject.height = this.height;
 		voxelObject.depth = this.depth;
@@ -3340,7 +3340,7 @@ public class VoxelObject : MonoBehaviour
 		voxelObject.ragdoll = this.ragdoll;
 		if (this.bodyPart)
 		{
-			voxelObject.bodyPart = gameObject.AddComponent<Bodypart>();
+			voxelObject.bodyPart = chunkObject.AddComponent<Bodypart>();
 			voxelObject.bodyPart.CopyFrom(this.bodyPart);
 			voxelObject.bodyPart.Severing();
 		}
@@ -3354,32 +3354,32 @@ public class VoxelObject : MonoBehaviour
 		}
 		voxelObject.baseBlocks = new int[0];
 		VoxelObject.InEnemyCreator = false;
-		int num = 0;
-		byte[] array = new byte[this.blocks.Length];
-		byte[] array2 = new byte[this.blocks.Length];
+		int numCopiedBlocks = 0;
+		byte[] chunkBlocks = new byte[this.blocks.Length];
+		byte[] chunkBlockEffects = new byte[this.blocks.Length];
 		for (int i = 0; i < numChunkIndices; i++)
 		{
-			int num2 = chunkIndices[i];
-			byte b = this.blocks[num2];
-			array[num2] = b;
-			array2[num2] = this.blockEffects[num2];
-			if (b != 0)
+			int blockIndex = chunkIndices[i];
+			byte blockType = this.blocks[blockIndex];
+			chunkBlocks[blockIndex] = blockType;
+			chunkBlockEffects[blockIndex] = this.blockEffects[blockIndex];
+			if (blockType != 0)
 			{
-				num++;
+				numCopiedBlocks++;
 			}
 		}
 		voxelObject.useParentsMesh = true;
 		voxelObject.baseMesh = this.baseMesh;
 		voxelObject.Init(true);
-		if (voxelObject.SetBlocks(array))
+		if (voxelObject.SetBlocks(chunkBlocks))
 		{
-			voxelObject.SetBlockEffects(array2);
+			voxelObject.SetBlockEffects(chunkBlockEffects);
 			voxelObject.DisconnectAndAddPhysics();
-			gameObject.transform.position = base.transform.position;
-			gameObject.transform.rotation = base.transform.rotation;
+			chunkObject.transform.position = base.transform.position;
+			chunkObject.transform.rotation = base.transform.rotation;
 		}
 		voxelObject.Recreate = true;
-		return gameObject.transform;
+		return chunkObject.transform;
 	}
 
 	/// <summary>
@@ -3389,10 +3389,10 @@ public class VoxelObject : MonoBehaviour
 	public void DisconnectAndAddPhysics()
 	{
 		this.lockToParent = false;
-		Joint component = base.GetComponent<Joint>();
-		if (component)
+		Joint joint = base.GetComponent<Joint>();
+		if (joint)
 		{
-			UnityEngine.Object.DestroyImmediate(component);
+			UnityEngine.Object.DestroyImmediate(joint);
 		}
 		if (this.recreate)
 		{
@@ -3472,8 +3472,8 @@ public class VoxelObject : MonoBehaviour
 				float t = UnityEngine.Random.value;
 				// Force falls off with t squared. Example: t = 0.5 gives 0.8 of the full force.
 				// Nothing happens if the object is stuck or the rigidbody is gone.
-				float f = Mathf.LerpUnclamped(explosionForce, explosionForce * 0.2f, t * t);
-				this.thisRigidbody.AddExplosionForce(f, explosionPosition, explosionRadius, explosionUpwardsModifier);
+				float appliedForce = Mathf.LerpUnclamped(explosionForce, explosionForce * 0.2f, t * t);
+				this.thisRigidbody.AddExplosionForce(appliedForce, explosionPosition, explosionRadius, explosionUpwardsModifier);
 			}
 		}
 		yield break;
@@ -3494,15 +3494,15 @@ public class VoxelObject : MonoBehaviour
 		base.gameObject.layer = LayerManager.VoxelObjectIgnoreOthersLayer;
 		if (this.extraObjectInstances != null)
 		{
-			int count = this.extraObjectInstances.Count;
-			for (int i = 0; i < count; i++)
+			int numInstances = this.extraObjectInstances.Count;
+			for (int i = 0; i < numInstances; i++)
 			{
 				if (this.extraObjectInstances[i])
 				{
-					VoxelObject component = this.extraObjectInstances[i].GetComponent<VoxelObject>();
-					if (component)
+					VoxelObject extraVoxelObject = this.extraObjectInstances[i].GetComponent<VoxelObject>();
+					if (extraVoxelObject)
 					{
-						component.gameObject.layer = LayerManager.VoxelObjectIgnoreOthersLayer;
+						extraVoxelObject.gameObject.layer = LayerManager.VoxelObjectIgnoreOthersLayer;
 					}
 				}
 			}
