@@ -264,90 +264,90 @@ public class NewVoxelObject : MonoBehaviour
 
 		for (int i = 0; i < numVerts; i++)
 		{
-			Vector3 v = verts[i];
+			Vector3 vertex = verts[i];
 
-			if (v.x <= min.x)
-				min.x = v.x;
-			if (v.x >= max.x)
-				max.x = v.x;
+			if (vertex.x <= min.x)
+				min.x = vertex.x;
+			if (vertex.x >= max.x)
+				max.x = vertex.x;
 
-			if (v.y <= min.y)
-				min.y = v.y;
-			if (v.y >= max.y)
-				max.y = v.y;
+			if (vertex.y <= min.y)
+				min.y = vertex.y;
+			if (vertex.y >= max.y)
+				max.y = vertex.y;
 
-			if (v.z <= min.z)
-				min.z = v.z;
-			if (v.z >= max.z)
-				max.z = v.z;
+			if (vertex.z <= min.z)
+				min.z = vertex.z;
+			if (vertex.z >= max.z)
+				max.z = vertex.z;
 		}
         
 		// Corners of the bounding box. Each face is identified by a min corner and a max corner,
-		// and several faces share v1 and v4.
-		Vector3 v1 = new Vector3(min.x, min.y, min.z);
-		Vector3 v2 = new Vector3(min.x, max.y, max.z);
-		Vector3 v3 = new Vector3(max.x, min.y, min.z);
-		Vector3 v4 = new Vector3(max.x, max.y, max.z);
-		Vector3 v5 = new Vector3(max.x, min.y, max.z);
-		Vector3 v6 = new Vector3(min.x, max.y, min.z);
-		Vector3 v7 = new Vector3(max.x, max.y, min.z);
-		Vector3 v8 = new Vector3(min.x, min.y, max.z);
+		// and several faces share minCorner and maxCorner.
+		Vector3 minCorner = new Vector3(min.x, min.y, min.z);
+		Vector3 xNegMaxCorner = new Vector3(min.x, max.y, max.z);
+		Vector3 xPosMinCorner = new Vector3(max.x, min.y, min.z);
+		Vector3 maxCorner = new Vector3(max.x, max.y, max.z);
+		Vector3 yNegMaxCorner = new Vector3(max.x, min.y, max.z);
+		Vector3 yPosMinCorner = new Vector3(min.x, max.y, min.z);
+		Vector3 zNegMaxCorner = new Vector3(max.x, max.y, min.z);
+		Vector3 zPosMinCorner = new Vector3(min.x, min.y, max.z);
 
 		for (int i = 0; i < numVerts; i++)
 		{
-			Vector3 v = verts[i];
+			Vector3 vertex = verts[i];
 			// A corner vertex is shared by three faces, so the normal decides which face's UV it
 			// supplies. The 0.9 threshold accepts only normals close to the axis.
-			Vector3 n = normals[i].normalized;
+			Vector3 vertexNormal = normals[i].normalized;
 			Vector2 uv = uvs[i]; 
 
 			// The chain is else-if, so each vertex feeds at most one face slot. Only the first
 			// matching test in this order applies.
-			if (Vector3.SqrMagnitude(v - v1) < epsilon && n.x < -0.9f)
+			if (Vector3.SqrMagnitude(vertex - minCorner) < epsilon && vertexNormal.x < -0.9f)
 			{
 				baseMeshUVFaceXNegMin = uv;
 			}
-			else if (Vector3.SqrMagnitude(v - v2) < epsilon && n.x < -0.9f)
+			else if (Vector3.SqrMagnitude(vertex - xNegMaxCorner) < epsilon && vertexNormal.x < -0.9f)
 			{
 				baseMeshUVFaceXNegMax = uv;
 			}
-			else if (Vector3.SqrMagnitude(v - v3) < epsilon && n.x > 0.9f)
+			else if (Vector3.SqrMagnitude(vertex - xPosMinCorner) < epsilon && vertexNormal.x > 0.9f)
 			{
 				baseMeshUVFaceXPosMin = uv;
 			}
-			else if (Vector3.SqrMagnitude(v - v4) < epsilon && n.x > 0.9f)
+			else if (Vector3.SqrMagnitude(vertex - maxCorner) < epsilon && vertexNormal.x > 0.9f)
 			{
 				baseMeshUVFaceXPosMax = uv;
 			}
-			else if (Vector3.SqrMagnitude(v - v1) < epsilon && n.y < -0.9f)
+			else if (Vector3.SqrMagnitude(vertex - minCorner) < epsilon && vertexNormal.y < -0.9f)
 			{
 				baseMeshUVFaceYNegMin = uv;
 			}
-			else if (Vector3.SqrMagnitude(v - v5) < epsilon && n.y < -0.9f)
+			else if (Vector3.SqrMagnitude(vertex - yNegMaxCorner) < epsilon && vertexNormal.y < -0.9f)
 			{
 				baseMeshUVFaceYNegMax = uv;
 			}
-			else if (Vector3.SqrMagnitude(v - v6) < epsilon && n.y > 0.9f)
+			else if (Vector3.SqrMagnitude(vertex - yPosMinCorner) < epsilon && vertexNormal.y > 0.9f)
 			{
 				baseMeshUVFaceYPosMin = uv;
 			}
-			else if (Vector3.SqrMagnitude(v - v4) < epsilon && n.y > 0.9f)
+			else if (Vector3.SqrMagnitude(vertex - maxCorner) < epsilon && vertexNormal.y > 0.9f)
 			{
 				baseMeshUVFaceYPosMax = uv;
 			}
-			else if (Vector3.SqrMagnitude(v - v1) < epsilon && n.z < -0.9f)
+			else if (Vector3.SqrMagnitude(vertex - minCorner) < epsilon && vertexNormal.z < -0.9f)
 			{
 				baseMeshUVFaceZNegMin = uv;
 			}
-			else if (Vector3.SqrMagnitude(v - v7) < epsilon && n.z < -0.9f)
+			else if (Vector3.SqrMagnitude(vertex - zNegMaxCorner) < epsilon && vertexNormal.z < -0.9f)
 			{
 				baseMeshUVFaceZNegMax = uv;
 			}
-			else if (Vector3.SqrMagnitude(v - v8) < epsilon && n.z > 0.9f)
+			else if (Vector3.SqrMagnitude(vertex - zPosMinCorner) < epsilon && vertexNormal.z > 0.9f)
 			{
 				baseMeshUVFaceZPosMin = uv;
 			}
-			else if (Vector3.SqrMagnitude(v - v4) < epsilon && n.z > 0.9f)
+			else if (Vector3.SqrMagnitude(vertex - maxCorner) < epsilon && vertexNormal.z > 0.9f)
 			{
 				baseMeshUVFaceZPosMax = uv;
             }
@@ -358,74 +358,74 @@ public class NewVoxelObject : MonoBehaviour
 		// back when the same flag is set.
 		if (messWithPosZUV)
 		{
-			float f1 = baseMeshUVFaceZPosMax.y;
-			float f2 = baseMeshUVFaceZPosMin.y;
-			float f3 = baseMeshUVFaceZPosMin.x;
-			float f4 = baseMeshUVFaceZPosMax.x;
-			baseMeshUVFaceZPosMin.x = f1;
-			baseMeshUVFaceZPosMin.y = f3;
-			baseMeshUVFaceZPosMax.x = f2;
-			baseMeshUVFaceZPosMax.y = f4;
+			float newMinU = baseMeshUVFaceZPosMax.y;
+			float newMaxU = baseMeshUVFaceZPosMin.y;
+			float newMinV = baseMeshUVFaceZPosMin.x;
+			float newMaxV = baseMeshUVFaceZPosMax.x;
+			baseMeshUVFaceZPosMin.x = newMinU;
+			baseMeshUVFaceZPosMin.y = newMinV;
+			baseMeshUVFaceZPosMax.x = newMaxU;
+			baseMeshUVFaceZPosMax.y = newMaxV;
         }
 
 		if (messWithNegZUV)
 		{
-			float f1 = baseMeshUVFaceZNegMin.y;
-			float f2 = baseMeshUVFaceZNegMax.y;
-			float f3 = baseMeshUVFaceZNegMax.x;
-			float f4 = baseMeshUVFaceZNegMin.x;
-			baseMeshUVFaceZNegMin.x = f1;
-			baseMeshUVFaceZNegMin.y = f3;
-			baseMeshUVFaceZNegMax.x = f2;
-			baseMeshUVFaceZNegMax.y = f4;
+			float newMinU = baseMeshUVFaceZNegMin.y;
+			float newMaxU = baseMeshUVFaceZNegMax.y;
+			float newMinV = baseMeshUVFaceZNegMax.x;
+			float newMaxV = baseMeshUVFaceZNegMin.x;
+			baseMeshUVFaceZNegMin.x = newMinU;
+			baseMeshUVFaceZNegMin.y = newMinV;
+			baseMeshUVFaceZNegMax.x = newMaxU;
+			baseMeshUVFaceZNegMax.y = newMaxV;
         }
 
 		if (messWithPosYUV)
 		{
-			float f1 = baseMeshUVFaceYPosMin.y;
-			float f2 = baseMeshUVFaceYPosMax.y;
-			float f3 = baseMeshUVFaceYPosMax.x;
-			float f4 = baseMeshUVFaceYPosMin.x;
-			baseMeshUVFaceYPosMin.x = f1;
-			baseMeshUVFaceYPosMin.y = f3;
-			baseMeshUVFaceYPosMax.x = f2;
-			baseMeshUVFaceYPosMax.y = f4;
+			float newMinU = baseMeshUVFaceYPosMin.y;
+			float newMaxU = baseMeshUVFaceYPosMax.y;
+			float newMinV = baseMeshUVFaceYPosMax.x;
+			float newMaxV = baseMeshUVFaceYPosMin.x;
+			baseMeshUVFaceYPosMin.x = newMinU;
+			baseMeshUVFaceYPosMin.y = newMinV;
+			baseMeshUVFaceYPosMax.x = newMaxU;
+			baseMeshUVFaceYPosMax.y = newMaxV;
         }
 
 		if (messWithNegYUV)
 		{
-			float f1 = baseMeshUVFaceYNegMax.y;
-			float f2 = baseMeshUVFaceYNegMin.y;
-			float f3 = baseMeshUVFaceYNegMin.x;
-			float f4 = baseMeshUVFaceYNegMax.x;
-			baseMeshUVFaceYNegMin.x = f1;
-			baseMeshUVFaceYNegMin.y = f3;
-			baseMeshUVFaceYNegMax.x = f2;
-			baseMeshUVFaceYNegMax.y = f4;
+			float newMinU = baseMeshUVFaceYNegMax.y;
+			float newMaxU = baseMeshUVFaceYNegMin.y;
+			float newMinV = baseMeshUVFaceYNegMin.x;
+			float newMaxV = baseMeshUVFaceYNegMax.x;
+			baseMeshUVFaceYNegMin.x = newMinU;
+			baseMeshUVFaceYNegMin.y = newMinV;
+			baseMeshUVFaceYNegMax.x = newMaxU;
+			baseMeshUVFaceYNegMax.y = newMaxV;
         }
 
 		if (messWithPosXUV)
 		{
-			float f1 = baseMeshUVFaceXPosMax.y;
-			float f2 = baseMeshUVFaceXPosMin.y;
-			float f3 = baseMeshUVFaceXPosMin.x;
-			float f4 = baseMeshUVFaceXPosMax.x;
-			baseMeshUVFaceXPosMin.x = f1;
-			baseMeshUVFaceXPosMin.y = f3;
-			baseMeshUVFaceXPosMax.x = f2;
-			baseMeshUVFaceXPosMax.y = f4;
+			float newMinU = baseMeshUVFaceXPosMax.y;
+			float newMaxU = baseMeshUVFaceXPosMin.y;
+			float newMinV = baseMeshUVFaceXPosMin.x;
+			float newMaxV = baseMeshUVFaceXPosMax.x;
+			baseMeshUVFaceXPosMin.x = newMinU;
+			baseMeshUVFaceXPosMin.y = newMinV;
+			baseMeshUVFaceXPosMax.x = newMaxU;
+			baseMeshUVFaceXPosMax.y = newMaxV;
         }
 
 		if (messWithNegXUV)
 		{
-			float f1 = baseMeshUVFaceXNegMin.y;
-			float f2 = baseMeshUVFaceXNegMax.y;
-			float f3 = baseMeshUVFaceXNegMax.x;
-			float f4 = baseMeshUVFaceXNegMin.x;
-			baseMeshUVFaceXNegMin.x = f1;
-			baseMeshUVFaceXNegMin.y = f3;
-			baseMeshUVFaceXNegMax.x = f2;
-			baseMeshUVFaceXNegMax.y = f4;
+			float newMinU = baseMeshUVFaceXNegMin.y;
+			float newMaxU = baseMeshUVFaceXNegMax.y;
+			float newMinV = baseMeshUVFaceXNegMax.x;
+			float newMaxV = baseMeshUVFaceXNegMin.x;
+			baseMeshUVFaceXNegMin.x = newMinU;
+			baseMeshUVFaceXNegMin.y = newMinV;
+			baseMeshUVFaceXNegMax.x = newMaxU;
+			baseMeshUVFaceXNegMax.y = newMaxV;
         }
         
 		if (desiredVoxelSize <= 0)
@@ -552,18 +552,18 @@ public class NewVoxelObject : MonoBehaviour
 
 		for (int x = 0; x < width; x++)
 		{
-			// nx, ny and nz stop the neighbour test at the low edges, where b - heightTimesDepth,
-			// b - depth or b - 1 would point at a cell in another row or column.
-			bool nx = x > 0;
+			// hasXNeighbour, hasYNeighbour and hasZNeighbour stop the neighbour test at the low edges, where cell - heightTimesDepth,
+			// cell - depth or cell - 1 would point at a cell in another row or column.
+			bool hasXNeighbour = x > 0;
 			for (int y = 0; y < height; y++)
 			{
-				bool ny = y > 0;
+				bool hasYNeighbour = y > 0;
 				for (int z = 0; z < depth; z++)
 				{
-					bool nz = z > 0;
+					bool hasZNeighbour = z > 0;
 
-					int b = (x * heightTimesDepth) + (y * depth) + z;
-					if (blocks[b] == 0)
+					int cell = (x * heightTimesDepth) + (y * depth) + z;
+					if (blocks[cell] == 0)
 						continue;
 
 					for (int groupIndex = 0; groupIndex < numSeparateGroups; groupIndex++)
@@ -571,10 +571,10 @@ public class NewVoxelObject : MonoBehaviour
 						BlocksAdjacent[groupIndex] = false;
 					}
 
-					// Block indices of the -x and -y neighbours. For b = 234 in a 10x10x10 grid,
+					// Block indices of the -x and -y neighbours. For cell = 234 in a 10x10x10 grid,
 					// left is 134 and back is 224.
-					int left = b - heightTimesDepth;
-					int back = b - depth;
+					int left = cell - heightTimesDepth;
+					int back = cell - depth;
 
 					int numAdjacentBlockGroups = 0;
 
@@ -584,11 +584,11 @@ public class NewVoxelObject : MonoBehaviour
 						int NumBlocksInGroup = BlockGroups[groupIndex].numBlocks;
 						for (int blockIndex = 0; blockIndex < NumBlocksInGroup; blockIndex++)
 						{
-							int val = CurrentBlocksInGroup[blockIndex];
+							int groupBlock = CurrentBlocksInGroup[blockIndex];
 
 							// A linear search through every group's block list for a face
 							// neighbour. Only one hit per group is needed.
-							if ((nx && (val == left)) || (ny && (val == back)) || (nz && (val == b - 1)))
+							if ((hasXNeighbour && (groupBlock == left)) || (hasYNeighbour && (groupBlock == back)) || (hasZNeighbour && (groupBlock == cell - 1)))
 							{
 								BlocksAdjacent[groupIndex] = true;
 								numAdjacentBlockGroups++;
@@ -667,14 +667,14 @@ public class NewVoxelObject : MonoBehaviour
 					BlockChunk thisGroup = BlockGroups[chunkA];
 					// Merged groups must stay within BlockChunk.MaxBlocksInObject (1848), because
 					// adding blocks has no bounds check.
-					thisGroup.BlocksAdd(b);
+					thisGroup.BlocksAdd(cell);
 
 					for (int j = 0; j < numBaseBlocks; j++)
 					{
 						// This block anchors a link. If another group already holds that link, the
 						// two groups are joined through the link, so this group is folded into the
 						// existing one.
-						if (baseBlocks[j] == b)
+						if (baseBlocks[j] == cell)
 						{
 							int connectionGroupIndex = baseBlocksConnections[j];
 
