@@ -816,11 +816,11 @@ public class EnemyObserver : EnemyBeneathMelee
             this.EnemyAttackPlayer(attackDamage, range, target != null && target.IsAPlayer(), byte.MaxValue, null);
             if (NetworkManager.IsMultiplayer && target != null && target.IsAPlayer())
             {
-                byte[] array = new byte[9];
-                Array.Copy(BitConverter.GetBytes(attackDamage), 0, array, 0, 4);
-                Array.Copy(BitConverter.GetBytes(range), 0, array, 4, 4);
-                array[8] = bitPack;
-                CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyAttackPlayer, array);
+                byte[] attackPacket = new byte[9];
+                Array.Copy(BitConverter.GetBytes(attackDamage), 0, attackPacket, 0, 4);
+                Array.Copy(BitConverter.GetBytes(range), 0, attackPacket, 4, 4);
+                attackPacket[8] = bitPack;
+                CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyAttackPlayer, attackPacket);
             }
         }
 
