@@ -631,10 +631,10 @@ public class Ragdoll : MonoBehaviour
 			{
 				if (!(this.ragdollRigidbodies[j] == null))
 				{
-					Collider component = this.ragdollRigidbodies[j].GetComponent<Collider>();
-					if (component.enabled && this.ignoreCollisionWithColliders[i].enabled)
+					Collider partCollider = this.ragdollRigidbodies[j].GetComponent<Collider>();
+					if (partCollider.enabled && this.ignoreCollisionWithColliders[i].enabled)
 					{
-						Physics.IgnoreCollision(this.ignoreCollisionWithColliders[i], component, true);
+						Physics.IgnoreCollision(this.ignoreCollisionWithColliders[i], partCollider, true);
 					}
 				}
 			}
@@ -869,14 +869,14 @@ public class Ragdoll : MonoBehaviour
 				if (!(rigidbodies[i] == null))
 				{
 					rigidbodies[i].isKinematic = true;
-					Collider component = rigidbodies[i].GetComponent<Collider>();
-					if (component)
+					Collider partCollider = rigidbodies[i].GetComponent<Collider>();
+					if (partCollider)
 					{
 						if (this.noCollisionWhenStatic)
 						{
-							component.enabled = false;
+							partCollider.enabled = false;
 						}
-						component.gameObject.layer = layer;
+						partCollider.gameObject.layer = layer;
 					}
 				}
 			}
