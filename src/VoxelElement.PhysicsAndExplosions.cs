@@ -615,10 +615,10 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		int i = 0;
 		while (i < this.blocksArrayLength)
 		{
-			byte b = this.blocks[i];
+			byte blockType = this.blocks[i];
 			// Value 0 is empty and 255 is skipped. A type whose info has bit 2 set (bone) is kept,
 			// and everything else is cleared.
-			if (b != 0 && b != 255 && (this.blockTypeInfo[(int)(b - 1)] & 2) != 2)
+			if (blockType != 0 && blockType != 255 && (this.blockTypeInfo[(int)(blockType - 1)] & 2) != 2)
 			{
 				this.SetBlock(i, 0);
 			}
@@ -641,13 +641,13 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 	{
 		for (int i = 0; i < this.blocksArrayLength; i++)
 		{
-			byte b = this.blocks[i];
-			if (b > 0)
+			byte blockType = this.blocks[i];
+			if (blockType > 0)
 			{
 				// A block value is a 1-based type, which is mapped to its index in the shared
 				// strength and damage tables.
-				byte b2 = this.blockTypeIndexMap[(int)(b - 1)];
-				if (this.blockTypeStrengths[(int)b2] > strengthMax)
+				byte typeIndex = this.blockTypeIndexMap[(int)(blockType - 1)];
+				if (this.blockTypeStrengths[(int)typeIndex] > strengthMax)
 				{
 					this.SetBlock(i, 0);
 				}
@@ -659,11 +659,11 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 	{
 		for (int i = 0; i < this.blocksArrayLength; i++)
 		{
-			byte b = this.blocks[i];
-			if (b > 0)
+			byte blockType = this.blocks[i];
+			if (blockType > 0)
 			{
-				byte b2 = this.blockTypeIndexMap[(int)(b - 1)];
-				if (this.blockTypeDamageAmounts[(int)b2] < damageMin)
+				byte typeIndex = this.blockTypeIndexMap[(int)(blockType - 1)];
+				if (this.blockTypeDamageAmounts[(int)typeIndex] < damageMin)
 				{
 					this.SetBlock(i, 0);
 				}
@@ -780,17 +780,17 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 					// example, with height 4 and depth 5, block (2, 1, 3) has index 2 × 20 + 1 × 5
 					// + 3 = 48.
 					int blockIndex = j * this.heightTimesDepth + k * this.depth + l;
-					byte b = this.blocks[blockIndex];
-					if (b != 0 && b != 255)
+					byte blockType = this.blocks[blockIndex];
+					if (blockType != 0 && blockType != 255)
 					{
-						byte b2 = this.blockTypeInfo[(int)(b - 1)];
+						byte typeInfo = this.blockTypeInfo[(int)(blockType - 1)];
 						int baseBlockIndex;
 						bool isBaseBlock = this.IsBaseBlock(blockIndex, out baseBlockIndex);
 						double chunkKey;
 						// Every kept block (skeleton, brain, random keepAmount roll, or base block
 						// under keepSkeleton) gets the same key of 2.0, so all kept blocks gather
 						// into one chunk rather than being split across Voronoi cells.
-						if ((keepSkeleton && (b2 & 2) == 2) || (keepBrain && (b2 & 4) == 4) || UnityEngine.Random.value <= keepAmount || (keepSkeleton && isBaseBlock))
+						if ((keepSkeleton && (typeInfo & 2) == 2) || (keepBrain && (typeInfo & 4) == 4) || UnityEngine.Random.value <= keepAmount || (keepSkeleton && isBaseBlock))
 						{
 							chunkKey = 2.0;
 						}
