@@ -933,11 +933,11 @@ public class WeaponBase : MonoBehaviour
 	public byte GetIndexOfVoxelWeapon(VoxelWeapon weapon)
 	{
 		int numVoxelWeapons = voxelWeapons.Length;
-		for (byte b = 0; b < numVoxelWeapons; b++)
+		for (byte weaponIndex = 0; weaponIndex < numVoxelWeapons; weaponIndex++)
 		{
-			if (voxelWeapons[b] == weapon)
+			if (voxelWeapons[weaponIndex] == weapon)
 			{
-				return b;
+				return weaponIndex;
 			}
 		}
 		// 255 means the part was not found. Indices fit in a byte, so weapons with more than 255
