@@ -844,22 +844,22 @@ public partial class EntityManager : MonoBehaviour
 	public static bool GetBloodEffectFromPool(BloodSpurtSoundBasic.BloodPoolType bloodType, BloodType bloodColour, out GameObject bloodObject )
     {
 		bool found = false;
-		int b = (int)bloodType;
+		int basePoolType = (int)bloodType;
 
 		if (bloodColour == BloodType.Blue)
 		{
 			// Colour variants are laid out in blocks of 7 pool types after the base ones: Blue +7,
 			// Green +14, Orange +21. Any other colour uses the base type. This relies on the enum
 			// order matching the blocks in ResetBloodPool.
-			bloodType = (BloodSpurtSoundBasic.BloodPoolType)(b + 7);
+			bloodType = (BloodSpurtSoundBasic.BloodPoolType)(basePoolType + 7);
 		}
 		else if (bloodColour == BloodType.Green)
         {
-			bloodType = (BloodSpurtSoundBasic.BloodPoolType)(b + 14);
+			bloodType = (BloodSpurtSoundBasic.BloodPoolType)(basePoolType + 14);
 		}
 		else if (bloodColour == BloodType.Orange)
         {
-			bloodType = (BloodSpurtSoundBasic.BloodPoolType)(b + 21);
+			bloodType = (BloodSpurtSoundBasic.BloodPoolType)(basePoolType + 21);
 		}
 
 
