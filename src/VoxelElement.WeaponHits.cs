@@ -238,33 +238,33 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		{
 			return true;
 		}
-		byte b = blocks[blockIndex + heightTimesDepth];
-		if (b == 0 || b == byte.MaxValue)
+		byte neighbourBlock = blocks[blockIndex + heightTimesDepth];
+		if (neighbourBlock == 0 || neighbourBlock == byte.MaxValue)
 		{
 			return true;
 		}
-		b = blocks[blockIndex - heightTimesDepth];
-		if (b == 0 || b == byte.MaxValue)
+		neighbourBlock = blocks[blockIndex - heightTimesDepth];
+		if (neighbourBlock == 0 || neighbourBlock == byte.MaxValue)
 		{
 			return true;
 		}
-		b = blocks[blockIndex + depth];
-		if (b == 0 || b == byte.MaxValue)
+		neighbourBlock = blocks[blockIndex + depth];
+		if (neighbourBlock == 0 || neighbourBlock == byte.MaxValue)
 		{
 			return true;
 		}
-		b = blocks[blockIndex - depth];
-		if (b == 0 || b == byte.MaxValue)
+		neighbourBlock = blocks[blockIndex - depth];
+		if (neighbourBlock == 0 || neighbourBlock == byte.MaxValue)
 		{
 			return true;
 		}
-		b = blocks[blockIndex + 1];
-		if (b == 0 || b == byte.MaxValue)
+		neighbourBlock = blocks[blockIndex + 1];
+		if (neighbourBlock == 0 || neighbourBlock == byte.MaxValue)
 		{
 			return true;
 		}
-		b = blocks[blockIndex - 1];
-		if (b == 0 || b == byte.MaxValue)
+		neighbourBlock = blocks[blockIndex - 1];
+		if (neighbourBlock == 0 || neighbourBlock == byte.MaxValue)
 		{
 			return true;
 		}
@@ -513,18 +513,18 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 			}
 			if (weapon.alwaysDamages && hitBaseBlocks && isAttachedToEnemy)
 			{
-				Vector3 v = default(Vector3);
+				Vector3 cellWorldPoint = default(Vector3);
 				int startIndex = hitStartBlockIndex;
 				int cellX = (int)((float)startIndex / (float)heightTimesDepth);
 				int cellY = (int)(((float)startIndex - (float)cellX * (float)heightTimesDepth) / (float)depth);
 				int cellZ = startIndex - cellX * heightTimesDepth - cellY * depth;
 				// This turns a block index back into a world position: the block centre is
 				// (cell+0.5)*blockSize plus the element's offset.
-				v.x = ((float)cellX + 0.5f) * blockSize + xOffset;
-				v.y = ((float)cellY + 0.5f) * blockSize + yOffset;
-				v.z = ((float)cellZ + 0.5f) * blockSize + zOffset;
-				v = base.transform.localToWorldMatrix.MultiplyPoint3x4(v);
-				enemyIAmAttachedTo.Damage(100000f, v, PrideTor.Vector3Zero, PrideTor.Vector3Zero);
+				cellWorldPoint.x = ((float)cellX + 0.5f) * blockSize + xOffset;
+				cellWorldPoint.y = ((float)cellY + 0.5f) * blockSize + yOffset;
+				cellWorldPoint.z = ((float)cellZ + 0.5f) * blockSize + zOffset;
+				cellWorldPoint = base.transform.localToWorldMatrix.MultiplyPoint3x4(cellWorldPoint);
+				enemyIAmAttachedTo.Damage(100000f, cellWorldPoint, PrideTor.Vector3Zero, PrideTor.Vector3Zero);
 			}
 			if (hasBlood && hasBodyPart && !bodyPart.severed && (bool)enemyIAmAttachedTo)
 			{
@@ -638,16 +638,16 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		}
 		if (isAttachedToEnemy && hasBlood && weapon.standaloneDamageAmount > 0f && hitBaseBlocks)
 		{
-			Vector3 v2 = default(Vector3);
+			Vector3 cellWorldPoint = default(Vector3);
 			int startIndex = hitStartBlockIndex;
 			int cellX = (int)((float)startIndex / (float)heightTimesDepth);
 			int cellY = (int)(((float)startIndex - (float)cellX * (float)heightTimesDepth) / (float)depth);
 			int cellZ = startIndex - cellX * heightTimesDepth - cellY * depth;
-			v2.x = ((float)cellX + 0.5f) * blockSize + xOffset;
-			v2.y = ((float)cellY + 0.5f) * blockSize + yOffset;
-			v2.z = ((float)cellZ + 0.5f) * blockSize + zOffset;
-			v2 = base.transform.localToWorldMatrix.MultiplyPoint3x4(v2);
-			enemyIAmAttachedTo.Damage(weapon.standaloneDamageAmount, v2, PrideTor.Vector3Zero, PrideTor.Vector3Zero, null, true);
+			cellWorldPoint.x = ((float)cellX + 0.5f) * blockSize + xOffset;
+			cellWorldPoint.y = ((float)cellY + 0.5f) * blockSize + yOffset;
+			cellWorldPoint.z = ((float)cellZ + 0.5f) * blockSize + zOffset;
+			cellWorldPoint = base.transform.localToWorldMatrix.MultiplyPoint3x4(cellWorldPoint);
+			enemyIAmAttachedTo.Damage(weapon.standaloneDamageAmount, cellWorldPoint, PrideTor.Vector3Zero, PrideTor.Vector3Zero, null, true);
 		}
 		if (hasBlood && isAttachedToEnemy && !enemyIAmAttachedToIsDead && isHoldingEnemy && wasLastHeldByPlayer && didSendDamageRPC && GameManager.IsArena)
 		{
@@ -815,25 +815,25 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		}
 		if (hasBlood && hasWeaponBase)
 		{
-			Vector3 v = default(Vector3);
+			Vector3 cellWorldPoint = default(Vector3);
 			int startIndex = hitStartBlockIndex;
 			int cellX = (int)((float)startIndex / (float)heightTimesDepth);
 			int cellY = (int)(((float)startIndex - (float)cellX * (float)heightTimesDepth) / (float)depth);
 			int cellZ = startIndex - cellX * heightTimesDepth - cellY * depth;
-			v.x = ((float)cellX + 0.5f) * blockSize + xOffset;
-			v.y = ((float)cellY + 0.5f) * blockSize + yOffset;
-			v.z = ((float)cellZ + 0.5f) * blockSize + zOffset;
-			v = base.transform.localToWorldMatrix.MultiplyPoint3x4(v);
+			cellWorldPoint.x = ((float)cellX + 0.5f) * blockSize + xOffset;
+			cellWorldPoint.y = ((float)cellY + 0.5f) * blockSize + yOffset;
+			cellWorldPoint.z = ((float)cellZ + 0.5f) * blockSize + zOffset;
+			cellWorldPoint = base.transform.localToWorldMatrix.MultiplyPoint3x4(cellWorldPoint);
 			if (hasBodyPart)
 			{
 				if (!didSendDamageRPC)
 				{
-					mostRecentHitPoint = v;
+					mostRecentHitPoint = cellWorldPoint;
 				}
 			}
 			else
 			{
-				weaponBase.HitASeveredElement(v);
+				weaponBase.HitASeveredElement(cellWorldPoint);
 			}
 		}
 		return hasBlood;
@@ -841,9 +841,9 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 
 	private unsafe bool IsBaseBlock(int blockIndex)
 	{
-		byte b = (byte)(1 << blockIndex % 8);
+		byte blockBit = (byte)(1 << blockIndex % 8);
 		// Reads the bit written by SetBaseBlocksMask: bit n%8 of byte n/8.
-		return (b & baseBlockMask[Mathf.FloorToInt((float)blockIndex / 8f + Mathf.Epsilon)]) == b;
+		return (blockBit & baseBlockMask[Mathf.FloorToInt((float)blockIndex / 8f + Mathf.Epsilon)]) == blockBit;
 	}
 
 	/// <summary>
@@ -876,18 +876,18 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		for (int i = 0; i < numHitBlocks; i++)
 		{
 			int blockIndex = hitBlocks[i];
-			byte b = blocks[blockIndex];
-			byte b2 = blockTypeInfo[b - 1];
-			bool isBone = (b2 & 2) == 2;
-			bool isBrain = (b2 & 4) == 4;
-			bool isEmpty = b == 0 || b == byte.MaxValue;
-			bool needsHairCutter = (b2 & 8) == 8;
-			byte b3 = blockEffects[blockIndex];
-			byte b4 = blockTypeIndexMap[b - 1];
+			byte blockType = blocks[blockIndex];
+			byte typeInfo = blockTypeInfo[blockType - 1];
+			bool isBone = (typeInfo & 2) == 2;
+			bool isBrain = (typeInfo & 4) == 4;
+			bool isEmpty = blockType == 0 || blockType == byte.MaxValue;
+			bool needsHairCutter = (typeInfo & 8) == 8;
+			byte blockEffect = blockEffects[blockIndex];
+			byte typeIndex = blockTypeIndexMap[blockType - 1];
 			// Cost is type strength minus the weaken value for the block's current effect, so
 			// bruised blocks break more easily.
-			float strength = blockTypeStrengths[b4] - VoxelEffectSubtractStrengths[b3];
-			float damageAmount = blockTypeDamageAmounts[b4];
+			float strength = blockTypeStrengths[typeIndex] - VoxelEffectSubtractStrengths[blockEffect];
+			float damageAmount = blockTypeDamageAmounts[typeIndex];
 			float cost = strength * costMultiplier;
 			bool isDestructible;
 			if (!isEmpty)
@@ -931,8 +931,8 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 					canRemove = !isBone && !isBrain;
 					if (canRemove)
 					{
-						byte b5 = (byte)(1 << blockIndex % 8);
-						if ((b5 & baseBlockMask[Mathf.FloorToInt((float)blockIndex / 8f + Mathf.Epsilon)]) == b5)
+						byte blockBit = (byte)(1 << blockIndex % 8);
+						if ((blockBit & baseBlockMask[Mathf.FloorToInt((float)blockIndex / 8f + Mathf.Epsilon)]) == blockBit)
 						{
 							canRemove = false;
 						}
@@ -968,8 +968,8 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 					canRemove = !isBone;
 					if (canRemove)
 					{
-						byte b6 = (byte)(1 << blockIndex % 8);
-						if ((b6 & baseBlockMask[Mathf.FloorToInt((float)blockIndex / 8f + Mathf.Epsilon)]) == b6)
+						byte blockBit = (byte)(1 << blockIndex % 8);
+						if ((blockBit & baseBlockMask[Mathf.FloorToInt((float)blockIndex / 8f + Mathf.Epsilon)]) == blockBit)
 						{
 							canRemove = false;
 						}
@@ -986,7 +986,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 						{
 							SeparateExtraObjects();
 						}
-						if (!hasBlood && (b2 & 0x80) == 128)
+						if (!hasBlood && (typeInfo & 0x80) == 128)
 						{
 							hasBlood = true;
 						}
@@ -995,21 +995,21 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 							numBrainRemoved++;
 						}
 					}
-					else if ((b2 & 0x40) == 64)
+					else if ((typeInfo & 0x40) == 64)
 					{
 						// Effects 2 and 3 are left as they are. 1 becomes 3, 7 and 8 stay as they
 						// are, and anything else becomes 2.
-						if (b3 != 3 && b3 != 2)
+						if (blockEffect != 3 && blockEffect != 2)
 						{
-							if (b3 == 1)
+							if (blockEffect == 1)
 							{
 								SetBlockEffect(blockIndex, 3);
 							}
-							else if (b3 == 7)
+							else if (blockEffect == 7)
 							{
 								SetBlockEffect(blockIndex, 7);
 							}
-							else if (b3 == 8)
+							else if (blockEffect == 8)
 							{
 								SetBlockEffect(blockIndex, 8);
 							}
