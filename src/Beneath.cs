@@ -2237,19 +2237,19 @@ public class Beneath
 		public static string BytesToStringByteLength(byte[] bytes, int start, out int incrementIndex)
 		{
 			byte len = bytes[start];
-			byte[] b = new byte[len];
-			Array.Copy(bytes, start + 1, b, 0, len);
+			byte[] stringBytes = new byte[len];
+			Array.Copy(bytes, start + 1, stringBytes, 0, len);
 			incrementIndex = 1 + len;
-			return System.Text.Encoding.UTF8.GetString(b);
+			return System.Text.Encoding.UTF8.GetString(stringBytes);
 		}
 
 		public static string BytesToStringUShortLength(byte[] bytes, int start, out int incrementIndex)
 		{
 			UInt16 len = BitConverter.ToUInt16(bytes, start);
-			byte[] b = new byte[len];
-			Array.Copy(bytes, start + 2, b, 0, len);
+			byte[] stringBytes = new byte[len];
+			Array.Copy(bytes, start + 2, stringBytes, 0, len);
 			incrementIndex = 2 + len;
-			return System.Text.Encoding.UTF8.GetString(b);
+			return System.Text.Encoding.UTF8.GetString(stringBytes);
 		}
 
         public bool SaveToBytes(out byte[] bytes, bool skipInProgressData = false)
@@ -2272,9 +2272,9 @@ public class Beneath
 				if (item != null && item.progress.GetValue() > 0)
 				{
 					byte len;
-					byte[] b = StringToBytes(ProgressionUpgradesNames[c], out len);
+					byte[] nameBytes = StringToBytes(ProgressionUpgradesNames[c], out len);
 					buffer.Add(len);
-					buffer.AddRange(b);
+					buffer.AddRange(nameBytes);
 					buffer.AddRange(BitConverter.GetBytes((Int16)item.progress.GetValue()));
 					numItems++;
 				}
@@ -2294,9 +2294,9 @@ public class Beneath
 				if (value != null && value.IsNotDefault())
 				{
 					byte len;
-					byte[] b = StringToBytes(SavedValuesNames[c], out len);
+					byte[] nameBytes = StringToBytes(SavedValuesNames[c], out len);
 					buffer.Add(len);
-					buffer.AddRange(b);
+					buffer.AddRange(nameBytes);
 					if (value.isInt || value.isBool)
 					{
 						buffer.AddRange(BitConverter.GetBytes(value.intValue.GetValue()));
