@@ -107,27 +107,27 @@ public class FinalMenuBeneathScroll : MonoBehaviour
    /// </summary>
    public void SetScrollEmissives()
    {
-       bool b1 = SaveManager.BeneathSlotProgressions[SaveManager.CurrentBeneathSlot].GetValue(Beneath.SavedValues.TimesBeatenBoss1).GetInt() > 0;
-       bool b2 = SaveManager.BeneathSlotProgressions[SaveManager.CurrentBeneathSlot].GetValue(Beneath.SavedValues.TimesBeatenBoss2).GetInt() > 0;
-       bool b3 = SaveManager.BeneathSlotProgressions[SaveManager.CurrentBeneathSlot].GetValue(Beneath.SavedValues.TimesBeatenBoss3).GetInt() > 0;
-       bool b4 = SaveManager.BeneathSlotProgressions[SaveManager.CurrentBeneathSlot].GetValue(Beneath.SavedValues.TimesBeatenBoss4).GetInt() > 0;
+       bool beatenBoss1 = SaveManager.BeneathSlotProgressions[SaveManager.CurrentBeneathSlot].GetValue(Beneath.SavedValues.TimesBeatenBoss1).GetInt() > 0;
+       bool beatenBoss2 = SaveManager.BeneathSlotProgressions[SaveManager.CurrentBeneathSlot].GetValue(Beneath.SavedValues.TimesBeatenBoss2).GetInt() > 0;
+       bool beatenBoss3 = SaveManager.BeneathSlotProgressions[SaveManager.CurrentBeneathSlot].GetValue(Beneath.SavedValues.TimesBeatenBoss3).GetInt() > 0;
+       bool beatenBoss4 = SaveManager.BeneathSlotProgressions[SaveManager.CurrentBeneathSlot].GetValue(Beneath.SavedValues.TimesBeatenBoss4).GetInt() > 0;
        
        // Also called from Awake; it does nothing before the materials are copied.
        if (scrollRenderer != null && mats != null)
        {
-           mats[bossNecromancer].SetTexture("_MainTex", b1 ? bossDiffuse : blankDiffuse);
-           mats[bossAbberation].SetTexture("_MainTex", b2 ? bossDiffuse : blankDiffuse);
-           mats[bossTrickster].SetTexture("_MainTex", b3 ? bossDiffuse : blankDiffuse);
-           mats[bossTheEnd].SetTexture("_MainTex", b4 ? bossDiffuse : blankDiffuse);
+           mats[bossNecromancer].SetTexture("_MainTex", beatenBoss1 ? bossDiffuse : blankDiffuse);
+           mats[bossAbberation].SetTexture("_MainTex", beatenBoss2 ? bossDiffuse : blankDiffuse);
+           mats[bossTrickster].SetTexture("_MainTex", beatenBoss3 ? bossDiffuse : blankDiffuse);
+           mats[bossTheEnd].SetTexture("_MainTex", beatenBoss4 ? bossDiffuse : blankDiffuse);
 
-           mats[bossNecromancer].SetColor("_EmissionColor", b1 ? Color.white : Color.black);
-           mats[bossAbberation].SetColor("_EmissionColor", b2 ? Color.white : Color.black);
-           mats[bossTrickster].SetColor("_EmissionColor", b3 ? Color.white : Color.black);
-           mats[bossTheEnd].SetColor("_EmissionColor", b4 ? Color.white : Color.black);
+           mats[bossNecromancer].SetColor("_EmissionColor", beatenBoss1 ? Color.white : Color.black);
+           mats[bossAbberation].SetColor("_EmissionColor", beatenBoss2 ? Color.white : Color.black);
+           mats[bossTrickster].SetColor("_EmissionColor", beatenBoss3 ? Color.white : Color.black);
+           mats[bossTheEnd].SetColor("_EmissionColor", beatenBoss4 ? Color.white : Color.black);
 
            // With all four bosses beaten every slot, slot 0 included, switches to the full
            // textures.
-           if (b1 && b2 && b3 && b4)
+           if (beatenBoss1 && beatenBoss2 && beatenBoss3 && beatenBoss4)
            {
                for (int i = 0; i < mats.Length; ++i)
                {
