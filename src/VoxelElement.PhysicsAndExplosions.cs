@@ -51,8 +51,8 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		// second extra pass, and the loop keeps going until no element is re-queued.
 		for (;;)
 		{
-			int count2 = VoxelElement.VoxelElementsToRecreate.Count;
-			for (int j = 0; j < count2; j++)
+			int numToRecreate = VoxelElement.VoxelElementsToRecreate.Count;
+			for (int j = 0; j < numToRecreate; j++)
 			{
 				VoxelElement voxelElement = VoxelElement.VoxelElementsToRecreate[j];
 				if (voxelElement != null && voxelElement.isActiveAndEnabled && !voxelElement.destroyed)
@@ -80,12 +80,12 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		}
 		VoxelElement.IsInRecreationLoop = false;
 		VoxelElement.HasVoxelElementInAltRecreateList = false;
-		int count3 = VoxelElement.AllVoxelElements.Count;
+		int numAllElements = VoxelElement.AllVoxelElements.Count;
 		// This is a round-robin over all elements. At most VoxelElementsToCheckPerFrame are
 		// visited, and at most 100 successful partition updates happen per frame. The cursor
 		// persists between frames and wraps to 0 at the end of the list.
-		int maxToCheck = Mathf.Min(VoxelElement.VoxelElementsToCheckPerFrame, count3);
-		int maxUpdates = Mathf.Min(100, count3);
+		int maxToCheck = Mathf.Min(VoxelElement.VoxelElementsToCheckPerFrame, numAllElements);
+		int maxUpdates = Mathf.Min(100, numAllElements);
 		float spatialPartitionThatHaveNotBeenUpdatedForTime = Time.time - VoxelElement.ClearAfterTime;
 		int numUpdated = 0;
 		for (int k = 0; k < maxToCheck; k++)
@@ -94,7 +94,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 			{
 				break;
 			}
-			if (count3 <= 0)
+			if (numAllElements <= 0)
 			{
 				break;
 			}
@@ -103,15 +103,15 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 			{
 				break;
 			}
-			if (VoxelElement.AllVoxelElementsUpdateIndex >= count3)
+			if (VoxelElement.AllVoxelElementsUpdateIndex >= numAllElements)
 			{
 				VoxelElement.AllVoxelElementsUpdateIndex = 0;
 			}
-			VoxelElement voxelElement2 = VoxelElement.AllVoxelElements[VoxelElement.AllVoxelElementsUpdateIndex];
-			if (voxelElement2 && !voxelElement2.dontSpatialPartition && !voxelElement2.hasAliveEnemy)
+			VoxelElement partitionElement = VoxelElement.AllVoxelElements[VoxelElement.AllVoxelElementsUpdateIndex];
+			if (partitionElement && !partitionElement.dontSpatialPartition && !partitionElement.hasAliveEnemy)
 			{
-				Transform transform = voxelElement2.transform;
-				if (SpatialPartitioning.UpdateVoxelElement(voxelElement2, transform.position, transform.rotation, spatialPartitionThatHaveNotBeenUpdatedForTime))
+				Transform elementTransform = partitionElement.transform;
+				if (SpatialPartitioning.UpdateVoxelElement(partitionElement, elementTransform.position, elementTransform.rotation, spatialPartitionThatHaveNotBeenUpdatedForTime))
 				{
 					numUpdated++;
 				}
@@ -122,15 +122,15 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		// modified-block bounds are cleared in one batch.
 		if (Time.time > VoxelElement.LastModifiedResetTime + 2f)
 		{
-			int count4 = VoxelElement.VoxelElementsToResetModified.Count;
-			if (count4 > 0)
+			int numToReset = VoxelElement.VoxelElementsToResetModified.Count;
+			if (numToReset > 0)
 			{
-				for (int l = 0; l < count4; l++)
+				for (int l = 0; l < numToReset; l++)
 				{
-					VoxelElement voxelElement3 = VoxelElement.VoxelElementsToResetModified[l];
-					if (voxelElement3 != null && voxelElement3.isActiveAndEnabled)
+					VoxelElement resetElement = VoxelElement.VoxelElementsToResetModified[l];
+					if (resetElement != null && resetElement.isActiveAndEnabled)
 					{
-						voxelElement3.ResetModifiedBlockBounds();
+						resetElement.ResetModifiedBlockBounds();
 					}
 				}
 				VoxelElement.VoxelElementsToResetModified.Clear();
@@ -252,25 +252,25 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 			int count = this.extraObjectInstances.Count;
 			for (int i = 0; i < count; i++)
 			{
-				GameObject gameObject = this.extraObjectInstances[i];
+				GameObject extraObjectInstance = this.extraObjectInstances[i];
 				// extraObjects is indexed in parallel with extraObjectInstances. Only non-voxel
 				// extras marked removeOnHit are freed and given live physics.
-				if (gameObject && !this.extraObjects[i].extraEnemyObject.isVoxelObject && this.extraObjects[i].extraEnemyObject.removeOnHit)
+				if (extraObjectInstance && !this.extraObjects[i].extraEnemyObject.isVoxelObject && this.extraObjects[i].extraEnemyObject.removeOnHit)
 				{
-					Collider[] componentsInChildren = gameObject.GetComponentsInChildren<Collider>();
-					int colliderCount = componentsInChildren.Length;
+					Collider[] extraColliders = extraObjectInstance.GetComponentsInChildren<Collider>();
+					int colliderCount = extraColliders.Length;
 					for (int j = 0; j < colliderCount; j++)
 					{
-						componentsInChildren[j].enabled = true;
+						extraColliders[j].enabled = true;
 					}
-					Rigidbody[] componentsInChildren2 = gameObject.GetComponentsInChildren<Rigidbody>();
-					int rigidbodyCount = componentsInChildren2.Length;
+					Rigidbody[] extraRigidbodies = extraObjectInstance.GetComponentsInChildren<Rigidbody>();
+					int rigidbodyCount = extraRigidbodies.Length;
 					for (int k = 0; k < rigidbodyCount; k++)
 					{
-						componentsInChildren2[k].isKinematic = false;
+						extraRigidbodies[k].isKinematic = false;
 						if (NetworkManager.IsMultiplayer)
 						{
-							JALVIRIOSyncRigidbody syncRigidbody = componentsInChildren2[k].GetComponent<JALVIRIOSyncRigidbody>();
+							JALVIRIOSyncRigidbody syncRigidbody = extraRigidbodies[k].GetComponent<JALVIRIOSyncRigidbody>();
 							if (syncRigidbody)
 							{
 								syncRigidbody.isActive = true;
@@ -278,7 +278,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 						}
 					}
 					// Unparenting lets the prop fall freely instead of following this element.
-					gameObject.transform.parent = null;
+					extraObjectInstance.transform.parent = null;
 				}
 			}
 		}
