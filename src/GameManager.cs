@@ -736,47 +736,47 @@ public class GameManager : MonoBehaviour
 				Directory.CreateDirectory(fileFolder);
 			}
 			DateTime dateTime = DateTime.Now;
-			string str2 = dateTime.Month.ToString();
-			if (str2.Length == 1)
+			string monthText = dateTime.Month.ToString();
+			if (monthText.Length == 1)
 			{
-				str2 = "0" + str2;
+				monthText = "0" + monthText;
 			}
-			string str3 = dateTime.Day.ToString();
-			if (str3.Length == 1)
+			string dayText = dateTime.Day.ToString();
+			if (dayText.Length == 1)
 			{
-				str3 = "0" + str3;
+				dayText = "0" + dayText;
 			}
-			string str4 = dateTime.Hour.ToString();
-			if (str4.Length == 1)
+			string hourText = dateTime.Hour.ToString();
+			if (hourText.Length == 1)
 			{
-				str4 = "0" + str4;
+				hourText = "0" + hourText;
 			}
-			string str5 = dateTime.Minute.ToString();
-			if (str5.Length == 1)
+			string minuteText = dateTime.Minute.ToString();
+			if (minuteText.Length == 1)
 			{
-				str5 = "0" + str5;
+				minuteText = "0" + minuteText;
 			}
-			string str6 = dateTime.Second.ToString();
-			if (str6.Length == 1)
+			string secondText = dateTime.Second.ToString();
+			if (secondText.Length == 1)
 			{
-				str6 = "0" + str6;
+				secondText = "0" + secondText;
 			}
-			string str7 = dateTime.Millisecond.ToString();
-			while (str7.Length < 4)
+			string millisecondText = dateTime.Millisecond.ToString();
+			while (millisecondText.Length < 4)
 			{
-				str7 = "0" + str7;
+				millisecondText = "0" + millisecondText;
 			}
-			string str8 = string.Format("{0}-{1}-{2}_{3}-{4}-{5}_{6}", new object[]
+			string timestamp = string.Format("{0}-{1}-{2}_{3}-{4}-{5}_{6}", new object[]
 			{
 				dateTime.Year.ToString(),
-				str2,
-				str3,
-				str4,
-				str5,
-				str6,
-				str7
+				monthText,
+				dayText,
+				hourText,
+				minuteText,
+				secondText,
+				millisecondText
 			});
-			string filePath = Path.Combine(fileFolder, "PTTR_" + str8 + ".png");
+			string filePath = Path.Combine(fileFolder, "PTTR_" + timestamp + ".png");
 			filePath = filePath.Replace("\\", "/");
 			ScreenCapture.CaptureScreenshot(filePath, 3);
 			return;
