@@ -775,13 +775,13 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 			int* hitBlocks = BlocksNearTrianglesAndSort(testPoints, localRadiusSqr, out hitBlocksLength);
 			if (hitBlocksLength > 0)
 			{
-				float blockStrengthMod2 = 1f;
+				float areaBlockStrengthMod = 1f;
 				if (enemy != null && hasWeaponBase && weaponBase.isHammer && enemy.hammerDamageMultiplier > 1f)
 				{
-					blockStrengthMod2 = 0.1f;
+					areaBlockStrengthMod = 0.1f;
 				}
 				hitStartBlockIndex = *hitBlocks;
-				DoDamageToBlocks(ref hitBlocks, hitBlocksLength, weapon, false, doKill, blockStrengthMod2, out var numBrainRemoved, out hitDownwards, out hitBaseBlocks);
+				DoDamageToBlocks(ref hitBlocks, hitBlocksLength, weapon, false, doKill, areaBlockStrengthMod, out var numBrainRemoved, out hitDownwards, out hitBaseBlocks);
 				hasBlood = true;
 			}
 		}
