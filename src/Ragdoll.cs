@@ -493,12 +493,12 @@ public class Ragdoll : MonoBehaviour
 			{
 				enemy.ChangeAnimatorControllerIfNeeded();
 			}
-			Enemy enemy2 = this.thisEnemy;
-			if (enemy2 == null)
+			Enemy enemyToRebind = this.thisEnemy;
+			if (enemyToRebind == null)
 			{
 				return;
 			}
-			enemy2.RebindAnimatorControllerIfNeeded();
+			enemyToRebind.RebindAnimatorControllerIfNeeded();
 		}
 	}
 
