@@ -11,9 +11,9 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 	/// </summary>
 	public unsafe VoxelElement Clone(int[] connectionsInClone, int numConnectionsInClone, BlockChunk blockChunk, bool noParent, ref bool disconnectedChildren, bool immediateBuildChunks = false)
 	{
-		Transform transform = base.transform;
-		Transform parent = transform.parent;
-		int childCount = transform.childCount;
+		Transform ownTransform = base.transform;
+		Transform parent = ownTransform.parent;
+		int childCount = ownTransform.childCount;
 		Transform[] detachedChildren = null;
 		Vector3[] detachedLocalPositions = null;
 		Quaternion[] detachedLocalRotations = null;
@@ -68,15 +68,15 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 					int reliantCount = ((connection.connectionReliantGameObjects != null) ? connection.connectionReliantGameObjects.Length : 0);
 					for (int j = 0; j < reliantCount; j++)
 					{
-						GameObject gameObject = connection.connectionReliantGameObjects[j];
-						if (gameObject)
+						GameObject reliantObject = connection.connectionReliantGameObjects[j];
+						if (reliantObject)
 						{
 							// A reliant object drawn through the combined mesh must be taken out
 							// of it and have its own renderer switched back on, or it would keep
 							// rendering at the old body pose.
 							if (controlledByCombinedMesh)
 							{
-								MeshFilter meshFilter = gameObject.GetComponent<MeshFilter>();
+								MeshFilter meshFilter = reliantObject.GetComponent<MeshFilter>();
 								if ((bool)meshFilter)
 								{
 									controllingCombinedMesh.RemoveMeshFilter(meshFilter);
@@ -87,7 +87,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 									}
 								}
 							}
-							Transform reliantTransform = gameObject.transform;
+							Transform reliantTransform = reliantObject.transform;
 							detachedChildren[detachedCount] = reliantTransform;
 							detachedLocalPositions[detachedCount] = reliantTransform.localPosition;
 							detachedLocalRotations[detachedCount] = reliantTransform.localRotation;
@@ -323,13 +323,13 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		if (!noParent)
 		{
 			cloneTransform.parent = parent;
-			cloneTransform.localPosition = transform.localPosition;
-			cloneTransform.localRotation = transform.localRotation;
+			cloneTransform.localPosition = ownTransform.localPosition;
+			cloneTransform.localRotation = ownTransform.localRotation;
 		}
 		else
 		{
-			cloneTransform.position = transform.position;
-			cloneTransform.rotation = transform.rotation;
+			cloneTransform.position = ownTransform.position;
+			cloneTransform.rotation = ownTransform.rotation;
 		}
 		cloneTransform.localScale = new Vector3(cloneScale, cloneScale, cloneScale);
 		// Overwrites the Length-based count set above, so only the first numConnectionsInClone
@@ -355,7 +355,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 						otherElement.Sever();
 						// The neighbour repoints its link from this element to the clone so later
 						// severing or removal reaches the right object.
-						otherElement.ReplaceConnection(transform, cloneTransform);
+						otherElement.ReplaceConnection(ownTransform, cloneTransform);
 					}
 				}
 			}
@@ -424,7 +424,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 	/// </summary>
 	public void ReplaceConnection(Transform oldVoxelObject, Transform newVoxelObject)
 	{
-		Transform transform = base.transform;
+		Transform ownTransform = base.transform;
 		for (int i = 0; i < numConnections; i++)
 		{
 			if (connections[i] == null || connections[i].removed)
@@ -455,11 +455,11 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 				{
 					// With a working joint the physics link replaces the transform parent, so the
 					// element is unparented; without one it follows the new object as a child.
-					transform.SetParent(null);
+					ownTransform.SetParent(null);
 				}
 				else
 				{
-					transform.SetParent(newVoxelObject);
+					ownTransform.SetParent(newVoxelObject);
 				}
 				Sever();
 				return;
@@ -473,8 +473,8 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 	/// </summary>
 	public void RemoveConnection(Transform connectionObject)
 	{
-		Transform transform = base.transform;
-		if (!transform || !connectionObject)
+		Transform ownTransform = base.transform;
+		if (!ownTransform || !connectionObject)
 		{
 			return;
 		}
@@ -501,7 +501,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 					noJoint = true;
 					// The world position is saved before unparenting and reapplied to both the
 					// transform and the rigidbody so the piece does not jump.
-					Vector3 position = transform.position;
+					Vector3 position = ownTransform.position;
 					if ((bool)ragdoll)
 					{
 						ragdoll.SeverRagdollFromPoint(base.transform, true);
@@ -510,9 +510,9 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 					{
 						AddPhysics(false);
 					}
-					transform.SetParent(null, true);
-					transform.position = position;
-					Rigidbody detachedRigidbody = transform.GetComponent<Rigidbody>();
+					ownTransform.SetParent(null, true);
+					ownTransform.position = position;
+					Rigidbody detachedRigidbody = ownTransform.GetComponent<Rigidbody>();
 					if ((bool)detachedRigidbody)
 					{
 						detachedRigidbody.MovePosition(position);
@@ -543,7 +543,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 			{
 				return false;
 			}
-			Transform transform = base.transform;
+			Transform ownTransform = base.transform;
 			if (connection.otherIsParent)
 			{
 				Sever();
@@ -552,13 +552,13 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 					UnityEngine.Object.Destroy(joint);
 				}
 				noJoint = true;
-				transform.SetParent(null, true);
+				ownTransform.SetParent(null, true);
 				hasParent = false;
 				if ((bool)connection.other && GetVoxelElementFromGameObject(connection.other.gameObject, out var voxelElement))
 				{
 					// The old parent is told too, which lands on its child branch and severs this
 					// element there.
-					voxelElement.RemoveConnection(transform);
+					voxelElement.RemoveConnection(ownTransform);
 				}
 			}
 			else if (connection.otherIsTransformChild)
@@ -596,7 +596,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 				{
 					if (GetVoxelElementFromGameObject(connection.other.gameObject, out var otherElement))
 					{
-						otherElement.RemoveConnection(transform);
+						otherElement.RemoveConnection(ownTransform);
 					}
 					if (!connection.dontSeverIfThisIsLost)
 					{
