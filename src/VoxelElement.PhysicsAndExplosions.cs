@@ -15,10 +15,10 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		{
 			if (VoxelElement.CacheVoxelElementObjectsParent == null)
 			{
-				GameObject gameObject = GameObject.Find("CacheVoxelElementParent");
-				if (gameObject)
+				GameObject cacheParentObject = GameObject.Find("CacheVoxelElementParent");
+				if (cacheParentObject)
 				{
-					VoxelElement.CacheVoxelElementObjectsParent = gameObject.transform;
+					VoxelElement.CacheVoxelElementObjectsParent = cacheParentObject.transform;
 				}
 				else
 				{
@@ -306,11 +306,11 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 			this.shockTime = shockTime;
 			return;
 		}
-		GameObject gameObject = new GameObject();
-		gameObject.transform.parent = base.transform;
-		gameObject.transform.localPosition = Vector3.zero;
-		gameObject.transform.localRotation = Quaternion.identity;
-		this.drawSkeleton = gameObject.AddComponent<DrawSkeletonVE>();
+		GameObject skeletonObject = new GameObject();
+		skeletonObject.transform.parent = base.transform;
+		skeletonObject.transform.localPosition = Vector3.zero;
+		skeletonObject.transform.localRotation = Quaternion.identity;
+		this.drawSkeleton = skeletonObject.AddComponent<DrawSkeletonVE>();
 		this.drawSkeleton.voxelElement = this;
 		this.shockTime = shockTime;
 	}
