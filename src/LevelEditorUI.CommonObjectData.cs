@@ -98,9 +98,9 @@ public partial class LevelEditorUI : MonoBehaviour
 	/// </summary>
 	public void AddCustomToggleWeapon(int yOffset, UGCExtraObjectInfo.IntValue defaultIntValue, UGCExtraObjectInfo.IntValue intValue)
 	{
-		GameObject gameObject = Instantiate(prefabCustomBool, weaponCustomFieldsParent);
-		gameObject.transform.localScale = Vector3.one;
-		LevelEditorCustomField customField = gameObject.GetComponent<LevelEditorCustomField>();
+		GameObject fieldObject = Instantiate(prefabCustomBool, weaponCustomFieldsParent);
+		fieldObject.transform.localScale = Vector3.one;
+		LevelEditorCustomField customField = fieldObject.GetComponent<LevelEditorCustomField>();
 		Vector2 anchoredPosition = prefabCustomBool.GetComponent<RectTransform>().anchoredPosition;
 		customField.GetComponent<RectTransform>().anchoredPosition = new Vector2(anchoredPosition.x, yOffset * -30f);
 		customField.GetComponent<RectTransform>().sizeDelta = prefabCustomBool.GetComponent<RectTransform>().sizeDelta;
@@ -111,9 +111,9 @@ public partial class LevelEditorUI : MonoBehaviour
 
 	public void AddCustomIntWeapon(int yOffset, UGCExtraObjectInfo.IntValue defaultIntValue, UGCExtraObjectInfo.IntValue intValue)
 	{
-		GameObject gameObject = Instantiate(prefabCustomField, weaponCustomFieldsParent);
-		gameObject.transform.localScale = Vector3.one;
-		LevelEditorCustomField customField = gameObject.GetComponent<LevelEditorCustomField>();
+		GameObject fieldObject = Instantiate(prefabCustomField, weaponCustomFieldsParent);
+		fieldObject.transform.localScale = Vector3.one;
+		LevelEditorCustomField customField = fieldObject.GetComponent<LevelEditorCustomField>();
 		Vector2 anchoredPosition = prefabCustomField.GetComponent<RectTransform>().anchoredPosition;
 		customField.GetComponent<RectTransform>().anchoredPosition = new Vector2(anchoredPosition.x, yOffset * -30f);
 		customField.GetComponent<RectTransform>().sizeDelta = prefabCustomField.GetComponent<RectTransform>().sizeDelta;
@@ -123,9 +123,9 @@ public partial class LevelEditorUI : MonoBehaviour
 
 	public void AddCustomFloatWeapon(int yOffset, UGCExtraObjectInfo.FloatValue defaultFloatValue, UGCExtraObjectInfo.FloatValue floatValue)
 	{
-		GameObject gameObject = Instantiate(prefabCustomField, weaponCustomFieldsParent);
-		gameObject.transform.localScale = Vector3.one;
-		LevelEditorCustomField customField = gameObject.GetComponent<LevelEditorCustomField>();
+		GameObject fieldObject = Instantiate(prefabCustomField, weaponCustomFieldsParent);
+		fieldObject.transform.localScale = Vector3.one;
+		LevelEditorCustomField customField = fieldObject.GetComponent<LevelEditorCustomField>();
 		Vector2 anchoredPosition = prefabCustomField.GetComponent<RectTransform>().anchoredPosition;
 		customField.GetComponent<RectTransform>().anchoredPosition = new Vector2(anchoredPosition.x, yOffset * -30f);
 		customField.GetComponent<RectTransform>().sizeDelta = prefabCustomField.GetComponent<RectTransform>().sizeDelta;
@@ -135,9 +135,9 @@ public partial class LevelEditorUI : MonoBehaviour
 
 	public void AddCustomMusicListWeapon(int yOffset, UGCExtraObjectInfo.IntValue defaultIntValue, UGCExtraObjectInfo.IntValue intValue)
 	{
-		GameObject gameObject = Instantiate(prefabCustomDropdown, weaponCustomFieldsParent);
-		gameObject.transform.localScale = Vector3.one;
-		LevelEditorCustomField customField = gameObject.GetComponent<LevelEditorCustomField>();
+		GameObject fieldObject = Instantiate(prefabCustomDropdown, weaponCustomFieldsParent);
+		fieldObject.transform.localScale = Vector3.one;
+		LevelEditorCustomField customField = fieldObject.GetComponent<LevelEditorCustomField>();
 		Vector2 anchoredPosition = prefabCustomDropdown.GetComponent<RectTransform>().anchoredPosition;
 		customField.GetComponent<RectTransform>().anchoredPosition = new Vector2(anchoredPosition.x, yOffset * -30f);
 		customField.GetComponent<RectTransform>().sizeDelta = prefabCustomDropdown.GetComponent<RectTransform>().sizeDelta;
@@ -153,9 +153,9 @@ public partial class LevelEditorUI : MonoBehaviour
 	public void AddCustomToggleProp(int yOffset, UGCExtraObjectInfo.IntValue defaultIntValue, UGCExtraObjectInfo.IntValue intValue)
 	{
 		// Same layout as the weapon rows, but placed under the prop panel.
-		GameObject gameObject = Instantiate(prefabCustomBool, propCustomFieldsParent);
-		gameObject.transform.localScale = Vector3.one;
-		LevelEditorCustomField customField = gameObject.GetComponent<LevelEditorCustomField>();
+		GameObject fieldObject = Instantiate(prefabCustomBool, propCustomFieldsParent);
+		fieldObject.transform.localScale = Vector3.one;
+		LevelEditorCustomField customField = fieldObject.GetComponent<LevelEditorCustomField>();
 		Vector2 anchoredPosition = prefabCustomBool.GetComponent<RectTransform>().anchoredPosition;
 		customField.GetComponent<RectTransform>().anchoredPosition = new Vector2(anchoredPosition.x, yOffset * -30f);
 		customField.GetComponent<RectTransform>().sizeDelta = prefabCustomBool.GetComponent<RectTransform>().sizeDelta;
@@ -165,9 +165,9 @@ public partial class LevelEditorUI : MonoBehaviour
 
 	public void AddCustomIntProp(int yOffset, UGCExtraObjectInfo.IntValue defaultIntValue, UGCExtraObjectInfo.IntValue intValue)
 	{
-		GameObject gameObject = Instantiate(prefabCustomField, propCustomFieldsParent);
-		gameObject.transform.localScale = Vector3.one;
-		LevelEditorCustomField customField = gameObject.GetComponent<LevelEditorCustomField>();
+		GameObject fieldObject = Instantiate(prefabCustomField, propCustomFieldsParent);
+		fieldObject.transform.localScale = Vector3.one;
+		LevelEditorCustomField customField = fieldObject.GetComponent<LevelEditorCustomField>();
 		Vector2 anchoredPosition = prefabCustomField.GetComponent<RectTransform>().anchoredPosition;
 		customField.GetComponent<RectTransform>().anchoredPosition = new Vector2(anchoredPosition.x, yOffset * -30f);
 		customField.GetComponent<RectTransform>().sizeDelta = prefabCustomField.GetComponent<RectTransform>().sizeDelta;
@@ -177,9 +177,9 @@ public partial class LevelEditorUI : MonoBehaviour
 
 	public void AddCustomFloatProp(int yOffset, UGCExtraObjectInfo.FloatValue defaultFloatValue, UGCExtraObjectInfo.FloatValue floatValue)
 	{
-		GameObject gameObject = Instantiate(prefabCustomField, propCustomFieldsParent);
-		gameObject.transform.localScale = Vector3.one;
-		LevelEditorCustomField customField = gameObject.GetComponent<LevelEditorCustomField>();
+		GameObject fieldObject = Instantiate(prefabCustomField, propCustomFieldsParent);
+		fieldObject.transform.localScale = Vector3.one;
+		LevelEditorCustomField customField = fieldObject.GetComponent<LevelEditorCustomField>();
 		Vector2 anchoredPosition = prefabCustomField.GetComponent<RectTransform>().anchoredPosition;
 		customField.GetComponent<RectTransform>().anchoredPosition = new Vector2(anchoredPosition.x, yOffset * -30f);
 		customField.GetComponent<RectTransform>().sizeDelta = prefabCustomField.GetComponent<RectTransform>().sizeDelta;
@@ -189,9 +189,9 @@ public partial class LevelEditorUI : MonoBehaviour
 
 	public void AddCustomStringProp(int yOffset, UGCExtraObjectInfo.StringValue defaultStringValue, UGCExtraObjectInfo.StringValue stringValue)
 	{
-		GameObject gameObject = Instantiate(prefabCustomString, propCustomFieldsParent);
-		gameObject.transform.localScale = Vector3.one;
-		LevelEditorCustomField customField = gameObject.GetComponent<LevelEditorCustomField>();
+		GameObject fieldObject = Instantiate(prefabCustomString, propCustomFieldsParent);
+		fieldObject.transform.localScale = Vector3.one;
+		LevelEditorCustomField customField = fieldObject.GetComponent<LevelEditorCustomField>();
 		// Position and size come from prefabCustomField, not from prefabCustomString.
 		Vector2 anchoredPosition = prefabCustomField.GetComponent<RectTransform>().anchoredPosition;
 		customField.GetComponent<RectTransform>().anchoredPosition = new Vector2(anchoredPosition.x, yOffset * -30f);
@@ -202,9 +202,9 @@ public partial class LevelEditorUI : MonoBehaviour
 
 	public void AddCustomMusicListProp(int yOffset, UGCExtraObjectInfo.IntValue defaultIntValue, UGCExtraObjectInfo.IntValue intValue)
 	{
-		GameObject gameObject = Instantiate(prefabCustomDropdown, propCustomFieldsParent);
-		gameObject.transform.localScale = Vector3.one;
-		LevelEditorCustomField customField = gameObject.GetComponent<LevelEditorCustomField>();
+		GameObject fieldObject = Instantiate(prefabCustomDropdown, propCustomFieldsParent);
+		fieldObject.transform.localScale = Vector3.one;
+		LevelEditorCustomField customField = fieldObject.GetComponent<LevelEditorCustomField>();
 		Vector2 anchoredPosition = prefabCustomDropdown.GetComponent<RectTransform>().anchoredPosition;
 		customField.GetComponent<RectTransform>().anchoredPosition = new Vector2(anchoredPosition.x, yOffset * -30f);
 		customField.GetComponent<RectTransform>().sizeDelta = prefabCustomDropdown.GetComponent<RectTransform>().sizeDelta;
