@@ -179,9 +179,9 @@ public class BeneathLevel : MonoBehaviour
 	public bool WouldRoomIntersect(Module room, int levelI)
 	{
 		bool result = false;
-		Transform transform = room.transform;
-		Vector3 position = transform.position;
-		int[] gridPoint = this.WorldToGridPoint(transform.position);
+		Transform roomTransform = room.transform;
+		Vector3 position = roomTransform.position;
+		int[] gridPoint = this.WorldToGridPoint(roomTransform.position);
 		int levelEnd = room.numExtraLevels + 1;
 		for (int i = -room.numExtraLevelsUnder; i < levelEnd; i++)
 		{
@@ -211,7 +211,7 @@ public class BeneathLevel : MonoBehaviour
 				{
 					for (float offsetX = minOffsetX; offsetX < maxOffsetX; offsetX += 5f)
 					{
-						this.WorldToGridPoint(transform.position + new Vector3(offsetX, 0f, offsetZ), ref gridPoint);
+						this.WorldToGridPoint(roomTransform.position + new Vector3(offsetX, 0f, offsetZ), ref gridPoint);
 						// Footprint cells that fall off the grid are skipped, but tileIndex still
 						// advances so the tile index stays aligned.
 						if (gridPoint[0] >= 0 && gridPoint[1] >= 0 && BeneathLevel.GridX > gridPoint[0] && BeneathLevel.GridZ > gridPoint[1])
@@ -310,15 +310,15 @@ public class BeneathLevel : MonoBehaviour
 			// being written twice when SetRooms is called again.
 			if (!(module == null) && module.levelFloor < 0)
 			{
-				Transform transform = module.transform;
-				Vector3 position = transform.position;
+				Transform moduleTransform = module.transform;
+				Vector3 position = moduleTransform.position;
 				// The quarter-unit nudge keeps positions that lie exactly on a cell boundary from
 				// flooring into the neighbouring cell.
-				int[] gridPoint = this.WorldToGridPoint(transform.position + new Vector3(0.25f, 0f, 0.25f));
+				int[] gridPoint = this.WorldToGridPoint(moduleTransform.position + new Vector3(0.25f, 0f, 0.25f));
 				module.exitLevelPositions.Clear();
 				for (int j = 0; j < module.exits.Length; j++)
 				{
-					Vector3 exitWorldPosition = transform.TransformPoint(module.exits[j].position);
+					Vector3 exitWorldPosition = moduleTransform.TransformPoint(module.exits[j].position);
 					this.WorldToGridPoint(exitWorldPosition + new Vector3(0.25f, 0f, 0.25f), ref gridPoint);
 					// The exit's level comes from its height. For example, y = 30 with height 15
 					// gives level 2.
@@ -378,7 +378,7 @@ public class BeneathLevel : MonoBehaviour
 								Module.TileType tileType = module.GetTileType(m, tileIndex);
 								if (tileType != Module.TileType.Blank)
 								{
-									this.WorldToGridPoint(transform.position + new Vector3(offsetX + 0.25f, 0f, offsetZ + 0.25f), ref gridPoint);
+									this.WorldToGridPoint(moduleTransform.position + new Vector3(offsetX + 0.25f, 0f, offsetZ + 0.25f), ref gridPoint);
 									Module.TileType gridTileType = BeneathLevel.tileTypes[gridLevel][gridPoint[0], gridPoint[1]];
 									// Room tiles may overwrite Blank tiles or temporary Corridor
 									// tiles, but never another room's tiles.
@@ -513,8 +513,8 @@ public class BeneathLevel : MonoBehaviour
 							module.fogColour.a = (byte)levelRNG.Range(178, 255);
 						}
 						Color32 fogColour = module.fogColour;
-						Transform transform = module.transform;
-						Vector3 position = transform.position;
+						Transform moduleTransform = module.transform;
+						Vector3 position = moduleTransform.position;
 						float minOffsetX = (float)module.size * -2.5f + 2.5f;
 						float maxOffsetX = (float)module.size * 2.5f + 2.5f;
 						float minOffsetZ = (float)module.size * -2.5f + 2.5f;
