@@ -637,10 +637,10 @@ public partial class EntityManager : MonoBehaviour
             {
 				Mesh mesh = new Mesh();
 				StaticWeaponMeshList.Add(mesh);
-				GameObject gameObject = new GameObject() { layer = LayerManager.StaticDefaultLayer };
-				MeshFilter meshFilter = gameObject.AddComponent<MeshFilter>();
+				GameObject meshObject = new GameObject() { layer = LayerManager.StaticDefaultLayer };
+				MeshFilter meshFilter = meshObject.AddComponent<MeshFilter>();
 				meshFilter.sharedMesh = mesh;
-				MeshRenderer mr = gameObject.AddComponent<MeshRenderer>();
+				MeshRenderer mr = meshObject.AddComponent<MeshRenderer>();
 				mr.sharedMaterials = materials[i];
 
 				meshFilters[i] = meshFilter;
