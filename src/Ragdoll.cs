@@ -92,19 +92,19 @@ public class Ragdoll : MonoBehaviour
 		}
 		if (this.thisAnimator)
 		{
-			Transform transform = this.hips;
-			if (transform == null)
+			Transform hipsBone = this.hips;
+			if (hipsBone == null)
 			{
-				transform = this.thisAnimator.GetBoneTransform(HumanBodyBones.Hips);
+				hipsBone = this.thisAnimator.GetBoneTransform(HumanBodyBones.Hips);
 			}
-			if (transform == null && this.thisEnemy)
+			if (hipsBone == null && this.thisEnemy)
 			{
-				transform = this.thisEnemy.hipsTransform;
+				hipsBone = this.thisEnemy.hipsTransform;
 			}
 			// Hips pointing down, or no hips to check, choose the get-up-from-back clip; otherwise
 			// the belly clip. SetTrigger and Play are both called so the controller's state and
 			// the played clip agree.
-			if (transform == null || transform.up.y < 0f)
+			if (hipsBone == null || hipsBone.up.y < 0f)
 			{
 				this.thisAnimator.SetTrigger("GetUpFromBack");
 				this.thisAnimator.Play("GetUpFromBack");
@@ -507,9 +507,9 @@ public class Ragdoll : MonoBehaviour
 		int objectCount = this.ragdollRigidbodiesGOs.Length;
 		for (int i = 0; i < objectCount; i++)
 		{
-			GameObject gameObject = this.ragdollRigidbodiesGOs[i];
+			GameObject partObject = this.ragdollRigidbodiesGOs[i];
 			VoxelElement voxelElement;
-			if (!(gameObject == null) && gameObject != base.gameObject && VoxelElement.GetVoxelElementFromGameObject(gameObject, out voxelElement))
+			if (!(partObject == null) && partObject != base.gameObject && VoxelElement.GetVoxelElementFromGameObject(partObject, out voxelElement))
 			{
 				Debug.Log(voxelElement?.ToString() + " " + enable.ToString(), voxelElement);
 				if (voxelElement.thisMeshCollider)
