@@ -85,12 +85,12 @@ public partial class LevelEditor : MonoBehaviour
         }
         for (int k = 0; k < ugcLevel.roomStates.Count; k++)
         {
-            GameObject gameObject = new GameObject();
-            LevelEditorRoom levelEditorRoom = gameObject.AddComponent<LevelEditorRoom>();
+            GameObject roomObject = new GameObject();
+            LevelEditorRoom levelEditorRoom = roomObject.AddComponent<LevelEditorRoom>();
             levelEditorRoom.wallCornerSelectorPrefab = wallCornerSelectorPrefab;
             levelEditorRoom.wallCenterSelectorPrefab = wallCenterSelectorPrefab;
             levelEditorRoom.roomState = ugcLevel.roomStates[k];
-            gameObject.transform.position = new Vector3(0f, levelEditorRoom.roomState.roomInfo.yPosition, 0f);
+            roomObject.transform.position = new Vector3(0f, levelEditorRoom.roomState.roomInfo.yPosition, 0f);
             levelEditorRoom.ugcLevel = ugcLevel;
             // Takes the room's initial snapshot before regeneration so later edits can be compared
             // against it.
@@ -152,13 +152,13 @@ public partial class LevelEditor : MonoBehaviour
         platforms.Clear();
         for (int j = 0; j < ugcLevel.platformStates.Count; ++j)
         {
-            GameObject gameObject = new GameObject();
-            LevelEditorPlatform levelEditorPlatform = gameObject.AddComponent<LevelEditorPlatform>();
+            GameObject platformObject = new GameObject();
+            LevelEditorPlatform levelEditorPlatform = platformObject.AddComponent<LevelEditorPlatform>();
             levelEditorPlatform.wallCornerSelectorPrefab = wallCornerSelectorPrefab;
             levelEditorPlatform.wallCenterSelectorPrefab = wallCenterSelectorPrefab;
             levelEditorPlatform.platformState = ugcLevel.platformStates[j];
             levelEditorPlatform.roomInfo = levelEditorPlatform.platformState.roomInfo;
-            gameObject.transform.position = new Vector3(0f, levelEditorPlatform.roomInfo.yPosition, 0f);
+            platformObject.transform.position = new Vector3(0f, levelEditorPlatform.roomInfo.yPosition, 0f);
             levelEditorPlatform.ugcLevel = ugcLevel;
             // Stores the starting corners so later edits can be compared against or reverted to
             // them.
@@ -199,13 +199,13 @@ public partial class LevelEditor : MonoBehaviour
         zones.Clear();
         for (int j = 0; j < ugcLevel.zoneStates.Count; ++j)
         {
-            GameObject gameObject = new GameObject();
-            LevelEditorPlatform levelEditorPlatform = gameObject.AddComponent<LevelEditorPlatform>();
+            GameObject zoneObject = new GameObject();
+            LevelEditorPlatform levelEditorPlatform = zoneObject.AddComponent<LevelEditorPlatform>();
             levelEditorPlatform.wallCornerSelectorPrefab = wallCornerSelectorPrefab;
             levelEditorPlatform.wallCenterSelectorPrefab = wallCenterSelectorPrefab;
             levelEditorPlatform.zoneState = ugcLevel.zoneStates[j];
             levelEditorPlatform.roomInfo = levelEditorPlatform.zoneState.roomInfo;
-            gameObject.transform.position = new Vector3(0f, levelEditorPlatform.roomInfo.yPosition, 0f);
+            zoneObject.transform.position = new Vector3(0f, levelEditorPlatform.roomInfo.yPosition, 0f);
             levelEditorPlatform.forceMaterial = (levelEditorPlatform.zoneState.EndZone ? zoneEndZoneMaterial : zoneMaterial);
             levelEditorPlatform.forceConvex = true;
             levelEditorPlatform.ugcLevel = ugcLevel;
@@ -245,11 +245,11 @@ public partial class LevelEditor : MonoBehaviour
         stairs.Clear();
         for (int j = 0; j < ugcLevel.stairs.Count; ++j)
         {
-            GameObject gameObject = new GameObject();
-            LevelEditorStairs levelEditorStairs = gameObject.AddComponent<LevelEditorStairs>();
+            GameObject stairsObject = new GameObject();
+            LevelEditorStairs levelEditorStairs = stairsObject.AddComponent<LevelEditorStairs>();
             levelEditorStairs.stairsInfo = ugcLevel.stairs[j];
-            gameObject.transform.position = levelEditorStairs.stairsInfo.position;
-            gameObject.transform.rotation = levelEditorStairs.stairsInfo.rotation;
+            stairsObject.transform.position = levelEditorStairs.stairsInfo.position;
+            stairsObject.transform.rotation = levelEditorStairs.stairsInfo.rotation;
             if (LevelEditor.CurrentMainMode == LevelEditor.EditMode.Stairs)
             {
                 levelEditorStairs.proxy.SelectLayer();
