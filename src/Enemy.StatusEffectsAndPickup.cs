@@ -15,8 +15,8 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
             // not moved by this method.
             if (voxelElement && !voxelElement.controlledByCombinedMesh)
             {
-                Transform transform = voxelElement.transform;
-                SpatialPartitioning.UpdateVoxelElement(voxelElement, transform.position, transform.rotation, -10000.0f);
+                Transform elementTransform = voxelElement.transform;
+                SpatialPartitioning.UpdateVoxelElement(voxelElement, elementTransform.position, elementTransform.rotation, -10000.0f);
             }
         }
     }
@@ -638,10 +638,10 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
             Bodypart bodyPart = this.voxelElements[index].bodyPart;
             if ((bool)(UnityEngine.Object)bodyPart && !bodyPart.severed && (!fireImmuneInArena || bodyPart.largeFire))
             {
-                Transform transform = UnityEngine.Object.Instantiate<GameObject>(!fireImmuneInArena && bodyPart.largeFire ? bodypartFire : (!bodyPart.tinyFire ? fireSmall : fireTiny)).transform;
-                transform.transform.parent = this.voxelElements[index].transform;
-                transform.transform.localPosition = PrideTor.Vector3Zero;
-                BodypartFire elementFire = transform.GetComponent<BodypartFire>();
+                Transform fireTransform = UnityEngine.Object.Instantiate<GameObject>(!fireImmuneInArena && bodyPart.largeFire ? bodypartFire : (!bodyPart.tinyFire ? fireSmall : fireTiny)).transform;
+                fireTransform.transform.parent = this.voxelElements[index].transform;
+                fireTransform.transform.localPosition = PrideTor.Vector3Zero;
+                BodypartFire elementFire = fireTransform.GetComponent<BodypartFire>();
                 elementFire.SetMeshRenderer(this.voxelElements[index].GetComponent<MeshRenderer>());
                 this.bodypartFires[index] = elementFire;
                 this.voxelElements[index].SetOnFire();
@@ -718,10 +718,10 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
             Bodypart bodyPart = this.voxelElements[index].bodyPart;
             if ((bool)(UnityEngine.Object)bodyPart && !bodyPart.severed && (!poisonImmuneInArena || bodyPart.largeFire))
             {
-                Transform transform = UnityEngine.Object.Instantiate<GameObject>(!poisonImmuneInArena && bodyPart.largeFire ? bodypartPoison : (!bodyPart.tinyFire ? poisonSmall : poisonTiny)).transform;
-                transform.transform.parent = this.voxelElements[index].transform;
-                transform.transform.localPosition = PrideTor.Vector3Zero;
-                BodypartFire elementPoison = transform.GetComponent<BodypartFire>();
+                Transform poisonTransform = UnityEngine.Object.Instantiate<GameObject>(!poisonImmuneInArena && bodyPart.largeFire ? bodypartPoison : (!bodyPart.tinyFire ? poisonSmall : poisonTiny)).transform;
+                poisonTransform.transform.parent = this.voxelElements[index].transform;
+                poisonTransform.transform.localPosition = PrideTor.Vector3Zero;
+                BodypartFire elementPoison = poisonTransform.GetComponent<BodypartFire>();
                 elementPoison.SetMeshRenderer(this.voxelElements[index].GetComponent<MeshRenderer>());
                 this.bodypartPoisons[index] = elementPoison;
                 this.voxelElements[index].poisoned = true;
