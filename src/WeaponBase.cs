@@ -466,8 +466,8 @@ public class WeaponBase : MonoBehaviour
 		}
 		// GetComponentsInChildren also returns this object's own transform, so the root is always
 		// one of the entries.
-		Transform[] componentsInChildren = GetComponentsInChildren<Transform>();
-		numNonVoxelWeaponChildren = componentsInChildren.Length;
+		Transform[] childTransforms = GetComponentsInChildren<Transform>();
+		numNonVoxelWeaponChildren = childTransforms.Length;
 		nonVoxelWeaponChildren = new GameObject[numNonVoxelWeaponChildren];
 		// The counter is declared outside the loop so its final value, the full child count, is
 		// still available after the loop ends.
@@ -477,9 +477,9 @@ public class WeaponBase : MonoBehaviour
 			// Voxel weapon and shield hit collider objects are left as null slots rather than
 			// removed. The array keeps the same indices as the children, and SetLayerRecursive
 			// skips the null slots.
-			if (!componentsInChildren[childIndex].GetComponent<VoxelWeapon>() && !componentsInChildren[childIndex].GetComponent<ShieldHitCollider>())
+			if (!childTransforms[childIndex].GetComponent<VoxelWeapon>() && !childTransforms[childIndex].GetComponent<ShieldHitCollider>())
 			{
-				nonVoxelWeaponChildren[childIndex] = componentsInChildren[childIndex].gameObject;
+				nonVoxelWeaponChildren[childIndex] = childTransforms[childIndex].gameObject;
 			}
 		}
 		// After the loop the counter equals the array length, so this leaves the count unchanged.
@@ -761,26 +761,26 @@ public class WeaponBase : MonoBehaviour
 			wooshSoundSource.DestroySound();
 			wooshSoundSource = null;
 		}
-		Transform transform;
+		Transform soundTransform;
 		if (voxelWeapons != null)
 		{
 			VoxelWeapon voxelWeapon = voxelWeapons[0];
 			if ((bool)voxelWeapon)
 			{
-				transform = voxelWeapon.transform;
+				soundTransform = voxelWeapon.transform;
 			}
 			else
 			{
-				transform = base.transform;
+				soundTransform = base.transform;
 			}
 		}
 		else
 		{
-			transform = base.transform;
+			soundTransform = base.transform;
 		}
 		// Swooshes are skipped when more than 10 units from the listener. In that case the
 		// previous source has already been cleared above.
-		if (!(transform && JALVIRIOSoundManager.IsWithinRangeOfListener(transform.position, 10f)))
+		if (!(soundTransform && JALVIRIOSoundManager.IsWithinRangeOfListener(soundTransform.position, 10f)))
 		{
 			return;
 		}
@@ -792,12 +792,12 @@ public class WeaponBase : MonoBehaviour
 			}
 			if ((bool)CharacterManager.player && (bool)CharacterManager.player.weaponAttack && WeaponSoundData.SoundPlayerWeaponSwoosh != null)
 			{
-				wooshSoundSource = JALVIRIOSoundManager.PlayOneShot(WeaponSoundData.SoundPlayerWeaponSwoosh, transform.position, transform, 1f, 1f, 200f, 1f, soundOcclusion: true, JALVIRIOSoundManager.SoundType.Effect, requireSoundSource: true, hasParams: true, WeaponSoundData.WeaponSwooshParams, WeaponSoundData.GetSwooshValues(soundSwoosh, swingType, flamingAsFloat, wasLastHeldByThisPlayer, CharacterManager.player.weaponAttack.currentAttackSpeed));
+				wooshSoundSource = JALVIRIOSoundManager.PlayOneShot(WeaponSoundData.SoundPlayerWeaponSwoosh, soundTransform.position, soundTransform, 1f, 1f, 200f, 1f, soundOcclusion: true, JALVIRIOSoundManager.SoundType.Effect, requireSoundSource: true, hasParams: true, WeaponSoundData.WeaponSwooshParams, WeaponSoundData.GetSwooshValues(soundSwoosh, swingType, flamingAsFloat, wasLastHeldByThisPlayer, CharacterManager.player.weaponAttack.currentAttackSpeed));
 			}
 		}
 		else if (WeaponSoundData.SoundWeaponSwoosh != null)
 		{
-			wooshSoundSource = JALVIRIOSoundManager.PlayOneShot(WeaponSoundData.SoundWeaponSwoosh, transform.position, transform, 1f, 1f, 200f, 1f, soundOcclusion: true, JALVIRIOSoundManager.SoundType.Effect, requireSoundSource: true, hasParams: true, WeaponSoundData.WeaponSwooshParams, WeaponSoundData.GetSwooshValues(soundSwoosh, swingType, flamingAsFloat, wasLastHeldByThisPlayer, 1f));
+			wooshSoundSource = JALVIRIOSoundManager.PlayOneShot(WeaponSoundData.SoundWeaponSwoosh, soundTransform.position, soundTransform, 1f, 1f, 200f, 1f, soundOcclusion: true, JALVIRIOSoundManager.SoundType.Effect, requireSoundSource: true, hasParams: true, WeaponSoundData.WeaponSwooshParams, WeaponSoundData.GetSwooshValues(soundSwoosh, swingType, flamingAsFloat, wasLastHeldByThisPlayer, 1f));
 		}
 		if ((bool)wooshSoundSource)
 		{
@@ -828,20 +828,20 @@ public class WeaponBase : MonoBehaviour
 			throwSoundSource.DestroySound();
 			throwSoundSource = null;
 		}
-		Transform transform;
+		Transform soundTransform;
 		// Unlike PlayWooshSound, this assumes voxelWeapons is non-null and non-empty.
 		VoxelWeapon voxelWeapon = voxelWeapons[0];
 		if ((bool)voxelWeapon)
 		{
-			transform = voxelWeapon.transform;
+			soundTransform = voxelWeapon.transform;
 		}
 		else
 		{
-			transform = base.transform;
+			soundTransform = base.transform;
 		}
-		if ((bool)transform)
+		if ((bool)soundTransform)
 		{
-			throwSoundSource = JALVIRIOSoundManager.PlayOneShot(wasLastHeldByThisPlayer ? WeaponSoundData.SoundPlayerWeaponThrow : WeaponSoundData.SoundWeaponThrow, transform.position, transform, 1f, 1f, 200f, 1f, soundOcclusion: true, JALVIRIOSoundManager.SoundType.Effect, requireSoundSource: true, hasParams: true, WeaponSoundData.WeaponThrowParams, WeaponSoundData.GetThrowValues(soundThrow, flamingAsFloat), looping: true, false);
+			throwSoundSource = JALVIRIOSoundManager.PlayOneShot(wasLastHeldByThisPlayer ? WeaponSoundData.SoundPlayerWeaponThrow : WeaponSoundData.SoundWeaponThrow, soundTransform.position, soundTransform, 1f, 1f, 200f, 1f, soundOcclusion: true, JALVIRIOSoundManager.SoundType.Effect, requireSoundSource: true, hasParams: true, WeaponSoundData.WeaponThrowParams, WeaponSoundData.GetThrowValues(soundThrow, flamingAsFloat), looping: true, false);
 			throwSourcePlayCount = throwSoundSource.playCount;
 		}
 	}
@@ -1066,17 +1066,17 @@ public class WeaponBase : MonoBehaviour
 		{
 			return false;
 		}
-		Transform transform;
+		Transform soundTransform;
 		VoxelWeapon voxelWeapon = voxelWeapons[0];
 		if ((bool)voxelWeapon)
 		{
-			transform = voxelWeapon.transform;
+			soundTransform = voxelWeapon.transform;
 		}
 		else
 		{
-			transform = base.transform;
+			soundTransform = base.transform;
 		}
-		JALVIRIOSoundManager.PlayOneShotSimple(wasLastHeldByThisPlayer ? WeaponSoundData.SoundPlayerWeaponReload : WeaponSoundData.SoundWeaponReload, transform.position, transform, hasParams: true, WeaponSoundData.WeaponReloadParams, WeaponSoundData.GetReloadValues(soundWeaponType, flamingAsFloat));
+		JALVIRIOSoundManager.PlayOneShotSimple(wasLastHeldByThisPlayer ? WeaponSoundData.SoundPlayerWeaponReload : WeaponSoundData.SoundWeaponReload, soundTransform.position, soundTransform, hasParams: true, WeaponSoundData.WeaponReloadParams, WeaponSoundData.GetReloadValues(soundWeaponType, flamingAsFloat));
 		return true;
 	}
 
