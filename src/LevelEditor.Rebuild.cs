@@ -681,26 +681,26 @@ public partial class LevelEditor : MonoBehaviour
         UGCExtraObjectInfo extraObjectInfoForProp = LevelEditor.Instance.ugcLevel.GetExtraObjectInfoForProp(id, -1, index, false, false);
         if (extraObjectInfoForProp != null)
         {
-            LevelEditorProxyLight componentInChildren = go.GetComponent<LevelEditorProxyLight>();
+            LevelEditorProxyLight proxyLight = go.GetComponent<LevelEditorProxyLight>();
             // intValues[0] toggles the light, [1] baked shadows, [2..4] the RGB colour when at
             // least five are present.
             if (extraObjectInfoForProp.intValues != null && extraObjectInfoForProp.intValues.Length > 0)
             {
-                componentInChildren.aLight.enabled = extraObjectInfoForProp.intValues[0].boolValue;
+                proxyLight.aLight.enabled = extraObjectInfoForProp.intValues[0].boolValue;
                 if (extraObjectInfoForProp.intValues != null && extraObjectInfoForProp.intValues.Length > 1)
                 {
                     bool useBakedShadows = extraObjectInfoForProp.intValues[1].boolValue;
-                    componentInChildren.aLight.useBakedShadowMap = useBakedShadows;
+                    proxyLight.aLight.useBakedShadowMap = useBakedShadows;
                 }
             }
-            if (componentInChildren.hasExtraSettings)
+            if (proxyLight.hasExtraSettings)
             {
                 if (extraObjectInfoForProp.intValues != null && extraObjectInfoForProp.intValues.Length > 4)
                 {
                     int red = extraObjectInfoForProp.intValues[2].value;
                     int green = extraObjectInfoForProp.intValues[3].value;
                     int blue = extraObjectInfoForProp.intValues[4].value;
-                    componentInChildren.aLight.m_Color = new Color32((byte)red, (byte)green, (byte)blue, byte.MaxValue);
+                    proxyLight.aLight.m_Color = new Color32((byte)red, (byte)green, (byte)blue, byte.MaxValue);
                 }
                 if (extraObjectInfoForProp.floatValues != null && extraObjectInfoForProp.floatValues.Length > 1)
                 {
@@ -708,13 +708,13 @@ public partial class LevelEditor : MonoBehaviour
                     float lightIntensity = extraObjectInfoForProp.floatValues[1].value;
                     // Range is clamped to 0..100 and intensity to 0..10 regardless of the stored
                     // value.
-                    componentInChildren.aLight.m_Range = Mathf.Clamp(lightRange, 0f, 100f);
-                    componentInChildren.aLight.m_Intensity = Mathf.Clamp(lightIntensity, 0f, 10f);
+                    proxyLight.aLight.m_Range = Mathf.Clamp(lightRange, 0f, 100f);
+                    proxyLight.aLight.m_Intensity = Mathf.Clamp(lightIntensity, 0f, 10f);
                 }
             }
             // Reinitialised even when no values applied, so the light reflects its current
             // settings.
-            componentInChildren.aLight.ReInitialise();
+            proxyLight.aLight.ReInitialise();
         }
     }
 
