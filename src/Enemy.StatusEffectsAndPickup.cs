@@ -162,17 +162,17 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
         if (this.entangleSpears == null)
             this.entangleSpears = new GameObject[5];
         bool playedStartSound = false;
-        for (int index2 = 0; index2 < numSpears; ++index2)
+        for (int spearIndex = 0; spearIndex < numSpears; ++spearIndex)
         {
             if (!playedStartSound)
             {
                 playedStartSound = true;
-                JALVIRIOSoundManager.PlayOneShot(Enemy.FirstEntangle ? "EntangleSpearsStartFirst" : "EntangleSpearsStart", spearPositions[index2], JALVIRIOSoundManager.SoundType.Effect);
+                JALVIRIOSoundManager.PlayOneShot(Enemy.FirstEntangle ? "EntangleSpearsStartFirst" : "EntangleSpearsStart", spearPositions[spearIndex], JALVIRIOSoundManager.SoundType.Effect);
                 Enemy.FirstEntangle = false;
             }
             // The upper bound of both tilt ranges is MinTimeBetweenTeleportToPlayerFollow, so the
             // spread of spear tilt follows that field.
-            this.entangleSpears[index2] = EntityManager.CreateEntangleSpear(spearPositions[index2], Quaternion.LookRotation(Quaternion.Euler(UnityEngine.Random.Range(-30f, Enemy.MinTimeBetweenTeleportToPlayerFollow), 0.0f, UnityEngine.Random.Range(-30f, Enemy.MinTimeBetweenTeleportToPlayerFollow)) * Vector3.up), false);
+            this.entangleSpears[spearIndex] = EntityManager.CreateEntangleSpear(spearPositions[spearIndex], Quaternion.LookRotation(Quaternion.Euler(UnityEngine.Random.Range(-30f, Enemy.MinTimeBetweenTeleportToPlayerFollow), 0.0f, UnityEngine.Random.Range(-30f, Enemy.MinTimeBetweenTeleportToPlayerFollow)) * Vector3.up), false);
         }
     }
 
@@ -190,22 +190,22 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
         CharacterManager.enemiesStunned.Remove(this);
         // The loop bound of 5 matches the spear count created in Entangle; entangleSpears must
         // already exist, so this relies on Entangle having run first.
-        for (int index1 = 0; index1 < 5; ++index1)
+        for (int spearIndex = 0; spearIndex < 5; ++spearIndex)
         {
-            if ((UnityEngine.Object)this.entangleSpears[index1] != (UnityEngine.Object)null)
+            if ((UnityEngine.Object)this.entangleSpears[spearIndex] != (UnityEngine.Object)null)
             {
                 if (!playedEndSound)
                 {
                     playedEndSound = true;
-                    JALVIRIOSoundManager.PlayOneShot("EntangleSpearsEnd", this.entangleSpears[index1].transform.position, JALVIRIOSoundManager.SoundType.Effect);
+                    JALVIRIOSoundManager.PlayOneShot("EntangleSpearsEnd", this.entangleSpears[spearIndex].transform.position, JALVIRIOSoundManager.SoundType.Effect);
                 }
-                this.entangleSpears[index1].GetComponent<EntangleSpear>().remove = true;
+                this.entangleSpears[spearIndex].GetComponent<EntangleSpear>().remove = true;
             }
         }
         int length = this.voxelElements.Length;
-        for (int index2 = 0; index2 < length; ++index2)
+        for (int elementIndex = 0; elementIndex < length; ++elementIndex)
         {
-            VoxelElement voxelElement = this.voxelElements[index2];
+            VoxelElement voxelElement = this.voxelElements[elementIndex];
             if ((bool)(UnityEngine.Object)voxelElement)
                 voxelElement.UnStick();
         }
@@ -440,29 +440,29 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
         int numFoundWeapons = 0;
         this.weaponToPickUp = (Weapon)null;
         float bestScore = 10000f;
-        for (int index2 = 0; index2 < length; ++index2)
+        for (int colliderIndex = 0; colliderIndex < length; ++colliderIndex)
         {
             Weapon weapon;
             if (!findShield)
             {
-                weapon = all[index2].GetComponentInParent<Weapon>();
+                weapon = all[colliderIndex].GetComponentInParent<Weapon>();
             }
             else
             {
                 // This relies on Shield being a Weapon subclass so the result fits the same
                 // variable.
-                weapon = all[index2].GetComponentInParent<Shield>();
+                weapon = all[colliderIndex].GetComponentInParent<Shield>();
             }
             // One-handed weapons, usable by either hand, are always allowed; other weapons need both arms
             // intact and a right arm that can hold a weapon.
             if ((bool)(UnityEngine.Object)weapon && weapon.canBePickedUpByEnemies && !weapon.claimed && (weapon.weaponHoldType == Weapon.WeaponHoldType.OneHanded || this.leftArmInTact && this.rightArmInTact && this.rightArmCanHoldWeapon))
             {
                 bool alreadyScored = false;
-                for (int index3 = 0; index3 < numFoundWeapons; ++index3)
+                for (int foundIndex = 0; foundIndex < numFoundWeapons; ++foundIndex)
                 {
                     // A weapon with several colliders is returned once per collider, so this list
                     // makes sure each weapon is scored only once.
-                    if ((UnityEngine.Object)Enemy.foundWeapons[index3] == (UnityEngine.Object)weapon)
+                    if ((UnityEngine.Object)Enemy.foundWeapons[foundIndex] == (UnityEngine.Object)weapon)
                     {
                         alreadyScored = true;
                         break;
@@ -497,8 +497,8 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
             }
         }
         // The scratch list is cleared so it does not keep references to the weapons.
-        for (int index4 = 0; index4 < numFoundWeapons; ++index4)
-            Enemy.foundWeapons[index4] = (Weapon)null;
+        for (int foundIndex = 0; foundIndex < numFoundWeapons; ++foundIndex)
+            Enemy.foundWeapons[foundIndex] = (Weapon)null;
         if ((UnityEngine.Object)this.weaponToPickUp == (UnityEngine.Object)null)
             return;
         this.facingWeapon = false;
