@@ -953,14 +953,14 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 				}
 				if (weapon.hasParentWeapon && weapon.parentWeapon.wasLastHeldByThisPlayer)
 				{
-					PTTRPlayer pTTRPlayer = CharacterManager.player;
-					if ((bool)pTTRPlayer)
+					PTTRPlayer localPlayer = CharacterManager.player;
+					if ((bool)localPlayer)
 					{
 						// Dividing the cost by the player's multipliers makes each block cheaper,
 						// which stretches the same force over more blocks.
-						cost /= pTTRPlayer.playerClassObj.damageMultiplier;
-						cost /= pTTRPlayer.DamageUpgradeMultiplier;
-						cost /= pTTRPlayer.ZoneDamageBoostMultiplier;
+						cost /= localPlayer.playerClassObj.damageMultiplier;
+						cost /= localPlayer.DamageUpgradeMultiplier;
+						cost /= localPlayer.ZoneDamageBoostMultiplier;
 					}
 				}
 				if (!canBreakBones && canRemove)
