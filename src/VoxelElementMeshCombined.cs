@@ -384,12 +384,12 @@ public class VoxelElementMeshCombined : MonoBehaviour
                     }
                 }
 
-                var b = elements[i].transform;
+                var boneTransform = elements[i].transform;
                 // Folling lines call a recreate of the element if it had made it's own mesh.
                 ve.controlledByCombinedMesh = true;
                 ve.controllingCombinedMesh = this;
                 ve.combinedMeshIndex = i;
-                bones[boneIndex] = b;
+                bones[boneIndex] = boneTransform;
                 boneToVoxelElement[boneIndex] = (short)i;
             }
             elementsToUpdate[i] = new ElementUpdate();
@@ -1189,7 +1189,7 @@ public class VoxelElementMeshCombined : MonoBehaviour
                             // good.
                             if (numNewVertices >= 0)
                             {
-                                int newTriangleIndex2 = (int)VoxelElement.GlobalTriangleListLength;
+                                int triangleListEnd = (int)VoxelElement.GlobalTriangleListLength;
                                 // vertexOffset accumulates how far every later element's old
                                 // vertex range has moved. A rebuilt element that grows from 100 to
                                 // 130 vertices shifts all elements after it by +30.
@@ -1197,7 +1197,7 @@ public class VoxelElementMeshCombined : MonoBehaviour
                                 data.vertexIndex = vertexNum;
                                 data.vertexLength = numNewVertices;
 
-                                int numNewTriangles = newTriangleIndex2 - newTriangleIndex;
+                                int numNewTriangles = triangleListEnd - newTriangleIndex;
                                 // triangleOffset tracks the same shift for the index buffer, so
                                 // kept elements further on can be copied with their triangleIndex
                                 // moved by this amount.
@@ -1466,10 +1466,10 @@ public class VoxelElementMeshCombined : MonoBehaviour
 
         // Only the filled parts of the global native lists are uploaded, so stale entries past the
         // current lengths are never sent.
-        var native = VoxelElement.PartialArray(VoxelElement.NAGlobalColourList, 0, VoxelElement.GlobalColourListLength);
-        var native2 = VoxelElement.PartialArray(VoxelElement.NAGlobalUV2List, 0, VoxelElement.GlobalUV2ListLength);
-        currentMesh.SetColors(native);
-        currentMesh.SetUVs(1, native2);
+        var nativeColours = VoxelElement.PartialArray(VoxelElement.NAGlobalColourList, 0, VoxelElement.GlobalColourListLength);
+        var nativeUV2s = VoxelElement.PartialArray(VoxelElement.NAGlobalUV2List, 0, VoxelElement.GlobalUV2ListLength);
+        currentMesh.SetColors(nativeColours);
+        currentMesh.SetUVs(1, nativeUV2s);
     }
 
     [ContextMenu("Add Voxel Elements")]
