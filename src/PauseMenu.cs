@@ -155,28 +155,28 @@ public class PauseMenu : MonoBehaviour
 		if (!GifEncode.CreatingGif && !this.settingsUIInstance)
 		{
 			this.settingsUIInstance = UnityEngine.Object.Instantiate<GameObject>(settingsUI);
-			Transform transform = this.settingsUIInstance.transform;
-			transform.SetParent(this.settingsUIParent);
-			transform.localPosition = default(Vector3);
-			transform.localScale = new Vector3(1f, 1f, 1f);
+			Transform settingsTransform = this.settingsUIInstance.transform;
+			settingsTransform.SetParent(this.settingsUIParent);
+			settingsTransform.localPosition = default(Vector3);
+			settingsTransform.localScale = new Vector3(1f, 1f, 1f);
 			// Zero sizeDelta makes the instance match its parent's size, assuming stretched
 			// anchors.
-			transform.GetComponent<RectTransform>().sizeDelta = default(Vector2);
+			settingsTransform.GetComponent<RectTransform>().sizeDelta = default(Vector2);
 			this.settingsUIInstance.GetComponent<CanvasGroup>().alpha = 1f;
 			this.settingsUIInstance.GetComponent<CanvasGroup>().interactable = true;
 			this.settingsUIInstance.GetComponent<CanvasGroup>().blocksRaycasts = true;
 			this.settingsUIInstance.GetComponent<FinalMenuTransition>().TransitionOn();
-			FinalMenuBackToMainMenu component = this.settingsUIInstance.GetComponent<FinalMenuBackToMainMenu>();
-			if (component)
+			FinalMenuBackToMainMenu backToMainMenu = this.settingsUIInstance.GetComponent<FinalMenuBackToMainMenu>();
+			if (backToMainMenu)
 			{
 				// Main-menu back behaviour is swapped for one that closes back to the pause menu.
-				UnityEngine.Object.Destroy(component);
+				UnityEngine.Object.Destroy(backToMainMenu);
 			}
 			FinalMenuOptionsClose finalMenuOptionsClose = this.settingsUIInstance.AddComponent<FinalMenuOptionsClose>();
-			Transform transform2 = this.settingsUIInstance.transform.Find("BackButtonArea/ButtonBack");
-			if (transform2)
+			Transform backButton = this.settingsUIInstance.transform.Find("BackButtonArea/ButtonBack");
+			if (backButton)
 			{
-				transform2.GetComponent<JALVIRIOButton>().onClick.AddListener(new UnityEngine.Events.UnityAction(finalMenuOptionsClose.DoClose));
+				backButton.GetComponent<JALVIRIOButton>().onClick.AddListener(new UnityEngine.Events.UnityAction(finalMenuOptionsClose.DoClose));
 			}
 			this.HideGifMaker();
 		}
