@@ -157,15 +157,15 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 
         for (int i = 0; i < sceneModules[0].Length; i++)
         {
-            Bounds b = sceneModules[0][i].GetComponent<BoxCollider>().bounds;
-            if (b.min.x < minX)
-                minX = b.min.x;
-            if (b.max.x > maxX)
-                maxX = b.max.x;
-            if (b.min.z < minZ)
-                minZ = b.min.z;
-            if (b.max.z > maxZ)
-                maxZ = b.max.z;
+            Bounds moduleBounds = sceneModules[0][i].GetComponent<BoxCollider>().bounds;
+            if (moduleBounds.min.x < minX)
+                minX = moduleBounds.min.x;
+            if (moduleBounds.max.x > maxX)
+                maxX = moduleBounds.max.x;
+            if (moduleBounds.min.z < minZ)
+                minZ = moduleBounds.min.z;
+            if (moduleBounds.max.z > maxZ)
+                maxZ = moduleBounds.max.z;
         }
         // Bounds are stored in cells of 5 world units. X uses floor on both ends, Z uses ceil on
         // both ends. For example, x from -12.5 to 22 gives -3 and 4, and z from -12.5 to 22 gives
@@ -263,15 +263,15 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 
         for (int i = 0; i < sceneModules[0].Length; i++)
         {
-            Bounds b = sceneModules[0][i].GetComponent<BoxCollider>().bounds;
-            if (b.min.x < minX)
-                minX = b.min.x;
-            if (b.max.x > maxX)
-                maxX = b.max.x;
-            if (b.min.z < minZ)
-                minZ = b.min.z;
-            if (b.max.z > maxZ)
-                maxZ = b.max.z;
+            Bounds moduleBounds = sceneModules[0][i].GetComponent<BoxCollider>().bounds;
+            if (moduleBounds.min.x < minX)
+                minX = moduleBounds.min.x;
+            if (moduleBounds.max.x > maxX)
+                maxX = moduleBounds.max.x;
+            if (moduleBounds.min.z < minZ)
+                minZ = moduleBounds.min.z;
+            if (moduleBounds.max.z > maxZ)
+                maxZ = moduleBounds.max.z;
         }
         level.levelMinMax[0][0] = Mathf.FloorToInt(minX / 5f);
         level.levelMinMax[0][1] = Mathf.FloorToInt(maxX / 5f);
@@ -434,15 +434,15 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 
         for (int i = 0; i < sceneModules[0].Length; i++)
         {
-            Bounds b = sceneModules[0][i].GetComponent<BoxCollider>().bounds;
-            if (b.min.x < minX)
-                minX = b.min.x;
-            if (b.max.x > maxX)
-                maxX = b.max.x;
-            if (b.min.z < minZ)
-                minZ = b.min.z;
-            if (b.max.z > maxZ)
-                maxZ = b.max.z;
+            Bounds moduleBounds = sceneModules[0][i].GetComponent<BoxCollider>().bounds;
+            if (moduleBounds.min.x < minX)
+                minX = moduleBounds.min.x;
+            if (moduleBounds.max.x > maxX)
+                maxX = moduleBounds.max.x;
+            if (moduleBounds.min.z < minZ)
+                minZ = moduleBounds.min.z;
+            if (moduleBounds.max.z > maxZ)
+                maxZ = moduleBounds.max.z;
         }
         level.levelMinMax[0][0] = Mathf.FloorToInt(minX / 5f);
         level.levelMinMax[0][1] = Mathf.FloorToInt(maxX / 5f);
