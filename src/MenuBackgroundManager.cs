@@ -62,16 +62,16 @@ public class MenuBackgroundManager : MonoBehaviour
 		Debug.Log("AltLoadMethod A " + Time.frameCount.ToString() + " : " + Time.unscaledTime.ToString());
 
 		var handle = Addressables.InstantiateAsync(this.pauseMenuScenePrefabsStrings[sceneIndex]).ToUniTask();
-		var obj = await handle;
+		var sceneInstance = await handle;
 
 		// The manager may be destroyed while the instantiate call is pending. The new instance is
 		// then discarded instead of being stored in arrays that OnDestroy has already cleared.
 		if (this.destroyed)
 		{
-			Addressables.ReleaseInstance(obj);
+			Addressables.ReleaseInstance(sceneInstance);
 			return;
 		}
-		this.CreateBGFromPrefab(sceneIndex, obj);
+		this.CreateBGFromPrefab(sceneIndex, sceneInstance);
 
 		await UniTask.Yield(); 
 				
@@ -88,14 +88,14 @@ public class MenuBackgroundManager : MonoBehaviour
 			if (i != sceneIndex)
 			{
 				handle = Addressables.InstantiateAsync(this.pauseMenuScenePrefabsStrings[i]).ToUniTask();
-				obj = await handle;
+				sceneInstance = await handle;
 
 				if (this.destroyed)
 				{
-					Addressables.ReleaseInstance(obj);
+					Addressables.ReleaseInstance(sceneInstance);
 					break;
 				}
-				this.CreateBGFromPrefab(i, obj);
+				this.CreateBGFromPrefab(i, sceneInstance);
 			}
 		}	
         Debug.Log("AltLoadMethod F " + Time.frameCount.ToString() + " : " + Time.unscaledTime.ToString());
@@ -110,9 +110,9 @@ public class MenuBackgroundManager : MonoBehaviour
 		int sceneIndex = AutoScrollBackgroundOptions[UnityEngine.Random.Range(0, AutoScrollBackgroundOptions.Length)];
         
 		var handle = Addressables.InstantiateAsync(this.pauseMenuScenePrefabsStrings[sceneIndex]).ToUniTask();
-		var obj = await handle;
+		var sceneInstance = await handle;
 
-		this.CreateBGFromPrefab(sceneIndex, obj);
+		this.CreateBGFromPrefab(sceneIndex, sceneInstance);
 
 		PausedMenuScene startScene = this.pauseMenuScenes[sceneIndex];
 		RenderSettings.ambientSkyColor = startScene.sceneSkyColour;
@@ -252,9 +252,9 @@ public class MenuBackgroundManager : MonoBehaviour
 		{
 			return;
 		}
-		GameObject gameObject = prefab;
-		gameObject.transform.position = new Vector3(0f, 100f, 0f);
-		this.pauseMenuScenes[index] = gameObject.GetComponent<PausedMenuScene>();
+		GameObject sceneInstance = prefab;
+		sceneInstance.transform.position = new Vector3(0f, 100f, 0f);
+		this.pauseMenuScenes[index] = sceneInstance.GetComponent<PausedMenuScene>();
 		this.pauseMenuScenes[index].sceneCamera.gameObject.SetActive(false);
 		if (this.pauseMenuScenes[index].sceneObjects)
 		{
