@@ -260,16 +260,16 @@ public class LevelEditorSelector : MonoBehaviour
             }
 
 			PanelItem item = new PanelItem();
-			GameObject obj = Instantiate( template.gameObject );
-			RectTransform trans = obj.GetComponent< RectTransform >();
+			GameObject itemObject = Instantiate( template.gameObject );
+			RectTransform trans = itemObject.GetComponent< RectTransform >();
 			trans.SetParent( template.gameObject.transform.parent );
 			trans.localScale = Vector3.one;
             Vector2 pos = template.gameObject.GetComponent<RectTransform>().anchoredPosition;
             pos.x += iconListHorizontalIncrement * x;
             pos.y += iconListVertIncrement * y;  
             trans.anchoredPosition = pos;
-			item.gameObject = obj;
-			item.toggle = obj.GetComponent< Toggle >();
+			item.gameObject = itemObject;
+			item.toggle = itemObject.GetComponent< Toggle >();
 			item.toggle.group = toggleGroup;
 			item.toggle.isOn = false;
 
@@ -291,7 +291,7 @@ public class LevelEditorSelector : MonoBehaviour
 			}
 			else
 			{
-				obj.GetComponentInChildren< Text >().text = texts[currentCategory][panelSubCategory.iconIndices[i]];
+				itemObject.GetComponentInChildren< Text >().text = texts[currentCategory][panelSubCategory.iconIndices[i]];
 			}
 			panelItems.Add( item );
 		}
