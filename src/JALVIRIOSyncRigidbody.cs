@@ -448,13 +448,13 @@ public class JALVIRIOSyncRigidbody : MonoBehaviour
 		{
 			return;
 		}
-		byte b = data[0];
+		byte receivedSyncId = data[0];
 		// Takes packets with a newer byte sequence id and allows for the wrap from 255 to 0. For
 		// example, with a local id of 3, an incoming 252 is treated as older. With a local id of
 		// 253, an incoming 2 is treated as newer.
-		if (b == syncId || (b > syncId && (syncId >= 5 || b <= 250)) || (b < syncId && syncId > 250 && b < 5))
+		if (receivedSyncId == syncId || (receivedSyncId > syncId && (syncId >= 5 || receivedSyncId <= 250)) || (receivedSyncId < syncId && syncId > 250 && receivedSyncId < 5))
 		{
-			syncId = b;
+			syncId = receivedSyncId;
 			bool kinematic;
 			Vector3 pos = PTTRNet.DecompressPosition(data, 1, out kinematic);
 			ushort forwardCompressed = BitConverter.ToUInt16(data, 9);
