@@ -893,9 +893,9 @@ public class JALVIRIOSoundManager : MonoBehaviour {
         }
         else
         {
-            GameObject obj = new GameObject();
-            obj.transform.parent = Instance.transform;
-            source = obj.AddComponent<JALVIRIOSoundSource>();
+            GameObject sourceObject = new GameObject();
+            sourceObject.transform.parent = Instance.transform;
+            source = sourceObject.AddComponent<JALVIRIOSoundSource>();
         }
 
         if (soundOcclusion)
@@ -964,9 +964,9 @@ public class JALVIRIOSoundManager : MonoBehaviour {
         }
         else
         {
-            GameObject obj = new GameObject();
-            obj.transform.parent = Instance.transform;
-            source = obj.AddComponent<JALVIRIOSoundSource>();
+            GameObject sourceObject = new GameObject();
+            sourceObject.transform.parent = Instance.transform;
+            source = sourceObject.AddComponent<JALVIRIOSoundSource>();
         }
 
         source.enabled = true;
@@ -994,9 +994,9 @@ public class JALVIRIOSoundManager : MonoBehaviour {
             CachedAudioSources.Clear();
             for (int i = 0; i < StartingCachedAudioSources; ++i)
             {
-                GameObject obj = new GameObject();
-                obj.transform.parent = Instance.transform;
-                JALVIRIOSoundSource src = obj.AddComponent<JALVIRIOSoundSource>();
+                GameObject sourceObject = new GameObject();
+                sourceObject.transform.parent = Instance.transform;
+                JALVIRIOSoundSource src = sourceObject.AddComponent<JALVIRIOSoundSource>();
                 src.enabled = false;
                 CachedAudioSources.Push(src);
             }
