@@ -63,13 +63,13 @@ public class IslandAltar : MonoBehaviour
 	/// </summary>
 	private void Start()
 	{
-		Renderer component = artifactIdle.GetComponent<Renderer>();
-		mats = component.sharedMaterials;
+		Renderer artifactRenderer = artifactIdle.GetComponent<Renderer>();
+		mats = artifactRenderer.sharedMaterials;
 		mat1 = new Material(mats[1]);
 		mat2 = new Material(mats[2]);
 		mats[1] = mat1;
 		mats[2] = mat2;
-		component.sharedMaterials = mats;
+		artifactRenderer.sharedMaterials = mats;
 	}
 
 	/// <summary>
@@ -119,12 +119,12 @@ public class IslandAltar : MonoBehaviour
 
 	private void OnTriggerEnter(Collider other)
 	{
-		PTTRPlayer component = other.GetComponent<PTTRPlayer>();
+		PTTRPlayer player = other.GetComponent<PTTRPlayer>();
 		// Only a living player holding the island artifact shield who has beaten the first boss at
 		// least once starts the finale, and only once.
-		if (component != null && !playerIsInside && component.health > 0f && Beneath.progression.GetValue(Beneath.SavedValues.TimesBeatenBoss1).GetInt() > 0 && component.CurrentShield() != null && component.CurrentShield().shieldIsISLArtifact)
+		if (player != null && !playerIsInside && player.health > 0f && Beneath.progression.GetValue(Beneath.SavedValues.TimesBeatenBoss1).GetInt() > 0 && player.CurrentShield() != null && player.CurrentShield().shieldIsISLArtifact)
 		{
-			component.DropShield(true);
+			player.DropShield(true);
 			if (NetworkManager.IsMultiplayer)
 			{
 				NetPlayerManager.Instance.SendPlayerAction(NetPlayerModel.Action_IslandArtifactSequence, false);
@@ -149,7 +149,7 @@ public class IslandAltar : MonoBehaviour
 			ModuleLevelGenerator.DestroyAllSpawnedEnemies = true;
 			playerIsInside = true;
 			// The walk starts from wherever the player entered the trigger.
-			playerStart = component.transform.position;
+			playerStart = player.transform.position;
 			playerEnd = playerTarget.position;
 			PTTRPlayer.CanControl = false;
 			t = 0f;
@@ -162,12 +162,12 @@ public class IslandAltar : MonoBehaviour
 	public void BeginIslandArtifactSequence()
 	{
 		Shield shield = null;
-		Shield[] array = FindObjectsOfType<Shield>();
-		for (int i = 0; i < array.Length; i++)
+		Shield[] shields = FindObjectsOfType<Shield>();
+		for (int i = 0; i < shields.Length; i++)
 		{
-			if ((bool)array[i] && array[i].shieldIsISLArtifact)
+			if ((bool)shields[i] && shields[i].shieldIsISLArtifact)
 			{
-				shield = array[i];
+				shield = shields[i];
 				break;
 			}
 		}
