@@ -525,12 +525,12 @@ public class EnemyTeleporterShardLord : EnemyBeneathMelee
 			dirToTarget.x *= inverseLength;
 			dirToTarget.z *= inverseLength;
 			Quaternion localRotation = base.transform.localRotation;
-			Quaternion b = Quaternion.LookRotation(dirToTarget, PrideTor.Vector3Up);
+			Quaternion targetRotation = Quaternion.LookRotation(dirToTarget, PrideTor.Vector3Up);
 			// Turns under 2 degrees are skipped to avoid jitter from tiny corrections.
-			if (Quaternion.Angle(localRotation, b) > 2f)
+			if (Quaternion.Angle(localRotation, targetRotation) > 2f)
 			{
-				Quaternion localRotation2 = Quaternion.Lerp(localRotation, b, Time.deltaTime * navMeshAgent.rotationSpeed * 0.2f);
-				base.transform.localRotation = localRotation2;
+				Quaternion newRotation = Quaternion.Lerp(localRotation, targetRotation, Time.deltaTime * navMeshAgent.rotationSpeed * 0.2f);
+				base.transform.localRotation = newRotation;
 			}
 		}
 	}
@@ -706,7 +706,7 @@ public class EnemyTeleporterShardLord : EnemyBeneathMelee
 			if (NetworkManager.IsSinglePlayerOrHost && target != null && !IsDeadOrWillDie() && isAttacking && !IsKnockedDown)
 			{
 				float attackDistance = target.GetTargetAttackDistance() + (weapon ? weapon.extraWeaponRangeForEnemies : 0f) + extraAttackRange + additionalAttackRange;
-				byte b = byte.MaxValue;
+				byte checkMask = byte.MaxValue;
 				EnemyAttackPlayer(attackDamageAmount, attackDistance, target != null && target.IsAPlayer());
 				if (NetworkManager.IsMultiplayer && target != null && target.IsAPlayer())
 				{
@@ -714,7 +714,7 @@ public class EnemyTeleporterShardLord : EnemyBeneathMelee
 					byte[] packet = new byte[9];
 					System.Array.Copy(System.BitConverter.GetBytes(attackDamageAmount), 0, packet, 0, 4);
 					System.Array.Copy(System.BitConverter.GetBytes(attackDistance), 0, packet, 4, 4);
-					packet[8] = b;
+					packet[8] = checkMask;
 					CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyAttackPlayer, packet);
 				}
 			}
