@@ -19,19 +19,19 @@ public class CustomTextureLoadUI : MonoBehaviour
 		this.buttons = new GameObject[levelNames.Count];
 		for (int j = 0; j < levelNames.Count; j++)
 		{
-			RectTransform component = this.templateButton.GetComponent<RectTransform>();
+			RectTransform templateRect = this.templateButton.GetComponent<RectTransform>();
 			this.buttons[j] = UnityEngine.Object.Instantiate<GameObject>(this.templateButton);
-			RectTransform component2 = this.buttons[j].GetComponent<RectTransform>();
+			RectTransform buttonRect = this.buttons[j].GetComponent<RectTransform>();
 			this.buttons[j].SetActive(true);
 			this.buttons[j].GetComponent<FinalMenuStandardButton>().SetLabel(levelNames[j]);
-			component2.SetParent(component.parent);
-			Vector2 anchoredPosition = component.anchoredPosition;
+			buttonRect.SetParent(templateRect.parent);
+			Vector2 anchoredPosition = templateRect.anchoredPosition;
 			anchoredPosition.y += this.offsetY * (float)j;
-			component2.anchoredPosition = anchoredPosition;
-			component2.sizeDelta = component.sizeDelta;
-			component2.right = component.right;
-			component2.localScale = component.localScale;
-			JALVIRIOButton component3 = this.buttons[j].GetComponent<JALVIRIOButton>();
+			buttonRect.anchoredPosition = anchoredPosition;
+			buttonRect.sizeDelta = templateRect.sizeDelta;
+			buttonRect.right = templateRect.right;
+			buttonRect.localScale = templateRect.localScale;
+			JALVIRIOButton button = this.buttons[j].GetComponent<JALVIRIOButton>();
 			Button.ButtonClickedEvent buttonClickedEvent = new Button.ButtonClickedEvent();
 			// The loop index is copied so each listener keeps its own index rather than the loop's
 			// final value.
@@ -50,7 +50,7 @@ public class CustomTextureLoadUI : MonoBehaviour
 					this.LoadBodyTexture(thisI);
 				});
 			}
-			component3.onClick = buttonClickedEvent;
+			button.onClick = buttonClickedEvent;
 		}
 		Vector2 sizeDelta = this.scrollContent.GetComponent<RectTransform>().sizeDelta;
 		// The scroll height matches the 50-unit row spacing plus 20 units of padding; for example,
