@@ -102,8 +102,8 @@ public class CrowdSection : MonoBehaviour
                 {
                     previousPositions[i] = pos;
 
-                    var obj = GameObject.Instantiate(crowdPrefab, pos, quat);
-                    obj.transform.parent = this.transform;
+                    var crowdMemberObject = GameObject.Instantiate(crowdPrefab, pos, quat);
+                    crowdMemberObject.transform.parent = this.transform;
 
                     // With primaryTypePercentage 0.7, about 70% use primaryType; the rest take a
                     // random type value 1..18, since Range on ints excludes the upper bound.
@@ -115,17 +115,17 @@ public class CrowdSection : MonoBehaviour
                         , out Material[] bodies
                         );
 
-                    StartCoroutine(SetupCrowdMemberAppearance(obj.GetComponent<CrowdMember>(), heads, bodies));
+                    StartCoroutine(SetupCrowdMemberAppearance(crowdMemberObject.GetComponent<CrowdMember>(), heads, bodies));
 
                     // Arena takes precedence; with neither set the spectator is placed but not
                     // registered.
                     if (arena)
                     {
-                        arena.AddCrowdMember(obj.GetComponent<Animator>(), Arena.GetFactionOfType(type));
+                        arena.AddCrowdMember(crowdMemberObject.GetComponent<Animator>(), Arena.GetFactionOfType(type));
                     }
                     else if (endlessArena)
                     {
-                        endlessArena.AddCrowdMember(obj.GetComponent<Animator>());
+                        endlessArena.AddCrowdMember(crowdMemberObject.GetComponent<Animator>());
                     }
 
                     foundPos = true;
