@@ -19,9 +19,9 @@ public class BeneathItemPickup : Weapon
         this.effectGO = UnityEngine.Object.Instantiate<GameObject>(EntityManager.Instance.itemPickupEffect, base.transform.position, base.transform.rotation, base.transform);
         this.effect = this.effectGO.GetComponent<BeneathItemPickupEffect>();
         this.effect.SetColour(this.effectColour);
-        JALVIRIOConstantLoopingSound component = base.gameObject.AddComponent<JALVIRIOConstantLoopingSound>();
-        component.soundName = "ItemAttractLoop";
-        component.distance = 25f;
+        JALVIRIOConstantLoopingSound loopSound = base.gameObject.AddComponent<JALVIRIOConstantLoopingSound>();
+        loopSound.soundName = "ItemAttractLoop";
+        loopSound.distance = 25f;
         this.hasLoopSound = true;
         // Spins at 20 degrees per second, one turn every 18 seconds.
         base.gameObject.AddComponent<JALVIRIOSimpleRotate>().eulerAnglePerSecond = new Vector3(0f, 20f, 0f);
@@ -60,20 +60,20 @@ public class BeneathItemPickup : Weapon
         {
             return null;
         }
-        GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(Beneath.GetItemInfo(newItemType).itemPrefab, base.transform.position, base.transform.rotation, base.transform.parent);
-        BeneathItemPickup component = gameObject.GetComponent<BeneathItemPickup>();
-        component.isInShop = this.isInShop;
+        GameObject replacementObject = UnityEngine.Object.Instantiate<GameObject>(Beneath.GetItemInfo(newItemType).itemPrefab, base.transform.position, base.transform.rotation, base.transform.parent);
+        BeneathItemPickup replacement = replacementObject.GetComponent<BeneathItemPickup>();
+        replacement.isInShop = this.isInShop;
         // A replacement inside a display case becomes a static non-weapon on the default layer and
         // takes this item's place in the case.
         if (this.displayCase)
         {
-            component.isStaticNonWeapon = true;
-            gameObject.layer = LayerManager.DefaultLayer;
-            component.displayCase = this.displayCase;
-            this.displayCase.itemObject = component;
+            replacement.isStaticNonWeapon = true;
+            replacementObject.layer = LayerManager.DefaultLayer;
+            replacement.displayCase = this.displayCase;
+            this.displayCase.itemObject = replacement;
         }
         UnityEngine.Object.Destroy(base.gameObject);
-        return component;
+        return replacement;
     }
 
     public Beneath.Item item;
