@@ -518,15 +518,15 @@ public class BeneathEnemyTesting : MonoBehaviour
 		recastGraph.forcedBoundsSize = new Vector3(scanWidth, 200f, scanLength);
 		AstarPath.active.Scan();
 
-		TileHandlerHelper component = AstarPath.active.GetComponent<TileHandlerHelper>();
+		TileHandlerHelper tileHandler = AstarPath.active.GetComponent<TileHandlerHelper>();
 		// An update interval of -1 stops periodic tile updates, so the tiles are refreshed only by
 		// the ForceUpdate call below.
-		component.updateInterval = -1f;
-		component.enabled = true;
+		tileHandler.updateInterval = -1f;
+		tileHandler.enabled = true;
 
 		yield return null;
 
-		component.ForceUpdate();
+		tileHandler.ForceUpdate();
 		AstarPath.active.FlushWorkItems();
 
 		// Two passes are needed: all area sizes must be counted before any node is judged. Areas
