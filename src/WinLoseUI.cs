@@ -174,18 +174,18 @@ public class WinLoseUI : MonoBehaviour
 			if (NetworkManager.IsMultiplayerAndHost)
 			{
 				ObjectUtils.ActivateGameobjects(multiplayerObjects);
-				RectTransform component = GetComponent<RectTransform>();
-				Vector2 sizeDelta = component.sizeDelta;
+				RectTransform panelRect = GetComponent<RectTransform>();
+				Vector2 sizeDelta = panelRect.sizeDelta;
 				sizeDelta.y = MultiplayerHeight;
-				component.sizeDelta = sizeDelta;
+				panelRect.sizeDelta = sizeDelta;
 			}
 			else
 			{
 				ObjectUtils.DeactivateGameobjects(multiplayerObjects);
-				RectTransform component2 = GetComponent<RectTransform>();
-				Vector2 sizeDelta2 = component2.sizeDelta;
-				sizeDelta2.y = SinglePlayerHeight;
-				component2.sizeDelta = sizeDelta2;
+				RectTransform panelRect = GetComponent<RectTransform>();
+				Vector2 sizeDelta = panelRect.sizeDelta;
+				sizeDelta.y = SinglePlayerHeight;
+				panelRect.sizeDelta = sizeDelta;
 			}
 		}
 	}
