@@ -1295,15 +1295,15 @@ public class WeaponAttack : MonoBehaviour
 							EntityManager.HighlightWeapon(weaponChild.parentWeapon, shop: false, isItem);
 							if (isItem)
 							{
-								BeneathItemInfo itemInfo2 = Beneath.GetItemInfo(((BeneathItemPickup)(object)weaponChild.parentWeapon).item);
-								InteractUI.ShowInteract(LocalisationManager.TranslateAndReplace("collect {REPLITEM}", "{REPLITEM}", itemInfo2.name), false, itemInfo2.description, true);
+								BeneathItemInfo itemInfo = Beneath.GetItemInfo(((BeneathItemPickup)(object)weaponChild.parentWeapon).item);
+								InteractUI.ShowInteract(LocalisationManager.TranslateAndReplace("collect {REPLITEM}", "{REPLITEM}", itemInfo.name), false, itemInfo.description, true);
 							}
 						}
 						else if (isItem)
 						{
 							EntityManager.HighlightWeapon(weaponChild.parentWeapon, shop: true, isItem: true);
-							BeneathItemInfo itemInfo3 = Beneath.GetItemInfo(((BeneathItemPickup)(object)weaponChild.parentWeapon).item);
-							InteractUI.ShowInteract(LocalisationManager.TranslateAndReplace("buy {REPLITEM} for {REPLCOST}", "{REPLITEM}", itemInfo3.name, "{REPLCOST}", "<color=#" + Beneath.GoldColourHex + ">" + Beneath.GetItemCost() + " Gold</color>"), false, itemInfo3.description, true);
+							BeneathItemInfo itemInfo = Beneath.GetItemInfo(((BeneathItemPickup)(object)weaponChild.parentWeapon).item);
+							InteractUI.ShowInteract(LocalisationManager.TranslateAndReplace("buy {REPLITEM} for {REPLCOST}", "{REPLITEM}", itemInfo.name, "{REPLCOST}", "<color=#" + Beneath.GoldColourHex + ">" + Beneath.GetItemCost() + " Gold</color>"), false, itemInfo.description, true);
 						}
 						else
 						{
