@@ -69,37 +69,37 @@ public class VoxelElementTemp : MonoBehaviour
     /// </summary>
     public void Copy()
     {
-        VoxelElement component = GetComponent<VoxelElement>();
-        if ((bool)component)
+        VoxelElement element = GetComponent<VoxelElement>();
+        if ((bool)element)
         {
-            connections = component.connections;
-            baseBlocks = component.baseBlocks;
-            baseBlocksConnections = component.baseBlocksConnections;
-            rigbodyMass = component.rigbodyMass;
-            commonVoxelType = component.commonVoxelType;
-            characterBase = component.characterBase;
-            enemy = component.enemy;
-            bodypart = component.bodyPart;
-            storeOriginalBlocks = component.storeOriginalBlocks;
-            canRegenerate = component.canRegenerate;
-            parentRegenOb = component.parentRegenOb;
-            regenerateFrequency = component.regenerateFrequency;
-            regenerateWidth = component.regenerateWidth;
-            explodeSizeMod = component.explodeSizeMod;
-            attacksCanDamageBone = component.attacksCanDamageBone;
-            canSeverWhileAlive = component.canSeverWhileAlive;
-            indestructible = component.indestructible;
-            indestructibleBones = component.indestructibleBones;
-            indestructibleBaseBlocks = component.indestructibleBaseBlocks;
-            forceSuperficialDamage = component.forceSuperficialDamage;
-            hasParent = component.hasParent;
-            numChildren = component.numChildren;
-            isAfro = component.isAfro;
-            isBeard = component.isBeard;
-            fixRotationPreCollisionMesh = component.fixRotationPreCollisionMesh;
-            onlyBones = component.onlyBones;
-            noSkinBones = component.noSkinBones;
-            canDoExplosionBlood = component.canDoExplosionBlood;
+            connections = element.connections;
+            baseBlocks = element.baseBlocks;
+            baseBlocksConnections = element.baseBlocksConnections;
+            rigbodyMass = element.rigbodyMass;
+            commonVoxelType = element.commonVoxelType;
+            characterBase = element.characterBase;
+            enemy = element.enemy;
+            bodypart = element.bodyPart;
+            storeOriginalBlocks = element.storeOriginalBlocks;
+            canRegenerate = element.canRegenerate;
+            parentRegenOb = element.parentRegenOb;
+            regenerateFrequency = element.regenerateFrequency;
+            regenerateWidth = element.regenerateWidth;
+            explodeSizeMod = element.explodeSizeMod;
+            attacksCanDamageBone = element.attacksCanDamageBone;
+            canSeverWhileAlive = element.canSeverWhileAlive;
+            indestructible = element.indestructible;
+            indestructibleBones = element.indestructibleBones;
+            indestructibleBaseBlocks = element.indestructibleBaseBlocks;
+            forceSuperficialDamage = element.forceSuperficialDamage;
+            hasParent = element.hasParent;
+            numChildren = element.numChildren;
+            isAfro = element.isAfro;
+            isBeard = element.isBeard;
+            fixRotationPreCollisionMesh = element.fixRotationPreCollisionMesh;
+            onlyBones = element.onlyBones;
+            noSkinBones = element.noSkinBones;
+            canDoExplosionBlood = element.canDoExplosionBlood;
         }
     }
 
@@ -109,37 +109,37 @@ public class VoxelElementTemp : MonoBehaviour
     /// </summary>
     public void Paste()
     {
-        VoxelElement component = GetComponent<VoxelElement>();
-        if ((bool)component)
+        VoxelElement element = GetComponent<VoxelElement>();
+        if ((bool)element)
         {
-            component.connections = connections;
-            component.baseBlocks = baseBlocks;
-            component.baseBlocksConnections = baseBlocksConnections;
-            component.rigbodyMass = rigbodyMass;
-            component.commonVoxelType = commonVoxelType;
-            component.characterBase = characterBase;
-            component.enemy = enemy;
-            component.bodyPart = bodypart;
-            component.storeOriginalBlocks = storeOriginalBlocks;
-            component.canRegenerate = canRegenerate;
-            component.parentRegenOb = parentRegenOb;
-            component.regenerateFrequency = regenerateFrequency;
-            component.regenerateWidth = regenerateWidth;
-            component.explodeSizeMod = explodeSizeMod;
-            component.attacksCanDamageBone = attacksCanDamageBone;
-            component.canSeverWhileAlive = canSeverWhileAlive;
-            component.indestructible = indestructible;
-            component.indestructibleBones = indestructibleBones;
-            component.indestructibleBaseBlocks = indestructibleBaseBlocks;
-            component.forceSuperficialDamage = forceSuperficialDamage;
-            component.hasParent = hasParent;
-            component.numChildren = numChildren;
-            component.isAfro = isAfro;
-            component.isBeard = isBeard;
-            component.fixRotationPreCollisionMesh = fixRotationPreCollisionMesh;
-            component.onlyBones = onlyBones;
-            component.noSkinBones = noSkinBones;
-            component.canDoExplosionBlood = canDoExplosionBlood;
+            element.connections = connections;
+            element.baseBlocks = baseBlocks;
+            element.baseBlocksConnections = baseBlocksConnections;
+            element.rigbodyMass = rigbodyMass;
+            element.commonVoxelType = commonVoxelType;
+            element.characterBase = characterBase;
+            element.enemy = enemy;
+            element.bodyPart = bodypart;
+            element.storeOriginalBlocks = storeOriginalBlocks;
+            element.canRegenerate = canRegenerate;
+            element.parentRegenOb = parentRegenOb;
+            element.regenerateFrequency = regenerateFrequency;
+            element.regenerateWidth = regenerateWidth;
+            element.explodeSizeMod = explodeSizeMod;
+            element.attacksCanDamageBone = attacksCanDamageBone;
+            element.canSeverWhileAlive = canSeverWhileAlive;
+            element.indestructible = indestructible;
+            element.indestructibleBones = indestructibleBones;
+            element.indestructibleBaseBlocks = indestructibleBaseBlocks;
+            element.forceSuperficialDamage = forceSuperficialDamage;
+            element.hasParent = hasParent;
+            element.numChildren = numChildren;
+            element.isAfro = isAfro;
+            element.isBeard = isBeard;
+            element.fixRotationPreCollisionMesh = fixRotationPreCollisionMesh;
+            element.onlyBones = onlyBones;
+            element.noSkinBones = noSkinBones;
+            element.canDoExplosionBlood = canDoExplosionBlood;
         }
     }
 }
