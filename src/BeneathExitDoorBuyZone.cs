@@ -78,8 +78,8 @@ public class BeneathExitDoorBuyZone : MonoBehaviour
 
     private void OnTriggerEnter(Collider other)
     {
-        PTTRPlayer component = other.GetComponent<PTTRPlayer>();
-        if (component && component.health > 0f)
+        PTTRPlayer player = other.GetComponent<PTTRPlayer>();
+        if (player && player.health > 0f)
         {
             this.playerIsInside = true;
         }
@@ -87,10 +87,10 @@ public class BeneathExitDoorBuyZone : MonoBehaviour
 
     private void OnTriggerExit(Collider other)
     {
-        PTTRPlayer component = other.GetComponent<PTTRPlayer>();
+        PTTRPlayer player = other.GetComponent<PTTRPlayer>();
         // Exit is ignored for dead players, matching enter, so a player who dies inside keeps the
         // prompt active.
-        if (component && component.health > 0f)
+        if (player && player.health > 0f)
         {
             this.playerIsInside = false;
         }
