@@ -163,9 +163,9 @@ public class BeneathGuidingLightStation : MonoBehaviour
 
     private void OnTriggerEnter(Collider other)
     {
-        PTTRPlayer component = other.GetComponent<PTTRPlayer>();
+        PTTRPlayer player = other.GetComponent<PTTRPlayer>();
         // Dead players are ignored on enter and exit alike.
-        if (component && component.health > 0f)
+        if (player && player.health > 0f)
         {
             this.playerIsInside = true;
             this.animator.enabled = true;
@@ -174,8 +174,8 @@ public class BeneathGuidingLightStation : MonoBehaviour
 
     private void OnTriggerExit(Collider other)
     {
-        PTTRPlayer component = other.GetComponent<PTTRPlayer>();
-        if (component && component.health > 0f)
+        PTTRPlayer player = other.GetComponent<PTTRPlayer>();
+        if (player && player.health > 0f)
         {
             this.playerIsInside = false;
         }
