@@ -26,10 +26,10 @@ public class BeneathHubBoardRoomTrigger : MonoBehaviour
 
 	private void OnTriggerEnter(Collider other)
 	{
-		PTTRPlayer component = other.GetComponent<PTTRPlayer>();
+		PTTRPlayer player = other.GetComponent<PTTRPlayer>();
 		// Only a living player toggles the flag, so a death inside leaves the last offset in
 		// place.
-		if (component && component.health > 0f)
+		if (player && player.health > 0f)
 		{
 			playerIsInside = true;
 		}
@@ -37,8 +37,8 @@ public class BeneathHubBoardRoomTrigger : MonoBehaviour
 
 	private void OnTriggerExit(Collider other)
 	{
-		PTTRPlayer component = other.GetComponent<PTTRPlayer>();
-		if (component && component.health > 0f)
+		PTTRPlayer player = other.GetComponent<PTTRPlayer>();
+		if (player && player.health > 0f)
 		{
 			playerIsInside = false;
 		}
