@@ -26,10 +26,10 @@ public class IronMaidenInviters : MonoBehaviour
 
 	private void OnTriggerEnter(Collider other)
 	{
-		PTTRPlayer component = other.GetComponent<PTTRPlayer>();
+		PTTRPlayer player = other.GetComponent<PTTRPlayer>();
 		// playerIsInside keeps repeat enters from restarting the gesture; a dead player never
 		// starts it.
-		if (component != null && !playerIsInside && component.health > 0f)
+		if (player != null && !playerIsInside && player.health > 0f)
 		{
 			playerIsInside = true;
 			animator.SetBool("DeathGesture", true);
@@ -39,8 +39,8 @@ public class IronMaidenInviters : MonoBehaviour
 
 	private void OnTriggerExit(Collider other)
 	{
-		PTTRPlayer component = other.GetComponent<PTTRPlayer>();
-		if (component != null && playerIsInside && component.health > 0f)
+		PTTRPlayer player = other.GetComponent<PTTRPlayer>();
+		if (player != null && playerIsInside && player.health > 0f)
 		{
 			playerIsInside = false;
 			animator.SetBool("DeathGesture", false);
