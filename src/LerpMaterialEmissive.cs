@@ -66,13 +66,13 @@ public class LerpMaterialEmissive : MonoBehaviour
 		// 0.4 toward colour 3.
 		int colourIndex = Mathf.FloorToInt(this.lerpT * (float)this.numColours) % this.numColours;
 		float t = (this.lerpT - (float)colourIndex * this.tPerColour) * (float)this.numColours;
-		Color a = this.lerpThroughColours[colourIndex];
+		Color currentColour = this.lerpThroughColours[colourIndex];
 		// The last colour blends back into the first, closing the loop.
-		Color b = this.lerpThroughColours[(colourIndex + 1) % this.numColours];
-		Color color = Color.Lerp(a, b, t);
+		Color nextColour = this.lerpThroughColours[(colourIndex + 1) % this.numColours];
+		Color blendedColour = Color.Lerp(currentColour, nextColour, t);
 		if (this.material)
 		{
-			this.material.SetColor(LerpMaterialEmissive.EmissiveColourID, color);
+			this.material.SetColor(LerpMaterialEmissive.EmissiveColourID, blendedColour);
 		}
 	}
 
