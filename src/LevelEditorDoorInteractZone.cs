@@ -81,9 +81,9 @@ public class LevelEditorDoorInteractZone : MonoBehaviour
 
 	private void OnTriggerEnter(Collider other)
 	{
-		PTTRPlayer component = other.GetComponent<PTTRPlayer>();
+		PTTRPlayer player = other.GetComponent<PTTRPlayer>();
 		// Dead players neither enter nor leave, so a death inside keeps the prompt showing.
-		if (component && component.health > 0f)
+		if (player && player.health > 0f)
 		{
 			this.playerIsInside = true;
 		}
@@ -91,8 +91,8 @@ public class LevelEditorDoorInteractZone : MonoBehaviour
 
 	private void OnTriggerExit(Collider other)
 	{
-		PTTRPlayer component = other.GetComponent<PTTRPlayer>();
-		if (component && component.health > 0f)
+		PTTRPlayer player = other.GetComponent<PTTRPlayer>();
+		if (player && player.health > 0f)
 		{
 			this.playerIsInside = false;
 		}
