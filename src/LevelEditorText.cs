@@ -30,17 +30,17 @@ public class LevelEditorText : MonoBehaviour
         }
         else if ((bool)LevelEditor.Instance)
         {
-            LevelEditorProxy component = GetComponent<LevelEditorProxy>();
-            if ((bool)component)
+            LevelEditorProxy proxy = GetComponent<LevelEditorProxy>();
+            if ((bool)proxy)
             {
-                if (LevelEditor.Instance.ugcLevel.GetExtraObjectInfoForProp(component.id, -1, component.levelEditorObject.objectIndex, false, false) == null)
+                if (LevelEditor.Instance.ugcLevel.GetExtraObjectInfoForProp(proxy.id, -1, proxy.levelEditorObject.objectIndex, false, false) == null)
                 {
                     // A newly placed text with no saved settings gets the placeholder.
                     textString = "Your text here";
                 }
                 else
                 {
-                    LevelEditor.SetTextOnLevelEditorTextProxy(base.gameObject, component.id, component.levelEditorObject.objectIndex);
+                    LevelEditor.SetTextOnLevelEditorTextProxy(base.gameObject, proxy.id, proxy.levelEditorObject.objectIndex);
                 }
             }
             Setup();
@@ -95,14 +95,14 @@ public class LevelEditorText : MonoBehaviour
             // the low 8 bits.
             if (extraInfo.intValues != null && extraInfo.intValues.Length > 5)
             {
-                int value = extraInfo.intValues[0].value;
-                int value2 = extraInfo.intValues[1].value;
-                int value3 = extraInfo.intValues[2].value;
-                textColour = new Color32((byte)value, (byte)value2, (byte)value3, byte.MaxValue);
-                value = extraInfo.intValues[3].value;
-                value2 = extraInfo.intValues[4].value;
-                value3 = extraInfo.intValues[5].value;
-                textOutlineColour = new Color32((byte)value, (byte)value2, (byte)value3, byte.MaxValue);
+                int red = extraInfo.intValues[0].value;
+                int green = extraInfo.intValues[1].value;
+                int blue = extraInfo.intValues[2].value;
+                textColour = new Color32((byte)red, (byte)green, (byte)blue, byte.MaxValue);
+                red = extraInfo.intValues[3].value;
+                green = extraInfo.intValues[4].value;
+                blue = extraInfo.intValues[5].value;
+                textOutlineColour = new Color32((byte)red, (byte)green, (byte)blue, byte.MaxValue);
             }
             if (extraInfo.stringValues != null && extraInfo.stringValues.Length != 0)
             {
@@ -117,10 +117,10 @@ public class LevelEditorText : MonoBehaviour
 
     public void Setup()
     {
-        RectTransform component = GetComponent<RectTransform>();
-        Vector2 sizeDelta = component.sizeDelta;
+        RectTransform textRect = GetComponent<RectTransform>();
+        Vector2 sizeDelta = textRect.sizeDelta;
         sizeDelta.x = width;
-        component.sizeDelta = sizeDelta;
+        textRect.sizeDelta = sizeDelta;
         text.fontSize = fontSize;
         text.text = textString;
         text.faceColor = textColour;
