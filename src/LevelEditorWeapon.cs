@@ -71,12 +71,12 @@ public class LevelEditorWeapon : LevelEditorObject
         Array.Copy(BitConverter.GetBytes(rotationW), 0, bytes, 28 + index, 4);
         // Flag bits: 1 pickup by enemies, 2 fixed, 4 unbreakable, 8 static. For example, a fixed,
         // unbreakable weapon gives 6.
-        byte b = (byte)((canBePickedUpByEnemies ? 1 : 0) |
+        byte flags = (byte)((canBePickedUpByEnemies ? 1 : 0) |
             (fixedInPlace ? 2 : 0) |
             (unbreakable ? 4 : 0) |
             (staticWeaponProp ? 8 : 0)
         );
-        bytes[32 + index] = b;
+        bytes[32 + index] = flags;
         return bytes;
     }
 
@@ -105,11 +105,11 @@ public class LevelEditorWeapon : LevelEditorObject
         rotationY = BitConverter.ToSingle(bytes, offset + 20);
         rotationZ = BitConverter.ToSingle(bytes, offset + 24);
         rotationW = BitConverter.ToSingle(bytes, offset + 28);
-        byte b = bytes[offset + 32];
-        canBePickedUpByEnemies = (b & 1) == 1;
-        fixedInPlace = (b & 2) == 2;
-        unbreakable = (b & 4) == 4;
-        staticWeaponProp = (b & 8) == 8;
+        byte flags = bytes[offset + 32];
+        canBePickedUpByEnemies = (flags & 1) == 1;
+        fixedInPlace = (flags & 2) == 2;
+        unbreakable = (flags & 4) == 4;
+        staticWeaponProp = (flags & 8) == 8;
         
         return noIndex ? 31 : 33;
     }
