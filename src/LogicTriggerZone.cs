@@ -143,11 +143,11 @@ public class LogicTriggerZone : MonoBehaviour
                 {
                     // Colliders on body parts may sit outside the Enemy hierarchy, so the enemy is
                     // found through Bodypart.
-                    Bodypart b = otherCollider.GetComponentInParent<Bodypart>();
+                    Bodypart bodypart = otherCollider.GetComponentInParent<Bodypart>();
                 
-                    if (b && b.enemy && !b.enemy.isDead)
+                    if (bodypart && bodypart.enemy && !bodypart.enemy.isDead)
                     {
-                        b.enemy.Kill(b.enemy.RecentlyDamagedByPlayer());
+                        bodypart.enemy.Kill(bodypart.enemy.RecentlyDamagedByPlayer());
                     }
                 }
             }
@@ -179,11 +179,11 @@ public class LogicTriggerZone : MonoBehaviour
                 }
                 else
                 {
-                    Bodypart b = otherCollider.GetComponentInParent<Bodypart>();
+                    Bodypart bodypart = otherCollider.GetComponentInParent<Bodypart>();
 
-                    if (b && b.enemy && !b.enemy.isDead)
+                    if (bodypart && bodypart.enemy && !bodypart.enemy.isDead)
                     {
-                        b.enemy.Kill(b.enemy.RecentlyDamagedByPlayer());
+                        bodypart.enemy.Kill(bodypart.enemy.RecentlyDamagedByPlayer());
                     }
                 }
             }
