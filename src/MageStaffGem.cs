@@ -30,11 +30,11 @@ public class MageStaffGem : MonoBehaviour
 	private void Start()
 	{
 		Instance = this;
-		Renderer component = GetComponent<Renderer>();
-		Material[] sharedMaterials = component.sharedMaterials;
+		Renderer gemRenderer = GetComponent<Renderer>();
+		Material[] sharedMaterials = gemRenderer.sharedMaterials;
 		mat = new Material(sharedMaterials[1]);
 		sharedMaterials[1] = mat;
-		component.sharedMaterials = sharedMaterials;
+		gemRenderer.sharedMaterials = sharedMaterials;
 	}
 
 	private void OnDestroy()
@@ -44,14 +44,14 @@ public class MageStaffGem : MonoBehaviour
 			DestroyImmediate(mat);
 			mat = null;
 		}
-		Renderer component = GetComponent<Renderer>();
-		if ((bool)component)
+		Renderer gemRenderer = GetComponent<Renderer>();
+		if ((bool)gemRenderer)
 		{
 			// Slot 1 goes back to originalmat so the renderer is not left holding a destroyed
 			// material.
-			Material[] sharedMaterials = component.sharedMaterials;
+			Material[] sharedMaterials = gemRenderer.sharedMaterials;
 			sharedMaterials[1] = originalmat;
-			component.sharedMaterials = sharedMaterials;
+			gemRenderer.sharedMaterials = sharedMaterials;
 		}
 		Instance = null;
 	}
@@ -64,13 +64,13 @@ public class MageStaffGem : MonoBehaviour
 		{
 			previousT = t;
 			previousT2 = t2;
-			float t3 = t;
+			float emissionBlend = t;
 			if (t2 > 0.5f)
 			{
 				// Above 0.5 the emission blend pulses between 0 and t, about 1.6 times a second.
-				t3 *= Mathf.Sin(Time.time * 10f) * 0.5f + 0.5f;
+				emissionBlend *= Mathf.Sin(Time.time * 10f) * 0.5f + 0.5f;
 			}
-			mat.SetColor("_EmissionColor", Color.Lerp(blueColourEmission, redColourEmission, t3));
+			mat.SetColor("_EmissionColor", Color.Lerp(blueColourEmission, redColourEmission, emissionBlend));
 			mat.color = Color.Lerp(blueColour, redColour, t);
 		}
 	}
