@@ -327,7 +327,7 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 	/// </summary>
 	private IEnumerator PlaceIntersections()
 	{
-		int num;
+		int nextCoord;
 		for (int i = 0; i < this.level.numLevels; i++)
 		{
 			// The bounds add a 4-tile margin around the level's extent, clamped to 3..1018. This
@@ -337,10 +337,10 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 			int zStart = Mathf.Max(3, this.level.levelMinMax[i][2] - 4);
 			int zEnd = Mathf.Min(1018, this.level.levelMinMax[i][3] + 4);
 			int x;
-			for (x = xStart; x < xEnd; num = x + 1, x = num)
+			for (x = xStart; x < xEnd; nextCoord = x + 1, x = nextCoord)
 			{
 				bool foundCorridor = false;
-				for (int z = zStart; z < zEnd; num = z + 1, z = num)
+				for (int z = zStart; z < zEnd; nextCoord = z + 1, z = nextCoord)
 				{
 					if (this.CorridorOrDoorInArea(i, x, z, 4, 4))
 					{
@@ -468,10 +468,10 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 					x += 3;
 				}
 			}
-			for (x = xStart; x < xEnd; num = x + 1, x = num)
+			for (x = xStart; x < xEnd; nextCoord = x + 1, x = nextCoord)
 			{
-				bool foundCorridor2 = false;
-				for (int z = zStart; z < zEnd; num = z + 1, z = num)
+				bool foundCorridor = false;
+				for (int z = zStart; z < zEnd; nextCoord = z + 1, z = nextCoord)
 				{
 					if (this.CorridorOrDoorInArea(i, x, z, 4, 4))
 					{
@@ -565,7 +565,7 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 								yield break;
 							}
 						}
-						foundCorridor2 = true;
+						foundCorridor = true;
 					}
 					else
 					{
@@ -574,14 +574,14 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 						z += 2;
 					}
 				}
-				if (!foundCorridor2)
+				if (!foundCorridor)
 				{
 					x += 2;
 				}
 			}
-			for (x = xStart; x < xEnd; num = x + 1, x = num)
+			for (x = xStart; x < xEnd; nextCoord = x + 1, x = nextCoord)
 			{
-				for (int z = zStart; z < zEnd; num = z + 1, z = num)
+				for (int z = zStart; z < zEnd; nextCoord = z + 1, z = nextCoord)
 				{
 					// S-turn pass. Two offset parallel tiles form a jog. The tiles just outside
 					// the jog must be Blank, so a wider corridor block is not taken for an S-turn.
@@ -658,9 +658,9 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 					}
 				}
 			}
-			for (x = xStart; x < xEnd; num = x + 1, x = num)
+			for (x = xStart; x < xEnd; nextCoord = x + 1, x = nextCoord)
 			{
-				for (int z = zStart; z < zEnd; num = z + 1, z = num)
+				for (int z = zStart; z < zEnd; nextCoord = z + 1, z = nextCoord)
 				{
 					// Single-tile pass over plain Corridor tiles, not doors. Four straight
 					// neighbours give a 4-way. Three give a 3-way, and the diagonal tiles on the
@@ -832,9 +832,9 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 					}
 				}
 			}
-			for (x = xStart; x < xEnd; num = x + 1, x = num)
+			for (x = xStart; x < xEnd; nextCoord = x + 1, x = nextCoord)
 			{
-				for (int z = zStart; z < zEnd; num = z + 1, z = num)
+				for (int z = zStart; z < zEnd; nextCoord = z + 1, z = nextCoord)
 				{
 					// Bend pass. Exactly one of the two x neighbours plus a z neighbour gives a
 					// 2-way corner, rotated to the open pair. A T that is open on -z and closed on
@@ -894,9 +894,9 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 					}
 				}
 			}
-			for (x = xStart; x < xEnd; num = x + 1, x = num)
+			for (x = xStart; x < xEnd; nextCoord = x + 1, x = nextCoord)
 			{
-				for (int z = zStart; z < zEnd; num = z + 1, z = num)
+				for (int z = zStart; z < zEnd; nextCoord = z + 1, z = nextCoord)
 				{
 					// Door tiles come in pairs. A pair along x gets a size-1 piece at rotation 0;
 					// a pair along z gets one at 270. Each door of a pair triggers its own
