@@ -64,10 +64,10 @@ public class NetPhysicsOwnTrigger : MonoBehaviour
 		Rigidbody attachedRigidbody = other.attachedRigidbody;
 		if ((bool)attachedRigidbody)
 		{
-			JALVIRIOSyncRigidbody component = attachedRigidbody.GetComponent<JALVIRIOSyncRigidbody>();
-			if ((bool)component && component.isActive)
+			JALVIRIOSyncRigidbody syncRigidbody = attachedRigidbody.GetComponent<JALVIRIOSyncRigidbody>();
+			if ((bool)syncRigidbody && syncRigidbody.isActive)
 			{
-				component.TakeOwnership(ownershipTime, false);
+				syncRigidbody.TakeOwnership(ownershipTime, false);
 				// Duplicates are possible when a body with several colliders enters; Remove drops
 				// one entry per exit.
 				rbodies.Add(attachedRigidbody);
@@ -84,10 +84,10 @@ public class NetPhysicsOwnTrigger : MonoBehaviour
 		Rigidbody attachedRigidbody = other.attachedRigidbody;
 		if ((bool)attachedRigidbody && rbodies.Contains(attachedRigidbody))
 		{
-			JALVIRIOSyncRigidbody component = attachedRigidbody.GetComponent<JALVIRIOSyncRigidbody>();
-			if ((bool)component && component.isActive && component.OwnedByLocalPlayer())
+			JALVIRIOSyncRigidbody syncRigidbody = attachedRigidbody.GetComponent<JALVIRIOSyncRigidbody>();
+			if ((bool)syncRigidbody && syncRigidbody.isActive && syncRigidbody.OwnedByLocalPlayer())
 			{
-				component.ChangeOwnTime(reducedOwnershipTime);
+				syncRigidbody.ChangeOwnTime(reducedOwnershipTime);
 			}
 			// Removed even when the claim was not shortened, so a later exit is ignored.
 			rbodies.Remove(attachedRigidbody);
