@@ -339,26 +339,26 @@ public class NetSceneManager : MonoBehaviour
 
 		public static void SendLevelWonPacket(bool beneathBloodPortal = false, bool beneathIslandPortal = false, bool beneathCryPortal = false, bool beneathRuiPortal = false)
 		{
-			byte b = 0;
+			byte portalFlags = 0;
 			if (beneathBloodPortal)
 			{
-				b |= 1;
+				portalFlags |= 1;
 			}
 			if (beneathIslandPortal)
 			{
-				b |= 2;
+				portalFlags |= 2;
 			}
 			if (beneathCryPortal)
 			{
-				b |= 4;
+				portalFlags |= 4;
 			}
 			if (beneathRuiPortal)
 			{
-				b |= 8;
+				portalFlags |= 8;
 			}
 			byte[] data = new byte[]
 			{
-				b,
+				portalFlags,
 				(Beneath.NextTricksterRoom < 0) ? byte.MaxValue : ((byte)Beneath.NextTricksterRoom),
 				NetworkManager.InsertLevelPacketIDIntoUpperBit(PTTRNet.MessageTypeLevelComplete)
 			};
@@ -1015,10 +1015,10 @@ public class NetSceneManager : MonoBehaviour
 		public static void LevelLoadNetMessage(byte[] message, int messageLength)
 		{
 			int errorCode = 0;
-			byte b = message[0];
-			if (b != 0)
+			byte loadType = message[0];
+			if (loadType != 0)
 			{
-				if (b == 1)
+				if (loadType == 1)
 				{
 					if (NetworkManager.IsMultiplayerAndHost)
 					{
@@ -1032,7 +1032,7 @@ public class NetSceneManager : MonoBehaviour
 						Debug.Log("Only host should receieve NetLevelLoadType_ClientComplete message");
 					}
 				}
-				else if (b == 2)
+				else if (loadType == 2)
 				{
 					if (NetworkManager.IsMultiplayerAndNotHost)
 					{
@@ -1044,7 +1044,7 @@ public class NetSceneManager : MonoBehaviour
 						Debug.Log("Only clients should receieve NetLevelLoadType_HostStartingLoad message");
 					}
 				}
-				else if (b == 3)
+				else if (loadType == 3)
 				{
 					if (NetworkManager.IsMultiplayerAndNotHost)
 					{
@@ -1057,7 +1057,7 @@ public class NetSceneManager : MonoBehaviour
 						Debug.Log("Only clients should receieve NetLevelLoadType_HostComplete message");
 					}
 				}
-				else if (b == 4)
+				else if (loadType == 4)
 				{
 					if (NetworkManager.IsMultiplayerAndNotHost)
 					{
