@@ -64,8 +64,8 @@ public class PersistentUpgradeZone : MonoBehaviour
 
 	private void OnTriggerEnter(Collider other)
 	{
-		PTTRPlayer component = other.GetComponent<PTTRPlayer>();
-		if (component != null && component.health > 0f)
+		PTTRPlayer player = other.GetComponent<PTTRPlayer>();
+		if (player != null && player.health > 0f)
 		{
 			playerIsInside = true;
 		}
@@ -73,8 +73,8 @@ public class PersistentUpgradeZone : MonoBehaviour
 
 	private void OnTriggerExit(Collider other)
 	{
-		PTTRPlayer component = other.GetComponent<PTTRPlayer>();
-		if (component != null && component.health > 0f)
+		PTTRPlayer player = other.GetComponent<PTTRPlayer>();
+		if (player != null && player.health > 0f)
 		{
 			playerIsInside = false;
 		}
