@@ -315,23 +315,23 @@ public class PowerHUD : MonoBehaviour
 		if (this.timeSinceHit < 1f)
 		{
 			this.powerBarScale.y = (this.hitAnimationCurve.Evaluate(this.timeSinceHit) - 1f) * this.scaleModifier + 1f;
-			Transform transform2;
+			Transform currentLevelTransform;
 			if (this.numBits <= 20)
 			{
-				transform2 = this.level1Transform;
+				currentLevelTransform = this.level1Transform;
 			}
 			else if (this.numBits <= 40)
 			{
-				transform2 = this.level2Transform;
+				currentLevelTransform = this.level2Transform;
 			}
 			else
 			{
-				transform2 = this.level3Transform;
+				currentLevelTransform = this.level3Transform;
 			}
 			this.level1Transform.localScale = PowerHUD.NormalScale;
 			this.level2Transform.localScale = PowerHUD.NormalScale;
 			this.level3Transform.localScale = PowerHUD.NormalScale;
-			transform2.localScale = this.powerBarScale;
+			currentLevelTransform.localScale = this.powerBarScale;
 		}
 	}
 
