@@ -211,14 +211,14 @@ public class TRIBossSetup : MonoBehaviour
 		{
 			for(int i = 0; i < numTurrets; i++)
 			{
-				var b1 = Instantiate(bullet1[i], bullet1[i].transform.position, bullet1[i].transform.rotation);
-				var b2 = Instantiate(bullet2[i], bullet2[i].transform.position, bullet2[i].transform.rotation);
-				b1.SetActive(true);
-				b2.SetActive(true);
+				var shot1 = Instantiate(bullet1[i], bullet1[i].transform.position, bullet1[i].transform.rotation);
+				var shot2 = Instantiate(bullet2[i], bullet2[i].transform.position, bullet2[i].transform.rotation);
+				shot1.SetActive(true);
+				shot2.SetActive(true);
 				// Bullets are visual only because the kill has already been issued in
 				// PowerButtonPressed.
-				b1.GetComponent<Bullet>().MakeVisualOnly();
-				b2.GetComponent<Bullet>().MakeVisualOnly();
+				shot1.GetComponent<Bullet>().MakeVisualOnly();
+				shot2.GetComponent<Bullet>().MakeVisualOnly();
 
 				// Each volley shows its flare for 0.02 s and then waits 0.04 s dark. That is at
 				// least 0.06 s per volley, about 1.8 s for 30 volleys at high frame rates.
