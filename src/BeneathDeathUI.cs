@@ -452,40 +452,40 @@ public class BeneathDeathUI : MonoBehaviour
 				Beneath.IsUpgradeUnlocked(Beneath.ProgressionUpgrades.ClassWraith) ? "Wraith" : "Spectre",
 				Beneath.IsUpgradeUnlocked(Beneath.ProgressionUpgrades.ClassGuardian) ? "Guardian" : "Vanguard"
 			};
-			int index2 = 0;
+			int index = 0;
 			if (Beneath.CurrentClass == PTTRPlayer.PlayerClass.Brawler)
 			{
-				index2 = 0;
+				index = 0;
 			}
 			if (Beneath.CurrentClass == PTTRPlayer.PlayerClass.Mauler)
 			{
-				index2 = 0;
+				index = 0;
 			}
 			if (Beneath.CurrentClass == PTTRPlayer.PlayerClass.Warlock)
 			{
-				index2 = 1;
+				index = 1;
 			}
 			if (Beneath.CurrentClass == PTTRPlayer.PlayerClass.Sorcerer)
 			{
-				index2 = 1;
+				index = 1;
 			}
 			if (Beneath.CurrentClass == PTTRPlayer.PlayerClass.Spectre)
 			{
-				index2 = 2;
+				index = 2;
 			}
 			if (Beneath.CurrentClass == PTTRPlayer.PlayerClass.Wraith)
 			{
-				index2 = 2;
+				index = 2;
 			}
 			if (Beneath.CurrentClass == PTTRPlayer.PlayerClass.Vanguard)
 			{
-				index2 = 3;
+				index = 3;
 			}
 			if (Beneath.CurrentClass == PTTRPlayer.PlayerClass.Guardian)
 			{
-				index2 = 3;
+				index = 3;
 			}
-			Instance.scrollerButtonNoCorrupted.Index = index2;
+			Instance.scrollerButtonNoCorrupted.Index = index;
 		}
 		Instance.thisCanvasGroup.alpha = 1f;
 		Instance.thisCanvasGroup.interactable = true;
@@ -833,12 +833,12 @@ public class BeneathDeathUI : MonoBehaviour
 							killHeightMultiplier = enemySpriteSizes[m].heightMultiplier;
 						}
 					}
-					Rect rect2 = killSprite.rect;
-					Vector3 pivot2 = killSprite.pivot;
+					Rect killRect = killSprite.rect;
+					Vector3 killPivot = killSprite.pivot;
 					spriteTypes[killIndex] = killSprite;
 					spriteHeights[killIndex] = 100f * killHeightMultiplier;
-					spriteWidths[killIndex] = rect2.width * (100f * killHeightMultiplier / rect2.height);
-					spritePivot[killIndex] = new Vector2(pivot2.x / rect2.width, pivot2.y / rect2.height);
+					spriteWidths[killIndex] = killRect.width * (100f * killHeightMultiplier / killRect.height);
+					spritePivot[killIndex] = new Vector2(killPivot.x / killRect.width, killPivot.y / killRect.height);
 				}
 				totalWidth += spriteWidths[killIndex];
 				lastWidth = spriteWidths[killIndex];
@@ -952,10 +952,10 @@ public class BeneathDeathUI : MonoBehaviour
 			killerImage.sprite = spriteTypes[lastIndex];
 			killerImage.enabled = true;
 			RectTransform killerTransform = killerIcon.GetComponent<RectTransform>();
-			Vector3 localPosition2 = killerTransform.localPosition;
+			Vector3 killerPosition = killerTransform.localPosition;
 			killerTransform.sizeDelta = new Vector2(spriteWidths[lastIndex], spriteHeights[lastIndex]);
 			killerTransform.pivot = spritePivot[lastIndex];
-			killerTransform.localPosition = localPosition2;
+			killerTransform.localPosition = killerPosition;
 			killerIcon.GetComponent<KillListIconAnimation>().Begin();
 		}
 		if (CharacterManager.player.deathMethod == PTTRPlayer.DeathMethod.Pursuer)
@@ -972,12 +972,12 @@ public class BeneathDeathUI : MonoBehaviour
 			pursuerImage.sprite = pursuerSprite;
 			pursuerImage.enabled = true;
 			RectTransform pursuerTransform = pursuerIcon.GetComponent<RectTransform>();
-			Vector3 localPosition3 = pursuerTransform.localPosition;
+			Vector3 pursuerPosition = pursuerTransform.localPosition;
 			// Pursuer and turret icons use a fixed height of about 120, not the 100 times
 			// multiplier used by the cached enemy sprites.
 			pursuerTransform.sizeDelta = new Vector2(pursuerRect.width * (120.00001f / pursuerRect.height), 120.00001f);
 			pursuerTransform.pivot = new Vector2(pursuerPivot.x / pursuerRect.width, pursuerPivot.y / pursuerRect.height);
-			pursuerTransform.localPosition = localPosition3;
+			pursuerTransform.localPosition = pursuerPosition;
 			pursuerIcon.GetComponent<KillListIconAnimation>().Begin();
 		}
 		// Any death method other than enemy, Pursuer or the two ceiling turret cases ends the feed
@@ -998,10 +998,10 @@ public class BeneathDeathUI : MonoBehaviour
 		turretImage.sprite = ceilingTurretSprite;
 		turretImage.enabled = true;
 		RectTransform turretTransform = turretIcon.GetComponent<RectTransform>();
-		Vector3 localPosition4 = turretTransform.localPosition;
+		Vector3 turretPosition = turretTransform.localPosition;
 		turretTransform.sizeDelta = new Vector2(turretRect.width * (120.00001f / turretRect.height), 120.00001f);
 		turretTransform.pivot = new Vector2(turretPivot.x / turretRect.width, turretPivot.y / turretRect.height);
-		turretTransform.localPosition = localPosition4;
+		turretTransform.localPosition = turretPosition;
 		turretIcon.GetComponent<KillListIconAnimation>().Begin();
 	}
 
