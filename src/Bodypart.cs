@@ -105,10 +105,10 @@ public class Bodypart : MonoBehaviour
 			// Damage point is in this part's local space, so it follows the part as the body
 			// moves.
 			Vector3 dmgPoint = base.transform.InverseTransformPoint(hitPoint);
-			Enemy obj = enemy;
+			Enemy damagedEnemy = enemy;
 			float dmg = damage * damageMultiplier;
-			Vector3 position = hitPoint;
-			Vector3 position2 = dmgPoint;
+			Vector3 worldHitPoint = hitPoint;
+			Vector3 localHitPoint = dmgPoint;
 			Vector3 hitForce = hitDirection * knockbackForce;
 			IEnemyTarget source;
 			if (noWeaponPlayerAttack)
@@ -122,10 +122,10 @@ public class Bodypart : MonoBehaviour
 			}
 			else
 			{
-				IEnemyTarget player2 = CharacterManager.player;
-				source = player2;
+				IEnemyTarget player = CharacterManager.player;
+				source = player;
 			}
-			obj.Damage(dmg, position, position2, hitForce, source, doHurtSound: true, forceHurtWeakSound: false, forceHurtStrongSound: false);
+			damagedEnemy.Damage(dmg, worldHitPoint, localHitPoint, hitForce, source, doHurtSound: true, forceHurtWeakSound: false, forceHurtStrongSound: false);
 		}
 		else if (weapon == null || weapon.characterHolding == null)
 		{
