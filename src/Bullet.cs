@@ -460,8 +460,8 @@ public class Bullet : MonoBehaviour
             }
         }
 
-        VoxelWeapon[] voxelWeapons2 = GetComponentsInChildren<VoxelWeapon>();
-        foreach (VoxelWeapon voxelWeapon in voxelWeapons2)
+        VoxelWeapon[] childVoxelWeapons = GetComponentsInChildren<VoxelWeapon>();
+        foreach (VoxelWeapon voxelWeapon in childVoxelWeapons)
         {
             Destroy(voxelWeapon);
         }
