@@ -121,8 +121,8 @@ public class ControlsHelp : MonoBehaviour
 		while (i < 10 || GameManager.Paused || GameManager.UsingMenuControls)
 		{
 			yield return null;
-			int num = i;
-			i = num + 1;
+			int framesWaited = i;
+			i = framesWaited + 1;
 		}
 		yield return null;
 		SetControlsText();
@@ -131,8 +131,8 @@ public class ControlsHelp : MonoBehaviour
 		while (i < 50 || GameManager.Paused || GameManager.UsingMenuControls)
 		{
 			yield return null;
-			int num = i;
-			i = num + 1;
+			int framesWaited = i;
+			i = framesWaited + 1;
 		}
 		yield return null;
 		SetControlsText();
