@@ -342,12 +342,12 @@ public class EnemyHydra : EnemyBeneathMelee
 		{
 			// Decodes DoAttack's byte: bit 1 is melee, bit 2 means attackR 1, bit 4 means attackR
 			// 2, and neither means attackR 0.
-			byte b = data[0];
-			if ((b & 4) == 4)
+			byte attackFlags = data[0];
+			if ((attackFlags & 4) == 4)
 			{
 				clientAttackR = 2;
 			}
-			else if ((b & 2) == 2)
+			else if ((attackFlags & 2) == 2)
 			{
 				clientAttackR = 1;
 			}
@@ -355,7 +355,7 @@ public class EnemyHydra : EnemyBeneathMelee
 			{
 				clientAttackR = 0;
 			}
-			clientDoMelee = ((b & 1) == 1);
+			clientDoMelee = ((attackFlags & 1) == 1);
 			StartCoroutine(DoAttack(false));
 		}
 	}
@@ -1052,8 +1052,8 @@ public class EnemyHydra : EnemyBeneathMelee
 		}
 		for (int j = 0; j < chargeParticles.Length; j++)
 		{
-			ParticleSystem.EmissionModule emission2 = chargeParticles[j].emission;
-			emission2.enabled = false;
+			ParticleSystem.EmissionModule emission = chargeParticles[j].emission;
+			emission.enabled = false;
 		}
 	}
 
@@ -1110,14 +1110,14 @@ public class EnemyHydra : EnemyBeneathMelee
 			// With no head fully intact, the beam comes from whichever head's element 2 has the
 			// most active blocks. Ties fall through to head 3 when it beats head 1, and otherwise
 			// to head 1; for example counts of 20, 20, 10 choose head 1.
-			int numActiveBlocks = regenElementsHead1[2].numActiveBlocks;
-			int numActiveBlocks2 = regenElementsHead2[2].numActiveBlocks;
-			int numActiveBlocks3 = regenElementsHead3[2].numActiveBlocks;
-			if (numActiveBlocks2 > numActiveBlocks && numActiveBlocks2 > numActiveBlocks3)
+			int head1ActiveBlocks = regenElementsHead1[2].numActiveBlocks;
+			int head2ActiveBlocks = regenElementsHead2[2].numActiveBlocks;
+			int head3ActiveBlocks = regenElementsHead3[2].numActiveBlocks;
+			if (head2ActiveBlocks > head1ActiveBlocks && head2ActiveBlocks > head3ActiveBlocks)
 			{
 				shootPosition = head2ShootPoint;
 			}
-			else if (numActiveBlocks3 > numActiveBlocks)
+			else if (head3ActiveBlocks > head1ActiveBlocks)
 			{
 				shootPosition = head3ShootPoint;
 			}
