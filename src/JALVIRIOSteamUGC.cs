@@ -1700,16 +1700,16 @@ public class JALVIRIOSteamUGC
         {
             string[] data = SettingsManager.GetString(SettingsManager.SettingKeys.PlayedLevels).Split(Setting_PlayedLevels_Delimiter);
             int count = data.Length;
-            List<ulong> list = new List<ulong>(count);
+            List<ulong> playedLevelIds = new List<ulong>(count);
             for(int i = 0; i < count; ++i)
             {
                 ulong value = 0;
                 if(ulong.TryParse(data[i], out value))
                 {
-                    list.Add(value);
+                    playedLevelIds.Add(value);
                 }
             }
-            ids = list.ToArray();
+            ids = playedLevelIds.ToArray();
         }
         else
         {
@@ -1725,7 +1725,7 @@ public class JALVIRIOSteamUGC
     public static void SetLevelAsPlayed(ulong levelFileId)
     {
         bool alreadyHasLevel = false;
-        List<ulong> list = new List<ulong>();
+        List<ulong> playedLevelIds = new List<ulong>();
         if(SettingsManager.HasSetting(SettingsManager.SettingKeys.PlayedLevels))
         {
             string[] data = SettingsManager.GetString(SettingsManager.SettingKeys.PlayedLevels).Split(Setting_PlayedLevels_Delimiter);
@@ -1735,7 +1735,7 @@ public class JALVIRIOSteamUGC
                 ulong value = 0;
                 if(ulong.TryParse(data[i], out value))
                 {
-                    list.Add(value);
+                    playedLevelIds.Add(value);
 
                     if(value == levelFileId)
                     {
@@ -1747,12 +1747,12 @@ public class JALVIRIOSteamUGC
         if(!alreadyHasLevel)
         {
             string newList = "";
-            int max = list.Count;
+            int max = playedLevelIds.Count;
             for(int i = 0; i < max; ++i)
             {
                 // Every existing id is followed by a delimiter, so appending the new id last
                 // yields no trailing '~'.
-                newList += list[i].ToString() + Setting_PlayedLevels_Delimiter;
+                newList += playedLevelIds[i].ToString() + Setting_PlayedLevels_Delimiter;
             }
             newList += levelFileId.ToString();
             SettingsManager.SaveSetting(SettingsManager.SettingKeys.PlayedLevels, newList);
