@@ -213,12 +213,12 @@ public class PTTRResourceManager
             {
                 if (loadedResource.resourceRequest.isDone)
                 {
-                    var obj = loadedResource.resourceRequest.asset;
-                    UnityEngine.Debug.Log("Resource loaded " + obj);
-                    loadedResource.resourceObject = obj;
+                    var loadedAsset = loadedResource.resourceRequest.asset;
+                    UnityEngine.Debug.Log("Resource loaded " + loadedAsset);
+                    loadedResource.resourceObject = loadedAsset;
                     if (loadedResource.hasAddedACallback)
                     {
-                        loadedResource.Completed(obj);
+                        loadedResource.Completed(loadedAsset);
                     }
 
                     loadedResource.resourceRequest = null;
@@ -610,19 +610,19 @@ public class PTTRResourceManager
 
         if (loadedAlready == false)
         {
-            GameObjectResource gameObResource2 = new GameObjectResource();
-            gameObResource2._state = GameObjectResource.State.Loading;
-            GameObjectResources[guid] = gameObResource2;
+            GameObjectResource newResource = new GameObjectResource();
+            newResource._state = GameObjectResource.State.Loading;
+            GameObjectResources[guid] = newResource;
 
             NumLoadingMaterialResources++;
 
-            gameObResource2._handle = UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<GameObject>(gameObjectRef);
-            gameObResource2._handle.Completed += (AsyncOperationHandle<GameObject> h) =>
+            newResource._handle = UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<GameObject>(gameObjectRef);
+            newResource._handle.Completed += (AsyncOperationHandle<GameObject> h) =>
             {
-                if (gameObResource2 != null)
+                if (newResource != null)
                 {
-                    gameObResource2._gameObject = h.Result;
-                    gameObResource2._state = GameObjectResource.State.Loaded;
+                    newResource._gameObject = h.Result;
+                    newResource._state = GameObjectResource.State.Loaded;
 
                     NumLoadingMaterialResources--;
                 }
