@@ -190,10 +190,10 @@ public class Pickup : MonoBehaviour
 	{
 		if (!noRigidbody)
 		{
-			Rigidbody component = GetComponent<Rigidbody>();
-			if ((bool)component)
+			Rigidbody body = GetComponent<Rigidbody>();
+			if ((bool)body)
 			{
-				component.AddForce(force);
+				body.AddForce(force);
 			}
 		}
 		else
