@@ -107,13 +107,13 @@ public class TestFrustumMesh : MonoBehaviour
 		Vector3 topRightDir = new Vector3(1f, 1f, 1f).normalized;
 		Vector3 bottomLeftDir = new Vector3(-1f, -1f, 1f).normalized;
 		Vector3 bottomRightDir = new Vector3(1f, -1f, 1f).normalized;
-		// Sin(0.6154797) is about 0.57735, so num is about farClipPlane*1.7320509. That makes
+		// Sin(0.6154797) is about 0.57735, so rayLength is about farClipPlane*1.7320509. That makes
 		// these lines reach the same far corners as the mesh.
-		float num = farClipPlane / Mathf.Sin(0.6154797f);
+		float rayLength = farClipPlane / Mathf.Sin(0.6154797f);
 		Gizmos.DrawLine(default(Vector3), Vector3.forward * farClipPlane);
-		Gizmos.DrawLine(default(Vector3), topLeftDir * num);
-		Gizmos.DrawLine(default(Vector3), topRightDir * num);
-		Gizmos.DrawLine(default(Vector3), bottomLeftDir * num);
-		Gizmos.DrawLine(default(Vector3), bottomRightDir * num);
+		Gizmos.DrawLine(default(Vector3), topLeftDir * rayLength);
+		Gizmos.DrawLine(default(Vector3), topRightDir * rayLength);
+		Gizmos.DrawLine(default(Vector3), bottomLeftDir * rayLength);
+		Gizmos.DrawLine(default(Vector3), bottomRightDir * rayLength);
 	}
 }
