@@ -15,8 +15,8 @@ public class TestOcclusionSphereThing : MonoBehaviour
         {
             // Spawns at the main camera's position, so the new source starts at the listener's
             // viewpoint.
-            GameObject obj = Instantiate(testObject, Camera.main.transform.position, Quaternion.identity);
-            JALVIRIOSoundSource sss = obj.GetComponent<JALVIRIOSoundSource>();
+            GameObject spawned = Instantiate(testObject, Camera.main.transform.position, Quaternion.identity);
+            JALVIRIOSoundSource sss = spawned.GetComponent<JALVIRIOSoundSource>();
 
             // The list only grows, and it gets null when the prefab lacks JALVIRIOSoundSource.
             things.Add(sss);
