@@ -35,14 +35,14 @@ public class UGCLevelVersion2Extra
         {
             using (var stream = new MemoryStream(byteArray))
             {
-                UGCLevelVersion2Extra obj = (UGCLevelVersion2Extra)new BinaryFormatter { Binder = new RestrictedBinder() }.Deserialize(stream);
+                UGCLevelVersion2Extra loaded = (UGCLevelVersion2Extra)new BinaryFormatter { Binder = new RestrictedBinder() }.Deserialize(stream);
                 stream.Close();
-                this.ugcLevelBytesLength = obj.ugcLevelBytesLength;
-                this.buildID = obj.buildID;
-                this.playerTexture = obj.playerTexture;
-                this.musicMode = obj.musicMode;
-                this.enemyTriggerMode = obj.enemyTriggerMode;
-                this.levelEndMode = obj.levelEndMode;
+                this.ugcLevelBytesLength = loaded.ugcLevelBytesLength;
+                this.buildID = loaded.buildID;
+                this.playerTexture = loaded.playerTexture;
+                this.musicMode = loaded.musicMode;
+                this.enemyTriggerMode = loaded.enemyTriggerMode;
+                this.levelEndMode = loaded.levelEndMode;
             }
         }
         catch (Exception ex)
