@@ -227,18 +227,18 @@ public class VoxFile : MonoBehaviour
                     emissive = stream.ReadSingle();
                 }
             }
-            byte b = stream.ReadByte();
+            byte propertyFlags = stream.ReadByte();
             stream.ReadByte();
             stream.ReadByte();
             stream.ReadByte();
-            plastic = (b & 1) == 1;
-            rough = (((b & 2) == 2) ? stream.ReadSingle() : 0f);
-            specular = (((b & 4) == 4) ? stream.ReadSingle() : 0f);
-            refract = (((b & 8) == 8) ? stream.ReadSingle() : 0f);
-            attenuate = (((b & 0x10) == 16) ? stream.ReadSingle() : 0f);
-            power = (((b & 0x20) == 32) ? stream.ReadSingle() : 0f);
-            glow = (((b & 0x40) == 64) ? stream.ReadSingle() : 0f);
-            total = (b & 0x80) == 128;
+            plastic = (propertyFlags & 1) == 1;
+            rough = (((propertyFlags & 2) == 2) ? stream.ReadSingle() : 0f);
+            specular = (((propertyFlags & 4) == 4) ? stream.ReadSingle() : 0f);
+            refract = (((propertyFlags & 8) == 8) ? stream.ReadSingle() : 0f);
+            attenuate = (((propertyFlags & 0x10) == 16) ? stream.ReadSingle() : 0f);
+            power = (((propertyFlags & 0x20) == 32) ? stream.ReadSingle() : 0f);
+            glow = (((propertyFlags & 0x40) == 64) ? stream.ReadSingle() : 0f);
+            total = (propertyFlags & 0x80) == 128;
         }
     }
 
