@@ -40,8 +40,8 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
     int max = blocksArrayLength;
     for (int i = 0; i < max; i++)
     {
-      byte b = blocks[i];
-      if (b == 0 || b == 255)
+      byte blockType = blocks[i];
+      if (blockType == 0 || blockType == 255)
         continue;
       numActiveBlocks++;
     }
