@@ -195,9 +195,9 @@ public unsafe partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable {
                             // Unity's global random state for any caller that runs afterwards.
                             UnityEngine.Random.InitState(x * 4846 + y * 813 + z * 255);
                             float randomValue = UnityEngine.Random.value;
-                            // randomValue and randomValue2 always add up to 1, so they act as lerp
+                            // randomValue and randomValueInv always add up to 1, so they act as lerp
                             // weights between the min and max colours.
-                            float randomValue2 = 1f - randomValue;
+                            float randomValueInv = 1f - randomValue;
                             byte paletteIndex = blockTypeIndexMap[blockType - 1];
 
                             // Effects: colours and texture combination:
@@ -210,10 +210,10 @@ public unsafe partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable {
                                 effIndex = blockEffects[blockIndex];
                                 Color effectColourMin = effectColoursMin[effIndex];
                                 Color effectColourMax = effectColoursMax[effIndex];
-                                randEffectColour.r = effectColourMin.r * randomValue2 + effectColourMax.r * randomValue;
-                                randEffectColour.g = effectColourMin.g * randomValue2 + effectColourMax.g * randomValue;
-                                randEffectColour.b = effectColourMin.b * randomValue2 + effectColourMax.b * randomValue;
-                                effectAlpha = effectColourMin.a * randomValue2 + effectColourMax.a * randomValue;
+                                randEffectColour.r = effectColourMin.r * randomValueInv + effectColourMax.r * randomValue;
+                                randEffectColour.g = effectColourMin.g * randomValueInv + effectColourMax.g * randomValue;
+                                randEffectColour.b = effectColourMin.b * randomValueInv + effectColourMax.b * randomValue;
+                                effectAlpha = effectColourMin.a * randomValueInv + effectColourMax.a * randomValue;
                             }
 
                             // random colour for skin texture:
@@ -230,10 +230,10 @@ public unsafe partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable {
                                     // becomes 0.1 + 0.9*effectColour; with effectAlpha 1 the
                                     // effect colour is used unchanged.
                                     float effectAlphaInv = 0.9f + effectAlpha * 0.1f;
-                                    float effect2 = 1f - effectAlphaInv;
-                                    blockSkinColour.r = JALVIRIOCompression.Float01ToByteFast(effect2 + randEffectColour.r * effectAlphaInv);
-                                    blockSkinColour.g = JALVIRIOCompression.Float01ToByteFast(effect2 + randEffectColour.g * effectAlphaInv);
-                                    blockSkinColour.b = JALVIRIOCompression.Float01ToByteFast(effect2 + randEffectColour.b * effectAlphaInv);
+                                    float whiteAmount = 1f - effectAlphaInv;
+                                    blockSkinColour.r = JALVIRIOCompression.Float01ToByteFast(whiteAmount + randEffectColour.r * effectAlphaInv);
+                                    blockSkinColour.g = JALVIRIOCompression.Float01ToByteFast(whiteAmount + randEffectColour.g * effectAlphaInv);
+                                    blockSkinColour.b = JALVIRIOCompression.Float01ToByteFast(whiteAmount + randEffectColour.b * effectAlphaInv);
                                 }
                             }
                             else if (shouldApplySkinColour && textured) {
@@ -244,10 +244,10 @@ public unsafe partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable {
                                 }
                                 else {
                                     float effectAlphaInv = 0.9f + effectAlpha * 0.1f;
-                                    float effect2 = 1f - effectAlphaInv;
-                                    blockSkinColour.r = JALVIRIOCompression.Float01ToByteFast(effect2 + randEffectColour.r * effectAlphaInv);
-                                    blockSkinColour.g = JALVIRIOCompression.Float01ToByteFast(effect2 + randEffectColour.g * effectAlphaInv);
-                                    blockSkinColour.b = JALVIRIOCompression.Float01ToByteFast(effect2 + randEffectColour.b * effectAlphaInv);
+                                    float whiteAmount = 1f - effectAlphaInv;
+                                    blockSkinColour.r = JALVIRIOCompression.Float01ToByteFast(whiteAmount + randEffectColour.r * effectAlphaInv);
+                                    blockSkinColour.g = JALVIRIOCompression.Float01ToByteFast(whiteAmount + randEffectColour.g * effectAlphaInv);
+                                    blockSkinColour.b = JALVIRIOCompression.Float01ToByteFast(whiteAmount + randEffectColour.b * effectAlphaInv);
                                 }
                             }
 
@@ -279,10 +279,10 @@ public unsafe partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable {
                                 Color maxColour = blockTypeMaxColor[paletteIndex];
                                 // Adding 0.5 before the byte cast rounds to the nearest value
                                 // instead of truncating. For example, 0.5*255 = 127.5 becomes 128.
-                                thisBlockColour.r = (byte)((minColour.r * randomValue2 + maxColour.r * randomValue) * 255.0f + 0.5f);
-                                thisBlockColour.g = (byte)((minColour.g * randomValue2 + maxColour.g * randomValue) * 255.0f + 0.5f);
-                                thisBlockColour.b = (byte)((minColour.b * randomValue2 + maxColour.b * randomValue) * 255.0f + 0.5f);
-                                thisBlockColour.a = (byte)((minColour.a * randomValue2 + maxColour.a * randomValue) * 255.0f + 0.5f);
+                                thisBlockColour.r = (byte)((minColour.r * randomValueInv + maxColour.r * randomValue) * 255.0f + 0.5f);
+                                thisBlockColour.g = (byte)((minColour.g * randomValueInv + maxColour.g * randomValue) * 255.0f + 0.5f);
+                                thisBlockColour.b = (byte)((minColour.b * randomValueInv + maxColour.b * randomValue) * 255.0f + 0.5f);
+                                thisBlockColour.a = (byte)((minColour.a * randomValueInv + maxColour.a * randomValue) * 255.0f + 0.5f);
                             }
                             // combine colours:
                             // tint with colourTint so we can make mushrooms darker with paint while preserving variation:
