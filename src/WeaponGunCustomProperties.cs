@@ -6,14 +6,14 @@ public class WeaponGunCustomProperties : MonoBehaviour
     {
         if (GameManager.IsUGC && (bool)LevelEditorPlay.Instance && LevelEditorPlay.LastCreatedItemID >= 0)
         {
-            UGCExtraObjectInfo extraObjectInfoForProp = LevelEditorPlay.Instance.ugcLevel.GetExtraObjectInfoForProp((ushort)LevelEditorPlay.LastCreatedItemID, LevelEditorPlay.LastCreatedItemIndex, -1, false, true);
-            if (extraObjectInfoForProp != null && extraObjectInfoForProp.intValues != null && extraObjectInfoForProp.intValues.Length > 1)
+            UGCExtraObjectInfo extraInfo = LevelEditorPlay.Instance.ugcLevel.GetExtraObjectInfoForProp((ushort)LevelEditorPlay.LastCreatedItemID, LevelEditorPlay.LastCreatedItemIndex, -1, false, true);
+            if (extraInfo != null && extraInfo.intValues != null && extraInfo.intValues.Length > 1)
             {
-                WeaponGun component = GetComponent<WeaponGun>();
+                WeaponGun gun = GetComponent<WeaponGun>();
                 // The two ints are split to get past the int range of the save, so ammo = first +
                 // second × 1,000,000. For example, (5,2) gives 2,000,005.
-                component.ammo = extraObjectInfoForProp.intValues[0].value + extraObjectInfoForProp.intValues[1].value * 1000000;
-                component.SyncAmmo();
+                gun.ammo = extraInfo.intValues[0].value + extraInfo.intValues[1].value * 1000000;
+                gun.SyncAmmo();
             }
         }
         else
