@@ -104,10 +104,10 @@ public class BeneathShop : MonoBehaviour
         {
             if (i == itemPos)
             {
-                Beneath.Item item = shopItem;
+                Beneath.Item itemType = shopItem;
                 
                 // Lowered by 0.8 so the pickup sits on its stand.
-                GameObject go = Instantiate(Beneath.GetItemInfo(item).itemPrefab, itemPoints[i].position - new Vector3(0f, 0.8f, 0f), itemPoints[i].rotation);
+                GameObject go = Instantiate(Beneath.GetItemInfo(itemType).itemPrefab, itemPoints[i].position - new Vector3(0f, 0.8f, 0f), itemPoints[i].rotation);
                 this.item = go.GetComponent<BeneathItemPickup>();
                 this.item.isInShop = true;
 
@@ -172,14 +172,14 @@ public class BeneathShop : MonoBehaviour
             {
                 int itemCount = 50;
                 int iterations = 0;
-                Beneath.Item item;
+                Beneath.Item itemType;
                 do
                 {
-                    item = (Beneath.Item)levelRNG.Range(0, itemCount);
+                    itemType = (Beneath.Item)levelRNG.Range(0, itemCount);
                     iterations++;
                 }
-                while (!Beneath.CanSpawnItem(item, iterations, out item));
-                GameObject go = Instantiate(Beneath.GetItemInfo(item).itemPrefab, itemPoints[i].position - new Vector3(0f, 0.8f, 0f), itemPoints[i].rotation);
+                while (!Beneath.CanSpawnItem(itemType, iterations, out itemType));
+                GameObject go = Instantiate(Beneath.GetItemInfo(itemType).itemPrefab, itemPoints[i].position - new Vector3(0f, 0.8f, 0f), itemPoints[i].rotation);
                 // The item is not stored, so DestroyItem has no effect on clients.
                 go.GetComponent<BeneathItemPickup>().isInShop = true;
             }
