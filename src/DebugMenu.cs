@@ -50,21 +50,21 @@ public class DebugMenu : MonoBehaviour
 	{
 		// Spawns two units in front of the player and one unit up, so the spawn is not inside the
 		// player or the floor.
-		Vector3 position = EntityManager.MainPlayerTransform.position + EntityManager.MainPlayerTransform.forward * 2f + Vector3.up;
+		Vector3 spawnPosition = EntityManager.MainPlayerTransform.position + EntityManager.MainPlayerTransform.forward * 2f + Vector3.up;
 		BeneathEnemyInfo beneathEnemyInfo = enemies[enemyDropdown.value];
 		// Empty settings or appearance lists fall back to null and NotSet rather than indexing an
 		// empty array.
 		EnemySettings settings = ((beneathEnemyInfo.enemySettings.Length == 0) ? null : beneathEnemyInfo.enemySettings[Random.Range(0, beneathEnemyInfo.enemySettings.Length)]);
 		EnemyAppearance.EnumEnemyAppearance appearance = (beneathEnemyInfo.enemyAppearanceOptions.Length != 0) ? beneathEnemyInfo.enemyAppearanceOptions[Random.Range(0, beneathEnemyInfo.enemyAppearanceOptions.Length)] : EnemyAppearance.EnumEnemyAppearance.None;
 		// The friendly toggle passes 26, otherwise -1; only the first enemyType entry is used.
-		EntityManager.SpawnEnemyDelayed(0f, resurrectEffect: true, position, Quaternion.Euler(0f, Random.value * 360f, 0f), settings, appearance, new Enemy.AdditionalSpawnInfo(enemyFriendlyToggle.isOn ? ((short)26) : ((short)(-1))), -1, -1, beneathEnemyInfo.enemyType[0]);
+		EntityManager.SpawnEnemyDelayed(0f, resurrectEffect: true, spawnPosition, Quaternion.Euler(0f, Random.value * 360f, 0f), settings, appearance, new Enemy.AdditionalSpawnInfo(enemyFriendlyToggle.isOn ? ((short)26) : ((short)(-1))), -1, -1, beneathEnemyInfo.enemyType[0]);
 	}
 
 	[SkipRename]
 	public void SpawnWeapon()
 	{
-		Vector3 position = EntityManager.MainPlayerTransform.position + EntityManager.MainPlayerTransform.forward * 2f + Vector3.up;
-		EntityManager.CreateWeapon(EntityManager.Instance.allWeaponPaths[weaponDropdown.value], position, Quaternion.Euler(0f, Random.Range(0f, 360f), 0f), PrideTor.Vector3Zero, 0uL, 0u, 0u, 0);
+		Vector3 spawnPosition = EntityManager.MainPlayerTransform.position + EntityManager.MainPlayerTransform.forward * 2f + Vector3.up;
+		EntityManager.CreateWeapon(EntityManager.Instance.allWeaponPaths[weaponDropdown.value], spawnPosition, Quaternion.Euler(0f, Random.Range(0f, 360f), 0f), PrideTor.Vector3Zero, 0uL, 0u, 0u, 0);
 	}
 
 	[SkipRename]
@@ -395,11 +395,11 @@ public class DebugMenu : MonoBehaviour
 		}
 		if (toggleBeneathInfo.isOn)
 		{
-			Color color = Color.white;
+			Color textColour = Color.white;
 			// Without a BeneathIntensity instance only reverb info is shown, in white.
-			string beneathText = ((!(BeneathIntensity.Instance != null)) ? ("REVERB ZONE INFO: " + SoundOcclusionListener.DebugReverbZone) : (BeneathIntensity.Instance.GetDebugText(out color) + " | REVERB ZONE INFO: " + SoundOcclusionListener.DebugReverbZone));
+			string beneathText = ((!(BeneathIntensity.Instance != null)) ? ("REVERB ZONE INFO: " + SoundOcclusionListener.DebugReverbZone) : (BeneathIntensity.Instance.GetDebugText(out textColour) + " | REVERB ZONE INFO: " + SoundOcclusionListener.DebugReverbZone));
 			textBeneathMusic.text = beneathText;
-			textBeneathMusic.color = color;
+			textBeneathMusic.color = textColour;
 			textBeneathMusic.enabled = true;
 		}
 		else
