@@ -664,10 +664,10 @@ public partial class ModuleLevelGenerator : MonoBehaviour
                     float fogHue = levelRNG.Range(0, 1f);                    
                     float fogSaturation = 0.63f;
                     float fogBrightness = 0.3f;
-                    Color32 color = Color.HSVToRGB(fogHue, fogSaturation, fogBrightness);
+                    Color32 fogColour = Color.HSVToRGB(fogHue, fogSaturation, fogBrightness);
                     // Alpha is drawn from roughly 20% to 70% opacity (51 to 178 out of 255).
-                    color.a = (byte)levelRNG.Range(51, 178);
-                    level.CreateVolumetricFogTexture(levelRNG, color);
+                    fogColour.a = (byte)levelRNG.Range(51, 178);
+                    level.CreateVolumetricFogTexture(levelRNG, fogColour);
                 }
 
                 if (!GenerateCorridors())
