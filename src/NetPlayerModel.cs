@@ -2063,9 +2063,9 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 		// not double them.
 		if (evt.isFiredByLegacy || evt.animatorClipInfo.weight > 0.5f)
 		{
-			Transform transform = CameraManager.MainCameraTransform();
+			Transform cameraTransform = CameraManager.MainCameraTransform();
 			// Footsteps play only within 40 m of the camera. 1600 is that distance squared.
-			if ((bool)base.transform && (bool)transform && PrideTor.DistanceSqr(base.transform.localPosition, CameraManager.MainCameraTransform().position) < RangeForFootstepsSqr)
+			if ((bool)base.transform && (bool)cameraTransform && PrideTor.DistanceSqr(base.transform.localPosition, CameraManager.MainCameraTransform().position) < RangeForFootstepsSqr)
 			{
 				// Crouch takes priority. After that, forward blend below 1.1 counts as a walk and
 				// anything higher as a run.
@@ -2078,14 +2078,14 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 	private void PlayLandingSound()
 	{
 		JALVIRIOSoundManager.FootstepMoveState stateEdit = JALVIRIOSoundManager.FootstepMoveState.JumpLand;
-		Vector3 position = Vector3.Lerp(leftFootTransform.position, rightFootTransform.position, 0.5f);
-		JALVIRIOSoundManager.PlayFootStepAudio(position, stateEdit, Enemy.SoundType.Human, Enemy.SubSoundType.Default, force: true);
+		Vector3 feetMidpoint = Vector3.Lerp(leftFootTransform.position, rightFootTransform.position, 0.5f);
+		JALVIRIOSoundManager.PlayFootStepAudio(feetMidpoint, stateEdit, Enemy.SoundType.Human, Enemy.SubSoundType.Default, force: true);
 	}
 
 	private void PlayJumpSound()
 	{
 		JALVIRIOSoundManager.FootstepMoveState stateEdit = JALVIRIOSoundManager.FootstepMoveState.JumpStart;
-		Vector3 position = Vector3.Lerp(leftFootTransform.position, rightFootTransform.position, 0.5f);
-		JALVIRIOSoundManager.PlayFootStepAudio(position, stateEdit, Enemy.SoundType.Human, Enemy.SubSoundType.Default, force: true);
+		Vector3 feetMidpoint = Vector3.Lerp(leftFootTransform.position, rightFootTransform.position, 0.5f);
+		JALVIRIOSoundManager.PlayFootStepAudio(feetMidpoint, stateEdit, Enemy.SoundType.Human, Enemy.SubSoundType.Default, force: true);
 	}
 }
