@@ -121,11 +121,11 @@ public class PursuerCaptureDevice : MonoBehaviour
         // All four beam bases share the scale of base 0 as their target. beamBases needs at least
         // four entries.
         var desiredLocalScale = beamBases[0].localScale;
-        var localScale = new Vector3(0f, 0f, 0f);
-        beamBases[0].localScale = localScale;
-        beamBases[1].localScale = localScale;
-        beamBases[2].localScale = localScale;
-        beamBases[3].localScale = localScale;
+        var startLocalScale = new Vector3(0f, 0f, 0f);
+        beamBases[0].localScale = startLocalScale;
+        beamBases[1].localScale = startLocalScale;
+        beamBases[2].localScale = startLocalScale;
+        beamBases[3].localScale = startLocalScale;
 
         t = 0f;
         while (t < 1f)
@@ -136,7 +136,7 @@ public class PursuerCaptureDevice : MonoBehaviour
                 t = 1f;
             }
 
-            var scale = Vector3.LerpUnclamped(localScale, desiredLocalScale, t);
+            var scale = Vector3.LerpUnclamped(startLocalScale, desiredLocalScale, t);
             beamBases[0].localScale = scale;
             beamBases[1].localScale = scale;
             beamBases[2].localScale = scale;
@@ -176,7 +176,7 @@ public class PursuerCaptureDevice : MonoBehaviour
             yield return null;
         }
 
-        var localScale = beamBases[0].localScale;
+        var startLocalScale = beamBases[0].localScale;
         var desiredLocalScale = new Vector3(0f, 0f, 0f);
         
         if (loopSound != null)
@@ -193,7 +193,7 @@ public class PursuerCaptureDevice : MonoBehaviour
                 t = 1f;
             }
 
-            var scale = Vector3.LerpUnclamped(localScale, desiredLocalScale, t);
+            var scale = Vector3.LerpUnclamped(startLocalScale, desiredLocalScale, t);
             beamBases[0].localScale = scale;
             beamBases[1].localScale = scale;
             beamBases[2].localScale = scale;
