@@ -741,10 +741,10 @@ public class SpatialPartitioning
     #region HardElementHitCollider
     public static void UpdateHardElementHitCollider(HardElementHitCollider hardElementHitCollider)
     {
-        Transform transform = hardElementHitCollider.transform;
+        Transform colliderTransform = hardElementHitCollider.transform;
 
         // check the sp zone
-        Vector3 vePosition = transform.position;
+        Vector3 vePosition = colliderTransform.position;
         // Same about 2.2 cm movement gate as for enemies.
         if (PrideTor.DistanceSqr(hardElementHitCollider.previousSPUpdatePosition, vePosition) > 0.0005f)
         {
@@ -801,10 +801,10 @@ public class SpatialPartitioning
     #region ShieldHitCollider
     public static void UpdateShieldHitCollider(ShieldHitCollider shieldHitCollider)
     {
-        Transform transform = shieldHitCollider.transform;
+        Transform colliderTransform = shieldHitCollider.transform;
 
         // check the sp zone
-        Vector3 vePosition = transform.position;
+        Vector3 vePosition = colliderTransform.position;
         if (PrideTor.DistanceSqr(shieldHitCollider.previousSPUpdatePosition, vePosition) > 0.0005f)
         {
             shieldHitCollider.previousSPUpdatePosition = vePosition;
