@@ -117,18 +117,18 @@ public class TestLevelLoadingStuff : MonoBehaviour {
         // 2147483648 bytes allocated shows 6144.00MB remaining.
         float free = SystemInfo.systemMemorySize - (Profiler.GetTotalAllocatedMemoryLong() / (1024f * 1024f));
 
-        string str = string.Format("{0}\n{1} Remaining\nTotal Allocated: {2}\nTotal Reserved: {3}\nTotal Reserved Unused: {4}\nAllocated Graphics RAM: {5}",
+        string memoryReport = string.Format("{0}\n{1} Remaining\nTotal Allocated: {2}\nTotal Reserved: {3}\nTotal Reserved Unused: {4}\nAllocated Graphics RAM: {5}",
             Iterations + "," + LevelLoads, (free.ToString("0.00MB")),
             (Profiler.GetTotalAllocatedMemoryLong() / (1024f * 1024f)).ToString("0.00MB"), (Profiler.GetTotalReservedMemoryLong() / (1024f * 1024f)).ToString("0.00MB"),
             (Profiler.GetTotalUnusedReservedMemoryLong() / (1024f * 1024f)).ToString("0.00MB"), "-");
 
         // Only the single Text that FindObjectOfType returns is checked, and it is written only if
         // its name matches.
-        Text t = FindObjectOfType<Text>();
+        Text fpsText = FindObjectOfType<Text>();
 
-        if (t && t.name == "TextFPSLoadTest")
+        if (fpsText && fpsText.name == "TextFPSLoadTest")
         {
-            t.text = str;
+            fpsText.text = memoryReport;
         }
     }
 
