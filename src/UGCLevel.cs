@@ -96,9 +96,9 @@ public class UGCLevel
 
 		public void Normalize()
 		{
-			float magnitude = this.magnitude;
-			this.x /= magnitude;
-			this.y /= magnitude;
+			float length = this.magnitude;
+			this.x /= length;
+			this.y /= length;
 		}
 
 		public static float Dot(UGCVector2 a, UGCVector2 b)
@@ -2906,8 +2906,8 @@ public class UGCLevel
 	{
 		if (ugcLevel.previousStates.Count > 1)
 		{
-			UGCLevel.UndoState item = new UGCLevel.UndoState(ugcLevel, ugcLevel.undoCounter);
-			ugcLevel.nextStates.Push(item);
+			UGCLevel.UndoState currentState = new UGCLevel.UndoState(ugcLevel, ugcLevel.undoCounter);
+			ugcLevel.nextStates.Push(currentState);
 			UGCLevel.UndoState undoState = ugcLevel.previousStates.Pop();
 			undoState = ugcLevel.previousStates.Peek();
 			ugcLevel.undoStackSize -= (ulong)((long)undoState.Length);
