@@ -1391,14 +1391,14 @@ public class Weapon : WeaponBase {
         if (breakStickInChild) { // Used by world's smallest sword, so that the broken piece actually gets stuck instead of the whole blade going into the monster
             // The child is cached before Break, because Break may unparent or destroy parts of
             // this weapon.
-            var t = breakStickInChild;
+            var stickChild = breakStickInChild;
             Reparent(null);
             Break(Vector3Zero, true, false, false);
-            t.SetParent(otherTransform);
+            stickChild.SetParent(otherTransform);
             DestroyWeapon();
             // localOffsetOnStab is only applied when position fixing is off.
             if (!attemptToFixStabPosition) { // We just assume this is used in conjunction with `attemptToFixStabPosition` because with it the offset is not needed and actually would reintroduce floating
-                t.Translate(localOffsetOnStab, Space.Self);
+                stickChild.Translate(localOffsetOnStab, Space.Self);
             }
         } else {
             Reparent(otherTransform);
