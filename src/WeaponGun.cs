@@ -235,16 +235,16 @@ public class WeaponGun : Weapon
 					for (int i = 0; i < this.numShootPoints; i++)
 					{
 						Transform barrel = (i == 0) ? this.shootPoint : this.shootPointExtra[i - 1];
-						Vector3 position;
-						Quaternion rotation;
+						Vector3 shotPosition;
+						Quaternion shotRotation;
 						if (this.heldByThisPlayer)
 						{
-							position = barrel.position;
+							shotPosition = barrel.position;
 							// Multi-barrel guns fire along each barrel; only single-barrel guns
 							// aim at the crosshair or the player's facing.
 							if (this.numShootPoints > 1)
 							{
-								rotation = barrel.rotation;
+								shotRotation = barrel.rotation;
 							}
 							else
 							{
@@ -252,16 +252,16 @@ public class WeaponGun : Weapon
 								{
 									if (EntityManager.MainPlayerTransform)
 									{
-										rotation = EntityManager.MainPlayerTransform.rotation;
+										shotRotation = EntityManager.MainPlayerTransform.rotation;
 									}
 									else
 									{
-										rotation = barrel.rotation;
+										shotRotation = barrel.rotation;
 									}
 								}
 								else
 								{
-									rotation = Quaternion.LookRotation((this.FindCrosshairHitPoint(position) - position).normalized);
+									shotRotation = Quaternion.LookRotation((this.FindCrosshairHitPoint(shotPosition) - shotPosition).normalized);
 								}
 								if (this.changeAccuracy && this.currentAccuracy > 0f)
 								{
@@ -274,12 +274,12 @@ public class WeaponGun : Weapon
 						}
 						else
 						{
-							position = barrel.position;
-							rotation = barrel.rotation;
+							shotPosition = barrel.position;
+							shotRotation = barrel.rotation;
 						}
 						for (int j = 0; j < this.numBullets; j++)
 						{
-							GameObject bulletObject = UnityEngine.Object.Instantiate<GameObject>(this.bullet, position, rotation);
+							GameObject bulletObject = UnityEngine.Object.Instantiate<GameObject>(this.bullet, shotPosition, shotRotation);
 							Transform bulletTransform = bulletObject.transform;
 							// Here currentAccuracy acts as inaccuracy: 0 means dead on, 1 means up
 							// to the full max deviation.
@@ -354,7 +354,7 @@ public class WeaponGun : Weapon
 						}
 						if (this.shootEffect)
 						{
-							UnityEngine.Object.Instantiate<GameObject>(this.shootEffect, position, barrel.rotation).transform.SetParent(base.transform, true);
+							UnityEngine.Object.Instantiate<GameObject>(this.shootEffect, shotPosition, barrel.rotation).transform.SetParent(base.transform, true);
 						}
 					}
 					// With syncShots, shots are also broadcast when this client is not the holder,
@@ -810,9 +810,9 @@ public class WeaponGun : Weapon
 			for (int j = 0; j < this.numShootPoints; j++)
 			{
 				Transform barrel = (j == 0) ? this.shootPoint : this.shootPointExtra[j - 1];
-				Vector3 position = barrel.position;
-				Quaternion rotation = barrel.rotation;
-				GameObject bulletObject = UnityEngine.Object.Instantiate<GameObject>(this.bullet, position, rotation);
+				Vector3 shotPosition = barrel.position;
+				Quaternion shotRotation = barrel.rotation;
+				GameObject bulletObject = UnityEngine.Object.Instantiate<GameObject>(this.bullet, shotPosition, shotRotation);
 				Transform bulletTransform = bulletObject.transform;
 				if (this.spreadAngle != 0f)
 				{
