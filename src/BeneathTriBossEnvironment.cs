@@ -174,9 +174,9 @@ public class BeneathTriBossEnvironment : MonoBehaviour
         cloth1Material.SetFloat("_WindTime", windTime);
         cloth2Material.SetFloat("_WindTime", windTime);
 
-        float targetPwtddleAmount = settings[currentEnviroSettingsIndex].puddleAmount;
+        float targetPuddleAmount = settings[currentEnviroSettingsIndex].puddleAmount;
         // Puddles form at 0.02 per second and dry at 0.005 per second.
-        puddleAmount = Mathf.MoveTowards(puddleAmount, targetPwtddleAmount, (targetPwtddleAmount > puddleAmount ? 0.02f : 0.005f) * td);
+        puddleAmount = Mathf.MoveTowards(puddleAmount, targetPuddleAmount, (targetPuddleAmount > puddleAmount ? 0.02f : 0.005f) * td);
         floorMaterial.SetFloat("_GlossMapScale", puddleAmount);
 
         rocksHeight = Mathf.MoveTowards(rocksHeight, settings[currentEnviroSettingsIndex].rocksHeight, 1.3f * td);
