@@ -95,9 +95,9 @@ public class EnemyMinion : EnemyBeneathMelee
         // does not change the glow of others that share the material. The copy is destroyed in
         // cleanup, and slot 2 must be the staff material.
         emissiveMaterialInstance = new Material(emissiveMaterial);
-        var emssionMatList = emissiveRenderer.sharedMaterials;
-        emssionMatList[2] = emissiveMaterialInstance;
-        emissiveRenderer.sharedMaterials = emssionMatList;
+        var emissionMaterials = emissiveRenderer.sharedMaterials;
+        emissionMaterials[2] = emissiveMaterialInstance;
+        emissiveRenderer.sharedMaterials = emissionMaterials;
 
         animStateIdle = thisAnimation[AnimIdle];
         animStateWalk = thisAnimation["minion_walk"];
@@ -873,7 +873,7 @@ private System.Collections.IEnumerator StopShieldOnClient()
         // Each impact bumps the counter. An older coroutine sees that its saved count is now lower
         // and exits, so only the newest impact fades the snap weights.
         impactAnimationCount++;
-        int iac = impactAnimationCount;
+        int thisImpactCount = impactAnimationCount;
 
         yield return null;
 
@@ -881,7 +881,7 @@ private System.Collections.IEnumerator StopShieldOnClient()
         {
             yield return null;
 
-            if(iac < impactAnimationCount)
+            if(thisImpactCount < impactAnimationCount)
                 yield break;
         }
         
@@ -900,7 +900,7 @@ private System.Collections.IEnumerator StopShieldOnClient()
 
             yield return null;
 
-            if(iac < impactAnimationCount)
+            if(thisImpactCount < impactAnimationCount)
                 yield break;
         }
 
