@@ -118,12 +118,12 @@ public class TestFmodFFT : MonoBehaviour {
             uint length;
             // The data is owned by FMOD, so it is marshalled into a managed struct each frame.
             fft.getParameterData((int)DSP_FFT.SPECTRUMDATA, out ptr, out length);
-            var result = (FMOD.DSP_PARAMETER_FFT)Marshal.PtrToStructure(ptr, typeof(FMOD.DSP_PARAMETER_FFT));
+            var fftParameter = (FMOD.DSP_PARAMETER_FFT)Marshal.PtrToStructure(ptr, typeof(FMOD.DSP_PARAMETER_FFT));
 
             // There are no channels until audio has been processed. Only channel 0 is used.
-            if (result.numchannels > 0)
+            if (fftParameter.numchannels > 0)
             {
-                var data = result.spectrum[0];
+                var data = fftParameter.spectrum[0];
 
                 float bass = 0;
                 float multiplier = 1;
