@@ -12,17 +12,17 @@ public class TestMeshColliderUpdate : MonoBehaviour
         mesh = new Mesh();
         mesh.MarkDynamic();
 
-        float s = 0.5f;
+        float halfSize = 0.5f;
 
         Vector3[] vertices = new Vector3[8];
-        vertices[0].x = -s; vertices[0].y = -s; vertices[0].z = -s;
-        vertices[1].x = s; vertices[1].y = -s; vertices[1].z = -s;
-        vertices[2].x = s; vertices[2].y = s; vertices[2].z = -s;
-        vertices[3].x = s; vertices[3].y = -s; vertices[3].z = s;
-        vertices[4].x = s; vertices[4].y = s; vertices[4].z = s;
-        vertices[5].x = -s; vertices[5].y = s; vertices[5].z = -s;
-        vertices[6].x = -s; vertices[6].y = s; vertices[6].z = s;
-        vertices[7].x = -s; vertices[7].y = -s; vertices[7].z = s;
+        vertices[0].x = -halfSize; vertices[0].y = -halfSize; vertices[0].z = -halfSize;
+        vertices[1].x = halfSize; vertices[1].y = -halfSize; vertices[1].z = -halfSize;
+        vertices[2].x = halfSize; vertices[2].y = halfSize; vertices[2].z = -halfSize;
+        vertices[3].x = halfSize; vertices[3].y = -halfSize; vertices[3].z = halfSize;
+        vertices[4].x = halfSize; vertices[4].y = halfSize; vertices[4].z = halfSize;
+        vertices[5].x = -halfSize; vertices[5].y = halfSize; vertices[5].z = -halfSize;
+        vertices[6].x = -halfSize; vertices[6].y = halfSize; vertices[6].z = halfSize;
+        vertices[7].x = -halfSize; vertices[7].y = -halfSize; vertices[7].z = halfSize;
 
 
         int[] triangles = new int[36] {
