@@ -23,8 +23,8 @@ public class TestVoronoi : MonoBehaviour
             {
                 for (int z = 0; z < 10; z++)
                 {
-                    var v = myVoro.GetValue(new Vector3(x * 0.3f, y * 0.3f, z * 0.3f));
-                    c[(x * 100) + (y * 10) + z] = ColorForRandomValue(v);
+                    var cellValue = myVoro.GetValue(new Vector3(x * 0.3f, y * 0.3f, z * 0.3f));
+                    c[(x * 100) + (y * 10) + z] = ColorForRandomValue(cellValue);
                 }
             }
         }
@@ -32,15 +32,15 @@ public class TestVoronoi : MonoBehaviour
 
     Color ColorForRandomValue(double rVal)
     {
-        Color result;
+        Color colour;
         // Cells are keyed by their exact double value. Samples with the same cell value share a
         // colour; the colour itself is random each run.
-        if (!ColourCache.TryGetValue(rVal, out result))
+        if (!ColourCache.TryGetValue(rVal, out colour))
         {
-            result = new Color(Random.value, Random.value, Random.value, 0.1f);
-            ColourCache[rVal] = result;
+            colour = new Color(Random.value, Random.value, Random.value, 0.1f);
+            ColourCache[rVal] = colour;
         }
-        return result;
+        return colour;
     }
 
     void OnDrawGizmos()
