@@ -115,13 +115,13 @@ public class VoxelSkinnedRenderer : MonoBehaviour {
 		}
 		
 		var filter = gameObject.AddComponent<MeshFilter>();
-		var renderer = gameObject.AddComponent<MeshRenderer>();
+		var meshRenderer = gameObject.AddComponent<MeshRenderer>();
 
 		filter.sharedMesh = mesh;
 		// A private material copy keeps this instance's _Bones values from reaching others that
 		// use testMaterial.
 		material = new Material(testMaterial);
-		renderer.sharedMaterial = material;
+		meshRenderer.sharedMaterial = material;
 	}
 
 	void LateUpdate() {
