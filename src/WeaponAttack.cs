@@ -869,7 +869,7 @@ public class WeaponAttack : MonoBehaviour
 	/// </summary>
 	private MeshRenderer CreateHighlightMeshRenderer(Renderer copyRenderer, Material[] mats)
 	{
-		GameObject gameObject = new GameObject
+		GameObject highlightObject = new GameObject
 		{
 			layer = LayerManager.WeaponHighlightLayer,
 			transform = 
@@ -877,10 +877,10 @@ public class WeaponAttack : MonoBehaviour
 				parent = copyRenderer.transform
 			}
 		};
-		gameObject.transform.localPosition = default(Vector3);
-		gameObject.transform.localRotation = Quaternion.identity;
-		gameObject.AddComponent<MeshFilter>().sharedMesh = copyRenderer.GetComponent<MeshFilter>().sharedMesh;
-		MeshRenderer meshRenderer = gameObject.AddComponent<MeshRenderer>();
+		highlightObject.transform.localPosition = default(Vector3);
+		highlightObject.transform.localRotation = Quaternion.identity;
+		highlightObject.AddComponent<MeshFilter>().sharedMesh = copyRenderer.GetComponent<MeshFilter>().sharedMesh;
+		MeshRenderer meshRenderer = highlightObject.AddComponent<MeshRenderer>();
 		meshRenderer.sharedMaterials = mats;
 		meshRenderer.shadowCastingMode = ShadowCastingMode.Off;
 		meshRenderer.receiveShadows = false;
