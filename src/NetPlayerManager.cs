@@ -260,10 +260,10 @@ public class NetPlayerManager : MonoBehaviour
     [TNet.RFC(44), Skip]
     private void DoForceWeaponToPlayer(uint weaponID, ulong playerID)
     {
-        GameObject obj = EntityManager.GetGameObjectFromTNetID(weaponID);
-        if (obj != null)
+        GameObject weaponObject = EntityManager.GetGameObjectFromTNetID(weaponID);
+        if (weaponObject != null)
         {
-            Weapon weapon = obj.GetComponent<Weapon>();
+            Weapon weapon = weaponObject.GetComponent<Weapon>();
             if (weapon)
             {
                 if (weapon.characterHolding != null && weapon.characterHolding.GetPlayerID() != playerID)
