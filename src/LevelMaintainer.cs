@@ -30,8 +30,8 @@ public class LevelMaintainer : MonoBehaviour
     public static void SetAdvancedLightStaticInfo()
     {
         // Marks lights on static objects as never moving.
-        AdvancedLight[] array = Object.FindObjectsOfType<AdvancedLight>();
-        foreach (AdvancedLight advancedLight in array)
+        AdvancedLight[] advancedLights = Object.FindObjectsOfType<AdvancedLight>();
+        foreach (AdvancedLight advancedLight in advancedLights)
         {
             advancedLight.wontMove = advancedLight.gameObject.isStatic;
         }

@@ -108,8 +108,8 @@ public class NecromancerBossSetup : MonoBehaviour
 					{
 						// The box uses the collider transform's scale as its size, not the
 						// BoxCollider size.
-						Bounds b = new Bounds(roomExtents.transform.position, roomExtents.transform.localScale);
-						if(!b.Contains(minion.GetTargetPosition() + Vector3.up))
+						Bounds roomBounds = new Bounds(roomExtents.transform.position, roomExtents.transform.localScale);
+						if(!roomBounds.Contains(minion.GetTargetPosition() + Vector3.up))
 						{
 							minion.Kill();
 						}
