@@ -286,18 +286,18 @@ public class LocalisationManager : MonoBehaviour
 	/// </summary>
 	public static int GetLanguageIndex(string languageName)
 	{
-		int num;
-		for (num = 0; num < NumLanguages; num++)
+		int index;
+		for (index = 0; index < NumLanguages; index++)
 		{
-			if (LanguageNames[num] == languageName || LanguageCodes[num] == languageName)
+			if (LanguageNames[index] == languageName || LanguageCodes[index] == languageName)
 			{
-				return num;
+				return index;
 			}
 		}
-		num = languageName.IndexOf('-');
-		if (num > 0)
+		index = languageName.IndexOf('-');
+		if (index > 0)
 		{
-			languageName = languageName.Substring(0, num);
+			languageName = languageName.Substring(0, index);
 			if (!string.IsNullOrEmpty(languageName))
 			{
 				for (int i = 0; i < NumLanguages; i++)
