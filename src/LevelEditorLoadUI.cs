@@ -28,7 +28,7 @@ public class LevelEditorLoadUI : MonoBehaviour
 		List<GameObject> levelButtons = new List<GameObject>();
 		List<GameObject> backupButtons = new List<GameObject>();
 		List<GameObject> lastSuccessButtons = new List<GameObject>();
-		int num = 0;
+		int rowCount = 0;
 		for (int l = 0; l < levelNames.Length; l++)
 		{
 			string levelName = levelNames[l];
@@ -41,9 +41,9 @@ public class LevelEditorLoadUI : MonoBehaviour
 				button.GetComponent<FinalMenuStandardButton>().SetLabel(levelName);
 				buttonRect.SetParent(templateRect.parent);
 				Vector2 anchoredPosition = templateRect.anchoredPosition;
-				// Rows use the filtered count num, so matching levels stack without gaps while
+				// Rows use the filtered count rowCount, so matching levels stack without gaps while
 				// buttons still load the original index.
-				anchoredPosition.y += this.offsetY * (float)num;
+				anchoredPosition.y += this.offsetY * (float)rowCount;
 				buttonRect.anchoredPosition = anchoredPosition;
 				buttonRect.sizeDelta = templateRect.sizeDelta;
 				buttonRect.right = templateRect.right;
@@ -69,7 +69,7 @@ public class LevelEditorLoadUI : MonoBehaviour
 					button.GetComponent<FinalMenuStandardButton>().SetLabel("OLD: " + levelName);
 					buttonRect.SetParent(templateRect.parent);
 					anchoredPosition = templateRect.anchoredPosition;
-					anchoredPosition.y += this.offsetY * (float)num;
+					anchoredPosition.y += this.offsetY * (float)rowCount;
 					buttonRect.anchoredPosition = anchoredPosition;
 					buttonRect.sizeDelta = templateRect.sizeDelta;
 					buttonRect.right = templateRect.right;
@@ -91,7 +91,7 @@ public class LevelEditorLoadUI : MonoBehaviour
 					button.GetComponent<FinalMenuStandardButton>().SetLabel("OLD: " + levelName);
 					buttonRect.SetParent(templateRect.parent);
 					anchoredPosition = templateRect.anchoredPosition;
-					anchoredPosition.y += this.offsetY * (float)num;
+					anchoredPosition.y += this.offsetY * (float)rowCount;
 					buttonRect.anchoredPosition = anchoredPosition;
 					buttonRect.sizeDelta = templateRect.sizeDelta;
 					buttonRect.right = templateRect.right;
@@ -104,7 +104,7 @@ public class LevelEditorLoadUI : MonoBehaviour
 					});
 					lastSuccessButtons.Add(button);
 				}
-				num++;
+				rowCount++;
 			}
 		}
 		this.buttons = levelButtons.ToArray();
@@ -112,7 +112,7 @@ public class LevelEditorLoadUI : MonoBehaviour
 		this.buttonLastSuccessBackups = lastSuccessButtons.ToArray();
 		Vector2 sizeDelta = this.scrollContent.GetComponent<RectTransform>().sizeDelta;
 		// Content height is 50 per row plus 20 padding, e.g. 4 levels give 220.
-		sizeDelta.y = (float)num * 50f + 20f;
+		sizeDelta.y = (float)rowCount * 50f + 20f;
 		this.scrollContent.GetComponent<RectTransform>().sizeDelta = sizeDelta;
 	}
 
