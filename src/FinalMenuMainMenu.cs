@@ -251,10 +251,10 @@ public class FinalMenuMainMenu : MonoBehaviour
         this.errorLogGroup.alpha = 0f;
         this.errorLogGroup.gameObject.SetActive(false);
         this.errorLogGroupSubmitted.gameObject.SetActive(true);
-        FinalMenuTransition component = this.errorLogGroupSubmitted.GetComponent<FinalMenuTransition>();
-        if (component)
+        FinalMenuTransition submittedTransition = this.errorLogGroupSubmitted.GetComponent<FinalMenuTransition>();
+        if (submittedTransition)
         {
-            component.TransitionOn();
+            submittedTransition.TransitionOn();
         }
         SaveManager.UploadPreviousLogToServer();
     }

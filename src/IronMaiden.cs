@@ -78,12 +78,12 @@ public class IronMaiden : MonoBehaviour
 
 	private void OnTriggerEnter(Collider other)
 	{
-		PTTRPlayer component = other.GetComponent<PTTRPlayer>();
+		PTTRPlayer player = other.GetComponent<PTTRPlayer>();
 		// Only one living player is taken, and only while the trap is empty.
-		if(component && !this.playerIsInside && component.health > 0f)
+		if(player && !this.playerIsInside && player.health > 0f)
 		{
 			this.playerIsInside = true;
-			this.playerStart = component.transform.position;
+			this.playerStart = player.transform.position;
 			this.playerEnd = this.playerTarget.position;
 			PTTRPlayer.CanControl = false;
 			this.t = 0f;
