@@ -46,21 +46,21 @@ public partial class EntityManager : MonoBehaviour
                     {
                         if ((bool)EntityManager.MainPlayer)
                         {
-                            WeaponAttack component = EntityManager.MainPlayer.GetComponent<WeaponAttack>();
-                            if (component != null)
+                            WeaponAttack weaponAttack = EntityManager.MainPlayer.GetComponent<WeaponAttack>();
+                            if (weaponAttack != null)
                             {
                                 // Swapping before and after the pickup puts the weapon in the
                                 // store slot and brings the active weapon back. Both swaps depend
                                 // on asStore, so the slot order ends up the same as before.
                                 if (asStore)
                                 {
-                                    component.SwapStoreWeapon();
+                                    weaponAttack.SwapStoreWeapon();
                                 }
 
-                                component.PickUpWeapon(weapon);
+                                weaponAttack.PickUpWeapon(weapon);
                                 if (asStore)
                                 {
-                                    component.SwapStoreWeapon();
+                                    weaponAttack.SwapStoreWeapon();
                                 }
                             }
                         }
