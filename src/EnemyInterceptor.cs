@@ -427,14 +427,14 @@ public class EnemyInterceptor : EnemyBeneathMelee
 					// are the same rotation.
 					if (dot < 0.9998f && dot > -0.9998f)
 					{
-						Quaternion localRotation2 = Quaternion.RotateTowards(localRotation, to, Time.deltaTime * navMeshAgent.rotationSpeed * stationaryRotationSpeedMultiplier * (isAttacking ? rotationRatioWhileAttacking : 1f) * 1f * stunnedSpeed);
-						base.transform.localRotation = localRotation2;
+						Quaternion turnedRotation = Quaternion.RotateTowards(localRotation, to, Time.deltaTime * navMeshAgent.rotationSpeed * stationaryRotationSpeedMultiplier * (isAttacking ? rotationRatioWhileAttacking : 1f) * 1f * stunnedSpeed);
+						base.transform.localRotation = turnedRotation;
 					}
 				}
 				else
 				{
-					Quaternion localRotation3 = Quaternion.RotateTowards(localRotation, to, Time.deltaTime * navMeshAgent.rotationSpeed * stationaryRotationSpeedMultiplier * (isAttacking ? rotationRatioWhileAttacking : 1f) * 1f * stunnedSpeed);
-					navMeshAgentTransform.localRotation = localRotation3;
+					Quaternion turnedRotation = Quaternion.RotateTowards(localRotation, to, Time.deltaTime * navMeshAgent.rotationSpeed * stationaryRotationSpeedMultiplier * (isAttacking ? rotationRatioWhileAttacking : 1f) * 1f * stunnedSpeed);
+					navMeshAgentTransform.localRotation = turnedRotation;
 				}
 			}
 		}
@@ -594,14 +594,14 @@ public class EnemyInterceptor : EnemyBeneathMelee
 		if (NetworkManager.IsSinglePlayerOrHost && target != null && !IsDeadOrWillDie() && isAttacking && !IsKnockedDown)
 		{
 			float attackDistance = target.GetTargetAttackDistance() + (weapon ? weapon.extraWeaponRangeForEnemies : 0f) + extraAttackRange + extraAttackRange2;
-			byte b = byte.MaxValue;
+			byte checkMask = byte.MaxValue;
 			EnemyAttackPlayer(attackDamage, attackDistance, target != null && target.IsAPlayer(), byte.MaxValue);
 			if (NetworkManager.IsMultiplayer && target != null && target.IsAPlayer())
 			{
 				byte[] packet = new byte[9];
 				System.Array.Copy(System.BitConverter.GetBytes(attackDamage), 0, packet, 0, 4);
 				System.Array.Copy(System.BitConverter.GetBytes(attackDistance), 0, packet, 4, 4);
-				packet[8] = b;
+				packet[8] = checkMask;
 				CharacterManager.SendEnemyPacket(reliable: true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyAttackPlayer, packet);
 			}
 		}
