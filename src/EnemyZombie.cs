@@ -441,14 +441,14 @@ public class EnemyZombie : Enemy
 		if (NetworkManager.IsSinglePlayerOrHost && this.target != null && !this.IsDeadOrWillDie() && this.isAttacking && !this.IsKnockedDown)
 		{
 			float extraAttackRange = this.target.GetTargetAttackDistance() + ((!this.weapon) ? 0f : this.weapon.extraWeaponRangeForEnemies) + this.extraAttackRange + extraAttackRange2;
-			byte b = 255;
+			byte checkMask = 255;
 			this.EnemyAttackPlayer(attackDamage, extraAttackRange, this.target != null && this.target.IsAPlayer(), 255, null);
 			if (NetworkManager.IsMultiplayer && this.target != null && this.target.IsAPlayer())
 			{
 				byte[] packet = new byte[9];
 				Array.Copy(BitConverter.GetBytes(attackDamage), 0, packet, 0, 4);
 				Array.Copy(BitConverter.GetBytes(extraAttackRange), 0, packet, 4, 4);
-				packet[8] = b;
+				packet[8] = checkMask;
 				CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyAttackPlayer, packet);
 			}
 		}
