@@ -743,8 +743,8 @@ public class EnemyTeleporter : EnemyBeneathMelee
 	{
 		// Bullet hits always use a hit force of 0 and a reach of 1, so they do not depend on
 		// distance.
-		byte b = 0;
-		this.EnemyAttackPlayer(this.shootyWeapon.damageAmountForEnemies, 1f, true, b, this.shootyWeapon);
+		byte checkMask = 0;
+		this.EnemyAttackPlayer(this.shootyWeapon.damageAmountForEnemies, 1f, true, checkMask, this.shootyWeapon);
 	}
 
 	protected override void SubclassKillVoxelElements()
