@@ -133,19 +133,19 @@ public class EnemyBeneathMelee : Enemy
 			timePrevious = time;
 			if (!EntityManager.EveryoneIsAngry)
 			{
-				float t2 = 1f;
+				float stopCombatTimeLeft = 1f;
 				this.inStartTargetStopCombatLoop = true;
 				// This waits one second while combat is not global, and during it ends combat for
 				// an enemy that reached its start target. The path must have finished calculating
 				// and have no remaining distance.
-				while (t2 > 0f)
+				while (stopCombatTimeLeft > 0f)
 				{
 					if (NetworkManager.IsSinglePlayerOrHost && this.inCombat && this.startTarget && this.navMeshAgent && !this.navMeshAgent.WaitingForPathCalc && !this.navMeshAgent.hasPath && this.navMeshAgent.remainingDistance < 0.01f)
 					{
 						this.StopCombat(0.3f);
 					}
 					yield return null;
-					t2 -= Time.deltaTime;
+					stopCombatTimeLeft -= Time.deltaTime;
 				}
 				this.inStartTargetStopCombatLoop = false;
 			}
@@ -323,7 +323,7 @@ public class EnemyBeneathMelee : Enemy
 				float waitTime = UnityEngine.Random.Range(0.3f, 0.4f);
 				for (int i = 0; i < 3; i++)
 				{
-					for (float t3 = waitTime; t3 > 0f; t3 -= Time.deltaTime)
+					for (float waitTimeLeft = waitTime; waitTimeLeft > 0f; waitTimeLeft -= Time.deltaTime)
 					{
 						yield return null;
 					}
@@ -573,10 +573,10 @@ public class EnemyBeneathMelee : Enemy
 					this.dirToTarget.x = this.dirToTarget.x * inverseFlatLength;
 					this.dirToTarget.z = this.dirToTarget.z * inverseFlatLength;
 					Quaternion localRotation = base.transform.localRotation;
-					Quaternion b = Quaternion.LookRotation(this.dirToTarget, PrideTor.Vector3Up);
-					if (Quaternion.Angle(localRotation, b) > 2f)
+					Quaternion targetRotation = Quaternion.LookRotation(this.dirToTarget, PrideTor.Vector3Up);
+					if (Quaternion.Angle(localRotation, targetRotation) > 2f)
 					{
-						Quaternion rotation = Quaternion.Lerp(localRotation, b, Time.deltaTime * this.navMeshAgent.rotationSpeed * 0.2f * (this.isAttacking ? this.rotationRatioWhileAttacking : 1f) * 1f);
+						Quaternion rotation = Quaternion.Lerp(localRotation, targetRotation, Time.deltaTime * this.navMeshAgent.rotationSpeed * 0.2f * (this.isAttacking ? this.rotationRatioWhileAttacking : 1f) * 1f);
 						base.transform.localRotation = rotation;
 					}
 				}
