@@ -131,7 +131,7 @@ public class DecalMesh : MonoBehaviour
         Matrix4x4 localToWorldMatrix = Matrix4x4.TRS(position, rotation, size);
         Matrix4x4 inverse = localToWorldMatrix.inverse;
         Matrix4x4 worldToLocalMatrix = transform.worldToLocalMatrix;
-        Matrix4x4 obj = localToWorldMatrix * worldToLocalMatrix;
+        Matrix4x4 outputMatrix = localToWorldMatrix * worldToLocalMatrix;
         Vector3 projectorBack = -Vector3.forward;
         // Example: the default 90 degrees gives about 1.571 radians, keeping every triangle whose
         // normal does not point away from the projector.
@@ -186,7 +186,7 @@ public class DecalMesh : MonoBehaviour
                 continue;
             }
 
-            faceNormal = obj.MultiplyVector(faceNormal);
+            faceNormal = outputMatrix.MultiplyVector(faceNormal);
             Vector4 tangent = tangents.Length > 0 ? tangents[triangles[i]] : Vector4.zero;
             tangentXYZ.x = tangent.x;
             tangentXYZ.y = tangent.y;
@@ -214,9 +214,9 @@ public class DecalMesh : MonoBehaviour
             {
                 Vector3 normal1 = faceNormal;
                 Vector3 normal2 = faceNormal;
-                this.vertices[vertexCount] = obj.MultiplyPoint(vLs[0]);
-                this.vertices[vertexCount + 1] = obj.MultiplyPoint(vLs[1]);
-                this.vertices[vertexCount + 2] = obj.MultiplyPoint(vLs[2]);
+                this.vertices[vertexCount] = outputMatrix.MultiplyPoint(vLs[0]);
+                this.vertices[vertexCount + 1] = outputMatrix.MultiplyPoint(vLs[1]);
+                this.vertices[vertexCount + 2] = outputMatrix.MultiplyPoint(vLs[2]);
                 this.normals[vertexCount] = faceNormal;
                 this.normals[vertexCount + 1] = normal1;
                 this.normals[vertexCount + 2] = normal2;
@@ -272,9 +272,9 @@ public class DecalMesh : MonoBehaviour
                 vLs[outsideCorners[1]] = vLs[insideCorner] + dir2 * hitDistance2;
                 Vector3 normal1 = faceNormal;
                 Vector3 normal2 = faceNormal;
-                this.vertices[vertexCount] = obj.MultiplyPoint(vLs[0]);
-                this.vertices[vertexCount + 1] = obj.MultiplyPoint(vLs[1]);
-                this.vertices[vertexCount + 2] = obj.MultiplyPoint(vLs[2]);
+                this.vertices[vertexCount] = outputMatrix.MultiplyPoint(vLs[0]);
+                this.vertices[vertexCount + 1] = outputMatrix.MultiplyPoint(vLs[1]);
+                this.vertices[vertexCount + 2] = outputMatrix.MultiplyPoint(vLs[2]);
                 this.normals[vertexCount] = faceNormal;
                 this.normals[vertexCount + 1] = normal1;
                 this.normals[vertexCount + 2] = normal2;
@@ -295,7 +295,7 @@ public class DecalMesh : MonoBehaviour
                     v3.x = ((faceHit == 1 || faceHit == 0) ? vLs[outsideCorners[0]].x : ((faceHit2 == 1 || faceHit2 == 0) ? vLs[outsideCorners[1]].x : (vLs[outsideCorners[0]].x * 0.5f + vLs[outsideCorners[1]].x * 0.5f)));
                     v3.y = ((faceHit == 3 || faceHit == 2) ? vLs[outsideCorners[0]].y : ((faceHit2 == 3 || faceHit2 == 2) ? vLs[outsideCorners[1]].y : (vLs[outsideCorners[0]].y * 0.5f + vLs[outsideCorners[1]].y * 0.5f)));
                     v3.z = ((faceHit == 5 || faceHit == 4) ? vLs[outsideCorners[0]].z : ((faceHit2 == 5 || faceHit2 == 4) ? vLs[outsideCorners[1]].z : (vLs[outsideCorners[0]].z * 0.5f + vLs[outsideCorners[1]].z * 0.5f)));
-                    this.vertices[vertexCount + 3] = obj.MultiplyPoint(v3);
+                    this.vertices[vertexCount + 3] = outputMatrix.MultiplyPoint(v3);
                     this.normals[vertexCount + 3] = normal3;
                     this.tangents[vertexCount + 3] = tangent;
                     // Winding of the filler triangle flips for the middle corner so it matches the
@@ -362,10 +362,10 @@ public class DecalMesh : MonoBehaviour
                 Vector3 normal1 = faceNormal;
                 Vector3 normal2 = faceNormal;
                 Vector3 normal3 = faceNormal;
-                this.vertices[vertexCount] = obj.MultiplyPoint(vLs[insideCorners[0]]);
-                this.vertices[vertexCount + 1] = obj.MultiplyPoint(clippedPoint);
-                this.vertices[vertexCount + 2] = obj.MultiplyPoint(clippedPoint2);
-                this.vertices[vertexCount + 3] = obj.MultiplyPoint(vLs[insideCorners[1]]);
+                this.vertices[vertexCount] = outputMatrix.MultiplyPoint(vLs[insideCorners[0]]);
+                this.vertices[vertexCount + 1] = outputMatrix.MultiplyPoint(clippedPoint);
+                this.vertices[vertexCount + 2] = outputMatrix.MultiplyPoint(clippedPoint2);
+                this.vertices[vertexCount + 3] = outputMatrix.MultiplyPoint(vLs[insideCorners[1]]);
                 this.normals[vertexCount] = faceNormal;
                 this.normals[vertexCount + 1] = normal1;
                 this.normals[vertexCount + 2] = normal2;
