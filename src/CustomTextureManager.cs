@@ -57,17 +57,17 @@ public class CustomTextureManager : MonoBehaviour
     /// </summary>
     public static string PackageHash(Texture2D[] heads, Texture2D[] bodies)
     {
-        List<byte> list = new List<byte>();
+        List<byte> packageBytes = new List<byte>();
         for (int i = 0; i < heads.Length; i++)
         {
             byte[] headBytes = heads[i].EncodeToPNG();
-            list.AddRange(headBytes);
+            packageBytes.AddRange(headBytes);
         }
         for (int j = 0; j < bodies.Length; j++)
         {
             byte[] bodyBytes = bodies[j].EncodeToPNG();
-            list.AddRange(bodyBytes);
+            packageBytes.AddRange(bodyBytes);
         }
-        return NetUtils.Md5Sum(list.ToArray(), 0, -1);
+        return NetUtils.Md5Sum(packageBytes.ToArray(), 0, -1);
     }
 }
