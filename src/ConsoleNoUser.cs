@@ -19,9 +19,9 @@ public class ConsoleNoUser : MonoBehaviour
 			if (_Instance == null)
 			{
 				// Load and create
-				GameObject obj = GameObject.Instantiate(EntityManager.Instance.consoleNoUserMenuObject);
+				GameObject menuObject = GameObject.Instantiate(EntityManager.Instance.consoleNoUserMenuObject);
 
-				_Instance = obj.GetComponent<ConsoleNoUser>();
+				_Instance = menuObject.GetComponent<ConsoleNoUser>();
 			}
 			return _Instance;
 		}
