@@ -81,8 +81,8 @@ public class BloodCollision : MonoBehaviour
 				continue;
 			}
 			ParticleCollisionEvent particleCollisionEvent = this.collisionEvents[i];
-			Collider component = particleCollisionEvent.colliderComponent as Collider;
-			if (!component)
+			Collider hitCollider = particleCollisionEvent.colliderComponent as Collider;
+			if (!hitCollider)
 			{
 				continue;
 			}
@@ -99,11 +99,11 @@ public class BloodCollision : MonoBehaviour
 			}
 			if (isBlood)
 			{
-				if (component.gameObject.layer == LayerManager.StaticDefaultLayer)
+				if (hitCollider.gameObject.layer == LayerManager.StaticDefaultLayer)
 				{
-					BloodDecalsManager.CreateDecal(particleCollisionEvent.intersection, particleCollisionEvent.normal, component, BloodDecalsManager.BloodColour(bloodType));
+					BloodDecalsManager.CreateDecal(particleCollisionEvent.intersection, particleCollisionEvent.normal, hitCollider, BloodDecalsManager.BloodColour(bloodType));
 				}
-				else if (VoxelElement.GetVoxelElementFromGameObject(component.gameObject, out var voxelElement))
+				else if (VoxelElement.GetVoxelElementFromGameObject(hitCollider.gameObject, out var voxelElement))
 				{
 					if (voxelElement.hasBlocksArray)
 					{
@@ -130,7 +130,7 @@ public class BloodCollision : MonoBehaviour
 				}
 				else
 				{
-					PTTRDecalSystem parentSystem = component.GetComponent<PTTRDecalSystem>();
+					PTTRDecalSystem parentSystem = hitCollider.GetComponent<PTTRDecalSystem>();
 					if ((bool)parentSystem)
 					{
 						parentSystem = parentSystem.ParentSystem;
@@ -142,7 +142,7 @@ public class BloodCollision : MonoBehaviour
 						}
 						continue;
 					}
-					BloodDecalsManager.CreateDecal(particleCollisionEvent.intersection, particleCollisionEvent.normal, component, BloodDecalsManager.BloodColour(bloodType));
+					BloodDecalsManager.CreateDecal(particleCollisionEvent.intersection, particleCollisionEvent.normal, hitCollider, BloodDecalsManager.BloodColour(bloodType));
 				}
 			}
 			else
@@ -151,7 +151,7 @@ public class BloodCollision : MonoBehaviour
 				// A y above 0.875 keeps surfaces facing within about 29 degrees of straight up.
 				if (!onlyIfNormalIsUp || normal.y > 0.875f)
 				{
-					BloodDecalsManager.CreateDecal(particleCollisionEvent.intersection, normal, component, decalColour, Random.Range(minSize, maxSize));
+					BloodDecalsManager.CreateDecal(particleCollisionEvent.intersection, normal, hitCollider, decalColour, Random.Range(minSize, maxSize));
 				}
 			}
 			numDecals++;
