@@ -132,8 +132,8 @@ public class ArenaSetup : MonoBehaviour
             var weapon = fight.weapons[i];
             // The weapon's asset reference must already be loaded, since Asset is read directly
             // and cast to GameObject.
-            var obj = (GameObject)GameObject.Instantiate(weapon.weaponInfo.assetRef.Asset, weapon.position, weapon.rotation);
-            obj.transform.parent = baseObject.transform;
+            var weaponObject = (GameObject)GameObject.Instantiate(weapon.weaponInfo.assetRef.Asset, weapon.position, weapon.rotation);
+            weaponObject.transform.parent = baseObject.transform;
         }
 
         var numEnemies = fight.enemies.Count;

@@ -170,8 +170,8 @@ public class BeneathDisplayCase : WorldButtonAction
 
             Beneath.Item newType = (Beneath.Item)randomItemIndex;
             var itemPrefab = Beneath.GetItemInfo(newType).itemPrefab;
-            var obj = Instantiate(itemPrefab, itemParent.position, itemParent.rotation, itemParent);
-            itemObject = obj.GetComponent<BeneathItemPickup>();
+            var itemInstance = Instantiate(itemPrefab, itemParent.position, itemParent.rotation, itemParent);
+            itemObject = itemInstance.GetComponent<BeneathItemPickup>();
             if (!isFreebie)
             {
                 itemObject.isStaticNonWeapon = true;
