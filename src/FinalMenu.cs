@@ -55,12 +55,12 @@ public class FinalMenu : MonoBehaviour
 		{
 			InputSystem.SelectUIObject(this.selectFirstUI);
 		}
-		int num;
+		int lastWaitFrames;
 		// Waits five frames, then about 0.2 seconds, before setting the fade target again.
-		for (int waitFrames = 5; waitFrames > 0; waitFrames = num - 1)
+		for (int waitFrames = 5; waitFrames > 0; waitFrames = lastWaitFrames - 1)
 		{
 			yield return null;
-			num = waitFrames;
+			lastWaitFrames = waitFrames;
 		}
 		float waitTime = 0.2f;
 		while (waitTime > 0f)
