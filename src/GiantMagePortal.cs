@@ -62,10 +62,10 @@ public class GiantMagePortal : MonoBehaviour
 		{
 			yield break;
 		}
-		Vector3 b = ModuleLevelGenerator.GetNearestWalkablePoint(base.transform.position + base.transform.forward * 3f + base.transform.up * -2f);
-		b.y = base.transform.position.y;
-		b.Normalize();
-		Quaternion.LookRotation(b);
+		Vector3 lookDirection = ModuleLevelGenerator.GetNearestWalkablePoint(base.transform.position + base.transform.forward * 3f + base.transform.up * -2f);
+		lookDirection.y = base.transform.position.y;
+		lookDirection.Normalize();
+		Quaternion.LookRotation(lookDirection);
 		this.usedCrystalCrabSpawnPoints = new bool[this.crystalCrabSpawnPoints.Length];
 		this.usedFloatingHeadSpawnPoints = new bool[this.floatingHeadSpawnPoints.Length];
 		this.usedInterceptorSpawnPoints = new bool[this.interceptorSpawnPoints.Length];
