@@ -38,15 +38,15 @@ public class GraphicsOptionsMenu : SettingsUI
 					gameObject = this.fullscreenScroller;
 				}
 				gameObject.SetActive(true);
-				RectTransform rectTransform2 = gameObject.transform as RectTransform;
-				rectTransform2.SetParent(rectTransform.parent);
+				RectTransform optionRect = gameObject.transform as RectTransform;
+				optionRect.SetParent(rectTransform.parent);
 				Vector2 anchoredPosition = rectTransform.anchoredPosition;
 				// Each row sits yOffset further from the template, so with the default -50 row 3
 				// lands 150 units below it.
 				anchoredPosition.y += this.yOffset * (float)i;
-				rectTransform2.anchoredPosition = anchoredPosition;
-				rectTransform2.localRotation = rectTransform.localRotation;
-				rectTransform2.localScale = rectTransform.localScale;
+				optionRect.anchoredPosition = anchoredPosition;
+				optionRect.localRotation = rectTransform.localRotation;
+				optionRect.localScale = rectTransform.localScale;
 				FinalMenuScrollerGraphicsOption optionButton = gameObject.GetComponent<FinalMenuScrollerGraphicsOption>();
 				// The fullscreen scroller is not given a graphicsMenuOption and is initialised
 				// only after the resolution button is linked to it.
