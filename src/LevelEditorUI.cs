@@ -254,10 +254,10 @@ public partial class LevelEditorUI : MonoBehaviour
 				gizmosCanvasGroup.blocksRaycasts = true;
 			}
 
-			bool k0 = RTEditor.EditorGizmoSystem.Instance.ActiveGizmoType == RTEditor.GizmoType.Translation;
-			bool k1 = RTEditor.EditorGizmoSystem.Instance.ActiveGizmoType == RTEditor.GizmoType.Rotation;
+			bool wantMove = RTEditor.EditorGizmoSystem.Instance.ActiveGizmoType == RTEditor.GizmoType.Translation;
+			bool wantRotate = RTEditor.EditorGizmoSystem.Instance.ActiveGizmoType == RTEditor.GizmoType.Rotation;
 
-			bool k2 = RTEditor.EditorGizmoSystem.Instance.ActiveGizmoType == RTEditor.GizmoType.Scale;
+			bool wantScale = RTEditor.EditorGizmoSystem.Instance.ActiveGizmoType == RTEditor.GizmoType.Scale;
 			var canToggleScale = LevelEditor.Instance.CanUseScale();
 			if(!canToggleScale && toggleScale.gameObject.activeSelf)
             {
@@ -270,27 +270,27 @@ public partial class LevelEditorUI : MonoBehaviour
 			}
 			// If Scale is active but this selection cannot be scaled, the toggles fall back to
 			// Move; only the toggles change here, not the active gizmo.
-			if (k2 && !canToggleScale)
+			if (wantScale && !canToggleScale)
 			{
-				k2 = false;
-				k0 = true;
+				wantScale = false;
+				wantMove = true;
 			}
 
 			// Each branch writes all three toggles only when the wanted one is off, so the toggles
 			// are left alone on frames where they already match.
-			if (k0 && !toggleMove.isOn)
+			if (wantMove && !toggleMove.isOn)
 			{
 				toggleMove.isOn = true;
 				toggleRotate.isOn = false;
 				toggleScale.isOn = false;
 			}
-			else if (k1 && !toggleRotate.isOn)
+			else if (wantRotate && !toggleRotate.isOn)
 			{
 				toggleMove.isOn = false;
 				toggleRotate.isOn = true;
 				toggleScale.isOn = false;
 			}
-			else if (k2 && !toggleScale.isOn)
+			else if (wantScale && !toggleScale.isOn)
 			{
 				toggleMove.isOn = false;
 				toggleRotate.isOn = false;
