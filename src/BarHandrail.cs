@@ -294,8 +294,8 @@ public class BarHandrail : MonoBehaviour
                 }
             }
         }
-        int amt2 = lowerRails.Length;
-        for (int i = 0; i < amt2; i++)
+        int lowerRailCount = lowerRails.Length;
+        for (int i = 0; i < lowerRailCount; i++)
         {
             var lwr = lowerRails[i];
             if (lwr && lwr.gameObject)
