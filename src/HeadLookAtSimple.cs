@@ -37,8 +37,8 @@ public class HeadLookAtSimple : MonoBehaviour, BeneathCull
     private void OnEnable()
     {
         mainCameraTransform = Camera.main.transform;
-        GameObject gameObject = new GameObject();
-        helper = gameObject.transform;
+        GameObject helperObject = new GameObject();
+        helper = helperObject.transform;
         helper.SetParent(base.transform.parent);
         helper.localPosition = base.transform.localPosition;
         helper.localRotation = base.transform.localRotation;

@@ -37,9 +37,9 @@ public class IslandVent : MonoBehaviour
 				t -= minFrequency;
 				yield return wfs;
 			}
-			Transform transform = points[Random.Range(0, numEmitters)];
-			Object.Instantiate(particleSystems[Random.Range(0, numSystems)], transform.position, transform.rotation);
-			JALVIRIOSoundManager.PlayOneShotSimple(SoundLibrary.GetSound("IslandVentSpurt"), transform.position);
+			Transform emitPoint = points[Random.Range(0, numEmitters)];
+			Object.Instantiate(particleSystems[Random.Range(0, numSystems)], emitPoint.position, emitPoint.rotation);
+			JALVIRIOSoundManager.PlayOneShotSimple(SoundLibrary.GetSound("IslandVentSpurt"), emitPoint.position);
 		}
 	}
 }

@@ -664,9 +664,9 @@ public class NetworkManager : MonoBehaviour
 		GameObject go = Instantiate(prefab) as GameObject;
 		go.name = prefab.name;
 
-		var transform = go.transform;
-		transform.position = pos;
-		transform.rotation = rot;
+		var objectTransform = go.transform;
+		objectTransform.position = pos;
+		objectTransform.rotation = rot;
 
 		return go;
 	}

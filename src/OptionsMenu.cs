@@ -91,10 +91,10 @@ public class OptionsMenu : SettingsUI
 		{
 			this.settingsUIInstance = UnityEngine.Object.Instantiate<GameObject>(settingsUI);
 			InputSystem.SelectUIObject(this.settingsUIInstance.GetComponent<SettingsUI>().firstSelectedItem);
-			Transform transform = this.settingsUIInstance.transform;
-			transform.SetParent(base.transform.parent);
-			transform.localPosition = default(Vector3);
-			transform.localScale = new Vector3(1f, 1f, 1f);
+			Transform settingsTransform = this.settingsUIInstance.transform;
+			settingsTransform.SetParent(base.transform.parent);
+			settingsTransform.localPosition = default(Vector3);
+			settingsTransform.localScale = new Vector3(1f, 1f, 1f);
 		}
 	}
 
