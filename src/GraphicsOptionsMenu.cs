@@ -28,17 +28,17 @@ public class GraphicsOptionsMenu : SettingsUI
 			for (int i = 1; i < numOptions; i++)
 			{
 				GraphicsOptionsMenu.GraphicsMenuOption graphicsMenuOption = this.graphicsOptions[i];
-				GameObject gameObject;
+				GameObject optionObject;
 				if (i > 1)
 				{
-					gameObject = UnityEngine.Object.Instantiate<GameObject>(this.templateButton);
+					optionObject = UnityEngine.Object.Instantiate<GameObject>(this.templateButton);
 				}
 				else
 				{
-					gameObject = this.fullscreenScroller;
+					optionObject = this.fullscreenScroller;
 				}
-				gameObject.SetActive(true);
-				RectTransform optionRect = gameObject.transform as RectTransform;
+				optionObject.SetActive(true);
+				RectTransform optionRect = optionObject.transform as RectTransform;
 				optionRect.SetParent(rectTransform.parent);
 				Vector2 anchoredPosition = rectTransform.anchoredPosition;
 				// Each row sits yOffset further from the template, so with the default -50 row 3
@@ -47,7 +47,7 @@ public class GraphicsOptionsMenu : SettingsUI
 				optionRect.anchoredPosition = anchoredPosition;
 				optionRect.localRotation = rectTransform.localRotation;
 				optionRect.localScale = rectTransform.localScale;
-				FinalMenuScrollerGraphicsOption optionButton = gameObject.GetComponent<FinalMenuScrollerGraphicsOption>();
+				FinalMenuScrollerGraphicsOption optionButton = optionObject.GetComponent<FinalMenuScrollerGraphicsOption>();
 				// The fullscreen scroller is not given a graphicsMenuOption and is initialised
 				// only after the resolution button is linked to it.
 				if (i == 1)
