@@ -869,12 +869,12 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		}
 		// The nav agent is a separate object placed at the enemy's pose; position changes go
 		// through Teleport and the RVO controller.
-		GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>((this.customNavAgentPrefab != null) ? this.customNavAgentPrefab : EntityManager.Instance.enemyNavAgentPrefab);
-		this.navMeshAgentTransform = gameObject.transform;
+		GameObject navAgentObject = UnityEngine.Object.Instantiate<GameObject>((this.customNavAgentPrefab != null) ? this.customNavAgentPrefab : EntityManager.Instance.enemyNavAgentPrefab);
+		this.navMeshAgentTransform = navAgentObject.transform;
 		this.navMeshAgentTransform.localPosition = base.transform.localPosition;
 		this.navMeshAgentTransform.localRotation = base.transform.localRotation;
-		this.navMeshAgent = gameObject.GetComponent<RichAI>();
-		this.rvoController = gameObject.GetComponent<RVOController>();
+		this.navMeshAgent = navAgentObject.GetComponent<RichAI>();
+		this.rvoController = navAgentObject.GetComponent<RVOController>();
 		this.rvoController.locked = GameManager.IsBeneath;
 		this.navMeshAgent.useTargetPosition = true;
 		this.navMeshAgent.raycastingForGroundPlacement = false;
