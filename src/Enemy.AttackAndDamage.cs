@@ -859,16 +859,16 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 			return;
 		}
 		hasPlayedIdleSound = true;
-		GameObject gameObject = new GameObject(String_LoopSound);
-		gameObject.SetActive(value: false);
-		gameObject.transform.SetParent(headTransform);
-		gameObject.transform.localPosition = default(Vector3);
-		idleSound = gameObject.AddComponent<JALVIRIOSoundSource>();
+		GameObject idleSoundObject = new GameObject(String_LoopSound);
+		idleSoundObject.SetActive(value: false);
+		idleSoundObject.transform.SetParent(headTransform);
+		idleSoundObject.transform.localPosition = default(Vector3);
+		idleSound = idleSoundObject.AddComponent<JALVIRIOSoundSource>();
 		idleSound.playOnAwake = false;
 		idleSound.updateOcclusion = true;
 		idleSound.usingSoundOcclusion = true;
 		idleSound.isStatic = false;
-		gameObject.SetActive(value: true);
+		idleSoundObject.SetActive(value: true);
 		idleSound.Play(enemyLoopSoundObject, headTransform, 1f, hasParams: true, LoopSoundTypeParameterNames, loopSoundTypeParameterValues, true);
 		EventDescription eventDescription = default(EventDescription);
 		idleSound.fmodEventInstance.getDescription(out eventDescription);
