@@ -810,20 +810,20 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		}
 		// Shields go to the off hand and weapons to the main hand. The isShield flag decides which
 		// slot and which field gets replaced.
-		Transform transform;
+		Transform holdTransform;
 		if (!weaponPickingUp.isShield)
 		{
 			hasWeapon = true;
 			weapon = weaponPickingUp;
-			transform = HandTransform;
+			holdTransform = HandTransform;
 		}
 		else
 		{
 			hasShield = true;
 			shield = (Shield)weaponPickingUp;
-			transform = OffHandTransform;
+			holdTransform = OffHandTransform;
 		}
-		weaponPickingUp.PickUp(this, transform, null, true, false);
+		weaponPickingUp.PickUp(this, holdTransform, null, true, false);
 		// Any earlier claim is released before the new item is claimed, so an item is never left
 		// marked as claimed with nobody going for it.
 		if ((bool)weaponToPickUp)
@@ -846,9 +846,9 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		{
 			weaponPickingUp.SetHandHold((bool)nonCombatAnimaton && nonCombatAnimaton.dontUseNonCombatHold, true, weaponPickingUp.isShield ? leftHanded : (!leftHanded));
 		}
-		if ((bool)transform)
+		if ((bool)holdTransform)
 		{
-			weaponPickingUp.SetHandHoldPosition(transform.position, transform.forward, transform.up);
+			weaponPickingUp.SetHandHoldPosition(holdTransform.position, holdTransform.forward, holdTransform.up);
 		}
 		if (!weaponPickingUp.isShield)
 		{
