@@ -96,13 +96,13 @@ public class EnemyMinionShardLord : EnemyBeneathMelee
         }
         if (flamethrowerSoundPlaying)
         {
-            Transform transform = CameraManager.MainCameraTransform();
-            if (transform)
+            Transform cameraTransform = CameraManager.MainCameraTransform();
+            if (cameraTransform)
             {
                 // Puts the flamethrower sound at the point on the beam's first 10 units that is
                 // nearest the camera. The loop is then heard along the whole beam, not only from
                 // the staff.
-                flamethrowerSound.transform.position = PrideTor.ClosestPointOnLineSegment(beamLook.position, beamLook.position + beamLook.forward * 10f, transform.position);
+                flamethrowerSound.transform.position = PrideTor.ClosestPointOnLineSegment(beamLook.position, beamLook.position + beamLook.forward * 10f, cameraTransform.position);
             }
         }
         return result;
