@@ -80,13 +80,13 @@ public class GuidingLight : MonoBehaviour
 			this.matColour = this.mat.GetColor("_TintColor");
 		}
 		this.light.intensity = 0f;
-		GameObject gameObject = new GameObject("LoopSound", new Type[]
+		GameObject loopSoundObject = new GameObject("LoopSound", new Type[]
 		{
 			typeof(JALVIRIOSoundSource)
 		});
-		gameObject.transform.SetParent(base.transform);
-		gameObject.transform.localPosition = default(Vector3);
-		this.loopingSound = gameObject.GetComponent<JALVIRIOSoundSource>();
+		loopSoundObject.transform.SetParent(base.transform);
+		loopSoundObject.transform.localPosition = default(Vector3);
+		this.loopingSound = loopSoundObject.GetComponent<JALVIRIOSoundSource>();
 		this.loopingSound.updateOcclusion = true;
 		this.loopingSound.usingSoundOcclusion = true;
 		this.loopingSound.isStatic = false;
