@@ -44,15 +44,15 @@ public class AddBloodOnCollisionStay : MonoBehaviour
 					BloodDecalsManager.CreateDecal(contact.point, contact.normal, otherCollider, BloodDecalsManager.BloodColour());
 					continue;
 				}
-				GameObject gameObject = collisionInfo.collider.gameObject;
-				if (VoxelElement.GetVoxelElementFromGameObject(gameObject, out var voxelElement))
+				GameObject hitObject = collisionInfo.collider.gameObject;
+				if (VoxelElement.GetVoxelElementFromGameObject(hitObject, out var voxelElement))
 				{
 					// The second point lies one unit behind the contact, into the surface, along
 					// the normal.
 					voxelElement.BloodCollide(contact.point, contact.point - contact.normal, 0.11f, EntityManager.BloodType.Normal, false, false);
 					continue;
 				}
-				PTTRDecalSystem parentSystem = gameObject.GetComponent<PTTRDecalSystem>();
+				PTTRDecalSystem parentSystem = hitObject.GetComponent<PTTRDecalSystem>();
 				if ((bool)parentSystem)
 				{
 					parentSystem = parentSystem.ParentSystem;
