@@ -26,11 +26,11 @@ public class BeneathFIRSink : MonoBehaviour
     public static void SetLayerRecursively(GameObject go, int layer)
     {
         go.layer = layer;
-        Transform transform = go.transform;
-        int childCount = transform.childCount;
+        Transform objectTransform = go.transform;
+        int childCount = objectTransform.childCount;
         for (int i = 0; i < childCount; i++)
         {
-            BeneathFIRSink.SetLayerRecursively(transform.GetChild(i).gameObject, layer);
+            BeneathFIRSink.SetLayerRecursively(objectTransform.GetChild(i).gameObject, layer);
         }
     }
 

@@ -60,8 +60,8 @@ public class BeneathWeaponSpawnProp : MonoBehaviour
 				weaponIndex = UnityEngine.Random.Range(0, this.weaponOptionsInfo.Length);
 				positionIndex = UnityEngine.Random.Range(0, this.positionOptions.Length);
 			}
-			Transform transform = this.positionOptions[positionIndex];
-			EntityManager.CreateWeapon(this.weaponOptionsInfo[weaponIndex].assetRef, transform.position, transform.rotation, PrideTor.Vector3Zero, 0UL, 0U, 0U, 0, false, this.fixedJoint, this.kinematic, true, false, false, false, this.freezePosAndRot, false, 0, 0);
+			Transform spawnPoint = this.positionOptions[positionIndex];
+			EntityManager.CreateWeapon(this.weaponOptionsInfo[weaponIndex].assetRef, spawnPoint.position, spawnPoint.rotation, PrideTor.Vector3Zero, 0UL, 0U, 0U, 0, false, this.fixedJoint, this.kinematic, true, false, false, false, this.freezePosAndRot, false, 0, 0);
 			// The component is removed only after a spawn, so a failed roll leaves it in place for
 			// another call.
 			UnityEngine.Object.Destroy(this);
