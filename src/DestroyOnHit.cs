@@ -79,10 +79,10 @@ public class DestroyOnHit : MonoBehaviour
 			// Moved to the Default layer and unparented so it falls as a free body.
 			base.gameObject.layer = LayerMask.NameToLayer("Default");
 			base.transform.parent = null;
-			ImpactEffects component = GetComponent<ImpactEffects>();
-			if ((bool)component)
+			ImpactEffects impactEffects = GetComponent<ImpactEffects>();
+			if ((bool)impactEffects)
 			{
-				component.enabled = true;
+				impactEffects.enabled = true;
 			}
 		}
 		// The component always removes itself, so with destroyOnHit false the object stays but
