@@ -154,15 +154,15 @@ public class ISLPortal : MonoBehaviour
 		Vector3 localTarget = line.transform.InverseTransformPoint(to);
 		float y = localTarget.y;
 		localTarget.y = 0f;
-		Vector3 normalized = localTarget;
-		float flatDistance = normalized.magnitude;
-		normalized /= flatDistance;
+		Vector3 flatDirection = localTarget;
+		float flatDistance = flatDirection.magnitude;
+		flatDirection /= flatDistance;
 		float curveLength = Mathf.Min(flatDistance, 8f);
 		float curveStep = curveLength / 7f;
-		positions[1] = normalized * (flatDistance - curveLength);
+		positions[1] = flatDirection * (flatDistance - curveLength);
 		for (int i = 2; i < 9; i++)
 		{
-			positions[i] = normalized * (flatDistance - (curveLength - curveStep * (float)i));
+			positions[i] = flatDirection * (flatDistance - (curveLength - curveStep * (float)i));
 			positions[i].y = y * PrideTor.Acceleration(0f, 1f, (float)(i - 1) / 7f);
 		}
 		line.SetPositions(positions);
@@ -179,15 +179,15 @@ public class ISLPortal : MonoBehaviour
 		Vector3 localTarget = line.transform.InverseTransformPoint(to);
 		float y = localTarget.y;
 		localTarget.y = 0f;
-		Vector3 normalized = localTarget;
-		float flatDistance = normalized.magnitude;
-		normalized /= flatDistance;
+		Vector3 flatDirection = localTarget;
+		float flatDistance = flatDirection.magnitude;
+		flatDirection /= flatDistance;
 		float curveLength = Mathf.Min(flatDistance, 8f);
-		float f = 1f - curveLength / flatDistance;
-		float flatDrawFraction = drawDistance / f;
+		float straightFraction = 1f - curveLength / flatDistance;
+		float flatDrawFraction = drawDistance / straightFraction;
 		float curveStep = curveLength / 7f;
-		positions[1] = normalized * (flatDistance - curveLength) * flatDrawFraction;
-		if (drawDistance < f)
+		positions[1] = flatDirection * (flatDistance - curveLength) * flatDrawFraction;
+		if (drawDistance < straightFraction)
 		{
 			for (int i = 2; i < 9; i++)
 			{
@@ -196,10 +196,10 @@ public class ISLPortal : MonoBehaviour
 		}
 		else
 		{
-			drawDistance = 1f - (drawDistance - f) / (1f - f);
+			drawDistance = 1f - (drawDistance - straightFraction) / (1f - straightFraction);
 			for (int j = 2; j < 9; j++)
 			{
-				positions[j] = normalized * (flatDistance - (curveLength - curveStep * (float)j) * drawDistance);
+				positions[j] = flatDirection * (flatDistance - (curveLength - curveStep * (float)j) * drawDistance);
 				positions[j].y = y * PrideTor.Acceleration(0f, 1f, (float)(j - 1) / 7f * (1f - drawDistance));
 			}
 		}
