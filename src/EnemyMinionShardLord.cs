@@ -344,12 +344,12 @@ public class EnemyMinionShardLord : EnemyBeneathMelee
             // of the raw hit point.
             Vector3 point = (weaponBase != null && weaponBase.held) ? weaponBase.characterHolding.GetTransform().position : e.Hit.point;
             Vector3 position = shotPoint.position;
-            Vector3 normalized = (point - position).normalized;
-            lastShotDirection = normalized;
+            Vector3 shotDirection = (point - position).normalized;
+            lastShotDirection = shotDirection;
             // attackHelper is pulled 0.1 back toward the staff and faces along the shot.
             // EnemyAttackPlayer reads it, so it must be set before that call.
-            attackHelper.position = point - normalized * 0.1f;
-            attackHelper.rotation = Quaternion.LookRotation(normalized);
+            attackHelper.position = point - shotDirection * 0.1f;
+            attackHelper.rotation = Quaternion.LookRotation(shotDirection);
             // Bit 0 is set when checkRange is nonzero, bit 1 by checkBlock and bit 2 by checkFacing. Here checkRange is 0
             // and both flags are true, so the mask is 6.
             byte checkMask = (byte)(((checkRange == 0) ? 0 : 1) | (checkBlock ? 2 : 0) | (checkFacing ? 4 : 0));
@@ -386,12 +386,12 @@ public class EnemyMinionShardLord : EnemyBeneathMelee
         byte checkMask = data[8];
         Vector3 point = target != null ? target.GetTargetShootPosition() : shotPoint.position + beamLook.forward;
         Vector3 position = shotPoint.position;
-        Vector3 normalized = (point - position).normalized;
-        attackHelper.position = point - normalized * 0.1f;
-        attackHelper.rotation = Quaternion.LookRotation(normalized);
+        Vector3 shotDirection = (point - position).normalized;
+        attackHelper.position = point - shotDirection * 0.1f;
+        attackHelper.rotation = Quaternion.LookRotation(shotDirection);
         if (EntityManager.MainPlayer)
         {
-            EntityManager.MainPlayer.GetPunched(attackHelper, attackDamage, 0.2f, attackRange, this.weapon, normalized, checkMask, 5f, this);
+            EntityManager.MainPlayer.GetPunched(attackHelper, attackDamage, 0.2f, attackRange, this.weapon, shotDirection, checkMask, 5f, this);
         }
     }
 
