@@ -162,20 +162,20 @@ public class DisplayAnimatedImage : MonoBehaviour
 							yield return null;
 						}
 						materialInstance.SetTexture("_EmissionMap", currentAtlas);
-						string name = currentAtlas.name;
+						string atlasName = currentAtlas.name;
 						// The frame rate comes from the text after the last '-' in the atlas name;
 						// names without a number leave the noise on and show no frames.
-						int dashIndex = name.LastIndexOf('-');
+						int dashIndex = atlasName.LastIndexOf('-');
 						if (dashIndex > 0)
 						{
-							string s = name.Substring(dashIndex + 1, name.Length - dashIndex - 1);
-							float result = 1f;
-							if (float.TryParse(s, out result))
+							string rateText = atlasName.Substring(dashIndex + 1, atlasName.Length - dashIndex - 1);
+							float clipHundredths = 1f;
+							if (float.TryParse(rateText, out clipHundredths))
 							{
 								whiteNoise = false;
 								// The parsed number is hundredths of a second for the whole
 								// 64-frame clip: 400 gives 4 seconds, or 0.0625 seconds per frame.
-								float updateRate = 0.015625f * (result * 0.01f);
+								float updateRate = 0.015625f * (clipHundredths * 0.01f);
 								float t = updateRate;
 								for (int i = 0; i < NumImages; i++)
 								{
