@@ -280,15 +280,15 @@ public class EnemyCrystalEntity : EnemyBeneathMelee
                 }
                 bool lunge = UnityEngine.Random.value < this.attack2Chance;
 
-                float h8y = Mathf.Abs(targetPos.y);
+                float heightDifference = Mathf.Abs(targetPos.y);
                 // Squared horizontal distance, compared against squared ranges to avoid a square
-                // root. Height is checked separately through h8y.
+                // root. Height is checked separately through heightDifference.
                 float distance = targetPos.x * targetPos.x + targetPos.z * targetPos.z;
                 float attackRangeSqr = this.attackRange * this.attackRange;
                 float stopMovingRange = this.attackRange * Enemy.StopMovingRangeMultiplier;
 
                 if (hasForcedSwingTime || (
-                    (!this.ignoreHeightDifference || h8y < Enemy.MaxHealthBeforeAngryRecip) &&
+                    (!this.ignoreHeightDifference || heightDifference < Enemy.MaxHealthBeforeAngryRecip) &&
                     distance < attackRangeSqr &&
                     this.IsFacingTargetForAttack()))
                 {
