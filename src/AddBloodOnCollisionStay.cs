@@ -35,7 +35,7 @@ public class AddBloodOnCollisionStay : MonoBehaviour
 		{
 			ContactPoint contact = collisionInfo.GetContact(i);
 			Collider otherCollider = contact.otherCollider;
-			if ((bool)otherCollider)
+			if (otherCollider)
 			{
 				// Static level geometry goes to the zone-based decal meshes before any voxel or
 				// decal-system lookup.
@@ -53,7 +53,7 @@ public class AddBloodOnCollisionStay : MonoBehaviour
 					continue;
 				}
 				PTTRDecalSystem parentSystem = hitObject.GetComponent<PTTRDecalSystem>();
-				if ((bool)parentSystem)
+				if (parentSystem)
 				{
 					parentSystem = parentSystem.ParentSystem;
 					if (!parentSystem.atCapacity)
