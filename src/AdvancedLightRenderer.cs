@@ -300,7 +300,7 @@ public class AdvancedLightRenderer : MonoBehaviour
         int numLights = this.m_Lights.Count;
         for (int j = 0; j < numLights; ++j)
         {
-            AdvancedLight light = (AdvancedLight)this.m_Lights[j];
+            AdvancedLight light = this.m_Lights[j];
             if (light && light.useBakedShadowMapLODs && light.enabled)
             {
                 int lodBand = AdvancedLightCamera.GetLightLODBandFromPosition(light.transform.position);
