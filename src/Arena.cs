@@ -523,17 +523,17 @@ public class Arena : MonoBehaviour
 		{
 			// Indices are sent as bytes, and 255 stands for a negative index, so challenge and
 			// fight indices must stay below 255.
-			NetworkManager.Instance.TNObjectSendMessage( true, NetworkManager.SendTarget.Others, false, null, this.tnObject, (byte)PTTRNet.RFC_ArenaSettings, Arena.CurrentChallengeIndex >= 0 ? (byte)Arena.CurrentChallengeIndex : (byte)255, Arena.CurrentFightIndex >= 0 ? (byte)Arena.CurrentFightIndex : (byte)255, Arena.WaveTime, Arena.TotalTime, this.waveComplete, sendWaveStarted );
+			NetworkManager.Instance.TNObjectSendMessage( true, NetworkManager.SendTarget.Others, false, null, this.tnObject, PTTRNet.RFC_ArenaSettings, Arena.CurrentChallengeIndex >= 0 ? (byte)Arena.CurrentChallengeIndex : (byte)255, Arena.CurrentFightIndex >= 0 ? (byte)Arena.CurrentFightIndex : (byte)255, Arena.WaveTime, Arena.TotalTime, this.waveComplete, sendWaveStarted );
 		}
 		else if( NetworkManager.IsMultiplayerAndNotHost )
 		{
 			// Clients only report to the host that they have unloaded the wave; the host counts
 			// these in numPlayersUnloadedWave.
-			NetworkManager.Instance.TNObjectSendMessage( true, NetworkManager.SendTarget.Host, false, null, this.tnObject, (byte)PTTRNet.RFC_ArenaSettings, (byte)0, (byte)0, 0f, 0f, true, false );
+			NetworkManager.Instance.TNObjectSendMessage( true, NetworkManager.SendTarget.Host, false, null, this.tnObject, PTTRNet.RFC_ArenaSettings, (byte)0, (byte)0, 0f, 0f, true, false );
 		}
 	}
 
-	[TNet.RFC((byte)PTTRNet.RFC_ArenaSettings)]
+	[TNet.RFC(PTTRNet.RFC_ArenaSettings)]
 	void SyncArenaChallengeInfo(byte challengeIndex, byte waveIndex, float waveTime, float totalTime, bool waveFinished, bool waveStarted)
 	{
 		if(NetworkManager.IsMultiplayerAndHost)
@@ -1307,7 +1307,7 @@ public class Arena : MonoBehaviour
 			{
 				// In multiplayer, players line up one unit apart along their right axis, starting
 				// one unit to the left: index 0 stands at -1, index 1 at 0, and so on.
-				EntityManager.MainPlayer.CorrectiveTeleport( fight.playerStartPosition - EntityManager.MainPlayerTransform.right + EntityManager.MainPlayerTransform.right * (float)PlayerStartPositions.StartPositionIndex );
+				EntityManager.MainPlayer.CorrectiveTeleport( fight.playerStartPosition - EntityManager.MainPlayerTransform.right + EntityManager.MainPlayerTransform.right * PlayerStartPositions.StartPositionIndex );
 			}
 			EntityManager.MainPlayer.SetRotation( fight.playerStartRotation );
 		}
@@ -1365,7 +1365,7 @@ public class Arena : MonoBehaviour
             
             if (NetworkManager.IsSinglePlayerOrHost)
             {
-                if ((Enemy.Type)enemy.enemyType != Enemy.Type.None)
+                if (enemy.enemyType != Enemy.Type.None)
                 {
                     // The ID passed here is decoded back by SetupSettingsForEnemy and SetupEnemy,
                     // which fill this.enemies at that index; the encoding must match theirs.
@@ -1388,7 +1388,7 @@ public class Arena : MonoBehaviour
 			for( int i = 0; i < numWeapons; i++ )
 			{
 				Arena.ChallengeWeapon weapon = fight.weapons[i];
-				EntityManager.CreateWeapon( weapon.weaponInfo.assetRef, weapon.position, weapon.rotation, PrideTor.Vector3Zero, 0UL, 0U, 0U, (ushort)0, false, false, false, true, false, false, false, false, false, (ushort)0, (ushort)0 );
+				EntityManager.CreateWeapon( weapon.weaponInfo.assetRef, weapon.position, weapon.rotation, PrideTor.Vector3Zero, 0UL, 0U, 0U, 0, false, false, false, true, false, false, false, false, false, 0, 0 );
             }
         }
 
