@@ -95,7 +95,7 @@ public class ArenaEnvironment : MonoBehaviour
 			arenaFloorMesh.GetComponent<MeshRenderer>().sharedMaterial = floorMaterialDay;
 			// The profile is swapped only in play mode and when a PostProcessingController exists.
 			// A PostProcessingBehaviour and a CameraEffects are then expected to be present.
-			if ((bool)FindObjectOfType<PostProcessingController>() && Application.isPlaying)
+			if (FindObjectOfType<PostProcessingController>() && Application.isPlaying)
 			{
 				FindObjectOfType<PostProcessingBehaviour>().profile = postProfileDay;
 				FindObjectOfType<CameraEffects>().SetDefaultProfile(postProfileDay);
@@ -136,7 +136,7 @@ public class ArenaEnvironment : MonoBehaviour
 			}
 			ArenaFloorMesh arenaFloorMesh = FindObjectOfType<ArenaFloorMesh>();
 			arenaFloorMesh.GetComponent<MeshRenderer>().sharedMaterial = floorMaterialRainyNight;
-			if ((bool)FindObjectOfType<PostProcessingController>() && Application.isPlaying)
+			if (FindObjectOfType<PostProcessingController>() && Application.isPlaying)
 			{
 				FindObjectOfType<PostProcessingBehaviour>().profile = postProfileRainyNight;
 				FindObjectOfType<CameraEffects>().SetDefaultProfile(postProfileRainyNight);
