@@ -372,8 +372,8 @@ public class ArmsWeapon : WeaponBase
                         // Other players replay this sound at the hit point. Only this branch sends
                         // it in HitSimple; the knockdown kick sound is not sent here.
                         NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null,
-                        PTTRNet.PosByteArray(point, (byte)PTTRNet.MessageTypeBerserkHit),
-                        (byte)PTTRNet.MessageTypeBerserkHit);
+                        PTTRNet.PosByteArray(point, PTTRNet.MessageTypeBerserkHit),
+                        PTTRNet.MessageTypeBerserkHit);
                     }
                 }
                 else
@@ -632,8 +632,8 @@ public class ArmsWeapon : WeaponBase
                 if (NetworkManager.IsMultiplayer)
                 {
                     NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null,
-                    PTTRNet.PosByteArray(point, (byte)PTTRNet.MessageTypeKOKickHit),
-                    (byte)PTTRNet.MessageTypeKOKickHit);
+                    PTTRNet.PosByteArray(point, PTTRNet.MessageTypeKOKickHit),
+                    PTTRNet.MessageTypeKOKickHit);
                 }
             }
             else
@@ -646,8 +646,8 @@ public class ArmsWeapon : WeaponBase
                     if (NetworkManager.IsMultiplayer)
                     {
                         NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null,
-                        PTTRNet.PosByteArray(point, (byte)PTTRNet.MessageTypeBerserkHit),
-                        (byte)PTTRNet.MessageTypeBerserkHit);
+                        PTTRNet.PosByteArray(point, PTTRNet.MessageTypeBerserkHit),
+                        PTTRNet.MessageTypeBerserkHit);
                     }
                 }
                 else
