@@ -56,7 +56,7 @@ public class AudioSpectrum : MonoBehaviour
 
 	private void OnDisable()
 	{
-		if ((bool)neonMaterial)
+		if (neonMaterial)
 		{
 			neonTest.sharedMaterial = originalMaterial;
 			Object.DestroyImmediate(neonMaterial);
@@ -134,7 +134,7 @@ public class AudioSpectrum : MonoBehaviour
 				frequencyIndex += 0.5f * (right * right - left * left);
 			}
 			// Bin to Hz as computed here, e.g. bin 10 at 48000 Hz gives 234.375.
-			pitchValue = frequencyIndex * ((float)AudioSettings.outputSampleRate * 0.5f) / 1024f;
+			pitchValue = frequencyIndex * (AudioSettings.outputSampleRate * 0.5f) / 1024f;
 		}
 	}
 
