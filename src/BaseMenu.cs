@@ -829,7 +829,7 @@ public class BaseMenu : MonoBehaviour
             if (levelNames[i] != null)
             {
                 RectTransform template = templateButton.GetComponent<RectTransform>();
-                buttons[index] = (GameObject)Instantiate(templateButton);
+                buttons[index] = Instantiate(templateButton);
                 RectTransform button = buttons[index].GetComponent<RectTransform>();
                 buttons[index].SetActive(true);
                 buttons[index].GetComponentInChildren<Text>().text = levelNames[i];
