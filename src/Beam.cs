@@ -93,15 +93,15 @@ public class Beam : MonoBehaviour
 
 	private void OnDestroy()
 	{
-		if ((bool)beamMaterial)
+		if (beamMaterial)
 		{
 			Object.DestroyImmediate(beamMaterial);
 		}
-		if ((bool)ringMaterial)
+		if (ringMaterial)
 		{
 			Object.DestroyImmediate(ringMaterial);
 		}
-		if ((bool)boltMaterial)
+		if (boltMaterial)
 		{
 			Object.DestroyImmediate(boltMaterial);
 		}
