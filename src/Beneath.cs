@@ -1268,15 +1268,15 @@ public class Beneath
 		ushort cost = ItemCostGold;
 		if (IsUpgradeUnlocked(ProgressionUpgrades.CheaperShop3))
 		{
-			cost = (ushort)Mathf.FloorToInt((float)cost * 0.8f);
+			cost = (ushort)Mathf.FloorToInt(cost * 0.8f);
 		}
 		else if (IsUpgradeUnlocked(ProgressionUpgrades.CheaperShop2))
 		{
-			cost = (ushort)Mathf.FloorToInt((float)cost * 0.9f);
+			cost = (ushort)Mathf.FloorToInt(cost * 0.9f);
 		}
 		else if (IsUpgradeUnlocked(ProgressionUpgrades.CheaperShop1))
 		{
-			cost = (ushort)Mathf.FloorToInt((float)cost * 0.95f);
+			cost = (ushort)Mathf.FloorToInt(cost * 0.95f);
 		}
 
 		if (CharacterManager.player.HasItem(Item.Coupon))
@@ -1291,15 +1291,15 @@ public class Beneath
 		ushort cost = EnhcantWeaponGold;
 		if (IsUpgradeUnlocked(ProgressionUpgrades.CheaperShop3))
 		{
-			cost = (ushort)Mathf.FloorToInt((float)cost * 0.8f);
+			cost = (ushort)Mathf.FloorToInt(cost * 0.8f);
 		}
 		else if (IsUpgradeUnlocked(ProgressionUpgrades.CheaperShop2))
 		{
-			cost = (ushort)Mathf.FloorToInt((float)cost * 0.9f);
+			cost = (ushort)Mathf.FloorToInt(cost * 0.9f);
 		}
 		else if (IsUpgradeUnlocked(ProgressionUpgrades.CheaperShop1))
 		{
-			cost = (ushort)Mathf.FloorToInt((float)cost * 0.95f);
+			cost = (ushort)Mathf.FloorToInt(cost * 0.95f);
 		}
 
 		if (CharacterManager.player.HasItem(Item.Coupon))
@@ -1314,15 +1314,15 @@ public class Beneath
 		ushort cost = GuidingLightGold;
 		if (IsUpgradeUnlocked(ProgressionUpgrades.CheaperShop3))
 		{
-			cost = (ushort)Mathf.FloorToInt((float)cost * 0.8f);
+			cost = (ushort)Mathf.FloorToInt(cost * 0.8f);
 		}
 		else if (IsUpgradeUnlocked(ProgressionUpgrades.CheaperShop2))
 		{
-			cost = (ushort)Mathf.FloorToInt((float)cost * 0.9f);
+			cost = (ushort)Mathf.FloorToInt(cost * 0.9f);
 		}
 		else if (IsUpgradeUnlocked(ProgressionUpgrades.CheaperShop1))
 		{
-			cost = (ushort)Mathf.FloorToInt((float)cost * 0.95f);
+			cost = (ushort)Mathf.FloorToInt(cost * 0.95f);
 		}
 
 		if (CharacterManager.player.HasItem(Item.Coupon))
@@ -2493,7 +2493,7 @@ public class Beneath
 	{
 		if (NetworkManager.IsMultiplayerAndHost)
 		{
-			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(1, (byte)PTTRNet.MessageTypeBeneathNewRun), (int)PTTRNet.MessageTypeBeneathNewRun);
+			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(1, PTTRNet.MessageTypeBeneathNewRun), PTTRNet.MessageTypeBeneathNewRun);
 		}
 
 		if (!SavedRunEndInfo)
@@ -2546,7 +2546,7 @@ public class Beneath
 	{
 		if (NetworkManager.IsMultiplayerAndHost)
 		{
-			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(0, (byte)PTTRNet.MessageTypeBeneathNewRun), (int)PTTRNet.MessageTypeBeneathNewRun);
+			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(0, PTTRNet.MessageTypeBeneathNewRun), PTTRNet.MessageTypeBeneathNewRun);
 		}
 
 		if (!resumingRun)
@@ -3092,7 +3092,7 @@ public class Beneath
 				bytes[1] = energyBytes[0];
 				bytes[2] = energyBytes[1];
 				bytes[3] = NetworkManager.InsertLevelPacketIDIntoUpperBit(PTTRNet.MessageTypeBeneathSync);
-				NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, bytes, (int)PTTRNet.MessageTypeBeneathSync);
+				NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, bytes, PTTRNet.MessageTypeBeneathSync);
 			}
 		}
     }
@@ -3128,7 +3128,7 @@ public class Beneath
                 bytes[1] = shardBytes[0];
                 bytes[2] = shardBytes[1];
                 bytes[3] = NetworkManager.InsertLevelPacketIDIntoUpperBit(PTTRNet.MessageTypeBeneathSync);
-                NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, bytes, (int)PTTRNet.MessageTypeBeneathSync);
+                NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, bytes, PTTRNet.MessageTypeBeneathSync);
             }
         }
     }
@@ -3143,7 +3143,7 @@ public class Beneath
             bytes[1] = shardBytes[0];
             bytes[2] = shardBytes[1];
             bytes[3] = NetworkManager.InsertLevelPacketIDIntoUpperBit(PTTRNet.MessageTypeBeneathSync);
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, bytes, (int)PTTRNet.MessageTypeBeneathSync);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, bytes, PTTRNet.MessageTypeBeneathSync);
         }
     }
 
@@ -3180,7 +3180,7 @@ public class Beneath
 		JALVIRIOSoundManager.PlayOneShotSimple(SoundLibrary.GetSound(WeaponBuySound), EntityManager.MainPlayerTransformPosition, EntityManager.MainPlayerTransform);
 		if (NetworkManager.IsMultiplayer)
 		{
-			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(BeneathSyncID_BoughtWeapon, (byte)PTTRNet.MessageTypeBeneathSync), (int)PTTRNet.MessageTypeBeneathSync);
+			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(BeneathSyncID_BoughtWeapon, PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
 		}
 		Gold -= cost;
 		BeneathScoreHUD.UpdateText();
@@ -3302,7 +3302,7 @@ public class Beneath
 
 		HasPurchasedGuidingLight = true;
 
-		NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(BeneathSyncID_BoughtGuidingLight, (byte)PTTRNet.MessageTypeBeneathSync), (int)PTTRNet.MessageTypeBeneathSync);
+		NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(BeneathSyncID_BoughtGuidingLight, PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
 		return true;
 	}
 
@@ -3327,7 +3327,7 @@ public class Beneath
 		ExitOpenProgress = 1.0f;
 		if (NetworkManager.IsMultiplayerAndNotHost)
 		{
-			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, PTTRNet.OneByteArray(BeneathSyncID_ExitOpen, (byte)PTTRNet.MessageTypeBeneathSync), (int)PTTRNet.MessageTypeBeneathSync);
+			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, PTTRNet.OneByteArray(BeneathSyncID_ExitOpen, PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
 		}
 		return true;
 	}
@@ -3384,7 +3384,7 @@ public class Beneath
 		}
 		else
 		{
-			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, PTTRNet.PosRotByteArray(position, rotation, (byte)PTTRNet.MessageTypeSpawnBodyguard), (int)PTTRNet.MessageTypeSpawnBodyguard);
+			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, PTTRNet.PosRotByteArray(position, rotation, PTTRNet.MessageTypeSpawnBodyguard), PTTRNet.MessageTypeSpawnBodyguard);
 		}
 	}
 
@@ -3418,7 +3418,7 @@ public class Beneath
 		}
 		else
 		{
-			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, PTTRNet.PosRotByteArray(position, rotation, (byte)PTTRNet.MessageTypeSpawnBodyguard2), (int)PTTRNet.MessageTypeSpawnBodyguard2);
+			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, PTTRNet.PosRotByteArray(position, rotation, PTTRNet.MessageTypeSpawnBodyguard2), PTTRNet.MessageTypeSpawnBodyguard2);
 		}
 	}
 
@@ -3575,11 +3575,11 @@ public class Beneath
 
 			if (NetworkManager.IsMultiplayerAndNotHost)
 			{
-				NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, PTTRNet.TwoByteArray(BeneathSyncID_SpendEnergy, (byte)upgradeItem.type, (byte)PTTRNet.MessageTypeBeneathSync), (int)PTTRNet.MessageTypeBeneathSync);
+				NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, PTTRNet.TwoByteArray(BeneathSyncID_SpendEnergy, (byte)upgradeItem.type, PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
 			}
 			else
 			{
-				NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.TwoByteArray(BeneathSyncID_SpendEnergy, (byte)upgradeItem.type, (byte)PTTRNet.MessageTypeBeneathSync), (int)PTTRNet.MessageTypeBeneathSync);
+				NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.TwoByteArray(BeneathSyncID_SpendEnergy, (byte)upgradeItem.type, PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
 				Energy -= amount;
 				EnergySpent += amount;
 
@@ -3607,7 +3607,7 @@ public class Beneath
 					bytes[1] = energyBytes[0];
 					bytes[2] = energyBytes[1];
 					bytes[3] = NetworkManager.InsertLevelPacketIDIntoUpperBit(PTTRNet.MessageTypeBeneathSync);
-					NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, bytes, (int)PTTRNet.MessageTypeBeneathSync);
+					NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, bytes, PTTRNet.MessageTypeBeneathSync);
 				}
 			}
 
@@ -3632,11 +3632,11 @@ public class Beneath
 
 			if (NetworkManager.IsMultiplayerAndNotHost)
 			{
-				NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, PTTRNet.TwoByteArray(BeneathSyncID_SpendShard, (byte)upgradeItem.type, (byte)PTTRNet.MessageTypeBeneathSync), (int)PTTRNet.MessageTypeBeneathSync);
+				NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, PTTRNet.TwoByteArray(BeneathSyncID_SpendShard, (byte)upgradeItem.type, PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
 			}
 			else
 			{
-				NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.TwoByteArray(BeneathSyncID_SpendShard, (byte)upgradeItem.type, (byte)PTTRNet.MessageTypeBeneathSync), (int)PTTRNet.MessageTypeBeneathSync);
+				NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.TwoByteArray(BeneathSyncID_SpendShard, (byte)upgradeItem.type, PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
 				Shards -= amount;
 
 				SetSavedValue(SavedValues.CurrentShards, Shards);
@@ -3656,7 +3656,7 @@ public class Beneath
 					bytes[1] = shardBytes[0];
 					bytes[2] = shardBytes[1];
 					bytes[3] = NetworkManager.InsertLevelPacketIDIntoUpperBit(PTTRNet.MessageTypeBeneathSync);
-					NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, bytes, (int)PTTRNet.MessageTypeBeneathSync);
+					NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, bytes, PTTRNet.MessageTypeBeneathSync);
 				}
 			}
 
@@ -3746,7 +3746,7 @@ public class Beneath
 			if (pttrPlayer.HasWeapon())
 			{
 				MainCarriedWeapon = new CarriedWeapon();
-				Weapon weapon = (Weapon)pttrPlayer.CurrentWeapon();
+				Weapon weapon = pttrPlayer.CurrentWeapon();
 				MainCarriedWeapon.weapon = EntityManager.Instance.GetWeaponResourcePath(weapon.weaponTypeID);
 				MainCarriedWeapon.health = weapon.GetHealth();
 				MainCarriedWeapon.hitCount = weapon.hitCount;
@@ -3765,7 +3765,7 @@ public class Beneath
 			if (pttrPlayer.CurrentShield() != null)
 			{
 				CarriedShield = new CarriedWeapon();
-				Weapon weapon = (Weapon)pttrPlayer.CurrentShield();
+				Weapon weapon = pttrPlayer.CurrentShield();
 				CarriedShield.weapon = EntityManager.Instance.GetWeaponResourcePath(weapon.weaponTypeID);
 				CarriedShield.health = weapon.GetHealth();
 				CarriedShield.hitCount = weapon.hitCount;
@@ -3776,7 +3776,7 @@ public class Beneath
 			if (pttrPlayer.HasStoredWeapon())
 			{
 				StoredCarriedWeapon = new CarriedWeapon();
-				Weapon weapon = (Weapon)pttrPlayer.StoredWeapon();
+				Weapon weapon = pttrPlayer.StoredWeapon();
                 StoredCarriedWeapon.weapon = EntityManager.Instance.GetWeaponResourcePath(weapon.weaponTypeID);
 				StoredCarriedWeapon.health = weapon.GetHealth();
 				StoredCarriedWeapon.hitCount = weapon.hitCount;
@@ -3885,7 +3885,7 @@ public class Beneath
 			byte[] bytes = new byte[9];
 			Array.Copy(BitConverter.GetBytes(pttrPlayer.HeldItems0), bytes, 8);
 			bytes[8] = NetworkManager.InsertLevelPacketIDIntoUpperBit(PTTRNet.MessageTypeBeneathItems);
-			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, bytes, (int)PTTRNet.MessageTypeBeneathItems);
+			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, bytes, PTTRNet.MessageTypeBeneathItems);
 		}
 	}
 
