@@ -861,14 +861,14 @@ public class BeneathDeathUI : MonoBehaviour
 				feedWidth = maxKillFeedSize;
 				// This only runs when the total exceeds 1300, which needs at least two icons of at
 				// most 1300 each, so numKills - 1 is never zero here.
-				offset = (feedWidth - lastWidth) / (float)(numKills - 1);
+				offset = (feedWidth - lastWidth) / (numKills - 1);
 			}
 			// The first icon is placed so the row is centred, assuming centred pivots. For
 			// example, a 500-wide feed whose first icon is 100 starts at -200.
 			float startX = (0f - (feedWidth - firstWidth)) * 0.5f;
 			// All icons appear over about five seconds in total, with a floor of 0.01 seconds per
 			// icon for very long lists. For example, 10 kills appear 0.5 seconds apart.
-			float timeBetweenImages = Mathf.Max(0.01f, 5f / (float)numKills);
+			float timeBetweenImages = Mathf.Max(0.01f, 5f / numKills);
 			waitTime = timeBetweenImages;
 			float xPos = startX;
 			float previousWidthHalf = 0f;
