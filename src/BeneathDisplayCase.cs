@@ -232,7 +232,7 @@ public class BeneathDisplayCase : WorldButtonAction
 
             if (GameManager.IsEndlessArena)
             {
-                if ((int)type == 0 || type == Beneath.PowerUpType.power)
+                if (type == 0 || type == Beneath.PowerUpType.power)
                 {
                     // In the endless arena health and power cost two and a half times more, e.g.
                     // 300 becomes 750.
