@@ -162,7 +162,7 @@ public class BeneathIntensity : MonoBehaviour
 			{
 				// Ratio of detected enemies now to those seen at the peak, e.g. 3 now of 6 at the
 				// peak gives 0.5.
-				this.enemyRatioComparedToHighIntensity = (float)numDetectedEnemies / (float)this.highIntensityEnemyCount;
+				this.enemyRatioComparedToHighIntensity = numDetectedEnemies / (float)this.highIntensityEnemyCount;
 			}
 		}
 		// The peak is held while enough of its enemies remain and either the peak is recent or the
@@ -201,11 +201,11 @@ public class BeneathIntensity : MonoBehaviour
 		{
 			// Proximity grows by 0.1 per undetected enemy, e.g. 4 nearby with 1 detected gives
 			// 0.3; detection grows by 0.15 per detected enemy.
-			PTTRMusicManager.SetProximity(Mathf.Clamp01((float)(numEnemies - numDetectedEnemies) * 0.1f));
+			PTTRMusicManager.SetProximity(Mathf.Clamp01((numEnemies - numDetectedEnemies) * 0.1f));
 		}
 		if (musicStage.setDetection)
 		{
-			PTTRMusicManager.SetDetection(Mathf.Clamp01((float)numDetectedEnemies * 0.15f));
+			PTTRMusicManager.SetDetection(Mathf.Clamp01(numDetectedEnemies * 0.15f));
 		}
 		if (!Beneath.InChallenge && musicStage.setIntensity)
 		{
@@ -478,7 +478,7 @@ public class BeneathIntensity : MonoBehaviour
 			this.highIntensity,
 			this.highIntensityHeld ? (Time.time - this.highIntensityTime) : 0f,
 			((this.highIntensityHeld && this.player) ? Vector3.Distance(this.player.GetTargetPosition(), this.highIntensityPosition) : 0f).ToString() + "/" + SoundSettings.DistanceFromIntenseCombatBeforeDrop.ToString(),
-			(this.enemyRatioComparedToHighIntensity > 0f) ? ((float)this.highIntensityEnemyCount / this.enemyRatioComparedToHighIntensity) : 0f,
+			(this.enemyRatioComparedToHighIntensity > 0f) ? (this.highIntensityEnemyCount / this.enemyRatioComparedToHighIntensity) : 0f,
 			this.intensityEnemyTrigger.maxIntensityFromTier
 		});
 	}
