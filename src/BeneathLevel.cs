@@ -202,10 +202,10 @@ public class BeneathLevel : MonoBehaviour
 				}
 				// The footprint runs size cells of 5 units, centred on the transform. For size 3
 				// the offsets are -5, 0 and 5, because the loop stops before 10.
-				float minOffsetX = (float)room.size * -2.5f + 2.5f;
-				float maxOffsetX = (float)room.size * 2.5f + 2.5f;
-				float minOffsetZ = (float)room.size * -2.5f + 2.5f;
-				float maxOffsetZ = (float)room.size * 2.5f + 2.5f;
+				float minOffsetX = room.size * -2.5f + 2.5f;
+				float maxOffsetX = room.size * 2.5f + 2.5f;
+				float minOffsetZ = room.size * -2.5f + 2.5f;
+				float maxOffsetZ = room.size * 2.5f + 2.5f;
 				int tileIndex = 0;
 				for (float offsetZ = minOffsetZ; offsetZ < maxOffsetZ; offsetZ += 5f)
 				{
@@ -323,7 +323,7 @@ public class BeneathLevel : MonoBehaviour
 					// The exit's level comes from its height. For example, y = 30 with height 15
 					// gives level 2.
 					int exitLevel = Mathf.RoundToInt(exitWorldPosition.y * BeneathLevel.LevelHeightRecip);
-					module.exitLevelPositions.Add(new Vector3((float)gridPoint[0], (float)exitLevel, (float)gridPoint[1]));
+					module.exitLevelPositions.Add(new Vector3(gridPoint[0], exitLevel, gridPoint[1]));
 					if (addTempCorridorTiles)
 					{
 						// Temporary corridor tiles fill a 9 by 9 pad around each exit, overwriting
@@ -360,10 +360,10 @@ public class BeneathLevel : MonoBehaviour
 					}
 				}
 				module.levelFloor = levelIndex;
-				float minOffsetX = (float)module.size * -2.5f + 2.5f;
-				float maxOffsetX = (float)module.size * 2.5f + 2.5f;
-				float minOffsetZ = (float)module.size * -2.5f + 2.5f;
-				float maxOffsetZ = (float)module.size * 2.5f + 2.5f;
+				float minOffsetX = module.size * -2.5f + 2.5f;
+				float maxOffsetX = module.size * 2.5f + 2.5f;
+				float minOffsetZ = module.size * -2.5f + 2.5f;
+				float maxOffsetZ = module.size * 2.5f + 2.5f;
 				int levelEnd = module.numExtraLevels + 1;
 				for (int m = -module.numExtraLevelsUnder; m < levelEnd; m++)
 				{
@@ -448,7 +448,7 @@ public class BeneathLevel : MonoBehaviour
 	/// </summary>
 	public Vector3 GridToWorldPoint(int x, int z, int level = 0)
 	{
-		return new Vector3((float)x * 5f - BeneathLevel.gridXCenterOffset, (float)level * BeneathLevel.LevelHeight, (float)z * 5f - BeneathLevel.gridZCenterOffset);
+		return new Vector3(x * 5f - BeneathLevel.gridXCenterOffset, level * BeneathLevel.LevelHeight, z * 5f - BeneathLevel.gridZCenterOffset);
 	}
 
 	public void SetNoVolumetricFog()
@@ -515,10 +515,10 @@ public class BeneathLevel : MonoBehaviour
 						Color32 fogColour = module.fogColour;
 						Transform moduleTransform = module.transform;
 						Vector3 position = moduleTransform.position;
-						float minOffsetX = (float)module.size * -2.5f + 2.5f;
-						float maxOffsetX = (float)module.size * 2.5f + 2.5f;
-						float minOffsetZ = (float)module.size * -2.5f + 2.5f;
-						float maxOffsetZ = (float)module.size * 2.5f + 2.5f;
+						float minOffsetX = module.size * -2.5f + 2.5f;
+						float maxOffsetX = module.size * 2.5f + 2.5f;
+						float minOffsetZ = module.size * -2.5f + 2.5f;
+						float maxOffsetZ = module.size * 2.5f + 2.5f;
 						int levelEnd = module.numExtraLevels + 1;
 						for (int l = -module.numExtraLevelsUnder; l < levelEnd; l++)
 						{
@@ -712,7 +712,7 @@ public class BeneathLevel : MonoBehaviour
 						if (BeneathLevel.tileTypes[i][cellX, cellZ] != Module.TileType.Blank)
 						{
 							Gizmos.color = Module.TileTypeColours[(int)BeneathLevel.tileTypes[i][cellX, cellZ]];
-							Gizmos.DrawCube(new Vector3(worldX, (float)i * BeneathLevel.LevelHeight, worldZ), new Vector3(4.8f, 0.1f, 4.8f));
+							Gizmos.DrawCube(new Vector3(worldX, i * BeneathLevel.LevelHeight, worldZ), new Vector3(4.8f, 0.1f, 4.8f));
 						}
 						cellX++;
 					}
