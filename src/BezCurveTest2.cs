@@ -14,10 +14,10 @@ public class BezCurveTest2 : MonoBehaviour
 	{
 		Vector3 result = default(Vector3);
 		int numPoints = points.Length;
-		float segmentLength = 1f / (float)numPoints;
+		float segmentLength = 1f / numPoints;
 		float segmentPosition = t / segmentLength;
 		int idx = Mathf.FloorToInt(segmentPosition);
-		float segmentFraction = segmentPosition - (float)idx;
+		float segmentFraction = segmentPosition - idx;
 		Vector3 p0 = points[WrapValue(idx - 1, numPoints)];
 		Vector3 p1 = points[WrapValue(idx, numPoints)];
 		Vector3 p2 = points[WrapValue(idx + 1, numPoints)];
@@ -63,7 +63,7 @@ public class BezCurveTest2 : MonoBehaviour
 		for (int j = 0; j < qualitySegments; j++)
 		{
 			// The divisor qualitySegments-1 makes the last sample land exactly on t=1.
-			float t = (float)j / ((float)qualitySegments - 1f);
+			float t = j / (qualitySegments - 1f);
 			Vector3 curvePoint = PositionAtT(t);
 			if (j > 0)
 			{
