@@ -109,14 +109,14 @@ public class BloodCollision : MonoBehaviour
 					{
 						// The second point steps back along the particle's path by one unscaled
 						// frame, giving the direction the blood came from.
-						voxelElement.BloodCollide(particleCollisionEvent.intersection, particleCollisionEvent.intersection - particleCollisionEvent.velocity * Time.unscaledDeltaTime, 0.11f, bloodType, blockDamage, boneDamageOnWeakEnemies && !voxelElement.isClone && (bool)voxelElement.bodyPart && (bool)voxelElement.bodyPart.enemy && voxelElement.bodyPart.enemy.weakToPowerAttacks);
+						voxelElement.BloodCollide(particleCollisionEvent.intersection, particleCollisionEvent.intersection - particleCollisionEvent.velocity * Time.unscaledDeltaTime, 0.11f, bloodType, blockDamage, boneDamageOnWeakEnemies && !voxelElement.isClone && voxelElement.bodyPart && voxelElement.bodyPart.enemy && voxelElement.bodyPart.enemy.weakToPowerAttacks);
 						if (damageAmount > 0f)
 						{
 							if (hasAoeZoneForDamage)
 							{
 								// With an AOE zone, damage here is applied only by non-host
 								// multiplayer clients and only to enemies the zone allows.
-								if (NetworkManager.IsMultiplayerAndNotHost && (bool)voxelElement.bodyPart && (bool)voxelElement.bodyPart.enemy && aoeZoneForDamage.CanDamageEnemy(voxelElement.bodyPart.enemy))
+								if (NetworkManager.IsMultiplayerAndNotHost && voxelElement.bodyPart && voxelElement.bodyPart.enemy && aoeZoneForDamage.CanDamageEnemy(voxelElement.bodyPart.enemy))
 								{
 									voxelElement.bodyPart.Hit(damageAmount, base.transform.position, particleCollisionEvent.intersection, -particleCollisionEvent.normal, 0f, 0f, null, noWeaponPlayerAttack: true);
 								}
@@ -131,7 +131,7 @@ public class BloodCollision : MonoBehaviour
 				else
 				{
 					PTTRDecalSystem parentSystem = hitCollider.GetComponent<PTTRDecalSystem>();
-					if ((bool)parentSystem)
+					if (parentSystem)
 					{
 						parentSystem = parentSystem.ParentSystem;
 						if (!parentSystem.atCapacity && !parentSystem.ignoreThis)
