@@ -40,7 +40,7 @@ public class BodyPartArm : Bodypart
 		if (!severed)
 		{
 			severed = true;
-			if ((bool)enemy)
+			if (enemy)
 			{
 				// A living enemy reacts to losing the arm; one already dying only drops its
 				// weapon.
