@@ -68,7 +68,7 @@ public class Bodypart : MonoBehaviour
 		{
 			if (timeDied <= 0f || Time.time - timeDied < 3f)
 			{
-				if ((bool)enemy)
+				if (enemy)
 				{
 					return enemy.timeDied <= 0f || Time.time - enemy.timeDied < 3f;
 				}
@@ -179,7 +179,7 @@ public class Bodypart : MonoBehaviour
 	[ContextMenu("Explode")]
 	public virtual void Explode(float forceMin, float forceMax, Vector3 explosionCenter, bool keepSkeleton = false, bool keepBrain = false, float sizeModifier = 1f, float keepAmount = 0f)
 	{
-		if (!voxelElement || ((bool)enemy && !enemy.canExplode))
+		if (!voxelElement || (enemy && !enemy.canExplode))
 		{
 			return;
 		}
@@ -187,7 +187,7 @@ public class Bodypart : MonoBehaviour
 		// crowd cheers; partial explosions only break off chunks.
 		if (keepAmount == 0f)
 		{
-			if ((bool)enemy && !enemy.isDead && !severed)
+			if (enemy && !enemy.isDead && !severed)
 			{
 				// Clients that are not host request the kill instead of deciding it themselves.
 				if (NetworkManager.IsMultiplayerAndNotHost)
