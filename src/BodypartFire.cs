@@ -20,7 +20,7 @@ public class BodypartFire : MonoBehaviour
 	public void SetMeshRenderer(MeshRenderer meshRenderer)
 	{
 		// A null or destroyed renderer leaves the current shape untouched.
-		if ((bool)meshRenderer)
+		if (meshRenderer)
 		{
 			shapeModule.shapeType = ParticleSystemShapeType.MeshRenderer;
 			shapeModule.meshRenderer = meshRenderer;
