@@ -258,7 +258,7 @@ public class Bullet : MonoBehaviour
         {
             if (seekerID >= 0 && NetworkManager.IsMultiplayer)
             {
-                NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.TwoByteArray(seekerID, (byte)PTTRNet.MessageTypeSeekerBulletDestroy), (byte)PTTRNet.MessageTypeSeekerBulletDestroy);
+                NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.TwoByteArray(seekerID, PTTRNet.MessageTypeSeekerBulletDestroy), PTTRNet.MessageTypeSeekerBulletDestroy);
             }
         }
 
@@ -536,7 +536,7 @@ public class Bullet : MonoBehaviour
                         PlayProjectileHit(WeaponSoundData.GetProjectileHitValues(soundType, true, SoundSurface.SurfaceType.Flesh, false));
                         if (NetworkManager.IsMultiplayer)
                         {
-                            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.PosByteArray((byte)soundType, transform.position, (byte)PTTRNet.MessageTypeProjectileHitPlayer), (byte)PTTRNet.MessageTypeProjectileHitPlayer);
+                            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.PosByteArray((byte)soundType, transform.position, PTTRNet.MessageTypeProjectileHitPlayer), PTTRNet.MessageTypeProjectileHitPlayer);
                         }
 
                         if (isFire)
