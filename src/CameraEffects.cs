@@ -714,8 +714,8 @@ public class CameraEffects : MonoBehaviour
 
                         for (int i = 0; i < 3; i++) {
                             for (int j = 0; j < 8; j++) {
-                                float xc = Mathf.Sin((float)j * 1.2732395f) * (0.5f * (i + 1));
-                                float zc = Mathf.Cos((float)j * 1.2732395f) * (0.5f * (i + 1));
+                                float xc = Mathf.Sin(j * 1.2732395f) * (0.5f * (i + 1));
+                                float zc = Mathf.Cos(j * 1.2732395f) * (0.5f * (i + 1));
                                 // Each ray is limited to the lowest hit so far, and a miss returns
                                 // that limit, so the average leans towards nearby ceilings.
                                 float hit = TopDownRaycastTest(xc, zc, maxHitDistance);
