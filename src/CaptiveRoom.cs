@@ -139,10 +139,10 @@ public class CaptiveRoom : MonoBehaviour
 			lastAirlockCheckTime = Time.time;
 			for (int j = 0; j < airlocks.Length; j++)
 			{
-				if ((bool)airlocks[j])
+				if (airlocks[j])
 				{
 					ChallengeRoomEntranceTrigger airlockTrigger = airlocks[j].airlockTrigger;
-					if ((bool)airlockTrigger)
+					if (airlockTrigger)
 					{
 						airlockTrigger.CheckEntrance(netCheck: true);
 					}
@@ -228,15 +228,15 @@ public class CaptiveRoom : MonoBehaviour
 		Beneath.SaveIfChanged(force: false);
 		StatsManager.UnlockAchievement("Ally");
 		OpenAirlocks();
-		if ((bool)cageOpened)
+		if (cageOpened)
 		{
 			cageOpened.SetActive(value: true);
 		}
-		if ((bool)cageClosed)
+		if (cageClosed)
 		{
 			cageClosed.SetActive(value: false);
 		}
-		if ((bool)teleportEffect)
+		if (teleportEffect)
 		{
 			teleportEffect.SetActive(value: true);
 			JALVIRIOSoundManager.PlayOneShotSimple(SoundLibrary.GetSound("MinionCaptiveTeleport"), teleportEffect.transform.position);
@@ -253,7 +253,7 @@ public class CaptiveRoom : MonoBehaviour
 		{
 			yield return null;
 		}
-		if ((bool)minion)
+		if (minion)
 		{
 			minion.SetActive(value: false);
 		}
