@@ -89,7 +89,7 @@ public class ChallengeRoom : MonoBehaviour
 		if (NetworkManager.IsMultiplayerAndHost && index >= 0)
         {
             NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null,
-                PTTRNet.TwoByteArray((byte)Beneath.BeneathSyncID_BeginChallenge, (byte)this.index, (byte)PTTRNet.MessageTypeBeneathSync), (byte)PTTRNet.MessageTypeBeneathSync);
+                PTTRNet.TwoByteArray(Beneath.BeneathSyncID_BeginChallenge, (byte)this.index, PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
         }
 
 	    // Guards against starting twice; a repeat call neither resets timers nor reapplies the
@@ -360,8 +360,8 @@ public class ChallengeRoom : MonoBehaviour
 		{
             // Message byte 11 means success and 12 failure, both with this room's index.
             NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null,
-                PTTRNet.TwoByteArray((success ? (byte)Beneath.BeneathSyncID_EndChallengeSuccess : (byte)Beneath.BeneathSyncID_EndChallengeFail),
-                                    (byte)this.index, (byte)PTTRNet.MessageTypeBeneathSync), (byte)PTTRNet.MessageTypeBeneathSync);
+                PTTRNet.TwoByteArray((success ? Beneath.BeneathSyncID_EndChallengeSuccess : Beneath.BeneathSyncID_EndChallengeFail),
+                                    (byte)this.index, PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
 		}
 
 	    if (success)
@@ -377,7 +377,7 @@ public class ChallengeRoom : MonoBehaviour
 		
 			// Without a chest the airlocks open at once; with one they stay shut until the chest
 			// is opened.
-			if ((bool)(UnityEngine.Object)chest)
+			if (chest)
 			{
 				this.chest.ChestReady();
 				this.waitingForChest = true;
@@ -412,8 +412,8 @@ public class ChallengeRoom : MonoBehaviour
 	        if (NetworkManager.IsMultiplayer && index >= 0)
 	        {
 	            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null,
-	                PTTRNet.TwoByteArray((byte)Beneath.BeneathSyncID_EndChallengeOpenChest, (byte) this.index,
-	                                    (byte)PTTRNet.MessageTypeBeneathSync), (byte)PTTRNet.MessageTypeBeneathSync);
+	                PTTRNet.TwoByteArray(Beneath.BeneathSyncID_EndChallengeOpenChest, (byte) this.index,
+	                                    PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
 	        }
 
 	        if (chest)
@@ -428,7 +428,7 @@ public class ChallengeRoom : MonoBehaviour
 	private void DestroyChest()
 	{
 		Debug.Log("CHALLENGE FAILED");
-		if ((bool)(UnityEngine.Object)this.chest)
+		if (this.chest)
 		{
 			this.chest.DestroyChest();
 		}
