@@ -42,7 +42,7 @@ public class ChangeParticlesPerPlatform : MonoBehaviour
 		if (this.onPC && this.particleSystem)
 		{
 			ParticleSystem.MainModule main = this.particleSystem.main;
-			main.maxParticles = Mathf.RoundToInt((float)main.maxParticles * this.maxParticleMod);
+			main.maxParticles = Mathf.RoundToInt(main.maxParticles * this.maxParticleMod);
 			ParticleSystem.EmissionModule emission = this.particleSystem.emission;
 			emission.rateOverTimeMultiplier *= this.emissionRateMod;
 			emission.rateOverDistanceMultiplier *= this.emissionDistanceRateMod;
