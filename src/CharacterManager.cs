@@ -473,7 +473,7 @@ public class CharacterManager
                     Quaternion.Euler(0f, UnityEngine.Random.value * 360f, 0f),
                     enemySettings,
                     appearance,
-                    new Enemy.AdditionalSpawnInfo((short)SpecialFriendlyFaction),
+                    new Enemy.AdditionalSpawnInfo(SpecialFriendlyFaction),
                     -1,
                     -1,
                     type,
@@ -484,7 +484,7 @@ public class CharacterManager
     }
 
 
-    public static void ResurrectEnemies(float delaySpawn, Vector3 position, float range, int maxEnemies, short faction = (short)SpecialFriendlyFaction, NecromancerBossSetup necromancerBoss = null)
+    public static void ResurrectEnemies(float delaySpawn, Vector3 position, float range, int maxEnemies, short faction = SpecialFriendlyFaction, NecromancerBossSetup necromancerBoss = null)
     {
         if (NetworkManager.IsSinglePlayerOrHost)
         {
@@ -784,7 +784,7 @@ public class CharacterManager
 
     public static void StartChaos(float chaosTime)
     {
-        if ((bool)player && (bool)player.chaosAOEZone)
+        if (player && player.chaosAOEZone)
         {
             player.chaosAOEZone.gameObject.SetActive(true);
         }
@@ -793,7 +793,7 @@ public class CharacterManager
 
     public static void EndChaos()
     {
-        if ((bool)player && (bool)player.chaosAOEZone)
+        if (player && player.chaosAOEZone)
         {
             player.chaosAOEZone.gameObject.SetActive(false);
         }
