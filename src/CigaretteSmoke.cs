@@ -45,7 +45,7 @@ public class CigaretteSmoke : MonoBehaviour
 		cigarette = ((thisEnemy != null) ? thisEnemy.GetComponentInChildren<Cigarette>() : null);
 		positionOffset = base.transform.localPosition;
 		followTransform = base.transform.parent;
-		if ((bool)followTransform)
+		if (followTransform)
 		{
 			ltw = followTransform.localToWorldMatrix;
 		}
@@ -59,7 +59,7 @@ public class CigaretteSmoke : MonoBehaviour
 		// Unparented so the smoke particles are not carried by the bone, while LateUpdate still
 		// copies its position.
 		base.transform.parent = null;
-		if ((bool)cigarette)
+		if (cigarette)
 		{
 			cigarette.SetGlow(0f);
 		}
@@ -90,7 +90,7 @@ public class CigaretteSmoke : MonoBehaviour
 		}
 		if (thisEnemy == null || thisEnemy.isDead || thisEnemy.inCombat)
 		{
-			if ((bool)cigarette)
+			if (cigarette)
 			{
 				cigarette.SetGlow(0f);
 			}
@@ -98,7 +98,7 @@ public class CigaretteSmoke : MonoBehaviour
 			Object.Destroy(base.gameObject, 5f);
 			base.enabled = false;
 		}
-		else if ((bool)cigarette && (bool)thisAnimator && timeSinceBasePose > 0.75f)
+		else if (cigarette && thisAnimator && timeSinceBasePose > 0.75f)
 		{
 			cigaretteGlow = Mathf.Clamp01(cigaretteGlow + Time.deltaTime * 2f);
 			cigarette.SetGlow(cigaretteGlow);
