@@ -19,7 +19,7 @@ public class CleanupZone : MonoBehaviour
         // PTTRPlayer is handled and the rest are ignored.
         if (playerAtCollider || otherNetPlayer || cameraAtCollider)
         {
-            if ((bool)playerAtCollider)
+            if (playerAtCollider)
             {
                 if (!GameManager.IsBeneath)
                 {
@@ -65,17 +65,17 @@ public class CleanupZone : MonoBehaviour
         Rigidbody attachedRigidbody = otherCollider.attachedRigidbody;
         // With a rigidbody the whole rigidbody object is destroyed, not just the collider's
         // object, so compound bodies go in one step.
-        if ((bool)attachedRigidbody && attachedRigidbody.gameObject.GetComponentInParent<PTTRPlayer>() == null && attachedRigidbody.gameObject.GetComponentInParent<PTTRCamera>() == null)
+        if (attachedRigidbody && attachedRigidbody.gameObject.GetComponentInParent<PTTRPlayer>() == null && attachedRigidbody.gameObject.GetComponentInParent<PTTRCamera>() == null)
         {
             bool isHeldWeapon = false;
             Weapon weapon = otherCollider.gameObject.GetComponentInParent<Weapon>();
             // Held weapons, static non-weapons and level editor primitives are kept so the zone
             // never deletes what a player carries or what the level is built from.
-            if ((bool)weapon && (weapon.isStaticNonWeapon || weapon.held))
+            if (weapon && (weapon.isStaticNonWeapon || weapon.held))
             {
                 isHeldWeapon = true;
             }
-            if (!isHeldWeapon && (bool)otherCollider.gameObject.GetComponentInParent<LevelEditorPrimitive>())
+            if (!isHeldWeapon && otherCollider.gameObject.GetComponentInParent<LevelEditorPrimitive>())
             {
                 isHeldWeapon = true;
             }
@@ -88,11 +88,11 @@ public class CleanupZone : MonoBehaviour
 
         bool specialCase = false;
         Weapon weapon2 = otherCollider.gameObject.GetComponentInParent<Weapon>();
-        if ((bool)weapon2 && (weapon2.isStaticNonWeapon || weapon2.held))
+        if (weapon2 && (weapon2.isStaticNonWeapon || weapon2.held))
         {
             specialCase = true;
         }
-        if (!specialCase && (bool)otherCollider.gameObject.GetComponentInParent<LevelEditorPrimitive>())
+        if (!specialCase && otherCollider.gameObject.GetComponentInParent<LevelEditorPrimitive>())
         {
             specialCase = true;
         }
@@ -116,7 +116,7 @@ public class CleanupZone : MonoBehaviour
         }
         // The list keeps an enemy from being killed again when several of its colliders enter;
         // entries are never removed.
-        if ((bool)enemy && !enemies.Contains(enemy))
+        if (enemy && !enemies.Contains(enemy))
         {
             enemy.Kill(enemy.RecentlyDamagedByPlayer());
             enemies.Add(enemy);
@@ -129,15 +129,15 @@ public class CleanupZone : MonoBehaviour
             {
                 bodypart = other.GetComponentInParent<Bodypart>();
             }
-            if ((bool)bodypart)
+            if (bodypart)
             {
                 // A severed part no longer kills its former owner but is still destroyed.
-                if ((bool)bodypart.enemy && !bodypart.severed && !enemies.Contains(bodypart.enemy))
+                if (bodypart.enemy && !bodypart.severed && !enemies.Contains(bodypart.enemy))
                 {
                     bodypart.enemy.Kill(bodypart.enemy.RecentlyDamagedByPlayer());
                     enemies.Add(bodypart.enemy);
                 }
-                if ((bool)bodypart && (bool)bodypart.gameObject)
+                if (bodypart && bodypart.gameObject)
                 {
                     Object.Destroy(bodypart.gameObject);
                 }
