@@ -159,11 +159,11 @@ public class ControlsHelp : MonoBehaviour
 			if (!ShowControlsHelp)
 			{
 				canvasGroup.alpha = 0f;
-				if ((bool)controlTextTM.enabled)
+				if (controlTextTM.enabled)
 				{
 					controlTextTM.enabled = false;
 				}
-				if ((bool)controlText2TM.enabled)
+				if (controlText2TM.enabled)
 				{
 					controlText2TM.enabled = false;
 				}
@@ -186,11 +186,11 @@ public class ControlsHelp : MonoBehaviour
 		else if (GameManager.IsBeneath)
 		{
 			canvasGroup.alpha = 0f;
-			if ((bool)controlTextTM.enabled)
+			if (controlTextTM.enabled)
 			{
 				controlTextTM.enabled = false;
 			}
-			if ((bool)controlText2TM.enabled)
+			if (controlText2TM.enabled)
 			{
 				controlText2TM.enabled = false;
 			}
@@ -299,16 +299,16 @@ public class ControlsHelp : MonoBehaviour
 			stringBuilder.Append(" - ");
 			stringBuilder.Append(LocalisationManager.Translate("THROW (HOLD TO CHARGE)").ToUpper());
 			// The trailing newline is only needed when the ability line below will follow.
-			if ((bool)CharacterManager.player && CharacterManager.player.numKicks < 2)
+			if (CharacterManager.player && CharacterManager.player.numKicks < 2)
 			{
 				stringBuilder.Append("\n");
 			}
 		}
-		else if ((bool)EntityManager.HighlightedButton || (bool)EntityManager.HighlightedWeapon)
+		else if (EntityManager.HighlightedButton || EntityManager.HighlightedWeapon)
 		{
 			stringBuilder.Append(InputSystem.GetInputNameOrSpriteName(3));
 			stringBuilder.Append(" - ");
-			if ((bool)EntityManager.HighlightedButton)
+			if (EntityManager.HighlightedButton)
 			{
 				stringBuilder.Append(LocalisationManager.Translate("PRESS BUTTON"));
 			}
@@ -316,12 +316,12 @@ public class ControlsHelp : MonoBehaviour
 			{
 				stringBuilder.Append(LocalisationManager.Translate("PICK UP WEAPON"));
 			}
-			if ((bool)CharacterManager.player && CharacterManager.player.numKicks < 2)
+			if (CharacterManager.player && CharacterManager.player.numKicks < 2)
 			{
 				stringBuilder.Append("\n");
 			}
 		}
-		if ((bool)CharacterManager.player && CharacterManager.player.numKicks < 2)
+		if (CharacterManager.player && CharacterManager.player.numKicks < 2)
 		{
 			stringBuilder.Append(InputSystem.GetInputNameOrSpriteName(6));
 			stringBuilder.Append(" - ");
@@ -350,7 +350,7 @@ public class ControlsHelp : MonoBehaviour
 		wasControllerFocused = InputSystem.ControllerFocused;
 		StringBuilder stringBuilder = new StringBuilder();
 		// From 2 kicks on, the ability line is listed here rather than in the first block.
-		if ((bool)CharacterManager.player && CharacterManager.player.numKicks >= 2)
+		if (CharacterManager.player && CharacterManager.player.numKicks >= 2)
 		{
 			stringBuilder.Append(InputSystem.GetInputNameOrSpriteName(6));
 			stringBuilder.Append(" - ");
