@@ -68,22 +68,22 @@ public class CreditsScene : MonoBehaviour
     /// </summary>
     private void OnDestroy()
     {
-        if ((bool)m1)
+        if (m1)
         {
             DestroyImmediate(m1);
             m1 = null;
         }
-        if ((bool)m2)
+        if (m2)
         {
             DestroyImmediate(m2);
             m2 = null;
         }
-        if ((bool)m3)
+        if (m3)
         {
             DestroyImmediate(m3);
             m3 = null;
         }
-        if ((bool)sky)
+        if (sky)
         {
             DestroyImmediate(sky);
             sky = null;
