@@ -49,7 +49,7 @@ public class CrosshairUI : MonoBehaviour
 		if (CameraManager.TopDownMode)
 		{
 			Transform mainPlayerTransform = EntityManager.MainPlayerTransform;
-			if ((bool)mainPlayerTransform)
+			if (mainPlayerTransform)
 			{
 				Vector3 playerForward = mainPlayerTransform.forward;
 				if (CameraManager.TopDownFlippedCam)
@@ -62,7 +62,7 @@ public class CrosshairUI : MonoBehaviour
 				{
 					thisTransform.localPosition = new Vector3(playerForward.x * topDownDistance * overheadDistancePercent, playerForward.z * topDownDistance * overheadDistancePercent);
 				}
-				if ((bool)EntityManager.MainPlayer && (bool)EntityManager.MainPlayer.CurrentWeapon() && EntityManager.MainPlayer.CurrentWeapon().IsGun())
+				if (EntityManager.MainPlayer && EntityManager.MainPlayer.CurrentWeapon() && EntityManager.MainPlayer.CurrentWeapon().IsGun())
 				{
 					if (CameraManager.TopDownFlippedCam)
 					{
@@ -80,7 +80,7 @@ public class CrosshairUI : MonoBehaviour
 				}
 			}
 		}
-		bool aimingGun = (bool)EntityManager.MainPlayer && (EntityManager.MainPlayer.sniping || (EntityManager.MainPlayer.HasWeapon() && EntityManager.MainPlayer.CurrentWeapon() is WeaponGun));
+		bool aimingGun = EntityManager.MainPlayer && (EntityManager.MainPlayer.sniping || (EntityManager.MainPlayer.HasWeapon() && EntityManager.MainPlayer.CurrentWeapon() is WeaponGun));
 		bool permanentCrosshair = InputSystem.PermanentCrosshair;
 		// The shown flag avoids setting enabled every frame; the crosshair stays visible with a
 		// gun, while sniping, or when it is set to be permanent.
