@@ -26,7 +26,7 @@ public class CustomTextureLoadUI : MonoBehaviour
 			this.buttons[j].GetComponent<FinalMenuStandardButton>().SetLabel(levelNames[j]);
 			buttonRect.SetParent(templateRect.parent);
 			Vector2 anchoredPosition = templateRect.anchoredPosition;
-			anchoredPosition.y += this.offsetY * (float)j;
+			anchoredPosition.y += this.offsetY * j;
 			buttonRect.anchoredPosition = anchoredPosition;
 			buttonRect.sizeDelta = templateRect.sizeDelta;
 			buttonRect.right = templateRect.right;
@@ -55,7 +55,7 @@ public class CustomTextureLoadUI : MonoBehaviour
 		Vector2 sizeDelta = this.scrollContent.GetComponent<RectTransform>().sizeDelta;
 		// The scroll height matches the 50-unit row spacing plus 20 units of padding; for example,
 		// 3 rows give 170.
-		sizeDelta.y = (float)levelNames.Count * 50f + 20f;
+		sizeDelta.y = levelNames.Count * 50f + 20f;
 		this.scrollContent.GetComponent<RectTransform>().sizeDelta = sizeDelta;
 	}
 
