@@ -22,7 +22,7 @@ public class DebugManager
 			return;
 		}
 		PlayerDebug playerDebug = Object.FindObjectOfType<PlayerDebug>();
-		if ((bool)playerDebug)
+		if (playerDebug)
 		{
 			Object.Destroy(playerDebug.gameObject);
 		}
