@@ -381,7 +381,7 @@ public class DebugMenu : MonoBehaviour
 		if (toggleMusic.isOn)
 		{
 			string musicText = PTTRMusicManager.CurrentParameters();
-			if ((bool)CharacterManager.player)
+			if (CharacterManager.player)
 			{
 				musicText = musicText + " : Player on Sound Surface: " + JALVIRIOSoundManager.SurfaceTypeUnderFoot(CharacterManager.player.GetFeetPosition());
 			}
