@@ -135,7 +135,7 @@ public class DecalMesh : MonoBehaviour
         Vector3 projectorBack = -Vector3.forward;
         // Example: the default 90 degrees gives about 1.571 radians, keeping every triangle whose
         // normal does not point away from the projector.
-        float maxAngleRadians = allowedNormalAngle * ((float)Mathf.PI / 180f);
+        float maxAngleRadians = allowedNormalAngle * (Mathf.PI / 180f);
         Mesh mesh = null;
         MeshFilter meshFilter = otherObject.GetComponent<MeshFilter>();
         if (meshFilter != null)
