@@ -39,14 +39,14 @@ public class DestroyOnHit : MonoBehaviour
 		// With a NaN position the object is destroyed at once, without sync, activation or sound.
 		if (base.transform == null || float.IsNaN(base.transform.position.x))
 		{
-			if ((bool)base.gameObject)
+			if (base.gameObject)
 			{
 				Object.Destroy(base.gameObject);
 			}
 			return;
 		}
 		// With trySync false the sync parent is not notified back.
-		if (trySync && (bool)syncParent)
+		if (trySync && syncParent)
 		{
 			syncParent.ChildDestroyed(this);
 		}
@@ -80,7 +80,7 @@ public class DestroyOnHit : MonoBehaviour
 			base.gameObject.layer = LayerMask.NameToLayer("Default");
 			base.transform.parent = null;
 			ImpactEffects impactEffects = GetComponent<ImpactEffects>();
-			if ((bool)impactEffects)
+			if (impactEffects)
 			{
 				impactEffects.enabled = true;
 			}
