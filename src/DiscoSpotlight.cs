@@ -119,9 +119,9 @@ public class DiscoSpotlight : MonoBehaviour
 
 	private void OnDisable()
 	{
-		if ((bool)bulbMaterial)
+		if (bulbMaterial)
 		{
-			if ((bool)bulbRenderer)
+			if (bulbRenderer)
 			{
 				bulbRenderer.sharedMaterial = originalBulbMaterial;
 			}
@@ -154,7 +154,7 @@ public class DiscoSpotlight : MonoBehaviour
 		spotlight.color = color;
 		// A LogicLight that is switched off blacks out the bulb and hides the flare while the beam
 		// colour keeps animating.
-		if ((UnityEngine.Object)logicLight != (UnityEngine.Object)null && !logicLight.isOn)
+		if (logicLight != null && !logicLight.isOn)
 		{
 			bulbMaterial.SetColor("_EmissionColor", blackColour);
 			lensFlare.enabled = false;
