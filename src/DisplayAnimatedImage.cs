@@ -69,7 +69,7 @@ public class DisplayAnimatedImage : MonoBehaviour
 		Renderer thisRenderer = GetComponent<Renderer>();
 		// Both renderers need exactly one material and noise textures must exist; otherwise the
 		// component removes itself.
-		if (whiteNoiseTextures != null && whiteNoiseTextures.Length != 0 && (bool)whiteNoiseRenderer && (bool)whiteNoiseRenderer.sharedMaterial && whiteNoiseRenderer.sharedMaterials.Length == 1 && (bool)thisRenderer && (bool)thisRenderer.sharedMaterial && thisRenderer.sharedMaterials.Length == 1)
+		if (whiteNoiseTextures != null && whiteNoiseTextures.Length != 0 && whiteNoiseRenderer && whiteNoiseRenderer.sharedMaterial && whiteNoiseRenderer.sharedMaterials.Length == 1 && thisRenderer && thisRenderer.sharedMaterial && thisRenderer.sharedMaterials.Length == 1)
 		{
 			materialInstance = new Material(thisRenderer.sharedMaterial);
 			materialInstance.mainTextureScale = AtlasTextureScale;
@@ -86,17 +86,17 @@ public class DisplayAnimatedImage : MonoBehaviour
 
 	private void OnDestroy()
 	{
-		if ((bool)materialInstance)
+		if (materialInstance)
 		{
 			UnityEngine.Object.DestroyImmediate(materialInstance);
 			materialInstance = null;
 		}
-		if ((bool)whiteNoiseMaterialInstance)
+		if (whiteNoiseMaterialInstance)
 		{
 			UnityEngine.Object.DestroyImmediate(whiteNoiseMaterialInstance);
 			whiteNoiseMaterialInstance = null;
 		}
-		if ((bool)projectionMaterialInstance)
+		if (projectionMaterialInstance)
 		{
 			UnityEngine.Object.DestroyImmediate(projectionMaterialInstance);
 			projectionMaterialInstance = null;
@@ -185,11 +185,11 @@ public class DisplayAnimatedImage : MonoBehaviour
 										yield return null;
 									}
 									int column = i % NumImagesX;
-									int row = Mathf.FloorToInt((float)(i / NumImagesX));
-									imageOffset.x = (float)column * TextureScaleXRecip;
+									int row = Mathf.FloorToInt(i / NumImagesX);
+									imageOffset.x = column * TextureScaleXRecip;
 									// Row 0 is the top of the sheet, so Y counts down from the
 									// top: frame 9 sits at offset (0.125, 0.75).
-									imageOffset.y = 1f - (float)row * TextureScaleYRecip - TextureScaleYRecip;
+									imageOffset.y = 1f - row * TextureScaleYRecip - TextureScaleYRecip;
 									materialInstance.mainTextureOffset = imageOffset;
 									// Leftover negative time is carried into the next frame so the
 									// clip keeps its overall pace.
