@@ -389,7 +389,7 @@ public class DisplayReplayTextures : MonoBehaviour
             // 0.5, so sliders map only onto frames that exist.
             float captureMultiplier = 1f;
             if (GifCapture.FramesCaptured < GifCapture.TotalCaptureFrames)
-                captureMultiplier = ((float)GifCapture.FramesCaptured / (float)GifCapture.TotalCaptureFrames);
+                captureMultiplier = (GifCapture.FramesCaptured / (float)GifCapture.TotalCaptureFrames);
             if (!GifEncode.CreatingGif && !uploadingGIF)
             {
                 // Keeps start at least 0.01 below end so the trimmed range never becomes empty or
@@ -446,7 +446,7 @@ public class DisplayReplayTextures : MonoBehaviour
     ////////////////////////////////////////////////////////
     private void HandleRatio()
     {
-        float ratio = ((float)Screen.width) / ((float)Screen.height);
+        float ratio = Screen.width / ((float)Screen.height);
         // The preview size is recomputed only when the aspect ratio changes, not every frame.
         if (ratio != currentRatio)
         {
@@ -471,7 +471,7 @@ public class DisplayReplayTextures : MonoBehaviour
                 {
                     // The frame delay comes from CaptureFPS, 1/20 = 0.05 s, which equals
                     // CaptureRate, so the GIF plays in real time.
-                    GifEncode.EncodeGIFStaged(Path.Combine(SaveManager.LocalGifDirectory(), "PTTRGif_" + TimeScaleManager.GetTimeString(true) + ".gif"), textures, textures[0].width, textures[0].height, 1f / (float)GifCapture.CaptureFPS, 0, GifCapture.GifEncodeQuality, GifCapture.GifEncodeNumColours);
+                    GifEncode.EncodeGIFStaged(Path.Combine(SaveManager.LocalGifDirectory(), "PTTRGif_" + TimeScaleManager.GetTimeString(true) + ".gif"), textures, textures[0].width, textures[0].height, 1f / GifCapture.CaptureFPS, 0, GifCapture.GifEncodeQuality, GifCapture.GifEncodeNumColours);
                     waitingForGifCreation = true;
                     if (!hasMadeGif)
                         gifMakerPanel.sizeDelta = new Vector2(gifMakerPanel.sizeDelta.x, gifMakerExtraHeight);
