@@ -15,7 +15,7 @@ public class DoorForceTrigger : MonoBehaviour
 		if (other.gameObject.layer == LayerManager.DoorLayer)
 		{
 			Rigidbody attachedRigidbody = other.attachedRigidbody;
-			if ((bool)attachedRigidbody)
+			if (attachedRigidbody)
 			{
 				Vector3 pushDirection = attachedRigidbody.worldCenterOfMass - base.transform.position;
 				pushDirection.Normalize();
@@ -29,7 +29,7 @@ public class DoorForceTrigger : MonoBehaviour
 		if (other.gameObject.layer == LayerManager.DoorLayer)
 		{
 			Rigidbody attachedRigidbody = other.attachedRigidbody;
-			if ((bool)attachedRigidbody)
+			if (attachedRigidbody)
 			{
 				Vector3 pushDirection = attachedRigidbody.worldCenterOfMass - base.transform.position;
 				pushDirection.Normalize();
