@@ -28,7 +28,7 @@ public class DrawSkeletonVE : MonoBehaviour {
         var heightTimesDepthRecip = 1f / voxelElement.heightTimesDepth;
 
         var depth = voxelElement.depth;
-        var depthRecip = 1f / (float)depth;
+        var depthRecip = 1f / depth;
 
         var xOffset = voxelElement.xOffset;
         var yOffset = voxelElement.yOffset;
