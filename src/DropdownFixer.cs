@@ -23,7 +23,7 @@ public class DropdownFixer : MonoBehaviour
 		Canvas[] componentsInChildren = dropdown.GetComponentsInChildren<Canvas>();
 		for (int i = 0; i < componentsInChildren.Length; i++)
 		{
-			if ((bool)componentsInChildren[i])
+			if (componentsInChildren[i])
 			{
 				Object.Destroy(componentsInChildren[i].gameObject);
 			}
@@ -35,7 +35,7 @@ public class DropdownFixer : MonoBehaviour
 		DropdownFixer[] componentsInChildren = parentTransform.GetComponentsInChildren<DropdownFixer>();
 		for (int i = 0; i < componentsInChildren.Length; i++)
 		{
-			if ((bool)componentsInChildren[i])
+			if (componentsInChildren[i])
 			{
 				componentsInChildren[i].Hide();
 			}
