@@ -77,8 +77,8 @@ public class DynamicOptimiser : MonoBehaviour
 				{
 					height = 1080;
 				}
-				int targetWidth = Mathf.CeilToInt((float)width * resolutionRatio);
-				int targetHeight = Mathf.CeilToInt((float)height * resolutionRatio);
+				int targetWidth = Mathf.CeilToInt(width * resolutionRatio);
+				int targetHeight = Mathf.CeilToInt(height * resolutionRatio);
 				if (targetWidth < Screen.width || targetHeight < Screen.height)
 				{
 					// Nothing changes when both target dimensions fall below 640x480.
@@ -172,7 +172,7 @@ public class DynamicOptimiser : MonoBehaviour
 		int height = 0;
 		GraphicsManager.GetNativeResolutionint(ref width, ref height);
 		// Aspect ratio as width over height, e.g. 1920x1080 gives about 1.778.
-		NativeRatioResolutions = GraphicsManager.GetResolutionsWithRatio((float)width * 1f / ((float)height * 1f));
+		NativeRatioResolutions = GraphicsManager.GetResolutionsWithRatio(width * 1f / (height * 1f));
 	}
 
 	private void Update()
@@ -208,7 +208,7 @@ public class DynamicOptimiser : MonoBehaviour
 							stageApplied = stages[OptimisationLevel].ApplyStage();
 							if (stageApplied)
 							{
-								Debug.Log((object)("DynamicOptimiser: Apply Stage " + OptimisationLevel));
+								Debug.Log("DynamicOptimiser: Apply Stage " + OptimisationLevel);
 								DebugInfo.ShowInfo("Graphics settings automatically lowered to increase performance\nDynamic Settings Optimisation can be disabled in the Graphics Options", 4.5f);
 							}
 							OptimisationLevel++;
