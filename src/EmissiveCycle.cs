@@ -33,9 +33,9 @@ public class EmissiveCycle : MonoBehaviour
 
 	private void OnDisable()
 	{
-		if ((bool)thisMaterial)
+		if (thisMaterial)
 		{
-			if ((bool)thisRenderer)
+			if (thisRenderer)
 			{
 				thisRenderer.sharedMaterial = originalMaterial;
 			}
