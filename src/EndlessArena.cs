@@ -294,7 +294,7 @@ public class EndlessArena : MonoBehaviour
 		timerColour = timerText.color;
 		nextRainChangeTime = -1f;
 		arenaEnvironment.goalRainAmount = rainTarget;
-		if ((bool)leaderboardUI && (bool)leaderboardUI.GetComponent<CanvasGroup>())
+		if (leaderboardUI && leaderboardUI.GetComponent<CanvasGroup>())
 		{
 			leaderboardUI.GetComponent<CanvasGroup>().interactable = false;
 			leaderboardUI.GetComponent<CanvasGroup>().blocksRaycasts = false;
@@ -669,7 +669,7 @@ public class EndlessArena : MonoBehaviour
 		}
 		WeaponInfo weaponInfo = ((beneathEnemyInfo.enemyWeaponI.Length != 0) ? beneathEnemyInfo.enemyWeaponI[UnityEngine.Random.Range(0, beneathEnemyInfo.enemyWeaponI.Length)] : null);
 		EnemySettings enemySettings = ((beneathEnemyInfo.enemySettings.Length != 0) ? beneathEnemyInfo.enemySettings[UnityEngine.Random.Range(0, beneathEnemyInfo.enemySettings.Length)] : null);
-		EnemyAppearance.EnumEnemyAppearance appearance = (EnemyAppearance.EnumEnemyAppearance)((beneathEnemyInfo.enemyAppearanceOptions.Length != 0) ? beneathEnemyInfo.enemyAppearanceOptions[UnityEngine.Random.Range(0, beneathEnemyInfo.enemyAppearanceOptions.Length)] : 0);
+		EnemyAppearance.EnumEnemyAppearance appearance = (beneathEnemyInfo.enemyAppearanceOptions.Length != 0) ? beneathEnemyInfo.enemyAppearanceOptions[UnityEngine.Random.Range(0, beneathEnemyInfo.enemyAppearanceOptions.Length)] : 0;
 		Enemy.AdditionalSpawnInfo additional = new Enemy.AdditionalSpawnInfo
 		{
 			nonCombatAnimation = 32767,
@@ -726,7 +726,7 @@ public class EndlessArena : MonoBehaviour
 		{
 			// Only unheld weapons with zero gold count toward the 20 free-weapon cap, so shop
 			// weapons and weapons that have been picked up are excluded.
-			if ((bool)weapon && !weapon.hasBeenHeld && weapon.gold == 0)
+			if (weapon && !weapon.hasBeenHeld && weapon.gold == 0)
 			{
 				freeWeaponCount++;
 			}
@@ -828,7 +828,7 @@ public class EndlessArena : MonoBehaviour
 		int colliderCount = colliders.Count;
 		for (int n = 0; n < colliderCount; n++)
 		{
-			if (colliders[n] == null || (bool)colliders[n].GetComponentInParent<Enemy>())
+			if (colliders[n] == null || colliders[n].GetComponentInParent<Enemy>())
 			{
 				continue;
 			}
@@ -868,7 +868,7 @@ public class EndlessArena : MonoBehaviour
 				colliders.RemoveAt(colliderIndex);
 				colliderIndex--;
 			}
-			else if ((bool)colliders[colliderIndex].GetComponentInParent<Enemy>())
+			else if (colliders[colliderIndex].GetComponentInParent<Enemy>())
 			{
 				colliders.RemoveAt(colliderIndex);
 				colliderIndex--;
@@ -948,8 +948,8 @@ public class EndlessArena : MonoBehaviour
 		// Splits seconds into h:mm:ss and leaves out hours when there are none; for example, 3725
 		// s gives "1:02:05" and 65 s gives "01:05".
 		int hours = Mathf.FloorToInt(GameManager.LevelTimeInCombat * SecondsToHours);
-		int minutes = Mathf.FloorToInt((GameManager.LevelTimeInCombat - (float)hours * HoursToSeconds) * (60f / 3600f));
-		int seconds = Mathf.FloorToInt(GameManager.LevelTimeInCombat - (float)hours * HoursToSeconds - (float)minutes * 60f);
+		int minutes = Mathf.FloorToInt((GameManager.LevelTimeInCombat - hours * HoursToSeconds) * (60f / 3600f));
+		int seconds = Mathf.FloorToInt(GameManager.LevelTimeInCombat - hours * HoursToSeconds - minutes * 60f);
 		timeString.Clear();
 		if (hours > 0)
 		{
@@ -973,14 +973,14 @@ public class EndlessArena : MonoBehaviour
 	private void OnDrawGizmos()
 	{
 		int segmentCount = 40;
-		float segmentAngle = 1f / (float)segmentCount * ((float)Math.PI * 2f);
+		float segmentAngle = 1f / segmentCount * ((float)Math.PI * 2f);
 		Gizmos.color = Color.yellow;
 		for (int i = 0; i < segmentCount; i++)
 		{
-			float startX = Mathf.Sin((float)i * segmentAngle) * spawnRadiusX;
-			float startZ = Mathf.Cos((float)i * segmentAngle) * spawnRadiusZ;
-			float endX = Mathf.Sin((float)(i + 1) * segmentAngle) * spawnRadiusX;
-			float endZ = Mathf.Cos((float)(i + 1) * segmentAngle) * spawnRadiusZ;
+			float startX = Mathf.Sin(i * segmentAngle) * spawnRadiusX;
+			float startZ = Mathf.Cos(i * segmentAngle) * spawnRadiusZ;
+			float endX = Mathf.Sin((i + 1) * segmentAngle) * spawnRadiusX;
+			float endZ = Mathf.Cos((i + 1) * segmentAngle) * spawnRadiusZ;
 			Gizmos.DrawLine(new Vector3(startX, 0.1f, startZ), new Vector3(endX, 0.1f, endZ));
 		}
 	}
@@ -1066,7 +1066,7 @@ public class EndlessArena : MonoBehaviour
 			int i = 0;
 			for (int count = crowdMembers.Count; i < count; i++)
 			{
-				if ((bool)crowdMembers[i])
+				if (crowdMembers[i])
 				{
 					UnityEngine.Object.Destroy(crowdMembers[i].gameObject);
 				}
