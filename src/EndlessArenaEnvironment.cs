@@ -103,15 +103,15 @@ public class EndlessArenaEnvironment : MonoBehaviour
 	/// </summary>
 	private void OnDestroy()
 	{
-		if ((bool)floorMaterial)
+		if (floorMaterial)
 		{
 			UnityEngine.Object.DestroyImmediate(floorMaterial);
 		}
-		if ((bool)cloth1Material)
+		if (cloth1Material)
 		{
 			UnityEngine.Object.DestroyImmediate(cloth1Material);
 		}
-		if ((bool)cloth2Material)
+		if (cloth2Material)
 		{
 			UnityEngine.Object.DestroyImmediate(cloth2Material);
 		}
