@@ -86,7 +86,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		}
 		float attackDamage = leftHandPunchWeapon.damageAmountForEnemies;
 		PlayAttackSound(lunge ? 2 : (hasWeapon ? 1 : 0), sync: true);
-		if (hasWeapon && (int)weapon.weaponHoldType != 0)
+		if (hasWeapon && weapon.weaponHoldType != 0)
 		{
 			attackDamage = weapon.damageAmountForEnemies;
 			if (!lunge)
@@ -211,7 +211,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		{
 			if (!IsDeadOrWillDie() && isAttacking && !IsKnockedDown)
 			{
-				float attackRange = target.GetTargetAttackDistance() + ((bool)weapon ? weapon.extraWeaponRangeForEnemies : 0f) + extraAttackRange + lungeAttackRange;
+				float attackRange = target.GetTargetAttackDistance() + (weapon ? weapon.extraWeaponRangeForEnemies : 0f) + extraAttackRange + lungeAttackRange;
 				byte checkMask = byte.MaxValue;
 				EnemyAttackPlayer(attackDamage, attackRange, target != null && !target.Equals(null) && target.IsAPlayer(), byte.MaxValue);
 				if (NetworkManager.IsMultiplayer && target != null && !target.Equals(null) && target.IsAPlayer())
@@ -255,7 +255,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 
 	public virtual bool EnemyAttackPlayer(float attackDamage, float attackRange, bool targetIsPlayer, byte checkMask = byte.MaxValue, WeaponBase forceWeapon = null)
 	{
-		if ((bool)EntityManager.MainPlayer && base.transform != null && targetIsPlayer)
+		if (EntityManager.MainPlayer && base.transform != null && targetIsPlayer)
 		{
 			if (forceWeapon == null)
 			{
@@ -278,7 +278,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		float damage = System.BitConverter.ToSingle(data, 0);
 		float attackRange = System.BitConverter.ToSingle(data, 4);
 		byte checkMask = data[8];
-		if ((bool)EntityManager.MainPlayer && base.transform != null)
+		if (EntityManager.MainPlayer && base.transform != null)
 		{
 			WeaponBase forceWeapon;
 			if (weapon != null)
@@ -301,7 +301,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 	{
 		if (!sync || NetworkManager.IsSinglePlayerOrHost)
 		{
-			if (hasAnimator && (bool)thisAnimator)
+			if (hasAnimator && thisAnimator)
 			{
 				thisAnimator.SetTrigger(animationHash);
 				if (sync && NetworkManager.IsMultiplayerAndHost)
@@ -643,11 +643,11 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 						weaponToPickUp = null;
 					}
 				}
-				else if ((bool)weaponToPickUp && timesHit < 3)
+				else if (weaponToPickUp && timesHit < 3)
 				{
 					weaponToPickUp.claimed = false;
 					weaponToPickUp = null;
-					nextCheckForWeaponTime = Time.time + (((int)emotionalState == 0) ? SearchForWeaponFrequency : SearchForWeaponFrequencyMad);
+					nextCheckForWeaponTime = Time.time + ((emotionalState == 0) ? SearchForWeaponFrequency : SearchForWeaponFrequencyMad);
 				}
 			}
 			if (ragdolledAtStart)
@@ -685,7 +685,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 					lastHitByPlayerFriendTime = lastHitTime;
 				}
 			}
-			if (hittingCharacter != null && (hittingCharacter.IsAPlayer() || !hasTarget || !target.IsAPlayer() || ((bool)enemy && enemy.LikesPlayerHost())) && (!enemy || faction != hittingCharacter.GetFaction()))
+			if (hittingCharacter != null && (hittingCharacter.IsAPlayer() || !hasTarget || !target.IsAPlayer() || (enemy && enemy.LikesPlayerHost())) && (!enemy || faction != hittingCharacter.GetFaction()))
 			{
 				bool needToPlayDetectionSound = hasTarget && !target.IsAPlayer();
 				bool hadPlayedDetectionSound = hasPlayedDetectionSound;
@@ -714,7 +714,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 				this.hitPoint = hitPoint;
 				hitForce = force;
 			}
-			if ((bool)enemy)
+			if (enemy)
 			{
 				amount *= enemyReceivedDamageMultiplier;
 			}
@@ -728,7 +728,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 			if (health > 0f)
 			{
 				PlayHurtSound(amount);
-				if ((int)emotionalState == 0 && health < MaxHealthBeforeAngry && UnityEngine.Random.value < Mathf.LerpUnclamped(AngerChangeAtZero, AngerChanceAtMax, health * MaxHealthBeforeAngryRecip))
+				if (emotionalState == 0 && health < MaxHealthBeforeAngry && UnityEngine.Random.value < Mathf.LerpUnclamped(AngerChangeAtZero, AngerChanceAtMax, health * MaxHealthBeforeAngryRecip))
 				{
 					emotionalState = EmotionalState.Angry;
 					speedMod = 1f;
