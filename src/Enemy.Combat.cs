@@ -227,14 +227,14 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 				{
 					// Clients take the hold style from synced state, while the host reads it from
 					// the idle animation component.
-					weapon.SetHandHold((NetworkManager.IsMultiplayerAndNotHost) ? clientDontUseNonCombatHold : ((bool)nonCombatAnimaton && nonCombatAnimaton.dontUseNonCombatHold), true, !leftHanded);
+					weapon.SetHandHold((NetworkManager.IsMultiplayerAndNotHost) ? clientDontUseNonCombatHold : (nonCombatAnimaton && nonCombatAnimaton.dontUseNonCombatHold), true, !leftHanded);
 					Transform handTransform = HandTransform;
 					weapon.SetHandHoldPosition(handTransform.position, handTransform.forward, handTransform.up);
 				}
 
 				if (shield)
 				{
-					shield.SetHandHold((NetworkManager.IsMultiplayerAndNotHost) ? clientDontUseNonCombatHold : ((bool)nonCombatAnimaton && nonCombatAnimaton.dontUseNonCombatHold), true, leftHanded);
+					shield.SetHandHold((NetworkManager.IsMultiplayerAndNotHost) ? clientDontUseNonCombatHold : (nonCombatAnimaton && nonCombatAnimaton.dontUseNonCombatHold), true, leftHanded);
 					Transform offHandTransform = OffHandTransform;
 					shield.SetHandHoldPosition(offHandTransform.position, offHandTransform.forward, offHandTransform.up);
 				}
@@ -664,7 +664,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 			{
 				DropWeapon();
 			}
-			else if (leftHanded != left && (bool)shield)
+			else if (leftHanded != left && shield)
 			{
 				DropShield();
 			}
@@ -703,7 +703,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 			{
 				// A weapon reference that is not in the scene is spawned from its type, owned by
 				// this enemy's TNet uid.
-				EntityManager.CreateWeapon(EntityManager.Instance.weaponReferences[(int)weapon.weaponTypeID], PrideTor.Vector3Zero, PrideTor.QuaternionIdentity, PrideTor.Vector3Zero, 0uL, tnObject.uid, 0u, 0, false, false, false, true, false, false, false, false, false, 0, 0);
+				EntityManager.CreateWeapon(EntityManager.Instance.weaponReferences[weapon.weaponTypeID], PrideTor.Vector3Zero, PrideTor.QuaternionIdentity, PrideTor.Vector3Zero, 0uL, tnObject.uid, 0u, 0, false, false, false, true, false, false, false, false, false, 0, 0);
 			}
 			else
 			{
@@ -712,7 +712,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		}
 		else
 		{
-			if ((bool)weaponToPickUp)
+			if (weaponToPickUp)
 			{
 				weaponToPickUp.claimed = false;
 			}
@@ -732,7 +732,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		}
 		else
 		{
-			if ((bool)weaponToPickUp)
+			if (weaponToPickUp)
 			{
 				weaponToPickUp.claimed = false;
 			}
@@ -749,7 +749,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		{
 			if (!weapon.existsInScene)
 			{
-				EntityManager.CreateWeapon(EntityManager.Instance.weaponReferences[(int)weapon.weaponTypeID], PrideTor.Vector3Zero, PrideTor.QuaternionIdentity, PrideTor.Vector3Zero, 0uL, tnObject.uid, 0u, 0, false, false, false, true, false, false, false, false, false, 0, 0);
+				EntityManager.CreateWeapon(EntityManager.Instance.weaponReferences[weapon.weaponTypeID], PrideTor.Vector3Zero, PrideTor.QuaternionIdentity, PrideTor.Vector3Zero, 0uL, tnObject.uid, 0u, 0, false, false, false, true, false, false, false, false, false, 0, 0);
 			}
 			else
 			{
@@ -758,7 +758,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		}
 		else
 		{
-			if ((bool)weaponToPickUp)
+			if (weaponToPickUp)
 			{
 				weaponToPickUp.claimed = false;
 			}
@@ -778,7 +778,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		}
 		else
 		{
-			if ((bool)weaponToPickUp)
+			if (weaponToPickUp)
 			{
 				weaponToPickUp.claimed = false;
 			}
@@ -826,7 +826,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		weaponPickingUp.PickUp(this, holdTransform, null, true, false);
 		// Any earlier claim is released before the new item is claimed, so an item is never left
 		// marked as claimed with nobody going for it.
-		if ((bool)weaponToPickUp)
+		if (weaponToPickUp)
 		{
 			weaponToPickUp.claimed = false;
 		}
@@ -846,14 +846,14 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		{
 			weaponPickingUp.SetHandHold((bool)nonCombatAnimaton && nonCombatAnimaton.dontUseNonCombatHold, true, weaponPickingUp.isShield ? leftHanded : (!leftHanded));
 		}
-		if ((bool)holdTransform)
+		if (holdTransform)
 		{
 			weaponPickingUp.SetHandHoldPosition(holdTransform.position, holdTransform.forward, holdTransform.up);
 		}
 		if (!weaponPickingUp.isShield)
 		{
 			StartCoroutine(IgnoreCollisionWithWeapon());
-			if (hasAnimator && (bool)thisAnimator)
+			if (hasAnimator && thisAnimator)
 			{
 				thisAnimator.SetBool(AnimatorParamTwoHandedWeaponThin, weaponPickingUp.weaponHoldType == Weapon.WeaponHoldType.TwoHandedThin);
 				thisAnimator.SetBool(AnimatorParamTwoHandedWeaponThick, weaponPickingUp.weaponHoldType == Weapon.WeaponHoldType.TwoHandedThick);
@@ -874,7 +874,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 				SetAnimatorLayerWeight(2, 0f);
 			}
 		}
-		if ((bool)navMeshAgent)
+		if (navMeshAgent)
 		{
 			SetSpeed(speedMod);
 		}
@@ -899,7 +899,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		else
 		{
 			GameObject weaponObject = EntityManager.GetGameObjectFromTNetID(weaponId);
-			if (weaponObject != null && (bool)weaponObject.GetComponent<Weapon>())
+			if (weaponObject != null && weaponObject.GetComponent<Weapon>())
 			{
 				PickUpWeapon(weaponObject.GetComponent<Weapon>(), true);
 			}
@@ -932,7 +932,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		yield return new WaitForFixedUpdate();
 
 		Transform handTransform = HandTransform;
-		if ((bool)weapon)
+		if (weapon)
 		{
 			if (weapon && handTransform)
 			{
@@ -962,7 +962,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		}
 
 		yield return null;
-		if ((bool)weapon && (bool)handTransform)
+		if (weapon && handTransform)
 		{
 			weapon.SetHandHoldPosition(handTransform.position, handTransform.forward, handTransform.up);
 		}
@@ -974,9 +974,9 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		yield return new WaitForFixedUpdate();
 
 		Transform offHandTransform = OffHandTransform;
-		if ((bool)shield)
+		if (shield)
 		{
-			if ((bool)shield && (bool)offHandTransform)
+			if (shield && offHandTransform)
 			{
 				shield.SetHandHoldPosition(offHandTransform.position, offHandTransform.forward, offHandTransform.up);
 			}
@@ -1002,7 +1002,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		}
 
 		yield return null;
-		if ((bool)shield && (bool)offHandTransform)
+		if (shield && offHandTransform)
 		{
 			shield.SetHandHoldPosition(offHandTransform.position, offHandTransform.forward, offHandTransform.up);
 		}
