@@ -657,7 +657,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
     {
         if (NetworkManager.IsMultiplayerAndNotHost)
         {
-            CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Host, null, enemyIndex, (int)PTTRNet.RFCEP_RELIABLE_SetChaos, CharacterManager.EmptyByteArray);
+            CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Host, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_SetChaos, CharacterManager.EmptyByteArray);
             return;
         }
 
@@ -686,7 +686,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
         isGuardingPlayer = true;
         guardingPlayer = player;
         if (NetworkManager.IsMultiplayerAndHost)
-            CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, (int)PTTRNet.RFCEP_RELIABLE_SetGuardingPlayer, System.BitConverter.GetBytes(player.GetPlayerID()));
+            CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_SetGuardingPlayer, System.BitConverter.GetBytes(player.GetPlayerID()));
     }
     public void SyncGuardPlayer(byte[] data)
     {
@@ -803,9 +803,9 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
             // Enemies are sent by network ID and players by player ID, both packed as bytes. A
             // null target sends nothing.
             if (!target.IsAPlayer())
-                CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, (int)PTTRNet.RFCEP_RELIABLE_EnemySetTarget, System.BitConverter.GetBytes(target.GetNetworkID()));
+                CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemySetTarget, System.BitConverter.GetBytes(target.GetNetworkID()));
             else
-                CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, (int)PTTRNet.RFCEP_RELIABLE_EnemySetTarget, System.BitConverter.GetBytes(target.GetPlayerID()));
+                CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemySetTarget, System.BitConverter.GetBytes(target.GetPlayerID()));
         }
     }
 
@@ -833,7 +833,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
             // Every write on the host tells clients to recalculate state, even when the value is
             // unchanged.
             if (NetworkManager.IsMultiplayerAndHost)
-                CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, (int)PTTRNet.RFCEP_RELIABLE_SetLastAttackTime, CharacterManager.EmptyByteArray);
+                CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_SetLastAttackTime, CharacterManager.EmptyByteArray);
         }
     }
     protected bool waitingForAttackDamage;
