@@ -163,7 +163,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
             // toward the interpolated hips position.
             if (hasRagdoll && IsKnockedDown && from.hasRagdollData && to.hasRagdollData && (from.hasBasicRagdollData || to.hasBasicRagdollData)) {
                 Rigidbody rigidbody = ragdoll.ragdollRigidbodies[ragdoll.ragdollRigidbodiesToSync[0]];
-                if ((bool)rigidbody && hipsTransform != null) {
+                if (rigidbody && hipsTransform != null) {
                     Vector3 fromRagdollPosition = from.ragdollPosition;
                     // The sender adds 1000 to the hips height before packing. This subtracts it
                     // back out.
@@ -256,7 +256,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
 
     [ContextMenu("Do Snap Down")]
     public void DoNavSnapDown() {
-        if ((bool)navMeshAgentTransform) {
+        if (navMeshAgentTransform) {
             Vector3 position = navMeshAgentTransform.localPosition;
             // The ray starts above the agent, so ground slightly above its current height is still
             // found.
@@ -270,7 +270,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
                 previousPosition.x = position.x;
                 previousPosition.y = position.y;
                 previousPosition.z = position.z;
-                if ((bool)rvoController) {
+                if (rvoController) {
                     rvoController.Teleport(position);
                 }
             }
@@ -280,10 +280,10 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
     public virtual void DoLateUpdatePreCombat() {
         // While the non-combat animation runs, it owns the pose and the weapon placement. The
         // navigation agent is not followed.
-        if ((bool)nonCombatAnimaton && nonCombatAnimaton.hasStarted) {
+        if (nonCombatAnimaton && nonCombatAnimaton.hasStarted) {
             forceBlinkFace = nonCombatAnimaton.forceBlinkFace;
             nonCombatAnimaton.UpdateAnimation(thisAnimator);
-            if ((bool)nonCombatStaticWeapon && (bool)weapon) {
+            if (nonCombatStaticWeapon && weapon) {
                 if (nonCombatAnimaton.showStaticWeapon) {
                     weapon.transform.position = nonCombatStaticWeapon.transform.position;
                     weapon.transform.rotation = nonCombatStaticWeapon.transform.rotation;
@@ -344,11 +344,11 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
             }
             // Turning follows the agent only while moving, picking up, heading for a pickup, or
             // with no target. A stopped enemy holding a target keeps its facing.
-            if (!stopped || pickingUpWeapon || (bool)weaponToPickUp || !hasTarget) {
-                bool facingPickup = !pickingUpWeapon && (bool)weaponToPickUp;
+            if (!stopped || pickingUpWeapon || weaponToPickUp || !hasTarget) {
+                bool facingPickup = !pickingUpWeapon && weaponToPickUp;
                 // A pickup the enemy cannot take (a second weapon or a second shield) does not
                 // turn it.
-                if (facingPickup && (((bool)weapon && !weaponToPickUp.isShield) || (hasShield && weaponToPickUp.isShield))) {
+                if (facingPickup && ((weapon && !weaponToPickUp.isShield) || (hasShield && weaponToPickUp.isShield))) {
                     facingPickup = false;
                 }
                 if (facingPickup) {
@@ -493,7 +493,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
         }
         // A field keeps being resent until every client has acknowledged the packet index in which
         // it changed. A single lost packet therefore cannot leave a client stale.
-        if (netUpdateIndexVelocityChanged > CharacterManager.EnemyUpdatePacketIndexClientsAllHave[(int)CharacterManager.EnemyUpdatePacketGroupCurrent]) {
+        if (netUpdateIndexVelocityChanged > CharacterManager.EnemyUpdatePacketIndexClientsAllHave[CharacterManager.EnemyUpdatePacketGroupCurrent]) {
             sendVelocity = true;
         }
         PTTRNet.CheckCompressPosition(position, sendVelocity, out var z, out var x, out var y, out var w);
@@ -512,10 +512,10 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
             netUpdateLastRotationY = rotationY;
             netTimeLastSentRotation = Time.realtimeSinceStartup;
         }
-        if (netUpdateIndexPositionChanged > CharacterManager.EnemyUpdatePacketIndexClientsAllHave[(int)CharacterManager.EnemyUpdatePacketGroupCurrent]) {
+        if (netUpdateIndexPositionChanged > CharacterManager.EnemyUpdatePacketIndexClientsAllHave[CharacterManager.EnemyUpdatePacketGroupCurrent]) {
             sendPosition = true;
         }
-        if (netUpdateIndexRotationChanged > CharacterManager.EnemyUpdatePacketIndexClientsAllHave[(int)CharacterManager.EnemyUpdatePacketGroupCurrent]) {
+        if (netUpdateIndexRotationChanged > CharacterManager.EnemyUpdatePacketIndexClientsAllHave[CharacterManager.EnemyUpdatePacketGroupCurrent]) {
             sendRotation = true;
         }
         // Position with speed alone is 13, the same as position with yaw. The receiver uses the
@@ -574,7 +574,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
             netUpdateIndexPositionChanged = CharacterManager.EnemyUpdatePacketIndex;
             netUpdateIndexVelocityChanged = CharacterManager.EnemyUpdatePacketIndex;
         }
-        if (netUpdateIndexVelocityChanged > CharacterManager.EnemyUpdatePacketIndexClientsAllHave[(int)CharacterManager.EnemyUpdatePacketGroupCurrent]) {
+        if (netUpdateIndexVelocityChanged > CharacterManager.EnemyUpdatePacketIndexClientsAllHave[CharacterManager.EnemyUpdatePacketGroupCurrent]) {
             sendVelocity = true;
         }
         PTTRNet.CheckCompressPosition(position, sendVelocity, out var z, out var x, out var y, out var w);
@@ -598,10 +598,10 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
             netUpdateLastRotationZ = halfEulerZ;
             netTimeLastSentRotation = Time.realtimeSinceStartup;
         }
-        if (netUpdateIndexPositionChanged > CharacterManager.EnemyUpdatePacketIndexClientsAllHave[(int)CharacterManager.EnemyUpdatePacketGroupCurrent]) {
+        if (netUpdateIndexPositionChanged > CharacterManager.EnemyUpdatePacketIndexClientsAllHave[CharacterManager.EnemyUpdatePacketGroupCurrent]) {
             sendPosition = true;
         }
-        if (netUpdateIndexRotationChanged > CharacterManager.EnemyUpdatePacketIndexClientsAllHave[(int)CharacterManager.EnemyUpdatePacketGroupCurrent]) {
+        if (netUpdateIndexRotationChanged > CharacterManager.EnemyUpdatePacketIndexClientsAllHave[CharacterManager.EnemyUpdatePacketGroupCurrent]) {
             sendRotation = true;
         }
         if (sendPosition || sendRotation || sendVelocity) {
@@ -678,10 +678,10 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
             netUpdateLastHipsY = hipsY;
             netUpdateLastHipsZ = hipsZ;
         }
-        if (netUpdateIndexPositionChanged > CharacterManager.EnemyUpdatePacketIndexClientsAllHave[(int)CharacterManager.EnemyUpdatePacketGroupCurrent]) {
+        if (netUpdateIndexPositionChanged > CharacterManager.EnemyUpdatePacketIndexClientsAllHave[CharacterManager.EnemyUpdatePacketGroupCurrent]) {
             sendPosition = true;
         }
-        if (netUpdateIndexHipsChanged > CharacterManager.EnemyUpdatePacketIndexClientsAllHave[(int)CharacterManager.EnemyUpdatePacketGroupCurrent]) {
+        if (netUpdateIndexHipsChanged > CharacterManager.EnemyUpdatePacketIndexClientsAllHave[CharacterManager.EnemyUpdatePacketGroupCurrent]) {
             sendHips = true;
         }
         if (sendPosition || sendRotation || sendHips) {
