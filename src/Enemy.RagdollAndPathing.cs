@@ -1150,5 +1150,5 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
     
     private float lastDetectionSoundTime = -10f;
     
-    private byte[] attackSoundBytes = new byte[2] { (byte)1, (byte)0 };
+    private byte[] attackSoundBytes = new byte[2] { 1, 0 };
 }
