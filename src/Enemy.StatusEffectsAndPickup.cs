@@ -66,7 +66,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
         // Packets of zero or one byte are dropped, because both branches read two bytes.
         if (dataLength <= 1)
             return;
-        if (data[0] == (byte)0)
+        if (data[0] == 0)
         {
             // The same byte that selects the hurt-sound branch is read back as the low half of the
             // volume, so the volume sits in bytes 0-1 and its low byte is always 0 on this path.
@@ -75,10 +75,10 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
         }
         else
         {
-            if (data[0] != (byte)1)
+            if (data[0] != 1)
                 return;
             // data[1] is passed as the attack sound index, so only values 0-255 can be carried.
-            this.PlayAttackSound((int)data[1], false);
+            this.PlayAttackSound(data[1], false);
         }
     }
 
@@ -90,7 +90,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
         int length = this.voxelElements.Length;
         for (int index = 0; index < length; ++index)
         {
-            if ((bool)(UnityEngine.Object)this.voxelElements[index] && (bool)(UnityEngine.Object)this.voxelElements[index].bodyPart && !this.voxelElements[index].bodyPart.severed)
+            if (this.voxelElements[index] && this.voxelElements[index].bodyPart && !this.voxelElements[index].bodyPart.severed)
                 this.voxelElements[index].Shock(shockTime, false);
         }
     }
@@ -104,7 +104,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
         {
             // Only shocks still running are zeroed, so shockTime never goes negative because of
             // this.
-            if ((bool)(UnityEngine.Object)this.voxelElements[index] && (bool)(UnityEngine.Object)this.voxelElements[index].bodyPart && !this.voxelElements[index].bodyPart.severed && (double)this.voxelElements[index].shockTime > 0.0)
+            if (this.voxelElements[index] && this.voxelElements[index].bodyPart && !this.voxelElements[index].bodyPart.severed && this.voxelElements[index].shockTime > 0.0)
                 this.voxelElements[index].shockTime = 0.0f;
         }
     }
@@ -147,7 +147,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
         while (numSpearPositions < numSpears)
         {
             VoxelElement voxelElement = this.voxelElements[UnityEngine.Random.Range(0, length)];
-            if ((bool)(UnityEngine.Object)voxelElement && (bool)(UnityEngine.Object)voxelElement.bodyPart && voxelElement.bodyPart.canEntangle && !voxelElement.bodyPart.severed)
+            if (voxelElement && voxelElement.bodyPart && voxelElement.bodyPart.canEntangle && !voxelElement.bodyPart.severed)
             {
                 if (this.hasRagdoll)
                     voxelElement.Stick();
@@ -192,7 +192,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
         // already exist, so this relies on Entangle having run first.
         for (int spearIndex = 0; spearIndex < 5; ++spearIndex)
         {
-            if ((UnityEngine.Object)this.entangleSpears[spearIndex] != (UnityEngine.Object)null)
+            if (this.entangleSpears[spearIndex] != null)
             {
                 if (!playedEndSound)
                 {
@@ -206,7 +206,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
         for (int elementIndex = 0; elementIndex < length; ++elementIndex)
         {
             VoxelElement voxelElement = this.voxelElements[elementIndex];
-            if ((bool)(UnityEngine.Object)voxelElement)
+            if (voxelElement)
                 voxelElement.UnStick();
         }
         // A dead enemy is unstuck, but nothing is restored for it: the animator speed, attack
@@ -226,12 +226,12 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
         this.thisAnimatorSpeed = 1f;
         this.thisAnimator.speed = this.thisAnimatorSpeed;
         this.knockedDownTime = 0.0f;
-        if ((bool)(UnityEngine.Object)this.rvoController)
+        if (this.rvoController)
             this.rvoController.enabled = true;
-        if ((bool)(UnityEngine.Object)this.navMeshAgent)
+        if (this.navMeshAgent)
             this.navMeshAgent.enabled = true;
         this.navAgentActivated = true;
-        if (!(bool)(UnityEngine.Object)this.navMeshAgent)
+        if (!this.navMeshAgent)
             return;
         // The path is rebuilt from the agent's current position so movement resumes from where the
         // enemy was held.
@@ -244,9 +244,9 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
         // wins when both are usable.
         if (NetworkManager.IsMultiplayerAndHost)
         {
-            if (this.useProximitySphere && (bool)(UnityEngine.Object)this.proximitySphere)
+            if (this.useProximitySphere && this.proximitySphere)
                 this.proximitySphere.PlayerEnteredTrigger(playerID);
-            else if (this.useVisionCone && (bool)(UnityEngine.Object)this.visionCone)
+            else if (this.useVisionCone && this.visionCone)
                 this.visionCone.PlayerEnteredTrigger(playerID);
         }
         // Outside UGC the detector object is destroyed after the first trigger, and only the
@@ -254,20 +254,20 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
         // turned on again.
         if (!GameManager.IsUGC)
         {
-            if ((bool)(UnityEngine.Object)this.proximitySphere)
+            if (this.proximitySphere)
             {
-                UnityEngine.Object.Destroy((UnityEngine.Object)this.proximitySphere.gameObject);
+                UnityEngine.Object.Destroy(this.proximitySphere.gameObject);
                 return;
             }
-            if (!(bool)(UnityEngine.Object)this.visionCone)
+            if (!this.visionCone)
                 return;
-            UnityEngine.Object.Destroy((UnityEngine.Object)this.visionCone.gameObject);
+            UnityEngine.Object.Destroy(this.visionCone.gameObject);
         }
         else
         {
-            if ((bool)(UnityEngine.Object)this.proximitySphere)
+            if (this.proximitySphere)
                 this.proximitySphere.enabled = false;
-            if (!(bool)(UnityEngine.Object)this.visionCone)
+            if (!this.visionCone)
                 return;
             this.visionCone.enabled = false;
         }
@@ -297,7 +297,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
         // allowLungeNextAttack was last set to.
         if (this.emotionalState != Enemy.EmotionalState.Normal)
             return;
-        this.allowLungeNextAttack = (double)UnityEngine.Random.value < (double)this.lungeNonAngryChance;
+        this.allowLungeNextAttack = (double)UnityEngine.Random.value < this.lungeNonAngryChance;
     }
 
     protected float ExtraWeaponRange()
@@ -344,10 +344,10 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
         this.dirToTarget.z *= inverseLength;
         Vector3 forward = this.transform.forward;
         // A dot product of 0.85 is about 32 degrees either side of forward.
-        if ((double)this.dirToTarget.x * (double)forward.x + (double)this.dirToTarget.z * (double)forward.z < 0.85000002384185791)
+        if (this.dirToTarget.x * (double)forward.x + this.dirToTarget.z * (double)forward.z < 0.85000002384185791)
         {
-            if ((double)this.dirToTarget.x != 0.0 || (double)this.dirToTarget.z != 0.0)
-                this.transform.localRotation = Quaternion.RotateTowards(this.transform.localRotation, Quaternion.LookRotation(this.dirToTarget, PrideTor.Vector3Up), (float)((double)Time.deltaTime * (double)this.navMeshAgent.rotationSpeed * (double)this.stationaryRotationSpeedMultiplier * 1.0 * (double)this.stunnedSpeed));
+            if (this.dirToTarget.x != 0.0 || this.dirToTarget.z != 0.0)
+                this.transform.localRotation = Quaternion.RotateTowards(this.transform.localRotation, Quaternion.LookRotation(this.dirToTarget, PrideTor.Vector3Up), (float)((double)Time.deltaTime * this.navMeshAgent.rotationSpeed * this.stationaryRotationSpeedMultiplier * 1.0 * this.stunnedSpeed));
         }
         else
             this.facingWeapon = true;
@@ -356,7 +356,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 
     protected IEnumerator PickUpWeapon()
     {
-        if (!((UnityEngine.Object)this.weaponToPickUp == (UnityEngine.Object)null) && this.weaponToPickUp.characterHolding == null)
+        if (!(this.weaponToPickUp == null) && this.weaponToPickUp.characterHolding == null)
         {
             this.pickingUpWeapon = true;
             this.facingWeapon = false;
@@ -370,33 +370,33 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
             if ((double)Mathf.Abs(handHeightDifference) < 0.33000001311302185)
             {
                 Debug.DrawLine(localPosition, handHoldPosition, UnityEngine.Color.yellow, 1f);
-                if (this.hasAnimator && (bool)(UnityEngine.Object)this.thisAnimator)
+                if (this.hasAnimator && this.thisAnimator)
                     this.thisAnimator.SetTrigger(Enemy.AnimationPickUpMedium);
                 if (NetworkManager.IsMultiplayerAndHost)
-                    CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyPickupAnimation, new byte[1] { (byte)1 });
-                yield return (object)new WaitForSeconds(0.5f);
+                    CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyPickupAnimation, new byte[1] { 1 });
+                yield return new WaitForSeconds(0.5f);
             }
             else if ((double)handHeightDifference < 0.0)
             {
                 Debug.DrawLine(localPosition, handHoldPosition, UnityEngine.Color.cyan, 1f);
-                if (this.hasAnimator && (bool)(UnityEngine.Object)this.thisAnimator)
+                if (this.hasAnimator && this.thisAnimator)
                     this.thisAnimator.SetTrigger(Enemy.AnimationPickUpLow);
                 if (NetworkManager.IsMultiplayerAndHost)
                     CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyPickupAnimation, new byte[1]);
-                yield return (object)new WaitForSeconds(0.7f);
+                yield return new WaitForSeconds(0.7f);
             }
             else
             {
                 Debug.DrawLine(localPosition, handHoldPosition, UnityEngine.Color.magenta, 1f);
-                if (this.hasAnimator && (bool)(UnityEngine.Object)this.thisAnimator)
+                if (this.hasAnimator && this.thisAnimator)
                     this.thisAnimator.SetTrigger(Enemy.AnimationPickUpHigh);
                 if (NetworkManager.IsMultiplayerAndHost)
-                    CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyPickupAnimation, new byte[1] { (byte)2 });
-                yield return (object)new WaitForSeconds(0.7f);
+                    CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyPickupAnimation, new byte[1] { 2 });
+                yield return new WaitForSeconds(0.7f);
             }
             // The weapon may have been destroyed or taken during the wait, so it is checked again
             // before it is attached.
-            if ((UnityEngine.Object)this.weaponToPickUp == (UnityEngine.Object)null || this.weaponToPickUp.characterHolding != null)
+            if (this.weaponToPickUp == null || this.weaponToPickUp.characterHolding != null)
             {
                 this.pickingUpWeapon = false;
             }
@@ -438,7 +438,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
         Collider[] all = Physics.OverlapSphere(localPosition, 5f, LayerManager.UnusedWeaponsAndUnusedWeaponsCollidableMask, QueryTriggerInteraction.Ignore);
         int length = all.Length;
         int numFoundWeapons = 0;
-        this.weaponToPickUp = (Weapon)null;
+        this.weaponToPickUp = null;
         float bestScore = 10000f;
         for (int colliderIndex = 0; colliderIndex < length; ++colliderIndex)
         {
@@ -455,14 +455,14 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
             }
             // One-handed weapons, usable by either hand, are always allowed; other weapons need both arms
             // intact and a right arm that can hold a weapon.
-            if ((bool)(UnityEngine.Object)weapon && weapon.canBePickedUpByEnemies && !weapon.claimed && (weapon.weaponHoldType == Weapon.WeaponHoldType.OneHanded || this.leftArmInTact && this.rightArmInTact && this.rightArmCanHoldWeapon))
+            if (weapon && weapon.canBePickedUpByEnemies && !weapon.claimed && (weapon.weaponHoldType == Weapon.WeaponHoldType.OneHanded || this.leftArmInTact && this.rightArmInTact && this.rightArmCanHoldWeapon))
             {
                 bool alreadyScored = false;
                 for (int foundIndex = 0; foundIndex < numFoundWeapons; ++foundIndex)
                 {
                     // A weapon with several colliders is returned once per collider, so this list
                     // makes sure each weapon is scored only once.
-                    if ((UnityEngine.Object)Enemy.foundWeapons[foundIndex] == (UnityEngine.Object)weapon)
+                    if (Enemy.foundWeapons[foundIndex] == weapon)
                     {
                         alreadyScored = true;
                         break;
@@ -498,8 +498,8 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
         }
         // The scratch list is cleared so it does not keep references to the weapons.
         for (int foundIndex = 0; foundIndex < numFoundWeapons; ++foundIndex)
-            Enemy.foundWeapons[foundIndex] = (Weapon)null;
-        if ((UnityEngine.Object)this.weaponToPickUp == (UnityEngine.Object)null)
+            Enemy.foundWeapons[foundIndex] = null;
+        if (this.weaponToPickUp == null)
             return;
         this.facingWeapon = false;
         this.stopTryingToPickUpWeaponTime = Time.time + 5f;
@@ -522,10 +522,10 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 
     public virtual void Explode(float forceMin, float forceMax, Vector3 explosionCenter, bool keepSkeleton = false, bool keepBrain = false, float sizeModifier = 1f, float keepAmount = 0.0f)
     {
-        if ((bool)(UnityEngine.Object)this.hips && this.canExplode)
+        if (this.hips && this.canExplode)
         {
             VoxelElement voxelElement;
-            if (VoxelElement.GetVoxelElementFromGameObject(this.hips, out voxelElement) && (bool)(UnityEngine.Object)voxelElement.bodyPart)
+            if (VoxelElement.GetVoxelElementFromGameObject(this.hips, out voxelElement) && voxelElement.bodyPart)
                 voxelElement.ExplodeTreeIntoChunks(forceMin, forceMax, explosionCenter, keepSkeleton, keepBrain, sizeModifier, keepAmount);
             // Only a full explosion with keepSkeleton hides the non-voxel renderers. Renderers
             // that have children are disabled rather than destroyed, so their children stay.
@@ -534,11 +534,11 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
                 int length = this.bodyNonVoxelRenderers.Length;
                 for (int index = 0; index < length; ++index)
                 {
-                    if ((bool)(UnityEngine.Object)this.bodyNonVoxelRenderers[index])
+                    if (this.bodyNonVoxelRenderers[index])
                     {
                         this.bodyNonVoxelRenderers[index].enabled = false;
                         if (this.bodyNonVoxelRenderers[index].transform.childCount == 0)
-                            UnityEngine.Object.Destroy((UnityEngine.Object)this.bodyNonVoxelRenderers[index].gameObject);
+                            UnityEngine.Object.Destroy(this.bodyNonVoxelRenderers[index].gameObject);
                     }
                 }
                 this.bodyNonVoxelRenderers = new Renderer[0];
@@ -550,10 +550,10 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
                 this.HeadExploded();
                 if (!this.IsDeadOrWillDie())
                     this.Kill();
-                if ((bool)(UnityEngine.Object)this.vemc)
+                if (this.vemc)
                 {
-                    UnityEngine.Object.Destroy((UnityEngine.Object)this.vemc);
-                    this.vemc = (VoxelElementMeshCombined)null;
+                    UnityEngine.Object.Destroy(this.vemc);
+                    this.vemc = null;
                 }
             }
         }
@@ -602,7 +602,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
             return;
         // In the arena, an enemy immune to fire burns for a tenth of the usual time and only on
         // large-fire parts.
-        bool fireImmuneInArena = GameManager.IsArena && (double)this.fireDamageReceivedMultiplier == 0.0;
+        bool fireImmuneInArena = GameManager.IsArena && this.fireDamageReceivedMultiplier == 0.0;
         this.fireTimeRemaining = fireImmuneInArena ? UnityEngine.Random.Range(this.onFireTimeMin * 0.1f, this.onFireTimeMax * 0.1f) : UnityEngine.Random.Range(this.onFireTimeMin, this.onFireTimeMax);
         // Re-igniting a burning enemy only refreshes its remaining time; the effects and sounds
         // are not spawned again.
@@ -622,10 +622,10 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
         GameObject fireSmall = EntityManager.Instance.bodypartFireSmall;
         GameObject fireTiny = EntityManager.Instance.bodypartFireTiny;
         Transform bestPositionTransform = this.GetBestPositionTransform();
-        if ((bool)(UnityEngine.Object)bestPositionTransform)
+        if (bestPositionTransform)
         {
-            JALVIRIOSoundManager.PlayOneShotSimple(Enemy.enemyFireStartSoundObject, bestPositionTransform.position, bestPositionTransform, false, (string[])null, (float[])null, false, false, (float[])null);
-            this.fireLoopSound = JALVIRIOSoundManager.PlayOneShot(Enemy.enemyFireSoundObject, bestPositionTransform.position, bestPositionTransform, 1f, 1f, 200f, 1f, true, JALVIRIOSoundManager.SoundType.Effect, true, false, (string[])null, (float[])null, true, true, false, (float[])null);
+            JALVIRIOSoundManager.PlayOneShotSimple(Enemy.enemyFireStartSoundObject, bestPositionTransform.position, bestPositionTransform, false, null, null, false, false, null);
+            this.fireLoopSound = JALVIRIOSoundManager.PlayOneShot(Enemy.enemyFireSoundObject, bestPositionTransform.position, bestPositionTransform, 1f, 1f, 200f, 1f, true, JALVIRIOSoundManager.SoundType.Effect, true, false, null, null, true, true, false, null);
         }
         int length = this.voxelElements.Length;
         // The per-element fire array is allocated once and indexed in parallel with voxelElements.
@@ -636,7 +636,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
         {
             // This assumes every voxelElements entry is non-null, unlike the checks in DoShock.
             Bodypart bodyPart = this.voxelElements[index].bodyPart;
-            if ((bool)(UnityEngine.Object)bodyPart && !bodyPart.severed && (!fireImmuneInArena || bodyPart.largeFire))
+            if (bodyPart && !bodyPart.severed && (!fireImmuneInArena || bodyPart.largeFire))
             {
                 Transform fireTransform = UnityEngine.Object.Instantiate<GameObject>(!fireImmuneInArena && bodyPart.largeFire ? bodypartFire : (!bodyPart.tinyFire ? fireSmall : fireTiny)).transform;
                 fireTransform.transform.parent = this.voxelElements[index].transform;
@@ -665,18 +665,18 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
         // depends on that having happened.
         this.fireLoopSound.Stop(true, false);
         Transform bestPositionTransform = this.GetBestPositionTransform();
-        if ((bool)(UnityEngine.Object)bestPositionTransform)
-            JALVIRIOSoundManager.PlayOneShotSimple(Enemy.enemyFireEndSoundObject, bestPositionTransform.position, bestPositionTransform, false, (string[])null, (float[])null, false, false, (float[])null);
+        if (bestPositionTransform)
+            JALVIRIOSoundManager.PlayOneShotSimple(Enemy.enemyFireEndSoundObject, bestPositionTransform.position, bestPositionTransform, false, null, null, false, false, null);
         int length = this.bodypartFires.Length;
         for (int index = 0; index < length; ++index)
         {
-            if ((bool)(UnityEngine.Object)this.bodypartFires[index])
+            if (this.bodypartFires[index])
             {
                 this.bodypartFires[index].CleanUp();
-                if ((bool)(UnityEngine.Object)this.voxelElements[index])
+                if (this.voxelElements[index])
                     this.voxelElements[index].onFire = false;
             }
-            this.bodypartFires[index] = (BodypartFire)null;
+            this.bodypartFires[index] = null;
         }
     }
 
@@ -692,7 +692,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
             return;
         // This mirrors SetOnFire: immune arena enemies are poisoned for a tenth of the time and
         // only on large parts.
-        bool poisonImmuneInArena = GameManager.IsArena && (double)this.poisonDamageReceivedMultiplier == 0.0;
+        bool poisonImmuneInArena = GameManager.IsArena && this.poisonDamageReceivedMultiplier == 0.0;
         this.poisonTimeRemaining = poisonImmuneInArena ? UnityEngine.Random.Range(this.poisonTimeMin * 0.1f, this.poisonTimeMax * 0.1f) : UnityEngine.Random.Range(this.poisonTimeMin, this.poisonTimeMax);
         // Poisoning again only refreshes the remaining time.
         if (this.poisoned)
@@ -716,7 +716,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
         for (int index = 0; index < length; ++index)
         {
             Bodypart bodyPart = this.voxelElements[index].bodyPart;
-            if ((bool)(UnityEngine.Object)bodyPart && !bodyPart.severed && (!poisonImmuneInArena || bodyPart.largeFire))
+            if (bodyPart && !bodyPart.severed && (!poisonImmuneInArena || bodyPart.largeFire))
             {
                 Transform poisonTransform = UnityEngine.Object.Instantiate<GameObject>(!poisonImmuneInArena && bodyPart.largeFire ? bodypartPoison : (!bodyPart.tinyFire ? poisonSmall : poisonTiny)).transform;
                 poisonTransform.transform.parent = this.voxelElements[index].transform;
@@ -746,13 +746,13 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
         int length = this.bodypartPoisons.Length;
         for (int index = 0; index < length; ++index)
         {
-            if ((bool)(UnityEngine.Object)this.bodypartPoisons[index])
+            if (this.bodypartPoisons[index])
             {
                 this.bodypartPoisons[index].CleanUp();
-                if ((bool)(UnityEngine.Object)this.voxelElements[index])
+                if (this.voxelElements[index])
                     this.voxelElements[index].poisoned = false;
             }
-            this.bodypartPoisons[index] = (BodypartFire)null;
+            this.bodypartPoisons[index] = null;
         }
     }
 
@@ -789,13 +789,13 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
             vector3_1.y = 0.0f;
             // The rotation is copied only when both horizontal components are non-zero, so a link
             // running straight along one axis keeps the current facing.
-            if ((double)vector3_1.x != 0.0 && (double)vector3_1.z != 0.0)
+            if (vector3_1.x != 0.0 && vector3_1.z != 0.0)
                 this.transform.localRotation = this.navMeshAgentTransform.localRotation;
             float valueReciprocal = 1f / waitTime;
             float t = waitTime;
             while ((double)t > 0.0)
             {
-                yield return (object)null;
+                yield return null;
                 // Scaling by stunnedSpeed freezes the traversal while the enemy is stunned,
                 // because stunnedSpeed is 0 then.
                 t -= Time.deltaTime * this.stunnedSpeed;
@@ -808,14 +808,14 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
                     source.y += time;
                 else if ((double)time < 1.0)
                     source.y += 1f - time;
-                if ((bool)(UnityEngine.Object)this.navMeshAgentTransform)
+                if (this.navMeshAgentTransform)
                     this.Teleport(source);
                 this.transform.localPosition = source;
             }
             // The final teleport lands exactly on the link end, whatever fraction the last frame
             // reached.
             this.Teleport(endPos);
-            if ((bool)(UnityEngine.Object)this.navMeshAgent && this.navMeshAgent.enabled)
+            if (this.navMeshAgent && this.navMeshAgent.enabled)
                 this.navMeshAgent.CompleteLinkTraversal();
             this.wasOnOffMeshLink = false;
         }
@@ -828,14 +828,14 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
     public void SetHandedness(bool rightHanded)
     {
         this.leftHanded = !rightHanded;
-        if (!(bool)(UnityEngine.Object)this.thisAnimator || !this.thisAnimator.isInitialized)
+        if (!this.thisAnimator || !this.thisAnimator.isInitialized)
             return;
         this.thisAnimator.SetBool(Enemy.AnimatorParamRightHanded, rightHanded);
     }
 
     public virtual void ClientSyncSubState(byte[] data)
     {
-        Debug.LogWarning((object)("ClientSyncSubState not implemented for " + this.gameObject?.ToString()));
+        Debug.LogWarning("ClientSyncSubState not implemented for " + this.gameObject?.ToString());
     }
 
     public void StartCombatFromClient(float transitionTime = 0.3f, bool sync = true, float alertRange = 15f, bool startGlobalCombat = true)
@@ -844,18 +844,18 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
         // byte 3 the global-combat flag, and bytes 4-5 the half-precision alert range.
         // SyncStartCombat reads the same offsets.
         byte[] numArray = new byte[6];
-        Array.Copy((Array)BitConverter.GetBytes(Mathf.FloatToHalf(transitionTime)), 0, (Array)numArray, 0, 2);
+        Array.Copy(BitConverter.GetBytes(Mathf.FloatToHalf(transitionTime)), 0, numArray, 0, 2);
         numArray[2] = sync ? (byte)1 : (byte)0;
         numArray[3] = startGlobalCombat ? (byte)1 : (byte)0;
-        Array.Copy((Array)BitConverter.GetBytes(Mathf.FloatToHalf(alertRange)), 0, (Array)numArray, 4, 2);
+        Array.Copy(BitConverter.GetBytes(Mathf.FloatToHalf(alertRange)), 0, numArray, 4, 2);
         CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Host, null, this.enemyIndex, PTTRNet.RFCEP_RELIABLE_SyncStartCombat, numArray);
     }
 
     public void SyncStartCombat(byte[] data)
     {
         // The packet is assumed to be at least 6 bytes long; its length is not checked.
-        this.StartCombat(Mathf.HalfToFloat(BitConverter.ToUInt16(data, 0)), data[2] == (byte)1, Mathf.HalfToFloat(BitConverter.ToUInt16(data, 4)));
-        if (data[3] == (byte)1)
+        this.StartCombat(Mathf.HalfToFloat(BitConverter.ToUInt16(data, 0)), data[2] == 1, Mathf.HalfToFloat(BitConverter.ToUInt16(data, 4)));
+        if (data[3] == 1)
             EntityManager.StartCombat();
     }
 }
