@@ -527,7 +527,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		}
 		else
 		{
-			faction = (int)factionByte;
+			faction = factionByte;
 		}
 		if (faction == 26)
 		{
