@@ -139,7 +139,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 	public bool IsFightingPlayer()
 	{
 		// Clients can't see the host's target, so they use the flag replicated from the host.
-		return NetworkManager.IsMultiplayerAndNotHost ? this.clientIsFightingAPlayer : (this.target != null && !this.target.Equals(null) && (object)this.target == (object)CharacterManager.player);
+		return NetworkManager.IsMultiplayerAndNotHost ? this.clientIsFightingAPlayer : (this.target != null && !this.target.Equals(null) && this.target == (object)CharacterManager.player);
 	}
 
 	public bool IsFightingAPlayer()
@@ -847,7 +847,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 			this.rigidbodyMass = this.thisRigidbody.mass;
 			this.thisRigidbody.collisionDetectionMode = CollisionDetectionMode.ContinuousSpeculative;
 		}
-		this.SetFace((this.emotionalState == Enemy.EmotionalState.Normal) ? (byte)Face.Normal : (byte)Face.Angry);
+		this.SetFace((this.emotionalState == Enemy.EmotionalState.Normal) ? Face.Normal : Face.Angry);
 		if (this.leftHandPunchWeapon)
 		{
 			this.leftHandPunchWeapon.characterHolding = this;
@@ -903,8 +903,8 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		if (this.randomlyMoveBeforeCombat)
 		{
 			Vector3 localPosition = base.transform.localPosition;
-			this.randomMoveBoundsMin.Set(localPosition.x - (float)this.randomMoveDistanceXZFromStart, localPosition.y - (float)this.randomMoveDistanceYFromStart, localPosition.z - (float)this.randomMoveDistanceXZFromStart);
-			this.randomMoveBoundsMax.Set(localPosition.x + (float)this.randomMoveDistanceXZFromStart, localPosition.y + (float)this.randomMoveDistanceYFromStart, localPosition.z + (float)this.randomMoveDistanceXZFromStart);
+			this.randomMoveBoundsMin.Set(localPosition.x - this.randomMoveDistanceXZFromStart, localPosition.y - this.randomMoveDistanceYFromStart, localPosition.z - this.randomMoveDistanceXZFromStart);
+			this.randomMoveBoundsMax.Set(localPosition.x + this.randomMoveDistanceXZFromStart, localPosition.y + this.randomMoveDistanceYFromStart, localPosition.z + this.randomMoveDistanceXZFromStart);
 		}
 		if (base.transform.localScale.y > Enemy.HitEnemyRange)
 		{
@@ -959,7 +959,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		}
 		if (this.canPlayIdle)
 		{
-			this.loopSoundTypeParameterValues[3] = (float)(this.InCombat() ? 1 : 0);
+			this.loopSoundTypeParameterValues[3] = this.InCombat() ? 1 : 0;
 			this.loopSoundTypeParameterValues[4] = ((this.VelocityHost.sqrMagnitude < 0.1f) ? 0f : 1f);
 			this.CreateIdleSound();
 		}
