@@ -466,7 +466,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
             }
             else if (this.currentFaceType == Face.Blink && !this.forceBlinkFace && !this.IsDeadOrWillDie())
             {
-                this.SetFace((byte)((this.emotionalState == Enemy.EmotionalState.Normal) ? Face.Normal : Face.Angry));
+                this.SetFace((this.emotionalState == Enemy.EmotionalState.Normal) ? Face.Normal : Face.Angry);
                 this.nextBlinkTime = UnityEngine.Random.Range(BlinkFrequencyMin, BlinkFrequencyMax);
             }
             this.blinkTimer = 0f;
