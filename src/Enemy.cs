@@ -654,7 +654,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
         }
         applyingAppearance = false;
         // Face index 0 is used when calm and 2 otherwise.
-        SetFace(emotionalState == EmotionalState.Normal ? (byte)Face.Normal : (byte)Face.Angry);
+        SetFace(emotionalState == EmotionalState.Normal ? Face.Normal : Face.Angry);
     }
 
     public void ClientSetToExplode() {
@@ -700,7 +700,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
 
             var loopSound = SoundLibrary.GetSound("PlantBombLoop");
             SoundLibrary.PrepareSound(loopSound);
-            explosionLoopSound = JALVIRIOSoundManager.PlayOneShot(loopSound, transform.position, transform, 1.0f, 1.0f, 200.0f, 1.0f, true, JALVIRIOSoundManager.SoundType.Effect, true, true, PlantBombLoopParamNames, new[] { (float)0, (float)1 });
+            explosionLoopSound = JALVIRIOSoundManager.PlayOneShot(loopSound, transform.position, transform, 1.0f, 1.0f, 200.0f, 1.0f, true, JALVIRIOSoundManager.SoundType.Effect, true, true, PlantBombLoopParamNames, new[] { 0, (float)1 });
 
             // The FMOD parameter IDs are looked up once so later updates can set them by ID.
             if (loopSound.hasFmodEventDescription) {
