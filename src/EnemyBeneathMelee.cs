@@ -957,7 +957,7 @@ public class EnemyBeneathMelee : Enemy
 	{
 		if (this.thisAnimation)
 		{
-			string animationStringFromIndex = this.GetAnimationStringFromIndex((int)data[0]);
+			string animationStringFromIndex = this.GetAnimationStringFromIndex(data[0]);
 			if (!string.IsNullOrEmpty(animationStringFromIndex))
 			{
 				PlayMode playMode = (PlayMode)data[1];
