@@ -110,7 +110,7 @@ public class EnemyBodypartSoundTrigger : MonoBehaviour
 				ParameterValues[1] = velocity;
 				ParameterValues[2] = size;
 
-				JALVIRIOSoundManager.PlayOneShotSimple(BodypartCollision, collisionInfo.GetContact(0).point, (Transform) null, true, ParameterNames, ParameterValues);
+				JALVIRIOSoundManager.PlayOneShotSimple(BodypartCollision, collisionInfo.GetContact(0).point, null, true, ParameterNames, ParameterValues);
 			}
 		}
 	}
