@@ -400,7 +400,7 @@ public class EnemyBoreWorm : EnemyBeneathMelee
 		{
 			// Byte codes 41, 42 and 43 tell clients to run ClientDoStateBreach,
 			// ClientDoStateDescend and ClientDoStateMoving respectively.
-			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, (byte)PTTRNet.RFCEP_RELIABLE_BoreWormBreach, CharacterManager.EmptyByteArray);
+			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_BoreWormBreach, CharacterManager.EmptyByteArray);
 		}
 
 		currentState = State.Breach;
@@ -437,7 +437,7 @@ public class EnemyBoreWorm : EnemyBeneathMelee
 	{
 		if (NetworkManager.IsMultiplayerAndHost)
 		{
-			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, (byte)PTTRNet.RFCEP_RELIABLE_BoreWormMoving, CharacterManager.EmptyByteArray);
+			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_BoreWormMoving, CharacterManager.EmptyByteArray);
 		}
 
 		currentState = State.Moving;
@@ -465,7 +465,7 @@ public class EnemyBoreWorm : EnemyBeneathMelee
 	{
 		if (NetworkManager.IsMultiplayerAndHost)
 		{
-			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, (byte)PTTRNet.RFCEP_RELIABLE_BoreWormDescend, CharacterManager.EmptyByteArray);
+			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_BoreWormDescend, CharacterManager.EmptyByteArray);
 		}
 
 		currentState = State.Decend;
@@ -569,7 +569,7 @@ public class EnemyBoreWorm : EnemyBeneathMelee
 
 		if (NetworkManager.IsMultiplayerAndHost)
 		{
-			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, (byte)PTTRNet.RFCEP_RELIABLE_SyncDoAttack, burrowStrike ? CharacterManager.ByteArray2 : (lunge ? CharacterManager.ByteArray1 : CharacterManager.ByteArray0));
+			CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_SyncDoAttack, burrowStrike ? CharacterManager.ByteArray2 : (lunge ? CharacterManager.ByteArray1 : CharacterManager.ByteArray0));
 		}
 
 		leftHandPunchWeapon.isAttacking = true;
