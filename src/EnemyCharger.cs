@@ -90,7 +90,7 @@ public class EnemyCharger : EnemyBeneathMelee
 		ChargerChargeOb = SoundLibrary.GetSound("ChargerCharge");
 		ChargerHitOb = SoundLibrary.GetSound("ChargerHit");
 		forceFootstepSound = true;
-		if ((bool)leftHandPunchWeapon)
+		if (leftHandPunchWeapon)
 		{
 			leftHandPunchWeapon.characterHolding = this;
 			leftHandPunchWeapon.held = true;
@@ -124,14 +124,14 @@ public class EnemyCharger : EnemyBeneathMelee
 	protected override void SubclassEntangle()
 	{
 		StopMoving();
-		if ((bool)navMeshAgent)
+		if (navMeshAgent)
 		{
 			if (wasOnOffMeshLink)
 			{
 				navMeshAgent.CompleteLinkTraversal();
 				wasOnOffMeshLink = false;
 			}
-			if ((bool)navSeeker)
+			if (navSeeker)
 			{
 				navSeeker.ReleaseClaimedPath();
 			}
@@ -139,7 +139,7 @@ public class EnemyCharger : EnemyBeneathMelee
 			navMeshAgent.enabled = false;
 			navAgentActivated = false;
 		}
-		if ((bool)rvoController)
+		if (rvoController)
 		{
 			rvoController.enabled = false;
 		}
@@ -150,11 +150,11 @@ public class EnemyCharger : EnemyBeneathMelee
 	{
 		thisAnimation.enabled = true;
 		StartMoving();
-		if ((bool)rvoController)
+		if (rvoController)
 		{
 			rvoController.enabled = true;
 		}
-		if ((bool)navMeshAgent)
+		if (navMeshAgent)
 		{
 			navMeshAgent.enabled = true;
 		}
@@ -210,7 +210,7 @@ public class EnemyCharger : EnemyBeneathMelee
 		hitForce.x = 0f;
 		hitForce.y = 0f;
 		hitForce.z = 0f;
-		if ((bool)navMeshAgent.enabled && !wasOnOffMeshLink)
+		if (navMeshAgent.enabled && !wasOnOffMeshLink)
 		{
 			Vector3 localPosition = navMeshAgentTransform.localPosition;
 			if (Mathf.Abs(previousPosition.x - localPosition.x) > 0.01f || Mathf.Abs(previousPosition.z - localPosition.z) > 0.01f || Mathf.Abs(previousPosition.y - localPosition.y) > 0.01f)
@@ -286,7 +286,7 @@ public class EnemyCharger : EnemyBeneathMelee
 			{
 				StartCombat(0.3f, sync: true, 15f);
 			}
-			if (!IsKnockedDown && (bool)bodyPartHead)
+			if (!IsKnockedDown && bodyPartHead)
 			{
 				impactAnimating = true;
 				// The hit point is pulled 0.1 units toward the back before converting to local
@@ -621,7 +621,7 @@ public class EnemyCharger : EnemyBeneathMelee
 
 	public override bool EnemyAttackPlayer(float attackDamage, float attackRange, bool targetIsPlayer, byte checkMask = byte.MaxValue, WeaponBase forceWeapon = null)
 	{
-		return (bool)EntityManager.MainPlayer && base.transform != null && targetIsPlayer && EntityManager.MainPlayer.GetPunched(base.transform, attackDamage, 1f, attackRange, leftHandPunchWeapon, base.transform.forward, checkMask, 10f, this);
+		return EntityManager.MainPlayer && base.transform != null && targetIsPlayer && EntityManager.MainPlayer.GetPunched(base.transform, attackDamage, 1f, attackRange, leftHandPunchWeapon, base.transform.forward, checkMask, 10f, this);
 	}
 
 	/// <summary>
@@ -632,7 +632,7 @@ public class EnemyCharger : EnemyBeneathMelee
 		float damage = BitConverter.ToSingle(data, 0);
 		float range = BitConverter.ToSingle(data, 4);
 		byte checkMask = data[8];
-		if ((bool)EntityManager.MainPlayer && base.transform != null)
+		if (EntityManager.MainPlayer && base.transform != null)
 		{
 			EntityManager.MainPlayer.GetPunched(base.transform, damage, 1f, range, leftHandPunchWeapon, base.transform.forward, checkMask, 10f, this);
 		}
@@ -710,7 +710,7 @@ public class EnemyCharger : EnemyBeneathMelee
 		{
 			chargeSound = JALVIRIOSoundManager.PlayOneShot(ChargerChargeOb, base.transform.localPosition, headTransform);
 		}
-		else if (data[0] == 3 && (bool)chargeSound)
+		else if (data[0] == 3 && chargeSound)
 		{
 			chargeSound.Stop();
 			chargeSound = null;
@@ -726,7 +726,7 @@ public class EnemyCharger : EnemyBeneathMelee
 		PlayAnimation("idle", PlayMode.StopAll, 0.3f);
 		allowAnimation = true;
 		navMeshAgent.useForcedVelocity = false;
-		if ((bool)chargeSound)
+		if (chargeSound)
 		{
 			chargeSound.Stop();
 			chargeSound = null;
@@ -736,7 +736,7 @@ public class EnemyCharger : EnemyBeneathMelee
 
 	protected override void SubclassDoKill()
 	{
-		if ((bool)chargeSound)
+		if (chargeSound)
 		{
 			chargeSound.Stop();
 			chargeSound = null;
