@@ -187,7 +187,7 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 		animStatePowerup.layer = 1;
 		animStateMeleeStart.layer = 1;
 		animStateMeleeEnd.layer = 1;
-		if ((bool)shootyWeapon)
+		if (shootyWeapon)
 		{
 			shootyWeapon.characterHolding = this;
 			shootyWeapon.SetHeld(true);
@@ -210,7 +210,7 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 				deployOffset.y = 0f;
 			}
 			CalculateDeployPosition(deployOffset);
-			if ((bool)vemc)
+			if (vemc)
 			{
 				vemc.SetRendererVisibility(false, false);
 			}
@@ -263,7 +263,7 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 
 	protected override void SubclassEnemyCleanup()
 	{
-		if ((bool)(Object)emissiveMaterialInstance)
+		if (emissiveMaterialInstance)
 		{
 			Object.DestroyImmediate(emissiveMaterialInstance);
 		}
@@ -345,7 +345,7 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 			AnimatorCull(cull: false);
 		}
 		CharacterManager.EnemyStartedCombat(this);
-		if ((bool)vemc)
+		if (vemc)
 		{
 			vemc.SetRendererVisibility(true, false);
 		}
@@ -370,11 +370,11 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 		// Only the host or single player runs navigation. Clients get positions through sync.
 		if (NetworkManager.IsSinglePlayerOrHost)
 		{
-			if ((bool)rvoController)
+			if (rvoController)
 			{
 				rvoController.enabled = true;
 			}
-			if ((bool)navMeshAgent)
+			if (navMeshAgent)
 			{
 				navMeshAgent.enabled = true;
 			}
@@ -399,14 +399,14 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 		{
 			StopMoving(true);
 		}
-		if ((bool)navMeshAgent)
+		if (navMeshAgent)
 		{
 			if (wasOnOffMeshLink)
 			{
 				navMeshAgent.CompleteLinkTraversal();
 				wasOnOffMeshLink = false;
 			}
-			if ((bool)navSeeker)
+			if (navSeeker)
 			{
 				navSeeker.ReleaseClaimedPath();
 			}
@@ -414,7 +414,7 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 			navMeshAgent.enabled = false;
 			navAgentActivated = false;
 		}
-		if ((bool)rvoController)
+		if (rvoController)
 		{
 			rvoController.enabled = false;
 		}
@@ -429,11 +429,11 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 		{
 			StartMoving();
 		}
-		if ((bool)rvoController)
+		if (rvoController)
 		{
 			rvoController.enabled = true;
 		}
-		if ((bool)navMeshAgent)
+		if (navMeshAgent)
 		{
 			navMeshAgent.enabled = true;
 		}
@@ -768,7 +768,7 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 			{
 				StartCombat();
 			}
-			if (!IsKnockedDown && (bool)bodyPartHead)
+			if (!IsKnockedDown && bodyPartHead)
 			{
 				impactAnimating = true;
 				Vector3 hitDirection = base.transform.InverseTransformPoint(hitFromPoint);
@@ -880,7 +880,7 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 	public override bool EnemyAttackPlayer(float attackDamage, float attackRange, bool targetIsPlayer, byte checkMask = byte.MaxValue, WeaponBase forceWeapon = null)
 	{
 		bool result = false;
-		if ((bool)EntityManager.MainPlayer)
+		if (EntityManager.MainPlayer)
 		{
 			result = EntityManager.MainPlayer.GetPunched(base.transform, attackDamage, 0.5f, attackRange, leftHandPunchWeapon, lastShotDirection, checkMask, 5f, this);
 		}
@@ -890,7 +890,7 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 	public bool EnemyAttackPlayerRanged(float attackDamage, float attackRange, bool targetIsPlayer, byte checkMask = byte.MaxValue, WeaponBase forceWeapon = null)
 	{
 		bool result = false;
-		if ((bool)EntityManager.MainPlayer)
+		if (EntityManager.MainPlayer)
 		{
 			result = EntityManager.MainPlayer.GetPunched(attackHelper, attackDamage, 0.25f, attackRange, weapon, lastShotDirection, checkMask, 5f, this);
 		}
@@ -1092,7 +1092,7 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 			{
 				chargeTime = 0f;
 			}
-			if ((bool)(Object)emissiveMaterialInstance)
+			if (emissiveMaterialInstance)
 			{
 				// chargeTime starts at 1.4, so 0.71428573 (1/1.4) makes emission rise from 0 to 1
 				// over 1.4 s. The two charge phases last only 0.8 + 0.4 = 1.2 s, so emission peaks
@@ -1134,7 +1134,7 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 				{
 					chargeTime = 0f;
 				}
-				if ((bool)(Object)emissiveMaterialInstance)
+				if (emissiveMaterialInstance)
 				{
 					float emission = 1f - chargeTime * 0.71428573f;
 					emissiveMaterialInstance.SetFloat(shaderEmission, PrideTor.Lerp(0.2f, 2f, emission));
@@ -1188,7 +1188,7 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 				{
 					emmAmt = 0f;
 				}
-				if ((bool)(Object)emissiveMaterialInstance)
+				if (emissiveMaterialInstance)
 				{
 					emissiveMaterialInstance.SetFloat(shaderEmission, PrideTor.Lerp(0.2f, 2f, emmAmt));
 					crabLight.m_Intensity = crabLightShootIntensity * emmAmt;
@@ -1333,11 +1333,11 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 	protected override void SubclassDoKill()
 	{
 		base.SubclassDoKill();
-		if ((bool)(Object)emissiveMaterialInstance)
+		if (emissiveMaterialInstance)
 		{
 			emissiveMaterialInstance.SetFloat(shaderEmission, 0.04f);
 		}
-		if ((bool)crabLight)
+		if (crabLight)
 		{
 			crabLight.m_Intensity = 0f;
 		}
@@ -1359,7 +1359,7 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 
 	public override void ClearArenaStuff()
 	{
-		if ((bool)emissiveRenderer)
+		if (emissiveRenderer)
 		{
 			Object.Destroy(emissiveRenderer.gameObject);
 		}
@@ -1377,7 +1377,7 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 				int count = bodyNonVoxelRenderers.Length;
 				for (int i = 0; i < count; i++)
 				{
-					if ((bool)bodyNonVoxelRenderers[i])
+					if (bodyNonVoxelRenderers[i])
 					{
 						bodyNonVoxelRenderers[i].enabled = false;
 					}
@@ -1396,7 +1396,7 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 				int count = bodyNonVoxelRenderers.Length;
 				for (int j = 0; j < count; j++)
 				{
-					if ((bool)bodyNonVoxelRenderers[j])
+					if (bodyNonVoxelRenderers[j])
 					{
 						bodyNonVoxelRenderers[j].enabled = true;
 					}
@@ -1411,7 +1411,7 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 		if (lodDistance != distanceLayer)
 		{
 			lodDistance = distanceLayer;
-			if (hasAnimator && (bool)(Object)thisAnimator)
+			if (hasAnimator && thisAnimator)
 			{
 				// Full culling applies only to a far crab in mid-attack. In every other case the
 				// animator always animates.
@@ -1426,7 +1426,7 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 			}
 			// Far crabs lose their rigidbody unless knocked down, and it is rebuilt when they come
 			// back within layer 5.
-			if (lodDistance > 5 && (bool)(Object)thisRigidbody && !IsKnockedDown)
+			if (lodDistance > 5 && thisRigidbody && !IsKnockedDown)
 			{
 				Object.Destroy(thisRigidbody);
 				thisRigidbody = null;
@@ -1441,12 +1441,12 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 			{
 				if (lodDistance > 4)
 				{
-					if (useVisionCone && (bool)(Object)visionCone)
+					if (useVisionCone && visionCone)
 					{
 						visionCone.thisCollider.enabled = false;
 						visionCone.cullCollider = true;
 					}
-					if (useProximitySphere && (bool)(Object)proximitySphere)
+					if (useProximitySphere && proximitySphere)
 					{
 						proximitySphere.thisCollider.enabled = false;
 						proximitySphere.cullCollider = true;
@@ -1454,7 +1454,7 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 				}
 				else if (lodDistance <= 4)
 				{
-					if (useVisionCone && (bool)(Object)visionCone)
+					if (useVisionCone && visionCone)
 					{
 						if (visionCone.colliderWantsToBeActive)
 						{
@@ -1462,7 +1462,7 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 						}
 						visionCone.cullCollider = false;
 					}
-					if (useProximitySphere && (bool)(Object)proximitySphere)
+					if (useProximitySphere && proximitySphere)
 					{
 						if (proximitySphere.colliderWantsToBeActive)
 						{
@@ -1485,7 +1485,7 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 			}
 			else if (lodDistance >= 4f && hasAura)
 			{
-				if ((bool)aura)
+				if (aura)
 				{
 					Object.Destroy(aura);
 				}
