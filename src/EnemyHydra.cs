@@ -125,13 +125,13 @@ public class EnemyHydra : EnemyBeneathMelee
 
 	protected override void SubclassEnemyCleanup()
 	{
-		if ((bool)flameLight)
+		if (flameLight)
 		{
 			flameLight.enabled = false;
 		}
 		for (int i = 0; i < voxelElements.Length; i++)
 		{
-			if ((bool)voxelElements[i])
+			if (voxelElements[i])
 			{
 				Object.Destroy(voxelElements[i]);
 			}
@@ -147,14 +147,14 @@ public class EnemyHydra : EnemyBeneathMelee
 		{
 			StopMoving(true);
 		}
-		if ((bool)navMeshAgent)
+		if (navMeshAgent)
 		{
 			if (wasOnOffMeshLink)
 			{
 				navMeshAgent.CompleteLinkTraversal();
 				wasOnOffMeshLink = false;
 			}
-			if ((bool)navSeeker)
+			if (navSeeker)
 			{
 				navSeeker.ReleaseClaimedPath();
 			}
@@ -162,7 +162,7 @@ public class EnemyHydra : EnemyBeneathMelee
 			navMeshAgent.enabled = false;
 			navAgentActivated = false;
 		}
-		if ((bool)rvoController)
+		if (rvoController)
 		{
 			rvoController.enabled = false;
 		}
@@ -178,11 +178,11 @@ public class EnemyHydra : EnemyBeneathMelee
 		{
 			StartMoving();
 		}
-		if ((bool)rvoController)
+		if (rvoController)
 		{
 			rvoController.enabled = true;
 		}
-		if ((bool)navMeshAgent)
+		if (navMeshAgent)
 		{
 			navMeshAgent.enabled = true;
 		}
@@ -513,7 +513,7 @@ public class EnemyHydra : EnemyBeneathMelee
 		canRotate = true;
 		StopMoving(true);
 		PlayAttackSound(4, false);
-		flamePrepareSound = JALVIRIOSoundManager.PlayOneShot(soundHydraFlamePrepareObject, ((Component)this).transform.localPosition, head2Point, 1f, 3f, 80f);
+		flamePrepareSound = JALVIRIOSoundManager.PlayOneShot(soundHydraFlamePrepareObject, this.transform.localPosition, head2Point, 1f, 3f, 80f);
 		SetAnimationTrigger(AnimatorAttackFire);
 		StartCoroutine(StartFireChargeEffect());
 		GameObject shot = null;
@@ -540,7 +540,7 @@ public class EnemyHydra : EnemyBeneathMelee
 			}
 			yield return null;
 		}
-		if ((bool)flamePrepareSound)
+		if (flamePrepareSound)
 		{
 			flamePrepareSound.Stop(true, true);
 			flamePrepareSound = null;
@@ -780,11 +780,11 @@ public class EnemyHydra : EnemyBeneathMelee
 			}
 			if (NetworkManager.IsSinglePlayerOrHost)
 			{
-				if ((bool)rvoController)
+				if (rvoController)
 				{
 					rvoController.enabled = true;
 				}
-				if ((bool)navMeshAgent)
+				if (navMeshAgent)
 				{
 					navMeshAgent.enabled = true;
 				}
@@ -810,11 +810,11 @@ public class EnemyHydra : EnemyBeneathMelee
 		inCombat = false;
 		if (NetworkManager.IsSinglePlayerOrHost)
 		{
-			if ((bool)navMeshAgent)
+			if (navMeshAgent)
 			{
 				navMeshAgent.enabled = false;
 			}
-			if ((bool)rvoController)
+			if (rvoController)
 			{
 				rvoController.enabled = false;
 			}
@@ -1161,7 +1161,7 @@ public class EnemyHydra : EnemyBeneathMelee
 
 	protected override void SubclassDoKill()
 	{
-		if ((bool)flamePrepareSound)
+		if (flamePrepareSound)
 		{
 			flamePrepareSound.Stop(true, true);
 			flamePrepareSound = null;
@@ -1182,7 +1182,7 @@ public class EnemyHydra : EnemyBeneathMelee
 		int numElements = regenElementsHead1.Length;
 		for (int i = 0; i < numElements; i++)
 		{
-			if ((bool)regenElementsHead1[i])
+			if (regenElementsHead1[i])
 			{
 				regenElementsHead1[i].canRegenerate = false;
 				regenElementsHead1[i].isRegenerating = false;
@@ -1190,7 +1190,7 @@ public class EnemyHydra : EnemyBeneathMelee
 		}
 		for (int j = 0; j < numElements; j++)
 		{
-			if ((bool)regenElementsHead2[j])
+			if (regenElementsHead2[j])
 			{
 				regenElementsHead2[j].canRegenerate = false;
 				regenElementsHead2[j].isRegenerating = false;
@@ -1198,7 +1198,7 @@ public class EnemyHydra : EnemyBeneathMelee
 		}
 		for (int k = 0; k < numElements; k++)
 		{
-			if ((bool)regenElementsHead3[k])
+			if (regenElementsHead3[k])
 			{
 				regenElementsHead3[k].canRegenerate = false;
 				regenElementsHead3[k].isRegenerating = false;
