@@ -97,7 +97,7 @@ public class EnemyInterceptor : EnemyBeneathMelee
 			shieldElements[i] = shieldElementsObs[i].GetComponent<VoxelElement>();
 			// Entries without a VoxelElement stay null in shieldElements, and later loops skip
 			// them.
-			if ((bool)shieldElements[i])
+			if (shieldElements[i])
 			{
 				shieldElements[i].indestructible = true;
 			}
@@ -107,7 +107,7 @@ public class EnemyInterceptor : EnemyBeneathMelee
 		explodeInsteadOfDeFlesh = true;
 		// Portal spawns skip the idle phase: combat is forced on and the creature runs forward for
 		// 3 seconds before normal logic takes over.
-		if ((bool)Enemy.PortalSpawn)
+		if (Enemy.PortalSpawn)
 		{
 			forceStartCombat = true;
 			RunInFromPortal();
@@ -135,7 +135,7 @@ public class EnemyInterceptor : EnemyBeneathMelee
 		{
 			StopMoving(true);
 		}
-		if ((bool)navMeshAgent)
+		if (navMeshAgent)
 		{
 			// An agent that is disabled mid off-mesh link would be left stuck on the link, so the
 			// traversal is completed first.
@@ -144,7 +144,7 @@ public class EnemyInterceptor : EnemyBeneathMelee
 				navMeshAgent.CompleteLinkTraversal();
 				wasOnOffMeshLink = false;
 			}
-			if ((bool)navSeeker)
+			if (navSeeker)
 			{
 				navSeeker.ReleaseClaimedPath();
 			}
@@ -152,7 +152,7 @@ public class EnemyInterceptor : EnemyBeneathMelee
 			navMeshAgent.enabled = false;
 			navAgentActivated = false;
 		}
-		if ((bool)rvoController)
+		if (rvoController)
 		{
 			rvoController.enabled = false;
 		}
@@ -168,11 +168,11 @@ public class EnemyInterceptor : EnemyBeneathMelee
 		{
 			StartMoving();
 		}
-		if ((bool)rvoController)
+		if (rvoController)
 		{
 			rvoController.enabled = true;
 		}
-		if ((bool)navMeshAgent)
+		if (navMeshAgent)
 		{
 			navMeshAgent.enabled = true;
 		}
@@ -304,7 +304,7 @@ public class EnemyInterceptor : EnemyBeneathMelee
 			speedMod = 2f;
 			StartMoving();
 			thisAnimator.SetBool(AnimationShield, value: false);
-			if ((bool)leftHandRenderer)
+			if (leftHandRenderer)
 			{
 				leftHandRenderer.enabled = true;
 			}
@@ -317,7 +317,7 @@ public class EnemyInterceptor : EnemyBeneathMelee
 			thisAnimator.SetBool(AnimationShield, value: true);
 			PlayAttackSound(5);
 			JALVIRIOSoundManager.PlayOneShot("InterceptorDeployShield", base.transform.localPosition, JALVIRIOSoundManager.SoundType.Effect);
-			if ((bool)leftHandRenderer)
+			if (leftHandRenderer)
 			{
 				leftHandRenderer.enabled = false;
 			}
@@ -328,7 +328,7 @@ public class EnemyInterceptor : EnemyBeneathMelee
 			chasePlayer = true;
 			speedMod = 1f;
 			thisAnimator.SetBool(AnimationShield, value: false);
-			if ((bool)leftHandRenderer)
+			if (leftHandRenderer)
 			{
 				leftHandRenderer.enabled = true;
 			}
@@ -339,7 +339,7 @@ public class EnemyInterceptor : EnemyBeneathMelee
 			chasePlayer = true;
 			speedMod = 1f;
 			thisAnimator.SetBool(AnimationShield, value: false);
-			if ((bool)leftHandRenderer)
+			if (leftHandRenderer)
 			{
 				leftHandRenderer.enabled = true;
 			}
@@ -373,7 +373,7 @@ public class EnemyInterceptor : EnemyBeneathMelee
 			{
 				PlayAttackSound(5);
 				JALVIRIOSoundManager.PlayOneShot("InterceptorDeployShield", base.transform.localPosition, JALVIRIOSoundManager.SoundType.Effect);
-				if ((bool)leftHandRenderer)
+				if (leftHandRenderer)
 				{
 					leftHandRenderer.enabled = false;
 				}
@@ -384,7 +384,7 @@ public class EnemyInterceptor : EnemyBeneathMelee
 		else
 		{
 			thisAnimator.SetBool(AnimationShield, value: false);
-			if ((bool)leftHandRenderer)
+			if (leftHandRenderer)
 			{
 				leftHandRenderer.enabled = true;
 			}
@@ -636,7 +636,7 @@ public class EnemyInterceptor : EnemyBeneathMelee
 		int numShieldElements = shieldElements.Length;
 		for (int i = 0; i < numShieldElements; i++)
 		{
-			if ((bool)shieldElements[i])
+			if (shieldElements[i])
 			{
 				// Unparented before exploding so the pieces are not moved or destroyed along with
 				// the enemy's hierarchy.
