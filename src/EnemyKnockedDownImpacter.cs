@@ -69,7 +69,7 @@ public class EnemyKnockedDownImpacter : MonoBehaviour
 	{
 		// After 2 seconds, interpolation is turned off once the part is almost at rest (below 0.5
 		// m/s) to save cost. It is never turned back on.
-		if ((bool)thisRigidbody)
+		if (thisRigidbody)
 		{
 			sqrmag = thisRigidbody.velocity.sqrMagnitude;
 			if (age > 2f && isInterpolating && sqrmag < 0.25f)
@@ -95,7 +95,7 @@ public class EnemyKnockedDownImpacter : MonoBehaviour
 		}
 		Collider collider = collisionInfo.collider;
 		int layer = collider.gameObject.layer;
-		if ((bool)thisRigidbody && (bool)bodyPart && (bool)enemy && thisRigidbody.collisionDetectionMode != CollisionDetectionMode.ContinuousDynamic)
+		if (thisRigidbody && bodyPart && enemy && thisRigidbody.collisionDetectionMode != CollisionDetectionMode.ContinuousDynamic)
 		{
 			if (justFetchedRigidbody)
 			{
@@ -103,10 +103,10 @@ public class EnemyKnockedDownImpacter : MonoBehaviour
 			}
 			if (sqrmag > minVelocityForKnockdownSqr && sqrmag < maxVelocityForKnockdownSqr)
 			{
-				if ((bool)collider.attachedRigidbody)
+				if (collider.attachedRigidbody)
 				{
 					Enemy hitEnemy = collisionInfo.collider.attachedRigidbody.GetComponent<Enemy>();
-					if ((bool)hitEnemy && enemy != hitEnemy && !hitEnemy.isDead && !hitEnemy.IsKnockedDown && hitEnemy.CanKnockdownFromImpacter)
+					if (hitEnemy && enemy != hitEnemy && !hitEnemy.isDead && !hitEnemy.IsKnockedDown && hitEnemy.CanKnockdownFromImpacter)
 					{
 						hitEnemy.Knockdown(thisRigidbody.velocity * 10f, contact.point);
 					}
@@ -115,7 +115,7 @@ public class EnemyKnockedDownImpacter : MonoBehaviour
 				{
 					// Fall damage is limited to once per second per enemy, shared across all its
 					// body parts.
-					if (Time.time - enemy.lastRagdollCollisionDamageTime > 1f && (bool)bodyPart)
+					if (Time.time - enemy.lastRagdollCollisionDamageTime > 1f && bodyPart)
 					{
 						Vector3 point = contact.point;
 						Vector3 normal = contact.normal;
@@ -148,7 +148,7 @@ public class EnemyKnockedDownImpacter : MonoBehaviour
 						}
 						enemy.lastRagdollCollisionDamageTime = Time.time;
 					}
-					else if (sqrmag > Random.Range(minVelocityForDeadExplodeSqrMin, minVelocityForDeadExplodeSqrMax) && (bool)bodyPart && enemy.IsDeadOrWillDie())
+					else if (sqrmag > Random.Range(minVelocityForDeadExplodeSqrMin, minVelocityForDeadExplodeSqrMax) && bodyPart && enemy.IsDeadOrWillDie())
 					{
 						Vector3 point = contact.point;
 						bodyPart.Explode(200f, 500f, point);
