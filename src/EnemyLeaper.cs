@@ -212,7 +212,7 @@ public class EnemyLeaper : EnemyBeneathMelee
 		{
 			StartCombat(0.3f, true, 15f);
 		}
-		if (!IsKnockedDown && (bool)bodyPartHead)
+		if (!IsKnockedDown && bodyPartHead)
 		{
 			impactAnimating = true;
 			Vector3 localHitDirection = base.transform.InverseTransformPoint(hitFromPoint);
@@ -348,8 +348,8 @@ public class EnemyLeaper : EnemyBeneathMelee
 			// the body.
 			if (!charging && (!stopped || target == null))
 			{
-				bool rotatingToPickup = !pickingUpWeapon && (bool)weaponToPickUp;
-				if (rotatingToPickup && ((bool)weapon && !weaponToPickUp.isShield || (hasShield && weaponToPickUp.isShield)))
+				bool rotatingToPickup = !pickingUpWeapon && weaponToPickUp;
+				if (rotatingToPickup && (weapon && !weaponToPickUp.isShield || (hasShield && weaponToPickUp.isShield)))
 				{
 					rotatingToPickup = false;
 				}
@@ -645,7 +645,7 @@ public class EnemyLeaper : EnemyBeneathMelee
 		float damage = System.BitConverter.ToSingle(data, 0);
 		float impactTime = System.BitConverter.ToSingle(data, 4);
 		byte impactLiveGlove = data[8];
-		if ((bool)EntityManager.MainPlayer && base.transform != null && EntityManager.MainPlayer.GetPunched(base.transform, damage, 1f, impactTime, (weapon != null) ? weapon : leftHandPunchWeapon, Vector3.zero, impactLiveGlove, baseImpactForce, this))
+		if (EntityManager.MainPlayer && base.transform != null && EntityManager.MainPlayer.GetPunched(base.transform, damage, 1f, impactTime, (weapon != null) ? weapon : leftHandPunchWeapon, Vector3.zero, impactLiveGlove, baseImpactForce, this))
 		{
 			hitSomethingThisAttack = true;
 			JALVIRIOSoundManager.PlayOneShot("LeaperLeapHit", base.transform.position, JALVIRIOSoundManager.SoundType.Effect);
@@ -696,7 +696,7 @@ public class EnemyLeaper : EnemyBeneathMelee
 			PlayAnimation("leap", PlayMode.StopAll, 0.3f, sync: true);
 			JALVIRIOSoundManager.PlayOneShot("LeaperLeapLaunch", base.transform.position, JALVIRIOSoundManager.SoundType.Effect);
 			PlayAttackSound(3, sync: false);
-			if ((bool)soundMoving)
+			if (soundMoving)
 			{
 				soundMoving.Play();
 				soundMovingIsPlaying = true;
