@@ -294,7 +294,7 @@ public class EnemyManager : MonoBehaviour
 		}
 		if (!GameManager.IsBeneath || !ModuleLevelGenerator.GeneratingLevel)
 		{
-			float frameNumber = (float)Time.frameCount;
+			float frameNumber = Time.frameCount;
 			// Nav step is capped at twice the smoothed delta and at the raw delta, so a single
 			// long frame cannot launch agents.
 			float navDeltaTime = Mathf.Min(Time.smoothDeltaTime * 2f, Time.deltaTime) * 1f;
@@ -484,7 +484,7 @@ public class EnemyManager : MonoBehaviour
 					// Live enemies are split into groups of 65, and each move-packet tick sends
 					// one group. Example: 200 live enemies make 4 groups. Once the current group
 					// reaches the group count, it wraps to 0 and the packet index advances.
-					numGroups = Mathf.CeilToInt((float)(CharacterManager.totalEnemiesAdded - CharacterManager.EnemiesKilled) / 65f);
+					numGroups = Mathf.CeilToInt((CharacterManager.totalEnemiesAdded - CharacterManager.EnemiesKilled) / 65f);
 					if (CharacterManager.EnemyUpdatePacketGroupCurrent >= numGroups)
 					{
 						CharacterManager.EnemyUpdatePacketGroupCurrent = 0;
