@@ -397,7 +397,7 @@ public class EnemyMinionShardLord : EnemyBeneathMelee
 
     private void PlayBeamAttackVoice(int voiceIndex)
     {
-        attackSoundTypeParameterValues[3] = (float)voiceIndex;
+        attackSoundTypeParameterValues[3] = voiceIndex;
         beamAttackVoiceSource = JALVIRIOSoundManager.PlayOneShot(Enemy.enemyAttackSoundObject, Vector3.zero, headTransform, 1f, 1f, 200f, 1f, true, JALVIRIOSoundManager.SoundType.Effect, true, true, Enemy.AttackSoundTypeParameterNames, attackSoundTypeParameterValues, true, true, false, null);
         beamAttackVoiceSoundPlaying = true;
     }
