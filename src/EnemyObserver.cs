@@ -12,7 +12,7 @@ public class EnemyObserver : EnemyBeneathMelee
     private const string SoundBite = "ObserverMeleeBite";
     private const string SoundTentacleAttack = "ObserverTentacleAttack";
     // Sound Indices
-    private const byte SoundIndex_SoundBite = (byte)2;
+    private const byte SoundIndex_SoundBite = 2;
 
 
     /// <summary>
@@ -233,7 +233,7 @@ public class EnemyObserver : EnemyBeneathMelee
     private float currentLeftRightAmount = 0.5f;
     protected static readonly int AnimationImpactHeadLeftRight = Animator.StringToHash("SnapLeftRight");
     protected static readonly int AnimationImpactHeadBackForward = Animator.StringToHash("SnapBackForward");
-    public const int AnimationLayerImpactTentacle = (int)2;
+    public const int AnimationLayerImpactTentacle = 2;
     protected static readonly int AnimationMelee = Animator.StringToHash("MeleeBite");
 
     /// <summary>
@@ -363,7 +363,7 @@ public class EnemyObserver : EnemyBeneathMelee
                                     // Packet layout: byte 0 is the tentacle index and bytes 1 to 6
                                     // are the compressed target point; SyncTentacleAttackPoint
                                     // reads the same layout.
-                                    byte[] bytes = new byte[(byte)7];
+                                    byte[] bytes = new byte[7];
                                     bytes[0] = (byte)tentacleIndex;
                                     JALVIRIOCompression.CompressVector3To6Bytes(pos, ref bytes, 1);
                                     CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_ObserverTentacleAttack, bytes);
@@ -708,7 +708,7 @@ public class EnemyObserver : EnemyBeneathMelee
         byte[] bytes = PTTRNet.GetCachedByteArray(1, true);
         if (inCombatPose)
         {
-            bytes[0] |= (byte)1;
+            bytes[0] |= 1;
         }
 
         CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemySubStateSync, bytes);
@@ -727,7 +727,7 @@ public class EnemyObserver : EnemyBeneathMelee
     {
         // Packets shorter than the 7-byte layout are ignored, and a tentacle that is busy or
         // severed on the client skips the strike.
-        if (dataLength >= (byte)7)
+        if (dataLength >= 7)
         {
             byte tentacleIndex = data[0];
             Vector3 pos = JALVIRIOCompression.DecompressVector3From6Bytes(data, 1);
@@ -749,7 +749,7 @@ public class EnemyObserver : EnemyBeneathMelee
     }
     public override void ClientPlaySound(byte[] data, int dataLength)
     {
-        byte soundIndex = (byte)data[0];
+        byte soundIndex = data[0];
         switch (soundIndex)
         {
             case SoundIndex_SoundBite:
