@@ -45,7 +45,7 @@ public class EnemyStickTo : MonoBehaviour
 	{
 		// Only one body part can be held at a time, and only the host or a single player runs
 		// sticking.
-		if ((bool)stuckBodypart || !NetworkManager.IsSinglePlayerOrHost)
+		if (stuckBodypart || !NetworkManager.IsSinglePlayerOrHost)
 		{
 			return;
 		}
@@ -66,7 +66,7 @@ public class EnemyStickTo : MonoBehaviour
 			}
 			// Casts along the forward axis up to rayVersionLength and sticks to the first valid
 			// part that is hit.
-			if ((bool)collider && collider.Raycast(ray, out var _, rayVersionLength))
+			if (collider && collider.Raycast(ray, out var _, rayVersionLength))
 			{
 				Stick(voxelElement);
 				Vector3 bloodPoint = base.transform.TransformPoint(bloodPosition);
@@ -94,7 +94,7 @@ public class EnemyStickTo : MonoBehaviour
 		}
 		VoxelElement hitElement = other.GetComponentInParent<VoxelElement>();
 		bool hitVoxelElement = hitElement != null;
-		if (hitVoxelElement && !hitElement.stuck && (bool)hitElement.bodyPart && (bool)hitElement.bodyPart.enemy && !hitElement.bodyPart.severed)
+		if (hitVoxelElement && !hitElement.stuck && hitElement.bodyPart && hitElement.bodyPart.enemy && !hitElement.bodyPart.severed)
 		{
 			Enemy hitEnemy = hitElement.bodyPart.enemy;
 			Vector3 point = base.transform.TransformPoint(bloodPosition);
@@ -126,7 +126,7 @@ public class EnemyStickTo : MonoBehaviour
 			// A hit on the enemy's own collider instead of a body part turns on its proximity
 			// collision.
 			Enemy otherEnemy = other.GetComponent<Enemy>();
-			if ((bool)otherEnemy)
+			if (otherEnemy)
 			{
 				otherEnemy.ForceEnableProximityCollision();
 			}
@@ -155,10 +155,10 @@ public class EnemyStickTo : MonoBehaviour
 
 	public void UnStickAll()
 	{
-		if ((bool)stuckBodypart)
+		if (stuckBodypart)
 		{
 			stuckBodypart.UnStick();
-			if (damager != null && (bool)stuckBodypart.bodyPart)
+			if (damager != null && stuckBodypart.bodyPart)
 			{
 				damager.EnemyUnstuck(stuckBodypart.bodyPart.enemy);
 			}
@@ -173,7 +173,7 @@ public class EnemyStickTo : MonoBehaviour
 
 	public void Disable()
 	{
-		if ((bool)thisCollider)
+		if (thisCollider)
 		{
 			thisCollider.enabled = false;
 		}
