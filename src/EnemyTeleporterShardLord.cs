@@ -829,13 +829,13 @@ public class EnemyTeleporterShardLord : EnemyBeneathMelee
 		// second kill from repeating the cleanup.
 		if (fake)
 		{
-			if (onSaveTargetMakeFactionFriendly >= 0 && (bool)attackEnemyFirst && !attackEnemyFirst.isDead)
+			if (onSaveTargetMakeFactionFriendly >= 0 && attackEnemyFirst && !attackEnemyFirst.isDead)
 			{
 				CharacterManager.FactionRelations[onSaveTargetMakeFactionFriendly] = PlayerRelation.Friendly;
 				EnemyManager.RequiresRelationIconUpdate = true;
 			}
 			EntityManager.StartCombat();
-			if ((bool)weaponToPickUp)
+			if (weaponToPickUp)
 			{
 				weaponToPickUp.claimed = false;
 				weaponToPickUp = null;
@@ -847,11 +847,11 @@ public class EnemyTeleporterShardLord : EnemyBeneathMelee
 			JALVIRIOSoundManager.PlayOneShot(SoundFakeVanish, base.transform.position);
 			health = 0f;
 			isDead = true;
-			if ((bool)navMeshAgent)
+			if (navMeshAgent)
 			{
 				Object.Destroy(navMeshAgent.gameObject);
 			}
-			if ((bool)thisRigidbody)
+			if (thisRigidbody)
 			{
 				Object.Destroy(thisRigidbody);
 			}
