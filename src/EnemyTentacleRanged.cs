@@ -400,7 +400,7 @@ public class EnemyTentacleRanged : EnemyBeneathMelee
 		{
 			disableOnDeath[i].enabled = false;
 		}
-		if ((bool)ISLBossSetup.Instance)
+		if (ISLBossSetup.Instance)
 		{
 			ISLBossSetup.Instance.BloodSprays();
 			CameraEffects.Shake(0.03f, 0.05f, UnityEngine.Random.Range(1f, 2f));
@@ -412,14 +412,14 @@ public class EnemyTentacleRanged : EnemyBeneathMelee
 		int numLodRenderers = lodRenderers.Length;
 		for (int i = 0; i < numLodRenderers; i++)
 		{
-			if ((bool)lodRenderers[i])
+			if (lodRenderers[i])
 			{
 				lodRenderers[i].enabled = true;
 			}
 		}
 		// Body renderers are restored only when the tentacle is above ground, so uncull does not
 		// show it while hidden.
-		if (partsVisible && (bool)vemc && vemc.enabled)
+		if (partsVisible && vemc && vemc.enabled)
 		{
 			vemc.SetRendererVisibility(true, false);
 		}
@@ -436,7 +436,7 @@ public class EnemyTentacleRanged : EnemyBeneathMelee
 		partsVisible = visible;
 		// When vemc is present and enabled it handles visibility alone; the per-part loop is the
 		// fallback.
-		if ((bool)vemc && vemc.enabled)
+		if (vemc && vemc.enabled)
 		{
 			vemc.SetRendererVisibility(visible, false);
 			return;
@@ -450,10 +450,10 @@ public class EnemyTentacleRanged : EnemyBeneathMelee
 				Bodypart bodypart = voxelElement.GetComponent<Bodypart>();
 				// Severed parts keep their renderer state, so hiding and showing again does not
 				// bring back a lost part.
-				if ((bool)bodypart && !bodypart.severed)
+				if (bodypart && !bodypart.severed)
 				{
 					Renderer bodypartRenderer = bodypart.GetComponent<Renderer>();
-					if ((bool)bodypartRenderer)
+					if (bodypartRenderer)
 					{
 						bodypartRenderer.enabled = visible;
 					}
@@ -536,7 +536,7 @@ public class EnemyTentacleRanged : EnemyBeneathMelee
 				int numVoxelElements = voxelElements.Length;
 				for (int i = 0; i < numVoxelElements; i++)
 				{
-					if ((bool)voxelElements[i])
+					if (voxelElements[i])
 					{
 						voxelElements[i].SetBurnOnOuterBlocks();
 					}
