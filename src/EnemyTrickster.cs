@@ -1815,7 +1815,7 @@ public class EnemyTrickster : Enemy {
             // routines and damage (see SubClassModifyDamage) are all inert.
             if (killing == false) {
                 killing = true;
-                NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(Beneath.BeneathSyncID_EndBossFight3Routine, PTTRNet.MessageTypeBeneathSync), (byte)PTTRNet.MessageTypeBeneathSync);
+                NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(Beneath.BeneathSyncID_EndBossFight3Routine, PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
 
                 StartCoroutine(KillRoutine());
             }
@@ -1935,7 +1935,7 @@ public class EnemyTrickster : Enemy {
             }
 
             if (NetworkManager.IsMultiplayerAndHost) {
-                NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(Beneath.BeneathSyncID_EndBossFight3, PTTRNet.MessageTypeBeneathSync), (byte)PTTRNet.MessageTypeBeneathSync);
+                NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(Beneath.BeneathSyncID_EndBossFight3, PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
             }
 
             if (tricksterBossSetup) {
