@@ -17,7 +17,7 @@ public partial class EntityManager : MonoBehaviour
             Vector3 up = (rotation * Vector3.up);
             // With no enemy the ID is sent as 0, so other machines create the beam without a
             // follow target.
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket((uint)(enemy ? enemy.GetNetworkID() : 0), position, forward, up, NetObjectManager.EntityEffectType_SmiteBeam), 52);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(enemy ? enemy.GetNetworkID() : 0, position, forward, up, NetObjectManager.EntityEffectType_SmiteBeam), 52);
         }
 
         newSmiteBeam = GameObject.Instantiate(Instance.smiteBeam, position, rotation);
@@ -536,7 +536,7 @@ public partial class EntityManager : MonoBehaviour
             Vector3 up = (rotation * Vector3.up);
             // With no enemy the ID is sent as 0, so other machines can create the effect without
             // parenting it.
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket((uint)(enemy ? enemy.GetNetworkID() : 0), position, forward, up, NetObjectManager.EntityEffectType_WarpOut), 52);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(enemy ? enemy.GetNetworkID() : 0, position, forward, up, NetObjectManager.EntityEffectType_WarpOut), 52);
         }
 
         // The rotation passed in is sent but ignored locally; the effect always spawns with
@@ -582,7 +582,7 @@ public partial class EntityManager : MonoBehaviour
             Vector3 up = (rotation * Vector3.up);
             // This message's effect code comes from EnergyPoolMax cast to a byte, unlike the fixed
             // codes elsewhere, so its receiving handler has to match that value.
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, (byte)EnergyPoolMax), 52);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, EnergyPoolMax), 52);
         }
         GameObject.Instantiate(Instance.explosionEffect, position, PrideTor.QuaternionIdentity);
     }
