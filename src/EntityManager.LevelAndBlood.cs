@@ -265,7 +265,7 @@ public partial class EntityManager : MonoBehaviour
 			// must not match this branch.
 			if (playerID == 0UL && parentID == 0U && metaData < 65435)
 			{
-				NetObjectManager.InstantiateWeapon(PTTRNet.RCC_WeaponSpawnForEnemy, (short)weaponReferenceIndex, false, new object[]
+				NetObjectManager.InstantiateWeapon(PTTRNet.RCC_WeaponSpawnForEnemy, weaponReferenceIndex, false, new object[]
 				{
 					enemyNetworkID,
 					EntityManager.CreateWeaponInstanceBoolsMask(fixedJoint, kinematicBeforePickup, false, canBePickedUpByEnemies, unbreakable, staticWeaponProp, shop, freezePositionAndRotation),
@@ -273,7 +273,7 @@ public partial class EntityManager : MonoBehaviour
 				});
 				return;
 			}
-			NetObjectManager.InstantiateWeapon(PTTRNet.RCC_WeaponSpawn, (short)weaponReferenceIndex, false, new object[]
+			NetObjectManager.InstantiateWeapon(PTTRNet.RCC_WeaponSpawn, weaponReferenceIndex, false, new object[]
 			{
 				position,
 				rotation,
@@ -303,7 +303,7 @@ public partial class EntityManager : MonoBehaviour
 				rotation.w = -1f;
 				position.z = 0f;
 			}
-			NetObjectManager.InstantiateWeapon(PTTRNet.RCC_WeaponSpawn, (short)weaponReferenceIndex, false, new object[]
+			NetObjectManager.InstantiateWeapon(PTTRNet.RCC_WeaponSpawn, weaponReferenceIndex, false, new object[]
 			{
 				position,
 				rotation,
@@ -332,12 +332,12 @@ public partial class EntityManager : MonoBehaviour
 		if (health != 0f)
 		{
 			rotation.x = health;
-			rotation.y = (float)hitCount;
-			rotation.z = (float)blockCount;
+			rotation.y = hitCount;
+			rotation.z = blockCount;
 			// The w component flags store as 1 and not-store as -1, so w is never 0 in this
 			// encoding.
 			rotation.w = (store ? 1f : -1f);
-			position.z = (float)ammo;
+			position.z = ammo;
 		}
 		NetObjectManager.InstantiateWeapon(PTTRNet.RCC_WeaponSpawn, EntityManager.Instance.WeaponIndexFromPath(weaponpath), false, new object[]
 		{
