@@ -312,7 +312,7 @@ public partial class EntityManager : MonoBehaviour
 	// Positional quantisation for x,y,z is -32767 to 32767 after it is divided by 5, which matches the grid resolution.
 	public static ulong GenerateStaticWeaponKey( ushort weaponID, Vector3 position )
     {
-		ulong weaponPart = (ulong)weaponID;
+		ulong weaponPart = weaponID;
 		// Each axis is divided by 5, rounded, offset by 32767 and clamped to 16 bits. Example: x =
 		// 12 gives round(2.4) = 2, stored as 32769. Positions within the same 5-unit cell and
 		// weapon ID share a key.
