@@ -118,7 +118,7 @@ public partial class EntityManager : MonoBehaviour
 
         data[21] = NetworkManager.InsertLevelPacketIDIntoUpperBit(PTTRNet.MessageTypeGeneralExplosionFromClient);
 
-        NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, data, (byte)PTTRNet.MessageTypeGeneralExplosionFromClient); //send as reliable
+        NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, data, PTTRNet.MessageTypeGeneralExplosionFromClient); //send as reliable
     }
 
     public static void GeneralExplosionFromClient(byte[] data, int dataLength)
@@ -144,7 +144,7 @@ public partial class EntityManager : MonoBehaviour
     public static void GeneralExplosion(Vector3 position, float range, bool ko, bool knockback, bool generalObjects, bool weapons, float koForce, float knockbackForce, float generalForce, Enemy ignoreEnemy = null, 
         bool shock = false, float shockTime = 2.3f, bool fire = false, bool poison = false, float playerDamageClose = 0, float playerDamageFar = 0)
 	{
-		GameObject explosionObject = Instantiate(Instance.generalExplosion, position, Quaternion.identity) as GameObject;
+		GameObject explosionObject = Instantiate(Instance.generalExplosion, position, Quaternion.identity);
 		GeneralExplosion explosion = explosionObject.GetComponent<GeneralExplosion>();
 		explosion.runOnAwake = true;
 		explosion.radius = range;
@@ -356,7 +356,7 @@ public partial class EntityManager : MonoBehaviour
 
         Enemy.EnemyRandomSeed = randomSeed;
         Enemy.EnemyRequestedIndex = enemyIndex;
-        GameObject enemyObject = Instantiate(goPrefab, pos, rot) as GameObject;
+        GameObject enemyObject = Instantiate(goPrefab, pos, rot);
         Enemy enemy = enemyObject.GetComponent<Enemy>();
 
         if (Enemy.EnemyRequestedIndex >= 0 && enemy.enemyIndex != Enemy.EnemyRequestedIndex)
@@ -505,7 +505,7 @@ public partial class EntityManager : MonoBehaviour
             GameObject weaponObject;
             if (isStaticNonWeapon)
             {
-                weaponObject = Instantiate(goPrefab, PrideTor.Vector3Zero, PrideTor.QuaternionIdentity) as GameObject;
+                weaponObject = Instantiate(goPrefab, PrideTor.Vector3Zero, PrideTor.QuaternionIdentity);
             }
             else
             {
@@ -537,7 +537,7 @@ public partial class EntityManager : MonoBehaviour
                 }
 
 
-                weaponObject = Instantiate(goPrefab, pos, rot) as GameObject;
+                weaponObject = Instantiate(goPrefab, pos, rot);
 
                 if (parentID != 0)
                 {
