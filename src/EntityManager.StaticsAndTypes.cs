@@ -44,7 +44,7 @@ public partial class EntityManager : MonoBehaviour
                 {
                     if (NetworkManager.PlayerID == playerID)
                     {
-                        if ((bool)EntityManager.MainPlayer)
+                        if (EntityManager.MainPlayer)
                         {
                             WeaponAttack weaponAttack = EntityManager.MainPlayer.GetComponent<WeaponAttack>();
                             if (weaponAttack != null)
