@@ -168,14 +168,14 @@ public class FIRBossSetup : MonoBehaviour
 
         timeUntilFlash = UnityEngine.Random.Range(45.0f, 60.0f);
 
-        if (!(bool)bossEnemy)
+        if (!bossEnemy)
         {
             bossEnemy = FindObjectOfType<EnemyTheEnd>();
         }
 
         BossHealthHUD.Instance.boss = bossEnemy;
 
-        if (!(bool)bossEnemy.firBossSetup)
+        if (!bossEnemy.firBossSetup)
         {
             bossEnemy.firBossSetup = this;
         }
@@ -352,7 +352,7 @@ public class FIRBossSetup : MonoBehaviour
                 {
                     // Only the host or a single player rolls lightning. Clients receive the
                     // duration and replay it in ClientFlash.
-                    NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.FloatByteArray(flashTime, PTTRNet.MessageTypeEndBossFlash), (byte)PTTRNet.MessageTypeEndBossFlash);
+                    NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.FloatByteArray(flashTime, PTTRNet.MessageTypeEndBossFlash), PTTRNet.MessageTypeEndBossFlash);
                 }
             }
         }
@@ -360,7 +360,7 @@ public class FIRBossSetup : MonoBehaviour
         if (!fightHappening)
         {
             Transform camTrans = CameraManager.MainCameraTransform();
-            if ((bool)camTrans)
+            if (camTrans)
             {
                 ParticleSystem.EmissionModule em = bloodRain.emission;
                 // The rain grows with the camera's distance from the world origin. At 100 units or
@@ -448,11 +448,11 @@ public class FIRBossSetup : MonoBehaviour
                             {
                                 shieldBeamLength1 = 0.0f;
                                 shieldBeamLength2 = 0.0f;
-                                if ((bool)beamLoop1)
+                                if (beamLoop1)
                                 {
                                     beamLoop1.Stop(true, true);
                                 }
-                                if ((bool)beamLoop2)
+                                if (beamLoop2)
                                 {
                                     beamLoop2.Stop(true, true);
                                 }
@@ -572,11 +572,11 @@ public class FIRBossSetup : MonoBehaviour
                             {
                                 shieldBeamLength1 = 0.0f;
                                 shieldBeamLength2 = 0.0f;
-                                if ((bool)beamLoop1)
+                                if (beamLoop1)
                                 {
                                     beamLoop1.Stop(true, true);
                                 }
-                                if ((bool)beamLoop2)
+                                if (beamLoop2)
                                 {
                                     beamLoop2.Stop(true, true);
                                 }
@@ -632,7 +632,7 @@ public class FIRBossSetup : MonoBehaviour
             // lookup (index minus one) is used here, so it matches the retracting beams.
             Transform[] shieldBeams = pillarsIndex == 1 ? shieldBeams1 : (pillarsIndex == 2 ? shieldBeams2 : shieldBeams3);
             Transform theCameraTransform = CameraManager.MainCameraTransform();
-            if ((bool)theCameraTransform)
+            if (theCameraTransform)
             {
                 // Each looping beam sound is moved to the point on its beam nearest the camera. A
                 // long beam then sounds close wherever the listener stands along it, instead of
@@ -764,7 +764,7 @@ public class FIRBossSetup : MonoBehaviour
 
                 if (NetworkManager.IsMultiplayerAndHost)
                 {
-                    NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(0, PTTRNet.MessageTypeEndBossThrone), (byte)PTTRNet.MessageTypeEndBossThrone);
+                    NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(0, PTTRNet.MessageTypeEndBossThrone), PTTRNet.MessageTypeEndBossThrone);
                 }
                 bossEnemy.StopMoving(true);
                 bossEnemy.Teleport(bossPos.position);
@@ -785,7 +785,7 @@ public class FIRBossSetup : MonoBehaviour
                     bossEnemy.Sit();
                     if (NetworkManager.IsMultiplayerAndHost)
                     {
-                        NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(1, PTTRNet.MessageTypeEndBossThrone), (byte)PTTRNet.MessageTypeEndBossThrone);
+                        NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(1, PTTRNet.MessageTypeEndBossThrone), PTTRNet.MessageTypeEndBossThrone);
                     }
                 }
                 yield break;
@@ -905,7 +905,7 @@ public class FIRBossSetup : MonoBehaviour
     {
         if (NetworkManager.IsMultiplayerAndHost)
         {
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(3, PTTRNet.MessageTypeEndBossPillar), (byte)PTTRNet.MessageTypeEndBossPillar);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(3, PTTRNet.MessageTypeEndBossPillar), PTTRNet.MessageTypeEndBossPillar);
         }
         Animator[] pillarAnimators = pillarsIndex == 0 ? pillars1Anim : (pillarsIndex == 1 ? pillars2Anim : pillars3Anim);
         RVOSquareObstacleDirectional[] obstacles = pillarsIndex == 0 ? rvoObstacles1 : (pillarsIndex == 1 ? rvoObstacles2 : rvoObstacles3);
@@ -955,7 +955,7 @@ public class FIRBossSetup : MonoBehaviour
     {
         if (NetworkManager.IsMultiplayerAndHost)
         {
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(0, PTTRNet.MessageTypeEndBossPillar), (byte)PTTRNet.MessageTypeEndBossPillar);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(0, PTTRNet.MessageTypeEndBossPillar), PTTRNet.MessageTypeEndBossPillar);
         }
         Pillars(pillars1Anim, enemies1, enemies1Spawns);
     }
@@ -964,7 +964,7 @@ public class FIRBossSetup : MonoBehaviour
     {
         if (NetworkManager.IsMultiplayerAndHost)
         {
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(1, PTTRNet.MessageTypeEndBossPillar), (byte)PTTRNet.MessageTypeEndBossPillar);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(1, PTTRNet.MessageTypeEndBossPillar), PTTRNet.MessageTypeEndBossPillar);
         }
         Pillars(pillars2Anim, enemies2, enemies2Spawns);
     }
@@ -973,7 +973,7 @@ public class FIRBossSetup : MonoBehaviour
     {
         if (NetworkManager.IsMultiplayerAndHost)
         {
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(2, PTTRNet.MessageTypeEndBossPillar), (byte)PTTRNet.MessageTypeEndBossPillar);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(2, PTTRNet.MessageTypeEndBossPillar), PTTRNet.MessageTypeEndBossPillar);
         }
         Pillars(pillars3Anim, enemies3, enemies3Spawns);
     }
@@ -1050,7 +1050,7 @@ public class FIRBossSetup : MonoBehaviour
     {
         if (NetworkManager.IsMultiplayerAndHost)
         {
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(Beneath.BeneathSyncID_BeginBossFight4, PTTRNet.MessageTypeBeneathSync), (byte)PTTRNet.MessageTypeBeneathSync);
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(Beneath.BeneathSyncID_BeginBossFight4, PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
         }
         Beneath.InBossFightIntro = true;
         BeneathBossUI.ShowBossName(LocalisationManager.Translate("THE END"), 3);
@@ -1188,7 +1188,7 @@ public class FIRBossSetup : MonoBehaviour
         // A stored katana is swapped into the hand first, so the drop below catches it.
         if (CharacterManager.player.HasStoredWeapon())
         {
-            Weapon storedWeapon = (Weapon)CharacterManager.player.StoredWeapon();
+            Weapon storedWeapon = CharacterManager.player.StoredWeapon();
             if(storedWeapon.isLaserKatana)
             {
                 CharacterManager.player.weaponAttack.SwapStoreWeapon();
@@ -1199,7 +1199,7 @@ public class FIRBossSetup : MonoBehaviour
         if (CharacterManager.player.HasWeapon())
         {
 
-            Weapon playerWeapon = (Weapon)CharacterManager.player.CurrentWeapon();
+            Weapon playerWeapon = CharacterManager.player.CurrentWeapon();
             if (playerWeapon.isLaserKatana)
             {
                 CharacterManager.player.DropWeapon(true);
@@ -1213,11 +1213,11 @@ public class FIRBossSetup : MonoBehaviour
                         uint katanaUid = playerWeapon.tnObject.uid;
                         if (NetworkManager.IsHost)
                         {
-                            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.UIntByteArray(katanaUid, PTTRNet.MessageTypeLaserKatanaRoutine), (byte)PTTRNet.MessageTypeLaserKatanaRoutine);
+                            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.UIntByteArray(katanaUid, PTTRNet.MessageTypeLaserKatanaRoutine), PTTRNet.MessageTypeLaserKatanaRoutine);
                         }
                         else
                         {
-                            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, PTTRNet.UIntByteArray(katanaUid, PTTRNet.MessageTypeLaserKatanaRoutine), (byte)PTTRNet.MessageTypeLaserKatanaRoutine);
+                            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Host, null, PTTRNet.UIntByteArray(katanaUid, PTTRNet.MessageTypeLaserKatanaRoutine), PTTRNet.MessageTypeLaserKatanaRoutine);
                         }
                     }
 
@@ -1365,7 +1365,7 @@ public class FIRBossSetup : MonoBehaviour
     /// </summary>
     public void GameOverInAGoodWay()
     {
-        if ((bool)EntityManager.MainPlayer)
+        if (EntityManager.MainPlayer)
         {
             EntityManager.MainPlayer.StopAllPowerSounds();
             EntityManager.MainPlayer.StopPowers();
@@ -1385,7 +1385,7 @@ public class FIRBossSetup : MonoBehaviour
             CharacterManager.KillEverything();
             if (NetworkManager.IsMultiplayer)
             {
-                NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(Beneath.BeneathSyncID_EndBossFight4, PTTRNet.MessageTypeBeneathSync), (byte)PTTRNet.MessageTypeBeneathSync);
+                NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(Beneath.BeneathSyncID_EndBossFight4, PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
             }
         }
         CameraEffects.Shake(0.1f, 0.1f, 60f);
@@ -1478,7 +1478,7 @@ public class FIRBossSetup : MonoBehaviour
             Beneath.SetSavedValue(Beneath.SavedValues.CurrentShards, 0);
             Beneath.SetSavedValue(Beneath.SavedValues.CurrentEnergy, Beneath.Energy);
 
-            if ((bool)CharacterManager.player)
+            if (CharacterManager.player)
             {
                 CharacterManager.player.healthBoost = 0;
                 CharacterManager.player.staminaBoost = 0;
