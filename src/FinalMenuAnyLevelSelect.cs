@@ -138,8 +138,8 @@ public class FinalMenuAnyLevelSelect : MonoBehaviour
 			int beatenBoss2 = SaveManager.BeneathSlotProgressions[SaveManager.CurrentBeneathSlot].GetValue(Beneath.SavedValues.TimesBeatenBoss2).intValue.GetValue() > 0 ? 1 : 0;
 			int beatenBoss3 = SaveManager.BeneathSlotProgressions[SaveManager.CurrentBeneathSlot].GetValue(Beneath.SavedValues.TimesBeatenBoss3).intValue.GetValue() > 0 ? 1 : 0;
 			int beatenBoss4 = SaveManager.BeneathSlotProgressions[SaveManager.CurrentBeneathSlot].GetValue(Beneath.SavedValues.TimesBeatenBoss4).intValue.GetValue() > 0 ? 1 : 0;
-			int numEnergyUpgrades = (int)SaveManager.BeneathSlotProgressions[SaveManager.CurrentBeneathSlot].numEnergyUpgrades;
-			int numShardUpgrades = (int)SaveManager.BeneathSlotProgressions[SaveManager.CurrentBeneathSlot].numShardUpgrades;
+			int numEnergyUpgrades = SaveManager.BeneathSlotProgressions[SaveManager.CurrentBeneathSlot].numEnergyUpgrades;
+			int numShardUpgrades = SaveManager.BeneathSlotProgressions[SaveManager.CurrentBeneathSlot].numShardUpgrades;
 			int reservedBits = 0;
 			// Packs the save summary into ugcId: bits 0-3 bosses, 4-7 zero, energy upgrades from
 			// bit 8, shard upgrades from bit 14. Example: bosses 1 and 2 beaten, 5 energy, 2 shard
