@@ -184,7 +184,7 @@ public class FinalMenuLeaderboardUI : MonoBehaviour
                 Vector2 sizeDelta = contentRect.sizeDelta;
                 // Sizes the scroll area to fit all rows plus 20 of padding, so 10 entries give 10
                 // * 40 + 20 = 420.
-                sizeDelta.y = (float)numEntries * 40f + 20f;
+                sizeDelta.y = numEntries * 40f + 20f;
                 this.scrollContent.GetComponent<RectTransform>().sizeDelta = sizeDelta;
             }
         }
