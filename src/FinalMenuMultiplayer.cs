@@ -154,7 +154,7 @@ public class FinalMenuMultiplayer : MonoBehaviour
 			}
 			else if (this.connectedObjectsNotFull[n].activeSelf != (NetworkManager.IsMultiplayer && !NetSceneManager.Instance.IsLoading() && NetworkManager.Instance.numPlayers < ServerListManager.thisServer.maxPlayers))
 			{
-				this.connectedObjectsNotFull[n].SetActive(NetworkManager.IsMultiplayer && !NetSceneManager.Instance.IsLoading() && NetworkManager.Instance.numPlayers < (int)ServerListManager.thisServer.maxPlayers);
+				this.connectedObjectsNotFull[n].SetActive(NetworkManager.IsMultiplayer && !NetSceneManager.Instance.IsLoading() && NetworkManager.Instance.numPlayers < ServerListManager.thisServer.maxPlayers);
 			}
 		}
 		// Makes the group non-interactive and click-through while the loading screen shows, and
@@ -495,7 +495,7 @@ public class FinalMenuMultiplayer : MonoBehaviour
 			string levelName = this.LevelNameFromLevelSelect(out levelId, out ugcId);
 			// The session is resent only when the level id, UGC id or name differs from what the
 			// lobby advertises.
-			if (levelId != (int)ServerListManager.thisServer.levelInfo || ugcId != ServerListManager.thisServer.ugcLevelInfo || ServerListManager.thisServer.levelName != levelName)
+			if (levelId != ServerListManager.thisServer.levelInfo || ugcId != ServerListManager.thisServer.ugcLevelInfo || ServerListManager.thisServer.levelName != levelName)
 			{
 				ServerListManager.thisServer.levelName = levelName;
 				ServerListManager.thisServer.levelInfo = levelId;
@@ -554,7 +554,7 @@ public class FinalMenuMultiplayer : MonoBehaviour
 				entryRect.SetParent(templateRect.parent);
 				Vector2 anchoredPosition = templateRect.anchoredPosition;
 				// Entries are placed 75 units apart, copying the template's size and scale.
-				anchoredPosition.y += -75f * (float)i;
+				anchoredPosition.y += -75f * i;
 				entryRect.anchoredPosition = anchoredPosition;
 				entryRect.sizeDelta = templateRect.sizeDelta;
 				entryRect.right = templateRect.right;
@@ -572,7 +572,7 @@ public class FinalMenuMultiplayer : MonoBehaviour
 			Vector2 sizeDelta = this.serverListScrollContent.GetComponent<RectTransform>().sizeDelta;
 			// The height grows by 75 per entry plus 20, matching the row spacing, e.g. 3 servers
 			// give 245.
-			sizeDelta.y = (float)serverCount * 75f + 20f;
+			sizeDelta.y = serverCount * 75f + 20f;
 			this.serverListScrollContent.GetComponent<RectTransform>().sizeDelta = sizeDelta;
 		}
 	}
@@ -608,7 +608,7 @@ public class FinalMenuMultiplayer : MonoBehaviour
 				this.playerListEntryObjects[i].SetActive(true);
 				entryRect.SetParent(templateRect.parent);
 				Vector2 anchoredPosition = templateRect.anchoredPosition;
-				anchoredPosition.y += -40f * (float)i;
+				anchoredPosition.y += -40f * i;
 				entryRect.anchoredPosition = anchoredPosition;
 				entryRect.sizeDelta = templateRect.sizeDelta;
 				entryRect.right = templateRect.right;
