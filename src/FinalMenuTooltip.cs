@@ -34,8 +34,8 @@ public class FinalMenuTooltip : MonoBehaviour {
         // Screen pixels are scaled into the space between the corner markers. For example, x=960
         // on a 1920-wide screen with cW=800 gives 400.
         float cW = topRight.localPosition.x - bottomLeft.localPosition.x;
-        mousePos.x = (mousePos.x / (float)Screen.width) * cW;
-        mousePos.y = (mousePos.y / (float)Screen.height) * (topRight.localPosition.y - bottomLeft.localPosition.y);
+        mousePos.x = (mousePos.x / Screen.width) * cW;
+        mousePos.y = (mousePos.y / Screen.height) * (topRight.localPosition.y - bottomLeft.localPosition.y);
         
         if (HoveredObject) {
             // A height or width of zero or less means no override, so the defaults of 30 and
