@@ -19,7 +19,7 @@ public class FixForAspectRatio : MonoBehaviour {
 	// Update is called once per frame
 	void Update () {
         //judge against aspect - used to swap between 16:9 and 16:11
-        if (((float)Screen.width / (float)Screen.height) < desiredAspect)
+        if ((Screen.width / (float)Screen.height) < desiredAspect)
         {
             //limit to 16:11
             if (canvasScaler.matchWidthOrHeight != 0f)
