@@ -15,7 +15,7 @@ public class FloorGrid : MonoBehaviour
 	/// Dividing by the tiles' Z/X aspect (30/20 = 1.5) gives 1/1.5 ≈ 0.667, which squeezes Z so the
 	/// oval test becomes a circle test.
 	/// </summary>
-	public const float ArenaZScaleRecip = 1f / ((float)TilesZ / (float)TilesX);
+	public const float ArenaZScaleRecip = 1f / (TilesZ / (float)TilesX);
 	
 	void Start()
 	{
