@@ -944,7 +944,7 @@ public class GameManager : MonoBehaviour
 			}
 		}
 
-		if(GameManager.CurrentLevel == "FinalMenu" && (bool)FinalMenu.Instance && (bool)FinalMenu.Instance.canvasGameObject)
+		if(GameManager.CurrentLevel == "FinalMenu" && FinalMenu.Instance && FinalMenu.Instance.canvasGameObject)
         {
 			FinalMenu.Instance.canvasGameObject.SetActive(false);
         }
