@@ -136,7 +136,7 @@ public class GiantMagePortal : MonoBehaviour
 		}
 		Enemy.Type enemyType = beneathEnemyInfo.enemyType[this.GetRandom(0, beneathEnemyInfo.enemyType.Length)];
 		EnemySettings settings = (beneathEnemyInfo.enemySettings.Length == 0) ? null : beneathEnemyInfo.enemySettings[this.GetRandom(0, beneathEnemyInfo.enemySettings.Length)];
-		EnemyAppearance.EnumEnemyAppearance appearance = (EnemyAppearance.EnumEnemyAppearance)((beneathEnemyInfo.enemyAppearanceOptions.Length == 0) ? 0 : beneathEnemyInfo.enemyAppearanceOptions[this.GetRandom(0, beneathEnemyInfo.enemyAppearanceOptions.Length)]);
+		EnemyAppearance.EnumEnemyAppearance appearance = (beneathEnemyInfo.enemyAppearanceOptions.Length == 0) ? 0 : beneathEnemyInfo.enemyAppearanceOptions[this.GetRandom(0, beneathEnemyInfo.enemyAppearanceOptions.Length)];
 		// Picks spawn points at random until it finds an unused one; each list needs more points
 		// than spawns drawn from it, or this loop never ends.
 		int spawnPointIndex = UnityEngine.Random.Range(0, spawnPoints.Length);
