@@ -19,8 +19,8 @@ public class GifCapture : MonoBehaviour
 	public const int GifEncodeQuality = 5;
 	public const int GifEncodeNumColours = 256;
 	public const bool CaptureH264 = false;
-	public const float CaptureWidthToDisplayScale = (float)CaptureWidthDisplay / (float)CaptureWidth; //0.8333333f
-    public const float CaptureHeightToDisplayScale = (float)CaptureHeightDisplay / (float)CaptureHeight; //0.8333333f
+	public const float CaptureWidthToDisplayScale = CaptureWidthDisplay / (float)CaptureWidth; //0.8333333f
+    public const float CaptureHeightToDisplayScale = CaptureHeightDisplay / (float)CaptureHeight; //0.8333333f
     public const float CaptureRate = 0.05f;
 	public const int CaptureFPSDelayMS = 30;
 	/// <summary>
@@ -157,7 +157,7 @@ public class GifCapture : MonoBehaviour
     ////////////////////////////////////////////////////////
     public static Vector2 TextureSizeForCurrentRatio(bool scaled = false)
     {
-        float currentRatio = ((float)Screen.width) / ((float)Screen.height);
+        float currentRatio = Screen.width / ((float)Screen.height);
         float relationRecip = RatioRecip * currentRatio;
         // Keeps a 16:9 crop inside the capture size: 4:3 gives 0.75, so width becomes 432 and
         // height stays 324.
