@@ -763,7 +763,7 @@ public class GraphicsManager : MonoBehaviour
 		{
 			// Tolerance 0.03: for a 16:9 ratio (1.778), 1920x1080 and 1366x768 (1.779) pass, while
 			// 16:10 (1.6) fails.
-			if (Mathf.Abs((float)resolutions[i].width * 1f / ((float)resolutions[i].height * 1f) - ratio) < 0.03f)
+			if (Mathf.Abs(resolutions[i].width * 1f / (resolutions[i].height * 1f) - ratio) < 0.03f)
 			{
 				matching.Add(resolutions[i]);
 			}
