@@ -43,7 +43,7 @@ public class GraphicsOptionsMenu : SettingsUI
 				Vector2 anchoredPosition = rectTransform.anchoredPosition;
 				// Each row sits yOffset further from the template, so with the default -50 row 3
 				// lands 150 units below it.
-				anchoredPosition.y += this.yOffset * (float)i;
+				anchoredPosition.y += this.yOffset * i;
 				optionRect.anchoredPosition = anchoredPosition;
 				optionRect.localRotation = rectTransform.localRotation;
 				optionRect.localScale = rectTransform.localScale;
@@ -69,7 +69,7 @@ public class GraphicsOptionsMenu : SettingsUI
 			Vector2 sizeDelta = this.scrollContent.GetComponent<RectTransform>().sizeDelta;
 			// Content height covers every row plus a 20 unit margin, e.g. 8 options at -50 gives
 			// 420.
-			sizeDelta.y = (float)numOptions * Mathf.Abs(this.yOffset) + 20f;
+			sizeDelta.y = numOptions * Mathf.Abs(this.yOffset) + 20f;
 			this.scrollContent.GetComponent<RectTransform>().sizeDelta = sizeDelta;
 			GraphicsMenuButtonResolution resolutionButton = this.resolutionScroller.GetComponent<GraphicsMenuButtonResolution>();
 			// Resolution and fullscreen reference each other, so both must exist before either
