@@ -21,7 +21,7 @@ public class HighlightCamera : MonoBehaviour
 		// registration.
 		GraphicsManager.AddQualityChangeHandler(GraphicsManager.GraphicsOption.Antialiasing, AntialiasingSettingChanged);
 		// The overlay renders at 75% of the screen: 1920x1080 gives 1440x810.
-		tempRT = new RenderTexture((int)((float)Screen.width * 0.75f), (int)((float)Screen.height * 0.75f), 0, RenderTextureFormat.ARGB32);
+		tempRT = new RenderTexture((int)(Screen.width * 0.75f), (int)(Screen.height * 0.75f), 0, RenderTextureFormat.ARGB32);
 		thisCamera.targetTexture = tempRT;
 		screenOverlay.texture = tempRT;
 		screenOverlay.enabled = true;
@@ -30,11 +30,11 @@ public class HighlightCamera : MonoBehaviour
 	public bool IsRequiredThisFrame()
 	{
 		// With no main player, highlighting is always drawn.
-		if ((Object)EntityManager.MainPlayer == (Object)null)
+		if (EntityManager.MainPlayer == null)
 		{
 			return true;
 		}
-		if ((bool)EntityManager.HighlightedWeapon || (bool)EntityManager.HighlightedButton || EntityManager.MainPlayer.raging || EntityManager.MainPlayer.stoneSkin || (NetworkManager.IsMultiplayer && NetPlayerManager.Instance.IsANetPlayerBerserk()))
+		if (EntityManager.HighlightedWeapon || EntityManager.HighlightedButton || EntityManager.MainPlayer.raging || EntityManager.MainPlayer.stoneSkin || (NetworkManager.IsMultiplayer && NetPlayerManager.Instance.IsANetPlayerBerserk()))
 		{
 			return true;
 		}
@@ -56,14 +56,14 @@ public class HighlightCamera : MonoBehaviour
 			thisCamera.enabled = true;
 			screenOverlay.enabled = true;
 		}
-		if (thisCamera.enabled && tempRT.width != (int)((float)Screen.width * 0.75f) || tempRT.height != (int)((float)Screen.height * 0.75f))
+		if (thisCamera.enabled && tempRT.width != (int)(Screen.width * 0.75f) || tempRT.height != (int)(Screen.height * 0.75f))
 		{
 			// The camera is detached before the texture is destroyed, then given the new one. The
 			// overlay is pointed at the same new texture.
 			thisCamera.targetTexture = null;
 			Object.DestroyImmediate(tempRT);
 			tempRT = null;
-			tempRT = new RenderTexture((int)((float)Screen.width * 0.75f), (int)((float)Screen.height * 0.75f), 0, RenderTextureFormat.ARGB32);
+			tempRT = new RenderTexture((int)(Screen.width * 0.75f), (int)(Screen.height * 0.75f), 0, RenderTextureFormat.ARGB32);
 			thisCamera.targetTexture = tempRT;
 			screenOverlay.texture = tempRT;
 		}
@@ -71,7 +71,7 @@ public class HighlightCamera : MonoBehaviour
 
 	private void OnDisable()
 	{
-		if ((bool)thisCamera)
+		if (thisCamera)
 		{
 			thisCamera.targetTexture = null;
 		}
