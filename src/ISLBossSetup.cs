@@ -154,7 +154,7 @@ public class ISLBossSetup : MonoBehaviour
 			// Empty settings or appearance lists fall back to null / None; enemyType must have at
 			// least one entry or the index throws.
 			EnemySettings settings = (enemyInfo.enemySettings.Length > 0) ? enemyInfo.enemySettings[levelRNG.Range(0, enemyInfo.enemySettings.Length)] : null;
-			EnemyAppearance.EnumEnemyAppearance appearance = (EnemyAppearance.EnumEnemyAppearance)((enemyInfo.enemyAppearanceOptions.Length > 0) ? enemyInfo.enemyAppearanceOptions[levelRNG.Range(0, enemyInfo.enemyAppearanceOptions.Length)] : EnemyAppearance.EnumEnemyAppearance.None);
+			EnemyAppearance.EnumEnemyAppearance appearance = (enemyInfo.enemyAppearanceOptions.Length > 0) ? enemyInfo.enemyAppearanceOptions[levelRNG.Range(0, enemyInfo.enemyAppearanceOptions.Length)] : EnemyAppearance.EnumEnemyAppearance.None;
 			this.enemyMaxIndex = ModuleLevelGenerator.GetNextEnemyIndex();
 			EntityManager.SpawnEnemy(this.meleeSpawns[i], settings, appearance, additionalSpawnInfo, -1, -1, enemyType, this.enemyMaxIndex, -1, -1);
 		}
@@ -164,7 +164,7 @@ public class ISLBossSetup : MonoBehaviour
 			BeneathEnemyInfo enemyInfo = this.rangedTentacleInfo;
 			Enemy.Type enemyType = enemyInfo.enemyType[levelRNG.Range(0, enemyInfo.enemyType.Length)];
 			EnemySettings settings = (enemyInfo.enemySettings.Length > 0) ? enemyInfo.enemySettings[levelRNG.Range(0, enemyInfo.enemySettings.Length)] : null;
-			EnemyAppearance.EnumEnemyAppearance appearance = (EnemyAppearance.EnumEnemyAppearance)((enemyInfo.enemyAppearanceOptions.Length > 0) ? enemyInfo.enemyAppearanceOptions[levelRNG.Range(0, enemyInfo.enemyAppearanceOptions.Length)] : EnemyAppearance.EnumEnemyAppearance.None);
+			EnemyAppearance.EnumEnemyAppearance appearance = (enemyInfo.enemyAppearanceOptions.Length > 0) ? enemyInfo.enemyAppearanceOptions[levelRNG.Range(0, enemyInfo.enemyAppearanceOptions.Length)] : EnemyAppearance.EnumEnemyAppearance.None;
 			this.enemyMaxIndex = ModuleLevelGenerator.GetNextEnemyIndex();
 			EntityManager.SpawnEnemy(this.rangedSpawns[i], settings, appearance, additionalSpawnInfo, -1, -1, enemyType, this.enemyMaxIndex, -1, -1);
 		}
