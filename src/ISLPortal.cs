@@ -66,19 +66,19 @@ public class ISLPortal : MonoBehaviour
 			hasSentSpecialEnemyInfo = true;
 			byte[] packet = new byte[8];
 			packet[0] = Beneath.BeneathSyncID_IslandPortalEnemies;
-			if ((bool)enemy1)
+			if (enemy1)
 			{
 				byte[] indexBytes = BitConverter.GetBytes(enemy1.enemyIndex);
 				packet[1] = indexBytes[0];
 				packet[2] = indexBytes[1];
 			}
-			if ((bool)enemy2)
+			if (enemy2)
 			{
 				byte[] indexBytes = BitConverter.GetBytes(enemy2.enemyIndex);
 				packet[3] = indexBytes[0];
 				packet[4] = indexBytes[1];
 			}
-			if ((bool)enemy3)
+			if (enemy3)
 			{
 				byte[] indexBytes = BitConverter.GetBytes(enemy3.enemyIndex);
 				packet[5] = indexBytes[0];
@@ -89,7 +89,7 @@ public class ISLPortal : MonoBehaviour
 		}
 		// Counts living tethered enemies. SetupLine returns 1 for each one.
 		int numLivingEnemies = 0;
-		if ((bool)enemy1 && !enemy1.IsDeadOrWillDie())
+		if (enemy1 && !enemy1.IsDeadOrWillDie())
 		{
 			pos1 = enemy1.headTransform.position;
 			numLivingEnemies += SetupLine(line1, pos1);
@@ -104,7 +104,7 @@ public class ISLPortal : MonoBehaviour
 		{
 			line1.enabled = false;
 		}
-		if ((bool)enemy2 && !enemy2.IsDeadOrWillDie())
+		if (enemy2 && !enemy2.IsDeadOrWillDie())
 		{
 			pos2 = enemy2.headTransform.position;
 			numLivingEnemies += SetupLine(line2, pos2);
@@ -118,7 +118,7 @@ public class ISLPortal : MonoBehaviour
 		{
 			line2.enabled = false;
 		}
-		if ((bool)enemy3 && !enemy3.IsDeadOrWillDie())
+		if (enemy3 && !enemy3.IsDeadOrWillDie())
 		{
 			pos3 = enemy3.headTransform.position;
 			numLivingEnemies += SetupLine(line3, pos3);
@@ -162,8 +162,8 @@ public class ISLPortal : MonoBehaviour
 		positions[1] = flatDirection * (flatDistance - curveLength);
 		for (int i = 2; i < 9; i++)
 		{
-			positions[i] = flatDirection * (flatDistance - (curveLength - curveStep * (float)i));
-			positions[i].y = y * PrideTor.Acceleration(0f, 1f, (float)(i - 1) / 7f);
+			positions[i] = flatDirection * (flatDistance - (curveLength - curveStep * i));
+			positions[i].y = y * PrideTor.Acceleration(0f, 1f, (i - 1) / 7f);
 		}
 		line.SetPositions(positions);
 		return 1;
@@ -199,8 +199,8 @@ public class ISLPortal : MonoBehaviour
 			drawDistance = 1f - (drawDistance - straightFraction) / (1f - straightFraction);
 			for (int j = 2; j < 9; j++)
 			{
-				positions[j] = flatDirection * (flatDistance - (curveLength - curveStep * (float)j) * drawDistance);
-				positions[j].y = y * PrideTor.Acceleration(0f, 1f, (float)(j - 1) / 7f * (1f - drawDistance));
+				positions[j] = flatDirection * (flatDistance - (curveLength - curveStep * j) * drawDistance);
+				positions[j].y = y * PrideTor.Acceleration(0f, 1f, (j - 1) / 7f * (1f - drawDistance));
 			}
 		}
 		line.SetPositions(positions);
