@@ -32,10 +32,10 @@ public class InstantiateNetWeapon : MonoBehaviour
 	{
 		// Attaches to the parent Enemy by network ID, using the local pose. Without an Enemy
 		// parent, nothing is created.
-		if (doParentToBodypartExtra && (bool)weaponPrefabInfo)
+		if (doParentToBodypartExtra && weaponPrefabInfo)
 		{
 			Enemy parentEnemy = GetComponentInParent<Enemy>();
-			if ((bool)parentEnemy)
+			if (parentEnemy)
 			{
 				EntityManager.CreateWeapon(weaponPrefabInfo.assetRef, base.transform.localPosition, base.transform.localRotation, PrideTor.Vector3Zero, 0uL, parentEnemy.GetNetworkID(), 0u, 0, false, fixedJoint, kinematic, true, false, false, false, freezePositionAndRotation, false, 65435, 0);
 			}
@@ -50,7 +50,7 @@ public class InstantiateNetWeapon : MonoBehaviour
 			{
 				// Requires transform.parent whenever keepParent is set in multiplayer.
 				TNet.TNObject parentTnObject = base.transform.parent.GetComponent<TNet.TNObject>();
-				if ((bool)parentTnObject)
+				if (parentTnObject)
 				{
 					parentID = parentTnObject.uid;
 				}
@@ -59,7 +59,7 @@ public class InstantiateNetWeapon : MonoBehaviour
 					keepParent = false;
 				}
 			}
-			if ((bool)weaponPrefabInfo)
+			if (weaponPrefabInfo)
 			{
 				if (!keepParent)
 				{
@@ -76,7 +76,7 @@ public class InstantiateNetWeapon : MonoBehaviour
 					// this call. It is then reparented by hand with the local pose.
 					NetObjectManager.LastInstantiatedObject = null;
 					EntityManager.CreateWeapon(weaponPrefabInfo.assetRef, base.transform.localPosition, base.transform.localRotation, PrideTor.Vector3Zero, 0uL, 0u, parentID, 0, false, fixedJoint, kinematic, true, false, false, false, freezePositionAndRotation);
-					if ((bool)NetObjectManager.LastInstantiatedObject)
+					if (NetObjectManager.LastInstantiatedObject)
 					{
 						NetObjectManager.LastInstantiatedObject.transform.SetParent(base.transform.parent);
 						NetObjectManager.LastInstantiatedObject.transform.localPosition = base.transform.localPosition;
@@ -103,7 +103,7 @@ public class InstantiateNetWeapon : MonoBehaviour
 				{
 					NetObjectManager.LastInstantiatedObject = null;
 					EntityManager.CreateWeapon(weaponPath, base.transform.localPosition, base.transform.localRotation, PrideTor.Vector3Zero, 0uL, 0u, parentID, 0, false, fixedJoint, kinematic, true, false, false, false, 0f, 0, 0, 0, false, freezePositionAndRotation);
-					if ((bool)NetObjectManager.LastInstantiatedObject)
+					if (NetObjectManager.LastInstantiatedObject)
 					{
 						NetObjectManager.LastInstantiatedObject.transform.SetParent(base.transform.parent);
 						NetObjectManager.LastInstantiatedObject.transform.localPosition = base.transform.localPosition;
