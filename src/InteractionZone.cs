@@ -20,7 +20,7 @@ public class InteractionZone : MonoBehaviour
     private void OnTriggerEnter(Collider other)
     {
         PTTRPlayer player = other.GetComponent<PTTRPlayer>();
-        if ((bool)player && player.health > 0f)
+        if (player && player.health > 0f)
         {
             playerIsInside = true;
         }
@@ -30,7 +30,7 @@ public class InteractionZone : MonoBehaviour
     {
         PTTRPlayer player = other.GetComponent<PTTRPlayer>();
         // Dead players neither enter nor leave, so a player who dies inside keeps the flag set.
-        if ((bool)player && player.health > 0f)
+        if (player && player.health > 0f)
         {
             playerIsInside = false;
         }
