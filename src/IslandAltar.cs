@@ -77,12 +77,12 @@ public class IslandAltar : MonoBehaviour
 	/// </summary>
 	private void OnDestroy()
 	{
-		if ((bool)mat1)
+		if (mat1)
 		{
 			DestroyImmediate(mat1);
 			mat1 = null;
 		}
-		if ((bool)mat2)
+		if (mat2)
 		{
 			DestroyImmediate(mat2);
 			mat2 = null;
@@ -140,7 +140,7 @@ public class IslandAltar : MonoBehaviour
 				NetworkManager.Instance.SendBasicMessage(reliable: true, NetworkManager.SendTarget.Others, null, PTTRNet.ZeroByteArray(PTTRNet.MessageTypeIslandAltarTrigger), PTTRNet.MessageTypeIslandAltarTrigger);
 			}
 			BeginIslandArtifactSequence();
-			if ((bool)BeneathIntensity.Instance)
+			if (BeneathIntensity.Instance)
 			{
 				BeneathIntensity.Instance.zeroIntensity = true;
 			}
@@ -165,13 +165,13 @@ public class IslandAltar : MonoBehaviour
 		Shield[] shields = FindObjectsOfType<Shield>();
 		for (int i = 0; i < shields.Length; i++)
 		{
-			if ((bool)shields[i] && shields[i].shieldIsISLArtifact)
+			if (shields[i] && shields[i].shieldIsISLArtifact)
 			{
 				shield = shields[i];
 				break;
 			}
 		}
-		if ((bool)shield)
+		if (shield)
 		{
 			shield.isStaticNonWeapon = true;
 			artifactPlayer = shield.rendererObjects[0].transform;
@@ -288,7 +288,7 @@ public class IslandAltar : MonoBehaviour
 			// the level win to the host.
 			if (t > 3f && !GameManager.HasWon)
 			{
-				if ((bool)BeneathIntensity.Instance)
+				if (BeneathIntensity.Instance)
 				{
 					BeneathIntensity.Instance.zeroIntensity = false;
 				}
