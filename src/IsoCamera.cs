@@ -42,7 +42,7 @@ public class IsoCamera : MonoBehaviour
 				this.mousePositionDeltaWorldSpace = base.transform.right * this.mousePositionDelta.x * this.screenToWorld;
 				this.mousePositionDeltaWorldSpace += base.transform.forward * this.mousePositionDelta.y * this.screenToWorld;
 
-				this.mousePositionWorldSpace = this.GetFloorPositionAtViewport(mousePosition.x / (float)Screen.width, mousePosition.y / (float)Screen.height);
+				this.mousePositionWorldSpace = this.GetFloorPositionAtViewport(mousePosition.x / Screen.width, mousePosition.y / Screen.height);
 
 				if (!LevelEditorUI.MouseObscured)
 				{
@@ -122,7 +122,7 @@ public class IsoCamera : MonoBehaviour
 	{
 		// World units per pixel: the orthographic view is 2 * size tall, so size 10 on a 1000
 		// pixel screen gives 0.02.
-		this.screenToWorld = this.isoCamera.orthographicSize / (float)Screen.height * 2f;
+		this.screenToWorld = this.isoCamera.orthographicSize / Screen.height * 2f;
 	}
 
 	public Vector3 WorldMouse(Vector3 point)
