@@ -496,7 +496,7 @@ public class JALVIRIOSoundSource : MonoBehaviour, SoundOcclusionSource {
         {
             // Event length is in milliseconds; e.g. 2500 ms gives Time.time + 2.5 + 1 second of
             // margin.
-            destroyTime = Time.time + ((float)currentEventLength * 0.001f) + 1f;
+            destroyTime = Time.time + (currentEventLength * 0.001f) + 1f;
         }
         else
         {
