@@ -100,7 +100,7 @@ public class JALVIRIOSyncRigidbody : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)mRbVal == (UnityEngine.Object)null)
+			if (mRbVal == null)
 			{
 				mRbVal = GetComponent<Rigidbody>();
 			}
@@ -233,8 +233,8 @@ public class JALVIRIOSyncRigidbody : MonoBehaviour
 			return;
 		}
 		bool isSleeping = true;
-		bool hasRigidbody = (UnityEngine.Object)mRbVal != (UnityEngine.Object)null;
-		if (hasRigidbody || (UnityEngine.Object)mRb != (UnityEngine.Object)null)
+		bool hasRigidbody = mRbVal != null;
+		if (hasRigidbody || mRb != null)
 		{
 			hasRigidbody = true;
 			isSleeping = mRbVal.IsSleeping();
@@ -522,7 +522,7 @@ public class JALVIRIOSyncRigidbody : MonoBehaviour
 			return;
 		}
 		owningPlayerID = 0uL;
-		if ((bool)mRb)
+		if (mRb)
 		{
 			if (NetworkManager.IsMultiplayerAndNotHost)
 			{
@@ -549,7 +549,7 @@ public class JALVIRIOSyncRigidbody : MonoBehaviour
 		{
 			return;
 		}
-		if ((bool)mRb)
+		if (mRb)
 		{
 			mRbVal.isKinematic = data[0] == 1;
 		}
@@ -581,7 +581,7 @@ public class JALVIRIOSyncRigidbody : MonoBehaviour
 			else
 			{
 				Gizmos.color = Color.cyan;
-				if (NetworkManager.Instance.GetNetPlayer(owningPlayerID) != null && (bool)NetworkManager.Instance.GetNetPlayer(owningPlayerID).netPlayerModel)
+				if (NetworkManager.Instance.GetNetPlayer(owningPlayerID) != null && NetworkManager.Instance.GetNetPlayer(owningPlayerID).netPlayerModel)
 				{
 					Gizmos.DrawLine(base.transform.position, NetworkManager.Instance.GetNetPlayer(owningPlayerID).netPlayerModel.GetTargetPosition());
 				}
