@@ -19,10 +19,10 @@ public class KeyPickup : WorldButtonAction
 	/// </summary>
 	public override bool DoPressAction()
 	{
-		if ((bool)CharacterManager.player)
+		if (CharacterManager.player)
 		{
 			CharacterManager.player.AddDoorKey(keyColour, style);
-			if (keyIndex >= 0 && (bool)LevelEditorPlay.Instance)
+			if (keyIndex >= 0 && LevelEditorPlay.Instance)
 			{
 				LevelEditorPlay.Instance.DestroyKeySync(keyIndex);
 			}
