@@ -27,7 +27,7 @@ public class KillZone : MonoBehaviour
     private void OnTriggerEnter(Collider other)
     {
         // Bullets passing through are ignored.
-        if ((bool)other.GetComponent<Bullet>())
+        if (other.GetComponent<Bullet>())
         {
             return;
         }
@@ -38,15 +38,15 @@ public class KillZone : MonoBehaviour
         }
         // Each enemy is killed once; later colliders of the same enemy only reach the body part
         // branch, which still destroys the part.
-        if ((bool)enemy && !enemies.Contains(enemy))
+        if (enemy && !enemies.Contains(enemy))
         {
             Vector3 enemyPosition = enemy.transform.position;
-            if ((bool)enemy.hips)
+            if (enemy.hips)
             {
                 enemyPosition = enemy.hipsTransform.position;
             }
             enemy.Kill(enemy.RecentlyDamagedByPlayer());
-            if ((bool)splash)
+            if (splash)
             {
                 // The splash is placed at a fixed height of -0.2, taken as the surface level.
                 enemyPosition.y = -0.2f;
@@ -66,17 +66,17 @@ public class KillZone : MonoBehaviour
         {
             bodypart = other.GetComponentInParent<Bodypart>();
         }
-        if ((bool)bodypart)
+        if (bodypart)
         {
-            if ((bool)bodypart.enemy && !enemies.Contains(bodypart.enemy))
+            if (bodypart.enemy && !enemies.Contains(bodypart.enemy))
             {
                 Vector3 bodypartEnemyPosition = bodypart.enemy.transform.position;
-                if ((bool)bodypart.enemy.hips)
+                if (bodypart.enemy.hips)
                 {
                     bodypartEnemyPosition = bodypart.enemy.hipsTransform.position;
                 }
                 bodypart.enemy.Kill(bodypart.enemy.RecentlyDamagedByPlayer());
-                if ((bool)splash)
+                if (splash)
                 {
                     bodypartEnemyPosition.y = -0.2f;
                     Object.Instantiate(splash, bodypartEnemyPosition, splash.transform.rotation);
@@ -88,7 +88,7 @@ public class KillZone : MonoBehaviour
                 }
                 enemies.Add(bodypart.enemy);
             }
-            if ((bool)bodypart && (bool)bodypart.gameObject)
+            if (bodypart && bodypart.gameObject)
             {
                 Object.Destroy(bodypart.gameObject);
             }
@@ -101,7 +101,7 @@ public class KillZone : MonoBehaviour
             return;
         }
         Vector3 position = player.transform.position;
-        if ((bool)splash)
+        if (splash)
         {
             JALVIRIOSoundManager.PlayOneShot2D("EnemySplash", position);
         }
@@ -132,7 +132,7 @@ public class KillZone : MonoBehaviour
         {
             player.BlackScreen();
         }
-        else if (NetworkManager.IsMultiplayer && (bool)splash)
+        else if (NetworkManager.IsMultiplayer && splash)
         {
             NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_SyncSplash, new object[1] { position });
         }
