@@ -9,7 +9,7 @@ public class Ladder : MonoBehaviour
     private void OnTriggerStay(Collider other)
     {
         // Trigger colliders are skipped, so only the player's solid body counts.
-        if (!other.isTrigger && (bool)other.GetComponent<PTTRPlayer>())
+        if (!other.isTrigger && other.GetComponent<PTTRPlayer>())
         {
             PTTRPlayer.InLadderFrame = Time.frameCount;
         }
