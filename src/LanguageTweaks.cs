@@ -64,7 +64,7 @@ public class LanguageTweaks : MonoBehaviour
 			rt.sizeDelta		= sizeDeltaArabic;
 
 			if(textProUI)
-				textProUI.fontSize = (float)fontSizeArabic;
+				textProUI.fontSize = fontSizeArabic;
 
 			if (text)
 				text.fontSize = fontSizeArabic;
@@ -78,7 +78,7 @@ public class LanguageTweaks : MonoBehaviour
 			rt.sizeDelta		= sizeDeltaCyrillic;
 
 			if (textProUI)
-				textProUI.fontSize = (float)fontSizeCyrillic;
+				textProUI.fontSize = fontSizeCyrillic;
 
 			if (text)
 				text.fontSize = fontSizeCyrillic;
