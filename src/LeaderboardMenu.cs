@@ -186,7 +186,7 @@ public class LeaderboardMenu : MonoBehaviour
                 // the template must sit inside the scroll content and stay unused itself.
                 var scrollRect = entryTemplate.GetComponent<RectTransform>();
 
-                entryObjects[i] = Instantiate(entryTemplate) as GameObject;
+                entryObjects[i] = Instantiate(entryTemplate);
                 var entryRect = entryObjects[i].GetComponent<RectTransform>();
                 entryObjects[i].SetActive(true);
 
@@ -219,7 +219,7 @@ public class LeaderboardMenu : MonoBehaviour
                 Vector2 sizeDelta = scrollContent.GetComponent<RectTransform>().sizeDelta;
                 // The content height matches the row step plus the padding. For example, 10
                 // entries gives 10 * 40 + 20 = 420.
-                sizeDelta.y = ((float) numEntries * 40.0f) + 20.0f;
+                sizeDelta.y = (numEntries * 40.0f) + 20.0f;
                 scrollContent.GetComponent<RectTransform>().sizeDelta = sizeDelta;
             }
         }
