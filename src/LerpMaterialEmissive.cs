@@ -27,7 +27,7 @@ public class LerpMaterialEmissive : MonoBehaviour
 		this.targetRenderer.sharedMaterials = sharedMaterials;
 		this.numColours = this.lerpThroughColours.Length;
 		// With an empty colour list this is infinity and Update indexes out of range.
-		this.tPerColour = 1f / (float)this.numColours;
+		this.tPerColour = 1f / this.numColours;
 	}
 
 	private void OnDisable()
@@ -64,8 +64,8 @@ public class LerpMaterialEmissive : MonoBehaviour
 		}
 		// Picks the current segment; with 4 colours and lerpT 0.6 that is index 2, and t becomes
 		// 0.4 toward colour 3.
-		int colourIndex = Mathf.FloorToInt(this.lerpT * (float)this.numColours) % this.numColours;
-		float t = (this.lerpT - (float)colourIndex * this.tPerColour) * (float)this.numColours;
+		int colourIndex = Mathf.FloorToInt(this.lerpT * this.numColours) % this.numColours;
+		float t = (this.lerpT - colourIndex * this.tPerColour) * this.numColours;
 		Color currentColour = this.lerpThroughColours[colourIndex];
 		// The last colour blends back into the first, closing the loop.
 		Color nextColour = this.lerpThroughColours[(colourIndex + 1) % this.numColours];
