@@ -108,7 +108,7 @@ public class Level : MonoBehaviour
     {
         if (!HasLowestPosition || forceRecalculate)
         {
-            if ((bool)AstarPath.active && AstarPath.active.graphs.Length >= 1)
+            if (AstarPath.active && AstarPath.active.graphs.Length >= 1)
             {
                 // If the graph yields no nodes, this 100000 is stored and cached as the lowest
                 // height.
