@@ -443,7 +443,7 @@ public partial class LevelEditor : MonoBehaviour
 				string md5Hash = null;
 				UGCLevelVersion2Extra v2Extra = null;
 				UGCLevelVersion4Extra v4Extra = null;
-				if ( version == (byte)1 ) // this is the orginal file version, it was released with the editor the color picker overbright effect.
+				if ( version == 1 ) // this is the orginal file version, it was released with the editor the color picker overbright effect.
 				{
 					// the rest of the file is the level data
 					long levelStart = decompressedBA.Length - levelNameLength - 2;
@@ -590,7 +590,7 @@ public partial class LevelEditor : MonoBehaviour
 								// enemy type's settings. Body types below 5 read them from
 								// enemyTypes, and the rest read them from beneathOptions. The
 								// LevelEditorPlay instance is preferred when it exists.
-								Enemy.EnemyInstanceSettings eis = ( c.bodyType < 5 ) ? ( LevelEditorPlay.Instance ? LevelEditorPlay.Instance.characters.enemyTypes[ (int)c.enemyType ].settings.enemyInstanceSettings : Instance.characters.enemyTypes[ (int)c.enemyType ].settings.enemyInstanceSettings ) : ( LevelEditorPlay.Instance ? LevelEditorPlay.Instance.characters.beneathOptions[ (int)c.bodyType ].enemySettings[ 0 ].enemyInstanceSettings : Instance.characters.beneathOptions[ (int)c.bodyType ].enemySettings[ 0 ].enemyInstanceSettings );
+								Enemy.EnemyInstanceSettings eis = ( c.bodyType < 5 ) ? ( LevelEditorPlay.Instance ? LevelEditorPlay.Instance.characters.enemyTypes[c.enemyType ].settings.enemyInstanceSettings : Instance.characters.enemyTypes[c.enemyType ].settings.enemyInstanceSettings ) : ( LevelEditorPlay.Instance ? LevelEditorPlay.Instance.characters.beneathOptions[c.bodyType ].enemySettings[ 0 ].enemyInstanceSettings : Instance.characters.beneathOptions[c.bodyType ].enemySettings[ 0 ].enemyInstanceSettings );
 								c.UnbreakableBones = eis.bonesCantBreakWhileAlive;
 							}
 						}
@@ -736,7 +736,7 @@ public partial class LevelEditor : MonoBehaviour
 
 				// Files with version 0 get no hash, and the method returns null. The saved level
 				// name is still set.
-				if ( version == (byte)1 ) // this is the orginal file version, it was released with the editor the color picker overbright effect.
+				if ( version == 1 ) // this is the orginal file version, it was released with the editor the color picker overbright effect.
 				{
 					// the rest of the file is the level data
 					byte[] mainBA = new byte[ decompressedBA.Length - levelNameLength - 2 ];
