@@ -191,7 +191,7 @@ public partial class LevelEditor : MonoBehaviour
         proxyCharacters.Clear();
         for (int j = 0; j < ugcLevel.characters.Count; j++)
         {
-            GameObject proxyObject = UnityEngine.Object.Instantiate(characters.beneathProxies[(int)ugcLevel.characters[j].bodyType], ugcLevel.characters[j].position, ugcLevel.characters[j].rotation);
+            GameObject proxyObject = UnityEngine.Object.Instantiate(characters.beneathProxies[ugcLevel.characters[j].bodyType], ugcLevel.characters[j].position, ugcLevel.characters[j].rotation);
             // A customScale of 1 shows the midpoint of the scale range. For example, min 0.8 and
             // max 1.2 give 1.0.
             if (ugcLevel.characters[j].customScale == 1)
@@ -277,7 +277,7 @@ public partial class LevelEditor : MonoBehaviour
     {
         if (!multipleProps && HasSelectedProp() && !selectedProp.isParent && !selectedProp.isChild)
         {
-            return props.proxies[(int)selectedProp.objectIndex].GetComponent<LevelEditorProxy>().canScale;
+            return props.proxies[selectedProp.objectIndex].GetComponent<LevelEditorProxy>().canScale;
         }
         return false;
     }
@@ -286,7 +286,7 @@ public partial class LevelEditor : MonoBehaviour
     {
         if (!multipleProps && HasSelectedProp())
         {
-            return props.proxies[(int)selectedProp.objectIndex].GetComponent<LevelEditorProxy>().canChangeMaterial;
+            return props.proxies[selectedProp.objectIndex].GetComponent<LevelEditorProxy>().canChangeMaterial;
         }
         return false;
     }
@@ -296,7 +296,7 @@ public partial class LevelEditor : MonoBehaviour
     /// </summary>
     public bool CanPropDoParenting(LevelEditorProp prop)
     {
-        return props.proxies[(int)selectedProp.objectIndex].GetComponent<LevelEditorProxy>().canBeParented;
+        return props.proxies[selectedProp.objectIndex].GetComponent<LevelEditorProxy>().canBeParented;
     }
 
     /// <summary>
