@@ -67,7 +67,7 @@ public partial class LevelEditor : MonoBehaviour
         int selectedRoomID = -1;
         if (selectedRoom)
         {
-            selectedRoomID = (int)selectedRoom.roomState.roomID;
+            selectedRoomID = selectedRoom.roomState.roomID;
         }
         for (int i = 0; i < rooms.Count; i++)
         {
@@ -143,7 +143,7 @@ public partial class LevelEditor : MonoBehaviour
         int selectedPlatformID = -1;
         if (selectedPlatform)
         {
-            selectedPlatformID = (int)selectedPlatform.platformState.platformID;
+            selectedPlatformID = selectedPlatform.platformState.platformID;
         }
         for (int i = 0; i < platforms.Count; i++)
         {
@@ -190,7 +190,7 @@ public partial class LevelEditor : MonoBehaviour
         int selectedZoneID = -1;
         if (selectedZone)
         {
-            selectedZoneID = (int)selectedZone.zoneState.zoneID;
+            selectedZoneID = selectedZone.zoneState.zoneID;
         }
         for (int i = 0; i < zones.Count; i++)
         {
@@ -235,7 +235,7 @@ public partial class LevelEditor : MonoBehaviour
         int selectedStairsID = -1;
         if (selectedStairs)
         {
-            selectedStairsID = (int)selectedStairs.stairsInfo.stairsID;
+            selectedStairsID = selectedStairs.stairsInfo.stairsID;
         }
         RTEditor.MonoSingletonBase<RTEditor.EditorObjectSelection>.Instance.DeselectAllObjects();
         for (int i = 0; i < stairs.Count; i++)
@@ -282,11 +282,11 @@ public partial class LevelEditor : MonoBehaviour
         int selectedWeaponID = -1;
         if (HasSelectedProp())
         {
-            selectedPropID = (int)selectedProp.id;
+            selectedPropID = selectedProp.id;
         }
         if (HasSelectedWeapon())
         {
-            selectedWeaponID = (int)selectedWeapon.id;
+            selectedWeaponID = selectedWeapon.id;
         }
         // The ids are captured first and the selected objects cleared, so selection is restored by
         // id against the rebuilt proxies.
@@ -426,7 +426,7 @@ public partial class LevelEditor : MonoBehaviour
         {
             if (fullClear || !propHasProxy[m])
             {
-                GameObject newPropObject = UnityEngine.Object.Instantiate<GameObject>(props.proxies[(int)ugcLevel.props[m].objectIndex], ugcLevel.props[m].position, ugcLevel.props[m].rotation, null);
+                GameObject newPropObject = UnityEngine.Object.Instantiate<GameObject>(props.proxies[ugcLevel.props[m].objectIndex], ugcLevel.props[m].position, ugcLevel.props[m].rotation, null);
                 LevelEditorProxy newPropProxy = newPropObject.GetComponent<LevelEditorProxy>();
                 proxyProps.Add(newPropObject);
                 if (newPropProxy.canScale)
@@ -503,7 +503,7 @@ public partial class LevelEditor : MonoBehaviour
                 // freed, and a state recorded.
                 if (ugcLevel.weapons[n].objectIndex < weapons.proxies.Length)
                 {
-                    GameObject newWeaponObject = UnityEngine.Object.Instantiate<GameObject>(weapons.proxies[(int)ugcLevel.weapons[n].objectIndex], ugcLevel.weapons[n].position, ugcLevel.weapons[n].rotation, null);
+                    GameObject newWeaponObject = UnityEngine.Object.Instantiate<GameObject>(weapons.proxies[ugcLevel.weapons[n].objectIndex], ugcLevel.weapons[n].position, ugcLevel.weapons[n].rotation, null);
                     LevelEditorProxy newWeaponProxy = newWeaponObject.GetComponent<LevelEditorProxy>();
                     proxyWeapons.Add(newWeaponObject);
                     newWeaponProxy.isWeapon = true;
