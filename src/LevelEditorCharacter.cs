@@ -39,7 +39,7 @@ public class LevelEditorCharacter : MonoBehaviour
 				// built-in look offset by one; 0 means none.
 				if (this.character.appearance >= 500)
 				{
-					this.appearance = EntityManager.customAppearances[(int)(this.character.appearance - 500)];
+					this.appearance = EntityManager.customAppearances[this.character.appearance - 500];
 				}
 				else
 				{
@@ -86,7 +86,7 @@ public class LevelEditorCharacter : MonoBehaviour
 			}
 			else
 			{
-				eAppearance = LevelEditor.Instance.characters.enemyTypes[(int)this.character.enemyType].eAppearance;
+				eAppearance = LevelEditor.Instance.characters.enemyTypes[this.character.enemyType].eAppearance;
 				enemyAppearance = PTTRResourceManager.GetEnemyAppearance(eAppearance);
 			}
 		}
@@ -97,7 +97,7 @@ public class LevelEditorCharacter : MonoBehaviour
 		// Weapon and Shield are stored one-based; 0 means empty-handed.
 		if (this.character.Weapon > 0)
 		{
-			GameObject weaponObject = UnityEngine.Object.Instantiate<GameObject>(LevelEditor.Instance.weapons.GetProxyForWeapon((int)(this.character.Weapon - 1)), default(Vector3), Quaternion.identity);
+			GameObject weaponObject = UnityEngine.Object.Instantiate<GameObject>(LevelEditor.Instance.weapons.GetProxyForWeapon(this.character.Weapon - 1), default(Vector3), Quaternion.identity);
 			LevelEditorProxy weaponProxy = weaponObject.GetComponent<LevelEditorProxy>();
 			Vector3 handForward = this.rightHandWeaponPoint.forward;
 			Vector3 handUp = this.rightHandWeaponPoint.up;
@@ -120,7 +120,7 @@ public class LevelEditorCharacter : MonoBehaviour
 		}
 		if (this.character.Shield > 0)
 		{
-			GameObject shieldObject = UnityEngine.Object.Instantiate<GameObject>(LevelEditor.Instance.weapons.GetProxyForShield((int)(this.character.Shield - 1)), default(Vector3), Quaternion.identity);
+			GameObject shieldObject = UnityEngine.Object.Instantiate<GameObject>(LevelEditor.Instance.weapons.GetProxyForShield(this.character.Shield - 1), default(Vector3), Quaternion.identity);
 			LevelEditorProxy shieldProxy = shieldObject.GetComponent<LevelEditorProxy>();
 			Vector3 shieldHandForward = this.leftHandWeaponPoint.forward;
 			Vector3 shieldHandUp = this.leftHandWeaponPoint.up;
