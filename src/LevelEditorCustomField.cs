@@ -228,9 +228,9 @@ public class LevelEditorCustomField : MonoBehaviour
 			{
 				// The length is checked only when the text changed; the trimmed result is saved
 				// but the field still shows the full text.
-				if (fieldText.Length > (int)this.defaultStringValue.maxLength)
+				if (fieldText.Length > this.defaultStringValue.maxLength)
 				{
-					fieldText = fieldText.Substring(0, (int)this.defaultStringValue.maxLength);
+					fieldText = fieldText.Substring(0, this.defaultStringValue.maxLength);
 				}
 				this.stringValue.value = fieldText;
 				LevelEditor.Instance.ugcLevel.RecordState();
