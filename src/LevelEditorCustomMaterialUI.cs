@@ -113,8 +113,8 @@ public class LevelEditorCustomMaterialUI : MonoBehaviour
 	{
 		this.colourPicker.pickerGroup.alpha = 0f;
 		UGCLevel.CustomMaterial customMaterial = LevelEditor.Instance.ugcLevel.customMaterials[LevelEditorUI.Instance.selectorWindow.currentIndex - 10000];
-		this.specularSlider.value = (float)customMaterial.spec;
-		this.smoothnessSlider.value = (float)customMaterial.gloss;
+		this.specularSlider.value = customMaterial.spec;
+		this.smoothnessSlider.value = customMaterial.gloss;
 		this.specular.text = customMaterial.spec.ToString();
 		this.smoothness.text = customMaterial.gloss.ToString();
 		this.red.text = customMaterial.r.ToString();
@@ -134,12 +134,12 @@ public class LevelEditorCustomMaterialUI : MonoBehaviour
 		{
 			return;
 		}
-		if (this.specularSlider.value != (float)LevelEditor.Instance.ugcLevel.customMaterials[LevelEditorUI.Instance.selectorWindow.currentIndex - 10000].spec)
+		if (this.specularSlider.value != LevelEditor.Instance.ugcLevel.customMaterials[LevelEditorUI.Instance.selectorWindow.currentIndex - 10000].spec)
 		{
 			LevelEditor.Instance.ugcLevel.customMaterials[LevelEditorUI.Instance.selectorWindow.currentIndex - 10000].spec = (byte)this.specularSlider.value;
 			this.specular.text = ((byte)this.specularSlider.value).ToString();
 		}
-		if (this.smoothnessSlider.value != (float)LevelEditor.Instance.ugcLevel.customMaterials[LevelEditorUI.Instance.selectorWindow.currentIndex - 10000].gloss)
+		if (this.smoothnessSlider.value != LevelEditor.Instance.ugcLevel.customMaterials[LevelEditorUI.Instance.selectorWindow.currentIndex - 10000].gloss)
 		{
 			LevelEditor.Instance.ugcLevel.customMaterials[LevelEditorUI.Instance.selectorWindow.currentIndex - 10000].gloss = (byte)this.smoothnessSlider.value;
 			this.smoothness.text = ((byte)this.smoothnessSlider.value).ToString();
@@ -162,7 +162,7 @@ public class LevelEditorCustomMaterialUI : MonoBehaviour
 				{
 					customMaterial.spec = (byte)Mathf.Clamp(specValue, 0, 255);
 					this.specular.text = customMaterial.spec.ToString();
-					this.specularSlider.value = (float)specValue;
+					this.specularSlider.value = specValue;
 				}
 			}
 			if (this.smoothness.text != customMaterial.gloss.ToString())
@@ -172,7 +172,7 @@ public class LevelEditorCustomMaterialUI : MonoBehaviour
 				{
 					customMaterial.gloss = (byte)Mathf.Clamp(glossValue, 0, 255);
 					this.smoothness.text = customMaterial.gloss.ToString();
-					this.smoothnessSlider.value = (float)glossValue;
+					this.smoothnessSlider.value = glossValue;
 				}
 			}
 			if (this.red.text != customMaterial.r.ToString())
