@@ -89,7 +89,7 @@ public class LevelEditorGrid : MonoBehaviour
 		// Line count spans the 10 units around the cursor plus one cell; at spacing 2.5 that is 5
 		// cells, 12.5 units wide.
 		int cellCount = Mathf.CeilToInt(10f / LevelEditorGrid.GridSpacings[LevelEditorGrid.GridSpacingIndex]) + 1;
-		float d = (float)cellCount * LevelEditorGrid.GridSpacings[LevelEditorGrid.GridSpacingIndex];
+		float d = cellCount * LevelEditorGrid.GridSpacings[LevelEditorGrid.GridSpacingIndex];
 		// Origin sits 5 units before the cursor and is floored onto the grid, so lines stay fixed
 		// as the cursor moves.
 		float originX = floorPositionAtScreenPoint.x - 5f;
