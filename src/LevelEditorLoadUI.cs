@@ -43,7 +43,7 @@ public class LevelEditorLoadUI : MonoBehaviour
 				Vector2 anchoredPosition = templateRect.anchoredPosition;
 				// Rows use the filtered count rowCount, so matching levels stack without gaps while
 				// buttons still load the original index.
-				anchoredPosition.y += this.offsetY * (float)rowCount;
+				anchoredPosition.y += this.offsetY * rowCount;
 				buttonRect.anchoredPosition = anchoredPosition;
 				buttonRect.sizeDelta = templateRect.sizeDelta;
 				buttonRect.right = templateRect.right;
@@ -69,7 +69,7 @@ public class LevelEditorLoadUI : MonoBehaviour
 					button.GetComponent<FinalMenuStandardButton>().SetLabel("OLD: " + levelName);
 					buttonRect.SetParent(templateRect.parent);
 					anchoredPosition = templateRect.anchoredPosition;
-					anchoredPosition.y += this.offsetY * (float)rowCount;
+					anchoredPosition.y += this.offsetY * rowCount;
 					buttonRect.anchoredPosition = anchoredPosition;
 					buttonRect.sizeDelta = templateRect.sizeDelta;
 					buttonRect.right = templateRect.right;
@@ -91,7 +91,7 @@ public class LevelEditorLoadUI : MonoBehaviour
 					button.GetComponent<FinalMenuStandardButton>().SetLabel("OLD: " + levelName);
 					buttonRect.SetParent(templateRect.parent);
 					anchoredPosition = templateRect.anchoredPosition;
-					anchoredPosition.y += this.offsetY * (float)rowCount;
+					anchoredPosition.y += this.offsetY * rowCount;
 					buttonRect.anchoredPosition = anchoredPosition;
 					buttonRect.sizeDelta = templateRect.sizeDelta;
 					buttonRect.right = templateRect.right;
@@ -112,7 +112,7 @@ public class LevelEditorLoadUI : MonoBehaviour
 		this.buttonLastSuccessBackups = lastSuccessButtons.ToArray();
 		Vector2 sizeDelta = this.scrollContent.GetComponent<RectTransform>().sizeDelta;
 		// Content height is 50 per row plus 20 padding, e.g. 4 levels give 220.
-		sizeDelta.y = (float)rowCount * 50f + 20f;
+		sizeDelta.y = rowCount * 50f + 20f;
 		this.scrollContent.GetComponent<RectTransform>().sizeDelta = sizeDelta;
 	}
 
