@@ -2009,7 +2009,7 @@ public class LevelEditorPlay : MonoBehaviour
 			byte[] b = new byte[6];
 			b[0] = (byte)NetworkManager.MessageIDs.DestroyKey;
 			Array.Copy(BitConverter.GetBytes(keyIndex), 0, b, 1, 4);
-			b[5] = NetworkManager.InsertLevelPacketIDIntoUpperBit((byte)PTTRNet.MessageTypeUGCStateChange);
+			b[5] = NetworkManager.InsertLevelPacketIDIntoUpperBit(PTTRNet.MessageTypeUGCStateChange);
 			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, b, PTTRNet.MessageTypeUGCStateChange);
 		}
 	}
@@ -2029,7 +2029,7 @@ public class LevelEditorPlay : MonoBehaviour
 			byte[] b = new byte[6];
 			b[0] = (byte)NetworkManager.MessageIDs.UnlockDoor;
 			Array.Copy(BitConverter.GetBytes(doorIndex), 0, b, 1, 4);
-			b[5] = NetworkManager.InsertLevelPacketIDIntoUpperBit((byte)PTTRNet.MessageTypeUGCStateChange);
+			b[5] = NetworkManager.InsertLevelPacketIDIntoUpperBit(PTTRNet.MessageTypeUGCStateChange);
 			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, b, PTTRNet.MessageTypeUGCStateChange);
 		}
 	}
