@@ -65,7 +65,7 @@ public class LevelEditorPrefab
 								}
 								else
 								{
-									propInfoIndices.Add((short)-1);
+									propInfoIndices.Add(-1);
 								}
 							}
 							else
@@ -80,7 +80,7 @@ public class LevelEditorPrefab
 								}
 								else
 								{
-									weaponInfoIndices.Add((short)-1);
+									weaponInfoIndices.Add(-1);
 								}
 							}
 						}
