@@ -52,7 +52,7 @@ public class LevelEditorPrimitive : LogicTrigger
     {
         // The settings are read only while level objects are being created, keyed by the item just
         // created.
-        if (GameManager.IsUGC && (bool)LevelEditorPlay.Instance && LevelEditorPlay.LastCreatedItemID >= 0 && LevelEditorPlay.CreatingObjects)
+        if (GameManager.IsUGC && LevelEditorPlay.Instance && LevelEditorPlay.LastCreatedItemID >= 0 && LevelEditorPlay.CreatingObjects)
         {
             UGCExtraObjectInfo extraObjectInfoForProp = LevelEditorPlay.Instance.ugcLevel.GetExtraObjectInfoForProp((ushort)LevelEditorPlay.LastCreatedItemID, -1, LevelEditorPlay.LastCreatedItemIndex, false, true);
             if (extraObjectInfoForProp != null)
@@ -62,7 +62,7 @@ public class LevelEditorPrimitive : LogicTrigger
                 if (extraObjectInfoForProp.intValues != null && extraObjectInfoForProp.intValues.Length != 0)
                 {
                     MeshRenderer meshRenderer = child.gameObject.GetComponent<MeshRenderer>();
-                    if ((bool)meshRenderer)
+                    if (meshRenderer)
                     {
                         meshRenderer.sharedMaterial = LevelEditor.GetMaterial((ushort)extraObjectInfoForProp.intValues[0].value, true);
                     }
@@ -75,7 +75,7 @@ public class LevelEditorPrimitive : LogicTrigger
                             if (!hasCollision)
                             {
                                 Collider componentInChildren = GetComponentInChildren<Collider>();
-                                if ((bool)componentInChildren)
+                                if (componentInChildren)
                                 {
                                     componentInChildren.enabled = false;
                                 }
@@ -108,7 +108,7 @@ public class LevelEditorPrimitive : LogicTrigger
                     if (meshColliderIfNonUniform && (scaleX != scaleY || scaleX != scaleZ || scaleY != scaleZ))
                     {
                         Collider primitiveCollider = child.gameObject.GetComponent<Collider>();
-                        if ((bool)primitiveCollider)
+                        if (primitiveCollider)
                         {
                             // Destroy only takes effect at the end of the frame, so the old
                             // collider exists alongside the new one until then.
