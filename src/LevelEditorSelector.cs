@@ -224,7 +224,7 @@ public class LevelEditorSelector : MonoBehaviour
             ObjectUtils.DeactivateGameobjects( textListObjects );
             ObjectUtils.ActivateGameobjects( iconListObjects );
             // Icons fill rows of 4: 9 items need ceil(9 / 4) = 3 rows, so 3 * 90 + 5 = 275 high.
-            size.y = Mathf.Ceil( (float) itemCount / (float)iconListPerRow ) * -iconListVertIncrement + 5;
+            size.y = Mathf.Ceil(itemCount / (float)iconListPerRow ) * -iconListVertIncrement + 5;
         }
 		content.sizeDelta = size;
         content.anchoredPosition = new Vector2( 0, 0 );
