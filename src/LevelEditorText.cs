@@ -21,17 +21,17 @@ public class LevelEditorText : MonoBehaviour
 
     public void OnEnable()
     {
-        if (GameManager.IsUGC && (bool)LevelEditorPlay.Instance && LevelEditorPlay.LastCreatedItemID >= 0)
+        if (GameManager.IsUGC && LevelEditorPlay.Instance && LevelEditorPlay.LastCreatedItemID >= 0)
         {
             // In play, the text's settings are looked up by item index, with -1 for the object
             // index.
             UGCExtraObjectInfo extraObjectInfo = LevelEditorPlay.Instance.ugcLevel.GetExtraObjectInfoForProp((ushort)LevelEditorPlay.LastCreatedItemID, LevelEditorPlay.LastCreatedItemIndex, -1, false, true);
             ReadInfoAndSetup(extraObjectInfo);
         }
-        else if ((bool)LevelEditor.Instance)
+        else if (LevelEditor.Instance)
         {
             LevelEditorProxy proxy = GetComponent<LevelEditorProxy>();
-            if ((bool)proxy)
+            if (proxy)
             {
                 if (LevelEditor.Instance.ugcLevel.GetExtraObjectInfoForProp(proxy.id, -1, proxy.levelEditorObject.objectIndex, false, false) == null)
                 {
@@ -46,7 +46,7 @@ public class LevelEditorText : MonoBehaviour
             Setup();
         }
         // The icons are editor-only markers, so they are hidden during play.
-        if (GameManager.IsUGC && (bool)LevelEditorPlay.Instance)
+        if (GameManager.IsUGC && LevelEditorPlay.Instance)
         {
             for (int i = 0; i < iconRenderers.Length; i++)
             {
