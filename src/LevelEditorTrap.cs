@@ -9,7 +9,7 @@ public class LevelEditorTrap : LogicTrigger
         trapC = GetComponent<Trap>();
         // Only the host or single player loads trap settings, so clients keep the defaults and
         // wait for a sync.
-        if (NetworkManager.IsSinglePlayerOrHost && GameManager.IsUGC && (bool)LevelEditorPlay.Instance && LevelEditorPlay.LastCreatedItemID >= 0)
+        if (NetworkManager.IsSinglePlayerOrHost && GameManager.IsUGC && LevelEditorPlay.Instance && LevelEditorPlay.LastCreatedItemID >= 0)
         {
             UGCExtraObjectInfo extraObjectInfoForProp = LevelEditorPlay.Instance.ugcLevel.GetExtraObjectInfoForProp((ushort)LevelEditorPlay.LastCreatedItemID, -1, LevelEditorPlay.LastCreatedItemIndex, false, true);
             if (extraObjectInfoForProp != null)
@@ -44,7 +44,7 @@ public class LevelEditorTrap : LogicTrigger
 
     private void Start()
     {
-        if (NetworkManager.IsSinglePlayerOrHost && (bool)trapC)
+        if (NetworkManager.IsSinglePlayerOrHost && trapC)
         {
             trapC.Sync();
         }
@@ -61,7 +61,7 @@ public class LevelEditorTrap : LogicTrigger
 
     public override void ApplyState()
     {
-        if ((bool)trapC && NetworkManager.IsSinglePlayerOrHost)
+        if (trapC && NetworkManager.IsSinglePlayerOrHost)
         {
             if (isOn && !trapC.activated)
             {
