@@ -762,11 +762,11 @@ public partial class LevelEditorUI : MonoBehaviour
             // body types index beneathOptions by bodyType and use its first enemySettings entry.
             if (LevelEditor.Instance.selectedCharacter.character.bodyType < 5)
             {
-                enemyInstanceSettings = LevelEditor.Instance.characters.enemyTypes[(int)LevelEditor.Instance.selectedCharacter.character.enemyType].settings.enemyInstanceSettings;
+                enemyInstanceSettings = LevelEditor.Instance.characters.enemyTypes[LevelEditor.Instance.selectedCharacter.character.enemyType].settings.enemyInstanceSettings;
             }
             else
             {
-                enemyInstanceSettings = LevelEditor.Instance.characters.beneathOptions[(int)LevelEditor.Instance.selectedCharacter.character.bodyType].enemySettings[0].enemyInstanceSettings;
+                enemyInstanceSettings = LevelEditor.Instance.characters.beneathOptions[LevelEditor.Instance.selectedCharacter.character.bodyType].enemySettings[0].enemyInstanceSettings;
             }
             float health = enemyInstanceSettings.health;
             LevelEditor.Instance.selectedCharacter.character.health = health;
