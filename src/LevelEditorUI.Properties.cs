@@ -20,7 +20,7 @@ public partial class LevelEditorUI
 
 		UpdatingProperties = true;
 
-		characterProperties.bodyType.value = (int)LevelEditor.Instance.selectedCharacter.character.bodyType;
+		characterProperties.bodyType.value = LevelEditor.Instance.selectedCharacter.character.bodyType;
 
 		// Body types above 4 lock every combat and weapon related control below; only health,
 		// faction, appearance and the trigger settings stay editable.
@@ -28,7 +28,7 @@ public partial class LevelEditorUI
 		// body types greater than this are custom, so don't have appearance options
 		bool customBodyType = LevelEditor.Instance.selectedCharacter.character.bodyType < 7;
 
-		characterProperties.enemyType.value = (int)LevelEditor.Instance.selectedCharacter.character.enemyType;
+		characterProperties.enemyType.value = LevelEditor.Instance.selectedCharacter.character.enemyType;
 
 		// Appearance values of 500 and up are listed after the built-in entries in the dropdown.
 		// For example, 502 becomes CustomAppearanceStartIndex + 2, while values below 500 map
@@ -36,11 +36,11 @@ public partial class LevelEditorUI
 		if (LevelEditor.Instance.selectedCharacter.character.appearance >= 500) {
 			characterProperties.appearance.value = (LevelEditor.Instance.selectedCharacter.character.appearance - 500) + CustomAppearanceStartIndex;
 		} else {
-			characterProperties.appearance.value = (int)LevelEditor.Instance.selectedCharacter.character.appearance;
+			characterProperties.appearance.value = LevelEditor.Instance.selectedCharacter.character.appearance;
 		}
 
-		characterProperties.nonCombatAnimation.value = (int)LevelEditor.Instance.selectedCharacter.character.nonCombatAnimation;
-		characterProperties.faction.value = (int)LevelEditor.Instance.selectedCharacter.character.faction;
+		characterProperties.nonCombatAnimation.value = LevelEditor.Instance.selectedCharacter.character.nonCombatAnimation;
+		characterProperties.faction.value = LevelEditor.Instance.selectedCharacter.character.faction;
 
 		string healthStr = SanitizeFloatToString(LevelEditor.Instance.selectedCharacter.character.health);
 		characterProperties.health.text = healthStr;
