@@ -32,11 +32,11 @@ public class LevelExitZone : MonoBehaviour
         levelProgression = Object.FindObjectOfType<LevelProgression>();
         Hide();
         // In user levels without an end zone the exit stays hidden and never shows.
-        if (GameManager.IsUGC && (bool)LevelEditorPlay.Instance && !LevelEditorPlay.Instance.ugcLevel.GameModeEndZone)
+        if (GameManager.IsUGC && LevelEditorPlay.Instance && !LevelEditorPlay.Instance.ugcLevel.GameModeEndZone)
         {
             base.enabled = false;
         }
-        else if (requireAllDead && GameManager.IsUGC && (bool)LevelEditorPlay.Instance)
+        else if (requireAllDead && GameManager.IsUGC && LevelEditorPlay.Instance)
         {
             requireAllDead = LevelEditorPlay.Instance.ugcLevel.GameModeAllKill;
         }
@@ -46,7 +46,7 @@ public class LevelExitZone : MonoBehaviour
     {
         // Shows once when all enemies are dead, when not required, or when a user level forces
         // victory or has all enemies dead; it is hidden again after a win.
-        if (!hasShown && !showing && !GameManager.HasWon && (levelProgression.AreAllEnemiesDead() || !requireAllDead || (GameManager.IsUGC && (bool)LevelEditorPlay.Instance && (LevelEditorPlay.Instance.forceVictoryCondition || LevelEditorPlay.Instance.AreAllEnemiesDead()))))
+        if (!hasShown && !showing && !GameManager.HasWon && (levelProgression.AreAllEnemiesDead() || !requireAllDead || (GameManager.IsUGC && LevelEditorPlay.Instance && (LevelEditorPlay.Instance.forceVictoryCondition || LevelEditorPlay.Instance.AreAllEnemiesDead()))))
         {
             Show();
         }
@@ -77,7 +77,7 @@ public class LevelExitZone : MonoBehaviour
         if (GameManager.IsScenario)
         {
             Vector3 position = base.transform.position;
-            if ((bool)exitSoundPosition)
+            if (exitSoundPosition)
             {
                 position = exitSoundPosition.position;
             }
