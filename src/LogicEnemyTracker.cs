@@ -34,7 +34,7 @@ public class LogicEnemyTracker : LogicTrigger
     private void OnEnable()
     {
         tnObject = GetComponent<TNObject>();
-        if (NetworkManager.IsSinglePlayerOrHost && GameManager.IsUGC && (bool)LevelEditorPlay.Instance && LevelEditorPlay.LastCreatedItemID >= 0)
+        if (NetworkManager.IsSinglePlayerOrHost && GameManager.IsUGC && LevelEditorPlay.Instance && LevelEditorPlay.LastCreatedItemID >= 0)
         {
             UGCExtraObjectInfo extraObjectInfoForProp = LevelEditorPlay.Instance.ugcLevel.GetExtraObjectInfoForProp((ushort)LevelEditorPlay.LastCreatedItemID, -1, LevelEditorPlay.LastCreatedItemIndex, false, true);
             if (extraObjectInfoForProp != null && extraObjectInfoForProp.intValues != null && extraObjectInfoForProp.intValues.Length > 1)
@@ -48,7 +48,7 @@ public class LogicEnemyTracker : LogicTrigger
                 renderers[i].enabled = false;
             }
         }
-        else if (GameManager.IsUGC && (bool)LevelEditorPlay.Instance)
+        else if (GameManager.IsUGC && LevelEditorPlay.Instance)
         {
             for (int j = 0; j < renderers.Length; j++)
             {
@@ -117,7 +117,7 @@ public class LogicEnemyTracker : LogicTrigger
         }
         for (int i = 0; i < logics.Length; i++)
         {
-            if ((bool)logics[i])
+            if (logics[i])
             {
                 logics[i].Set(setsLogicsToOn);
             }
