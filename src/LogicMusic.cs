@@ -20,7 +20,7 @@ public class LogicMusic : LogicTrigger
     private void OnEnable()
     {
         tnObject = GetComponent<TNObject>();
-        if (GameManager.IsUGC && (bool)LevelEditorPlay.Instance && LevelEditorPlay.LastCreatedItemID >= 0)
+        if (GameManager.IsUGC && LevelEditorPlay.Instance && LevelEditorPlay.LastCreatedItemID >= 0)
         {
             UGCExtraObjectInfo extraObjectInfoForProp = LevelEditorPlay.Instance.ugcLevel.GetExtraObjectInfoForProp((ushort)LevelEditorPlay.LastCreatedItemID, -1, LevelEditorPlay.LastCreatedItemIndex, false, true);
             if (extraObjectInfoForProp != null)
@@ -54,7 +54,7 @@ public class LogicMusic : LogicTrigger
                 renderers[i].enabled = false;
             }
         }
-        else if (GameManager.IsUGC && (bool)LevelEditorPlay.Instance)
+        else if (GameManager.IsUGC && LevelEditorPlay.Instance)
         {
             for (int j = 0; j < renderers.Length; j++)
             {
@@ -66,7 +66,7 @@ public class LogicMusic : LogicTrigger
     public override void ApplyState()
     {
         // Only the host or single player starts music, and the others are told by RFC 116.
-        if (NetworkManager.IsSinglePlayerOrHost && GameManager.IsUGC && (bool)LevelEditorPlay.Instance)
+        if (NetworkManager.IsSinglePlayerOrHost && GameManager.IsUGC && LevelEditorPlay.Instance)
         {
             PlayMusic(musicIndex);
             if (NetworkManager.IsMultiplayer)
