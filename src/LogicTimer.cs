@@ -34,7 +34,7 @@ public class LogicTimer : MonoBehaviour
     private void OnEnable()
     {
         tnObject = GetComponent<TNObject>();
-        if (NetworkManager.IsSinglePlayerOrHost && GameManager.IsUGC && (bool)LevelEditorPlay.Instance && LevelEditorPlay.LastCreatedItemID >= 0)
+        if (NetworkManager.IsSinglePlayerOrHost && GameManager.IsUGC && LevelEditorPlay.Instance && LevelEditorPlay.LastCreatedItemID >= 0)
         {
             UGCExtraObjectInfo extraObjectInfoForProp = LevelEditorPlay.Instance.ugcLevel.GetExtraObjectInfoForProp((ushort)LevelEditorPlay.LastCreatedItemID, -1, LevelEditorPlay.LastCreatedItemIndex, false, true);
             if (extraObjectInfoForProp != null)
@@ -54,7 +54,7 @@ public class LogicTimer : MonoBehaviour
                 renderers[i].enabled = false;
             }
         }
-        else if (GameManager.IsUGC && (bool)LevelEditorPlay.Instance)
+        else if (GameManager.IsUGC && LevelEditorPlay.Instance)
         {
             for (int j = 0; j < renderers.Length; j++)
             {
@@ -121,7 +121,7 @@ public class LogicTimer : MonoBehaviour
             {
                 for (int i = 0; i < logics.Length; i++)
                 {
-                    if ((bool)logics[i])
+                    if (logics[i])
                     {
                         if (toggleLogic)
                         {
@@ -157,7 +157,7 @@ public class LogicTimer : MonoBehaviour
         {
             for (int k = 0; k < logics.Length; k++)
             {
-                if ((bool)logics[k])
+                if (logics[k])
                 {
                     if (toggleLogic)
                     {
