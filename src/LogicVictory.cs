@@ -10,14 +10,14 @@ public class LogicVictory : LogicTrigger
     private void OnEnable()
     {
         tnObject = GetComponent<TNObject>();
-        if (NetworkManager.IsSinglePlayerOrHost && GameManager.IsUGC && (bool)LevelEditorPlay.Instance && LevelEditorPlay.LastCreatedItemID >= 0)
+        if (NetworkManager.IsSinglePlayerOrHost && GameManager.IsUGC && LevelEditorPlay.Instance && LevelEditorPlay.LastCreatedItemID >= 0)
         {
             for (int i = 0; i < renderers.Length; i++)
             {
                 renderers[i].enabled = false;
             }
         }
-        else if (GameManager.IsUGC && (bool)LevelEditorPlay.Instance)
+        else if (GameManager.IsUGC && LevelEditorPlay.Instance)
         {
             for (int j = 0; j < renderers.Length; j++)
             {
@@ -28,14 +28,14 @@ public class LogicVictory : LogicTrigger
 
     public override void ApplyState()
     {
-        if (NetworkManager.IsSinglePlayerOrHost && GameManager.IsUGC && (bool)LevelEditorPlay.Instance)
+        if (NetworkManager.IsSinglePlayerOrHost && GameManager.IsUGC && LevelEditorPlay.Instance)
         {
             // Victory is a flag for the play controller, and other players get message 54 with no
             // data.
             LevelEditorPlay.Instance.forceVictoryCondition = true;
             if (NetworkManager.IsMultiplayer)
             {
-                NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.ZeroByteArray(PTTRNet.MessageTypeForceVictoryCondition), (byte)PTTRNet.MessageTypeForceVictoryCondition);
+                NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.ZeroByteArray(PTTRNet.MessageTypeForceVictoryCondition), PTTRNet.MessageTypeForceVictoryCondition);
             }
         }
     }
