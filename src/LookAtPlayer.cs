@@ -8,7 +8,7 @@ public class LookAtPlayer : MonoBehaviour
 	private void LateUpdate()
 	{
 		PTTRPlayer player = CharacterManager.player;
-		if ((bool)player)
+		if (player)
 		{
 			base.transform.LookAt(player.GetTargetShootPosition());
 		}
