@@ -39,13 +39,13 @@ public class MageStaffGem : MonoBehaviour
 
 	private void OnDestroy()
 	{
-		if ((bool)mat)
+		if (mat)
 		{
 			DestroyImmediate(mat);
 			mat = null;
 		}
 		Renderer gemRenderer = GetComponent<Renderer>();
-		if ((bool)gemRenderer)
+		if (gemRenderer)
 		{
 			// Slot 1 goes back to originalmat so the renderer is not left holding a destroyed
 			// material.
