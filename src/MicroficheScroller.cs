@@ -233,7 +233,7 @@ public class MicroficheScroller : MonoBehaviour
 			}
 			// Sign follows scrollUp so the knob/reel animation plays backwards when scrolling
 			// down.
-			thisAnimation["Take 001"].speed = (float)((!scrollUp) ? (-1) : 1) * scrollSpeed * FullScrollSpeedRecip * AnimationSpeed;
+			thisAnimation["Take 001"].speed = ((!scrollUp) ? (-1) : 1) * scrollSpeed * FullScrollSpeedRecip * AnimationSpeed;
 			audioScrollLoop.volume = scrollSpeed * FullScrollSpeedRecip * ScrollAudioVolume;
 			modifiersGroup.alpha = 0f;
 		}
