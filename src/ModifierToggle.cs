@@ -39,7 +39,7 @@ public class ModifierToggle : MonoBehaviour
 
 	private void OnDisable()
 	{
-		if ((bool)GetComponent<Toggle>())
+		if (GetComponent<Toggle>())
 		{
 			GetComponent<Toggle>().onValueChanged.RemoveListener(ToggleModifier);
 		}
