@@ -160,9 +160,9 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 	/// </summary>
 	public void CheckChallengeRoomAirlocks(byte index, bool entered)
 	{
-		if (this.challengeRooms.Count > (int)index)
+		if (this.challengeRooms.Count > index)
 		{
-			this.challengeRooms[(int)index].CheckAirlocks(entered);
+			this.challengeRooms[index].CheckAirlocks(entered);
 		}
 	}
 
@@ -1206,14 +1206,14 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 		createPoint[0] = startPoint[0] + dir[0];
 		createPoint[1] = startPoint[1] + dir[1];
 		// numPieces counts 2-tile units, rounded up. Example: distance 5 gives 2.5, so 3 units.
-		float numPiecesF = (float)distance / 2f;
+		float numPiecesF = distance / 2f;
 		int numPieces = Mathf.CeilToInt(numPiecesF);
 		int num;
 		for (int i = 0; numPieces > 0; i = num + 1)
 		{
 			// An odd distance is handled first with a size-3 piece. For distance 5 this gives a 3
 			// and then a 2, covering 5 tiles.
-			if (i == 0 && numPiecesF != (float)numPieces)
+			if (i == 0 && numPiecesF != numPieces)
 			{
 				numPieces--;
 				yield return base.StartCoroutine(this.Place1WayIntersection(levelI, createPoint[0], createPoint[1], rotation, 3));
