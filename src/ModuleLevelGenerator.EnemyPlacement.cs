@@ -26,7 +26,7 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 			downTime -= Time.deltaTime;
 			yield return null;
 		}
-		if ((bool)pursuerPortalComponent)
+		if (pursuerPortalComponent)
 		{
 			if (Beneath.LevelIsBloodTendril)
 			{
@@ -51,7 +51,7 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 
 	public static void DestroyPursuer()
 	{
-		if ((bool)Instance && (bool)Instance.pursuer)
+		if (Instance && Instance.pursuer)
 		{
 			Instance.pursuer.SetActive(value: false);
 		}
@@ -75,10 +75,10 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 			for (int i = 0; i < moduleCount; i++)
 			{
 				ModuleFIR moduleFIR = sceneModulesProgressOrder[i].GetComponent<ModuleFIR>();
-				if ((bool)moduleFIR && !moduleFIR.HasActivated() && moduleFIR.roomIndex == roomIndex)
+				if (moduleFIR && !moduleFIR.HasActivated() && moduleFIR.roomIndex == roomIndex)
 				{
 					ModuleFIRTrigger trigger = moduleFIR.GetComponentInChildren<ModuleFIRTrigger>();
-					if ((bool)trigger)
+					if (trigger)
 					{
 						UnityEngine.Object.Destroy(trigger);
 					}
@@ -90,7 +90,7 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 					Vector3 roomPosition = moduleFIR.transform.position;
 					// With a known network model the local player lands within 2 units of the
 					// entering player; otherwise a random point in the room is used.
-					if ((bool)NetworkManager.Instance.CurrentPacketSender.netPlayerModel)
+					if (NetworkManager.Instance.CurrentPacketSender.netPlayerModel)
 					{
 						StartCoroutine(CharacterManager.player.TeleportOverTime(NetworkManager.Instance.CurrentPacketSender.netPlayerModel.GetTargetPosition() + new Vector3(UnityEngine.Random.Range(-2f, 2f), 1f, UnityEngine.Random.Range(-2f, 2f))));
 						continue;
@@ -138,7 +138,7 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 			ModuleFIRTrigger[] triggers = moduleFIR.GetComponentsInChildren<ModuleFIRTrigger>();
 			for (int j = 0; j < triggers.Length; j++)
 			{
-				if ((bool)triggers[j])
+				if (triggers[j])
 				{
 					UnityEngine.Object.Destroy(triggers[j]);
 				}
@@ -149,7 +149,7 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 			{
 				Instance.LowerCorridors();
 			}
-			if ((bool)moduleFIR && moduleFIR.roomIndex >= 0)
+			if (moduleFIR && moduleFIR.roomIndex >= 0)
 			{
 				Debug.Log("EnteredNewFIRRoom: " + moduleFIR.roomIndex);
 				if (!GameManager.IsDead)
@@ -214,7 +214,7 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 			}
 			else
 			{
-				if ((bool)moduleFIR.activateOnEnter)
+				if (moduleFIR.activateOnEnter)
 				{
 					moduleFIR.activateOnEnter.SetActive(value: true);
 				}
@@ -264,7 +264,7 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 			packet[11] = NetworkManager.InsertLevelPacketIDIntoUpperBit(PTTRNet.MessageTypeBeneathSync);
 			NetworkManager.Instance.SendBasicMessage(reliable: true, NetworkManager.SendTarget.Others, null, packet, PTTRNet.MessageTypeBeneathSync);
 		}
-		if ((bool)moduleFIR && moduleFIR.roomIndex >= 0)
+		if (moduleFIR && moduleFIR.roomIndex >= 0)
 		{
 			if (Instance.PlaceEnemies2(particularRoom: true, moduleFIR.roomIndex) > 0)
 			{
@@ -273,7 +273,7 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 		}
 		else
 		{
-			if ((bool)moduleFIR.activateOnEnter)
+			if (moduleFIR.activateOnEnter)
 			{
 				moduleFIR.activateOnEnter.SetActive(value: true);
 			}
@@ -377,7 +377,7 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 			for (int room = 0; room < totalNumRooms; room++)
 			{
 				Module module = sceneModulesProgressOrder[room];
-				float progress = (float)(room + 1) / (float)totalNumRooms;
+				float progress = (room + 1) / (float)totalNumRooms;
 				float roll = levelRNG.Range(0f, 1f);
 				int numEnemies = 0;
 				if (module.isChallengeRoom)
@@ -389,13 +389,13 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 				{
 					// roll^1.5 skews counts low. For example, roll 0.5 gives 0.354, so 8 +
 					// round(16*0.354) = 14 enemies.
-					numEnemies = ((!module.isCaptiveRoom) ? (minEnemies + Mathf.RoundToInt((float)(maxEnemies - minEnemies) * Mathf.Pow(roll, 1.5f))) : levelRNG.Range(10, 15));
+					numEnemies = ((!module.isCaptiveRoom) ? (minEnemies + Mathf.RoundToInt((maxEnemies - minEnemies) * Mathf.Pow(roll, 1.5f))) : levelRNG.Range(10, 15));
 				}
 				totalEnemies += numEnemies;
 				numEnemiesInRooms[room] = numEnemies;
 				// Budget rises with room progress, area and level. For example, the last room of
 				// area 0 level 0 gets (7+12+6+9)*0.5 = 17.
-				roomDifficulty[room] = (7f + progress * 12f + (float)(Beneath.CurrentArea + 1) * 6f + (float)(Beneath.CurrentLevel + 1) * 9f) * 0.5f;
+				roomDifficulty[room] = (7f + progress * 12f + (Beneath.CurrentArea + 1) * 6f + (Beneath.CurrentLevel + 1) * 9f) * 0.5f;
 				if (NetworkManager.IsMultiplayer)
 				{
 					// Multiplier table is indexed by player count, so it needs an entry per
