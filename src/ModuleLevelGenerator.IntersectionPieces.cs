@@ -138,7 +138,7 @@ public partial class ModuleLevelGenerator : MonoBehaviour
                                 // These indices are not bounds-checked, so a door within three
                                 // tiles of the grid edge relies on the tile array having margin
                                 // there.
-                                if ((int) BeneathLevel.tileTypes[topLevel][
+                                if (BeneathLevel.tileTypes[topLevel][
                                         x + Mathf.RoundToInt(module.exits[doorI].direction.x) * (checkI + 1),
                                         z + Mathf.RoundToInt(module.exits[doorI].direction.z) * (checkI + 1)] != 0)
                                 {
@@ -246,7 +246,7 @@ public partial class ModuleLevelGenerator : MonoBehaviour
                                         bool continueRoutine = true;
                                         for (int checkI = 0; checkI < 3; checkI++)
                                         {
-                                            if ((int) BeneathLevel.tileTypes[bottomLevel][
+                                            if (BeneathLevel.tileTypes[bottomLevel][
                                                     x + Mathf.RoundToInt(module.exits[doorI].direction.x) * (checkI + 1),
                                                     z + Mathf.RoundToInt(module.exits[doorI].direction.z) *
                                                     (checkI + 1)] != 0)
@@ -656,7 +656,7 @@ public partial class ModuleLevelGenerator : MonoBehaviour
                 int moduleIndex = z * module.size + x;
                 if (module.tileTypes[moduleIndex] != Module.TileType.Blank)
                 {
-                    BeneathLevel.tileTypes[levelI][gridX + x, gridZ + z] = (Module.TileType) module.tileTypes[moduleIndex];
+                    BeneathLevel.tileTypes[levelI][gridX + x, gridZ + z] = module.tileTypes[moduleIndex];
                 }
             }
         }
