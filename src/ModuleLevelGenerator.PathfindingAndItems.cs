@@ -374,7 +374,7 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 						sacrificialChestInstance = UnityEngine.Object.Instantiate(sacrificialChest, pos, rotation, null);
 						if (NetworkManager.IsMultiplayer)
 						{
-							NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.PosRotByteArray(pos, rotation, (byte)(PTTRNet.MessageTypeBeneathCreateChest)), (byte)PTTRNet.MessageTypeBeneathCreateChest);
+							NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.PosRotByteArray(pos, rotation, PTTRNet.MessageTypeBeneathCreateChest), PTTRNet.MessageTypeBeneathCreateChest);
 						}
 						success++;
 						// Only one chest is placed; the loop ends on the first success.
@@ -432,7 +432,7 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 					}
 					if (NetworkManager.IsMultiplayer)
 					{
-						NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.PosRotByteArray(pos, rotation, (byte)PTTRNet.MessageTypeBeneathCreatePursuerPortal), (byte)PTTRNet.MessageTypeBeneathCreatePursuerPortal);
+						NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.PosRotByteArray(pos, rotation, PTTRNet.MessageTypeBeneathCreatePursuerPortal), PTTRNet.MessageTypeBeneathCreatePursuerPortal);
 					}
 					pursuerSpawnPosition = pos;
 					pursuerPortalInstance = UnityEngine.Object.Instantiate(pursuerPortal, pos, rotation, null);
