@@ -117,7 +117,7 @@ public class ModuleRUIRoom : MonoBehaviour
     public bool PlayerIsInsideRoom()
     {
         // With no player, or while the game is over, nobody counts as inside.
-        if ((bool)CharacterManager.player && !GameManager.IsDead)
+        if (CharacterManager.player && !GameManager.IsDead)
         {
             int sphereColliderNum = boundsSphereColliders.Length;
             int boxColliderNum = boundsBoxColliders.Length;
