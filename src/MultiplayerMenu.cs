@@ -197,7 +197,7 @@ public class MultiplayerMenu : MonoBehaviour {
 					float prevCounted = AutoStartFullMatchAfterTime - timeWithFullPlayerCount;
 					timeWithFullPlayerCount += Time.deltaTime;
 					float currentCounted = AutoStartFullMatchAfterTime - timeWithFullPlayerCount;
-					autoStartImage.fillAmount = Mathf.Clamp01((float)timeWithFullPlayerCount / (float)AutoStartFullMatchAfterTime);
+					autoStartImage.fillAmount = Mathf.Clamp01(timeWithFullPlayerCount / AutoStartFullMatchAfterTime);
 					if (timeWithFullPlayerCount >= AutoStartFullMatchAfterTime) {
 						// Reset before Play so the next frame does not trigger a second start.
 						timeWithFullPlayerCount = 0;
@@ -528,7 +528,7 @@ public class MultiplayerMenu : MonoBehaviour {
 			serverEntryObjects = new GameObject[serverCount];
 			for (int i = 0; i < serverCount; i++) {
 				RectTransform templateRT = serverEntryTemplate.GetComponent<RectTransform>();
-				serverEntryObjects[i] = (GameObject)Instantiate(serverEntryTemplate);
+				serverEntryObjects[i] = Instantiate(serverEntryTemplate);
 				RectTransform rt = serverEntryObjects[i].GetComponent<RectTransform>();
 				serverEntryObjects[i].SetActive(true);
 				rt.SetParent(templateRT.parent);
@@ -603,7 +603,7 @@ public class MultiplayerMenu : MonoBehaviour {
 			for (int i = 0; i < numPlayers; i++) {
 				NetworkManager.NetPlayer p = NetworkManager.Instance.connectedPlayers[i];
 				RectTransform templateRT = playerListEntryTemplate.GetComponent<RectTransform>();
-				playerListEntryObjects[i] = (GameObject)Instantiate(playerListEntryTemplate);
+				playerListEntryObjects[i] = Instantiate(playerListEntryTemplate);
 				RectTransform rt = playerListEntryObjects[i].GetComponent<RectTransform>();
 				playerListEntryObjects[i].SetActive(true);
 				rt.SetParent(templateRT.parent);
