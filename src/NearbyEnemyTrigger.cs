@@ -34,7 +34,7 @@ public class NearbyEnemyTrigger : MonoBehaviour
         // The inPlayerRange flag keeps an element from being added to the current list twice.
         if (!ve.inPlayerRange)
         {
-            this.inRangeVoxelElements[this.voxelElementArrayIndex].Add((VoxelWeaponHittable)ve);
+            this.inRangeVoxelElements[this.voxelElementArrayIndex].Add(ve);
         }
         ve.inPlayerRange = true;
     }
