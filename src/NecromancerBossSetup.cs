@@ -211,7 +211,7 @@ public class NecromancerBossSetup : MonoBehaviour
 		{
 			// Host broadcast on message 16. Payload 15 means all players are in the entrance, and
 			// 19 (below) means they are through.
-			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(Beneath.BeneathSyncID_BeginBossFight1, PTTRNet.MessageTypeBeneathSync), (byte) PTTRNet.MessageTypeBeneathSync);
+			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(Beneath.BeneathSyncID_BeginBossFight1, PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
 		}
 
 		// Time is only slowed in single player, so networked peers stay in sync.
@@ -232,7 +232,7 @@ public class NecromancerBossSetup : MonoBehaviour
 
 		if (NetworkManager.IsMultiplayerAndHost)
 		{
-			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(Beneath.BeneathSyncID_CloseBossFight1Gate, PTTRNet.MessageTypeBeneathSync), (byte) PTTRNet.MessageTypeBeneathSync);
+			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray(Beneath.BeneathSyncID_CloseBossFight1Gate, PTTRNet.MessageTypeBeneathSync), PTTRNet.MessageTypeBeneathSync);
 		}
 
 		StartCoroutine(CloseMainGate());
@@ -400,7 +400,7 @@ public class NecromancerBossSetup : MonoBehaviour
 						{
 							NetSceneManager.SendLevelWonPacket(false, false, false, false);
 						}
-						NetSceneManager.Instance.LevelWon(false, false, false, false, (short)(-2));
+						NetSceneManager.Instance.LevelWon(false, false, false, false, -2);
 					}
 				}
 				yield break;
