@@ -62,10 +62,10 @@ public class NetPhysicsOwnTrigger : MonoBehaviour
 			return;
 		}
 		Rigidbody attachedRigidbody = other.attachedRigidbody;
-		if ((bool)attachedRigidbody)
+		if (attachedRigidbody)
 		{
 			JALVIRIOSyncRigidbody syncRigidbody = attachedRigidbody.GetComponent<JALVIRIOSyncRigidbody>();
-			if ((bool)syncRigidbody && syncRigidbody.isActive)
+			if (syncRigidbody && syncRigidbody.isActive)
 			{
 				syncRigidbody.TakeOwnership(ownershipTime, false);
 				// Duplicates are possible when a body with several colliders enters; Remove drops
@@ -82,10 +82,10 @@ public class NetPhysicsOwnTrigger : MonoBehaviour
 			return;
 		}
 		Rigidbody attachedRigidbody = other.attachedRigidbody;
-		if ((bool)attachedRigidbody && rbodies.Contains(attachedRigidbody))
+		if (attachedRigidbody && rbodies.Contains(attachedRigidbody))
 		{
 			JALVIRIOSyncRigidbody syncRigidbody = attachedRigidbody.GetComponent<JALVIRIOSyncRigidbody>();
-			if ((bool)syncRigidbody && syncRigidbody.isActive && syncRigidbody.OwnedByLocalPlayer())
+			if (syncRigidbody && syncRigidbody.isActive && syncRigidbody.OwnedByLocalPlayer())
 			{
 				syncRigidbody.ChangeOwnTime(reducedOwnershipTime);
 			}
