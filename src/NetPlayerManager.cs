@@ -49,7 +49,7 @@ public class NetPlayerManager : MonoBehaviour
 
     public void SendPlayerBeneathSync(ushort playerClass, byte gender, byte skinColour, byte randomAppearanceIndex, float health)
     {
-        NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_PlayerBeneathSync, new object[] { playerClass, (byte)gender, (byte)skinColour, randomAppearanceIndex, health});
+        NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_PlayerBeneathSync, new object[] { playerClass, gender, skinColour, randomAppearanceIndex, health});
     }
 
     public void SendPlayerAction(ushort action, bool onlyToHost = false)
@@ -351,7 +351,7 @@ public class NetPlayerManager : MonoBehaviour
                 }
 
                 GameObject player_go =
-                    Instantiate(netPlayer, new Vector3(), Quaternion.identity) as GameObject;
+                    Instantiate(netPlayer, new Vector3(), Quaternion.identity);
 
                 model = player_go.GetComponent<NetPlayerModel>();
                 model.netPlayer = player;
@@ -385,7 +385,7 @@ public class NetPlayerManager : MonoBehaviour
             if (model == null)
             {
                 GameObject player_go =
-                    Instantiate(netPlayer, new Vector3(), Quaternion.identity) as GameObject;
+                    Instantiate(netPlayer, new Vector3(), Quaternion.identity);
 
                 model = player_go.GetComponent<NetPlayerModel>();
                 model.netPlayer = player;
