@@ -475,10 +475,10 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 
 	public void SetTopDownHeadMesh()
 	{
-		if ((bool)headRenderer)
+		if (headRenderer)
 		{
 			MeshFilter meshFilter = headRenderer.GetComponent<MeshFilter>();
-			if ((bool)meshFilter)
+			if (meshFilter)
 			{
 				meshFilter.sharedMesh = topDownHeadMesh;
 			}
@@ -497,7 +497,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 		tnObject = GetComponent<TNObject>();
 		rightHandGunRenderer.enabled = false;
 		nameTexts = GetComponentsInChildren<Text>();
-		if ((bool)dashCone)
+		if (dashCone)
 		{
 			dashCone.SetActive(value: false);
 		}
@@ -626,7 +626,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 		glowRenderersInstances = new Renderer[rendererCount];
 		for (int j = 0; j < rendererCount; j++)
 		{
-			if ((bool)glowRenderers[j])
+			if (glowRenderers[j])
 			{
 				GameObject glowObject = new GameObject();
 				glowObject.layer = LayerManager.WeaponHighlightLayer;
@@ -660,7 +660,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 		count = glowRenderersInstances.Length;
 		for (int j = 0; j < count; j++)
 		{
-			if ((bool)glowRenderersInstances[j])
+			if (glowRenderersInstances[j])
 			{
 				glowRenderersInstances[j].enabled = false;
 			}
@@ -677,7 +677,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 		count = glowRenderersInstances.Length;
 		for (int j = 0; j < count; j++)
 		{
-			if ((bool)glowRenderersInstances[j])
+			if (glowRenderersInstances[j])
 			{
 				glowRenderersInstances[j].enabled = intensity > 0.0001f;
 			}
@@ -894,7 +894,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 		}
 		if (dashConeActive && dashConeEndTime < UnityEngine.Time.time)
 		{
-			if ((bool)dashCone)
+			if (dashCone)
 			{
 				dashCone.SetActive(value: false);
 			}
@@ -925,7 +925,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 			sphereVolumeColour.a = chaosVisualIntensity;
 			sphereVolume.volumeColor = sphereVolumeColour;
 		}
-		if ((bool)CameraManager.MainCameraTransform())
+		if (CameraManager.MainCameraTransform())
 		{
 			if (!hidingVisuals)
 			{
@@ -1020,12 +1020,12 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 		}
 		// Holding a gun reuses the Smite bool. It is cleared only if Smite itself is not active,
 		// so the two do not fight over the flag.
-		if (!holdingGun && (bool)heldWeapon && heldWeapon.IsGun())
+		if (!holdingGun && heldWeapon && heldWeapon.IsGun())
 		{
 			holdingGun = true;
 			thisAnimator.SetBool(animSmite, value: true);
 		}
-		else if (holdingGun && ((bool)!heldWeapon || !heldWeapon.IsGun()))
+		else if (holdingGun && (!heldWeapon || !heldWeapon.IsGun()))
 		{
 			holdingGun = false;
 			if (!inSmite)
@@ -1213,7 +1213,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 			{
 				JALVIRIOSoundManager.PlayOneShot("PowerDash", base.transform.position, base.transform);
 			}
-			if ((bool)dashCone)
+			if (dashCone)
 			{
 				dashCone.SetActive(value: true);
 				dashConeActive = true;
@@ -1301,7 +1301,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 			}
 			break;
 		case Action_DashEnd:
-			if ((bool)dashCone)
+			if (dashCone)
 			{
 				dashCone.SetActive(value: false);
 			}
@@ -1320,7 +1320,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 				if (gameObjectFromTNetID != null)
 				{
 					Weapon pickedWeapon = gameObjectFromTNetID.GetComponent<Weapon>();
-					if ((bool)pickedWeapon)
+					if (pickedWeapon)
 					{
 						PickUpWeapon(pickedWeapon);
 						break;
@@ -1336,7 +1336,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 		case Action_Damage:
 			// Health arrives scaled by 100000. Example: 50000 gives 0.5. Zero kills the character.
 			// A positive value revives a dead one, except in Beneath.
-			health = (float)data / 100000f;
+			health = data / 100000f;
 			if (health <= 0f)
 			{
 				Kill();
@@ -1354,7 +1354,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 		{
 			// The damage sound parameter is rounded to one decimal place. Example: 34567 gives
 			// 0.3456, which becomes 0.3.
-			float hurtSoundValue = (float)Mathf.RoundToInt((float)data / 100000f * 10f) * 0.1f;
+			float hurtSoundValue = Mathf.RoundToInt(data / 100000f * 10f) * 0.1f;
 			soundTypeParameterValues[3] = hurtSoundValue;
 			JALVIRIOSoundManager.PlayOneShotSimple(hurtSoundObject, GetTargetLookAtPosition(), headTransform, hasParams: true, HurtSoundTypeParameterNames, soundTypeParameterValues);
 			break;
@@ -1494,7 +1494,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 
 	public void DoDropWeapon()
 	{
-		if ((bool)heldWeapon)
+		if (heldWeapon)
 		{
 			if (NetworkManager.IsMultiplayerAndHost)
 			{
@@ -1509,7 +1509,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 
 	public void DoDropShield()
 	{
-		if ((bool)heldShield)
+		if (heldShield)
 		{
 			if (NetworkManager.IsMultiplayerAndHost)
 			{
@@ -1523,7 +1523,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 
 	private void DoThrowWeapon(Vector3 position, Quaternion rotation, Vector3 velocity, Vector3 angularVelocity)
 	{
-		if ((bool)heldWeapon)
+		if (heldWeapon)
 		{
 			heldWeapon.ThrowFromOther(position, rotation, velocity, angularVelocity);
 			heldWeapon = null;
@@ -1533,7 +1533,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 
 	private void DoThrowShield(Vector3 position, Quaternion rotation, Vector3 velocity, Vector3 angularVelocity)
 	{
-		if ((bool)heldShield)
+		if (heldShield)
 		{
 			heldShield.ThrowFromOther(position, rotation, velocity, angularVelocity);
 			heldShield = null;
@@ -1856,7 +1856,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 	{
 		string lvlName = null;
 		EnemyAppearance appearanceToUse;
-		if ((bool)thisAnimator)
+		if (thisAnimator)
 		{
 			int classIndex = (int)playerClass;
 			if (classIndex > 6)
@@ -1957,7 +1957,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 			{
 				// The tens digit and above of the appearance index pick the body variant, so every
 				// client picks the same one. Example: 37 with 4 variants gives 3 % 4 = 3.
-				bodyMaterialIndex = Mathf.FloorToInt((float)randomHelper / 10f) % headMaterialGroup.randomBodyMaterials.Length;
+				bodyMaterialIndex = Mathf.FloorToInt(randomHelper / 10f) % headMaterialGroup.randomBodyMaterials.Length;
 			}
 			else
 			{
@@ -2065,7 +2065,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
 		{
 			Transform cameraTransform = CameraManager.MainCameraTransform();
 			// Footsteps play only within 40 m of the camera. 1600 is that distance squared.
-			if ((bool)base.transform && (bool)cameraTransform && PrideTor.DistanceSqr(base.transform.localPosition, CameraManager.MainCameraTransform().position) < RangeForFootstepsSqr)
+			if (base.transform && cameraTransform && PrideTor.DistanceSqr(base.transform.localPosition, CameraManager.MainCameraTransform().position) < RangeForFootstepsSqr)
 			{
 				// Crouch takes priority. After that, forward blend below 1.1 counts as a walk and
 				// anything higher as a run.
