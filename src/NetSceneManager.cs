@@ -563,7 +563,7 @@ public class NetSceneManager : MonoBehaviour
 			EntityManager.SetEveryoneIsAngryForClient(everyoneIsAngry);
 			if (enemiesRemaining >= 0)
 			{
-				LevelProgression.SetClientEnemiesRemaining((int)enemiesRemaining, totalEnemies);
+				LevelProgression.SetClientEnemiesRemaining(enemiesRemaining, totalEnemies);
 			}
 		}
 
@@ -1085,8 +1085,8 @@ public class NetSceneManager : MonoBehaviour
 				else
 				{
 					NetworkManager.CurrentLevelPacketID = ((message[1] == 0) ? 0U : 256U);
-					PlayerStartPositions.StartPositionIndex = (int)message[2];
-					int scenarioId = (int)message[3];
+					PlayerStartPositions.StartPositionIndex = message[2];
+					int scenarioId = message[3];
 					if (scenarioId == 255)
 					{
 						if (messageLength <= 4)
@@ -1095,7 +1095,7 @@ public class NetSceneManager : MonoBehaviour
 						}
 						else
 						{
-							int arenaId = (int)message[4];
+							int arenaId = message[4];
 							if (arenaId == 255)
 							{
 								if (messageLength <= 13)
