@@ -661,7 +661,7 @@ public class NetworkManager : MonoBehaviour
 	[Beebyte.Obfuscator.SkipAttribute]
 	static protected GameObject NetCreateObject (GameObject prefab, Vector3 pos, Quaternion rot)
 	{
-		GameObject go = Instantiate(prefab) as GameObject;
+		GameObject go = Instantiate(prefab);
 		go.name = prefab.name;
 
 		var objectTransform = go.transform;
@@ -1066,7 +1066,7 @@ public class NetworkManager : MonoBehaviour
 	// HANDSHAKES
 	public static void Handshake()
 	{
-		Instance.SendBasicMessage(false, SendTarget.Others, null, PTTRNet.ZeroByteArray(PTTRNet.MessageTypeHandshake), (byte)PTTRNet.MessageTypeHandshake);
+		Instance.SendBasicMessage(false, SendTarget.Others, null, PTTRNet.ZeroByteArray(PTTRNet.MessageTypeHandshake), PTTRNet.MessageTypeHandshake);
 	}
 
 	public void HandshakeRequest(byte request)
