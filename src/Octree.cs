@@ -82,9 +82,9 @@ public class Octree : MonoBehaviour
 
 	public static int WorldPositionToZoneIndex(Vector3 worldPosition)
 	{
-		int zoneX = (int)((Mathf.FloorToInt(worldPosition.x) - octreeWorldPositionX) >> 3);
-		int zoneY = (int)((Mathf.FloorToInt(worldPosition.y) - octreeWorldPositionY) >> 2);
-		int zoneZ = (int)((Mathf.FloorToInt(worldPosition.z) - octreeWorldPositionZ) >> 3);
+		int zoneX = (Mathf.FloorToInt(worldPosition.x) - octreeWorldPositionX) >> 3;
+		int zoneY = (Mathf.FloorToInt(worldPosition.y) - octreeWorldPositionY) >> 2;
+		int zoneZ = (Mathf.FloorToInt(worldPosition.z) - octreeWorldPositionZ) >> 3;
 
 		return ZonePositionToIndex(zoneX, zoneY, zoneZ);
 	}
@@ -92,9 +92,9 @@ public class Octree : MonoBehaviour
 	public static Vector3 WorldPositionToZonePosition(Vector3 worldPosition)
 	{
 		return new Vector3(
-			(int)((Mathf.FloorToInt(worldPosition.x) - octreeWorldPositionX) >> 3),
-			(int)((Mathf.FloorToInt(worldPosition.y) - octreeWorldPositionY) >> 2),
-			(int)((Mathf.FloorToInt(worldPosition.z) - octreeWorldPositionZ) >> 3));
+			(Mathf.FloorToInt(worldPosition.x) - octreeWorldPositionX) >> 3,
+			(Mathf.FloorToInt(worldPosition.y) - octreeWorldPositionY) >> 2,
+			(Mathf.FloorToInt(worldPosition.z) - octreeWorldPositionZ) >> 3);
 	}
 
 	public static Vector3 ZonePositionToWorldPosition(Vector3 zonePosition)
