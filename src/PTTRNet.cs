@@ -221,7 +221,7 @@ public class PTTRNet
 		byte cellZ = (byte)Mathf.FloorToInt(shiftedZ / 256f);
 		// Zone word layout: bits 0-4 x cell, bits 5-9 y cell, bits 10-14 z cell. Bit 15 is free
 		// and carries extraBool.
-		ushort zoneWord = (ushort)((int)cellZ << 10 | (int)cellY << 5 | (int)cellX);
+		ushort zoneWord = (ushort)(cellZ << 10 | cellY << 5 | cellX);
 		bool setExtraBit = extraBool;
 		if (setExtraBit)
 		{
@@ -230,9 +230,9 @@ public class PTTRNet
 		// The remainder within the cell is below 256 (x, z) or 128 (y). At 0.004 and 0.002 steps
 		// this stays at or under 64000, so it fits a ushort. Example: x = 10 shifts to 4010, cell
 		// 15 (3840), remainder 170, packed as 42500.
-		shiftedX -= (float)(cellX * 256);
-		shiftedY -= (float)(cellY * 128);
-		float remainderZ = shiftedZ - (float)(cellZ * 256);
+		shiftedX -= cellX * 256;
+		shiftedY -= cellY * 128;
+		float remainderZ = shiftedZ - cellZ * 256;
 		// RoundToInt gives a resolution of 4 mm-units on x/z and 2 on y. A remainder just under
 		// the cell size rounds to 64000, not into the next cell.
 		ushort packedX = (ushort)Mathf.RoundToInt(shiftedX / 0.004f);
@@ -259,15 +259,15 @@ public class PTTRNet
 		byte cellX = (byte)Mathf.FloorToInt(shiftedX / 256f);
 		byte cellY = (byte)Mathf.FloorToInt(shiftedY / 128f);
 		byte cellZ = (byte)Mathf.FloorToInt(shiftedZ / 256f);
-		zone = (ushort)((int)cellZ << 10 | (int)cellY << 5 | (int)cellX);
+		zone = (ushort)(cellZ << 10 | cellY << 5 | cellX);
 		bool setExtraBit = extraBool;
 		if (setExtraBit)
 		{
 			zone |= 32768;
 		}
-		shiftedX -= (float)((int)cellX * 256);
-		shiftedY -= (float)((int)cellY * 128);
-		shiftedZ -= (float)((int)cellZ * 256);
+		shiftedX -= cellX * 256;
+		shiftedY -= cellY * 128;
+		shiftedZ -= cellZ * 256;
 		xPack = (ushort)Mathf.RoundToInt(shiftedX / 0.004f);
 		yPack = (ushort)Mathf.RoundToInt(shiftedY / 0.002f);
 		zPack = (ushort)Mathf.RoundToInt(shiftedZ / 0.004f);
@@ -285,16 +285,16 @@ public class PTTRNet
 		ushort packedY = BitConverter.ToUInt16(bytes, offset + 4);
 		ushort packedZ = BitConverter.ToUInt16(bytes, offset + 6);
 		byte cellX = (byte)(zoneWord & 31);
-		byte cellY = (byte)((int)(zoneWord >> 5) & 31);
-		byte cellZ = (byte)((int)(zoneWord >> 10) & 31);
-		extraBool = ((int)zoneWord & 32768) == 32768;
+		byte cellY = (byte)(zoneWord >> 5 & 31);
+		byte cellZ = (byte)(zoneWord >> 10 & 31);
+		extraBool = (zoneWord & 32768) == 32768;
 		// Example: zone x 15, fine 42500 gives 3840 + 170 = 4010, and minus 4000 gives 10.
-		float fineX = (float)packedX * 0.004f;
-		float shiftedY = (float)packedY * 0.002f;
-		float shiftedZ = (float)packedZ * 0.004f;
-		float shiftedX = fineX + (float)((int)cellX * 256);
-		shiftedY += (float)((int)cellY * 128);
-		shiftedZ += (float)((int)cellZ * 256);
+		float fineX = packedX * 0.004f;
+		float shiftedY = packedY * 0.002f;
+		float shiftedZ = packedZ * 0.004f;
+		float shiftedX = fineX + cellX * 256;
+		shiftedY += cellY * 128;
+		shiftedZ += cellZ * 256;
 		return new Vector3(shiftedX - 4000f, shiftedY - 2000f, shiftedZ - 4000f);
 	}
 
