@@ -42,7 +42,7 @@ public class Pickup : MonoBehaviour
 			if (!rbody)
 			{
 				rbody = GetComponent<Rigidbody>();
-				if ((bool)rbody && rbody.isKinematic)
+				if (rbody && rbody.isKinematic)
 				{
 					rbody.isKinematic = false;
 				}
@@ -55,7 +55,7 @@ public class Pickup : MonoBehaviour
 		if (!thisCollider)
 		{
 			thisCollider = GetComponent<Collider>();
-			if ((bool)thisCollider)
+			if (thisCollider)
 			{
 				thisCollider.enabled = true;
 			}
@@ -102,7 +102,7 @@ public class Pickup : MonoBehaviour
 			if (!rbody)
 			{
 				rbody = GetComponent<Rigidbody>();
-				if ((bool)rbody && !rbody.isKinematic)
+				if (rbody && !rbody.isKinematic)
 				{
 					rbody.isKinematic = true;
 				}
@@ -115,7 +115,7 @@ public class Pickup : MonoBehaviour
 		if (!thisCollider)
 		{
 			thisCollider = GetComponent<Collider>();
-			if ((bool)thisCollider)
+			if (thisCollider)
 			{
 				thisCollider.enabled = false;
 			}
@@ -191,7 +191,7 @@ public class Pickup : MonoBehaviour
 		if (!noRigidbody)
 		{
 			Rigidbody body = GetComponent<Rigidbody>();
-			if ((bool)body)
+			if (body)
 			{
 				body.AddForce(force);
 			}
