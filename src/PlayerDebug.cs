@@ -10,7 +10,7 @@ public class PlayerDebug : MonoBehaviour
 
 	public static Vector3 PlayerMoveVector = Vector3.forward;
 
-	private const float PIRecip = 1f / (float)Mathf.PI;
+	private const float PIRecip = 1f / Mathf.PI;
 
 	private void LateUpdate()
 	{
@@ -23,15 +23,15 @@ public class PlayerDebug : MonoBehaviour
 		float radiusX = radius;
 		// The vertical radius is scaled by the aspect ratio so the circle is round on screen; at
 		// 1920x1080, 0.1 wide gives 0.178 tall.
-		float radiusY = radiusX * ((float)Screen.width / (float)Screen.height);
+		float radiusY = radiusX * (Screen.width / (float)Screen.height);
 		int segments = 60;
 		// 60 segments, about 0.105 radians each.
-		float step = 1f / (float)segments * ((float)Mathf.PI * 2f);
+		float step = 1f / segments * (Mathf.PI * 2f);
 		for (int i = 0; i < segments; i++)
 		{
-			float angle = (float)i * step;
+			float angle = i * step;
 			// The last segment ends at angle 0 to close the loop.
-			float nextAngle = (((float)i != (float)segments - 1f) ? ((float)(i + 1) * step) : 0f);
+			float nextAngle = ((i != segments - 1f) ? ((i + 1) * step) : 0f);
 			float speed = SpeedModificationForAngle(angle);
 			float nextSpeed = SpeedModificationForAngle(nextAngle);
 			GLRendering.DrawLine(drawCamera.ViewportToWorldPoint(viewportPosition + new Vector3(Mathf.Sin(angle) * radiusX, Mathf.Cos(angle) * radiusY, 0f)), drawCamera.ViewportToWorldPoint(viewportPosition + new Vector3(Mathf.Sin(nextAngle) * radiusX, Mathf.Cos(nextAngle) * radiusY, 0f)));
@@ -53,9 +53,9 @@ public class PlayerDebug : MonoBehaviour
 	{
 		// Angles past pi are folded back so both sides match; negative Atan2 angles are handled by
 		// Abs.
-		if (angle > (float)Mathf.PI)
+		if (angle > Mathf.PI)
 		{
-			angle = (float)Mathf.PI * 2f - angle;
+			angle = Mathf.PI * 2f - angle;
 		}
 		return Mathf.LerpUnclamped(1f, 0.5f, Mathf.Pow(Mathf.Abs(angle) * PIRecip, 1.4f));
 	}
