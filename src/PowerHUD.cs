@@ -135,13 +135,13 @@ public class PowerHUD : MonoBehaviour
 	private void SetBits()
 	{
 		// MaskScale is a shared static scratch vector; only x is written, and y keeps its 200.
-		PowerHUD.MaskScale.x = Mathf.Max(0f, PowerHUD.MaskStart + PowerHUD.MaskIncrement * (float)this.numBits);
+		PowerHUD.MaskScale.x = Mathf.Max(0f, PowerHUD.MaskStart + PowerHUD.MaskIncrement * this.numBits);
 		this.level1Mask.sizeDelta = PowerHUD.MaskScale;
 		this.level1Bits.enabled = (PowerHUD.MaskScale.x > 0f);
-		PowerHUD.MaskScale.x = Mathf.Max(0f, PowerHUD.MaskStart + PowerHUD.MaskIncrement * (float)(this.numBits - 20));
+		PowerHUD.MaskScale.x = Mathf.Max(0f, PowerHUD.MaskStart + PowerHUD.MaskIncrement * (this.numBits - 20));
 		this.level2Mask.sizeDelta = PowerHUD.MaskScale;
 		this.level2Bits.enabled = (PowerHUD.MaskScale.x > 0f);
-		PowerHUD.MaskScale.x = Mathf.Max(0f, PowerHUD.MaskStart + PowerHUD.MaskIncrement * (float)(this.numBits - 40));
+		PowerHUD.MaskScale.x = Mathf.Max(0f, PowerHUD.MaskStart + PowerHUD.MaskIncrement * (this.numBits - 40));
 		this.level3Mask.sizeDelta = PowerHUD.MaskScale;
 		this.level3Bits.enabled = (PowerHUD.MaskScale.x > 0f);
 		this.level1Background.color = ((this.numBits > 0) ? this.level1BackgroundActiveColour : this.level1BackgroundEmptyColour);
