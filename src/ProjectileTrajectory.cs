@@ -61,7 +61,7 @@ public class ProjectileTrajectory : MonoBehaviour
 
     private void CreateIndicatorGraphic(float tPos)
     {
-        GameObject graphics = Object.Instantiate(trajectoryIndicatorGraphics, transform.position, Quaternion.identity) as GameObject;
+        GameObject graphics = Object.Instantiate(trajectoryIndicatorGraphics, transform.position, Quaternion.identity);
         TrajectoryIndicator newIndicator = graphics.GetComponent<TrajectoryIndicator>();
 
         newIndicator.SetTrajectory(this, tPos);
