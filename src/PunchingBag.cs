@@ -30,7 +30,7 @@ public class PunchingBag : MonoBehaviour
 		// is idle, so hits and swings stay simulated.
 		if (!EntityManager.EveryoneIsAngry || EntityManager.WithinSqrDistanceFromMainPlayer(base.transform.position, 25f) || (boxer != null && !boxer.inCombat))
 		{
-			if ((bool)rbody && rbody.IsSleeping())
+			if (rbody && rbody.IsSleeping())
 			{
 				rbody.WakeUp();
 			}
