@@ -15,7 +15,7 @@ public class PunchingBagChain : MonoBehaviour
 	{
 		numLinks = links.Length;
 		// With an empty links array this divides by zero.
-		numLinksRecip = 1f / (float)numLinks;
+		numLinksRecip = 1f / numLinks;
 	}
 
 	void LateUpdate()
@@ -47,7 +47,7 @@ public class PunchingBagChain : MonoBehaviour
 				{
 					// Nunchuck mode works from the last link back so each link can look at the one
 					// after it.
-					links[numLinks - 1].position = topPos + delta * (numLinksRecip * ((float)numLinks - 1f));
+					links[numLinks - 1].position = topPos + delta * (numLinksRecip * (numLinks - 1f));
 					links[numLinks - 1].LookAt(topConnection.position);
 					links[numLinks - 1].Rotate(270f, 0, 0, Space.Self);
 					bool rotate = true;
