@@ -404,8 +404,8 @@ public class Ragdoll : MonoBehaviour
 					CharacterJoint characterJoint = PhysicsStorage.AddStoredCharacterJoint(this.characterType, k, partRigidbody.gameObject, jointTarget);
 					if (characterJoint)
 					{
-						((Joint)characterJoint).enablePreprocessing = false;
-						if (((Joint)characterJoint).connectedBody == null)
+						characterJoint.enablePreprocessing = false;
+						if (characterJoint.connectedBody == null)
 						{
 							Object.Destroy(characterJoint);
 						}
@@ -790,7 +790,7 @@ public class Ragdoll : MonoBehaviour
 					CharacterJoint characterJoint = PhysicsStorage.AddStoredCharacterJoint(this.characterType, l, severedRigidbody.gameObject, jointTarget);
 					if (characterJoint)
 					{
-						((Joint)characterJoint).enablePreprocessing = false;
+						characterJoint.enablePreprocessing = false;
 					}
 					if (severedElement)
 					{
