@@ -6,7 +6,7 @@ public class RatioBasedUIDisplay : MonoBehaviour
 	private void LateUpdate()
 	{
 		// This is true for aspect ratios narrower than 16:9; exactly 16:9 counts as not below.
-		bool below16By9 = (float)Screen.width / (float)Screen.height < Ratio16By9;
+		bool below16By9 = Screen.width / (float)Screen.height < Ratio16By9;
 		if (this.forBelow16By9 && !below16By9)
 		{
 			this.image.enabled = false;
