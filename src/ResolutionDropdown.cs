@@ -120,7 +120,7 @@ public class ResolutionDropdown : MonoBehaviour
 			string aspectLabel;
 			// The ratio label is matched within ±0.03; anything else, such as 21:9, gets an empty
 			// label and the text ends with a trailing space.
-			float aspectRatio = (float)resolutions[i].width * 1f / ((float)resolutions[i].height * 1f);
+			float aspectRatio = resolutions[i].width * 1f / (resolutions[i].height * 1f);
 			if (Mathf.Abs(aspectRatio - RatioFloat4by3) < 0.03f)
 			{
 				aspectLabel = "4:3";
