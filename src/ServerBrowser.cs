@@ -249,17 +249,17 @@ public class ServerBrowser : MonoBehaviour
 		DoQuickLaunchLevel = true;
 		DoQuickLaunchArena = false;
 		DoQuickLaunchRogueLike = false;
-		if ((bool)Instance)
+		if (Instance)
 		{
 			Instance.StopCoroutine("SearchQuickJoin");
 		}
-		if ((bool)Instance)
+		if (Instance)
 		{
 			Instance.StartCoroutine(Instance.SearchQuickJoin());
 		}
 		// The server list is fetched again only if the last successful fetch is more than 15 s
 		// old.
-		if (LastServerRetrieveTime < Time.time - QuickLaunchServerRefreshMinSecs && (bool)Instance)
+		if (LastServerRetrieveTime < Time.time - QuickLaunchServerRefreshMinSecs && Instance)
 		{
 			Instance.RefreshServers();
 		}
@@ -270,15 +270,15 @@ public class ServerBrowser : MonoBehaviour
 		DoQuickLaunchLevel = false;
 		DoQuickLaunchArena = true;
 		DoQuickLaunchRogueLike = false;
-		if ((bool)Instance)
+		if (Instance)
 		{
 			Instance.StopCoroutine("SearchQuickJoin");
 		}
-		if ((bool)Instance)
+		if (Instance)
 		{
 			Instance.StartCoroutine(Instance.SearchQuickJoin());
 		}
-		if (LastServerRetrieveTime < Time.time - QuickLaunchServerRefreshMinSecs && (bool)Instance)
+		if (LastServerRetrieveTime < Time.time - QuickLaunchServerRefreshMinSecs && Instance)
 		{
 			Instance.RefreshServers();
 		}
@@ -289,15 +289,15 @@ public class ServerBrowser : MonoBehaviour
 		DoQuickLaunchLevel = false;
 		DoQuickLaunchArena = false;
 		DoQuickLaunchRogueLike = true;
-		if ((bool)Instance)
+		if (Instance)
 		{
 			Instance.StopCoroutine("SearchQuickJoin");
 		}
-		if ((bool)Instance)
+		if (Instance)
 		{
 			Instance.StartCoroutine(Instance.SearchQuickJoin());
 		}
-		if (LastServerRetrieveTime < Time.time - QuickLaunchServerRefreshMinSecs && (bool)Instance)
+		if (LastServerRetrieveTime < Time.time - QuickLaunchServerRefreshMinSecs && Instance)
 		{
 			Instance.RefreshServers();
 		}
@@ -308,7 +308,7 @@ public class ServerBrowser : MonoBehaviour
 		DoQuickLaunchLevel = false;
 		DoQuickLaunchArena = false;
 		DoQuickLaunchRogueLike = false;
-		if ((bool)Instance)
+		if (Instance)
 		{
 			Instance.StopCoroutine("SearchQuickJoin");
 		}
