@@ -80,7 +80,7 @@ public class SetupLights : MonoBehaviour
     private void SetFacesForLight(AdvancedLight advLight)
     {
         // Faces are rebuilt from nothing on every run.
-        advLight.dynamicMapFaces = (AdvancedLight.ShadowCubemapFace)0;
+        advLight.dynamicMapFaces = 0;
 
         Collider[] affectedColliders = Physics.OverlapSphere(advLight.transform.position, advLight.m_Range, drawSpecificObjectLayerMask);
 
