@@ -28,7 +28,7 @@ public class SimpleFPS : MonoBehaviour {
         if (FPSAccumulatedTime > FPSUpdateFrequency)
         {
             // Frames over time for the window just ended. Example: 6 frames in 0.1 s gives 60 fps.
-            float inst = (float)FPSAccumulatedFrames / FPSAccumulatedTime;
+            float inst = FPSAccumulatedFrames / FPSAccumulatedTime;
             // Exponential smoothing that weights the newest window at 70%.
             CurrentSmoothFPS = CurrentSmoothFPS * 0.3f + inst * 0.7f;
             string fpsString = Mathf.RoundToInt(CurrentSmoothFPS).ToString(FPSStringFormat);
