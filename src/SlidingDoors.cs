@@ -117,7 +117,7 @@ public class SlidingDoors : MonoBehaviour
 			thisAnimation["DoorOpen"].normalizedTime = 1f;
 		}
 		SphereCollider sphereCollider = GetComponent<SphereCollider>();
-		if ((bool)sphereCollider)
+		if (sphereCollider)
 		{
 			// Squared so Update can compare against SqrMagnitude without a square root; a radius
 			// of 2 gives 4.
@@ -134,7 +134,7 @@ public class SlidingDoors : MonoBehaviour
 
 	private void Start()
 	{
-		if ((bool)EntityManager.MainPlayer)
+		if (EntityManager.MainPlayer)
 		{
 			mainPlayerRigidbody = EntityManager.MainPlayer.GetComponent<Rigidbody>();
 		}
@@ -144,7 +144,7 @@ public class SlidingDoors : MonoBehaviour
 	{
 		// The main player is skipped here because Update tracks it by distance; beneath the hub
 		// only objects carrying a FacilityDoorOpener count.
-		if ((bool)other.attachedRigidbody && !charactersInsideTrigger.Contains(other.attachedRigidbody) && (!GameManager.IsBeneathHub || (bool)other.GetComponentInParent<FacilityDoorOpener>()) && other.attachedRigidbody != mainPlayerRigidbody)
+		if (other.attachedRigidbody && !charactersInsideTrigger.Contains(other.attachedRigidbody) && (!GameManager.IsBeneathHub || other.GetComponentInParent<FacilityDoorOpener>()) && other.attachedRigidbody != mainPlayerRigidbody)
 		{
 			AddRigidbodyInRange(other.attachedRigidbody);
 		}
@@ -152,7 +152,7 @@ public class SlidingDoors : MonoBehaviour
 
 	private void OnTriggerExit(Collider other)
 	{
-		if ((bool)other.attachedRigidbody)
+		if (other.attachedRigidbody)
 		{
 			RemoveRigidbodyInRange(other.attachedRigidbody);
 		}
@@ -314,13 +314,13 @@ public class SlidingDoors : MonoBehaviour
 		// A locked door never changes state, and only the panel shows the denial.
 		if (!locked)
 		{
-			if ((bool)securityPanel)
+			if (securityPanel)
 			{
 				securityPanel.Approved();
 			}
 			state = State.Opening;
 		}
-		else if ((bool)securityPanel)
+		else if (securityPanel)
 		{
 			securityPanel.Denied();
 		}
@@ -337,10 +337,10 @@ public class SlidingDoors : MonoBehaviour
 	private void DoOpenDoor()
 	{
 		thisAnimation.Play("DoorOpen");
-		if ((bool)openSoundPoint)
+		if (openSoundPoint)
 		{
 			JALVIRIOSoundManager.PlayOneShotSimple(SoundLibrary.GetSound(openSoundName), openSoundPoint.position, openSoundPoint, openSoundDuration);
-			if (secondarySound && (bool)openSound2Point)
+			if (secondarySound && openSound2Point)
 			{
 				// Uses the primary open duration; there is no separate duration for the secondary
 				// sound.
@@ -353,10 +353,10 @@ public class SlidingDoors : MonoBehaviour
 	private void DoCloseDoor()
 	{
 		thisAnimation.Play("DoorClose");
-		if ((bool)closeSoundPoint)
+		if (closeSoundPoint)
 		{
 			JALVIRIOSoundManager.PlayOneShotSimple(SoundLibrary.GetSound(closeSoundName), closeSoundPoint.position, closeSoundPoint, closeSoundDuration);
-			if (secondarySound && (bool)closeSound2Point)
+			if (secondarySound && closeSound2Point)
 			{
 				JALVIRIOSoundManager.PlayOneShotSimple(SoundLibrary.GetSound(closeSound2Name), closeSound2Point.position, closeSound2Point, closeSoundDuration);
 			}
