@@ -92,7 +92,7 @@ public class SpectatorMenu : MonoBehaviour, IPointerEnterHandler, IEventSystemHa
 			if (NetworkManager.IsMultiplayer && GameManager.IsDead && !GameManager.HasWon && !GameManager.AllDead && spectatingPlayer != null)
 			{
 				Vector3 cameraPoint = spectatingPlayer.spectatorCameraClose.position;
-				if ((bool)spectatingPlayer.headTransform)
+				if (spectatingPlayer.headTransform)
 				{
 					// Casts from a point slightly above the head toward the close camera point. If
 					// static geometry is in the way, the camera target is moved to the head point
@@ -139,7 +139,7 @@ public class SpectatorMenu : MonoBehaviour, IPointerEnterHandler, IEventSystemHa
 		{
 			SetSpectatingPlayer(spectatingPlayerIndex + 1);
 		}
-		else if ((bool)LevelProgression.Instance)
+		else if (LevelProgression.Instance)
 		{
 			LevelProgression.Instance.NextSpectatorCameraPosition();
 		}
@@ -152,7 +152,7 @@ public class SpectatorMenu : MonoBehaviour, IPointerEnterHandler, IEventSystemHa
 		{
 			SetSpectatingPlayer(spectatingPlayerIndex - 1);
 		}
-		else if ((bool)LevelProgression.Instance)
+		else if (LevelProgression.Instance)
 		{
 			LevelProgression.Instance.PreviousSpectatorCameraPosition();
 		}
