@@ -42,7 +42,7 @@ public class Stats
 			string statNameForLevelTime = Stats.GetStatNameForLevelTime(levelIndex);
 			if (!string.IsNullOrEmpty(statNameForLevelTime))
 			{
-				result = (float)StatsManager.GetStatInt(statNameForLevelTime) * 0.001f;
+				result = StatsManager.GetStatInt(statNameForLevelTime) * 0.001f;
 			}
 			else
 			{
@@ -203,7 +203,7 @@ public class Stats
 		float result = -1f;
 		if (challengeNumber > 0)
 		{
-			result = (float)StatsManager.GetStatInt(Stats.GetStatNameForChallengeTime(challengeNumber)) * 0.001f;
+			result = StatsManager.GetStatInt(Stats.GetStatNameForChallengeTime(challengeNumber)) * 0.001f;
 		}
 		else
 		{
