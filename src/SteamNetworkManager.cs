@@ -1927,7 +1927,7 @@ public class SteamNetworkManager : NetworkManager
 
         if (!receiveData)
         {
-            for (int i = 0; i < (long)pCallback.m_nLobbiesMatching; i++)
+            for (int i = 0; i < pCallback.m_nLobbiesMatching; i++)
             {
                 CSteamID lobbyID = SteamMatchmaking.GetLobbyByIndex(i);
                 if (lobbyID != NullID)
