@@ -13,7 +13,7 @@ public class SyncDoDestroyParent : MonoBehaviour
 		int i = 0;
 		for (int numDestroyOnHits = destroyOnHits.Length; i < numDestroyOnHits; i++)
 		{
-			if ((bool)destroyOnHits[i])
+			if (destroyOnHits[i])
 			{
 				destroyOnHits[i].SetSyncParent(this);
 			}
@@ -47,7 +47,7 @@ public class SyncDoDestroyParent : MonoBehaviour
 		if (index >= 0 && index < destroyOnHits.Length)
 		{
 			DestroyOnHit destroyOnHit = destroyOnHits[index];
-			if ((bool)destroyOnHit)
+			if (destroyOnHit)
 			{
 				// fromSync false is passed so the remote destruction does not send the message
 				// back out.
