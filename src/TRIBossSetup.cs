@@ -161,7 +161,7 @@ public class TRIBossSetup : MonoBehaviour
 		// index.
 		if (NetworkManager.IsMultiplayerAndHost)
 		{
-			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray((byte)currentPowerButton, PTTRNet.MessageTypeTricksterCreateButton), (byte) PTTRNet.MessageTypeTricksterCreateButton);
+			NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PTTRNet.OneByteArray((byte)currentPowerButton, PTTRNet.MessageTypeTricksterCreateButton), PTTRNet.MessageTypeTricksterCreateButton);
 		}
 		// Past 3 calls, the early return makes this a no-op.
 		currentPowerButton++;
@@ -415,7 +415,7 @@ public class TRIBossSetup : MonoBehaviour
 				}
 
 				// The win packet goes to clients before the local LevelWon call.
-				NetSceneManager.Instance.LevelWon(false, false, false, false, (short)(-2));
+				NetSceneManager.Instance.LevelWon(false, false, false, false, -2);
 			}
 		}
 	}
