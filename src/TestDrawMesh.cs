@@ -59,7 +59,7 @@ public class TestDrawMesh : MonoBehaviour
 				Graphics.DrawMeshNow(drawRenderers[j].GetComponent<MeshFilter>().sharedMesh, drawRenderers[j].transform.localToWorldMatrix);
 			}
 		}
-		if ((bool)material)
+		if (material)
 		{
 			Object.DestroyImmediate(material);
 		}
