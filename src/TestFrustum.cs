@@ -8,7 +8,7 @@ public class TestFrustum : MonoBehaviour
 	private void Update()
 	{
 		// In edit mode this runs too, and it logs every frame.
-		if ((bool)testCollider)
+		if (testCollider)
 		{
 			Bounds bounds = testCollider.bounds;
 			Quaternion flippedRotation = base.transform.rotation * Quaternion.Euler(0f, 180f, 0f);
