@@ -95,7 +95,7 @@ public class TestFrustumMesh : MonoBehaviour
 
 	private void OnDisable()
 	{
-		if ((bool)mesh)
+		if (mesh)
 		{
 			Object.DestroyImmediate(mesh);
 		}
