@@ -254,7 +254,7 @@ public class TestPerf2 : MonoBehaviour, TestInterface
         int height = 100;
 
         int width_height_prod = width * height;
-        float width_height_prod_invert = 1f / (float)(width_height_prod);
+        float width_height_prod_invert = 1f / width_height_prod;
         float width_invert = 1f / width;
 
         for (int j = 0; j < count2; j++)
@@ -277,7 +277,7 @@ public class TestPerf2 : MonoBehaviour, TestInterface
         int height = 100;
 
         int width_height_prod = width * height;
-        float width_height_prod_invert = 1f / (float)(width_height_prod);
+        float width_height_prod_invert = 1f / width_height_prod;
         float width_invert = 1f / width;
 
         for (int j = 0; j < count2; j++)
@@ -300,7 +300,7 @@ public class TestPerf2 : MonoBehaviour, TestInterface
         int height = 100;
 
         int width_height_prod = width * height;
-        float width_height_prod_invert = 1f / (float)(width_height_prod);
+        float width_height_prod_invert = 1f / width_height_prod;
         float width_invert = 1f / width;
 
         for (int j = 0; j < count2; j++)
@@ -384,6 +384,6 @@ public class TestPerf2 : MonoBehaviour, TestInterface
         }
 
         // Prints each win rate as a percent of one million trials.
-        Debug.Log("Stick First Pick: " + (((float)_staystick / 1000000f) * 100f).ToString("0.00") + "%, " + "Choose Other Door: " + (((float)_change / 1000000f) * 100f).ToString("0.00") + "%");
+        Debug.Log("Stick First Pick: " + ((_staystick / 1000000f) * 100f).ToString("0.00") + "%, " + "Choose Other Door: " + ((_change / 1000000f) * 100f).ToString("0.00") + "%");
     }
 }
