@@ -76,7 +76,7 @@ public class TestSpawnRates : MonoBehaviour
         {
             // Rescales copies of the default Thing objects by defaults over total count. Second
             // call: 5 defaults, 1 unlock, so Default 1 goes from 1 to 5/6 ≈ 0.83.
-            things[a].chance *= (float)defaultThings.Length / (float)things.Count;
+            things[a].chance *= defaultThings.Length / (float)things.Count;
         }
 
         var dict = new Dictionary<string, int>();
@@ -116,7 +116,7 @@ public class TestSpawnRates : MonoBehaviour
         string results = "";
         for (a = 0; a < numThings; a++)
         {
-            results += things[a].name + ": " + dict[things[a].name] + "(" + ((float)dict[things[a].name] / (float)iterations * 100f).ToString("0.00") + "%)\n";
+            results += things[a].name + ": " + dict[things[a].name] + "(" + (dict[things[a].name] / (float)iterations * 100f).ToString("0.00") + "%)\n";
         }
 
 
