@@ -18,7 +18,7 @@ public class TestSplatter : MonoBehaviour
         testThing.SetActive(false);
         for (int i = 0; i < num; i++)
         {
-            GameObject h = (GameObject)Instantiate(testThing, testThing.transform.position + (Random.insideUnitSphere * 1.5f), testThing.transform.rotation);
+            GameObject h = Instantiate(testThing, testThing.transform.position + (Random.insideUnitSphere * 1.5f), testThing.transform.rotation);
             h.SetActive(true);
             // The 5 is the blast radius and 0.1 the upward modifier. A copy without a Rigidbody
             // makes this throw.
