@@ -163,7 +163,7 @@ public class UGCLevel
 
 		public bool ThisRoomIsMaster(LevelEditorRoom thisRoom, int thisRoomWallIndex)
 		{
-			return ((int)thisRoom.roomState.roomID < (int)this.otherRoomID) || (int)this.otherRoomID == 255;
+			return (thisRoom.roomState.roomID < this.otherRoomID) || this.otherRoomID == 255;
 		}
 
 		public bool IsConnectedToNothing()
@@ -336,7 +336,7 @@ public class UGCLevel
 						int otherWallCount = roomFromID.wallConnections.Count;
 						for (int j = 0; j < otherWallCount; j++)
 						{
-							if ((int)roomFromID.wallConnections[j].otherRoomID == (int)this.roomID && roomFromID.wallConnections[j].otherRoomWallIndex >= incrementAfterIndex)
+							if (roomFromID.wallConnections[j].otherRoomID == this.roomID && roomFromID.wallConnections[j].otherRoomWallIndex >= incrementAfterIndex)
 							{
 								roomFromID.wallConnections[j].otherRoomWallIndex++;
 							}
@@ -775,10 +775,10 @@ public class UGCLevel
 		{
 			int offset = start;
 			this.fromProp = BitConverter.ToUInt16(bytes, offset);
-			int spawnerCount = (int)bytes[offset + 2];
-			int characterCount = (int)bytes[offset + 3];
-			int propCount = (int)bytes[offset + 4];
-			int doorCount = (int)bytes[offset + 5];
+			int spawnerCount = bytes[offset + 2];
+			int characterCount = bytes[offset + 3];
+			int propCount = bytes[offset + 4];
+			int doorCount = bytes[offset + 5];
 			offset += 6;
 			if (this.spawners != null)
 			{
@@ -941,7 +941,7 @@ public class UGCLevel
 			int offset = start;
 			this.parentProp = BitConverter.ToUInt16(bytes, offset);
 			offset += 2;
-			int childCount = (int)BitConverter.ToUInt16(bytes, offset);
+			int childCount = BitConverter.ToUInt16(bytes, offset);
 			offset += 2;
 			if (this.childProps != null)
 			{
@@ -1376,7 +1376,7 @@ public class UGCLevel
 					Vector3 forwardDirection = value * PrideTor.Vector3Forward;
 					ushort upBits = JALVIRIOCompression.CompressDirectionVectorToUInt16(upDirection);
 					ushort forwardBits = JALVIRIOCompression.CompressDirectionVectorToUInt16(forwardDirection);
-					int rotationBits = (int)upBits << 16 | (int)forwardBits;
+					int rotationBits = upBits << 16 | forwardBits;
 					this.rotationY = UGCLevel.Character.Int32BitsToSingle(rotationBits);
 					return;
 				}
@@ -2303,7 +2303,7 @@ public class UGCLevel
 		int count = this.roomStates.Count;
 		while (!idIsFree)
 		{
-			if ((int)candidateId == 254)
+			if (candidateId == 254)
 			{
 				Debug.Log("Reached Room limit");
 				LevelEditorUI.WarningText("Reached Room limit");
@@ -2332,7 +2332,7 @@ public class UGCLevel
 		int count = this.platformStates.Count;
 		while (!idIsFree)
 		{
-			if ((int)candidateId == 254)
+			if (candidateId == 254)
 			{
 				Debug.Log("Reached Platform limit");
 				LevelEditorUI.WarningText("Reached Platform limit");
@@ -2361,7 +2361,7 @@ public class UGCLevel
 		int count = this.zoneStates.Count;
 		while (!idIsFree)
 		{
-			if ((int)candidateId == 254)
+			if (candidateId == 254)
 			{
 				Debug.Log("Reached Logic Zone limit");
 				LevelEditorUI.WarningText("Reached Logic Zone limit");
@@ -2390,7 +2390,7 @@ public class UGCLevel
 		int count = this.stairs.Count;
 		while (!idIsFree)
 		{
-			if ((int)candidateId == 254)
+			if (candidateId == 254)
 			{
 				Debug.Log("Reached Stair limit");
 				LevelEditorUI.WarningText("Reached Stair limit");
@@ -2422,8 +2422,8 @@ public class UGCLevel
 
 	public void FreePropID(ushort id)
 	{
-		int bitIndex = (int)(id % 8);
-		int byteIndex = ((int)id - bitIndex) / 8;
+		int bitIndex = id % 8;
+		int byteIndex = (id - bitIndex) / 8;
 		this.availablePropIDsBitmask[byteIndex] &= (byte)(~(byte)(1 << bitIndex));
 	}
 
@@ -2431,7 +2431,7 @@ public class UGCLevel
 	{
 		ushort candidateId = 256;
 		int bitIndex = 0;
-		int byteIndex = (int)(candidateId / 8);
+		int byteIndex = candidateId / 8;
 		byte maskByte = this.availablePropIDsBitmask[byteIndex];
 		while (maskByte == 255)
 		{
@@ -2439,8 +2439,8 @@ public class UGCLevel
 			byteIndex++;
 			maskByte = this.availablePropIDsBitmask[byteIndex];
 		}
-		int searchEnd = Mathf.Min((int)(candidateId + 8), 65023);
-		while ((int)candidateId < searchEnd)
+		int searchEnd = Mathf.Min(candidateId + 8, 65023);
+		while (candidateId < searchEnd)
 		{
 			byte bitMask = (byte)(1 << bitIndex);
 			if ((maskByte & bitMask) == 0)
@@ -2463,7 +2463,7 @@ public class UGCLevel
 		int count = this.characters.Count;
 		while (!idIsFree)
 		{
-			if ((int)candidateId == 255)
+			if (candidateId == 255)
 			{
 				Debug.Log("Hit Character Limit");
 				LevelEditorUI.WarningText("Reached character limit");
@@ -3029,15 +3029,15 @@ public class UGCLevel
 			for (int k = 0; k < propCount; k++)
 			{
 				ushort usedPropId = this.props[k].id;
-				int propBitIndex = (int)(usedPropId % 8);
-				int propByteIndex = ((int)usedPropId - propBitIndex) / 8;
+				int propBitIndex = usedPropId % 8;
+				int propByteIndex = (usedPropId - propBitIndex) / 8;
 				this.availablePropIDsBitmask[propByteIndex] |= (byte)(1 << propBitIndex);
 			}
 			for (int l = 0; l < weaponCount; l++)
 			{
 				ushort usedWeaponId = this.weapons[l].id;
-				int weaponBitIndex = (int)(usedWeaponId % 8);
-				int weaponByteIndex = ((int)usedWeaponId - weaponBitIndex) / 8;
+				int weaponBitIndex = usedWeaponId % 8;
+				int weaponByteIndex = (usedWeaponId - weaponBitIndex) / 8;
 				this.availablePropIDsBitmask[weaponByteIndex] |= (byte)(1 << weaponBitIndex);
 			}
 		}
