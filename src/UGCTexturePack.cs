@@ -94,11 +94,11 @@ public class UGCTexturePack
     public byte[] EncodeToPNGOrJPG(Texture2D tex, float pngSizeLimit, int jpgQuality)
     {
         byte[] png = tex.EncodeToPNG();
-        if ((float)png.Length > pngSizeLimit)
+        if (png.Length > pngSizeLimit)
         {
             byte[] jpg = tex.EncodeToJPG(jpgQuality);
             // The 10% margin keeps the lossy format from being chosen for only a marginal saving.
-            if ((float)jpg.Length < (float)png.Length * 0.9f)
+            if (jpg.Length < png.Length * 0.9f)
             {
                 return jpg;
             }
@@ -296,13 +296,13 @@ public class UGCTexturePack
             data = null;
             // The 10-byte header is made up of 1 version byte, 1 name-length byte, and 8 reserved
             // bytes.
-            byte[] uncompressed = new byte[(long)(10 + (int)nameLength + payload.Length)];
+            byte[] uncompressed = new byte[(long)(10 + nameLength + payload.Length)];
             // This is the format version that the reader stores in the version field.
             uncompressed[0] = 1;
             uncompressed[1] = nameLength;
             Array.Copy(BitConverter.GetBytes((ulong)reserved), 0, uncompressed, 2, 8);
-            Array.Copy(nameBytes, 0, uncompressed, 10, (int)nameLength);
-            Array.Copy(payload, 0, uncompressed, 10 + (int)nameLength, payload.Length);
+            Array.Copy(nameBytes, 0, uncompressed, 10, nameLength);
+            Array.Copy(payload, 0, uncompressed, 10 + nameLength, payload.Length);
             byte[] compressed = new byte[0];
             if (LZ4.compressBuffer(uncompressed, ref compressed, 9, true))
             {
@@ -349,15 +349,15 @@ public class UGCTexturePack
                 byte nameLength = decompressed[1];
                 // The 8 reserved bytes are read past and their value is ignored.
                 BitConverter.ToUInt64(decompressed, 2);
-                byte[] nameBytes = new byte[(int)nameLength];
-                Array.Copy(decompressed, 10, nameBytes, 0, (int)nameLength);
+                byte[] nameBytes = new byte[nameLength];
+                Array.Copy(decompressed, 10, nameBytes, 0, nameLength);
                 this.name = Encoding.UTF8.GetString(nameBytes);
                 byte[] payload = null;
                 // The payload length is the total length minus the name, the 8 reserved bytes, and
                 // the version and length bytes, which matches the 10-byte header written on save.
-                long payloadLength = (long)decompressed.Length - (long)((ulong)nameLength) - 8L - 2L;
+                long payloadLength = decompressed.Length - (long)((ulong)nameLength) - 8L - 2L;
                 payload = new byte[payloadLength];
-                Array.Copy(decompressed, (long)(10 + (int)nameLength), payload, 0L, payloadLength);
+                Array.Copy(decompressed, 10 + nameLength, payload, 0L, payloadLength);
                 this.md5Hash = NetUtils.Md5Sum(payload, 0, (int)payloadLength);
                 byte headFlags = payload[0];
                 byte bodyFlags = payload[1];
@@ -452,12 +452,12 @@ public class UGCTexturePack
         index += 4;
         // The comparison is done in 64-bit. A corrupt length therefore throws instead of
         // overflowing or reading past the end of the payload.
-        if ((ulong)length > (ulong)((long)bytes.Length - (long)index))
+        if (length > (ulong)(bytes.Length - (long)index))
         {
             throw new InvalidDataException("Texture length exceeds remaining pack data");
         }
         byte[] imageBytes = new byte[length];
-        Array.Copy(bytes, (long)index, imageBytes, 0L, (long)((ulong)length));
+        Array.Copy(bytes, index, imageBytes, 0L, (long)((ulong)length));
         if (!texture.LoadImage(imageBytes, true))
         {
             CustomTextureMenu.DisplayError("Failed to load Head texture", false);
@@ -471,7 +471,7 @@ public class UGCTexturePack
                 {
                     // Each thumbnail pixel samples the centre of its cell in normalised UV
                     // coordinates. ThumbScale is 1/64, so the 64×64 samples cover UV 0..1.
-                    pixels[j * 64 + i] = texture.GetPixelBilinear(((float)i + 0.5f) * ThumbScale, ((float)j + 0.5f) * ThumbScale);
+                    pixels[j * 64 + i] = texture.GetPixelBilinear((i + 0.5f) * ThumbScale, (j + 0.5f) * ThumbScale);
                 }
             }
             thumb.SetPixels(pixels, 0);
