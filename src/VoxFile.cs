@@ -358,8 +358,8 @@ public class VoxFile : MonoBehaviour
         voxelElement.blocksArrayLength = blockCount;
         // Unmanaged memory is not cleared automatically, hence the zeroing loop below;
         // ownBlocksAllocation marks this element as responsible for it.
-        voxelElement.blocks = (byte*)(void*)Unmanaged.New(blockCount, 1, 4);
-        voxelElement.blockEffects = (byte*)(void*)Unmanaged.New(blockCount, 1, 4);
+        voxelElement.blocks = (byte*)Unmanaged.New(blockCount, 1, 4);
+        voxelElement.blockEffects = (byte*)Unmanaged.New(blockCount, 1, 4);
         for (int k = 0; k < blockCount; k++)
         {
             voxelElement.blocks[k] = 0;
@@ -378,7 +378,7 @@ public class VoxFile : MonoBehaviour
             voxelElement.blocks[blockIndex] = magicaVoxelData.color;
         }
         voxelElement.colourMap = voxData.colourMap;
-        if ((bool)voxelElement.GetComponent<MeshRenderer>())
+        if (voxelElement.GetComponent<MeshRenderer>())
         {
             if (voxelElement.GetComponent<MeshRenderer>().sharedMaterial == null)
             {
@@ -473,7 +473,7 @@ public class VoxFile : MonoBehaviour
                                 _ = paletteBytes[j * 4 + 3];
                                 // Palette bytes are gamma-encoded and converted to linear space
                                 // here. Alpha is read but dropped, so every colour gets alpha 0.
-                                voxData.colours[j] = new Color(Mathf.GammaToLinearSpace((float)(int)red / 255f), Mathf.GammaToLinearSpace((float)(int)green / 255f), Mathf.GammaToLinearSpace((float)(int)blue / 255f), 0f);
+                                voxData.colours[j] = new Color(Mathf.GammaToLinearSpace(red / 255f), Mathf.GammaToLinearSpace(green / 255f), Mathf.GammaToLinearSpace(blue / 255f), 0f);
                             }
                             break;
                         }
