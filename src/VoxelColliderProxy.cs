@@ -25,7 +25,7 @@ public class VoxelColliderProxy : MonoBehaviour
         {
             VoxelElement voxelElement = voxelElements[i];
             float distanceSqr;
-            if ((bool)voxelElement && !voxelElement.severed && !voxelElement.indestructible && voxelWeapon.HitVoxelElementChecks(voxelElement, Time.frameCount) && IsPossibleCollision(voxelElement, voxelWeapon, out distanceSqr))
+            if (voxelElement && !voxelElement.severed && !voxelElement.indestructible && voxelWeapon.HitVoxelElementChecks(voxelElement, Time.frameCount) && IsPossibleCollision(voxelElement, voxelWeapon, out distanceSqr))
             {
                 voxelWeapon.HitVoxelElementSkipChecks(voxelElement, distanceSqr);
             }
@@ -134,7 +134,7 @@ public class VoxelColliderProxy : MonoBehaviour
             }
             for (int i = 0; i < Mathf.Max(1, numChecks); i++)
             {
-                float stepOffset = (float)i * stepLength;
+                float stepOffset = i * stepLength;
                 float x = endPos.x - direction.x * stepOffset;
                 float y = endPos.y - direction.y * stepOffset;
                 float z = endPos.z - direction.z * stepOffset;
