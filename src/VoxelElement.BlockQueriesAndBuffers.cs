@@ -31,9 +31,9 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
         bool isBone = (typeInfo & 2) == 2;
         byte effect = this.blockEffects[blockIndex];
         byte typeIndex = this.blockTypeIndexMap[blockType - 1];
-        float strength = this.blockTypeStrengths[(int)typeIndex];
-        float subtractStrength = VoxelElement.VoxelEffectSubtractStrengths[(int)effect];
-        float damageAmount = this.blockTypeDamageAmounts[(int)typeIndex];
+        float strength = this.blockTypeStrengths[typeIndex];
+        float subtractStrength = VoxelElement.VoxelEffectSubtractStrengths[effect];
+        float damageAmount = this.blockTypeDamageAmounts[typeIndex];
         // When indestructibleBones is set, bone voxels are never removed here. Other types pass
         // this check either way.
         bool destroy = !indestructible || !isBone;
@@ -50,7 +50,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
                     // 19 is bit 3 of byte 2. The epsilon guards the float floor against landing
                     // just below a whole number.
                     byte maskBit = (byte)(1 << blockIndex % 8);
-                    if ((maskBit & this.baseBlockMask[Mathf.FloorToInt((float)blockIndex / 8f + Mathf.Epsilon)]) == maskBit)
+                    if ((maskBit & this.baseBlockMask[Mathf.FloorToInt(blockIndex / 8f + Mathf.Epsilon)]) == maskBit)
                     {
                         destroy = false;
                     }
@@ -91,10 +91,10 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
         for (int i = 0; i < this.width; i++)
         {
             // The +0.5 measures from the voxel centre rather than its minimum corner.
-            float dx = (float)((double)i + 0.5) * this.blockSize + this.xOffset - point.x;
+            float dx = (float)(i + 0.5) * this.blockSize + this.xOffset - point.x;
             for (int j = 0; j < this.height; j++)
             {
-                float dy = (float)((double)j + 0.5) * this.blockSize + this.yOffset - point.y;
+                float dy = (float)(j + 0.5) * this.blockSize + this.yOffset - point.y;
                 for (int k = 0; k < this.depth; k++, blockIndex++)
                 {
                     byte blockType = this.blocks[blockIndex];
@@ -137,7 +137,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
                         }
                     }
 
-                    float dz = (float)((double)k + 0.5) * this.blockSize + this.zOffset - point.z;
+                    float dz = (float)(k + 0.5) * this.blockSize + this.zOffset - point.z;
                     if (dx * dx + dy * dy + dz * dz < maxDistanceSqr)
                     {
                         bnlReturnBlocks[count] = blockIndex;
@@ -206,11 +206,11 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
         int blockIndex = 0;
         for (int i = 0; i < this.width; i++)
         {
-            float numx = (float)((double)i + 0.5) * this.blockSize + this.xOffset;
+            float numx = (float)(i + 0.5) * this.blockSize + this.xOffset;
             float numx2 = numx - lineX;
             for (int j = 0; j < this.height; j++)
             {
-                float numy = (float)((double)j + 0.5) * this.blockSize + this.yOffset;
+                float numy = (float)(j + 0.5) * this.blockSize + this.yOffset;
                 float numy2 = numy - lineY;
                 for (int k = 0; k < this.depth; k++, blockIndex++)
                 {
@@ -245,7 +245,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
                         }
                     }
 
-                    float numz = (float)((double)k + 0.5) * this.blockSize + this.zOffset;
+                    float numz = (float)(k + 0.5) * this.blockSize + this.zOffset;
                     float numz2 = numz - lineZ;
                     // The exact test only runs when the cull passes, and it counts only when
                     // DistancePointLineSqr returns true.
@@ -338,10 +338,10 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
         numHitBlocks = 0;
         for (int i = 0; i < this.width; i++)
         {
-            float xp = (float)i * this.blockSize + this.xOffset;
+            float xp = i * this.blockSize + this.xOffset;
             for (int j = 0; j < this.height; j++)
             {
-                float yp = (float)j * this.blockSize + this.yOffset;
+                float yp = j * this.blockSize + this.yOffset;
                 for (int k = 0; k < this.depth; k++, blockIndex++)
                 {
                     byte blockType = this.blocks[blockIndex];
@@ -352,7 +352,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
                         case 0:
                             continue;
                     }
-                    float zp = (float)k * this.blockSize + this.zOffset;
+                    float zp = k * this.blockSize + this.zOffset;
 
                     if (PrideTor.DistanceSqrFromTriangle(quadTrianglePoints[0], quadTrianglePoints[3], quadTrianglePoints[2], xp, yp, zp) <= damageDistanceSqr || PrideTor.DistanceSqrFromTriangle(quadTrianglePoints[0], quadTrianglePoints[1], quadTrianglePoints[3], xp, yp, zp) <= damageDistanceSqr)
                     {
@@ -379,10 +379,10 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
         numHitBlocks = 0;
         for (int i = 0; i < this.width; i++)
         {
-            float xp = (float)i * this.blockSize + this.xOffset;
+            float xp = i * this.blockSize + this.xOffset;
             for (int j = 0; j < this.height; j++)
             {
-                float yp = (float)j * this.blockSize + this.yOffset;
+                float yp = j * this.blockSize + this.yOffset;
                 for (int k = 0; k < this.depth; k++, blockIndex++)
                 {
                     byte blockType = this.blocks[blockIndex];
@@ -393,7 +393,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
                         case 0:
                             continue;
                     }
-                    float zp = (float)k * this.blockSize + this.zOffset;
+                    float zp = k * this.blockSize + this.zOffset;
 
                     if (PrideTor.DistanceSqrFromTriangle(quadTrianglePoints[0], quadTrianglePoints[3], quadTrianglePoints[2], xp, yp, zp) <= damageDistanceSqr || PrideTor.DistanceSqrFromTriangle(quadTrianglePoints[0], quadTrianglePoints[1], quadTrianglePoints[3], xp, yp, zp) <= damageDistanceSqr)
                     {
@@ -454,7 +454,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
     /// </summary>
     public unsafe void SortBlocksByDistance(ref int* blocksToSort, int arrayLength, Vector3 comparePlaneNormal, float comparePlaneDistance)
     {
-        int lastBlock = (int)arrayLength;
+        int lastBlock = arrayLength;
         for (int i = 0; i < lastBlock; i++)
         {
             int index = blocksToSort[i];
