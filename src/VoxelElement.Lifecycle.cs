@@ -268,7 +268,7 @@ public unsafe partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
                     // If uninitialised then either register with its stored ID, or as an additional
                     if (usedStoredIDs < numStoredIDs)
                     {
-                        extraObjectTNObject.uid = (uint)enemyChildObjects.sceneStoredAdditionalNetObjectIDs[usedStoredIDs];
+                        extraObjectTNObject.uid = enemyChildObjects.sceneStoredAdditionalNetObjectIDs[usedStoredIDs];
                         usedStoredIDs++;
                         extraObjectTNObject.Register();
                     }
@@ -289,7 +289,7 @@ public unsafe partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
                             // If uninitialised then either register with its stored ID, or as an additional
                             if (usedStoredIDs < numStoredIDs)
                             {
-                                childObject.uid = (uint)enemyChildObjects.sceneStoredAdditionalNetObjectIDs[usedStoredIDs];
+                                childObject.uid = enemyChildObjects.sceneStoredAdditionalNetObjectIDs[usedStoredIDs];
                                 usedStoredIDs++;
                                 childObject.Register();
                             }
@@ -482,7 +482,7 @@ public unsafe partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
         {
             unsafe
             {
-                Unmanaged.Free((void*)baseBlockMask, baseBlockMaskArrayLength);
+                Unmanaged.Free(baseBlockMask, baseBlockMaskArrayLength);
             }
             baseBlockMaskArrayLength = 0;
         }
@@ -502,8 +502,8 @@ public unsafe partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
             {
                 if (ownBlocksAllocation)
                 {
-                    Unmanaged.Free((void*)blocks, blocksArrayLength);
-                    Unmanaged.Free((void*)blockEffects, blocksArrayLength);
+                    Unmanaged.Free(blocks, blocksArrayLength);
+                    Unmanaged.Free(blockEffects, blocksArrayLength);
                 }
                 else
                 {
