@@ -618,7 +618,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 			byte blockType = this.blocks[i];
 			// Value 0 is empty and 255 is skipped. A type whose info has bit 2 set (bone) is kept,
 			// and everything else is cleared.
-			if (blockType != 0 && blockType != 255 && (this.blockTypeInfo[(int)(blockType - 1)] & 2) != 2)
+			if (blockType != 0 && blockType != 255 && (this.blockTypeInfo[blockType - 1] & 2) != 2)
 			{
 				this.SetBlock(i, 0);
 			}
@@ -646,8 +646,8 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 			{
 				// A block value is a 1-based type, which is mapped to its index in the shared
 				// strength and damage tables.
-				byte typeIndex = this.blockTypeIndexMap[(int)(blockType - 1)];
-				if (this.blockTypeStrengths[(int)typeIndex] > strengthMax)
+				byte typeIndex = this.blockTypeIndexMap[blockType - 1];
+				if (this.blockTypeStrengths[typeIndex] > strengthMax)
 				{
 					this.SetBlock(i, 0);
 				}
@@ -662,8 +662,8 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 			byte blockType = this.blocks[i];
 			if (blockType > 0)
 			{
-				byte typeIndex = this.blockTypeIndexMap[(int)(blockType - 1)];
-				if (this.blockTypeDamageAmounts[(int)typeIndex] < damageMin)
+				byte typeIndex = this.blockTypeIndexMap[blockType - 1];
+				if (this.blockTypeDamageAmounts[typeIndex] < damageMin)
 				{
 					this.SetBlock(i, 0);
 				}
@@ -783,7 +783,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 					byte blockType = this.blocks[blockIndex];
 					if (blockType != 0 && blockType != 255)
 					{
-						byte typeInfo = this.blockTypeInfo[(int)(blockType - 1)];
+						byte typeInfo = this.blockTypeInfo[blockType - 1];
 						int baseBlockIndex;
 						bool isBaseBlock = this.IsBaseBlock(blockIndex, out baseBlockIndex);
 						double chunkKey;
@@ -801,11 +801,11 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 							// by voronoiScale and wrapped to VoronoiCacheSize. Each distinct cell value
 							// becomes one chunk. With sizeModifier 1 and explodeSizeMod 1, voronoiScale =
 							// 0.65, so block x = 4 at world x = 10 samples cell round(12.6) = 13.
-							int cellX = Mathf.RoundToInt(x + (float)j * voronoiScale) % VoxelElement.VoronoiCacheSize;
-							int cellY = Mathf.RoundToInt(y + (float)k * voronoiScale) % VoxelElement.VoronoiCacheSize;
-							int cellZ = Mathf.RoundToInt(z + (float)l * voronoiScale) % VoxelElement.VoronoiCacheSize;
+							int cellX = Mathf.RoundToInt(x + j * voronoiScale) % VoxelElement.VoronoiCacheSize;
+							int cellY = Mathf.RoundToInt(y + k * voronoiScale) % VoxelElement.VoronoiCacheSize;
+							int cellZ = Mathf.RoundToInt(z + l * voronoiScale) % VoxelElement.VoronoiCacheSize;
 							int cellIndex = cellX * VoxelElement.VoronoiCacheSizeBySize + cellY * VoxelElement.VoronoiCacheSize + cellZ;
-							chunkKey = (double)VoxelElement.VoronoiCacheData.VoronoiCache[cellIndex];
+							chunkKey = VoxelElement.VoronoiCacheData.VoronoiCache[cellIndex];
 						}
 						VoxelElement.BlockChunk blockChunk2;
 						VoxelElement.BlockChunk blockChunk = (!VoxelElement.voronoiGroups.TryGetValue(chunkKey, out blockChunk2)) ? null : blockChunk2;
@@ -855,7 +855,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		VoxelElement.voronoiGroups.Clear();
 		// This is the world-space center of the width × height × depth box, scaled by blockSize
 		// and measured from the transform's corner.
-		Vector3 boxCenter = base.transform.position + (base.transform.right * (float)this.width * 0.5f + base.transform.up * (float)this.height * 0.5f + base.transform.forward * (float)this.depth * 0.5f) * this.blockSize;
+		Vector3 boxCenter = base.transform.position + (base.transform.right * this.width * 0.5f + base.transform.up * this.height * 0.5f + base.transform.forward * this.depth * 0.5f) * this.blockSize;
 		VoxelElement.ExplosionForceMin = forceMin;
 		VoxelElement.ExplosionForceMax = forceMax;
 		if (LevelModifiers.IsModifierSet(LevelModifiers.Modifier.Splatter, false))
