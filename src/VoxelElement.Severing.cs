@@ -77,11 +77,11 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 							if (controlledByCombinedMesh)
 							{
 								MeshFilter meshFilter = reliantObject.GetComponent<MeshFilter>();
-								if ((bool)meshFilter)
+								if (meshFilter)
 								{
 									controllingCombinedMesh.RemoveMeshFilter(meshFilter);
 									MeshRenderer meshRenderer = meshFilter.GetComponent<MeshRenderer>();
-									if ((bool)meshRenderer)
+									if (meshRenderer)
 									{
 										meshRenderer.enabled = true;
 									}
@@ -112,8 +112,8 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 						int baseBlockIndex = baseBlocks[k];
 						// Flat index layout is x * heightTimesDepth + y * depth + z. For example
 						// with height 4 and depth 5, index 47 gives x = 2, y = 1, z = 2.
-						int baseX = (int)((float)baseBlockIndex / (float)heightTimesDepth);
-						int baseY = (int)(((float)baseBlockIndex - (float)baseX * (float)heightTimesDepth) / (float)depth);
+						int baseX = (int)(baseBlockIndex / (float)heightTimesDepth);
+						int baseY = (int)((baseBlockIndex - baseX * (float)heightTimesDepth) / depth);
 						int baseZ = baseBlockIndex - baseX * heightTimesDepth - baseY * depth;
 						if (baseX < xMin || baseX > xMax || baseY < yMin || baseY > yMax || baseZ < zMin || baseZ > zMax)
 						{
@@ -171,12 +171,12 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		for (int l = 0; l < blockChunk.numBlocks; l++)
 		{
 			int blockIndex = blockChunk.blocks[l];
-			int blockX = (int)((float)blockIndex / (float)heightTimesDepth);
+			int blockX = (int)(blockIndex / (float)heightTimesDepth);
 			if (blockX < xMin || blockX > xMax)
 			{
 				continue;
 			}
-			int blockY = (int)(((float)blockIndex - (float)blockX * (float)heightTimesDepth) / (float)depth);
+			int blockY = (int)((blockIndex - blockX * (float)heightTimesDepth) / depth);
 			if (blockY < yMin || blockY > yMax)
 			{
 				continue;
@@ -208,9 +208,9 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		{
 			// When this element never built its own mesh the UV reciprocals are refreshed from the
 			// current size before being handed to the clone.
-			widthUVRecip = 1f / (float)width;
-			heightUVRecip = 1f / (float)height;
-			depthUVRecip = 1f / (float)depth;
+			widthUVRecip = 1f / width;
+			heightUVRecip = 1f / height;
+			depthUVRecip = 1f / depth;
 		}
 		voxelElement.hasPresetBlockEffects = true;
 		voxelElement.numActiveBlocks = activeBlocks;
@@ -225,9 +225,9 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		voxelElement.heightTimesDepth = cloneHeight * cloneDepth;
 		voxelElement.depth = cloneDepth;
 		voxelElement.depthUVRecip = depthUVRecip;
-		voxelElement.depthRecip = 1f / (float)cloneDepth;
-		voxelElement.widthRecip = 1f / (float)cloneWidth;
-		voxelElement.heightRecip = 1f / (float)cloneHeight;
+		voxelElement.depthRecip = 1f / cloneDepth;
+		voxelElement.widthRecip = 1f / cloneWidth;
+		voxelElement.heightRecip = 1f / cloneHeight;
 		voxelElement.originalWidth = originalWidth;
 		voxelElement.originalHeight = originalHeight;
 		voxelElement.originalDepth = originalDepth;
@@ -240,9 +240,9 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		voxelElement.uvType = uvType;
 		// Offsets and clone minimums accumulate, so a clone of a clone stays positioned relative
 		// to the original model. For example xOffset 0.2, xMin 3, blockSize 0.1 gives 0.5.
-		voxelElement.xOffset = xOffset + (float)xMin * blockSize;
-		voxelElement.yOffset = yOffset + (float)yMin * blockSize;
-		voxelElement.zOffset = zOffset + (float)zMin * blockSize;
+		voxelElement.xOffset = xOffset + xMin * blockSize;
+		voxelElement.yOffset = yOffset + yMin * blockSize;
+		voxelElement.zOffset = zOffset + zMin * blockSize;
 		voxelElement.cloneXMin = cloneXMin + xMin;
 		voxelElement.cloneYMin = cloneYMin + yMin;
 		voxelElement.cloneZMin = cloneZMin + zMin;
@@ -264,9 +264,9 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		voxelElement.mostRecentHitPoint = mostRecentHitPoint;
 		voxelElement.mostRecentHitForce = mostRecentHitForce;
 		voxelElement.teleporterFadeOnSeparation = teleporterFadeOnSeparation;
-		float halfWidth = (float)voxelElement.width * voxelElement.blockSize * 0.5f;
-		float halfHeight = (float)voxelElement.height * voxelElement.blockSize * 0.5f;
-		float halfDepth = (float)voxelElement.depth * voxelElement.blockSize * 0.5f;
+		float halfWidth = voxelElement.width * voxelElement.blockSize * 0.5f;
+		float halfHeight = voxelElement.height * voxelElement.blockSize * 0.5f;
+		float halfDepth = voxelElement.depth * voxelElement.blockSize * 0.5f;
 		// Centre and radius come from half extents in block units times cloneScale, plus the
 		// accumulated offset, so they cover the clone's box only.
 		voxelElement.localSpaceCenter = new Vector3(halfWidth * cloneScale, halfHeight * cloneScale, halfDepth * cloneScale) + new Vector3(voxelElement.xOffset, voxelElement.yOffset, voxelElement.zOffset) * cloneScale;
@@ -292,14 +292,14 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		voxelElement.thisSoundType = thisSoundType;
 		// Mass scales with the fraction of blocks carried over but never drops below 0.5 or rises
 		// above the source mass. For example mass 10 with 200 of 1000 blocks gives 2.
-		voxelElement.rigbodyMass = Mathf.Clamp(rigbodyMass * ((float)blockChunk.numBlocks / (float)blocksArrayLength), 0.5f, rigbodyMass);
+		voxelElement.rigbodyMass = Mathf.Clamp(rigbodyMass * (blockChunk.numBlocks / (float)blocksArrayLength), 0.5f, rigbodyMass);
 		voxelElement.thisRigidbody.mass = voxelElement.rigbodyMass;
 		voxelElement.thisRigidbody.interpolation = RigidbodyInterpolation.Interpolate;
 		voxelElement.gameObject.layer = LayerManager.VoxelObjectIgnoreOthersLayer;
 		voxelElement.canDoExplosionBlood = canDoExplosionBlood && activeBlocks > 100;
-		if ((bool)thisMeshRenderer)
+		if (thisMeshRenderer)
 		{
-			if ((bool)enemy && enemy.hasCustomMaterials)
+			if (enemy && enemy.hasCustomMaterials)
 			{
 				// Custom enemy materials are swapped back to their original material on the
 				// detached piece; unknown materials are copied as they are.
@@ -343,9 +343,9 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 				Connection otherConnection = connections[connectionsInClone[m]];
 				// Only sibling voxel connections are handled here: parents and transform children
 				// are covered by the reattach loop below.
-				if (!otherConnection.removed && !otherConnection.otherIsParent && !otherConnection.otherIsTransformChild && (bool)otherConnection.other)
+				if (!otherConnection.removed && !otherConnection.otherIsParent && !otherConnection.otherIsTransformChild && otherConnection.other)
 				{
-					if ((bool)ragdoll && !otherConnection.dontRagdollSever)
+					if (ragdoll && !otherConnection.dontRagdollSever)
 					{
 						ragdoll.SeverRagdollFromPoint(otherConnection.other, true);
 					}
@@ -374,7 +374,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 						if (childJoint != null && childJoint.connectedBody == thisRigidbody)
 						{
 							childJoint.connectedBody = voxelElement.thisRigidbody;
-							if ((bool)voxelElement.thisRigidbody)
+							if (voxelElement.thisRigidbody)
 							{
 								reattachedByJoint = true;
 							}
@@ -447,11 +447,11 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 					break;
 				}
 				jointTarget = newVoxelObject.GetComponent<Rigidbody>();
-				if ((bool)joint)
+				if (joint)
 				{
 					joint.connectedBody = jointTarget;
 				}
-				if ((bool)joint && (bool)jointTarget)
+				if (joint && jointTarget)
 				{
 					// With a working joint the physics link replaces the transform parent, so the
 					// element is unparented; without one it follows the new object as a child.
@@ -494,7 +494,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 				if (connection.otherIsParent)
 				{
 					Sever();
-					if ((bool)joint)
+					if (joint)
 					{
 						UnityEngine.Object.Destroy(joint);
 					}
@@ -502,7 +502,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 					// The world position is saved before unparenting and reapplied to both the
 					// transform and the rigidbody so the piece does not jump.
 					Vector3 position = ownTransform.position;
-					if ((bool)ragdoll)
+					if (ragdoll)
 					{
 						ragdoll.SeverRagdollFromPoint(base.transform, true);
 					}
@@ -513,7 +513,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 					ownTransform.SetParent(null, true);
 					ownTransform.position = position;
 					Rigidbody detachedRigidbody = ownTransform.GetComponent<Rigidbody>();
-					if ((bool)detachedRigidbody)
+					if (detachedRigidbody)
 					{
 						detachedRigidbody.MovePosition(position);
 					}
@@ -547,14 +547,14 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 			if (connection.otherIsParent)
 			{
 				Sever();
-				if ((bool)joint)
+				if (joint)
 				{
 					UnityEngine.Object.Destroy(joint);
 				}
 				noJoint = true;
 				ownTransform.SetParent(null, true);
 				hasParent = false;
-				if ((bool)connection.other && GetVoxelElementFromGameObject(connection.other.gameObject, out var voxelElement))
+				if (connection.other && GetVoxelElementFromGameObject(connection.other.gameObject, out var voxelElement))
 				{
 					// The old parent is told too, which lands on its child branch and severs this
 					// element there.
@@ -563,7 +563,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 			}
 			else if (connection.otherIsTransformChild)
 			{
-				if ((bool)connection.other)
+				if (connection.other)
 				{
 					// The child is unparented and its joint destroyed so it falls free instead of
 					// staying pinned to this body.
@@ -577,7 +577,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 							UnityEngine.Object.Destroy(joint);
 						}
 					}
-					if ((bool)ragdoll)
+					if (ragdoll)
 					{
 						// DontAddJoint is added before the ragdoll sever so the ragdoll does not
 						// join the child back on.
@@ -592,7 +592,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 			}
 			else
 			{
-				if ((bool)connection.other)
+				if (connection.other)
 				{
 					if (GetVoxelElementFromGameObject(connection.other.gameObject, out var otherElement))
 					{
@@ -629,26 +629,26 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 					voxelElement.Sever();
 				}
 			}
-			else if (controlledByCombinedMesh && (bool)controllingCombinedMesh)
+			else if (controlledByCombinedMesh && controllingCombinedMesh)
 			{
 				MeshFilter meshFilter = connection.other.GetComponent<MeshFilter>();
-				if ((bool)meshFilter)
+				if (meshFilter)
 				{
 					controllingCombinedMesh.RemoveMeshFilter(meshFilter);
 					MeshRenderer meshRenderer = meshFilter.GetComponent<MeshRenderer>();
-					if ((bool)meshRenderer)
+					if (meshRenderer)
 					{
 						meshRenderer.enabled = true;
 					}
 				}
-				if ((bool)connection.otherExtra)
+				if (connection.otherExtra)
 				{
 					meshFilter = connection.otherExtra.GetComponent<MeshFilter>();
-					if ((bool)meshFilter)
+					if (meshFilter)
 					{
 						controllingCombinedMesh.RemoveMeshFilter(meshFilter);
 						MeshRenderer extraMeshRenderer = meshFilter.GetComponent<MeshRenderer>();
-						if ((bool)extraMeshRenderer)
+						if (extraMeshRenderer)
 						{
 							extraMeshRenderer.enabled = true;
 						}
@@ -664,9 +664,9 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 	/// </summary>
 	public void Sever()
 	{
-		if ((bool)bodyPart && !bodyPart.severed)
+		if (bodyPart && !bodyPart.severed)
 		{
-			if ((bool)bodyPart.enemy)
+			if (bodyPart.enemy)
 			{
 				bodyPart.enemy.ElementSevered(this);
 				// Losing a vital part kills the enemy. Host or single player kills it directly
@@ -707,15 +707,15 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 			if (controlledByCombinedMesh)
 			{
 				MeshFilter meshFilter = reliantObject.GetComponent<MeshFilter>();
-				if ((bool)meshFilter)
+				if (meshFilter)
 				{
 					controllingCombinedMesh.RemoveMeshFilter(meshFilter);
 				}
 			}
-			else if ((bool)enemy && (bool)enemy.VoxelMeshCombined)
+			else if (enemy && enemy.VoxelMeshCombined)
 			{
 				MeshFilter meshFilter = reliantObject.GetComponent<MeshFilter>();
-				if ((bool)meshFilter)
+				if (meshFilter)
 				{
 					enemy.VoxelMeshCombined.RemoveMeshFilter(meshFilter);
 				}
