@@ -20,9 +20,9 @@ public unsafe partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable {
         float vMax = 0f;
         // These UVs are based on the clone offset, but the values are overwritten at line 49
         // before anything reads them, so only the recomputed values reach the buffers.
-        offsetU = (blockPosition.x + (float)this.cloneXMin) * this.widthUVRecip;
-        offsetV = (blockPosition.y + (float)this.cloneYMin) * this.heightUVRecip;
-        float offsetW = (blockPosition.z + (float)this.cloneZMin) * this.depthUVRecip;
+        offsetU = (blockPosition.x + this.cloneXMin) * this.widthUVRecip;
+        offsetV = (blockPosition.y + this.cloneYMin) * this.heightUVRecip;
+        float offsetW = (blockPosition.z + this.cloneZMin) * this.depthUVRecip;
         uMax = offsetU + this.widthUVRecip;
         vMax = offsetV + this.heightUVRecip;
         float wSize = this.depthUVRecip;
@@ -72,14 +72,14 @@ public unsafe partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable {
         // The integer face normal is added to U, so the whole part of U identifies the face and
         // the fraction is the texture coordinate. This only works while the atlas values stay
         // inside 0..1.
-        this.v2.x = (float)faceNormal + uMax;
+        this.v2.x = faceNormal + uMax;
         this.v2.y = vMax;
         VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
         VoxelElement.GlobalUVListLength++;
         this.v2.y = offsetV;
         VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
         VoxelElement.GlobalUVListLength++;
-        this.v2.x = (float)faceNormal + offsetU;
+        this.v2.x = faceNormal + offsetU;
         VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
         VoxelElement.GlobalUVListLength++;
         this.v2.y = vMax;
@@ -129,9 +129,9 @@ public unsafe partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable {
         float offsetV = 0f;
         float uMax = 0f;
         float vMax = 0f;
-        offsetU = (blockPosition.x + (float)this.cloneXMin) * this.widthUVRecip;
-        offsetV = (blockPosition.y + (float)this.cloneYMin) * this.heightUVRecip;
-        float offsetW = (blockPosition.z + (float)this.cloneZMin) * this.depthUVRecip;
+        offsetU = (blockPosition.x + this.cloneXMin) * this.widthUVRecip;
+        offsetV = (blockPosition.y + this.cloneYMin) * this.heightUVRecip;
+        float offsetW = (blockPosition.z + this.cloneZMin) * this.depthUVRecip;
         uMax = offsetU + this.widthUVRecip;
         vMax = offsetV + this.heightUVRecip;
         float wSize = this.depthUVRecip;
@@ -197,19 +197,19 @@ public unsafe partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable {
         }
         // UV corners (u1,v1), (u0,v1), (u0,v0), (u1,v0) line up with the four vertices above in
         // the same order.
-        this.v2.x = (float)faceNormal + uMax;
+        this.v2.x = faceNormal + uMax;
         this.v2.y = vMax;
         VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
         VoxelElement.GlobalUVListLength++;
-        this.v2.x = (float)faceNormal + offsetU;
+        this.v2.x = faceNormal + offsetU;
         this.v2.y = vMax;
         VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
         VoxelElement.GlobalUVListLength++;
-        this.v2.x = (float)faceNormal + offsetU;
+        this.v2.x = faceNormal + offsetU;
         this.v2.y = offsetV;
         VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
         VoxelElement.GlobalUVListLength++;
-        this.v2.x = (float)faceNormal + uMax;
+        this.v2.x = faceNormal + uMax;
         this.v2.y = offsetV;
         VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
         VoxelElement.GlobalUVListLength++;
@@ -254,9 +254,9 @@ public unsafe partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable {
         float wMax = 0f;
         // Each axis has start and end values in clone space: x runs offsetU..uMax, y offsetV..vMax and z offsetW..wMax.
         // Every face uses the two axes that lie in its plane.
-        offsetU = (blockPosition.x + (float)this.cloneXMin) * this.widthUVRecip;
-        offsetV = (blockPosition.y + (float)this.cloneYMin) * this.heightUVRecip;
-        offsetW = (blockPosition.z + (float)this.cloneZMin) * this.depthUVRecip;
+        offsetU = (blockPosition.x + this.cloneXMin) * this.widthUVRecip;
+        offsetV = (blockPosition.y + this.cloneYMin) * this.heightUVRecip;
+        offsetW = (blockPosition.z + this.cloneZMin) * this.depthUVRecip;
         uMax = offsetU + this.widthUVRecip;
         vMax = offsetV + this.heightUVRecip;
         wMax = offsetW + this.depthUVRecip;
@@ -298,17 +298,17 @@ public unsafe partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable {
                 offsetV = this.uvArray[4].x + this.uvArray[4].z + this.uvArray[4].z * -offsetV;
                 wMax = this.uvArray[4].y + this.uvArray[4].w * wMax;
                 vMax = this.uvArray[4].x + this.uvArray[4].z + this.uvArray[4].z * -vMax;
-                this.v2.x = (float)faceNormal + offsetV;
+                this.v2.x = faceNormal + offsetV;
                 this.v2.y = wMax;
                 VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
                 VoxelElement.GlobalUVListLength++;
-                this.v2.x = (float)faceNormal + vMax;
+                this.v2.x = faceNormal + vMax;
                 VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
                 VoxelElement.GlobalUVListLength++;
                 this.v2.y = offsetW;
                 VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
                 VoxelElement.GlobalUVListLength++;
-                this.v2.x = (float)faceNormal + offsetV;
+                this.v2.x = faceNormal + offsetV;
                 VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
                 VoxelElement.GlobalUVListLength++;
             }
@@ -324,14 +324,14 @@ public unsafe partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable {
                 offsetV = this.uvArray[4].x + this.uvArray[4].z * offsetV;
                 wMax = this.uvArray[4].y + this.uvArray[4].w * wMax;
                 vMax = this.uvArray[4].x + this.uvArray[4].z * vMax;
-                this.v2.x = (float)faceNormal + vMax;
+                this.v2.x = faceNormal + vMax;
                 this.v2.y = offsetW;
                 VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
                 VoxelElement.GlobalUVListLength++;
                 this.v2.y = wMax;
                 VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
                 VoxelElement.GlobalUVListLength++;
-                this.v2.x = (float)faceNormal + offsetV;
+                this.v2.x = faceNormal + offsetV;
                 VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
                 VoxelElement.GlobalUVListLength++;
                 this.v2.y = offsetW;
@@ -387,17 +387,17 @@ public unsafe partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable {
                     wMax = this.uvArray[5].y + this.uvArray[5].w * wMax;
                     vMax = this.uvArray[5].x + this.uvArray[5].z + this.uvArray[5].z * -vMax;
                 }
-                this.v2.x = (float)faceNormal + vMax;
+                this.v2.x = faceNormal + vMax;
                 this.v2.y = wMax;
                 VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
                 VoxelElement.GlobalUVListLength++;
-                this.v2.x = (float)faceNormal + offsetV;
+                this.v2.x = faceNormal + offsetV;
                 VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
                 VoxelElement.GlobalUVListLength++;
                 this.v2.y = offsetW;
                 VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
                 VoxelElement.GlobalUVListLength++;
-                this.v2.x = (float)faceNormal + vMax;
+                this.v2.x = faceNormal + vMax;
                 VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
                 VoxelElement.GlobalUVListLength++;
             }
@@ -413,14 +413,14 @@ public unsafe partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable {
                 offsetV = this.uvArray[5].x + this.uvArray[5].z * offsetV;
                 wMax = this.uvArray[5].y + this.uvArray[5].w * wMax;
                 vMax = this.uvArray[5].x + this.uvArray[5].z * vMax;
-                this.v2.x = (float)faceNormal + vMax;
+                this.v2.x = faceNormal + vMax;
                 this.v2.y = wMax;
                 VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
                 VoxelElement.GlobalUVListLength++;
                 this.v2.y = offsetW;
                 VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
                 VoxelElement.GlobalUVListLength++;
-                this.v2.x = (float)faceNormal + offsetV;
+                this.v2.x = faceNormal + offsetV;
                 VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
                 VoxelElement.GlobalUVListLength++;
                 this.v2.y = wMax;
@@ -485,17 +485,17 @@ public unsafe partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable {
                     voxelColour.a = (byte)(boneIndex + 128);
                 }
             }
-            this.v2.x = (float)faceNormal + uMax;
+            this.v2.x = faceNormal + uMax;
             this.v2.y = wMax;
             VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
             VoxelElement.GlobalUVListLength++;
-            this.v2.x = (float)faceNormal + offsetU;
+            this.v2.x = faceNormal + offsetU;
             VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
             VoxelElement.GlobalUVListLength++;
             this.v2.y = offsetW;
             VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
             VoxelElement.GlobalUVListLength++;
-            this.v2.x = (float)faceNormal + uMax;
+            this.v2.x = faceNormal + uMax;
             VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
             VoxelElement.GlobalUVListLength++;
         }
@@ -534,17 +534,17 @@ public unsafe partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable {
             offsetW = this.uvArray[3].y + this.uvArray[3].w * offsetW;
             uMax = this.uvArray[3].x + this.uvArray[3].z * uMax;
             wMax = this.uvArray[3].y + this.uvArray[3].w * wMax;
-            this.v2.x = (float)faceNormal + offsetU;
+            this.v2.x = faceNormal + offsetU;
             this.v2.y = wMax;
             VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
             VoxelElement.GlobalUVListLength++;
-            this.v2.x = (float)faceNormal + uMax;
+            this.v2.x = faceNormal + uMax;
             VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
             VoxelElement.GlobalUVListLength++;
             this.v2.y = offsetW;
             VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
             VoxelElement.GlobalUVListLength++;
-            this.v2.x = (float)faceNormal + offsetU;
+            this.v2.x = faceNormal + offsetU;
             VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
             VoxelElement.GlobalUVListLength++;
         }
@@ -584,17 +584,17 @@ public unsafe partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable {
             offsetV = this.uvArray[0].y + this.uvArray[0].w + this.uvArray[0].w * -offsetV;
             uMax = this.uvArray[0].x + this.uvArray[0].z + this.uvArray[0].z * -uMax;
             vMax = this.uvArray[0].y + this.uvArray[0].w + this.uvArray[0].w * -vMax;
-            this.v2.x = (float)faceNormal + offsetU;
+            this.v2.x = faceNormal + offsetU;
             this.v2.y = vMax;
             VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
             VoxelElement.GlobalUVListLength++;
-            this.v2.x = (float)faceNormal + uMax;
+            this.v2.x = faceNormal + uMax;
             VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
             VoxelElement.GlobalUVListLength++;
             this.v2.y = offsetV;
             VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
             VoxelElement.GlobalUVListLength++;
-            this.v2.x = (float)faceNormal + offsetU;
+            this.v2.x = faceNormal + offsetU;
             VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
             VoxelElement.GlobalUVListLength++;
         }
@@ -634,17 +634,17 @@ public unsafe partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable {
             offsetV = this.uvArray[2].y + this.uvArray[2].w * offsetV;
             uMax = this.uvArray[2].x + this.uvArray[2].z * uMax;
             vMax = this.uvArray[2].y + this.uvArray[2].w * vMax;
-            this.v2.x = (float)faceNormal + uMax;
+            this.v2.x = faceNormal + uMax;
             this.v2.y = vMax;
             VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
             VoxelElement.GlobalUVListLength++;
-            this.v2.x = (float)faceNormal + offsetU;
+            this.v2.x = faceNormal + offsetU;
             VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
             VoxelElement.GlobalUVListLength++;
             this.v2.y = offsetV;
             VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
             VoxelElement.GlobalUVListLength++;
-            this.v2.x = (float)faceNormal + uMax;
+            this.v2.x = faceNormal + uMax;
             VoxelElement.GlobalUVList[VoxelElement.GlobalUVListLength] = this.v2;
             VoxelElement.GlobalUVListLength++;
         }
