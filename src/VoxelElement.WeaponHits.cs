@@ -230,8 +230,8 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		}
 		// Index layout is x*heightTimesDepth + y*depth + z. With height=depth=4 (heightTimesDepth
 		// 16), index 21 gives x=1, y=1, z=1.
-		int x = (int)((float)blockIndex / (float)heightTimesDepth);
-		int y = (int)(((float)blockIndex - (float)x * (float)heightTimesDepth) / (float)depth);
+		int x = (int)(blockIndex / (float)heightTimesDepth);
+		int y = (int)((blockIndex - x * (float)heightTimesDepth) / depth);
 		int z = blockIndex - x * heightTimesDepth - y * depth;
 		// Edge blocks return here, so the ±1 neighbour reads below never step outside the grid.
 		if (x == 0 || y == 0 || z == 0 || x == width - 1 || y == height - 1 || z == depth - 1)
@@ -275,7 +275,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 	{
 		// A disabled trigger is set up again from the current block count. An enabled one only has
 		// its lifetime extended.
-		if ((bool)enemyBodypartSoundTrigger)
+		if (enemyBodypartSoundTrigger)
 		{
 			if (enemyBodypartSoundTrigger.enabled)
 			{
@@ -361,7 +361,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		Enemy enemyIAmAttachedTo = ((hasBodyPart && !bodyPart.severed) ? bodyPart.enemy : null);
 		bool isHoldingEnemy = enemyTargetHolding != null;
 		bool isAttachedToEnemy = enemyIAmAttachedTo != null;
-		if ((bool)enemyIAmAttachedTo && !enemyIAmAttachedTo.CanDamageVoxels())
+		if (enemyIAmAttachedTo && !enemyIAmAttachedTo.CanDamageVoxels())
 		{
 			return false;
 		}
@@ -385,8 +385,8 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		int hitStartBlockIndex = 0;
 		// The reciprocals are refreshed before block queries, because the grid size can differ
 		// between elements.
-		heightTimesDepthRecip = 1f / (float)heightTimesDepth;
-		depthRecip = 1f / (float)depth;
+		heightTimesDepthRecip = 1f / heightTimesDepth;
+		depthRecip = 1f / depth;
 		// The force is captured before DoDamageToBlocks consumes weapon.HitForce. The network
 		// packet sends this starting value.
 		float hitForce = weapon.hitForce;
@@ -477,7 +477,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		}
 		// A kill shot set on the holding enemy against this enemy forces a brain kill, even if no
 		// block was removed.
-		if (!wasLastHeldByPlayer && hasBodyPart && hasWeaponBase && isHoldingEnemy && (bool)enemy.killShotOnEnemy && enemy.killShotOnEnemy == enemyIAmAttachedTo)
+		if (!wasLastHeldByPlayer && hasBodyPart && hasWeaponBase && isHoldingEnemy && enemy.killShotOnEnemy && enemy.killShotOnEnemy == enemyIAmAttachedTo)
 		{
 			hasBlood = true;
 			destroyedBrain = true;
@@ -489,7 +489,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 			if (!hasWeaponBase)
 			{
 				weaponBase = weapon.bullet.parentWeapon;
-				if ((bool)weaponBase)
+				if (weaponBase)
 				{
 					hasWeaponBase = true;
 				}
@@ -515,18 +515,18 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 			{
 				Vector3 cellWorldPoint = default(Vector3);
 				int startIndex = hitStartBlockIndex;
-				int cellX = (int)((float)startIndex / (float)heightTimesDepth);
-				int cellY = (int)(((float)startIndex - (float)cellX * (float)heightTimesDepth) / (float)depth);
+				int cellX = (int)(startIndex / (float)heightTimesDepth);
+				int cellY = (int)((startIndex - cellX * (float)heightTimesDepth) / depth);
 				int cellZ = startIndex - cellX * heightTimesDepth - cellY * depth;
 				// This turns a block index back into a world position: the block centre is
 				// (cell+0.5)*blockSize plus the element's offset.
-				cellWorldPoint.x = ((float)cellX + 0.5f) * blockSize + xOffset;
-				cellWorldPoint.y = ((float)cellY + 0.5f) * blockSize + yOffset;
-				cellWorldPoint.z = ((float)cellZ + 0.5f) * blockSize + zOffset;
+				cellWorldPoint.x = (cellX + 0.5f) * blockSize + xOffset;
+				cellWorldPoint.y = (cellY + 0.5f) * blockSize + yOffset;
+				cellWorldPoint.z = (cellZ + 0.5f) * blockSize + zOffset;
 				cellWorldPoint = base.transform.localToWorldMatrix.MultiplyPoint3x4(cellWorldPoint);
 				enemyIAmAttachedTo.Damage(100000f, cellWorldPoint, PrideTor.Vector3Zero, PrideTor.Vector3Zero);
 			}
-			if (hasBlood && hasBodyPart && !bodyPart.severed && (bool)enemyIAmAttachedTo)
+			if (hasBlood && hasBodyPart && !bodyPart.severed && enemyIAmAttachedTo)
 			{
 				if (weapon.bullet.knockbackForceMax > 0f)
 				{
@@ -555,12 +555,12 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		{
 			Vector3 a = default(Vector3);
 			int startIndex = hitStartBlockIndex;
-			int cellX = (int)((float)startIndex / (float)heightTimesDepth);
-			int cellY = (int)(((float)startIndex - (float)cellX * (float)heightTimesDepth) / (float)depth);
+			int cellX = (int)(startIndex / (float)heightTimesDepth);
+			int cellY = (int)((startIndex - cellX * (float)heightTimesDepth) / depth);
 			int cellZ = startIndex - cellX * heightTimesDepth - cellY * depth;
-			a.x = ((float)cellX + 0.5f) * blockSize + xOffset;
-			a.y = ((float)cellY + 0.5f) * blockSize + yOffset;
-			a.z = ((float)cellZ + 0.5f) * blockSize + zOffset;
+			a.x = (cellX + 0.5f) * blockSize + xOffset;
+			a.y = (cellY + 0.5f) * blockSize + yOffset;
+			a.z = (cellZ + 0.5f) * blockSize + zOffset;
 			a = base.transform.localToWorldMatrix.MultiplyPoint3x4(a);
 			if (hasBodyPart && isAttachedToEnemy)
 			{
@@ -629,7 +629,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 				// Brain loss kills outright with a damage value far above normal health. The
 				// killer is the main player if it held the weapon last, otherwise the holding
 				// enemy.
-				enemyIAmAttachedTo.Damage(100000f, a, PrideTor.Vector3Zero, PrideTor.Vector3Zero, weaponBase.wasLastHeldByThisPlayer ? (IEnemyTarget)EntityManager.MainPlayer : enemyTargetHolding);
+				enemyIAmAttachedTo.Damage(100000f, a, PrideTor.Vector3Zero, PrideTor.Vector3Zero, weaponBase.wasLastHeldByThisPlayer ? EntityManager.MainPlayer : enemyTargetHolding);
 			}
 			if (weapon.HitForce <= 0f)
 			{
@@ -640,12 +640,12 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		{
 			Vector3 cellWorldPoint = default(Vector3);
 			int startIndex = hitStartBlockIndex;
-			int cellX = (int)((float)startIndex / (float)heightTimesDepth);
-			int cellY = (int)(((float)startIndex - (float)cellX * (float)heightTimesDepth) / (float)depth);
+			int cellX = (int)(startIndex / (float)heightTimesDepth);
+			int cellY = (int)((startIndex - cellX * (float)heightTimesDepth) / depth);
 			int cellZ = startIndex - cellX * heightTimesDepth - cellY * depth;
-			cellWorldPoint.x = ((float)cellX + 0.5f) * blockSize + xOffset;
-			cellWorldPoint.y = ((float)cellY + 0.5f) * blockSize + yOffset;
-			cellWorldPoint.z = ((float)cellZ + 0.5f) * blockSize + zOffset;
+			cellWorldPoint.x = (cellX + 0.5f) * blockSize + xOffset;
+			cellWorldPoint.y = (cellY + 0.5f) * blockSize + yOffset;
+			cellWorldPoint.z = (cellZ + 0.5f) * blockSize + zOffset;
 			cellWorldPoint = base.transform.localToWorldMatrix.MultiplyPoint3x4(cellWorldPoint);
 			enemyIAmAttachedTo.Damage(weapon.standaloneDamageAmount, cellWorldPoint, PrideTor.Vector3Zero, PrideTor.Vector3Zero, null, true);
 		}
@@ -705,7 +705,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 			}
 			byte indexOfVoxelWeapon = data[4];
 			VoxelWeapon voxelWeaponFromIndex = weaponBase.GetVoxelWeaponFromIndex(indexOfVoxelWeapon);
-			if ((bool)voxelWeaponFromIndex)
+			if (voxelWeaponFromIndex)
 			{
 				// The kill flag becomes canDestroyBrainOrBase on the receiver.
 				bool doKill = data[5] == 1;
@@ -741,8 +741,8 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		bool hitDownwards = true;
 		bool hitBaseBlocks = false;
 		int hitStartBlockIndex = 0;
-		heightTimesDepthRecip = 1f / (float)heightTimesDepth;
-		depthRecip = 1f / (float)depth;
+		heightTimesDepthRecip = 1f / heightTimesDepth;
+		depthRecip = 1f / depth;
 		if (weapon.usePointLineTest)
 		{
 			float localRadius = weapon.damageRadius / base.transform.localScale.x;
@@ -791,7 +791,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 			if (!hasWeaponBase)
 			{
 				weaponBase = weapon.bullet.parentWeapon;
-				if ((bool)weaponBase)
+				if (weaponBase)
 				{
 					hasWeaponBase = true;
 				}
@@ -817,12 +817,12 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		{
 			Vector3 cellWorldPoint = default(Vector3);
 			int startIndex = hitStartBlockIndex;
-			int cellX = (int)((float)startIndex / (float)heightTimesDepth);
-			int cellY = (int)(((float)startIndex - (float)cellX * (float)heightTimesDepth) / (float)depth);
+			int cellX = (int)(startIndex / (float)heightTimesDepth);
+			int cellY = (int)((startIndex - cellX * (float)heightTimesDepth) / depth);
 			int cellZ = startIndex - cellX * heightTimesDepth - cellY * depth;
-			cellWorldPoint.x = ((float)cellX + 0.5f) * blockSize + xOffset;
-			cellWorldPoint.y = ((float)cellY + 0.5f) * blockSize + yOffset;
-			cellWorldPoint.z = ((float)cellZ + 0.5f) * blockSize + zOffset;
+			cellWorldPoint.x = (cellX + 0.5f) * blockSize + xOffset;
+			cellWorldPoint.y = (cellY + 0.5f) * blockSize + yOffset;
+			cellWorldPoint.z = (cellZ + 0.5f) * blockSize + zOffset;
 			cellWorldPoint = base.transform.localToWorldMatrix.MultiplyPoint3x4(cellWorldPoint);
 			if (hasBodyPart)
 			{
@@ -843,7 +843,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 	{
 		byte blockBit = (byte)(1 << blockIndex % 8);
 		// Reads the bit written by SetBaseBlocksMask: bit n%8 of byte n/8.
-		return (blockBit & baseBlockMask[Mathf.FloorToInt((float)blockIndex / 8f + Mathf.Epsilon)]) == blockBit;
+		return (blockBit & baseBlockMask[Mathf.FloorToInt(blockIndex / 8f + Mathf.Epsilon)]) == blockBit;
 	}
 
 	/// <summary>
@@ -865,7 +865,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		bool canCutHair = weapon.CanCutHair;
 		// Bone and base blocks can break only when attacksCanDamageBone is set. The part must also
 		// be unattached, or its enemy must be dying or have bones that may break while alive.
-		bool canBreakBones = attacksCanDamageBone && (!bodyPart || (bool)bodyPart.enemy && (bodyPart.enemy.IsDeadOrWillDie() || !bodyPart.enemy.bonesCantBreakWhileAlive));
+		bool canBreakBones = attacksCanDamageBone && (!bodyPart || bodyPart.enemy && (bodyPart.enemy.IsDeadOrWillDie() || !bodyPart.enemy.bonesCantBreakWhileAlive));
 		// While the main player rages, non-superficial hits cost 20% of block strength.
 		float costMultiplier = ((!superficialOnly && EntityManager.MainPlayer.raging) ? 0.2f : 1f) * blockStrengthMod;
 		if (NetworkManager.IsMultiplayerAndNotHost)
@@ -932,7 +932,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 					if (canRemove)
 					{
 						byte blockBit = (byte)(1 << blockIndex % 8);
-						if ((blockBit & baseBlockMask[Mathf.FloorToInt((float)blockIndex / 8f + Mathf.Epsilon)]) == blockBit)
+						if ((blockBit & baseBlockMask[Mathf.FloorToInt(blockIndex / 8f + Mathf.Epsilon)]) == blockBit)
 						{
 							canRemove = false;
 						}
@@ -954,7 +954,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 				if (weapon.hasParentWeapon && weapon.parentWeapon.wasLastHeldByThisPlayer)
 				{
 					PTTRPlayer localPlayer = CharacterManager.player;
-					if ((bool)localPlayer)
+					if (localPlayer)
 					{
 						// Dividing the cost by the player's multipliers makes each block cheaper,
 						// which stretches the same force over more blocks.
@@ -969,7 +969,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 					if (canRemove)
 					{
 						byte blockBit = (byte)(1 << blockIndex % 8);
-						if ((blockBit & baseBlockMask[Mathf.FloorToInt((float)blockIndex / 8f + Mathf.Epsilon)]) == blockBit)
+						if ((blockBit & baseBlockMask[Mathf.FloorToInt(blockIndex / 8f + Mathf.Epsilon)]) == blockBit)
 						{
 							canRemove = false;
 						}
