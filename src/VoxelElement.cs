@@ -640,7 +640,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 			{
 				return true;
 			}
-			if ((bool)bodyPart && bodyPart.enemy != null && bodyPart.enemy.isDead)
+			if (bodyPart && bodyPart.enemy != null && bodyPart.enemy.isDead)
 			{
 				return true;
 			}
@@ -703,7 +703,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 			thisBoxCollider = GetComponent<BoxCollider>();
 			thisMeshCollider = GetComponent<MeshCollider>();
 			thisRigidbody = GetComponent<Rigidbody>();
-			if ((bool)thisRigidbody)
+			if (thisRigidbody)
 			{
 				rigbodyMass = thisRigidbody.mass;
 			}
@@ -712,14 +712,14 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 				// Only meshes flagged DontSaveInBuild are destroyed, which leaves meshes without
 				// that flag untouched. DestroyImmediate frees the mesh before the combined mesh
 				// takes over drawing.
-				if ((bool)thisMeshFilter && (bool)thisMeshFilter.sharedMesh && (thisMeshFilter.sharedMesh.hideFlags & HideFlags.DontSaveInBuild) == HideFlags.DontSaveInBuild)
+				if (thisMeshFilter && thisMeshFilter.sharedMesh && (thisMeshFilter.sharedMesh.hideFlags & HideFlags.DontSaveInBuild) == HideFlags.DontSaveInBuild)
 				{
 					UnityEngine.Object.DestroyImmediate(thisMeshFilter.sharedMesh);
 				}
 				// The renderer stays on only for the object that is the combined mesh root. Every
 				// other element is drawn through that combined mesh, so rendering it here too
 				// would draw it twice.
-				if ((bool)thisMeshRenderer && controllingCombinedMesh.meshRoot != base.transform)
+				if (thisMeshRenderer && controllingCombinedMesh.meshRoot != base.transform)
 				{
 					thisMeshRenderer.enabled = false;
 				}
@@ -743,7 +743,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 			ragdollParentLocalPos = base.transform.localPosition;
 			// In single player the network object is removed at play time. Code that reads
 			// tnObject afterwards has to cope with it being gone.
-			if (Application.isPlaying && NetworkManager.IsSinglePlayer && (bool)tnObject)
+			if (Application.isPlaying && NetworkManager.IsSinglePlayer && tnObject)
 			{
 				UnityEngine.Object.Destroy(tnObject);
 			}
@@ -755,9 +755,9 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 			}
 			// These are half extents in world units. For example, width 10, blockSize 0.1 and
 			// cloneScale 1 give hwidth 0.5.
-			hwidth = (float)width * blockSize * 0.5f * cloneScale;
-			hheight = (float)height * blockSize * 0.5f * cloneScale;
-			hdepth = (float)depth * blockSize * 0.5f * cloneScale;
+			hwidth = width * blockSize * 0.5f * cloneScale;
+			hheight = height * blockSize * 0.5f * cloneScale;
+			hdepth = depth * blockSize * 0.5f * cloneScale;
 			xSPZoneHelper = hwidth + xOffset * cloneScale;
 			ySPZoneHelper = hheight + yOffset * cloneScale;
 			zSPZoneHelper = hdepth + zOffset * cloneScale;
@@ -786,7 +786,7 @@ public partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable
 		{
 			// The box spans the whole block grid from its corner. For example, 10 x 20 x 10 blocks
 			// at 0.1 give size (1, 2, 1) and center (0.5, 1, 0.5) plus the offsets.
-			Vector3 gridSize = new Vector3((float)width * blockSize, (float)height * blockSize, (float)depth * blockSize);
+			Vector3 gridSize = new Vector3(width * blockSize, height * blockSize, depth * blockSize);
 			thisBoxCollider.center = gridSize * 0.5f + new Vector3(xOffset, yOffset, zOffset);
 			thisBoxCollider.size = gridSize;
 		}
