@@ -865,7 +865,7 @@ public class VoxelElementMeshCombined : MonoBehaviour
 
                     // Every mesh filter vertex gets the same constant UV2 taken from
                     // NonVoxelUV2Array.
-                    UnsafeUtility.MemCpy((Vector2*)VoxelElement.GlobalUV2List + VoxelElement.GlobalUV2ListLength, NonVoxelUV2ArrayPtr, NumVerticesInNonVoxelElement * sizeof(Vector2));
+                    UnsafeUtility.MemCpy(VoxelElement.GlobalUV2List + VoxelElement.GlobalUV2ListLength, NonVoxelUV2ArrayPtr, NumVerticesInNonVoxelElement * sizeof(Vector2));
                     VoxelElement.GlobalUV2ListLength += NumVerticesInNonVoxelElement;
 
 
@@ -899,9 +899,9 @@ public class VoxelElementMeshCombined : MonoBehaviour
                             element.GetComponent<MeshRenderer>().enabled = false;
                         }
                     }
-                    int firstTriangle = (int)VoxelElement.GlobalTriangleListLength;
+                    int firstTriangle = VoxelElement.GlobalTriangleListLength;
                     int numVertices = element.CreateMeshes(false, false, false, vertexCount, data.boneIndex);
-                    int lastTriangle = (int)VoxelElement.GlobalTriangleListLength;
+                    int lastTriangle = VoxelElement.GlobalTriangleListLength;
                     data.vertexIndex = vertexCount;
                     data.vertexLength = numVertices;
                     int numTriangles = lastTriangle - firstTriangle;
@@ -933,7 +933,7 @@ public class VoxelElementMeshCombined : MonoBehaviour
 
             if (!reUsingGetCommonBaseMesh)
             {
-                totalVertices = (int)VoxelElement.GlobalVertexListLength;
+                totalVertices = VoxelElement.GlobalVertexListLength;
                 // Vertex counts of 64535 or more switch to 32-bit indices, since 16-bit indices
                 // cannot address that many vertices.
                 IndexFormat indexFormat = totalVertices >= 64535 ? IndexFormat.UInt32 : IndexFormat.UInt16;
@@ -967,7 +967,7 @@ public class VoxelElementMeshCombined : MonoBehaviour
                 // Bounds come from the serialized bounds field instead.
                 currentMesh.SetVertexBufferData(vertexData, 0, 0, totalVertices, 0, MINIMAL_UPDATE);
 
-                int numIndices = (int)VoxelElement.GlobalTriangleListLength;
+                int numIndices = VoxelElement.GlobalTriangleListLength;
 
                 currentMesh.SetIndexBufferParams(numIndices, IndexFormat.UInt32);
                 currentMesh.SetIndexBufferData(VoxelElement.NAGlobalTriangleList, 0, 0, numIndices, MINIMAL_UPDATE);
@@ -1182,14 +1182,14 @@ public class VoxelElementMeshCombined : MonoBehaviour
                     {
                         if (!veIsNull && !ve.clearedFromCombinedMesh)
                         {
-                            int newTriangleIndex = (int)VoxelElement.GlobalTriangleListLength;
+                            int newTriangleIndex = VoxelElement.GlobalTriangleListLength;
                             int numNewVertices = ve.CreateMeshes(effectsOnly, false, false, vertexNum, data.boneIndex);
                             // A negative count from CreateMeshes means the element produced
                             // nothing. Its old range is subtracted and it is marked cleared for
                             // good.
                             if (numNewVertices >= 0)
                             {
-                                int triangleListEnd = (int)VoxelElement.GlobalTriangleListLength;
+                                int triangleListEnd = VoxelElement.GlobalTriangleListLength;
                                 // vertexOffset accumulates how far every later element's old
                                 // vertex range has moved. A rebuilt element that grows from 100 to
                                 // 130 vertices shifts all elements after it by +30.
@@ -1334,13 +1334,13 @@ public class VoxelElementMeshCombined : MonoBehaviour
             // their counts may have changed.
             currentMesh.Clear();
 
-            totalVertices = (int)VoxelElement.GlobalVertexListLength;
+            totalVertices = VoxelElement.GlobalVertexListLength;
 
             currentMesh.indexFormat = totalVertices >= 64535 ? IndexFormat.UInt32 : IndexFormat.UInt16;
 
             currentMesh.SetVertexBufferParams(totalVertices, VertexLayout);
 
-            var vertexData = new NativeArray<CombinedSkinnedMeshVertex>((int)totalVertices, Allocator.Temp, NativeArrayOptions.UninitializedMemory);
+            var vertexData = new NativeArray<CombinedSkinnedMeshVertex>(totalVertices, Allocator.Temp, NativeArrayOptions.UninitializedMemory);
 
             CombinedSkinnedMeshVertex* data = (CombinedSkinnedMeshVertex*)vertexData.GetUnsafePtr();
             for (int v = 0; v < totalVertices; v++)
@@ -1357,7 +1357,7 @@ public class VoxelElementMeshCombined : MonoBehaviour
 
             currentMesh.SetVertexBufferData(vertexData, 0, 0, totalVertices, 0, MINIMAL_UPDATE);
 
-            int numIndices = (int)VoxelElement.GlobalTriangleListLength;
+            int numIndices = VoxelElement.GlobalTriangleListLength;
 
             currentMesh.SetIndexBufferParams(numIndices, IndexFormat.UInt32);
             currentMesh.SetIndexBufferData(VoxelElement.NAGlobalTriangleList, 0, 0, numIndices, MINIMAL_UPDATE);
