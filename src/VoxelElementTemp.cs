@@ -70,7 +70,7 @@ public class VoxelElementTemp : MonoBehaviour
     public void Copy()
     {
         VoxelElement element = GetComponent<VoxelElement>();
-        if ((bool)element)
+        if (element)
         {
             connections = element.connections;
             baseBlocks = element.baseBlocks;
@@ -110,7 +110,7 @@ public class VoxelElementTemp : MonoBehaviour
     public void Paste()
     {
         VoxelElement element = GetComponent<VoxelElement>();
-        if ((bool)element)
+        if (element)
         {
             element.connections = connections;
             element.baseBlocks = baseBlocks;
