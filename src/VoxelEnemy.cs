@@ -170,7 +170,7 @@ public class VoxelEnemy : MonoBehaviour
             // whatever it already has.
             if (!Application.isPlaying && elements[j].defaultMaterial != null)
             {
-                if ((bool)voxelElement.GetComponent<MeshRenderer>())
+                if (voxelElement.GetComponent<MeshRenderer>())
                 {
                     voxelElement.GetComponent<MeshRenderer>().sharedMaterial = ((elements[j].replaceMaterial != null) ? elements[j].replaceMaterial : elements[j].defaultMaterial);
                 }
@@ -203,7 +203,7 @@ public class VoxelEnemy : MonoBehaviour
             int instanceCount = elementInstances.Length;
             for (int i = 0; i < instanceCount; i++)
             {
-                if ((bool)elementInstances[i])
+                if (elementInstances[i])
                 {
                     UnityEngine.Object.Destroy(elementInstances[i]);
                 }
