@@ -397,7 +397,7 @@ public class VoxelObject : MonoBehaviour
 					// instead.
 					if (storedIDIndex < numStoredIDs)
 					{
-						extraTNObject.uid = (uint)childTNObjects.sceneStoredAdditionalNetObjectIDs[storedIDIndex];
+						extraTNObject.uid = childTNObjects.sceneStoredAdditionalNetObjectIDs[storedIDIndex];
 						storedIDIndex++;
 						extraTNObject.Register();
 					}
@@ -417,7 +417,7 @@ public class VoxelObject : MonoBehaviour
 						{
 							if (storedIDIndex < numStoredIDs)
 							{
-								childTNObject.uid = (uint)childTNObjects.sceneStoredAdditionalNetObjectIDs[storedIDIndex];
+								childTNObject.uid = childTNObjects.sceneStoredAdditionalNetObjectIDs[storedIDIndex];
 								storedIDIndex++;
 								childTNObject.Register();
 							}
@@ -801,7 +801,7 @@ public class VoxelObject : MonoBehaviour
 			for (int k = 0; k < 8; k++)
 			{
 				bool blockPresent = (maskByte & bitMask) == bitMask;
-				bitMask = (byte)((int)bitMask << 1);
+				bitMask = (byte)(bitMask << 1);
 				if (!blockPresent && this.blocks[i] != 0)
 				{
 					this.SetBlock(i, 0);
@@ -837,12 +837,12 @@ public class VoxelObject : MonoBehaviour
 		Gizmos.color = Color.yellow;
 		for (int i = 0; i < this.baseBlocks.Length; i++)
 		{
-			int x = (int)((float)this.baseBlocks[i] / (float)this.heightTimesDepth);
-			int y = (int)((float)(this.baseBlocks[i] - x * this.heightTimesDepth) / (float)this.depth);
+			int x = (int)(this.baseBlocks[i] / (float)this.heightTimesDepth);
+			int y = (int)((this.baseBlocks[i] - x * this.heightTimesDepth) / (float)this.depth);
 			int z = this.baseBlocks[i] - x * this.heightTimesDepth - y * this.depth;
-			cubeCenter.x = ((float)x + 0.5f) * this.blockSize + this.xOffset;
-			cubeCenter.y = ((float)y + 0.5f) * this.blockSize + this.yOffset;
-			cubeCenter.z = ((float)z + 0.5f) * this.blockSize + this.zOffset;
+			cubeCenter.x = (x + 0.5f) * this.blockSize + this.xOffset;
+			cubeCenter.y = (y + 0.5f) * this.blockSize + this.yOffset;
+			cubeCenter.z = (z + 0.5f) * this.blockSize + this.zOffset;
 			Gizmos.DrawCube(cubeCenter, size);
 		}
 		Gizmos.color = Color.white;
@@ -862,8 +862,8 @@ public class VoxelObject : MonoBehaviour
 		{
 			// Index to grid: index = x * heightTimesDepth + y * depth + z. Example with 10 x 10 x
 			// 10: index 347 gives x 3, y 4, z 7.
-			int x = (int)((float)i / (float)this.heightTimesDepth);
-			int y = (int)((float)(i - x * this.heightTimesDepth) / (float)this.depth);
+			int x = (int)(i / (float)this.heightTimesDepth);
+			int y = (int)((i - x * this.heightTimesDepth) / (float)this.depth);
 			int z = i - x * this.heightTimesDepth - y * this.depth;
 			switch (this.internalStructure)
 			{
@@ -1336,7 +1336,7 @@ public class VoxelObject : MonoBehaviour
 		// 0.1. A positive desiredVoxelSize leaves blockSize unchanged.
 		if (desiredVoxelSize <= 0f)
 		{
-			this.blockSize = Mathf.Abs(boundsMax.z - boundsMin.z) / (float)this.depth;
+			this.blockSize = Mathf.Abs(boundsMax.z - boundsMin.z) / this.depth;
 		}
 		if (!this.onlyUseParentMeshUVs)
 		{
@@ -1547,7 +1547,7 @@ public class VoxelObject : MonoBehaviour
 	/// </summary>
 	public byte[] GetBlockBitMask()
 	{
-		int numMaskBytes = Mathf.CeilToInt((float)this.blocks.Length / 8f);
+		int numMaskBytes = Mathf.CeilToInt(this.blocks.Length / 8f);
 		byte[] bitmask = new byte[numMaskBytes];
 		int firstBlock = 0;
 		for (int i = 0; i < numMaskBytes; i++)
@@ -1691,7 +1691,7 @@ public class VoxelObject : MonoBehaviour
 						}
 						else
 						{
-							cellValue = VoxelObject.voronoi.GetValue((double)(objectPosition.x + (float)i * sampleStep), (double)(objectPosition.y + (float)j * sampleStep), (double)(objectPosition.z + (float)k * sampleStep));
+							cellValue = VoxelObject.voronoi.GetValue((double)(objectPosition.x + i * sampleStep), (double)(objectPosition.y + j * sampleStep), (double)(objectPosition.z + k * sampleStep));
 						}
 						int groupIndex;
 						VoxelObject.BlockChunk blockChunk;
@@ -2039,7 +2039,7 @@ public class VoxelObject : MonoBehaviour
 
 	public Vector3 BlockToWorldPosition(int x, int y, int z)
 	{
-		return base.transform.TransformPoint((float)x * this.blockSize, (float)y * this.blockSize, (float)z * this.blockSize);
+		return base.transform.TransformPoint(x * this.blockSize, y * this.blockSize, z * this.blockSize);
 	}
 
 	/// <summary>
@@ -2133,7 +2133,7 @@ public class VoxelObject : MonoBehaviour
 			for (int j = 0; j < 8; j++)
 			{
 				bool bitSet = (maskByte & bit) == bit;
-				bit = (byte)((int)bit << 1);
+				bit = (byte)(bit << 1);
 				if (!bitSet)
 				{
 					this.blocks[blockIndex] = 0;
@@ -2199,15 +2199,15 @@ public class VoxelObject : MonoBehaviour
 	public void SetupBlockArray(bool recreateBlocksArray)
 	{
 		this.heightTimesDepth = this.depth * this.height;
-		this.heightTimesDepthRecip = 1f / (float)this.heightTimesDepth;
-		this.depthRecip = 1f / (float)this.depth;
+		this.heightTimesDepthRecip = 1f / this.heightTimesDepth;
+		this.depthRecip = 1f / this.depth;
 		this.numBlocks = this.width * this.heightTimesDepth;
-		this.xLength = (float)this.width * this.blockSize;
-		this.yLength = (float)this.height * this.blockSize;
-		this.zLength = (float)this.depth * this.blockSize;
-		this.uvModX = 1f / (float)this.width;
-		this.uvModY = 1f / (float)this.height;
-		this.uvModZ = 1f / (float)this.depth;
+		this.xLength = this.width * this.blockSize;
+		this.yLength = this.height * this.blockSize;
+		this.zLength = this.depth * this.blockSize;
+		this.uvModX = 1f / this.width;
+		this.uvModY = 1f / this.height;
+		this.uvModZ = 1f / this.depth;
 		if (recreateBlocksArray)
 		{
 			int blockCount = this.width * this.heightTimesDepth;
@@ -2235,7 +2235,7 @@ public class VoxelObject : MonoBehaviour
 		}
 		else
 		{
-			blockArray[0] = (ushort)this.blocks[blockIndex + this.heightTimesDepth];
+			blockArray[0] = this.blocks[blockIndex + this.heightTimesDepth];
 		}
 		if (x == 0)
 		{
@@ -2243,7 +2243,7 @@ public class VoxelObject : MonoBehaviour
 		}
 		else
 		{
-			blockArray[1] = (ushort)this.blocks[blockIndex - this.heightTimesDepth];
+			blockArray[1] = this.blocks[blockIndex - this.heightTimesDepth];
 		}
 		if (y == this.height - 1)
 		{
@@ -2251,7 +2251,7 @@ public class VoxelObject : MonoBehaviour
 		}
 		else
 		{
-			blockArray[2] = (ushort)this.blocks[blockIndex + this.depth];
+			blockArray[2] = this.blocks[blockIndex + this.depth];
 		}
 		if (y == 0)
 		{
@@ -2259,7 +2259,7 @@ public class VoxelObject : MonoBehaviour
 		}
 		else
 		{
-			blockArray[3] = (ushort)this.blocks[blockIndex - this.depth];
+			blockArray[3] = this.blocks[blockIndex - this.depth];
 		}
 		if (z == this.depth - 1)
 		{
@@ -2267,14 +2267,14 @@ public class VoxelObject : MonoBehaviour
 		}
 		else
 		{
-			blockArray[4] = (ushort)this.blocks[blockIndex + 1];
+			blockArray[4] = this.blocks[blockIndex + 1];
 		}
 		if (z == 0)
 		{
 			blockArray[5] = 0;
 			return;
 		}
-		blockArray[5] = (ushort)this.blocks[blockIndex - 1];
+		blockArray[5] = this.blocks[blockIndex - 1];
 	}
 
 	private void GetSurroundingBlockTypes(int index, ref ushort[] blockArray, int x, int y, int z)
@@ -2285,7 +2285,7 @@ public class VoxelObject : MonoBehaviour
 		}
 		else
 		{
-			blockArray[0] = (ushort)this.blocks[index + this.heightTimesDepth];
+			blockArray[0] = this.blocks[index + this.heightTimesDepth];
 		}
 		if (x == 0)
 		{
@@ -2293,7 +2293,7 @@ public class VoxelObject : MonoBehaviour
 		}
 		else
 		{
-			blockArray[1] = (ushort)this.blocks[index - this.heightTimesDepth];
+			blockArray[1] = this.blocks[index - this.heightTimesDepth];
 		}
 		if (y == this.height - 1)
 		{
@@ -2301,7 +2301,7 @@ public class VoxelObject : MonoBehaviour
 		}
 		else
 		{
-			blockArray[2] = (ushort)this.blocks[index + this.depth];
+			blockArray[2] = this.blocks[index + this.depth];
 		}
 		if (y == 0)
 		{
@@ -2309,7 +2309,7 @@ public class VoxelObject : MonoBehaviour
 		}
 		else
 		{
-			blockArray[3] = (ushort)this.blocks[index - this.depth];
+			blockArray[3] = this.blocks[index - this.depth];
 		}
 		if (z == this.depth - 1)
 		{
@@ -2317,14 +2317,14 @@ public class VoxelObject : MonoBehaviour
 		}
 		else
 		{
-			blockArray[4] = (ushort)this.blocks[index + 1];
+			blockArray[4] = this.blocks[index + 1];
 		}
 		if (z == 0)
 		{
 			blockArray[5] = 0;
 			return;
 		}
-		blockArray[5] = (ushort)this.blocks[index - 1];
+		blockArray[5] = this.blocks[index - 1];
 	}
 
 	/// <summary>
@@ -2364,8 +2364,8 @@ public class VoxelObject : MonoBehaviour
 		{
 			return true;
 		}
-		int x = (int)((float)blockIndex / (float)this.heightTimesDepth);
-		int y = (int)((float)(blockIndex - x * this.heightTimesDepth) / (float)this.depth);
+		int x = (int)(blockIndex / (float)this.heightTimesDepth);
+		int y = (int)((blockIndex - x * this.heightTimesDepth) / (float)this.depth);
 		int z = blockIndex - x * this.heightTimesDepth - y * this.depth;
 		this.GetSurroundingBlockTypes(blockIndex, ref this.surroundingBlocks, x, y, z);
 		for (int i = 0; i < 6; i++)
@@ -2387,7 +2387,7 @@ public class VoxelObject : MonoBehaviour
 		Color result;
 		if (!VoxelObject.OverrideColour)
 		{
-			result = Color.LerpUnclamped(VoxelObject.blockColoursMin[(int)blockType], VoxelObject.blockColoursMax[(int)blockType], t);
+			result = Color.LerpUnclamped(VoxelObject.blockColoursMin[blockType], VoxelObject.blockColoursMax[blockType], t);
 		}
 		else
 		{
@@ -2415,7 +2415,7 @@ public class VoxelObject : MonoBehaviour
 		Vector2 result;
 		if (!VoxelObject.OverrideColour)
 		{
-			result = (forceSkin ? VoxelObject.blockSpecGloss[1] : (forceFlesh ? VoxelObject.blockSpecGloss[2] : VoxelObject.blockSpecGloss[(int)blockType]));
+			result = (forceSkin ? VoxelObject.blockSpecGloss[1] : (forceFlesh ? VoxelObject.blockSpecGloss[2] : VoxelObject.blockSpecGloss[blockType]));
 		}
 		else
 		{
@@ -2504,9 +2504,9 @@ public class VoxelObject : MonoBehaviour
 					int blockIndex = i * this.heightTimesDepth + j * this.depth + k;
 					if (this.blocks[blockIndex] > 0)
 					{
-						blockCorner.x = (float)i * this.blockSize;
-						blockCorner.y = (float)j * this.blockSize;
-						blockCorner.z = (float)k * this.blockSize;
+						blockCorner.x = i * this.blockSize;
+						blockCorner.y = j * this.blockSize;
+						blockCorner.z = k * this.blockSize;
 						if (plane.GetSide(blockCorner))
 						{
 							this.SetBlock(blockIndex, 0);
@@ -2538,9 +2538,9 @@ public class VoxelObject : MonoBehaviour
 					int blockIndex = j * this.heightTimesDepth + k * this.depth + l;
 					if (this.blocks[blockIndex] > 0)
 					{
-						blockCorner.x = (float)j * this.blockSize;
-						blockCorner.y = (float)k * this.blockSize;
-						blockCorner.z = (float)l * this.blockSize;
+						blockCorner.x = j * this.blockSize;
+						blockCorner.y = k * this.blockSize;
+						blockCorner.z = l * this.blockSize;
 						bool onPositiveSideOfAll = true;
 						for (int m = 0; m < numPlanes; m++)
 						{
@@ -2578,9 +2578,9 @@ public class VoxelObject : MonoBehaviour
 					int blockIndex = j * this.heightTimesDepth + k * this.depth + l;
 					if (this.blocks[blockIndex] > 0)
 					{
-						blockCorner.x = (float)j * this.blockSize;
-						blockCorner.y = (float)k * this.blockSize;
-						blockCorner.z = (float)l * this.blockSize;
+						blockCorner.x = j * this.blockSize;
+						blockCorner.y = k * this.blockSize;
+						blockCorner.z = l * this.blockSize;
 						bool onPositiveSideOfAll = true;
 						for (int m = 0; m < numPlanes; m++)
 						{
@@ -2632,9 +2632,9 @@ public class VoxelObject : MonoBehaviour
 					int blockIndex = i * this.heightTimesDepth + j * this.depth + k;
 					if (this.blocks[blockIndex] > 0 && (!ignoreBlood || (this.blockEffects[blockIndex] != 1 && this.blockEffects[blockIndex] != 3)))
 					{
-						float blockX = ((float)i + 0.5f) * this.blockSize + this.xOffset;
-						float blockY = ((float)j + 0.5f) * this.blockSize + this.yOffset;
-						float blockZ = ((float)k + 0.5f) * this.blockSize + this.zOffset;
+						float blockX = (i + 0.5f) * this.blockSize + this.xOffset;
+						float blockY = (j + 0.5f) * this.blockSize + this.yOffset;
+						float blockZ = (k + 0.5f) * this.blockSize + this.zOffset;
 						float toMidX = blockX - x;
 						float toMidY = blockY - y;
 						float toMidZ = blockZ - z;
@@ -2676,9 +2676,9 @@ public class VoxelObject : MonoBehaviour
 					int blockIndex = j * this.heightTimesDepth + k * this.depth + l;
 					if (this.blocks[blockIndex] > 0)
 					{
-						blockCorner.x = (float)j * this.blockSize - this.xOffset;
-						blockCorner.y = (float)k * this.blockSize - this.yOffset;
-						blockCorner.z = (float)l * this.blockSize - this.zOffset;
+						blockCorner.x = j * this.blockSize - this.xOffset;
+						blockCorner.y = k * this.blockSize - this.yOffset;
+						blockCorner.z = l * this.blockSize - this.zOffset;
 						bool insideAll = true;
 						for (int m = 0; m < numPlanes; m++)
 						{
@@ -2712,9 +2712,9 @@ public class VoxelObject : MonoBehaviour
 					int blockIndex = i * this.heightTimesDepth + j * this.depth + k;
 					if (this.blocks[blockIndex] > 0)
 					{
-						blockCorner.x = (float)i * this.blockSize - this.xOffset;
-						blockCorner.y = (float)j * this.blockSize - this.yOffset;
-						blockCorner.z = (float)k * this.blockSize - this.zOffset;
+						blockCorner.x = i * this.blockSize - this.xOffset;
+						blockCorner.y = j * this.blockSize - this.yOffset;
+						blockCorner.z = k * this.blockSize - this.zOffset;
 						if (bounds.Contains(boundsMatrix.MultiplyPoint(blockCorner)))
 						{
 							insideBlocks.Add(blockIndex);
@@ -2739,9 +2739,9 @@ public class VoxelObject : MonoBehaviour
 					int blockIndex = i * this.heightTimesDepth + j * this.depth + k;
 					if (this.blocks[blockIndex] > 0)
 					{
-						blockCorner.x = (float)i * this.blockSize - this.xOffset;
-						blockCorner.y = (float)j * this.blockSize - this.yOffset;
-						blockCorner.z = (float)k * this.blockSize - this.zOffset;
+						blockCorner.x = i * this.blockSize - this.xOffset;
+						blockCorner.y = j * this.blockSize - this.yOffset;
+						blockCorner.z = k * this.blockSize - this.zOffset;
 						if (limitPlane.GetSide(blockCorner) && Mathf.Abs(checkPlane.GetDistanceToPoint(blockCorner)) <= damageDistance)
 						{
 							nearBlocks.Add(blockIndex);
@@ -2771,17 +2771,17 @@ public class VoxelObject : MonoBehaviour
 		numHitBlocks = 0;
 		for (int i = 0; i < this.width; i++)
 		{
-			blockCentre.x = (float)i * this.blockSize + this.xOffset + this.halfBlock.x;
+			blockCentre.x = i * this.blockSize + this.xOffset + this.halfBlock.x;
 			for (int j = 0; j < this.height; j++)
 			{
 				for (int k = 0; k < this.depth; k++)
 				{
-					blockCentre.y = (float)j * this.blockSize + this.yOffset + this.halfBlock.y;
+					blockCentre.y = j * this.blockSize + this.yOffset + this.halfBlock.y;
 					// blockIndex steps in the same x, y, z order as the index formula, so it always
 					// equals the block's index.
 					if (this.blocks[blockIndex] > 0)
 					{
-						blockCentre.z = (float)k * this.blockSize + this.zOffset + this.halfBlock.z;
+						blockCentre.z = k * this.blockSize + this.zOffset + this.halfBlock.z;
 						// ClosesPointOnTriangle returns a shared buffer; each result is consumed
 						// by DistanceSqr before the next call overwrites it.
 						if (PrideTor.DistanceSqr(this.ClosesPointOnTriangle(this.tri1, blockCentre), blockCentre) <= damageDistanceSqr || PrideTor.DistanceSqr(this.ClosesPointOnTriangle(this.tri2, blockCentre), blockCentre) <= damageDistanceSqr)
@@ -2917,12 +2917,12 @@ public class VoxelObject : MonoBehaviour
 			if (weapon.alwaysDamages)
 			{
 				Vector3 hitLocalPosition = default(Vector3);
-				int blockX = (int)((float)firstHitBlock / (float)this.heightTimesDepth);
-				int blockY = (int)((float)(firstHitBlock - blockX * this.heightTimesDepth) / (float)this.depth);
+				int blockX = (int)(firstHitBlock / (float)this.heightTimesDepth);
+				int blockY = (int)((firstHitBlock - blockX * this.heightTimesDepth) / (float)this.depth);
 				int blockZ = firstHitBlock - blockX * this.heightTimesDepth - blockY * this.depth;
-				hitLocalPosition.x = ((float)blockX + 0.5f) * this.blockSize + this.xOffset;
-				hitLocalPosition.y = ((float)blockY + 0.5f) * this.blockSize + this.yOffset;
-				hitLocalPosition.z = ((float)blockZ + 0.5f) * this.blockSize + this.zOffset;
+				hitLocalPosition.x = (blockX + 0.5f) * this.blockSize + this.xOffset;
+				hitLocalPosition.y = (blockY + 0.5f) * this.blockSize + this.yOffset;
+				hitLocalPosition.z = (blockZ + 0.5f) * this.blockSize + this.zOffset;
 				hitWorldPosition = base.transform.localToWorldMatrix.MultiplyPoint3x4(hitLocalPosition);
 				this.bodyPart.enemy.Damage(100000f, hitWorldPosition, PrideTor.Vector3Zero, PrideTor.Vector3Zero, null, false, false, false);
 			}
@@ -2935,12 +2935,12 @@ public class VoxelObject : MonoBehaviour
 		if (didHit && weapon && hasWeaponBase && this.bodyPart)
 		{
 			Vector3 hitLocalPosition = default(Vector3);
-			int blockX = (int)((float)firstHitBlock / (float)this.heightTimesDepth);
-			int blockY = (int)((float)(firstHitBlock - blockX * this.heightTimesDepth) / (float)this.depth);
+			int blockX = (int)(firstHitBlock / (float)this.heightTimesDepth);
+			int blockY = (int)((firstHitBlock - blockX * this.heightTimesDepth) / (float)this.depth);
 			int blockZ = firstHitBlock - blockX * this.heightTimesDepth - blockY * this.depth;
-			hitLocalPosition.x = ((float)blockX + 0.5f) * this.blockSize + this.xOffset;
-			hitLocalPosition.y = ((float)blockY + 0.5f) * this.blockSize + this.yOffset;
-			hitLocalPosition.z = ((float)blockZ + 0.5f) * this.blockSize + this.zOffset;
+			hitLocalPosition.x = (blockX + 0.5f) * this.blockSize + this.xOffset;
+			hitLocalPosition.y = (blockY + 0.5f) * this.blockSize + this.yOffset;
+			hitLocalPosition.z = (blockZ + 0.5f) * this.blockSize + this.zOffset;
 			Vector3 worldPosition = base.transform.localToWorldMatrix.MultiplyPoint3x4(hitLocalPosition);
 			Vector3 farPoint = Vector3.zero;
 			Vector3 knockoutForce;
@@ -2965,7 +2965,7 @@ public class VoxelObject : MonoBehaviour
 			}
 			else if (fatalHit && !this.bodyPart.enemy.IsDeadOrWillDie())
 			{
-				this.bodyPart.enemy.Damage(100000f, worldPosition, PrideTor.Vector3Zero, PrideTor.Vector3Zero, weaponBase.wasLastHeldByThisPlayer ? (IEnemyTarget)EntityManager.MainPlayer : weaponBase.characterHolding, false, false, false);
+				this.bodyPart.enemy.Damage(100000f, worldPosition, PrideTor.Vector3Zero, PrideTor.Vector3Zero, weaponBase.wasLastHeldByThisPlayer ? EntityManager.MainPlayer : weaponBase.characterHolding, false, false, false);
 			}
 			// A weapon with no force left registers the contact here.
 			if (weapon.HitForce <= 0f)
@@ -2976,12 +2976,12 @@ public class VoxelObject : MonoBehaviour
 		if (didHit && weapon.standaloneDamageAmount > 0f)
 		{
 			Vector3 hitLocalPosition = default(Vector3);
-			int blockX = (int)((float)firstHitBlock / (float)this.heightTimesDepth);
-			int blockY = (int)((float)(firstHitBlock - blockX * this.heightTimesDepth) / (float)this.depth);
+			int blockX = (int)(firstHitBlock / (float)this.heightTimesDepth);
+			int blockY = (int)((firstHitBlock - blockX * this.heightTimesDepth) / (float)this.depth);
 			int blockZ = firstHitBlock - blockX * this.heightTimesDepth - blockY * this.depth;
-			hitLocalPosition.x = ((float)blockX + 0.5f) * this.blockSize + this.xOffset;
-			hitLocalPosition.y = ((float)blockY + 0.5f) * this.blockSize + this.yOffset;
-			hitLocalPosition.z = ((float)blockZ + 0.5f) * this.blockSize + this.zOffset;
+			hitLocalPosition.x = (blockX + 0.5f) * this.blockSize + this.xOffset;
+			hitLocalPosition.y = (blockY + 0.5f) * this.blockSize + this.yOffset;
+			hitLocalPosition.z = (blockZ + 0.5f) * this.blockSize + this.zOffset;
 			Vector3 worldPosition = base.transform.localToWorldMatrix.MultiplyPoint3x4(hitLocalPosition);
 			this.bodyPart.enemy.Damage(weapon.standaloneDamageAmount, worldPosition, PrideTor.Vector3Zero, PrideTor.Vector3Zero, null, true, false, false);
 		}
@@ -3129,7 +3129,7 @@ public class VoxelObject : MonoBehaviour
 			// Strength is the type's base value minus the weakening from its current effect.
 			// Example: bruised bone is 4 - 0.5 = 3.5, or 0.7 while raging. Weak types can go
 			// negative (bruised hair is 0.05 - 0.5), which adds force back.
-			float blockStrength = (VoxelObject.VoxelStrengths[(int)blockType] - VoxelObject.VoxelEffectSubtractStrengths[(int)blockEffect]) * strengthScale;
+			float blockStrength = (VoxelObject.VoxelStrengths[blockType] - VoxelObject.VoxelEffectSubtractStrengths[blockEffect]) * strengthScale;
 			// Hair is removable only by weapons that can cut hair. Uncut hair still absorbs force
 			// below.
 			bool canRemove = blockType != 5 || (blockType == 5 && canCutHair);
@@ -3238,12 +3238,12 @@ public class VoxelObject : MonoBehaviour
 		for (int i = 0; i < numToSort; i++)
 		{
 			int blockIndex = blocksToSort[i];
-			int blockX = (int)((float)blockIndex / (float)this.heightTimesDepth);
-			int blockY = (int)((float)(blockIndex - blockX * this.heightTimesDepth) / (float)this.depth);
+			int blockX = (int)(blockIndex / (float)this.heightTimesDepth);
+			int blockY = (int)((blockIndex - blockX * this.heightTimesDepth) / (float)this.depth);
 			int blockZ = blockIndex - blockX * this.heightTimesDepth - blockY * this.depth;
-			blockCorner.x = (float)blockX * this.blockSize;
-			blockCorner.y = (float)blockY * this.blockSize;
-			blockCorner.z = (float)blockZ * this.blockSize;
+			blockCorner.x = blockX * this.blockSize;
+			blockCorner.y = blockY * this.blockSize;
+			blockCorner.z = blockZ * this.blockSize;
 			sqrDistances[i] = Vector3.SqrMagnitude(blockCorner - fromPoint);
 		}
 		VoxelObject.QuicksortBlocks(ref blocksToSort, ref sqrDistances, 0, numToSort - 1);
@@ -3257,12 +3257,12 @@ public class VoxelObject : MonoBehaviour
 		for (int i = 0; i < numToSort; i++)
 		{
 			int blockIndex = blocksToSort[i];
-			int blockX = (int)((float)blockIndex / (float)this.heightTimesDepth);
-			int blockY = (int)((float)(blockIndex - blockX * this.heightTimesDepth) / (float)this.depth);
+			int blockX = (int)(blockIndex / (float)this.heightTimesDepth);
+			int blockY = (int)((blockIndex - blockX * this.heightTimesDepth) / (float)this.depth);
 			int blockZ = blockIndex - blockX * this.heightTimesDepth - blockY * this.depth;
-			blockCorner.x = (float)blockX * this.blockSize;
-			blockCorner.y = (float)blockY * this.blockSize;
-			blockCorner.z = (float)blockZ * this.blockSize;
+			blockCorner.x = blockX * this.blockSize;
+			blockCorner.y = blockY * this.blockSize;
+			blockCorner.z = blockZ * this.blockSize;
 			// Signed distance to the plane: dot(normal, p) + distance.
 			planeDistances[i] = comparePlaneNormal.x * blockCorner.x + comparePlaneNormal.y * blockCorner.y + comparePlaneNormal.z * blockCorner.z + comparePlaneDistance;
 		}
