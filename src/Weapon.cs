@@ -1991,25 +1991,25 @@ public class Weapon : WeaponBase {
                 }
             }
             
-            NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Host, false, null, tnObject, (byte)PTTRNet.RFC_SyncWeaponBreak, force, ignoreStickInChild, checkReplace, ignoreReplaceChance, hasJALVIRIOSyncRigidbody && jalvirioSyncRigidbody.OwnedByLocalPlayer(), transform.position, transform.rotation);
+            NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Host, false, null, tnObject, PTTRNet.RFC_SyncWeaponBreak, force, ignoreStickInChild, checkReplace, ignoreReplaceChance, hasJALVIRIOSyncRigidbody && jalvirioSyncRigidbody.OwnedByLocalPlayer(), transform.position, transform.rotation);
         }
     }
 
     public void SyncEnchant() {
-        NetworkManager.Instance.TNObjectSendMessage(true,NetworkManager.SendTarget.Others, false,null, tnObject, (byte)PTTRNet.RFC_SyncWeaponEnchant);
+        NetworkManager.Instance.TNObjectSendMessage(true,NetworkManager.SendTarget.Others, false,null, tnObject, PTTRNet.RFC_SyncWeaponEnchant);
     }
 
-    [TNet.RFC((byte)PTTRNet.RFC_SyncWeaponEnchant)]
+    [TNet.RFC(PTTRNet.RFC_SyncWeaponEnchant)]
     [Beebyte.Obfuscator.SkipRename]
     public void EnchantWeaponFromOther() {
         EntityManager.EnchantWeapon(this, true);
     }
     
     public void SyncCharge() {
-        NetworkManager.Instance.TNObjectSendMessage(true,NetworkManager.SendTarget.Others, false,null, tnObject, (byte)PTTRNet.RFC_SyncWeaponCharge);
+        NetworkManager.Instance.TNObjectSendMessage(true,NetworkManager.SendTarget.Others, false,null, tnObject, PTTRNet.RFC_SyncWeaponCharge);
     }
 
-    [TNet.RFC((byte)PTTRNet.RFC_SyncWeaponCharge)]
+    [TNet.RFC(PTTRNet.RFC_SyncWeaponCharge)]
     [Beebyte.Obfuscator.SkipRename]
     public void ChargeWeaponFromOther() {
         EntityManager.ChargeWeapon(this, true);
@@ -2017,10 +2017,10 @@ public class Weapon : WeaponBase {
 
     public void NetSetStored(byte data) {
         NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject,
-            (byte)PTTRNet.RFC_SyncSetStored, data);
+            PTTRNet.RFC_SyncSetStored, data);
     }
 
-    [TNet.RFC((byte)PTTRNet.RFC_SyncSetStored)]
+    [TNet.RFC(PTTRNet.RFC_SyncSetStored)]
     [Beebyte.Obfuscator.SkipRename]
     public void SyncSetStored(byte data) {
         // 0 unstores the weapon. Any other value stores it.
@@ -2037,7 +2037,7 @@ public class Weapon : WeaponBase {
         }
     }
 
-    [TNet.RFC((byte) PTTRNet.RFC_SyncWeaponBreak)]
+    [TNet.RFC(PTTRNet.RFC_SyncWeaponBreak)]
     [Beebyte.Obfuscator.SkipRename]
     public void SyncDoBreak(Vector3 force, bool ignoreStickInChild, bool checkReplace, bool ignoreReplaceChance, bool netOtherOwns, Vector3 position, Quaternion rotation) {
         // The position is only applied when the sending client owned the physics body, so the host
@@ -2056,7 +2056,7 @@ public class Weapon : WeaponBase {
         if (NetworkManager.IsMultiplayerAndHost) {
             // Only the host broadcasts the break. The zero position and rotation are sent with
             // netOtherOwns false, so receivers do not move the weapon.
-            NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, (byte)PTTRNet.RFC_SyncWeaponBreak, force, ignoreStickInChild, checkReplace, ignoreReplaceChance, false, PrideTor.Vector3Zero, PrideTor.QuaternionIdentity);
+            NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_SyncWeaponBreak, force, ignoreStickInChild, checkReplace, ignoreReplaceChance, false, PrideTor.Vector3Zero, PrideTor.QuaternionIdentity);
         }
         hasBroken = true;
         
