@@ -748,17 +748,17 @@ public class WeaponAttack : MonoBehaviour
 		// they held when this ran.
 		if (CameraManager.TopDownMode)
 		{
-			if ((bool)footWeapon && footWeapon.voxelWeapons != null && footWeapon.voxelWeapons.Length != 0)
+			if (footWeapon && footWeapon.voxelWeapons != null && footWeapon.voxelWeapons.Length != 0)
 			{
 				footWeapon.voxelWeapons[0].transform.localPosition -= new Vector3(0.2f, 0f, 0f);
 				footWeapon.voxelWeapons[0].damageRadius *= 2.5f;
 			}
-			if ((bool)armsWeapon && armsWeapon.voxelWeapons != null && armsWeapon.voxelWeapons.Length != 0)
+			if (armsWeapon && armsWeapon.voxelWeapons != null && armsWeapon.voxelWeapons.Length != 0)
 			{
 				armsWeapon.voxelWeapons[0].transform.localPosition = new Vector3(armsWeapon.voxelWeapons[0].transform.localPosition.x, -0.15f, armsWeapon.voxelWeapons[0].transform.localPosition.z);
 				armsWeapon.voxelWeapons[0].damageRadius *= 2f;
 			}
-			if ((bool)punchWeapon && punchWeapon.voxelWeapons != null && punchWeapon.voxelWeapons.Length != 0)
+			if (punchWeapon && punchWeapon.voxelWeapons != null && punchWeapon.voxelWeapons.Length != 0)
 			{
 				punchWeapon.voxelWeapons[0].transform.localPosition = new Vector3(punchWeapon.voxelWeapons[0].transform.localPosition.x, -0.15f, 0f);
 				punchWeapon.voxelWeapons[0].damageRadius *= 2f;
@@ -897,15 +897,15 @@ public class WeaponAttack : MonoBehaviour
 	private IEnumerator Start()
 	{
 		canStoreWeapons = GameManager.IsBeneath;
-		if ((bool)currentWeapon || (bool)currentShield)
+		if (currentWeapon || currentShield)
 		{
-			if ((bool)currentWeapon)
+			if (currentWeapon)
 			{
 				Weapon weapon = currentWeapon;
 				currentWeapon = null;
 				PickUpWeapon(weapon);
 			}
-			if ((bool)currentShield)
+			if (currentShield)
 			{
 				Weapon startShield = currentShield;
 				currentShield = null;
@@ -1162,7 +1162,7 @@ public class WeaponAttack : MonoBehaviour
 					if (canPickUpWeapons && worldButton == null && ((weaponChild == null || weaponChild.parentWeapon == null) && Physics.SphereCast(ray, 0.3f, out hitInfo, 3f, weaponOnlyPickupMask)))
 					{
 						weaponChild = hitInfo.collider.GetComponent<WeaponChild>();
-						if ((bool)weaponChild)
+						if (weaponChild)
 						{
 							Vector3 originalDirection = ray.direction;
 							Vector3 closestPoint = hitInfo.collider.ClosestPoint(ray.origin);
@@ -1183,7 +1183,7 @@ public class WeaponAttack : MonoBehaviour
 					if (canPickUpWeapons && worldButton == null && ((weaponChild == null || weaponChild.parentWeapon == null) && Physics.SphereCast(ray, 0.6f, out hitInfo, 3f, weaponOnlyPickupMask)))
 					{
 						weaponChild = hitInfo.collider.GetComponent<WeaponChild>();
-						if ((bool)weaponChild)
+						if (weaponChild)
 						{
 							Vector3 originalDirection = ray.direction;
 							Vector3 closestPoint = hitInfo.collider.ClosestPoint(ray.origin);
@@ -1216,7 +1216,7 @@ public class WeaponAttack : MonoBehaviour
 						{
 							break;
 						}
-						if (!canPickUpWeapons || (bool)worldButton)
+						if (!canPickUpWeapons || worldButton)
 						{
 							continue;
 						}
@@ -1275,7 +1275,7 @@ public class WeaponAttack : MonoBehaviour
 								// In storage modes an empty stored slot takes the current weapon
 								// first, so picking up a new weapon stores the old one instead of
 								// dropping it. Shields never trigger this.
-								if (canStoreWeapons && !hasStoredWeapon && (bool)currentWeapon && !weaponChild.parentWeapon.isShield)
+								if (canStoreWeapons && !hasStoredWeapon && currentWeapon && !weaponChild.parentWeapon.isShield)
 								{
 									SwapStoreWeapon();
 								}
@@ -1312,7 +1312,7 @@ public class WeaponAttack : MonoBehaviour
 						}
 					}
 				}
-				else if ((bool)worldButton && !worldButton.tempCantUse)
+				else if (worldButton && !worldButton.tempCantUse)
 				{
 					if (PTTRPlayer.CanControl && InputSystem.GetButtonDown(3))
 					{
@@ -1404,7 +1404,7 @@ public class WeaponAttack : MonoBehaviour
 				else
 				{
 					// With only a shield held, every attack is a punch or uppercut, never a jab.
-					if ((bool)currentShield)
+					if (currentShield)
 					{
 						swingAttack = true;
 					}
@@ -1459,9 +1459,9 @@ public class WeaponAttack : MonoBehaviour
 				// dropped only when there is no weapon in either slot. Raging blocks the swap.
 				if (canStoreWeapons && (storedWeapon != null || currentWeapon != null || currentShield != null) && !pttrPlayer.raging && PTTRPlayer.CanControl && InputSystem.GetButtonDown(4))
 				{
-					if ((bool)storedWeapon || (bool)currentWeapon)
+					if (storedWeapon || currentWeapon)
 					{
-						if ((bool)currentWeapon)
+						if (currentWeapon)
 						{
 							currentWeapon.PlayPickupSound();
 						}
@@ -1473,7 +1473,7 @@ public class WeaponAttack : MonoBehaviour
 					}
 					else
 					{
-						if ((bool)currentShield)
+						if (currentShield)
 						{
 							DropShield();
 						}
@@ -1541,7 +1541,7 @@ public class WeaponAttack : MonoBehaviour
 						CharacterManager.player.kickCooldown -= 0.33333334f;
 						isAttacking = true;
 						timeSinceKick = 0f;
-						if ((bool)currentShield)
+						if (currentShield)
 						{
 							DropShield();
 						}
@@ -1553,17 +1553,17 @@ public class WeaponAttack : MonoBehaviour
 							NetPlayerManager.Instance.SendPlayerAction(NetPlayerModel.Action_Fireball);
 						}
 					}
-					else if ((pttrPlayer.playerClass == PTTRPlayer.PlayerClass.Vanguard || pttrPlayer.playerClass == PTTRPlayer.PlayerClass.Guardian) && CharacterManager.player.staminaPowerCooldown >= 1f && ((bool)currentWeapon || (bool)currentShield))
+					else if ((pttrPlayer.playerClass == PTTRPlayer.PlayerClass.Vanguard || pttrPlayer.playerClass == PTTRPlayer.PlayerClass.Guardian) && CharacterManager.player.staminaPowerCooldown >= 1f && (currentWeapon || currentShield))
 					{
 						JALVIRIOSoundManager.PlayOneShot("PowerChargeWeapon", base.transform.position);
 						timeSinceKick = 0f;
 						CharacterManager.player.kickCooldown = 0f;
 						CharacterManager.player.staminaPowerCooldown = 0f;
-						if ((bool)currentWeapon)
+						if (currentWeapon)
 						{
 							EntityManager.ChargeWeapon(currentWeapon);
 						}
-						if ((bool)currentShield)
+						if (currentShield)
 						{
 							EntityManager.ChargeWeapon(currentShield);
 						}
@@ -1669,13 +1669,13 @@ public class WeaponAttack : MonoBehaviour
 					if (!enemy)
 					{
 						Bodypart bodypart = snipeHit.collider.GetComponent<Bodypart>();
-						if ((bool)bodypart && !bodypart.severed && (bool)bodypart.enemy && !bodypart.enemy.IsDeadOrWillDie())
+						if (bodypart && !bodypart.severed && bodypart.enemy && !bodypart.enemy.IsDeadOrWillDie())
 						{
 							enemy = bodypart.enemy;
 						}
 					}
 					// The same enemy can be smitten at most once per second.
-					if ((bool)enemy && !enemy.IsDeadOrWillDie() && enemy.lastSmiteTime < Time.time - 1f)
+					if (enemy && !enemy.IsDeadOrWillDie() && enemy.lastSmiteTime < Time.time - 1f)
 					{
 						fingerGunAnimator.SetTrigger(animationHashShoot);
 						JALVIRIOSoundManager.PlayOneShot("PowerSmiteFire", base.transform.position, base.transform);
@@ -2039,7 +2039,7 @@ public class WeaponAttack : MonoBehaviour
 	/// </summary>
 	public void BigFireball(bool sorcerer)
 	{
-		if ((bool)currentShield)
+		if (currentShield)
 		{
 			DropShield();
 		}
@@ -2073,7 +2073,7 @@ public class WeaponAttack : MonoBehaviour
 	
 	public void WarlockSeeker()
 	{
-		if ((bool)currentShield)
+		if (currentShield)
 		{
 			DropShield();
 		}
@@ -2107,7 +2107,7 @@ public class WeaponAttack : MonoBehaviour
 	
 	public void SorcererSeeker()
 	{
-		if ((bool)currentShield)
+		if (currentShield)
 		{
 			DropShield();
 		}
@@ -2139,7 +2139,7 @@ public class WeaponAttack : MonoBehaviour
 	
 	public void LightBlast(bool guardian)
 	{
-		if ((bool)currentShield)
+		if (currentShield)
 		{
 			DropShield();
 		}
@@ -2176,7 +2176,7 @@ public class WeaponAttack : MonoBehaviour
 			}
 			// Enemies without hips are aimed at 1 unit above their root.
 			Vector3 enemyPosition;
-			if ((bool)enemy.hipsTransform)
+			if (enemy.hipsTransform)
 			{
 				enemyPosition = enemy.hipsTransform.position;
 			}
@@ -2264,7 +2264,7 @@ public class WeaponAttack : MonoBehaviour
 			pttrPlayer.leftArmRenderers[i].enabled = show;
 		}
 		// In top-down the third-person arm is shown exactly when the first-person arm is hidden.
-		if (CameraManager.TopDownMode && (bool)pttrPlayer.thirdPersonModel)
+		if (CameraManager.TopDownMode && pttrPlayer.thirdPersonModel)
 		{
 			pttrPlayer.thirdPersonModel.SetLeftArmVisibility(!show);
 		}
@@ -2301,7 +2301,7 @@ public class WeaponAttack : MonoBehaviour
 		{
 			pttrPlayer.rightArmRenderers[i].enabled = show;
 		}
-		if (CameraManager.TopDownMode && (bool)pttrPlayer.thirdPersonModel)
+		if (CameraManager.TopDownMode && pttrPlayer.thirdPersonModel)
 		{
 			pttrPlayer.thirdPersonModel.SetRightArmVisibility(!show);
 		}
@@ -2541,7 +2541,7 @@ public class WeaponAttack : MonoBehaviour
 		Weapon weapon = storedWeapon;
 		hasStoredWeapon = false;
 		storedWeapon = null;
-		if ((bool)currentWeapon)
+		if (currentWeapon)
 		{
 			storedWeapon = currentWeapon;
 			DropWeapon();
@@ -2554,7 +2554,7 @@ public class WeaponAttack : MonoBehaviour
 			}
 			hasStoredWeapon = true;
 		}
-		if ((bool)weapon)
+		if (weapon)
 		{
 			if (NetworkManager.IsMultiplayer)
 			{
@@ -2564,7 +2564,7 @@ public class WeaponAttack : MonoBehaviour
 			weapon.SetStatic(doStatic: false);
 			PickUpWeapon(weapon);
 		}
-		if ((bool)BeneathHeldWeaponUI.Instance)
+		if (BeneathHeldWeaponUI.Instance)
 		{
 			BeneathHeldWeaponUI.Instance.UpdateSprite();
 		}
@@ -2572,7 +2572,7 @@ public class WeaponAttack : MonoBehaviour
 	
 	public void DropOrStoreWeapon(bool onlyStoreIfNoneStored = false, bool takeTempOwnership = true)
 	{
-		if ((bool)currentWeapon)
+		if (currentWeapon)
 		{
 			if (canStoreWeapons && (!onlyStoreIfNoneStored || !storedWeapon))
 			{
@@ -2717,7 +2717,7 @@ public class WeaponAttack : MonoBehaviour
 		handsAnimator.SetLayerWeight(1, 0f);
 		handsAnimator.SetLayerWeight(2, 0f);
 		handsAnimator.SetLayerWeight(3, 0f);
-		if ((bool)currentShield && (bool)currentWeapon)
+		if (currentShield && currentWeapon)
 		{
 			fullBodyIk.solver.rightHandEffector.target = currentWeapon.handHoldRightIK;
 			fullBodyIk.solver.rightHandEffector.positionWeight = 1f;
@@ -2734,7 +2734,7 @@ public class WeaponAttack : MonoBehaviour
 			handsAnimator.SetLayerWeight(2, 0f);
 			handsAnimator.SetLayerWeight(3, 1f);
 		}
-		else if ((bool)currentWeapon)
+		else if (currentWeapon)
 		{
 			if (!leftArmAnimation && currentWeapon.playerUseTwoHandsWithoutShield)
 			{
@@ -2770,7 +2770,7 @@ public class WeaponAttack : MonoBehaviour
 			fullBodyIk.solver.leftArmChain.bendConstraint.bendGoal = null;
 			fullBodyIk.solver.leftArmChain.bendConstraint.weight = 0f;
 		}
-		else if ((bool)currentShield)
+		else if (currentShield)
 		{
 			fullBodyIk.solver.leftHandEffector.target = currentShield.handHold;
 			fullBodyIk.solver.leftHandEffector.positionWeight = 1f;
@@ -2791,19 +2791,19 @@ public class WeaponAttack : MonoBehaviour
 	
 	public void StopAttacking()
 	{
-		if ((bool)armsWeapon && armsWeapon.isAttacking)
+		if (armsWeapon && armsWeapon.isAttacking)
 		{
 			armsWeapon.StopAttacking();
 		}
-		if ((bool)punchWeapon && punchWeapon.isAttacking)
+		if (punchWeapon && punchWeapon.isAttacking)
 		{
 			punchWeapon.StopAttacking();
 		}
-		if ((bool)footWeapon && footWeapon.isAttacking)
+		if (footWeapon && footWeapon.isAttacking)
 		{
 			footWeapon.StopAttacking();
 		}
-		if ((bool)currentWeapon && currentWeapon.isAttacking)
+		if (currentWeapon && currentWeapon.isAttacking)
 		{
 			currentWeapon.StopAttacking();
 		}
@@ -2816,7 +2816,7 @@ public class WeaponAttack : MonoBehaviour
 	/// </summary>
 	public void StabInto(Transform otherTransform, Vector3 hitOffset, Vector3 normal, Vector3 hitPoint, Vector3 hitFromPoint)
 	{
-		if ((bool)currentWeapon)
+		if (currentWeapon)
 		{
 			currentWeapon.StabInto(otherTransform, hitOffset, normal, hitPoint, hitFromPoint);
 			currentWeapon = null;
@@ -2869,7 +2869,7 @@ public class WeaponAttack : MonoBehaviour
 			isStabbing = false;
 			isSwinging = false;
 			isAttacking = false;
-			if ((bool)currentShield)
+			if (currentShield)
 			{
 				SetLeftArmVisibilty(show: true);
 			}
@@ -2903,7 +2903,7 @@ public class WeaponAttack : MonoBehaviour
 			isStabbing = false;
 			isSwinging = false;
 			isAttacking = false;
-			if ((bool)currentShield)
+			if (currentShield)
 			{
 				SetLeftArmVisibilty(show: true);
 			}
@@ -2941,7 +2941,7 @@ public class WeaponAttack : MonoBehaviour
 			delay -= ((EnemyManager.EnemySlowTime ? Time.unscaledDeltaTime : Time.deltaTime) * (pttrPlayer.speedPowerTime > 0f ? SpeedPowerAttackMultiplier : 1f) * pttrPlayer.playerClassObj.attackSpeedMultiplier * AttackSpeedFromItem());
 			yield return null;
 		}
-		if ((bool)currentShield)
+		if (currentShield)
 		{
 			SetLeftArmVisibilty(show: true);
 		}
@@ -2969,7 +2969,7 @@ public class WeaponAttack : MonoBehaviour
 		Weapon weaponBeingUsed = currentWeapon;
 		if (NetworkManager.IsMultiplayer)
 		{
-			NetPlayerManager.Instance.SendPlayerAction((ushort)(overheadSwing ? NetPlayerModel.Action_Overhead : NetPlayerModel.Action_Swing));
+			NetPlayerManager.Instance.SendPlayerAction(overheadSwing ? NetPlayerModel.Action_Overhead : NetPlayerModel.Action_Swing);
 		}
 		bool startedWoosh = false;
 		weaponAnimationT = 0f;
@@ -3006,7 +3006,7 @@ public class WeaponAttack : MonoBehaviour
 			isStabbing = false;
 			isSwinging = false;
 			isAttacking = false;
-			if ((bool)currentShield)
+			if (currentShield)
 			{
 				SetLeftArmVisibilty(show: true);
 			}
@@ -3057,7 +3057,7 @@ public class WeaponAttack : MonoBehaviour
 			isStabbing = false;
 			isSwinging = false;
 			isAttacking = false;
-			if ((bool)currentShield)
+			if (currentShield)
 			{
 				SetLeftArmVisibilty(show: true);
 			}
@@ -3099,7 +3099,7 @@ public class WeaponAttack : MonoBehaviour
 			delay -= ((EnemyManager.EnemySlowTime ? Time.unscaledDeltaTime : Time.deltaTime) * (pttrPlayer.speedPowerTime > 0f ? SpeedPowerAttackMultiplier : 1f) * pttrPlayer.playerClassObj.attackSpeedMultiplier * AttackSpeedFromItem());
 			yield return null;
 		}
-		if ((bool)currentShield)
+		if (currentShield)
 		{
 			SetLeftArmVisibilty(show: true);
 		}
@@ -3115,7 +3115,7 @@ public class WeaponAttack : MonoBehaviour
 		}
 		isSwinging = false;
 		isAttacking = false;
-		if ((bool)currentShield)
+		if (currentShield)
 		{
 			SetLeftArmVisibilty(show: true);
 		}
@@ -3164,7 +3164,7 @@ public class WeaponAttack : MonoBehaviour
 		}
 		if (!PTTRPlayer.CanControl || (timeNotInCombat > 0f && throwCharge <= 0f))
 		{
-			if ((bool)currentWeapon)
+			if (currentWeapon)
 			{
 				if (currentWeapon.IsGun())
 				{
@@ -3175,7 +3175,7 @@ public class WeaponAttack : MonoBehaviour
 					LerpHandHoldPosition(weaponHold, nonCombatPoint, timeNotInCombat);
 				}
 			}
-			if ((bool)currentShield)
+			if (currentShield)
 			{
 				SetShieldPosition(shieldHold.position, shieldHold.forward, shieldHold.up);
 			}
@@ -3187,15 +3187,15 @@ public class WeaponAttack : MonoBehaviour
 		}
 		else if (isKicking || isDoingAttackAnimation || (!isAttacking && throwCharge <= 0f && timeBlocking == 0f && weaponAnimationState == 0))
 		{
-			if ((bool)currentWeapon && currentWeapon.IsGun())
+			if (currentWeapon && currentWeapon.IsGun())
 			{
 				SetWeaponPosition(weaponGunHold.position, weaponGunHold.forward, weaponGunHold.up);
 			}
-			else if ((bool)currentWeapon)
+			else if (currentWeapon)
 			{
 				SetWeaponPosition(weaponHold.position, weaponHold.forward, weaponHold.up);
 			}
-			if ((bool)currentShield)
+			if (currentShield)
 			{
 				SetShieldPosition(shieldHold.position, shieldHold.forward, shieldHold.up);
 			}
@@ -3210,7 +3210,7 @@ public class WeaponAttack : MonoBehaviour
 			// The throw pose reaches full at half charge and eases in quadratically. Example:
 			// charge 0.25 gives 0.25.
 			float throwPose = Mathf.Pow(Mathf.Clamp01(throwCharge * 2f), 2f);
-			if ((bool)currentWeapon)
+			if (currentWeapon)
 			{
 				bool use = !currentWeapon.canHoldWithShieldPlayer || (currentWeapon.playerUseTwoHandsWithoutShield && currentShield == null);
 				if (currentWeapon.IsGun())
@@ -3226,12 +3226,12 @@ public class WeaponAttack : MonoBehaviour
 				fullBodyIk.solver.leftShoulderEffector.positionWeight = 0f;
 				fullBodyIk.solver.rightShoulderEffector.positionWeight = 0f;
 				fullBodyIk.solver.leftArmChain.pull = 1f;
-				if ((bool)currentShield)
+				if (currentShield)
 				{
 					SetShieldPosition(shieldHold.position, shieldHold.forward, shieldHold.up);
 				}
 			}
-			else if ((bool)currentShield)
+			else if (currentShield)
 			{
 				LerpShieldHandHoldPosition(shieldHold, throwPose1Shield, throwPose);
 				fullBodyIk.solver.rightArmChain.reach = 0.37f * throwPose;
@@ -3243,15 +3243,15 @@ public class WeaponAttack : MonoBehaviour
 		}
 		else if (timeBlocking > 0f)
 		{
-			if ((bool)currentShield)
+			if (currentShield)
 			{
-				if ((bool)currentWeapon && currentWeapon.IsGun())
+				if (currentWeapon && currentWeapon.IsGun())
 				{
 					// With a shield, the weapon tucks in on a cubic curve, so it lags behind the
 					// shield, which follows timeBlocking linearly.
 					LerpHandHoldPosition(weaponGunHold, weaponsShieldBlockPoint, Mathf.Pow(timeBlocking, 3f));
 				}
-				else if ((bool)currentWeapon)
+				else if (currentWeapon)
 				{
 					LerpHandHoldPosition(weaponHold, weaponsShieldBlockPoint, Mathf.Pow(timeBlocking, 3f));
 				}
@@ -3262,7 +3262,7 @@ public class WeaponAttack : MonoBehaviour
 				fullBodyIk.solver.rightShoulderEffector.positionWeight = timeBlocking;
 				fullBodyIk.solver.leftArmChain.pull = 1f;
 			}
-			else if ((bool)currentWeapon)
+			else if (currentWeapon)
 			{
 				if (currentWeapon.IsGun())
 				{
@@ -3288,21 +3288,21 @@ public class WeaponAttack : MonoBehaviour
 			fullBodyIk.solver.leftArmChain.pull = 1f;
 			if (weaponAnimationState == 1)
 			{
-				if ((bool)currentWeapon && currentWeapon.IsGun())
+				if (currentWeapon && currentWeapon.IsGun())
 				{
 					LerpHandHoldPosition(weaponGunHold, stab1, weaponAnimationT);
 				}
-				else if ((bool)currentWeapon)
+				else if (currentWeapon)
 				{
 					LerpHandHoldPosition(weaponHold, stab1, weaponAnimationT);
 				}
-				if ((bool)currentShield)
+				if (currentShield)
 				{
 					// Shield offsets in every attack state use t squared, so the shield starts
 					// slowly behind the weapon.
 					LerpShieldHandHoldPosition(shieldHold, shieldStab1, weaponAnimationT * weaponAnimationT);
 				}
-				if ((bool)currentShield)
+				if (currentShield)
 				{
 					fullBodyIk.solver.rightShoulderEffector.target = rightShoulderGoalBlocking;
 					fullBodyIk.solver.rightShoulderEffector.positionWeight = 1f;
@@ -3310,15 +3310,15 @@ public class WeaponAttack : MonoBehaviour
 			}
 			else if (weaponAnimationState == 2)
 			{
-				if ((bool)currentWeapon)
+				if (currentWeapon)
 				{
 					LerpHandHoldPosition(stab1, stab2, weaponAnimationT);
 				}
-				if ((bool)currentShield)
+				if (currentShield)
 				{
 					LerpShieldHandHoldPosition(shieldStab1, shieldStab2, weaponAnimationT * weaponAnimationT);
 				}
-				if ((bool)currentShield)
+				if (currentShield)
 				{
 					if (weaponAnimationT > 0.7f)
 					{
@@ -3334,19 +3334,19 @@ public class WeaponAttack : MonoBehaviour
 			}
 			else if (weaponAnimationState == 3)
 			{
-				if ((bool)currentWeapon && currentWeapon.IsGun())
+				if (currentWeapon && currentWeapon.IsGun())
 				{
 					LerpHandHoldPosition(weaponLerpFromPos, weaponLerpFromForward, weaponLerpFromUp, weaponGunHold, weaponAnimationT);
 				}
-				else if ((bool)currentWeapon)
+				else if (currentWeapon)
 				{
 					LerpHandHoldPosition(weaponLerpFromPos, weaponLerpFromForward, weaponLerpFromUp, weaponHold, weaponAnimationT);
 				}
-				if ((bool)currentShield)
+				if (currentShield)
 				{
 					LerpShieldHandHoldPosition(shieldLerpFromPos, shieldLerpFromForward, shieldLerpFromUp, shieldHold, weaponAnimationT * weaponAnimationT);
 				}
-				if ((bool)currentShield)
+				if (currentShield)
 				{
 					fullBodyIk.solver.rightShoulderEffector.target = rightShoulderGoalStabbing;
 					fullBodyIk.solver.rightShoulderEffector.positionWeight = 1f - weaponAnimationT * weaponAnimationT;
@@ -3354,19 +3354,19 @@ public class WeaponAttack : MonoBehaviour
 			}
 			else if (weaponAnimationState == 4)
 			{
-				if ((bool)currentWeapon && currentWeapon.IsGun())
+				if (currentWeapon && currentWeapon.IsGun())
 				{
 					LerpHandHoldPosition(weaponGunHold, overheadSwing ? overhead1 : (currentWeapon.sliceSwing ? swingSlice1 : swing1), weaponAnimationT);
 				}
-				else if ((bool)currentWeapon)
+				else if (currentWeapon)
 				{
 					LerpHandHoldPosition(weaponHold, overheadSwing ? overhead1 : (currentWeapon.sliceSwing ? swingSlice1 : swing1), weaponAnimationT);
 				}
-				if ((bool)currentShield)
+				if (currentShield)
 				{
 					LerpShieldHandHoldPosition(shieldHold, overheadSwing ? shieldOverhead1 : shieldSwing1, weaponAnimationT * weaponAnimationT);
 				}
-				if ((bool)currentShield)
+				if (currentShield)
 				{
 					fullBodyIk.solver.rightShoulderEffector.target = rightShoulderGoalBlocking;
 					fullBodyIk.solver.rightShoulderEffector.positionWeight = 1f;
@@ -3381,15 +3381,15 @@ public class WeaponAttack : MonoBehaviour
 			{
 				if (!overheadSwing)
 				{
-					if ((bool)currentWeapon)
+					if (currentWeapon)
 					{
 						LerpHandHoldPosition(currentWeapon.sliceSwing ? swingSlice1 : swing1, currentWeapon.sliceSwing ? swingSlice2 : swing2, weaponAnimationT);
 					}
-					if ((bool)currentShield)
+					if (currentShield)
 					{
 						LerpShieldHandHoldPosition(shieldSwing1, shieldSwing2, weaponAnimationT * weaponAnimationT);
 					}
-					if ((bool)currentShield)
+					if (currentShield)
 					{
 						if (weaponAnimationT > 0.3f)
 						{
@@ -3412,15 +3412,15 @@ public class WeaponAttack : MonoBehaviour
 				}
 				else
 				{
-					if ((bool)currentWeapon)
+					if (currentWeapon)
 					{
 						LerpHandHoldPosition(overhead1, overhead2, weaponAnimationT);
 					}
-					if ((bool)currentShield)
+					if (currentShield)
 					{
 						LerpShieldHandHoldPosition(shieldOverhead1, shieldOverhead2, weaponAnimationT * weaponAnimationT);
 					}
-					if ((bool)currentShield)
+					if (currentShield)
 					{
 						if (weaponAnimationT > 0.3f)
 						{
@@ -3444,15 +3444,15 @@ public class WeaponAttack : MonoBehaviour
 			{
 				if (!overheadSwing)
 				{
-					if ((bool)currentWeapon)
+					if (currentWeapon)
 					{
 						LerpHandHoldPosition(currentWeapon.sliceSwing ? swingSlice2 : swing2, currentWeapon.sliceSwing ? swingSlice3 : swing3, weaponAnimationT);
 					}
-					if ((bool)currentShield)
+					if (currentShield)
 					{
 						LerpShieldHandHoldPosition(shieldSwing2, shieldSwing3, weaponAnimationT * weaponAnimationT);
 					}
-					if ((bool)currentShield)
+					if (currentShield)
 					{
 						fullBodyIk.solver.rightShoulderEffector.target = rightShoulderGoalSwinging;
 						fullBodyIk.solver.rightShoulderEffector.positionWeight = 1f;
@@ -3465,15 +3465,15 @@ public class WeaponAttack : MonoBehaviour
 				}
 				else
 				{
-					if ((bool)currentWeapon)
+					if (currentWeapon)
 					{
 						LerpHandHoldPosition(overhead2, overhead3, weaponAnimationT);
 					}
-					if ((bool)currentShield)
+					if (currentShield)
 					{
 						LerpShieldHandHoldPosition(shieldOverhead2, shieldOverhead3, weaponAnimationT * weaponAnimationT);
 					}
-					if ((bool)currentShield)
+					if (currentShield)
 					{
 						fullBodyIk.solver.rightShoulderEffector.target = rightShoulderGoalOverhead;
 						fullBodyIk.solver.rightShoulderEffector.positionWeight = 1f;
@@ -3482,19 +3482,19 @@ public class WeaponAttack : MonoBehaviour
 			}
 			else if (weaponAnimationState == 7)
 			{
-				if ((bool)currentWeapon && currentWeapon.IsGun())
+				if (currentWeapon && currentWeapon.IsGun())
 				{
 					LerpHandHoldPosition(weaponLerpFromPos, weaponLerpFromForward, weaponLerpFromUp, weaponGunHold, weaponAnimationT);
 				}
-				else if ((bool)currentWeapon)
+				else if (currentWeapon)
 				{
 					LerpHandHoldPosition(weaponLerpFromPos, weaponLerpFromForward, weaponLerpFromUp, weaponHold, weaponAnimationT);
 				}
-				if ((bool)currentShield)
+				if (currentShield)
 				{
 					LerpShieldHandHoldPosition(shieldLerpFromPos, shieldLerpFromForward, shieldLerpFromUp, shieldHold, weaponAnimationT * weaponAnimationT);
 				}
-				if ((bool)currentShield)
+				if (currentShield)
 				{
 					if (!overheadSwing)
 					{
@@ -3528,16 +3528,16 @@ public class WeaponAttack : MonoBehaviour
 					fullBodyIk.solver.leftArmChain.pull = weaponAnimationT;
 				}
 			}
-			else if ((bool)currentShield)
+			else if (currentShield)
 			{
 				SetShieldPosition(shieldHold.position, shieldHold.forward, shieldHold.up);
 			}
 		}
-		if ((bool)currentWeapon)
+		if (currentWeapon)
 		{
 			currentWeapon.SetHandHoldPosition(weaponPosition, weaponForward, weaponUp);
 		}
-		if ((bool)currentShield)
+		if (currentShield)
 		{
 			currentShield.SetHandHoldPosition(shieldPosition, shieldForward, shieldUp);
 		}
