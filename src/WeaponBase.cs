@@ -287,7 +287,7 @@ public class WeaponBase : MonoBehaviour
 		{
 			if (characterHolding != null)
 			{
-				return (object)characterHolding == (object)EntityManager.MainPlayer;
+				return characterHolding == (object)EntityManager.MainPlayer;
 			}
 			return false;
 		}
@@ -303,15 +303,15 @@ public class WeaponBase : MonoBehaviour
 		ushort cost = gold;
 		if (Beneath.IsUpgradeUnlocked(Beneath.ProgressionUpgrades.CheaperShop3))
 		{
-			cost = (ushort)Mathf.FloorToInt((float)(int)cost * 0.8f);
+			cost = (ushort)Mathf.FloorToInt(cost * 0.8f);
 		}
 		else if (Beneath.IsUpgradeUnlocked(Beneath.ProgressionUpgrades.CheaperShop2))
 		{
-			cost = (ushort)Mathf.FloorToInt((float)(int)cost * 0.9f);
+			cost = (ushort)Mathf.FloorToInt(cost * 0.9f);
 		}
 		else if (Beneath.IsUpgradeUnlocked(Beneath.ProgressionUpgrades.CheaperShop1))
 		{
-			cost = (ushort)Mathf.FloorToInt((float)(int)cost * 0.95f);
+			cost = (ushort)Mathf.FloorToInt(cost * 0.95f);
 		}
 		if (CharacterManager.player.HasItem(Beneath.Item.Coupon))
 		{
@@ -447,7 +447,7 @@ public class WeaponBase : MonoBehaviour
 
 	public void PlayNetBounceSound(byte[] data)
 	{
-		if ((bool)impactEffects)
+		if (impactEffects)
 		{
 			impactEffects.PlayNetBounceSound(data);
 		}
@@ -460,7 +460,7 @@ public class WeaponBase : MonoBehaviour
 		healthRecip = 1f / health;
 		flamingAsFloat = (flaming ? 1f : 0f);
 		ImpactEffects impactEffectsComponent = GetComponent<ImpactEffects>();
-		if ((bool)impactEffectsComponent)
+		if (impactEffectsComponent)
 		{
 			impactEffectsComponent.SetSound(this, soundBounce, flamingAsFloat);
 		}
@@ -498,7 +498,7 @@ public class WeaponBase : MonoBehaviour
 				CameraEffects.Shake(0.0075f, 0.0075f, 0.2f);
 			}
 		}
-		if ((bool)weaponAttack)
+		if (weaponAttack)
 		{
 			weaponAttack.HitSomething();
 		}
@@ -519,7 +519,7 @@ public class WeaponBase : MonoBehaviour
 
 	public virtual void NetSendPlayBlockSound()
 	{
-		if ((bool)tnObject)
+		if (tnObject)
 		{
 			NetworkManager.Instance.TNObjectSendMessage(reliable: false, NetworkManager.SendTarget.Others, bufferTCP: false, null, tnObject, PTTRNet.RFC_SyncWeaponBlockSound);
 		}
@@ -585,7 +585,7 @@ public class WeaponBase : MonoBehaviour
 		}
 		hitShieldDamageForFrame += damage;
 		hitShieldFrame = Time.frameCount;
-		if (thrown && (bool)thisRigidbody)
+		if (thrown && thisRigidbody)
 		{
 			Vector3 incomingVelocity = thisRigidbody.velocity;
 			// A thrown weapon bounces back off the shield at a fifth of its speed in the reverse
@@ -600,7 +600,7 @@ public class WeaponBase : MonoBehaviour
 			if (this is ArmsWeapon)
 			{
 				armsWeapon = (ArmsWeapon)this;
-				if (armsWeapon.heldByThisPlayer && (bool)EntityManager.MainPlayer && EntityManager.MainPlayer.raging)
+				if (armsWeapon.heldByThisPlayer && EntityManager.MainPlayer && EntityManager.MainPlayer.raging)
 				{
 					// When the local player is raging with an arms weapon, that hit's damage is
 					// replaced by a fixed 2.1. This is above the 0.78 threshold below, so it
@@ -616,17 +616,17 @@ public class WeaponBase : MonoBehaviour
 			}
 			// A stagger needs hit force above 0.1, plus a strong knockback or enough frame damage.
 			// It also needs a ready kick or a 20% roll, and a holding enemy.
-			if (currentHitForce > 0.1f && (knockbackForce > 150f || hitShieldDamageForFrame > 0.78f) && (((bool)armsWeapon && armsWeapon.isKick && CharacterManager.player.kickCooldown >= 1f) || UnityEngine.Random.value < 0.2f) && (bool)enemy)
+			if (currentHitForce > 0.1f && (knockbackForce > 150f || hitShieldDamageForFrame > 0.78f) && ((armsWeapon && armsWeapon.isKick && CharacterManager.player.kickCooldown >= 1f) || UnityEngine.Random.value < 0.2f) && enemy)
 			{
 				// The kick cooldown is spent only for a real kick, and not when the always-KO
 				// cheat is on.
-				if (!CheatsManager.AlwaysKOKick && (bool)armsWeapon && armsWeapon.isKick)
+				if (!CheatsManager.AlwaysKOKick && armsWeapon && armsWeapon.isKick)
 				{
 					CharacterManager.player.kickCooldown = 0f;
 				}
 				enemy.ShieldStaggerReaction();
 			}
-			if ((bool)enemy)
+			if (enemy)
 			{
 				// A client starts combat on an enemy ragdolled at start through the host.
 				// Otherwise it starts combat locally with no delay. The host and single player use
@@ -684,7 +684,7 @@ public class WeaponBase : MonoBehaviour
 			return;
 		}
 		hitHardElementFrame = Time.frameCount;
-		if (thrown && (bool)thisRigidbody)
+		if (thrown && thisRigidbody)
 		{
 			Vector3 incomingVelocity = thisRigidbody.velocity;
 			thisRigidbody.velocity = incomingVelocity * -0.2f;
@@ -700,7 +700,7 @@ public class WeaponBase : MonoBehaviour
 			damage = 2.1f;
 		}
 		Enemy enemy = hardElement.enemy;
-		if ((bool)enemy)
+		if (enemy)
 		{
 			if (NetworkManager.IsMultiplayerAndNotHost)
 			{
@@ -725,13 +725,13 @@ public class WeaponBase : MonoBehaviour
 			// modifier.
 			HitSimple(enemy, hardElement.weaponHitImpact ? hardElement.weaponHitImpact.hitDamageModifier : hardElement.damageMod, point, point, normal, point, heldByPlayer);
 		}
-		else if ((bool)hardElement.ghost && canKillPursuers)
+		else if (hardElement.ghost && canKillPursuers)
 		{
 			hardElement.ghost.Die(-normal);
 		}
 		EntityManager.StartCombat();
 		currentHitForce = 0f;
-		if ((bool)hardElement.weaponHitImpact)
+		if (hardElement.weaponHitImpact)
 		{
 			hardElement.weaponHitImpact.SpawnImpact(point, normal);
 		}
@@ -756,7 +756,7 @@ public class WeaponBase : MonoBehaviour
 		// The stored play count is compared with the source's current one. A match means the
 		// source still plays this weapon's sound and has not been reused for another sound, so
 		// only then is it destroyed.
-		if ((bool)wooshSoundSource && wooshSoundSource.playCount == wooshSourcePlayCount)
+		if (wooshSoundSource && wooshSoundSource.playCount == wooshSourcePlayCount)
 		{
 			wooshSoundSource.DestroySound();
 			wooshSoundSource = null;
@@ -765,7 +765,7 @@ public class WeaponBase : MonoBehaviour
 		if (voxelWeapons != null)
 		{
 			VoxelWeapon voxelWeapon = voxelWeapons[0];
-			if ((bool)voxelWeapon)
+			if (voxelWeapon)
 			{
 				soundTransform = voxelWeapon.transform;
 			}
@@ -790,7 +790,7 @@ public class WeaponBase : MonoBehaviour
 			{
 				PTTRMusicManager.IncrementMusicAction(2f);
 			}
-			if ((bool)CharacterManager.player && (bool)CharacterManager.player.weaponAttack && WeaponSoundData.SoundPlayerWeaponSwoosh != null)
+			if (CharacterManager.player && CharacterManager.player.weaponAttack && WeaponSoundData.SoundPlayerWeaponSwoosh != null)
 			{
 				wooshSoundSource = JALVIRIOSoundManager.PlayOneShot(WeaponSoundData.SoundPlayerWeaponSwoosh, soundTransform.position, soundTransform, 1f, 1f, 200f, 1f, soundOcclusion: true, JALVIRIOSoundManager.SoundType.Effect, requireSoundSource: true, hasParams: true, WeaponSoundData.WeaponSwooshParams, WeaponSoundData.GetSwooshValues(soundSwoosh, swingType, flamingAsFloat, wasLastHeldByThisPlayer, CharacterManager.player.weaponAttack.currentAttackSpeed));
 			}
@@ -799,7 +799,7 @@ public class WeaponBase : MonoBehaviour
 		{
 			wooshSoundSource = JALVIRIOSoundManager.PlayOneShot(WeaponSoundData.SoundWeaponSwoosh, soundTransform.position, soundTransform, 1f, 1f, 200f, 1f, soundOcclusion: true, JALVIRIOSoundManager.SoundType.Effect, requireSoundSource: true, hasParams: true, WeaponSoundData.WeaponSwooshParams, WeaponSoundData.GetSwooshValues(soundSwoosh, swingType, flamingAsFloat, wasLastHeldByThisPlayer, 1f));
 		}
-		if ((bool)wooshSoundSource)
+		if (wooshSoundSource)
 		{
 			wooshSourcePlayCount = wooshSoundSource.playCount;
 		}
@@ -809,7 +809,7 @@ public class WeaponBase : MonoBehaviour
 	{
 		if (soundSwoosh != 0)
 		{
-			if ((bool)wooshSoundSource && wooshSoundSource.playCount == wooshSourcePlayCount)
+			if (wooshSoundSource && wooshSoundSource.playCount == wooshSourcePlayCount)
 			{
 				wooshSoundSource.DestroySound();
 			}
@@ -823,7 +823,7 @@ public class WeaponBase : MonoBehaviour
 		{
 			return;
 		}
-		if ((bool)throwSoundSource && throwSoundSource.playCount == throwSourcePlayCount)
+		if (throwSoundSource && throwSoundSource.playCount == throwSourcePlayCount)
 		{
 			throwSoundSource.DestroySound();
 			throwSoundSource = null;
@@ -831,7 +831,7 @@ public class WeaponBase : MonoBehaviour
 		Transform soundTransform;
 		// Unlike PlayWooshSound, this assumes voxelWeapons is non-null and non-empty.
 		VoxelWeapon voxelWeapon = voxelWeapons[0];
-		if ((bool)voxelWeapon)
+		if (voxelWeapon)
 		{
 			soundTransform = voxelWeapon.transform;
 		}
@@ -839,7 +839,7 @@ public class WeaponBase : MonoBehaviour
 		{
 			soundTransform = base.transform;
 		}
-		if ((bool)soundTransform)
+		if (soundTransform)
 		{
 			throwSoundSource = JALVIRIOSoundManager.PlayOneShot(wasLastHeldByThisPlayer ? WeaponSoundData.SoundPlayerWeaponThrow : WeaponSoundData.SoundWeaponThrow, soundTransform.position, soundTransform, 1f, 1f, 200f, 1f, soundOcclusion: true, JALVIRIOSoundManager.SoundType.Effect, requireSoundSource: true, hasParams: true, WeaponSoundData.WeaponThrowParams, WeaponSoundData.GetThrowValues(soundThrow, flamingAsFloat), looping: true, false);
 			throwSourcePlayCount = throwSoundSource.playCount;
@@ -852,7 +852,7 @@ public class WeaponBase : MonoBehaviour
 		{
 			return;
 		}
-		if ((bool)throwSoundSource && throwSoundSource.playCount == throwSourcePlayCount)
+		if (throwSoundSource && throwSoundSource.playCount == throwSourcePlayCount)
 		{
 			throwSoundSource.DestroySound();
 		}
@@ -904,7 +904,7 @@ public class WeaponBase : MonoBehaviour
 		int numVoxelWeapons = voxelWeapons.Length;
 		for (int i = 0; i < numVoxelWeapons; i++)
 		{
-			if ((bool)voxelWeapons[i])
+			if (voxelWeapons[i])
 			{
 				voxelWeapons[i].SetCollision(collisionActive);
 			}
@@ -915,7 +915,7 @@ public class WeaponBase : MonoBehaviour
 	{
 		for (int i = 0; i < numNonVoxelWeaponChildren; i++)
 		{
-			if ((bool)nonVoxelWeaponChildren[i])
+			if (nonVoxelWeaponChildren[i])
 			{
 				nonVoxelWeaponChildren[i].layer = layer;
 			}
@@ -956,7 +956,7 @@ public class WeaponBase : MonoBehaviour
 
 	public virtual void NetSendHitSound(Vector3 position)
 	{
-		if ((bool)tnObject)
+		if (tnObject)
 		{
 			NetworkManager.Instance.TNObjectSendMessage(reliable: false, NetworkManager.SendTarget.Others, bufferTCP: false, null, tnObject, PTTRNet.RFC_SyncWeaponHitSound, position);
 		}
@@ -1024,7 +1024,7 @@ public class WeaponBase : MonoBehaviour
 		if (calcHitPoint)
 		{
 			VoxelWeapon voxelWeapon = voxelWeapons[0];
-			if ((bool)voxelWeapon)
+			if (voxelWeapon)
 			{
 				attachT = voxelWeapon.transform;
 			}
@@ -1068,7 +1068,7 @@ public class WeaponBase : MonoBehaviour
 		}
 		Transform soundTransform;
 		VoxelWeapon voxelWeapon = voxelWeapons[0];
-		if ((bool)voxelWeapon)
+		if (voxelWeapon)
 		{
 			soundTransform = voxelWeapon.transform;
 		}
