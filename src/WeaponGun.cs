@@ -593,7 +593,7 @@ public class WeaponGun : Weapon
 		// Marks ammo as adjusted so a later pickup does not apply upgrades on top of the synced
 		// count.
 		this.hasAdjustedAmmo = true;
-		this.ammo = (int)ammo;
+		this.ammo = ammo;
 		if (this.ammo == 0)
 		{
 			// A gun synced to empty breaks without debris, matching SwitchToMelee on the holder.
@@ -834,7 +834,7 @@ public class WeaponGun : Weapon
 						if (playerModel)
 						{
 							// Assumes activeSeekers is long enough to take this seeker ID.
-							playerModel.activeSeekers[(int)seekerCount] = firedBullet;
+							playerModel.activeSeekers[seekerCount] = firedBullet;
 						}
 						seekerCount += 1;
 					}
