@@ -4,7 +4,7 @@ public class WeaponGunCustomProperties : MonoBehaviour
 {
     private void OnEnable()
     {
-        if (GameManager.IsUGC && (bool)LevelEditorPlay.Instance && LevelEditorPlay.LastCreatedItemID >= 0)
+        if (GameManager.IsUGC && LevelEditorPlay.Instance && LevelEditorPlay.LastCreatedItemID >= 0)
         {
             UGCExtraObjectInfo extraInfo = LevelEditorPlay.Instance.ugcLevel.GetExtraObjectInfoForProp((ushort)LevelEditorPlay.LastCreatedItemID, LevelEditorPlay.LastCreatedItemIndex, -1, false, true);
             if (extraInfo != null && extraInfo.intValues != null && extraInfo.intValues.Length > 1)
