@@ -59,13 +59,13 @@ public class WeaponHitImpact : MonoBehaviour
             JALVIRIOCompression.CompressVector3To6Bytes(position, ref compressedData);
             System.Array.Copy(System.BitConverter.GetBytes(JALVIRIOCompression.CompressDirectionVectorToUInt16(hitFromDirection)), 0, compressedData, 6, 2);
             NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject,
-                (byte)PTTRNet.RFC_SyncWeaponHitImpact, new object[] {
+                PTTRNet.RFC_SyncWeaponHitImpact, new object[] {
                     compressedData
                 });
         }
     }
 
-    [RFC((byte)PTTRNet.RFC_SyncWeaponHitImpact)]
+    [RFC(PTTRNet.RFC_SyncWeaponHitImpact)]
     public void SyncSpawnImpact(byte[] data) {
         Vector3 pos = JALVIRIOCompression.DecompressVector3From6Bytes(data, 0);
         Vector3 direction = JALVIRIOCompression.DecompressDirectionVectorFromUInt16(System.BitConverter.ToUInt16(data, 6));
