@@ -112,10 +112,10 @@ public class WorldButton : MonoBehaviour {
                 if(syncButtonPresses) {
                     // The payload is 1 for pressed and 0 for released. ButtonPressOnOther reads
                     // these same codes.
-                    NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, (byte)PTTRNet.RFC_SyncButtonPress, new object[] { (pressed ? (byte)1 : (byte)0) });
+                    NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_SyncButtonPress, new object[] { (pressed ? (byte)1 : (byte)0) });
                 } else if(destroyOnOthersWhenPressed) {
                     // Payload 2 tells the other clients to destroy their copy of this button.
-                    NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, (int)PTTRNet.RFC_SyncButtonPress, new object[] { (byte)2 });
+                    NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_SyncButtonPress, new object[] { (byte)2 });
                 }
             }
         }
@@ -194,7 +194,7 @@ public class WorldButton : MonoBehaviour {
 		if(buttonAction) buttonAction.DoUnpressAction();
 	}
 
-	[RFC((int)PTTRNet.RFC_SyncButtonPress)]
+	[RFC(PTTRNet.RFC_SyncButtonPress)]
 	public void ButtonPressOnOther(byte wasPressed) {
 		dontSync = true;
 		if(wasPressed == 2) {// Destroy the button because the action was to destroy it
