@@ -55,7 +55,7 @@ public class WorldButtonLevelEditorLogic : WorldButtonAction {
 		if(NetworkManager.IsSinglePlayerOrHost) {
 			PlayerTriggeredLogic(NetworkManager.PlayerID, true, true);
 		} else {
-			NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Host, false, null, tnObject, (byte)PTTRNet.RFC_PlayerTriggeredLogic, new object[] { NetworkManager.PlayerID, true, false });
+			NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Host, false, null, tnObject, PTTRNet.RFC_PlayerTriggeredLogic, new object[] { NetworkManager.PlayerID, true, false });
 		}
 		return true;
 	}
@@ -66,12 +66,12 @@ public class WorldButtonLevelEditorLogic : WorldButtonAction {
 			if(NetworkManager.IsSinglePlayerOrHost) {
 				PlayerTriggeredLogic(NetworkManager.PlayerID, false, true);
 			} else {
-				NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Host, false, null, tnObject, (byte)PTTRNet.RFC_PlayerTriggeredLogic, new object[] { NetworkManager.PlayerID, false, false });
+				NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Host, false, null, tnObject, PTTRNet.RFC_PlayerTriggeredLogic, new object[] { NetworkManager.PlayerID, false, false });
 			}
 		}
 	}
 
-	[RFC((byte)PTTRNet.RFC_PlayerTriggeredLogic)]
+	[RFC(PTTRNet.RFC_PlayerTriggeredLogic)]
 	private void PlayerTriggeredLogic(ulong playerID, bool turnOn, bool fromHost) {
 		// A message from a client is applied again by the host as fromHost true. On clients this
 		// branch does nothing.
@@ -82,7 +82,7 @@ public class WorldButtonLevelEditorLogic : WorldButtonAction {
 		} else {
 			if(NetworkManager.IsMultiplayerAndHost) {
 				// The host passes the result on so every client applies the same logic change.
-				NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, (byte)PTTRNet.RFC_PlayerTriggeredLogic, new object[] { NetworkManager.PlayerID, turnOn, true });
+				NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, PTTRNet.RFC_PlayerTriggeredLogic, new object[] { NetworkManager.PlayerID, turnOn, true });
 			}
 
 			if(logics != null) {
