@@ -46,8 +46,8 @@ namespace FMOD
 
         static IntPtr AllocZero(int n) { IntPtr p = Marshal.AllocHGlobal(n); Marshal.Copy(new byte[n], 0, p, n); return p; }
         public static IntPtr Add(object state) { lock (gate) { table[++next] = state; return new IntPtr(next); } }
-        public static T Get<T>(IntPtr h) where T : class { lock (gate) return table.TryGetValue((long)h, out object s) ? s as T : null; }
-        public static void Remove(IntPtr h) { lock (gate) table.Remove((long)h); }
+        public static T Get<T>(IntPtr h) where T : class { lock (gate) return table.TryGetValue(h, out object s) ? s as T : null; }
+        public static void Remove(IntPtr h) { lock (gate) table.Remove(h); }
     }
 
     internal sealed class SoundState
