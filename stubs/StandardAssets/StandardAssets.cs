@@ -66,6 +66,6 @@ namespace UnityStandardAssets.CinematicEffects
         public Method method;
         readonly SMAA smaa = new SMAA();
         readonly FXAA fxaa = new FXAA();
-        public IAntiAliasing current => method == Method.Smaa ? (IAntiAliasing)smaa : fxaa;
+        public IAntiAliasing current => method == Method.Smaa ? smaa : fxaa;
     }
 }
