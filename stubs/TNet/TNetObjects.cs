@@ -293,7 +293,7 @@ namespace TNet
         public static GameObject Instantiate(GameObject go, Vector3 pos, Quaternion rot, Vector3 velocity, Vector3 angularVelocity)
         {
             if (go == null) return null;
-            GameObject inst = (GameObject)UnityEngine.Object.Instantiate(go, pos, rot);
+            GameObject inst = UnityEngine.Object.Instantiate(go, pos, rot);
             Rigidbody rb = inst.GetComponent<Rigidbody>();
             if (rb != null)
             {
