@@ -112,7 +112,7 @@ namespace Unity.Mathematics
     {
         public ushort value;
         public half(float v) { value = BitConverter.HalfToUInt16Bits((Half)v); }
-        public static explicit operator half(int v) => new half((float)v);
+        public static explicit operator half(int v) => new half(v);
         public static explicit operator half(float v) => new half(v);
         public static implicit operator float(half h) => (float)BitConverter.UInt16BitsToHalf(h.value);
     }
