@@ -419,7 +419,7 @@ namespace UnityEngine
                             var sc = new int[ns]; var sdc = new int[ns]; var sac = new int[ns];
                             for (int i = 0; i < ns; i++)
                             {
-                                sc[i] = Array.IndexOf(cid, (int)d[o + 1 + i * 2]);
+                                sc[i] = Array.IndexOf(cid, d[o + 1 + i * 2]);
                                 sdc[i] = d[o + 2 + i * 2] >> 4; sac[i] = d[o + 2 + i * 2] & 15;
                                 if (sc[i] < 0) return false;
                             }
