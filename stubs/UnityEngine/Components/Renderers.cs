@@ -121,7 +121,7 @@ namespace UnityEngine
                 if (shared == null) { own = shared = new Mesh(); return shared; }
                 if (!ReferenceEquals(shared, own))
                 {
-                    own = (Mesh)Instantiate(shared);
+                    own = Instantiate(shared);
                     own.name = shared.name + " Instance";
                     shared = own;
                 }
