@@ -104,7 +104,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
         {
             // Only shocks still running are zeroed, so shockTime never goes negative because of
             // this.
-            if (this.voxelElements[index] && this.voxelElements[index].bodyPart && !this.voxelElements[index].bodyPart.severed && this.voxelElements[index].shockTime > 0.0)
+            if (this.voxelElements[index] && this.voxelElements[index].bodyPart && !this.voxelElements[index].bodyPart.severed && this.voxelElements[index].shockTime > 0f)
                 this.voxelElements[index].shockTime = 0.0f;
         }
     }
@@ -297,7 +297,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
         // allowLungeNextAttack was last set to.
         if (this.emotionalState != Enemy.EmotionalState.Normal)
             return;
-        this.allowLungeNextAttack = (double)UnityEngine.Random.value < this.lungeNonAngryChance;
+        this.allowLungeNextAttack = UnityEngine.Random.value < this.lungeNonAngryChance;
     }
 
     protected float ExtraWeaponRange()
@@ -346,7 +346,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
         // A dot product of 0.85 is about 32 degrees either side of forward.
         if (this.dirToTarget.x * (double)forward.x + this.dirToTarget.z * (double)forward.z < 0.85000002384185791)
         {
-            if (this.dirToTarget.x != 0.0 || this.dirToTarget.z != 0.0)
+            if (this.dirToTarget.x != 0f || this.dirToTarget.z != 0f)
                 this.transform.localRotation = Quaternion.RotateTowards(this.transform.localRotation, Quaternion.LookRotation(this.dirToTarget, PrideTor.Vector3Up), (float)((double)Time.deltaTime * this.navMeshAgent.rotationSpeed * this.stationaryRotationSpeedMultiplier * 1.0 * this.stunnedSpeed));
         }
         else
@@ -367,7 +367,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
             // A hand-hold height difference under 0.33 from a point 1 unit above the feet counts
             // as the medium pickup. Below that is the low pickup and above it the high one. The
             // byte sent to clients is 1, 0 or 2 to match.
-            if ((double)Mathf.Abs(handHeightDifference) < 0.33000001311302185)
+            if (Mathf.Abs(handHeightDifference) < 0.33f)
             {
                 Debug.DrawLine(localPosition, handHoldPosition, UnityEngine.Color.yellow, 1f);
                 if (this.hasAnimator && this.thisAnimator)
@@ -376,7 +376,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
                     CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others, null, this.enemyIndex, PTTRNet.RFCEP_RELIABLE_EnemyPickupAnimation, new byte[1] { 1 });
                 yield return new WaitForSeconds(0.5f);
             }
-            else if ((double)handHeightDifference < 0.0)
+            else if (handHeightDifference < 0f)
             {
                 Debug.DrawLine(localPosition, handHoldPosition, UnityEngine.Color.cyan, 1f);
                 if (this.hasAnimator && this.thisAnimator)
@@ -483,7 +483,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
                     // The ray origin is raised by 0.5 more for each weapon scored, so later
                     // candidates are tested from higher up.
                     localPosition.y += 0.5f;
-                    if ((double)score < (double)bestScore && !Physics.Raycast(localPosition, Enemy.weaponToEnemy.normalized, horizontalDistance - 0.05f, LayerManager.StaticDefaultMask, QueryTriggerInteraction.Ignore))
+                    if (score < bestScore && !Physics.Raycast(localPosition, Enemy.weaponToEnemy.normalized, horizontalDistance - 0.05f, LayerManager.StaticDefaultMask, QueryTriggerInteraction.Ignore))
                     {
                         bestScore = score;
                         this.weaponToPickUp = weapon;
@@ -529,7 +529,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
                 voxelElement.ExplodeTreeIntoChunks(forceMin, forceMax, explosionCenter, keepSkeleton, keepBrain, sizeModifier, keepAmount);
             // Only a full explosion with keepSkeleton hides the non-voxel renderers. Renderers
             // that have children are disabled rather than destroyed, so their children stay.
-            if (keepSkeleton && (double)keepAmount == 0.0)
+            if (keepSkeleton && keepAmount == 0f)
             {
                 int length = this.bodyNonVoxelRenderers.Length;
                 for (int index = 0; index < length; ++index)
@@ -545,7 +545,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
             }
             // A keepAmount of zero means a full explosion: the head is exploded, the enemy is
             // killed if it is not already dying, and the mesh combiner is removed.
-            if ((double)keepAmount == 0.0)
+            if (keepAmount == 0f)
             {
                 this.HeadExploded();
                 if (!this.IsDeadOrWillDie())
@@ -793,7 +793,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
                 this.transform.localRotation = this.navMeshAgentTransform.localRotation;
             float valueReciprocal = 1f / waitTime;
             float t = waitTime;
-            while ((double)t > 0.0)
+            while (t > 0f)
             {
                 yield return null;
                 // Scaling by stunnedSpeed freezes the traversal while the enemy is stunned,
@@ -804,9 +804,9 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
                 // 0.5 and is zero at both ends.
                 float time = Mathf.Pow(t * valueReciprocal, 2f);
                 Vector3 source = Vector3.Lerp(endPos, startPos, time);
-                if ((double)time <= 0.5)
+                if (time <= 0.5f)
                     source.y += time;
-                else if ((double)time < 1.0)
+                else if (time < 1f)
                     source.y += 1f - time;
                 if (this.navMeshAgentTransform)
                     this.Teleport(source);
