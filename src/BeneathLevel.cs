@@ -308,7 +308,7 @@ public class BeneathLevel : MonoBehaviour
 			Module module = this.rooms[levelIndex][i];
 			// A levelFloor of 0 or more marks a module as already stamped. This stops a room from
 			// being written twice when SetRooms is called again.
-			if (!(module == null) && module.levelFloor < 0)
+			if (module != null && module.levelFloor < 0)
 			{
 				Transform moduleTransform = module.transform;
 				Vector3 position = moduleTransform.position;
@@ -497,7 +497,7 @@ public class BeneathLevel : MonoBehaviour
 				for (int k = 0; k < roomCount; k++)
 				{
 					Module module = this.rooms[j][k];
-					if (!(module == null))
+					if (module != null)
 					{
 						// Fog colours are rolled only once per module, so a rebuild keeps the same
 						// colours and consumes no further levelRNG values.

@@ -806,7 +806,7 @@ public class EndlessArena : MonoBehaviour
 		int dajCount = dajs.Length;
 		for (int l = 0; l < dajCount; l++)
 		{
-			if (!(dajs[l] == null) && IsInZRange(dajs[l].transform.position, minZ, maxZ))
+			if (dajs[l] != null && IsInZRange(dajs[l].transform.position, minZ, maxZ))
 			{
 				UnityEngine.Object.Destroy(dajs[l].gameObject);
 			}
@@ -816,7 +816,7 @@ public class EndlessArena : MonoBehaviour
 		{
 			// Only root-level hand and foot joints with no connected body are removed; this
 			// repeats the filter from CleanupRoutine because objects may have changed since then.
-			if (joints[m] == null || joints[m].connectedBody != null || !(joints[m].transform.parent == null) || (!(joints[m].name == "RightFoot") && !(joints[m].name == "LeftFoot") && !(joints[m].name == "LeftHand") && !(joints[m].name == "RightHand")))
+			if (joints[m] == null || joints[m].connectedBody != null || joints[m].transform.parent != null || (joints[m].name != "RightFoot" && joints[m].name != "LeftFoot" && joints[m].name != "LeftHand" && joints[m].name != "RightHand"))
 			{
 				continue;
 			}
@@ -891,7 +891,7 @@ public class EndlessArena : MonoBehaviour
 				joints.RemoveAt(jointIndex);
 				jointIndex--;
 			}
-			else if (!(joints[jointIndex].transform.parent == null) || (!(joints[jointIndex].name == "RightFoot") && !(joints[jointIndex].name == "LeftFoot") && !(joints[jointIndex].name == "LeftHand") && !(joints[jointIndex].name == "RightHand")))
+			else if (joints[jointIndex].transform.parent != null || (joints[jointIndex].name != "RightFoot" && joints[jointIndex].name != "LeftFoot" && joints[jointIndex].name != "LeftHand" && joints[jointIndex].name != "RightHand"))
 			{
 				joints.RemoveAt(jointIndex);
 				jointIndex--;

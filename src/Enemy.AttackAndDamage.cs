@@ -246,7 +246,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 
 	public virtual void ClientDoAttack(byte[] data, int dataLength)
 	{
-		if (!(base.transform == null) && !isDead)
+		if (base.transform != null && !isDead)
 		{
 			bool lunge = dataLength > 0 && data[0] == 1;
 			StartCoroutine(DoAttack(lunge));

@@ -356,7 +356,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 
     protected IEnumerator PickUpWeapon()
     {
-        if (!(this.weaponToPickUp == null) && this.weaponToPickUp.characterHolding == null)
+        if (this.weaponToPickUp != null && this.weaponToPickUp.characterHolding == null)
         {
             this.pickingUpWeapon = true;
             this.facingWeapon = false;

@@ -113,7 +113,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 
 	public bool Exists()
 	{
-		return !(this == null) && !this.destroyed;
+		return this != null && !this.destroyed;
 	}
 
 	public bool IsActive()

@@ -1349,7 +1349,7 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 
 	public void CreateAdditionalProximityZone(Vector3 position)
 	{
-		if (!inCombat && !(proximitySphereParent == null))
+		if (!inCombat && proximitySphereParent != null)
 		{
 			// The extra zone is spawned only before combat, and only when a proximity sphere
 			// prefab exists.

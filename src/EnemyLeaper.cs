@@ -747,7 +747,7 @@ public class EnemyLeaper : EnemyBeneathMelee
 	protected override int GetAnimationIndexFromString(string animationString)
 	{
 		// Unknown names map to 0, the same index as fly.
-		if (!(animationString == "fly"))
+		if (animationString != "fly")
 		{
 			if (animationString == "leap")
 			{

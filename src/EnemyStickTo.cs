@@ -88,7 +88,7 @@ public class EnemyStickTo : MonoBehaviour
 
 	private void OnTriggerEnter(Collider other)
 	{
-		if (!(stuckBodypart == null) || !NetworkManager.IsSinglePlayerOrHost)
+		if (stuckBodypart != null || !NetworkManager.IsSinglePlayerOrHost)
 		{
 			return;
 		}

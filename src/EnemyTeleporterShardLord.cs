@@ -517,7 +517,7 @@ public class EnemyTeleporterShardLord : EnemyBeneathMelee
 		dirToTarget.x = targetPosition.x - localPosition.x;
 		dirToTarget.y = 0f;
 		dirToTarget.z = targetPosition.z - localPosition.z;
-		if (!(dirToTarget.x == 0f) || !(dirToTarget.z == 0f))
+		if (dirToTarget.x != 0f || dirToTarget.z != 0f)
 		{
 			// The horizontal direction is normalised by hand; the zero check above prevents
 			// dividing by zero when directly above the target.

@@ -239,7 +239,7 @@ public class EnemyTriggerZone : MonoBehaviour
 				for (int i = 0; i < enemyCount; i++)
 				{
 					Enemy enemy = this.enemies[i];
-					if (!(enemy == null))
+					if (enemy != null)
 					{
 						if (enemy.isActiveAndEnabled)
 						{

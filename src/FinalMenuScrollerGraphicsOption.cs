@@ -623,7 +623,7 @@ public class FinalMenuScrollerGraphicsOption : FinalMenuElement, IPointerEnterHa
 
     public virtual bool IsChanged()
     {
-        return !(appliedGraphicsOptionsIndex == graphicsOptionsIndex);
+        return appliedGraphicsOptionsIndex != graphicsOptionsIndex;
     }
 
     /// <summary>

@@ -21,12 +21,12 @@ public class IgnoreCollisions : MonoBehaviour
 		for (int i = 0; i < numColliders; i++)
 		{
 			Collider collider = ignoreColliders[i];
-			if (!(collider == null) && collider.enabled)
+			if (collider != null && collider.enabled)
 			{
 				for (int j = 0; j < numColliders; j++)
 				{
 					Collider collider2 = ignoreColliders[j];
-					if (i != j && !(collider2 == null) && collider2.enabled)
+					if (i != j && collider2 != null && collider2.enabled)
 					{
 						Physics.IgnoreCollision(collider, collider2);
 					}
@@ -48,12 +48,12 @@ public class IgnoreCollisions : MonoBehaviour
 		for (int i = 0; i < numColliders; i++)
 		{
 			Collider collider = ignoreColliders[i];
-			if (!(collider == null) && collider.enabled)
+			if (collider != null && collider.enabled)
 			{
 				for (int j = 0; j < numColliders; j++)
 				{
 					Collider collider2 = ignoreColliders[j];
-					if (i != j && !(collider2 == null) && collider2.enabled)
+					if (i != j && collider2 != null && collider2.enabled)
 					{
 						Physics.IgnoreCollision(collider, collider2);
 					}

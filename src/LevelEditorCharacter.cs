@@ -252,7 +252,7 @@ public class LevelEditorCharacter : MonoBehaviour
 				if (!this.leftHandWeaponPoint || !renderers[i].transform.IsChildOf(this.leftHandWeaponPoint))
 				{
 					// These named parts keep their prefab materials.
-					if (!(renderers[i].name == "PirateWoodLeg") && !(renderers[i].name == "PirateHook") && !(renderers[i].name == "PirateHook02") && !(renderers[i].name == "Cylinder") && !(renderers[i].name == "New 3D Text"))
+					if (renderers[i].name != "PirateWoodLeg" && renderers[i].name != "PirateHook" && renderers[i].name != "PirateHook02" && renderers[i].name != "Cylinder" && renderers[i].name != "New 3D Text")
 					{
 						if (renderers[i].name == "Head")
 						{

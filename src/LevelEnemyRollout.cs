@@ -177,7 +177,7 @@ public class LevelEnemyRollout : MonoBehaviour
         int result = 0;
         for (int i = 0; i < numEnemies; i++)
         {
-            if (!(enemies[i] == null))
+            if (enemies[i] != null)
             {
                 Vector3 toEnemy = enemies[i].GetTargetPosition() - playerPosition;
                 float distance = toEnemy.magnitude;

@@ -186,7 +186,7 @@ public class PortalCullingRoom : MonoBehaviour
     {
         if (isCurrentRoom == false)
         {
-            bool showHide = !(visibleLastFrame == visible);
+            bool showHide = visibleLastFrame != visible;
             int length = containedObjects.Count;
 
             // Visible room

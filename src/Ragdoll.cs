@@ -384,7 +384,7 @@ public class Ragdoll : MonoBehaviour
 		for (int k = 0; k < rigidbodyCount; k++)
 		{
 			Rigidbody partRigidbody = this.ragdollRigidbodies[k];
-			if (!(partRigidbody == null))
+			if (partRigidbody != null)
 			{
 				VoxelElement voxelElement;
 				bool hasVoxelElement = VoxelElement.GetVoxelElementFromGameObject(partRigidbody.gameObject, out voxelElement);
@@ -461,7 +461,7 @@ public class Ragdoll : MonoBehaviour
 		for (int j = 0; j < rigidbodyCount; j++)
 		{
 			Rigidbody partRigidbody = this.ragdollRigidbodies[j];
-			if (!(partRigidbody == null))
+			if (partRigidbody != null)
 			{
 				if (partRigidbody != this.thisRigidbody)
 				{
@@ -509,7 +509,7 @@ public class Ragdoll : MonoBehaviour
 		{
 			GameObject partObject = this.ragdollRigidbodiesGOs[i];
 			VoxelElement voxelElement;
-			if (!(partObject == null) && partObject != base.gameObject && VoxelElement.GetVoxelElementFromGameObject(partObject, out voxelElement))
+			if (partObject != null && partObject != base.gameObject && VoxelElement.GetVoxelElementFromGameObject(partObject, out voxelElement))
 			{
 				Debug.Log(voxelElement?.ToString() + " " + enable.ToString(), voxelElement);
 				if (voxelElement.thisMeshCollider)
@@ -536,7 +536,7 @@ public class Ragdoll : MonoBehaviour
 		for (int i = 0; i < rigidbodyCount; i++)
 		{
 			Rigidbody partRigidbody = this.ragdollRigidbodies[i];
-			if (!(partRigidbody == null) && !(partRigidbody == this.thisRigidbody) && this.changeLayers)
+			if (partRigidbody != null && partRigidbody != this.thisRigidbody && this.changeLayers)
 			{
 				VoxelElement voxelElement;
 				bool hasVoxelElement = VoxelElement.GetVoxelElementFromGameObject(partRigidbody.gameObject, out voxelElement);
@@ -571,7 +571,7 @@ public class Ragdoll : MonoBehaviour
 		for (int i = 0; i < rigidbodyCount; i++)
 		{
 			Rigidbody partRigidbody = this.ragdollRigidbodies[i];
-			if (!(partRigidbody == null) && !(partRigidbody == this.thisRigidbody) && this.changeLayers)
+			if (partRigidbody != null && partRigidbody != this.thisRigidbody && this.changeLayers)
 			{
 				partRigidbody.gameObject.layer = colliderLayersWhenRagdollAfterTimeI;
 				VoxelElement voxelElement;
@@ -629,7 +629,7 @@ public class Ragdoll : MonoBehaviour
 		{
 			for (int j = 0; j < this.ragdollRigidbodies.Length; j++)
 			{
-				if (!(this.ragdollRigidbodies[j] == null))
+				if (this.ragdollRigidbodies[j] != null)
 				{
 					Collider partCollider = this.ragdollRigidbodies[j].GetComponent<Collider>();
 					if (partCollider.enabled && this.ignoreCollisionWithColliders[i].enabled)
@@ -667,7 +667,7 @@ public class Ragdoll : MonoBehaviour
 			for (int j = 0; j < rigidbodyCount; j++)
 			{
 				Rigidbody partRigidbody = this.ragdollRigidbodies[j];
-				if (!(partRigidbody == null) && partRigidbody.isKinematic)
+				if (partRigidbody != null && partRigidbody.isKinematic)
 				{
 					allPhysical = false;
 					break;
@@ -678,7 +678,7 @@ public class Ragdoll : MonoBehaviour
 				for (int k = 0; k < rigidbodyCount; k++)
 				{
 					Rigidbody partRigidbody = this.ragdollRigidbodies[k];
-					if (!(partRigidbody == null))
+					if (partRigidbody != null)
 					{
 						if (atPositionWeight < 1f)
 						{
@@ -866,7 +866,7 @@ public class Ragdoll : MonoBehaviour
 			int layer = LayerMask.NameToLayer(this.colliderLayersWhenStatic);
 			for (int i = 0; i < count; i++)
 			{
-				if (!(rigidbodies[i] == null))
+				if (rigidbodies[i] != null)
 				{
 					rigidbodies[i].isKinematic = true;
 					Collider partCollider = rigidbodies[i].GetComponent<Collider>();

@@ -235,7 +235,7 @@ public class ServerBrowser : MonoBehaviour
 
 	public void JoinServerSBPassword()
 	{
-		if (!(PasswordProtectedServer == null) && !(LastJoinTime > Time.time - 3f))
+		if (PasswordProtectedServer != null && !(LastJoinTime > Time.time - 3f))
 		{
 			LastJoinTime = Time.time;
 			ServerInfo serverInfo = PasswordProtectedServer;

@@ -2229,7 +2229,7 @@ public class UGCLevel
 			if (this.propData[i].index == id)
 			{
 				ugcextraObjectInfo = this.propData[i];
-				if (!(LevelEditorPlay.Instance == null))
+				if (LevelEditorPlay.Instance != null)
 				{
 					break;
 				}

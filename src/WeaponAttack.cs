@@ -2613,7 +2613,7 @@ public class WeaponAttack : MonoBehaviour
 	
 	public void DropStoredWeapon(bool takeTempOwnership = true)
 	{
-		if (!(storedWeapon == null))
+		if (storedWeapon != null)
 		{
 			if (NetworkManager.IsMultiplayer)
 			{
