@@ -1208,8 +1208,7 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 		// numPieces counts 2-tile units, rounded up. Example: distance 5 gives 2.5, so 3 units.
 		float numPiecesF = distance / 2f;
 		int numPieces = Mathf.CeilToInt(numPiecesF);
-		int num;
-		for (int i = 0; numPieces > 0; i = num + 1)
+		for (int i = 0; numPieces > 0; i++)
 		{
 			// An odd distance is handled first with a size-3 piece. For distance 5 this gives a 3
 			// and then a 2, covering 5 tiles.
@@ -1265,9 +1264,7 @@ public partial class ModuleLevelGenerator : MonoBehaviour
 				createPoint[1] += dir[1] * 2;
 			}
 			// Every branch also loses one unit here, and the loop ends when numPieces reaches 0.
-			num = numPieces;
-			numPieces = num - 1;
-			num = i;
+			numPieces--;
 		}
 		yield break;
 	}
