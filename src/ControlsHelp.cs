@@ -121,8 +121,7 @@ public class ControlsHelp : MonoBehaviour
 		while (i < 10 || GameManager.Paused || GameManager.UsingMenuControls)
 		{
 			yield return null;
-			int framesWaited = i;
-			i = framesWaited + 1;
+			i++;
 		}
 		yield return null;
 		SetControlsText();
@@ -131,8 +130,7 @@ public class ControlsHelp : MonoBehaviour
 		while (i < 50 || GameManager.Paused || GameManager.UsingMenuControls)
 		{
 			yield return null;
-			int framesWaited = i;
-			i = framesWaited + 1;
+			i++;
 		}
 		yield return null;
 		SetControlsText();
