@@ -118,6 +118,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
     protected const float MaxAttackDamageWaitTime = 1.5f;
     protected const float MaxAfterAttackDamageWaitTime = 2f;
     protected const float MinVelocityForAnimation = 0.01f;
+    protected const float UpdateTimeAlwaysMultiplier = 1f;
     protected const float AnimationVelocityChangeSpeed = 10f;
 
     // Weapon pick up

@@ -504,7 +504,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
         // the rest of the tick unless stuck.
         if (knockedDown && !this.IsStuck())
         {
-            this.knockedDownTime -= deltaTime * 1f * this.stunnedSpeed;
+            this.knockedDownTime -= deltaTime * UpdateTimeAlwaysMultiplier * this.stunnedSpeed;
             return;
         }
         if ((this.hasRagdoll && this.ragdoll.Ragdolled) || this.isEntangled)
@@ -560,7 +560,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
                     // Forced swings count down only when not already attacking or in a reaction.
                     // The period is added back rather than reset, so the remainder carries over
                     // and the swing rate stays steady.
-                    this.timeUntilForcedSwing -= deltaTime * 1f * this.stunnedSpeed;
+                    this.timeUntilForcedSwing -= deltaTime * UpdateTimeAlwaysMultiplier * this.stunnedSpeed;
                     if (this.timeUntilForcedSwing <= 0f)
                     {
                         this.timeUntilForcedSwing += this.swingEverySeconds;
@@ -594,7 +594,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
                         }
                         else
                         {
-                            this.timeUntilNextAttack -= deltaTime * this.attackSpeedMultiplier * 1f * this.stunnedSpeed;
+                            this.timeUntilNextAttack -= deltaTime * this.attackSpeedMultiplier * UpdateTimeAlwaysMultiplier * this.stunnedSpeed;
                         }
                     }
                     // Boxers get at least 0.5 s of wind-up each time they newly come into range.
@@ -626,13 +626,13 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
                     {
                         if (this.emotionalState == Enemy.EmotionalState.Angry || this.quickPrepareAttackOutsideRange)
                         {
-                            this.timeUntilNextAttack -= deltaTime * this.attackSpeedMultiplier * 1f * this.stunnedSpeed;
+                            this.timeUntilNextAttack -= deltaTime * this.attackSpeedMultiplier * UpdateTimeAlwaysMultiplier * this.stunnedSpeed;
                         }
                         else
                         {
                             // Out of range and not angry, the attack timer runs at 10% speed, so a
                             // calm enemy arrives less primed.
-                            this.timeUntilNextAttack -= deltaTime * this.attackSpeedMultiplier * 0.1f * 1f * this.stunnedSpeed;
+                            this.timeUntilNextAttack -= deltaTime * this.attackSpeedMultiplier * 0.1f * UpdateTimeAlwaysMultiplier * this.stunnedSpeed;
                         }
                     }
                 }

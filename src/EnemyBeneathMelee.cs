@@ -402,7 +402,7 @@ public class EnemyBeneathMelee : Enemy
 				// timing does not drift.
 				if (!this.isAttacking && this.swingEverySeconds > 0f)
 				{
-					this.timeUntilForcedSwing -= deltaTime * 1f;
+					this.timeUntilForcedSwing -= deltaTime * UpdateTimeAlwaysMultiplier;
 					if (this.timeUntilForcedSwing <= 0f)
 					{
 						this.timeUntilForcedSwing += this.swingEverySeconds;
@@ -430,7 +430,7 @@ public class EnemyBeneathMelee : Enemy
 						}
 						else
 						{
-							this.timeUntilNextAttack -= deltaTime * this.attackSpeedMultiplier * 1f;
+							this.timeUntilNextAttack -= deltaTime * this.attackSpeedMultiplier * UpdateTimeAlwaysMultiplier;
 						}
 					}
 					bool startAttack = !this.isAttacking && this.timeUntilNextAttack <= 0f;
@@ -456,13 +456,13 @@ public class EnemyBeneathMelee : Enemy
 					{
 						if (this.emotionalState == Enemy.EmotionalState.Angry)
 						{
-							this.timeUntilNextAttack -= deltaTime * this.attackSpeedMultiplier * 1f;
+							this.timeUntilNextAttack -= deltaTime * this.attackSpeedMultiplier * UpdateTimeAlwaysMultiplier;
 						}
 						else
 						{
 							// Out of range and not angry, the attack timer runs at a tenth of its
 							// speed, so a target entering range is not hit at once.
-							this.timeUntilNextAttack -= deltaTime * this.attackSpeedMultiplier * 0.1f * 1f;
+							this.timeUntilNextAttack -= deltaTime * this.attackSpeedMultiplier * 0.1f * UpdateTimeAlwaysMultiplier;
 						}
 					}
 				}

@@ -481,7 +481,7 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 			bool forceSwing = false;
 			if (!isAttacking && swingEverySeconds > 0f)
 			{
-				timeUntilForcedSwing -= deltaTime * 1f;
+				timeUntilForcedSwing -= deltaTime * UpdateTimeAlwaysMultiplier;
 				if (timeUntilForcedSwing <= 0f)
 				{
 					timeUntilForcedSwing += swingEverySeconds;
@@ -513,7 +513,7 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 					}
 					else
 					{
-						timeUntilNextAttack -= Time.deltaTime * attackSpeedMultiplier * 1f;
+						timeUntilNextAttack -= Time.deltaTime * attackSpeedMultiplier * UpdateTimeAlwaysMultiplier;
 					}
 				}
 				// A boxer that just came into range waits at least 0.5 s before striking.
@@ -541,13 +541,13 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 				{
 					if (emotionalState == EmotionalState.Angry)
 					{
-						timeUntilNextAttack -= Time.deltaTime * attackSpeedMultiplier * 1f;
+						timeUntilNextAttack -= Time.deltaTime * attackSpeedMultiplier * UpdateTimeAlwaysMultiplier;
 					}
 					else
 					{
 						// Out of range, a crab that is not angry recharges its attack at a tenth
 						// of the normal rate.
-						timeUntilNextAttack -= Time.deltaTime * attackSpeedMultiplier * 0.1f * 1f;
+						timeUntilNextAttack -= Time.deltaTime * attackSpeedMultiplier * 0.1f * UpdateTimeAlwaysMultiplier;
 					}
 				}
 			}

@@ -271,7 +271,7 @@ public class EnemyCrystalEntity : EnemyBeneathMelee
                 bool hasForcedSwingTime = false;
                 if (!isAttacking && swingEverySeconds > 0f)
                 {
-                    timeUntilForcedSwing -= deltaTime * 1f;
+                    timeUntilForcedSwing -= deltaTime * UpdateTimeAlwaysMultiplier;
                     if (timeUntilForcedSwing <= 0f)
                     {
                         timeUntilForcedSwing += swingEverySeconds;
@@ -300,7 +300,7 @@ public class EnemyCrystalEntity : EnemyBeneathMelee
                         }
                         else
                         {
-                            timeUntilNextAttack -= deltaTime * attackSpeedMultiplier * 1f;
+                            timeUntilNextAttack -= deltaTime * attackSpeedMultiplier * UpdateTimeAlwaysMultiplier;
                         }
                     }
 
@@ -334,13 +334,13 @@ public class EnemyCrystalEntity : EnemyBeneathMelee
                     {
                         if (emotionalState == EmotionalState.Angry)
                         {
-                            timeUntilNextAttack -= deltaTime * attackSpeedMultiplier * 1f;
+                            timeUntilNextAttack -= deltaTime * attackSpeedMultiplier * UpdateTimeAlwaysMultiplier;
                         }
                         else
                         {
                             // Outside range and not angry, the attack timer counts down at a tenth
                             // of the speed.
-                            timeUntilNextAttack -= deltaTime * attackSpeedMultiplier * 0.1f * 1f;
+                            timeUntilNextAttack -= deltaTime * attackSpeedMultiplier * 0.1f * UpdateTimeAlwaysMultiplier;
                         }
                     }
                 }

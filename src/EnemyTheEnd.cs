@@ -485,7 +485,7 @@ public class EnemyTheEnd : Enemy
 
         if (kd && !IsStuck())
         {
-            knockedDownTime -= deltaTime * 1f * stunnedSpeed;
+            knockedDownTime -= deltaTime * UpdateTimeAlwaysMultiplier * stunnedSpeed;
         }
         else
         {
@@ -571,7 +571,7 @@ public class EnemyTheEnd : Enemy
                                 bool forceAttack = false;
                                 if (!isAttacking && swingEverySeconds > 0f && !inArmCutAnimation && !inFaceClutchAnimation && !inShieldStaggerAnimation && !inSpecialAnimation)
                                 {
-                                    timeUntilForcedSwing -= deltaTime * 1f * stunnedSpeed;
+                                    timeUntilForcedSwing -= deltaTime * UpdateTimeAlwaysMultiplier * stunnedSpeed;
                                     if (timeUntilForcedSwing <= 0f)
                                     {
                                         timeUntilForcedSwing += swingEverySeconds;
@@ -613,7 +613,7 @@ public class EnemyTheEnd : Enemy
                                     }
                                     else if (!isAttacking)
                                     {
-                                        float attackWaitAdvanceAmount = deltaTime * MaxAttackDamageWaitTime * attackSpeedMultiplier * 1f * stunnedSpeed;
+                                        float attackWaitAdvanceAmount = deltaTime * MaxAttackDamageWaitTime * attackSpeedMultiplier * UpdateTimeAlwaysMultiplier * stunnedSpeed;
                                         timeUntilNextAttack -= attackWaitAdvanceAmount;
                                         // The special cooldown shares the attack-wait rate, so it
                                         // only advances while not attacking and scales with
@@ -632,7 +632,7 @@ public class EnemyTheEnd : Enemy
 
                                     if (!isAttacking)
                                     {
-                                        float attackWaitAdvanceAmount = deltaTime * MaxAttackDamageWaitTime * attackSpeedMultiplier * 1f * stunnedSpeed;
+                                        float attackWaitAdvanceAmount = deltaTime * MaxAttackDamageWaitTime * attackSpeedMultiplier * UpdateTimeAlwaysMultiplier * stunnedSpeed;
                                         timeUntilNextAttack -= attackWaitAdvanceAmount;
                                         timeUntilAbleToDoSpecial -= attackWaitAdvanceAmount;
                                     }

@@ -3,7 +3,6 @@ using System.Collections;
 using UnityEngine;
 
 public class EnemyTrickster : Enemy {
-    private const float UpdateTimeAlwaysMultiplier = 1f; // as the literal 1f in Enemy.Update.cs's same countdowns
     private const string SoundTricksterConstructGlitch = "TricksterConstructGlitch";
     private static int Anim_TricksterFace = Animator.StringToHash("TricksterFace");
     private static int Anim_TricksterFace1 = Animator.StringToHash("TricksterFace1");
