@@ -261,7 +261,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
             // The ray starts above the agent, so ground slightly above its current height is still
             // found.
             position.y += StopMovingRangeMultiplier;
-            if (Physics.Raycast(position, Vector3Down, out var hitInfo, MaxHealthBeforeAngryRecip, LayerManager.StaticDefaultAndNoParticlesMask)) {
+            if (Physics.Raycast(position, Vector3Down, out var hitInfo, 2.5f, LayerManager.StaticDefaultAndNoParticlesMask)) {
                 // Sits 0.025 above the hit point, which keeps the body from resting exactly on the
                 // surface.
                 position.y = hitInfo.point.y + 0.025f;
@@ -302,7 +302,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
             // then used as it is.
             if (snapToGround && lodIsVisible) {
                 localPosition.y += StopMovingRangeMultiplier;
-                if (Physics.Raycast(localPosition, Vector3Down, out var hitInfo, MaxHealthBeforeAngryRecip, (1 << LayerManager.DefaultLayer) | (1 << LayerManager.EnvironmentOnlyLayer))) {
+                if (Physics.Raycast(localPosition, Vector3Down, out var hitInfo, 2.5f, (1 << LayerManager.DefaultLayer) | (1 << LayerManager.EnvironmentOnlyLayer))) {
                     float y = hitInfo.point.y;
                     localPosition.y = y + 0.025f;
                 }
@@ -332,7 +332,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
             if (deltaX > 0.01f || deltaX < MinDifForPositionUpdateNeg || deltaZ > 0.01f || deltaZ < MinDifForPositionUpdateNeg) {
                 if (snapToGround && lodIsVisible) {
                     localPosition.y += StopMovingRangeMultiplier;
-                    if (Physics.Raycast(localPosition, Vector3Down, out var hitInfo, MaxHealthBeforeAngryRecip, (1 << LayerManager.DefaultLayer) | (1 << LayerManager.EnvironmentOnlyLayer))) {
+                    if (Physics.Raycast(localPosition, Vector3Down, out var hitInfo, 2.5f, (1 << LayerManager.DefaultLayer) | (1 << LayerManager.EnvironmentOnlyLayer))) {
                         float y = hitInfo.point.y;
                         localPosition.y = y + 0.025f;
                     }

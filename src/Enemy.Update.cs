@@ -569,7 +569,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
                 }
                 bool doZapAttack = false;
                 // The target counts as in reach when the vertical gap is under
-                // MaxHealthBeforeAngryRecip, the flat (XZ) distance is under the reach or a lunge
+                // 2.5, the flat (XZ) distance is under the reach or a lunge
                 // is allowed, and the target is within the facing angle.
                 float verticalGap = Mathf.Abs(toTarget.y);
                 float flatDistanceSqr = toTarget.x * toTarget.x + toTarget.z * toTarget.z;
@@ -579,7 +579,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
                 float attackReach = 0.5f + this.extraAttackRange + (this.target.GetTargetAttackDistance() + this.ExtraWeaponRange());
                 float attackReachSqr = attackReach * attackReach;
                 float stopRange = attackReach * Enemy.StopMovingRangeMultiplier;
-                if (forcedSwing || (verticalGap < Enemy.MaxHealthBeforeAngryRecip && (flatDistanceSqr < attackReachSqr || (this.allowLunge && this.CheckLungeConditions(flatDistanceSqr, out doZapAttack))) && this.IsFacingTargetForAttack()))
+                if (forcedSwing || (verticalGap < 2.5f && (flatDistanceSqr < attackReachSqr || (this.allowLunge && this.CheckLungeConditions(flatDistanceSqr, out doZapAttack))) && this.IsFacingTargetForAttack()))
                 {
                     if (!this.stopped && !this.fixingPosition && flatDistanceSqr < stopRange * stopRange)
                     {

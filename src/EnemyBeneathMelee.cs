@@ -419,8 +419,8 @@ public class EnemyBeneathMelee : Enemy
 				// It is compared squared against the horizontal distance only.
 				float stopRange = this.attackRange * Enemy.StopMovingRangeMultiplier;
 				// Height is checked only when ignoreHeightDifference is set; the limit is
-				// MaxHealthBeforeAngryRecip.
-				if (forcedSwing || ((!this.ignoreHeightDifference || verticalGap < Enemy.MaxHealthBeforeAngryRecip) && flatDistanceSqr < attackRangeSqr && this.IsFacingTargetForAttack()))
+				// 2.5.
+				if (forcedSwing || ((!this.ignoreHeightDifference || verticalGap < 2.5f) && flatDistanceSqr < attackRangeSqr && this.IsFacingTargetForAttack()))
 				{
 					if (!this.isAttacking && !this.handleAttackTimingBySelf)
 					{

@@ -306,8 +306,8 @@ public class EnemyCharger : EnemyBeneathMelee
 		{
 			// Each axis is clamped to -1..1 and split into one additive flinch state per side.
 			// Only one state of each opposite pair ends up with a non-zero weight.
-			hitDirectionLocal.x = Mathf.Clamp(hitDirectionLocal.x * MaxHealthBeforeAngryRecip, -1f, 1f);
-			hitDirectionLocal.z = Mathf.Clamp(hitDirectionLocal.z * MaxHealthBeforeAngryRecip, -1f, 1f);
+			hitDirectionLocal.x = Mathf.Clamp(hitDirectionLocal.x * 2.5f, -1f, 1f);
+			hitDirectionLocal.z = Mathf.Clamp(hitDirectionLocal.z * 2.5f, -1f, 1f);
 			animStateSnapRight.weight = ((!(hitDirectionLocal.x < 0f)) ? 0f : (0f - hitDirectionLocal.x));
 			animStateSnapLeft.weight = ((!(hitDirectionLocal.x > 0f)) ? 0f : hitDirectionLocal.x);
 			animStateSnapForward.weight = ((!(hitDirectionLocal.z < 0f)) ? 0f : (0f - hitDirectionLocal.z));

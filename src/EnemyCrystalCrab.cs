@@ -629,7 +629,7 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 	{
 		// lastAttackWasShot must be set before this is called. DoAttack sets it on its first
 		// frame, before the caller reaches this line.
-		timeUntilNextAttack = ((!lastAttackWasShot) ? MaxHealthBeforeAngryRecip : 6f);
+		timeUntilNextAttack = ((!lastAttackWasShot) ? 2.5f : 6f);
 	}
 
 	public override void DoLateUpdatePreCombat()
@@ -646,7 +646,7 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 			if (snapToGround && lodIsVisible)
 			{
 				localPosition.y += StopMovingRangeMultiplier;
-				if (Physics.Raycast(localPosition, Enemy.Vector3Down, out var hitInfo, MaxHealthBeforeAngryRecip, (1 << LayerManager.DefaultLayer) | (1 << LayerManager.EnvironmentOnlyLayer)))
+				if (Physics.Raycast(localPosition, Enemy.Vector3Down, out var hitInfo, 2.5f, (1 << LayerManager.DefaultLayer) | (1 << LayerManager.EnvironmentOnlyLayer)))
 				{
 					// The 0.025 lift keeps the body just above the hit surface.
 					localPosition.y = hitInfo.point.y + 0.025f;
@@ -788,8 +788,8 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 		}
 		// Each signed axis drives only one snap clip of each opposite pair, with weights clamped
 		// to 1. For example, x = -0.6 gives snap-right 0.6 and snap-left 0.
-		hitDirectionLocal.x = Mathf.Clamp(hitDirectionLocal.x * MaxHealthBeforeAngryRecip, -1f, 1f);
-		hitDirectionLocal.z = Mathf.Clamp(hitDirectionLocal.z * MaxHealthBeforeAngryRecip, -1f, 1f);
+		hitDirectionLocal.x = Mathf.Clamp(hitDirectionLocal.x * 2.5f, -1f, 1f);
+		hitDirectionLocal.z = Mathf.Clamp(hitDirectionLocal.z * 2.5f, -1f, 1f);
 		animStateSnapRight.weight = ((!(hitDirectionLocal.x < 0f)) ? 0f : (0f - hitDirectionLocal.x));
 		animStateSnapLeft.weight = ((!(hitDirectionLocal.x > 0f)) ? 0f : hitDirectionLocal.x);
 		animStateSnapForward.weight = ((!(hitDirectionLocal.z < 0f)) ? 0f : (0f - hitDirectionLocal.z));

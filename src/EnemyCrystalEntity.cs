@@ -288,7 +288,7 @@ public class EnemyCrystalEntity : EnemyBeneathMelee
                 float stopMovingRange = this.attackRange * Enemy.StopMovingRangeMultiplier;
 
                 if (hasForcedSwingTime || (
-                    (!this.ignoreHeightDifference || heightDifference < Enemy.MaxHealthBeforeAngryRecip) &&
+                    (!this.ignoreHeightDifference || heightDifference < 2.5f) &&
                     distance < attackRangeSqr &&
                     this.IsFacingTargetForAttack()))
                 {
@@ -556,8 +556,8 @@ public class EnemyCrystalEntity : EnemyBeneathMelee
                     currentStateTimeLimit = attackTime;
                     chasePlayer = true;
                     canMove = true;
-                    // Charge speed comes from MaxHealthBeforeAngryRecip.
-                    speedMod = MaxHealthBeforeAngryRecip;
+                    // The charge runs at 2.5 times the normal speed.
+                    speedMod = 2.5f;
                     StartMoving();
 
                     this.SetDestination(this.Target.GetTargetPosition());

@@ -177,7 +177,7 @@ public class EnemyFloatingHead : EnemyBeneathMelee
 		Vector3 localPos = navMeshAgentTransform.localPosition;
 		// Casts longer and longer rays down, up to 50 units, and snaps to the first ground found.
 		// If nothing is hit, the position stays as it is.
-		for (float i = MaxHealthBeforeAngryRecip; i < 50f; i += MaxHealthBeforeAngryRecip)
+		for (float i = 2.5f; i < 50f; i += 2.5f)
 		{
 			if (Physics.Raycast(localPos, Vector3Down, out RaycastHit hitInfo, i, 1 << LayerManager.DefaultLayer | 1 << LayerManager.EnvironmentOnlyLayer | 1 << LayerManager.StaticDefaultLayer))
 			{
@@ -405,7 +405,7 @@ public class EnemyFloatingHead : EnemyBeneathMelee
 			if (snapToGround && lodIsVisible)
 			{
 				localPos.y += StopMovingRangeMultiplier;
-				if (Physics.Raycast(localPos, Vector3Down, out RaycastHit hitInfo, MaxHealthBeforeAngryRecip, 1 << LayerManager.DefaultLayer | 1 << LayerManager.EnvironmentOnlyLayer))
+				if (Physics.Raycast(localPos, Vector3Down, out RaycastHit hitInfo, 2.5f, 1 << LayerManager.DefaultLayer | 1 << LayerManager.EnvironmentOnlyLayer))
 				{
 					localPos.y = hitInfo.point.y + 0.025f;
 				}

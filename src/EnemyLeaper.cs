@@ -227,8 +227,8 @@ public class EnemyLeaper : EnemyBeneathMelee
 	{
 		// Offsets are scaled and clamped to −1..1. Each axis then feeds just one of a pair of
 		// opposite flinch states, so at most one state per axis has weight.
-		hitDirectionLocal.x = Mathf.Clamp(hitDirectionLocal.x * MaxHealthBeforeAngryRecip, -1f, 1f);
-		hitDirectionLocal.z = Mathf.Clamp(hitDirectionLocal.z * MaxHealthBeforeAngryRecip, -1f, 1f);
+		hitDirectionLocal.x = Mathf.Clamp(hitDirectionLocal.x * 2.5f, -1f, 1f);
+		hitDirectionLocal.z = Mathf.Clamp(hitDirectionLocal.z * 2.5f, -1f, 1f);
 		animStateSnapRight.weight = ((hitDirectionLocal.x < 0f) ? (0f - hitDirectionLocal.x) : 0f);
 		animStateSnapLeft.weight = ((hitDirectionLocal.x > 0f) ? hitDirectionLocal.x : 0f);
 		animStateSnapForward.weight = ((hitDirectionLocal.z < 0f) ? (0f - hitDirectionLocal.z) : 0f);
@@ -334,7 +334,7 @@ public class EnemyLeaper : EnemyBeneathMelee
 				if (snapToGround && lodIsVisible)
 				{
 					localPosition.y += StopMovingRangeMultiplier;
-					if (Physics.Raycast(localPosition, Enemy.Vector3Down, out var hitInfo, MaxHealthBeforeAngryRecip, (1 << LayerManager.DefaultLayer) | (1 << LayerManager.EnvironmentOnlyLayer)))
+					if (Physics.Raycast(localPosition, Enemy.Vector3Down, out var hitInfo, 2.5f, (1 << LayerManager.DefaultLayer) | (1 << LayerManager.EnvironmentOnlyLayer)))
 					{
 						localPosition.y = hitInfo.point.y + 0.025f;
 					}

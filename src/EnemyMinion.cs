@@ -816,8 +816,8 @@ private System.Collections.IEnumerator StopShieldOnClient()
         // Scaled hit directions are clamped to [-1, 1] so that each snap weight stays a valid
         // blend weight. A negative x drives SnapRight, a positive x drives SnapLeft, and z drives
         // the Back and Forward snaps the same way.
-        hitDirectionLocal.x = Mathf.Clamp(hitDirectionLocal.x * MaxHealthBeforeAngryRecip, -1, 1);
-        hitDirectionLocal.z = Mathf.Clamp(hitDirectionLocal.z * MaxHealthBeforeAngryRecip, -1, 1);
+        hitDirectionLocal.x = Mathf.Clamp(hitDirectionLocal.x * 2.5f, -1, 1);
+        hitDirectionLocal.z = Mathf.Clamp(hitDirectionLocal.z * 2.5f, -1, 1);
 
         animStateSnapRight.weight = hitDirectionLocal.x < 0 ? -hitDirectionLocal.x : 0;
         animStateSnapLeft.weight = hitDirectionLocal.x > 0 ? hitDirectionLocal.x : 0;

@@ -928,7 +928,7 @@ public class EnemyNecromancer : EnemyBeneathMelee, MinionShieldable
                 // melee type.
                 leftHandPunchWeapon.voxelWeapons = staffVoxelWeapon;
                 timeUntilAbleToSlam = 5;
-                extraRange = MaxHealthBeforeAngryRecip;
+                extraRange = 2.5f;
             }
             else if (!staffHit) {
                 leftHandPunchWeapon.voxelWeapons = customLeftHandVoxelWeapons;

@@ -604,7 +604,7 @@ public class EnemyObserver : EnemyBeneathMelee
         }
         if (found)
         {
-            speedMod = Enemy.MaxHealthBeforeAngryRecip;
+            speedMod = 2.5f;
             endPoint = ModuleLevelGenerator.GetNearestWalkablePoint(endPoint);
             offMeshTraversal = true;
             ClearPath();

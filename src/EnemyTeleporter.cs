@@ -248,7 +248,7 @@ public class EnemyTeleporter : EnemyBeneathMelee
 			newPosition = new Vector3(randomPoint.x * 17.5f, 0f, randomPoint.y * 26f);
 		}
 		EntityManager.CreateTeleporterEntryEffect(newPosition, Quaternion.Euler(0f, UnityEngine.Random.value * 360f, 0f), true);
-		float waitTime = Enemy.MaxHealthBeforeAngryRecip;
+		float waitTime = 2.5f;
 		while (waitTime > 0f)
 		{
 			waitTime -= Time.deltaTime;

@@ -366,7 +366,7 @@ public class EnemyTentacleMelee : EnemyBeneathMelee {
 
             leftHandPunchWeapon.StopAttacking();
 
-            while ( t < MaxHealthBeforeAngryRecip ) {
+            while ( t < 2.5f ) {
                 t += Time.deltaTime;
                 yield return null;
             }

@@ -595,7 +595,7 @@ public class EnemyTheEnd : Enemy
 
                                 float attackRangeSqr = toAttackRange * toAttackRange;
                                 float toStopRange = toAttackRange * StopMovingRangeMultiplier;
-                                if (forceAttack || (heightDiff < MaxHealthBeforeAngryRecip && (distanceXZSqr < attackRangeSqr || (allowLunge && CheckLungeConditions(distanceXZSqr, out lunging))) && IsFacingTargetForAttack()))
+                                if (forceAttack || (heightDiff < 2.5f && (distanceXZSqr < attackRangeSqr || (allowLunge && CheckLungeConditions(distanceXZSqr, out lunging))) && IsFacingTargetForAttack()))
                                 {
                                     if (!stopped && !fixingPosition && distanceXZSqr < toStopRange * toStopRange)//We always want to stop moving if we are going to attack, this will keep the enemy from stopping at the wrong time and then starting to walk again before an attack
                                     {
@@ -884,10 +884,10 @@ public class EnemyTheEnd : Enemy
                 if (snapToGround && lodIsVisible)
                 {
                     // Casts down from StopMovingRangeMultiplier above the new position, for a
-                    // length of MaxHealthBeforeAngryRecip, and rests the body 0.025 above the
+                    // length of 2.5, and rests the body 0.025 above the
                     // ground hit; with no hit the nav height is kept.
                     newPosition.y += StopMovingRangeMultiplier;
-                    if (Physics.Raycast(newPosition, Vector3Down, out var raycastHit, MaxHealthBeforeAngryRecip, (1 << LayerManager.DefaultLayer) | (1 << LayerManager.EnvironmentOnlyLayer)))
+                    if (Physics.Raycast(newPosition, Vector3Down, out var raycastHit, 2.5f, (1 << LayerManager.DefaultLayer) | (1 << LayerManager.EnvironmentOnlyLayer)))
                     {
                         newPosition.y = raycastHit.point.y + 0.025f;
                     }
@@ -1537,9 +1537,9 @@ public class EnemyTheEnd : Enemy
             soundExplodeChargePlaying = true;
             StopMoving(true);
             canMove = false;
-            // Charge and post-blast waits both reuse MaxHealthBeforeAngryRecip as a duration, so
-            // changing that inherited value also changes the explosion timing.
-            t = MaxHealthBeforeAngryRecip;
+            // The charge lasts 2.5 seconds, and after the blast the boss waits another
+            // 2.5 seconds before the end animation.
+            t = 2.5f;
             while (t > 0f)
             {
                 t -= Time.deltaTime;
@@ -1554,7 +1554,7 @@ public class EnemyTheEnd : Enemy
             // The blast is placed one unit up and one forward from the boss. It is created on
             // every peer that runs this branch, not gated on the host.
             EntityManager.CreateTheEndExplosion(transform.position + Vector3.up + transform.forward, Quaternion.identity, true);
-            t = MaxHealthBeforeAngryRecip;
+            t = 2.5f;
             while (t > 0f)
             {
                 t -= Time.deltaTime;

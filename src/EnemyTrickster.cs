@@ -794,7 +794,7 @@ public class EnemyTrickster : Enemy {
                     || tricksterMode == TricksterMode.Swords || ((tricksterMode == TricksterMode.Shotgun && timeUntilAbleToShotgunShoot <= 0) 
                     || tricksterMode == TricksterMode.Boxer)) {
 
-                    if (forceAttack || (absYToTargetPos < MaxHealthBeforeAngryRecip
+                    if (forceAttack || (absYToTargetPos < 2.5f
                         && (distanceToTargetSq < sqrAttackRange
                         || (allowLunge && CheckLungeConditions(distanceToTargetSq, out lungingWithHorizontalSpeed)))
                         && IsFacingTargetForAttack())) {
@@ -981,7 +981,7 @@ public class EnemyTrickster : Enemy {
                     RaycastHit rch;
                     // The ray starts raised above the agent position, and the result sits 0.025
                     // above the hit so the feet do not clip into the floor.
-                    if (Physics.Raycast(localPos, Vector3Down, out rch, MaxHealthBeforeAngryRecip, (1 << LayerManager.DefaultLayer)
+                    if (Physics.Raycast(localPos, Vector3Down, out rch, 2.5f, (1 << LayerManager.DefaultLayer)
                         | (1 << LayerManager.EnvironmentOnlyLayer))) {
                         localPos.y = rch.point.y + 0.025f;
                     }
