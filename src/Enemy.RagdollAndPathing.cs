@@ -72,10 +72,10 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
                     // With the default tuning the enemy stays down 4 to 7 seconds.
                     knockedDownTime = Random.Range(koTimeMin, koTimeMax);
 
-                    // Only upward force is scaled by MaxAttackDamageWaitTime. Downward and
+                    // Only upward force is scaled by 1.5. Downward and
                     // horizontal components pass through unchanged.
                     if (applyForce.y > 0)
-                        applyForce.y *= MaxAttackDamageWaitTime;
+                        applyForce.y *= 1.5f;
 
                     EnableRagdoll(applyForce, forceAtPosition, true);
 
@@ -373,9 +373,9 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
             yield return null;
         }
 
-        // After the ragdoll blends back, the enemy waits MaxAttackDamageWaitTime seconds before
+        // After the ragdoll blends back, the enemy waits 1.5 seconds before
         // clearing the knockdown animation.
-        yield return new WaitForSeconds(MaxAttackDamageWaitTime);
+        yield return new WaitForSeconds(1.5f);
 
         isInKnockdownAnimation = false;
 

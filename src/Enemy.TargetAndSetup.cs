@@ -194,9 +194,9 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 	public virtual Vector3 GetTargetPoint()
 	{
 		Vector3 localPosition = this.xform.localPosition;
-		// The height offset for the target point comes from MaxAttackDamageWaitTime, as it does in
+		// The target point is raised 1.5 above the position, the same height offset used in
 		// the warp routines.
-		localPosition.y += Enemy.MaxAttackDamageWaitTime;
+		localPosition.y += 1.5f;
 		return localPosition;
 	}
 
@@ -255,7 +255,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 			// Skipped when the enemy is dying, so a corpse never jumps.
 			if (!this.IsDeadOrWillDie())
 			{
-				landingPosition.y += Enemy.MaxAttackDamageWaitTime;
+				landingPosition.y += 1.5f;
 				this.Teleport(landingPosition);
 			}
 		}
@@ -281,7 +281,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		}
 		if (!this.IsDeadOrWillDie())
 		{
-			landingPosition.y += Enemy.MaxAttackDamageWaitTime;
+			landingPosition.y += 1.5f;
 			this.Teleport(landingPosition);
 		}
 		yield break;

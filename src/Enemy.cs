@@ -253,7 +253,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
                                     if (Time.time - previousTeleportToPlayerFollowTime > MinTimeBetweenTeleportToPlayerFollow) {
                                         if (myDistanceToPlayer > MinDistanceSqrToTeleportToPlayerFollow) {
                                             previousTeleportToPlayerFollowTime = Time.time;
-                                            WarpToPoint(followPosition - Vector3.up * MaxAttackDamageWaitTime, WincePainTimeMax);
+                                            WarpToPoint(followPosition - Vector3.up * 1.5f, WincePainTimeMax);
                                         }
                                     }
                                 }
@@ -340,8 +340,8 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
                                         // they're in front of us when we're trying to
                                         // run in a straight line, this happens 
                                         // where the player circles an enemy
-                                        targetPosition.x += Random.Range(-1.5f, MaxAttackDamageWaitTime);
-                                        targetPosition.z += Random.Range(-1.5f, MaxAttackDamageWaitTime);
+                                        targetPosition.x += Random.Range(-1.5f, 1.5f);
+                                        targetPosition.z += Random.Range(-1.5f, 1.5f);
                                         if (stopped) {
                                             StartMoving();
                                         }

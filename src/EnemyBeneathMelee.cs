@@ -220,7 +220,7 @@ public class EnemyBeneathMelee : Enemy
 								if (Time.time - this.previousTeleportToPlayerFollowTime > Enemy.MinTimeBetweenTeleportToPlayerFollow && distToBossSqr > Enemy.MinDistanceSqrToTeleportToPlayerFollow)
 								{
 									this.previousTeleportToPlayerFollowTime = Time.time;
-									this.WarpToPoint(desiredPos - Vector3.up * Enemy.MaxAttackDamageWaitTime, Enemy.WincePainTimeMax);
+									this.WarpToPoint(desiredPos - Vector3.up * 1.5f, Enemy.WincePainTimeMax);
 								}
 							}
 							this.previousClosestPlayerFollowTime = time;
@@ -276,8 +276,8 @@ public class EnemyBeneathMelee : Enemy
 						// reach.
 						if (this.hasReachedPlayer && PrideTor.DistanceXZSqr(targetPos, myPos) < 0.25f && targetPos.y > myPos.y && targetPos.y < myPos.y + 3.5f)
 						{
-							targetPos.x += UnityEngine.Random.Range(-1.5f, Enemy.MaxAttackDamageWaitTime);
-							targetPos.z += UnityEngine.Random.Range(-1.5f, Enemy.MaxAttackDamageWaitTime);
+							targetPos.x += UnityEngine.Random.Range(-1.5f, 1.5f);
+							targetPos.z += UnityEngine.Random.Range(-1.5f, 1.5f);
 							if (this.stopped)
 							{
 								this.StartMoving();
@@ -645,9 +645,9 @@ public class EnemyBeneathMelee : Enemy
 				}
 				if (this.attackAnimWeight > 0f)
 				{
-					// The attack weight fades at MaxAttackDamageWaitTime * attackAnimFadeOutSpeed
+					// The attack weight fades at 1.5 * attackAnimFadeOutSpeed
 					// per second. Both attack states are turned off once it reaches zero.
-					this.attackAnimWeight -= Time.deltaTime * Enemy.MaxAttackDamageWaitTime * this.attackAnimFadeOutSpeed;
+					this.attackAnimWeight -= Time.deltaTime * 1.5f * this.attackAnimFadeOutSpeed;
 					if (this.attackAnimWeight <= 0f)
 					{
 						this.attackAnimWeight = 0f;

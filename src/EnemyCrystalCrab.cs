@@ -1075,7 +1075,7 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 		// shorter one.
 		lastAttackWasShot = true;
 		PlayAttackSound(3, sync: false);
-		JALVIRIOSoundManager.PlayOneShot("CrystalCrabAttackCharge", xform.position, null, 1f, MaxAttackDamageWaitTime, 80f);
+		JALVIRIOSoundManager.PlayOneShot("CrystalCrabAttackCharge", xform.position, null, 1f, 1.5f, 80f);
 		PlayAnimation("powerup", PlayMode.StopSameLayer, BoxerJabDamage, false);
 		chargeParticles.SetActive(value: true);
 		emissiveMaterialInstance.SetFloat(shaderEmission, 0f);

@@ -748,9 +748,9 @@ public class EnemyCrystalEntity : EnemyBeneathMelee
     protected override void SetImpactAnimation(Vector3 hitDirectionLocal, bool impactHead, bool impactBody)
     {
         hitDirectionLocal.x *= 3f;
-        // Front/back impact is scaled by MaxAttackDamageWaitTime; sideways impact is scaled by 3.
+        // Front/back impact is scaled by 1.5; sideways impact is scaled by 3.
         // Both are then clamped to ±1 and negated.
-        hitDirectionLocal.z *= MaxAttackDamageWaitTime;
+        hitDirectionLocal.z *= 1.5f;
         hitDirectionLocal.x = -Mathf.Clamp(hitDirectionLocal.x, -1f, 1f);
         hitDirectionLocal.z = -Mathf.Clamp(hitDirectionLocal.z, -1f, 1f);
 

@@ -1033,7 +1033,7 @@ public class EnemyFloatingHead : EnemyBeneathMelee
 			}
 		}
 		if (chargeSound2) chargeSound2.Stop(true, true);
-		JALVIRIOSoundManager.PlayOneShot(SoundChargeEnd, transform.localPosition, transform, 1f, MaxAttackDamageWaitTime, 80f, 1f, true, JALVIRIOSoundManager.SoundType.Effect, false);
+		JALVIRIOSoundManager.PlayOneShot(SoundChargeEnd, transform.localPosition, transform, 1f, 1.5f, 80f, 1f, true, JALVIRIOSoundManager.SoundType.Effect, false);
 	}
 
 	private void SetNewTargetHeight(float explicitY = -1f)

@@ -279,14 +279,14 @@ public class EnemyGiantMageShardLord : EnemyBeneathMelee, MinionShieldable
         if (bubbleShield)
         {
             shieldCenter = bubbleShield.transform.position;
-            // Raises the centre by MaxAttackDamageWaitTime. This is the same offset whether or not
+            // Raises the centre by 1.5. This is the same offset whether or not
             // a bubble object exists.
-            shieldCenter.y += MaxAttackDamageWaitTime;
+            shieldCenter.y += 1.5f;
         }
         else
         {
             shieldCenter = transform.position;
-            shieldCenter.y += MaxAttackDamageWaitTime;
+            shieldCenter.y += 1.5f;
         }
 
         return shieldCenter;

@@ -316,7 +316,7 @@ public class EnemyMinionShardLord : EnemyBeneathMelee
     {
         // The impact sound plays on every peer. Damage is worked out only on the host or in single
         // player.
-        JALVIRIOSoundManager.PlayOneShot("ShardLordMinionFireDamage", e.Hit.point, null, 1f, MaxAttackDamageWaitTime, 80f, 1f, true, JALVIRIOSoundManager.SoundType.Effect, false);
+        JALVIRIOSoundManager.PlayOneShot("ShardLordMinionFireDamage", e.Hit.point, null, 1f, 1.5f, 80f, 1f, true, JALVIRIOSoundManager.SoundType.Effect, false);
         if (NetworkManager.IsSinglePlayerOrHost)
         {
             float attackDamage = 0.7f;

@@ -368,13 +368,13 @@ public class EnemyNecromancer : EnemyBeneathMelee, MinionShieldable
         Vector3 pos;
         if (bubbleShield) {
             pos = bubbleShield.transform.position;
-            // Raises the centre by MaxAttackDamageWaitTime on both paths. Changing that value
-            // moves the shield centre too.
-            pos.y += MaxAttackDamageWaitTime;
+            // Raises the centre by 1.5 on both paths: from the bubble shield when there is one,
+            // otherwise from the boss.
+            pos.y += 1.5f;
         }
         else {
             pos = transform.position;
-            pos.y += MaxAttackDamageWaitTime;
+            pos.y += 1.5f;
         }
         return pos;
     }

@@ -272,7 +272,7 @@ public class EnemyTeleporter : EnemyBeneathMelee
 		{
 			this.navMeshAgent.UpdatePath(this.navMeshAgentTransform.localPosition);
 		}
-		waitTime = Enemy.MaxAttackDamageWaitTime;
+		waitTime = 1.5f;
 		while (waitTime > 0f)
 		{
 			waitTime -= Time.deltaTime;

@@ -383,7 +383,7 @@ public class EnemyTrickster : Enemy {
         shotgun.SetActive(true);
         t = 0;
         while (t < 1) {
-            t += Time.deltaTime * MaxAttackDamageWaitTime;
+            t += Time.deltaTime * 1.5f;
             yield return null;
         }
         if (tricksterMode != TricksterMode.Shotgun || killing) {
