@@ -1191,7 +1191,7 @@ public class EnemyGiantMage : EnemyBeneathMelee, MinionShieldable
 					preShootGameobjects[i].SetActive(false);
 				}
 
-				t = MaxAttackDamageWaitTime;
+				t = 1.5f;
 				while (t > 0)
 				{
 					if (isEntangled == false)
@@ -1416,7 +1416,7 @@ public class EnemyGiantMage : EnemyBeneathMelee, MinionShieldable
 					preShootGameobjects[i].SetActive(false);
 				}
 
-				delayForceT = MaxAttackDamageWaitTime;
+				delayForceT = 1.5f;
 				while (delayForceT > 0)
 				{
 					if (isEntangled == false)

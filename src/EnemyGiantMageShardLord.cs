@@ -648,7 +648,7 @@ public class EnemyGiantMageShardLord : EnemyBeneathMelee, MinionShieldable
                 preShootGameobjects[i].SetActive(false);
             }
 
-            t = MaxAttackDamageWaitTime;
+            t = 1.5f;
             while (t > 0.0f)
             {
                 t -= Time.deltaTime;

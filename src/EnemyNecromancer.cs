@@ -895,7 +895,7 @@ public class EnemyNecromancer : EnemyBeneathMelee, MinionShieldable
 
 
             //Post delay
-            timer = MaxAttackDamageWaitTime;
+            timer = 1.5f;
             while (timer > 0) {
                 timer -= Time.deltaTime;
                 yield return null;

@@ -359,7 +359,7 @@ public class EnemyTentacleMelee : EnemyBeneathMelee {
                 CheckPlayerHit();
             }
 
-            while ( t < MaxAttackDamageWaitTime ) {
+            while ( t < 1.5f ) {
                 t += Time.deltaTime;
                 yield return null;
             }
@@ -396,7 +396,7 @@ public class EnemyTentacleMelee : EnemyBeneathMelee {
                 yield return null;
             }
             
-            while ( t < MaxAttackDamageWaitTime ) {
+            while ( t < 1.5f ) {
                 t += Time.deltaTime;
                 yield return null;
             }
@@ -423,10 +423,10 @@ public class EnemyTentacleMelee : EnemyBeneathMelee {
             }
 
             // The spin deals 0.3 of weapon damage at three moments: at 1.25s, at
-            // MaxAttackDamageWaitTime and at 1.75s.
+            // 1.5s and at 1.75s.
             CheckPlayerHit2(0.3f, false);
 
-            while ( t < MaxAttackDamageWaitTime ) {
+            while ( t < 1.5f ) {
                 t += Time.deltaTime;
                 yield return null;
             }
