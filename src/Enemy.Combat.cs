@@ -28,7 +28,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 
 			if (ambientMusicOnStartCombat)
 			{
-				LevelMusic.StopPlayingMusicAndDoAmbientChange((GameManager.CurrentLevel == "BikerBar") ? MinTimeBetweenTeleportToPlayerFollow : 10f);
+				LevelMusic.StopPlayingMusicAndDoAmbientChange((GameManager.CurrentLevel == "BikerBar") ? 30f : 10f);
 			}
 
 			if (!hasPlayedDetectionSound && !IsKnockedDown && hasTarget && target.IsAPlayer() && !isDead)

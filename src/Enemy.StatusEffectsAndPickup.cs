@@ -170,9 +170,9 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
                 JALVIRIOSoundManager.PlayOneShot(Enemy.FirstEntangle ? "EntangleSpearsStartFirst" : "EntangleSpearsStart", spearPositions[spearIndex], JALVIRIOSoundManager.SoundType.Effect);
                 Enemy.FirstEntangle = false;
             }
-            // The upper bound of both tilt ranges is MinTimeBetweenTeleportToPlayerFollow, so the
-            // spread of spear tilt follows that field.
-            this.entangleSpears[spearIndex] = EntityManager.CreateEntangleSpear(spearPositions[spearIndex], Quaternion.LookRotation(Quaternion.Euler(UnityEngine.Random.Range(-30f, Enemy.MinTimeBetweenTeleportToPlayerFollow), 0.0f, UnityEngine.Random.Range(-30f, Enemy.MinTimeBetweenTeleportToPlayerFollow)) * Vector3.up), false);
+            // Each spear is tilted by a random angle of -30 to 30 degrees about X and by
+            // another about Z.
+            this.entangleSpears[spearIndex] = EntityManager.CreateEntangleSpear(spearPositions[spearIndex], Quaternion.LookRotation(Quaternion.Euler(UnityEngine.Random.Range(-30f, 30f), 0.0f, UnityEngine.Random.Range(-30f, 30f)) * Vector3.up), false);
         }
     }
 
