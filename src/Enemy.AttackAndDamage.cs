@@ -24,7 +24,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		{
 			if (evt.isFiredByLegacy || evt.animatorClipInfo.weight > 0.5f)
 			{
-				JALVIRIOSoundManager.FootstepMoveState moveState = ((animatorVelocity > StopMovingRangeMultiplier) ? JALVIRIOSoundManager.FootstepMoveState.Run : JALVIRIOSoundManager.FootstepMoveState.Walk);
+				JALVIRIOSoundManager.FootstepMoveState moveState = ((animatorVelocity > 0.75f) ? JALVIRIOSoundManager.FootstepMoveState.Run : JALVIRIOSoundManager.FootstepMoveState.Walk);
 				JALVIRIOSoundManager.PlayFootStepAudio(leftFootTransform.position, moveState, thisSoundType, thisSubSoundType, forceFootstepSound);
 				if (hasPreFootstepSound)
 				{
@@ -41,7 +41,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 		{
 			if (evt.isFiredByLegacy || evt.animatorClipInfo.weight > 0.5f)
 			{
-				JALVIRIOSoundManager.FootstepMoveState moveState = ((animatorVelocity > StopMovingRangeMultiplier) ? JALVIRIOSoundManager.FootstepMoveState.Run : JALVIRIOSoundManager.FootstepMoveState.Walk);
+				JALVIRIOSoundManager.FootstepMoveState moveState = ((animatorVelocity > 0.75f) ? JALVIRIOSoundManager.FootstepMoveState.Run : JALVIRIOSoundManager.FootstepMoveState.Walk);
 				JALVIRIOSoundManager.PlayFootStepAudio(rightFootTransform.position, moveState, thisSoundType, thisSubSoundType, forceFootstepSound);
 				if (hasPreFootstepSound)
 				{

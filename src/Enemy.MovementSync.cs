@@ -260,7 +260,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
             Vector3 position = navMeshAgentTransform.localPosition;
             // The ray starts above the agent, so ground slightly above its current height is still
             // found.
-            position.y += StopMovingRangeMultiplier;
+            position.y += 0.75f;
             if (Physics.Raycast(position, Vector3Down, out var hitInfo, 2.5f, LayerManager.StaticDefaultAndNoParticlesMask)) {
                 // Sits 0.025 above the hit point, which keeps the body from resting exactly on the
                 // surface.
@@ -301,7 +301,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
             // The ground snap is skipped while off-screen or disabled. The agent's own height is
             // then used as it is.
             if (snapToGround && lodIsVisible) {
-                localPosition.y += StopMovingRangeMultiplier;
+                localPosition.y += 0.75f;
                 if (Physics.Raycast(localPosition, Vector3Down, out var hitInfo, 2.5f, (1 << LayerManager.DefaultLayer) | (1 << LayerManager.EnvironmentOnlyLayer))) {
                     float y = hitInfo.point.y;
                     localPosition.y = y + 0.025f;
@@ -331,7 +331,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
             // constant. This avoids calling Abs.
             if (deltaX > 0.01f || deltaX < MinDifForPositionUpdateNeg || deltaZ > 0.01f || deltaZ < MinDifForPositionUpdateNeg) {
                 if (snapToGround && lodIsVisible) {
-                    localPosition.y += StopMovingRangeMultiplier;
+                    localPosition.y += 0.75f;
                     if (Physics.Raycast(localPosition, Vector3Down, out var hitInfo, 2.5f, (1 << LayerManager.DefaultLayer) | (1 << LayerManager.EnvironmentOnlyLayer))) {
                         float y = hitInfo.point.y;
                         localPosition.y = y + 0.025f;

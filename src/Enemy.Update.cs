@@ -151,7 +151,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
                 {
                     pickNewDestination = true;
                 }
-                else if (this.navMeshAgent.remainingDistance < (this.startTarget == null ? Enemy.StopMovingRangeMultiplier : 0.25f))
+                else if (this.navMeshAgent.remainingDistance < (this.startTarget == null ? 0.75f : 0.25f))
                 {
                     pickNewDestination = true;
                     // Arriving at the start target ends that walk. Outside the arena, the combat

@@ -645,7 +645,7 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 		{
 			if (snapToGround && lodIsVisible)
 			{
-				localPosition.y += StopMovingRangeMultiplier;
+				localPosition.y += 0.75f;
 				if (Physics.Raycast(localPosition, Enemy.Vector3Down, out var hitInfo, 2.5f, (1 << LayerManager.DefaultLayer) | (1 << LayerManager.EnvironmentOnlyLayer)))
 				{
 					// The 0.025 lift keeps the body just above the hit surface.

@@ -404,7 +404,7 @@ public class EnemyFloatingHead : EnemyBeneathMelee
 		{
 			if (snapToGround && lodIsVisible)
 			{
-				localPos.y += StopMovingRangeMultiplier;
+				localPos.y += 0.75f;
 				if (Physics.Raycast(localPos, Vector3Down, out RaycastHit hitInfo, 2.5f, 1 << LayerManager.DefaultLayer | 1 << LayerManager.EnvironmentOnlyLayer))
 				{
 					localPos.y = hitInfo.point.y + 0.025f;

@@ -333,7 +333,7 @@ public class EnemyLeaper : EnemyBeneathMelee
 			{
 				if (snapToGround && lodIsVisible)
 				{
-					localPosition.y += StopMovingRangeMultiplier;
+					localPosition.y += 0.75f;
 					if (Physics.Raycast(localPosition, Enemy.Vector3Down, out var hitInfo, 2.5f, (1 << LayerManager.DefaultLayer) | (1 << LayerManager.EnvironmentOnlyLayer)))
 					{
 						localPosition.y = hitInfo.point.y + 0.025f;
@@ -562,10 +562,10 @@ public class EnemyLeaper : EnemyBeneathMelee
 				{
 					PlayAnimation("fly", PlayMode.StopAll, 0f, sync: true);
 				}
-				// Fires once, on the frame progress crosses StopMovingRangeMultiplier, by
+				// Fires once, on the frame progress crosses 0.75, by
 				// comparing against the progress from the previous frame (previousTimeCharging). This starts the
 				// landing animation before the movement finishes.
-				if (timeCharging >= StopMovingRangeMultiplier && previousTimeCharging < StopMovingRangeMultiplier)
+				if (timeCharging >= 0.75f && previousTimeCharging < 0.75f)
 				{
 					EndChargeAnimation();
 				}
@@ -580,7 +580,7 @@ public class EnemyLeaper : EnemyBeneathMelee
 				// If the hit comes before the landing point was crossed, the landing animation has
 				// not played yet, so it is triggered here. Otherwise only the travel sound is
 				// stopped, because EndChargeAnimation already ran.
-				if (previousTimeCharging < StopMovingRangeMultiplier)
+				if (previousTimeCharging < 0.75f)
 				{
 					EndChargeAnimation();
 				}

@@ -370,7 +370,7 @@ public class EnemyTeleporterShardLord : EnemyBeneathMelee
 		{
 			navMeshAgent.UpdatePath(navMeshAgentTransform.localPosition);
 		}
-		timer = StopMovingRangeMultiplier;
+		timer = 0.75f;
 		while (timer > 0f)
 		{
 			timer -= Time.deltaTime;

@@ -327,7 +327,7 @@ public class EnemyTheEnd : Enemy
                     }
                     else
                     {
-                        if (navMeshAgent.remainingDistance < (startTarget == null ? StopMovingRangeMultiplier : .25f))
+                        if (navMeshAgent.remainingDistance < (startTarget == null ? 0.75f : .25f))
                         {
                             changePoint = true;
 
@@ -883,10 +883,10 @@ public class EnemyTheEnd : Enemy
             {
                 if (snapToGround && lodIsVisible)
                 {
-                    // Casts down from StopMovingRangeMultiplier above the new position, for a
+                    // Casts down from 0.75 above the new position, for a
                     // length of 2.5, and rests the body 0.025 above the
                     // ground hit; with no hit the nav height is kept.
-                    newPosition.y += StopMovingRangeMultiplier;
+                    newPosition.y += 0.75f;
                     if (Physics.Raycast(newPosition, Vector3Down, out var raycastHit, 2.5f, (1 << LayerManager.DefaultLayer) | (1 << LayerManager.EnvironmentOnlyLayer)))
                     {
                         newPosition.y = raycastHit.point.y + 0.025f;

@@ -302,7 +302,7 @@ public class EnemyTrickster : Enemy {
         SetAnimationTrigger(Anim_TricksterFace1, true);
         float t = 0;
         while (t < 1) {
-            t += Time.deltaTime * StopMovingRangeMultiplier;
+            t += Time.deltaTime * 0.75f;
             yield return null;
         }
         groundedPos = transform.position;
@@ -362,7 +362,7 @@ public class EnemyTrickster : Enemy {
         SetAnimationTrigger(Anim_TricksterFace2, true);
         float t = 0;
         while (t < 1) {
-            t += Time.deltaTime * StopMovingRangeMultiplier;
+            t += Time.deltaTime * 0.75f;
             yield return null;
         }
         if (tricksterMode != TricksterMode.Shotgun || killing) {
@@ -417,7 +417,7 @@ public class EnemyTrickster : Enemy {
         SetAnimationTrigger(Anim_TricksterFace3, true);
         float t = 0;
         while (t < 1) {
-            t += Time.deltaTime * StopMovingRangeMultiplier;
+            t += Time.deltaTime * 0.75f;
             yield return null;
         }
         if (tricksterMode != TricksterMode.Boxer || killing) {
@@ -480,7 +480,7 @@ public class EnemyTrickster : Enemy {
         timeUntilAbleToCannonShoot = Mathf.Max(MinTimeBetweenCannonShots, timeUntilAbleToCannonShoot + 5) + 4;
         float t = 0;
         while (t < 1) {
-            t += Time.deltaTime * StopMovingRangeMultiplier;
+            t += Time.deltaTime * 0.75f;
             yield return null;
         }
         if (tricksterMode != TricksterMode.Cannon || killing) {
@@ -977,7 +977,7 @@ public class EnemyTrickster : Enemy {
             Vector3 localPos = navMeshAgentTransform.localPosition;
             if (Math.Abs(previousPosition.x - localPos.x) > 0.01f || Math.Abs(previousPosition.z - localPos.z) > 0.01f) {
                 if (snapToGround && lodIsVisible) {
-                    localPos.y += StopMovingRangeMultiplier;
+                    localPos.y += 0.75f;
                     RaycastHit rch;
                     // The ray starts raised above the agent position, and the result sits 0.025
                     // above the hit so the feet do not clip into the floor.
