@@ -700,12 +700,12 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 			}
 			if (!boxer)
 			{
-				if (timeUntilNextAttack < BoxerJabDamage)
+				if (timeUntilNextAttack < 0.15f)
 				{
 					timeUntilNextAttack += UnityEngine.Random.value * 0.25f;
 				}
 			}
-			else if (timeUntilNextAttack < BoxerJabDamage)
+			else if (timeUntilNextAttack < 0.15f)
 			{
 				timeUntilNextAttack += UnityEngine.Random.value * 0.1f;
 			}

@@ -208,7 +208,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
                         }
                     }
                     // find a new target (if you don't have one, if you can't get aggro onto the player, or sometimes if you're about to punch a downed player)
-                    if (hasTarget == false || target == null || target.Equals(null) || target.GetTransform() == null || target.IsActive() == false || target.InCombat() == false || (target.IsDown() && Random.value < BoxerJabDamage)) {
+                    if (hasTarget == false || target == null || target.Equals(null) || target.GetTransform() == null || target.IsActive() == false || target.InCombat() == false || (target.IsDown() && Random.value < 0.15f)) {
                         FindNewTarget(true);
                     } else if (target != null && target.Equals(null) == false && target.IsFightingAPlayer() && target.IsDown()) {
                         CharacterManager.SetEnemyTarget(this, target.GetTarget());

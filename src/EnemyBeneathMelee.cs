@@ -158,9 +158,9 @@ public class EnemyBeneathMelee : Enemy
 						this.FindNewTarget(false);
 					}
 				}
-				// A downed target is dropped only at random, with BoxerJabDamage used as the
+				// A downed target is dropped only at random, with 0.15 used as the
 				// probability, so some enemies keep hitting a downed target.
-				if (!this.hasTarget || this.target == null || this.target.GetTransform() == null || !this.target.IsActive() || !this.target.InCombat() || (this.target.IsDown() && UnityEngine.Random.value < Enemy.BoxerJabDamage))
+				if (!this.hasTarget || this.target == null || this.target.GetTransform() == null || !this.target.IsActive() || !this.target.InCombat() || (this.target.IsDown() && UnityEngine.Random.value < 0.15f))
 				{
 					this.FindNewTarget(true);
 				}
@@ -616,7 +616,7 @@ public class EnemyBeneathMelee : Enemy
 						}
 					}
 					this.animStateWalkForward.enabled = true;
-					if (speedRatio < Enemy.BoxerJabDamage)
+					if (speedRatio < 0.15f)
 					{
 						float walkWeight = 1f;
 						this.animStateWalkForward.weight = Mathf.MoveTowards(this.animStateWalkForward.weight, walkWeight * locomotionWeight, Time.deltaTime);

@@ -213,9 +213,9 @@ public class EnemyBoreWorm : EnemyBeneathMelee
 		//--- Particle Effects ---
 		if (!partsVisible)
 		{
-			// This is a squared speed, compared directly against the BoxerJabDamage threshold.
+			// This is a squared speed, compared directly against the 0.15 threshold.
 			float forwardSpeed = Velocity.sqrMagnitude;
-			if (forwardSpeed >= BoxerJabDamage && !tunnelingParticlesActive)
+			if (forwardSpeed >= 0.15f && !tunnelingParticlesActive)
 			{
 				tunnelingParticlesActive = true;
 
@@ -226,7 +226,7 @@ public class EnemyBoreWorm : EnemyBeneathMelee
 					particleEmission.enabled = true;
 				}
 			}
-			else if (forwardSpeed < BoxerJabDamage && tunnelingParticlesActive)
+			else if (forwardSpeed < 0.15f && tunnelingParticlesActive)
 			{
 				tunnelingParticlesActive = false;
 			

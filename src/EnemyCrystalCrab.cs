@@ -690,7 +690,7 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 					JALVIRIOSoundManager.PlayFootPreStepAudio(base.transform.position, JALVIRIOSoundManager.FootstepMoveState.Walk, thisSoundType, thisSubSoundType, false);
 				}
 				animStateWalk.enabled = true;
-				if (speedFraction < BoxerJabDamage)
+				if (speedFraction < 0.15f)
 				{
 					animStateWalk.weight = 1f;
 				}
@@ -991,7 +991,7 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 			PlayAttackSound(4, sync: false);
 			JALVIRIOSoundManager.PlayOneShot("CrystalCrabMeleeRear", xform.position, JALVIRIOSoundManager.SoundType.Effect);
 			meleeAttackHitSomething = false;
-			PlayAnimation("melee_start", PlayMode.StopSameLayer, BoxerJabDamage, false);
+			PlayAnimation("melee_start", PlayMode.StopSameLayer, 0.15f, false);
 			// Every bite wait counts time only while the crab is not entangled, and each one stops
 			// early on death.
 			while (t < 1f)
@@ -1076,7 +1076,7 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 		lastAttackWasShot = true;
 		PlayAttackSound(3, sync: false);
 		JALVIRIOSoundManager.PlayOneShot("CrystalCrabAttackCharge", xform.position, null, 1f, 1.5f, 80f);
-		PlayAnimation("powerup", PlayMode.StopSameLayer, BoxerJabDamage, false);
+		PlayAnimation("powerup", PlayMode.StopSameLayer, 0.15f, false);
 		chargeParticles.SetActive(value: true);
 		emissiveMaterialInstance.SetFloat(shaderEmission, 0f);
 		// Timeline of a shot: charge for 0.8 s, pick the aim point, charge for another 0.4 s, lock

@@ -1012,7 +1012,7 @@ private System.Collections.IEnumerator StopShieldOnClient()
         canAutoStartMoving = false;
         StopMoving(true);
 
-        thisAnimation.CrossFade(AnimShoot, BoxerJabDamage);
+        thisAnimation.CrossFade(AnimShoot, 0.15f);
 
         chargeParticles.SetActive(true);
 

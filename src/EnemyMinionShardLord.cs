@@ -425,7 +425,7 @@ public class EnemyMinionShardLord : EnemyBeneathMelee
         canRotate = true;
         canAutoStartMoving = false;
         StopMoving(true);
-        thisAnimation.CrossFade("shoot", BoxerJabDamage, PlayMode.StopSameLayer);
+        thisAnimation.CrossFade("shoot", 0.15f, PlayMode.StopSameLayer);
         chargeParticles.SetActive(true);
         shootyWeapon.currentHitForce = shootyWeapon.hitForce;
         // The glow starts from zero at the beginning of each charge.

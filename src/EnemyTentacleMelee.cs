@@ -182,8 +182,8 @@ public class EnemyTentacleMelee : EnemyBeneathMelee {
         // Tunnelling dust is shown only while hidden and moving. The flag makes sure emission is
         // toggled only when the state changes, not every frame.
         if ( !partsVisible ) {
-            // Compares squared speed against BoxerJabDamage, so the threshold is in squared units.
-            if ( Velocity.sqrMagnitude >= BoxerJabDamage && !tunnelingParticlesActive ) {
+            // Compares squared speed against 0.15, so the threshold is in squared units.
+            if ( Velocity.sqrMagnitude >= 0.15f && !tunnelingParticlesActive ) {
                 tunnelingParticlesActive = true;
                 // Only the first two particle systems are driven, so tunnelingParticles needs at
                 // least two entries.
@@ -192,7 +192,7 @@ public class EnemyTentacleMelee : EnemyBeneathMelee {
                         tunnelingParticles[i].emission;
                     em.enabled = true;
                 }
-            } else if ( Velocity.sqrMagnitude < BoxerJabDamage && tunnelingParticlesActive ) {
+            } else if ( Velocity.sqrMagnitude < 0.15f && tunnelingParticlesActive ) {
                 tunnelingParticlesActive = false;
                 for ( int i = 0; i < 2; i++ ) {
                     ParticleSystem.EmissionModule em =

@@ -205,7 +205,7 @@ public class EnemyTentacleRanged : EnemyBeneathMelee
 			// Particle emission switches only on an edge (moving vs. stopped), so the two systems
 			// are not toggled every frame; this always assumes tunnelingParticles has at least two
 			// entries.
-			if (sqrMagnitude >= BoxerJabDamage && !tunnelingParticlesActive)
+			if (sqrMagnitude >= 0.15f && !tunnelingParticlesActive)
 			{
 				tunnelingParticlesActive = true;
 				for (int i = 0; i < 2; i++)
@@ -214,7 +214,7 @@ public class EnemyTentacleRanged : EnemyBeneathMelee
 					emission.enabled = true;
 				}
 			}
-			else if (sqrMagnitude < BoxerJabDamage && tunnelingParticlesActive)
+			else if (sqrMagnitude < 0.15f && tunnelingParticlesActive)
 			{
 				tunnelingParticlesActive = false;
 				for (int j = 0; j < 2; j++)
