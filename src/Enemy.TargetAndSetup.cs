@@ -673,7 +673,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 				{
 					randomScale = PrideTor.Lerp(minScale, maxScale, SmoothCos(UnityEngine.Random.value));
 				}
-				// Scale is uniform. A resulting y scale above HitEnemyRange later marks the enemy
+				// Scale is uniform. A resulting y scale above 1.1 later marks the enemy
 				// as a big guy.
 				base.transform.localScale = new Vector3(randomScale, randomScale, randomScale);
 			}
@@ -906,7 +906,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 			this.randomMoveBoundsMin.Set(localPosition.x - this.randomMoveDistanceXZFromStart, localPosition.y - this.randomMoveDistanceYFromStart, localPosition.z - this.randomMoveDistanceXZFromStart);
 			this.randomMoveBoundsMax.Set(localPosition.x + this.randomMoveDistanceXZFromStart, localPosition.y + this.randomMoveDistanceYFromStart, localPosition.z + this.randomMoveDistanceXZFromStart);
 		}
-		if (base.transform.localScale.y > Enemy.HitEnemyRange)
+		if (base.transform.localScale.y > 1.1f)
 		{
 			this.bigGuy = true;
 			this.hitEnemyRange = Enemy.HitEnemyRangeBigGuy;

@@ -540,7 +540,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
         {
             this.wasOnOffMeshLink = true;
             this.SetAnimationTrigger(Enemy.AnimationJump, true);
-            base.StartCoroutine(this.CompleteOffMeshLink(Enemy.HitEnemyRange));
+            base.StartCoroutine(this.CompleteOffMeshLink(1.1f));
         }
         bool continueUpdate = true;
         if (this.hasTarget && !this.target.IsDead())

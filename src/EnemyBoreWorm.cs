@@ -480,7 +480,7 @@ public class EnemyBoreWorm : EnemyBeneathMelee
 		SetAnimationTrigger(AnimDecend);
 
 		//--- Effects ---
-		StartCoroutine(BoreWormExplodeSimpleEffect(1f, transform.localPosition + (transform.forward * HitEnemyRange)));
+		StartCoroutine(BoreWormExplodeSimpleEffect(1f, transform.localPosition + (transform.forward * 1.1f)));
 	}
 
 	protected override bool SubClassEnemyUpdateWithTarget()
@@ -619,7 +619,7 @@ public class EnemyBoreWorm : EnemyBeneathMelee
 			}
 
 			//--- Effects ---
-			StartCoroutine(BoreWormExplodeSimpleEffect(0f, transform.localPosition + (transform.forward * HitEnemyRange)));
+			StartCoroutine(BoreWormExplodeSimpleEffect(0f, transform.localPosition + (transform.forward * 1.1f)));
 		}
 		else
 		{

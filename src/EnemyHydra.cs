@@ -1045,7 +1045,7 @@ public class EnemyHydra : EnemyBeneathMelee
 			emission.enabled = true;
 		}
 		t = 0f;
-		while (t < HitEnemyRange)
+		while (t < 1.1f)
 		{
 			t += Time.deltaTime;
 			yield return null;

@@ -531,7 +531,7 @@ public class EnemyTheEnd : Enemy
                     {
                         wasOnOffMeshLink = true;
                         SetAnimationTrigger(AnimationJump, true);
-                        StartCoroutine(CompleteOffMeshLink(Enemy.HitEnemyRange));
+                        StartCoroutine(CompleteOffMeshLink(1.1f));
                     }
 
                     if (timeUntilHurtSound > 0f)

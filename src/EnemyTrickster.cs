@@ -709,7 +709,7 @@ public class EnemyTrickster : Enemy {
         {
             wasOnOffMeshLink = true;
             SetAnimationTrigger(AnimationJump, true);
-            StartCoroutine(CompleteOffMeshLink(HitEnemyRange));
+            StartCoroutine(CompleteOffMeshLink(1.1f));
         }
         if (timeUntilHurtSound > 0) {
             timeUntilHurtSound -= deltaTime;
@@ -1156,7 +1156,7 @@ public class EnemyTrickster : Enemy {
         
         t = 0;
         while (t < 1) {
-            t += Time.deltaTime * HitEnemyRange;
+            t += Time.deltaTime * 1.1f;
             if (t > 1) {
                 t = 1;
             }
