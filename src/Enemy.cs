@@ -253,7 +253,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
                                     if (Time.time - previousTeleportToPlayerFollowTime > MinTimeBetweenTeleportToPlayerFollow) {
                                         if (myDistanceToPlayer > MinDistanceSqrToTeleportToPlayerFollow) {
                                             previousTeleportToPlayerFollowTime = Time.time;
-                                            WarpToPoint(followPosition - Vector3.up * 1.5f, WincePainTimeMax);
+                                            WarpToPoint(followPosition - Vector3.up * 1.5f, 1.2f);
                                         }
                                     }
                                 }
@@ -310,7 +310,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
                                     // in area 5 of Beneath.
                                     if (shardLord && (!GameManager.IsBeneath || Beneath.CurrentArea != 5) && GameManager.IsArena == false && GameManager.IsEndlessArena == false && Time.time - lastWarpTime > 20.0f && m1TargetDistanceSqr > 30.0f*30.0f) {
                                         lastWarpTime = timeAtLoopStart;
-                                        WarpToTarget(WincePainTimeMax);
+                                        WarpToTarget(1.2f);
                                     }
                                     // A negative stopChasingPlayerAfterTime turns this off; the
                                     // timer only drains while the player is more than 3 units

@@ -220,7 +220,7 @@ public class EnemyBeneathMelee : Enemy
 								if (Time.time - this.previousTeleportToPlayerFollowTime > Enemy.MinTimeBetweenTeleportToPlayerFollow && distToBossSqr > Enemy.MinDistanceSqrToTeleportToPlayerFollow)
 								{
 									this.previousTeleportToPlayerFollowTime = Time.time;
-									this.WarpToPoint(desiredPos - Vector3.up * 1.5f, Enemy.WincePainTimeMax);
+									this.WarpToPoint(desiredPos - Vector3.up * 1.5f, 1.2f);
 								}
 							}
 							this.previousClosestPlayerFollowTime = time;
@@ -246,7 +246,7 @@ public class EnemyBeneathMelee : Enemy
 						if (this.inCombat && (!GameManager.IsBeneath || Beneath.CurrentArea != 5) && !GameManager.IsArena && !GameManager.IsEndlessArena && !this.stopped && this.shardLord && time - this.lastWarpTime > 20f && distSqr > 900f)
 						{
 							this.lastWarpTime = time;
-							this.WarpToTarget(Enemy.WincePainTimeMax);
+							this.WarpToTarget(1.2f);
 						}
 						// The give-up timer counts down only while the player is more than 20
 						// units away (400 squared). A negative stopChasingPlayerAfterTime turns

@@ -1084,14 +1084,14 @@ public class EnemyFloatingHead : EnemyBeneathMelee
 		eyes[0].enabled = true;
 		eyes[1].enabled = true;
 
-		t_time = WincePainTimeMax;
+		t_time = 1.2f;
 		while (t_time > 0f)
 		{
 			t_time -= Time.deltaTime;
 			yield return null;
 		}
 		// Particle materials switch back only after the voxel materials and a further
-		// WincePainTimeMax. Four portal particles are expected.
+		// 1.2 seconds. Four portal particles are expected.
 		for (int i = 0; i < 4; ++i)
 		{
 			portalModParticles[i].GetComponent<Renderer>().sharedMaterial = nonPortalParticleMats[i];

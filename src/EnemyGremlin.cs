@@ -269,7 +269,7 @@ public class EnemyGremlin : EnemyBeneathMelee
     {
         // Waits for the startle animation before running. The wait pauses while entangled and
         // stops if the gremlin dies.
-        var delay = WincePainTimeMax;
+        var delay = 1.2f;
 
         var t = delay;
 
