@@ -690,11 +690,11 @@ public class EnemyBoreWorm : EnemyBeneathMelee
 				yield return null;
 			}
 
-			// A missed slam keeps waiting until BoxerTimeBetweenAttacksMod, then plays the ground
+			// A missed slam keeps waiting until t reaches 0.9, then plays the ground
 			// impact at the head if it has one.
 			if (!CheckPlayerHit(1f))
 			{
-				while (t < BoxerTimeBetweenAttacksMod)
+				while (t < 0.9f)
 				{
 					if (!isEntangled)
 					{

@@ -348,7 +348,7 @@ public class EnemyTentacleMelee : EnemyBeneathMelee {
 
             DoWooshSound(1f);
             
-            while ( t < BoxerTimeBetweenAttacksMod ) {
+            while ( t < 0.9f ) {
                 t += Time.deltaTime;
                 yield return null;
             }
@@ -376,7 +376,7 @@ public class EnemyTentacleMelee : EnemyBeneathMelee {
             // hit from this slam only.
             meleeAttackHitSomething = false;
             JALVIRIOSoundManager.PlayOneShotSimple(SoundLibrary.GetSound(SoundSlam), transform.position);
-            while ( t < BoxerTimeBetweenAttacksMod ) {
+            while ( t < 0.9f ) {
                 t += Time.deltaTime;
                 yield return null;
             }

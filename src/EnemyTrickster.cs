@@ -1601,14 +1601,14 @@ public class EnemyTrickster : Enemy {
                     leftHandPunchWeapon.voxelWeapons = leftHandVoxelWeapons;
                     PlayAttackSound(7);
                     // Type 0 deals 70% of punch damage, type 1 scales by
-                    // BoxerTimeBetweenAttacksMod and type 2 deals full damage. The result is
+                    // 0.9 and type 2 deals full damage. The result is
                     // multiplied by attackDamageMultiplier.
                     t = leftHandPunchWeapon.damageAmountForEnemies * 0.7f;
                     thisAnimator.SetInteger("TricksterPunchType", 0);
                 } else if (punchType == 1) {
                     leftHandPunchWeapon.voxelWeapons = rightHandVoxelWeapons;
                     PlayAttackSound(7);
-                    t = leftHandPunchWeapon.damageAmountForEnemies * BoxerTimeBetweenAttacksMod;
+                    t = leftHandPunchWeapon.damageAmountForEnemies * 0.9f;
                     thisAnimator.SetInteger("TricksterPunchType", 2);
                 } else {
                     leftHandPunchWeapon.voxelWeapons = rightHandVoxelWeapons;

@@ -22,7 +22,7 @@ public class EnemyZombie : Enemy
 		{
 			// Picks a random uniform scale between two bounds; the curve from SmoothCos shapes how
 			// the random values spread between them.
-			scale = PrideTor.Lerp(Enemy.BoxerTimeBetweenAttacksMod, Enemy.LungeMovementTime, Enemy.SmoothCos(UnityEngine.Random.value));
+			scale = PrideTor.Lerp(0.9f, Enemy.LungeMovementTime, Enemy.SmoothCos(UnityEngine.Random.value));
 		}
 		else
 		{
