@@ -304,7 +304,7 @@ public class EnemyTentacleMelee : EnemyBeneathMelee {
         if ( transform != null && !isDead && dataLength > 0 ) {
             // Byte values follow the host's choice of array: 2 selects swipe (0.3 < 0.33), 1
             // selects slam (0.6), and anything else selects spin (1.0). These values only work if
-            // BoxerJabChance lies above 0.6 and at or below 1.
+            // the slam threshold 0.67 lies above 0.6 and at or below 1.
             if ( data[0] == 2 ) {
                 clientRV = 0.3f;
             } else if ( data[0] == 1 ) {
@@ -321,7 +321,7 @@ public class EnemyTentacleMelee : EnemyBeneathMelee {
 
         float t = 0f;
         
-        // Host and single player roll here; rv below 0.33 gives a swipe, below BoxerJabChance a
+        // Host and single player roll here; rv below 0.33 gives a swipe, below 0.67 a
         // slam, otherwise a spin.
         float rv = UnityEngine.Random.value;
         // The variant is sent before any animation starts, so clients begin the same attack at
@@ -330,7 +330,7 @@ public class EnemyTentacleMelee : EnemyBeneathMelee {
             CharacterManager.SendEnemyPacket(true, NetworkManager.SendTarget.Others,
                 null, enemyIndex, PTTRNet.RFCEP_RELIABLE_SyncDoAttack,
                        rv < 0.33f ? CharacterManager.ByteArray2 : 
-                           rv < BoxerJabChance ? CharacterManager.ByteArray1 : CharacterManager.ByteArray0);
+                           rv < 0.67f ? CharacterManager.ByteArray1 : CharacterManager.ByteArray0);
         } else if ( NetworkManager.IsMultiplayerAndNotHost ) {
             rv = clientRV;
         }
@@ -370,7 +370,7 @@ public class EnemyTentacleMelee : EnemyBeneathMelee {
                 t += Time.deltaTime;
                 yield return null;
             }
-        } else if ( rv < BoxerJabChance ) {
+        } else if ( rv < 0.67f ) {
             SetAnimationTrigger(AnimAttack2, false);
             // Cleared before the hit window so that ArmsWeaponHitAVoxelElement can report a voxel
             // hit from this slam only.
