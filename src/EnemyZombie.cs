@@ -22,11 +22,11 @@ public class EnemyZombie : Enemy
 		{
 			// Picks a random uniform scale between two bounds; the curve from SmoothCos shapes how
 			// the random values spread between them.
-			scale = PrideTor.Lerp(0.9f, Enemy.LungeMovementTime, Enemy.SmoothCos(UnityEngine.Random.value));
+			scale = PrideTor.Lerp(0.9f, 1.02f, Enemy.SmoothCos(UnityEngine.Random.value));
 		}
 		else
 		{
-			scale = PrideTor.Lerp(Enemy.LungeMovementTime, 1.08f, Enemy.SmoothCos(UnityEngine.Random.value));
+			scale = PrideTor.Lerp(1.02f, 1.08f, Enemy.SmoothCos(UnityEngine.Random.value));
 		}
 		base.transform.localScale = new Vector3(scale, scale, scale);
 		if (this.zombie || this.zombieFast)
