@@ -414,7 +414,7 @@ public class EnemyMinion : EnemyBeneathMelee
                 giantMageShielding.IsDead() ||
                 faction == CharacterManager.SpecialFriendlyFaction ||
                 (!shieldingForced && 
-                PrideTor.DistanceXZSqr(transform.position, giantMageShielding.GetTargetPosition()) > FastChaseMaxDistanceSqr))
+                PrideTor.DistanceXZSqr(transform.position, giantMageShielding.GetTargetPosition()) > 625f))
             {
                 StopShielding();
             }
