@@ -329,7 +329,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
             float deltaZ = previousPosition.z - localPosition.z;
             // Checks both signs of the x/z difference against 0.01 and the negative threshold
             // constant. This avoids calling Abs.
-            if (deltaX > 0.01f || deltaX < MinDifForPositionUpdateNeg || deltaZ > 0.01f || deltaZ < MinDifForPositionUpdateNeg) {
+            if (deltaX > MinDifForPositionUpdate || deltaX < MinDifForPositionUpdateNeg || deltaZ > MinDifForPositionUpdate || deltaZ < MinDifForPositionUpdateNeg) {
                 if (snapToGround && lodIsVisible) {
                     localPosition.y += 0.75f;
                     if (Physics.Raycast(localPosition, Vector3Down, out var hitInfo, 2.5f, (1 << LayerManager.DefaultLayer) | (1 << LayerManager.EnvironmentOnlyLayer))) {

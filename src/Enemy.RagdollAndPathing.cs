@@ -423,7 +423,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 
         // A pain wince lasts 1 to WincePainTimeMax seconds; a plain wince lasts 0.3 to 0.6
         // seconds. Each new call replaces the remaining time instead of adding to it.
-        winceTimeRemaining = (painFace ? Random.Range(1f, WincePainTimeMax) : Random.Range(0.3f, 0.6f)) + extraTime;
+        winceTimeRemaining = (painFace ? Random.Range(WincePainTimeMin, WincePainTimeMax) : Random.Range(WinceTimeMin, WinceTimeMax)) + extraTime;
 
         // A running wince is restarted only when dead winces are allowed, or when a pain wince
         // upgrades a silent one. Otherwise only its timer is refreshed.

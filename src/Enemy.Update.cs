@@ -694,7 +694,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget {
                         {
                             // Closer than 5 units, the speed eases from 0.7 at 0 up to 1 at 5,
                             // using the alternate acceleration.
-                            this.SetSpeedAltAcceleration(Mathf.Max(this.speedMod, Mathf.Lerp(0.7f, 1f, remainingDistance * 0.2f)), this.speedMod);
+                            this.SetSpeedAltAcceleration(Mathf.Max(this.speedMod, Mathf.Lerp(CloseSpeedMod, 1f, remainingDistance * CloseSlowMoveRangeRecip)), this.speedMod);
                         }
                         else
                         {

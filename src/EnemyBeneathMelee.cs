@@ -508,7 +508,7 @@ public class EnemyBeneathMelee : Enemy
 						}
 						else if (remainingDistance < 5f)
 						{
-							this.SetSpeedAltAcceleration(Mathf.Max(this.speedMod, Mathf.Lerp(0.7f, 1f, remainingDistance * 0.2f)), this.speedMod);
+							this.SetSpeedAltAcceleration(Mathf.Max(this.speedMod, Mathf.Lerp(CloseSpeedMod, 1f, remainingDistance * CloseSlowMoveRangeRecip)), this.speedMod);
 						}
 						else
 						{

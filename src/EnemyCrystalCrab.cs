@@ -589,7 +589,7 @@ public class EnemyCrystalCrab : EnemyBeneathMelee
 						else if (remainingDistance < 5f)
 						{
 							// Inside 5 units the speed eases from 1 down to 0.7 at contact.
-							SetSpeedAltAcceleration(Mathf.Max(speedMod, Mathf.Lerp(0.7f, 1f, remainingDistance * 0.2f)), speedMod);
+							SetSpeedAltAcceleration(Mathf.Max(speedMod, Mathf.Lerp(CloseSpeedMod, 1f, remainingDistance * CloseSlowMoveRangeRecip)), speedMod);
 						}
 						else
 						{
