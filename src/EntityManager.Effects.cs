@@ -580,9 +580,9 @@ public partial class EntityManager : MonoBehaviour
         {
             Vector3 forward = (rotation * Vector3.forward);
             Vector3 up = (rotation * Vector3.up);
-            // This message's effect code comes from EnergyPoolMax cast to a byte, unlike the fixed
-            // codes elsewhere, so its receiving handler has to match that value.
-            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, EnergyPoolMax), 52);
+            // Other players' entity-effect handler matches this code and spawns the same explosion
+            // effect there.
+            NetworkManager.Instance.SendBasicMessage(true, NetworkManager.SendTarget.Others, null, PrepareEntityEffectPacket(position, forward, up, NetObjectManager.EntityEffectType_ExplosionEffect), 52);
         }
         GameObject.Instantiate(Instance.explosionEffect, position, PrideTor.QuaternionIdentity);
     }
