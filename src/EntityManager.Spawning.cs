@@ -711,9 +711,9 @@ public partial class EntityManager : MonoBehaviour
         {
             enumEnemyAppearance = enemyAppearancesForEditorEnums[enemyAppearanceIndex];
         }
-        else if (enemyAppearanceIndex + 1 >= GoldPoolMax)
+        else if (enemyAppearanceIndex + 1 >= LevelEditor.CustomAppearanceStart)
         {
-            enumEnemyAppearance = (EnemyAppearance.EnumEnemyAppearance)((int)EnemyAppearance.EnumEnemyAppearance.CustomAppearance0 + (enemyAppearanceIndex + 1 - GoldPoolMax));
+            enumEnemyAppearance = (EnemyAppearance.EnumEnemyAppearance)((int)EnemyAppearance.EnumEnemyAppearance.CustomAppearance0 + (enemyAppearanceIndex + 1 - LevelEditor.CustomAppearanceStart));
         }
         return enumEnemyAppearance;
     }
