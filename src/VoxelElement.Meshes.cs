@@ -493,7 +493,7 @@ public unsafe partial class VoxelElement : MonoBehaviour, VoxelWeaponHittable {
                                         // later blocks replace it with a random chance, and each
                                         // pick is also queued until MaxPickedBurnVoxels is
                                         // reached.
-                                        if (burnableBlockIndex < 0 || (onFire && JALVIRIORandom.Random01Value() < BloodBruiseEffectY)) {
+                                        if (burnableBlockIndex < 0 || (onFire && JALVIRIORandom.Random01Value() < 0.05f)) {
                                             burnableBlockIndex = blockIndex;
                                             if (onFire) {
                                                 burnNextIndices[numBurnVoxelsPicked] = blockIndex;
