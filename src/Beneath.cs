@@ -3508,7 +3508,7 @@ public class Beneath
 			}
 			else if (IsUpgradeUnlocked(ProgressionUpgrades.ExtraGold2))
 			{
-				gold = Mathf.RoundToInt(gold * Beneath.Item_HyperISpeed);
+				gold = Mathf.RoundToInt(gold * 1.25f);
 			}
 			else if (IsUpgradeUnlocked(ProgressionUpgrades.ExtraGold1))
 			{
