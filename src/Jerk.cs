@@ -466,7 +466,7 @@ public class Jerk : MonoBehaviour
 	private void GetNextTarget()
 	{
 		// Waits are multiples of modWaitTime (0.5): door 12.5 seconds, kick and slap 2.5, the
-		// others 5. The AnimationVelocityChangeSpeed factor is 10.
+		// others 5, a factor of 10.
 		if (target == waypointDoor && timeAtPosition >= 25 * modWaitTime)
 		{
 			SetDestination(waypointKick);
@@ -486,7 +486,7 @@ public class Jerk : MonoBehaviour
 			}
 			return;
 		}
-		if (target == waypointPursuer && timeAtPosition >= AnimationVelocityChangeSpeed * modWaitTime)
+		if (target == waypointPursuer && timeAtPosition >= 10f * modWaitTime)
 		{
 			SetDestination(waypointSlap);
 			return;
@@ -496,22 +496,22 @@ public class Jerk : MonoBehaviour
 			SetDestination(waypointResearch);
 			return;
 		}
-		if (target == waypointResearch && timeAtPosition >= AnimationVelocityChangeSpeed * modWaitTime)
+		if (target == waypointResearch && timeAtPosition >= 10f * modWaitTime)
 		{
 			SetDestination(waypointMess);
 			return;
 		}
-		if (target == waypointMess && timeAtPosition >= AnimationVelocityChangeSpeed * modWaitTime)
+		if (target == waypointMess && timeAtPosition >= 10f * modWaitTime)
 		{
 			SetDestination(waypointArena);
 			return;
 		}
-		if (target == waypointArena && timeAtPosition >= AnimationVelocityChangeSpeed * modWaitTime)
+		if (target == waypointArena && timeAtPosition >= 10f * modWaitTime)
 		{
 			SetDestination(waypointVR);
 			return;
 		}
-		if (target == waypointVR && timeAtPosition >= AnimationVelocityChangeSpeed * modWaitTime)
+		if (target == waypointVR && timeAtPosition >= 10f * modWaitTime)
 		{
 			SetDestination(waypointDoor);
 		}
