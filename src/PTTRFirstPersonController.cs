@@ -230,9 +230,9 @@ public class PTTRFirstPersonController : MonoBehaviour
 
 	protected void UpdateAgentProperties()
 	{
-		// This constant is reused as the radius, 0.3 units. Zero neighbours and horizons mean the
+		// The radius is 0.3 units. Zero neighbours and horizons mean the
 		// agent only acts as an obstacle to others.
-		rvoAgent.Radius = RecentCrouchBufferTime;
+		rvoAgent.Radius = 0.3f;
 		rvoAgent.MaxSpeed = 4.5f;
 		rvoAgent.Height = 1.8f;
 
