@@ -276,7 +276,7 @@ public class PTTRFirstPersonController : MonoBehaviour
 			// If a ray along that move hits static geometry, the move went through a wall, so the
 			// body is snapped back. The controller is disabled while the transform is set, or
 			// CharacterController would override the new position.
-			if (dMag > SpeedBoostWalkAddition)
+			if (dMag > 0.2f)
 			{
 				deltaPos /= dMag;
 				if (Physics.Raycast(testLockPosA, deltaPos, dMag, LayerManager.StaticDefaultMask))
@@ -582,7 +582,7 @@ public class PTTRFirstPersonController : MonoBehaviour
 			direction.z = 0f;
 		}
 
-		var isClimbing = !GameManager.Paused && PTTRPlayer.InLadder && m_Input.y > SpeedBoostWalkAddition;
+		var isClimbing = !GameManager.Paused && PTTRPlayer.InLadder && m_Input.y > 0.2f;
 
 		var platformMove = Vector3.zero;
 
@@ -787,7 +787,7 @@ public class PTTRFirstPersonController : MonoBehaviour
 			{
 				var motion = m_MoveDir * deltaTime + platformMove;
 				if (pttrPlayer && pttrPlayer.canRun && ((!InputSystem.SwapBlockRun && InputSystem.GetButton(InputSystem.ActionRun)) || (InputSystem.SwapBlockRun && InputSystem.GetButton(InputSystem.ActionBlock))) && pttrPlayer.slowMoRun)
-					TimeScaleManager.MaxTimeScale = SpeedBoostWalkAddition;
+					TimeScaleManager.MaxTimeScale = 0.2f;
 				else
 				{
 					TimeScaleManager.MaxTimeScale = 1f;
@@ -1052,7 +1052,7 @@ public class PTTRFirstPersonController : MonoBehaviour
 			if (prevIsWalking || !m_Jumping)
 			{
 				// restrict kicking for a moment
-				if (pttrPlayer.kickCooldown <= 0f || (prevIsWalking && pttrPlayer.kickCooldown < SpeedBoostWalkAddition))
+				if (pttrPlayer.kickCooldown <= 0f || (prevIsWalking && pttrPlayer.kickCooldown < 0.2f))
 					m_IsWalking = true;
 			}
 		}
