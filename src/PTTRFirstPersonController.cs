@@ -308,7 +308,7 @@ public class PTTRFirstPersonController : MonoBehaviour
 							// Holding the jump press sets a buffer deadline: 2 s if grounded now,
 							// otherwise 0.1 s, so a press just before landing still jumps.
 							// DoFixedUpdate consumes it by resetting the time to -10.
-							jumpButtonPressedTime = Time.time + (m_CharacterController.isGrounded ? 2f : CrouchSpeedRecip);
+							jumpButtonPressedTime = Time.time + (m_CharacterController.isGrounded ? 2f : 0.1f);
 						}
 					}
 				}
@@ -1125,7 +1125,7 @@ public class PTTRFirstPersonController : MonoBehaviour
 			if (body != null && !body.isKinematic)
 			{
 				// Pushes dynamic bodies with a tenth of the player's velocity as an impulse.
-				body.AddForceAtPosition(m_CharacterController.velocity * CrouchSpeedRecip, hit.point, ForceMode.Impulse);
+				body.AddForceAtPosition(m_CharacterController.velocity * 0.1f, hit.point, ForceMode.Impulse);
 			}
 			var hitNormal = hit.normal;
 			var hitSlope = Vector3.Angle(hitNormal, Vector3Up);
