@@ -1855,7 +1855,7 @@ public class Weapon : WeaponBase {
                             // bounces off. It reflects about the hit normal at 10% of its last
                             // speed. The velocity used is the slot written on the previous physics
                             // tick.
-                            if (!CheckForBreak(lastKnownThrowVelocities[vIndex] * Random.Range(0.5f, MinThrowMass), false, alreadyDead ? 0.1f : 1f) && currentHitForce < 1f) { // Bounce off enemies if it didn't break and not a forced throw
+                            if (!CheckForBreak(lastKnownThrowVelocities[vIndex] * Random.Range(0.5f, 0.8f), false, alreadyDead ? 0.1f : 1f) && currentHitForce < 1f) { // Bounce off enemies if it didn't break and not a forced throw
                                 var magnitude = lastKnownThrowVelocities[vIndex].magnitude;
                                 if (magnitude > 0.0f) {
                                     Vector3 reflectVelocity = Vector3.Reflect(lastKnownThrowVelocities[vIndex] / magnitude, normal);
