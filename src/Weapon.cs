@@ -1767,11 +1767,11 @@ public class Weapon : WeaponBase {
                                 chance = Mathf.Lerp(stickInChanceOnThrow, stickInChanceOnThrowFullHealth, healthRatio);
                                 thresholdChance = stickInChanceOnThrowFullHealth;
                             }
-                            // TimeUnderThresholdUntilStopThrow (0.3) is reused here as a chance
+                            // The 0.3 here serves as a chance
                             // threshold, not as a time. A stick-in can only happen when the
                             // full-health chance exceeds 0.3 or when the weapon's healthRatio has
                             // fallen below 0.75.
-                            if (thresholdChance > TimeUnderThresholdUntilStopThrow || healthRatio < 0.75f) {
+                            if (thresholdChance > 0.3f || healthRatio < 0.75f) {
                                 if (randomChance - chance <= 0) {
                                     stickIn = true;
                                 }
@@ -1956,7 +1956,7 @@ public class Weapon : WeaponBase {
 
         var random = Random.value;
         // If the breakchance is too low, or the health ratio increased above a certain point, ignore the check
-        if (thresholdChance >= TimeUnderThresholdUntilStopThrow || healthRatio < 0.75f) {
+        if (thresholdChance >= 0.3f || healthRatio < 0.75f) {
             // The weapon breaks when the uniform roll is at or under breakChance, after chanceMod
             // has scaled it. Example: breakChance 0.4 with chanceMod 0.1 (the enemy was already
             // dead) gives a 4% break chance.
