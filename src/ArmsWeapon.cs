@@ -325,7 +325,7 @@ public class ArmsWeapon : WeaponBase
                         enemy.addPowerOnDeath = false;
                         if (ene.explodeOnHits || rand - enemy.explodeChance <= 0)
                         {
-                            enemy.Explode(explodeVoxelForceMin, explodeVoxelForceMax, hitFromPoint, UnityEngine.Random.value < WeaponBreakSoundFrequency, sizeModifier: explodeVoxelSize);
+                            enemy.Explode(explodeVoxelForceMin, explodeVoxelForceMax, hitFromPoint, UnityEngine.Random.value < 0.2f, sizeModifier: explodeVoxelSize);
                         }
                     }
                     else
@@ -344,7 +344,7 @@ public class ArmsWeapon : WeaponBase
                         // enemy's own explodeChance.
                         if (rand - chance <= 0 || rand - enemy.explodeChance <= 0)
                         {
-                            enemy.Explode(explodeVoxelForceMin, explodeVoxelForceMax, hitFromPoint, UnityEngine.Random.value < WeaponBreakSoundFrequency, sizeModifier: explodeVoxelSize);
+                            enemy.Explode(explodeVoxelForceMin, explodeVoxelForceMax, hitFromPoint, UnityEngine.Random.value < 0.2f, sizeModifier: explodeVoxelSize);
                         }
                     }
                 }
@@ -589,7 +589,7 @@ public class ArmsWeapon : WeaponBase
                         enemy.addPowerOnDeath = false;
                         if (ene.explodeOnHits || rand - enemy.explodeChance <= 0)
                         {
-                            bodyPart.Explode(explodeVoxelForceMin, explodeVoxelForceMax, hitFromPoint, UnityEngine.Random.value < WeaponBreakSoundFrequency, sizeModifier: explodeVoxelSize);
+                            bodyPart.Explode(explodeVoxelForceMin, explodeVoxelForceMax, hitFromPoint, UnityEngine.Random.value < 0.2f, sizeModifier: explodeVoxelSize);
                         }
                     }
                     else
@@ -606,7 +606,7 @@ public class ArmsWeapon : WeaponBase
 
                         if (rand - chance <= 0 || rand - enemy.explodeChance <= 0)
                         {
-                            bodyPart.Explode(explodeVoxelForceMin, explodeVoxelForceMax, hitFromPoint, UnityEngine.Random.value < WeaponBreakSoundFrequency, sizeModifier: explodeVoxelSize);
+                            bodyPart.Explode(explodeVoxelForceMin, explodeVoxelForceMax, hitFromPoint, UnityEngine.Random.value < 0.2f, sizeModifier: explodeVoxelSize);
                         }
                     }
                 }
