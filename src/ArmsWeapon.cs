@@ -220,7 +220,7 @@ public class ArmsWeapon : WeaponBase
                 {
                     // Berserk or Boom Hands scales damage from the enemy's original health, so one
                     // hit can kill, with a floor of 1 for very low health values.
-                    damageAmount = enemy.originalHealth * (enemy.weakToPowerAttacks ? 1.1f : EnchantWeaponOwnDamageMultiplier);
+                    damageAmount = enemy.originalHealth * (enemy.weakToPowerAttacks ? 1.1f : 0.25f);
                     if (damageAmount < 1)
                     {
                         damageAmount = 1;
@@ -458,7 +458,7 @@ public class ArmsWeapon : WeaponBase
             {
                 if (EntityManager.MainPlayer.raging || LevelModifiers.IsModifierSet(LevelModifiers.Modifier.BoomHands))
                 {
-                    damageAmount = enemy.originalHealth * (enemy.weakToPowerAttacks ? 1.1f : EnchantWeaponOwnDamageMultiplier);
+                    damageAmount = enemy.originalHealth * (enemy.weakToPowerAttacks ? 1.1f : 0.25f);
                     if (damageAmount < 1)
                     {
                         damageAmount = 1;

@@ -1447,8 +1447,8 @@ public class Weapon : WeaponBase {
                     if (LevelModifiers.IsModifierSet(LevelModifiers.Modifier.BoomHands)) {
                         // BoomHands damage is at least 1 and at least maxDamage. It is also at
                         // least the enemy's original health times 1.1 for enemies weak to power
-                        // attacks, or times the enchant multiplier for others.
-                        damageAmount = Mathf.Max(1, enemy.originalHealth * (enemy.weakToPowerAttacks ? 1.1f : EnchantWeaponOwnDamageMultiplier), maxDamage);
+                        // attacks, or times 0.25 for others.
+                        damageAmount = Mathf.Max(1, enemy.originalHealth * (enemy.weakToPowerAttacks ? 1.1f : 0.25f), maxDamage);
                     }
                     else {
                         damageAmount = Random.Range(minDamage, maxDamage);
@@ -1613,7 +1613,7 @@ public class Weapon : WeaponBase {
                 }
                 else {
                     if (LevelModifiers.IsModifierSet(LevelModifiers.Modifier.BoomHands)) {
-                        damageAmount = Mathf.Max(1, enemy.originalHealth * (enemy.weakToPowerAttacks ? 1.1f : EnchantWeaponOwnDamageMultiplier), maxDamage);
+                        damageAmount = Mathf.Max(1, enemy.originalHealth * (enemy.weakToPowerAttacks ? 1.1f : 0.25f), maxDamage);
                     }
                     else {
                         damageAmount = Random.Range(minDamage, maxDamage);
