@@ -301,10 +301,10 @@ public class BeneathBossUI : MonoBehaviour{
 
 				//Health bar (health fight component) fade in
 				if (timeRunning > healthFadeInStart){
-					// The divisor is timeNameTextStart (1.5), not a fade-in span constant; it
+					// The divisor 1.5 is the fade-in span; it
 					// equals healthFadeInEnd - healthFadeInStart, so the bar reaches full alpha at
 					// 12.5s. Changing either timing breaks that match.
-					lerpValue = (timeRunning - healthFadeInStart)/(timeNameTextStart);
+					lerpValue = (timeRunning - healthFadeInStart)/(1.5f);
 					BossHealthHUD.Instance.SetAlpha(PrideTor.SmoothStep(0f,1f,Mathf.Clamp01(lerpValue)));
 				}
 				
