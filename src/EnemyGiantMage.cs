@@ -222,7 +222,7 @@ public class EnemyGiantMage : EnemyBeneathMelee, MinionShieldable
 			if (timeUntilAlertEnemies < 0f)
 			{
 				timeUntilAlertEnemies = 10f;
-				AlertEnemiesInRange(StaffShootGlowMax);
+				AlertEnemiesInRange(15f);
 			}
 		}
 
@@ -293,7 +293,7 @@ public class EnemyGiantMage : EnemyBeneathMelee, MinionShieldable
 		// Only the host or single player starts combat, and only on damaging hits.
 		if (NetworkManager.IsSinglePlayerOrHost && !inCombat && damage > 0)
 		{
-			StartCombat(0.3f, true, StaffShootGlowMax);
+			StartCombat(0.3f, true, 15f);
 		}
 
 		if (!IsKnockedDown && hasAnimator && thisAnimator.isInitialized)
@@ -1169,7 +1169,7 @@ public class EnemyGiantMage : EnemyBeneathMelee, MinionShieldable
 				}
 
 				EntityManager.GeneralExplosion(staffSlamPoint.position, 10f, false, true, false,
-				   false, 0f, 20f, StaffShootGlowMax, this, false, 2.3f, false, false, 0f, 0f);
+				   false, 0f, 20f, 15f, this, false, 2.3f, false, false, 0f, 0f);
 
 				staffGemMaterial.SetColor(shaderColour, staffStandardColour);
 				staffGemMaterial.SetColor(shaderEmissionColour, Black);
