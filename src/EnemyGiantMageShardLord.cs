@@ -113,7 +113,7 @@ public class EnemyGiantMageShardLord : EnemyBeneathMelee, MinionShieldable
             if (timeUntilAlertEnemies < 0.0f)
             {
                 timeUntilAlertEnemies = 10.0f;
-                AlertEnemiesInRange(StaffShootGlowMax);
+                AlertEnemiesInRange(15.0f);
             }
         }
 
@@ -177,7 +177,7 @@ public class EnemyGiantMageShardLord : EnemyBeneathMelee, MinionShieldable
         {
             if (!inCombat && damage > 0.0f)
             {
-                StartCombat(alertRange: StaffShootGlowMax);
+                StartCombat(alertRange: 15.0f);
             }
         }
 
