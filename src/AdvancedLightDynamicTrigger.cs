@@ -26,9 +26,9 @@ public class AdvancedLightDynamicTrigger : MonoBehaviour
 
 	void LateUpdate()
 	{
-		// Re-applies the fixed world rotation every frame so turning the parent light does not
-		// turn this face.
-		transform.rotation = forcedRotation;
+		// With forceRotation set, re-applies the fixed world rotation every frame so turning the
+		// parent light does not turn this face.
+		if (forceRotation) transform.rotation = forcedRotation;
 	}
 
 	void OnTriggerEnter(Collider other)
