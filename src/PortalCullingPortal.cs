@@ -56,26 +56,26 @@ public class PortalCullingPortal : MonoBehaviour
     {
         portalCollision = GetComponent<BoxCollider>();
 
-        // The collider is enabled briefly because its bounds are read from it, then disabled again
-        // below.
-        portalCollision.enabled = true;
-        portalCollision.isTrigger = true;
-
         if (portalCollision)
         {
+            // The collider is enabled briefly because its bounds are read from it, then disabled
+            // again below.
+            portalCollision.enabled = true;
+            portalCollision.isTrigger = true;
+
             portalBounds = portalCollision.bounds;
 
             // Half the box diagonal; a box with extents (1, 1, 0.5) gives 1.5, so the test bounds
             // become a 3 unit cube around the portal.
             radius = portalBounds.extents.magnitude;
             portalBounds = new Bounds(thisTransform.position, new Vector3(radius * 2, radius * 2, radius * 2));
+
+            portalCollision.enabled = false;
         }
         else
         {
             portalBounds = new Bounds(thisTransform.position, new Vector3(radius * 2, radius * 2, radius * 2));
         }
-
-        portalCollision.enabled = false;
     }
 
     /// <summary>
