@@ -45,8 +45,8 @@ public class SetupLights : MonoBehaviour
         int standardLightCount = standardLights.Length, i;
         for (i = 0; i < standardLightCount; ++i)
         {
-            // XOR toggles layer 4, so running this twice restores the original mask.
-            standardLights[i].cullingMask ^= 1 << 4;
+            // Clears layer 4, so running this again leaves the mask as it is.
+            standardLights[i].cullingMask &= ~(1 << 4);
         }
 
 
