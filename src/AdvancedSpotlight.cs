@@ -125,7 +125,7 @@ public class AdvancedSpotlight : MonoBehaviour
         rangeSqr         = m_Range*m_Range;
         rangeSqrInv      = 1 / rangeSqr;
         rangeDouble      = m_Range  * 2;
-        projectionMatrix = Matrix4x4.Perspective(90, 1, ShadowNearClip, m_Range);
+        projectionMatrix = Matrix4x4.Perspective(m_Angle, 1, ShadowNearClip, m_Range);
         dynamicShadowsCBuffer = new UnityEngine.Rendering.CommandBuffer();
 
         if (useDynamicShadowMap)
@@ -421,7 +421,7 @@ public class AdvancedSpotlight : MonoBehaviour
         m_ColorPrev     = m_Color;
 
         // The projection far plane tracks the range; at range 10 the matrix covers 0.01 to 10.
-        projectionMatrix= Matrix4x4.Perspective(90, 1, ShadowNearClip, m_Range);
+        projectionMatrix= Matrix4x4.Perspective(m_Angle, 1, ShadowNearClip, m_Range);
         colorLinear     = GetLinearColor();
         // The cached reciprocals divide by the range, so a range of zero produces infinities. At
         // range 10: rangeInv 0.1, rangeSqr 100, rangeSqrInv 0.01, rangeDouble 20.
