@@ -121,7 +121,7 @@ public class BloodCollision : MonoBehaviour
 									voxelElement.bodyPart.Hit(damageAmount, base.transform.position, particleCollisionEvent.intersection, -particleCollisionEvent.normal, 0f, 0f, null, noWeaponPlayerAttack: true);
 								}
 							}
-							else
+							else if (voxelElement.bodyPart)
 							{
 								voxelElement.bodyPart.Hit(damageAmount, base.transform.position, particleCollisionEvent.intersection, -particleCollisionEvent.normal, 0f, 0f, null, noWeaponPlayerAttack: true);
 							}
