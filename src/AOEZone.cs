@@ -135,13 +135,13 @@ public class AOEZone : MonoBehaviour
         {
             Vector3 position = transform.position;
             float sqrRadius = radius * radius;
+            nextDamageTime += redamageTime;
             
 			if(NetworkManager.IsSinglePlayerOrHost || chaos || drain)
 			{
 				// The result may include enemies outside the radius, so each one is checked again
 				// below. The ref list is reused to avoid allocating.
 				int enemyCount = SpatialPartitioning.GetEnemies(position, radius, ref enemies);
-				nextDamageTime += redamageTime;
 				for (int i = 0; i < enemyCount; i++)
 				{
 					Enemy enemy = enemies[i];
