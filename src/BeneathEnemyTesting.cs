@@ -392,7 +392,7 @@ public class BeneathEnemyTesting : MonoBehaviour
 			spawnInfo.nonCombatAnimation = 32767;
 			spawnInfo.faction = 1;
 
-			EntityManager.SpawnEnemy(position, zero, settings, appearance, spawnInfo, weaponInfo.weaponTypeID, -1, type, jMax, enemyRNG.Range(1, 20000), -1);
+			EntityManager.SpawnEnemy(position, zero, settings, appearance, spawnInfo, weaponInfo != null ? weaponInfo.weaponTypeID : (short)-1, -1, type, jMax, enemyRNG.Range(1, 20000), -1);
 			jMax++;
 		}
 	}
