@@ -119,9 +119,7 @@ public class DecalMesh : MonoBehaviour
 
     public void CreateDecal(Transform otherObject, Vector3 position, Quaternion rotation, Vector3 size)
     {
-        // The public overload also refuses to run with no test filters, even though it projects
-        // onto otherObject only.
-        if (atCapacity || testMeshFilters == null || testMeshFilters.Length == 0)
+        if (atCapacity)
         {
             return;
         }
