@@ -28,12 +28,11 @@ public class ResolutionDropdown : MonoBehaviour
 				if (nextResolution.refreshRate > resolution.refreshRate)
 				{
 					resolution = nextResolution;
-					// The last entry is added here only when it also raises the refresh rate.
-					// Otherwise the run ending at the last index is never added.
-					if (i == resolutionCount - 1)
-					{
-						uniqueResolutions.Add(resolution);
-					}
+				}
+				// The run ending at the last index is added with its highest refresh rate.
+				if (i == resolutionCount - 1)
+				{
+					uniqueResolutions.Add(resolution);
 				}
 			}
 			else
