@@ -339,7 +339,7 @@ public class SettingsManager
         // Int-typed entry, so the default is passed as an int to reach valueInt.
         SaveSetting(SettingKeys.MotionBlur, 0, true);
 
-        SaveSetting(SettingKeys.ControlsHelp, true, true);
+        SaveSetting(SettingKeys.ControlsHelp, 1, true);
         SaveSetting(SettingKeys.VolumeMaster, 1f, true);
         SaveSetting(SettingKeys.VolumeEffects, 1f, true);
         SaveSetting(SettingKeys.VolumeMusic, 1f, true);

@@ -241,4 +241,30 @@ public class OptionsAndPauseTests
         Assert.Equal(SaveManager.Version, File.ReadAllBytes(Path.Combine(data, "SaveData", "savedata.dat"))[0]);
         Assert.Contains("**** Clean Exit ****", File.ReadAllText(Path.Combine(data, "NewestLog.txt")));
     }
+
+    // Controls help is an int entry (1 on, 0 off): restoring the defaults turns it back on in that value.
+    [Fact]
+    public void OptionsAndPauseRestoreDefaultsTurnsControlsHelpBackOn()
+    {
+        Game.ToMainMenu();
+        var saved = SettingsManager.Settings.Values.Select(s => (s, s.valueInt, s.valueFloat, s.valueBool, s.isDefault)).ToList();
+        bool help = ControlsHelp.ShowControlsHelpActual;
+        try
+        {
+            ControlsHelp.SetHelpVisibility(false);
+            SettingsManager.XboxRestoreDefaults();
+            Assert.Equal(1, SettingsManager.GetInt(Keys.ControlsHelp));
+        }
+        finally
+        {
+            foreach (var (s, i, f, b, d) in saved)
+            {
+                if (s.type == SettingsManager.Setting.Type.Int) SettingsManager.SaveSetting(s.key, i, true);
+                else if (s.type == SettingsManager.Setting.Type.Float) SettingsManager.SaveSetting(s.key, f, true);
+                else if (s.type == SettingsManager.Setting.Type.Bool) SettingsManager.SaveSetting(s.key, b, true);
+                s.isDefault = d;
+            }
+            ControlsHelp.ShowControlsHelp = help;
+        }
+    }
 }
