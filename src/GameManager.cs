@@ -200,7 +200,7 @@ public class GameManager : MonoBehaviour
 
 		// Controls help
 		SettingsManager.SetDefaultSetting(SettingsManager.SettingKeys.ControlsHelp, 1);
-		ControlsHelp.ShowControlsHelp = SettingsManager.GetBool(SettingsManager.SettingKeys.ControlsHelp);
+		ControlsHelp.ShowControlsHelp = SettingsManager.GetInt(SettingsManager.SettingKeys.ControlsHelp) == 1;
 
 		SaveManager.LoadGame(false);
 		Beneath.progression = SaveManager.BeneathSlotProgressions[SaveManager.CurrentBeneathSlot];

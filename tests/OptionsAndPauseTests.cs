@@ -242,11 +242,13 @@ public class OptionsAndPauseTests
         Assert.Contains("**** Clean Exit ****", File.ReadAllText(Path.Combine(data, "NewestLog.txt")));
     }
 
-    // Controls help is an int entry (1 on, 0 off): restoring the defaults turns it back on in that value.
+    // Controls help is an int entry (1 on, 0 off): the boot reads it from that value, and restoring the
+    // defaults turns it back on in that value.
     [Fact]
     public void OptionsAndPauseRestoreDefaultsTurnsControlsHelpBackOn()
     {
         Game.ToMainMenu();
+        Assert.Equal(SettingsManager.GetInt(Keys.ControlsHelp) == 1, ControlsHelp.ShowControlsHelpActual);
         var saved = SettingsManager.Settings.Values.Select(s => (s, s.valueInt, s.valueFloat, s.valueBool, s.isDefault)).ToList();
         bool help = ControlsHelp.ShowControlsHelpActual;
         try
