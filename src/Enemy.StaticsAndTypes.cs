@@ -658,11 +658,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
         public AssetReference voxelMaterialRef, nonVoxelMaterialRef;
 
     }
-    /// <summary>
-    /// This is a struct, so the coroutine works on its own copy; callers need to read the results
-    /// from the same boxed instance that is running.
-    /// </summary>
-    public struct BodyMaterialGroupInstance
+    public class BodyMaterialGroupInstance
     {
         public Material voxelMaterial, nonVoxelMaterial;
         public IEnumerator LoadMaterials(BodyMaterialGroup bodyMaterialGroup)
