@@ -745,16 +745,9 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 
 	public void AddWeapon(BeneathWeaponInfo weaponInfo)
 	{
-		if (weapon != null && (weapon.weaponHoldType == Weapon.WeaponHoldType.OneHanded || (leftArmInTact && rightArmInTact)))
+		if (weaponInfo != null && (weaponInfo.weaponInfo.weaponHoldType == Weapon.WeaponHoldType.OneHanded || (leftArmInTact && rightArmInTact)))
 		{
-			if (!weapon.existsInScene)
-			{
-				EntityManager.CreateWeapon(EntityManager.Instance.weaponReferences[weapon.weaponTypeID], PrideTor.Vector3Zero, PrideTor.QuaternionIdentity, PrideTor.Vector3Zero, 0uL, tnObject.uid, 0u, 0, false, false, false, true, false, false, false, false, false, 0, 0);
-			}
-			else
-			{
-				PickUpWeapon(weapon);
-			}
+			EntityManager.CreateWeapon(EntityManager.Instance.weaponReferences[weaponInfo.weaponInfo.weaponTypeID], PrideTor.Vector3Zero, PrideTor.QuaternionIdentity, PrideTor.Vector3Zero, 0uL, tnObject.uid, 0u, 0, false, false, false, true, false, false, false, false, false, 0, 0);
 		}
 		else
 		{
