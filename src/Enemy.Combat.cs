@@ -154,7 +154,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 				}
 				navAgentActivated = false;
 				knockedDownTime = -1f;
-				StartCoroutine(RecoverFromKnockdown());
+				recoverFromKnockdownRoutine = StartCoroutine(RecoverFromKnockdown());
 			}
 			ragdolledAtStart = false;
 

@@ -1128,6 +1128,7 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
     /// </summary>
     protected const float MinVelocityMagSqrForRecover = 0.48999998f; // How fast the enemy needs to be moving before we consider him to be clumsy and recover it's balance naturally.
     private Coroutine winceRoutine;
+    protected Coroutine recoverFromKnockdownRoutine;
     protected const float MinPositionChangeSqr = 0.010000001f;
     protected const float MinDestinationChangeSqr = 0.010000001f;
     protected Vector3 dirToTarget;

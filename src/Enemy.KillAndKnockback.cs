@@ -463,9 +463,8 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 			hasCapsuleCollider = false;
 		}
 		
-		// This passes a fresh enumerator rather than the Coroutine handle started earlier, so
-		// Unity's StopCoroutine(IEnumerator) may not match the running knockdown recovery.
-		StopCoroutine(RecoverFromKnockdown());
+		if (recoverFromKnockdownRoutine != null)
+			StopCoroutine(recoverFromKnockdownRoutine);
 
 		CharacterManager.AddDeadEnemy(originalIndex >= 0 ? originalIndex : enemyIndex, transform.position,
 			enemySettings, eAppearance, thisEnemyType, usedRandomSeed);
@@ -777,8 +776,9 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 					applyForce.y *= 2.0f;
 				}
 				EnableRagdoll(applyForce, forceAtPosition, true);
-				StopCoroutine(RecoverFromKnockdown());
-				StartCoroutine(RecoverFromKnockdown());
+				if (recoverFromKnockdownRoutine != null)
+					StopCoroutine(recoverFromKnockdownRoutine);
+				recoverFromKnockdownRoutine = StartCoroutine(RecoverFromKnockdown());
 			}
 
 			if (weaponToPickUp)
@@ -803,8 +803,9 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
 					applyForce.y *= 2.0f;
 				}
 				EnableRagdoll(applyForce, forceAtPosition, true);
-				StopCoroutine(RecoverFromKnockdown());
-				StartCoroutine(RecoverFromKnockdown());
+				if (recoverFromKnockdownRoutine != null)
+					StopCoroutine(recoverFromKnockdownRoutine);
+				recoverFromKnockdownRoutine = StartCoroutine(RecoverFromKnockdown());
 			}
 		}
 		

@@ -80,8 +80,9 @@ public partial class Enemy : MonoBehaviour, IEnemyTarget
                     EnableRagdoll(applyForce, forceAtPosition, true);
 
                     //start routine to get up
-                    StopCoroutine(RecoverFromKnockdown());
-                    StartCoroutine(RecoverFromKnockdown());
+                    if (recoverFromKnockdownRoutine != null)
+                        StopCoroutine(recoverFromKnockdownRoutine);
+                    recoverFromKnockdownRoutine = StartCoroutine(RecoverFromKnockdown());
                 }
             }
 

@@ -1216,7 +1216,7 @@ public class EnemyTheEnd : Enemy
                     navAgentActivated = false;
 
                     knockedDownTime = -1;
-                    StartCoroutine(this.RecoverFromKnockdown());
+                    recoverFromKnockdownRoutine = StartCoroutine(this.RecoverFromKnockdown());
                 }
                 ragdolledAtStart = false;
                 if (sync)
