@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 
 public class EnemyStickTo : MonoBehaviour
@@ -21,6 +22,11 @@ public class EnemyStickTo : MonoBehaviour
 	private Vector3 bloodPosition;
 
 	private EnemyStickToDamager damager;
+
+	/// <summary>
+	/// Enemies reported to the damager without being pinned here; UnStickAll releases them too.
+	/// </summary>
+	private List<Enemy> unpinnedDamagedEnemies = new List<Enemy>(10);
 
 	public bool playHitSound;
 
@@ -119,6 +125,10 @@ public class EnemyStickTo : MonoBehaviour
 			if (hasDamager)
 			{
 				damager.EnemyStuck(hitElement.bodyPart.enemy, point);
+				if (stuckBodypart == null && !unpinnedDamagedEnemies.Contains(hitEnemy))
+				{
+					unpinnedDamagedEnemies.Add(hitEnemy);
+				}
 			}
 		}
 		else if (!hitVoxelElement)
@@ -164,6 +174,11 @@ public class EnemyStickTo : MonoBehaviour
 			}
 		}
 		stuckBodypart = null;
+		for (int i = 0; i < unpinnedDamagedEnemies.Count; i++)
+		{
+			damager.EnemyUnstuck(unpinnedDamagedEnemies[i]);
+		}
+		unpinnedDamagedEnemies.Clear();
 	}
 
 	public void Enable()
