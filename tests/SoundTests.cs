@@ -66,4 +66,17 @@ public class SoundOcclusionTests
         Assert.True(Occlusion(inC) > Occlusion(inB));
         Game.ToMainMenu();
     }
+
+    // A one-shot played without occlusion still hands its event the parameters it is given.
+    [Fact]
+    public void OneShotWithoutOcclusionSetsItsParameters()
+    {
+        Game.Boot();
+        var source = JALVIRIOSoundManager.GetSoundSourceOneShot(out bool valid);
+        Assert.True(valid);
+        source.Play(SoundLibrary.GetSound("test_01"), Vector3.zero, null, true, new[] { "Flaming" }, new[] { 1f }, soundOcclusion: false);
+        Assert.Equal(FMOD.RESULT.OK, source.fmodEventInstance.getParameterByName("Flaming", out float flaming));
+        Assert.Equal(1f, flaming);
+        source.Destroy();
+    }
 }

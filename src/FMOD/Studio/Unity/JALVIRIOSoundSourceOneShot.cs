@@ -140,16 +140,14 @@ namespace FMOD.Studio.Unity
                     {
                         fmodEventInstance.setParameterByID(parameterLPFId, currentLPFValue);
                     }
+                }
                     
-                    // Custom parameters are applied only when soundOcclusion is true; otherwise
-                    // they are ignored. parameterNames and parameterValues must be the same
-                    // length.
-                    if (hasParams)
+                // parameterNames and parameterValues must be the same length.
+                if (hasParams)
+                {
+                    for (int i = 0, l = parameterNames.Length; i < l; i++)
                     {
-                        for (int i = 0, l = parameterNames.Length; i < l; i++)
-                        {
-                            fmodEventInstance.setParameterByName(parameterNames[i], parameterValues[i]);
-                        }
+                        fmodEventInstance.setParameterByName(parameterNames[i], parameterValues[i]);
                     }
                 }
                 
