@@ -393,9 +393,6 @@ public class MultiplayerMenu : MonoBehaviour {
 	}
 
 	public static int LevelDropdownIndexFromLevelName(string levelName, int arenaID = -1) {
-		// The parameter is overwritten here, so both arena branches never match and "Arena" maps
-		// to 0.
-		arenaID = -1;
 		var difficultyMode = DifficultyManager.GetMode();
 
 		if (levelName == "Disco") {

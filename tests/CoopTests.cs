@@ -183,4 +183,11 @@ public class CoopRulesTests
             NetworkManager.CompatibleVersions.AddRange(saved);
         }
     }
+
+    [Fact]
+    public void LevelDropdownIndicesMapToLevelNamesAndBackWithTheArenaId()
+    {
+        for (int index = 0; index < 6; index++)
+            Assert.Equal(index, MultiplayerMenu.LevelDropdownIndexFromLevelName(MultiplayerMenu.GetLevelNameFromDropdownIndex(index, out int arenaId), arenaId));
+    }
 }
