@@ -691,7 +691,6 @@ public class NetObjectManager : MonoBehaviour
 	}
 
 	[SkipRename]
-	[RFC(216)]
 	void NetInstantiate(byte rccID, uint[] objectID, ushort obID, object[] objs)
     {
         NumAdditionalNetObjectsCreated = 0;
