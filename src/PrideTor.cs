@@ -812,8 +812,9 @@ public class PrideTor
             }
         }
 
-        // A negative largest time means the box lies behind the ray or the ray never enters it.
-        if (maxT[whichPlane] < 0f)
+        // A negative largest time means the box lies behind the ray or the ray never enters it; one
+        // past rayDistance means the box lies beyond the ray's end.
+        if (maxT[whichPlane] < 0f || maxT[whichPlane] > rayDistance)
             return false;
 
         for (int i = 0; i < 3; ++i)

@@ -319,4 +319,16 @@ public class ScenarioRulesTests
         }
         Game.ToMainMenu();
     }
+
+    // A swing's ray reaches a hard element's box only within the distance it travelled.
+    [Fact]
+    public void RayMeetsABoxOnlyWithinItsLength()
+    {
+        float distance = 0f;
+        Vector3 point = default;
+        Vector3 min = new Vector3(4, -1, -1), max = new Vector3(6, 1, 1);
+        Assert.True(PrideTor.AABBRayIntersection(Vector3.zero, Vector3.right, 5f, min, max, ref distance, ref point));
+        Assert.Equal((4f, new Vector3(4, 0, 0)), (distance, point));
+        Assert.False(PrideTor.AABBRayIntersection(Vector3.zero, Vector3.right, 3f, min, max, ref distance, ref point));
+    }
 }
